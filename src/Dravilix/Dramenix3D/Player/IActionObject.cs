@@ -1,0 +1,26 @@
+using LitJson;
+
+namespace Dravilix.Dramenix3D.Player
+{
+    /// <summary>
+    /// The object being learned whose events and snapshots are reported.
+    /// </summary>
+    public interface IActionObject
+    {
+        int SourceId { get; }
+        int SourceIdRaw { get; }
+        int ParentId { get; }
+        EventBuilder.DramenixObjectType SourceType { get; }
+        EventBuilder.DramenixObjectType ParentType { get; }
+        string BusinessKey { get; }
+
+        JsonData GetEventData();
+        /// <summary>
+        /// A state of 0 is the default snapshot.
+        /// </summary>
+        JsonData GetSnapshot(int state = 0);
+
+        float StartTimeActivity { get; set; }
+        long StartTimestamp { get; set; }
+    }
+}

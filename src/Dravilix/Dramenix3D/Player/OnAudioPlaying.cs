@@ -1,0 +1,9 @@
+using FairyGUI;
+
+namespace Dravilix.Dramenix3D.Player
+{
+    /// <summary>
+    /// A handler reports through its bool result whether audio is playing on the given component.
+    /// </summary>
+    internal delegate bool OnAudioPlaying(GComponent sender);
+}

@@ -1,0 +1,60 @@
+using UnityEngine;
+using LitJson;
+using Scripts.Hotfix.Proxies;
+using VeryFS.Framework.App;
+using Scripts.Hotfix;
+using VeryFS.Framework.Runtime.MVC;
+namespace Dravilix.Morton3D.Player
+{
+    /// <summary>
+    /// Base for question templates; these hooks only do work in the offline version.
+    /// </summary>
+    public abstract class GamePlayTemplate
+    {
+        public string name;
+        public bool editHomework;
+        public abstract IQuestionAnswer BuildAnswerFromJson(JsonData answerJson);
+        public virtual void OnQuestionViewAppear()
+        {
+			HotLog.LogTrack("GamePlayTemplate", "OnQuestionViewAppear " + name);
+            var proxy = VeryFacade.Instance.RetrieveProxy("CourseProxy") as CourseProxy;
+
+            if (AppDefines.IsOfflineVersion)
+            {
+                proxy.LearningProxy.offlineClassData?.OnQuestionViewAppear();
+                if (proxy.lockScreenData.LockScreen)
+                    VeryFacade.Instance.SendNotification("CMD_LOCK_SCREEN"); //发唤醒设备锁屏事件
+            }
+        }
+
+        public virtual void OnQuestionViewDisappear()
+        {
+            HotLog.LogTrack("GamePlayTemplate", "OnQuestionViewDisappear " + name);
+            if (AppDefines.IsOfflineVersion)
+            {
+                var proxy = VeryFacade.Instance.RetrieveProxy("CourseProxy") as CourseProxy;
+                proxy.LearningProxy.offlineClassData?.OnQuestionViewDisappear();
+            }
+        }
+
+        public virtual void OnQuestionWillFinish()
+        {
+            HotLog.LogTrack("GamePlayTemplate", "OnQuestionFinish " + name);
+            if (AppDefines.IsOfflineVersion)
+            {
+                var proxy = VeryFacade.Instance.RetrieveProxy("CourseProxy") as CourseProxy;
+                proxy.LearningProxy.offlineClassData?.OnQuestionWillFinish();
+            }
+        }
+
+        /// <summary>
+        /// By default the question is never skipped.
+        /// </summary>
+        public virtual bool SkipQuestion()
+        {
+            return false;
+        }
+
+        public virtual void Update() { }
+    }
+}

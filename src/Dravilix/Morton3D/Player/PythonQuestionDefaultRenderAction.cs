@@ -1,0 +1,21 @@
+using VeryFS.Framework.Runtime.MVC;
+using UnityEngine;
+using UnityEngine.UI;
+using AppSvc;
+using Scripts.Hotfix.Hardware.DravilixAI;
+using VeryFS.Utilities.Async;
+
+namespace Dravilix.Morton3D.Player
+{
+    /// <summary>
+    /// Default render action for Python questions; adds nothing to CodeQuestionRenderAction and
+    /// forwards all arguments to it.
+    /// </summary>
+    public class PythonQuestionDefaultRenderAction : CodeQuestionRenderAction
+    {
+        public PythonQuestionDefaultRenderAction(Question question, string name, IPlayer player, int errorCount) : base(
+            question, name, player, errorCount)
+        {
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using System.Security.Cryptography;
+using Aliyun.OSS;
+using Aliyun.OSS.Common;
+using BestHTTP;
+using LitJson;
+using Scripts.Application;
+using Scripts.Hotfix.Proxies;
+using UnityEngine;
+using UnityEngine.Networking;
+using VeryFS.Framework.App;
+using VeryFS.Framework.Runtime.MVC;
+using VeryFS.Utilities.Async;
+using PutObjectRequest = Aliyun.OSS.PutObjectRequest;

@@ -1,0 +1,388 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using LitJson;
+using Scripts.Framework.Runtime.SDK;
+using VeryFS.Framework.App;
+using VeryFS.Framework.Runtime.MVC;
+using VeryFS.Utilities.Async;
+using Tencent;
+using Scripts.Hotfix.Proxies;
+using NativePlatformPlugin;
+using CloudFrameLib;
+using ScratchGame;
+
+namespace Scripts.Hotfix
+{
+    public partial class AppProxy : VeryProxy, IAppProxyClassCenterHandle
+    {
+        /// <summary>
+        /// Returns the picture-rule file contents, or an empty string when no config URL is known,
+        /// the download yields nothing, or any step throws. The URL lookup result is cached in
+        /// _nodePictureUrlData, so the URL request runs at most once until a failure clears it.
+        /// </summary>
+        async FSTask<string> RequestNodePictureRuleUrl()
+        {
+            try
+            {
+                if (null == _nodePictureUrlData)
+                {
+                    var web = WebAPI.Instance;
+                    await web.RequestNodePictureRuleUrl();
+                    // The cache object is created even when errorCode is nonzero, so a failed
+                    // lookup is remembered with an empty configUrl and is not retried on later
+                    // calls.
+                    _nodePictureUrlData = new NodePictureUrlData();
+                    if (web.errorCode == 0)
+                    {
+                        LitJson.JsonData data = web.requestedData["data"];
+                        string configUrl = data.ReadString("nodePictureRuleUrl");
+                        _nodePictureUrlData.configUrl = configUrl;
+                    }
+                }
+                if (!string.IsNullOrEmpty(_nodePictureUrlData.configUrl))
+                {
+                    var contents = await WebRequestUtil.DownLoadFile(_nodePictureUrlData.configUrl, null, true, "appFiles/nodePictureRules");
+                    return contents != null ? System.Text.Encoding.UTF8.GetString(contents) : string.Empty;
+                }
+                else
+                {
+                    return string.Empty;
+                }
+
+            }
+            catch (Exception ex)
+            {
+                // Clearing the cache here lets the next call repeat the URL request after an
+                // exception.
+                _nodePictureUrlData = null;
+                HotLog.Debug($"[AppProxy]RequestNodePictureRule error={ex}");
+                return string.Empty;
+            }
+        }
+
+        /// <summary>
+        /// Does nothing when info is null, there is no learning unit, or UserId is negative. The
+        /// local write happens before the post, so the local copy is kept even if the post fails.
+        /// </summary>
+        public async FSTask SaveUnitLearningInfo(UnitLearningInfo info)
+        {
+            if (null == info)
+                return;
+            var unit = GetLearningUnit();
+            if (null == unit || UserId < 0)
+                return;
+            try
+            {
+                var cp = Facade.RetrieveProxy("CourseProxy") as CourseProxy;
+                cp.LearningProxy.WriteUnitLearningInfo(info);
+                var web = WebAPI.Instance;
+                var qModule = QuestManager.BuildQuestModule();
+                var ok = await web.PostUnitLearningInfo(UserId,
+                    unit.subjectId,
+                    unit.classId,
+                    unit.templateId,
+                    unit.unitId,
+                    info.ToJson().ToJson(),
+                    UnitInfoVersionKey,qModule);
+                // The version only advances after the server accepts the post, so a failed post
+                // leaves it unchanged for the next save.
+                if (ok)
+                    info.version++;
+            }
+            catch (Exception ex)
+            {
+                Debug.LogError($"[AppProxy]SaveUnitLearningInfo failed, error={ex}");
+            }
+        }
+
+        //新的问题上报
+        public async FSTask SendQuestionData(long _userId, int _questionnaireId, string _requestId, List<JsonData> answers)
+        {
+            try
+            {
+                var api = WebAPI.Instance;
+                await api.SendNewQuestionData(_userId, _questionnaireId, _requestId, answers, m_send_question_data);
+
+                if (api.errorCode != 0)
+                {
+                    Debug.LogErrorFormat("[{0}] SendQuestionData errorCode: {1}", Name, api.errorCode);
+                }
+            }
+            catch (Exception ex)
+            {
+                Debug.LogErrorFormat("[{0}] SendQuestionData exception: {1}", Name, ex.ToString());
+            }
+        }
+
+        /// <summary>
+        /// Merges the server's extension lessons into the current level, keyed by
+        /// relatedUnitSequence, then sends EVT_RELATED_EXTENDED_LESSON_UPDATED. Nothing changes and
+        /// no notification is sent when errorCode is nonzero or data has no "extendedLesson" key.
+        /// </summary>
+        public async FSTask RequestRelatedExtendLesson(long userId, int subjectId, int templateId, int levelId)
+        {
+            try
+            {
+                var api = WebAPI.Instance;
+                await api.RequestRelatedExtendLesson(userId, subjectId, templateId, levelId);
+                if (api.errorCode == 0)
+                {
+                    var data = api.requestedData["data"];
+                    if (data != null && data.ContainsKey("extendedLesson"))
+                    {
+                        var level = GetLearningLevel();
+                        if (level == null)
+                            return;
+                        var extendeds = data["extendedLesson"];
+                        if (extendeds != null && extendeds.IsArray)
+                        {
+                            var learningUnit = GetLearningUnit();
+                            var relatedKeys = new List<int>();
+                            foreach (var lesson in extendeds)
+                            {
+                                var data2 = lesson as LitJson.JsonData;
+                                var lessonData = new LessonData();
+                                lessonData.Parse(data2);
+                                // A lesson for the unit being learned is shown as done once that
+                                // unit is finished, whatever status the server sent.
+                                if (learningUnit != null && lessonData.unitId == learningUnit.unitId && learningUnit.finishFlag)
+                                {
+                                    lessonData.cardStatus = "DONE";
+                                }
+                                // Entries with unitId of zero or less are dropped and do not count
+                                // as returned keys.
+                                if (lessonData.unitId > 0)
+                                {
+                                    relatedKeys.Add(lessonData.relatedUnitSequence);
+                                    if (level.relatedExtendLesson.ContainsKey(lessonData.relatedUnitSequence))
+                                        level.relatedExtendLesson[lessonData.relatedUnitSequence] = lessonData;
+                                    else level.relatedExtendLesson.Add(lessonData.relatedUnitSequence, lessonData);
+                                }
+                            }
+                            // Keys kept from earlier calls that this response no longer lists are
+                            // marked DONE rather than removed. Only values are assigned here, so
+                            // the dictionary can be changed inside this loop over its keys.
+                            foreach (var key in level.relatedExtendLesson.Keys)
+                            {
+                                if (!relatedKeys.Contains(key))
+                                {
+                                    level.relatedExtendLesson[key].cardStatus = "DONE";
+                                }
+                            }
+                        }
+                        else if (extendeds == null)
+                        {
+                            foreach (var key in level.relatedExtendLesson.Keys)
+                            {
+                                level.relatedExtendLesson[key].cardStatus = "DONE";
+                            }
+                        }
+                        Facade.SendNotification("EVT_RELATED_EXTENDED_LESSON_UPDATED", null, null);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Debug.LogErrorFormat("[{0}] RequestRelatedExtendLesson exception: {1}", Name, ex.ToString());
+            }
+        }
+
+        private async FSTask<bool> InitObsAuthToken()
+        {
+            return false;
+        }
+
+        async FSTask CheckUseOldOssSdk()
+        {
+
+            try
+            {
+                string key = "UseOldOssSdk";             
+
+                // The saved choice is applied first, so the upload mode comes from the last run
+                // until the current check succeeds. When class data cannot be loaded, only that
+                // saved value is used.
+                if (PlayerPrefs.HasKey(key))
+                {
+                    AppDefines.isOldSDKUpload = PlayerPrefs.GetInt(key, 0) == 1;
+                }
+                if (ClassIds == null)
+                {
+                    await InitClassesData();
+                    if (ClassIds == null)
+                    {
+                        Debug.LogError("[AppProxy]-IsUserOldOssSdk()，ClassIds is null");
+                        return;
+                    }
+                }
+
+                // The AB-test result is saved for the next launch as 1 or 0.
+                var hit = this.IsAbTestHit(EABTestBatchType.UseOldOssSdkKey);
+                AppDefines.isOldSDKUpload = hit;
+                PlayerPrefs.SetInt(key, hit ? 1 : 0);
+                PlayerPrefs.Save();
+            }
+            catch (Exception ex)
+            {
+                Debug.LogErrorFormat("[AppProxy] CheckUseOldOssSdk() exception : {0}", ex.ToString());
+            }
+            
+        }
+
+        /// <summary>
+        /// Rebuilds _abTestBatchResult from the server. When class data is missing, the server
+        /// reports an error, or an exception is thrown, only DynamicReport gets a fallback from
+        /// QuestManager.IsFeatureEnabledDefault. In those cases the other entries keep their
+        /// earlier values or stay false.
+        /// </summary>
+        async FSTask CheckAbTestBatchGroup()
+        {
+            try
+            {
+                if (ClassIds == null)
+                {
+                    await InitClassesData();
+                    if (ClassIds == null)
+                    {
+                        Debug.LogError("[AppProxy]-IsUserOldOssSdk()，ClassIds is null");
+                        _abTestBatchResult[(int)EABTestBatchType.DynamicReport] = QuestManager.IsFeatureEnabledDefault(UserId);
+                        return;
+                    }
+                }
+
+                // The map and results are reset before rebuilding, so each type's result comes
+                // only from this call.
+                _abExperimentIdToTypeDict.Clear();
+                for (int i = 0; i < _abTestBatchResult.Length; i++)
+                {
+                    _abTestBatchResult[i] = false;
+                }
+
+                // The array is indexed by enum value. Types without an experiment id keep 0 in
+                // their slot, so the positions stay aligned with the enum.
+                var enableExperimentIds = new int[(int)EABTestBatchType.Count];
+                var dynamicExperimentIds = new List<int>();
+                for (int i = 0; i < enableExperimentIds.Length; i++)
+                {
+                    var type = (EABTestBatchType)i;
+                    var experimentId = this.GetAbTestExperimentId(type);
+                    if (experimentId <= 0)
+                    {
+                        continue;
+                    }
+
+                    if (NeedDynamic(type))
+                    {
+                        dynamicExperimentIds.Add(experimentId);
+                    }
+                    enableExperimentIds[i] = experimentId;
+                    // Dictionary.Add throws if two types share one experiment id. That exception
+                    // is caught below and falls back to the default for DynamicReport.
+                    _abExperimentIdToTypeDict.Add(experimentId, type);
+                }
+
+                List<int> hitExperimentIdList = new List<int>();
+                List<int> hitGroupIdList = new List<int>();
+                var web = WebAPI.Instance;
+                bool success = await web.IsInABTestBatchGroup(ClassIds, UserId, enableExperimentIds, dynamicExperimentIds.ToArray(), (int[] hitExperimentIds, int[] hitGroupIds) =>
+                {
+                    hitExperimentIdList = hitExperimentIds.ToList();
+                    hitGroupIdList = hitGroupIds.ToList();
+                });
+                
+                if (web.errorCode == 0)
+                {   
+                    if (success)
+                    {
+                        // Group ids are read by the same index as the hit experiment ids, so the
+                        // two lists must be the same length.
+                        for (int i = 0; i < hitExperimentIdList.Count; i++)
+                        {
+                            int experimentId = hitExperimentIdList[i];
+                            int groupId = hitGroupIdList[i];
+                            if (_abExperimentIdToTypeDict.TryGetValue(experimentId, out EABTestBatchType type))
+                            {
+                                // 实验组兼容老sdk
+                                var data = GetAbTestGroupData(type); 
+                                if (data != null)
+                                {
+                                    // When group data exists, only the experimental group counts
+                                    // as a hit. For example, with experimental group 2 and control
+                                    // group 1, groupId 2 is a hit and groupId 1 is not. Types
+                                    // without group data count any hit as true.
+                                    if (data.ExperimentalGroupID == groupId
+                                        && data.ControlGroupID != groupId)
+                                    {
+                                        _abTestBatchResult[(int)type] = true;
+                                    }                   
+                                }
+                                else 
+                                {
+                                    _abTestBatchResult[(int)type] = true;   
+                                }
+                            }
+                        }
+                    }
+                }
+                else
+                {
+                    _abTestBatchResult[(int)EABTestBatchType.DynamicReport] = QuestManager.IsFeatureEnabledDefault(UserId);
+                }
+
+                for (int i = 0; i < _abTestBatchResult.Length; i++)
+                {
+                    var type = (EABTestBatchType)i;
+                    Debug.Log($"[CheckAbTestBatchGroup] eType={type.ToString()},experimentId={this.GetAbTestExperimentId(type)},result={_abTestBatchResult[i]}");
+                }
+            }
+            catch (Exception ex)
+            {
+                _abTestBatchResult[(int)EABTestBatchType.DynamicReport] = QuestManager.IsFeatureEnabledDefault(UserId);
+                Debug.LogErrorFormat("[AppProxy] CheckABTestBatchGroup() exception : {0}", ex.ToString());
+            }
+        }
+
+        /// <summary>
+        /// Always sets ClassIds, using an empty array when the request fails or returns no classes.
+        /// Callers can therefore tell "loaded, none" apart from null, which means "not loaded". The
+        /// subject ids are joined with commas, for example "1,2,3".
+        /// </summary>
+        async FSTask InitClassesData()
+        {
+            var web = WebAPI.Instance;
+            int[] classids = new int[0];
+            string subjectStr = "";
+            foreach (var m in SubjectsDefine.Subjects)
+            {
+                if (subjectStr.Length == 0)
+                    subjectStr += m.id.ToString();
+                else
+                    subjectStr += "," + m.id.ToString();
+            }
+
+            await web.RequestClassesDataAsync(UserId, subjectStr);
+            if (web.errorCode == 0)
+            {
+                LitJson.JsonData data = web.requestedData ["data"];
+                if (null != data && data.Count > 0)
+                {
+                    classids = new int[data.Count];
+                    for (int i = 0; i < data.Count; i++)
+                    {
+                        var m = data [i];
+                        // An entry without classId, or with a classId that is not an int, throws
+                        // here before ClassIds is set, so ClassIds keeps its previous value.
+                        int cid = (int)m ["classId"];
+                        classids [i] = cid;
+                    }
+
+                    LessonProxy lp = Facade.RetrieveProxy("LessonProxy") as LessonProxy;
+                    lp.model.classData.TryParse(data);
+                }
+            }
+            ClassIds = classids;
+        }
+    }
+}

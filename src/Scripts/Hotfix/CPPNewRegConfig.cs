@@ -1,0 +1,11 @@
+using VeryFS.Framework.App;
+
+namespace Scripts.Hotfix
+{
+    /// <summary>
+    /// Cpp配置规则
+    /// </summary>
+    public class CPPNewRegConfig : CodeCommonRegConfig
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using VeryFS.Framework.App;
+
+namespace Scripts.Hotfix
+{
+    /// <summary>
+    /// Cpp规则标签
+    /// </summary>
+    public class CPPNewRegItem: CodeCommonRegItem
+    {
+    }
+}

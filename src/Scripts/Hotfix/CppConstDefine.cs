@@ -1,0 +1,23 @@
+using UnityEngine;
+
+namespace Scripts.Hotfix
+{
+    public class CppConstDefine
+    {
+        public static readonly string Launguage = "C++";
+        public static readonly string WebCodeType = "CppWeb";
+        public static readonly string CodeSuffix = ".cpp";
+        //PersistentDataPath目录中记录解压版本的文件
+        public static readonly string CodeBundlePath = "json/cppwebcode.bytes";
+        //StreamingAssets目录中热更包版本文件
+        public static readonly string CodeBundleVersionpath = "json/cppwebcodeversion.txt";       
+        //cpp代码js文件
+        public static readonly string JsCodeUrl = "https://cdn.example/u3d/test/cpp/page/ide.html?sss=222s2";
+        public static readonly string JsCodeZipUrl = "https://cdn.example/u3d/test/cpp/dist.zip";
+        public static readonly string JsCodeTimestampTxt = "https://cdn.example/u3d/test/cpp/config.txt";
+
+        //cpp js代码地址
+        public static readonly string CppCachePath = Application.persistentDataPath + "/CppCache/";
+
+    }
+}

@@ -1,0 +1,49 @@
+using PureMVC.Interfaces;
+using PureMVC.Patterns;
+using VeryFS.Framework.Runtime;
+using VeryFS.Framework.Runtime.MVC;
+using FairyGUI;
+using UnityEngine;
+using DG.Tweening;
+using VeryFS.Utilities.Log;
+using Scripts.Application;
+using Common;
+using Scripts.ScratchIDE;
+using Hetu.IDE;
+using VeryFS.Framework.Runtime.MVC.Commands;
+using VeryFS.Utilities.Async;
+using Scripts.Hotfix.Proxies;
+using Scripts.ScratchIDE.Morton;
+using Scripts.ScratchIDE.Proxy;
+using Scripts.Hotfix.Utility;
+using Hetu;
+using LiveRoom;
+using Scripts.Hotfix.LiveCourse;
+
+namespace Scripts.Hotfix
+{
+    /// <summary>
+    /// Desktop big-class room. It only forwards to LiveRoomBigClassMediator, and the View attribute
+    /// picks the PC layout.
+    /// </summary>
+    [View("LiveRoomBigClassPC.Main")]
+    public class LiveRoomBigClassMediatorPCMediator : LiveRoomBigClassMediator
+    {
+        public override string MediatorName => "LiveRoomBigClassMediatorPCMediator";
+
+        public override void OnCreate()
+        {
+            base.OnCreate();
+        }
+
+        public override void OnRegister(object[] args)
+        {
+            base.OnRegister(args);
+        }
+
+        public override void OnRemove()
+        {
+            base.OnRemove();
+        }
+    }
+}

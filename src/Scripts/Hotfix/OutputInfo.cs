@@ -1,0 +1,11 @@
+namespace Scripts.Hotfix
+{
+    /// <summary>
+    /// One line of program output; isError marks error text.
+    /// </summary>
+    public class OutputInfo
+    {
+        public bool isError;
+        public string txt;
+    }
+}

@@ -1,0 +1,75 @@
+namespace Scripts.Hotfix
+{
+    using FairyGUI;
+    using PureMVC.Interfaces;
+    using System;
+    using UnityEngine;
+    using VeryFS.Framework.App;
+    using VeryFS.Framework.Runtime;
+    using VeryFS.Framework.Runtime.MVC;
+    using VeryFS.Utilities.Async;
+
+    /// <summary>
+    /// Message box with title, text and OK and cancel buttons.
+    /// </summary>
+    [View("PopupHardwareMsgBox.Hardware", 0)]
+    public class PopupHardwareMsgBoxMediator : VeryMediator
+    {
+        private GTextField _title;
+        private GTextField _prompt;
+        private GButton _okBtn;
+        private GButton _cancelBtn;
+
+        public override string MediatorName { get => "PopupHardwareMsgBox"; }
+
+        private PopupWindow Window { get => _ViewComponent as PopupWindow; }
+
+        public override void OnCreate()
+        {
+            var _mainUI = Window.contentPane;
+            // The window sets its result from these buttons: OK or CANCEL.
+            Window.LinkButtonResult("BtnOk", (int)MsgBoxRes.OK);
+            Window.LinkButtonResult("BtnCancel", (int)MsgBoxRes.CANCEL);
+
+            _title = _mainUI.GetChild("title").asTextField;
+            _prompt = _mainUI.GetChild("prompt").asTextField;
+            _okBtn = _mainUI.GetChild("BtnOk").asButton;
+            _cancelBtn = _mainUI.GetChild("BtnCancel").asButton;
+
+        }
+
+        /// <summary>
+        /// args are optional and in order: title, text, OK label, cancel label; missing ones keep
+        /// the UI package text.
+        /// </summary>
+        public override void OnRegister(params object[] args)
+        {
+            Facade.SendNotificationImmediately("EVT_POPUP_WINDOW_SHOW", "PopupHardwareMsgBox.Hardware");
+            // A null arg throws in ToString; it is logged and later args are not applied.
+            try
+            {
+                if (args.Length > 0)
+                {
+                    _title.text = args[0].ToString();
+                }
+                if (args.Length > 1)
+                {
+                    _prompt.text = args[1].ToString();
+                }
+                if (args.Length > 2)
+                {
+                    _okBtn.text = args[2].ToString();
+                }
+                if (args.Length > 3)
+                {
+                    _cancelBtn.text = args[3].ToString();
+                }
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
+        }
+
+    }
+}

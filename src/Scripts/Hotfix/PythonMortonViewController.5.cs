@@ -1,0 +1,436 @@
+using System;
+using System.IO;
+using Cysharp.Threading.Tasks;
+using FairyGUI;
+using Dravilix.IMUserAgent;
+using LitJson;
+using Newtonsoft.Json.Linq;
+using PureMVC.Interfaces;
+using Scripts;
+using Scripts.Application;
+using Scripts.ScratchIDE;
+using Scripts.ScratchIDE.View;
+using Scripts.ScratchIDE.View.Layout;
+using Scripts.ScratchIDE.View.Layout.FloatView;
+using Scripts.ScratchIDE.View.Layout.HardwareView;
+using Scripts.ScratchIDE.View.Widget;
+using Tencent.RTC;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Networking;
+using VeryFS.Framework.Runtime;
+using VeryFS.Utilities.Async;
+using Client.MissionComponent;
+using Dravilix.Morton3D.Player;
+using UnityEngine.Events;
+using VeryFS.Framework.App;
+using VeryFS.Utilities.Runtime;
+using EventType = VeryFS.Framework.Runtime.EventType;
+using Image = UnityEngine.UI.Image;
+using KeyboardType = Scripts.ScratchIDE.Native.KeyboardType;
+using VeryFS.Creation.Common;
+using Button = FairyGUI.GButton;
+using Exception = System.Exception;
+using File = System.IO.File;
+
+namespace Scripts.Hotfix
+{
+    public partial class PythonMortonViewController : ScratchMortonViewController
+    {
+        #region initAction
+
+        
+        private async FSTask<bool> InitProjectData()
+        {
+            // The unpacked project is always rebuilt from the package, so any earlier copy is
+            // removed first.
+            if (Directory.Exists(ProjectPath))
+            {
+                Directory.Delete(ProjectPath, true);
+            }
+            
+            byte[] projectData = null;
+            // This repeats until a package is obtained or the user declines the retry. Answer 0
+            // leaves with false after quitting or going back.
+            while (true)
+            {
+                // Local course packages are loaded as a TextAsset. Any other result leaves the
+                // data null, which leads to the retry prompt.
+                if (!_isFreeCreation && _courseStartInfo.isLocal)
+                {
+                    var loader = AssetLoader.StartLoad(_courseStartInfo.projectUrl);
+                    var resultObj = await loader.WaitForCompletion();
+                    if (resultObj is TextAsset textAsset)
+                    {
+                        projectData = textAsset.bytes;
+                    }
+
+                    loader = null;
+                }
+                else
+                {
+                    projectData = await DownloadProject(_courseStartInfo.projectUrl);
+                }
+
+                if (projectData == null)
+                {
+                    var retry = await UIModule.MsgBox("下载工程包失败...", "文件下载失败，请检查网络正常后重试",
+                        VeryFS.Framework.Runtime.MsgBoxType.YesNo, "ideLoadErr");
+                    if (retry == 0)
+                    {
+                        if (!_isFreeCreation)
+                            Facade.SendNotification("IDE_QUIT_FROM_ERR");
+                        else
+                        {
+                            Window.Hide();
+                            Facade.NavigateBack();
+                        }
+
+                        return false;
+                    }
+                }
+                else
+                {
+                    break;
+                }
+            }
+
+            bool unzipResult = false;
+            // Unzipping is retried on the same bytes as long as the user agrees to try again.
+            while (true)
+            {
+                unzipResult = UnZipProject(projectData, ProjectPath);
+                if (!unzipResult)
+                {
+                    var retry = await UIModule.MsgBox("解压工程包出错", "项目工程解压失败，是否重试",
+                        VeryFS.Framework.Runtime.MsgBoxType.YesNo, "ideLoadErr");
+                    if (retry == 0)
+                    {
+                        Facade.SendNotification("IDE_QUIT_FROM_ERR");
+                        return false;
+                    }
+                }
+                else
+                {
+                    break;
+                }
+            }
+
+            if (File.Exists(CachePath + "/isTeacher.txt"))
+            {
+                await UIModule.MsgBox("", "是否替换完？");
+            }
+
+            // If the config is missing, only an error is logged and the values already in the
+            // course info are kept.
+            JsonData projectCfg = this.GetProjectCfg();
+            if (projectCfg == null)
+            {
+                Debug.LogError("Error: projectCfg is null");
+            }
+            else
+            {
+                ////更新本地工程包
+                _courseStartInfo.UpdateValue(projectCfg);
+                _prefabCode = _courseStartInfo.prefabCode;
+            }
+
+
+            // The cache copy is made only when none exists, unless there is a draft URL or this is
+            // free creation. In those cases it is replaced with a fresh copy of the project.
+            try
+            {
+                var cacheProjectPath = GetCacheDirectoryPath();
+                if (!Directory.Exists(cacheProjectPath))
+                {
+                    Directory.CreateDirectory(cacheProjectPath);
+                    CopyDirectory(ProjectPath, cacheProjectPath);
+                }
+                else
+                {
+                    if (!string.IsNullOrEmpty(_courseStartInfo.draftUrl) || _isFreeCreation)
+                    {
+                        Directory.Delete(cacheProjectPath, true);
+                        CopyDirectory(ProjectPath, cacheProjectPath);
+                    }
+                }
+
+                if (!_isFreeCreation)
+                {
+                    // A non-free-creation cache may hold code saved next to it under
+                    // PythonFileExt. That code becomes scripts/main.py, and the file is then
+                    // deleted so it is applied only once.
+                    var blocklyCachePath = cacheProjectPath + PythonFileExt;
+                    if (File.Exists(blocklyCachePath))
+                    {
+                        var text = File.ReadAllText(blocklyCachePath);
+                        File.WriteAllText(cacheProjectPath + "/scripts/main.py", text);
+                        File.Delete(blocklyCachePath);
+                    }
+                } // 图形化的代码从server拿，不能给定缓存直接进入
+                return true;
+            }
+            catch (Exception e)
+            {
+                Debug.LogErrorFormat("InitProjectData CopyDirectory exception {0}", e.ToString());
+                return false;
+            }
+        }
+        
+        private async FSTask InitScratchUI()
+        {
+            this._openingFile = "";
+            this._openingFileContent = "";
+            this._fileTabListData.Clear();
+
+            _titleBar.GetController("freeCreation").SetSelectedPage(_isFreeCreation ? "true" : "false");
+            _titleBar.GetController("editHomework").SetSelectedPage(_isEditHomework ? "true" : "false");
+
+            _terminalOutputList.numItems = 0;
+            _courseName.text = _isFreeCreation ? "自由创作" : _courseStartInfo.courseName;
+            // In free creation or homework the button shows "再次提交" once homework has been
+            // submitted and "提交" otherwise. In a normal lesson it shows "完成".
+            _btnComplete.title = (_isFreeCreation || _isHomework) ? 
+                (_questionTemplate as CustomQuestionTemplate)?.HasAlreadySubmitHomework ?? false ? "再次提交" : "提交" : "完成";
+                
+            this.inputTitle.text = _courseStartInfo.courseName;
+            _originFreeCreationTitle = _courseStartInfo.courseName;
+            _btnExport.visible = _courseStartInfo.saveFileVisible;
+            _btnImport.visible = _courseStartInfo.openFileVisible;
+            _titleBar.GetController("keyboardtipsPos").selectedIndex = _courseStartInfo.openFileVisible ? 1 : 0;
+
+            this.DownloadButtonEnabled = false;
+            this.CompleteButtonEnabled = _courseStartInfo.isHomework;
+            // In free creation and air tests the complete button is always enabled, whatever
+            // isHomework says.
+            if (_isFreeCreation || AppDefines.IsAirTest)
+                this.CompleteButtonEnabled = true;
+
+            // The webview object is hidden while the browser is created and attached, then shown
+            // again.
+            this._ideWebviewCom.displayObject.gameObject.SetActive(false);
+
+            string url = $"localGame://ide/index.html";
+
+            var x = _ideWebviewCom.x;
+            if (_ideBrowser == null)
+            {
+                _ideBrowser = VeryFS.Framework.Runtime.EmbeddedBrowser.Create(url, _ideWebviewCom, false, false, false);
+                if (AppModule.LaunchArgument is PrepareCourseArgument)
+                {
+                    _ideBrowser?.OpenBackScrollWheel();
+                }
+            }
+
+            this._ideWebviewCom.displayObject.gameObject.SetActive(true);
+
+            // Two waits run in order: first for the browser to report itself loaded, then for the
+            // page to answer "pageStatus" with "loaded". The flag is set from a callback, so a
+            // reply may only be seen on a later pass.
+            while (_ideBrowser != null && !_ideBrowser!.IsLoaded)
+            {
+                await FSTask.Delay(100);
+            }
+
+            bool loaded = false;
+            var count = 0;
+            while (!loaded)
+            {
+                _ideBrowser?.EvaluateJavaScript("pageStatus", ret =>
+                {
+                    if (ret == "loaded")
+                        loaded = true;
+                });
+                Debug.Log("EmbeddedBrowser loaded " + loaded + " with loop " + count);
+                if (loaded)
+                    break;
+
+                await FSTask.Delay(100);
+                count++;
+                // Polling stops after about 200 passes of 100 ms (roughly 20 seconds), and setup
+                // continues even if the page never replied.
+                if (count > 200)
+                    break;
+            }
+
+            this.SetBrowserTitle(_ideBrowser, "ide");
+            this.InitBrowserEx(_ideBrowser);
+            
+            var fontSizeKey = _fontSize == FontSize.Big? "big":
+                _fontSize == FontSize.Mid? "mid" : "small";
+            _fontSizeRadioCtl.SetSelectedPage(fontSizeKey);
+            
+            var unit = _appProxy.GetLearningUnit();
+	        if (unit != null)
+	        {
+		        IMHelper.Instance.SendHeartBeat = true;
+		        IMHelper.Instance.ClassId = unit.classId;
+		        await _appProxy.GetOnlineStatus(unit.classId, null, null);
+	        }
+	        try
+	        {
+		        // If reg.json is missing or malformed, only an error is logged and _regConfig
+		        // keeps its earlier value.
+		        var regText = File.ReadAllText(ProjectPath + "/reg.json");
+
+		        var json = LitJson.JsonMapper.ToObject(regText);
+		        this._regConfig = RegConfig.FromJson(json);
+	        }
+	        catch (Exception e)
+	        {
+		       Debug.LogErrorFormat("construct regConfig exception {0}", e.ToString()); 
+	        }
+
+	        var mainPythonPath = this.GetCacheDirectoryPath() + "/scripts/main.py";
+	        if (File.Exists(mainPythonPath))
+	        {
+		        var fileInfo = new FileInfo(mainPythonPath);
+		        // The saved main.py becomes both the last-saved code and the default code from the
+		        // server. SetEditorString later uses the default to set the editor's original
+		        // value.
+		        this._lastSaveCodes = await this.OpenFile(fileInfo.FullName);
+
+		        this.defaultCodeFromServer = this._lastSaveCodes;
+	        }
+	        else
+	        {
+		        Debug.LogError("Default main.py doesn't exist.");
+	        }
+
+            this._connectWidget = new HardwareConnectWidgetNormal(this, _rootView.GetChild("connectWidget").asCom, _courseStartInfo.matchBoard, _courseStartInfo.minVersion, OnConnectStateChanged, true, true, "pythonDownload");
+            
+             Debug.LogFormat("devuser--- hcw size pos mm {0} {1} {2} {3}", _missionView.width, _missionView.height, _missionView.x, _missionView.y);
+
+            await SetTheme(_isDarkTheme, false);
+
+            // Air-test hooks are registered only when testing and air test are both on.
+            if (AppDefines.IsTesting && AppDefines.IsAirTest)
+            {
+                InitAirTestJavaScript(_ideBrowser);
+                _ideBrowser?.RegisterFunctionEx("__OnH5Msg", this.OnH5Msg);
+            }
+        }
+        
+
+
+        private async FSTask SetEditorString(string str)
+        {
+            if (_ideBrowser != null)
+            {
+                try
+                {
+                    HotLog.LogTrack(TAG, "SetEditorString codes is : " + str);
+                    var originCodes = str;
+                    // The code is Base64-encoded before being put inside a JavaScript string
+                    // literal, so quotes, backslashes and newlines in it cannot break the call.
+                    str = Base64Decoder.Base64Encode(str);
+
+                    bool finish = false;
+                    var count = 0;
+                    float waitForEmbeddedBrowserDuration = 0;
+
+                    var jsFuncName = "setMobileEditorValue";
+                    //只有草稿存在，且不是第一次设置编辑器内容才做判断
+                    if (_courseStartInfo.inputCursorEnableInDraft && !hasSetCursorDefault && !string.IsNullOrEmpty(defaultCodeFromServer))
+                    {
+	                    var defaultEncodedCode = Base64Decoder.Base64Encode(defaultCodeFromServer);
+                        _ideBrowser?.EvaluateJavaScript($"SetOriginalValue(\"{defaultEncodedCode}\")", ret =>
+                        {
+	                        finish = true;
+                            hasSetCursorDefault = true;
+                        });
+                        
+                        // This wait adds 1 per 200 ms pass against a limit of 5, so it gives up
+                        // after five passes, about one second.
+                        while (!finish && waitForEmbeddedBrowserDuration < 5f)
+                        {
+	                        await FSTask.Delay(200);
+	                        waitForEmbeddedBrowserDuration += 1;
+                        }
+                        // The flag is shared with the write loop below, so it is reset here or
+                        // that loop would take the earlier reply as its own.
+                        finish = false;
+                    }
+
+                    // The code is written and then read back, up to five times, until the editor
+                    // text equals the original string. Each write waits up to 5 seconds (fifty
+                    // passes of 100 ms) for the callback.
+                    while (count < 5)
+                    {
+                        _ideBrowser?.EvaluateJavaScript($"{jsFuncName}(\"{str}\")", ret =>
+                        {
+                            finish = true;
+                        });
+                        
+                        waitForEmbeddedBrowserDuration = 0;
+                        while (!finish && waitForEmbeddedBrowserDuration < 5f)
+                        {
+                            await FSTask.Delay(100);
+                            waitForEmbeddedBrowserDuration += 0.1f;
+	                        Debug.Log("PythonMortonViewControllerEmbeddedBrowser waiting " + waitForEmbeddedBrowserDuration + "秒");
+                        }
+                        
+                        // 校验一次
+                        var editorStr = await GetEditorString();
+                        // The comparison uses the original, unencoded text, because the value read
+                        // back is the decoded editor content after full-width to half-width
+                        // conversion.
+                        if (editorStr != originCodes)
+                        {
+                            finish = false;
+                            HotLog.LogTrack(TAG, "EmbeddedBrowser SetEditorString is wrong, set again, count: " + count);
+                        }
+                        else
+                        {
+                            break; 
+                        }
+
+                        count++;
+                    }
+                }
+                catch (Exception e)
+                {
+                    Debug.LogError(e.ToString());
+                }
+            }
+        }
+
+        
+        private async FSTask<byte[]> OnCodeFileWrite()
+        {
+            // Empty or null editor text is written as zero bytes.
+            var content = "";
+            var str = await GetEditorString();
+            if (!string.IsNullOrEmpty(str))
+            {
+                content = str;
+            }
+            
+            byte[] datas = System.Text.Encoding.UTF8.GetBytes(content);
+            return datas;
+        }
+        #endregion
+        
+        private async FSTask<string> GetEditorString()
+        {
+            string ret = "";
+            bool flag = false;
+            GetCodes(txt =>
+            {
+                ret = txt;
+                flag = true;
+            });
+
+            // This loop ends only when the callback passed to GetCodes has run.
+            while (!flag)
+            {
+                await FSTask.Delay(30);
+            }
+
+            // Full-width characters are turned into half-width ones before the text is returned,
+            // so callers compare and save the converted text.
+            ret = IL2CppUtility.FullWidthToHalfWidth(ret);
+            return ret;
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using PureMVC.Interfaces;
+using UnityEngine;
+using VeryFS.Framework.App;
+using VeryFS.Framework.Runtime;
+using VeryFS.Framework.Runtime.MVC;
+using VeryFS.Framework.Runtime.UIModule;
+using VeryFS.Utilities;
+using VeryFS.Utilities.Async;
+using VeryFS.Framework.Runtime.FUI.window;
+using Scripts.ScratchIDE;
+using Dravilix.Morton3D.Player;
+using VeryFS.Framework.Runtime.FUI.controls;
+using System.Collections.Generic;
+using FairyGUI;
+using Protocol;
+using Scripts.ScratchIDE.Proxy;
+using VeryFS.Framework.Runtime.debug;
+using Scripts.Hotfix.Proxies;
+
+namespace Scripts.Hotfix
+{
+    public class ScratchOptionEditorCommand : VeryCommand
+    {
+        public override void Execute(INotification notification)
+        {
+
+            // A Body that is not a List<string> becomes null and is still passed to the window.
+            var body = notification.Body as List<string>;
+
+            // The list is wrapped in an object[] because the window expects its arguments in that
+            // form.
+            VeryFacade.Instance.ShowWindowAsync(ViewNames.PopupOptionEditor_Morton, new object[] { body });
+            
+        }
+    }
+}

@@ -1,0 +1,38 @@
+using PureMVC.Interfaces;
+using UnityEngine;
+using VeryFS.Framework.App;
+using VeryFS.Framework.Runtime;
+using VeryFS.Framework.Runtime.MVC;
+using VeryFS.Framework.Runtime.UIModule;
+using VeryFS.Utilities;
+using VeryFS.Utilities.Async;
+using VeryFS.Framework.Runtime.FUI.window;
+using System.Collections.Generic;
+using FairyGUI;
+using UnityEngine.Windows;
+using Protocol;
+using Scripts.ScratchIDE.Proxy;
+
+using Formatting = Newtonsoft.Json.Formatting;
+using Newtonsoft.Json;
+using Scripts.Hotfix.Proxies;
+using UniRx;
+
+namespace Scripts.Hotfix
+{
+    /// <summary>
+    /// 刷新Option白板
+    /// </summary>
+    public class ScratchOptionWhiteEditorCommand : VeryCommand
+    {
+        public override void Execute(INotification notification)
+        {
+            var body = notification.Body as List<string>;
+
+            // A Body that is not a List<string> becomes null; the list is passed as the only
+            // argument in an object[].
+            VeryFacade.Instance.ShowWindowAsync(ViewNames.PopupOptionWhiteEditor_Morton, new object[] { body });
+
+        }
+    }
+}

@@ -1,0 +1,80 @@
+using System.Collections.Generic;
+
+namespace Scripts.Hotfix
+{
+    public class SubjectData
+    {
+        public int SubjectId { get; private set; }
+
+        public List<CourseTemplate> CourseTemplateList { get; private set; }
+
+        public int SelectedTemplateId { get; set; }
+
+        public int SelectedLevelId { get; set; }
+
+        public int SelectedUnitId { get; set; }
+
+        public Dictionary<int, Dictionary<int, UnitItemDetailInfo>>
+            LevelUnitDetailDic
+        { get; private set; } // levelId -> Dictionary<unitId, UnitItemDetailInfo>
+
+        public SubjectData(int subjectId)
+        {
+            SubjectId = subjectId;
+            CourseTemplateList = new List<CourseTemplate>();
+            LevelUnitDetailDic =
+                new Dictionary<int, Dictionary<int, UnitItemDetailInfo>>();
+        }
+
+        /// <summary>
+        /// Null is ignored. A template with an existing templateId replaces the old one in place,
+        /// so the list never holds two copies of one id.
+        /// </summary>
+        public void AddTemplate(CourseTemplate template)
+        {
+            if (template == null)
+                return;
+            for (int i = 0; i < CourseTemplateList.Count; i++)
+            {
+                if (template.templateId == CourseTemplateList[i].templateId)
+                {
+                    CourseTemplateList[i] = template;
+                    return;
+                }
+            }
+            CourseTemplateList.Add(template);
+        }
+
+        public CourseTemplate GetTemplate(int templateId)
+        {
+            foreach (CourseTemplate template in CourseTemplateList)
+            {
+                if (templateId == template.templateId)
+                {
+                    return template;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Only templates whose courseCategoryId equals ccid are searched; the first that returns a
+        /// level wins.
+        /// </summary>
+        public CourseLevel GetCourseLevel(int subjectId, int ccid)
+        {
+            foreach (CourseTemplate template in CourseTemplateList)
+            {
+                if (ccid == template.courseCategoryId)
+                {
+                    CourseLevel level = template.GetCourseLevel(subjectId, ccid);
+                    if (level != null)
+                    {
+                        return level;
+                    }
+                }
+            }
+            return null;
+        }
+    }
+}

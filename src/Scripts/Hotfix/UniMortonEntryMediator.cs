@@ -1,0 +1,21 @@
+using VeryFS.Framework.Runtime.MVC;
+using UnityEngine;
+using FairyGUI;
+using TMPro;
+using Scripts.Application;
+using Scripts.ScratchIDE;
+using static Scripts.Application.NotiDefine;
+using static Scripts.Application.ConstDefine;
+using VeryFS.Framework.App;
+
+
+namespace Scripts.Hotfix
+{
+	/// <summary>
+	/// Shares the Login.Universal view with the login mediator and adds nothing to its base.
+	/// </summary>
+	[View("Login.Universal")]
+	public class UniMortonEntryMediator : MortonEntryMediator
+	{
+	}
+}

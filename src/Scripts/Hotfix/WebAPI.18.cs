@@ -1,0 +1,295 @@
+using System;
+using System.Runtime.CompilerServices;
+using BestHTTP;
+using LitJson;
+using UnityEngine;
+using UnityEngine.Networking;
+using VeryFS.Framework.Runtime;
+using VeryFS.Utilities.Async;
+using VeryFS.Framework.App;
+
+namespace Scripts.Hotfix
+{
+    public partial class WebAPI
+    {
+        /// <summary>
+        /// 连接到服务器并返回课程列表接口
+        /// </summary>
+        /// <param name="userId"></param>
+        /// <param name="subjectId"></param>
+        /// <param name="unitId"></param>
+        /// <param name="categoryId"></param>
+        /// <returns></returns>
+        public async VeryFS.Utilities.Async.FSTask ConnectToServerAndLoadCourseListAsync(long userId, int subjectId, int unitId, int categoryId)
+        {
+            // The placeholder numbers do not follow the parameter order. categoryId fills {3} as
+            // courseCategoryId and unitId fills {4}. Keep the argument list in step with the
+            // placeholders.
+            var path = string.Format(
+                "{0}/einstein-logic/v3/chapters?userId={1}&subjectId={2}&courseCategoryId={3}&unitId={4}",
+                strHost, userId, subjectId,categoryId,unitId);
+
+            var jsonresult = await HttpRequest.Instance.SendRequest(
+                path, (JsonData)null, "GET", false);
+
+            // The reply is handed on together with its path. This method neither returns nor
+            // inspects the result.
+            CommonResultHandler(jsonresult,path);
+        }
+
+
+        /// <summary>
+        /// 课前排序标签 接口/tagOrder
+        /// </summary>
+        /// <param name="userId"></param>
+        /// <returns></returns>
+        public async VeryFS.Utilities.Async.FSTask LoadTagOrderData(long userId)
+        {
+            var path = string.Format(
+                string.Format("{0}/einstein-logic/v1/examPaper/tagOrder?userId={1}&appId=u3d",
+                    strHost, userId));
+
+            var jsonresult = await HttpRequest.Instance.SendRequest(
+                path, null, "GET", true);
+
+            CommonResultHandler(jsonresult, path);
+        }
+
+        /// <summary>
+        /// 错题本查询 /paper/mistakeQuestionBookByFilter 
+        /// </summary>
+        /// <param name="userId"></param>
+        /// <param name="courseCategoryId">app 分类 141测试app  Einstein</param>
+        /// <param name="_subjectId">编程课 见学科接口</param>
+        /// <param name="mistakeType"> BAD_CASE, BOOKED, WRONG</param>
+        /// <param name="page">页码</param>
+        /// <param name="pageSize">每页大小</param>
+        /// <param name="levelId">关卡id，0 表示不筛选</param>
+        /// <param name="unitId">单元id，0 表示不筛选</param>
+        /// <returns></returns>
+        public async VeryFS.Utilities.Async.FSTask LoadPaperMistakeQuestionBookByFilterAsync(long userId,int courseCategoryId,int _subjectId,string mistakeType, int page, int pageSize, int levelId, int unitId)
+        {
+
+            JsonData _paramsBody = new JsonData();
+
+            _paramsBody["userId"] = userId;
+
+			// A level or unit id of 0 means no filter, so the key is left out of the filter object
+			// instead of being sent as 0.
+			if (levelId != 0)
+			{
+                _paramsBody["levelId"] = levelId;
+
+            }
+            if (unitId != 0)
+            {
+                _paramsBody["unitId"] = unitId;
+
+            }
+
+            // The filter travels as raw JSON in the query string. For userId 5, levelId 0 and
+            // unitId 3 it is {"userId":5,"unitId":3}.
+            string filter = _paramsBody.ToJson();
+
+
+            var path = $@"{strHost}/enhanced-learning/v1/paper/mistakeQuestionBookByFilter?courseCategoryId={courseCategoryId}&type={mistakeType}&filter={filter}&subjectId={_subjectId}&current={page}&pageSize={pageSize}";
+
+            // Time.time is the frame-based game clock, so the measured delay is rounded to frame
+            // boundaries and scales with Time.timeScale.
+            float lastTime = Time.time;
+            var jsonresult = await HttpRequest.Instance.SendRequest(
+                path, (JsonData)null, "GET", false);
+            CommonResultHandler(jsonresult, path);
+            // Delay is reported in whole milliseconds, truncated. A start of 10.0 and an end of
+            // 11.2379 gives 1237. It is reported only after the handler has run, so handler time
+            // is included.
+            RecordDelay?.Invoke((int)((Time.time - lastTime) * 1000));
+
+        }
+
+        /// <summary>
+        /// 错题学科 /examPaper/mistakeSubject
+        /// </summary>
+        /// <param name="userId"></param>
+        /// <param name="subjectId"></param>
+        /// <param name="limitSubjectIds"></param>
+        /// <param name="appid"></param>
+        /// <returns></returns>
+        public async VeryFS.Utilities.Async.FSTask LoadPaperQuestionBookAsync(long userId, long subjectId, int[] limitSubjectIds, string appid)
+        {
+            JsonData _paramsBody = new JsonData();
+
+            // string.Join throws on a null array. An empty array sends an empty limitSubjectIds
+            // value. Ids {3,7} become "3,7".
+            string path = $@"{strHost}/einstein-logic/v1/examPaper/mistakeSubject?userId={userId}&limitSubjectIds={string.Join(",",limitSubjectIds)}&appId={appid}";
+
+
+            float lastTime = Time.time;
+            var jsonresult = await HttpRequest.Instance.SendRequest(
+                path, (JsonData)null, "GET", false);
+            CommonResultHandler(jsonresult, path);
+            RecordDelay?.Invoke((int)((Time.time - lastTime) * 1000));
+        }
+
+        /// <summary>
+	/// 题库-关卡目录查询 /paper/mistakeQuestionStatic/levelCatalogue
+	/// </summary>
+	/// <param name="userId"></param>
+	/// <returns></returns>
+        public async VeryFS.Utilities.Async.FSTask LoadMistakeStaticLevelCatalogue(long userId,int subjectId,int courseCategoryId)
+        {
+            var path = $@"{strHost}/enhanced-learning/v1/paper/mistakeQuestionStatic/levelCatalogue?userId={userId}&subjectId={subjectId}&courseCategoryId={courseCategoryId}";
+
+            float lastTime = Time.time;
+            var jsonresult = await HttpRequest.Instance.SendRequest(
+                path, (JsonData)null, "GET", false);
+
+            CommonResultHandler(jsonresult, path);
+            RecordDelay?.Invoke((int)((Time.time - lastTime) * 1000));
+        }
+
+        /// <summary>
+        /// 题库-学科-CC标签-数量 /paper/mistakeQuestionStatic/subjectCCIDCount
+        /// </summary>
+        /// <param name="userId"></param>
+        /// <returns></returns>
+        public async VeryFS.Utilities.Async.FSTask LoadMistakeStaticSubjectCCIDCount(long userId, int[] subjectIds)
+        {
+            // subjectIds follow the same rules: null throws, and empty sends an empty list.
+            var path = string.Format(
+                string.Format("{0}/enhanced-learning/v1/paper/mistakeQuestionStatic/subjectCCIDCount?userId={1}&subjectIds={2}",
+                    strHost, userId, string.Join(",",subjectIds)));
+
+            var jsonresult = await HttpRequest.Instance.SendRequest(
+                path, null, "GET", true);
+
+            CommonResultHandler(jsonresult, path);
+        }
+
+        /// <summary>
+		/// 试卷-重做卷 /paper/userExamAnswerInfo
+		/// examPaperId (questionOrder)id
+		/// </summary>
+		/// <param name="userId"></param>
+        /// <param name="examPaperId"></param>
+		/// <returns></returns>
+        public async VeryFS.Utilities.Async.FSTask LoadPaperUserExamAnswerInfo(long userId, int examPaperId)
+        {
+            // The paper id is sent as the query parameter named id, not examPaperId.
+            var path = string.Format(
+                string.Format("{0}/enhanced-learning/v1/paper/userExamAnswerInfo?userId={1}&id={2}",
+                    strHost, userId, examPaperId));
+
+            var jsonresult = await HttpRequest.Instance.SendRequest(
+                path, null, "GET", true);
+
+            CommonResultHandler(jsonresult, path);
+        }
+
+        /// <summary>
+		/// 试卷-教师/学科+单元批改分页列表 /paper/userExamAnswer
+		/// </summary>
+		/// <param name="userId"></param>
+        /// <param name="subjectId"></param>
+        /// <param name="unitId"></param>
+        /// <param name="current">页数</param>
+        /// <param name="pageSize">每页数量</param>
+		/// <returns></returns>
+        public async VeryFS.Utilities.Async.FSTask LoadPaperUserExamAnswer(long userId,int subjectId,int unitId,int current,int pageSize)
+        {
+            // Paging values go straight into the query. current and pageSize keep the server's
+            // paging convention, since nothing here adjusts them.
+            var path = string.Format(
+                string.Format("{0}/enhanced-learning/v1/paper/userExamAnswer?userId={1}&subjectId={2}&unitId={3}&current={4}&pageSize={5}",
+                    strHost, userId, subjectId, unitId, current, pageSize));
+
+            var jsonresult = await HttpRequest.Instance.SendRequest(
+                path, null, "GET", true);
+
+            CommonResultHandler(jsonresult, path);
+        }
+
+        /// <summary>
+		/// 查询金币(热桃)记录列表（中心）
+		/// </summary>
+		/// <param name="_userId"></param>
+		/// <param name="currentPage">页数</param>
+		/// <param name="itemCountPerPage">每页数量</param>
+		/// <param name="currentTabIndex">标签页索引</param>
+		/// <returns></returns>
+        public async VeryFS.Utilities.Async.FSTask LoadGetUserCurrencyChangeDetail(long _userId, int currentPage, int itemCountPerPage,int currentTabIndex)
+        {
+			// Tab index maps to the event type filter: 0 sends 0, 1 sends 13, and every other
+			// index, negative ones included, sends 11.
+			int _eventType = 0;
+			if (currentTabIndex == 0)
+			{
+                _eventType = 0;
+            }
+			else if (currentTabIndex == 1)
+			{
+                _eventType = 13;
+			}
+			else
+			{
+                _eventType = 11;
+			}
+            // currencyType is fixed at 1, so only that currency's history is ever requested. The
+            // page number and size pass through unchecked.
+            var path =
+                $"{strHost}/bill-service/v1/getUserCurrencyChangeDetail?userId={_userId}&currencyType=1&current={currentPage}&pageSize={itemCountPerPage}&eventType={_eventType}";
+
+            var jsonresult = await HttpRequest.Instance.SendRequest(
+            path, (JsonData)null, "GET", false);
+
+            // This handler call is given an empty string where the other calls pass the request
+            // path.
+            CommonResultHandler(jsonresult,"");
+        }
+
+        /// <summary>
+        /// 查询个人商城装扮列表
+        /// </summary>
+        /// <param name="userId"></param>
+        /// <returns></returns>
+        public async VeryFS.Utilities.Async.FSTask GetUserShelfInfo(long userId)
+        {
+            // Course and shelf type are fixed, so only Scratch costume items are listed.
+            var path =
+                $"{strHost}/mall-service/v1/userShelfInfo?userId={userId}&userCourse=Scratch&shelfType=Costume";
+            // This call passes an explicit timeout of 5, while most calls here use the request
+            // helper's default.
+            var jsonresult = await HttpRequest.Instance.SendRequest(
+                path, null, "GET", true, timeOut: 5);
+            CommonResultHandler(jsonresult, path);
+        }
+
+        /// <summary>
+        /// 初始化一个穿搭会员资源
+        /// </summary>
+        /// <param name="body"></param>
+        /// <returns></returns>
+        public async VeryFS.Utilities.Async.FSTask CreateResourceAvatarInit(JsonData body)
+        {
+            // The path has no query string. All avatar data comes from the caller's JSON body in
+            // the POST.
+            var path =
+                string.Format($"{strHost}/einstein-logic/uauth/v1/virtual/avatar/init");
+            var jsonresult = await HttpRequest.Instance.SendRequest(
+                path, body, "POST", true);
+            CommonResultHandler(jsonresult, path);
+        }
+
+
+        public async VeryFS.Utilities.Async.FSTask GetResourceOutfits(long userId)
+        {
+            var path =
+                $"{strHost}/einstein-logic/uauth/v1/outfits/list?userId={userId}";
+
+            // The outfit list gets a longer explicit timeout of 8 than the shelf query.
+            var jsonresult = await HttpRequest.Instance.SendRequest(
+                path, null, "GET", true, timeOut: 8);
+            CommonResultHandler(jsonresult, path);
+        }
+    }
+}

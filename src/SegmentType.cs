@@ -1,0 +1,5 @@
+public enum SegmentType
+{
+    Normal = 0,
+    BgWrapped = 1
+}
