@@ -2,12 +2,12 @@ using System;
 using System.Threading;
 using UnityEngine;
 using ScratchIDE.Proxy;
-using EvveRa.Utilities;
-using EvveRa.Utilities.Async;
-using EvveRa.Framework.App;
-using EvveRa.Framework.Runtime;
-using EvveRa.Framework.Runtime.MVC;
-using EvveRa.Framework.Utility;
+using VeryFS.Utilities;
+using VeryFS.Utilities.Async;
+using VeryFS.Framework.App;
+using VeryFS.Framework.Runtime;
+using VeryFS.Framework.Runtime.MVC;
+using VeryFS.Framework.Utility;
 using System.Collections.Generic;
 using FairyGUI;
 using LitJson;
@@ -1784,7 +1784,7 @@ namespace Scripts.Hotfix
         {
             // Low-memory devices skip the local cache entirely. The store paths below also skip
             // writing to it.
-            if (EvveRa.Framework.App.DeviceInfo.LowMemoryDevice)
+            if (VeryFS.Framework.App.DeviceInfo.LowMemoryDevice)
             {
                 return false;
             }

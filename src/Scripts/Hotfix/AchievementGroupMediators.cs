@@ -1,14 +1,14 @@
 using System;
 using System.Collections.Generic;
-using EvveRa.Framework.Runtime.MVC;
+using VeryFS.Framework.Runtime.MVC;
 using PureMVC.Interfaces;
 using System.Linq;
 using FairyGUI;
 using Spine.Unity;
 using UnityEngine;
-using EvveRa.Framework.App;
-using EvveRa.Framework.Runtime;
-using EvveRa.Utilities.Async;
+using VeryFS.Framework.App;
+using VeryFS.Framework.Runtime;
+using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix
 {

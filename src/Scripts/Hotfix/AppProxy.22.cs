@@ -8,10 +8,10 @@ using Scripts.Hotfix.Proxies;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EvveRa.Framework.App;
-using EvveRa.Framework.Runtime;
-using EvveRa.Utilities;
-using EvveRa.Utilities.Async;
+using VeryFS.Framework.App;
+using VeryFS.Framework.Runtime;
+using VeryFS.Utilities;
+using VeryFS.Utilities.Async;
 using MortonLiveCourse = Scripts.Hotfix.LiveCourseMorton;
 
 namespace Scripts.Hotfix
@@ -19,7 +19,7 @@ namespace Scripts.Hotfix
     /// <summary>
     /// 儿童代码想在数据包内放的数据代理.
     /// </summary>
-    public partial class AppProxy : EvveRa.Framework.Runtime.MVC.VeryProxy, IAppProxyClassCenterHandle
+    public partial class AppProxy : VeryFS.Framework.Runtime.MVC.VeryProxy, IAppProxyClassCenterHandle
     {
         /// <summary>
         /// Works out the key path, the scene nodes every route through the course must pass, then
@@ -321,7 +321,7 @@ namespace Scripts.Hotfix
                         // 进入退出 只出现在课堂中 主动销毁window
                         if (learningData.subjectId == 19)
                         {
-                            EvveRa.Framework.Runtime.MVC.VeryFacade.Instance.SendNotificationImmediately("PYTHON_IDE_DESTROY");
+                            VeryFS.Framework.Runtime.MVC.VeryFacade.Instance.SendNotificationImmediately("PYTHON_IDE_DESTROY");
                         }
                         courseProxy.Player.SetVideoPaused(true);
                     }
@@ -340,7 +340,7 @@ namespace Scripts.Hotfix
                 if (disposeMultiWindow)
                     await MortonMultiWindowUtils.DiposeMultiWinodw();
                 //重置网页课堂状态
-                EvveRa.Framework.Runtime.MVC.VeryFacade.Instance.SendNotificationImmediately("EVT_LIVE_UPDATE_MORTON_COURSE_STATE", null);
+                VeryFS.Framework.Runtime.MVC.VeryFacade.Instance.SendNotificationImmediately("EVT_LIVE_UPDATE_MORTON_COURSE_STATE", null);
 
                 UnityEngine.Debug.Log($"[Live Course] Leave course end.");
             }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using FairyGUI;
-using EvveRa.Framework.App;
+using VeryFS.Framework.App;
 using LitJson;
 using UnityEditor.VersionControl;
 using UnityEngine;
@@ -10,11 +10,11 @@ using UnityEngine.SceneManagement;
 using Requests;
 using ScratchIDE;
 using UnityEngine.Networking;
-using EvveRa.BehaviorTree.Runtime;
-using EvveRa.Utilities;
-using EvveRa.Utilities.Async;
+using VeryFS.BehaviorTree.Runtime;
+using VeryFS.Utilities;
+using VeryFS.Utilities.Async;
 using Debug = UnityEngine.Debug;
-using FileAccess = EvveRa.Framework.App.FileAccess;
+using FileAccess = VeryFS.Framework.App.FileAccess;
 
 namespace Scripts.Hotfix
 {

@@ -3,11 +3,11 @@ using Proxy;
 using PureMVC.Interfaces;
 using Scripts.Application;
 using UnityEngine;
-using EvveRa.Framework.App;
-using EvveRa.Framework.Runtime;
-using EvveRa.Framework.Runtime.MVC;
-using EvveRa.Utilities;
-using EvveRa.Utilities.Async;
+using VeryFS.Framework.App;
+using VeryFS.Framework.Runtime;
+using VeryFS.Framework.Runtime.MVC;
+using VeryFS.Utilities;
+using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix
 {

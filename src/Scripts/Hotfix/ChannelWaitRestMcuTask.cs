@@ -3,9 +3,9 @@ namespace Scripts.Hotfix
     using LitJson;
     using Scripts.Application;
     using UnityEngine;
-    using EvveRa.Framework.Runtime.MVC;
-    using EvveRa.Utilities;
-    using EvveRa.Utilities.Async;
+    using VeryFS.Framework.Runtime.MVC;
+    using VeryFS.Utilities;
+    using VeryFS.Utilities.Async;
 
     /// <summary>
     /// Restarts the device and waits for the reset acknowledgement. A positive error code after the

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using LitJson;
 using Scripts.Hotfix.Common;
-using EvveRa.Framework.App;
+using VeryFS.Framework.App;
 using SensorsAnalytics;
-using EvveRa.Framework.Runtime.MVC;
+using VeryFS.Framework.Runtime.MVC;
 
 namespace Scripts.Hotfix
 {

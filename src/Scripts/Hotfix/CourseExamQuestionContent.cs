@@ -6,8 +6,8 @@ using FairyGUI.Utils;
 using FramePackage;
 using Dravilix.Morton3D.Player;
 using UnityEngine;
-using EvveRa.Creation;
-using EvveRa.Utilities.Async;
+using VeryFS.Creation;
+using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix
 {

@@ -2,16 +2,16 @@ using FairyGUI;
 using PureMVC.Interfaces;
 using System.Collections.Generic;
 using UnityEngine;
-using EvveRa.Framework.App;
-using EvveRa.Framework.Runtime;
-using EvveRa.Framework.Runtime.MVC;
-using EvveRa.Utilities;
+using VeryFS.Framework.App;
+using VeryFS.Framework.Runtime;
+using VeryFS.Framework.Runtime.MVC;
+using VeryFS.Utilities;
 
 namespace Scripts.Hotfix
 {
     public class CourseExamView : ICourseView
     {
-        EvveRa.Framework.Runtime.MVC.VeryFacade Facade { get; }
+        VeryFS.Framework.Runtime.MVC.VeryFacade Facade { get; }
         Scratch2DProxy mainProxy;
         GComponent ViewComponent { get; set; }
 
@@ -63,7 +63,7 @@ namespace Scripts.Hotfix
 
         public CourseExamView()
         {
-            Facade = EvveRa.Framework.Runtime.MVC.VeryFacade.Instance;
+            Facade = VeryFS.Framework.Runtime.MVC.VeryFacade.Instance;
         }
 
         public void OnCreate(GComponent view)
@@ -177,16 +177,16 @@ namespace Scripts.Hotfix
         {
             // MsgBox gives back 1 when confirmed; any other result keeps the learner in the
             // classroom.
-            int ret = await EvveRa.Framework.Runtime.UIModule.MsgBox(I18NEx.Str("ExitClassroom"), I18NEx.Str("ExitClassroomMsg"), MsgBoxType.OkAndCancel, "quitCourse", null);
+            int ret = await VeryFS.Framework.Runtime.UIModule.MsgBox(I18NEx.Str("ExitClassroom"), I18NEx.Str("ExitClassroomMsg"), MsgBoxType.OkAndCancel, "quitCourse", null);
             if (ret == 1)
             {
                 mainProxy.TrackLeaveChapter();
                 mainProxy.TrackExitClassRoom();
-                EvveRa.Framework.Runtime.MVC.VeryFacade.Instance.SendNotification("EXIT_SCRATCH_COURSE");
+                VeryFS.Framework.Runtime.MVC.VeryFacade.Instance.SendNotification("EXIT_SCRATCH_COURSE");
                 // The scene is changed first, then the screen navigates back, then the resource
                 // cache is cleared, which happens only after the new scene is loaded.
-                await EvveRa.Framework.App.AppModule.ChangeSceneAsync("main", 0, true);
-                EvveRa.Framework.Runtime.MVC.VeryFacade.Instance.NavigateBack();
+                await VeryFS.Framework.App.AppModule.ChangeSceneAsync("main", 0, true);
+                VeryFS.Framework.Runtime.MVC.VeryFacade.Instance.NavigateBack();
                 mainProxy.ClearResCache();
             }
         }
@@ -195,7 +195,7 @@ namespace Scripts.Hotfix
         {
             // This is removed again in OnRemove. If the view is registered again without being
             // removed, OnUpdate runs more than once per frame.
-            EvveRa.Framework.App.AppModule.onLateUpdate += OnUpdate;
+            VeryFS.Framework.App.AppModule.onLateUpdate += OnUpdate;
             examInfo = null;
             examHistory = null;
             examReport.visible = false;
@@ -624,7 +624,7 @@ namespace Scripts.Hotfix
 
         public void OnRemove()
         {
-            EvveRa.Framework.App.AppModule.onLateUpdate -= OnUpdate;
+            VeryFS.Framework.App.AppModule.onLateUpdate -= OnUpdate;
         }
 
         public void HandleNotification(INotification notification)
@@ -683,7 +683,7 @@ namespace Scripts.Hotfix
                     if (string.IsNullOrEmpty(examInfo.questions[selIndex].userAnswer))
                     {
                         string hintMsg = examInfo.questions[selIndex].question.questionType == 3 ? I18NEx.Str("InputAnswer") : I18NEx.Str("ChooseAnswer");
-                        EvveRa.Framework.Runtime.UIModule.MsgBox(I18NEx.Str("Error"), hintMsg);
+                        VeryFS.Framework.Runtime.UIModule.MsgBox(I18NEx.Str("Error"), hintMsg);
                     }
                     else
                     {
@@ -717,7 +717,7 @@ namespace Scripts.Hotfix
             if (string.IsNullOrEmpty(curExamQues.userAnswer))
             {
                 string hintMsg = curExamQues.question.questionType == 3 ? "请先输入答案" : "请先选择答案";
-                EvveRa.Framework.Runtime.UIModule.MsgBox(I18NEx.Str("Error"), hintMsg);
+                VeryFS.Framework.Runtime.UIModule.MsgBox(I18NEx.Str("Error"), hintMsg);
             }
             else
             {

@@ -6,9 +6,9 @@ using Dravilix.Morton3D.Runtime;
 using LitJson;
 using Scripts.Hotfix.Proxies;
 using UnityEngine;
-using EvveRa.Framework.App;
-using EvveRa.Framework.Runtime.MVC;
-using EvveRa.Utilities.Async;
+using VeryFS.Framework.App;
+using VeryFS.Framework.Runtime.MVC;
+using VeryFS.Utilities.Async;
 using YYXBasePlugin;
 using Config = Dravilix.Morton3D.Player.Config;
 
@@ -154,24 +154,24 @@ namespace Scripts.Hotfix
         /// Only the first tick while Idle does any work; later ticks just report the status the
         /// callbacks have set.
         /// </summary>
-        protected override EvveRa.BehaviorTree.Runtime.BTNodeStatus OnExecute()
+        protected override VeryFS.BehaviorTree.Runtime.BTNodeStatus OnExecute()
         {
-            if(_tmpstatus == EvveRa.BehaviorTree.Runtime.BTNodeStatus.Idle)
+            if(_tmpstatus == VeryFS.BehaviorTree.Runtime.BTNodeStatus.Idle)
             {
                 // The skip flag is cleared before entering, so a skip from an earlier visit does
                 // not carry over.
                 _question.IsSkip = false;
                 // Status goes to Running before OnEnterQuestion, so a callback that fires at once
                 // still leaves Completed or Canceled in place.
-                _tmpstatus = EvveRa.BehaviorTree.Runtime.BTNodeStatus.Running;
+                _tmpstatus = VeryFS.BehaviorTree.Runtime.BTNodeStatus.Running;
                 _player.GetLearningProxy().OnEnterQuestion(_question, () =>
                 {
                     _player.GetLearningProxy().OnLeaveQuestion();
-                    _tmpstatus = EvveRa.BehaviorTree.Runtime.BTNodeStatus.Completed;
+                    _tmpstatus = VeryFS.BehaviorTree.Runtime.BTNodeStatus.Completed;
                 },
                 () => {
                     _player.GetLearningProxy().OnLeaveQuestion();
-                    _tmpstatus = EvveRa.BehaviorTree.Runtime.BTNodeStatus.Canceled;
+                    _tmpstatus = VeryFS.BehaviorTree.Runtime.BTNodeStatus.Canceled;
                 });
 
                 // The error count and question UI are only set up when the template implements
@@ -193,9 +193,9 @@ namespace Scripts.Hotfix
     public partial class CodeQuestionTemplate : GamePlayTemplate, ICodeQuestionTemplate
     {
         public CourseProxy CourseProxy { get; set; } =
-           EvveRa.Framework.Runtime.MVC.VeryFacade.Instance.RetrieveProxy("CourseProxy") as CourseProxy;
+           VeryFS.Framework.Runtime.MVC.VeryFacade.Instance.RetrieveProxy("CourseProxy") as CourseProxy;
         public AppProxy AppProxy { get; set; } =
-           EvveRa.Framework.Runtime.MVC.VeryFacade.Instance.RetrieveProxy("AppProxy") as AppProxy;
+           VeryFS.Framework.Runtime.MVC.VeryFacade.Instance.RetrieveProxy("AppProxy") as AppProxy;
 
         public Config.Question CommonConfig { get; set; }
 

@@ -1,6 +1,6 @@
 using System;
 using System.Security.Cryptography;
-using EvveRa.Framework.Runtime;
+using VeryFS.Framework.Runtime;
 using Garmevex.IDE;
 using LitJson;
 using Scripts.App;
@@ -19,9 +19,9 @@ using UnityEngine.Networking;
 using Spine.Unity;
 using Scripts.ScratchIDE.Block;
 using Dravilix.Morton3D.Game.PythonModule;
-using EvveRa.Framework.App;
-using EvveRa.Utilities;
-using EvveRa.Utilities.Async;
+using VeryFS.Framework.App;
+using VeryFS.Utilities;
+using VeryFS.Utilities.Async;
 namespace Scripts.Hotfix
 {
     public partial class CppCodeViewController : ScratchMortonViewController, ICodeIdeViewController

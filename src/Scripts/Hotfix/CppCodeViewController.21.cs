@@ -2,9 +2,9 @@ using System;
 using System.IO;
 using FairyGUI;
 using UnityEngine;
-using EvveRa.Framework.Runtime;
-using EvveRa.Framework.App;
-using EvveRa.Utilities.Async;
+using VeryFS.Framework.Runtime;
+using VeryFS.Framework.App;
+using VeryFS.Utilities.Async;
 using Scripts.ScratchIDE;
 using Scripts.ScratchIDE.Proxy;
 
@@ -270,7 +270,7 @@ namespace Scripts.Hotfix
                 if (_cppCodeCommonInfo.isTeacherMode) {
                     // 增加预览模式
                     _cppCodeCommonInfo.grammarJudgementUrl = filePath;
-                    EvveRa.Framework.Runtime.UIModule.ShowModalWait();
+                    VeryFS.Framework.Runtime.UIModule.ShowModalWait();
                 }
                 
                 if (GlobalDefine.IsUseNewLoading) {   // 如果打开了新加载开关才会检查这个
@@ -324,7 +324,7 @@ namespace Scripts.Hotfix
                 // exception skips this line and the wait stays open.
                 if (_cppCodeCommonInfo.isTeacherMode)
                 {
-                    EvveRa.Framework.Runtime.UIModule.CloseModalWait();
+                    VeryFS.Framework.Runtime.UIModule.CloseModalWait();
                 }
             }
             catch (Exception ex)

@@ -1,5 +1,5 @@
 using System;
-using EvveRa.Utilities.Async;
+using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix
 {

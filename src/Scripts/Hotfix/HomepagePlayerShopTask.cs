@@ -1,6 +1,6 @@
 using System;
-using EvveRa.Utilities.Async;
-using Log = EvveRa.Framework.App.Log;
+using VeryFS.Utilities.Async;
+using Log = VeryFS.Framework.App.Log;
 
 namespace Scripts.Hotfix
 {

@@ -1,7 +1,7 @@
 using System;
-using EvveRa.Framework.App;
-using EvveRa.Utilities.Async;
-using Log = EvveRa.Framework.App.Log;
+using VeryFS.Framework.App;
+using VeryFS.Utilities.Async;
+using Log = VeryFS.Framework.App.Log;
 
 namespace Scripts.Hotfix
 {

@@ -1,4 +1,4 @@
-using EvveRa.Utilities.Async;
+using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix
 {

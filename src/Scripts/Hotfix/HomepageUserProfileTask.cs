@@ -1,5 +1,5 @@
-using EvveRa.Framework.App;
-using EvveRa.Utilities.Async;
+using VeryFS.Framework.App;
+using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix
 {

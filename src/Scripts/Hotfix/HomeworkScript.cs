@@ -4,16 +4,16 @@ using System.IO;
 using System.IO.Compression;
 using System.Collections.Generic;
 using System.Diagnostics;
-using EvveRa.Framework.Runtime;
-using strings = EvveRa.Utilities.I18NEx;
+using VeryFS.Framework.Runtime;
+using strings = VeryFS.Utilities.I18NEx;
 using DG.Tweening;
 using FairyGUI;
 using LitJson;
 using UnityEngine;
 using UnityEngine.Networking;
-using EvveRa.Framework.App;
-using EvveRa.Utilities;
-using EvveRa.Utilities.Async;
+using VeryFS.Framework.App;
+using VeryFS.Utilities;
+using VeryFS.Utilities.Async;
 using ZF.Logging;
 using Debug = UnityEngine.Debug;
 using Object = UnityEngine.Object;
@@ -264,7 +264,7 @@ namespace Scripts.Hotfix
                 {
                     if (Type == ScratchOnlineResType.Audio)
                     {
-                        EvveRa.Framework.Runtime.AudioModule.LoadSound(Url, data);
+                        VeryFS.Framework.Runtime.AudioModule.LoadSound(Url, data);
                     }
                     else if (Type == ScratchOnlineResType.Image)
                     {
@@ -292,7 +292,7 @@ namespace Scripts.Hotfix
         {
             if (Type == ScratchOnlineResType.Audio)
             {
-                EvveRa.Framework.Runtime.AudioModule.UnloadSound(Url);
+                VeryFS.Framework.Runtime.AudioModule.UnloadSound(Url);
             }
             else if (Type == ScratchOnlineResType.Image)
             {

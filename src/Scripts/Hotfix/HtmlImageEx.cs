@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using EvveRa.Framework.Runtime;
+using VeryFS.Framework.Runtime;
 
 namespace Scripts.Hotfix
 {

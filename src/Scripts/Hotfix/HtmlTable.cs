@@ -3,7 +3,7 @@ using FairyGUI.Utils;
 using LitJson;
 using System.Collections.Generic;
 using UnityEngine;
-using EvveRa.Framework.App;
+using VeryFS.Framework.App;
 
 namespace Scripts.Hotfix
 {

@@ -1,6 +1,6 @@
 using System.Linq;
 using FairyGUI;
-using EvveRa.Framework.Runtime.MVC;
+using VeryFS.Framework.Runtime.MVC;
 
 namespace Scripts.Hotfix
 {

@@ -1,6 +1,6 @@
 using FairyGUI;
 using Scripts.Hotfix;
-using EvveRa.Framework.App;
+using VeryFS.Framework.App;
 
 namespace Scripts.Hotfix
 {

@@ -1,6 +1,6 @@
 using SensorsAnalytics;
 using System.Collections.Generic;
-using EvveRa.Framework.Runtime.MVC;
+using VeryFS.Framework.Runtime.MVC;
 using Scripts.Hotfix.Proxies;
 
 namespace Scripts.Hotfix {

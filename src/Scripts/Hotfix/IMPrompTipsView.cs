@@ -1,4 +1,4 @@
-using EvveRa.Framework.Runtime.MVC;
+using VeryFS.Framework.Runtime.MVC;
 using FairyGUI;
 using UnityEngine;
 using System.Collections.Generic;

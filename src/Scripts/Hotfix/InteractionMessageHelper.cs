@@ -4,10 +4,10 @@ using LitJson;
 using org.matheval;
 using Scripts.Hotfix.Proxies;
 using UnityEngine;
-using EvveRa.Framework.App;
-using EvveRa.Framework.Runtime;
-using EvveRa.Framework.Runtime.MVC;
-using EvveRa.Utilities;
+using VeryFS.Framework.App;
+using VeryFS.Framework.Runtime;
+using VeryFS.Framework.Runtime.MVC;
+using VeryFS.Utilities;
 
 namespace Scripts.Hotfix
 {

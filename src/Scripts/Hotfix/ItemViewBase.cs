@@ -1,8 +1,8 @@
-using EvveRa.Framework.Runtime.MVC;
+using VeryFS.Framework.Runtime.MVC;
 using FairyGUI;
-using EvveRa.Utilities;
+using VeryFS.Utilities;
 using UnityEngine;
-using EvveRa.Creation.ReadPro;
+using VeryFS.Creation.ReadPro;
 
 namespace Scripts.Hotfix {
     /// <summary>

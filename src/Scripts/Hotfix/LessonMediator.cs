@@ -2,7 +2,7 @@ using FairyGUI;
 using PureMVC.Interfaces;
 using System.Linq;
 using UnityEngine;
-using EvveRa.Framework.Runtime.MVC;
+using VeryFS.Framework.Runtime.MVC;
 
 namespace Scripts.Hotfix
 {
@@ -348,7 +348,7 @@ namespace Scripts.Hotfix
 
         private Transition comboElapseAnim;
         private Transition comboCollapseAnim;
-        private EvveRa.Framework.Runtime.AnimationFromTo fromTo;
+        private VeryFS.Framework.Runtime.AnimationFromTo fromTo;
 
         private ScrollPane ccDataPane;
         private Controller showLeftCtrl;
@@ -402,7 +402,7 @@ namespace Scripts.Hotfix
             // One pooled item is created to read the position of its "pt" marker for the highlight
             // animation, then returned.
             var singleItem = ccDataList.AddItemFromPool();
-            fromTo = new EvveRa.Framework.Runtime.AnimationFromTo(ccDataCom, singleItem.asCom.GetChild("pt").xy, "goto");
+            fromTo = new VeryFS.Framework.Runtime.AnimationFromTo(ccDataCom, singleItem.asCom.GetChild("pt").xy, "goto");
             ccDataList.RemoveChildToPool(singleItem);
 
             comboButtonCtrl.onChanged.Add(() =>

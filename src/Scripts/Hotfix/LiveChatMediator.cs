@@ -1,9 +1,9 @@
-using EvveRa.Framework.Runtime.MVC;
+using VeryFS.Framework.Runtime.MVC;
 using FairyGUI;
 using UnityEngine;
-using EvveRa.Framework.Runtime;
+using VeryFS.Framework.Runtime;
 using PureMVC.Interfaces;
-using EvveRa.Framework.Utility;
+using VeryFS.Framework.Utility;
 
 namespace Scripts.Hotfix
 {

@@ -5,10 +5,10 @@ using LitJson;
 using Scripts.ScratchIDE.Proxy;
 using SensorsAnalytics;
 using UnityEngine;
-using EvveRa.Framework.App.Services.Http;
-using EvveRa.Framework.Runtime;
-using EvveRa.Framework.Runtime.MVC;
-using EvveRa.Framework.Utility;
+using VeryFS.Framework.App.Services.Http;
+using VeryFS.Framework.Runtime;
+using VeryFS.Framework.Runtime.MVC;
+using VeryFS.Framework.Utility;
 using Time = UnityEngine.Time;
 
 namespace Scripts.Hotfix

@@ -4,10 +4,10 @@ using PureMVC.Interfaces;
 using SensorsAnalytics;
 using UnityEngine;
 using Time = UnityEngine.Time;
-using EvveRa.Framework.Runtime;
-using EvveRa.Framework.Runtime.MVC;
-using EvveRa.Utilities.Async;
-using FSTask = EvveRa.Utilities.Async.FSTask;
+using VeryFS.Framework.Runtime;
+using VeryFS.Framework.Runtime.MVC;
+using VeryFS.Utilities.Async;
+using FSTask = VeryFS.Utilities.Async.FSTask;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
 using Dravilix.Morton3D.Player.Share;
@@ -224,7 +224,7 @@ namespace Scripts.Hotfix
             }
         }
 
-        public async EvveRa.Utilities.Async.FSTask<bool> EnableQuitLiveRoom()
+        public async VeryFS.Utilities.Async.FSTask<bool> EnableQuitLiveRoom()
         {
             // Leaving the room is refused while the IDE is saving. During an answer upload it is
             // allowed only if the student confirms.
@@ -499,7 +499,7 @@ namespace Scripts.Hotfix
             }
         }
 
-        protected async EvveRa.Utilities.Async.FSTask<byte[]> CaptureIDE()
+        protected async VeryFS.Utilities.Async.FSTask<byte[]> CaptureIDE()
         {
             byte[] bytes = null;
             try

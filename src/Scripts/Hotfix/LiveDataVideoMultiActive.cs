@@ -1,8 +1,8 @@
 using LitJson;
 using Scripts.Hotfix.Common;
 using UnityEngine;
-using EvveRa.Framework.Runtime.MVC;
-using EvveRa.Framework.App;
+using VeryFS.Framework.Runtime.MVC;
+using VeryFS.Framework.App;
 using System;
 using Scripts.Hotfix;
 

@@ -6,12 +6,12 @@ using SensorsAnalytics;
 using System;
 using System.Linq;
 using UnityEngine;
-using EvveRa.Framework.Runtime.MVC;
-using EvveRa.Framework.App;
-using EvveRa.Utilities.Async;
-using EvveRa.Utilities.Addressables;
+using VeryFS.Framework.Runtime.MVC;
+using VeryFS.Framework.App;
+using VeryFS.Utilities.Async;
+using VeryFS.Utilities.Addressables;
 using static Scripts.Hotfix.LogCollectorManager;
-using EvveRa.Framework.Utility;
+using VeryFS.Framework.Utility;
 
 
 

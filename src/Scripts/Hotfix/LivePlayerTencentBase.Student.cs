@@ -1,11 +1,11 @@
-using EvveRa.Framework.Runtime.MVC;
+using VeryFS.Framework.Runtime.MVC;
 using FairyGUI;
 using LitJson;
 using trtc;
 using UnityEngine;
 using Agora.Rtc;
 using TencentEffectSDK;
-using EvveRa.Framework.App;
+using VeryFS.Framework.App;
 
 namespace Scripts.Hotfix
 {

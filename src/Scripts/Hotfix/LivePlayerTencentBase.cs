@@ -4,10 +4,10 @@ using FairyGUI;
 using LitJson;
 using trtc;
 using UnityEngine;
-using EvveRa.Framework.Runtime.MVC;
+using VeryFS.Framework.Runtime.MVC;
 using Agora.Rtc;
 using TencentEffectSDK;
-using EvveRa.Framework.App;
+using VeryFS.Framework.App;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using DeviceInfo = Agora.Rtc.DeviceInfo;
@@ -624,7 +624,7 @@ namespace Scripts.Hotfix
             if (Inited == false)
                 return;
 
-            if (EvveRa.Framework.App.DeviceInfo.LowMemoryDevice)
+            if (VeryFS.Framework.App.DeviceInfo.LowMemoryDevice)
             {
                 VeryFacade.Instance.ShowHint("设置贴纸效果失败,设备不支持", true);
                 return;

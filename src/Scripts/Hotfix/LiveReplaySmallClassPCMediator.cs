@@ -10,7 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using EvveRa.Framework.Runtime.MVC;
+using VeryFS.Framework.Runtime.MVC;
 using static PureMVC.Patterns.Facade.Facade;
 using static Scripts.Hotfix.LogCollectorManager;
 using Object = UnityEngine.Object;

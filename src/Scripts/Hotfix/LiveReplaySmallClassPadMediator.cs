@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 using PureMVC.Patterns.Facade;
 using Scripts.Hotfix.LiveRoomPlayer;
 using UnityEngine;
-using EvveRa.Framework.Runtime.MVC;
+using VeryFS.Framework.Runtime.MVC;
 using static PureMVC.Patterns.Facade.Facade;
 
 namespace Scripts.Hotfix

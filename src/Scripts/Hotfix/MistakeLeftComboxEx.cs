@@ -3,12 +3,12 @@ using FairyGUI;
 using PureMVC.Patterns;
 using Scripts.ScratchIDE.Proxy;
 using Scripts.Hotfix.Proxies;
-using EvveRa.Framework.App;
-using EvveRa.Framework.Audio;
-using EvveRa.Framework.Runtime;
-using EvveRa.Framework.Runtime.MVC;
-using EvveRa.Framework.Runtime.Tweener;
-using EvveRa.Framework.UI.Components;
+using VeryFS.Framework.App;
+using VeryFS.Framework.Audio;
+using VeryFS.Framework.Runtime;
+using VeryFS.Framework.Runtime.MVC;
+using VeryFS.Framework.Runtime.Tweener;
+using VeryFS.Framework.UI.Components;
 
 namespace Scripts.Hotfix
 {

@@ -10,10 +10,10 @@ using Scripts.ScratchIDE.View;
 using Spine.Unity;
 using UnityEngine;
 using Scripts.ScratchIDE.Proxy;
-using EvveRa.Framework.Runtime.MVC;
-using EvveRa.Framework.Services.Language;
-using EvveRa.Framework.Utility;
-using EvveRa.Utilities.Async;
+using VeryFS.Framework.Runtime.MVC;
+using VeryFS.Framework.Services.Language;
+using VeryFS.Framework.Utility;
+using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix
 {

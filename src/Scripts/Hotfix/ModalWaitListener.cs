@@ -7,10 +7,10 @@ using Scripts.Application;
 using Scripts.Hotfix.Proxies;
 using UnityEngine;
 using UnityEngine.Diagnostics;
-using EvveRa.Framework.Runtime;
-using EvveRa.Framework.Runtime.Extension;
-using EvveRa.Framework.Runtime.MVC;
-using EvveRa.Utilities.Server;
+using VeryFS.Framework.Runtime;
+using VeryFS.Framework.Runtime.Extension;
+using VeryFS.Framework.Runtime.MVC;
+using VeryFS.Utilities.Server;
 
 namespace Scripts.Hotfix
 {

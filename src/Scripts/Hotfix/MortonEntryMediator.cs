@@ -4,11 +4,11 @@ using PureMVC.Patterns;
 using ScratchIDE.Proxy;
 using Scripts.Application;
 using Scripts.Hotfix.Proxies;
-using EvveRa.Framework.App;
-using EvveRa.Framework.Runtime.MVC;
-using EvveRa.Utilities.Async;
+using VeryFS.Framework.App;
+using VeryFS.Framework.Runtime.MVC;
+using VeryFS.Utilities.Async;
 using UnityEngine;
-using EvveRa.Framework.Runtime;
+using VeryFS.Framework.Runtime;
 
 namespace Scripts.Hotfix
 {

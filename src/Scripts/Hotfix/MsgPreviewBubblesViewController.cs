@@ -2,8 +2,8 @@ using FairyGUI;
 using PureMVC.Interfaces;
 using System.Collections.Generic;
 using UnityEngine;
-using EvveRa.Framework.Runtime.MVC;
-using EvveRa.Utilities;
+using VeryFS.Framework.Runtime.MVC;
+using VeryFS.Utilities;
 
 namespace Scripts.Hotfix {
     /// <summary>

@@ -6,11 +6,11 @@ using System.Text;
 using Scripts.Application.Models;
 using LitJson;
 using UnityEngine;
-using EvveRa.Framework.Runtime.MVC;
-using EvveRa.Utilities;
-using EvveRa.Utilities.Async;
-using EvveRa.Framework.App;
-using EvveRa.Framework.Runtime;
+using VeryFS.Framework.Runtime.MVC;
+using VeryFS.Utilities;
+using VeryFS.Utilities.Async;
+using VeryFS.Framework.App;
+using VeryFS.Framework.Runtime;
 using IDEGUI.Data;
 
 namespace Scripts.Hotfix

@@ -3,12 +3,12 @@ using PureMVC.Interfaces;
 using Scripts.Application;
 using System;
 using UnityEngine;
-using EvveRa.App;
-using EvveRa.Framework.Runtime;
-using EvveRa.Framework.Runtime.MVC;
-using EvveRa.HotReload;
-using EvveRa.UI;
-using EvveRa.Utilities.Async;
+using VeryFS.App;
+using VeryFS.Framework.Runtime;
+using VeryFS.Framework.Runtime.MVC;
+using VeryFS.HotReload;
+using VeryFS.UI;
+using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix
 {

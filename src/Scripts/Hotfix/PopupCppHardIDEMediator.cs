@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using FairyGUI;
 using UnityEngine;
-using EvveRa.Framework.App;
-using EvveRa.Framework.Runtime;
-using EvveRa.Framework.Runtime.MVC;
-using EvveRa.Framework.Component;
-using EvveRa.Loader;
-using EvveRa.OSS;
-using EvveRa.Runtime.Core;
+using VeryFS.Framework.App;
+using VeryFS.Framework.Runtime;
+using VeryFS.Framework.Runtime.MVC;
+using VeryFS.Framework.Component;
+using VeryFS.Loader;
+using VeryFS.OSS;
+using VeryFS.Runtime.Core;
 using PureMVC.Interfaces;
 
 namespace Scripts.Hotfix

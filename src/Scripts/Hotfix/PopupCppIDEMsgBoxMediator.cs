@@ -8,11 +8,11 @@ using Scripts.Hotfix.Mediators;
 using Scripts.Hotfix.Proxies;
 using Spine.Unity;
 using UnityEngine;
-using EvveRa.Framework.App;
-using EvveRa.Framework.Runtime.MVC;
-using EvveRa.Framework.Utility;
-using EvveRa.Utilities.Async;
-using EvveRa.Framework.Runtime;
+using VeryFS.Framework.App;
+using VeryFS.Framework.Runtime.MVC;
+using VeryFS.Framework.Utility;
+using VeryFS.Utilities.Async;
+using VeryFS.Framework.Runtime;
 
 namespace Scripts.Hotfix
 {

@@ -3,9 +3,9 @@ using PureMVC.Interfaces;
 using System;
 using System.IO;
 using UnityEngine;
-using EvveRa.Framework.Runtime;
-using EvveRa.Framework.Runtime.MVC;
-using EvveRa.HotReload;
+using VeryFS.Framework.Runtime;
+using VeryFS.Framework.Runtime.MVC;
+using VeryFS.HotReload;
 
 namespace Scripts.Hotfix
 {

@@ -3,14 +3,14 @@ using System.Collections.Generic;
 
 using FairyGUI;
 using PureMVC.Interfaces;
-using EvveRa.Framework.Runtime.MVC;
-using EvveRa.Framework.Runtime;
+using VeryFS.Framework.Runtime.MVC;
+using VeryFS.Framework.Runtime;
 using Scripts.Application;
 using UnityEngine;
 
 using Agora.Rtc;
 
-using EvveRa.HotReload;
+using VeryFS.HotReload;
 
 namespace Scripts.Hotfix
 {

@@ -7,14 +7,14 @@ using PureMVC.Interfaces;
 using Scripts.Application;
 using Scripts.Runtime.UI.HotUpdate;
 using UnityEngine;
-using EvveRa.App;
-using EvveRa.Framework.Runtime;
-using EvveRa.Framework.Runtime.MVC;
-using EvveRa.HotReload;
-using EvveRa.HotReload.Common.UIModule;
-using EvveRa.OpenHarmony;
-using EvveRa.UI;
-using AppConst = EvveRa.HotReload.Common.AppConst;
+using VeryFS.App;
+using VeryFS.Framework.Runtime;
+using VeryFS.Framework.Runtime.MVC;
+using VeryFS.HotReload;
+using VeryFS.HotReload.Common.UIModule;
+using VeryFS.OpenHarmony;
+using VeryFS.UI;
+using AppConst = VeryFS.HotReload.Common.AppConst;
 
 namespace Scripts.Hotfix
 {

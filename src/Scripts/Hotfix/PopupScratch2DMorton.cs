@@ -5,7 +5,7 @@ using Scripts.Hotfix.Proxies;
 using IDEPlayerUI;
 using ScratchIDE.BlockEditor;
 using UnityEngine.UIElements;
-using EvveRa.Framework.Runtime;
+using VeryFS.Framework.Runtime;
 using ScratchIDE;
 using ScratchIDE.Player;
 using PureMVC.Interfaces;
@@ -13,8 +13,8 @@ using stdio.notifications;
 using UnityEngine;
 using System.Linq;
 using Scripts.Application.Scene;
-using EvveRa.Framework.Runtime.MVC;
-using EvveRa.Utilities;
+using VeryFS.Framework.Runtime.MVC;
+using VeryFS.Utilities;
 using PopupCommands;
 using UnityEngine.EventSystems;
 using UnityEngine.UIElements.UIR;
@@ -22,7 +22,7 @@ using IDEGUI.UIManager;
 using IDEGUI;
 using FairyGUI;
 using ScratchIDE.Player.GUI;
-using EvveRa.Framework.App;
+using VeryFS.Framework.App;
 using UnityEngine.Profiling;
 using ScratchIDE.Proxy;
 
@@ -77,7 +77,7 @@ namespace Scripts.Hotfix
 
         private AppProxy _appProxy;
 
-        private EvveRa.Framework.Runtime.PopupWindow Window => ViewComponent as EvveRa.Framework.Runtime.PopupWindow;
+        private VeryFS.Framework.Runtime.PopupWindow Window => ViewComponent as VeryFS.Framework.Runtime.PopupWindow;
 
         // 视图管理器 积木编辑器部分
         private ScratchViewController _ideViewController;
@@ -121,7 +121,7 @@ namespace Scripts.Hotfix
             HotLog.LogTrack(MediatorName, "OnCreate");
 
 
-            EvveRa.Framework.Runtime.PopupWindow component = ViewComponent as EvveRa.Framework.Runtime.PopupWindow;
+            VeryFS.Framework.Runtime.PopupWindow component = ViewComponent as VeryFS.Framework.Runtime.PopupWindow;
             component.onShowAnimation = pop =>
             {
             };
@@ -213,14 +213,14 @@ namespace Scripts.Hotfix
             var viewComponent = Facade.GetView("PopupRoleImage.Morton");
             if (viewComponent != null)
             {
-                var window = viewComponent.Object.Component as EvveRa.Framework.Runtime.PopupWindow;
+                var window = viewComponent.Object.Component as VeryFS.Framework.Runtime.PopupWindow;
                 window.Hide(); //如果是新课堂结束视频,必须关闭角色窗口
             }
 
             var viewComponent2 = Facade.GetView("PopupExtend.Morton");
             if (viewComponent2 != null)
             {
-                var window = viewComponent2.Object.Component as EvveRa.Framework.Runtime.PopupWindow;
+                var window = viewComponent2.Object.Component as VeryFS.Framework.Runtime.PopupWindow;
                 window.Hide(); 
             }
         }

@@ -4,11 +4,11 @@ using UnityEngine;
 using FairyGUI;
 using PureMVC.Interfaces;
 using Scripts.Hotfix.Proxies;
-using EvveRa.Framework.Runtime;
-using EvveRa.Framework.Runtime.MVC;
-using EvveRa.Framework.Utility;
-using EvveRa.Utilities.Async;
-using Runtime = EvveRa.Framework.Runtime;
+using VeryFS.Framework.Runtime;
+using VeryFS.Framework.Runtime.MVC;
+using VeryFS.Framework.Utility;
+using VeryFS.Utilities.Async;
+using Runtime = VeryFS.Framework.Runtime;
 
 namespace Scripts.Hotfix
 {

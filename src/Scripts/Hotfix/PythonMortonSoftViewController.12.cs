@@ -13,11 +13,11 @@ using Scripts.ScratchIDE.Proxy.OSS;
 using Scripts.ScratchIDE.Utilities;
 using UnityEngine;
 using UnityEngine.Events;
-using EvveRa.Creation.Common.Shared;
-using EvveRa.Framework.App;
-using EvveRa.Framework.Framework.Misc;
-using EvveRa.Framework.Runtime;
-using EvveRa.Utilities.Async;
+using VeryFS.Creation.Common.Shared;
+using VeryFS.Framework.App;
+using VeryFS.Framework.Framework.Misc;
+using VeryFS.Framework.Runtime;
+using VeryFS.Utilities.Async;
 using ZBase.UnityScreenNavigator.Core.Drags;
 
 

@@ -3,11 +3,11 @@ using Dravilix.Morton3D.Player;
 using ScratchIDE.Proxy;
 using Scripts.Application;
 using UnityEngine;
-using EvveRa.Framework.App;
-using EvveRa.Framework.Runtime.MVC;
-using EvveRa.KSTask;
-using EvveRa.Utilities;
-using EvveRa.Utilities.Async;
+using VeryFS.Framework.App;
+using VeryFS.Framework.Runtime.MVC;
+using VeryFS.KSTask;
+using VeryFS.Utilities;
+using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix
 {

@@ -11,11 +11,11 @@ using ScratchIDE.Proxy;
 #endif
 using Scripts.ScratchIDE;
 using UnityEngine;
-using EvveRa.Framework.App;
-using EvveRa.Framework.Runtime;
-using EvveRa.Framework.Runtime.MVC;
-using EvveRa.Utilities;
-using EvveRa.Utilities.Async;
+using VeryFS.Framework.App;
+using VeryFS.Framework.Runtime;
+using VeryFS.Framework.Runtime.MVC;
+using VeryFS.Utilities;
+using VeryFS.Utilities.Async;
 using XLua;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;

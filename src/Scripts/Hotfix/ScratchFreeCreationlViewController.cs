@@ -3,10 +3,10 @@ using FairyGUI;
 using LitJson;
 using Scripts.Application;
 using Scripts.ScratchIDE;
-using EvveRa.Framework.Runtime;
-using EvveRa.Framework.Runtime.MVC;
-using EvveRa.KSTask;
-using EvveRa.Utilities.Async;
+using VeryFS.Framework.Runtime;
+using VeryFS.Framework.Runtime.MVC;
+using VeryFS.KSTask;
+using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix
 {

@@ -6,10 +6,10 @@ using UnityEngine;
 using UnityEngine.Diagnostics;
 using UnityEngine.Profiling;
 using UnityEngine.UIElements;
-using EvveRa.Framework.App;
-using EvveRa.Framework.Runtime;
-using EvveRa.Utilities.Async;
-using EvveRa.Utilities.Extension;
+using VeryFS.Framework.App;
+using VeryFS.Framework.Runtime;
+using VeryFS.Utilities.Async;
+using VeryFS.Utilities.Extension;
 
 namespace Scripts.Hotfix
 {

@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using UnityEngine.Networking;
 using LitJson;
-using EvveRa.Framework.App;
+using VeryFS.Framework.App;
 using UnityEngine;
 using Scripts.Hotfix;
 using System.Security.Cryptography;
-using EvveRa.Framework.Runtime;
-using EvveRa.Utilities.Async;
+using VeryFS.Framework.Runtime;
+using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix
 {

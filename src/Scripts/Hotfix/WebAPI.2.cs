@@ -1,13 +1,13 @@
 using Scripts.Application;
 using Scripts.ScratchIDE.Proxy;
-using EvveRa.Framework.App;
+using VeryFS.Framework.App;
 using LitJson;
 using System;
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 using UnityEngine.Networking;
-using EvveRa.Utilities.Async;
+using VeryFS.Utilities.Async;
 
 using Newtonsoft.Json;
 using Scripts.Hotfix.Api;

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using UnityEngine;
 using LitJson;
 using FairyGUI;
-using EvveRa.Framework.App;
-using EvveRa.Framework.Runtime;
-using EvveRa.Utilities;
-using EvveRa.Utilities.Async;
+using VeryFS.Framework.App;
+using VeryFS.Framework.Runtime;
+using VeryFS.Utilities;
+using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix
 {
@@ -227,7 +227,7 @@ namespace Scripts.Hotfix
         {
             // Skipped entirely in audit mode, so the shared result fields keep whatever the
             // previous call left.
-            if (!EvveRa.Framework.App.AppModule.IsAudit)
+            if (!VeryFS.Framework.App.AppModule.IsAudit)
             {
                 // A blank userid drops the parameter, leaving the URL as "?&channelCode=...".
                 string userIdParam = string.IsNullOrWhiteSpace(userid) ? string.Empty : $"userId={userid}";

@@ -3,11 +3,11 @@ using System.Collections.Generic;
 
 using Scripts.Application;
 using UnityEngine;
-using EvveRa.Framework.App;
-using EvveRa.Framework.Runtime;
-using EvveRa.Utilities;
-using EvveRa.Utilities.Async;
-using FrameworkHttpRequest = EvveRa.Framework.App.HttpRequest;
+using VeryFS.Framework.App;
+using VeryFS.Framework.Runtime;
+using VeryFS.Utilities;
+using VeryFS.Utilities.Async;
+using FrameworkHttpRequest = VeryFS.Framework.App.HttpRequest;
 using LitJson;
 using Scripts.ScratchIDE;
 

@@ -1,6 +1,6 @@
 using LitJson;
 
-namespace Dravilix.Dramenix3D.Player
+namespace Dravilix.Morton3D.Player
 {
     /// <summary>
     /// The object being learned whose events and snapshots are reported.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using LitJson;
 using VeryFS.Utilities.Async;
 
-namespace Dravilix.Dramenix3D.Player
+namespace Dravilix.Morton3D.Player
 {
     /// <summary>
     /// Connects the player to learning progress, reporting, caching and homework.

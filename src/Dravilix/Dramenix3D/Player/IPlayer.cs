@@ -1,7 +1,7 @@
-using Dravilix.Dramenix3D.Runtime;
+using Dravilix.Morton3D.Runtime;
 using VeryFS.BehaviorTree.Runtime;
 
-namespace Dravilix.Dramenix3D.Player
+namespace Dravilix.Morton3D.Player
 {
     /// <summary>
     /// Also listens to behavior-tree events through IBTListener.

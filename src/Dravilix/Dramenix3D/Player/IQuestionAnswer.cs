@@ -1,6 +1,6 @@
 using LitJson;
 
-namespace Dravilix.Dramenix3D.Player
+namespace Dravilix.Morton3D.Player
 {
     public interface IQuestionAnswer
     {

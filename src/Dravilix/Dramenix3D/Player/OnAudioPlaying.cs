@@ -1,6 +1,6 @@
 using FairyGUI;
 
-namespace Dravilix.Dramenix3D.Player
+namespace Dravilix.Morton3D.Player
 {
     /// <summary>
     /// A handler reports through its bool result whether audio is playing on the given component.

@@ -1,4 +1,4 @@
-namespace Dravilix.Dramenix3D.Player
+namespace Dravilix.Morton3D.Player
 {
     public enum ChangeLineType
     {

@@ -1,4 +1,4 @@
-namespace Dravilix.Dramenix3D.Runtime
+namespace Dravilix.Morton3D.Runtime
 {
     /// <summary>
     /// Carries the sender, the event type and an untyped payload.

@@ -2,16 +2,16 @@ using Cysharp.Threading.Tasks;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using EvveRa.Framework.App;
+using VeryFS.Framework.App;
 using Dravilix.Morton3D.Player;
 using LitJson;
 using Scripts.Application;
 using ScratchIDE.Proxy;
 using Dravilix.Morton3D.Player.Controllers;
 using Dravilix.Morton3D.Player.Config;
-using EvveRa.Framework.Network.WebAPI;
-using EvveRa.Framework.Utility;
-using EvveRa.Utilities;
+using VeryFS.Framework.Network.WebAPI;
+using VeryFS.Framework.Utility;
+using VeryFS.Utilities;
 namespace Scripts.Hotfix.Proxies
 {
     /// <summary>

@@ -1,4 +1,4 @@
-namespace Dravilix.Dramenix3D.Player.Config
+namespace Dravilix.Morton3D.Player.Config
 {
     public interface IConditionExpression
     {
