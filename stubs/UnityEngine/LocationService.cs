@@ -1,0 +1,35 @@
+// Stand-in for Unity's UnityEngine.LocationService (the engine is not here): there is no location
+// device, so the user never enabled it.
+namespace UnityEngine
+{
+    /// <summary>Access to the device's location (none here).</summary>
+    public class LocationService
+    {
+        public bool isEnabledByUser
+        {
+            get { return false; }
+        }
+
+        public LocationServiceStatus status
+        {
+            get { return LocationServiceStatus.Stopped; }
+        }
+
+        public void Start()
+        {
+        }
+
+        public void Stop()
+        {
+        }
+    }
+
+    /// <summary>State of the location service.</summary>
+    public enum LocationServiceStatus
+    {
+        Stopped = 0,
+        Initializing = 1,
+        Running = 2,
+        Failed = 3
+    }
+}
