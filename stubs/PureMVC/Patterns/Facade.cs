@@ -80,6 +80,12 @@ namespace PureMVC.Patterns.Facade
             return proxyName != null && _proxyMap.ContainsKey(proxyName);
         }
 
+        /// <summary>Every registered proxy.</summary>
+        protected IEnumerable<IProxy> Proxies
+        {
+            get { return _proxyMap.Values; }
+        }
+
         // ----- controller -----
 
         public virtual void RegisterCommand(string notificationName, Func<ICommand> commandFunc)

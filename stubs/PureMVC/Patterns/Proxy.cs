@@ -8,13 +8,18 @@ namespace PureMVC.Patterns.Proxy
     {
         public const string NAME = "Proxy";
 
+        private readonly string _proxyName;
+
         public Proxy(string proxyName = null, object data = null)
         {
-            ProxyName = proxyName ?? NAME;
+            _proxyName = proxyName ?? NAME;
             Data = data;
         }
 
-        public virtual string ProxyName { get; protected set; }
+        public virtual string ProxyName
+        {
+            get { return _proxyName; }
+        }
 
         public virtual object Data { get; set; }
 

@@ -1,0 +1,345 @@
+using System;
+using System.Collections.Generic;
+using PureMVC.Interfaces;
+using PureMVC.Patterns.Facade;
+using PureMVC.Patterns.Observer;
+using UnityEngine;
+using VeryFS.Utilities.Async;
+
+namespace VeryFS.Framework.Runtime.MVC
+{
+    /// <summary>
+    /// The app's facade: proxies by name, commands by notification name, mediators by name, and
+    /// the views: made from "Resource.Package" names, shown as popups (ShowWindowAsync), as
+    /// overlays (ShowMediators) or as the current screen (NavigateView / NavigateBack).
+    /// <see cref="SendNotification"/> queues a notification until the next frame
+    /// (<see cref="Update"/>, called by AppModule each frame);
+    /// <see cref="SendNotificationImmediately"/> delivers it at once.
+    /// </summary>
+    public class VeryFacade : Facade
+    {
+        /// <summary>A screen on the navigation stack and the arguments it was shown with.</summary>
+        private sealed class NavigationEntry
+        {
+            public string Name;
+            public object[] Args;
+        }
+
+        private static VeryFacade _instance;
+
+        private readonly Queue<INotification> _pending = new Queue<INotification>();
+        private readonly Dictionary<string, ViewComponent> _views = new Dictionary<string, ViewComponent>();
+        private readonly List<NavigationEntry> _navigation = new List<NavigationEntry>();
+        private ViewComponent _currentView;
+
+        /// <summary>The app's one facade.</summary>
+        public static VeryFacade Instance
+        {
+            get
+            {
+                if (_instance == null)
+                {
+                    _instance = new VeryFacade();
+                    GetInstance(() => _instance);
+                }
+                return _instance;
+            }
+        }
+
+        /// <summary>The name of the current screen (null before the first navigation).</summary>
+        public string CurrentViewName
+        {
+            get { return _currentView != null ? _currentView.Name : null; }
+        }
+
+        // ----- notifications -----
+
+        /// <summary>Queues a notification; it reaches commands and mediators on the next frame.</summary>
+        public override void SendNotification(string notificationName, object body = null, string type = null)
+        {
+            if (notificationName == null)
+            {
+                return;
+            }
+            _pending.Enqueue(new Notification(notificationName, body, type));
+        }
+
+        /// <summary>Delivers a notification to its command and mediators at once.</summary>
+        public void SendNotificationImmediately(string notificationName, object body = null, string type = null)
+        {
+            if (notificationName == null)
+            {
+                return;
+            }
+            NotifyObservers(new Notification(notificationName, body, type));
+        }
+
+        /// <summary>As <see cref="SendNotification"/> (named for senders that are not logged).</summary>
+        public void SendNoLogNotification(string notificationName, object body = null, string type = null)
+        {
+            SendNotification(notificationName, body, type);
+        }
+
+        /// <summary>As <see cref="SendNotificationImmediately"/> (named for senders that are not logged).</summary>
+        public void SendNoLogNotificationImmediately(string notificationName, object body = null, string type = null)
+        {
+            SendNotificationImmediately(notificationName, body, type);
+        }
+
+        /// <summary>
+        /// Delivers the notifications queued before this call (called once a frame); those queued
+        /// while delivering wait for the next frame.
+        /// </summary>
+        public void Update()
+        {
+            int count = _pending.Count;
+            for (int i = 0; i < count && _pending.Count > 0; i++)
+            {
+                INotification notification = _pending.Dequeue();
+                try
+                {
+                    NotifyObservers(notification);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
+        }
+
+        // ----- proxies and mediators -----
+
+        /// <summary>The registered proxy of type <typeparamref name="T"/> (by its class name first).</summary>
+        public T RetrieveProxy<T>() where T : class, IProxy
+        {
+            T byName = RetrieveProxy(typeof(T).Name) as T;
+            if (byName != null)
+            {
+                return byName;
+            }
+            foreach (IProxy proxy in Proxies)
+            {
+                T typed = proxy as T;
+                if (typed != null)
+                {
+                    return typed;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Registers a view's mediator: it gets OnRegister(<paramref name="args"/>) and from then on
+        /// the notifications it lists. Another mediator of the same name is removed first.
+        /// </summary>
+        public void RegisterMediator(VeryMediator mediator, object[] args)
+        {
+            if (mediator == null)
+            {
+                return;
+            }
+            IMediator existing = RetrieveMediator(mediator.MediatorName);
+            if (existing != null && !ReferenceEquals(existing, mediator))
+            {
+                RemoveMediator(mediator.MediatorName);
+            }
+            else if (existing != null)
+            {
+                return;
+            }
+            mediator.PrepareRegister(args);
+            RegisterMediator(mediator);
+        }
+
+        // ----- views -----
+
+        /// <summary>The view made for <paramref name="viewName"/>, or null if none was made yet.</summary>
+        public ViewComponent GetView(string viewName)
+        {
+            ViewComponent view;
+            return viewName != null && _views.TryGetValue(viewName, out view) ? view : null;
+        }
+
+        /// <summary>The view that holds <paramref name="mediator"/>, or null.</summary>
+        public ViewComponent GetView(VeryMediator mediator)
+        {
+            return mediator != null ? GetView(mediator.ViewName) : null;
+        }
+
+        /// <summary>The view made for <paramref name="viewName"/>, or null if none was made yet.</summary>
+        public ViewComponent RetrieveView(string viewName)
+        {
+            return GetView(viewName);
+        }
+
+        /// <summary>
+        /// The view for <paramref name="viewName"/>, made (its package loaded first) if needed;
+        /// null if its package has no such component. Its mediators are not registered.
+        /// </summary>
+        public FSTask<ViewComponent> RetrieveViewAsync(string viewName)
+        {
+            return FSTask.FromResult(RetrieveOrMakeView(viewName));
+        }
+
+        /// <summary>Every view made so far.</summary>
+        public IEnumerable<ViewComponent> Views
+        {
+            get { return _views.Values; }
+        }
+
+        internal ViewComponent RetrieveOrMakeView(string viewName)
+        {
+            ViewComponent view = GetView(viewName);
+            if (view != null || string.IsNullOrEmpty(viewName))
+            {
+                return view;
+            }
+            UIObject uiObject = UIModule.CreateViewObject(viewName);
+            if (uiObject == null)
+            {
+                return null;
+            }
+            view = new ViewComponent(viewName, uiObject);
+            _views[viewName] = view;
+            UIPopup popup = uiObject as UIPopup;
+            if (popup != null)
+            {
+                ViewComponent made = view;
+                popup.Window.Hidden += () => made.RemoveMediators();
+            }
+            return view;
+        }
+
+        /// <summary>Hides a view, removes its mediators and frees it.</summary>
+        public void RemoveView(ViewComponent view)
+        {
+            if (view == null)
+            {
+                return;
+            }
+            view.RemoveMediators();
+            if (view.Object.IsShowing)
+            {
+                view.Object.Hide();
+            }
+            _views.Remove(view.Name);
+            if (ReferenceEquals(_currentView, view))
+            {
+                _currentView = null;
+            }
+            view.Object.Dispose();
+        }
+
+        /// <summary>
+        /// Shows the popup <paramref name="viewName"/> with its mediators registered with
+        /// <paramref name="args"/>; completes with the popup's result when it hides (-1 if the view
+        /// cannot be made; 0 at once for a view that is not a popup).
+        /// </summary>
+        public async FSTask<int> ShowWindowAsync(string viewName, object[] args = null, bool modal = true)
+        {
+            ViewComponent view = await RetrieveViewAsync(viewName);
+            if (view == null)
+            {
+                Debug.LogError("[VeryFacade] no view " + viewName);
+                return -1;
+            }
+            UIPopup popup = view.Object as UIPopup;
+            if (popup == null)
+            {
+                view.Object.Show(false);
+                view.RegisterMediators(args);
+                return 0;
+            }
+            PopupWindow window = popup.Window;
+            window.result = 0;
+            FSTask<int> hidden = window.WaitForHide();
+            view.RemoveMediators();
+            popup.Show(modal);
+            view.RegisterMediators(args);
+            return await hidden;
+        }
+
+        /// <summary>Whether the view <paramref name="viewName"/> is showing.</summary>
+        public bool IsViewShowing(string viewName)
+        {
+            ViewComponent view = GetView(viewName);
+            return view != null && view.Object.IsShowing;
+        }
+
+        /// <summary>
+        /// Shows the view <paramref name="viewName"/> over the current screen (a popup as a
+        /// window) and registers its mediators with <paramref name="args"/>.
+        /// </summary>
+        public async FSTask ShowMediators(string viewName, params object[] args)
+        {
+            ViewComponent view = await RetrieveViewAsync(viewName);
+            if (view == null)
+            {
+                Debug.LogError("[VeryFacade] no view " + viewName);
+                return;
+            }
+            view.RemoveMediators();
+            view.Object.Show(view.Object is UIPopup);
+            view.RegisterMediators(args);
+        }
+
+        /// <summary>
+        /// Makes <paramref name="viewName"/> the current screen: the current one is hidden and
+        /// its mediators removed; the new one is shown with its mediators registered with
+        /// <paramref name="args"/>. If the screen is already on the navigation stack, the stack
+        /// goes back to it.
+        /// </summary>
+        public async FSTask NavigateView(string viewName, params object[] args)
+        {
+            int index = _navigation.FindIndex(e => e.Name == viewName);
+            if (index >= 0)
+            {
+                _navigation.RemoveRange(index, _navigation.Count - index);
+            }
+            _navigation.Add(new NavigationEntry { Name = viewName, Args = args });
+            await ShowScreenAsync(viewName, args);
+        }
+
+        /// <summary>
+        /// Goes back to the previous screen, which gets <paramref name="args"/> in OnRegister, or
+        /// (none given) the arguments it was first shown with. Does nothing on the first screen.
+        /// </summary>
+        public void NavigateBack(params object[] args)
+        {
+            if (_navigation.Count < 2)
+            {
+                return;
+            }
+            _navigation.RemoveAt(_navigation.Count - 1);
+            NavigationEntry previous = _navigation[_navigation.Count - 1];
+            object[] backArgs = args != null && args.Length > 0 ? args : previous.Args;
+            ShowScreenAsync(previous.Name, backArgs).Forget();
+        }
+
+        private async FSTask ShowScreenAsync(string viewName, object[] args)
+        {
+            ViewComponent view = await RetrieveViewAsync(viewName);
+            if (view == null)
+            {
+                Debug.LogError("[VeryFacade] no view " + viewName);
+                return;
+            }
+            ViewComponent previous = _currentView;
+            _currentView = view;
+            if (previous != null && !ReferenceEquals(previous, view))
+            {
+                previous.RemoveMediators();
+                previous.Object.Hide();
+            }
+            view.RemoveMediators();
+            view.Object.Show(false);
+            view.RegisterMediators(args);
+        }
+
+        /// <summary>Shows a short message over everything for a while (longer with <paramref name="longTime"/>).</summary>
+        public void ShowHint(string text, bool longTime = false)
+        {
+            UIModule.ShowHint(text, longTime);
+        }
+    }
+}
