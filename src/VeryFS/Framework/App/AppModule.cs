@@ -1,0 +1,139 @@
+using System;
+using UnityEngine;
+using VeryFS.Framework.Runtime.MVC;
+using VeryFS.Utilities.Async;
+
+namespace VeryFS.Framework.App
+{
+    /// <summary>
+    /// The app's life: the per-frame calls (the host calls <see cref="Update"/> and
+    /// <see cref="LateUpdate"/> once a frame; <see cref="Update"/> first delivers the facade's
+    /// queued notifications, then calls <see cref="onUpdate"/>), pause and quit, the boot screen's
+    /// progress, the current scene and the app-wide states (launch argument, live course, audit).
+    /// </summary>
+    public static class AppModule
+    {
+        /// <summary>Called once a frame, after queued notifications are delivered.</summary>
+        public static event Action onUpdate;
+
+        /// <summary>Called once a frame, after <see cref="onUpdate"/>.</summary>
+        public static event Action onLateUpdate;
+
+        /// <summary>The parsed launch argument (what the app was started to do), null for a normal start.</summary>
+        public static object LaunchArgument { get; set; }
+
+        /// <summary>Whether a live course is going on.</summary>
+        public static bool IsInLiveCourse { get; set; }
+
+        /// <summary>Whether the live course being played is a recording.</summary>
+        public static bool IsLiveCourseRecord { get; set; }
+
+        /// <summary>Whether the app runs in the store-review build (some content hidden).</summary>
+        public static bool IsAudit { get; set; }
+
+        /// <summary>Whether the app runs on a learning device of the one brand that uses the system browser.</summary>
+        public static bool ISEEBBK { get; set; }
+
+        /// <summary>The scene loaded last ("main", "course", …; null before the first change).</summary>
+        public static string CurrentScene { get; private set; }
+
+        /// <summary>The text of the boot screen.</summary>
+        public static string BootProgressText { get; private set; }
+
+        /// <summary>The progress of the boot screen, 0 to 1.</summary>
+        public static float BootProgress { get; private set; }
+
+        /// <summary>Whether the boot screen (shown from the start) still shows.</summary>
+        public static bool IsBootstrapVisible { get; private set; } = true;
+
+        /// <summary>The background image of the class centre (empty: the view's own).</summary>
+        public static string ClassCenterBackgroundUrl { get; set; } = string.Empty;
+
+        /// <summary>One frame: delivers queued notifications, then calls <see cref="onUpdate"/>.</summary>
+        public static void Update()
+        {
+            VeryFacade.Instance.Update();
+            Invoke(onUpdate);
+        }
+
+        /// <summary>The end of a frame: calls <see cref="onLateUpdate"/>.</summary>
+        public static void LateUpdate()
+        {
+            Invoke(onLateUpdate);
+        }
+
+        /// <summary>The app goes to the background (true) or comes back (false).</summary>
+        public static void OnApplicationPause(bool paused)
+        {
+            VeryFacade.Instance.SendNotificationImmediately(paused ? "APP_PAUSE" : "APP_RESUME");
+        }
+
+        /// <summary>The app is quitting.</summary>
+        public static void OnApplicationQuit()
+        {
+            VeryFacade.Instance.SendNotificationImmediately("APP_SHUTDOWN");
+        }
+
+        /// <summary>Calls each handler; one that throws is logged and the others still run.</summary>
+        private static void Invoke(Action handlers)
+        {
+            if (handlers == null)
+            {
+                return;
+            }
+            foreach (Delegate handler in handlers.GetInvocationList())
+            {
+                try
+                {
+                    ((Action)handler)();
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
+        }
+
+        /// <summary>Sets the boot screen's text and progress (0 to 1).</summary>
+        public static void SetBootProgress(string text, float progress)
+        {
+            BootProgressText = text;
+            BootProgress = Mathf.Clamp01(progress);
+        }
+
+        /// <summary>Hides the boot screen.</summary>
+        public static void HideBootstrap()
+        {
+            IsBootstrapVisible = false;
+        }
+
+        /// <summary>Shows the boot screen again.</summary>
+        public static FSTask ShowBootstrap()
+        {
+            IsBootstrapVisible = true;
+            return FSTask.CompletedTask;
+        }
+
+        /// <summary>The app's version text.</summary>
+        public static string GetVersionString()
+        {
+            return AppDefines.AppVersion != null ? AppDefines.AppVersion.ToString() : UnityEngine.Application.version;
+        }
+
+        /// <summary>The background image of the class centre.</summary>
+        public static string GetClassCenterBackgroundUrl()
+        {
+            return ClassCenterBackgroundUrl;
+        }
+
+        /// <summary>
+        /// Changes to the scene <paramref name="sceneName"/>; completes on the next frame, when
+        /// the scene counts as loaded.
+        /// </summary>
+        public static async FSTask ChangeSceneAsync(string sceneName, int mode = 0, bool showLoading = false)
+        {
+            CurrentScene = sceneName;
+            await FSTask.NextFrame();
+        }
+    }
+}

@@ -1,0 +1,149 @@
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+
+namespace VeryFS.Framework.Runtime
+{
+    /// <summary>
+    /// Where the app's files are: resources shipped with the app (under the streaming-assets
+    /// folder) and those downloaded since (under the persistent-data folder, which wins), with
+    /// the asset bundles of this platform under <see cref="BundlesPathRelative"/> in each.
+    /// </summary>
+    public static class ResourceModule
+    {
+        /// <summary>Where a resource was found.</summary>
+        public enum ResourceLocation
+        {
+            None = 0,
+            Local,
+            Persistent,
+            PersistentDataPath = Persistent,
+            LocalPersistance = Persistent,
+        }
+
+        /// <summary>The protocol prefix of local file URLs.</summary>
+        public const string FileProtocol = "file://";
+
+        /// <summary>The version of the downloaded asset set (0: only what shipped with the app).</summary>
+        public static long AssetVersion { get; set; }
+
+        /// <summary>Whether assets are read straight from the editor's project (never in a player).</summary>
+        public static bool IsEditorLoadAsset
+        {
+            get { return false; }
+        }
+
+        /// <summary>Asset file names by content hash to the URL each is downloaded from.</summary>
+        public static Dictionary<string, string> HashName2UrlDict { get; } = new Dictionary<string, string>();
+
+        /// <summary>The persistent-data folder, ending in "/".</summary>
+        public static string PersistentDataPath
+        {
+            get { return WithSlash(UnityEngine.Application.persistentDataPath); }
+        }
+
+        /// <summary>The folder of the resources shipped with the app, ending in "/".</summary>
+        public static string StreamingAssetsPath
+        {
+            get { return WithSlash(UnityEngine.Application.streamingAssetsPath); }
+        }
+
+        /// <summary>The platform's name in asset paths: "Android", "iOS", "Windows", "MacOS" or "Linux".</summary>
+        public static string PlatformName
+        {
+            get
+            {
+                switch (UnityEngine.Application.platform)
+                {
+                    case RuntimePlatform.Android:
+                        return "Android";
+                    case RuntimePlatform.IPhonePlayer:
+                        return "iOS";
+                    case RuntimePlatform.OSXPlayer:
+                    case RuntimePlatform.OSXEditor:
+                        return "MacOS";
+                    case RuntimePlatform.WindowsPlayer:
+                    case RuntimePlatform.WindowsEditor:
+                        return "Windows";
+                    default:
+                        return "Linux";
+                }
+            }
+        }
+
+        /// <summary>The asset bundles' folder inside either root, ending in "/".</summary>
+        public static string BundlesPathRelative
+        {
+            get { return "Bundles/" + PlatformName + "/"; }
+        }
+
+        /// <summary>
+        /// Finds the resource <paramref name="relativePath"/>: in the persistent-data folder first,
+        /// then among the shipped resources. <paramref name="fullPath"/> is its full path (as a
+        /// file URL with <paramref name="isWww"/>), or null if it is in neither.
+        /// </summary>
+        public static ResourceLocation GetResourceFullPath(string relativePath, bool isWww, out string fullPath)
+        {
+            fullPath = null;
+            if (string.IsNullOrEmpty(relativePath))
+            {
+                return ResourceLocation.None;
+            }
+            string persistent = PersistentDataPath + relativePath;
+            if (File.Exists(persistent))
+            {
+                fullPath = isWww ? FileProtocol + persistent : persistent;
+                return ResourceLocation.Persistent;
+            }
+            string local = StreamingAssetsPath + relativePath;
+            if (File.Exists(local))
+            {
+                fullPath = isWww ? FileProtocol + local : local;
+                return ResourceLocation.Local;
+            }
+            return ResourceLocation.None;
+        }
+
+        /// <summary>As the out overload, for callers that keep the path in a variable of their own.</summary>
+        public static ResourceLocation GetResourceFullPath(string relativePath, bool isWww, ref string fullPath)
+        {
+            string found;
+            ResourceLocation location = GetResourceFullPath(relativePath, isWww, out found);
+            fullPath = found;
+            return location;
+        }
+
+        /// <summary>Whether the asset bundle file named <paramref name="hashName"/> was downloaded.</summary>
+        public static bool IsResourceExist(string hashName)
+        {
+            return !string.IsNullOrEmpty(hashName) && File.Exists(PersistentDataPath + BundlesPathRelative + hashName);
+        }
+
+        /// <summary>Writes a file, making its folder first.</summary>
+        public static void WriteAllBytes(string path, byte[] bytes)
+        {
+            string folder = Path.GetDirectoryName(path);
+            if (!string.IsNullOrEmpty(folder))
+            {
+                Directory.CreateDirectory(folder);
+            }
+            File.WriteAllBytes(path, bytes ?? new byte[0]);
+        }
+
+        /// <summary>Reads a file (null if there is none).</summary>
+        public static byte[] ReadAllBytes(string path)
+        {
+            return File.Exists(path) ? File.ReadAllBytes(path) : null;
+        }
+
+        private static string WithSlash(string folder)
+        {
+            if (string.IsNullOrEmpty(folder))
+            {
+                return string.Empty;
+            }
+            folder = folder.Replace('\\', '/');
+            return folder.EndsWith("/") ? folder : folder + "/";
+        }
+    }
+}
