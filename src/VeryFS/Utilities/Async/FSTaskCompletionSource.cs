@@ -1,0 +1,40 @@
+using System;
+
+namespace VeryFS.Utilities.Async
+{
+    /// <summary>Makes an <see cref="FSTask"/> that the holder completes (a second completion is ignored).</summary>
+    public class FSTaskCompletionSource
+    {
+        private readonly FSTask _task = new FSTask();
+
+        public FSTask Task
+        {
+            get { return _task; }
+        }
+
+        public void SetResult()
+        {
+            _task.TrySetResult();
+        }
+
+        public bool TrySetResult()
+        {
+            return _task.TrySetResult();
+        }
+
+        public void SetException(Exception exception)
+        {
+            _task.TrySetException(exception);
+        }
+
+        public bool TrySetException(Exception exception)
+        {
+            return _task.TrySetException(exception);
+        }
+
+        public bool TrySetCanceled()
+        {
+            return _task.TrySetCanceled();
+        }
+    }
+}

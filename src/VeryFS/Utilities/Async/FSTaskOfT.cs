@@ -1,0 +1,156 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+
+namespace VeryFS.Utilities.Async
+{
+    /// <summary>
+    /// An <see cref="FSTask"/> with a result: <c>async FSTask&lt;T&gt;</c> methods are built by
+    /// <see cref="TaskMethodBuilder{T}"/>.
+    /// </summary>
+    [AsyncMethodBuilder(typeof(TaskMethodBuilder<>))]
+    public class FSTask<T> : FSTask
+    {
+        private T _result;
+
+        internal FSTask()
+        {
+        }
+
+        /// <summary>The result; throws if the task failed or is still running.</summary>
+        public T Result
+        {
+            get
+            {
+                ThrowIfFailed();
+                return _result;
+            }
+        }
+
+        /// <summary>A pending task that <see cref="SetResult(T)"/> completes.</summary>
+        public static new FSTask<T> Create()
+        {
+            return new FSTask<T>();
+        }
+
+        /// <summary>A task completed with the value of the function, called now.</summary>
+        public static FSTask<T> Create(Func<T> function)
+        {
+            if (function == null)
+            {
+                throw new ArgumentNullException(nameof(function));
+            }
+            var task = new FSTask<T>();
+            try
+            {
+                task.TrySetResult(function());
+            }
+            catch (Exception e)
+            {
+                task.TrySetException(e);
+            }
+            return task;
+        }
+
+        /// <summary>Completes a pending task with the result; later calls do nothing.</summary>
+        public void SetResult(T result)
+        {
+            TrySetResult(result);
+        }
+
+        internal bool TrySetResult(T result)
+        {
+            return Complete(1, null, () => _result = result);
+        }
+
+        /// <summary>Runs the action with the result after this task completes successfully.</summary>
+        public FSTask ContinueWith(Action<T> continuation)
+        {
+            return ContinueWithCore(this, continuation);
+        }
+
+        /// <summary>Runs the asynchronous continuation with the result and completes when it does.</summary>
+        public FSTask ContinueWith(Func<T, FSTask> continuation)
+        {
+            return ContinueWithCore(this, continuation);
+        }
+
+        private static async FSTask ContinueWithCore(FSTask<T> task, Action<T> continuation)
+        {
+            continuation(await task);
+        }
+
+        private static async FSTask ContinueWithCore(FSTask<T> task, Func<T, FSTask> continuation)
+        {
+            await continuation(await task);
+        }
+
+        /// <summary>The same work as a System.Threading.Tasks.Task.</summary>
+        public new Task<T> AsTask()
+        {
+            var source = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+            OnCompleted(() =>
+            {
+                if (IsCanceled)
+                {
+                    source.TrySetCanceled();
+                }
+                else if (IsFaulted)
+                {
+                    MarkObserved();
+                    source.TrySetException(Exception);
+                }
+                else
+                {
+                    source.TrySetResult(_result);
+                }
+            });
+            return source.Task;
+        }
+
+        public new Awaiter GetAwaiter()
+        {
+            return new Awaiter(this);
+        }
+
+        /// <summary>The awaiter of <see cref="FSTask{T}"/>.</summary>
+        public new readonly struct Awaiter : ICriticalNotifyCompletion
+        {
+            private readonly FSTask<T> _task;
+
+            internal Awaiter(FSTask<T> task)
+            {
+                _task = task;
+            }
+
+            public bool IsCompleted
+            {
+                get { return _task == null || _task.IsCompleted; }
+            }
+
+            public T GetResult()
+            {
+                if (_task == null)
+                {
+                    return default(T);
+                }
+                return _task.Result;
+            }
+
+            public void OnCompleted(Action continuation)
+            {
+                if (_task == null)
+                {
+                    continuation();
+                    return;
+                }
+                _task.OnCompleted(continuation);
+            }
+
+            public void UnsafeOnCompleted(Action continuation)
+            {
+                OnCompleted(continuation);
+            }
+        }
+    }
+}
