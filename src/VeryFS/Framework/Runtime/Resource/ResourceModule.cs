@@ -104,15 +104,6 @@ namespace VeryFS.Framework.Runtime
             return ResourceLocation.None;
         }
 
-        /// <summary>As the out overload, for callers that keep the path in a variable of their own.</summary>
-        public static ResourceLocation GetResourceFullPath(string relativePath, bool isWww, ref string fullPath)
-        {
-            string found;
-            ResourceLocation location = GetResourceFullPath(relativePath, isWww, out found);
-            fullPath = found;
-            return location;
-        }
-
         /// <summary>Whether the asset bundle file named <paramref name="hashName"/> was downloaded.</summary>
         public static bool IsResourceExist(string hashName)
         {

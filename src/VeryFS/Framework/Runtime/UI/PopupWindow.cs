@@ -87,6 +87,12 @@ namespace VeryFS.Framework.Runtime
             });
         }
 
+        /// <summary>As the int overload, with one of the <see cref="Result"/> values.</summary>
+        public void LinkButtonResult(string buttonName, Result value)
+        {
+            LinkButtonResult(buttonName, (int)value);
+        }
+
         /// <summary>Completes with <see cref="result"/> the next time the popup hides.</summary>
         public FSTask<int> WaitForHide()
         {
