@@ -1,0 +1,53 @@
+using System;
+using System.Collections.Generic;
+
+namespace VeryFS.Utilities.Log
+{
+    /// <summary>
+    /// Hands out one named <see cref="Logger"/> per name. The log system counts as set up once
+    /// <see cref="Initialize"/> has run; until then facades such as MortonLog write straight to
+    /// the engine console.
+    /// </summary>
+    public static class LogManager
+    {
+        private static readonly object Gate = new object();
+        private static readonly Dictionary<string, Logger> Loggers = new Dictionary<string, Logger>();
+        private static LogLevel _level = LogLevel.Debug;
+
+        /// <summary>Whether <see cref="Initialize"/> has run.</summary>
+        public static bool IsInitialized { get; private set; }
+
+        /// <summary>The lowest level that every logger writes.</summary>
+        public static LogLevel Level
+        {
+            get { return _level; }
+            set { _level = value; }
+        }
+
+        /// <summary>Sets the lowest level written and marks the log system as set up.</summary>
+        public static void Initialize(LogLevel level)
+        {
+            _level = level;
+            IsInitialized = true;
+        }
+
+        /// <summary>The logger of that name, made on first request.</summary>
+        public static Logger GetLogger(string name)
+        {
+            if (name == null)
+            {
+                throw new ArgumentNullException(nameof(name));
+            }
+            lock (Gate)
+            {
+                Logger logger;
+                if (!Loggers.TryGetValue(name, out logger))
+                {
+                    logger = new Logger(name);
+                    Loggers.Add(name, logger);
+                }
+                return logger;
+            }
+        }
+    }
+}
