@@ -1,0 +1,340 @@
+// Stand-in for the 3D creation engine's VeryFS.Creation.Runtime.Object (the engine is not here): a
+// node of a creative project's object tree, with named properties and a play/stop life cycle.
+using System;
+using System.Collections.Generic;
+using LitJson;
+
+namespace VeryFS.Creation.Runtime
+{
+    /// <summary>
+    /// A node of the object tree. It has an id, a name, children, and properties registered by its
+    /// type; the project initializes, plays, stops and destroys it. Nothing is drawn here.
+    /// </summary>
+    public class Object
+    {
+        /// <summary>Whether objects free what they can on low-memory devices.</summary>
+        public static bool ProcessLowMemory;
+
+        /// <summary>The context of the project that runs now (null when none runs).</summary>
+        public static CreationContext context;
+
+        private readonly List<Object> mChildren = new List<Object>();
+        private readonly List<Property> mProperties = new List<Property>();
+        private readonly Dictionary<string, Property> mCustomProperties = new Dictionary<string, Property>();
+        private Object mParent;
+
+        public Object(ObjectDefine define, string id)
+        {
+            Define = define;
+            Id = id;
+            Name = define != null ? define.Name : GetType().Name;
+        }
+
+        /// <summary>How objects of this type are made.</summary>
+        public ObjectDefine Define { get; }
+
+        /// <summary>The id, unique within the project.</summary>
+        public string Id { get; }
+
+        /// <summary>The name shown in the editor and used by scripts.</summary>
+        public string Name { get; set; }
+
+        /// <summary>The manager that made the object.</summary>
+        public IObjectManager Manager { get; set; }
+
+        /// <summary>Whether OnInitialize has run.</summary>
+        public bool IsInitialized { get; protected set; }
+
+        /// <summary>Whether the project is playing this object.</summary>
+        public bool IsPlaying { get; private set; }
+
+        /// <summary>Whether the object was destroyed.</summary>
+        public bool IsDestroyed { get; private set; }
+
+        /// <summary>The parent; setting it moves the object under the new parent.</summary>
+        public Object Parent
+        {
+            get => mParent;
+            set
+            {
+                if (mParent == value)
+                {
+                    return;
+                }
+                mParent?.mChildren.Remove(this);
+                mParent = value;
+                value?.mChildren.Add(this);
+            }
+        }
+
+        /// <summary>The children, in order.</summary>
+        public IReadOnlyList<Object> Children => mChildren;
+
+        /// <summary>The registered properties, in order.</summary>
+        public IReadOnlyList<Property> Properties => mProperties;
+
+        /// <summary>Adds <paramref name="child"/> as the last child.</summary>
+        public void AddChild(Object child)
+        {
+            child.Parent = this;
+        }
+
+        /// <summary>Removes <paramref name="child"/> from the children.</summary>
+        public void RemoveChild(Object child)
+        {
+            if (child != null && child.mParent == this)
+            {
+                child.Parent = null;
+            }
+        }
+
+        /// <summary>Registers a property of this object in a panel group.</summary>
+        protected void RegisterProperty(PropertyGroup group, Property property)
+        {
+            property.owner = this;
+            property.group = group;
+            mProperties.Add(property);
+        }
+
+        /// <summary>The registered property named <paramref name="name"/>, or null.</summary>
+        public Property GetProperty(string name)
+        {
+            return mProperties.Find(p => p.Name == name);
+        }
+
+        /// <summary>Whether the property panel shows <paramref name="p"/> now.</summary>
+        public virtual bool IsActiveProperty(Property p)
+        {
+            return true;
+        }
+
+        /// <summary>Called when a property's value changes.</summary>
+        public virtual void OnPropertyValueChanged(Property prop)
+        {
+        }
+
+        /// <summary>Whether a custom (user-made) property named <paramref name="name"/> exists.</summary>
+        public bool HasCustomProperty(string name)
+        {
+            return mCustomProperties.ContainsKey(name ?? string.Empty);
+        }
+
+        /// <summary>The custom property named <paramref name="name"/>, or null.</summary>
+        public Property GetCustomProperty(string name)
+        {
+            mCustomProperties.TryGetValue(name ?? string.Empty, out var p);
+            return p;
+        }
+
+        /// <summary>Adds or replaces a custom property.</summary>
+        public void SetCustomProperty(Property property)
+        {
+            property.owner = this;
+            property.group = PropertyGroup.Custom;
+            mCustomProperties[property.Name] = property;
+        }
+
+        /// <summary>The custom properties.</summary>
+        public IEnumerable<Property> CustomProperties => mCustomProperties.Values;
+
+        /// <summary>Visits this object and all below it, depth first, that are a <typeparamref name="T"/>.</summary>
+        public void Traverse<T>(Action<T> visitor)
+            where T : Object
+        {
+            if (this is T t)
+            {
+                visitor(t);
+            }
+            foreach (var child in mChildren.ToArray())
+            {
+                child.Traverse(visitor);
+            }
+        }
+
+        /// <summary>The first object (this or below, depth first) that matches, or null.</summary>
+        public Object Select(Func<Object, bool> match)
+        {
+            if (match(this))
+            {
+                return this;
+            }
+            foreach (var child in mChildren)
+            {
+                var found = child.Select(match);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>Initializes this object and then its children.</summary>
+        public void Initialize()
+        {
+            if (!IsInitialized)
+            {
+                OnInitialize();
+                IsInitialized = true;
+            }
+            foreach (var child in mChildren.ToArray())
+            {
+                child.Initialize();
+            }
+        }
+
+        /// <summary>Starts playing this object and its children.</summary>
+        public void Play()
+        {
+            IsPlaying = true;
+            OnPlay();
+            foreach (var child in mChildren.ToArray())
+            {
+                child.Play();
+            }
+        }
+
+        /// <summary>Stops this object and its children, putting back what playing changed.</summary>
+        public void Stop()
+        {
+            foreach (var child in mChildren.ToArray())
+            {
+                child.Stop();
+            }
+            if (IsPlaying)
+            {
+                IsPlaying = false;
+                OnStop();
+            }
+        }
+
+        /// <summary>Destroys this object and its children and takes it out of the tree.</summary>
+        public void Destroy()
+        {
+            if (IsDestroyed)
+            {
+                return;
+            }
+            foreach (var child in mChildren.ToArray())
+            {
+                child.Destroy();
+            }
+            OnDestroy();
+            IsDestroyed = true;
+            Parent = null;
+        }
+
+        public virtual void OnInitialize()
+        {
+        }
+
+        protected virtual void OnPlay()
+        {
+        }
+
+        protected virtual void OnStop()
+        {
+        }
+
+        protected virtual void OnDestroy()
+        {
+        }
+
+        /// <summary>Sets the registered properties named in <paramref name="data"/>.</summary>
+        public virtual void ReadProperties(JsonData data)
+        {
+            if (data == null || !data.IsObject)
+            {
+                return;
+            }
+            foreach (var p in mProperties)
+            {
+                if (data.ContainsKey(p.Name))
+                {
+                    p.SetRawValue(ToPlain(data[p.Name]));
+                }
+            }
+        }
+
+        /// <summary>Writes this object, its properties and its children (for saving).</summary>
+        public virtual JsonData ToJson()
+        {
+            var json = new JsonData();
+            json["type"] = GetType().FullName;
+            json["id"] = Id;
+            json["name"] = Name ?? string.Empty;
+            var props = new JsonData();
+            props.SetJsonType(JsonType.Object);
+            foreach (var p in mProperties)
+            {
+                props[p.Name] = FromPlain(p.RawValue);
+            }
+            json["properties"] = props;
+            var children = new JsonData();
+            children.SetJsonType(JsonType.Array);
+            foreach (var child in mChildren)
+            {
+                children.Add(child.ToJson());
+            }
+            json["children"] = children;
+            return json;
+        }
+
+        private static object ToPlain(JsonData data)
+        {
+            if (data == null)
+            {
+                return null;
+            }
+            if (data.IsString)
+            {
+                return (string)data;
+            }
+            if (data.IsBoolean)
+            {
+                return (bool)data;
+            }
+            if (data.IsInt)
+            {
+                return (int)data;
+            }
+            if (data.IsLong)
+            {
+                return (long)data;
+            }
+            if (data.IsDouble)
+            {
+                return (double)data;
+            }
+            return data.ToJson();
+        }
+
+        private static JsonData FromPlain(object value)
+        {
+            switch (value)
+            {
+                case null:
+                    return null;
+                case string s:
+                    return new JsonData(s);
+                case bool b:
+                    return new JsonData(b);
+                case int i:
+                    return new JsonData(i);
+                case long l:
+                    return new JsonData(l);
+                case float f:
+                    return new JsonData((double)f);
+                case double d:
+                    return new JsonData(d);
+                default:
+                    return new JsonData(value.ToString());
+            }
+        }
+
+        public override string ToString()
+        {
+            return $"{GetType().Name}({Name})";
+        }
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for the 3D creation engine's VeryFS.Creation.Runtime.Scene (the engine is not here): the
+// object that holds one scene of a project and its variables.
+namespace VeryFS.Creation.Runtime
+{
+    /// <summary>One scene of a project; its custom properties are the scene's variables.</summary>
+    public class Scene : Object
+    {
+        public Scene(ObjectDefine define, string id)
+            : base(define, id)
+        {
+        }
+    }
+}

@@ -1,0 +1,30 @@
+// Stand-in for the block IDE's typed-in block parameter (the block IDE is not here).
+using Hetu.Block.Instructions;
+using VeryFS.Creation.Runtime;
+
+namespace Hetu.Block
+{
+    /// <summary>A parameter typed into the block: it reports the text it holds.</summary>
+    public class LiteralOperation : Operation
+    {
+        /// <summary>The kind of editor the parameter opens.</summary>
+        public readonly VariablePopupType popupType;
+
+        public LiteralOperation(string value, VariablePopupType popupType)
+        {
+            this.popupType = popupType;
+            mValue.Set(value);
+        }
+
+        /// <summary>Sets the typed-in text.</summary>
+        public void SetValue(string value)
+        {
+            mValue.Set(value);
+        }
+
+        public override SimpleValue ReturnValue(IInstructionStack stack)
+        {
+            return mValue;
+        }
+    }
+}

@@ -1,0 +1,65 @@
+// Stand-in for the block IDE's Hetu.IDE.ResourceNode (the block IDE is not here): one resource file
+// of a creative project, known by its content hash.
+using LitJson;
+
+namespace Hetu.IDE
+{
+    /// <summary>One resource file of a project: id, name, content hash, size and kind.</summary>
+    public class ResourceNode
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+        public string Hash { get; set; }
+        public long Size { get; set; }
+        public MaterialType Type { get; set; }
+
+        /// <summary>Reads a node from its saved form (keys id, name, hash, size, type).</summary>
+        public static ResourceNode FromJson(JsonData json)
+        {
+            var node = new ResourceNode();
+            if (json == null || !json.IsObject)
+            {
+                return node;
+            }
+            if (json.ContainsKey("id") && json["id"] != null && json["id"].IsInt)
+            {
+                node.Id = (int)json["id"];
+            }
+            if (json.ContainsKey("name") && json["name"] != null)
+            {
+                node.Name = json["name"].ToString();
+            }
+            if (json.ContainsKey("hash") && json["hash"] != null)
+            {
+                node.Hash = json["hash"].ToString();
+            }
+            if (json.ContainsKey("size") && json["size"] != null)
+            {
+                long.TryParse(json["size"].ToString(), out var size);
+                node.Size = size;
+            }
+            if (json.ContainsKey("type") && json["type"] != null && json["type"].IsInt)
+            {
+                node.Type = (MaterialType)(int)json["type"];
+            }
+            return node;
+        }
+
+        /// <summary>Writes the node in its saved form.</summary>
+        public JsonData ToJson()
+        {
+            var json = new JsonData();
+            json["id"] = Id;
+            json["name"] = Name ?? string.Empty;
+            json["hash"] = Hash ?? string.Empty;
+            json["size"] = Size;
+            json["type"] = (int)Type;
+            return json;
+        }
+
+        public override string ToString()
+        {
+            return $"{Name}#{Id}({Hash})";
+        }
+    }
+}
