@@ -70,6 +70,15 @@ namespace VeryFS.Creation.Runtime
         /// <summary>The children, in order.</summary>
         public IReadOnlyList<Object> Children => mChildren;
 
+        /// <summary>How many children there are.</summary>
+        public int ChildNum => mChildren.Count;
+
+        /// <summary>The child at <paramref name="index"/>.</summary>
+        public Object GetChildAt(int index)
+        {
+            return mChildren[index];
+        }
+
         /// <summary>The registered properties, in order.</summary>
         public IReadOnlyList<Property> Properties => mProperties;
 
@@ -167,6 +176,70 @@ namespace VeryFS.Creation.Runtime
                 }
             }
             return null;
+        }
+
+        /// <summary>
+        /// A copy of this object and its children: same type, name and property values, new ids
+        /// from the same manager (or the same ids when there is none). The copy is not initialized.
+        /// </summary>
+        public Object Clone()
+        {
+            var json = ToJson();
+            return CloneFrom(json, Manager, null);
+        }
+
+        /// <summary>
+        /// Makes an object tree from its saved form (see <see cref="ToJson"/>), through
+        /// <paramref name="manager"/> when given (new ids) or keeping the saved ids.
+        /// </summary>
+        public static Object FromJson(JsonData json, IObjectManager manager)
+        {
+            return CloneFrom(json, manager, null);
+        }
+
+        private static Object CloneFrom(JsonData json, IObjectManager manager, Object parent)
+        {
+            var typeName = (string)json["type"];
+            Type type = null;
+            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                type = asm.GetType(typeName);
+                if (type != null)
+                {
+                    break;
+                }
+            }
+            if (type == null)
+            {
+                throw new InvalidOperationException("Unknown object type " + typeName);
+            }
+            Object copy;
+            if (manager != null)
+            {
+                copy = manager.New(type, (string)json["name"], json["properties"]);
+            }
+            else
+            {
+                copy = ObjectManager.GetDefine(type).Create((string)json["id"]);
+                copy.Name = (string)json["name"];
+                copy.ReadProperties(json["properties"]);
+            }
+            copy.Parent = parent;
+            if (json.ContainsKey("children"))
+            {
+                var children = json["children"];
+                for (int i = 0; i < children.Count; i++)
+                {
+                    CloneFrom(children[i], manager, copy);
+                }
+            }
+            return copy;
+        }
+
+        /// <summary>Initializes this object and its children (as Initialize).</summary>
+        public void StartInitialize()
+        {
+            Initialize();
         }
 
         /// <summary>Initializes this object and then its children.</summary>

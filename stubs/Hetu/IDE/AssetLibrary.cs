@@ -73,6 +73,19 @@ namespace Hetu.IDE
             return mAssets.Find(a => a.ID == id);
         }
 
+        /// <summary>One category per kind in <paramref name="types"/>, each with that kind's materials.</summary>
+        public MaterialCategoryData[] AllCategories(params MaterialType[] types)
+        {
+            var list = new List<MaterialCategoryData>();
+            foreach (var type in types)
+            {
+                var data = new MaterialCategoryData { name = type.ToString(), type = type };
+                data.assets.AddRange(mAssets.FindAll(a => a.Type == type));
+                list.Add(data);
+            }
+            return list.ToArray();
+        }
+
         /// <summary>Removes every material.</summary>
         public void Clear()
         {

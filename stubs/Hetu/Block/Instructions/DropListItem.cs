@@ -8,22 +8,28 @@ namespace Hetu.Block.Instructions
     public class DropListItem
     {
         /// <summary>The shown names.</summary>
-        public readonly string[] names;
+        public string[] keys;
 
         /// <summary>The values, one per name (the names themselves when none are given).</summary>
-        public readonly string[] values;
+        public string[] values;
 
-        public DropListItem(string[] names, string[] values = null)
+        public DropListItem()
         {
-            this.names = names ?? Array.Empty<string>();
-            this.values = values ?? this.names;
+            keys = Array.Empty<string>();
+            values = keys;
         }
 
-        /// <summary>The value shown as <paramref name="name"/>, or null.</summary>
-        public string GetValue(string name)
+        public DropListItem(string[] keys, string[] values = null)
         {
-            int i = Array.IndexOf(names, name);
-            return i >= 0 && i < values.Length ? values[i] : null;
+            this.keys = keys ?? Array.Empty<string>();
+            this.values = values ?? this.keys;
+        }
+
+        /// <summary>The value shown as <paramref name="key"/>, or null.</summary>
+        public string GetValue(string key)
+        {
+            int i = Array.IndexOf(keys ?? Array.Empty<string>(), key);
+            return i >= 0 && values != null && i < values.Length ? values[i] : null;
         }
     }
 }
