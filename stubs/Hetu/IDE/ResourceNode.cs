@@ -1,5 +1,6 @@
 // Stand-in for the block IDE's Hetu.IDE.ResourceNode (the block IDE is not here): one resource file
 // of a creative project, known by its content hash.
+using System.Collections.Generic;
 using LitJson;
 
 namespace Hetu.IDE
@@ -12,6 +13,18 @@ namespace Hetu.IDE
         public string Hash { get; set; }
         public long Size { get; set; }
         public MaterialType Type { get; set; }
+
+        /// <summary>Where the file can be fetched from (may be empty).</summary>
+        public string Url { get; set; }
+
+        /// <summary>Adds a download of this file to <paramref name="downloads"/> when it is not kept yet and has a URL.</summary>
+        public void VisitDownloadUnits(List<DownloadUnit> downloads)
+        {
+            if (!ResourceCache.Has(Hash) && !string.IsNullOrEmpty(Url))
+            {
+                downloads.Add(new DownloadUnit { url = Url, size = Size, hash = Hash });
+            }
+        }
 
         /// <summary>Reads a node from its saved form (keys id, name, hash, size, type).</summary>
         public static ResourceNode FromJson(JsonData json)
@@ -38,6 +51,10 @@ namespace Hetu.IDE
                 long.TryParse(json["size"].ToString(), out var size);
                 node.Size = size;
             }
+            if (json.ContainsKey("url") && json["url"] != null)
+            {
+                node.Url = json["url"].ToString();
+            }
             if (json.ContainsKey("type") && json["type"] != null && json["type"].IsInt)
             {
                 node.Type = (MaterialType)(int)json["type"];
@@ -54,6 +71,7 @@ namespace Hetu.IDE
             json["hash"] = Hash ?? string.Empty;
             json["size"] = Size;
             json["type"] = (int)Type;
+            json["url"] = Url ?? string.Empty;
             return json;
         }
 
