@@ -577,28 +577,6 @@ namespace Scripts.Hotfix
             await fsTask;
         }
 
-        public async FSTask RequestFaceRecordData(long userId)
-        {
-            // Only the first page of five records is requested.
-            var captureParam = new
-            {
-                userId = userId,
-                page = 1,
-                pageSize = 5,
-            };
-
-            var resultRecordData = await requestHandler.ClassCenterRequest("/api/scratch/user/ai_face/list", "post", captureParam);
-
-            if (resultRecordData == null)
-            {
-                UnityEngine.Debug.LogError("RequestFaceRecordData");
-            }
-
-            // A null response is logged but still passed on to Create and to the record update.
-            FaceRecordData faceRecordData = FaceRecordData.Create(resultRecordData);
-
-            AppProxyFactory.instance.UpdateFaceRecord(faceRecordData);
-        }
         public async FSTask RequestExpWorkQRUrl(string uuId, JsonData body, bool needMic, bool needCamera, bool needFaceInput, string boardName)
         {
             JsonData param = new JsonData();
@@ -681,51 +659,6 @@ namespace Scripts.Hotfix
                 needReport = false;
                 PlayerNeedUpload();
             }
-        }
-
-        /// <summary>
-        /// The app settings are fetched from the server each time.
-        /// </summary>
-        private async FSTask Ask4CheckUploadLog()
-        {
-            var appSetting = await requestHandler.ClassCenterRequest("/api/scratch/app/setting", "post");
-            // Missing fields count as 0, so neither a report nor an automatic upload starts. The
-            // reply itself must be non-null.
-            needReport = int.Parse(appSetting["needReport"]?.ToString() ?? "0") != 0;
-            int autoUpload = int.Parse(appSetting["autoUpload"]?.ToString() ?? "0");
-
-            string secLog =
-                $"[ask report] auto={autoUpload}, needReport={needReport}, isAutoUploading={isAutoUploading}, gameError={Logger.IsHasErrorReport}";
-            // The reply reference is dropped before the long-running upload.
-            appSetting = null;
-
-            // Automatic upload is off when the value is 0 or missing.
-            if (autoUpload > 0)
-            {
-                // The error flag is cleared before the upload starts, so errors logged during the
-                // upload trigger the next one.
-                if (!isAutoUploading && Logger.IsHasErrorReport)
-                {
-                    Logger.IsHasErrorReport = false;
-                    //做上传日志
-                    isAutoUploading = true;
-
-                    // The argument is true only when the server mode is 2.
-                    await DoUploadLog(isAutoUploading == (autoUpload == 2));
-                    isAutoUploading = false;
-                }
-
-                // The last error text is logged only when automatic upload is enabled.
-                secLog += ", lastErrStr=" + Logger.lastErrStr;
-            }
-
-            if (needReport)
-            {
-                // The IP and screenshot name are logged only when a report is requested.
-                secLog += ", lastIp=" + PlayerLogManager.IP + "; ss=" + PlayerLogManager.SCREENSHOT_NAME;
-            }
-
-            UnityEngine.Debug.Log(secLog);
         }
 
         #endregion
@@ -992,41 +925,6 @@ namespace Scripts.Hotfix
 
             return;
 
-        }
-
-        /// <summary>
-        /// The file is read through the content helper, then a promise parses it.
-        /// </summary>
-        private async FSTask<string> GetCustomLog(string filePath)
-        {
-            var hasGetResult = false;
-            var promiseHandle = new HTTPBytePromise().Progress((await ContentUtil.ReadContent(filePath)).Bytes, true);
-            promiseHandle.Then(data =>
-            {
-                if (!hasGetResult)
-                {
-                    hasGetResult = true;
-                }
-            });
-            promiseHandle.Catch(e =>
-            {
-                if (!hasGetResult)
-                {
-                    hasGetResult = true;
-                }
-            });
-            // Completion is detected by polling once per frame on a flag that either the success
-            // or the failure callback sets. The final await follows, which then reports the
-            // result.
-            while (!hasGetResult)
-            {
-                await FSTask.NextFrame();
-            }
-
-            await promiseHandle;
-
-            // Missing data is returned as the literal text "null", not as a null reference.
-            return promiseHandle.Data?.Data == null ? "null" : System.Text.Encoding.UTF8.GetString(promiseHandle.Data.Data);
         }
 
         public async FSTask PlayerNeedUpload()
@@ -2002,37 +1900,6 @@ namespace Scripts.Hotfix
         }
 
         /// <summary>
-        /// An unknown status returns 0.
-        /// </summary>
-        public async FSTask<int> GetDownloadStatus(int codeId)
-        {
-            var param = new
-            {
-                codeId = codeId
-            };
-
-            JsonData json = await requestHandler.ClassCenterRequest("/api/scratch/hardware/code/download/status", "post", param);
-            if (json == null)
-            {
-                return 0;
-            }
-
-            int errorCode = HandlerUtil.HandleResultStatus(json);
-            // The download status is read only when the request itself succeeded.
-            if (errorCode == 0)
-            {
-                if (json.Keys.Contains("data"))
-                {
-                    // The download status is read from data.status. Failures and missing fields
-                    // give 0.
-                    return Convert.ToInt32(json["data"]?["status"]?.ToString() ?? "0");
-                }
-            }
-
-            return 0;
-        }
-
-        /// <summary>
         /// 代码敏感字检测
         /// </summary>
         /// <param name="code">散装积木拼接后的python代码</param>
@@ -2198,14 +2065,6 @@ namespace Scripts.Hotfix
             }
         }
         /// <summary>
-        /// These page settings are passed straight to the live-info request.
-        /// </summary>
-        public class LiveClassPageInfo
-        {
-            public int page;
-            public int pageSize;
-        }
-        /// <summary>
         /// 直播课，type 1-直播中课程，2-未来课程
         /// </summary>
         public async FSTask<List<LiveClassInfo>> RequestLiveClassesByType(eLiveType type, LiveClassPageInfo liveClassPageInfo)
@@ -2213,7 +2072,7 @@ namespace Scripts.Hotfix
             // The live type is sent as its integer value.
             var param = new
             {
-                page = liveClassPageInfo.page,
+                page = liveClassPageInfo.current,
                 pageSize = liveClassPageInfo.pageSize,
                 type = (int)type,
             };
@@ -2418,88 +2277,6 @@ namespace Scripts.Hotfix
             return;
         }
 
-        /// <summary>
-        /// 拉取指定关卡的直播/班课课程信息，合并到活跃课程与未来课程计数中。
-        /// </summary>
-        public async FSTask RequestUnitLiveList(int subjectId, int courseCategoryId, CourseLevel level)
-        {
-            var param = new
-            {
-                subjectId = subjectId,
-                courseCategoryId = courseCategoryId,
-                courseId = level.courseId,
-                unitId = level.unitId,
-                levelId = level.levelId,
-            };
-
-            // The course, unit and level ids are taken from the level.
-            var requestData = await requestHandler.ClassCenterRequest(
-                "/api/scratch/live/online-unit/level/getLiveClassInfo",
-                "post", param);
-
-            // The status is only logged here. Parsing below runs whatever it is.
-            if (requestData != null)
-            {
-                int status = HandlerUtil.HandleResultStatus(requestData);
-                // The ids are logged for diagnosis.
-                Log.Debug($"live_online-unit course={level.courseId} unit={level.unitId} level={level.levelId} status={status}");
-            }
-
-            var list = new List<IServerData>();
-            // A failed request leaves the list empty, so nothing is merged.
-            if (requestData != null)
-            {
-                HandlerUtil.HandleRequestContent(requestData, list);
-            }
-
-            //到课时间、活跃课程数量、未来课程数量
-            for (int i = 0; i < list.Count; ++i)
-            {
-                // HandleRequestContent can fill the list with a single LiveClassInfo, a
-                // List<LiveClassInfo> or a Dictionary<int,int> of future counts. Each shape is
-                // merged differently, and any other entry is ignored.
-                if (list[i] is LiveClassInfo info)
-                {
-                    // Unlike GetLiveClassInfo, this method appends without clearing and has no
-                    // session check. Calling it twice in one refresh window duplicates entries
-                    // until the next GetLiveClassInfo resets them.
-                    _activeLiveClasses.Add(info);
-                    continue;
-                }
-
-                // A list of actives is added one entry at a time.
-                if (list[i] is List<LiveClassInfo> actives)
-                {
-                    for (int j = 0; j < actives.Count; ++j)
-                    {
-                        _activeLiveClasses.Add(actives[j]);
-                    }
-
-                    continue;
-                }
-
-                // A dictionary entry carries future counts by type.
-                if (list[i] is Dictionary<int, int> futures)
-                {
-                    foreach (var item in futures)
-                    {
-                        // Future counts are summed per type key, for example an existing 1 plus an
-                        // incoming 2 gives 3, rather than being overwritten.
-                        if (_futureLiveCounts.ContainsKey(item.Key))
-                        {
-                            // An existing key adds the incoming count to what is stored.
-                            _futureLiveCounts[item.Key] = _futureLiveCounts[item.Key] + item.Value;
-                        }
-                        else
-                        {
-                            // A new key takes the incoming count.
-                            _futureLiveCounts[item.Key] = item.Value;
-                        }
-                    }
-                }
-            }
-        }
-
         // 清空
         public void ClearRealTimeLiveData()
         {
@@ -2508,40 +2285,6 @@ namespace Scripts.Hotfix
             _futureLiveCounts.Clear();
         }
 
-        /// <summary>
-        /// 获取直播间用户联通测试Config
-        /// </summary>
-        /// <param name="_roomId"></param>
-        /// <param name="_groupId"></param>
-        /// <returns></returns>
-        public async FSTask<string> RequestLiveRoomUserConfig(string _roomId, string _groupId)
-        {
-            // Room and group ids are passed through unchanged.
-            var param = new
-            {
-                roomId = _roomId,
-                groupId = _groupId
-            };
-
-            // This returns the room user config as raw JSON text.
-            var requestData = await requestHandler.ClassCenterRequest("/api/scratch/live/room/employ/getLiveRoomUserConfig", "post", param);
-            if (requestData != null)
-            {
-                if (requestData["data"] != null)
-                {
-                    // A "data" object without "formatJson" throws here instead of returning null.
-                    return requestData["data"]["formatJson"].ToString();
-                }
-            }
-            else
-            {
-                // A failed request returns null after logging.
-                UnityEngine.Debug.LogWarning("requestData is null");
-            }
-
-            // A reply without data also returns null.
-            return null;
-        }
         #endregion
 
     }

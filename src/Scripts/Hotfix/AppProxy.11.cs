@@ -31,17 +31,6 @@ namespace Scripts.Hotfix
 {
     public partial class AppProxy : VeryProxy, IAppProxyClassCenterHandle
     {
-        public async FSTask RequestLiveStickerConfig()
-        {
-            var ret = await AppCmd.RequestLiveStickerConfig();
-            if (ret.flag != 0)
-            {
-                Debug.LogFormat("RequestLiveStickerConfig error {0}", ret.flag);
-                return;
-            }
-            m_agora_sticker_zip_url = ret.data.zipUrlAgora;
-            m_tencent_sticker_zip_url = ret.data.zipUrlTencent;
-        }
         public string StickerZipUrl { get {
                 if (LivePlayerManager.Instance.StudentRtcType == eStudentRtcType.eStudentRtcType_Agora)
                     return m_agora_sticker_zip_url;
@@ -325,17 +314,6 @@ namespace Scripts.Hotfix
             if (LivePlayerManager.Instance.StudentRtcType == eStudentRtcType.eStudentRtcType_Tencent)
                 return PlayerPrefs.GetString("LiveStickerResFileTencent", string.Empty);
             return PlayerPrefs.GetString("LiveStickerResFile", string.Empty);
-        }
-        //教师介绍视频
-        public async FSTask<string> GetTeacherIntroVideo(int classId, int unitSequence, int courseLevel)
-        {
-            string fileUrl = "";
-            var data = await AsyncApiCmd.GetClassInfo(classId, unitSequence, courseLevel);
-            if (data != null)
-            {
-                fileUrl = data.url ?? "";
-            }
-            return fileUrl;
         }
         public Dictionary<string, object> BuildLiveTrackProperties()
         {

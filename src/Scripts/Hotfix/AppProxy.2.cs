@@ -46,55 +46,6 @@ namespace Scripts.Hotfix
         private string PromptNumKey => string.Format("prompt_num_{0}_{1}", this.userid, AppDefines.Channel.ToString());
 
         /// <summary>
-        /// Returns the free-course download URL to prompt with, or an empty string when the server
-        /// has nothing to offer or the prompt has already been accepted.
-        /// </summary>
-        public async FSTask<string> CheckFreeCourse()
-        {
-            var req = new GetDownloadUrlForCurrentChannelReq()
-            {
-                Aid = UnityEngine.Application.identifier,
-                From = AppDefines.Channel.ToString(),
-                Uid = UserId,
-                AppToken = AccessToken,
-            };
-            var tip = await VeryNetEventDispatcher.FSSend<RespMsg>(req.CmdCid, req);
-            // A status of 0 from the channel download-URL request means there is nothing to offer,
-            // and an empty string tells the caller to skip the prompt.
-            if (tip?.status == 0)
-            {
-                return string.Empty;
-            }
-            // Once any prompt has been counted (count > 0), no URL is returned, so the prompt is
-            // only offered until it has been accepted once.
-            var promptRecord = PlayerPrefs.GetString(PromptNumKey);
-            int showTrialCouresPromptNum = 0;
-            if (!string.IsNullOrWhiteSpace(promptRecord))
-            {
-                // Split always returns at least one element, so the else branch below never runs.
-                // A record without a comma is parsed whole through promptArr[0].
-                var promptArr = promptRecord.Split(',');
-                if (promptArr != null && promptArr.Length > 0)
-                {
-                    int.TryParse(promptArr[0], out showTrialCouresPromptNum);
-                }
-                else
-                {
-                    var promptNum = 0;
-                    int.TryParse(promptRecord, out promptNum);
-                    PlayerPrefs.SetString(PromptNumKey, promptNum + ",");
-                }
-            }
-            if (showTrialCouresPromptNum > 0)
-            {
-                return string.Empty;
-            }
-            // If the request returned null, the check above is false and this line throws a
-            // NullReferenceException on tip.
-            return tip.GetData<DownloadUrlForCurrentChannelArg>().downloadUrl;
-        }
-
-        /// <summary>
         /// Shows the free-course prompt and returns true only when the learner accepts it.
         /// Accepting is the only path that increases the stored count.
         /// </summary>
@@ -305,52 +256,6 @@ namespace Scripts.Hotfix
                 var course = _courseData.ALL[0];
                 if (course == null)
                     throw new Exception("No default data");
-            }
-        }
-
-        /// <summary>
-        /// Replaces any existing course data. The first subject is always loaded; the rest are
-        /// preloaded one by one unless the channel is the gold channel.
-        /// </summary>
-        public async FSTask InitDefaultCourseData()
-        {
-            var subjects = AppHelper.Instance.GetSubjectItemDefine();
-            var len = subjects.Length;
-            _courseData = new CourseData();
-            var data = await GetRecommendedSubjectData(subjects[0]);
-            _courseData.AddSubject(data);
-            {
-                //掌控少年课会变UI，所以特殊处理不预加载
-                for (var i = 1; i < len; i++)
-                {
-                    // The channel does not change inside the loop, so on the gold channel only
-                    // subject 0 is ever loaded.
-                    if (AppDefines.Channel == Channels.GoldChannel()) break;
-                    if (subjects[i].subject == SubjectDefine.SUBJECT_CHUZHONG_PYTHON) continue;
-                    var tempData = await GetRecommendedSubjectData(subjects[i]);
-                    _courseData.AddSubject(tempData);
-                }
-            }
-        }
-
-        public async FSTask InitClassesData()
-        {
-            var requset = new WoolSpotClassListRequest()
-            {
-                Uid = UserId,
-                AppToken = AccessToken
-            };
-            var response = await VeryNetEventDispatcher.FSSend<WoolSpotClassListRespone>(requset.CmdCid, requset);
-            if (response.status == 0)
-            {
-                ClassIds = response.data.classes.ToArray();
-            }
-            else
-            {
-                // On failure ClassIds becomes empty instead of null, so callers can iterate it
-                // without a null check.
-                ClassIds = new int[0];
-                Debug.Log($"请求班级数据失败：{response.msg}");
             }
         }
 
@@ -573,36 +478,6 @@ namespace Scripts.Hotfix
             subjectData.SetIsValid(oneSubject.isValid);
             return subjectData;
         }
-        /// <summary>
-        /// 获取推荐参数某个科目的默认模板/默认关卡/默认单元
-        /// </summary>
-        public async FSTask<SubjectData> GetRecommendedSubjectData(SubjectItemDefine[] subjects, int tId = -1, int lId = -1)
-        {
-            var subject = GetLearningSubjectId();
-            // With no learning subject yet (id 0), the first defined subject is used.
-            if (subject == 0) subject = subjects[0].subject;
-            // When lId is given, the valid flag is ignored and a fallback to subjects[0] applies.
-            // Without lId, only a valid matching subject is loaded, otherwise null is returned.
-            if (lId != -1)
-            {
-                var subjectItemDefine = subjects.FirstOrDefault(x => x.subject == subject);
-                if (subjectItemDefine == null)
-                    subjectItemDefine = subjects[0];
-
-                return await GetRecommendedSubjectData(subjectItemDefine, tId, lId);
-
-
-            }
-            foreach (var item in subjects)
-            {
-                if (item.isValid && item.subject == subject)
-                {
-                    var subjectData = await GetRecommendedSubjectData(item);
-                    return subjectData;
-                }
-            }
-            return null;
-        }
 
         public async FSTask<UnitLearningProgress> GetUnitLearningProgress(long userId, int classId, int subjectId, int templateId, int unitId, int tenantId = -1, bool extendLesson = false)
         {
@@ -637,15 +512,6 @@ namespace Scripts.Hotfix
             return result;
         }
 
-        public async FSTask<CourseSummary> GetCourseSummary(long userId, int unitId, int tenantId)
-        {
-            var req = new QuerySlideResult();
-            req.UserId = userId;
-            req.UnitId = unitId;
-            req.TenantId = tenantId;
-            var result = await Skynet.Send<CourseSummary>(RedisDb.MortonDB, QuerySlideResult.DbCmd, req);
-            return result;
-        }
         /// 判断是否是零基础课科目id
         public bool IsOldScratchCourse(int subjectId = 0)
         {
@@ -834,20 +700,6 @@ namespace Scripts.Hotfix
             return await Skynet.Send<UserOrderGrade>(RedisDb.MortonDB, QueryUserOrderGrade.DbCmd, protoRequest);
         }
 
-        public async FSTask<ServerLearningDurationPercent> GetEffectivePercentValue(Dravilix.Morton3D.Player.Config.EffectiveLearningPercentContext context, Dravilix.Morton3D.Player.Config.EffectiveLearningPercentCondition condition)
-        {
-            var protoRequest = new QueryEffectivePercentValue();
-            protoRequest.Context = context.ToProtoEffectiveLearningPercentContext();
-            protoRequest.Condition = condition.ToProtoEffectiveLearningPercentCondition();
-            return await Skynet.Send<ServerLearningDurationPercent>(RedisDb.MortonDB, QueryEffectivePercentValue.DbCmd, protoRequest);
-        }
-        public async FSTask<List<NamedServerVariable>> GetServerCalcul(Dravilix.Morton3D.Player.Config.ServerCalculContext context)
-        {
-           var proto = context.ToTServerCalculContext();
-           var response = await Skynet.Send<OnlineCalculateResult>(RedisDb.MortonDB, OnlineCalculate.DbCmd, proto);
-          return response.ToServerCalculVarable();
-
-        }
 
         //获取积木图片规则
         public async FSTask<string> RequestNodePictureRule()
@@ -859,24 +711,5 @@ namespace Scripts.Hotfix
             return response.ToString();
         }
 
-        public async FSTask SaveUnitLearningInfo(UnitLearningInfo info)
-        {
-            var req = info.ToTUnitLearningInfo();
-            await Skynet.Send(RedisDb.MortonDB, SaveLearningInfo.DbCmd, req);
-        }
-
-        //提交问卷数据
-        public async FSTask SendQuestionData(long _userId, int _questionnaireId, string _requestId, List<JsonData> answers)
-        {
-            var protoRequest= new QuestionnairePostAnswers
-            {
-                UserId = _userId,
-                QuestionnaireId = _questionnaireId,
-                RequestId = _requestId,
-                Answers={answers.CreateRepeatedFiled<Answer,JsonData>((jsonData)=>jsonData.ToAnswer())}
-            };
-            await Skynet.Send(RedisDb.MortonDB, QuestionnairePostAnswers.DbCmd, protoRequest);
-
-        }
     }
 }

@@ -70,50 +70,6 @@ namespace Scripts.Hotfix
     {
 
 
-        private async FSTask GetDraftsInChapter(int chapterId, int classId, int subjectId, int templateId,
-            int tenantId, int unitId, long userId)
-        {
-            // The dictionary is cleared first, so on an error or empty response it stays empty
-            // instead of holding another chapter's drafts.
-            draftFileDic.Clear();
-            try
-            {
-                await WebAPI.Instance.GetDraftsInChapter(chapterId, classId, subjectId, templateId, tenantId,
-                    unitId, userId);
-                if (WebAPI.Instance.errorCode == 0)
-                {
-                    if (WebAPI.Instance.requestedData.ContainsKey("data"))
-                    {
-                        JsonData jsonData = WebAPI.Instance.requestedData["data"];
-                        if (WebAPI.Instance.errorCode == 0)
-                        {
-                            JsonData realData = WebAPI.Instance.requestedData["data"];
-                            for (int i = 0; i < realData.Count; ++i)
-                            {
-                                JsonData item = realData[i];
-                                int sourceId = (int)item["sourceId"];
-                                JsonData draftItem = item;
-                                // When several drafts share a sourceId, the first one in the
-                                // response is kept and later ones are dropped.
-                                if (!draftFileDic.ContainsKey(sourceId))
-                                {
-                                    draftFileDic.Add(sourceId, draftItem);
-                                }
-                            }
-                        }
-                        
-                        // Background download runs only when a data field is present, so a
-                        // response without it starts no download.
-                        BatchDownloadDraftInBackground();
-                    }
-                }
-            }
-            catch (Exception e)
-            {
-                Debug.Log(String.Format("[AppProxyCommonIDE]GetDraftsInChapter error={0}", e));
-            }
-        }
-        
         private async FSTask<bool> GetExamPapperDraft(ExamPaperData paperData, bool fillQuestion = true)
         {
             // The cache is bypassed here so the draft is always fetched again before it is applied
@@ -396,31 +352,6 @@ namespace Scripts.Hotfix
             {
                 Log.Error(exception);
             }
-        }
-
-        private async FSTask<ExamAnswerInfo> GetExamPaperAnswerInfo(int paperId)
-        {
-            // Null means the request failed, threw, or returned no data.
-            ExamAnswerInfo ret = null;
-            try
-            {
-                await WebAPI.Instance.GetExamPaperAnswerInfo(UserId,paperId);
-                if (WebAPI.Instance.errorCode == 0)
-                {
-                    JsonData data = WebAPI.Instance.requestedData["data"];
-                    if (data != null)
-                    {
-                        ret = new ExamAnswerInfo();
-                        ret.Parse(data);
-                    }
-                }
-            }
-            catch (Exception exception)
-            {
-                Log.Error(exception);
-            }
-
-            return ret;
         }
 
         private async FSTask<JsonData> GetExamPaperSubmitRecordList(long userId, int subjectId , int unitId, int current, int pageSize)

@@ -37,7 +37,7 @@ using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix
 {
-    public class AppProxy:VeryProxy, IAppProxyClassCenterHandle
+    public partial class AppProxy:VeryProxy, IAppProxyClassCenterHandle
     {
             /// <summary>
             /// 教师视图：已有有效 UserId/AccessToken 时直接返回成功；否则尝试重新拉取 Staff+Token 并 DoAccessLogin。

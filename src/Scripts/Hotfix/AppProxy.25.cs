@@ -237,40 +237,6 @@ namespace Scripts.Hotfix
 
             return null;
         }
-        //获取错题模块信息
-        public async FSTask<MistakeLatestInfo> GetLatestMistakeSubject()
-        {
-            var webAPI = WebAPI.Instance;
-            try
-            {
-                // All defined subjects are sent, and the server picks the most recent one with
-                // mistakes.
-                await webAPI.GetLatestMistakeSubject(UserId, SubjectsDefine.Subjects.ToArray());
-                
-                if (webAPI.errorCode == 0)
-                {
-                    // A success without "data" falls through and returns null, as does any error
-                    // code. This method never notifies the interface.
-                    if (webAPI.requestedData.ContainsKey("data"))
-                    {
-            
-                        var data = webAPI.requestedData["data"];
-                        MistakeLatestInfo mistakeLatestInfo=new MistakeLatestInfo();
-                        mistakeLatestInfo.subjectId = data.ReadInt("subjectId");
-                        mistakeLatestInfo.courseCategoryId = data.ReadInt("courseCategoryId");
-                        return mistakeLatestInfo;
-                    }
-                }
-                // Only the local reference is cleared. The shared WebAPI instance keeps its state.
-                webAPI = null;
-            }
-            catch (Exception e)
-            {
-                Debug.LogErrorFormat("GetLatestMistakeSubject Exception {0}", e.Message);
-            }
-
-            return null;
-        }
         //获取当前登录账户的错题模块信息
         public async FSTask<List<UserMistakeExamData>> GetExamPaperUserSubjectsExam()
         {

@@ -83,30 +83,6 @@ namespace Scripts.Hotfix
 			return jd;
 		}
 
-		/// <summary>
-		/// Stage units are left out of both the id list and the cached unitsData; class, template
-		/// and category come from the first unit, so all units are assumed to share them.
-		/// </summary>
-		public async FSTask GetMyWorks(int subjectId, List<UnitItemMoton> unitsData)
-		{
-			this.unitsData = new List<UnitItemMoton>();
-			// With null or empty input the cached unitsData is still reset to empty, but no
-			// request is made.
-			if (unitsData != null && unitsData.Count > 0)
-			{
-				var unitIds = new List<int>();
-				for (var i = 0; i < unitsData.Count; i++)
-				{
-					if (unitsData[i].unitType != (int) UnitContentType.Stage)
-					{
-						unitIds.Add(unitsData[i].unitId);
-						this.unitsData.Add(unitsData[i]);
-					}
-				}
-
-				await GetMyWorks(subjectId, unitIds.ToArray(),unitsData[0].classId,unitsData[0].templateId,0,unitsData[0].categoryId,-1);
-			}
-		}
 		public async FSTask GetMyWorks(int _subjectId, int[] unitId,int classId,int templateId,int homeworkId,int courseCategoryId,int questionId)
 		{
 			var r = WebAPI.Instance;

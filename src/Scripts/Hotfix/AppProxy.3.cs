@@ -53,29 +53,6 @@ namespace Scripts.Hotfix
 {
     public partial class AppProxy : VeryProxy, IAppProxyClassCenterHandle
     {
-        public async FSTask RequestRelatedExtendLesson(long userId, int subjectId, int templateId, int levelId)
-        {
-            var postDataJson = new
-            {
-                userId = userId,
-                subjectId = subjectId,
-                templateId = templateId,
-                levelId = levelId,
-            };
-            var bytes = await AppWebAPI.RequestAsync(GameDefines.GetLessonsByLevel, HttpMethodType.POST,
-                AppWebAPI.API_GameServerHost, JsonMapper.ToJson(postDataJson), true);
-            if (bytes != null)
-            {
-                var strJson = System.Text.UTF8Encoding.UTF8.GetString(bytes);
-                var jsonData = (JsonData)JsonMapper.ToObject(strJson);
-                // The response must carry both next_state and level_list; it is read without a key
-                // check.
-                ScratchAppBridger.UpdateLittleCourseState((string)jsonData["next_state"]);
-                // ExtendLessons is cleared whenever the raw list is replaced.
-                Mission.Head.ExtnedLessonList = (JsonData)jsonData["level_list"];
-                Mission.Head.ExtendLessons = null;
-            }
-        }
 
         public async FSTask<bool> IsFilterSoftPython()
         {
@@ -1086,15 +1063,6 @@ namespace Scripts.Hotfix
             return result;
         }
 
-        private async FSTask<JsonData> GetDraft(ExamPaperData paperData, bool useCache = false)
-        {
-            var isAssessment = paperData.IsAssessment();
-            // Assessments and ordinary papers use different draft endpoints, both formatted with
-            // the paper id.
-            var requestUrl = isAssessment ? string.Format(GameDefines.postGetAssessmentDraft, paperData.id) : string.Format(GameDefines.postGetQuestionDraft, paperData.id);
-            var url = requestUrl;
-            return await GetDraftFromNetWork(paperData.id.ToString(), true, url);
-        }
         #endregion
 
         #region 通用作业埋点相关

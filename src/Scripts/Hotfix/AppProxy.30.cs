@@ -158,55 +158,6 @@ namespace Scripts.Hotfix
             return full.StartsWith(root, StringComparison.Ordinal);
         }
 
-        /// <summary>
-        /// Returns the response body, or null on any non-success result or exception. Callers must
-        /// check for null.
-        /// </summary>
-        public static async FSTask<byte[]> RequestData(string url, string method = UnityWebRequest.kHttpVerbGET, LitJson.JsonData param = null, Dictionary<string, string> additionalHeader = null)
-        {
-            byte[] result = null;
-            try
-            {
-                UnityWebRequest webRequest = new UnityWebRequest(url, method);
-                // A JSON body and its Content-Type are sent only when param is given. Otherwise
-                // the request carries no upload handler.
-                if (param != null)
-                {
-                    webRequest.SetRequestHeader("Content-Type", "application/json");
-                    var jsonBytes = Encoding.UTF8.GetBytes(param.ToJson());
-                    webRequest.uploadHandler = new UploadHandlerRaw(jsonBytes);
-                }
-                if (additionalHeader != null)
-                {
-                    foreach (var kvp in additionalHeader)
-                    {
-                        webRequest.SetRequestHeader(kvp.Key, kvp.Value);
-                    }
-                }
-                webRequest.downloadHandler = new DownloadHandlerBuffer();
-                await webRequest.SendWebRequest().AsTask();
-                if (webRequest.result == UnityWebRequest.Result.Success)
-                {
-                    byte[] resBytes = webRequest.downloadHandler.data;
-                    webRequest.Dispose();
-                    result = resBytes;
-                    resBytes = null;
-                    return result;
-                }
-                else
-                {
-                    webRequest.Dispose();
-                    result = null;
-                    return result;
-                }
-            }
-            catch (Exception e)
-            {
-                HotLog.Error($"url {url} {method} has e {e.Message}");
-                result = null;
-                return result;
-            }
-        }
         #endregion
 
         #region 上传用户信息
@@ -309,33 +260,6 @@ namespace Scripts.Hotfix
         }
         #endregion
         #region 上传人脸数据
-        public async FSTask UploadFaceData(long userId, byte[] jpgBytes)
-        {
-            try
-            {
-                var webApi = WebAPI.Instance;
-                var content = Convert.ToBase64String(jpgBytes);
-                await webApi.PostFaceImgData(userId, content);
-                var body = new LitJson.JsonData();
-                body["source"] = "upload";
-                body["result"] = webApi.errorCode == 0;
-                body["errorCode"] = webApi.errorCode;
-                // Unlike the check, an upload always overwrites the flag and always notifies, with
-                // errorCode included so listeners can tell a failure apart.
-                AIDogProxy.Instance.IsFaceRecorded = webApi.errorCode == 0;
-                var courseProxy = VeryFacade.Instance.RetrieveProxy("CourseProxy") as CourseProxy;
-                courseProxy?.LearningProxy?.TrackHardwareAiFaceRegistrationResult(webApi.errorCode);
-                VeryFacade.Instance.SendNotification(AIDogProxy.EVT_DOG_REFRESH_FACE_INPUT_STATE, body);
-                webApi = null;
-                content = null;
-                body = null;
-                courseProxy = null;
-            }
-            catch (Exception ex)
-            {
-                UnityEngine.Debug.LogError($"UploadFaceData{ex.Message}");
-            }
-        }
         #endregion
         #region 打开机器人的小程序
         /// <summary>

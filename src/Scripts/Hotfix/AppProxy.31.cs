@@ -16,32 +16,6 @@ namespace Scripts.Hotfix
 {
     public partial class AppProxy : VeryProxy, IAppProxyClassCenterHandle
     {
-        /// <summary>
-        /// Adds one entry, named after the current log file, to the archive. Any failure is logged
-        /// and swallowed, so the caller may still upload a zip with an empty or missing entry.
-        /// </summary>
-        public async FSTask InitZipEntry(ZipArchive zipFile)
-        {
-            string filename = string.Empty;
-            try
-            {
-                string logfileName = Utils.UsedLogFilePath;
-
-                filename = Path.GetFileName(logfileName);
-                var logFile = zipFile.CreateEntry(filename);
-
-                using (var writer = logFile.Open())
-                using (var sw = new StreamWriter(writer))
-                {
-                    var logContent = await GetCustomLog(logfileName);
-                    await sw.WriteAsync(logContent);
-                }
-            }
-            catch (Exception ex)
-            {
-                UnityEngine.Debug.Log($"InitZipEntry() Exception: {ex.Message} filename = {filename}");
-            }
-        }
 
         /// <summary>
         /// Never throws for a missing or unreadable file; it returns an explanatory text instead,
@@ -78,68 +52,6 @@ namespace Scripts.Hotfix
             }
 
             return $"GetCustomLog() filePath = {filePath} retry 3 times failed";
-        }
-
-        /// <summary>
-        /// Returns the uploaded URL, or an empty string when the upload fails or throws. Hints are
-        /// shown and the URL is copied to the clipboard only when tocast is true; the notification
-        /// is skipped when an exception is thrown.
-        /// </summary>
-        private async FSTask<string> DoUploadLog(bool tocast)
-        {
-            string url = "";
-            string msgId = "EVENT_UPLOGSUSUCCESS";
-            string msg = (string)I18NEx.Str("uploadlogfail");
-            if (tocast)
-                Facade.ShowHint((string)I18NEx.Str("uploadlog"));
-            try
-            {
-                using (var zipStream = new MemoryStream())
-                {
-                    // The archive must be disposed before ToArray below; ZipArchive writes the
-                    // central directory only on dispose, so reading the stream inside this block
-                    // would give an incomplete zip.
-                    using (var zipFile = new System.IO.Compression.ZipArchive(zipStream, ZipArchiveMode.Create))
-                    {
-                        await InitZipEntry(zipFile);
-                    }
-
-                    var bytes = zipStream.ToArray();
-                    var ds = DateTime.UtcNow;
-                    // The timestamp in the file name is UTC shifted by a fixed eight hours, so it
-                    // does not follow the device's local zone.
-                    ds = ds.AddHours(8);
-                    // Example: 2024-03-05 14:07:09 UTC becomes "2024-03-05_22-07-09", giving a
-                    // file name such as Log_2024-03-05_22-07-09_{UserId}.zip.
-                    var data = ds.ToString("yyyy-MM-dd_HH-mm-ss");
-                    var osspath = $"UserLogs/{UserId}";
-                    var filename = $"Log_{data}_{UserId}.zip";
-                    url = await WebAPI.Instance.UploadToOss(UserId, bytes, filename, osspath, MultiCdnUpload.SceneId.Log);
-                    if (!string.IsNullOrEmpty(url))
-                    {
-                        if (tocast)
-                            GUIUtility.systemCopyBuffer = url;
-                        msgId = "EVENT_UPLOGSUSUCCESS";
-                        msg = (string)I18NEx.Str("uploadlogsuccess");
-                        WebAPI.Instance.TellServer(userid, url);
-                    }
-                    else
-                    {
-                        msgId = "EVENT_UPLOGFAIL";
-                    }
-                    if (tocast)
-                        Facade.ShowHint(msg);
-                    Facade.SendNotificationImmediately(msgId);
-                    return url;
-                }
-            }
-            catch (Exception e)
-            {
-                Debug.LogError($"up log fial {e.Message}");
-                if (tocast)
-                    Facade.ShowHint(msg);
-                return url;
-            }
         }
 
         /// <summary>
@@ -207,60 +119,6 @@ namespace Scripts.Hotfix
             {
                 Debug.LogError($"Ask4CheckUploadLog error {e?.Message}");
             }
-        }
-
-        public async FSTask RequestAdCampaignConfig()
-        {
-            try
-            {
-                // Throttles requests to one per 60 seconds after the last successful one; the time
-                // is recorded only on success, so failures can be retried at once.
-                if (TimeUtil.GetTimestampSecond() - _lastRequestAdCampaignTime < 60)
-                {
-                    HotLog.Debug($"[IngameAds]RequestAdCampaignConfig rejected, duration from last={TimeUtil.GetTimestampSecond() - _lastRequestAdCampaignTime}");
-                    return;
-                }
-
-                var api = WebAPI.Instance;
-                await api.RequestAdCampaignConfig();
-                if (api.errorCode != 200)
-                {
-                    HotLog.Error($"[IngameAds]RequestAdCampaignConfig Failed, api.errorCode={api.errorCode}");
-                    return;
-                }
-
-                var data = api.requestedData["data"];
-                // A fresh config object replaces the previous one, so settings from the earlier
-                // response do not carry over.
-                ingameAdsConfigs = new IngameAdsConfigs();
-                ingameAdsConfigs.FromJson(data);
-                _lastRequestAdCampaignTime = TimeUtil.GetTimestampSecond();
-            }
-            catch (Exception e)
-            {
-                HotLog.Error("RequestAdCampaignConfig->" + e);
-            }
-        }
-
-        public async FSTask<bool> BindDevice(string deviceName, string macAddress)
-        {
-            var api = WebAPI.Instance;
-            await api.BindDevice(UserId, macAddress, deviceName);
-            // This call treats errorCode 0 as success, unlike the ad request, which checks for
-            // 200.
-            if (api.errorCode == 0)
-            {
-                var data = api.requestedData["data"];
-                return JsonDataExtension.ReadBool(data, "result", false);
-            }
-
-            Debug.LogFormat("alex--- {0} bind device {1}--{2} has error {3}:{4}", UserId, deviceName, macAddress, api.errorCode, api.errorMsg);
-            return false;
-        }
-
-        public async FSTask FetchAndCacheOnlineDropdownOptions(string boardName)
-        {
-            await WebAPI.Instance.FetchAndCacheOnlineDropdownOptions(boardName);
         }
 
         public async FSTask FetchAllOnlineDropdownOptions()

@@ -200,47 +200,6 @@ namespace Scripts.Hotfix
             }
             return string.Empty;
         }
-        public async FSTask RequestGotGiftInfo()
-        {
-            LiveDataChat chatData = LivePlayerManager.Instance.GetLiveData<LiveDataChat>(MsgType.Chat);
-            string url = $"{WebAPI.Instance.roomHost}/live-service/v1/users/{UserId}/room/{CurLiveClassInfo.liveId}/redenvelope";
-            try
-            {
-                using (UnityWebRequest request = HttpRequest.Instance.GetRequest(url))
-                {
-                    await request.SendWebRequest().AsTask();
-                    if (request.result == UnityWebRequest.Result.Success)
-                    {
-                        string res = request.downloadHandler.text;
-                        JsonData jsonData = JsonMapper.ToObject(res);
-
-                        int errcode = (int)jsonData["errcode"];
-                        if (errcode == 0)
-                        {
-                            JsonData red_envelope = jsonData["data"];
-                            if (red_envelope != null && red_envelope.IsArray)
-                            {
-                                chatData.Chat.GotGiftIds.Clear();
-                                for (int i = 0; i < red_envelope.Count; ++i)
-                                {
-                                    string redPacketId = red_envelope[i].ToString();
-                                    chatData.Chat.GotGiftIds.Add(redPacketId);
-                                }
-                            }
-                        }
-                        else
-                        {
-                            HotLog.Error("RequestGotGiftInfo error with code: " + errcode);
-                        }
-                    }
-                }
-            }
-            catch (Exception e)
-            {
-                HotLog.Error("RequestGotGiftInfo error: " + e.Message);
-                throw e;
-            }
-        }
 
         public async FSTask RequestBtcCourseData()
         {
@@ -303,76 +262,5 @@ namespace Scripts.Hotfix
             }
         }
 
-        public async FSTask RequestUnitUnlockInfo(LessonData data)
-        {
-            m_BtcCourseLocked = true; //初始化为不可直接上课
-
-            int courseCategoryType = 1; //直播课程
-
-            string url = $"{WebAPI.Instance.AipHostNew}/einstein-logic/uauth/v1/extended/lesson?userId={UserId}&subjectId={data.subjectId}&categoryType={courseCategoryType}&categoryId={data.categoryId}&extendedLessonId={data.id}&classId={data.classId}";
-            try
-            {
-                using (UnityWebRequest request = HttpRequest.Instance.GetRequest(url))
-                {
-                    await request.SendWebRequest().AsTask();
-                    if (request.result == UnityWebRequest.Result.Success)
-                    {
-                        string res = request.downloadHandler.text;
-                        JsonData jsonData = JsonMapper.ToObject(res);
-
-                        int errcode = (int)jsonData["errcode"];
-                        if (errcode == 0)
-                        {
-                            JsonData jsonBase = jsonData["data"];
-                            if (jsonBase != null)
-                            {
-                                if (jsonBase.ContainsKey("unitUser"))
-                                {
-                                    JsonData unitUser = jsonBase["unitUser"];
-                                    if (unitUser != null)
-                                    {
-                                        m_BtcCourseLocked = unitUser.ReadBool("locked", true);
-                                    }
-                                }
-                            }
-                        }
-                        else
-                        {
-                            HotLog.Error("RequestUnitUnlockInfo error with code: " + errcode);
-                        }
-                    }
-                }
-            }
-            catch (Exception e)
-            {
-                HotLog.Error("RequestUnitUnlockInfo error: " + e.Message);
-                throw e;
-            }
-        }
-
-        public async FSTask<ClassInfo> GetClassInfo(int classId, bool reRequest = false)
-        {
-            if (!reRequest && _classInfo != null)
-                return _classInfo;
-            
-            var url = $"/live-api/v1/crm/teacherInfo?classId={classId}";
-            var response = await ViewTaskQueue.Instance.RequestAsync(url, WebAPI.Instance.ClassInfoHost);
-            if (response.errorCode == 0)
-            {
-                _classInfo = new ClassInfo();
-                var classInfo = response.data["classInfo"];
-                _classInfo.classId = (int) classInfo["classId"];
-                _classInfo.className = (string) classInfo["className"];
-                _classInfo.teacherId = (int) classInfo["counselorId"];
-                var teacherInfo = response.data["teacherInfo"];
-                _classInfo.teacherNickName = (string) teacherInfo["nickname"];
-                _classInfo.teacherAvatarUrl = (string) teacherInfo["avatarUrl"];
-                _classInfo.termId = (int) classInfo["termId"];
-                
-                return _classInfo;
-            }
-
-            return null;
-        }
     }
 }

@@ -474,32 +474,6 @@ namespace Scripts.Hotfix
             cachedLastQuizNode = null;
         }
 
-        /// <summary>
-        /// Clears the running quiz, the cached quiz and the answer state. The loaded node graph is
-        /// cleared by DisposeLiveCourseStaticdata instead.
-        /// </summary>
-        private void DisposeMortonLiveCourseData()
-        {
-            isInLiveCourse = false;
-            AppModule.IsLiveCourseRecord = false;
-            currentQuizNode = null;
-            cachedLastQuizNode = null;
-
-            chapterQuizAnswersDic.Clear();
-            allChaptersNodeCheckpointsDic.Clear();
-
-            isMortonInitialed = false;
-            isMortonDownloaded = false;
-
-            ClearLiveCourseLearningData();
-
-            if (isStudent)
-            {
-                // A student's scene is reset to -1 when leaving the course.
-                SetCurScene(-1);
-            }
-        }
-
         private void ClearLiveCourseLearningData()
         {
             var subject = _courseData.GetSubject(_courseData.LearningSubjectId);

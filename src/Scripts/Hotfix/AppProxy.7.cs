@@ -360,31 +360,6 @@ namespace Scripts.Hotfix
 
         #region ClassStudent
 
-        public async FSTask<string> GetSceneVideoResAsync(int classId, int unitSequence, int courseLevel)
-        {
-            // When a lesson id is set, the first random unit's video is used, and an empty list
-            // gives null. Otherwise the class, level and unit request is used, with the course
-            // symbol when a class is active.
-            if (ClassModule.Instance.LessonId != null)
-            {
-                var units = await WebAPI.Instance.RequestKidsClassSceneRandom(ClassModule.Instance.LessonId.Value);
-                if (units.Count > 0)
-                    return units[0].video;
-                else
-                    return null;
-            }
-            else
-            {
-                string symbol = null;
-                if (this.CurLiveClassInfo != null)
-                {
-                    symbol = this.CurLiveClassInfo.courseSymbol;
-                }
-                var units = await WebAPI.Instance.RequestSceneRandom(classId, courseLevel, unitSequence, symbol);
-                return units.video;
-            }
-        }
-
         #endregion
 
         #region Platforms

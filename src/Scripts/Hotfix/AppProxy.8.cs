@@ -395,21 +395,6 @@ namespace Scripts.Hotfix
         /// accounts on one device.
         /// </summary>
         public string KeyOfShow => SHOWED + userid;
-        async FSTask<JsonData> LoadAreaDataAsync()
-        {
-            WebAPI api = WebAPI.Instance;
-            // Asks for at most 200 area codes in one request. Any entries beyond that are never
-            // loaded.
-            await api.GetAreaCodeAsync(100, 1, 200);
-            // Returns null on any failure so that the caller falls back to the built-in China
-            // entry.
-            if (api.code == 200 && api.errorCode == 0 && api.requestedData != null && api.requestedData["data"] != null)
-            {
-                JsonData jsonData = api.requestedData["data"]["list"];
-                return jsonData;
-            }
-            return null;
-        }
         #endregion
 
         /// <summary>
@@ -686,78 +671,6 @@ namespace Scripts.Hotfix
             }
         }
 
-        /// <summary>
-        /// Filter overload. Each pair in filters becomes a body field, and null means no extra
-        /// filter. No ccid query is added, and every parsed item is kept, meta type included.
-        /// </summary>
-        public async FSTask GetMistakeList(int _subjectId, int courseCategoryId, string mistakeType, int page, int pageSize, Action finishCallback, Dictionary<string, int> filters)
-        {
-            WebAPI api = WebAPI.Instance;
-            if (api.CourseCategoryType == WebAPI.CourseCategoryType.ExamPaper)
-            {
-                await GetExamPaperMistakeList(_subjectId, courseCategoryId, mistakeType, page, pageSize, finishCallback);
-                return;
-            }
-            JsonData _params = new JsonData();
-            // Body fields are added with no prior SetJsonType, so AddTrim determines the JSON
-            // kind.
-            _params.AddTrim("unit_state", mistakeType);
-            if (filters != null)
-            {
-                foreach(var filter in filters)
-                    _params.AddTrim(filter.Key, filter.Value);
-            }
-            var pump = new NetworkPayload
-            {
-                url = WebAPI.VASQK_HOST + "API30/api/stu/mistake/list",
-                body = _params.ToJson(),
-                isJson = true,
-                jsonType = JsonApiType.None,
-                headers = WebAPI.Instance.GetCommonHeader(),
-            };
-            pump.AddQuery("userID", UserId);
-            pump.AddQuery("subject_id", _subjectId);
-            var req = CustomGetRequest.Get(pump);
-            await req.SendAsync();
-            JsonData requestedData = JsonMapper.ToObject(req.downloadHandler.text);
-
-            if (requestedData.ContainsKey("errcode") && (int)requestedData["errcode"] == 0
-                && requestedData.Read("code", -1) == 200
-                && requestedData.ContainsKey("data") && requestedData["data"] != null)
-            {
-                JsonData data = requestedData["data"]; 
-                JsonData items = data.Read("items");
-                /// 知识点对应的 题目列表
-                _unCorrectQuestions.Clear();
-                _unCorrectQuestionDic.Clear();
-
-                _allQuestions.Clear();
-                _allQuestionDic.Clear();
-                foreach (var item in items.ToIEnumerable<JsonData>())
-                {
-                    Question2 question = new Question2();
-                    bool b = question.TryParse(item);
-                    if (mistakeType == DataDefine.ClassWrong) question.isNewest = true;
-                    if (b)
-                    {
-                        _allQuestions.Add(question);
-
-                        _allQuestionDic[question.GetHashCode()] = question;
-
-                        if (question.isCorrect == 2)
-                        {
-                            _unCorrectQuestionDic[question.GetHashCode()] = question;
-                        }
-                    }
-                }
-                HotLog.Info("错题集合", _allQuestions.ConvertToString());
-                finishCallback();
-            }
-            else
-            {
-                Debug.LogFormat("GetMistakeList failed, {0}", req.downloadHandler.text);
-            }
-        }
         /// <summary>
         /// A fire-and-forget wrapper for callers that cannot await. Note that it takes
         /// courseCategoryId before the subject id.
@@ -1180,64 +1093,6 @@ namespace Scripts.Hotfix
             return catalogues;
         }
 
-        //抓取所有用题目
-        public async FSTask<List<MistakeLevelCatalogue>> GetLevelCatalogue(int subjectId, int courseCategoryId)
-        {
-            await NetworkWorkReporterImpl(WorkType.MistakeList);
-
-            await GetMistakeCount(
-                new[] { subjectId },
-                new[] { courseCategoryId }
-            );
-
-            DateTime start = DateTime.Now;
-
-            WebAPI api = WebAPI.Instance;
-            var pump = new NetworkPayload
-            {
-                url = WebAPI.hetu_host  + DataDefine.v3 + "/hetu/readquest/catalogues/for/mistakes",
-                isJson = true,
-                method = UnityWebRequest.kHttpVerbGET,
-                jsonType = JsonApiType.None,
-                headers = GetExtraHeaders(),
-            };
-            pump.AddQuery("ccId", courseCategoryId);
-            pump.AddQuery("subjectId", subjectId);
-            var req = CustomGetRequest.Get(pump);
-            await req.SendAsync();
-            JsonData requestedData = JsonMapper.ToObject(req.downloadHandler.text);
-
-            if ((int)requestedData["errorCode"] != 0)
-            {
-                return null;
-            }
-
-            JsonData catalogData = requestedData["data"]["list"];
-            int count = catalogData.Count;
-            List<MistakeLevelCatalogue> catalogues = new List<MistakeLevelCatalogue>();
-            if (catalogData != null)
-            {
-                for (int i = 0; i < count; ++i)
-                {
-                    ReadQuestLevel catalogInfo = new ReadQuestLevel();
-                    bool b = catalogInfo.TryParse(catalogData[i]);
-                    if (b)
-                    {
-                        MistakeLevelCatalogue catalogue = new MistakeLevelCatalogue(catalogInfo);
-                        catalogue.InitFilterData();
-                        catalogues.Add(catalogue);
-                    }
-                }
-            }
-            catalogues.Sort((a, b) => a.catalogOrder - b.catalogOrder);
-         
-            TimeSpan ts = DateTime.Now - start;
-            // TimeSpan.Seconds is the seconds component (0–59), not the total, so a run of 61 s
-            // logs 1.
-            Log.Info("GetLevelCatalogue @phase0", ts.Seconds, "seconds.");
-            return catalogues;
-        }
-
         /// <summary>
         /// Returns null on error, and also when the server sends no subject. A missing
         /// courseCategoryInfo throws.
@@ -1346,84 +1201,6 @@ namespace Scripts.Hotfix
                 ExamSubject subject = new ExamSubject();
                 subject.TryParse(subjectBody);
                 subject.subjectId = (int)subjectBody["id"];
-                return userSubjectsExam;
-            }
-            else
-            {
-                Debug.LogFormat("GetUserSubjectsExam failed, {0},{1}", code, requestedObject.ToJson());
-                return null;
-            }
-        }
-        /// <summary>
-        /// Morton-category version. The top-level object and each record are parsed as exam data,
-        /// and each record's subject is added as well.
-        /// </summary>
-        public async FSTask<List<UserMistakeExamData>> GetUserSubjectsExam()
-        {
-            List<UserMistakeExamData> userSubjectsExam = new List<UserMistakeExamData>();
-            var api = WebAPI.Instance;
-            var pump = new NetworkPayload
-            {
-                url = WebAPI.hetu_host + DataDefine.v3 + "/hetu/readquest/subjects/user/exam",
-                isJson = true,
-                method = UnityWebRequest.kHttpVerbGET,
-                jsonType = JsonApiType.None,
-                headers = GetExtraHeaders(),
-            };
-            pump.AddQuery("userId", UserId);
-            pump.AddQuery("ccId", (int)WebAPI.CourseCategoryType.Morton);
-            var request = CustomGetRequest.Get(pump);
-            await request.SendAsync();
-
-            if (request.error != null)
-            {
-                return null;
-            }
-            JsonData requestedObject = JsonMapper.ToObject(request.downloadHandler.text);
-            var code = (int)requestedObject["errorCode"];
-            if (code == 0)
-            {
-
-                UserMistakeExamData subjectData = new UserMistakeExamData();
-                bool b = subjectData.TryParse(requestedObject);
-                if (b)
-                {
-                    userSubjectsExam.Add(subjectData);
-                }
-                JsonData requestedData = requestedObject["data"];
-                JsonData dataBody = requestedData["data"];
-                if (dataBody == null)
-                {
-                    return userSubjectsExam;
-                }
-                int count = dataBody.Count;
-
-                // A single ExamSubject instance is reused and added for every record, so all list
-                // slots for subjects point to the last one parsed.
-                ExamSubject subject = new ExamSubject();
-
-
-                for (int i = 0; i < count; ++i)
-                {
-                    var kv = dataBody[i];
-                    UserMistakeExamData exmData = new UserMistakeExamData();
-                    bool p = exmData.TryParse(kv);
-                    if (p)
-                    {
-                        userSubjectsExam.Add(exmData);
-                    }
-                    
-                    JsonData subjectBody = kv["subject"];
-                    if (subjectBody == null)
-                    {
-                        continue;
-                    }
-                    // Reads "_recommend" as a bool, so a record that has a subject but lacks the
-                    // flag throws.
-                    QuestManager.SetNewIcon(subject, (bool)kv["_recommend"]);
-                    subject.TryParse(subjectBody);
-                    userSubjectsExam.Add(subject);
-                }
                 return userSubjectsExam;
             }
             else

@@ -44,62 +44,6 @@ namespace Scripts.Hotfix
 {
     public partial class AppProxy : VeryProxy, IAppProxyClassCenterHandle
     {
-        public async FSTask<bool> SendIMScreenShareMouseCmdMessage(int teacherId, int screenWidth, int screenHeight, float xPercent, float yPercent)
-        {
-            // Sends a CMD message to one teacher with the pointer position as fractions of the
-            // shared screen, plus that screen's size so the receiver can scale. Returns the API
-            // result; an error is only logged, never thrown.
-            var jsonMessage = new LitJson.JsonData();
-            jsonMessage["messageId"] = TimeUtil.GetTimestampMillisecond().ToString();
-            jsonMessage["contentType"] = "CMD";
-
-            var cmdMsgJson = new LitJson.JsonData();
-            cmdMsgJson["type"] = "screen_share_mouse";
-
-            cmdMsgJson["xPercent"] = xPercent;
-            cmdMsgJson["yPercent"] = yPercent;
-            cmdMsgJson["teacherId"] = teacherId;
-            cmdMsgJson["screenWidth"] = screenWidth;
-            cmdMsgJson["screenHeight"] = screenHeight;
-            jsonMessage["cmdMsg"] = cmdMsgJson;
-
-            // The sender is "<IMReveiverPrefix>:<UserId>" and the only recipient is
-            // "teacher:<teacherId>". The errorCode read below is shared on WebAPI.Instance, so a
-            // concurrent request finishing first could overwrite it.
-            var result = await WebAPI.Instance.SendCmdMessage($"{GlobalSettings.IMReveiverPrefix}:{this.UserId}", new[] { $"teacher:{teacherId}" }, jsonMessage);
-
-            if (WebAPI.Instance.errorCode != 0)
-            {
-                Debug.LogErrorFormat("SendIMScreenShareMouseCmdMessage teacherId={0}, errorCode={1}, errorMsg={2}", teacherId, WebAPI.Instance.errorCode, WebAPI.Instance.errorMsg);
-            }
-
-            return result;
-        }
-
-        public async FSTask<bool> SendIMScreenShareCloseCmdMessage(int teacherId)
-        {
-            // Tells the teacher that screen sharing has ended. It uses the same envelope and
-            // addressing as the mouse command but carries only the teacher id.
-            var jsonMessage = new LitJson.JsonData();
-            jsonMessage["messageId"] = TimeUtil.GetTimestampMillisecond().ToString();
-            jsonMessage["contentType"] = "CMD";
-
-            // Timestamp-in-milliseconds message id; two sends within the same millisecond share an
-            // id.
-            var cmdMsgJson = new LitJson.JsonData();
-            cmdMsgJson["type"] = "screen_share_finish";
-
-            cmdMsgJson["teacherId"] = teacherId;
-            jsonMessage["cmdMsg"] = cmdMsgJson;
-            var result = await WebAPI.Instance.SendCmdMessage($"{GlobalSettings.IMReveiverPrefix}:{this.UserId}", new[] { $"teacher:{teacherId}" }, jsonMessage);
-
-            if (WebAPI.Instance.errorCode != 0)
-            {
-                Debug.LogErrorFormat("SendIMScreenShareCloseCmdMessage teacherId={0}, errorCode={1}, errorMsg={2}", teacherId, WebAPI.Instance.errorCode, WebAPI.Instance.errorMsg);
-            }
-
-            return result;
-        }
 
 
         public int UnreadPrompTipCount
@@ -271,12 +215,6 @@ namespace Scripts.Hotfix
             return result;
         }
 
-        //发送CMD消息
-        public async FSTask<bool> SendCmdMessage(CmdMsgBody message)
-        {
-            var result = await WebAPI.Instance.SendCmdMessage(message);
-            return result;
-        }
         //发送跳过闯关指令
         public async FSTask<bool> SendSkipChallengeCmdMessage(string classInfoStr, LearningInfo learningInfo, int errorCode, long replyMessageId)
         {
@@ -311,17 +249,6 @@ namespace Scripts.Hotfix
             };
             var result = await WebAPI.Instance.SendCmdMessage(msgBody);
             return result;
-        }
-
-        public async FSTask GetProjectPromptConfig(long userId, int classId, int unitId, int questionId)
-        {
-            var result = await WebAPI.Instance.GetProjectPromptConfig(userId, classId, unitId, questionId);
-            if (WebAPI.Instance.errorCode != 0)
-            {
-                // The log label says SendRecallMessage, so this method's failures appear under
-                // that name in the logs.
-                Debug.LogErrorFormat("SendRecallMessage({0}) errorCode={1}, errorMsg{2}", userId, WebAPI.Instance.errorCode, WebAPI.Instance.errorMsg);
-            }
         }
 
         /// <summary>
@@ -417,20 +344,6 @@ namespace Scripts.Hotfix
                 return;
             }
             Debug.LogFormat("GetPresetVoiceAndVideoConfig Success, classId: {0}, unitId: {1}", classId, unitId);
-        }
-
-        public async FSTask GetLockScreenData(int classId, int unitId)
-        {
-            var result = await WebAPI.Instance.GetLockScreenData(classId, unitId);
-            if (WebAPI.Instance.errorCode != 0)
-            {
-                Debug.LogErrorFormat("GetLockScreenData Fail, classId: {0}, unitId: {1}, errorCode: {2}, errorMsg: {3}", classId, unitId, WebAPI.Instance.errorCode, WebAPI.Instance.errorMsg);
-                return;
-            }
-            // The lock-screen data is cached per username, so a different login reads its own
-            // cache.
-            Utility.CourseniCache.SaveCessonToLocal(EnvFactory.Create().username, Models.Lession.Common.LockScreenDataType, Models.Lession.Common.UnLockScreenDataKey, WebAPI.Instance.getLockScreenData);
-            Debug.LogFormat("GetLockScreenData Success, classId: {0}, unitId: {1}", classId, unitId);
         }
 
         public OnlineCompileOption BuildOnlineCompileOption(string code, int lan, string judge, int lib, string libVersion)

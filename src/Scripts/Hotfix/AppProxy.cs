@@ -979,7 +979,6 @@ namespace Scripts.Hotfix
         float _lastRequestTime = 0;
         //请求时间间隔，60
         private const float _requestInterval = 60.0f;
-        int _session;
         public DateTime ServerDate;
 
         ///gc

@@ -92,25 +92,6 @@ namespace Scripts.Hotfix
             IDEProxy.IsKeyBoardShown = () => _commonQuickInput?.IsShown ?? false;
         }
 
-        async FSTask OnResult(string result)
-        {
-            // Any output carrying the pass marker counts as a pass; anything else with the prefix
-            // is shown as an error with the prefix removed.
-            if (result.Contains("::edu_result:pass"))
-            {
-                AnswerBuildParam.Builder param = this.QueryCachedCommitAnswerParamBuilder(true);
-                param.SetIsRight(1);
-                // The pass display is awaited before committing, so the answer is submitted only
-                // after it completes.
-                await this.ShowPass();
-                this.TryCommitCurrentQuestionAnswer(param, true, false);
-            }
-            else
-            {
-                this.CombineErrorToTerminalAndErrorBox(result.Replace("::edu_result:", ""), true, false, null, true);
-            }
-        }
-
         private void OnIdeFocus(ZenFulcrum.EmbeddedBrowser.JSONNode args)
         {
             this.isIdeFocus = true;

@@ -202,46 +202,6 @@ namespace Scripts.Hotfix
             }
         }
         
-        private async FSTask<JsonData> GetGrammarJsonData()
-        {
-            JsonData jsonData = null;
-            int times = 5;
-            // Up to 5 tries; the 500 ms pause only happens when the JSON parses but lacks
-            // "noticeDict". An exception retries at once.
-            for (int i = 0; i < times; i++)
-            {
-                try
-                {
-                    string result = "";
-                    result = await _cppCodeCommonInfo.GetJsRegexFromWebJson(_cppCodeCommonInfo.grammarJudgementUrl);
-
-                    jsonData = JsonMapper.ToObject(result);
-                    if (jsonData.ContainsKey("noticeDict"))
-                    {
-                        // The content is only cached when the rules are valid, so a failed fetch
-                        // never overwrites earlier rules.
-                        if (!string.IsNullOrEmpty(result))
-                        {
-                            _cppCodeCommonInfo.grammarJsonContent = result;
-                        }
-                        _jsFileStatus = true;
-                        return jsonData;
-                    }
-                    else
-                    {
-                        await FSTask.Delay(500);
-                    }
-                }
-                catch (Exception e)
-                {
-                    IL2Log.LogOnline(e.Message, "CppCodeViewControllerGetGrammarJsonData");
-                }
-            }
-            // After all tries fail this returns the last parsed object without "noticeDict", or
-            // null if every try threw.
-            return jsonData;
-        }
-        
         /// <summary>
         /// Returns false if the condition became true and true on timeout or cancellation; the
         /// callback runs in both cases.

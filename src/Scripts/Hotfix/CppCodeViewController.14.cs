@@ -24,18 +24,6 @@ namespace Scripts.Hotfix
 {
     public partial class CppCodeViewController : ScratchMortonViewController, ICodeIdeViewController
     {
-        private async FSTask CheckJsCodeUpdate()
-        {
-            try
-            {
-                await CheckJsCode();
-                await CodeCommonMission.InitMissionJsCodeUpdate(CppConstDefine.WebCodeType);
-            }
-            catch (Exception ex)
-            {
-                Debug.LogError("CheckJsCodeUpdate---" + ex.Message);
-            }
-        }
 
         /// <summary>
         /// 创建Webview

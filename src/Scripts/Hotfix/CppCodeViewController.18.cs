@@ -28,53 +28,6 @@ namespace Scripts.Hotfix
         
         #region web验证内容
 
-        //打开代码文件
-        async FSTask OpenFile(string fileFullName)
-        {
-            // Files are opened here only for the Skulpt IDE type. Other types ignore the request.
-            if (_cppCodeCommonInfo.ideType == PythonSoftIdeType.Skulpt)
-            {
-                if (File.Exists(fileFullName))
-                {
-                    string fileName = GetFileName(fileFullName);
-                    // Reopening the file that is already current does nothing, so unsaved editor
-                    // text is not reloaded.
-                    if (fileName != curOpenFileName)
-                    {
-                        if (!string.IsNullOrWhiteSpace(curOpenFileName))
-                        {
-                            // The current editor text is stored in memory before switching,
-                            // otherwise edits to the previous file would be lost.
-                            await SaveEditingStrToMem(curOpenFileName, null);
-                        }
-
-                        string code = string.Empty;
-                        // Pages already open keep their in-memory code. Otherwise the memory copy
-                        // is preferred, and the disk is read only when no copy exists, with the
-                        // result cached for later switches.
-                        if (!openCodePages.Contains(fileName))
-                        {
-                            code = GetCodeFromMemByFileName(fileName);
-                            if (code == null)
-                            {
-                                code = File.ReadAllText(fileFullName);
-                                AddCodeToMemByName(fileName, code);
-                            }
-                        }
-
-                        AddCodeFileList(fileName, false);
-                    }
-                }
-                else
-                {
-                    // A path that no longer exists only refreshes the current-file state and the
-                    // file list.
-                    CheckCurOpenFile();
-                    RefreshCodeItem();
-                }
-            }
-        }
-
         async FSTask Handle_updateCode(INotification notification)
         {
             // Non-string notification bodies are ignored.
@@ -83,15 +36,6 @@ namespace Scripts.Hotfix
             {
                 await OpenFile(fileFullName);
             }
-        }
-
-        //编辑器代码是否有改动
-        public async FSTask<bool> IsCodeChanged()
-        {
-            string editorCode = await GetEditorString(-1L);
-            // The comparison is against _originCodes, so any difference, including whitespace,
-            // counts as a change.
-            return editorCode != _originCodes;
         }
 
         //浏览器中设置是否显示
@@ -145,44 +89,6 @@ namespace Scripts.Hotfix
             isReseting = false;
         }
         
-
-        //获取语法判定内容数据
-        async FSTask<string> GetGrammarJsonData()
-        {
-            string result = string.Empty;
-            var cyc = 5;
-            int myCount = 0;
-            string tempString = "";
-            // There are up to 5 attempts. A reply without "noticeDict" waits 500 ms before the
-            // next try, but a thrown exception retries at once. If every attempt fails, the empty
-            // string is returned.
-            while (myCount < cyc)
-            {
-                try
-                {
-                    tempString = await _cppCodeCommonInfo.GetJsRegexFromWebJson(_cppCodeCommonInfo.grammarJudgementUrl);
-                    // Only a reply containing "noticeDict" counts as valid grammar data. It is
-                    // cached on _cppCodeCommonInfo and marks the JS file status as set.
-                    if (tempString.Contains("noticeDict"))
-                    {
-                        _cppCodeCommonInfo.grammarJsonContent = tempString;
-                        result = tempString;
-                        _jsFileStatus = true;
-                        break;
-                    }
-
-                    await FSTask.Delay(500);
-                }
-                catch (Exception e)
-                {
-                    IL2Log.LogOnline(e.Message, "CppCodeViewControllerGetGrammarJsonData");
-                }
-
-                myCount++;
-            }
-
-            return result;
-        }
 
         //使用ResetBrowserPage进行重置页面前，未经二次验证文件，设置无效状态
         public void SetNoVerifyState()
@@ -394,7 +300,6 @@ namespace Scripts.Hotfix
             return false;
         }
 
-        private bool isReseting = false;
 
         #endregion
     }

@@ -178,30 +178,6 @@ namespace Scripts.Hotfix
             }
         }
         
-        /// <summary>
-        /// Returns the downloaded bytes, or null when the download service gives none.
-        /// </summary>
-        async FSTask<byte[]> GetDataFromServer(string ur, string resetDefaultUrl = null,bool useLocalCache = true)
-        {
-            var bytes = await DownloadService.DownloadDataTaskAsync(ur,resetDefaultUrl,useLocalCache);
-            if (bytes != null)
-            {
-                try
-                {
-                    return bytes;
-                }
-                catch (Exception e)
-                {
-                    Console.WriteLine(e);
-                    return null;
-                }
-            }
-            else
-            {
-                return null;
-            }
-        }
-
         async FSTask<byte[]> GetContentFromServer(string ur, System.Action<byte[]> callBack = null,bool isUseCache = true)
         {
             var bytes =  await DownloadService.DownloadDataTaskAsync(ur,null,isUseCache);
@@ -761,18 +737,6 @@ namespace Scripts.Hotfix
                 // false.
                 return this.popupCaches != null && this.popupCaches.Count <= 1;
             }
-        }
-        async FSTask<string> SubmissionCode()
-        {
-            string result = "";
-            bool waitGetCodes = false;
-            _ideBrowser?.EvaluateJavaScript("GetEditorValue()", codes => { result = codes; waitGetCodes = true; });
-            while (!waitGetCodes)
-            {
-                await Task.Delay(200);
-            }
-
-            return result;
         }
         
         /// <summary>

@@ -698,11 +698,6 @@ namespace Scripts.Hotfix
             }
         }
         
-        private async FSTask OnClickBtnHomeWork() {
-            HookClickBtnHomeWork();
-            await SubmitProject(_questionTemplate as CodeQuestionTemplate, _runProjectFeature == RunFeature.Play);
-        }
-
         /// <summary>
         /// The thumbnail size comes from the course settings and is saved as the snapshot of the
         /// current question.

@@ -179,29 +179,6 @@ namespace Scripts.Hotfix
 
       
 
-        private async FSTask<bool> UnzipFileToDir(Byte[] data, String fileName)
-        {
-           
-            //要把解压后的文件拷贝到shineTimeCode里，这里要用到协程 利用Application.persistentDataPath临时存储解压文件
-
-
-            var upLoadZipPath = ProjectPath + CppConstDefine.UploadFilesZipStr;
-            var path = ProjectPath + fileName;
-            //解压到tempzip里
-            ExtractCodeToPath(data, upLoadZipPath, true);
-            await FSTask.Delay(100);
-            skulptZipName = fileName;
-            if (string.IsNullOrEmpty(skulptZipName))
-            {
-                Debug.LogWarning($"问题在压缩包在没有解压完成，线程提前结束，直接读取：0");
-
-            }
-            //再解压到指定目录
-            ExtractCodeToPath(data, path, true);
-
-            return true;
-        }
-
         private string GetFileName(string fullName)
         {
             var splitStr = fullName.Split(workspace + "/");
@@ -213,48 +190,12 @@ namespace Scripts.Hotfix
         }
 
         /// <summary>
-        /// 检查JS文件,如果有更新，需要强制下载一次
-        /// </summary>
-        /// <returns></returns>
-        private async FSTask CheckJsCodeUpdate()
-        {
-            string currTime = DataCache.Instance.GetClientSetting(currVersionKey);
-            string lastTime = DataCache.Instance.GetClientSetting(lastVersionKey);
-            var currCodeJs = System.IO.Path.Combine(ProjectPath + WebIdeStr, CppConstDefine.ScrachJsCode + ".js");
-            if (!File.Exists(currCodeJs))
-            {
-                await ForceDownloadJsCode();
-                return;
-            }
-            if (lastTime != currTime)
-            {
-                _jsFileStatus = false;
-                _jsValueContent = null;
-                await ForceDownloadJsCode();
-                DataCache.Instance.SaveClientSetting(currVersionKey, lastTime);
-                await FSTask.Delay(500);
-                await CheckJsCode();
-            }
-        }
-        /// <summary>
         /// 强制下载JS代码
         /// </summary>
         /// <returns></returns>
         private async FSTask ForceDownloadJsCode()
         {
             await DownloadJsCode("1");
-        }
-        private async FSTask DownloadJsCode(string timeStr)
-        {
-            _jsValueContent = System.Text.Encoding.UTF8.GetString(AppModule.Instance.TapCacheManager.LoadContent("Bundles/CodeResoureJS/CodeIDE/" + CppConstDefine.ScrachJsCode + ".js"));
-            if (!string.IsNullOrEmpty(_jsValueContent))
-            {
-                var codeJs = System.IO.Path.Combine(ProjectPath + WebIdeStr, CppConstDefine.ScrachJsCode + ".js");
-                File.WriteAllText(codeJs, _jsValueContent);
-            }
-            else {
-                IL2Log.LogWarning("代码加载失败");
-            }
         }
 
         /// <summary>
@@ -435,38 +376,6 @@ namespace Scripts.Hotfix
                     }
                 }
                 await FSTask.Delay(100);
-            }
-        }
-        private async FSTask CheckPopupView(UIPopup popup, bool show)
-        {
-            var t = popup.Top;
-            if (t != null)
-            {
-                if (t.ViewName == "CommFormUser.Common" ||
-                    t.ViewName == "CommFormImgAndTip.Common" ||
-                    t.ViewName == "CommFormRecord.Common" ||
-                     t.ViewName == "CommContact.Common" ||
-                      t.ViewName == "CommFormRecord.Common" ||
-                    t.ViewName == "CommFormMulti.Common" ||
-                    t.ViewName == "CommFormSetting.Common" ||
-                    t.ViewName == "CommFormImgList.Common" ||
-                    t.ViewName == "CommFormTimeDate.Common" ||
-                    t.ViewName == "CommFormTipUser.Common" ||
-                    t.ViewName == "CommGridTable.Common" ||
-                    t.ViewName == "CommForm2ColChoose.Common" ||
-                    t.ViewName == "CommFormCell.Common" ||
-                    t.ViewName == "CommFormDefault.Common")
-                {
-                    if (_ideBrowser != null)
-                    {
-                        //iOS上Unity的输入法切换Bug，原因是由于我们开启了EmbeddedBrowser.keyboardGestureListener去监听iOS系统键盘的弹出
-                        //导致其他弹窗界面（比如运镜窗口）中也会弹出Unity输入法，详情参见Unity ease 1351307
-                        if (show)
-                        {
-                            SetIdeFocused(false);
-                        }
-                    }
-                }
             }
         }
 
@@ -1085,19 +994,6 @@ namespace Scripts.Hotfix
                         SetIdeFocused(false);
                     }
                 }
-            }
-        }
-        private async FSTask HandleMagicPythonNotice(string statusStr, string msgStr)
-        {
-            var ret = JsonMapper.ToObject(ResponseJson);
-
-            if (statusStr == "147")
-            {
-                //修改答案
-                await VeryFS.Utilities.Async.FSTask.Delay(100);
-                string input = (string)ret["str"];
-                await VeryFS.Utilities.Async.FSTask.Delay(400);
-                CallIDEJsWithCallBack("SetEditCommand", input);
             }
         }
         private async FSTask SaveEditingStrToMem(string fileName, Action callBack = null)

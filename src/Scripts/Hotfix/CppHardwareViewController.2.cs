@@ -43,14 +43,6 @@ namespace Scripts.Hotfix
     public partial class CppHardwareViewController : ScratchMortonViewController
     {
 
-        private async FSTask<byte[]> GetDataFromServer(string ur)
-        {
-            UnityWebRequest request = UnityWebRequest.Get(ur);
-            await request.SendWebRequest();
-            byte[] bytes = request.downloadHandler.data;
-            return bytes;
-        }
-
         #region Browser相关
 
         /// <summary>
@@ -77,30 +69,12 @@ namespace Scripts.Hotfix
             }
         }
 
-        // 检查服务器的js code是否有更新, 如果有则更新
-        private async FSTask CheckJsCodeUpdate()
-        {
-        }
-
-        // 下载cpp ide代码
-        private async FSTask DownloadJsCode(string timeStr)
-        {
-
-
-        }
-
 
         #endregion
 
 
         #region 项目数据
 
-        async FSTask<bool> InitProjectData()
-        {
-
-            return false;
-        }
-        
         async FSTask InitViewData()
         {
          
@@ -785,10 +759,6 @@ namespace Scripts.Hotfix
             
         }
 
-        private async FSTask SetEditorString(string str)
-        {
-        }
-
         private void GetCodes(Action<string> callback)
         {
             try
@@ -815,11 +785,6 @@ namespace Scripts.Hotfix
 
 
             return string.Empty;
-        }
-
-        async FSTask SetFontSize(FontSize fntSize)
-        {
-
         }
 
         private void OnClickImport()

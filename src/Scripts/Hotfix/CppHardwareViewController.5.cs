@@ -90,34 +90,6 @@ namespace Scripts.Hotfix
             });
         }
 
-        private async FSTask CheckBoard()
-        {
-            while (true)
-            {
-                try
-                {
-                    if (HardwareManager.Instance.HardwareStatus != HardwareStatusEnum.Connected)
-                    {
-                        HandleDownloadProgress(HardwareStageEnum.Error, 0);
-                        return;
-                    }
-                    _isDownloading = true;
-                    await CheckFsConnect();
-                    HandleDownloadProgress(HardwareStageEnum.ClientChecked, 0);
-                    Hardware.CheckBoard();
-                    await ClearNVM();
-                    HandleDownloadProgress(HardwareStageEnum.BoardChecked, 0);
-                    break;
-                }
-                catch (Exception e)
-                {
-                    TipPopupDialog.Show(e.Message);
-                    HandleDownloadProgress(HardwareStageEnum.Error, 0);
-                    return;
-                }
-            }
-        }
-
         private void OnClickBtnBrowser()
         {
         }
@@ -557,20 +529,6 @@ namespace Scripts.Hotfix
             {
                 var path = dict["func"].ToString();
                 _ideBrowser?.OnMessageReceived?.Invoke(path, dict);
-            }
-        }
-
-        private async FSTask CppToPython(string cppCodes)
-        {
-            Debug.Log($"CppHardwareViewController-CppToPython {cppCodes}");
-            _cppToPythonConvertResult.isConverting = true;
-            var codesB64 = Base64Decoder.Base64Encode(cppCodes);
-            string str = "{\"func\": \"C2PCodes\",\"codes\":\"" + codesB64 + "\"}";
-            HandleJsPostUnityFunc(str);
-            while (_cppToPythonConvertResult.isConverting)
-            {
-                await FSTask.Delay(200);
-                Debug.Log($"CppHardwareViewController-CppToPython convert time{Time.time}");
             }
         }
 

@@ -213,23 +213,5 @@ namespace Scripts.Hotfix
         }
 
 
-        async FSTask<byte[]> DownloadProject(string projectUrl)
-        {
-            HotLog.LogTrack(TAG, $"DownloadProject {projectUrl}");
-            if (string.IsNullOrEmpty(projectUrl))
-            {
-                Debug.LogError("python projectUrl is empty or null");
-                return null;
-            }
-            try
-            {
-                return await WebRequestUtil.DownLoadFile(projectUrl, OnProjectDownload);
-            }
-            catch (Exception e)
-            {
-                Debug.LogErrorFormat("CppHardwareViewController DownloadProject {1} exception {0}", e.ToString(), projectUrl);
-                return null;
-            }
-        }
     }
 }

@@ -312,7 +312,7 @@ namespace Scripts.Hotfix
         /// <summary>
         /// Pushes code into the web editor. Exceptions are logged and not rethrown.
         /// </summary>
-        public override async FSTask SetEditorString(string str)
+        public async FSTask SetEditorString(string str)
         {
             try
             {

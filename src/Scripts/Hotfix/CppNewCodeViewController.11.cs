@@ -156,22 +156,6 @@ namespace Scripts.Hotfix
 
         #endregion
         #region IDE->Web.js->App 事件接收
-        /// <summary>
-        /// Waits until the running UI state clears before dropping the browser reference and
-        /// calling the base removal. This prevents a running execution from touching a released
-        /// browser. Notifications are unregistered first so no new events arrive during the wait.
-        /// </summary>
-        public override async void OnRemove()
-        {
-            Notifier.UnregisterAll(this);
-            _isIdeRegisterReady = false;
-
-            LogHelper.Log("PythonScriptIDE", "Unregister");
-
-            await FSUniTask.WaitUntil(() => _isRunningUIState == false);
-            _ideBrowser = null;
-            base.OnRemove();
-        }
 
 
         #endregion
@@ -601,32 +585,6 @@ namespace Scripts.Hotfix
             return true;
         }
 
-        public async FSTask<bool> InitProjectData(byte[] bytesData = null, string filePath = "")
-        {
-            try
-            {
-                OnlineCssManager.Instance.Start();
-                // Either argument routes to GetProjectData, but only bytesData is passed on;
-                // filePath alone results in a null byte array.
-                if (bytesData != null || !string.IsNullOrEmpty(filePath))
-                {
-                    return await GetProjectData(bytesData);
-                }
-                else
-                {
-                    InitDefaultCode();
-                }
-            }
-            catch (Exception)
-            {
-                // 捕获所有可能的异常
-                return false;
-            }
-
-            // The default-code path also returns false. Only GetProjectData can report success.
-            return false;
-        }
-
         /// <summary>
         /// 关于javascript脚本数据所有对外接口
         /// </summary>
@@ -974,42 +932,6 @@ namespace Scripts.Hotfix
         }
 
 
-        public async FSTask<string> ErrorExpalin(CPPNewErrorInfo newErrorInfo)
-        {
-            if (newErrorInfo == null)
-            {
-                return "";
-            }
-            // The server expects one-based line and column numbers and an inclusive length, so
-            // each of the zero-based values is incremented by one.
-            int ParsedColumnNumber = newErrorInfo.ParsedColumnNumber + 1;
-
-            // 获取当前作者
-            Tuple<long, string> authorize = GetAuthorize();
-
-            // 设置参数
-            var param = new Dictionary<string, object>();
-            param["userId"] = authorize.Item1;
-            // Without source content, the request rebuilds the full program from the prelude,
-            // template and trailer so server line numbers match the compiled code.
-            param["code"] = newErrorInfo.Info_SourceContent == null ? frontCode + templeteCode + endCode : newErrorInfo.Info_SourceContent;
-            param["errorMessage"] = newErrorInfo.ErrorMessage;
-            param["lineNumber"] = newErrorInfo.LineNumber + 1;
-            param["questionId"] = _cppCodeCommonInfo.questionId;
-            param["columnNumber"] = ParsedColumnNumber; // 开始列；
-            param["errorLength"] = newErrorInfo.HighlightLength + 1; // 错误长度
-            param["infoQuestions"] = _cppCodeCommonInfo.infoQuestions;
-            param["language"] = "C++";
-
-            // 获取JSON串
-            ResponseHelper httpResponse = null;
-            await LoadingView.WaitingAction(async () =>
-            {
-                httpResponse = await Post<SimpleResponse>(DarkaConstDefine.ErrorExplainUrl, null, string.Empty, param, false);
-            });
-
-            return "";
-        }
         #endregion
 
     }

@@ -80,47 +80,6 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
     #region 系统配置处理表格
 
     /// <summary>
-    /// Tries the fetch at most 5 times and stops at the first reply whose JSON has "noticeDict". A
-    /// thrown error skips the 500 ms wait, so failures retry at once. If every try fails, returns
-    /// the last parsed object, which may lack "noticeDict", or null.
-    /// </summary>
-    public async FSTask<JsonData> GetGrammarJsonData()
-    {
-        JsonData dataObject = null;
-        var requestTime = 5;
-        var i = 0;
-        var text = "";
-        while (i < requestTime)
-        {
-            try
-            {
-                var grammarString =
-                    await _cppCodeCommonInfo.GetJsRegexFromWebJson(_cppCodeCommonInfo.grammarJudgementUrl);
-
-                text = grammarString;
-                dataObject = LitJson.JsonMapper.ToObject(text);
-                if (dataObject.ContainsKey("noticeDict"))
-                {
-                    if (!string.IsNullOrEmpty(text))
-                        _cppCodeCommonInfo.grammarJsonContent = text;
-                    _jsFileStatus = true;
-                    break;
-                }
-
-                await FSTask.Delay(500);
-            }
-            catch (Exception e)
-            {
-                IL2Log.LogOnline(e.Message, "CppNewCodeViewControllerGetGrammarJsonData");
-            }
-
-            i++;
-        }
-
-        return dataObject;
-    }
-
-    /// <summary>
     /// Same retry as above, but only checks the text for "noticeDict" without parsing it; returns
     /// an empty string after 5 misses.
     /// </summary>

@@ -301,7 +301,7 @@ namespace Scripts.Hotfix
         /// Polls every 200 ms and counts 0.2 s per poll, so the default 3 s gives at most 15 polls.
         /// Returns false as soon as the condition holds. Returns true on timeout or cancellation.
         /// </summary>
-        public async FSTask<bool> TimeOutCheck(Func<bool> condition, float time = 3f,string funcname="null")
+        public async FSTask<bool> TimeOutCheck(Func<bool> condition, float time,string funcname)
         {
             float currentTime = 0f;
             float timestep = 0.2f;
@@ -330,31 +330,5 @@ namespace Scripts.Hotfix
             return true;
         }
 
-        /// <summary>
-        /// Checks once before the loop, so a condition that already holds returns without any
-        /// delay.
-        /// </summary>
-        public async FSTask<bool> TimeOutCheck(Func<bool> condition, float time = 8f, int internalTime=10, string funcNane="")
-        {
-            if (condition())
-            {
-                return false;
-            }
-            var currentTime = 0f;
-            var timestep = 0.2f;
-            // Each pass adds 0.2 whatever internalTime is. With the defaults (8 and 10 ms) that
-            // makes 40 passes, about 0.4 s of delay plus frame time, not 8 s.
-            while (currentTime < time && !exitClassTokenSource.Token.IsCancellationRequested)
-            {
-                if (condition())
-                {
-                    return false;
-                }
-                await FSTask.Delay(internalTime);
-                currentTime += timestep;
-            }
-            IL2Log.LogError($"方法执行超时->是否主动取消{exitClassTokenSource?.Token.IsCancellationRequested}"+funcNane,TAG);
-            return true;
-        }
     }
 }

@@ -136,34 +136,6 @@ namespace Scripts.Hotfix
 
         #endregion
 
-        private async FSTask<bool> UnzipFileToDir(byte[] data, string fileName)
-        {
-            skulptZipName = GetZipName(fileName).Replace(".zip", "");
-            bool unZipFlag;
-            while (true)
-            {
-                unZipFlag = IL2CppUtility.UnZipProject(data, ProjectPath + skulptZipName, false);
-                if (unZipFlag == false)
-                {
-                    Debug.Log($"{nameof(CppNewCodeViewController)} UnzipFileToDir IDE退出 ");
-                    var restart = await VeryFS.Framework.Runtime.UIModule.MsgBox("解压工程包出错", "项目工程解压失败，是否重试",
-                        VeryFS.Framework.Runtime.MsgBoxType.Ok, "ideLoadErr", null);
-                    if (restart == 0)
-                    {
-                        Facade.SendNotification("IDE_QUIT_FROM_ERR");
-                        Debug.Log($"{nameof(CppNewCodeViewController)} UnzipFileToDir IDE退出 完成");
-                        break;
-                    }
-                }
-                else
-                {
-                    break;
-                }
-            }
-
-            return unZipFlag;
-        }
-
         #region jscode相关
 
         /// <summary>

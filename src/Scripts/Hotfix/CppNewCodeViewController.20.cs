@@ -22,20 +22,6 @@ namespace Scripts.Hotfix
 {
     public partial class CppNewCodeViewController:ScratchMortonViewController, ICodeIdeViewController
     {
-        async FSTask CheckJsCodeUpdate()
-        {
-            try
-            {
-                await CheckJsCodeUpdate();
-                await CodeCommonMission.InitMissionJsCodeUpdate(CppNewConstDefine.WebCodeType);
-            }
-            catch (Exception e)
-            {
-                Debug.LogError("CheckJsCodeUpdate---"+e.Message); 
-            }
-
-            
-        }
 
         async FSTask<bool> CreateWebBrowser()
         {

@@ -59,82 +59,6 @@ namespace Scripts.Hotfix
 			FairyGUI.Stage.inst.SetFocus(GRoot.inst.displayObject, true);
 		}
 	}
-	private async FSTask HandleMagicPythonNotice(string statusStr, string msgStr)
-	{
-
-		IL2Log.LogOnline($"HandleMagicPythonNotice->{statusStr}->{msgStr}", TAG);
-		var isRight = (statusStr == "过关");
-		int rightCode = GetIsRightStatus(isRight);
-		// A pass always gives 1. A failure that has a message gives 0. A failure with no message
-		// keeps the value from GetIsRightStatus.
-		rightCode = isRight ? 1 : !string.IsNullOrEmpty(msgStr) ? 0 : rightCode;
-		// The cached builder may already hold a result from an earlier run. It is overwritten
-		// below and only logged here.
-		var ansParamBuilder = QueryCachedCommitAnswerParamBuilder(true);
-		msgStr = string.IsNullOrEmpty(msgStr) ? "" : msgStr;
-		if (ansParamBuilder.IsRight != -1)
-		{
-			IL2Log.LogOnline($"[46013] 查询到已有状态的Builder: {ansParamBuilder.IsRight}");
-		}
-		ansParamBuilder.SetIsRight(rightCode);
-		if (!isRight)
-		{
-			JsonData jsonData = new JsonData()
-            {
-				["step"] = "result",
-				["detail"] = msgStr,
-			};
-			ansParamBuilder.SetErrorInfo($"{jsonData.ToJson()}");
-
-			ansParamBuilder.SetRunErrorType(RunCodeErrorType.notErrorReg);
-		}
-		else
-		{
-			ansParamBuilder.SetErrorInfo("");
-		}
-		if (!string.IsNullOrEmpty(this._cppCodeCommonInfo.projectExtendJson))
-			ansParamBuilder.SetEditableData(await GetEditableData(), this._cppCodeCommonInfo.projectExtendJsonMD5, this._cppCodeCommonInfo);
-		else
-			ansParamBuilder.SetEditableData("", "");
-
-		// The run flag is cleared before the save and before any early return, so the external
-		// judging branch also sees the run as finished.
-		this._cppCodeCommonInfo.isOJScratchRuning = false;
-		if ((!IsExamPaper()) && (!this._cppCodeCommonInfo.isFreeCreation))
-			await SaveAsync(autoSave: false, "AutoSave");
-
-		// With external judging, that handler takes over the result display. The pass and fail
-		// notifications below are skipped.
-		if (this.UseExJudging)
-		{
-			this.OnCppNewJsCCScratchEnd(statusStr, msgStr);
-			return;
-		}
-
-		if (statusStr == "过关")
-		{
-			ExcutePythonFinish();
-			StopRun(false);
-			VeryFacade.Instance.SendNotification("EVT_CPP_SCRATCH_RUN_RESULT", ScratchRunResult.Success);
-			await ShowPass();
-		}
-		else
-		{
-			if ((statusStr == "运行结束"))
-			{
-				VeryFacade.Instance.SendNotification("EVT_CPP_SCRATCH_RUN_RESULT", ScratchRunResult.End);
-				CombineErrorToTerminalAndErrorBox(CppCodeMessageType.ScratchOutput, msgStr, false);
-			}
-			else
-			{
-				if ((statusStr == "没过关") || (statusStr == "失败"))
-				{
-					VeryFacade.Instance.SendNotification("EVT_CPP_SCRATCH_RUN_RESULT", ScratchRunResult.Faild);
-					CombineErrorToTerminalAndErrorBox(CppCodeMessageType.ScratchError, msgStr, true);
-				};
-			}
-		};
-	}
 	private async FSTask OnOpenCodeFileCb(INotification notification)
 	{
 		var fileFullName = (string)notification.Body;
@@ -171,53 +95,6 @@ namespace Scripts.Hotfix
 		string editedCodes = await GetEditorString();
 		// This is true whenever the editor text differs from _originCodes.
 		return !(editedCodes == _originCodes);
-	}
-	public async FSTask SaveEditingStrToMem(string fileName, System.Action callBack)
-	{
-		var editorCode = await GetEditorString();
-		if (this._cppCodeCommonInfo.ideType == PythonSoftIdeType.Skulpt)
-		{
-			AddCodeToMemByName(fileName, editorCode);
-			if (callBack != null)
-				callBack();
-		}
-	}
-	public async FSTask OpenFile(string fileFullName)
-	{
-		if (this._cppCodeCommonInfo.ideType == PythonSoftIdeType.Skulpt)
-		{
-			if (File.Exists(fileFullName))
-			{
-				var filename = GetFileName(fileFullName);
-				// 文件打开模式
-				if (filename != curOpenFileName)
-				{
-					if (!String.IsNullOrWhiteSpace(curOpenFileName))
-					{
-						await SaveEditingStrToMem(curOpenFileName, null);
-					}
-					// 添加到代码代码
-					string code = string.Empty;
-					if (!openCodePages.Contains(filename))
-					{
-						code = GetCodeFromMemByFileName(filename);
-						if (code == null)
-						{
-							code = File.ReadAllText(fileFullName);
-							AddCodeToMemByName(filename, code);
-						}
-					}
-					this.AddCodeFileList(filename);
-				}
-			}
-			else
-			{
-				// If the file no longer exists on disk, the open-file state and the code item list
-				// are refreshed instead.
-				this.CheckCurOpenFile();
-				RefreshCodeItem();
-			}
-		}
 	}
 /// <summary>
 /// Hides both browser panels, then retries showing each one every 50 ms, up to 100 attempts (about

@@ -30,25 +30,6 @@ namespace Scripts.Hotfix
 {
     public partial class CppNewCodeViewController : ScratchMortonViewController, ICodeIdeViewController
     {
-        private async FSTask<int> ShowCCMsgBoxWithWebCapture(string title, string msg, MsgBoxType type)
-        {
-            int result = -1;
-            // The web view is captured before the dialog and released after it closes, so the
-            // dialog shows over a frozen snapshot of the page.
-            await UIUtil.BeginCaptureWebView(this);
-            result = await IOC.Resolve<IDynamicViewProxy>().ShowMsgbox(title, msg, type);
-            await UIUtil.EndCaptureWebView(this);
-            return result;
-        }
-
-        private async FSTask<int> ShowCCMsgBoxWithWebCapture(string style, string title, string msg, string okName, string cancleName, MsgBoxType type)
-        {
-            int result = -1;
-            await UIUtil.BeginCaptureWebView(this);
-            result = await IOC.Resolve<IDynamicViewProxy>().ShowMsgbox(style, title, msg, okName, cancleName, type);
-            await UIUtil.EndCaptureWebView(this);
-            return result;
-        }
 
         private async FSTask CCForceChangeToCloud(bool isRunningError, bool isForbiden= false, int errCode=0)
         {

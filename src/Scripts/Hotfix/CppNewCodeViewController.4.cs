@@ -734,31 +734,6 @@ namespace Scripts.Hotfix
         #endregion
         #region GrammarConfigLocal
 
-        protected virtual async VeryFS.Utilities.Async.FSTask<bool> InitGrammarConfig(EmbeddedBrowser embeddedBrowser, string jsPath, byte[] jsContent = null)
-        {
-            if (embeddedBrowser != null)
-            {
-                // Priority runs from embedded content, to a file path, to building the config from
-                // the server. Only a null browser returns false.
-                if (jsContent != null)
-                {
-                    embeddedBrowser.loader.Execute(jsContent);
-                }
-                else if (jsPath != null)
-                {
-                    var grammarData = System.IO.File.ReadAllBytes(jsPath);
-                    embeddedBrowser.loader.Execute(grammarData);
-                }
-                else
-                {
-                    await InitGrammarConfigByServer();
-                }
-
-                return true;
-            }
-            return false;
-        }
-
         private async VeryFS.Utilities.Async.FSTask<bool> InitGrammarConfigByServer()
         {
             LitJson.JsonData jsonData = await GetGrammarJsonData();
@@ -801,28 +776,6 @@ namespace Scripts.Hotfix
 
 
 
-        protected async VeryFS.Utilities.Async.FSTask<string> GetVerifyValue(EmbeddedBrowser embeddedBrowser, string jsValue, string key = "")
-        {
-            string result = null;
-            var shieldKeyDataJson = new LitJson.JsonData();
-            shieldKeyDataJson.SetJsonType(LitJson.JsonType.String);
-            shieldKeyDataJson.SetString(jsValue);
-            if (!string.IsNullOrEmpty(key))
-            {
-                // A key routes the request through RunMethodOnce with that key; otherwise
-                // RunFuncOnce is used. Both use a 20000 timeout.
-                result = await embeddedBrowser.loader.parser.RunMethodOnce(key, false, 20000, "GetVerifyValue", shieldKeyDataJson);
-            }
-            else
-            {
-                result = await embeddedBrowser.loader.parser.RunFuncOnce(null, true, 20000, "GetVerifyValue", shieldKeyDataJson);
-            }
-            // isUseExExternalKey is reset after each call, so the flag set by GetUserExplainPrompt
-            // covers only the first request.
-            if (cppExJudging != null)
-                cppExJudging.isUseExExternalKey = false;
-            return result;
-        }
         public string JsCodePreprocessing(string code)
         {
             // Line-ending normalisation applies only in CC mode. CRLF and CR become LF, and a
@@ -1072,12 +1025,6 @@ namespace Scripts.Hotfix
         #endregion
 
 
-        protected async VeryFS.Utilities.Async.FSTask<bool> TimeOutCheck(Func<bool> condition, float time = 1.0f, string funcname = "")
-        {
-            // This overload always polls every 20 ms, so the time argument does not shorten the
-            // wait below the 3000-poll cap.
-            return await TimeOutCheck(condition, time, 20, funcname);
-        }
         /// <summary>
         /// 所有异步等待的过程 时间尽可能保持一致 检验一次 的时间为 internalTime = 20 = 0.02s
         /// </summary>

@@ -249,22 +249,6 @@ namespace Scripts.Hotfix
             }
         }
 
-        private async FSTask CheckJsCodeUpdate()
-        {
-            try
-            {
-                // The version is requested but not compared here. The code is downloaded again on
-                // every entry.
-                var serverVersionStr = await World.Get<JSCodeManager>().RequestLatestVersion();
-                //C++每次进入都重新下载js更新文件
-                await ForceDownloadJsCode();
-            } catch(Exception ex)
-            {
-                IL2Log.LogOnline("CheckJsCodeUpdate_EXP:" + ex.ToString());
-                ShowError("网络出错");
-            }
-        }
-
         private async FSTask ForceDownloadJsCode()
         {
             try
@@ -299,35 +283,6 @@ namespace Scripts.Hotfix
                 if (IL2Log.EnableHCOnlineLog)
                     ShowToast("ForceDownloadJsCode_EXP:" + ex.ToString());
             }
-        }
-
-        /// <summary>
-        /// Same as the forced download, but the folder comes from the given time string, which is
-        /// also passed to SaveRemoteJsCode.
-        /// </summary>
-        private async FSTask DownloadJsCode(string timeStr)
-        {
-            try
-            {
-                var downLoadByte =
-                    await WebUtility.RequestHttpByte($"{World.Get<ScratchIDEConfig>().sourceServerUrl}{timeStr}/{mainJsName}");
-
-                if (downLoadByte == null || downLoadByte.Length < 0)
-                {
-                    ShowToast(World.Get<StringTable>()["CheckNetUseLocal"]);
-                    return;
-                }
-                if (!World.Get<JSCodeManager>().SaveRemoteJsCode(System.Text.Encoding.UTF8.GetString(downLoadByte), timeStr))
-                {
-                    return;
-                }
-            }
-            catch(Exception ex)
-            {
-                if (IL2Log.EnableHCOnlineLog)
-                    ShowToast("DownloadJsCode_EXP:" + ex.ToString());
-            }
-            
         }
 
         /// <summary>
@@ -487,24 +442,6 @@ namespace Scripts.Hotfix
                 return true;
         }
 
-
-        private async FSTask<bool> CheckWebCodeIde()
-        {
-            //C++每次都需要重新加载
-           GImage gImage = CodeCommonMission.missionContentWebBrowserView;
-            gImage.visible = false;
-            _ideBrowser = await CreateWebIdeCom(this._codeContentWebBrowserView.displayObject.gOwner as GImage, GetNewPortHttpURL(CreateWebBroswrState.IDE,CodeIDEServer),CreateWebBroswrState.IDE);
-            if (_ideBrowser == null)
-            {
-                await _courseProxy.PostCheckServerByUrl(true,"IDE",CodeIDEServer,null);
-                return false;
-            }
-            // This name also appears in browser diagnostics. Other code may look the browser up by
-            // it.
-            _ideBrowser.name = "SkultIDE";
-           await _courseProxy.PostCheckServerByUrl(false,"IDE",CodeIDEServer,null);
-            return true;
-        }
 
         public string GetNewPortHttpURL(CreateWebBroswrState createWebComType, string defaultUrl)
         {
@@ -711,60 +648,6 @@ namespace Scripts.Hotfix
             // Reads the top popup. This relies on the stack holding at least one popup.
             PopupViewController popupViewController = ViewRoot.WindowPopupStack.Peek();
             await CheckPopupView(popupViewController.Popup, true);
-        }
-
-        protected virtual async FSTask CheckPopupView(UIPopup popup, bool show)
-        {
-            // Listed popups take keyboard focus from the IDE while shown. When closed, they give
-            // focus back and restore WebGL focus.
-            if (PopViewNames.Contains(popup.ViewName))
-            {
-                if(_ideBrowser != null)
-                {
-                    if (show)
-                    {
-                        SetIdeFocused(false);
-                    }
-                    else
-                    {
-                        {
-                            SetIdeFocused(true);
-                            CallSetWebGLFocus();
-                        }
-                    }
-                }
-
-            }
-            if (popup.ViewName == BasePopupViewController.s_view_source_request && "source_request" == (popup as BasePopupViewController)._jType)
-            {
-                // Waits for the source selection popup to close.
-                await FSTask.Delay(500);  //等源码选择弹窗关闭
-
-                string questionId = ViewPopupQuery.QuerySingle<PopupSourceRequestController>(BasePopupViewController.s_view_source_request).questionId;
-                var selected = ViewPopupQuery.QuerySingle<PopupSourceRequestController>(BasePopupViewController.s_view_source_request).IsCheckChoiceState;
-
-                // Navigation to the tutorial happens only when a question id exists and the choice
-                // was checked.
-                if(!string.IsNullOrEmpty(questionId) && selected)
-                {
-                    await _courseProxy.NewNavigation("tutorial", questionId.ToInt());
-                }
-            }
-            if (popup.ViewName == "PopupDogRunning.AIDog")
-            {
-                if (!show)
-                {
-                    // A run that is still going when the dog popup closes is reported as finished,
-                    // with its elapsed whole seconds, before it is stopped.
-                    if (_isRunning)
-                    {
-                        _courseProxy.LearningProxy.TrackClassRunCodeFinish(_isHomework, "", false, OssHelper.LastOssURL,
-                            (int)(Time.realtimeSinceStartup - LastRunStartTime), _cppCodeCommonInfo.controlBoardType?? "none", 
-                            HardwareManager.Instance.HardwareStatus == HardwareStatusEnum.Connected);
-                    }
-                    StopRun(false);
-                }
-            }
         }
 
         private void CheckNativeViewVisible()
@@ -1155,38 +1038,6 @@ namespace Scripts.Hotfix
                 builder.SetCommitEventType(Dravilix.Morton3D.Player.EventBuilder.EventType.SnapShot);
                 SaveAsync(true, null, true, "");
             }
-        }
-
-        private async FSTask<string> UploadFileToServer(string fileName)
-        {
-            if (!_courseProxy.CheckNetworkOkAndShowTip(LocalizeString("StringStarForge", "CheckNetwork")))
-                return null;
-
-            if (base.TryGenerateIdeCaptionInfo_code(out string zipPath, out string zipName))
-            {              
-                if (!string.IsNullOrEmpty(zipPath))
-                {
-                    // Not awaited, so the upload can start before the file is written.
-                    SaveCodeToFile(fileName);           
-                    zipPath = ProjectPath + workspace;
-                    var seqNum = _courseProxy.AddUploadImageToQueue();
-                    string url = await _courseProxy.LearningProxy.UploadFile(zipPath, (float progress) =>
-                    {
-                        _courseProxy.SetUploadImageInfo(seqNum, progress);
-
-                    });
-                    _courseProxy.RemoveUploadImageInfo(seqNum);
-                    Debug.LogError($"[VEx] Course: codezip Upload Total={Director.ActiveScene.Strategy.DataLoadingProgress}");
-
-                    return url;
-                } 
-                else
-                {
-                    return null;
-                }
-            }
-            return null;
-
         }
 
         public async FSTask SaveAsync()

@@ -400,21 +400,6 @@ namespace Scripts.Hotfix
             });
         }
         
-        public async FSTask ResetBrowerVisible()
-        {
-#if IL2CPP && UNITY_IOS
-            if (_ideBrowser is EmbeddedBrowserXWebA)
-            {
-                _ideBrowser.RawImage.gameObject.SetActive(false);
-                await FSTask.NextFrame();
-                _ideBrowser.RawImage.gameObject.SetActive(true);
-            }
-#endif
-            await FSTask.NextFrame();
-            if (_ideBrowser is EmbeddedBrowserXWeb)
-                _ideBrowser.RawImage.enabled = true;
-        }
-
         protected virtual bool isRunFoldScratchViewAndTerminal { get => true; }
         
 

@@ -25,41 +25,6 @@ namespace Scripts.Hotfix
 {
     public partial class PythonMortonSoftViewController: ScratchMortonViewController, ICodeIdeViewController
     {
-        /// <summary>
-        /// Tries the download up to 5 times. A response counts as valid only if its raw text
-        /// contains "noticeDict", and only then is it cached and _jsFileStatus set. Returns an
-        /// empty string when every attempt fails.
-        /// </summary>
-        private async FSTask<string> GetGrammarJsonData()
-        {
-            string re = string.Empty;
-            for (int i = 0; i < 5; i++)
-            {
-                try
-                {
-                    var _grammarJsonContent=await _pythonComminInfo.GetJsRegexFromWebJson(_pythonComminInfo.grammarJudgementUrl);
-                    if(_grammarJsonContent.Contains("noticeDict"))
-                    {
-                        _pythonComminInfo.grammarJsonContent=_grammarJsonContent;
-                        re=_grammarJsonContent;
-                        _jsFileStatus=true;
-                        break;
-                    }
-                    else
-                    {
-                        // Waits 500 ms only after a response without "noticeDict". An exception is
-                        // logged and the next attempt starts at once.
-                        await FSTask.Delay(500);
-                        continue;
-                    }
-                }
-                catch (Exception e)
-                {
-                    IL2Log.LogOnline(e.Message, "[PythonMortonSoftViewController]GetGrammarJsonData");
-                }
-            }
-            return re;
-        }
 
         /// <summary>
         /// Does the same as GetGrammarJsonData, but a response is valid only when it parses as JSON
@@ -276,7 +241,6 @@ namespace Scripts.Hotfix
             return false;
         }
 
-        private string _jsValueContent; //Js方法获取到系统语法校验规则后返回的结果，此段参数主要是临时存储js返回的结果集。value的key是系统后台配置的标识符
         /// <summary>
         /// 从网页端获取鉴定规则正则数据
         /// </summary>

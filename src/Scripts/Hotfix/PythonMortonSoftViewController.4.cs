@@ -365,34 +365,6 @@ namespace Scripts.Hotfix
             }, false);
         }
 
-        /// <summary>
-        /// A timeout of zero or less waits without limit. On timeout the method returns an empty
-        /// string.
-        /// </summary>
-        public async FSTask<string> GetEditorString(long timeOut = -1)
-        {
-            string ret = "";
-            bool done = false;
-            _ideBrowser?.EvaluateJavaScript("GetEditorValue()", (codes) =>
-            {
-                ret = codes;
-                done = true;
-            });
-            var timer = new Stopwatch();
-            timer.Start();
-            while (!done)
-            {
-                if (timeOut > 0 &&timer.ElapsedMilliseconds >= timeOut)
-                {
-                    Debug.LogError($"GetEditorString timeout");
-                    return ret;
-                }
-                await FSTask.Delay(10);
-            }
-            timer.Stop();
-            return ret;
-        }
-
         private string ReplaceRealCodeLine(string errorMsg, bool isFromOj = false)
         {
             string pattern = @"line (\d+)";

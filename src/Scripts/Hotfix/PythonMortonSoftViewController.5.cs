@@ -100,17 +100,6 @@ namespace Scripts.Hotfix
         {
         }
 
-        /**
-         * 保存文件(C++ & Python)
-         */
-        private async FSTask SaveEditingStrToMem(string fileName, Action callBack = null)
-        {
-            // 请求C++/Python代码
-            Facade.SendNotification("EVT_MORTON_SOFT_GET_EDITOR_CONTEXT");
-            await TaskUtil.WaitOneNotification("EVT_MORTON_SOFT_GET_EDITOR_CONTEXT_BACK");
-            callBack?.Invoke();
-        }
-
         private string GetFileName(string fullName)
         {
             // Paths under the workspace may use '/' or '\'. Both separators are tried. If neither
@@ -121,23 +110,6 @@ namespace Scripts.Hotfix
                 spiltArr = fullName.Split($"{this.workspace}\\");
             }
             return spiltArr[1];
-        }
-
-        private async FSTask OpenDefaultFile()
-        {
-            GTree fileTree = codePanel.fileTree;
-            string fileName = "";
-            bool haveSelect = false;
-            if (!haveSelect)
-            {
-                //没有找到默认打开文件则使用默认路径+默认
-                fileName = _pythonComminInfo.projectTreeFilePath;
-                string defaultFilePath = ProjectPath + workspace + "/";
-                await OpenFile(defaultFilePath + fileName);
-                Facade.SendNotification("EVT_MORTON_FILE_TREE_SELECT", GetFileName(workspace + "/" + fileName));
-            }
-            Facade.SendNotification("EVT_PYTHON_CPP_FULL_SCREEN_STATE",
-                new object[] { _pythonComminInfo.fullScreenState, 3 });
         }
 
         /// <summary>

@@ -519,45 +519,6 @@ namespace Scripts.Hotfix
             return ret;
         }
 
-        async private FSTask<string> GetVerifyValue(EmbeddedBrowser embeddedBrowser, string jsValue, string key = "")
-        {
-            var tcs = new FSTaskCompletionSource<string>();
-#if !UNITY_EDITOR && UNITY_WEBGL && !UNITY_IPHONE
-            embeddedBrowser.Eval(jsValue, new LitJson.JsonData());//h5传值
-            string graySendKey = null;
-            await TimeOutCheck(() => 
-            {
-                if (string.IsNullOrEmpty(key))
-                {
-                    graySendKey = embeddedBrowser.GetGrammarResult();
-                }
-                else
-                {
-                    graySendKey = embeddedBrowser.Get(key);
-                }
-                return !string.IsNullOrEmpty(graySendKey);
-            }, 3);
-
-            tcs.SetResult(graySendKey);
-#else
-            tcs.SetResult(null);
-#endif
-            return await tcs.Task;
-        }
-
-        private async FSTask<bool> TimeOutCheck(Func<bool> condition,float time = 1.0f)
-        {
-            var t = Time.realtimeSinceStartup + time;
-            do
-            {
-                if (condition())
-                {
-                    return true;
-                }
-                await UniTask.DelayFrame(1);
-            } while (Time.realtimeSinceStartup < t);
-            return false;
-        }
         #endregion
 
         #region 硬件下载

@@ -522,14 +522,6 @@ window.OnIframeLoad=function() {
             }
         }
 
-        protected async FSTask<string> BuildURL()
-        {
-            var logout = User.Logout;
-            Debug.Log($" {logout}");
-
-            return $"{text2textUrl}";
-        }
-
         private void SetPlatform()
         {
             string platform = "unknown"; // 默认值
@@ -726,29 +718,6 @@ window.OnIframeLoad=function() {
             TryFillLastSavedDraftUrl(true);
             TryCommitCurrentQuestionAnswer(builder, true);
             base.OnClickBtnComplete();
-        }
-
-        private async FSTask<string> SaveExpFileAsync(string codes)
-        {
-            var filePath = await PythonFileSystemController.SaveFileAsync(_projRoot.path + "/src", PythonSoftIdeConst.EXP_QRCODE_FILE_NAME, codes);
-            if (string.IsNullOrEmpty(filePath))
-            {
-                return null;
-            }
-
-            var response = await CoreHttp.CallUploadFile(filePath);
-            // Only the originalFileUrl field of a successful upload response is used as the work
-            // URL.
-            if (response.IsSuccess)
-            {
-                var jd = response.GetJsonData();
-                return $"{jd["originalFileUrl"]}";
-            }
-            else
-            {
-                Debug.LogError("code exp upload file failed:  " + response);
-                return null;
-            }
         }
 
         private async void OnClickMobileExp()

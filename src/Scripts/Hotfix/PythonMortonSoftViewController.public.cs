@@ -131,13 +131,6 @@ namespace Scripts.Hotfix
             }
         }
 
-        public async FSTask<byte[]> GetContentFromServer(string ur, System.Action<byte[]> callBack = null, bool isUseCache = true, bool overriderCache = false)
-        {
-            byte[] projectData = await GetDataFromServer(ur, isUseCache, overriderCache);
-            callBack?.Invoke(projectData);
-            return projectData;
-        }
-
         /// <summary>
         /// Polls the condition once per frame until it is true, and returns false once more than
         /// the given number of seconds have passed; the condition is checked before the clock, so a

@@ -395,12 +395,6 @@ namespace Scripts.Hotfix
             }
         }
 
-        private async void OnApplicationResume()
-        {
-            await UniTask.WaitUntil(() => _isProjectLoaded);
-            UnityEngine.Debug.LogFormat("AndroidOnApplicationResume, wifi {0}", !_appProxy.IsNotWifi());
-        }
-
         private void OnApplicationShutDown()
         {
             _outputTimer?.Dispose();

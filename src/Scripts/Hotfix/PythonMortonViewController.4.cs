@@ -115,36 +115,6 @@ namespace Scripts.Hotfix
             // 跳级提交
         }
 
-        private async FSTask CheckBoard()
-        {
-            while (true)
-            {
-                // Polls once a second while the board can take Python. The loop ends only when
-                // IsPythonable turns false. A connected board keeps being queried.
-                await FSTask.Delay(1000);
-                if (!HardwareManager.Instance.IsPythonable()) return;
-                if (HardwareManager.Instance.HardwareStatus == HardwareStatusEnum.Connected)
-                {
-                    PythonTask.ExecuteDeviceInfo(o =>
-                        {
-                            // The device-info callback may arrive many times. Only the first one
-                            // after the last reset reports the hardware and marks the download as
-                            // successful.
-                            if (!_downloadSuccess)
-                            {
-                                Debug.LogWarning($"硬件状态成功，硬件信息：{o}");
-                                _courseProxy?.LearningProxy.ReportHardwareInfo("deviceinfo", "pythonDownload", HardwareManager.Instance.GetBoardShowName(_courseStartInfo.matchBoard), 0, o);
-                                HandleHardwareDownloadSuccess();
-                            }
-                        },
-                        err =>
-                        {
-                            Debug.LogWarning($"硬件状态成功，获取硬件信息错误！{err}");
-                        });
-                }
-            }
-        }
-
         private  void OnClickBtnBrowser()
         {
         }

@@ -265,27 +265,6 @@ namespace Scripts.Hotfix
 	        return str;
         }
 
-        /// <summary>
-        /// 获取扩展课数据 - 新版
-        /// </summary>
-        public async FSTask<string> GetExtendedLessonsV5(long userId, int categoryId, int subjectId, int categoryType)
-        {
-	        string url = string.Format($"{strHost}/einstein-logic/v5/extended/lessons?userId={userId}&categoryId={categoryId}&subjectId={subjectId}&categoryType={categoryType}&appId=u3d");
-            
-	        string str = "";
-	        try
-	        {
-		        str = await HttpRequest.Instance.SendRequest(url, null, "GET", false, "application/json",
-			        requireToken: true);
-	        }
-	        catch (Exception ex)
-	        {
-                Log.Error("GetExtendedLessonsV5: {0}", ex.Message);
-	        }
-
-	        return str;
-        }
-        
 
         #endregion
     }

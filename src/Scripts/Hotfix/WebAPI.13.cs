@@ -69,45 +69,6 @@ namespace Scripts.Hotfix
             return data;
         }
 
-        //获取区号
-        public async FSTask<JsonData> GetAreaCodeAsync()
-        {
-            string url = string.Format("{0}/login/v2/countryCodes", strHost);
-            string data = await HttpRequest.Instance.SendRequest(url, null);
-            string resText = data;
-            // errorCode is set to -1 here and never changed in this method, so it stays -1 even on
-            // success; only errorMsg follows the reply.
-            errorCode = -1;
-            errorMsg = "";
-            try
-            {
-                if (!string.IsNullOrEmpty(resText))
-                {
-                    JsonData parseData = JsonMapper.ToObject(resText);
-                    var errcode = (int)parseData["errCode"];// 0代表成功
-                    // ToJson keeps the JSON quoting, so a string message arrives wrapped in
-                    // quotes.
-                    errorMsg = parseData["errMsg"].ToJson();
-                    if (errcode == 0)
-                    {
-                        return parseData["data"];
-                    }
-                }
-                else
-                {
-                    // For an empty reply, errorMsg was just cleared, so the log shows an empty
-                    // message.
-                    HotLog.Error("GetAreaCodeAsync errorMsg : " + errorMsg);
-                }
-            }
-            catch (Exception ex)
-            {
-                HotLog.Error("GetAreaCodeAsync Exception : " + ex.Message);
-            }
-            // Null means an empty reply, a nonzero errCode, or a parse failure.
-            return null;
-        }
-
         /// <summary>
         /// 获取等级排行详情
         /// </summary>

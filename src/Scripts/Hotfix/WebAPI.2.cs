@@ -418,16 +418,6 @@ namespace Scripts.Hotfix
             }, data);
         }
 
-        /// <summary>
-        /// Returns the HTTP status code together with the raw response body.
-        /// </summary>
-        public async FSTask<(long, string)> MortonSendLearningEventAsync(string data)
-        {
-            var url = strHost + ApiUrls.LearningReport;
-            HttpRequest.RequestData requestData = await HttpRequest.Instance.AsyncRequest(url, upload: data.Encodeing(), method: "POST", contentType: "application/json");
-            return (requestData.request.responseCode, requestData.response);
-        }
-        
         public async FSTask<(long, string)> MortonSendLearningEventListAsync(string data, int timeout)
         {
             var url = strHost + ApiUrls.LearningEvent;
@@ -736,66 +726,6 @@ namespace Scripts.Hotfix
                 method: "POST",
                 timeout: 5,
                 contentType: "application/json");
-            return retData.response;
-        }
-        
-        /// <summary> 获取B2C班级和学校信息 </summary>
-        public async FSTask<string> GetB2CInfo(long userId, int b2cClassId, int b2cSchoolId)
-        {
-            HttpRequest.RequestData retData = await HttpRequest.Instance.AsyncRequest(
-                strHost + ApiUrls.B2CInfo + $"?userId={userId}&b2cClassId={b2cClassId}&b2cShoolId={b2cSchoolId}", 
-                method: "GET",
-                timeout: 5);
-            return retData.response;
-        }
-
-        public async FSTask<string> GetExtendedClassCategories(long userId, int[] subjectIds)
-        {
-            var body = new
-            {
-                studentId = userId,
-                subjectIds = subjectIds
-            };
-            HttpRequest.RequestData retData = await HttpRequest.Instance.AsyncRequest(
-                strHost + ApiUrls.GetClassCategories,
-                upload: new UTF8Encoding(false).GetBytes(JsonConvert.SerializeObject(body)),
-                method: "POST",
-                timeout: 5,
-                contentType: "application/json");
-            return retData.response;
-        }
-
-        public async FSTask<string> GetActivityCategories(long userId, int[] subjectIds)
-        {
-            var body = new
-            {
-                studentId = userId,
-                subjectIds = subjectIds
-            };
-            HttpRequest.RequestData retData = await HttpRequest.Instance.AsyncRequest(
-                strHost + ApiUrls.GetActivityClassCategories,
-                upload: new UTF8Encoding(false).GetBytes(JsonConvert.SerializeObject(body)),
-                method: "POST",
-                timeout: 5,
-                contentType: "application/json");
-            return retData.response;
-        }
-
-        public async FSTask<string> GetExtendedLessons(long userId, int categoryId)
-        {
-            HttpRequest.RequestData retData = await HttpRequest.Instance.AsyncRequest(
-                strHost + ApiUrls.GetClassLessonDetails + $"?userId={userId}&categoryId={categoryId}",
-                method: "GET",
-                timeout: 5);
-            return retData.response;
-        }
-        
-        public async FSTask<string> OnAttendClass(long userId, int categoryId, int extendedLessonId)
-        {
-            HttpRequest.RequestData retData = await HttpRequest.Instance.AsyncRequest(
-                strHost + ApiUrls.AttendClass + $"?userId={userId}&categoryId={categoryId}&classLessonId={extendedLessonId}",
-                method: "GET",
-                timeout: 5);
             return retData.response;
         }
         

@@ -83,58 +83,6 @@ namespace Scripts.Hotfix
             CommonResultHandler(result, url, false);
             return;
         }
-        /// <summary>
-        /// 请求小火苗问卷信息
-        /// </summary>
-        public async FSTask RequestNewQuestionData(long _userId, string _scene, int _unitId, int _subjectId, int _templateId, int _classId,
-            int _levelSequence, int _unitSequence, int _liveType, int _courseCategoryId)
-        {
-            string url = $"{strHost}/learning-business-gateway/content/questionnaire/match";
-            JsonData jsonData = new JsonData();
-            jsonData["userId"] = _userId;
-            jsonData["scene"] = _scene;
-            // The app field is the fixed value "U3D" for every match request from this client.
-            jsonData["app"] = "U3D";
-            jsonData["subjectId"] = _subjectId;
-            // Zero means "not given" for templateId, classId, levelSequence, unitSequence,
-            // liveType and courseCategoryId, and such fields are left out of the body. unitId and
-            // subjectId are always sent, even when zero.
-            if (_templateId != 0) jsonData["templateId"] = _templateId;
-            if (_classId != 0) jsonData["classId"] = _classId;
-            if (_levelSequence != 0) jsonData["levelSequence"] = _levelSequence;
-            if (_unitSequence != 0) jsonData["unitSequence"] = _unitSequence;
-            if (_liveType != 0) jsonData["liveType"] = _liveType;
-            jsonData["unitId"] = _unitId;
-            if (_courseCategoryId != 0) jsonData["courseCategoryId"] = _courseCategoryId;
-            Debug.LogFormat("RequestNewQuestionData {0}", jsonData.ToJson());
-            var result = await HttpRequest.Instance.SendRequest(url, jsonData, "POST", false, "application/json");
-            CommonResultHandler(result, url, false);
-            return;
-        }
-
-        //国际版拓展课请求
-        public async FSTask RequestBtcCourseData(long userId, int classId, int templateId, int courseLevel, int unitSequence)
-        {
-            string url = "https://api.online-course.example/einstein-logic/uauth/v1/extended/studentQueryLiveExtendedLessons";//国际版拓展课请求
-            // When IsTesting is set, the call goes to the testing host. This endpoint uses fixed
-            // hosts and not strHost, so changing strHost does not move it.
-            if (IsTesting)
-            {
-                //切换测试环境
-                url = "https://api.testing.online-course.example/einstein-logic/uauth/v1/extended/studentQueryLiveExtendedLessons";//国际版拓展课请求
-            }
-
-            JsonData jsonData = new JsonData();
-            jsonData["userId"] = userId;
-            jsonData["classId"] = classId;
-            jsonData["templateId"] = templateId;
-            jsonData["courseLevel"] = courseLevel;
-            jsonData["unitSequence"] = unitSequence;
-            Debug.Log("RequestBtcCourseData: " + jsonData.ToJson());
-            var result = await HttpRequest.Instance.SendRequest(url, jsonData, "POST", false, "application/json");
-            CommonResultHandler(result, url, false);
-            return;
-        }
 
         /// <summary>
         /// 获取拓展课信息

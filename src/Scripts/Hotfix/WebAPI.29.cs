@@ -303,46 +303,5 @@ namespace Scripts.Hotfix
             }
         }
 
-        public async FSTask<bool> PostUnitLearningInfo(long userId, int subjectId, int classId, int templateId, int unitId, string info,
-            string versionKey, string module = "")
-        {
-            // Must match the key built in GetUnitLearningInfo exactly, including the
-            // module-then-version order, or a later read will not see this save.
-            var key =
-                $"unit_learning_info_{userId}_{subjectId}_{classId}_{templateId}_{unitId}";
-            if (!string.IsNullOrEmpty(module))
-            {
-                key += "_" + module;
-            }
-
-            if (!string.IsNullOrEmpty(versionKey))
-            {
-                key += "_" + versionKey;
-            }
-
-            var parentKey = "";
-            var jsonData = new LitJson.JsonData();
-            jsonData["key"] = key;
-            jsonData["userId"] = userId;
-            jsonData["unitId"] = unitId;
-            jsonData["classId"] = classId;
-            jsonData["subjectId"] = subjectId;
-            jsonData["templateId"] = templateId;
-            jsonData["value"] = info;
-            jsonData["parentKey"] = parentKey;
-            var bodyInfo = jsonData.ToJson();
-
-            var url = $"{strHost}/learning-business-gateway/common/v1/save";
-            var state = new PostUnitLearningInfoState();
-            // The body is serialized to a string up front and sent without authentication, unlike
-            // the IM calls.
-            var data = await HttpRequest.Instance.SendRequest(url, bodyInfo, RequestType.POST, false, "application/json", sendAuthentication: false);
-            state.OnHttpResponse(data);
-            // The await on SendRequest already ran OnHttpResponse, which sets isCompleted first,
-            // so this wait returns at once; it only matters if the handler is ever invoked
-            // elsewhere.
-            await FSTask.WaitUntil(() => state.isCompleted);
-            return state.isSuccess;
-        }
     }
 }

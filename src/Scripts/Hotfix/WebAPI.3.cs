@@ -188,18 +188,6 @@ namespace Scripts.Hotfix
 			CheckError(json, url, true);
 		}
 
-		public async FSTask GetChallengeCourseState(long userId)
-		{
-			var url = $"{GetWebUrl}/api/v1/app/course/challenge/states";
-			var header = new Dictionary<string, string>()
-			{
-				{"userId", userId.ToString()}
-			};
-
-			string log = await HttpHelper.Get(url, MortonHttpOptions.Create(VTMHttpApplicationCode.KidsApp, "2.2.0"), header);
-			var isSuccess = CheckError(log, url);
-		}
-
 		#region 直播数据接口
 		public async FSTask GetLiveClassInfo(long userId, string nickName, string avatar, int[] classIds)
 		{
@@ -363,25 +351,6 @@ namespace Scripts.Hotfix
 			FSDebug.Log($"DebugRobotConnector_LocalMoveDirection GetLogCMDInfo dataJson = {dataJson}");
 
 			return cmdString;
-		}
-
-		public async FSTask TellServer(long userId, string ossUrl)
-		{
-			var url = $"{logHost}/v1/log/manual/upload";
-			var header = new Dictionary<string, string>()
-			{
-				{"userId", userId.ToString()}
-			};
-
-			var data = new Dictionary<string, string>()
-			{
-				{"url", ossUrl},
-				{"deviceId", $"Kids_App_{userId}"}
-			};
-
-			string responseJson =
-				await HttpHelper.Post(url, JsonMapper.ToJson(data), header);
-			CheckError(responseJson,url);
 		}
 
 		// 设置上传间隔和开关

@@ -119,55 +119,6 @@ namespace Scripts.Hotfix {
             return json;
         }
 
-        //获取当前用户的 IntervalTestToken
-        public async FSTask<string> GetIntervalTestToken(long userId, string randStr) {
-            // This request goes to the s_ZYAPIServerURL host, not the main API server.
-            string url_base = GlobalSetting.s_ZYAPIServerURL;
-            string url_Path = "/aiAdapter/service/aiListen/token/getIntervalTestToken";
-            string url = url_base + url_Path;
-            // GetLastSystemTimestamp is divided by 1000, turning milliseconds into whole seconds:
-            // 1700000000123 becomes 1700000000. The userId and timestamp are sent as JSON strings.
-            string jsondata = "{\"userId\":\"" + userId.ToString() + "\"," +
-                              "\"timestamp\":\"" + (DalvoniaAPI.Inst.GetLastSystemTimestamp() / 1000).ToString() + "\"," +
-                              "\"nonceStr\":\"" + randStr + "\"," +
-                              "\"clientId\":\"" + GlobalSetting.s_clientId + "\"}";
-
-
-            JsonData json = new JsonData();
-            // This is a GET that still carries a JSON body. ignoreDomainError is set so a
-            // domain-level error does not go through the usual error handling.
-            await ApiRequestGet(
-                url,
-                json,
-                jsonData: jsondata,
-                ignoreDomainError: true
-            );
-            // Returns result.token as text when result exists, and an empty string otherwise.
-            // Callers treat an empty string as no token.
-            if (json.ContainsKey("result")) {
-                return json["result"]["token"].ToString();
-            } else {
-                return "";
-            }
-        }
-
-        /// <summary>
-        /// Starts compiling a block program. The returned response is expected to hold what
-        /// GetOnlineCompileResult later needs as its sessionKey.
-        /// </summary>
-        public async FSTask<JsonData> StartOnlineCompile(OnlineCompileOption option) {
-            string url_base = GlobalSetting.s_APIServerURL;
-            string url_Path = "/dubbing-api/v1/programming/compile";
-            string url = url_base + url_Path;
-            JsonData json = new JsonData();
-            JsonData jsonData = new JsonData();
-            jsonData["barbieStatement"] = option.barbieStatement;
-            jsonData["blockly"] = option.blockly;
-
-            await ApiRequestPost(url, json, jsonData.ToJson());
-            return json;
-        }
-
         /// <summary>
         /// Polls for the result of a compile started by StartOnlineCompile, using the sessionKey
         /// from that call.
@@ -237,76 +188,6 @@ namespace Scripts.Hotfix {
             await ApiRequestGet(url, res);
 
             return res["result"]["Token"]["Id"].ToString();
-        }
-
-        /// <summary>
-        /// Returns -1 when the response has no result. Otherwise it returns result.compareResult
-        /// cast to int.
-        /// </summary>
-        public async FSTask<int> GetAudioTxtPassedOld(int questionId, string userId, string text) {
-            string url_base = GlobalSetting.s_APIServerURL;
-            string url_Path = "/dubbing-api/v1/asr/compare";
-            string url = url_base + url_Path;
-            int code = -1;
-            JsonData requestData = new JsonData();
-            requestData["questionId"] = questionId;
-            requestData["text"] = text;
-            requestData["userId"] = userId;
-            JsonData response = new JsonData();
-            await ApiRequestPost(url, response, requestData.ToJson());
-            if (response.ContainsKey("result")) {
-                code = (int)response["result"]["compareResult"];
-            }
-
-            return code;
-        }
-
-        /// <summary>
-        /// Same endpoint as GetAudioTxtPassedOld, but also sends passConditionIndex so the server
-        /// can pick which pass condition to compare against. It returns -1 in the same case.
-        /// </summary>
-        public async FSTask<int> GetAudioTxtPassedNew(int questionId, string userId, string text, int passConditionIndex) {
-            string url_base = GlobalSetting.s_APIServerURL;
-            string url_Path = "/dubbing-api/v1/asr/compare";
-            string url = url_base + url_Path;
-            int code = -1;
-            JsonData requestData = new JsonData();
-            requestData["questionId"] = questionId;
-            requestData["text"] = text;
-            requestData["userId"] = userId;
-            requestData["passConditionIndex"] = passConditionIndex;
-            JsonData response = new JsonData();
-            await ApiRequestPost(url, response, requestData.ToJson());
-            if (response.ContainsKey("result")) {
-                code = (int)response["result"]["compareResult"];
-            }
-
-            return code;
-        }
-
-        /// <summary>
-        /// This overload sends the audio bytes inline in the body under AudioDatas. The other
-        /// overload sends an AudioUrl instead. Both use the same endpoint.
-        /// </summary>
-        public async FSTask<string> GetAliAudio2Txt(
-            byte[] audioDatas, string token, string format = "wav") {
-            string url_base = GlobalSetting.s_APIServerURL;
-            string url_Path = "/dubbing-api/v1/asr/audio2Txt";
-            string url = url_base + url_Path;
-            JsonData requestData = new JsonData();
-            requestData["Format"] = format;
-            requestData["Token"] = token;
-            requestData["AudioDatas"] = audioDatas;
-            JsonData response = new JsonData();
-            await ApiRequestPost(url, response, requestData.ToJson());
-            // The result object is re-serialised to JSON text for the caller. null means the
-            // response had no result, which differs from an empty string.
-            if (response.ContainsKey("result")) {
-                return response["result"].ToJson();
-            } else {
-                return null;
-            }
-
         }
 
         public async FSTask<string> GetAliAudio2Txt(

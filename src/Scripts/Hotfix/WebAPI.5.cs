@@ -153,24 +153,6 @@ namespace Scripts.Hotfix
             await TQHotAPI.GetDownloadStatus(userId, codeId);
         }
 
-        /// <summary>
-        /// 拉取板子资源
-        /// </summary>
-        public async FSTask<string> GetMainBoardResourcesAsync(string boardName)
-        {
-            // The only hardware call that hands its result back to the caller instead of returning
-            // nothing.
-            return await TQHotAPI.GetMainBoardResourcesAsync(boardName);
-        }
-
-        /// <summary>
-        /// 拉取在线下拉选项
-        /// </summary>
-        public async FSTask FetchAndCacheOnlineDropdownOptions(string boardName)
-        {
-            await TQHotAPI.FetchAndCacheOnlineDropdownOptions(boardName);
-        }
-
         /// <summary>C++报错解析，默认重试1次</summary>
         public async FSTask<CppErrorRequestData> CppErrorExplain(long userId, string token, string userCode, string errorInfo, string answer, int timeOut = 0, int retryCount = 1, CancellationToken cancellationToken = default)
         {
@@ -344,16 +326,6 @@ namespace Scripts.Hotfix
             await TQHotAPI.RequestLiveRoomTencentToken(userId, roomId, groupId);
         }
         
-        public async FSTask RequestLiveRoomUserConfig(long userId, string roomId, string groupId)
-        {
-            if (HotSubjectReplaceConst.Instance.IsScratchSubject)
-            {
-                await ScratchAPI.Instance.RequestLiveRoomUserConfig(userId, roomId, groupId);
-                return;
-            }
-            await TQHotAPI.RequestLiveRoomUserConfig(userId, roomId, groupId);
-        }
-
         public async FSTask RequestLiveStickerConfig()
         {
             if (HotSubjectReplaceConst.Instance.IsScratchSubject)

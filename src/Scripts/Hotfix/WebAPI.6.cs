@@ -31,7 +31,7 @@ namespace Scripts.Hotfix
     /// <summary>
     /// 统一Web API接口。在线请求通过协程饿异步方式实现。
     /// </summary>
-    public class WebAPI
+    public partial class WebAPI
     {
 
         private static WebAPI s_instance = null;
@@ -171,27 +171,9 @@ namespace Scripts.Hotfix
         public int errorCode = 0;
         public Dictionary<string, string> cookies = new Dictionary<string, string>();
         
-        public static bool IsTesting { get; set;} = false;
-
         private bool _isQuitting = false;
         private bool _isQuitted = false;
 
-        public FSTask SendMsgReadStatus(
-            string[] msgIds,
-            string user,
-            string targetUser,
-            MsgReadStatus readStatus)
-        {
-            var logJsonData = new JsonData();
-            var jsonData = new JsonData();
-            logJsonData["msgIds"] = ScratchValueUtil.CastListToJsonData<string>(msgIds);
-            logJsonData["user"] = user;
-            logJsonData["targetUser"] =  targetUser;
-            logJsonData["readStatus"] = (int)readStatus;
-            
-            return default;
-        }
-        
         public FSTask GetOnlineStatus(string user, string[] targetUsers, JsonData myStatusInfos)
         {
             var logJsonData = new JsonData();
@@ -416,41 +398,6 @@ namespace Scripts.Hotfix
             return default;
         }
 
-        /// <summary>
-        /// 提交老师打卡记录（ab应）请求
-        /// </summary>
-        /// <param name="userId">当前登录用户唯一身份ID</param>
-        /// <param name="subjectId">学科ID</param>
-        /// <param name="classId">当前班级ID</param>
-        /// <param name="templateId">课程模板Id</param>
-        /// <param name="unitId">当前单元ID</param>
-        /// <param name="info">被提交信息，以JSON字符串形式提交</param>
-        /// <param name="versionKey">版本key</param>
-        /// <param name="module">调试版本，Error【5，uncategorized，500，】错误发生时填。Normal 【0，ok，200，】可不填，Warn【23，warn，202】填</param>
-        /// <returns></returns>
-        public FSTask<bool> PostUnitLearningInfo(
-                long userId,
-                int subjectId,
-                int classId,
-                int templateId,
-                int unitId,
-                string info,
-                string versionKey,
-                string module = "")
-        {
-            var jsonData = new JsonData();
-
-            LitJson.JsonData logJsonData = new LitJson.JsonData();
-            logJsonData["userId"] = userId;
-            logJsonData["subjectId"] = subjectId;
-            logJsonData["classId"] = classId;
-            logJsonData["templateId"] = templateId;
-            logJsonData["unitId"] = unitId;
-            logJsonData["info"] = info;
-
-            return default;
-        }
-
         
         /// <summary>
         /// 查询某个单元的触发条件规则触发记录
@@ -473,28 +420,6 @@ namespace Scripts.Hotfix
         }
 
         
-        /// <summary>
-        /// 保存已触发的规则记录
-        /// </summary>
-        /// <param name="userId"></param>
-        /// <param name="unitId"></param>
-        /// <param name="firedIdsJson"></param>
-        public FSTask<bool> PostRuleFiredRecord(
-            long userId,
-            int unitId,
-            string firedIdsJson)
-        {
-            var jsonData = new JsonData();
-            
-            LitJson.JsonData logJsonData = new LitJson.JsonData();
-            logJsonData["userId"] = userId;
-            logJsonData["unitId"] = unitId;
-            logJsonData["firedIds"] = firedIdsJson;
-
-
-            return default;
-        }
-
         
         /// <summary>
         /// 查询某个单元的全局变量
@@ -534,25 +459,6 @@ namespace Scripts.Hotfix
         }
         
         
-        /// <summary>
-        /// 保存是否关联unit的结果
-        /// </summary>
-        /// <param name="userId">用户ID</param>
-        /// <param name="unitId">单元id</param>
-        /// <param name="status">starting：表示启动；finished：表示完成，ignored：表示丢弃</param>
-        public FSTask<bool> PostRuleLinkUnitStatus(
-            long userId, int unitId, string status)
-        {
-            var jsonData = new JsonData();
-
-            LitJson.JsonData logJsonData = new LitJson.JsonData();
-            logJsonData["userId"] = userId;
-            logJsonData["unitId"] = unitId;
-            logJsonData["status"] = status;
-
-            return default;
-        }
-
 
         
         
@@ -563,22 +469,6 @@ namespace Scripts.Hotfix
         /// <param name="unitId"></param>
         /// <param name="nodeVarsJson"></param>
 
-        public FSTask<bool> PostRuleNodeVars(
-            long userId, int unitId, string nodeVarsJson)
-        {
-            var jsonData = new JsonData();
-            
-
-
-            LitJson.JsonData logJsonData = new LitJson.JsonData();
-            logJsonData["userId"] = userId;
-            logJsonData["unitId"] = unitId;
-            logJsonData["node_vars"] = nodeVarsJson;
-            
-
-            return default;
-        }
-        
 
 
         /// <summary>

@@ -148,18 +148,6 @@ namespace Scripts.Hotfix
         }
 
         /// <summary>
-        /// 提交作业记录
-        /// </summary>
-        /// <param name="bodyData"></param>
-        public async FSTask PostHomework(JsonData bodyData)
-        {
-            string url = strHost + "/einstein-logic/v1/homeworks";
-            var time = Time.time;
-            string json = await HttpRequest.Instance.SendRequest(url, bodyData, "POST", true);
-            CommonResultHandler(json);
-            RecordDelay?.Invoke((long)((Time.time-time)*1000));
-        }
-        /// <summary>
         /// 获取是否做过错题库练习
         /// </summary>
         /// <param name="userId"></param>

@@ -268,8 +268,6 @@ namespace Scripts.Hotfix
         string ossType;
         private const string secretKey = "<SECRET_KEY>";
         private const string TAG = "[WebAPI]";
-        bool _isQuitting;
-        bool _isQuitted;
 
         /// <summary>
         /// Samples about 10% of requests, because Random.Range(0, 1.0f) &lt;= 0.1 roughly one time
@@ -440,60 +438,6 @@ namespace Scripts.Hotfix
 
             // With no response, or no data.isBinding in it, the phone is reported as bound.
             return ("", "", "", true);
-        }
-
-        /// <summary>
-        /// 请求验证码
-        /// </summary>
-        /// <param name="phone"></param>
-        /// <param name="variables"></param>
-        /// <param name="countryCode"></param>
-        /// <returns></returns>
-        public async FSTask<bool> RequestVerifyCodeAsync(string phone, (string , string, string, string) variables, string countryCode = "86")
-        {
-            // The four template values are sent in order as code, product, year and minutes.
-            var strUrl = LoginPage.LoginHost + "/login/get/verify/code";
-
-            JsonData postData = new JsonData();
-            postData["phone"] = phone;
-            postData["countryCode"] = countryCode;
-            postData["source"] = AppProxy.SourceCode;
-            postData["type"] = "login";
-            postData["variables"] = new JsonData();
-            postData["variables"]["code"] = variables.Item1;
-            postData["variables"]["product"] = variables.Item2;
-            postData["variables"]["year"] = variables.Item3;
-            postData["variables"]["minutes"] = variables.Item4;
-            var strPostData = postData.ToJson();
-
-            var headers = new HTTP.HTTPRequestHeadersContainer();
-            var httpHeaders = GetDefaultHttpHeader();
-            foreach (var header in httpHeaders)
-            {
-                headers.Add(header.Key, header.Value);
-            }
-
-            var req = await HTTP.HTTPRequest.CreateAsync(strUrl, HTTP.HTTPMethods.Post, strPostData, Encoding.UTF8,
-                headers, "application/json");
-            if (req.Item3.Count > 0)
-            {
-                CommonResultHandler(req.Item3[0].DataAsText, strUrl);
-                if (errorCode != 0)
-                {
-                    return false;
-                }
-
-                // Success means errorCode is 0 and a "data" key is present. Its content is not
-                // inspected.
-                if (requestedData.ContainsKey("data"))
-                {
-                    return true;
-                }
-
-                return false;
-            }
-
-            return false;
         }
 
         /// <summary>
@@ -1465,52 +1409,6 @@ namespace Scripts.Hotfix
             return ""; //走到这里说明失败了，通过埋点提交关键信息，收集问题
         }
         
-        private async FSTask<string> TryUploadToOss(long userId, byte[] uploadData, string uploadDir, string fileName, short step,
-            Dictionary<string, object> props, string ossBucketName, string ossEndPoint, string ossUrl, OssAliYun aliYun = null)
-        {
-            // Without a client there are no credentials, so NoToken is returned as a string for
-            // the retry loop to read.
-            if (aliYun == null)
-            {
-                return EUploadError.NoToken.ToString();
-            }
-            // Track size in units of two per whole 8 KiB block, using integer division. Example:
-            // 100,000 bytes gives 12 * 2 = 24, and anything under 8192 bytes gives 0.
-            long trackChars = (long)uploadData.Length / (8 * 1024) * 2;
-            var track = NetMetricsHelper.Instance.Track("OSS_UPLOAD", trackChars, TrackTags.GENERIC, "ByAliY", "CatUp", ossBucketName);
-            // The SDK reports through callbacks. Both the success and failure callbacks set
-            // taskDone so the await below always completes.
-            VoidTask task = new VoidTask();
-            aliYun.Upload(uploadDir, uploadData, 
-                (info, _) =>
-                {
-                    HotLog.Info($"[OSS] uploaded '{uploadDir}' '{info.ETag}'");
-                    HotLog.Info($"[OSS] uploaded '{ossBucketName}' '{ossEndPoint}' '{info.ETag}'");
-                    track?.Tag("OSS_ALLOW", true, "Response");
-                    track?.Submit("OSS_UPLOAD_DONE");
-                    task.taskDone = true;
-                },
-                (ex, _) =>
-                {
-                    track?.Tag("OSS_ALLOW", false);
-                    track?.Submit("OSS_UPLOAD_FAIL", ex.ToString());
-                    task.taskDone = true;
-                });
-            await task;
-            string lastErr = "";
-            var rv = FSTask.FromResult<string>("");
-            if (task.taskDone)
-            {
-                rv = FSTask.FromResult<string>(ossUrl);
-                var trackDone = NetMetricsHelper.Instance.Track("OSS_UPLOAD", -1, TrackTags.GENERIC, "ByAliY", "CatDone", ossUrl);
-                trackDone?.Submit();
-                trackDone?.Extra("url_list", ossUrl);
-                trackDone?.Submit();
-            }
-            Log.Info(TAG, "[OSS] upload file result=", lastErr);
-            return lastErr;
-        }
-
         private void UploadLog(string msg, string buketName, string endPoint, MultiCdnUpload.SceneId sceneId, string fileExt, bool isError = false)
         {
             if (isError)

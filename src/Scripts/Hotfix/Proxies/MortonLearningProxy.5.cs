@@ -610,19 +610,6 @@ namespace Scripts.Hotfix.Proxies
             }
         }
 
-        [Obsolete]
-        private async FSTask SendLearningEventLoop()
-        {
-            while (true)
-            {
-                SendLearningEventOnce();
-                if (!_sendingQuestLearningEvent)
-                {
-                    SendQuestLearningEventOnceAsync();
-                }
-                await Task.Yield();
-            }
-        }
         public bool IsLearningEventFinish
         {
             get

@@ -959,10 +959,7 @@ namespace Scripts.Hotfix.Proxies
         float _lastSendPerformanceTime = 0;
         private float _lastSendHeartBeatTime = 0;
         private float _lastSendLearningEventTime = 0;
-        private bool _sendingLearningEvent = false;
         private float _hasWaitTime = 0;
-        private int _sendRange = 10;
-        private int _sendTimeout = 20;
         private readonly List<int> _fpsCollect = new List<int>();
         double _lastRecordTime = -1;
         int _lastFrameCount = -1;
