@@ -17,6 +17,114 @@ namespace Scripts.Hotfix
         /* 以下为登录和获取课程API的Web实现 */
 
         /// <summary>
+        /// 登录
+        /// </summary>
+        public async VeryFS.Utilities.Async.FSTask LoginAsync(string phone, string pwd, bool isVerifyCode, string countryCode = GlobalDefine.DEFAULT_COUNTRY_CODE, Dictionary<string, string> extraHeader = null)
+        {
+            JsonData jd = new JsonData();
+            // Code login and password login go to different routes with different field names
+            // (phoneNumber/verifyCode against phone/pwd); only countryCode is shared by both
+            // bodies.
+            string url = strHost;
+            if (isVerifyCode)
+            {
+                //验证码登录
+                url += "/login/v2/account/oauth/verifyCode";
+                jd["phoneNumber"] = phone;
+                jd["verifyCode"] = pwd;
+            }
+            else
+            {
+                //用户名+密码登录
+                url += "/login/v1/account/login";
+                jd["phone"] = phone;
+                jd["pwd"] = pwd;
+                // Only the password route sends client type, platform and device id.
+                jd["clienttype"] = "app";
+                jd["device"] = GlobalDefine.HTPlatform;
+                jd["unionId"] = SystemInfo.deviceUniqueIdentifier;
+            }
+
+            jd["countryCode"] = countryCode;
+
+            // Reset before the await so a caller reading errorCode or errorMsg during or after the
+            // call never sees the result of an earlier request.
+            errorCode = -1;
+            errorMsg = "";
+
+            float startTime = Time.time;
+            // Only an empty or null reply sets -2; a reply that fails to parse sets -1 in the
+            // catch, so callers can tell "nothing came back" from "came back unreadable".
+            string rt = await HttpRequest.Instance.SendRequestWithHeaders(url, jd, "POST",true, "application/json", true,-1, extraHeader);
+            if (!string.IsNullOrEmpty(rt))
+            {
+                try
+                {
+                    requestedData = JsonMapper.ToObject(rt);
+                    // The login routes reply in either casing, "errcode" or "errCode", so both are
+                    // checked; if neither key is present errorCode stays -1.
+                    if (requestedData.ContainsKey("errcode"))
+                        errorCode = (int)requestedData["errcode"];
+                    else if (requestedData.ContainsKey("errCode"))
+                        errorCode = (int)requestedData["errCode"];
+
+                    if (requestedData.ContainsKey("errmsg"))
+                        errorMsg = (string)requestedData["errmsg"];
+                    else if (requestedData.ContainsKey("errMsg"))
+                        errorMsg = (string)requestedData["errMsg"];
+                }
+                catch (Exception e)
+                {
+                    // A parse failure replaces the message with the localized "RequestFailed" text
+                    // rather than the exception text, unlike the other calls here.
+                    Log.Error("WebAPI.LoginAsync: {0}", e.Message);
+                    errorCode = -1;
+                    errorMsg = I18NEx.Str("RequestFailed");
+                }
+            }
+            else
+            {
+                errorCode = -2;
+            }
+        }
+        /// <summary>
+        /// 获取手机绑定状态
+        /// </summary>
+        public async VeryFS.Utilities.Async.FSTask CheckPhoneBindingAsync(string phone,
+            string countryCode = GlobalDefine.DEFAULT_COUNTRY_CODE)
+        {
+            // The millisecond timestamp "t" makes each GET URL unique, for example
+            // t=1700000000000, so a cached earlier reply is not reused.
+            string url = string.Format("{0}/login/v2/account/oauth/checkPhoneBinding?phoneNumber={1}&countryCode={2}&t={3}",
+                strHost, phone, countryCode, TimeSource.UnixTimeMilliseconds());
+            string rt = await HttpRequest.Instance.SendRequest(url, (string)null, "GET", true, "application/json", true);
+            // Here the reset happens after the await, so errorCode and errorMsg keep the previous
+            // call's values while the request is in flight.
+            errorCode = -1;
+            errorMsg = "";
+            if (!string.IsNullOrEmpty(rt))
+            {
+                try
+                {
+                    requestedData = JsonMapper.ToObject(rt);
+                    // This reads "errCode" directly; a reply without it throws, and the catch
+                    // leaves errorCode at -1 with the exception text as the message.
+                    errorCode = (int)requestedData["errCode"];
+                    errorMsg = (string)requestedData["errMsg"];
+                }
+                catch (Exception e)
+                {
+                    errorMsg = e.Message;
+                    Log.Error("WebAPI.CheckPhoneBindingAsync: {0}", e.Message);
+                }
+            }
+            else
+            {
+                errorCode = -2;
+            }
+
+        }
+        /// <summary>
         /// 验证后续请求验证码
         /// </summary>
         public async VeryFS.Utilities.Async.FSTask RequestVerifyCodeAsync(string phone,
@@ -93,9 +201,70 @@ namespace Scripts.Hotfix
         #endregion
 
         #region token续命
+        /// <summary>
+        /// 续命
+        /// </summary>
+        public async VeryFS.Utilities.Async.FSTask ChangeTokenAsync(string token, 
+            Dictionary<string, string> extraHeader = null)
+        {
+            // limit=false and the device identity go in the query string; the timestamp keeps the
+            // URL unique.
+            string url = string.Format("{0}/login/v1/account/changeToken?limit=false&device={1}&unionId={2}&t={3}",
+                strHost, GlobalDefine.HTPlatform, SystemInfo.deviceUniqueIdentifier,
+                TimeSource.UnixTimeMilliseconds());
+            // Token is replaced before the request is sent, so it holds the new value even if the
+            // renewal fails.
+            Token = token;
+            // This is the only call here with an explicit 10 passed in the timeout-like position;
+            // the others pass -1 or leave it at the default.
+            string rt = await HttpRequest.Instance.SendRequestWithHeaders(url, (JsonData)null, "GET", true,"application/json", true, 10, extraHeader);
+            errorCode = -1;
+            errorMsg = "";
+            if (!string.IsNullOrEmpty(rt))
+            {
+                try
+                {
+                    requestedData = JsonMapper.ToObject(rt);
+                    errorCode = (int)requestedData["errCode"];
+                    errorMsg = (string)requestedData["errMsg"];
+                }
+                catch (Exception e)
+                {
+                    errorMsg = e.Message;
+                    Log.Error("WebAPI.ChangeTokenAsync: {0}", e.Message);
+                }
+            }
+        }
         #endregion
 
         #region 获取用户信息
+        /// <summary>
+        /// 获取用户信息
+        /// </summary>
+        public async VeryFS.Utilities.Async.FSTask GetUserInfoAsync(string userId, string token)
+        {
+            string url = string.Format("{0}/einstein-logic/v1/users/{1}?t={2}", strHost, userId, TimeSource.UnixTimeMilliseconds());
+            string rt = await HttpRequest.Instance.SendRequest(url, (JsonData)null, "GET",false, "application/json",
+                false);
+            errorCode = -1;
+            errorMsg = "";
+            if (!string.IsNullOrEmpty(rt))
+            {
+                try
+                {
+                    requestedData = JsonMapper.ToObject(rt);
+                    // The user routes use lowercase "errcode" and never fill errorMsg on success,
+                    // so errorMsg stays empty unless parsing throws.
+                    errorCode = (int) requestedData["errcode"];
+
+                }
+                catch (Exception e)
+                {
+                    errorMsg = e.Message;
+                    Log.Error("WebAPI.GetUserInfoAsync: {0}", e.Message);
+                }
+            }
+        }
         #endregion
 
         #region 获取实验分组
