@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Dravilix.ZenroNix.Player
+namespace Dravilix.Morton3D.Player
 {
     /// <summary>
     /// A named, typed setting with its current value.

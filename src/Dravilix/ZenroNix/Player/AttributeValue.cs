@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Dravilix.ZenroNix.Player
+namespace Dravilix.Morton3D.Player
 {
     /// <summary>
     /// Base of typed setting values with conversion between int, float, bool and text.

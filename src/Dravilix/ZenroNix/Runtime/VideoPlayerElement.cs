@@ -6,7 +6,7 @@ using UnityEngine.Video;
 using Util;
 using VeryFS.Framework.Runtime.MVC;
 
-namespace Dravilix.ZenroNix.Runtime
+namespace Dravilix.Morton3D.Runtime
 {
     /// <summary>
     /// Player panel driving a VideoPlayer through two controllers: mState for the overlay (normal,

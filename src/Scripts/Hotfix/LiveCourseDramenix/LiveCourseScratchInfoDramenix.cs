@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using LitJson;
 using UnityEngine;
 using VeryFS.Framework.App;
-namespace Scripts.Hotfix.LiveCourseDramenix
+namespace Scripts.Hotfix.LiveCourseMorton
 {
     //一个节点里的各种状态
     public class CourseInfo

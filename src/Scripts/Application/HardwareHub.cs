@@ -1,0 +1,24 @@
+namespace Scripts.Application
+{
+    /// <summary>
+    /// Handler of an extension hub: a board that only relays other boards over its own link.
+    /// Each hub class gives its description in its own BoardInfo.
+    /// </summary>
+    public class HardwareHub
+    {
+        public IHardwareConnect Connect { get; protected set; }
+
+        /// <summary>True while the hub's link is open (or closed only for a moment on purpose).</summary>
+        public bool Connected => Connect != null && (Connect.Opened || Connect.FakeDisconnect);
+
+        public HardwareHub(IHardwareConnect connect)
+        {
+            Connect = connect;
+        }
+
+        public void Close()
+        {
+            Connect?.Close();
+        }
+    }
+}
