@@ -185,7 +185,7 @@ namespace Scripts.Hotfix
             videoPlayer.PlatformOptionsWindows.useHardwareDecoding = false;
             loader.texture = new NTexture(Texture2D.blackTexture);
 
-            if (Application.platform == RuntimePlatform.IPhonePlayer && DeviceInfo.LowMemoryDevice)
+            if (UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer && DeviceInfo.LowMemoryDevice)
             {
                 // Low-memory iPhones are limited to 480p streams.
                 videoPlayer.PlatformOptionsIOS.preferredMaximumResolution = MediaPlayer.OptionsApple.Resolution._480p;

@@ -44,7 +44,7 @@ namespace Scripts.Hotfix
         {
             if (string.IsNullOrEmpty(StickerZipUrl))
                 return false;
-            string streamUrl = Application.persistentDataPath + "/live/";
+            string streamUrl = UnityEngine.Application.persistentDataPath + "/live/";
             if (!Directory.Exists(streamUrl))
             {
                 Directory.CreateDirectory(streamUrl);
@@ -94,7 +94,7 @@ namespace Scripts.Hotfix
                 string url = StickerZipUrl;
                 Debug.LogFormat("downloadStickerZip 开始下载{0}", url);
                 string fileName = Path.GetFileName(url);
-                string save_dir = Application.persistentDataPath + "/live/";
+                string save_dir = UnityEngine.Application.persistentDataPath + "/live/";
                 string save_path = save_dir + fileName;
                 Debug.LogFormat("downloadStickerZip 下载到{0}", save_path);
                 string tmpDir = Path.GetDirectoryName(save_path);
@@ -233,7 +233,7 @@ namespace Scripts.Hotfix
             try
             {
                 UnityEngine.Debug.LogFormat("_unZipStickerFile");
-                string zipFolder = Application.persistentDataPath + "/live/" + _fileName;
+                string zipFolder = UnityEngine.Application.persistentDataPath + "/live/" + _fileName;
                 // Wipes any earlier extraction so files that no longer exist in the new package do
                 // not linger.
                 if (Directory.Exists(zipFolder))

@@ -173,7 +173,7 @@ namespace Scripts.Hotfix
             if (webApi.errorCode != 0)
             {
                 //indicate network offline
-                if (Application.internetReachability == NetworkReachability.NotReachable)
+                if (UnityEngine.Application.internetReachability == NetworkReachability.NotReachable)
                 {
                     msg = I18NEx.Str("SaveProfileError1");
                 }

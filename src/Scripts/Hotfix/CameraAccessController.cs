@@ -235,7 +235,7 @@ namespace Scripts.Hotfix
         /// </summary>
         public static string SavePhoto(Texture2D texture, string folderName)
         {
-            string folder = Path.Combine(Application.persistentDataPath, folderName);
+            string folder = Path.Combine(UnityEngine.Application.persistentDataPath, folderName);
             if (!Directory.Exists(folder))
             {
                 Directory.CreateDirectory(folder);
@@ -256,7 +256,7 @@ namespace Scripts.Hotfix
         /// </summary>
         public static string SavePhoto640(byte[] jpgBytes)
         {
-            string folder = Path.Combine(Application.persistentDataPath, "HandDetectMiss");
+            string folder = Path.Combine(UnityEngine.Application.persistentDataPath, "HandDetectMiss");
             if (!Directory.Exists(folder))
                 Directory.CreateDirectory(folder);
             // Milliseconds in the name keep rapid saves from overwriting each other.

@@ -421,7 +421,7 @@ namespace Scripts.Hotfix
         protected virtual async FSTask ForceDownloadJsCode()
         {
             #region 变量定义和获取
-            var _destPath = Path.Combine(Application.persistentDataPath, PythonWebServer.ServerPath, WebFolder);
+            var _destPath = Path.Combine(UnityEngine.Application.persistentDataPath, PythonWebServer.ServerPath, WebFolder);
             try
             {
                 if (Directory.Exists(_destPath))
@@ -675,7 +675,7 @@ namespace Scripts.Hotfix
             #region 变量定义和获取
             var _destPath = $"{webCodeType}/TaskTargetWeb";
 
-            var LocalServerPath = Path.Combine(Application.persistentDataPath, _destPath);
+            var LocalServerPath = Path.Combine(UnityEngine.Application.persistentDataPath, _destPath);
             var timestampPath = Path.Combine(LocalServerPath, localTimeFileName);
             string timeStr = string.Empty;
             byte[] _codewebBytes = null;
@@ -814,7 +814,7 @@ namespace Scripts.Hotfix
             string _destPath = $"{webCodeType}/{WebFolder}";
             #endregion
             #region 逻辑部分
-            var destPath = Path.Combine(Application.persistentDataPath, _destPath);
+            var destPath = Path.Combine(UnityEngine.Application.persistentDataPath, _destPath);
             var timeStampPath = Path.Combine(destPath, localTimeFileName);
             try
             {
@@ -869,7 +869,7 @@ namespace Scripts.Hotfix
             #endregion
             #region 逻辑部分
             CallJsCode(missionContentWebBrowser, "SetWebPort", _webPortNum.Port.ToString());
-            CallJsCode(missionContentWebBrowser, "SetPlatform", Application.isMobilePlatform ? "mobile" : "pc");
+            CallJsCode(missionContentWebBrowser, "SetPlatform", UnityEngine.Application.isMobilePlatform ? "mobile" : "pc");
             CallJsCode(missionContentWebBrowser, "SetTheme", isDark ? "dark" : "light");
 
             /* 更改了Web 加载新的网页会自动调用更新主题*/

@@ -807,7 +807,7 @@ namespace Scripts.Hotfix
         /// <returns></returns>
         private async FSTask ForceDownloadJsCode(string webCodeType, string webBundlePath, CodeCommonMission codeCommonMission, string logTag = "")
         {
-            string updateDirPath = Path.Combine(Application.persistentDataPath, webCodeType);
+            string updateDirPath = Path.Combine(UnityEngine.Application.persistentDataPath, webCodeType);
 
             byte[] zipByte = null;
             try
@@ -822,7 +822,7 @@ namespace Scripts.Hotfix
             }
             try
             {
-                if (VeryFS.Framework.App.AppDefines.IsUseBundleWeb || Application.isEditor)
+                if (VeryFS.Framework.App.AppDefines.IsUseBundleWeb || UnityEngine.Application.isEditor)
                 {
                     AssetLoader loader = (AssetLoader)AssetLoader.StartLoad(webBundlePath);
                     object asset = await loader.WaitForCompletion();

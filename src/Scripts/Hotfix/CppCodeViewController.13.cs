@@ -38,7 +38,7 @@ namespace Scripts.Hotfix
                 // iOS低端机器白屏问题的临时解决办法
                 // 目前已知max6 iOS13 总是可以复现
                 // 在新的方案完成后这个问题应该会自动消失
-                if (Application.platform == RuntimePlatform.IPhonePlayer
+                if (UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer
                     && courseProxy.UseWebView)
                 {
                     _lastCapture = ScreenCapture.CaptureScreenshotAsTexture();
@@ -172,7 +172,7 @@ namespace Scripts.Hotfix
 
         async FSTask CheckJsCodeUpdate()
         {
-            string jsFilePath = Path.Combine(Application.persistentDataPath, CppConstDefine.WebCodeType);
+            string jsFilePath = Path.Combine(UnityEngine.Application.persistentDataPath, CppConstDefine.WebCodeType);
             string localTimeFilePath = Path.Combine(jsFilePath, localTimeFileName);
             string jsCodeTimestamp = string.Empty;
 
@@ -259,7 +259,7 @@ namespace Scripts.Hotfix
 
         async FSTask DownloadJsCode(string timeStr)
         {
-            string jsFilePath = Path.Combine(Application.persistentDataPath, CppConstDefine.WebCodeType);
+            string jsFilePath = Path.Combine(UnityEngine.Application.persistentDataPath, CppConstDefine.WebCodeType);
             string localTimeFilePath = Path.Combine(jsFilePath, localTimeFileName);
 
             byte[] codeData = null;
@@ -300,7 +300,7 @@ namespace Scripts.Hotfix
 
         async FSTask CleanLoaclIdeCode()
         {
-            string savedFilePath = Path.Combine(Application.persistentDataPath, CppConstDefine.WebCodeType);
+            string savedFilePath = Path.Combine(UnityEngine.Application.persistentDataPath, CppConstDefine.WebCodeType);
             byte[] codeData = null;
 
             try

@@ -662,7 +662,7 @@ namespace Scripts.Hotfix
             {
                 if ((_isInTest || _isEditHomework) && _courseProxy.CurQuestion.template.question_type == "base_code")
                 {
-                    if (Application.isMobilePlatform)
+                    if (UnityEngine.Application.isMobilePlatform)
                     {
                         dynamic jobj = new JObject();
                         jobj.LocalFilePath = sb3Path;
@@ -704,7 +704,7 @@ namespace Scripts.Hotfix
 
         private void StopExcutePython(bool isNeedCallKill = true)
         {
-            if (Application.platform == RuntimePlatform.IPhonePlayer)
+            if (UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer)
             {
                 VeryFS.Framework.Runtime.AudioModule.ReSetFmodAudio();    
             }

@@ -498,7 +498,7 @@ namespace Scripts.Hotfix
             {
                 // Default save path per chapter, question and user, for example
                 // "cpp_3_12_1001.data" under the persistent data folder.
-                var user_path = $"{Application.persistentDataPath}/cpp_{_courseProxy.CurChapterId}_{_courseProxy.CurQuestionId}_{CttActivityRuntime.API.UserId}.data";
+                var user_path = $"{UnityEngine.Application.persistentDataPath}/cpp_{_courseProxy.CurChapterId}_{_courseProxy.CurQuestionId}_{CttActivityRuntime.API.UserId}.data";
                 bytesData = ExtendIO.ReadBytes(filePath == string.Empty ? user_path : filePath);
             }
 

@@ -17,7 +17,7 @@ namespace Scripts.Hotfix
         public static readonly string JsCodeTimestampTxt = "https://cdn.example/u3d/test/cpp/config.txt";
 
         //cpp js代码地址
-        public static readonly string CppCachePath = Application.persistentDataPath + "/CppCache/";
+        public static readonly string CppCachePath = UnityEngine.Application.persistentDataPath + "/CppCache/";
 
     }
 }

@@ -665,9 +665,9 @@ namespace Scripts.Hotfix
             {
                 var browserServer = PythonWebServer.Instance;
                 CallJsCode(missionContentWebBrowser, "SetWebPort", $"{browserServer.Port}");
-                CallJsCode(missionContentWebBrowser, "SetPlatform", Application.isMobilePlatform ? "mobile" : "pc");
+                CallJsCode(missionContentWebBrowser, "SetPlatform", UnityEngine.Application.isMobilePlatform ? "mobile" : "pc");
                 string selfAssessmentConfig = string.Empty;
-                CallJsCode(missionContentWebBrowser, "SetPlatform", Application.isMobilePlatform ? "mobile" : "pc");
+                CallJsCode(missionContentWebBrowser, "SetPlatform", UnityEngine.Application.isMobilePlatform ? "mobile" : "pc");
                 GObject bg                  = isDark ? _missionView.GetChild("body_bg_dark") : _missionView.GetChild("body_bg");
                 missionContentWebBrowser?.InitGUIPointObject(bg);
                 missionContentWebBrowser?.SwitchLocalInput(true, isDark ? "body_bg_dark" : "body_bg");

@@ -229,7 +229,7 @@ namespace Scripts.Hotfix
             {
                 // In the editor and outside it the rule is the same: explanations are available
                 // while the count is positive.
-                if (Application.isEditor && _errorExplainCount > 0)
+                if (UnityEngine.Application.isEditor && _errorExplainCount > 0)
                     return true;
 
                 return _errorExplainCount > 0;
@@ -1851,7 +1851,7 @@ namespace Scripts.Hotfix
         private void DragArea()
         {
 
-            var alpha = Application.isMobilePlatform ? 0f : 1.0f;
+            var alpha = UnityEngine.Application.isMobilePlatform ? 0f : 1.0f;
             terminalDragMask = _rootView.GetChild("DragMask-Terminal");
             terminalHotArea = this.cppNewCodeViewController.codeTerminal.GetChild("hotArea"); // 可拖动ide的大小
             terminalDragHotArea = _rootView.GetChild("DragHotArea-Terminal").asCom;
@@ -4354,7 +4354,7 @@ namespace Scripts.Hotfix
                     if (PlayerPrefs.HasKey(courseId))
                     {
                         _errorExplainCount = PlayerPrefs.GetInt(courseId);
-                        if (_errorExplainCount <= 0 && Application.isEditor) _errorExplainCount = 99;
+                        if (_errorExplainCount <= 0 && UnityEngine.Application.isEditor) _errorExplainCount = 99;
                     }
                 }
             }

@@ -46,13 +46,13 @@ namespace Scripts.Hotfix
             isMobileController = _view.GetController("isMobile");
             if(isMobileController != null)
             {
-                isMobileController.selectedIndex = Application.isMobilePlatform ? 1 : 0;
+                isMobileController.selectedIndex = UnityEngine.Application.isMobilePlatform ? 1 : 0;
             }
             
             // Unlike the view controller above, this one is read without a null check, so the
             // title bar must define an "isMobile" controller.
             FairyGUI.Controller mobileClassroomController = _titleBar.GetController("isMobile");
-            mobileClassroomController.selectedIndex = Application.isMobilePlatform ? 1 : 0;
+            mobileClassroomController.selectedIndex = UnityEngine.Application.isMobilePlatform ? 1 : 0;
             questionIdTxt = _titleBar.GetChild("questonID").asTextField;
         }
 
@@ -77,7 +77,7 @@ namespace Scripts.Hotfix
             _titleBar.visible = true;
             if (isMobileController != null)
             {
-                isMobileController.selectedIndex = Application.isMobilePlatform ? 1 : 0;
+                isMobileController.selectedIndex = UnityEngine.Application.isMobilePlatform ? 1 : 0;
             }
 
             IMHelper.Instance.OnlineClassInstance.EnterClass();

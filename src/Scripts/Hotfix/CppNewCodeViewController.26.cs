@@ -107,7 +107,7 @@ namespace Scripts.Hotfix
 
                 await AVGStage.Instance.WaitMobileFading();
                 // Low-memory iPhones drop the render resolution scale to 1.
-                if (DeviceInfo.LowMemoryDevice && Application.platform == RuntimePlatform.IPhonePlayer) Utils.SetResolution(1f);
+                if (DeviceInfo.LowMemoryDevice && UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer) Utils.SetResolution(1f);
 
                 isMobilePause = false;
                 _isHintShowing = false;

@@ -80,7 +80,7 @@ namespace Scripts.Hotfix
             errorExplainCancelToken?.Cancel();
 
             // Low-memory iPhones get their render resolution set to 0.75 when leaving this screen.
-            if (DeviceInfo.LowMemoryDevice && Application.platform == RuntimePlatform.IPhonePlayer)
+            if (DeviceInfo.LowMemoryDevice && UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer)
             {
                 Utils.SetResolution(0.75f);
             }

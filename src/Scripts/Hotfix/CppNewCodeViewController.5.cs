@@ -121,7 +121,7 @@ namespace Scripts.Hotfix
         /// Root of the local project copies. The skulpt zip, the default zip and the "workspace"
         /// directory all sit under it, and the reset code copies those folders into workspace.
         /// </summary>
-        private string ProjectPath = Application.persistentDataPath + "/" + CppNewConstDefine.WebCodeType + "/resource/";
+        private string ProjectPath = UnityEngine.Application.persistentDataPath + "/" + CppNewConstDefine.WebCodeType + "/resource/";
         private string localTimeFileName = "config.txt";
         private bool isSetCoding = false;
         public bool isOJInput = false;

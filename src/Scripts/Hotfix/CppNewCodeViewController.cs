@@ -785,7 +785,7 @@ namespace Scripts.Hotfix
             lastHeartBeatTime = Time.realtimeSinceStartup;
                 
             if (wsClient == null) return;
-            if (Application.internetReachability != NetworkReachability.NotReachable &&
+            if (UnityEngine.Application.internetReachability != NetworkReachability.NotReachable &&
                 wsClient.isOpen)
             {
                 SendCCWsHeartbeat();

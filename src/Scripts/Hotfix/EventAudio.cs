@@ -207,7 +207,7 @@ namespace Scripts.Hotfix
 			}
 			bool hasResource = false;
 			//查找课程Package是否包含资源
-			if(Application.isEditor && ResourceModule.IsEditorLoadAsset)
+			if(UnityEngine.Application.isEditor && ResourceModule.IsEditorLoadAsset)
 			{
 				string filepath = Path.GetFullPath($"Assets/BundleResources/{resPath}.bytes");
 				hasResource = File.Exists(filepath);

@@ -74,7 +74,7 @@ namespace Scripts.Hotfix
         {
             appProxy = VeryFacade.Instance.RetrieveProxy("AppProxy") as AppProxy;
             examPaperMediator = paperMediator;
-            isMobile = Application.isMobilePlatform;
+            isMobile = UnityEngine.Application.isMobilePlatform;
             this.component = component;
             OnItemClickCallback = onNumClickCallback;
             OnSubmitClickCallback = onSubmit;

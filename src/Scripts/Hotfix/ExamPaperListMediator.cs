@@ -151,7 +151,7 @@ namespace Scripts.Hotfix
 			loading3d = ViewComponent.GetChild("loading3d").asLoader3D;
 			qrContent = mCenterContent.asCom.GetChild("qr_content").asCom;
 
-			mPlatformController.SetSelectedIndex(Application.isMobilePlatform ? 1 : 0);
+			mPlatformController.SetSelectedIndex(UnityEngine.Application.isMobilePlatform ? 1 : 0);
 			mBtnRetry.onClick.Set(() =>
 			{
 				if (onErrorRetryAction != null)
@@ -161,7 +161,7 @@ namespace Scripts.Hotfix
 			});
 			// The OJ button shows only on desktop editor or player builds and only for subject 19;
 			// RefreshOJVisible repeats this check whenever the subject changes.
-			mBtnOJ.visible = (Application.platform == RuntimePlatform.WindowsEditor || Application.platform == RuntimePlatform.OSXEditor || Application.platform == RuntimePlatform.WindowsPlayer || Application.platform == RuntimePlatform.OSXPlayer) &&  currentSubjectId == 19;
+			mBtnOJ.visible = (UnityEngine.Application.platform == RuntimePlatform.WindowsEditor || UnityEngine.Application.platform == RuntimePlatform.OSXEditor || UnityEngine.Application.platform == RuntimePlatform.WindowsPlayer || UnityEngine.Application.platform == RuntimePlatform.OSXPlayer) &&  currentSubjectId == 19;
 			mBtnOJ.onClick.Set(() =>
 			{
 				EnterOJ();
@@ -711,7 +711,7 @@ namespace Scripts.Hotfix
 
 		private void RefreshOJVisible()
 		{
-			mBtnOJ.visible = (Application.platform == RuntimePlatform.WindowsEditor || Application.platform == RuntimePlatform.OSXEditor || Application.platform == RuntimePlatform.WindowsPlayer || Application.platform == RuntimePlatform.OSXPlayer) &&  currentSubjectId == 19;
+			mBtnOJ.visible = (UnityEngine.Application.platform == RuntimePlatform.WindowsEditor || UnityEngine.Application.platform == RuntimePlatform.OSXEditor || UnityEngine.Application.platform == RuntimePlatform.WindowsPlayer || UnityEngine.Application.platform == RuntimePlatform.OSXPlayer) &&  currentSubjectId == 19;
 			if (mBtnOJ.visible && !ojEventDict.ContainsKey(currentSubjectId))
 			{
 				mAppProxy.SendQuestionBankOJButtonShowEvent(currentSubjectId, mCurrentPaperType);
@@ -974,7 +974,7 @@ namespace Scripts.Hotfix
 				}
 			}
 
-			Application.OpenURL(OJURL);
+			UnityEngine.Application.OpenURL(OJURL);
 		}
 
 		private void OnStartAnwserClick(ExamPaperData paperData)

@@ -109,7 +109,7 @@ namespace Scripts.Hotfix
 
             #endregion
 
-            mPlatformController.SetSelectedIndex(Application.isMobilePlatform ? 1 : 0);
+            mPlatformController.SetSelectedIndex(UnityEngine.Application.isMobilePlatform ? 1 : 0);
 
             appProxy = Facade.RetrieveProxy("AppProxy") as AppProxy;
 

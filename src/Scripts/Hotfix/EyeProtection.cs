@@ -37,7 +37,7 @@ namespace Scripts.Hotfix
         /// This is in seconds: 2400 is 40 minutes on every platform. The constructor may override
         /// it.
         /// </summary>
-        private float MaxTime = RuntimePlatform.IPhonePlayer == Application.platform ? 2400 : 2400; //护眼模式触发时间
+        private float MaxTime = RuntimePlatform.IPhonePlayer == UnityEngine.Application.platform ? 2400 : 2400; //护眼模式触发时间
         private float _1SecondTimer = 0f;
         /// <summary>
         /// The timer is paused while any context is present. Each context must be removed by the
@@ -89,7 +89,7 @@ namespace Scripts.Hotfix
         {
             // An integer in this file replaces MaxTime. For example, "60" makes the reminder fire
             // after one minute. Text that does not parse keeps the default.
-            string path = Application.persistentDataPath + "/eyeProtection.txt";
+            string path = UnityEngine.Application.persistentDataPath + "/eyeProtection.txt";
             if (File.Exists(path))
             {
                 var text = File.ReadAllText(path);
@@ -128,7 +128,7 @@ namespace Scripts.Hotfix
             // Time counts only when nothing pauses the timer, the status is InTiming or Active,
             // the app has focus, and the screen is not locked. While Show is set, this check
             // fails, so LifeTime below does not grow either.
-            var check = (PauseContexts.Count <= 0 && (EyeProtectonStatus != EEyeProtectonStatus.None && EyeProtectonStatus != EEyeProtectonStatus.Show)) && Application.isFocused && !_courseProxy.lockScreenData.LockScreen;
+            var check = (PauseContexts.Count <= 0 && (EyeProtectonStatus != EEyeProtectonStatus.None && EyeProtectonStatus != EEyeProtectonStatus.Show)) && UnityEngine.Application.isFocused && !_courseProxy.lockScreenData.LockScreen;
 
             if (!check)
             {

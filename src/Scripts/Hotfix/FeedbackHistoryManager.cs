@@ -13,7 +13,7 @@ namespace Scripts.Hotfix
     /// </summary>
     public static class FeedbackHistoryManager
     {
-        private static string fileDirPath => Path.Combine(Application.persistentDataPath, "FindErrorCache");
+        private static string fileDirPath => Path.Combine(UnityEngine.Application.persistentDataPath, "FindErrorCache");
         /// <summary>
         /// Set only by Init, so SaveToFile depends on Init having run for the current user.
         /// </summary>
@@ -38,7 +38,7 @@ namespace Scripts.Hotfix
             _triggeredIds = new HashSet<string>();;
             var apProxy = VeryFS.Framework.Runtime.MVC.VeryFacade.Instance.RetrieveProxy("AppProxy") as AppProxy;
             // User id and file name are joined with no separator.
-            FilePath = Path.Combine(Application.persistentDataPath, "FindErrorCache",apProxy.UserId+"triggered_finderror_feedbacks.json");
+            FilePath = Path.Combine(UnityEngine.Application.persistentDataPath, "FindErrorCache",apProxy.UserId+"triggered_finderror_feedbacks.json");
             if (File.Exists(FilePath))
             {
                 // A corrupt file is logged and treated as empty, so earlier hints may fire again

@@ -23,7 +23,7 @@ namespace Scripts.Hotfix
         /// Set once from Application.isMobilePlatform when the class is first used: true on mobile,
         /// false elsewhere, unless it is reassigned later.
         /// </summary>
-        public static bool EnableDiyKeyboardEventLayer = Application.isMobilePlatform;       // 启用DIY键盘事件层 移动端默认开启
+        public static bool EnableDiyKeyboardEventLayer = UnityEngine.Application.isMobilePlatform;       // 启用DIY键盘事件层 移动端默认开启
         public static bool isCppJsCCReplaceScratchJudging = true;   // 是否启用C++ js图形化课判断系统替换scratch课判定系统 线上逻辑
         public static bool IsUseNewLoading = true;
         public static bool ReplacePBWebview = true;   // 是否启用C++图形化课使用的WebView

@@ -30,7 +30,7 @@ namespace Scripts.Hotfix
                 return true;
 
             string url = "file:///" + exePath.Replace("\\", "/");
-            Application.OpenURL(url);
+            UnityEngine.Application.OpenURL(url);
 
             port = await WaitPort(timeoutMs / 2);
 

@@ -136,8 +136,8 @@ namespace Scripts.Hotfix
         {
             // This is true on the Windows and macOS editors, the Windows player and the macOS
             // player.
-            bool isDesktopPlatform = !(Application.platform != RuntimePlatform.WindowsEditor && Application.platform != RuntimePlatform.OSXEditor &&
-                                      Application.platform != RuntimePlatform.WindowsPlayer) || Application.platform == RuntimePlatform.OSXPlayer;
+            bool isDesktopPlatform = !(UnityEngine.Application.platform != RuntimePlatform.WindowsEditor && UnityEngine.Application.platform != RuntimePlatform.OSXEditor &&
+                                      UnityEngine.Application.platform != RuntimePlatform.WindowsPlayer) || UnityEngine.Application.platform == RuntimePlatform.OSXPlayer;
             if (status == RequestTask.Status.Success && isDesktopPlatform)
             {
                 var lessonProxy = Facade.RetrieveProxy(nameof(LessonProxy)) as LessonProxy;

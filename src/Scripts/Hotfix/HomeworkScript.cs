@@ -193,7 +193,7 @@ namespace Scripts.Hotfix
 
     public class ScratchOnlineRes
     {
-        private static readonly string cacheDirectory = Application.persistentDataPath + "/fileCache/";
+        private static readonly string cacheDirectory = UnityEngine.Application.persistentDataPath + "/fileCache/";
 
         public ScratchOnlineResType Type { get; private set; }
         public string Url { get; private set; }

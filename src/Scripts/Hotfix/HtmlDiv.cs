@@ -207,7 +207,7 @@ namespace Scripts.Hotfix
       // Wheel scrolling is off so the page wheel is not captured by a sample; touch drag is
       // enabled only on mobile.
       asCom.scrollPane.mouseWheelEnabled = false;
-      asCom.scrollPane.touchEffect = Application.isMobilePlatform;
+      asCom.scrollPane.touchEffect = UnityEngine.Application.isMobilePlatform;
       asCom.scrollPane.percX = 0.0f;
     }
 

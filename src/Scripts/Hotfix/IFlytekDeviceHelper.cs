@@ -22,7 +22,7 @@ namespace Scripts.Hotfix
         {
             // The editor on an Android build target still returns empty, because the JNI bridge
             // exists only on a device.
-            if (Application.platform != RuntimePlatform.Android || Application.isEditor)
+            if (UnityEngine.Application.platform != RuntimePlatform.Android || UnityEngine.Application.isEditor)
             {
                 Debug.Log($"{TAG} GetDeviceId: non-Android, return empty");
                 return string.Empty;

@@ -1688,7 +1688,7 @@ namespace Scripts.Hotfix
                 VeryFacade.Instance.SendNotification("EVT_IM_RECORD_END");
                 byte[] bytes = AudioUtil.GetSoundData(clip);
                 string fileName = Guid.NewGuid().ToString("N") + ".wav";
-                string dir = Application.persistentDataPath + AudioDir;
+                string dir = UnityEngine.Application.persistentDataPath + AudioDir;
 
                 if (!Directory.Exists(dir))
                 {
@@ -1803,7 +1803,7 @@ namespace Scripts.Hotfix
 
                 // On iPhone with a web view, or in mixed-tip mode, the screenshot API is used
                 // instead of reading back the frame buffer.
-                if ((Application.platform == RuntimePlatform.IPhonePlayer && courseProxy.UseWebView) || _mixTip)
+                if ((UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer && courseProxy.UseWebView) || _mixTip)
                 {
                     fullTexture = ScreenCapture.CaptureScreenshotAsTexture();
                 }
@@ -2117,7 +2117,7 @@ namespace Scripts.Hotfix
                 }
 
                 fileName = ossUrl.Substring(index + 1);
-                savedImagePath = Application.persistentDataPath + ScreenshotDir;
+                savedImagePath = UnityEngine.Application.persistentDataPath + ScreenshotDir;
                 savedImageThumbPath = savedImagePath + "thumb/";
 
                 if (!Directory.Exists(savedImagePath))
@@ -2251,7 +2251,7 @@ namespace Scripts.Hotfix
                     }
 
                     string fileName = audioMsgBody.ossUrl.Substring(index + 1);
-                    string savedAudioPath = Application.persistentDataPath + AudioDir;
+                    string savedAudioPath = UnityEngine.Application.persistentDataPath + AudioDir;
                     audioMsgBody.localUrl = savedAudioPath + fileName;
                 }
 
@@ -2292,7 +2292,7 @@ namespace Scripts.Hotfix
                 }
 
                 string fileName = path.Substring(index + 1);
-                string savedAudioPath = Application.persistentDataPath + AudioDir;
+                string savedAudioPath = UnityEngine.Application.persistentDataPath + AudioDir;
 
                 if (!Directory.Exists(savedAudioPath))
                 {
@@ -2540,7 +2540,7 @@ namespace Scripts.Hotfix
 
                 // No network on the device takes priority over whatever status the IM connection
                 // reports.
-                if (Application.internetReachability == NetworkReachability.NotReachable)
+                if (UnityEngine.Application.internetReachability == NetworkReachability.NotReachable)
                 {
                     connectStateCtl.SetSelectedPage("unavailable");
                     return;

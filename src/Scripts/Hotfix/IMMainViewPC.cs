@@ -1176,7 +1176,7 @@ namespace Scripts.Hotfix
         protected override void UpdateTeacherState()
         {
             //根据网络状态
-            bool isOffline = Application.internetReachability == NetworkReachability.NotReachable;
+            bool isOffline = UnityEngine.Application.internetReachability == NetworkReachability.NotReachable;
             // The teacher shows as offline whenever the device has no network, whatever the server
             // reports.
             teacherState.SetSelectedPage(IMHelper.Instance.IsTeacherOnline && !isOffline ? "online" : "offline");

@@ -100,7 +100,7 @@ namespace Scripts.Hotfix
         };        
 
         private void CheckLive(){
-            if (AppModule.IsAudit && Application.platform == RuntimePlatform.IPhonePlayer) {
+            if (AppModule.IsAudit && UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer) {
                 if (_viewComponent != null && _viewComponent.visible) {
                     _viewComponent.visible = false;
                 }

@@ -113,7 +113,7 @@ namespace Scripts.Hotfix
             src = WebAPI.AddHttpPrefix(src);
             // Downloads are cached under persistentDataPath/live/images keyed by file name only,
             // so two URLs with the same name share one cached file.
-            string localPath = Application.persistentDataPath + "/live/images/";
+            string localPath = UnityEngine.Application.persistentDataPath + "/live/images/";
             if (!Directory.Exists(localPath))
             {
                Directory.CreateDirectory(localPath);

@@ -226,7 +226,7 @@ namespace Scripts.Hotfix
                 {
                     // On mobile platforms an OJ exercise goes through the go-learn callback rather
                     // than opening the practice chapter directly.
-                    if (Application.isMobilePlatform)
+                    if (UnityEngine.Application.isMobilePlatform)
                     {
                         m_GoLearnCallback?.Invoke();
                     }

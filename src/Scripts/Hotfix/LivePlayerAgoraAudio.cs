@@ -46,7 +46,7 @@ namespace Scripts.Hotfix
 
                 // These settings apply on iOS only and must run after Initialize, since the engine
                 // rejects parameters before it is initialized.
-                if (Application.platform == RuntimePlatform.IPhonePlayer)
+                if (UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer)
                 {
                     // 配置独立的状态机，实现不受其他应用影响下保持录音功能不被其他音频打断。
                     // 请保证参数名和值的正确性，错误的设置将导致应用被系统终止运行。

@@ -77,7 +77,7 @@ namespace Scripts.Hotfix
                 m_rtcEngine.InitEventHandler(userEventHandler);
                 
                 // On iOS these parameters keep the app's audio session and restore its category.
-                if (Application.platform == RuntimePlatform.IPhonePlayer)
+                if (UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer)
                 {
                     m_rtcEngine.SetParameters("{\"che.audio.keep.audiosession\":true}");
                     m_rtcEngine.SetParameters("{\"che.audio.auto_restore_category\":true}");

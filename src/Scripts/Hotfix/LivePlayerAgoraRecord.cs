@@ -256,7 +256,7 @@ namespace Scripts.Hotfix
                 UserEventHandler handler = new UserEventHandler(this);
                 this.m_rtcEngine.InitEventHandler(handler);
 
-                if (Application.platform == RuntimePlatform.IPhonePlayer) {
+                if (UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer) {
                     // On iPhone this asks the engine to keep the audio session. UnInit calls
                     // UtilityHelper.AudioReactivate after disposing the engine.
                     m_rtcEngine.SetParameters("{\"che.audio.keep.audiosession\":true}");
@@ -396,7 +396,7 @@ namespace Scripts.Hotfix
             if (CurRc == null)
                 return -5;
             // The directory has to exist before the engine writes a file into it.
-            string path = Application.persistentDataPath + "/record/";
+            string path = UnityEngine.Application.persistentDataPath + "/record/";
             if (!Directory.Exists(path)) {
                 Directory.CreateDirectory(path);
             }
@@ -522,7 +522,7 @@ namespace Scripts.Hotfix
         /// </summary>
         private string _getRecordPath(string _extension, string _id)
         {
-            string path = Application.persistentDataPath + "/record/";
+            string path = UnityEngine.Application.persistentDataPath + "/record/";
             return path + _id + _extension;
         }
     }

@@ -127,7 +127,7 @@ namespace Scripts.Hotfix
                 UserEventHandler handler = new UserEventHandler(this);
                 this.m_rtcEngine.InitEventHandler(handler);
 
-                if (Application.platform == RuntimePlatform.IPhonePlayer) {
+                if (UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer) {
                     m_rtcEngine.SetParameters("{\"che.audio.keep.audiosession\":true}");
                 }
 

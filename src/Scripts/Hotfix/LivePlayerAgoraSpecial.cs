@@ -69,7 +69,7 @@ namespace Scripts.Hotfix
                 {
                     Debug.LogErrorFormat("LivePlayerAgora OnError {0} 录音设备不可用",err);
                     //fix:如果是在ipad上避免提示
-                    if(Application.platform == RuntimePlatform.IPhonePlayer)
+                    if(UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer)
                         return;
 
                     // The UI picks up the AudioWork change only through the
@@ -585,7 +585,7 @@ namespace Scripts.Hotfix
                 m_rtcEngine.InitEventHandler(handler);
                 // These iOS parameters keep the app's audio session and restore its category after
                 // the engine changes it.
-                if (Application.platform == RuntimePlatform.IPhonePlayer)
+                if (UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer)
                 {
                     m_rtcEngine.SetParameters("{\"che.audio.keep.audiosession\":true}");
                     m_rtcEngine.SetParameters("{\"che.audio.auto_restore_category\":true}");
@@ -1047,7 +1047,7 @@ namespace Scripts.Hotfix
                             Debug.Log("CreateVideoEffectObject error dir IsNullOrEmpty");
                             return;
                         }
-                        var dir = Application.persistentDataPath + "/live/" + dir_name + "/sticker_material";
+                        var dir = UnityEngine.Application.persistentDataPath + "/live/" + dir_name + "/sticker_material";
                         Debug.LogFormat("CreateVideoEffectObject {0}", dir);
                         m_video_effect_obj = m_rtcEngine.CreateVideoEffectObject(dir, MEDIA_SOURCE_TYPE.PRIMARY_CAMERA_SOURCE);
                     }else

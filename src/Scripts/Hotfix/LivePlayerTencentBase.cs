@@ -381,7 +381,7 @@ namespace Scripts.Hotfix
             m_rtcEngine.getDeviceManager().setCameraCapturerParam(param);
             
             m_rtcEngine.startLocalPreview(true, null);
-            if (Application.isMobilePlatform)
+            if (UnityEngine.Application.isMobilePlatform)
             {
                 TRTCVideoEncParam encParam = new TRTCVideoEncParam();
                 encParam.videoResolution = TRTCVideoResolution.TRTCVideoResolution_640_360;
@@ -531,7 +531,7 @@ namespace Scripts.Hotfix
                     m_rtcEngine_group.addCallback(new LivePlayerTencentMultiRoomCallback(m_rtcEngine_group, "gc", GroupLiveRoomRc));
                     TRTCRenderParams param = new TRTCRenderParams();
                     param.mirrorType = TRTCVideoMirrorType.TRTCVideoMirrorType_Enable;
-                    if(Application.isMobilePlatform == false)
+                    if(UnityEngine.Application.isMobilePlatform == false)
                         ((IDeprecatedTRTCCloud)m_rtcEngine_group).setVideoEncoderMirror(true);
                     m_rtcEngine_group.setLocalRenderParams(param);
                     
@@ -643,7 +643,7 @@ namespace Scripts.Hotfix
                 _setVideoEffectEnabled(true, false);
                 Effect eyeEffect = new Effect();
                 eyeEffect.effectName = "motion";
-                if (Application.isMobilePlatform)
+                if (UnityEngine.Application.isMobilePlatform)
                     eyeEffect.resourcePath = TencentEffectSDKInterface.ResourceRootPath + "/MotionRes/2dMotionRes/" + m_video_effect_name;
                 else
                     eyeEffect.resourcePath = "MotionRes/2dMotionRes/" + m_video_effect_name;
@@ -678,7 +678,7 @@ namespace Scripts.Hotfix
             m_video_effect_sdk_state = 1;
             m_video_effect_enabled = true;
             Debug.Log("_initVideoEffectSDKLicense");
-            TencentEffectSDKInterface.ResourceRootPath = Application.persistentDataPath + "/live/" + _name;
+            TencentEffectSDKInterface.ResourceRootPath = UnityEngine.Application.persistentDataPath + "/live/" + _name;
             TencentEffectSDKInterface.instance.setTELicense(
                 "https://YOUR_SDKAPPID.trtcube-license.cn/license/v2/YOUR_SDKAPPID_1/v_cube.license",
                 "YOUR_LICENSE_KEY",
@@ -694,7 +694,7 @@ namespace Scripts.Hotfix
                     return;
                 m_video_effect_sdk_state = 2;
                 Debug.Log("_initVideoEffectSDK");
-                if (Application.isMobilePlatform)
+                if (UnityEngine.Application.isMobilePlatform)
                     TencentEffectSDKInterface.instance.initModelResource();
                 TencentEffectSDKInterface.instance.initSDK(1);
                 if (m_video_effect_enabled)
@@ -727,7 +727,7 @@ namespace Scripts.Hotfix
                 m_video_effect_enabled = _enabled;
                 if (m_video_effect_enabled)
                 {
-                    if (Application.isMobilePlatform)
+                    if (UnityEngine.Application.isMobilePlatform)
                         m_rtcEngine.enableLocalVideoCustomProcess(true, TRTCVideoPixelFormat.TRTCVideoPixelFormat_Texture_2D, TRTCVideoBufferType.TRTCVideoBufferType_Texture);
                     else
                         m_rtcEngine.enableLocalVideoCustomProcess(true, TRTCVideoPixelFormat.TRTCVideoPixelFormat_BGRA32, TRTCVideoBufferType.TRTCVideoBufferType_Buffer);
@@ -735,13 +735,13 @@ namespace Scripts.Hotfix
                 }
                 else
                 {
-                    if (Application.isMobilePlatform)
+                    if (UnityEngine.Application.isMobilePlatform)
                         m_rtcEngine.enableLocalVideoCustomProcess(false, TRTCVideoPixelFormat.TRTCVideoPixelFormat_Texture_2D, TRTCVideoBufferType.TRTCVideoBufferType_Texture);
                     else
                         m_rtcEngine.enableLocalVideoCustomProcess(false, TRTCVideoPixelFormat.TRTCVideoPixelFormat_BGRA32, TRTCVideoBufferType.TRTCVideoBufferType_Buffer);
                     m_rtcEngine.setLocalVideoCustomProcessCallback(null);
                 }
-                Debug.Log(string.Format("_setVideoEffectEnabled {0} isMobilePlatform {1}", m_video_effect_enabled, Application.isMobilePlatform));
+                Debug.Log(string.Format("_setVideoEffectEnabled {0} isMobilePlatform {1}", m_video_effect_enabled, UnityEngine.Application.isMobilePlatform));
             }
         }
 

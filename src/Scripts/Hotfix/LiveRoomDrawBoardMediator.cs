@@ -473,7 +473,7 @@ namespace Scripts.Hotfix
             // every outgoing conversion, and DrawCanvas receives that same list.
             ParseTrackData(canvasW, canvasH, track);
 
-            if (Application.isEditor)
+            if (UnityEngine.Application.isEditor)
                 Debug.Log($"ReceiveBrushMsg {mouseState} {x} {y} {(int)operateType} {(int)brushType} " +
                     $"{(int)shapeType} {StringUtil.Color2Str(brushColor)} {brushSize} {createTime} {track} {canvasW}*{canvasH}");
 

@@ -111,7 +111,7 @@ namespace Scripts.Hotfix
         {
             HotLog.LogTrack(MediatorName, "OnCreate");
             // On iOS the web view layout is forced and swapping is blocked while slides show.
-            if (Application.platform == RuntimePlatform.IPhonePlayer)
+            if (UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer)
             {
                 m_force_web_view = true;
             }
@@ -341,7 +341,7 @@ namespace Scripts.Hotfix
             m_is_visible = true;
             if (args != null && args.Length > 0)
             {
-                if (DeviceInfo.LowMemoryDevice && Application.platform == RuntimePlatform.WebGLPlayer)
+                if (DeviceInfo.LowMemoryDevice && UnityEngine.Application.platform == RuntimePlatform.WebGLPlayer)
                     Utils.SetResolution(1f);
                 _setCloseBtnState(1);
                 m_tips_box.visible = true;
@@ -399,7 +399,7 @@ namespace Scripts.Hotfix
 
             // Restores the lower render scale that entering raised to 1 on low-memory WebGL
             // devices.
-            if (DeviceInfo.LowMemoryDevice && Application.platform == RuntimePlatform.WebGLPlayer)
+            if (DeviceInfo.LowMemoryDevice && UnityEngine.Application.platform == RuntimePlatform.WebGLPlayer)
                 Utils.SetResolution(0.75f);
             AppModule.onUpdate -= _onUpdate;
             m_is_visible = false;

@@ -34,7 +34,7 @@ namespace Scripts.Hotfix
             Init();
         }
 
-        public bool isMobilePlatform => Application.isMobilePlatform;
+        public bool isMobilePlatform => UnityEngine.Application.isMobilePlatform;
         /// <summary>
         /// Only the current platform's controls are wired, and the "platform" controller page must
         /// match so that the view shows those controls.

@@ -593,7 +593,7 @@ namespace Scripts.Hotfix
         {
             var targetViewState = ComputeViewState(state);
             var log = $"[MobileConnectHardware] 硬件状态发生变化:{state.Status} BlockStep:{state.BlockStep} - viewState: {_viewState} -> {targetViewState} </color>";
-            Debug.Log(Application.isEditor ? $"<color=#ff00ff>{log}</color>" : log);
+            Debug.Log(UnityEngine.Application.isEditor ? $"<color=#ff00ff>{log}</color>" : log);
             ApplyViewState(targetViewState);
             // Once a failure or disconnect page is showing and no retry is pending, the progress
             // animation is stopped. It is not reset to a status target, so the bar stays where it

@@ -209,9 +209,9 @@ namespace Scripts.Hotfix
                 textureBytes = texture2D.EncodeToJPG();
             }
 
-            if (Application.isEditor)
+            if (UnityEngine.Application.isEditor)
             {
-                var path = Path.Combine(Application.persistentDataPath, "CustomAreaScreenshot.jpg");
+                var path = Path.Combine(UnityEngine.Application.persistentDataPath, "CustomAreaScreenshot.jpg");
                 File.WriteAllBytes(path, textureBytes);
                 Debug.Log("[Morton Screen Capture] Save screenshot to " + path);
             }

@@ -1260,7 +1260,7 @@ namespace Scripts.Hotfix
         /// </summary>
         private async void PlayWithBrowser()
         {
-            Application.OpenURL(rawUrl);
+            UnityEngine.Application.OpenURL(rawUrl);
             await VeryFS.Utilities.Async.FSTask.Delay(1000);
             isPlaying = false;
             mState.selectedIndex = StateEnd;

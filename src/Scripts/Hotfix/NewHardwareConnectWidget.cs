@@ -187,7 +187,7 @@ namespace Scripts.Hotfix
         private void OnClickFaceInput()
         {
             HotLog.LogTrack(TAG,"OnClickBtnCamera");
-            if (Application.isMobilePlatform)
+            if (UnityEngine.Application.isMobilePlatform)
             {
                 VeryFacade.Instance.ShowWindowAsync("PopupFaceRollIn_Mobile.FaceRollIn", null,true);
             }

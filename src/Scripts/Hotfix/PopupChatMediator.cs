@@ -351,7 +351,7 @@ namespace Scripts.Hotfix
 
 		private bool IsBubbleAllowed()
 		{
-			if (Application.isMobilePlatform)
+			if (UnityEngine.Application.isMobilePlatform)
 			{
 				// On mobile, bubbles are suppressed while the web view is shown.
 				return !LiveRoomSpecialBaseMediator.m_webview_visible;

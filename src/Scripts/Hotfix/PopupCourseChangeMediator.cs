@@ -68,7 +68,7 @@ namespace Scripts.Hotfix
 			if (!string.IsNullOrEmpty(exePath))
 			{
 				WindowsTools.OpenExternalProgram(exePath);
-				Application.Quit();
+				UnityEngine.Application.Quit();
 			}
 		}
 
@@ -84,20 +84,20 @@ namespace Scripts.Hotfix
 
 		private void DownloadPc()
 		{
-			Application.OpenURL("https://d.school-app.example/student");
-			Application.Quit();
+			UnityEngine.Application.OpenURL("https://d.school-app.example/student");
+			UnityEngine.Application.Quit();
 		}
 
 		private void DownloadAndroid()
 		{
 			AndroidTools.OpenMarket(this.targetAppName);
-			Application.Quit();
+			UnityEngine.Application.Quit();
 		}
 
 		private void DownloadIpad()
 		{
 			UtilityHelper.OpenURL("itms-apps://itunes.apple.com/app/idYOUR_APP_STORE_ID");
-			Application.Quit();
+			UnityEngine.Application.Quit();
 		}
 
 		private void OnOpenApp()
@@ -109,7 +109,7 @@ namespace Scripts.Hotfix
 			catch (Exception e)
 			{
 				Debug.LogError("Open App Error:" + e.Message);
-				Application.Quit();
+				UnityEngine.Application.Quit();
 			}
 		}
 
@@ -126,7 +126,7 @@ namespace Scripts.Hotfix
 			catch (Exception e)
 			{
 				Debug.LogError("Open DownLoad App Error:" + e.Message);
-				Application.Quit();
+				UnityEngine.Application.Quit();
 			}
 		}
 

@@ -179,7 +179,7 @@ namespace Scripts.Hotfix
             project = MonoSingleton<ProjectRunner>.Instance.Project as CreativeProject;
             isRollOver = false;
             // On mobile there is no hover, so a tap shows the top bar and a timer hides it again.
-            showTopBarOnClick = Application.isMobilePlatform;
+            showTopBarOnClick = UnityEngine.Application.isMobilePlatform;
             nextHideTime = -1;
             // The rect is taken once in global coordinates; if the top bar moves or the screen is
             // resized later, it is not updated.

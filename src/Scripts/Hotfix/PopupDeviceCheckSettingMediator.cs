@@ -321,12 +321,12 @@ namespace Scripts.Hotfix
                 m_video = loader.displayObject.gameObject.AddComponent<VideoSurface>();
                 m_video.SetFGUILoader(loader);
             }
-            m_root.GetChild("camera").asCom.GetController("mobile").selectedIndex = Application.isMobilePlatform ? 1 : 0;
+            m_root.GetChild("camera").asCom.GetController("mobile").selectedIndex = UnityEngine.Application.isMobilePlatform ? 1 : 0;
 
             if (LivePlayerManager.Instance.SelfStudentData.VideoWork)
             {
                 // 选择的设备
-                if (Application.isMobilePlatform)
+                if (UnityEngine.Application.isMobilePlatform)
                 {
                     m_txt_camera_title.text = "系统内置摄像头";
                 }
@@ -384,7 +384,7 @@ namespace Scripts.Hotfix
                 m_3dloader.visible = true;
 
                 var name = string.Empty;
-                if (Application.isMobilePlatform)
+                if (UnityEngine.Application.isMobilePlatform)
                 {
                     name = "系统内置音频设备";
                 }
@@ -429,12 +429,12 @@ namespace Scripts.Hotfix
             // 重置音量信息
             _updateVolume(m_com_mic_volume, 0);
 
-            m_root.GetChild("mic").asCom.GetController("mobile").selectedIndex = Application.isMobilePlatform ? 1 : 0;
+            m_root.GetChild("mic").asCom.GetController("mobile").selectedIndex = UnityEngine.Application.isMobilePlatform ? 1 : 0;
             if (LivePlayerManager.Instance.SelfStudentData.AudioWork)
             {
                 m_ctrl_mic_state.selectedIndex = 0;
                 var name = string.Empty;
-                if (Application.isMobilePlatform)
+                if (UnityEngine.Application.isMobilePlatform)
                 {
                     name = "系统内置音频麦克风";
                 }
@@ -477,7 +477,7 @@ namespace Scripts.Hotfix
             // Each failed device adds one problem row. Controller page 0 lists the problems, and
             // page 1 is the all-clear view.
             var err_count = 0;
-            var mobile = Application.isMobilePlatform;
+            var mobile = UnityEngine.Application.isMobilePlatform;
 
             var group_list_other = com_other.GetChild("list").asGroup;
             var com_other_audio = com_other.GetChildInGroup(group_list_other, "audio").asCom;

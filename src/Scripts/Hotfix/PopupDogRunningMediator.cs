@@ -115,18 +115,18 @@ namespace Scripts.Hotfix
         void UpdateCamera()
         {
             // 镜头跟着屏幕翻转
-            if (Application.isMobilePlatform)
+            if (UnityEngine.Application.isMobilePlatform)
             {
                 // On Android, the horizontal flip is mirrored relative to other mobile platforms.
                 // LandscapeRight also flips vertically so the feed stays upright after rotating.
                 // Other orientations keep the last scale.
                 if (Input.deviceOrientation == DeviceOrientation.LandscapeLeft) // Home健在右边
                 {
-                    _cameraLoader.SetScale( Application.platform == RuntimePlatform.Android ? -1 : 1, 1);
+                    _cameraLoader.SetScale( UnityEngine.Application.platform == RuntimePlatform.Android ? -1 : 1, 1);
                 }
                 else if (Input.deviceOrientation == DeviceOrientation.LandscapeRight) // Home健在左边
                 {
-                    _cameraLoader.SetScale(Application.platform == RuntimePlatform.Android ? 1 : -1, -1);
+                    _cameraLoader.SetScale(UnityEngine.Application.platform == RuntimePlatform.Android ? 1 : -1, -1);
                 }
             }
         }
@@ -277,7 +277,7 @@ namespace Scripts.Hotfix
 			_root = Window.contentPane.GetChild("panel").asCom;
 
 			_btnBack = Window.contentPane.GetChild("btnBack").asButton;
-			if (Application.isMobilePlatform)
+			if (UnityEngine.Application.isMobilePlatform)
 			{
 				// 设置布局
 				Controller mobileCtrl = Window.contentPane.GetController("mobile");

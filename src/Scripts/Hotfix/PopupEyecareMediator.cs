@@ -201,11 +201,11 @@ namespace Scripts.Hotfix
                     break;
                 case AppEvent.APP_PAUSE:
                     // On iPhone the video is not paused or resumed on app pause and resume events.
-                    if (Application.platform != RuntimePlatform.IPhonePlayer && _videoPlayerControl != null )
+                    if (UnityEngine.Application.platform != RuntimePlatform.IPhonePlayer && _videoPlayerControl != null )
                         _videoPlayerControl.Pause();
                     break;
                 case AppEvent.APP_RESUME:
-                    if(Application.platform != RuntimePlatform.IPhonePlayer && _videoPlayerControl != null)
+                    if(UnityEngine.Application.platform != RuntimePlatform.IPhonePlayer && _videoPlayerControl != null)
                         _videoPlayerControl.Play();
                     break;
                 case AppEvent.EVENT_MORTONG_SHUT_DOWN:
@@ -264,7 +264,7 @@ namespace Scripts.Hotfix
                 lastVideoIndex = 1;
             HotLog.LogTrack(MediatorName, "eye care video : " + lastVideoIndex);
             PlayerPrefs.SetInt($"{appProxy.UserId}_{EyeCareIDKey}", lastVideoIndex);
-            string url = Application.streamingAssetsPath + $"/videos/huyan/{lastVideoIndex}.mp4";
+            string url = UnityEngine.Application.streamingAssetsPath + $"/videos/huyan/{lastVideoIndex}.mp4";
             _videoPlayerControl = new StaticVideoPlayerControl(_videoPlayerCom, url);
             _videoPlayerControl.OnComplete += OnVideoCompleted;
         }
@@ -292,7 +292,7 @@ namespace Scripts.Hotfix
 
         private void Update()
         {
-            if (Application.isFocused && _modeCtl.selectedPage == "countdown" && !_end)
+            if (UnityEngine.Application.isFocused && _modeCtl.selectedPage == "countdown" && !_end)
             {
                 _oneSecond += Time.deltaTime;
                 if (_oneSecond >= 1)

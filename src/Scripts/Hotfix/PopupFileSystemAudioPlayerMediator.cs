@@ -65,11 +65,11 @@ namespace Scripts.Hotfix
 
             // Try filter Protocol
             var resPath = _audioUrls[_currentIndex].Replace(@"\" , "/");
-            var url2 = resPath.Replace(Application.persistentDataPath, string.Empty);
+            var url2 = resPath.Replace(UnityEngine.Application.persistentDataPath, string.Empty);
             // Only the part after the persistent data path is escaped. EscapeDataString also
             // encodes "/", so path separators inside that part become %2F.
             url2 = Uri.EscapeDataString(url2);
-            url2 = Application.persistentDataPath + url2;
+            url2 = UnityEngine.Application.persistentDataPath + url2;
             // The file protocol prefix is added last, in front of the full path.
             url2 = ResourceModule.FileProtocol + url2;
             
@@ -110,9 +110,9 @@ namespace Scripts.Hotfix
             UpdateNavigationButtonStates();
 
             var resPath = _audioUrls[_currentIndex].Replace(@"\" , "/");
-            var url2 = resPath.Replace(Application.persistentDataPath, string.Empty);
+            var url2 = resPath.Replace(UnityEngine.Application.persistentDataPath, string.Empty);
             url2 = Uri.EscapeDataString(url2);
-            url2 = Application.persistentDataPath + url2;
+            url2 = UnityEngine.Application.persistentDataPath + url2;
             url2 = ResourceModule.FileProtocol + url2;
             
             _audioCtl.Play(url2);

@@ -1687,7 +1687,7 @@ namespace Scripts.Hotfix
             // The node is captured before curOptNode is cleared.
             var parentNode = curOptNode ?? tree.rootNode;
             ClearCurNode();
-            if (Application.isMobilePlatform)
+            if (UnityEngine.Application.isMobilePlatform)
             {
                 NativeGallery.Permission permission = NativeGallery.CheckPermission(NativeGallery.PermissionType.Read,
                     NativeGallery.MediaType.Image);

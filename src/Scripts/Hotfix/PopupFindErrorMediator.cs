@@ -552,7 +552,7 @@ namespace Scripts.Hotfix
             existExitCtrl = topBar.GetController("existExit");
 
             // Page 0 on mobile and page 1 elsewhere.
-            existExitCtrl.selectedIndex = Application.isMobilePlatform ? 0 : 1;
+            existExitCtrl.selectedIndex = UnityEngine.Application.isMobilePlatform ? 0 : 1;
 
 
 

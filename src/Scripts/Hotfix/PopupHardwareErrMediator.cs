@@ -50,7 +50,7 @@ namespace Scripts.Hotfix
             // on every platform.
             this.TrackClose(true);
             GUIUtility.systemCopyBuffer = "https://d.school-app-short.example/";
-            Application.Quit();
+            UnityEngine.Application.Quit();
             this.window.Hide();
         }
 

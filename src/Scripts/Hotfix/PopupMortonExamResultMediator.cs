@@ -150,7 +150,7 @@ namespace Scripts.Hotfix
             {
                 // On iPhone, the Unity capture is always used. On other platforms, low-memory
                 // devices use TextureUtil instead.
-                if (Application.platform == RuntimePlatform.IPhonePlayer)
+                if (UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer)
                 {
                     capturedTex = ScreenCapture.CaptureScreenshotAsTexture();
                 }

@@ -1105,7 +1105,7 @@ namespace Scripts.Hotfix
             item.data = data;
             GLoader loader = item.GetChild("image_loader").asLoader;
             string thumFile = UtilityHelper.GetOssUrlFileName(data.content);
-            string aaa = Application.persistentDataPath + "/webmywork/Images/thumb/";
+            string aaa = UnityEngine.Application.persistentDataPath + "/webmywork/Images/thumb/";
             string fileName = aaa + thumFile;
             fileName = "file://" + fileName;
             WebRequestUtil.LoadTexture2D(fileName, (Texture2D texture) =>
@@ -1129,7 +1129,7 @@ namespace Scripts.Hotfix
         {
             MyWorkRemarkData data = (MyWorkRemarkData)item.data;
             string thumFile = UtilityHelper.GetOssUrlFileName(data.content);
-            string fileName = Application.persistentDataPath + "/webmywork/Images/" + thumFile;
+            string fileName = UnityEngine.Application.persistentDataPath + "/webmywork/Images/" + thumFile;
             _appProxy.TrackSensorsEvent("u3d_viewHomework_commentImage_click", new JsonData
             {
                 ["totalNum"] = data.resCount,

@@ -634,7 +634,7 @@ namespace Scripts.Hotfix
             if (!timeOut)
             {
                 await ShowJudgeResult();
-                if (!Application.isEditor)
+                if (!UnityEngine.Application.isEditor)
                 {
                     await AutoTimeoutNextLevel();
                 }
@@ -802,7 +802,7 @@ namespace Scripts.Hotfix
                     AppProxy appProxy = Facade.RetrieveProxy("AppProxy") as AppProxy;
                     LessonLevelUnitData lessonLevelUnitData = appProxy.GetLearningUnit()?.lessonLevelUnitData;
                     var isGoldLevelUnit = lessonProxy.IsGoldRewardUnit(lessonLevelUnitData);
-                    if (Application.isEditor)
+                    if (UnityEngine.Application.isEditor)
                     {
                         isGoldLevelUnit = (tempCount++) % 2 == 0;
                     }

@@ -67,7 +67,7 @@ namespace Scripts.Hotfix
 
         void SaveToLocal(byte[] bytes)
         {
-            if (Application.isMobilePlatform)
+            if (UnityEngine.Application.isMobilePlatform)
             {
                 // Second-resolution timestamp names collide if two saves occur in the same second.
                 string fileName = DateTime.Now.ToString("yyyyMMddHHmmss") + ".png";

@@ -161,7 +161,7 @@ namespace Scripts.Hotfix
 
         void SaveToLocal(byte[] bytes)
         {
-            if (Application.isMobilePlatform)
+            if (UnityEngine.Application.isMobilePlatform)
             {
                 string fileName = DateTime.Now.ToString("yyyyMMddHHmmss") + "1.png";
                 NativeGallery.SaveImageToGallery(bytes, "Camera", fileName, (isSuc, savePath) =>

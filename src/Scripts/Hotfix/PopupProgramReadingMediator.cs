@@ -331,7 +331,7 @@ namespace Scripts.Hotfix
 
             // The IM entry is captured while dragged on mobile only; KeepRight applies only when
             // the web view is in use.
-            if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer)
+            if (UnityEngine.Application.platform == RuntimePlatform.Android || UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer)
             {
                 var imEntryWidget = mClassViewController.ImEntryWidget as IMEntryWidget_Question;
                 if (!GlobalDefine.ReplacePBWebview)
@@ -349,7 +349,7 @@ namespace Scripts.Hotfix
             {
                 mRightTopBar.btnChooseStage,
             };
-            if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer)
+            if (UnityEngine.Application.platform == RuntimePlatform.Android || UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer)
             {
                 lockNodes.Add(mLeftTopBar.btnExit);
             }
@@ -360,7 +360,7 @@ namespace Scripts.Hotfix
             AppModule.onUpdate += HandleUpdate;
 
             // Low-memory iPhones render at full resolution here and go back to 0.75 on removal.
-            if (DeviceInfo.LowMemoryDevice && Application.platform == RuntimePlatform.IPhonePlayer)
+            if (DeviceInfo.LowMemoryDevice && UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer)
             {
                 Utils.SetResolution(1.0f);
             }
@@ -396,7 +396,7 @@ namespace Scripts.Hotfix
                 Stage.inst.onClick.Remove(HandleStageClicked);
                 SendNotification("EVENT_SET_MORTONSTAGE_IGNORECAPTURES", null);
             }
-            if (DeviceInfo.LowMemoryDevice && Application.platform == RuntimePlatform.IPhonePlayer)
+            if (DeviceInfo.LowMemoryDevice && UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer)
             {
                 Utils.SetResolution(0.75f);
             }
@@ -440,7 +440,7 @@ namespace Scripts.Hotfix
         private async void Shutdown(int hideCaptureTime = 0)
         {
             CommitTipsPageCostSec();
-            bool iOSLow = DeviceInfo.LowMemoryDevice && Application.platform == RuntimePlatform.IPhonePlayer;
+            bool iOSLow = DeviceInfo.LowMemoryDevice && UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer;
             // Low-memory iPhones capture at 540 px height; width keeps the screen aspect, e.g.
             // 1920x1080 gives 960x540.
             float height = iOSLow ? 540.0f : GRoot.inst.height;
@@ -995,7 +995,7 @@ namespace Scripts.Hotfix
 
             private async FSTask PrepareWebContent()
             {
-                var webPath = Path.Combine(Application.persistentDataPath, ProgramReadingBrowserConfig.WebType + "/" + ProgramReadingBrowserConfig.WebFolder);
+                var webPath = Path.Combine(UnityEngine.Application.persistentDataPath, ProgramReadingBrowserConfig.WebType + "/" + ProgramReadingBrowserConfig.WebFolder);
                 // A cached "ready" flag is rechecked against the folder so content removed from
                 // disk is fetched again.
                 if (mIsWebContentReady)
@@ -1342,7 +1342,7 @@ namespace Scripts.Hotfix
             {
                 var webServer = PythonWebServer.Instance;
                 CallJsCode(mBrowser, "SetWebPort", webServer.Port.ToString());
-                CallJsCode(mBrowser, "SetPlatform", Application.isMobilePlatform ? "mobile" : "pc");
+                CallJsCode(mBrowser, "SetPlatform", UnityEngine.Application.isMobilePlatform ? "mobile" : "pc");
                 var desc = string.Empty;
             }
             private void RegisterJSCallbacks()
@@ -1358,7 +1358,7 @@ namespace Scripts.Hotfix
             async FSTask CheckJsCodeUpdate()
             {
                 var webDir = ProgramReadingBrowserConfig.WebType + "/" + ProgramReadingBrowserConfig.WebFolder;
-                var timesStr = Path.Combine(Application.persistentDataPath, webDir);
+                var timesStr = Path.Combine(UnityEngine.Application.persistentDataPath, webDir);
                 var localTimesFilePath = Path.Combine(timesStr, ProgramReadingBrowserConfig.localTimeFileName);
 
                 var timeStr = string.Empty;
@@ -1442,7 +1442,7 @@ namespace Scripts.Hotfix
             async FSTask DownloadJsCode(string timeStr)
             {
                 byte[] zip;
-                var jsCodeFullPath = Path.Combine(Application.persistentDataPath, ProgramReadingBrowserConfig.WebType + "/" + ProgramReadingBrowserConfig.WebFolder);
+                var jsCodeFullPath = Path.Combine(UnityEngine.Application.persistentDataPath, ProgramReadingBrowserConfig.WebType + "/" + ProgramReadingBrowserConfig.WebFolder);
                 var localTimesFilePath = Path.Combine(jsCodeFullPath, ProgramReadingBrowserConfig.localTimeFileName);
                 if (AppDefines.IsUseBundleWeb)
                 {
@@ -1678,7 +1678,7 @@ window.U3DTrackEvent = function(jsonstring) {
             mLeftTopBar.btnReplay.onClick.Add(OnReplayButtonClicked);
             mLeftTopBar.tabContentCtrl.onChanged.Add(OnLeftTabContentChanged);
             mLeftTopBar.btnExit.onClick.Add(OnExitButtonClicked);
-            mLeftTopBar.existExitCtrl.selectedIndex = Application.isMobilePlatform ? 1 : 0;
+            mLeftTopBar.existExitCtrl.selectedIndex = UnityEngine.Application.isMobilePlatform ? 1 : 0;
 
             OnTaskTargetCreate();
         }
@@ -3289,7 +3289,7 @@ window.U3DTrackEvent = function(jsonstring) {
             var currentUnit = mAppProxy.GetLearningUnit();
             var subjectId = currentUnit != null ? currentUnit.subjectId : 0;
             // Keyboard choice is offered only on mobile, for blank answers, in subject 21.
-            mRightTopBar.btnSetting.visible = Application.isMobilePlatform && pBQuestionContent is PBQuestionBlankContent && subjectId == 21;
+            mRightTopBar.btnSetting.visible = UnityEngine.Application.isMobilePlatform && pBQuestionContent is PBQuestionBlankContent && subjectId == 21;
             if (mRightTopBar.btnSetting.visible)
             {
                 InitBlankKeyboardType();

@@ -107,7 +107,7 @@ namespace Scripts.Hotfix
         {
             try
             {
-                string dir = Application.persistentDataPath + ScreenshotDir;
+                string dir = UnityEngine.Application.persistentDataPath + ScreenshotDir;
                 if (!Directory.Exists(dir))
                 {
                     Directory.CreateDirectory(dir);

@@ -343,7 +343,7 @@ namespace Scripts.Hotfix
 
         private void OnBrowseImage()
         {
-            if (Application.isMobilePlatform)
+            if (UnityEngine.Application.isMobilePlatform)
             {
                 var permission = NativeGallery.CheckPermission(NativeGallery.PermissionType.Read, NativeGallery.MediaType.Image);
                 if (permission == NativeGallery.Permission.Denied)
@@ -423,7 +423,7 @@ namespace Scripts.Hotfix
 
         private void OnTakePhoto()
         {
-            if (Application.isMobilePlatform)
+            if (UnityEngine.Application.isMobilePlatform)
             {
                 if (NativeCamera.DeviceHasCamera())
                 {
@@ -507,7 +507,7 @@ namespace Scripts.Hotfix
             picData = null;
             btnSubmit.touchable = false;
             btnSubmit.grayed = true;
-            if (!Application.isMobilePlatform)
+            if (!UnityEngine.Application.isMobilePlatform)
             {
                 ShowQRCode();
             }
@@ -587,7 +587,7 @@ namespace Scripts.Hotfix
                 needShown = PlayerPrefs.GetInt("CAMERA_PERMISSION_SHOWN", 0) == 1;
             }
 
-            if (!Application.isMobilePlatform)
+            if (!UnityEngine.Application.isMobilePlatform)
             {
                 needShown = true;
             }
@@ -616,7 +616,7 @@ namespace Scripts.Hotfix
                 needShown = PlayerPrefs.GetInt("GALLARY_PERMISSION_SHOWN", 0) == 1;
             }
 
-            if (!Application.isMobilePlatform)
+            if (!UnityEngine.Application.isMobilePlatform)
             {
                 needShown = true;
             }
@@ -683,7 +683,7 @@ namespace Scripts.Hotfix
                 lastImage.url = answer;
             }
             // 如果是电脑端，直接显示二维码
-            if (homeworkStatus == 0 && !Application.isMobilePlatform)
+            if (homeworkStatus == 0 && !UnityEngine.Application.isMobilePlatform)
             {
                 ShowQRCode();            
             }

@@ -68,7 +68,7 @@ namespace Scripts.Hotfix
 
             // Low-memory iPhones get full resolution while the page is shown; OnRemove drops it
             // back to 0.75.
-            if (DeviceInfo.LowMemoryDevice && Application.platform == RuntimePlatform.IPhonePlayer)
+            if (DeviceInfo.LowMemoryDevice && UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer)
             {
                 Utils.SetResolution(1f);
             }
@@ -187,7 +187,7 @@ namespace Scripts.Hotfix
             }
             base.OnRemove();
             // Reverses the full-resolution setting made in OnRegister for low-memory iPhones.
-            if (DeviceInfo.LowMemoryDevice && Application.platform == RuntimePlatform.IPhonePlayer)
+            if (DeviceInfo.LowMemoryDevice && UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer)
                 Utils.SetResolution(0.75f);
         }
 

@@ -119,7 +119,7 @@ namespace Scripts.Hotfix
                 mBrowser = null;
             }
             base.OnRemove();
-            if (DeviceInfo.LowMemoryDevice && Application.platform == RuntimePlatform.IPhonePlayer)
+            if (DeviceInfo.LowMemoryDevice && UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer)
                 Utils.SetResolution(0.75f);
         }
 
@@ -189,7 +189,7 @@ namespace Scripts.Hotfix
                 {
                     Debug.Log("InitBrower");
 
-                    if (DeviceInfo.LowMemoryDevice && Application.platform == RuntimePlatform.IPhonePlayer)
+                    if (DeviceInfo.LowMemoryDevice && UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer)
                     {
                         // Resolution is raised first, and the browser is created 500 ms later;
                         // until then mBrowser is null, so the registrations below are skipped for
@@ -268,7 +268,7 @@ namespace Scripts.Hotfix
         {
             // The modal wait is used only off mobile, and it is closed by the page-loaded
             // callback.
-            if (!Application.isMobilePlatform)
+            if (!UnityEngine.Application.isMobilePlatform)
             {
                 if (!mBrowser.IsLoaded)
                 {

@@ -52,7 +52,7 @@ namespace Scripts.Hotfix
             content.SetScale(scale, scale);
             _computerIcon = content.GetChild("computer").asLoader;
             _computerIcon.url = "texture/offlineClass/computer.png";
-            Window.contentPane.GetController("uiStyle").SetSelectedPage(Application.isMobilePlatform ? "mobile" : "pc");
+            Window.contentPane.GetController("uiStyle").SetSelectedPage(UnityEngine.Application.isMobilePlatform ? "mobile" : "pc");
             
             _btnExit = Window.contentPane.GetChild("btnExit").asButton;
             _btnMenu = Window.contentPane.GetChild("btnMenu").asButton;

@@ -142,7 +142,7 @@ namespace Scripts.Hotfix
                 Browser = null;
             }
 
-            if (Application.platform == RuntimePlatform.IPhonePlayer)
+            if (UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer)
             {
                 // On iPhone, the audio is reset 0.15 s after the browser closes.
                 Timers.inst.Add(0.15f, 1, _ => { AudioModule.ReSetFmodAudio(); });

@@ -212,7 +212,7 @@ namespace Scripts.Hotfix
             }
             base.OnRemove();
             // Brings back the lowered resolution that ShowWeb raised to 1 on low-memory iPhones.
-            if (DeviceInfo.LowMemoryDevice && Application.platform == RuntimePlatform.IPhonePlayer)  Utils.SetResolution(0.75f);
+            if (DeviceInfo.LowMemoryDevice && UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer)  Utils.SetResolution(0.75f);
             if (pcBrowser != null)
             {
                 pcBrowser.NativeBrowser.onFetchError -= NativeBrowser_onFetchError;
@@ -292,7 +292,7 @@ window.u3dTypingGame = local_u3dTypingGame;
         /// </summary>
         void ShowWaiting()
         {
-            if (!Application.isMobilePlatform)
+            if (!UnityEngine.Application.isMobilePlatform)
             {
                 if (!mBrowser.IsLoaded)
                 {
@@ -380,7 +380,7 @@ window.u3dTypingGame = local_u3dTypingGame;
             
             // On low-memory iPhones resolution is raised to 1 and the browser is created after 500
             // ms, when the new resolution is in place.
-            if (DeviceInfo.LowMemoryDevice && Application.platform == RuntimePlatform.IPhonePlayer)
+            if (DeviceInfo.LowMemoryDevice && UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer)
             {
                 Utils.SetResolution(1f);
                 FSTimer.Create(500, (b) => {

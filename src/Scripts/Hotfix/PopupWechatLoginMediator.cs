@@ -71,7 +71,7 @@ namespace Scripts.Hotfix
             var wdit = GRoot.inst.width;
             var hedit = GRoot.inst.height;
             
-            if (Application.isMobilePlatform)
+            if (UnityEngine.Application.isMobilePlatform)
             {
                 // Removed before adding so that registering more than once never leaves two
                 // handlers running.

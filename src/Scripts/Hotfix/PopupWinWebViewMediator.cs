@@ -89,7 +89,7 @@ namespace Scripts.Hotfix
         {
             mBrowser = EmbeddedBrowser.Create(url, webviewCom,false ,false, false);
 
-            if (Application.isMobilePlatform)
+            if (UnityEngine.Application.isMobilePlatform)
             {
                 // Only on mobile is the browser listed in MobileBrowsers; Close and OnRemove
                 // remove it on every platform.
@@ -130,7 +130,7 @@ namespace Scripts.Hotfix
                 // On low-memory iPhones the browser is created 1000 ms after raising the
                 // resolution; an empty URL creates nothing there, unlike the direct InitBrower
                 // path.
-                if (DeviceInfo.LowMemoryDevice && Application.platform == RuntimePlatform.IPhonePlayer)
+                if (DeviceInfo.LowMemoryDevice && UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer)
                 {
                     Utils.SetResolution(1f);
                     FSTimer.Create(1000, (b) =>

@@ -213,9 +213,9 @@ namespace Scripts.Hotfix
         private void UpdateFooterAndHeader()
         {
             // 提示标签页显示时，开启错误信息滑动显示，但有额外的条件限制
-            _root.scrollPane.header.visible = _typeCtrl.selectedIndex == 1 && Application.isMobilePlatform;
+            _root.scrollPane.header.visible = _typeCtrl.selectedIndex == 1 && UnityEngine.Application.isMobilePlatform;
             // 题干标签页显示时，开启错误信息滑动显示，但有额外的条件限制
-            _root.scrollPane.footer.visible = _typeCtrl.selectedIndex == 0 && _prompts.Count > 0 && Application.isMobilePlatform;
+            _root.scrollPane.footer.visible = _typeCtrl.selectedIndex == 0 && _prompts.Count > 0 && UnityEngine.Application.isMobilePlatform;
         }
 
         private async void OnPullDownRelease(EventContext ctx)

@@ -228,8 +228,8 @@ namespace Scripts.Hotfix
         private bool isLoadWebBrowser = false;
         public float lastAvatarSubmitClickTime = 0f;
         protected Func<string, string, int, int, int, string, string, string, string, int, IQuestionAnswer> AnswerBuider = null;
-        private string ProjectPath = $"{Application.persistentDataPath}/PythonWeb/resource/";
-        private string PythonCachePath = $"{Application.persistentDataPath}/PythonCache/";
+        private string ProjectPath = $"{UnityEngine.Application.persistentDataPath}/PythonWeb/resource/";
+        private string PythonCachePath = $"{UnityEngine.Application.persistentDataPath}/PythonCache/";
         public CreateWebBroswrState createWebBroswrState = CreateWebBroswrState.None; //0 初始化中 1已成功 2失败
         public bool _isRunWebH5 = false;
         private int lastUpdateIndex = 0; //上次更新的行号
@@ -334,7 +334,7 @@ namespace Scripts.Hotfix
         private int preLineCount = 0;
         private int codeLineCount = 0;
         private int rearLineCount = 0;
-        private string CachePath = $"{Application.persistentDataPath}/python/cache";
+        private string CachePath = $"{UnityEngine.Application.persistentDataPath}/python/cache";
 
         public PythonMortonSoftViewController(GComponent view, VeryMediator mediator) : base(view, mediator)
         {

@@ -25,7 +25,7 @@ namespace Scripts.Hotfix
     {
         public async void OnApplicationResume()
         {
-            if (Application.platform == RuntimePlatform.WindowsPlayer || Application.platform == RuntimePlatform.WindowsEditor)
+            if (UnityEngine.Application.platform == RuntimePlatform.WindowsPlayer || UnityEngine.Application.platform == RuntimePlatform.WindowsEditor)
             {
                 Debug.Log("python ide OnApplicationResume");
                 // Waits 200 ms after resume before pressing LeftAlt, so the native browser has

@@ -87,12 +87,12 @@ namespace Scripts.Hotfix
         /// Default project path; InitProjectData replaces it per project before any file is read
         /// from it.
         /// </summary>
-        private string ProjectPath = Application.persistentDataPath + "/python/project";
+        private string ProjectPath = UnityEngine.Application.persistentDataPath + "/python/project";
         /// <summary>
         /// Base cache path; OnCreate resets it and appends the user id, so drafts from different
         /// users never share a folder.
         /// </summary>
-        private string CachePath = Application.persistentDataPath + "/python/cache";
+        private string CachePath = UnityEngine.Application.persistentDataPath + "/python/cache";
 
         private bool _isDarkTheme = false;
         private bool _isDiyKeyboard = true;
@@ -354,7 +354,7 @@ namespace Scripts.Hotfix
             _appProxy = Facade.RetrieveProxy("AppProxy") as AppProxy;
             // Reset before the user id is appended; without it, each OnCreate would add another id
             // segment to the path.
-            CachePath = Application.persistentDataPath + "/python/cache";
+            CachePath = UnityEngine.Application.persistentDataPath + "/python/cache";
             
             CachePath += string.Format("/{0}", _appProxy.UserId);
 
@@ -487,7 +487,7 @@ namespace Scripts.Hotfix
             // 收支popup事件
             VeryFS.Framework.Runtime.UIPopup.OnPopupShow += HandlePopupShow;
 
-            if (VeryFS.Framework.App.DeviceInfo.LowMemoryDevice && Application.platform == RuntimePlatform.IPhonePlayer)
+            if (VeryFS.Framework.App.DeviceInfo.LowMemoryDevice && UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer)
                 Utils.SetResolution(1f);
             _isFreeCreation = _courseStartInfo.isFreeCreation;
             isIdeFocus = false;

@@ -2055,7 +2055,7 @@ namespace Scripts.Hotfix
                     }
 
                     // 线上下载到本地文件夹对应路径 还要拼接网页的后缀名字
-                    var fileCachePath = "" + Application.persistentDataPath + "/" + cachePath + "/";
+                    var fileCachePath = "" + UnityEngine.Application.persistentDataPath + "/" + cachePath + "/";
 
                     // A cache hit makes the write below a no-op unless overriderCache is set, in
                     // which case the cached bytes are written back over themselves.

@@ -19,7 +19,7 @@ namespace Scripts.Hotfix
         /// Roll-over pointer mode is used only on non-mobile platforms; touch devices use the
         /// confirm/cancel flow.
         /// </summary>
-        public readonly static bool EnableRollOverPointer = !Application.isMobilePlatform;
+        public readonly static bool EnableRollOverPointer = !UnityEngine.Application.isMobilePlatform;
 
 
         /// <summary>

@@ -1570,7 +1570,7 @@ namespace Scripts.Hotfix
 
             existExitCtrl = topBar.GetController("existExit");
             // The exit control page depends on whether the app runs on a mobile platform.
-            existExitCtrl.selectedIndex = Application.isMobilePlatform ? 0 : 1;
+            existExitCtrl.selectedIndex = UnityEngine.Application.isMobilePlatform ? 0 : 1;
 
             var controller = quickQAView.GetController("isShow");
             controller.selectedIndex = 1;

@@ -1255,7 +1255,7 @@ namespace Scripts.Hotfix
                                 isSeeking = true;
                                 if (this._videoStallTrack > 1.5f)
                                 {
-                                    var platformName = Application.platform.ToString();
+                                    var platformName = UnityEngine.Application.platform.ToString();
                                     WebAPI.Instance.TrackU3D(_appProxy.BuildTrackU3DData("u3d_video_stall", platformName));
                                     this._videoStallTrack = 0f;
                                 }

@@ -366,7 +366,7 @@ namespace Scripts.Hotfix
             // the long cast stops the product overflowing int.
             int width = (int)(height * (long)videoPlayer.width / (long)videoPlayer.height);
 
-            if (Application.platform == RuntimePlatform.IPhonePlayer && DeviceInfo.LowMemoryDevice)
+            if (UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer && DeviceInfo.LowMemoryDevice)
             {
                 // Halves both sides on low-memory iPhones, e.g. 1280x720 becomes 640x360.
                 width /= 2;

@@ -55,7 +55,7 @@ namespace Scripts.Hotfix
             }
 
             // 自定义鼠标光标，Icon角度方向是左上角，Pivot是手指点击位置的坐标
-            var cursorPivot = Application.platform == RuntimePlatform.OSXPlayer
+            var cursorPivot = UnityEngine.Application.platform == RuntimePlatform.OSXPlayer
                 ? new Vector2(9f, 0)
                 : new Vector2(15, 6);
             Stage.inst.RegisterCursor("clickhand", Resources.Load<Texture2D>("Icons/icon-cursor-clickhand"),

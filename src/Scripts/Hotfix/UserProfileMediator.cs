@@ -39,7 +39,7 @@ namespace Scripts.Hotfix
         private GComponent  nullBirth;
         protected GButton btnBack;
 
-        protected bool IsMobile => Application.isMobilePlatform;
+        protected bool IsMobile => UnityEngine.Application.isMobilePlatform;
         private bool isForce;
         /// <summary>
         /// Placeholder title of the date combo boxes when no birthday is stored; parsing swaps it
@@ -535,8 +535,8 @@ namespace Scripts.Hotfix
 
             // On phones the screen turns portrait for the web page and goes back to the old
             // orientation after the window task ends.
-            if (Application.platform == RuntimePlatform.Android ||
-                Application.platform == RuntimePlatform.IPhonePlayer) //横屏要切换成竖屏
+            if (UnityEngine.Application.platform == RuntimePlatform.Android ||
+                UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer) //横屏要切换成竖屏
             {
                 var temp = Screen.orientation;
                 Screen.orientation = ScreenOrientation.Portrait;

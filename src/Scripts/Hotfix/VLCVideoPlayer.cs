@@ -206,7 +206,7 @@ namespace Scripts.Hotfix
                 Debug.LogError("[VLCVideoPlayer]VLCVideoPlayer error=" + ex);
             }
             // This is subscribed even when construction failed, so Quit still runs.
-            Application.quitting += Quit;
+            UnityEngine.Application.quitting += Quit;
         }
 
         void Quit()
@@ -286,7 +286,7 @@ namespace Scripts.Hotfix
         /// </summary>
         public void Dispose()
         {
-            Application.quitting -= Quit;
+            UnityEngine.Application.quitting -= Quit;
             
             if (_videoPlayer != null)
             {

@@ -145,9 +145,9 @@ namespace Scripts.Hotfix
             //网络又连上了，自动恢复
             if (lastEvent == TroubleEvent.NetNotReachable)
             {
-                if (Application.internetReachability != NetworkReachability.NotReachable)
+                if (UnityEngine.Application.internetReachability != NetworkReachability.NotReachable)
                 {
-                    Debug.Log($"{TAG}Auto recover from {lastEvent}, because UApplication.internetReachability=={Application.internetReachability}");
+                    Debug.Log($"{TAG}Auto recover from {lastEvent}, because UApplication.internetReachability=={UnityEngine.Application.internetReachability}");
                     Reset();
                 }
             }
@@ -197,7 +197,7 @@ namespace Scripts.Hotfix
         {
             // Checks run in priority order: no network, black screen, then low video rate split
             // into line trouble and rendering trouble.
-            if (Application.internetReachability == NetworkReachability.NotReachable)
+            if (UnityEngine.Application.internetReachability == NetworkReachability.NotReachable)
             {
                 FireTroubleEvent(TroubleEvent.NetNotReachable, "网络无法访问，请检查网络", "");
             }
@@ -314,7 +314,7 @@ namespace Scripts.Hotfix
                     {
                         ["device_info"] = _appProxy.BuildTrackU3DDeviceCommon(),
                         ["memory"] = (int) (_appProxy.PlatformBridge.GetBridge().GetAvaiableMemorySize() / 1024f / 1024f),
-                        ["networkReachability"] = (int) Application.internetReachability,
+                        ["networkReachability"] = (int) UnityEngine.Application.internetReachability,
                         ["errorCode"] = (int) reason,
                         ["VideoPlayLine"] = VideoPlayerType.selectedLineIndex,
                         ["VideoPing"] = BuildVideoPings(),

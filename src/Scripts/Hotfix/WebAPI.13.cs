@@ -205,14 +205,14 @@ namespace Scripts.Hotfix
             // Despite its name, NotSetting stays true when the platform is recognised; only the
             // unsupported-platform branch clears it, and then no request is sent.
             bool NotSetting = true;
-            var winInfo = MergeDefine.GetParams(Application.productName, Application.platform);
+            var winInfo = MergeDefine.GetParams(UnityEngine.Application.productName, UnityEngine.Application.platform);
             var appId = winInfo.Item1;
-            if (Application.platform == RuntimePlatform.OSXPlayer)
+            if (UnityEngine.Application.platform == RuntimePlatform.OSXPlayer)
             {
                 HttpRequest.Instance.SetCommonHeader("X-AppID", appId);
                 HttpRequest.Instance.SetCommonHeader("X-AppOS", "darwin");
             }
-            else if (Application.platform == RuntimePlatform.WindowsPlayer)
+            else if (UnityEngine.Application.platform == RuntimePlatform.WindowsPlayer)
             {
                 HttpRequest.Instance.SetCommonHeader("X-AppID", appId);
                 if (DeviceInfo.Is32Bit)
@@ -220,24 +220,24 @@ namespace Scripts.Hotfix
                 else
                     HttpRequest.Instance.SetCommonHeader("X-AppOS", "win64");
             }
-            else if (Application.platform == RuntimePlatform.Android)
+            else if (UnityEngine.Application.platform == RuntimePlatform.Android)
             {
                 HttpRequest.Instance.SetCommonHeader("X-AppID", appId);
                 // Android and iPhone report "win32" here, the same value a 32-bit Windows player
                 // sends.
                 HttpRequest.Instance.SetCommonHeader("X-AppOS", "win32");
             }
-            else if (Application.platform == RuntimePlatform.IPhonePlayer)
+            else if (UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer)
             {
                 HttpRequest.Instance.SetCommonHeader("X-AppID", appId);
                 HttpRequest.Instance.SetCommonHeader("X-AppOS", "win32");
             }
-            else if (Application.platform == RuntimePlatform.OSXEditor)
+            else if (UnityEngine.Application.platform == RuntimePlatform.OSXEditor)
             {
                 HttpRequest.Instance.SetCommonHeader("X-AppID", appId);
                 HttpRequest.Instance.SetCommonHeader("X-AppOS", "darwin");
             }
-            else if (Application.platform == RuntimePlatform.WindowsEditor)
+            else if (UnityEngine.Application.platform == RuntimePlatform.WindowsEditor)
             {
                 HttpRequest.Instance.SetCommonHeader("X-AppID", appId);
                 HttpRequest.Instance.SetCommonHeader("X-AppOS", "win64");

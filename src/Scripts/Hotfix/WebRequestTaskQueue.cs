@@ -50,7 +50,7 @@ namespace Scripts.Hotfix
             mCachedHeaders.Add("X-Platform",SystemInfo.operatingSystem);
             mCachedHeaders.Add("HT_DEVICENO", SystemInfo.deviceUniqueIdentifier);
             mCachedHeaders.Add("HT_SYSTEM", DeviceInfo.OS);
-            mCachedHeaders.Add("HT_VERSION", Application.version);
+            mCachedHeaders.Add("HT_VERSION", UnityEngine.Application.version);
             mCachedHeaders.Add("HT_PLATFORM", GlobalDefine.HTPlatform);
             
             OnStatusChangedEvent += OnWebRequestStatusChangedEvent;

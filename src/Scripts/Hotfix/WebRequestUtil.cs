@@ -14,8 +14,8 @@ namespace Scripts.Hotfix
 {
     public class WebRequestUtil
     {
-        private static string AudioCacheDir = Application.persistentDataPath + "/Cache/Audios";
-        private static string ImgCacheDir = Application.persistentDataPath + "/Cache/Images";
+        private static string AudioCacheDir = UnityEngine.Application.persistentDataPath + "/Cache/Audios";
+        private static string ImgCacheDir = UnityEngine.Application.persistentDataPath + "/Cache/Images";
 
         public static async FSTask<AudioClip> GetAudioClip(string audioUrl,
             AudioType audioType = AudioType.MPEG, bool useMultiCdn = false,
@@ -140,7 +140,7 @@ namespace Scripts.Hotfix
 
         public static async FSTask<AudioClip> DownloadAudioClip(string audioUrl, string audioDir)
         {
-            audioDir = Application.persistentDataPath + "/" + audioDir;
+            audioDir = UnityEngine.Application.persistentDataPath + "/" + audioDir;
 
             AudioType audioType = AudioType.MPEG;
             var audioFormat = audioUrl.ToLower();
@@ -208,7 +208,7 @@ namespace Scripts.Hotfix
                 var url = imageUrl;
                 var ossFileName = UtilityHelper.GetOssUrlFileName(url);
 
-                var absFileDir = Application.persistentDataPath + imageDir;
+                var absFileDir = UnityEngine.Application.persistentDataPath + imageDir;
                 var absThumbFileDir = absFileDir + "thumb/";
 
                 if (!Directory.Exists(absFileDir))
@@ -298,7 +298,7 @@ namespace Scripts.Hotfix
             if (!string.IsNullOrEmpty(saveDir))
             {
                 //加载缓存数据
-                var tmpFile = Application.persistentDataPath + "/" + saveDir + "/" + fileShortPath;
+                var tmpFile = UnityEngine.Application.persistentDataPath + "/" + saveDir + "/" + fileShortPath;
                 if (File.Exists(tmpFile)) return File.ReadAllBytes(tmpFile);
             }
 
@@ -353,7 +353,7 @@ namespace Scripts.Hotfix
                         //缓存数据
                         if (!string.IsNullOrEmpty(saveDir))
                         {
-                            var tmpFile = Application.persistentDataPath + "/" + saveDir + "/" + fileShortPath;
+                            var tmpFile = UnityEngine.Application.persistentDataPath + "/" + saveDir + "/" + fileShortPath;
                             var dstDir = Path.GetDirectoryName(tmpFile);
                             if (!Directory.Exists(dstDir)) Directory.CreateDirectory(dstDir);
                             // The data is written to a "_tmp" file first and then moved into
@@ -395,7 +395,7 @@ namespace Scripts.Hotfix
             if (!string.IsNullOrEmpty(saveDir))
             {
                 //加载缓存数据
-                var tmpFile = Application.persistentDataPath + "/" + saveDir + "/" + fileShortPath;
+                var tmpFile = UnityEngine.Application.persistentDataPath + "/" + saveDir + "/" + fileShortPath;
                 if (File.Exists(tmpFile)) return File.ReadAllBytes(tmpFile);
             }
 
@@ -468,7 +468,7 @@ namespace Scripts.Hotfix
                         //缓存数据
                         if (!string.IsNullOrEmpty(saveDir))
                         {
-                            var tmpFile = Application.persistentDataPath + "/" + saveDir + "/" + fileShortPath;
+                            var tmpFile = UnityEngine.Application.persistentDataPath + "/" + saveDir + "/" + fileShortPath;
                             var dstDir = Path.GetDirectoryName(tmpFile);
                             if (!Directory.Exists(dstDir)) Directory.CreateDirectory(dstDir);
                             File.WriteAllBytes(tmpFile + "_tmp", uwr.downloadHandler.data);
@@ -500,7 +500,7 @@ namespace Scripts.Hotfix
             {
                 // 路径初始化
                 var url = imageUrl;
-                var absFileDir = Application.persistentDataPath + cacheDir;
+                var absFileDir = UnityEngine.Application.persistentDataPath + cacheDir;
                 if (!Directory.Exists(absFileDir))
                 {
                     Directory.CreateDirectory(absFileDir);

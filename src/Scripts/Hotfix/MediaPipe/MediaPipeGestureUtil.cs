@@ -210,8 +210,8 @@ namespace Scripts.Hotfix.MediaPipe
         {
             get
             {
-                return Application.platform == RuntimePlatform.IPhonePlayer
-                    || Application.platform == RuntimePlatform.Android;
+                return UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer
+                    || UnityEngine.Application.platform == RuntimePlatform.Android;
             }
         }
 
@@ -448,7 +448,7 @@ namespace Scripts.Hotfix.MediaPipe
                 return DeviceLevel.Low;
             }
 
-            switch (Application.platform)
+            switch (UnityEngine.Application.platform)
             {
                 case RuntimePlatform.WindowsEditor:
                 case RuntimePlatform.WindowsPlayer:

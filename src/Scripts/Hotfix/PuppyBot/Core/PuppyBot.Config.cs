@@ -8,7 +8,7 @@ public class PuppyBotConfig
     /// <summary>
     /// Built from persistentDataPath, so the path is only valid once the Unity player has started.
     /// </summary>
-    public static readonly string AUDIO_SAVE_PATH = $"{Application.persistentDataPath}/puppyBot/audio/";
+    public static readonly string AUDIO_SAVE_PATH = $"{UnityEngine.Application.persistentDataPath}/puppyBot/audio/";
     public static readonly string VOICE_NAME = "longxiaochun_v2";
     public static readonly string VOICE_FORM = "PCM";
     public static readonly int SAMPLE_RATE = 16000;
