@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using UnityEngine.Networking;
+using Framework = VeryFS.Framework;
+using Utilities = VeryFS.Utilities;
 
 namespace Scripts.Hotfix
 {
