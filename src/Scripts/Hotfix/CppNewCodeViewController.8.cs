@@ -650,6 +650,60 @@ namespace Scripts.Hotfix
             await CheckPopupView(popupViewController.Popup, true);
         }
 
+        protected virtual async FSTask CheckPopupView(UIPopup popup, bool show)
+        {
+            // Listed popups take keyboard focus from the IDE while shown. When closed, they give
+            // focus back and restore WebGL focus.
+            if (PopViewNames.Contains(popup.ViewName))
+            {
+                if(_ideBrowser != null)
+                {
+                    if (show)
+                    {
+                        SetIdeFocused(false);
+                    }
+                    else
+                    {
+                        {
+                            SetIdeFocused(true);
+                            CallSetWebGLFocus();
+                        }
+                    }
+                }
+
+            }
+            if (popup.ViewName == BasePopupViewController.s_view_source_request && "source_request" == (popup as BasePopupViewController)._jType)
+            {
+                // Waits for the source selection popup to close.
+                await FSTask.Delay(500);  //等源码选择弹窗关闭
+
+                string questionId = ViewPopupQuery.QuerySingle<PopupSourceRequestController>(BasePopupViewController.s_view_source_request).questionId;
+                var selected = ViewPopupQuery.QuerySingle<PopupSourceRequestController>(BasePopupViewController.s_view_source_request).IsCheckChoiceState;
+
+                // Navigation to the tutorial happens only when a question id exists and the choice
+                // was checked.
+                if(!string.IsNullOrEmpty(questionId) && selected)
+                {
+                    await _courseProxy.NewNavigation("tutorial", questionId.ToInt());
+                }
+            }
+            if (popup.ViewName == "PopupDogRunning.AIDog")
+            {
+                if (!show)
+                {
+                    // A run that is still going when the dog popup closes is reported as finished,
+                    // with its elapsed whole seconds, before it is stopped.
+                    if (_isRunning)
+                    {
+                        _courseProxy.LearningProxy.TrackClassRunCodeFinish(_isHomework, "", false, OssHelper.LastOssURL,
+                            (int)(Time.realtimeSinceStartup - LastRunStartTime), _cppCodeCommonInfo.controlBoardType?? "none", 
+                            HardwareManager.Instance.HardwareStatus == HardwareStatusEnum.Connected);
+                    }
+                    StopRun(false);
+                }
+            }
+        }
+
         private void CheckNativeViewVisible()
         {
         }
