@@ -7,7 +7,7 @@ namespace VeryFS.Utilities
     /// The translated texts of the current language, by key. <see cref="InitLanguage"/> adds a
     /// language's texts (a second call for the same language adds to the first, later keys
     /// replacing earlier ones); <see cref="Str"/> looks a key up and gives the key itself when it
-    /// has no text, so a missing translation shows its key.
+    /// has no text, so a missing translation shows its key. <c>"Key".Str()</c> is the same lookup.
     /// </summary>
     public static class I18NEx
     {
@@ -45,7 +45,7 @@ namespace VeryFS.Utilities
         }
 
         /// <summary>The text of the key in the current language, or the key when it has none.</summary>
-        public static I18NString Str(string key)
+        public static I18NString Str(this string key)
         {
             if (key == null)
             {
