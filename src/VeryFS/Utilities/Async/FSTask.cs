@@ -41,7 +41,8 @@ namespace VeryFS.Utilities.Async
         }
 
         /// <summary>Called with every exception of a task that nobody awaited by the next frame
-        /// after it failed; when no handler is set it is written to the error console.</summary>
+        /// after it failed; when no handler is set it goes to the engine console
+        /// (Debug.LogException).</summary>
         public static event Action<Exception> UnobservedException;
 
         /// <summary>A completed task.</summary>
@@ -350,7 +351,7 @@ namespace VeryFS.Utilities.Async
             }
             else
             {
-                Console.Error.WriteLine("FSTask: unobserved exception: " + exception);
+                UnityEngine.Debug.LogException(exception);
             }
         }
 

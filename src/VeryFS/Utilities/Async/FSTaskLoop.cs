@@ -1,117 +1,46 @@
 using System;
 using System.Collections.Generic;
-using System.Threading;
+using UnityEngine;
 
 namespace VeryFS.Utilities.Async
 {
     /// <summary>
-    /// The frame clock of <see cref="FSTask"/>'s frame waits (NextFrame, DelayFrame, When): every
-    /// <see cref="FrameMilliseconds"/> it posts one step of the waiting checks to each waiter's
-    /// SynchronizationContext (the main thread's, pumped by the frame loop), at most one post
-    /// outstanding per context, so a check never runs twice in one pump. Waiters registered with
-    /// no context are stepped on the clock's own thread.
+    /// The frame clock of <see cref="FSTask"/>'s frame waits (NextFrame, DelayFrame, When): each
+    /// waiting check runs once a frame, at the start of the engine's frame
+    /// (<see cref="EngineLoop.FrameStarted"/>, on the main thread), until it reports done. A check
+    /// added during a frame first runs on the next one.
     /// </summary>
     internal static class FSTaskLoop
     {
-        /// <summary>The frame length of the clock, about 60 frames a second.</summary>
-        public const int FrameMilliseconds = 16;
-
-        private sealed class Lane
-        {
-            public readonly SynchronizationContext Context;
-            public List<Func<bool>> Waiting = new List<Func<bool>>();
-            public bool Posted;
-
-            public Lane(SynchronizationContext context)
-            {
-                Context = context;
-            }
-        }
-
         private static readonly object Gate = new object();
-        private static readonly List<Lane> Lanes = new List<Lane>();
-        private static Timer _clock;
-        private static bool _running;
+        private static List<Func<bool>> _waiting = new List<Func<bool>>();
+        private static bool _hooked;
 
-        /// <summary>Adds a check that runs once a frame until it returns true.</summary>
+        /// <summary>Adds a check that runs once a frame until it returns true (thread-safe).</summary>
         public static void Add(Func<bool> step)
         {
-            var context = SynchronizationContext.Current;
             lock (Gate)
             {
-                Lane lane = null;
-                foreach (var item in Lanes)
+                _waiting.Add(step);
+                if (!_hooked)
                 {
-                    if (item.Context == context)
-                    {
-                        lane = item;
-                        break;
-                    }
-                }
-                if (lane == null)
-                {
-                    lane = new Lane(context);
-                    Lanes.Add(lane);
-                }
-                lane.Waiting.Add(step);
-                if (_clock == null)
-                {
-                    _clock = new Timer(OnClock, null, Timeout.Infinite, Timeout.Infinite);
-                }
-                if (!_running)
-                {
-                    _running = true;
-                    _clock.Change(FrameMilliseconds, FrameMilliseconds);
+                    _hooked = true;
+                    EngineLoop.FrameStarted += Step;
                 }
             }
         }
 
-        private static void OnClock(object state)
-        {
-            var due = new List<Lane>();
-            lock (Gate)
-            {
-                bool any = false;
-                foreach (var lane in Lanes)
-                {
-                    if (lane.Waiting.Count == 0)
-                    {
-                        continue;
-                    }
-                    any = true;
-                    if (!lane.Posted)
-                    {
-                        lane.Posted = true;
-                        due.Add(lane);
-                    }
-                }
-                if (!any && _running)
-                {
-                    _running = false;
-                    _clock.Change(Timeout.Infinite, Timeout.Infinite);
-                }
-            }
-            foreach (var lane in due)
-            {
-                if (lane.Context == null)
-                {
-                    Step(lane);
-                }
-                else
-                {
-                    lane.Context.Post(s => Step((Lane)s), lane);
-                }
-            }
-        }
-
-        private static void Step(Lane lane)
+        private static void Step()
         {
             List<Func<bool>> steps;
             lock (Gate)
             {
-                steps = lane.Waiting;
-                lane.Waiting = new List<Func<bool>>();
-                lane.Posted = false;
+                if (_waiting.Count == 0)
+                {
+                    return;
+                }
+                steps = _waiting;
+                _waiting = new List<Func<bool>>();
             }
             var keep = new List<Func<bool>>();
             foreach (var step in steps)
@@ -135,9 +64,9 @@ namespace VeryFS.Utilities.Async
             {
                 lock (Gate)
                 {
-                    // Steps added while these ran come after them, as they were added later.
-                    keep.AddRange(lane.Waiting);
-                    lane.Waiting = keep;
+                    // Checks added while these ran come after them, as they were added later.
+                    keep.AddRange(_waiting);
+                    _waiting = keep;
                 }
             }
         }

@@ -1,27 +1,24 @@
-using System;
-
 namespace VeryFS.Utilities.Log
 {
     /// <summary>
-    /// Where the framework's loggers write: the process console, errors and worse to the error
-    /// stream. One lock keeps lines from different threads whole.
+    /// Where the framework's loggers write: the engine console (UnityEngine.Debug), warnings as
+    /// warnings and errors and worse as errors.
     /// </summary>
     internal static class LogSink
     {
-        private static readonly object Gate = new object();
-
         public static void Write(LogLevel level, string line)
         {
-            lock (Gate)
+            if (level >= LogLevel.Error)
             {
-                if (level >= LogLevel.Error)
-                {
-                    Console.Error.WriteLine(line);
-                }
-                else
-                {
-                    Console.Out.WriteLine(line);
-                }
+                UnityEngine.Debug.LogError(line);
+            }
+            else if (level == LogLevel.Warn)
+            {
+                UnityEngine.Debug.LogWarning(line);
+            }
+            else
+            {
+                UnityEngine.Debug.Log(line);
             }
         }
     }
