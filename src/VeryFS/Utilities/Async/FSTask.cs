@@ -197,6 +197,13 @@ namespace VeryFS.Utilities.Async
             return source.Task;
         }
 
+        /// <summary>The task itself: its continuations always come back on the context that was
+        /// current at the await (the main thread), whatever the flag says.</summary>
+        public FSTask ConfigureAwait(bool continueOnCapturedContext)
+        {
+            return this;
+        }
+
         public Awaiter GetAwaiter()
         {
             return new Awaiter(this);

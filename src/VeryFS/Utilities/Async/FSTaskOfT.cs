@@ -108,6 +108,13 @@ namespace VeryFS.Utilities.Async
             return source.Task;
         }
 
+        /// <summary>The task itself: its continuations always come back on the context that was
+        /// current at the await (the main thread), whatever the flag says.</summary>
+        public new FSTask<T> ConfigureAwait(bool continueOnCapturedContext)
+        {
+            return this;
+        }
+
         public new Awaiter GetAwaiter()
         {
             return new Awaiter(this);
