@@ -1,10 +1,12 @@
 using System;
+using UnityEngine;
 
 namespace VeryFS.Utilities
 {
     /// <summary>
     /// One shared instance of <typeparamref name="T"/>, made on first use with its parameterless
-    /// constructor (public or not).
+    /// constructor (public or not); an engine component is instead added to a new game object of
+    /// its name that survives scene loads.
     /// </summary>
     public class Singleton<T> where T : class
     {
@@ -25,12 +27,23 @@ namespace VeryFS.Utilities
                     {
                         if (_instance == null)
                         {
-                            _instance = (T)Activator.CreateInstance(typeof(T), true);
+                            _instance = Create();
                         }
                     }
                 }
                 return _instance;
             }
+        }
+
+        private static T Create()
+        {
+            if (typeof(Component).IsAssignableFrom(typeof(T)))
+            {
+                var holder = new GameObject(typeof(T).Name);
+                UnityEngine.Object.DontDestroyOnLoad(holder);
+                return (T)(object)holder.AddComponent(typeof(T));
+            }
+            return (T)Activator.CreateInstance(typeof(T), true);
         }
 
         /// <summary>Another name of <see cref="Instance"/>.</summary>
