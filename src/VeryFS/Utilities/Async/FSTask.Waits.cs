@@ -1,15 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using System.Threading.Tasks;
+using UnityEngine;
 
 namespace VeryFS.Utilities.Async
 {
     /// <summary>The waits of <see cref="FSTask"/>: time, frames, conditions, threads, groups.</summary>
     public partial class FSTask
     {
-        /// <summary>Completes after the given number of milliseconds (at the earliest on the next
-        /// frame, so a zero delay still lets a frame pass).</summary>
+        /// <summary>Completes on the first frame that starts at least the given number of
+        /// milliseconds of engine (unscaled) time later; at the earliest on the next frame, so a
+        /// zero delay still lets a frame pass.</summary>
         public static FSTask Delay(int millisecondsDelay)
         {
             return Delay(millisecondsDelay, CancellationToken.None);
@@ -27,17 +28,21 @@ namespace VeryFS.Utilities.Async
                 return DelayFrame(1, cancellationToken);
             }
             var task = new FSTask();
-            Task.Delay(millisecondsDelay, cancellationToken).ContinueWith(t =>
+            double due = Time.unscaledTime + millisecondsDelay / 1000d;
+            FSTaskLoop.Add(() =>
             {
-                if (t.IsCanceled)
+                if (cancellationToken.IsCancellationRequested)
                 {
                     task.TrySetCanceled();
+                    return true;
                 }
-                else
+                if (Time.unscaledTime < due)
                 {
-                    task.TrySetResult();
+                    return false;
                 }
-            }, TaskScheduler.Default);
+                task.TrySetResult();
+                return true;
+            });
             return task;
         }
 
