@@ -1,4 +1,5 @@
 using System;
+using VeryFS.Utilities;
 
 namespace VeryFS.Utilities.Async
 {
@@ -17,6 +18,9 @@ namespace VeryFS.Utilities.Async
         {
             _callback = callback;
         }
+
+        /// <summary>When the timer is due to fire, in Unix milliseconds (UTC).</summary>
+        public long time { get; private set; }
 
         /// <summary>Whether the timer was cancelled before it fired.</summary>
         public bool canceled { get; private set; }
@@ -45,6 +49,7 @@ namespace VeryFS.Utilities.Async
                 throw new ArgumentNullException(nameof(callback));
             }
             var timer = new FSTimer(callback);
+            timer.time = TimeSource.UnixTimeMilliseconds() + Math.Max(0, milliseconds);
             timer.Run(milliseconds);
             return timer;
         }
