@@ -38,6 +38,7 @@ namespace VeryFS.Utilities.Log
             {
                 throw new ArgumentNullException(nameof(name));
             }
+            VeryFS.Utilities.Logger.StartCollecting();
             lock (Gate)
             {
                 Logger logger;
