@@ -7,32 +7,6 @@ namespace Scripts.Hotfix
     /// <summary>
     /// Cpp错误类型
     /// </summary>
-    public enum CppCodeRunState
-    {
-        None = 0,
-        Error = -1, // 失败
-    }
-
-    /// <summary>
-    /// 信息类型
-    /// </summary>
-    public enum CppCodeMessageType
-    {
-        Normal = 0,         // 正常
-        JSEngineOutput,     // 自己的JS流程报错 ： 输出了oj判言
-        JSEngineError,      // 自己的JS流程报错 ： 报错了
-        RegexBeforePlayError,   // 正则匹配时，代码错误
-        RegexAfterPlayError,   // 正则匹配时，代码错误
-        OJError,            // 判题时报错
-        ScratchError,       // Scratch流程报错 ： 报错了
-        ScratchOutput,      // Scratch流程报错 ： 输出了oj判言
-        CombineError,       // 整合报错
-        CCError,       // Scratch流程报错 ： 报错了
-        CompileError,           // 编译报错
-    }
-
-
-
     public class CppCodeRunInfo
     {
         /// <summary>

@@ -5,19 +5,6 @@ using VeryFS.Framework.App;
 
 namespace Scripts.Hotfix
 {
-    public enum UserGender
-    {
-        Unknown = 0,
-        Male = 1,
-        Female = 2
-    }
-
-    public enum UserType
-    {
-        Temp=0,
-        Formal=1
-    }
-
     public class User
     {
         public long id = 0;
