@@ -1,0 +1,261 @@
+using System;
+using System.Collections.Generic;
+using FairyGUI;
+using LitJson;
+using ZenFulcrum.EmbeddedBrowser;
+
+namespace VeryFS.Framework.Runtime
+{
+    /// <summary>
+    /// A web view shown inside a FairyGUI object. There is no web engine here: a page "loads" at
+    /// once and stays empty, scripts sent to it are only recorded, and the page side is played by
+    /// whoever calls <see cref="InvokeFunction"/> (a registered page function) or
+    /// <see cref="PostMessage"/>.
+    /// </summary>
+    public class EmbeddedBrowser
+    {
+        private static int _count;
+
+        private readonly Dictionary<string, Browser.JSCallback> _functions = new Dictionary<string, Browser.JSCallback>();
+        private readonly Dictionary<string, Action<JsonData>> _functionsEx = new Dictionary<string, Action<JsonData>>();
+        private readonly List<string> _scripts = new List<string>();
+
+        public EmbeddedBrowser(GObject host, bool transparent = false)
+        {
+            _count++;
+            name = "EmbeddedBrowser" + _count;
+            Img = host;
+            Transparent = transparent;
+        }
+
+        /// <summary>Makes a web view in <paramref name="host"/> and loads <paramref name="url"/>.</summary>
+        public static EmbeddedBrowser Create(string url, GObject host, bool transparent = false, bool keepAlive = false, bool isNews = false)
+        {
+            EmbeddedBrowser browser = new EmbeddedBrowser(host, transparent);
+            browser.KeepAlive = keepAlive;
+            if (!string.IsNullOrEmpty(url))
+            {
+                browser.LoadURL(url);
+            }
+            return browser;
+        }
+
+        public string name;
+
+        /// <summary>The object the page is shown in.</summary>
+        public GObject Img { get; }
+
+        /// <summary>Whether the page's background is see-through.</summary>
+        public bool Transparent { get; }
+
+        /// <summary>Whether the view survives scene changes (<see cref="SetUnDestroyOnLoad"/>).</summary>
+        public bool KeepAlive { get; private set; }
+
+        /// <summary>The page's address.</summary>
+        public string Url { get; private set; }
+
+        /// <summary>Whether the page has loaded.</summary>
+        public bool IsLoaded { get; private set; }
+
+        /// <summary>Whether the view was closed.</summary>
+        public bool IsClose { get; set; }
+
+        /// <summary>Whether the view was freed.</summary>
+        public bool IsDisposed { get; private set; }
+
+        /// <summary>Whether the view takes keyboard and pointer input.</summary>
+        public bool InputEnabled { get; private set; } = true;
+
+        /// <summary>Called when a page has loaded.</summary>
+        public Action OnPageLoaded;
+
+        /// <summary>Called when a page failed to load, with the error text.</summary>
+        public Action<string> OnPageError;
+
+        /// <summary>Called with the path and arguments of each message the page posts.</summary>
+        public Action<string, Dictionary<string, string>> OnMessageReceived;
+
+        /// <summary>The scripts sent to the page so far, oldest first.</summary>
+        public IList<string> EvaluatedScripts
+        {
+            get { return _scripts; }
+        }
+
+        /// <summary>Loads <paramref name="url"/>: the (empty) page counts as loaded at once.</summary>
+        public void LoadURL(string url, bool force = false)
+        {
+            Url = url;
+            IsClose = false;
+            IsLoaded = true;
+            OnPageLoaded?.Invoke();
+        }
+
+        /// <summary>Loads the page again.</summary>
+        public void Reload(bool ignoreCache = false)
+        {
+            if (Url != null)
+            {
+                LoadURL(Url, true);
+            }
+        }
+
+        /// <summary>Goes back in the page history (a single page here: nothing happens).</summary>
+        public void GoBack()
+        {
+        }
+
+        /// <summary>Goes forward in the page history (a single page here: nothing happens).</summary>
+        public void GoForward()
+        {
+        }
+
+        /// <summary>Sends a script to the page. There is no engine to run it, so <paramref name="callback"/> is not called.</summary>
+        public void EvaluateJavaScript(string script, Action<JSONNode> callback = null, bool log = true)
+        {
+            _scripts.Add(script);
+        }
+
+        /// <summary>As <see cref="EvaluateJavaScript"/>.</summary>
+        public void ExecuteJs(string script)
+        {
+            EvaluateJavaScript(script);
+        }
+
+        /// <summary>Calls the page function <paramref name="function"/> with the arguments (recorded as a script).</summary>
+        public void CallFunction(string function, params object[] args)
+        {
+            if (args == null || args.Length == 0)
+            {
+                EvaluateJavaScript(function.EndsWith(")") ? function : function + "()");
+                return;
+            }
+            List<string> parts = new List<string>();
+            foreach (object arg in args)
+            {
+                parts.Add(arg == null ? "null" : JsonMapper.ToJson(arg.ToString()));
+            }
+            EvaluateJavaScript(function + "(" + string.Join(",", parts) + ")");
+        }
+
+        /// <summary>Lets the page call <paramref name="functionName"/> (e.g. "window.onH5Ready").</summary>
+        public void RegisterFunction(string functionName, Browser.JSCallback callback)
+        {
+            _functions[functionName] = callback;
+        }
+
+        /// <summary>Lets the page call <paramref name="functionName"/> with JSON data.</summary>
+        public void RegisterFunctionEx(string functionName, Action<JsonData> callback)
+        {
+            _functionsEx[functionName] = callback;
+        }
+
+        /// <summary>The page calls a registered function; false if none is registered under the name.</summary>
+        public bool InvokeFunction(string functionName, JSONNode args)
+        {
+            Browser.JSCallback callback;
+            if (_functions.TryGetValue(functionName, out callback))
+            {
+                callback(args);
+                return true;
+            }
+            Action<JsonData> callbackEx;
+            if (_functionsEx.TryGetValue(functionName, out callbackEx))
+            {
+                callbackEx(args != null ? JsonMapper.ToObject(args.AsJSON) : null);
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>The page posts a message.</summary>
+        public void PostMessage(string path, Dictionary<string, string> args)
+        {
+            OnMessageReceived?.Invoke(path, args);
+        }
+
+        // ----- showing -----
+
+        public void SetVisible(bool visible)
+        {
+            if (Img != null)
+            {
+                Img.visible = visible;
+            }
+        }
+
+        public void SetVisibleAlpha(float alpha)
+        {
+            if (Img != null)
+            {
+                Img.alpha = alpha;
+            }
+        }
+
+        /// <summary>Closes the view.</summary>
+        public void Hide()
+        {
+            IsClose = true;
+            SetVisible(false);
+        }
+
+        /// <summary>Sets the view's size in pixels.</summary>
+        public void ReSize(int width, int height)
+        {
+            if (Img != null)
+            {
+                Img.SetSize(width, height);
+            }
+        }
+
+        /// <summary>Keeps the view alive across scene changes.</summary>
+        public void SetUnDestroyOnLoad()
+        {
+            KeepAlive = true;
+        }
+
+        // ----- input -----
+
+        public void SetInputEnabled(bool enabled)
+        {
+            InputEnabled = enabled;
+        }
+
+        public void EnableBrowserInput(bool enabled)
+        {
+            InputEnabled = enabled;
+        }
+
+        /// <summary>Routes text input to the native field named <paramref name="inputName"/> (true) or back to the page.</summary>
+        public void SwitchLocalInput(bool local, string inputName = null)
+        {
+            LocalInputName = local ? inputName : null;
+        }
+
+        /// <summary>The native field text input goes to (null: the page).</summary>
+        public string LocalInputName { get; private set; }
+
+        /// <summary>Takes pointer input over <paramref name="area"/>.</summary>
+        public void InitGUIPointObject(GObject area)
+        {
+            PointerArea = area;
+        }
+
+        /// <summary>The object whose pointer input the page gets.</summary>
+        public GObject PointerArea { get; private set; }
+
+        /// <summary>Lets the mouse wheel scroll the page.</summary>
+        public void OpenBackScrollWheel()
+        {
+        }
+
+        /// <summary>Frees the view.</summary>
+        public virtual void Dispose()
+        {
+            IsDisposed = true;
+            IsClose = true;
+            IsLoaded = false;
+            _functions.Clear();
+            _functionsEx.Clear();
+        }
+    }
+}

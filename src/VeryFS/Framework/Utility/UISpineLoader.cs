@@ -1,0 +1,93 @@
+using System;
+using FairyGUI;
+using UnityEngine;
+using VeryFS.Utilities.Async;
+
+namespace VeryFS.Framework.Utility
+{
+    /// <summary>
+    /// Puts a Spine animation (a prefab of the app's resources) into a FairyGUI 3D loader: a game
+    /// object named after the prefab with a skeleton animation on it, scaled by the given factor.
+    /// Nothing is drawn here; the loader holds the object until <see cref="Dispose"/>.
+    /// </summary>
+    public class UISpineLoader : IDisposable
+    {
+        private bool _disposed;
+
+        private UISpineLoader(GLoader3D loader, string prefabPath, float scale, bool loop)
+        {
+            Loader = loader;
+            PrefabPath = prefabPath;
+            Loop = loop;
+            GameObject = new GameObject(System.IO.Path.GetFileNameWithoutExtension(prefabPath ?? string.Empty));
+            GameObject.transform.localScale = new Vector3(scale, scale, scale);
+            SkeletonAnimation = GameObject.AddComponent<Spine.Unity.SkeletonAnimation>();
+        }
+
+        /// <summary>The loader the animation is shown in.</summary>
+        public GLoader3D Loader { get; }
+
+        /// <summary>The prefab's resource path.</summary>
+        public string PrefabPath { get; }
+
+        /// <summary>Whether the animation loops.</summary>
+        public bool Loop { get; }
+
+        /// <summary>The animation's game object.</summary>
+        public GameObject GameObject { get; private set; }
+
+        /// <summary>The animation's skeleton.</summary>
+        public Spine.Unity.SkeletonAnimation SkeletonAnimation { get; private set; }
+
+        /// <summary>The component of type <typeparamref name="T"/> on the animation's game object.</summary>
+        public T GetComponent<T>() where T : Component
+        {
+            return GameObject != null ? GameObject.GetComponent<T>() : null;
+        }
+
+        /// <summary>
+        /// Loads the animation <paramref name="prefabPath"/> into <paramref name="loader"/>;
+        /// <paramref name="onLoaded"/> gets its game object on the next frame (unless disposed
+        /// before).
+        /// </summary>
+        public static UISpineLoader LoadSpine(GLoader3D loader, string prefabPath, float scale = 1f, Action<GameObject> onLoaded = null, bool loop = true, bool playOnLoad = true)
+        {
+            UISpineLoader spine = new UISpineLoader(loader, prefabPath, scale, loop);
+            spine.NotifyLoaded(onLoaded);
+            return spine;
+        }
+
+        private async void NotifyLoaded(Action<GameObject> onLoaded)
+        {
+            await FSTask.NextFrame();
+            if (_disposed || onLoaded == null)
+            {
+                return;
+            }
+            try
+            {
+                onLoaded(GameObject);
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
+        }
+
+        /// <summary>Removes the animation from its loader and destroys its game object.</summary>
+        public void Dispose()
+        {
+            if (_disposed)
+            {
+                return;
+            }
+            _disposed = true;
+            if (GameObject != null)
+            {
+                UnityEngine.Object.Destroy(GameObject);
+            }
+            GameObject = null;
+            SkeletonAnimation = null;
+        }
+    }
+}
