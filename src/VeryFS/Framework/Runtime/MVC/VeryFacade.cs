@@ -18,18 +18,10 @@ namespace VeryFS.Framework.Runtime.MVC
     /// </summary>
     public class VeryFacade : Facade
     {
-        /// <summary>A screen on the navigation stack and the arguments it was shown with.</summary>
-        private sealed class NavigationEntry
-        {
-            public string Name;
-            public object[] Args;
-        }
-
         private static VeryFacade _instance;
 
         private readonly Queue<INotification> _pending = new Queue<INotification>();
         private readonly Dictionary<string, ViewComponent> _views = new Dictionary<string, ViewComponent>();
-        private readonly List<NavigationEntry> _navigation = new List<NavigationEntry>();
         private ViewComponent _currentView;
 
         /// <summary>The app's one facade.</summary>
@@ -284,39 +276,33 @@ namespace VeryFS.Framework.Runtime.MVC
         }
 
         /// <summary>
-        /// Makes <paramref name="viewName"/> the current screen: the current one is hidden and
-        /// its mediators removed; the new one is shown with its mediators registered with
-        /// <paramref name="args"/>. If the screen is already on the navigation stack, the stack
-        /// goes back to it.
+        /// Makes <paramref name="viewName"/> the current screen: the current one's mediators are
+        /// removed, the new one is shown with its mediators registered with
+        /// <paramref name="args"/>, then (after NavigateUICommand's transition, if any) the old one
+        /// is hidden. If the screen is on the navigation stack already, the stack goes back to it.
         /// </summary>
         public async FSTask NavigateView(string viewName, params object[] args)
         {
-            int index = _navigation.FindIndex(e => e.Name == viewName);
-            if (index >= 0)
-            {
-                _navigation.RemoveRange(index, _navigation.Count - index);
-            }
-            _navigation.Add(new NavigationEntry { Name = viewName, Args = args });
-            await ShowScreenAsync(viewName, args);
+            NavigateUICommand.Push(viewName, args);
+            await ShowScreenAsync(viewName, args, false);
         }
 
         /// <summary>
         /// Goes back to the previous screen, which gets <paramref name="args"/> in OnRegister, or
-        /// (none given) the arguments it was first shown with. Does nothing on the first screen.
+        /// (none given) the arguments it was shown with before. Does nothing on the first screen.
         /// </summary>
         public void NavigateBack(params object[] args)
         {
-            if (_navigation.Count < 2)
+            NavigateUICommand.Entry previous = NavigateUICommand.Pop();
+            if (previous == null)
             {
                 return;
             }
-            _navigation.RemoveAt(_navigation.Count - 1);
-            NavigationEntry previous = _navigation[_navigation.Count - 1];
             object[] backArgs = args != null && args.Length > 0 ? args : previous.Args;
-            ShowScreenAsync(previous.Name, backArgs).Forget();
+            ShowScreenAsync(previous.Name, backArgs, true).Forget();
         }
 
-        private async FSTask ShowScreenAsync(string viewName, object[] args)
+        private async FSTask ShowScreenAsync(string viewName, object[] args, bool back)
         {
             ViewComponent view = await RetrieveViewAsync(viewName);
             if (view == null)
@@ -324,16 +310,36 @@ namespace VeryFS.Framework.Runtime.MVC
                 Debug.LogError("[VeryFacade] no view " + viewName);
                 return;
             }
-            ViewComponent previous = _currentView;
+            ViewComponent from = _currentView;
             _currentView = view;
-            if (previous != null && !ReferenceEquals(previous, view))
+            if (from != null && !ReferenceEquals(from, view))
             {
-                previous.RemoveMediators();
-                previous.Object.Hide();
+                from.RemoveMediators();
             }
             view.RemoveMediators();
             view.Object.Show(false);
             view.RegisterMediators(args);
+            if (from == null || ReferenceEquals(from, view))
+            {
+                return;
+            }
+            Action finish = () =>
+            {
+                if (!ReferenceEquals(_currentView, from))
+                {
+                    from.Object.Hide();
+                }
+            };
+            Func<string, string, bool> immediate = NavigateUICommand.WillNavigateImmediate;
+            Action<ViewComponent, ViewComponent, Action> transition = back ? NavigateUICommand.BackTransition : NavigateUICommand.NavigateTransition;
+            if (transition == null || immediate == null || immediate(from.Name, view.Name))
+            {
+                finish();
+            }
+            else
+            {
+                transition(from, view, finish);
+            }
         }
 
         /// <summary>Shows a short message over everything for a while (longer with <paramref name="longTime"/>).</summary>
