@@ -6,13 +6,37 @@ using VeryFS.Utilities.Async;
 namespace VeryFS.Framework.App
 {
     /// <summary>
-    /// The app's life: the per-frame calls (the host calls <see cref="Update"/> and
-    /// <see cref="LateUpdate"/> once a frame; <see cref="Update"/> first delivers the facade's
-    /// queued notifications, then calls <see cref="onUpdate"/>), pause and quit, the boot screen's
+    /// The app's life: the per-frame calls (after <see cref="Initialize"/>, the engine calls
+    /// <see cref="Update"/> and <see cref="LateUpdate"/> once a frame through an
+    /// <see cref="AppModuleBehaviour"/>; <see cref="Update"/> first delivers the facade's queued
+    /// notifications, then calls <see cref="onUpdate"/>), pause and quit, the boot screen's
     /// progress, the current scene and the app-wide states (launch argument, live course, audit).
     /// </summary>
     public static class AppModule
     {
+        private static AppModuleBehaviour _behaviour;
+
+        /// <summary>
+        /// Starts the app's frame: makes the game object whose behaviour the engine updates each
+        /// frame (once; later calls do nothing).
+        /// </summary>
+        public static void Initialize()
+        {
+            if (_behaviour != null)
+            {
+                return;
+            }
+            GameObject holder = new GameObject("AppModule");
+            UnityEngine.Object.DontDestroyOnLoad(holder);
+            _behaviour = holder.AddComponent<AppModuleBehaviour>();
+        }
+
+        /// <summary>The behaviour the engine drives the app's frame through (null before <see cref="Initialize"/>).</summary>
+        public static MonoBehaviour Behaviour
+        {
+            get { return _behaviour; }
+        }
+
         /// <summary>Called once a frame, after queued notifications are delivered.</summary>
         public static event Action onUpdate;
 

@@ -1,0 +1,55 @@
+using System.Collections;
+using UnityEngine;
+using VeryFS.Utilities.Async;
+
+namespace VeryFS.Framework.Runtime
+{
+    /// <summary>
+    /// Awaits the engine's waits (WaitForEndOfFrame, WaitForSeconds, custom waits, async
+    /// operations such as web requests): each runs as a coroutine of the engine and the task
+    /// completes when the coroutine passes it.
+    /// </summary>
+    public static class UnityAsyncExtensions
+    {
+        /// <summary>The behaviour the coroutines run on.</summary>
+        private sealed class Runner : MonoBehaviour
+        {
+        }
+
+        private static Runner _runner;
+
+        public static FSTask AsTask(this YieldInstruction instruction)
+        {
+            return Wait(instruction);
+        }
+
+        public static FSTask AsTask(this CustomYieldInstruction instruction)
+        {
+            return Wait(instruction);
+        }
+
+        public static FSTask AsTask(this AsyncOperation operation)
+        {
+            return Wait(operation);
+        }
+
+        private static FSTask Wait(object instruction)
+        {
+            FSTaskCompletionSource source = new FSTaskCompletionSource();
+            if (_runner == null)
+            {
+                GameObject holder = new GameObject("UnityAsyncExtensions");
+                Object.DontDestroyOnLoad(holder);
+                _runner = holder.AddComponent<Runner>();
+            }
+            _runner.StartCoroutine(Routine(instruction, source));
+            return source.Task;
+        }
+
+        private static IEnumerator Routine(object instruction, FSTaskCompletionSource source)
+        {
+            yield return instruction;
+            source.TrySetResult();
+        }
+    }
+}
