@@ -9,7 +9,7 @@ namespace VeryFS.Framework.Runtime
     /// <summary>
     /// Downloads a URL with a <see cref="UnityWebRequest"/>; the finish callback gets the request
     /// (its download handler holds the bytes, or the texture for <see cref="LoadType.Texture"/>).
-    /// Loaders are cached by URL and kind.
+    /// Loaders are cached by URL (see <see cref="AbstractResourceLoader.ReleaseNow"/>).
     /// </summary>
     public class WwwLoader : AbstractResourceLoader
     {
@@ -31,22 +31,14 @@ namespace VeryFS.Framework.Runtime
             Timeout = timeout;
         }
 
-        /// <summary>Takes the cached loader of <paramref name="url"/> (made and started if needed).</summary>
+        /// <summary>
+        /// Starts a new download of <paramref name="url"/> (each caller gets its own request, which
+        /// it may dispose); the loader is kept in the cache under its URL until freed.
+        /// </summary>
         public static WwwLoader StartLoad(string url, FinishCallback callback = null, float timeout = 0f, LoadType loadType = LoadType.Bytes)
         {
-            Dictionary<string, AbstractResourceLoader> cache = GetTypeDict(typeof(WwwLoader));
-            string key = loadType + ":" + url;
-            AbstractResourceLoader cached;
-            WwwLoader loader;
-            if (cache.TryGetValue(key, out cached) && ((WwwLoader)cached).isSuccess)
-            {
-                loader = (WwwLoader)cached;
-            }
-            else
-            {
-                loader = new WwwLoader(url, loadType, timeout);
-                cache[key] = loader;
-            }
+            WwwLoader loader = new WwwLoader(url, loadType, timeout);
+            GetTypeDict(typeof(WwwLoader))[url ?? string.Empty] = loader;
             loader.Start(callback);
             return loader;
         }
