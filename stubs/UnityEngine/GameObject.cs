@@ -174,6 +174,16 @@ namespace UnityEngine
                 }
                 return ownTransform;
             }
+            foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+            {
+                foreach (Type needed in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+                {
+                    if (needed != null && GetComponent(needed) == null)
+                    {
+                        AddComponent(needed);
+                    }
+                }
+            }
             Component c = (Component)Activator.CreateInstance(componentType, true);
             c.AttachTo(this);
             components.Add(c);
@@ -189,7 +199,7 @@ namespace UnityEngine
         {
             Transform old = ownTransform;
             replacement.AttachTo(this);
-            replacement.CopyFrom(old);
+            replacement.TakeOver(old);
             components[components.IndexOf(old)] = replacement;
             ownTransform = replacement;
         }

@@ -23,6 +23,11 @@ namespace UnityEngine
             Pixels = new Color32[width * height];
         }
 
+        public RenderTexture(int width, int height, int depth, UnityEngine.Experimental.Rendering.GraphicsFormat format)
+            : this(width, height, depth, RenderTextureFormat.ARGB32)
+        {
+        }
+
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite)
             : this(width, height, depth, format)
         {

@@ -22,6 +22,25 @@ namespace UnityEngine
 
         public bool hasChanged { get; set; }
 
+        /// <summary>Takes the place of another transform of the same object (parent, children, sibling index).</summary>
+        internal void TakeOver(Transform old)
+        {
+            CopyFrom(old);
+            parentTransform = old.parentTransform;
+            if (parentTransform != null)
+            {
+                int i = parentTransform.children.IndexOf(old);
+                parentTransform.children[i] = this;
+            }
+            foreach (Transform c in old.children)
+            {
+                c.parentTransform = this;
+                children.Add(c);
+            }
+            old.children.Clear();
+            old.parentTransform = null;
+        }
+
         internal void CopyFrom(Transform other)
         {
             localPos = other.localPos;

@@ -1,0 +1,67 @@
+// Stand-in for Unity's UnityEngine.EventSystems.EventSystem (the engine is not here): the UI event
+// system; the one enabled most recently is `current`.
+using System.Collections.Generic;
+
+namespace UnityEngine.EventSystems
+{
+    /// <summary>Routes input to the UI.</summary>
+    public class EventSystem : UIBehaviour
+    {
+        private static readonly List<EventSystem> systems = new List<EventSystem>();
+
+        public static EventSystem current
+        {
+            get { return systems.Count > 0 ? systems[systems.Count - 1] : null; }
+            set
+            {
+                if (value != null)
+                {
+                    systems.Remove(value);
+                    systems.Add(value);
+                }
+            }
+        }
+
+        /// <summary>The first enabled input module on the same object.</summary>
+        public BaseInputModule currentInputModule
+        {
+            get
+            {
+                foreach (BaseInputModule m in GetComponents<BaseInputModule>())
+                {
+                    if (m.isActiveAndEnabled)
+                    {
+                        return m;
+                    }
+                }
+                return null;
+            }
+        }
+
+        public GameObject currentSelectedGameObject { get; private set; }
+
+        public bool sendNavigationEvents { get; set; } = true;
+
+        public int pixelDragThreshold { get; set; } = 10;
+
+        public void SetSelectedGameObject(GameObject selected)
+        {
+            currentSelectedGameObject = selected;
+        }
+
+        public bool IsPointerOverGameObject()
+        {
+            return false;
+        }
+
+        protected virtual void OnEnable()
+        {
+            current = this;
+        }
+
+        protected virtual void OnDisable()
+        {
+            systems.Remove(this);
+        }
+    }
+}
