@@ -1,0 +1,138 @@
+// Stand-in for FairyGUI's DisplayObject (the UI library is not here): the engine-side node behind
+// a GObject. Nothing is drawn; it carries a GameObject for callers that attach components.
+using UnityEngine;
+
+namespace FairyGUI
+{
+    /// <summary>The display node of a UI object.</summary>
+    public class DisplayObject : EventDispatcher
+    {
+        private GameObject _gameObject;
+        private string _name;
+
+        /// <summary>The UI object this node belongs to, or null.</summary>
+        public GObject gOwner;
+
+        public bool isDisposed { get; private set; }
+
+        /// <summary>Called once a frame (by Stage.inst.Tick) while on the stage.</summary>
+        public EventCallback0 onUpdate;
+
+        public EventListener onClick { get { return GetListener("onClick"); } }
+        public EventListener onRightClick { get { return GetListener("onRightClick"); } }
+        public EventListener onTouchBegin { get { return GetListener("onTouchBegin"); } }
+        public EventListener onTouchMove { get { return GetListener("onTouchMove"); } }
+        public EventListener onTouchEnd { get { return GetListener("onTouchEnd"); } }
+        public EventListener onRollOver { get { return GetListener("onRollOver"); } }
+        public EventListener onRollOut { get { return GetListener("onRollOut"); } }
+        public EventListener onMouseWheel { get { return GetListener("onMouseWheel"); } }
+        public EventListener onAddedToStage { get { return GetListener("onAddedToStage"); } }
+        public EventListener onRemovedFromStage { get { return GetListener("onRemovedFromStage"); } }
+        public EventListener onKeyDown { get { return GetListener("onKeyDown"); } }
+        public EventListener onFocusIn { get { return GetListener("onFocusIn"); } }
+        public EventListener onFocusOut { get { return GetListener("onFocusOut"); } }
+
+        internal override EventDispatcher bubbleParent
+        {
+            get
+            {
+                if (gOwner != null)
+                {
+                    if (gOwner.parent != null)
+                    {
+                        return gOwner.parent.displayObject;
+                    }
+
+                    if (gOwner is GRoot)
+                    {
+                        return Stage.inst;
+                    }
+                }
+
+                return null;
+            }
+        }
+
+        public string name
+        {
+            get { return _name ?? (gOwner != null ? gOwner.name : null); }
+            set { _name = value; }
+        }
+
+        /// <summary>The engine object of this node, made on first use.</summary>
+        public GameObject gameObject
+        {
+            get
+            {
+                if (_gameObject == null)
+                {
+                    _gameObject = new GameObject(name ?? GetType().Name);
+                }
+
+                return _gameObject;
+            }
+        }
+
+        public Transform cachedTransform
+        {
+            get { return gameObject.transform; }
+        }
+
+        /// <summary>The container of the owner's parent, or null.</summary>
+        public Container parent
+        {
+            get { return gOwner != null && gOwner.parent != null ? gOwner.parent.displayObject as Container : null; }
+        }
+
+        public Transform home;
+
+        public float x
+        {
+            get { return gOwner != null ? gOwner.x : 0; }
+        }
+
+        public float y
+        {
+            get { return gOwner != null ? gOwner.y : 0; }
+        }
+
+        public virtual float width
+        {
+            get { return gOwner != null ? gOwner.width : 0; }
+            set { }
+        }
+
+        public virtual float height
+        {
+            get { return gOwner != null ? gOwner.height : 0; }
+            set { }
+        }
+
+        public bool visible
+        {
+            get { return gOwner == null || gOwner.visible; }
+            set
+            {
+                if (gOwner != null)
+                {
+                    gOwner.visible = value;
+                }
+            }
+        }
+
+        public bool touchable = true;
+
+        public void RemoveFromParent()
+        {
+            if (gOwner != null)
+            {
+                gOwner.RemoveFromParent();
+            }
+        }
+
+        public virtual void Dispose()
+        {
+            isDisposed = true;
+        }
+    }
+}

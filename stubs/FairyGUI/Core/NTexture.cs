@@ -1,0 +1,124 @@
+// Stand-in for FairyGUI's NTexture (the UI library is not here): a texture (or a region of one)
+// that loaders and images show.
+using System;
+using UnityEngine;
+
+namespace FairyGUI
+{
+    /// <summary>A texture as the UI uses it.</summary>
+    public class NTexture
+    {
+        private static NTexture _empty;
+
+        public Texture nativeTexture { get; private set; }
+        public Texture alphaTexture;
+        public DestroyMethod destroyMethod;
+        public Rect uvRect;
+        public bool rotated;
+        public int refCount;
+        public float lastActive;
+
+        /// <summary>Raised when the texture is reloaded.</summary>
+        public event Action<NTexture> onRelease;
+
+        public NTexture(Texture texture)
+        {
+            nativeTexture = texture;
+            uvRect = new Rect(0, 0, 1, 1);
+        }
+
+        public NTexture(Texture texture, Texture alphaTexture, float xScale, float yScale)
+        {
+            nativeTexture = texture;
+            this.alphaTexture = alphaTexture;
+            uvRect = new Rect(0, 0, xScale, yScale);
+        }
+
+        public NTexture(Texture texture, Rect region)
+        {
+            nativeTexture = texture;
+            uvRect = region;
+        }
+
+        public NTexture(NTexture root, Rect region, bool rotated)
+        {
+            nativeTexture = root != null ? root.nativeTexture : null;
+            uvRect = region;
+            this.rotated = rotated;
+        }
+
+        public static NTexture Empty
+        {
+            get
+            {
+                if (_empty == null)
+                {
+                    _empty = new NTexture((Texture)null);
+                }
+
+                return _empty;
+            }
+        }
+
+        public int width
+        {
+            get { return nativeTexture != null ? nativeTexture.width : 0; }
+        }
+
+        public int height
+        {
+            get { return nativeTexture != null ? nativeTexture.height : 0; }
+        }
+
+        public Vector2 originalSize
+        {
+            get { return new Vector2(width, height); }
+        }
+
+        public NTexture root
+        {
+            get { return this; }
+        }
+
+        public bool disposed
+        {
+            get { return nativeTexture == null; }
+        }
+
+        /// <summary>Puts another native texture in.</summary>
+        public void Reload(Texture nativeTexture, Texture alphaTexture)
+        {
+            this.nativeTexture = nativeTexture;
+            this.alphaTexture = alphaTexture;
+        }
+
+        public void AddRef()
+        {
+            refCount++;
+        }
+
+        public void ReleaseRef()
+        {
+            refCount--;
+        }
+
+        public void Unload()
+        {
+            Unload(false);
+        }
+
+        public void Unload(bool destroyResources)
+        {
+            if (onRelease != null)
+            {
+                onRelease(this);
+            }
+        }
+
+        public void Dispose()
+        {
+            nativeTexture = null;
+            alphaTexture = null;
+        }
+    }
+}

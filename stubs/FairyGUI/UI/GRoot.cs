@@ -1,0 +1,395 @@
+// Stand-in for FairyGUI's GRoot (the UI library is not here): the root of the UI tree, with its
+// windows, popups and modal layer. Print the screen by walking GRoot.inst's children.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace FairyGUI
+{
+    /// <summary>The root UI object: windows, popups, modal layer and focus.</summary>
+    public class GRoot : GComponent
+    {
+        private static GRoot _inst;
+        private GGraph _modalLayer;
+        private GGraph _modalLayerMultiMain;
+        private GObject _modalWaitPane;
+        private readonly List<GObject> _popupStack = new List<GObject>();
+
+        /// <summary>The factor from the design size to the screen size.</summary>
+        public static float contentScaleFactor = 1;
+
+        public static int contentScaleLevel;
+
+        public static GRoot inst
+        {
+            get
+            {
+                if (_inst == null)
+                {
+                    _inst = new GRoot();
+                }
+
+                return _inst;
+            }
+        }
+
+        public GRoot()
+        {
+            name = "GRoot";
+            SetSize(Screen.width > 0 ? Screen.width : 1920, Screen.height > 0 ? Screen.height : 1080);
+        }
+
+        /// <summary>Sets the design size; the root takes the design size (nothing is scaled).</summary>
+        public void SetContentScaleFactor(int designResolutionX, int designResolutionY)
+        {
+            SetContentScaleFactor(designResolutionX, designResolutionY, UIContentScaler.ScreenMatchMode.MatchWidthOrHeight);
+        }
+
+        public void SetContentScaleFactor(int designResolutionX, int designResolutionY, UIContentScaler.ScreenMatchMode screenMatchMode)
+        {
+            SetSize(designResolutionX, designResolutionY);
+        }
+
+        public void SetContentScaleFactor(float constantScaleFactor)
+        {
+            contentScaleFactor = constantScaleFactor;
+        }
+
+        /// <summary>The object under the last touch, or null.</summary>
+        public GObject touchTarget
+        {
+            get
+            {
+                DisplayObject d = Stage.inst.touchTarget;
+                return d != null ? d.gOwner : null;
+            }
+        }
+
+        /// <summary>The focused object, or null.</summary>
+        public GObject focus
+        {
+            get
+            {
+                DisplayObject d = Stage.inst.focus;
+                return d != null ? d.gOwner : null;
+            }
+            set { Stage.inst.SetFocus(value != null ? value.displayObject : null); }
+        }
+
+        public GGraph modalLayer
+        {
+            get
+            {
+                if (_modalLayer == null)
+                {
+                    _modalLayer = new GGraph();
+                    _modalLayer.name = "ModalLayer";
+                    _modalLayer.DrawRect(width, height, 0, Color.white, UIConfig.modalLayerColor);
+                }
+
+                return _modalLayer;
+            }
+        }
+
+        /// <summary>The modal layer behind a window (one layer for all).</summary>
+        public GGraph GetModleLayer(GObject window)
+        {
+            return modalLayer;
+        }
+
+        public GGraph ModleLayerMultiMain
+        {
+            get
+            {
+                if (_modalLayerMultiMain == null)
+                {
+                    _modalLayerMultiMain = new GGraph();
+                    _modalLayerMultiMain.name = "ModalLayerMultiMain";
+                }
+
+                return _modalLayerMultiMain;
+            }
+        }
+
+        /// <summary>Shows a window: adds it (on top) and calls its OnShown.</summary>
+        public void ShowWindow(Window win)
+        {
+            AddChild(win);
+            AdjustModalLayer();
+        }
+
+        public void HideWindow(Window win)
+        {
+            win.Hide();
+        }
+
+        public void HideWindowImmediately(Window win)
+        {
+            HideWindowImmediately(win, false);
+        }
+
+        public void HideWindowImmediately(Window win, bool dispose)
+        {
+            if (win.parent == this)
+            {
+                RemoveChild(win, dispose);
+            }
+            else if (dispose)
+            {
+                win.Dispose();
+            }
+
+            AdjustModalLayer();
+        }
+
+        public void BringToFront(Window win)
+        {
+            if (win.parent == this)
+            {
+                SetChildIndex(win, numChildren - 1);
+            }
+
+            AdjustModalLayer();
+        }
+
+        public Window GetTopWindow()
+        {
+            for (int i = numChildren - 1; i >= 0; i--)
+            {
+                if (GetChildAt(i) is Window w)
+                {
+                    return w;
+                }
+            }
+
+            return null;
+        }
+
+        public bool hasModalWindow
+        {
+            get { return _modalLayer != null && _modalLayer.parent != null; }
+        }
+
+        public bool modalWaiting
+        {
+            get { return _modalWaitPane != null && _modalWaitPane.onStage; }
+        }
+
+        public void ShowModalWait()
+        {
+            if (_modalWaitPane == null)
+            {
+                _modalWaitPane = UIConfig.globalModalWaiting != null
+                    ? UIPackage.CreateObjectFromURL(UIConfig.globalModalWaiting)
+                    : new GComponent();
+                _modalWaitPane.name = "ModalWait";
+            }
+
+            _modalWaitPane.SetSize(width, height);
+            AddChild(_modalWaitPane);
+        }
+
+        public void CloseModalWait()
+        {
+            if (_modalWaitPane != null && _modalWaitPane.parent != null)
+            {
+                RemoveChild(_modalWaitPane);
+            }
+        }
+
+        public void SetModalWaitIndexTop()
+        {
+            if (_modalWaitPane != null && _modalWaitPane.parent == this)
+            {
+                SetChildIndex(_modalWaitPane, numChildren - 1);
+            }
+        }
+
+        public void CloseAllExceptModals()
+        {
+            foreach (GObject g in GetChildren())
+            {
+                if (g is Window w && !w.modal)
+                {
+                    HideWindowImmediately(w);
+                }
+            }
+        }
+
+        public void CloseAllWindows()
+        {
+            foreach (GObject g in GetChildren())
+            {
+                if (g is Window w)
+                {
+                    HideWindowImmediately(w);
+                }
+            }
+        }
+
+        /// <summary>Puts the modal layer just below the topmost modal window, or takes it away.</summary>
+        internal void AdjustModalLayer()
+        {
+            for (int i = numChildren - 1; i >= 0; i--)
+            {
+                GObject g = GetChildAt(i);
+                if (g is Window w && w.modal)
+                {
+                    if (_modalLayer == null || _modalLayer.parent == null)
+                    {
+                        AddChildAt(modalLayer, i);
+                    }
+                    else
+                    {
+                        SetChildIndexBefore(_modalLayer, i);
+                    }
+
+                    return;
+                }
+            }
+
+            if (_modalLayer != null && _modalLayer.parent != null)
+            {
+                RemoveChild(_modalLayer);
+            }
+        }
+
+        public void ShowPopup(GObject popup)
+        {
+            ShowPopup(popup, null, PopupDirection.Auto, false);
+        }
+
+        public void ShowPopup(GObject popup, GObject target)
+        {
+            ShowPopup(popup, target, PopupDirection.Auto, false);
+        }
+
+        public void ShowPopup(GObject popup, GObject target, PopupDirection dir)
+        {
+            ShowPopup(popup, target, dir, false);
+        }
+
+        /// <summary>Shows a popup near the target (below it by default) on top of everything.</summary>
+        public void ShowPopup(GObject popup, GObject target, PopupDirection dir, bool closeUntilUpEvent)
+        {
+            if (_popupStack.Contains(popup))
+            {
+                _popupStack.Remove(popup);
+            }
+
+            _popupStack.Add(popup);
+            AddChild(popup);
+            popup.xy = GetPoupPosition(popup, target, dir);
+        }
+
+        public Vector2 GetPoupPosition(GObject popup, GObject target)
+        {
+            return GetPoupPosition(popup, target, PopupDirection.Auto);
+        }
+
+        public Vector2 GetPoupPosition(GObject popup, GObject target, PopupDirection dir)
+        {
+            if (target == null)
+            {
+                return Stage.inst.touchPosition;
+            }
+
+            Vector2 pos = target.LocalToGlobal(Vector2.zero);
+            if (dir == PopupDirection.Up)
+            {
+                return new Vector2(pos.x, pos.y - popup.height);
+            }
+
+            return new Vector2(pos.x, pos.y + target.height);
+        }
+
+        public void TogglePopup(GObject popup)
+        {
+            TogglePopup(popup, null, PopupDirection.Auto);
+        }
+
+        public void TogglePopup(GObject popup, GObject target)
+        {
+            TogglePopup(popup, target, PopupDirection.Auto);
+        }
+
+        public void TogglePopup(GObject popup, GObject target, PopupDirection dir)
+        {
+            if (_popupStack.Contains(popup))
+            {
+                HidePopup(popup);
+            }
+            else
+            {
+                ShowPopup(popup, target, dir);
+            }
+        }
+
+        public void HidePopup()
+        {
+            foreach (GObject p in _popupStack.ToArray())
+            {
+                HidePopup(p);
+            }
+        }
+
+        public void HidePopup(GObject popup)
+        {
+            if (popup == null)
+            {
+                HidePopup();
+                return;
+            }
+
+            _popupStack.Remove(popup);
+            if (popup.parent == this)
+            {
+                RemoveChild(popup);
+            }
+
+            if (popup is Window w)
+            {
+                w.Hide();
+            }
+        }
+
+        public bool hasAnyPopup
+        {
+            get { return _popupStack.Count > 0; }
+        }
+
+        public void ShowTooltips(string msg)
+        {
+        }
+
+        public void HideTooltips()
+        {
+        }
+
+        public void ShowKeyboard(int keyboardType, bool multiline)
+        {
+        }
+
+        /// <summary>Ends an IME composition (there is none here).</summary>
+        public void CompleteComposition()
+        {
+        }
+
+        public void EnableSound()
+        {
+        }
+
+        public void DisableSound()
+        {
+        }
+
+        public float soundVolume = 1;
+
+        public void PlayOneShotSound(AudioClip clip)
+        {
+        }
+
+        public void PlayOneShotSound(AudioClip clip, float volumeScale)
+        {
+        }
+    }
+}

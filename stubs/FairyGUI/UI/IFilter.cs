@@ -1,0 +1,12 @@
+// Stand-in for FairyGUI's IFilter (the UI library is not here): a colour or blur filter of an object.
+namespace FairyGUI
+{
+    public interface IFilter
+    {
+        DisplayObject target { get; set; }
+
+        void Dispose();
+
+        void Update();
+    }
+}
