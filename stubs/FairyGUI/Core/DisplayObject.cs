@@ -121,6 +121,50 @@ namespace FairyGUI
         }
 
         public bool touchable = true;
+        public bool focusable;
+        public float alpha = 1;
+
+        /// <summary>The mesh of the node (nothing is drawn).</summary>
+        public NGraphics graphics = new NGraphics();
+
+        public Vector3 position
+        {
+            get { return new Vector3(x, y, 0); }
+            set
+            {
+                if (gOwner != null)
+                {
+                    gOwner.SetXY(value.x, value.y);
+                }
+            }
+        }
+
+        public Vector2 GlobalToLocal(Vector2 point)
+        {
+            return gOwner != null ? gOwner.GlobalToLocal(point) : point;
+        }
+
+        public Vector2 LocalToGlobal(Vector2 point)
+        {
+            return gOwner != null ? gOwner.LocalToGlobal(point) : point;
+        }
+
+        /// <summary>The data of the nearest owner (this node's or a parent's) that is a T, or null.</summary>
+        public T GetHitUserData<T>() where T : class
+        {
+            GObject g = gOwner;
+            while (g != null)
+            {
+                if (g.data is T t)
+                {
+                    return t;
+                }
+
+                g = g.parent;
+            }
+
+            return null;
+        }
 
         public void RemoveFromParent()
         {

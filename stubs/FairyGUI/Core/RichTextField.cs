@@ -116,6 +116,19 @@ namespace FairyGUI
             return null;
         }
 
+        private Shape _marker;
+
+        /// <summary>The shape behind marked text (made when create is true), or null.</summary>
+        public Shape GetMarker(bool create)
+        {
+            if (_marker == null && create)
+            {
+                _marker = new Shape();
+            }
+
+            return _marker;
+        }
+
         public HtmlElement GetHtmlElementAt(int index)
         {
             return _elements[index];

@@ -17,6 +17,7 @@ namespace FairyGUI
         public static bool touchScreen;
         public static bool keyboardInput = true;
         public static bool isTouchOnUI;
+        public static bool dynamicChangeTouchType;
 
         /// <summary>Called at the start of each tick, before timers and tweens.</summary>
         public EventCallback0 beforeUpdate;

@@ -57,7 +57,7 @@ namespace FairyGUI
         public bool useDLineChars;
         public int startRenderLine;
         public int renderLines;
-        public NGraphics graphics = new NGraphics();
+        public BaseFont font = new BaseFont();
         public List<HtmlElement> htmlElements = new List<HtmlElement>();
 
         /// <summary>Raised after the text was laid out again.</summary>

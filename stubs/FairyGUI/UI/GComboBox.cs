@@ -9,8 +9,8 @@ namespace FairyGUI
     /// <summary>A drop-down list of choices.</summary>
     public class GComboBox : GComponent
     {
-        private string[] _items = new string[0];
-        private string[] _values = new string[0];
+        private readonly List<string> _items = new List<string>();
+        private readonly List<string> _values = new List<string>();
         private string[] _icons;
         private int _selectedIndex = -1;
         private string _title = string.Empty;
@@ -31,17 +31,34 @@ namespace FairyGUI
             dropdown.AddChild(list);
         }
 
-        public string[] items
+        /// <summary>The item texts (the list behind items).</summary>
+        public List<string> itemList
         {
             get { return _items; }
+        }
+
+        /// <summary>The item values (the list behind values).</summary>
+        public List<string> valueList
+        {
+            get { return _values; }
+        }
+
+        public string[] items
+        {
+            get { return _items.ToArray(); }
             set
             {
-                _items = value ?? new string[0];
-                if (_items.Length > 0)
+                _items.Clear();
+                if (value != null)
                 {
-                    if (_selectedIndex >= _items.Length)
+                    _items.AddRange(value);
+                }
+
+                if (_items.Count > 0)
+                {
+                    if (_selectedIndex >= _items.Count)
                     {
-                        _selectedIndex = _items.Length - 1;
+                        _selectedIndex = _items.Count - 1;
                     }
                     else if (_selectedIndex == -1)
                     {
@@ -60,8 +77,15 @@ namespace FairyGUI
 
         public string[] values
         {
-            get { return _values; }
-            set { _values = value ?? new string[0]; }
+            get { return _values.ToArray(); }
+            set
+            {
+                _values.Clear();
+                if (value != null)
+                {
+                    _values.AddRange(value);
+                }
+            }
         }
 
         public string[] icons
@@ -82,7 +106,7 @@ namespace FairyGUI
                 }
 
                 _selectedIndex = value;
-                title = _selectedIndex >= 0 && _selectedIndex < _items.Length ? _items[_selectedIndex] : string.Empty;
+                title = _selectedIndex >= 0 && _selectedIndex < _items.Count ? _items[_selectedIndex] : string.Empty;
                 if (selectionController != null && _selectedIndex >= 0 && _selectedIndex < selectionController.pageCount)
                 {
                     selectionController.selectedIndex = _selectedIndex;
@@ -92,13 +116,13 @@ namespace FairyGUI
 
         public string value
         {
-            get { return _selectedIndex >= 0 && _selectedIndex < _values.Length ? _values[_selectedIndex] : null; }
+            get { return _selectedIndex >= 0 && _selectedIndex < _values.Count ? _values[_selectedIndex] : null; }
             set
             {
-                int index = Array.IndexOf(_values, value);
+                int index = _values.IndexOf(value);
                 if (index == -1 && value == null)
                 {
-                    index = Array.IndexOf(_values, string.Empty);
+                    index = _values.IndexOf(string.Empty);
                 }
 
                 selectedIndex = index;

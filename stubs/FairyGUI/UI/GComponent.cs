@@ -36,6 +36,12 @@ namespace FairyGUI
             get { return displayObject as Container; }
         }
 
+        /// <summary>The root display node of the component (its container here).</summary>
+        public Container rootContainer
+        {
+            get { return displayObject as Container; }
+        }
+
         public GComponent()
         {
             displayObject = new Container();
@@ -485,9 +491,54 @@ namespace FairyGUI
             return new Rect(0, 0, right, bottom);
         }
 
-        public GObject GetFirstChildInView()
+        /// <summary>The index of the first child inside the scroll view, or -1.</summary>
+        public int GetFirstChildInView()
         {
-            return _children.Count > 0 ? _children[0] : null;
+            for (int i = 0; i < _children.Count; i++)
+            {
+                if (scrollPane.IsChildInView(_children[i]))
+                {
+                    return i;
+                }
+            }
+
+            return -1;
+        }
+
+        public bool IsChildInView(GObject child)
+        {
+            return scrollPane.IsChildInView(child);
+        }
+
+        /// <summary>Moves a child to an index even past the usual bounds checks (clamped).</summary>
+        public void SetChildIndexForce(GObject child, int index)
+        {
+            SetChildIndex(child, index);
+        }
+
+        /// <summary>Compares children by sortingOrder (for SortChildren).</summary>
+        public static readonly Comparison<GObject> knownSortingCompare = (a, b) => a.sortingOrder.CompareTo(b.sortingOrder);
+
+        /// <summary>Sorts the children (a stable sort).</summary>
+        public void SortChildren(Comparison<GObject> comparison)
+        {
+            List<GObject> sorted = new List<GObject>(_children);
+            List<KeyValuePair<int, GObject>> keyed = new List<KeyValuePair<int, GObject>>();
+            for (int i = 0; i < sorted.Count; i++)
+            {
+                keyed.Add(new KeyValuePair<int, GObject>(i, sorted[i]));
+            }
+
+            keyed.Sort((x, y) =>
+            {
+                int c = comparison(x.Value, y.Value);
+                return c != 0 ? c : x.Key.CompareTo(y.Key);
+            });
+            _children.Clear();
+            foreach (KeyValuePair<int, GObject> kv in keyed)
+            {
+                _children.Add(kv.Value);
+            }
         }
 
         public void InvalidateBatchingState(bool childChanged)

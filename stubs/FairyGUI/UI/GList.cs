@@ -36,6 +36,27 @@ namespace FairyGUI
         public AlignType align;
         public VertAlignType verticalAlign;
         public Controller selectionController;
+
+        /// <summary>When true the list leaves its items where they are.</summary>
+        public bool disableAutoLayout;
+
+        /// <summary>The last item clicked, or null.</summary>
+        public GObject touchItem { get; private set; }
+
+        /// <summary>The size of the default item (from its layout), or zero.</summary>
+        public Vector2 defaultItemSize
+        {
+            get
+            {
+                PackageItem pi = defaultItem != null ? UIPackage.GetItemByURL(defaultItem) : null;
+                return pi != null ? new Vector2(pi.width, pi.height) : Vector2.zero;
+            }
+        }
+
+        public void ScrollToViewEx(int index, bool ani)
+        {
+            ScrollToView(index, ani, true);
+        }
         public int lineCount;
         public int columnCount;
 
@@ -430,6 +451,7 @@ namespace FairyGUI
             }
 
             int index = GetChildIndex(item);
+            touchItem = item;
             if (selectionMode != ListSelectionMode.None)
             {
                 bool multi = selectionMode == ListSelectionMode.Multiple || selectionMode == ListSelectionMode.Multiple_SingleClick;
@@ -526,6 +548,11 @@ namespace FairyGUI
         /// <summary>Places the items one after another by the layout and gaps.</summary>
         private void Arrange()
         {
+            if (disableAutoLayout)
+            {
+                return;
+            }
+
             float cx = 0;
             float cy = 0;
             float lineSize = 0;

@@ -98,6 +98,45 @@ namespace FairyGUI
         public EventListener onFocusIn { get { return GetListener("onFocusIn"); } }
         public EventListener onFocusOut { get { return GetListener("onFocusOut"); } }
         public EventListener onMouseWheel { get { return GetListener("onMouseWheel"); } }
+        public EventListener onBeforeSizeChanged { get { return GetListener("onBeforeSizeChanged"); } }
+
+        /// <summary>The component a window or popup is anchored to (null: GRoot).</summary>
+        public GComponent anchorParent;
+
+        /// <summary>The tree node shown by this object when it is a cell of a GTree.</summary>
+        public GTreeNode treeNode { get; internal set; }
+
+        /// <summary>The engine object of the display node.</summary>
+        public GameObject gameObject
+        {
+            get { return displayObject.gameObject; }
+        }
+
+        public float xMin
+        {
+            get { return x; }
+        }
+
+        public float xMax
+        {
+            get { return x + width; }
+        }
+
+        public float yMin
+        {
+            get { return y; }
+        }
+
+        public float yMax
+        {
+            get { return y + height; }
+        }
+
+        /// <summary>The size with the scale applied.</summary>
+        public Vector2 GetScaledSize()
+        {
+            return new Vector2(width * scaleX, height * scaleY);
+        }
 
         internal override EventDispatcher bubbleParent
         {
@@ -235,6 +274,7 @@ namespace FairyGUI
                 return;
             }
 
+            DispatchEvent("onBeforeSizeChanged");
             float dw = wv - _width;
             float dh = hv - _height;
             _width = wv;
@@ -306,6 +346,7 @@ namespace FairyGUI
         public bool pivotAsAnchor
         {
             get { return _pivotAsAnchor; }
+            set { _pivotAsAnchor = value; }
         }
 
         public void SetPivot(float xv, float yv)

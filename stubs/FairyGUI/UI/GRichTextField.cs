@@ -18,9 +18,18 @@ namespace FairyGUI
             displayObject = richTextField;
         }
 
+        /// <summary>When true the text is shown as it is, without reading HTML.</summary>
+        public bool HtmlDisabled;
+
         protected override void SetTextToDisplay()
         {
             string t = templateVars != null ? ParseTemplate(_text) : _text;
+            if (HtmlDisabled)
+            {
+                richTextField.text = t;
+                return;
+            }
+
             richTextField.htmlText = _ubbEnabled ? Utils.UBBParser.inst.Parse(t) : t;
         }
 

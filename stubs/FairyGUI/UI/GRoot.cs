@@ -357,6 +357,12 @@ namespace FairyGUI
             get { return _popupStack.Count > 0; }
         }
 
+        /// <summary>Makes an empty object of a class (not added).</summary>
+        public T CreateObject<T>() where T : GObject, new()
+        {
+            return new T();
+        }
+
         public void ShowTooltips(string msg)
         {
         }

@@ -160,6 +160,7 @@ namespace FairyGUI
                 {
                     node.cell = GetFromPool(node.resURL) as GComponent ?? new GButton();
                     node.cell.data = node;
+                    node.cell.treeNode = node;
                 }
 
                 AddChild(node.cell);

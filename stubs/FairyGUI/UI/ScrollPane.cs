@@ -315,6 +315,10 @@ namespace FairyGUI
             }
         }
 
+        public void UpdateScrollBarVisible()
+        {
+        }
+
         public void LockHeader(int size)
         {
         }

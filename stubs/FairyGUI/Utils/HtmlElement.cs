@@ -21,6 +21,24 @@ namespace FairyGUI.Utils
         public float space;
         public Vector2 position;
 
+        /// <summary>The width left on the line where the element starts.</summary>
+        public float remaining;
+
+        /// <summary>The baseline of the element's line.</summary>
+        public float baseline { get; private set; }
+
+        public void SetBaseline(float value)
+        {
+            baseline = value;
+        }
+
+        /// <summary>The ids in the "data-mark-ids" attribute (comma separated; none when absent).</summary>
+        public string[] GetMarkIds()
+        {
+            string s = GetString("data-mark-ids");
+            return string.IsNullOrEmpty(s) ? new string[0] : s.Split(',');
+        }
+
         public HtmlElement()
         {
             format = new TextFormat();
