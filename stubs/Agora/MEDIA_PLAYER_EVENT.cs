@@ -1,0 +1,13 @@
+// Stand-in for the Agora RTC SDK's Agora.Rtc.MEDIA_PLAYER_EVENT (the SDK is not here).
+namespace Agora.Rtc
+{
+    public enum MEDIA_PLAYER_EVENT
+    {
+        MEDIA_PLAYER_EVENT_SEEK_BEGIN = 0,
+        MEDIA_PLAYER_EVENT_SEEK_COMPLETE = 1,
+        MEDIA_PLAYER_EVENT_SEEK_ERROR = 2,
+        MEDIA_PLAYER_EVENT_TRY_OPEN_FAILED = 11,
+        MEDIA_PLAYER_EVENT_FREEZE_START = 15,
+        MEDIA_PLAYER_EVENT_FREEZE_STOP = 16
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for the Agora RTC SDK's Agora.Rtc.REMOTE_VIDEO_STATE_REASON (the SDK is not here).
+namespace Agora.Rtc
+{
+    public enum REMOTE_VIDEO_STATE_REASON
+    {
+        REMOTE_VIDEO_STATE_REASON_INTERNAL = 0,
+        REMOTE_VIDEO_STATE_REASON_NETWORK_CONGESTION = 1,
+        REMOTE_VIDEO_STATE_REASON_NETWORK_RECOVERY = 2
+    }
+}
