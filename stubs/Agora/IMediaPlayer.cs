@@ -1,0 +1,29 @@
+// Stand-in for the Agora RTC SDK's Agora.Rtc.IMediaPlayer (the SDK is not here).
+namespace Agora.Rtc
+{
+    /// <summary>A media player of the engine.</summary>
+    public interface IMediaPlayer
+    {
+        int GetId();
+
+        int InitEventHandler(IMediaPlayerSourceObserver engineEventHandler);
+
+        int Open(string url, long startPos);
+
+        int Play();
+
+        int Pause();
+
+        int Resume();
+
+        int Stop();
+
+        int Seek(long newPos);
+
+        int AdjustPlayoutVolume(int volume);
+
+        int SetPlayerOption(string key, int value);
+
+        void Dispose();
+    }
+}
