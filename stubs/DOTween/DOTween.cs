@@ -1,6 +1,6 @@
 // Stand-in for DOTween's DG.Tweening.DOTween (the library is not here): creates tweens and
-// sequences and moves them on. The host (or the engine's frame loop) calls ManualUpdate once a
-// frame; nothing moves otherwise.
+// sequences and moves them on, once a frame from the stand-in engine's frame loop (or by hand with
+// ManualUpdate).
 using System;
 using DG.Tweening.Core;
 
@@ -13,8 +13,9 @@ namespace DG.Tweening
         public static float timeScale = 1f;
 
         /// <summary>
-        /// Moves every running tween on by one frame of <paramref name="deltaTime"/> seconds (scaled
-        /// by <see cref="timeScale"/>): values change and callbacks fire inside this call.
+        /// Moves every running tween on by <paramref name="deltaTime"/> seconds (scaled by
+        /// <see cref="timeScale"/>): values change and callbacks fire inside this call. The engine's
+        /// frame loop calls it once a frame with Time.deltaTime.
         /// </summary>
         public static void ManualUpdate(float deltaTime, float unscaledDeltaTime)
         {

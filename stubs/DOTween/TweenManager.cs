@@ -1,6 +1,8 @@
 // Stand-in for DOTween's internal tween manager (the library is not here): the list of running
-// top-level tweens that each frame moves on.
+// top-level tweens that each frame moves on. It hooks itself to the stand-in engine's frame loop
+// (UnityEngine.EngineLoop.FrameStarted), so tweens move once a frame by Time.deltaTime.
 using System.Collections.Generic;
+using UnityEngine;
 
 namespace DG.Tweening
 {
@@ -8,6 +10,11 @@ namespace DG.Tweening
     internal static class TweenManager
     {
         private static readonly List<Tween> tweens = new List<Tween>();
+
+        static TweenManager()
+        {
+            EngineLoop.FrameStarted += () => DOTween.ManualUpdate(Time.deltaTime, Time.unscaledDeltaTime);
+        }
 
         internal static void Add(Tween t)
         {

@@ -1,8 +1,10 @@
 // Stand-in for UniTask's Cysharp.Threading.Tasks.PlayerLoopHelper (the library is not here): the
-// queue of frame-based waits (DelayFrame, Yield, WaitUntil, SwitchToMainThread). The frame loop
-// calls Update once a frame on the main thread; waits resume inside that call.
+// queue of frame-based waits (DelayFrame, Yield, WaitUntil, SwitchToMainThread). Update runs once a
+// frame on the main thread from the stand-in engine's frame loop (UnityEngine.EngineLoop); waits
+// resume inside that call.
 using System;
 using System.Collections.Generic;
+using UnityEngine;
 
 namespace Cysharp.Threading.Tasks
 {
@@ -12,6 +14,11 @@ namespace Cysharp.Threading.Tasks
         private static readonly object gate = new object();
         private static List<Func<bool>> waiting = new List<Func<bool>>();
         private static List<Func<bool>> spare = new List<Func<bool>>();
+
+        static PlayerLoopHelper()
+        {
+            EngineLoop.FrameStarted += Update;
+        }
 
         /// <summary>How many frames <see cref="Update"/> has run.</summary>
         public static long FrameCount { get; private set; }
@@ -38,7 +45,7 @@ namespace Cysharp.Threading.Tasks
             });
         }
 
-        /// <summary>Runs one frame of queued waits; call it once a frame on the main thread.</summary>
+        /// <summary>Runs one frame of queued waits (the engine's frame loop calls it once a frame).</summary>
         public static void Update()
         {
             FrameCount++;
