@@ -159,6 +159,28 @@ namespace VeryFS.Framework.App
             }
         }
 
+        /// <summary>
+        /// Posts JSON text; completes with the parsed JSON answer (null if no answer came or it is
+        /// not JSON).
+        /// </summary>
+        public async FSTask<JsonData> PostJsonRequest(string url, string json, int timeout = -1)
+        {
+            string response = await SendRequest(url, json, "POST", true, DefaultContentType, false, timeout, MsgBoxType.None);
+            if (string.IsNullOrEmpty(response))
+            {
+                return null;
+            }
+            try
+            {
+                return JsonMapper.ToObject(response);
+            }
+            catch (JsonException)
+            {
+                Log.Warn("[HttpRequest] not JSON from " + url);
+                return null;
+            }
+        }
+
         // ----- requests that answer with their RequestData -----
 
         /// <summary>

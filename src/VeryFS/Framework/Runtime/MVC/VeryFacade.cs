@@ -120,6 +120,12 @@ namespace VeryFS.Framework.Runtime.MVC
             return null;
         }
 
+        /// <summary>As <see cref="RetrieveProxy{T}"/>.</summary>
+        public T GetProxy<T>() where T : class, IProxy
+        {
+            return RetrieveProxy<T>();
+        }
+
         /// <summary>
         /// Registers a view's mediator: it gets OnRegister(<paramref name="args"/>) and from then on
         /// the notifications it lists. Another mediator of the same name is removed first.
@@ -342,9 +348,23 @@ namespace VeryFS.Framework.Runtime.MVC
             }
         }
 
-        /// <summary>Shows a short message over everything for a while (longer with <paramref name="longTime"/>).</summary>
+        /// <summary>
+        /// Whether hints go to the app's own hint view (as a "SHOW_CUSTOM_HINT" notification with
+        /// the text) rather than the framework's.
+        /// </summary>
+        public static bool UseCustomHint { get; set; }
+
+        /// <summary>
+        /// Shows a short message over everything for a while (longer with
+        /// <paramref name="longTime"/>); see <see cref="UseCustomHint"/>.
+        /// </summary>
         public void ShowHint(string text, bool longTime = false)
         {
+            if (UseCustomHint)
+            {
+                SendNotificationImmediately("SHOW_CUSTOM_HINT", text);
+                return;
+            }
             UIModule.ShowHint(text, longTime);
         }
     }
