@@ -32,6 +32,12 @@ namespace VeryFS.Framework.Runtime
         private static readonly HashSet<string> SubWindowPackages = new HashSet<string>();
         private static readonly HashSet<string> SubWindowViews = new HashSet<string>();
 
+        /// <summary>Sets FairyGUI up for the app: every loader made from a package is a <see cref="CustomGLoader"/>.</summary>
+        public static void Initialize()
+        {
+            UIObjectFactory.SetLoaderExtension(typeof(CustomGLoader));
+        }
+
         // ----- packages and view objects -----
 
         /// <summary>Adds the FairyGUI package <paramref name="packageName"/> unless it is there already.</summary>
