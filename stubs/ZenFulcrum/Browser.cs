@@ -1,0 +1,119 @@
+// Stand-in for ZenFulcrum Embedded Browser's ZenFulcrum.EmbeddedBrowser.Browser (the browser engine
+// is not here): the component keeps its URL, size and registered JS functions, but no page ever
+// loads: each load reports onFetchError with {"error","url"}, and script calls do nothing.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace ZenFulcrum.EmbeddedBrowser
+{
+    /// <summary>A web browser component (no engine: pages never load).</summary>
+    public class Browser : MonoBehaviour
+    {
+        /// <summary>Called when a page calls a registered function.</summary>
+        public delegate void JSCallback(JSONNode args);
+
+        private readonly Dictionary<string, JSCallback> functions = new Dictionary<string, JSCallback>();
+        private string url = "";
+
+        /// <summary>Raised when any browser component is made.</summary>
+        public static event Action<Browser> onAnyBrowserCreated;
+
+        /// <summary>Raised when any browser component is destroyed.</summary>
+        public static event Action<Browser> onAnyBrowserDestroyed;
+
+        /// <summary>Raised when a page fails to load, with {"error": ..., "url": ...}.</summary>
+        public event Action<JSONNode> onFetchError;
+
+        /// <summary>The page address; setting it loads the page.</summary>
+        public string Url
+        {
+            get { return url; }
+            set { LoadURL(value, false); }
+        }
+
+        /// <summary>Whether a page has loaded (never, here).</summary>
+        public bool IsLoaded
+        {
+            get { return false; }
+        }
+
+        /// <summary>Whether the browser is ready to take calls (never, here).</summary>
+        public bool IsReady
+        {
+            get { return false; }
+        }
+
+        /// <summary>The page size in pixels.</summary>
+        public Vector2 Size { get; private set; } = new Vector2(512, 512);
+
+        /// <summary>Sets the page size in pixels.</summary>
+        public void Resize(int width, int height)
+        {
+            Size = new Vector2(width, height);
+        }
+
+        /// <summary>Starts loading <paramref name="address"/>: reports at once that no page can load.</summary>
+        public void LoadURL(string address, bool force)
+        {
+            url = address ?? "";
+            Action<JSONNode> handler = onFetchError;
+            if (handler != null)
+            {
+                JSONNode error = JSONNode.Parse(Newtonsoft.Json.JsonConvert.SerializeObject(new Dictionary<string, string>
+                {
+                    { "error", "no browser engine in this build" },
+                    { "url", url }
+                }));
+                handler(error);
+            }
+        }
+
+        /// <summary>Lets pages call <paramref name="name"/>; the callback is kept (no page will call it).</summary>
+        public void RegisterFunction(string name, JSCallback callback)
+        {
+            functions[name] = callback;
+        }
+
+        /// <summary>Whether a function of that name is registered.</summary>
+        public bool HasFunction(string name)
+        {
+            return functions.ContainsKey(name);
+        }
+
+        /// <summary>Runs script in the page: there is no page, so nothing runs.</summary>
+        public void EvalJS(string script, string scriptURL = "scripted command")
+        {
+        }
+
+        /// <summary>Calls a page function: there is no page, so nothing runs.</summary>
+        public void CallFunction(string name, params JSONNode[] arguments)
+        {
+        }
+
+        /// <summary>Sends a key press to the page (ignored: no page).</summary>
+        public void PressKey(KeyCode key, KeyAction action = KeyAction.PressAndRelease)
+        {
+        }
+
+        // Called by the engine when the component is made.
+        private void Awake()
+        {
+            Action<Browser> h = onAnyBrowserCreated;
+            if (h != null)
+            {
+                h(this);
+            }
+        }
+
+        // Called by the engine when the component is destroyed.
+        private void OnDestroy()
+        {
+            Action<Browser> h = onAnyBrowserDestroyed;
+            if (h != null)
+            {
+                h(this);
+            }
+        }
+    }
+}
