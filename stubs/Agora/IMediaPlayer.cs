@@ -22,6 +22,12 @@ namespace Agora.Rtc
 
         int AdjustPlayoutVolume(int volume);
 
+        int SetPlaybackSpeed(int speed);
+
+        int GetPlayPosition(ref long pos);
+
+        int GetDuration(ref long duration);
+
         int SetPlayerOption(string key, int value);
 
         void Dispose();

@@ -69,6 +69,25 @@ namespace Agora.Rtc
             return 0;
         }
 
+        public int SetPlaybackSpeed(int speed)
+        {
+            return 0;
+        }
+
+        /// <summary>Nothing is open: the position stays 0.</summary>
+        public int GetPlayPosition(ref long pos)
+        {
+            pos = 0;
+            return -(int)ERROR_CODE_TYPE.ERR_NOT_READY;
+        }
+
+        /// <summary>Nothing is open: the duration is 0.</summary>
+        public int GetDuration(ref long duration)
+        {
+            duration = 0;
+            return -(int)ERROR_CODE_TYPE.ERR_NOT_READY;
+        }
+
         public int SetPlayerOption(string key, int value)
         {
             return 0;

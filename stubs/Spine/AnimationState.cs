@@ -53,6 +53,12 @@ namespace Spine
             return entry;
         }
 
+        /// <summary>Plays the empty animation on a track, mixing out over <paramref name="mixDuration"/> seconds.</summary>
+        public TrackEntry SetEmptyAnimation(int trackIndex, float mixDuration)
+        {
+            return SetAnimation(trackIndex, new Animation("<empty>", 0f), false);
+        }
+
         /// <summary>The entry playing on a track, or null.</summary>
         public TrackEntry GetCurrent(int trackIndex)
         {

@@ -13,6 +13,9 @@ namespace Spine.Unity
         /// <summary>Speed factor of this component's animations.</summary>
         public float timeScale = 1f;
 
+        /// <summary>Whether the animation set from the inspector loops.</summary>
+        public bool loop;
+
         /// <summary>The animation state that plays on this skeleton.</summary>
         public AnimationState AnimationState
         {

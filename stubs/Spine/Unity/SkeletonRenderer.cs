@@ -9,8 +9,17 @@ namespace Spine.Unity
     {
         private Skeleton skeletonInstance;
 
-        /// <summary>The skeleton's setup data (empty until a data asset is given).</summary>
-        public SkeletonData SkeletonData { get; set; } = new SkeletonData();
+        /// <summary>The asset the skeleton data comes from (none until one is given).</summary>
+        public SkeletonDataAsset skeletonDataAsset;
+
+        private SkeletonData ownData = new SkeletonData();
+
+        /// <summary>The skeleton's setup data: the data asset's, else an empty one.</summary>
+        public SkeletonData SkeletonData
+        {
+            get { return skeletonDataAsset != null ? skeletonDataAsset.GetSkeletonData(true) : ownData; }
+            set { ownData = value ?? new SkeletonData(); }
+        }
 
         /// <summary>The skeleton instance.</summary>
         public Skeleton Skeleton
