@@ -379,6 +379,15 @@ namespace VeryFS.Creation.Runtime
             {
                 return (double)data;
             }
+            if (data.IsArray)
+            {
+                var numbers = new float[data.Count];
+                for (int i = 0; i < data.Count; i++)
+                {
+                    float.TryParse(data[i].ToString(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out numbers[i]);
+                }
+                return numbers;
+            }
             return data.ToJson();
         }
 
@@ -400,9 +409,28 @@ namespace VeryFS.Creation.Runtime
                     return new JsonData((double)f);
                 case double d:
                     return new JsonData(d);
+                case UnityEngine.Vector2 v2:
+                    return Numbers(v2.x, v2.y);
+                case UnityEngine.Vector3 v3:
+                    return Numbers(v3.x, v3.y, v3.z);
+                case UnityEngine.Color c:
+                    return Numbers(c.r, c.g, c.b, c.a);
+                case Object o:
+                    return new JsonData(o.Id);
                 default:
                     return new JsonData(value.ToString());
             }
+        }
+
+        private static JsonData Numbers(params float[] values)
+        {
+            var arr = new JsonData();
+            arr.SetJsonType(JsonType.Array);
+            foreach (var v in values)
+            {
+                arr.Add(new JsonData((double)v));
+            }
+            return arr;
         }
 
         public override string ToString()

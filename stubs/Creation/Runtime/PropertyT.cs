@@ -27,10 +27,22 @@ namespace VeryFS.Creation.Runtime
             {
                 Value.Assign(t);
             }
-            else if (value != null && value is IConvertible)
+            else if (TryConvert(value, out var converted))
             {
-                Value.Assign((T)Convert.ChangeType(value, typeof(T), System.Globalization.CultureInfo.InvariantCulture));
+                Value.Assign(converted);
             }
+        }
+
+        /// <summary>Turns a saved plain value (number, text, number array) into a T.</summary>
+        protected virtual bool TryConvert(object value, out T result)
+        {
+            if (value != null && value is IConvertible && typeof(IConvertible).IsAssignableFrom(typeof(T)))
+            {
+                result = (T)Convert.ChangeType(value, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
+                return true;
+            }
+            result = default;
+            return false;
         }
     }
 }

@@ -57,6 +57,9 @@ namespace ScratchIDE.Proxy
         public static Func<string, string, bool> SetVarialbleValue;
         public static Func<List<IHardwareOnlineInfo>> GetHardwareOnlineInfo;
 
+        /// <summary>Gives the canvas texture the hand-gesture preview draws key points on.</summary>
+        public static Func<UnityEngine.Texture2D> GetKeypointsDrawableTextureProxy;
+
         // What the page tells the app.
         public static Action<string, string> FireEvent;
         public static Action OnBtnMoreModuleClick;

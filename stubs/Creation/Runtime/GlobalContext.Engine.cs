@@ -1,0 +1,29 @@
+// Stand-in for the 3D creation engine's project-wide context (the engine is not here): the members
+// that use engine types: keys pressed through on-screen buttons.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace VeryFS.Creation.Runtime
+{
+    public partial class GlobalContext
+    {
+        private readonly List<KeyCode> mVirtualKeys = new List<KeyCode>();
+
+        /// <summary>Keys pressed through on-screen buttons since the last TakeVirtualKeyCodes.</summary>
+        public IReadOnlyList<KeyCode> VirtualKeyCodes => mVirtualKeys;
+
+        /// <summary>Presses <paramref name="keyCode"/> as if on the keyboard (for "when key pressed" scripts).</summary>
+        public void AddVirtualKeyCode(KeyCode keyCode)
+        {
+            mVirtualKeys.Add(keyCode);
+        }
+
+        /// <summary>The keys pressed since the last call, which are then forgotten.</summary>
+        public KeyCode[] TakeVirtualKeyCodes()
+        {
+            var keys = mVirtualKeys.ToArray();
+            mVirtualKeys.Clear();
+            return keys;
+        }
+    }
+}
