@@ -1,7 +1,7 @@
 // Stand-in for the block IDE's Hetu.IDE.ProjectProxy (the block IDE is not here). It lives in src/,
 // not stubs/, because it is one of the app's VeryProxy objects and returns FSTask. It holds the
 // asset library of the open project and fetches resource files into the local store
-// (ResourceCache) from the disk or 127.0.0.1 only.
+// (LocalResourceStore) from the disk or 127.0.0.1 only.
 using System;
 using System.Collections.Generic;
 using Hetu.IDE;
@@ -51,7 +51,7 @@ namespace Hetu.IDE
                     }
                     var unit = mUnits[i];
                     onProgress?.Invoke((float)i / Math.Max(1, mUnits.Count), unit.url);
-                    if (ResourceCache.Has(unit.hash))
+                    if (LocalResourceStore.Has(unit.hash))
                     {
                         continue;
                     }
@@ -81,7 +81,7 @@ namespace Hetu.IDE
                     await file.LoadFromCloud();
                     if (file.state == StorageState.Completed)
                     {
-                        ResourceCache.Put(string.IsNullOrEmpty(unit.hash) ? Guid.NewGuid().ToString("N") : unit.hash, file.file.GetBytes());
+                        LocalResourceStore.Put(string.IsNullOrEmpty(unit.hash) ? Guid.NewGuid().ToString("N") : unit.hash, file.file.GetBytes());
                         return true;
                     }
                     lastError = file.Error;
@@ -145,7 +145,7 @@ namespace Hetu.IDE
             var units = new List<DownloadUnit>();
             foreach (var node in nodes ?? Array.Empty<ResourceNode>())
             {
-                if (ResourceCache.Has(node.Hash))
+                if (LocalResourceStore.Has(node.Hash))
                 {
                     continue;
                 }

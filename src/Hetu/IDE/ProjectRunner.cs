@@ -32,6 +32,12 @@ namespace Hetu.IDE
         /// <summary>The runner's state.</summary>
         public RunnerStatus Status { get; set; } = RunnerStatus.Pending;
 
+        /// <summary>Why the last open failed (see ErrorCodes; 0 when it did not).</summary>
+        public int ErrorCode { get; set; }
+
+        /// <summary>A message for the learner about the last failure.</summary>
+        public string CustomMessage { get; set; } = string.Empty;
+
         /// <summary>The context of the running project.</summary>
         public CreationContext Context { get; private set; }
 
@@ -68,6 +74,7 @@ namespace Hetu.IDE
                 var global = new GlobalContext { root = project.scene };
                 Context = new CreationContext(global);
                 Object.context = Context;
+                project.ChangeContext(Context);
                 project.scene.Initialize();
                 Context.Play();
                 Status = RunnerStatus.Running;

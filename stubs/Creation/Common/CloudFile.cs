@@ -36,6 +36,9 @@ namespace VeryFS.Creation.Common
         /// <summary>The loaded contents (null until loaded).</summary>
         public StorageData file { get; private set; }
 
+        /// <summary>The local file the contents were read from ("" when fetched over HTTP or not loaded).</summary>
+        public string localUrl { get; private set; } = string.Empty;
+
         /// <summary>What the file is for.</summary>
         public Type FileType { get; private set; } = Type.Data;
 
@@ -99,6 +102,7 @@ namespace VeryFS.Creation.Common
                         return this;
                     }
                     file = new StorageData(File.ReadAllBytes(path));
+                    localUrl = path;
                 }
                 state = StorageState.Completed;
             }

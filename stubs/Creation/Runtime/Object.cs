@@ -117,6 +117,16 @@ namespace VeryFS.Creation.Runtime
             return true;
         }
 
+        /// <summary>Raised after a property's value changed.</summary>
+        public event Action<Property> onPropertyChanged;
+
+        /// <summary>Tells the object (OnPropertyValueChanged) and its listeners (onPropertyChanged) that <paramref name="prop"/> changed.</summary>
+        public void NotifyPropertyChanged(Property prop)
+        {
+            OnPropertyValueChanged(prop);
+            onPropertyChanged?.Invoke(prop);
+        }
+
         /// <summary>Called when a property's value changes.</summary>
         public virtual void OnPropertyValueChanged(Property prop)
         {

@@ -22,6 +22,9 @@ namespace VeryFS.Creation.Runtime
         /// <summary>Whether the value was changed since the project was loaded or saved.</summary>
         public bool IsModified { get; private set; }
 
+        /// <summary>The kind of value held.</summary>
+        public virtual ValueType Type => ValueType.Other;
+
         /// <summary>The value as a plain object.</summary>
         public abstract object RawValue { get; }
 
@@ -32,7 +35,7 @@ namespace VeryFS.Creation.Runtime
         public void MarkModified()
         {
             IsModified = true;
-            owner?.OnPropertyValueChanged(this);
+            owner?.NotifyPropertyChanged(this);
         }
 
         /// <summary>Clears the changed mark.</summary>

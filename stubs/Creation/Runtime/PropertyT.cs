@@ -21,6 +21,43 @@ namespace VeryFS.Creation.Runtime
 
         public override object RawValue => Value.Value;
 
+        public override ValueType Type
+        {
+            get
+            {
+                var t = typeof(T);
+                if (t == typeof(string))
+                {
+                    return ValueType.String;
+                }
+                if (t == typeof(int) || t == typeof(long))
+                {
+                    return ValueType.Int;
+                }
+                if (t == typeof(float) || t == typeof(double))
+                {
+                    return ValueType.Float;
+                }
+                if (t == typeof(bool))
+                {
+                    return ValueType.Bool;
+                }
+                if (t == typeof(UnityEngine.Color))
+                {
+                    return ValueType.Color;
+                }
+                if (t == typeof(UnityEngine.Vector2) || t == typeof(UnityEngine.Vector3))
+                {
+                    return ValueType.Vector;
+                }
+                if (typeof(Object).IsAssignableFrom(t))
+                {
+                    return ValueType.Link;
+                }
+                return ValueType.Other;
+            }
+        }
+
         public override void SetRawValue(object value)
         {
             if (value is T t)

@@ -22,7 +22,19 @@ namespace Hetu.IDE
             CurrentType = type;
         }
 
-        public string uuid = Guid.NewGuid().ToString("N");
+        /// <summary>What identifies the project across copies.</summary>
+        public ProjectManifest manifest = new ProjectManifest();
+
+        /// <summary>The run context the project plays in (null until it runs).</summary>
+        public CreationContext context;
+
+        /// <summary>The project's uuid (that of its manifest).</summary>
+        public string uuid
+        {
+            get => manifest.uuid;
+            set => manifest.uuid = value;
+        }
+
         public string name = string.Empty;
         public string fileName = string.Empty;
 
@@ -48,6 +60,26 @@ namespace Hetu.IDE
 
         /// <summary>The sprites the editor shows.</summary>
         public SpriteManager SpriteManager { get; private set; }
+
+        /// <summary>Takes over <paramref name="newContext"/> as the project's run context.</summary>
+        public void ChangeContext(CreationContext newContext)
+        {
+            context = newContext;
+        }
+
+        /// <summary>Takes over <paramref name="newManifest"/> (a copy) as the project's manifest.</summary>
+        public void ChangeManifest(ProjectManifest newManifest)
+        {
+            manifest = newManifest != null ? newManifest.Clone() : new ProjectManifest();
+        }
+
+        /// <summary>Destroys the scene's objects; the project then has an empty scene.</summary>
+        public void DestroyScene()
+        {
+            scene?.Destroy();
+            scene = (Scene)Manager.New(typeof(Scene), "Scene", null);
+            SpriteManager = new SpriteManager(this);
+        }
 
         /// <summary>Writes the project.</summary>
         public virtual JsonData ToJson()

@@ -14,13 +14,16 @@ namespace Hetu.IDE
         public long Size { get; set; }
         public MaterialType Type { get; set; }
 
+        /// <summary>The local path of the kept file, or "" when it is not kept.</summary>
+        public string FilePath => LocalResourceStore.Has(Hash) ? LocalResourceStore.PathOf(Hash) : string.Empty;
+
         /// <summary>Where the file can be fetched from (may be empty).</summary>
         public string Url { get; set; }
 
         /// <summary>Adds a download of this file to <paramref name="downloads"/> when it is not kept yet and has a URL.</summary>
         public void VisitDownloadUnits(List<DownloadUnit> downloads)
         {
-            if (!ResourceCache.Has(Hash) && !string.IsNullOrEmpty(Url))
+            if (!LocalResourceStore.Has(Hash) && !string.IsNullOrEmpty(Url))
             {
                 downloads.Add(new DownloadUnit { url = Url, size = Size, hash = Hash });
             }

@@ -31,6 +31,9 @@ namespace IDEGUI.Data
         /// <summary>The host the IDE's assets come from.</summary>
         public static string defaultAssetHost = string.Empty;
 
+        /// <summary>The material the shop guide offers.</summary>
+        public long GuideMaterialId;
+
         private readonly HashSet<IDEGuideStep> mCompleted = new HashSet<IDEGuideStep>();
 
         public bool IsStepCompleted(IDEGuideStep step)

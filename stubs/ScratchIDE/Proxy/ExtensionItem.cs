@@ -11,6 +11,9 @@ namespace ScratchIDE.Proxy
         public string displayName;
         public string description;
 
+        /// <summary>The file name of the module's picture (under images/).</summary>
+        public string image;
+
         /// <summary>The board (or module) this one needs first, or null.</summary>
         public string preExtension;
 

@@ -1,4 +1,4 @@
-// Stand-in for the block IDE's local resource store (the block IDE is not here): resource files
+// Stand-in for the block IDE's local resource store, LocalResourceStore (the block IDE is not here): resource files
 // kept on disk by content hash.
 using System;
 using System.IO;
@@ -6,7 +6,7 @@ using System.IO;
 namespace Hetu.IDE
 {
     /// <summary>Resource files kept on disk, one file per content hash, under <see cref="Root"/>.</summary>
-    public static class ResourceCache
+    public static class LocalResourceStore
     {
         /// <summary>The folder the files are kept in.</summary>
         public static string Root = Path.Combine(Path.GetTempPath(), "hetu-resources");
