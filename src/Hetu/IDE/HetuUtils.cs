@@ -1,6 +1,9 @@
 // Stand-in for the block IDE's Hetu.IDE.HetuUtils (the block IDE is not here). It lives in src/, not
 // stubs/, because it uses the app's UIModule, MsgBoxType and FSTask. Settings keep what is set; the
 // message box and window calls hand on to the app's UI module.
+using System;
+using System.IO;
+using FairyGUI;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
@@ -15,6 +18,20 @@ namespace Hetu.IDE
 
         /// <summary>Whether downloaded resource files are checked against their hashes.</summary>
         public static bool CheckIntegrity = true;
+
+        /// <summary>The folder downloaded UI package files are kept in.</summary>
+        public static string PersistentPath = UnityEngine.Application.persistentDataPath;
+
+        /// <summary>
+        /// Loads a UI package's file from <see cref="PersistentPath"/>: the bytes of
+        /// name+extension, or null when the file is not there.
+        /// </summary>
+        public static object loadFromPersistentPath(string name, string extension, Type type, out DestroyMethod destroyMethod)
+        {
+            destroyMethod = DestroyMethod.None;
+            var path = Path.Combine(PersistentPath ?? string.Empty, name + extension);
+            return File.Exists(path) ? File.ReadAllBytes(path) : null;
+        }
 
         /// <summary>
         /// Shows a message box with two buttons; the result is the button index (1 for

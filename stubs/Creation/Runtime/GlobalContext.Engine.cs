@@ -9,6 +9,9 @@ namespace VeryFS.Creation.Runtime
     {
         private readonly List<KeyCode> mVirtualKeys = new List<KeyCode>();
 
+        /// <summary>The root of the project's 2D stage.</summary>
+        public CreationUIRoot ui = new CreationUIRoot();
+
         /// <summary>Keys pressed through on-screen buttons since the last TakeVirtualKeyCodes.</summary>
         public IReadOnlyList<KeyCode> VirtualKeyCodes => mVirtualKeys;
 
