@@ -45,6 +45,20 @@ namespace VeryFS.Creation.Runtime
             return obj;
         }
 
+        /// <summary>The project service of type T: the first made, or a new one.</summary>
+        public T GetService<T>()
+            where T : Object
+        {
+            foreach (var o in mObjects.Values)
+            {
+                if (o is T t)
+                {
+                    return t;
+                }
+            }
+            return (T)New(typeof(T), typeof(T).Name, null);
+        }
+
         public Object Find(string id)
         {
             mObjects.TryGetValue(id ?? string.Empty, out var obj);
