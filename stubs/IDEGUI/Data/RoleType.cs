@@ -1,0 +1,15 @@
+// Stand-in for the block IDE's IDEGUI.Data.RoleType (the block IDE is not here): the kinds of
+// material in the IDE's role library.
+namespace IDEGUI.Data
+{
+    /// <summary>The kinds of material in the role library.</summary>
+    public enum RoleType
+    {
+        default_type,
+        Role,
+        SPRITE,
+        SPRITE3,
+        BACKGROUND,
+        VOICE,
+    }
+}
