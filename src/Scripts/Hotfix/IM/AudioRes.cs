@@ -1,0 +1,92 @@
+using System;
+using System.IO;
+using UnityEngine;
+
+namespace Scripts.Hotfix
+{
+    /// <summary>
+    /// Read-aloud audio of a chat message: either a URL of the audio or its bytes, which are
+    /// written to the cache folder. The chat view drives it: it sets IsLoading while fetching,
+    /// calls PrepareAudio, plays localUrl and asks IsPlaying through isPlayingDelegate.
+    /// </summary>
+    public class AudioRes
+    {
+        public string ossUrl;
+        /// <summary>Where the audio is played from: the cached file, or the URL.</summary>
+        public string localUrl;
+        public bool IsLoading { get; set; }
+        public bool IsPrepared { get; private set; }
+
+        /// <summary>Asks the player whether this audio is playing.</summary>
+        public Func<bool> isPlayingDelegate;
+        public Action onStateChanged;
+        public Action onStopCallBack;
+
+        private bool _playing;
+        private byte[] _data;
+        private string _fileName;
+
+        public bool IsPlaying => _playing && (isPlayingDelegate == null || isPlayingDelegate());
+
+        public AudioRes()
+        {
+        }
+
+        public AudioRes(string url)
+        {
+            ossUrl = url;
+        }
+
+        /// <summary>Keeps the audio's bytes; PrepareAudio writes them to the cache.</summary>
+        public void SetAudioData(byte[] data, string fileName)
+        {
+            _data = data;
+            _fileName = fileName;
+            IsPrepared = false;
+        }
+
+        /// <summary>Makes the audio ready to play: caches the bytes, or plays from the URL.</summary>
+        public void PrepareAudio()
+        {
+            if (_data != null && _data.Length > 0 && !string.IsNullOrEmpty(_fileName))
+            {
+                string dir = Path.Combine(UnityEngine.Application.temporaryCachePath, "im_audio");
+                Directory.CreateDirectory(dir);
+                localUrl = Path.Combine(dir, Path.GetFileName(_fileName));
+                File.WriteAllBytes(localUrl, _data);
+            }
+            else
+            {
+                localUrl = ossUrl;
+            }
+            IsPrepared = !string.IsNullOrEmpty(localUrl);
+            onStateChanged?.Invoke();
+        }
+
+        /// <summary>
+        /// The decoded clip; audio files are not decoded here, so the player plays localUrl and
+        /// this is null.
+        /// </summary>
+        public AudioClip GetAudioClip()
+        {
+            return null;
+        }
+
+        public void Play()
+        {
+            _playing = true;
+            onStateChanged?.Invoke();
+        }
+
+        public void Stop()
+        {
+            bool wasPlaying = _playing;
+            _playing = false;
+            onStateChanged?.Invoke();
+            if (wasPlaying)
+            {
+                onStopCallBack?.Invoke();
+            }
+        }
+    }
+}
