@@ -5,10 +5,10 @@ using System.Text;
 /// Base64 helpers for text handed to the web IDEs: Base64Encode/Decode turn UTF-8 text into
 /// base64 and back, and Decoder.GetDecoded gives the raw bytes of base64 text.
 /// </summary>
-public class Base64Decoder
+public static class Base64Decoder
 {
     /// <summary>The base64 of text's UTF-8 bytes; null or empty text gives "".</summary>
-    public static string Base64Encode(string text)
+    public static string Base64Encode(this string text)
     {
         return string.IsNullOrEmpty(text) ? string.Empty : Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
     }

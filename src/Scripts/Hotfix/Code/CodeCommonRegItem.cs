@@ -8,5 +8,7 @@ namespace Scripts.Hotfix
     {
         public string regExp;
         public string tip;
+        /// <summary>The .NET pattern the regExp was converted to when it was last matched.</summary>
+        public string newPattern;
     }
 }
