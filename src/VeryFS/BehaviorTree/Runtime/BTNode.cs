@@ -64,7 +64,7 @@ namespace VeryFS.BehaviorTree.Runtime
         }
 
         /// <summary>True for Success and Failure, the two results that end a node's run.</summary>
-        public static bool IsFinished(BTNodeStatus status)
+        internal static bool IsFinished(BTNodeStatus status)
         {
             return status == BTNodeStatus.Success || status == BTNodeStatus.Failure;
         }
