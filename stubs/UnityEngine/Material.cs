@@ -65,6 +65,9 @@ namespace UnityEngine
 
         public bool HasProperty(string name) { return properties.ContainsKey(name); }
         public bool HasProperty(int nameID) { return HasProperty(Shader.NameOfProperty(nameID)); }
+        public bool HasColor(string name) { object v; return properties.TryGetValue(name, out v) && v is Color; }
+        public bool HasFloat(string name) { object v; return properties.TryGetValue(name, out v) && v is float; }
+        public bool HasTexture(string name) { object v; return properties.TryGetValue(name, out v) && v is Texture; }
         public void SetColor(string name, Color value) { properties[name] = value; }
         public void SetColor(int nameID, Color value) { SetColor(Shader.NameOfProperty(nameID), value); }
         public Color GetColor(string name) { return Get(name, Color.white); }

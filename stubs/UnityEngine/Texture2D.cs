@@ -45,6 +45,16 @@ namespace UnityEngine
             get { return Filled(new Color32(0, 0, 0, 255)); }
         }
 
+        public static Texture2D grayTexture
+        {
+            get { return Filled(new Color32(128, 128, 128, 255)); }
+        }
+
+        public static Texture2D redTexture
+        {
+            get { return Filled(new Color32(255, 0, 0, 255)); }
+        }
+
         private static Texture2D Filled(Color32 c)
         {
             Texture2D t = new Texture2D(4, 4);
@@ -213,6 +223,82 @@ namespace UnityEngine
         public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap)
         {
             return Resize(width, height, format, hasMipMap);
+        }
+
+        public Rect[] PackTextures(Texture2D[] textures, int padding)
+        {
+            return PackTextures(textures, padding, 2048, false);
+        }
+
+        public Rect[] PackTextures(Texture2D[] textures, int padding, int maximumAtlasSize)
+        {
+            return PackTextures(textures, padding, maximumAtlasSize, false);
+        }
+
+        /// <summary>
+        /// Packs the textures into this one (rows, in the given order), resizing it to a power-of-two
+        /// atlas; returns each texture's place in UV units. Textures that do not fit are left out
+        /// (their rect is empty).
+        /// </summary>
+        public Rect[] PackTextures(Texture2D[] textures, int padding, int maximumAtlasSize, bool makeNoLongerReadable)
+        {
+            long area = 0;
+            int widest = 1;
+            foreach (Texture2D t in textures)
+            {
+                if (t != null)
+                {
+                    area += (long)(t.width + padding) * (t.height + padding);
+                    widest = Math.Max(widest, t.width + padding);
+                }
+            }
+            int atlasW = Math.Min(maximumAtlasSize, Mathf.NextPowerOfTwo(Math.Max(widest, (int)Math.Ceiling(Math.Sqrt(area)))));
+            int[] xs = new int[textures.Length];
+            int[] ys = new int[textures.Length];
+            bool[] placed = new bool[textures.Length];
+            int x = 0;
+            int y = 0;
+            int rowHeight = 0;
+            for (int i = 0; i < textures.Length; i++)
+            {
+                Texture2D t = textures[i];
+                if (t == null || t.width > atlasW)
+                {
+                    continue;
+                }
+                if (x + t.width > atlasW)
+                {
+                    x = 0;
+                    y += rowHeight;
+                    rowHeight = 0;
+                }
+                if (y + t.height > maximumAtlasSize)
+                {
+                    continue;
+                }
+                xs[i] = x;
+                ys[i] = y;
+                placed[i] = true;
+                x += t.width + padding;
+                rowHeight = Math.Max(rowHeight, t.height + padding);
+            }
+            int atlasH = Math.Min(maximumAtlasSize, Mathf.NextPowerOfTwo(Math.Max(1, y + rowHeight)));
+            Reinitialize(atlasW, atlasH);
+            Rect[] rects = new Rect[textures.Length];
+            for (int i = 0; i < textures.Length; i++)
+            {
+                if (!placed[i])
+                {
+                    continue;
+                }
+                Texture2D t = textures[i];
+                for (int row = 0; row < t.height && ys[i] + row < atlasH; row++)
+                {
+                    Array.Copy(t.pixels, row * t.width, pixels, (ys[i] + row) * atlasW + xs[i], t.width);
+                }
+                rects[i] = new Rect((float)xs[i] / atlasW, (float)ys[i] / atlasH, (float)t.width / atlasW, (float)t.height / atlasH);
+            }
+            return rects;
         }
 
         /// <summary>Copies pixels from the active RenderTexture (the screen reads as black).</summary>

@@ -1,0 +1,52 @@
+// Stand-in for Unity's UnityEngine.GUILayout (the engine is not here): immediate-mode layout calls;
+// nothing is drawn.
+namespace UnityEngine
+{
+    /// <summary>Immediate-mode GUI with automatic layout (nothing is drawn).</summary>
+    public static class GUILayout
+    {
+        public static void Label(string text, params GUILayoutOption[] options)
+        {
+        }
+
+        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options)
+        {
+        }
+
+        public static bool Button(string text, params GUILayoutOption[] options)
+        {
+            return false;
+        }
+
+        public static void BeginVertical(params GUILayoutOption[] options)
+        {
+        }
+
+        public static void EndVertical()
+        {
+        }
+
+        public static void BeginHorizontal(params GUILayoutOption[] options)
+        {
+        }
+
+        public static void EndHorizontal()
+        {
+        }
+
+        public static GUILayoutOption Width(float width)
+        {
+            return new GUILayoutOption();
+        }
+
+        public static GUILayoutOption Height(float height)
+        {
+            return new GUILayoutOption();
+        }
+    }
+
+    /// <summary>A layout option for GUILayout calls.</summary>
+    public sealed class GUILayoutOption
+    {
+    }
+}

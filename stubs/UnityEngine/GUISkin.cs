@@ -1,0 +1,17 @@
+// Stand-in for Unity's UnityEngine.GUISkin (the engine is not here): the styles of the immediate-mode GUI.
+namespace UnityEngine
+{
+    /// <summary>A set of GUI styles.</summary>
+    public sealed class GUISkin : Object
+    {
+        public GUIStyle label { get; set; } = new GUIStyle();
+
+        public GUIStyle button { get; set; } = new GUIStyle();
+
+        public GUIStyle box { get; set; } = new GUIStyle();
+
+        public GUIStyle textField { get; set; } = new GUIStyle();
+
+        public Font font { get; set; }
+    }
+}

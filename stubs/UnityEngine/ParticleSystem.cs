@@ -1,0 +1,58 @@
+// Stand-in for Unity's UnityEngine.ParticleSystem (the engine is not here): a particle effect that
+// can be played and stopped (no particles are simulated).
+namespace UnityEngine
+{
+    /// <summary>A particle effect (not simulated).</summary>
+    public class ParticleSystem : Component
+    {
+        private bool playing;
+
+        public bool isPlaying
+        {
+            get { return playing && gameObject.activeInHierarchy; }
+        }
+
+        public bool isStopped
+        {
+            get { return !playing; }
+        }
+
+        public int particleCount
+        {
+            get { return 0; }
+        }
+
+        public void Play()
+        {
+            playing = true;
+        }
+
+        public void Play(bool withChildren)
+        {
+            Play();
+        }
+
+        public void Stop()
+        {
+            playing = false;
+        }
+
+        public void Stop(bool withChildren)
+        {
+            Stop();
+        }
+
+        public void Pause()
+        {
+            playing = false;
+        }
+
+        public void Clear()
+        {
+        }
+
+        public void Simulate(float t)
+        {
+        }
+    }
+}
