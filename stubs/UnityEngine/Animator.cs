@@ -87,42 +87,4 @@ namespace UnityEngine
         {
         }
     }
-
-    /// <summary>The state an Animator layer is in.</summary>
-    public struct AnimatorStateInfo
-    {
-        private readonly string name;
-        private readonly float time;
-
-        internal AnimatorStateInfo(string name, float time)
-        {
-            this.name = name;
-            this.time = time;
-        }
-
-        public float normalizedTime
-        {
-            get { return time; }
-        }
-
-        public float length
-        {
-            get { return 1f; }
-        }
-
-        public int shortNameHash
-        {
-            get { return Animator.StringToHash(name); }
-        }
-
-        public bool IsName(string name)
-        {
-            return this.name == name;
-        }
-    }
-
-    /// <summary>The controller asset of an Animator.</summary>
-    public class RuntimeAnimatorController : Object
-    {
-    }
 }

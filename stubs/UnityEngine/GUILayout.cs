@@ -44,9 +44,4 @@ namespace UnityEngine
             return new GUILayoutOption();
         }
     }
-
-    /// <summary>A layout option for GUILayout calls.</summary>
-    public sealed class GUILayoutOption
-    {
-    }
 }

@@ -38,12 +38,4 @@ namespace UnityEngine
 
         public Font font { get; set; }
     }
-
-    /// <summary>Colours and background of a style in one state.</summary>
-    public class GUIStyleState
-    {
-        public Color textColor { get; set; } = Color.black;
-
-        public Texture2D background { get; set; }
-    }
 }

@@ -94,19 +94,6 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>A display size and refresh rate.</summary>
-    public struct Resolution
-    {
-        public int width;
-        public int height;
-        public int refreshRate;
-
-        public override string ToString()
-        {
-            return width + " x " + height + " @ " + refreshRate + "Hz";
-        }
-    }
-
     /// <summary>How the screen is turned.</summary>
     public enum ScreenOrientation
     {
@@ -125,12 +112,5 @@ namespace UnityEngine
         FullScreenWindow = 1,
         MaximizedWindow = 2,
         Windowed = 3
-    }
-
-    /// <summary>Screen dimming settings.</summary>
-    public static class SleepTimeout
-    {
-        public const int NeverSleep = -1;
-        public const int SystemSetting = -2;
     }
 }

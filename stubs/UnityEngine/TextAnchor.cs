@@ -14,18 +14,4 @@ namespace UnityEngine
         LowerCenter = 7,
         LowerRight = 8
     }
-
-    /// <summary>What text does at the horizontal edge of its box.</summary>
-    public enum HorizontalWrapMode
-    {
-        Wrap = 0,
-        Overflow = 1
-    }
-
-    /// <summary>What text does at the vertical edge of its box.</summary>
-    public enum VerticalWrapMode
-    {
-        Truncate = 0,
-        Overflow = 1
-    }
 }

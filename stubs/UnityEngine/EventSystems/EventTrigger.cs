@@ -47,19 +47,4 @@ namespace UnityEngine.EventSystems
         Submit = 15,
         Cancel = 16
     }
-
-    /// <summary>Data of a UI event.</summary>
-    public class BaseEventData
-    {
-        public BaseEventData(EventSystem eventSystem)
-        {
-        }
-
-        public bool used { get; private set; }
-
-        public void Use()
-        {
-            used = true;
-        }
-    }
 }

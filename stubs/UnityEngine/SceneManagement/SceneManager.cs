@@ -201,15 +201,4 @@ namespace UnityEngine.SceneManagement
             return op;
         }
     }
-
-    /// <summary>Options for loading a scene.</summary>
-    public struct LoadSceneParameters
-    {
-        public LoadSceneMode loadSceneMode;
-
-        public LoadSceneParameters(LoadSceneMode mode)
-        {
-            loadSceneMode = mode;
-        }
-    }
 }

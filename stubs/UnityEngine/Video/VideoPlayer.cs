@@ -1,7 +1,8 @@
 // Stand-in for Unity's UnityEngine.Video.VideoPlayer (the engine is not here): there is no video
 // decoder, so a source prepares as a video of unknown content: its length is the clip's recorded
 // length (0 for a URL), play time follows the frame loop, and reaching the end raises
-// loopPointReached (at once for a URL source). Events are raised on the frame loop.
+// loopPointReached (at once for a URL source). Events are raised on the frame loop. Also the
+// UnityEngine.Video enums VideoSource, VideoRenderMode, VideoAspectRatio and VideoAudioOutputMode.
 using System;
 
 namespace UnityEngine.Video
@@ -267,5 +268,42 @@ namespace UnityEngine.Video
         {
             Unhook();
         }
+    }
+
+    /// <summary>Where a VideoPlayer's content comes from.</summary>
+    public enum VideoSource
+    {
+        VideoClip = 0,
+        Url = 1
+    }
+
+    /// <summary>Where a VideoPlayer's picture goes.</summary>
+    public enum VideoRenderMode
+    {
+        CameraFarPlane = 0,
+        CameraNearPlane = 1,
+        RenderTexture = 2,
+        MaterialOverride = 3,
+        APIOnly = 4
+    }
+
+    /// <summary>How the picture fits its target.</summary>
+    public enum VideoAspectRatio
+    {
+        NoScaling = 0,
+        FitVertically = 1,
+        FitHorizontally = 2,
+        FitInside = 3,
+        FitOutside = 4,
+        Stretch = 5
+    }
+
+    /// <summary>Where a VideoPlayer's sound goes.</summary>
+    public enum VideoAudioOutputMode
+    {
+        None = 0,
+        AudioSource = 1,
+        Direct = 2,
+        APIOnly = 3
     }
 }
