@@ -30,7 +30,7 @@ namespace UnityEngine
             get { return !destroyed && enabledFlag && gameObject != null && gameObject.activeInHierarchy; }
         }
 
-        internal void ResetLifecycle()
+        internal virtual void ResetLifecycle()
         {
             awoken = false;
             enabledCalled = false;

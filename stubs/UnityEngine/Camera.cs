@@ -186,6 +186,13 @@ namespace UnityEngine
         {
         }
 
+        internal override Object CloneObject()
+        {
+            Camera copy = (Camera)base.CloneObject();
+            cameras.Add(copy);
+            return copy;
+        }
+
         internal override void OnDestroyInternal(bool wasAwoken)
         {
             cameras.Remove(this);

@@ -374,10 +374,18 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Ends a coroutine; those waiting for it go on at once, as in the engine.</summary>
         private static void Finish(Coroutine c)
         {
             c.Done = true;
             coroutines.Remove(c);
+            foreach (Coroutine waiting in coroutines.ToArray())
+            {
+                if (!waiting.Done && waiting.Waiting == (object)c)
+                {
+                    Advance(waiting);
+                }
+            }
         }
 
         internal static void AddInvoke(MonoBehaviour owner, string name, System.Reflection.MethodInfo method, float delay, float repeatRate)

@@ -27,6 +27,15 @@ namespace UnityEngine
             keywords.UnionWith(source.keywords);
         }
 
+        internal override Object CloneObject()
+        {
+            Material copy = new Material(this);
+            copy.renderQueue = renderQueue;
+            copy.mainTextureOffset = mainTextureOffset;
+            copy.mainTextureScale = mainTextureScale;
+            return copy;
+        }
+
         public Shader shader { get; set; }
 
         public int renderQueue { get; set; } = 2000;

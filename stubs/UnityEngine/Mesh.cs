@@ -14,6 +14,13 @@ namespace UnityEngine
         private Color[] colorArray = new Color[0];
         private List<int[]> subMeshes = new List<int[]> { new int[0] };
 
+        internal override Object CloneObject()
+        {
+            Mesh copy = (Mesh)base.CloneObject();
+            copy.subMeshes = new List<int[]>(subMeshes);
+            return copy;
+        }
+
         public Vector3[] vertices
         {
             get { return (Vector3[])vertexArray.Clone(); }

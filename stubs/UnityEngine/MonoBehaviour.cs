@@ -27,6 +27,13 @@ namespace UnityEngine
             get { return started; }
         }
 
+        internal override void ResetLifecycle()
+        {
+            base.ResetLifecycle();
+            started = false;
+            registered = false;
+        }
+
         internal override void OnAwakeInternal()
         {
             started = false;

@@ -45,6 +45,20 @@ namespace UnityEngine
             }
         }
 
+        internal override void CopyFrom(Transform other)
+        {
+            base.CopyFrom(other);
+            RectTransform r = other as RectTransform;
+            if (r != null)
+            {
+                anchorMinValue = r.anchorMinValue;
+                anchorMaxValue = r.anchorMaxValue;
+                pivotValue = r.pivotValue;
+                sizeDeltaValue = r.sizeDeltaValue;
+                anchoredPositionValue = r.anchoredPositionValue;
+            }
+        }
+
         private Vector2 ParentSize
         {
             get

@@ -89,6 +89,13 @@ namespace UnityEngine
             }
         }
 
+        internal override Object CloneObject()
+        {
+            Texture2D copy = (Texture2D)base.CloneObject();
+            copy.pixels = (Color32[])pixels.Clone();
+            return copy;
+        }
+
         /// <summary>The pixel buffer itself (row-major, bottom row first).</summary>
         internal Color32[] PixelBuffer
         {

@@ -41,7 +41,7 @@ namespace UnityEngine
             old.parentTransform = null;
         }
 
-        internal void CopyFrom(Transform other)
+        internal virtual void CopyFrom(Transform other)
         {
             localPos = other.localPos;
             localRot = other.localRot;
