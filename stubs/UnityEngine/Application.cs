@@ -11,6 +11,7 @@ namespace UnityEngine
     {
         private static string dataRoot;
         private static bool focused = true;
+        private static RuntimePlatform? platformValue;
 
         /// <summary>Raised when the application is about to quit.</summary>
         public static event Action quitting;
@@ -47,11 +48,18 @@ namespace UnityEngine
             }
         }
 
+        private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, string> folders =
+            new System.Collections.Concurrent.ConcurrentDictionary<string, string>();
+
+        /// <summary>A folder under the data root, made on first use.</summary>
         private static string Folder(string relative)
         {
-            string path = DataRoot + "/" + relative;
-            Directory.CreateDirectory(path);
-            return path;
+            return folders.GetOrAdd(relative, r =>
+            {
+                string path = DataRoot + "/" + r;
+                Directory.CreateDirectory(path);
+                return path;
+            });
         }
 
         /// <summary>Writable folder that survives restarts ($HOTFIX_DATA/persistent).</summary>
@@ -91,13 +99,13 @@ namespace UnityEngine
         {
             get
             {
-                string env = Environment.GetEnvironmentVariable("HOTFIX_PLATFORM");
-                RuntimePlatform p;
-                if (!string.IsNullOrEmpty(env) && Enum.TryParse(env, true, out p))
+                if (!platformValue.HasValue)
                 {
-                    return p;
+                    string env = Environment.GetEnvironmentVariable("HOTFIX_PLATFORM");
+                    RuntimePlatform p;
+                    platformValue = !string.IsNullOrEmpty(env) && Enum.TryParse(env, true, out p) ? p : RuntimePlatform.WindowsPlayer;
                 }
-                return RuntimePlatform.WindowsPlayer;
+                return platformValue.Value;
             }
         }
 

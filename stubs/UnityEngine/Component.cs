@@ -24,7 +24,7 @@ namespace UnityEngine
             get { return owner != null ? owner.transform : null; }
         }
 
-        public new string name
+        public override string name
         {
             get { return owner != null ? owner.name : base.name; }
             set

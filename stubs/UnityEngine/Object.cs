@@ -18,7 +18,7 @@ namespace UnityEngine
             instanceId = System.Threading.Interlocked.Increment(ref nextInstanceId);
         }
 
-        public string name
+        public virtual string name
         {
             get { return objectName ?? string.Empty; }
             set { objectName = value; }

@@ -1,6 +1,6 @@
 // Stand-in for Unity's UnityEngine.SceneManagement.SceneManager (the engine is not here): keeps the
-// list of loaded scenes by name; loading a scene records it (scene files are not here) and raises
-// sceneLoaded on the frame loop.
+// list of loaded scenes by name; loading a scene records it and raises sceneLoaded (scene files are
+// not here, so no objects are loaded, and the stand-in keeps one object tree: none are unloaded).
 using System;
 using System.Collections.Generic;
 
