@@ -1,6 +1,7 @@
 // Stand-in for FairyGUI's Container (the UI library is not here): a display node with children;
 // the children of a component's node are its UI children's nodes.
 using System.Collections.Generic;
+using UnityEngine;
 
 namespace FairyGUI
 {
@@ -12,6 +13,25 @@ namespace FairyGUI
         private GComponent owner
         {
             get { return gOwner as GComponent; }
+        }
+
+        /// <summary>The clipping rectangle (nothing is clipped here).</summary>
+        public Rect? clipRect;
+
+        /// <summary>The child nodes: the UI children's nodes, then the others.</summary>
+        public DisplayObject[] GetChildren()
+        {
+            List<DisplayObject> list = new List<DisplayObject>();
+            if (owner != null)
+            {
+                foreach (GObject g in owner._children)
+                {
+                    list.Add(g.displayObject);
+                }
+            }
+
+            list.AddRange(_loose);
+            return list.ToArray();
         }
 
         public int numChildren

@@ -121,10 +121,5 @@ namespace FairyGUI
                 gOwner.DispatchEvent("onChanged");
             }
         }
-
-        public GObject[] GetChildren()
-        {
-            return new GObject[0];
-        }
     }
 }

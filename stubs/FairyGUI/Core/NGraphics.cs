@@ -11,6 +11,20 @@ namespace FairyGUI
         public BlendMode blendMode;
         public bool dontClip;
 
+        /// <summary>The mesh factory of the node.</summary>
+        public IMeshFactory meshFactory;
+
+        /// <summary>The factory of type T (made and kept on first use).</summary>
+        public T GetMeshFactory<T>() where T : IMeshFactory, new()
+        {
+            if (!(meshFactory is T))
+            {
+                meshFactory = new T();
+            }
+
+            return (T)meshFactory;
+        }
+
         public void SetMeshDirty()
         {
         }

@@ -47,6 +47,12 @@ namespace FairyGUI
         {
             name = "Stage";
             gameObject.AddComponent<UIContentScaler>();
+            EngineLoop.FrameStarted += OnFrame;
+        }
+
+        private void OnFrame()
+        {
+            Tick(Time.unscaledDeltaTime);
         }
 
         /// <summary>The last touch position, in stage (GRoot) coordinates.</summary>
@@ -205,8 +211,9 @@ namespace FairyGUI
         {
         }
 
-        /// <summary>Runs one frame of the UI: beforeUpdate, timers, tweens, onUpdate of every node, afterUpdate.</summary>
-        public void Tick(float deltaTime)
+        /// <summary>Runs one frame of the UI (at the start of each engine frame): beforeUpdate, timers,
+        /// tweens, onUpdate of every node, afterUpdate.</summary>
+        internal void Tick(float deltaTime)
         {
             if (beforeUpdate != null)
             {

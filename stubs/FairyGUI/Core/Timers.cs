@@ -37,6 +37,7 @@ namespace FairyGUI
                 if (_inst == null)
                 {
                     _inst = new Timers();
+                    Stage.Instantiate();
                 }
 
                 return _inst;

@@ -168,6 +168,7 @@ namespace FairyGUI
 
         private static GTweener Make(int valueSize, float duration)
         {
+            Stage.Instantiate();
             GTweener t = new GTweener();
             t.Init(valueSize);
             t.SetDuration(duration);

@@ -34,6 +34,7 @@ namespace FairyGUI
 
         public GRoot()
         {
+            Stage.Instantiate();
             name = "GRoot";
             SetSize(Screen.width > 0 ? Screen.width : 1920, Screen.height > 0 ? Screen.height : 1080);
         }
