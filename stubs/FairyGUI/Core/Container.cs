@@ -34,6 +34,11 @@ namespace FairyGUI
             return list.ToArray();
         }
 
+        public DisplayObject GetChildAt(int index)
+        {
+            return GetChildren()[index];
+        }
+
         public int numChildren
         {
             get { return (owner != null ? owner.numChildren : 0) + _loose.Count; }
