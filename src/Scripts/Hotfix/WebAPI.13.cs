@@ -69,45 +69,6 @@ namespace Scripts.Hotfix
             return data;
         }
 
-        //获取区号
-        public async FSTask<JsonData> GetAreaCodeAsync()
-        {
-            string url = string.Format("{0}/login/v2/countryCodes", strHost);
-            string data = await HttpRequest.Instance.SendRequest(url, null);
-            string resText = data;
-            // errorCode is set to -1 here and never changed in this method, so it stays -1 even on
-            // success; only errorMsg follows the reply.
-            errorCode = -1;
-            errorMsg = "";
-            try
-            {
-                if (!string.IsNullOrEmpty(resText))
-                {
-                    JsonData parseData = JsonMapper.ToObject(resText);
-                    var errcode = (int)parseData["errCode"];// 0代表成功
-                    // ToJson keeps the JSON quoting, so a string message arrives wrapped in
-                    // quotes.
-                    errorMsg = parseData["errMsg"].ToJson();
-                    if (errcode == 0)
-                    {
-                        return parseData["data"];
-                    }
-                }
-                else
-                {
-                    // For an empty reply, errorMsg was just cleared, so the log shows an empty
-                    // message.
-                    HotLog.Error("GetAreaCodeAsync errorMsg : " + errorMsg);
-                }
-            }
-            catch (Exception ex)
-            {
-                HotLog.Error("GetAreaCodeAsync Exception : " + ex.Message);
-            }
-            // Null means an empty reply, a nonzero errCode, or a parse failure.
-            return null;
-        }
-
         /// <summary>
         /// 获取等级排行详情
         /// </summary>
@@ -244,14 +205,14 @@ namespace Scripts.Hotfix
             // Despite its name, NotSetting stays true when the platform is recognised; only the
             // unsupported-platform branch clears it, and then no request is sent.
             bool NotSetting = true;
-            var winInfo = MergeDefine.GetParams(Application.productName, Application.platform);
+            var winInfo = MergeDefine.GetParams(UnityEngine.Application.productName, UnityEngine.Application.platform);
             var appId = winInfo.Item1;
-            if (Application.platform == RuntimePlatform.OSXPlayer)
+            if (UnityEngine.Application.platform == RuntimePlatform.OSXPlayer)
             {
                 HttpRequest.Instance.SetCommonHeader("X-AppID", appId);
                 HttpRequest.Instance.SetCommonHeader("X-AppOS", "darwin");
             }
-            else if (Application.platform == RuntimePlatform.WindowsPlayer)
+            else if (UnityEngine.Application.platform == RuntimePlatform.WindowsPlayer)
             {
                 HttpRequest.Instance.SetCommonHeader("X-AppID", appId);
                 if (DeviceInfo.Is32Bit)
@@ -259,24 +220,24 @@ namespace Scripts.Hotfix
                 else
                     HttpRequest.Instance.SetCommonHeader("X-AppOS", "win64");
             }
-            else if (Application.platform == RuntimePlatform.Android)
+            else if (UnityEngine.Application.platform == RuntimePlatform.Android)
             {
                 HttpRequest.Instance.SetCommonHeader("X-AppID", appId);
                 // Android and iPhone report "win32" here, the same value a 32-bit Windows player
                 // sends.
                 HttpRequest.Instance.SetCommonHeader("X-AppOS", "win32");
             }
-            else if (Application.platform == RuntimePlatform.IPhonePlayer)
+            else if (UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer)
             {
                 HttpRequest.Instance.SetCommonHeader("X-AppID", appId);
                 HttpRequest.Instance.SetCommonHeader("X-AppOS", "win32");
             }
-            else if (Application.platform == RuntimePlatform.OSXEditor)
+            else if (UnityEngine.Application.platform == RuntimePlatform.OSXEditor)
             {
                 HttpRequest.Instance.SetCommonHeader("X-AppID", appId);
                 HttpRequest.Instance.SetCommonHeader("X-AppOS", "darwin");
             }
-            else if (Application.platform == RuntimePlatform.WindowsEditor)
+            else if (UnityEngine.Application.platform == RuntimePlatform.WindowsEditor)
             {
                 HttpRequest.Instance.SetCommonHeader("X-AppID", appId);
                 HttpRequest.Instance.SetCommonHeader("X-AppOS", "win64");
