@@ -9,6 +9,9 @@ namespace FairyGUI
     {
         private Dictionary<string, EventListener> _listeners;
 
+        /// <summary>Any data the caller keeps on the object.</summary>
+        public object data;
+
         /// <summary>The dispatcher that a bubbling event goes on to (the parent), or null.</summary>
         internal virtual EventDispatcher bubbleParent
         {

@@ -29,7 +29,9 @@ namespace FairyGUI
 
         public bool isDispatching { get; private set; }
 
-        public void Add(EventCallback1 callback)
+        /// <summary>Adds a handler. (The unused optional argument only ranks this below Add(EventCallback0)
+        /// for an anonymous "delegate { }" that fits both.)</summary>
+        public void Add(EventCallback1 callback, bool unused = false)
         {
             AddDelegate(_callbacks, callback);
         }
@@ -59,8 +61,9 @@ namespace FairyGUI
             _callbacks.Remove(callback);
         }
 
-        /// <summary>Replaces every handler by this one (null clears).</summary>
-        public void Set(EventCallback1 callback)
+        /// <summary>Replaces every handler by this one (null clears). (The unused optional argument
+        /// only ranks this below Set(EventCallback0) for a "delegate { }" that fits both.)</summary>
+        public void Set(EventCallback1 callback, bool unused = false)
         {
             _callbacks.Clear();
             if (callback != null)

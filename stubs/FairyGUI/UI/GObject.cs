@@ -44,9 +44,6 @@ namespace FairyGUI
 
         public string name;
 
-        /// <summary>Any data the caller keeps on the object.</summary>
-        public object data;
-
         public int sourceWidth;
         public int sourceHeight;
         public int initWidth;
