@@ -32,6 +32,11 @@ namespace FairyGUI
         public EventListener onFocusIn { get { return GetListener("onFocusIn"); } }
         public EventListener onFocusOut { get { return GetListener("onFocusOut"); } }
 
+        internal override EventDispatcher listenerHost
+        {
+            get { return gOwner != null ? (EventDispatcher)gOwner : this; }
+        }
+
         internal override EventDispatcher bubbleParent
         {
             get

@@ -116,10 +116,6 @@ namespace FairyGUI
         private void DispatchOnChanged()
         {
             DispatchEvent("onChanged");
-            if (gOwner != null)
-            {
-                gOwner.DispatchEvent("onChanged");
-            }
         }
     }
 }

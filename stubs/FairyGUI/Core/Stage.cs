@@ -69,7 +69,7 @@ namespace FairyGUI
             get { return _input; }
         }
 
-        public new float scale = 1;
+        public float scale = 1;
 
         public override float width
         {

@@ -24,9 +24,22 @@ namespace FairyGUI
             get { yield break; }
         }
 
+        /// <summary>The dispatcher whose listeners this one uses (itself; a UI object's display node
+        /// uses its owner's, so both see the same events).</summary>
+        internal virtual EventDispatcher listenerHost
+        {
+            get { return this; }
+        }
+
         /// <summary>The listener of this event type, made on first use.</summary>
         protected EventListener GetListener(string type)
         {
+            EventDispatcher host = listenerHost;
+            if (host != this)
+            {
+                return host.GetListener(type);
+            }
+
             if (_listeners == null)
             {
                 _listeners = new Dictionary<string, EventListener>();
@@ -69,6 +82,13 @@ namespace FairyGUI
 
         public void RemoveEventListeners()
         {
+            EventDispatcher host = listenerHost;
+            if (host != this)
+            {
+                host.RemoveEventListeners();
+                return;
+            }
+
             if (_listeners != null)
             {
                 foreach (EventListener l in _listeners.Values)
@@ -85,6 +105,12 @@ namespace FairyGUI
 
         public bool hasEventListeners(string strType)
         {
+            EventDispatcher host = listenerHost;
+            if (host != this)
+            {
+                return host.hasEventListeners(strType);
+            }
+
             EventListener listener;
             return _listeners != null && _listeners.TryGetValue(strType, out listener) && listener.HasAny;
         }
@@ -159,6 +185,13 @@ namespace FairyGUI
 
         private void Fire(EventContext context)
         {
+            EventDispatcher host = listenerHost;
+            if (host != this)
+            {
+                host.Fire(context);
+                return;
+            }
+
             EventListener listener;
             if (_listeners == null || !_listeners.TryGetValue(context.type, out listener))
             {
