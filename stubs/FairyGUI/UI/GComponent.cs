@@ -15,6 +15,7 @@ namespace FairyGUI
         private ScrollPane _scrollPane;
 
         public bool opaque = true;
+        public bool tabStopChildren;
         public Margin margin;
         public ChildrenRenderOrder childrenRenderOrder;
         public int apexIndex;

@@ -22,6 +22,16 @@ namespace FairyGUI
         {
             focusable = true;
             name = "Window";
+            onTouchBegin.AddInternal(OnTouchBeginInternal);
+        }
+
+        /// <summary>A touch on a shown window brings it to the front (bringToFontOnClick).</summary>
+        private void OnTouchBeginInternal(EventContext context)
+        {
+            if (isShowing && bringToFontOnClick)
+            {
+                BringToFront();
+            }
         }
 
         /// <summary>The content of the window; its frame (child "frame") gives the close button.</summary>
