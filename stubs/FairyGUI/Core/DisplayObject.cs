@@ -91,14 +91,55 @@ namespace FairyGUI
 
         public Transform home;
 
+        private float _x;
+        private float _y;
+
+        /// <summary>True for the main node of a UI object (its position is the object's).</summary>
+        private bool isOwnerNode
+        {
+            get { return gOwner != null && gOwner.displayObject == this; }
+        }
+
         public float x
         {
-            get { return gOwner != null ? gOwner.x : 0; }
+            get { return isOwnerNode ? gOwner.x : _x; }
+            set
+            {
+                if (isOwnerNode)
+                {
+                    gOwner.x = value;
+                }
+                else
+                {
+                    _x = value;
+                }
+            }
         }
 
         public float y
         {
-            get { return gOwner != null ? gOwner.y : 0; }
+            get { return isOwnerNode ? gOwner.y : _y; }
+            set
+            {
+                if (isOwnerNode)
+                {
+                    gOwner.y = value;
+                }
+                else
+                {
+                    _y = value;
+                }
+            }
+        }
+
+        public Vector2 xy
+        {
+            get { return new Vector2(x, y); }
+            set
+            {
+                x = value.x;
+                y = value.y;
+            }
         }
 
         public virtual float width
@@ -135,13 +176,7 @@ namespace FairyGUI
         public Vector3 position
         {
             get { return new Vector3(x, y, 0); }
-            set
-            {
-                if (gOwner != null)
-                {
-                    gOwner.SetXY(value.x, value.y);
-                }
-            }
+            set { xy = new Vector2(value.x, value.y); }
         }
 
         public Vector2 GlobalToLocal(Vector2 point)

@@ -57,10 +57,6 @@ namespace FairyGUI
         public void SetNativeObject(DisplayObject obj)
         {
             nativeObject = obj;
-            if (obj != null)
-            {
-                obj.gOwner = this;
-            }
         }
 
         /// <summary>The native node set by SetNativeObject, or null.</summary>
