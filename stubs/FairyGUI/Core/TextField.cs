@@ -29,7 +29,7 @@ namespace FairyGUI
         public struct CharPosition
         {
             public int charIndex;
-            public int lineIndex;
+            public short lineIndex;
             public float offsetX;
             public short vertCount;
             public float width;
@@ -228,7 +228,7 @@ namespace FairyGUI
         {
             CharPosition cp = new CharPosition();
             cp.charIndex = index;
-            cp.lineIndex = _lines.Count - 1;
+            cp.lineIndex = (short)(_lines.Count - 1);
             cp.offsetX = x;
             cp.width = w;
             cp.imgIndex = 0;

@@ -516,6 +516,12 @@ namespace FairyGUI
             return index;
         }
 
+        /// <summary>Sizes the list to show all its items.</summary>
+        public void ResizeToFit()
+        {
+            ResizeToFit(-1, 0);
+        }
+
         /// <summary>Sizes the list to show this many items (all of them when -1).</summary>
         public void ResizeToFit(int itemCount)
         {

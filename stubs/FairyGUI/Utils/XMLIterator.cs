@@ -3,7 +3,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Text;
 
 namespace FairyGUI.Utils
 {
@@ -41,6 +40,12 @@ namespace FairyGUI.Utils
             _tagLength = 0;
             tagName = null;
             lastTagName = null;
+        }
+
+        /// <summary>As NextTag() (the flag is not used).</summary>
+        public static bool NextTag(bool flag)
+        {
+            return NextTag();
         }
 
         /// <summary>Moves to the next tag; false at the end of the source.</summary>
@@ -218,8 +223,8 @@ namespace FairyGUI.Utils
             return XMLUtils.DecodeString(GetRawText(trim));
         }
 
-        /// <summary>The source from a position up to the current tag: as it is (raw), or without tags and with entities decoded.</summary>
-        public static string GetText(int startPos, bool trim, bool raw)
+        /// <summary>The source from a position up to the current tag, markup included; entities decoded when decode is true.</summary>
+        public static string GetText(int startPos, bool trim, bool decode)
         {
             if (startPos < 0 || startPos > _tagPos)
             {
@@ -227,31 +232,9 @@ namespace FairyGUI.Utils
             }
 
             string s = _source.Substring(startPos, _tagPos - startPos);
-            if (!raw)
+            if (decode)
             {
-                StringBuilder sb = new StringBuilder();
-                int i = 0;
-                while (i < s.Length)
-                {
-                    int lt = s.IndexOf('<', i);
-                    if (lt == -1)
-                    {
-                        sb.Append(s, i, s.Length - i);
-                        break;
-                    }
-
-                    sb.Append(s, i, lt - i);
-                    int gt = s.IndexOf('>', lt);
-                    if (gt == -1)
-                    {
-                        sb.Append(s, lt, s.Length - lt);
-                        break;
-                    }
-
-                    i = gt + 1;
-                }
-
-                s = XMLUtils.DecodeString(sb.ToString());
+                s = XMLUtils.DecodeString(s);
             }
 
             return trim ? s.Trim() : s;
