@@ -155,6 +155,10 @@ namespace FairyGUI
                 if (e.htmlObject == null && e.isEntity)
                 {
                     e.htmlObject = htmlPageContext.CreateObject(this, e);
+                    if (e.htmlObject != null)
+                    {
+                        e.htmlObject.Add();
+                    }
                 }
             }
         }
@@ -165,6 +169,7 @@ namespace FairyGUI
             {
                 if (e.htmlObject != null && htmlPageContext != null)
                 {
+                    e.htmlObject.Remove();
                     htmlPageContext.FreeObject(e.htmlObject);
                 }
 

@@ -28,7 +28,7 @@ namespace FairyGUI
             shape.DrawRect(lineSize, lineColor, fillColor);
         }
 
-        public void DrawRoundRect(float aWidth, float aHeight, Color fillColor, float[] corner)
+        public void DrawRoundRect(float aWidth, float aHeight, Color fillColor, params float[] corner)
         {
             SetSize(aWidth, aHeight);
             shape.DrawRoundRect(0, Color.white, fillColor, corner[0], corner.Length > 1 ? corner[1] : corner[0],
