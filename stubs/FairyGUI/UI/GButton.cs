@@ -38,7 +38,11 @@ namespace FairyGUI
         /// <summary>The title; also the text of a child named "title".</summary>
         public string title
         {
-            get { return _title; }
+            get
+            {
+                GTextField tf = GetTextField();
+                return tf != null && (!_selected || selectedTitle == null) ? tf.text : _title;
+            }
             set
             {
                 _title = value ?? string.Empty;
