@@ -105,7 +105,8 @@ namespace VeryFS.Framework.Runtime
             {
                 MsgBoxWindow msgBox = new MsgBoxWindow();
                 msgBox.name = viewName;
-                msgBox.contentPane = component ?? UIMsgBox.MakeContent();
+                bool hasLayout = component != null && component.GetChild("okButton") != null;
+                msgBox.contentPane = hasLayout ? component : UIMsgBox.MakeContent();
                 return new UIMsgBox(viewName, msgBox);
             }
             if (component == null)

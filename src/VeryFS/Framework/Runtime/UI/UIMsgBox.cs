@@ -72,7 +72,7 @@ namespace VeryFS.Framework.Runtime
             }
         }
 
-        /// <summary>Makes the box's content when the package has no "MsgBox" component.</summary>
+        /// <summary>Makes the box's content when the package has no "MsgBox" layout with an "okButton".</summary>
         internal static GComponent MakeContent()
         {
             GComponent pane = new GComponent();
