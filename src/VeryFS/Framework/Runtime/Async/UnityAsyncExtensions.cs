@@ -6,8 +6,8 @@ namespace VeryFS.Framework.Runtime
 {
     /// <summary>
     /// Awaits the engine's waits (WaitForEndOfFrame, WaitForSeconds, custom waits, async
-    /// operations such as web requests): each runs as a coroutine of the engine and the task
-    /// completes when the coroutine passes it.
+    /// operations such as web requests), as tasks or directly: each runs as a coroutine of the
+    /// engine and the task completes when the coroutine passes it.
     /// </summary>
     public static class UnityAsyncExtensions
     {
@@ -31,6 +31,22 @@ namespace VeryFS.Framework.Runtime
         public static FSTask AsTask(this AsyncOperation operation)
         {
             return Wait(operation);
+        }
+
+        /// <summary>Lets an engine wait be awaited directly (<c>await new WaitForEndOfFrame()</c>).</summary>
+        public static FSTask.Awaiter GetAwaiter(this YieldInstruction instruction)
+        {
+            return Wait(instruction).GetAwaiter();
+        }
+
+        public static FSTask.Awaiter GetAwaiter(this CustomYieldInstruction instruction)
+        {
+            return Wait(instruction).GetAwaiter();
+        }
+
+        public static FSTask.Awaiter GetAwaiter(this AsyncOperation operation)
+        {
+            return Wait(operation).GetAwaiter();
         }
 
         private static FSTask Wait(object instruction)
