@@ -60,7 +60,6 @@ namespace VeryFS.Framework.Runtime
             Window.result = (int)MsgBoxRes.CLOSE;
             FSTask<int> hidden = Window.WaitForHide();
             Show(true);
-            Window.Center();
             return hidden;
         }
 

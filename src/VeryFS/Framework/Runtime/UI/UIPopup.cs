@@ -37,10 +37,12 @@ namespace VeryFS.Framework.Runtime
             return Window.contentPane != null ? Window.contentPane.GetChild(name) : null;
         }
 
+        /// <summary>Shows the window centred on the stage, on top of the others.</summary>
         public override void Show(bool modal)
         {
             Window.modal = modal;
             Window.Show();
+            Window.Center();
             Window.BringToFront();
         }
 
