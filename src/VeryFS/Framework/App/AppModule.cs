@@ -89,7 +89,7 @@ namespace VeryFS.Framework.App
         /// <summary>The app goes to the background (true) or comes back (false).</summary>
         public static void OnApplicationPause(bool paused)
         {
-            VeryFacade.Instance.SendNotificationImmediately(paused ? "APP_PAUSE" : "APP_RESUME");
+            VeryFacade.Instance.SendNotificationImmediately(paused ? AppEvent.APP_PAUSE : AppEvent.APP_RESUME);
         }
 
         /// <summary>The app is quitting.</summary>
