@@ -160,6 +160,15 @@ namespace VeryFS.Framework.App
         }
 
         /// <summary>
+        /// Sends raw bytes (e.g. a recording) without the modal wait; completes with the response
+        /// text (null if no answer came).
+        /// </summary>
+        public FSTask<string> PutRequest(string url, byte[] data, string method = "PUT", string contentType = "application/octet-stream", int timeout = -1)
+        {
+            return SendTextAsync(url, data, method, true, contentType, false, timeout, MsgBoxType.None, null);
+        }
+
+        /// <summary>
         /// Posts JSON text; completes with the parsed JSON answer (null if no answer came or it is
         /// not JSON).
         /// </summary>

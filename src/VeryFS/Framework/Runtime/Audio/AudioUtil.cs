@@ -1,8 +1,51 @@
+using System;
+using System.IO;
+using System.Text;
+
 namespace VeryFS.Framework.Runtime
 {
-    /// <summary>Plays short sounds by URL, loading each the first time.</summary>
+    /// <summary>Plays short sounds by URL (loading each the first time); turns samples into PCM or WAV bytes.</summary>
     public static class AudioUtil
     {
+        /// <summary>
+        /// The first <paramref name="sampleLength"/> frames of interleaved float samples
+        /// (-1 to 1) as 16-bit little-endian PCM, with a WAV header when
+        /// <paramref name="withWavHeader"/>.
+        /// </summary>
+        public static byte[] GetPCMData(float[] samples, int frequency, int sampleLength, int channels, bool withWavHeader)
+        {
+            channels = Math.Max(1, channels);
+            int count = samples == null ? 0 : Math.Min(samples.Length, Math.Max(0, sampleLength) * channels);
+            using (MemoryStream stream = new MemoryStream())
+            using (BinaryWriter writer = new BinaryWriter(stream))
+            {
+                int dataSize = count * 2;
+                if (withWavHeader)
+                {
+                    writer.Write(Encoding.ASCII.GetBytes("RIFF"));
+                    writer.Write(36 + dataSize);
+                    writer.Write(Encoding.ASCII.GetBytes("WAVE"));
+                    writer.Write(Encoding.ASCII.GetBytes("fmt "));
+                    writer.Write(16);
+                    writer.Write((short)1);
+                    writer.Write((short)channels);
+                    writer.Write(frequency);
+                    writer.Write(frequency * channels * 2);
+                    writer.Write((short)(channels * 2));
+                    writer.Write((short)16);
+                    writer.Write(Encoding.ASCII.GetBytes("data"));
+                    writer.Write(dataSize);
+                }
+                for (int i = 0; i < count; i++)
+                {
+                    float sample = Math.Max(-1f, Math.Min(1f, samples[i]));
+                    writer.Write((short)Math.Round(sample * short.MaxValue));
+                }
+                writer.Flush();
+                return stream.ToArray();
+            }
+        }
+
         /// <summary>Plays <paramref name="url"/> on the effect channel once it is loaded.</summary>
         public static async void PlaySound(string url, AudioChannel channel = AudioChannel.Effect)
         {

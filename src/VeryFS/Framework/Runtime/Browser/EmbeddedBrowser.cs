@@ -72,6 +72,9 @@ namespace VeryFS.Framework.Runtime
         /// <summary>Called when a page failed to load, with the error text.</summary>
         public Action<string> OnPageError;
 
+        /// <summary>Called when the view is freed.</summary>
+        public Action OnBrowserDestroyed;
+
         /// <summary>Called with the path and arguments of each message the page posts.</summary>
         public Action<string, Dictionary<string, string>> OnMessageReceived;
 
@@ -256,6 +259,7 @@ namespace VeryFS.Framework.Runtime
             IsLoaded = false;
             _functions.Clear();
             _functionsEx.Clear();
+            OnBrowserDestroyed?.Invoke();
         }
     }
 }
