@@ -1,0 +1,16 @@
+// Stand-in for AVPro Video's frame resampler, RenderHeads.Media.AVProVideo.ResampleBuffer (the
+// plugin is not here): the resampled output frame (none: nothing is decoded).
+using UnityEngine;
+
+namespace RenderHeads.Media.AVProVideo
+{
+    /// <summary>Resampled video frames.</summary>
+    public class ResampleBuffer
+    {
+        /// <summary>The resampled frame (null: nothing is decoded).</summary>
+        public Texture OutputTexture
+        {
+            get { return null; }
+        }
+    }
+}
