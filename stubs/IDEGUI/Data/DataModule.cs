@@ -1,0 +1,20 @@
+// Stand-in for the block IDE's IDEGUI.Data.DataModule (the block IDE is not here): the creation
+// modules of the collection.
+using System;
+using System.Collections.Generic;
+
+namespace IDEGUI.Data
+{
+    /// <summary>The creation modules of the collection (empty until the app adds them).</summary>
+    public class DataModule
+    {
+        public readonly List<ModuleData> ModuleList = new List<ModuleData>();
+
+        /// <summary>The modules that need the sprite with <paramref name="materialId"/>.</summary>
+        public List<ModuleData> GetModulesUseThisMaterialId(long materialId)
+        {
+            var key = materialId.ToString();
+            return ModuleList.FindAll(m => Array.IndexOf(m.sprites, key) >= 0);
+        }
+    }
+}
