@@ -31,17 +31,6 @@ namespace Scripts.Hotfix
 {
     public partial class AppProxy : VeryProxy, IAppProxyClassCenterHandle
     {
-        public async FSTask RequestLiveStickerConfig()
-        {
-            var ret = await AppCmd.RequestLiveStickerConfig();
-            if (ret.flag != 0)
-            {
-                Debug.LogFormat("RequestLiveStickerConfig error {0}", ret.flag);
-                return;
-            }
-            m_agora_sticker_zip_url = ret.data.zipUrlAgora;
-            m_tencent_sticker_zip_url = ret.data.zipUrlTencent;
-        }
         public string StickerZipUrl { get {
                 if (LivePlayerManager.Instance.StudentRtcType == eStudentRtcType.eStudentRtcType_Agora)
                     return m_agora_sticker_zip_url;
@@ -55,7 +44,7 @@ namespace Scripts.Hotfix
         {
             if (string.IsNullOrEmpty(StickerZipUrl))
                 return false;
-            string streamUrl = Application.persistentDataPath + "/live/";
+            string streamUrl = UnityEngine.Application.persistentDataPath + "/live/";
             if (!Directory.Exists(streamUrl))
             {
                 Directory.CreateDirectory(streamUrl);
@@ -105,7 +94,7 @@ namespace Scripts.Hotfix
                 string url = StickerZipUrl;
                 Debug.LogFormat("downloadStickerZip 开始下载{0}", url);
                 string fileName = Path.GetFileName(url);
-                string save_dir = Application.persistentDataPath + "/live/";
+                string save_dir = UnityEngine.Application.persistentDataPath + "/live/";
                 string save_path = save_dir + fileName;
                 Debug.LogFormat("downloadStickerZip 下载到{0}", save_path);
                 string tmpDir = Path.GetDirectoryName(save_path);
@@ -244,7 +233,7 @@ namespace Scripts.Hotfix
             try
             {
                 UnityEngine.Debug.LogFormat("_unZipStickerFile");
-                string zipFolder = Application.persistentDataPath + "/live/" + _fileName;
+                string zipFolder = UnityEngine.Application.persistentDataPath + "/live/" + _fileName;
                 // Wipes any earlier extraction so files that no longer exist in the new package do
                 // not linger.
                 if (Directory.Exists(zipFolder))
@@ -325,17 +314,6 @@ namespace Scripts.Hotfix
             if (LivePlayerManager.Instance.StudentRtcType == eStudentRtcType.eStudentRtcType_Tencent)
                 return PlayerPrefs.GetString("LiveStickerResFileTencent", string.Empty);
             return PlayerPrefs.GetString("LiveStickerResFile", string.Empty);
-        }
-        //教师介绍视频
-        public async FSTask<string> GetTeacherIntroVideo(int classId, int unitSequence, int courseLevel)
-        {
-            string fileUrl = "";
-            var data = await AsyncApiCmd.GetClassInfo(classId, unitSequence, courseLevel);
-            if (data != null)
-            {
-                fileUrl = data.url ?? "";
-            }
-            return fileUrl;
         }
         public Dictionary<string, object> BuildLiveTrackProperties()
         {
