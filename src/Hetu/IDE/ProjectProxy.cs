@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using Hetu.IDE;
+using ScratchIDE;
 using LitJson;
 using VeryFS.Creation.Common;
 using VeryFS.Framework.Runtime.MVC;

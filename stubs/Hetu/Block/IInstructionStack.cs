@@ -1,5 +1,6 @@
 // Stand-in for the block IDE's Hetu.Block.IInstructionStack (the block IDE is not here): what a
 // running script sees.
+using VeryFS.Creation.Common;
 using VeryFS.Creation.Runtime;
 
 namespace Hetu.Block

@@ -1,5 +1,7 @@
 // Stand-in for the block IDE's Hetu.IDE.AssetConfig (the block IDE is not here): a material backed
 // by one resource file.
+using ScratchIDE;
+
 namespace Hetu.IDE
 {
     /// <summary>A material backed by one resource file.</summary>

@@ -1,5 +1,7 @@
 // Stand-in for the block IDE's Hetu.IDE.BaseConfig (the block IDE is not here): the settings of one
 // material of the asset library.
+using ScratchIDE;
+
 namespace Hetu.IDE
 {
     /// <summary>The settings of one material: id, name, kind, category, icon.</summary>

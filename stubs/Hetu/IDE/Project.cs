@@ -2,6 +2,7 @@
 // tree, its scene and asset objects, and the sprites the editor shows for them.
 using System;
 using LitJson;
+using VeryFS.Creation.Common;
 using VeryFS.Creation.Runtime;
 using Object = VeryFS.Creation.Runtime.Object;
 

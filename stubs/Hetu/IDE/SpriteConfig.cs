@@ -1,5 +1,7 @@
 // Stand-in for the block IDE's Hetu.IDE.SpriteConfig (the block IDE is not here): a material that
 // becomes a sprite of the stage.
+using ScratchIDE;
+
 namespace Hetu.IDE
 {
     /// <summary>A material that becomes a sprite of the stage.</summary>

@@ -1,8 +1,8 @@
-// Stand-in for the block IDE's Hetu.IDE.JsonConfig (the block IDE is not here): reads a material's
+// Stand-in for the block IDE's ScratchIDE.JsonConfig (the block IDE is not here): reads a material's
 // settings from JSON.
 using LitJson;
 
-namespace Hetu.IDE
+namespace ScratchIDE
 {
     /// <summary>Reads named settings from a JSON object; missing keys read as defaults.</summary>
     public class JsonConfig

@@ -1,6 +1,8 @@
-// Stand-in for the 3D creation engine's VeryFS.Creation.Runtime.Scene (the engine is not here): the
+// Stand-in for the 3D creation engine's VeryFS.Creation.Common.Scene (the engine is not here): the
 // object that holds one scene of a project and its variables.
-namespace VeryFS.Creation.Runtime
+using VeryFS.Creation.Runtime;
+
+namespace VeryFS.Creation.Common
 {
     /// <summary>One scene of a project; its custom properties are the scene's variables.</summary>
     public class Scene : Object
