@@ -120,10 +120,33 @@ namespace Hetu.IDE
             OnProjectEndRun?.Invoke(null, context);
         }
 
+        /// <summary>
+        /// Restarts at project <paramref name="toIndex"/> of the last solution opened through
+        /// StartSolution (stopping <paramref name="from"/> first).
+        /// </summary>
+        public void FromTo(Project from, int toIndex, string fromName, string toName)
+        {
+            mHistory.Add("fromto " + (from?.name ?? string.Empty) + "->#" + toIndex);
+            if (Project != null && Project == from)
+            {
+                StopProject();
+            }
+            if (mLastSolutionCommand != null && mLastSolution?.context != null)
+            {
+                StartSolution(mLastSolutionCommand, RunCreativeProjectParameter.FromContext(mLastSolution.context, toIndex)
+                    .SetStartProgress(mLastSolution.startProgress).SetEndProgress(mLastSolution.endProgress));
+            }
+        }
+
+        private string mLastSolutionCommand;
+        private RunCreativeProjectParameter mLastSolution;
+
         /// <summary>Opens a project of a solution by sending <paramref name="commandName"/> with <paramref name="parameter"/>.</summary>
         public void StartSolution(string commandName, RunCreativeProjectParameter parameter)
         {
             Status = RunnerStatus.Loading;
+            mLastSolutionCommand = commandName;
+            mLastSolution = parameter;
             mHistory.Add("solution " + commandName + " #" + (parameter?.projectIndex ?? -1));
             VeryFacade.Instance.SendNotification(commandName, parameter);
         }

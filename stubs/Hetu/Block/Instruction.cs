@@ -16,6 +16,9 @@ namespace Hetu.Block
         /// <summary>The index of the instruction that follows this one.</summary>
         public int NextIndex => Index + 1;
 
+        /// <summary>Whether the instruction writes trace lines as it runs.</summary>
+        public bool debug;
+
         /// <summary>Whether the debugger may stop on this instruction.</summary>
         public virtual bool CanDebug => false;
 

@@ -17,7 +17,7 @@ namespace Hetu.IDE
         }
 
         /// <summary>The sprites made so far.</summary>
-        public List<Sprite> Sprites => mSprites;
+        public Sprite[] Sprites => mSprites.ToArray();
 
         /// <summary>The sprite of <paramref name="obj"/>; made by the first project helper that makes one, or null.</summary>
         public Sprite FindSpriteFromObject(Object obj)
