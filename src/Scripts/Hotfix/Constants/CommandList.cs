@@ -1,0 +1,13 @@
+namespace Scripts.Hotfix
+{
+    /// <summary>
+    /// Notification names under this name; each constant is the same string as the one in HotEvents,
+    /// Scratch2DEvents or the const.define classes where those hold it, so senders and listeners using
+    /// either name meet. The rest are their own names as strings.
+    /// </summary>
+    public static class CommandList
+    {
+        public const string CMD_LOADING_COMMON_FAIL = Scratch2DEvents.CMD_LOADING_COMMON_FAIL;
+        public const string CMD_LOADING_COMMON_SUCCESS = Scratch2DEvents.CMD_LOADING_COMMON_SUCCESS;
+    }
+}
