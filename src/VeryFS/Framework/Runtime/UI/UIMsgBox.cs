@@ -60,7 +60,6 @@ namespace VeryFS.Framework.Runtime
             Window.result = (int)MsgBoxRes.CLOSE;
             FSTask<int> hidden = Window.WaitForHide();
             Show(true);
-            Window.Center();
             return hidden;
         }
 
@@ -72,7 +71,7 @@ namespace VeryFS.Framework.Runtime
             }
         }
 
-        /// <summary>Makes the box's content when the package has no "MsgBox" component.</summary>
+        /// <summary>Makes the box's content when the package has no "MsgBox" layout with an "okButton".</summary>
         internal static GComponent MakeContent()
         {
             GComponent pane = new GComponent();
