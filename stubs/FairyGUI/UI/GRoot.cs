@@ -37,6 +37,30 @@ namespace FairyGUI
             Stage.Instantiate();
             name = "GRoot";
             SetSize(Screen.width > 0 ? Screen.width : 1920, Screen.height > 0 ? Screen.height : 1080);
+            onTouchBegin.AddInternal(OnTouchBeginInternal);
+        }
+
+        /// <summary>A touch outside the open popups closes them.</summary>
+        private void OnTouchBeginInternal(EventContext context)
+        {
+            if (_popupStack.Count == 0)
+            {
+                return;
+            }
+
+            GObject target = context.initiator as GObject;
+            if (target == null && context.initiator is DisplayObject d)
+            {
+                target = d.gOwner;
+            }
+
+            foreach (GObject popup in _popupStack.ToArray())
+            {
+                if (target != popup && !(popup is GComponent pc && pc.IsAncestorOf(target)))
+                {
+                    HidePopup(popup);
+                }
+            }
         }
 
         /// <summary>Sets the design size; the root takes the design size (nothing is scaled).</summary>
