@@ -10,7 +10,20 @@ namespace UnityEngine
 {
     /// <summary>
     /// The frame loop of the stand-in engine. The host calls <see cref="Tick"/> once per frame on the
-    /// main thread; everything the engine would do in a frame happens inside that call.
+    /// main thread; everything the engine would do in a frame happens inside that call:
+    /// <code>
+    /// while (!EngineLoop.QuitRequested)
+    /// {
+    ///     context.Pump();                  // the host's SynchronizationContext
+    ///     EngineLoop.Tick(1f / 30f);       // real seconds since the last frame
+    ///     Thread.Sleep(33);
+    /// }
+    /// EngineLoop.Shutdown();               // OnApplicationQuit, Application.quitting
+    /// </code>
+    /// Order inside a frame: Time advances, Post()ed actions, FrameStarted, Start (first frame of a
+    /// behaviour), FixedUpdate, Update, finished async operations (web requests complete here and
+    /// raise `completed`), Invoke/InvokeRepeating, coroutines, LateUpdate, WaitForEndOfFrame
+    /// coroutines, FrameEnded, then the Destroy calls that are due.
     /// </summary>
     public static class EngineLoop
     {
