@@ -69,7 +69,7 @@ namespace UnityEngine
                 {
                     foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if ((f.Attributes & FieldAttributes.NotSerialized) != 0 || (f.IsInitOnly && !f.IsPublic))
+                        if (Attribute.IsDefined(f, typeof(NonSerializedAttribute)) || (f.IsInitOnly && !f.IsPublic))
                         {
                             continue;
                         }
