@@ -67,16 +67,7 @@ namespace UnityEngine
                 {
                     return new Bounds(transform.position, Vector3.zero);
                 }
-                Bounds local = mesh.bounds;
-                Vector3 min = local.min;
-                Vector3 max = local.max;
-                Bounds world = new Bounds(transform.TransformPoint(min), Vector3.zero);
-                for (int i = 1; i < 8; i++)
-                {
-                    Vector3 corner = new Vector3((i & 1) != 0 ? max.x : min.x, (i & 2) != 0 ? max.y : min.y, (i & 4) != 0 ? max.z : min.z);
-                    world.Encapsulate(transform.TransformPoint(corner));
-                }
-                return world;
+                return transform.TransformBounds(mesh.bounds);
             }
         }
     }

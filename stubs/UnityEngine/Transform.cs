@@ -306,6 +306,20 @@ namespace UnityEngine
             return TransformPoint(new Vector3(x, y, z));
         }
 
+        /// <summary>The world-space box around a local-space box (its eight corners transformed).</summary>
+        internal Bounds TransformBounds(Bounds local)
+        {
+            Vector3 min = local.min;
+            Vector3 max = local.max;
+            Bounds world = new Bounds(TransformPoint(min), Vector3.zero);
+            for (int i = 1; i < 8; i++)
+            {
+                Vector3 corner = new Vector3((i & 1) != 0 ? max.x : min.x, (i & 2) != 0 ? max.y : min.y, (i & 4) != 0 ? max.z : min.z);
+                world.Encapsulate(TransformPoint(corner));
+            }
+            return world;
+        }
+
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             Vector3 d = Quaternion.Inverse(rotation) * (p - position);
