@@ -221,9 +221,7 @@ namespace UnityEngine
 
         public static AsyncOperation RequestUserAuthorization(UserAuthorization mode)
         {
-            AsyncOperation op = new AsyncOperation();
-            op.Finish();
-            return op;
+            return AsyncOperation.Done();
         }
 
         internal static void RaiseQuitting()

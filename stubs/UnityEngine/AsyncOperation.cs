@@ -44,6 +44,14 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>An operation that is already done.</summary>
+        internal static AsyncOperation Done()
+        {
+            AsyncOperation op = new AsyncOperation();
+            op.Finish();
+            return op;
+        }
+
         /// <summary>Returns true once the work behind the operation is over (checked each frame).</summary>
         internal virtual bool PollDone()
         {

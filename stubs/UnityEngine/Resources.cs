@@ -123,9 +123,7 @@ namespace UnityEngine
         /// <summary>Nothing is cached, so there is nothing to unload; done at once.</summary>
         public static AsyncOperation UnloadUnusedAssets()
         {
-            AsyncOperation op = new AsyncOperation();
-            op.Finish();
-            return op;
+            return AsyncOperation.Done();
         }
     }
 }
