@@ -113,7 +113,7 @@ namespace VeryFS.Framework.Runtime
         }
 
         /// <summary>Sends a script to the page. There is no engine to run it, so <paramref name="callback"/> is not called.</summary>
-        public void EvaluateJavaScript(string script, Action<JSONNode> callback = null, bool log = true)
+        public void EvaluateJavaScript(string script, Action<string> callback = null, bool log = true)
         {
             _scripts.Add(script);
         }
