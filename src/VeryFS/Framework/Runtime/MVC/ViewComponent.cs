@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using FairyGUI;
 
 namespace VeryFS.Framework.Runtime.MVC
 {
@@ -15,6 +16,12 @@ namespace VeryFS.Framework.Runtime.MVC
         {
             Name = name;
             Object = uiObject;
+        }
+
+        /// <summary>The view's root component (null for no view).</summary>
+        public static implicit operator GComponent(ViewComponent view)
+        {
+            return view != null && view.Object != null ? view.Object.Component : null;
         }
 
         /// <summary>The view name, "Resource.Package".</summary>
