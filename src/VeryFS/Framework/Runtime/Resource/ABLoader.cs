@@ -1,0 +1,26 @@
+namespace VeryFS.Framework.Runtime
+{
+    /// <summary>
+    /// The app's asset bundles: the checklist of every bundle the app has (<see cref="Manifest"/>;
+    /// null while the app runs without bundles) and checklists read from the bundles folder.
+    /// </summary>
+    public static class ABLoader
+    {
+        /// <summary>The checklist of the app's bundles (null: the app runs without bundles).</summary>
+        public static ResourceManifest Manifest { get; set; }
+
+        /// <summary>
+        /// Reads the checklist <paramref name="relativePath"/> under the bundles folder (the
+        /// downloaded copy first, then the shipped one); null if there is none.
+        /// </summary>
+        public static ResourceManifest LoadManifest(string relativePath, bool persistentFirst = true)
+        {
+            string path;
+            if (ResourceModule.GetResourceFullPath(ResourceModule.BundlesPathRelative + relativePath, false, out path) == ResourceModule.ResourceLocation.None)
+            {
+                return null;
+            }
+            return new ResourceManifest(ResourceModule.ReadAllBytes(path));
+        }
+    }
+}
