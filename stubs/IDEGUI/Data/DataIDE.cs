@@ -32,7 +32,7 @@ namespace IDEGUI.Data
         public static string defaultAssetHost = string.Empty;
 
         /// <summary>The material the shop guide offers.</summary>
-        public long GuideMaterialId;
+        public string GuideMaterialId = string.Empty;
 
         private readonly HashSet<IDEGuideStep> mCompleted = new HashSet<IDEGuideStep>();
 

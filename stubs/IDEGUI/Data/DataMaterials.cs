@@ -18,7 +18,7 @@ namespace IDEGUI.Data
         }
 
         /// <summary>The product for material <paramref name="materialId"/>, or null.</summary>
-        public ProductInfo GetProductByMaterialId(long materialId)
+        public ProductInfo GetProductByMaterialId(string materialId)
         {
             return ProductList.Find(p => p.materialId == materialId);
         }
@@ -59,7 +59,7 @@ namespace IDEGUI.Data
                 var p = new ProductInfo
                 {
                     productId = ReadLong(o, "productId"),
-                    materialId = ReadLong(o, "materialId"),
+                    materialId = ReadString(o, "materialId"),
                     name = ReadString(o, "name"),
                     desc = ReadString(o, "desc"),
                     md5 = ReadString(o, "md5"),

@@ -11,10 +11,9 @@ namespace IDEGUI.Data
         public readonly List<ModuleData> ModuleList = new List<ModuleData>();
 
         /// <summary>The modules that need the sprite with <paramref name="materialId"/>.</summary>
-        public List<ModuleData> GetModulesUseThisMaterialId(long materialId)
+        public List<ModuleData> GetModulesUseThisMaterialId(string materialId)
         {
-            var key = materialId.ToString();
-            return ModuleList.FindAll(m => Array.IndexOf(m.sprites, key) >= 0);
+            return ModuleList.FindAll(m => Array.IndexOf(m.sprites, materialId) >= 0);
         }
     }
 }

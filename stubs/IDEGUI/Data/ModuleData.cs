@@ -7,7 +7,7 @@ namespace IDEGUI.Data
     /// <summary>A creation module: a sample project unlocked by owning all of its sprites (material ids).</summary>
     public class ModuleData
     {
-        public long id;
+        public string id = string.Empty;
         public string name = string.Empty;
         public string desc = string.Empty;
         public string cover = string.Empty;
@@ -25,11 +25,7 @@ namespace IDEGUI.Data
         {
             foreach (var materialId in sprites)
             {
-                if (!long.TryParse(materialId, out var id))
-                {
-                    return false;
-                }
-                var product = DataManager.Instance.Materials.GetProductByMaterialId(id);
+                var product = DataManager.Instance.Materials.GetProductByMaterialId(materialId);
                 if (product == null || !product.isHad)
                 {
                     return false;

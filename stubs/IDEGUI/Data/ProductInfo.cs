@@ -6,7 +6,7 @@ namespace IDEGUI.Data
     public class ProductInfo
     {
         public long productId;
-        public long materialId;
+        public string materialId = string.Empty;
         public string name = string.Empty;
         public string desc = string.Empty;
         public string md5 = string.Empty;
