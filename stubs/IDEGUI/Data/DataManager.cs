@@ -15,5 +15,8 @@ namespace IDEGUI.Data
 
         /// <summary>The shop's products.</summary>
         public DataMaterials Materials = new DataMaterials();
+
+        /// <summary>The shop's products of the newer role library.</summary>
+        public DataMaterials Materials3 = new DataMaterials();
     }
 }

@@ -1,6 +1,8 @@
 // Stand-in for the block IDE's material shop data (the block IDE is not here): the products of the
 // shop, read from the server's JSON.
 using System.Collections.Generic;
+using System.Threading.Tasks;
+using Config;
 using LitJson;
 
 namespace IDEGUI.Data
@@ -10,6 +12,28 @@ namespace IDEGUI.Data
     {
         /// <summary>The products, in the server's order.</summary>
         public readonly List<ProductInfo> ProductList = new List<ProductInfo>();
+
+        private readonly Dictionary<RoleType, List<RoleInfo>> mRoles = new Dictionary<RoleType, List<RoleInfo>>();
+        private readonly Dictionary<RoleType, List<string>> mTags = new Dictionary<RoleType, List<string>>();
+
+        /// <summary>Sets the role library materials of <paramref name="type"/> and its tags.</summary>
+        public void SetMaterials(RoleType type, IEnumerable<RoleInfo> infos, IEnumerable<string> tags)
+        {
+            mRoles[type] = new List<RoleInfo>(infos ?? new RoleInfo[0]);
+            mTags[type] = new List<string>(tags ?? new string[0]);
+        }
+
+        /// <summary>The role library materials of <paramref name="type"/> (none until set).</summary>
+        public Task<RoleInfos> GetMaterialsByType(RoleType type)
+        {
+            return Task.FromResult(new RoleInfos(mRoles.TryGetValue(type, out var list) ? list.ToArray() : new RoleInfo[0]));
+        }
+
+        /// <summary>The tags of <paramref name="type"/>'s materials (none until set).</summary>
+        public Task<List<string>> GetTagsByType(RoleType type)
+        {
+            return Task.FromResult(mTags.TryGetValue(type, out var list) ? new List<string>(list) : new List<string>());
+        }
 
         /// <summary>Forgets every product.</summary>
         public void Reset()

@@ -1,6 +1,6 @@
-// Stand-in for the block IDE's IDEGUI.Data.RoleType (the block IDE is not here): the kinds of
+// Stand-in for the block IDE's Config.RoleType (the block IDE is not here): the kinds of
 // material in the IDE's role library.
-namespace IDEGUI.Data
+namespace Config
 {
     /// <summary>The kinds of material in the role library.</summary>
     public enum RoleType
