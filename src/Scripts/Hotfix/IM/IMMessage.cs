@@ -94,6 +94,8 @@ namespace Scripts.Hotfix
         public int remindType = -1;
         /// <summary>AI answer streaming: 0 whole, 1 waiting, 2 finished.</summary>
         public int flowStatus;
+        /// <summary>Time (realtimeSinceStartup) the streamed answer last grew.</summary>
+        public float flowLastUpdateTime;
         public bool isOffLineMessage;
         public bool sensitive;
         public bool outOfDate;
@@ -110,5 +112,45 @@ namespace Scripts.Hotfix
         public GObject rendererObj;
         /// <summary>Read-aloud audio of a text message, created on first use.</summary>
         public AudioRes audioRes;
+
+        /// <summary>True for the AI helper's messages: its greetings and round marks, and streamed answers.</summary>
+        public bool IsAiMessage()
+        {
+            switch (messageType)
+            {
+                case MessageType.AIHello:
+                case MessageType.AIStart:
+                case MessageType.AIEnd:
+                case MessageType.AINewRound:
+                case MessageType.AIAnswerWait:
+                    return true;
+                default:
+                    return flowStatus != 0;
+            }
+        }
+
+        /// <summary>
+        /// The quick replies offered under the message (the "quickReply" list of its body's extra
+        /// data), or null when it has none.
+        /// </summary>
+        public string[] GetQuickReply()
+        {
+            var extra = msgBody?.extraData;
+            if (extra == null || !extra.IsObject || !extra.ContainsKey("quickReply") || extra["quickReply"] == null)
+            {
+                return null;
+            }
+            var list = extra["quickReply"];
+            if (!list.IsArray || list.Count == 0)
+            {
+                return null;
+            }
+            var replies = new string[list.Count];
+            for (int i = 0; i < list.Count; i++)
+            {
+                replies[i] = list[i] == null ? string.Empty : list[i].ToString();
+            }
+            return replies;
+        }
     }
 }

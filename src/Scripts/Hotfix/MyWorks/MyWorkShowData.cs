@@ -16,6 +16,9 @@ namespace Scripts.Hotfix
         public int courseLevel;
         public int templateId;
         public int unitId;
+        /// <summary>Kind of the work's unit; project and contest works are grouped by unitItemType.</summary>
+        public UnitContentType unitType;
+        public int unitItemType;
         public int unitSequence;
         public int chapterId;
         public int nodeId;
@@ -36,6 +39,8 @@ namespace Scripts.Hotfix
         public string projectExtensionJsonMD5;
         /// <summary>Unix time in milliseconds.</summary>
         public long commitTime;
+        /// <summary>Creation time as the server writes it (sortable text).</summary>
+        public string createTime;
         /// <summary>Unix time in milliseconds.</summary>
         public long finishTime;
         public int score;
