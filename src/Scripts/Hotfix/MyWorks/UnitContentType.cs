@@ -6,7 +6,6 @@ namespace Scripts.Hotfix
     /// </summary>
     public enum UnitContentType
     {
-        Lesson = 0,
         HardwareProject = 1,
         SoftProject = 2,
         Contest = 3
