@@ -1041,5 +1041,130 @@ namespace Scripts.Hotfix
         Dictionary<string, TextureAsset> bigTextures;
         Dictionary<string, byte[]> bigTexturesBytes;
         #endregion download texture
+
+        #region state that the pieces of this class read and write
+
+        // Fields and properties that the other pieces of AppProxy (and their callers) set and
+        // read; each starts at the value that its first reader expects.
+
+        // --- user and session ---
+        private long userid;
+        private static bool isChecking;
+        private (string, string, string, string) _variables = ("", "", "", "");
+        private bool[] _abTestBatchResult;
+        private Dictionary<string, string> _extraHeaders;
+        private bool mIsInWhiteList;
+
+        // --- analytics: filled once by the tracking setup ---
+        private string uuid;
+        private long sessionSeq;
+        private long eventSeq;
+        private long u3dEventSeq;
+        private string clientVersion;
+        private string deviceBrand;
+        private string deviceModel;
+        private string screenResolution;
+        private string timezone;
+        private string latitude;
+        private string longitude;
+        private string osLanguage;
+        private long _curNodeClickTimestamp;
+
+        // --- classes, teachers, live rooms ---
+        /// <summary>Cached class info; GetClassInfo fills it, null until then.</summary>
+        public ClassInfo _classInfo;
+        /// <summary>Default avatar (the seventh of the official list); empty until the list is fetched.</summary>
+        public string DefaultHeadIcon = string.Empty;
+        /// <summary>Channel of the current voice call with the teacher; empty when there is none.</summary>
+        public string ConnectMicphoneChannelName = string.Empty;
+        public bool IsConnectFromQueue;
+        public bool IsRQRecording;
+        public bool IsInRQRecordQuestion;
+        public bool IsFreeCreation;
+        public PromptData PromptDatas;
+        /// <summary>Audio presets per unit id.</summary>
+        public Dictionary<int, List<PresetVoiceItem>> PresetVoicesData = new Dictionary<int, List<PresetVoiceItem>>();
+        private List<PresetVideoItem> _presetVideoList = new List<PresetVideoItem>();
+        /// <summary>Video presets of the units fetched so far.</summary>
+        public List<PresetVideoItem> PresetVideos => _presetVideoList;
+        /// <summary>Videos shown as tips in the current class.</summary>
+        public List<PresetVideoItem> mVideoTips = new List<PresetVideoItem>();
+
+        // --- units, courses, live courses ---
+        public UnitUrlData unitUrlData = new UnitUrlData();
+        public string unitSessionId;
+        public string chapterSessionId;
+        public string nodeSessionId;
+        private UnitItemMoton _learningUnit;
+        private UnitItemDetailInfo _learningUnitDetailItem;
+        private Dictionary<int, LessonLevel> _lessonLevels = new Dictionary<int, LessonLevel>();
+        private List<int> _noTemplateSubject = new List<int>();
+        private QuestManager _questManager;
+        private NodePictureUrlData _nodePictureUrlData;
+        private JsonData defaultEdgeJsonData;
+        private Dictionary<string, LiveCourseBranchNode> liveCourseBranchNodes = new Dictionary<string, LiveCourseBranchNode>();
+        private Dictionary<int, List<(int, JsonData)>> cachedLiveCourseQuizMsg = new Dictionary<int, List<(int, JsonData)>>();
+        private Dictionary<int, Dictionary<int, (string, string, int)>> allChaptersNodeCheckpointsDic = new Dictionary<int, Dictionary<int, (string, string, int)>>();
+        private Dictionary<int, Dictionary<int, LiveCourseNodeAnswer>> chapterQuizAnswersDic = new Dictionary<int, Dictionary<int, LiveCourseNodeAnswer>>();
+        private Dictionary<int, string> questionIdDic = new Dictionary<int, string>();
+        private Dictionary<int, JsonData> draftFileDic = new Dictionary<int, JsonData>();
+        private List<AreaCode> codeList = new List<AreaCode>();
+        private Dictionary<int, AreaCode> areaDic = new Dictionary<int, AreaCode>();
+        private float lastRequestQuestionTime;
+        private string _currentLinkTag = "";
+        private int _filterSoftPythonCode = -1;
+
+        // --- exams ---
+        public ExamMortonData ExamMortonData;
+        public bool isExamAnalyzeMode;
+        /// <summary>Question to open first: 0 the first one, -1 none.</summary>
+        public int navigateExamQuestionId;
+        public bool pauseAudioAutoPlay;
+        public float elapsedTime;
+        public long CostSecIncludePast;
+        public long CostSecLastFinish;
+        public List<ExamPaperData> examPaperDataList = new List<ExamPaperData>();
+        /// <summary>Latest submit records per unit id, for units with at least one submission.</summary>
+        public Dictionary<int, ExamPaperSubmitRecordListInfo> historyAnswerDic = new Dictionary<int, ExamPaperSubmitRecordListInfo>();
+        /// <summary>Homework shown beside the exam questions, by question id; null until loaded.</summary>
+        public Dictionary<int, List<MyWorkShowData>> myWorksShowExamDataDict;
+        private int examNodeId;
+        private SoCalculusBoard _calculusBoard;
+        private MortonLearningProxy _learningProxyForExam;
+        private Dictionary<int, JsonData> draftDic = new Dictionary<int, JsonData>();
+        private ExamLatestPaperInfo mLatestPapper;
+        private HomeworkReddot mExamNewCommentData;
+        private DateTime beginTime = DateTime.Now;
+        private int millisecCostInHomework;
+
+        // --- mistakes ---
+        /// <summary>Raised whenever one of the mistake counts is set.</summary>
+        public Action num_change;
+        private int _curAllUnCorrectMistakeCount;
+        private int _curCorrectMistakeCount;
+        public int curLevelAndUnitMistakeCount;
+        /// <summary>Uncorrected mistakes per subject id.</summary>
+        public Dictionary<int, int> unCorrectMistakeCountDic = new Dictionary<int, int>();
+        private Dictionary<int, Dravilix.Morton3D.Player.Question> _allQuestionDic = new Dictionary<int, Dravilix.Morton3D.Player.Question>();
+        private List<Dravilix.Morton3D.Player.Question> _allQuestions = new List<Dravilix.Morton3D.Player.Question>();
+        private Dictionary<int, Dravilix.Morton3D.Player.Question> _unCorrectQuestionDic = new Dictionary<int, Dravilix.Morton3D.Player.Question>();
+        private List<Dravilix.Morton3D.Player.Question> _unCorrectQuestions = new List<Dravilix.Morton3D.Player.Question>();
+
+        // --- homework and my works ---
+        public MyWorkEditContext editHomeworkContext;
+        public bool homeworkIsResumeFromUnity;
+        private string currentMyWorkUrl;
+        private string teacherAvatar;
+        private HomeworkReddot homeworkReddot;
+        private long accessMyworkTime;
+        private MyWorkLatestInfo latestInfo;
+        private Dictionary<int, List<MyWorkShowData>> unitHomeWorkDic = new Dictionary<int, List<MyWorkShowData>>();
+        private Dictionary<int, MyWorkUnitData> unitDataDic = new Dictionary<int, MyWorkUnitData>();
+        private HashSet<string> haveGetUnitData = new HashSet<string>();
+        private int voiceIndex;
+        private int imageIndex;
+        private int textIndex;
+
+        #endregion
     }
 }

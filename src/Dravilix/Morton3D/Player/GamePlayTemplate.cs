@@ -13,6 +13,8 @@ namespace Dravilix.Morton3D.Player
     {
         public string name;
         public bool editHomework;
+        /// <summary>Common question data (id, texts, feedbacks, layout); set by question templates, null for others.</summary>
+        public Config.Question commonConfig;
         public abstract IQuestionAnswer BuildAnswerFromJson(JsonData answerJson);
         public virtual void OnQuestionViewAppear()
         {
