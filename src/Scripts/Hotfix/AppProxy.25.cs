@@ -245,7 +245,7 @@ namespace Scripts.Hotfix
             {
                 // Only graphical and Python subject ids are requested, but line 277 also accepts
                 // the hardware subject if the server returns it.
-                await webAPI.GetExamPaperUserSubjectsExam(UserId, new []{SubjectsDefine.GraphicProgram, SubjectsDefine.Python}, "u3d");
+                await webAPI.GetExamPaperUserSubjectsExam(UserId, new []{SubjectsDefine.SCRATCH, SubjectsDefine.PYTHON}, "u3d");
                 if (webAPI.errorCode == 0)
                 {
                     List<UserMistakeExamData> list = null;
@@ -269,9 +269,9 @@ namespace Scripts.Hotfix
                     for (int i = 0; i < data.Count; i++)
                     {
                         var temp = data[i];
-                        if (temp.ReadInt("subjectId") == SubjectsDefine.GraphicProgram ||
-                            temp.ReadInt("subjectId") == SubjectsDefine.Python ||
-                            temp.ReadInt("subjectId") == SubjectsDefine.HardwareProgram)
+                        if (temp.ReadInt("subjectId") == SubjectsDefine.SCRATCH ||
+                            temp.ReadInt("subjectId") == SubjectsDefine.PYTHON ||
+                            temp.ReadInt("subjectId") == SubjectsDefine.HARDWARE)
                         {
                             UserMistakeExamData userMistakeExamData = null;
                             userMistakeExamData = new UserMistakeExamData();
@@ -282,15 +282,15 @@ namespace Scripts.Hotfix
                             // A fixed display name replaces the server's short name for known
                             // subjects. If a subject matched at line 277 but is not listed here,
                             // the server "name" is used.
-                            if (userMistakeExamData.id==SubjectsDefine.HardwareProgram)
+                            if (userMistakeExamData.id==SubjectsDefine.HARDWARE)
                             {
                                 userMistakeExamData.shortName = "硬件编程";
                             }
-                            else if (userMistakeExamData.id==SubjectsDefine.Python)
+                            else if (userMistakeExamData.id==SubjectsDefine.PYTHON)
                             {
                                 userMistakeExamData.shortName = "Python人工智能";
                             }
-                            else if (userMistakeExamData.id==SubjectsDefine.GraphicProgram)
+                            else if (userMistakeExamData.id==SubjectsDefine.SCRATCH)
                             {
                                 userMistakeExamData.shortName = "图形化编程";
                             }
@@ -309,7 +309,7 @@ namespace Scripts.Hotfix
                             userMistakeExamData.courseCategoryId = temp.ReadInt("courseCategoryId");
 
 
-                            if (temp.ReadInt("subjectId") == SubjectsDefine.GraphicProgram)
+                            if (temp.ReadInt("subjectId") == SubjectsDefine.SCRATCH)
                             {
                                 // Graphical programming is always moved to the front, so it
                                 // becomes the first tab whatever order the server returns. When
@@ -382,10 +382,10 @@ namespace Scripts.Hotfix
                     for (int i = 0; i < data.Count; i++)
                     {
                         var temp = data[i];
-                        if (temp.ReadInt("id") == SubjectsDefine.GraphicProgram ||
-                            temp.ReadInt("id") == SubjectsDefine.Python ||
-                            temp.ReadInt("id") == SubjectsDefine.HardwareProgram||
-                            temp.ReadInt("id") == SubjectsDefine.CPlusPlus)
+                        if (temp.ReadInt("id") == SubjectsDefine.SCRATCH ||
+                            temp.ReadInt("id") == SubjectsDefine.PYTHON ||
+                            temp.ReadInt("id") == SubjectsDefine.HARDWARE||
+                            temp.ReadInt("id") == SubjectsDefine.CPP)
                         {
                             UserMistakeExamData userMistakeExamData = null;
                             userMistakeExamData = new UserMistakeExamData();
@@ -393,19 +393,19 @@ namespace Scripts.Hotfix
                             userMistakeExamData.description = temp.ReadString("description");
                             userMistakeExamData.name = temp.ReadString("name");
                             userMistakeExamData.shortName = temp.ReadString("shortName");
-                            if (userMistakeExamData.id==SubjectsDefine.HardwareProgram)
+                            if (userMistakeExamData.id==SubjectsDefine.HARDWARE)
                             {
                                 userMistakeExamData.shortName = "硬件编程";
                             }
-                            else if (userMistakeExamData.id==SubjectsDefine.Python)
+                            else if (userMistakeExamData.id==SubjectsDefine.PYTHON)
                             {
                                 userMistakeExamData.shortName = "Python人工智能";
                             }
-                            else if (userMistakeExamData.id==SubjectsDefine.GraphicProgram)
+                            else if (userMistakeExamData.id==SubjectsDefine.SCRATCH)
                             {
                                 userMistakeExamData.shortName = "图形化编程";
                             }
-                            else if (userMistakeExamData.id==SubjectsDefine.CPlusPlus)
+                            else if (userMistakeExamData.id==SubjectsDefine.CPP)
                             {
                                 userMistakeExamData.shortName = "C++";
                             }
@@ -432,7 +432,7 @@ namespace Scripts.Hotfix
                             }
 
 
-                            if (temp.ReadInt("id") == SubjectsDefine.GraphicProgram)
+                            if (temp.ReadInt("id") == SubjectsDefine.SCRATCH)
                             {
                                 // Graphical programming is always put first, whatever order the
                                 // server returns. The other subjects keep the server's order after

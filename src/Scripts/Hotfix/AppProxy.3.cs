@@ -150,7 +150,7 @@ namespace Scripts.Hotfix
 
             // IsFilterSoftPython is awaited inside this log string, so writing the log also runs
             // that check.
-            HotLog.Log(
+            HotLog.Info(
                 $"DemoInfo useOldOssSdk={CoreParam.IsUseOldOssSdk} ossSdkMode={OssSignManager.Inst.OssMode} useNewJsLogic={_abTestBatchResult[(int)EABTestBatchType.EnableNewJsLogic]} removeLoading={_abTestBatchResult[(int)EABTestBatchType.EnableRemoveLoading]} isPracticeOJ={CoreParam.IsPracticeOJ} isPracticeTyping={CoreParam.IsPracticeTyping} IsEnableMultiClientUpload={AppConfig.Instance.isOpenMultiClientUpload} filterSoftPython={await IsFilterSoftPython()} EnableCppLocalCompilation={_abTestBatchResult[(int)EABTestBatchType.EnableCppLocalCompilation]} IsEnableMultiTouch={_abTestBatchResult[(int)EABTestBatchType.EnableMultiTouch]}");
             // This runs after the signing mode and the CoreParam flags are set, so ExecuteAbTest
             // sees their final values.
@@ -299,7 +299,7 @@ namespace Scripts.Hotfix
         public async FSTask CheckAbTestBatchGroup()
         {
             var abTestBatchGroupJson = VersionSwitcherSettings.Inst.GetAbTestBatchGroupJson();
-            HotLog.Log(string.Format("ABTest AbTestBatchJson:{0}", abTestBatchGroupJson));
+            HotLog.Info(string.Format("ABTest AbTestBatchJson:{0}", abTestBatchGroupJson));
             var boolArray = JsonMapper.ToObject<bool[]>(abTestBatchGroupJson);
             if (boolArray != null)
             {
@@ -1075,7 +1075,7 @@ namespace Scripts.Hotfix
             DateTime endTime = DateTime.Now;
             millisecCostInHomework = (int)((endTime - beginTime).TotalMilliseconds);
             TrackHomeworkSubmitBegin();
-            HotLog.LogInfo("CommitHomeworkInExam 提交  paperId:" + ExamMortonData.CurPaper.id + " unitId:" + ExamMortonData.CurPaper.unitInfo.unitId + " courseId:" + ExamMortonData.CurPaper.courseId + " 用时(ms)" + millisecCostInHomework);
+            HotLog.Info("CommitHomeworkInExam 提交  paperId:" + ExamMortonData.CurPaper.id + " unitId:" + ExamMortonData.CurPaper.unitInfo.unitId + " courseId:" + ExamMortonData.CurPaper.courseId + " 用时(ms)" + millisecCostInHomework);
             var questionBank = ExamCalculusBoard.questionBank;
             List<Interaction> interactions = ResourceModule.DefaultResource.Resource.LoadAsset<Interaction>(ExamCalculusBoard.interaction); // 获取资源
 

@@ -530,7 +530,7 @@ namespace Scripts.Hotfix
                 body = _params.ToJson(),
                 isJson = true,
                 jsonType = JsonApiType.None,
-                headers = WebAPI.Instance.GetCommonHeader(),
+                headers = HttpRequest.Instance.GetCommonHeaders(),
             };
 
             // The category goes in the query while unit_state goes in the JSON body of the GET
@@ -609,7 +609,7 @@ namespace Scripts.Hotfix
                 body = _params.ToJson(),
                 isJson = true,
                 jsonType = JsonApiType.None,
-                headers = WebAPI.Instance.GetCommonHeader(),
+                headers = HttpRequest.Instance.GetCommonHeaders(),
             };
             pump.AddQuery("ccid", (int)api.CourseCategoryType);
             pump.AddQuery("userID", UserId);
@@ -704,7 +704,7 @@ namespace Scripts.Hotfix
                 body = _params.ToJson(),
                 isJson = true,
                 jsonType = JsonApiType.None,
-                headers = WebAPI.Instance.GetCommonHeader(),
+                headers = HttpRequest.Instance.GetCommonHeaders(),
             };
             pump.AddQuery("ccid", courseCategoryId);
             pump.AddQuery("userID", UserId);
@@ -771,7 +771,7 @@ namespace Scripts.Hotfix
                 body = _params.ToJson(),
                 isJson = true,
                 jsonType = JsonApiType.None,
-                headers = WebAPI.Instance.GetCommonHeader(),
+                headers = HttpRequest.Instance.GetCommonHeaders(),
             };
             pump.AddQuery("ccid", courseCategoryId);
             pump.AddQuery("userID", UserId);
@@ -835,7 +835,7 @@ namespace Scripts.Hotfix
                 body = _params.ToJson(),
                 isJson = true,
                 jsonType = JsonApiType.None,
-                headers = WebAPI.Instance.GetCommonHeader(),
+                headers = HttpRequest.Instance.GetCommonHeaders(),
             };
             pump.AddQuery("ccid", (int)WebAPI.CourseCategoryType.ExamPaper);
             pump.AddQuery("userID", UserId);
@@ -876,7 +876,7 @@ namespace Scripts.Hotfix
                 body = _params.ToJson(),
                 isJson = true,
                 jsonType = JsonApiType.None,
-                headers = WebAPI.Instance.GetCommonHeader(),
+                headers = HttpRequest.Instance.GetCommonHeaders(),
             };
             // Only the first category id is used, so an empty array throws here before any request
             // is made.

@@ -185,6 +185,22 @@ namespace Scripts.Hotfix
             _userCacheUtil.SetInt(LearningLevelIdKey, levelId);
         }
 
+        public int GetLearningSubjectId()
+        {
+            return CGSSubjectID;
+        }
+
+        public CourseTemplate GetLearningTemplate()
+        {
+            return _courseTemplate;
+        }
+
+        /// <summary>The unit being played: the one last given to SetCurrentUnit.</summary>
+        public UnitItemMoton GetLearningUnit()
+        {
+            return _currentUnit;
+        }
+
         public CourseLevel GetLearningLevel()
         {
             if (_courseTemplate == null)

@@ -35,6 +35,14 @@ namespace Scripts.Hotfix
         //0 成功  非0失败
         public int errorCode = 0;
 
+        /// <summary>Values of errorCode in replies to command messages.</summary>
+        public enum ErrorCode
+        {
+            Success = 0,
+            ParamError = 1,
+            NetworkError = 6,
+        }
+
         public int status = 0;
         public bool isFromQueue = false;
 

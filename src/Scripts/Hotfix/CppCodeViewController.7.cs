@@ -251,7 +251,7 @@ namespace Scripts.Hotfix
             }
             catch (Exception e)
             {
-                HotLog.Warning($"[H5Button] 入口音频加载失败 url={url} err={e.Message}");
+                HotLog.Warn($"[H5Button] 入口音频加载失败 url={url} err={e.Message}");
                 return;
             }
 

@@ -224,7 +224,7 @@ namespace Scripts.Hotfix
             }
             catch (Exception e)
             {
-                HotLog.LogError(MediatorName + "-InitAvararModel exception:" + e);
+                HotLog.Error(MediatorName + "-InitAvararModel exception:" + e);
             }
         }
 

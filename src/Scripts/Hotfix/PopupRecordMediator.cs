@@ -2397,6 +2397,16 @@ namespace Scripts.Hotfix
         #endregion
 
 
+        /// <summary>
+        /// States of a record question as RecordQuestionContent numbers them: 0 recording (start),
+        /// 1 answered; 2 is the replay state.
+        /// </summary>
+        private static class QuestionState
+        {
+            public const int Start = RecordQuestionContent.QuestionStateRecord;
+            public const int Answered = RecordQuestionContent.QuestionStateComplete;
+        }
+
         private class RecordAudioButton
         {
             public readonly GButton btnCancel;

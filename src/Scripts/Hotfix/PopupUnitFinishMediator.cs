@@ -477,8 +477,8 @@ namespace Scripts.Hotfix
             }
             catch (Exception e)
             {
-                HotLog.LogError($"CheckNextLesson Got FAIL={recommendedLesson == null}");
-                HotLog.LogException(e);
+                HotLog.Error($"CheckNextLesson Got FAIL={recommendedLesson == null}");
+                HotLog.Error(e);
             }
             
             return recommendedLesson;

@@ -152,8 +152,8 @@ namespace Scripts.Hotfix
             var baseHash = _courseProxy?.CurQuestion?.SaveInfo?.saveHashKey;
             var currentHash = GetCodeHashKey();
             var hashChange = baseHash != currentHash;
-            HotLog.Log($"[46013] IsCodeOrFileChanged baseHash remote:{baseHash}");
-            HotLog.Log($"[46013] IsCodeOrFileChanged baseHash:{currentHash}");
+            HotLog.Info($"[46013] IsCodeOrFileChanged baseHash remote:{baseHash}");
+            HotLog.Info($"[46013] IsCodeOrFileChanged baseHash:{currentHash}");
             return hashChange;
         }
 
@@ -493,19 +493,19 @@ namespace Scripts.Hotfix
                 {
                     if (www != null && !string.IsNullOrEmpty(www.error))
                     {
-                        HotLog.Log("<color=#00ff00>getSpecialGrammarConfig, cannot find config file </color>");
+                        HotLog.Info("<color=#00ff00>getSpecialGrammarConfig, cannot find config file </color>");
                     }
                     // set loadSpecialRestrictedGrammarCnt to wait for lua data to sync
                     if (_loadJsonJsonSucc && _loadSpecialRestrictedGrammarCnt > 0)
                     {
-                        HotLog.Log($"<color=#00ff00>getSpecialGrammarConfig, loadSpecialRestrictedGrammarCnt:{_loadSpecialRestrictedGrammarCnt} </color>");
+                        HotLog.Info($"<color=#00ff00>getSpecialGrammarConfig, loadSpecialRestrictedGrammarCnt:{_loadSpecialRestrictedGrammarCnt} </color>");
                         _loadSpecialRestrictedGrammarCnt = 0;
                         LoadJsonSucc();
                         break;
                     }
                     if (www != null && www.isDone && !_loadJsonJsonSucc)
                     {
-                        HotLog.Log($"<color=#00ff00>getSpecialGrammarConfig, www success: {www.bytes.Length} </color>");
+                        HotLog.Info($"<color=#00ff00>getSpecialGrammarConfig, www success: {www.bytes.Length} </color>");
                         jsonData = EncodingHelper.UTF8ByteToString(www.bytes);
                         // success
                         _loadJsonJsonSucc = true;
@@ -515,7 +515,7 @@ namespace Scripts.Hotfix
                     await UniTask.DelayFrame(1);
                 }
             }
-            HotLog.Log($"<color=#00ff00>getSpecialGrammarConfig, ret: {ret}</color>");
+            HotLog.Info($"<color=#00ff00>getSpecialGrammarConfig, ret: {ret}</color>");
             return ret;
         }
 

@@ -45,7 +45,7 @@ namespace Scripts.Hotfix
             // sends replyMessageId as a number.
             msgBody["cmdMsg"]["msgId"] = replyMessageId.ToString();
             jsonData["msgBody"] = msgBody;
-            var data = await HttpRequest.Instance.SendRequest(url, jsonData, RequestType.POST, true, ContentType.JSON, false);
+            var data = await HttpRequest.Instance.SendRequest(url, jsonData, RequestType.POST, true, HttpRequest.DefaultContentType, false);
             CommonResultHandler(data, url);
         }
 
@@ -101,7 +101,7 @@ namespace Scripts.Hotfix
             }
 
             jsonData["msgBody"] = msgBody;
-            var data = await HttpRequest.Instance.SendRequest(url, jsonData, RequestType.POST, true, ContentType.JSON, false);
+            var data = await HttpRequest.Instance.SendRequest(url, jsonData, RequestType.POST, true, HttpRequest.DefaultContentType, false);
             CommonResultHandler(data, url);
         }
 
@@ -127,7 +127,7 @@ namespace Scripts.Hotfix
 
             jsonData["business"] = "online_class";
             jsonData["receivers"] = receivers;
-            var data = await HttpRequest.Instance.SendRequest(url, jsonData, RequestType.POST, true, ContentType.JSON, false);
+            var data = await HttpRequest.Instance.SendRequest(url, jsonData, RequestType.POST, true, HttpRequest.DefaultContentType, false);
             CommonResultHandler(data, url);
         }
 
@@ -138,7 +138,7 @@ namespace Scripts.Hotfix
             var u = $"/im-business/v1/ai/teacher/identity?userImId=ms:{userId}&teacherId={teacherId}&subjectId={subjectId}&fromStudent=true&imStatus={imStatus}";
             var url = this.IMHost + u;
 
-            var data = await HttpRequest.Instance.SendRequest(url, (string) null, RequestType.GET, true, ContentType.JSON, false);
+            var data = await HttpRequest.Instance.SendRequest(url, (string) null, RequestType.GET, true, HttpRequest.DefaultContentType, false);
             this.CommonResultHandler(data, url);
         }
 
@@ -169,7 +169,7 @@ namespace Scripts.Hotfix
             msgBody["cmdMsg"]["replyMessageId"] = replyMessageId;
             msgBody["cmdMsg"]["errorCode"] = errorCode;
             jsonData["msgBody"] = msgBody;
-            var data = await HttpRequest.Instance.SendRequest(url, jsonData, RequestType.POST, true, ContentType.JSON, false);
+            var data = await HttpRequest.Instance.SendRequest(url, jsonData, RequestType.POST, true, HttpRequest.DefaultContentType, false);
             CommonResultHandler(data, url);
         }
 
@@ -244,7 +244,7 @@ namespace Scripts.Hotfix
             var parentKey = "";
             // parentKey is sent empty, so the key alone selects the stored entry.
             var url = $"{strHost}/learning-business-gateway/common/v1/getByKey?key={key}&parentKey={parentKey}";
-            var data = await HttpRequest.Instance.SendRequest(url, (string) null, RequestType.GET, false, ContentType.JSON, true);
+            var data = await HttpRequest.Instance.SendRequest(url, (string) null, RequestType.GET, false, HttpRequest.DefaultContentType, true);
             CommonResultHandler(data, "");
         }
 

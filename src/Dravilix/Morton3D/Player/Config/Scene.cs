@@ -291,6 +291,19 @@ namespace Dravilix.Morton3D.Player.Config
             return null;
         }
 
+        /// <summary>
+        /// The scene's objects of type T, in objects order; empty when there are none (objects is
+        /// null for scene types that hold no objects).
+        /// </summary>
+        public T[] Find<T>() where T : SceneObject
+        {
+            if (objects == null)
+            {
+                return new T[0];
+            }
+            return objects.OfType<T>().ToArray();
+        }
+
         public bool HasObjectByType(string typeName, ref SceneObject obj)
         {
             obj = null;
