@@ -5,6 +5,8 @@ namespace Scripts.Hotfix
     /// </summary>
     public enum AppStatus
     {
+        /// <summary>No status yet.</summary>
+        None = -1,
         LOADING = 0,
         Login = 1,
         Lobby = 2,
@@ -22,6 +24,8 @@ namespace Scripts.Hotfix
         LivingClass = 14,
         LiveReplay = 15,
         DramenixQuestion = 16,
-        DramenixExam = 17
+        DramenixExam = 17,
+        /// <summary>Loading another account's user info; requests for the old user wait.</summary>
+        LoadingUserInfo = 18
     }
 }

@@ -498,7 +498,7 @@ namespace Scripts.Hotfix
             {
                 // Default save path per chapter, question and user, for example
                 // "cpp_3_12_1001.data" under the persistent data folder.
-                var user_path = $"{UnityEngine.Application.persistentDataPath}/cpp_{_courseProxy.CurChapterId}_{_courseProxy.CurQuestionId}_{CttActivityRuntime.API.UserId}.data";
+                var user_path = $"{UnityEngine.Application.persistentDataPath}/cpp_{_courseProxy.CurChapterId}_{_courseProxy.CurQuestion.id}_{CttActivityRuntime.API.UserId}.data";
                 bytesData = ExtendIO.ReadBytes(filePath == string.Empty ? user_path : filePath);
             }
 
@@ -715,7 +715,7 @@ namespace Scripts.Hotfix
                     else
                     {
                         UpdateStudyReportFilePath(outStudentCode);
-                        _customCodeDict[_courseProxy.CurQuestionId] = outStudentCode;
+                        _customCodeDict[_courseProxy.CurQuestion.id] = outStudentCode;
                         // Front and end code come from the shared IDE editor component, not from
                         // the split parts.
                         SetFrontAndEndCode(BrocMonoBehaviour.Instance.GetComponent<BrocCodeIdeEditor>().frontCode, BrocMonoBehaviour.Instance.GetComponent<BrocCodeIdeEditor>().endCode);
@@ -1637,9 +1637,9 @@ namespace Scripts.Hotfix
             }
 
             _courseProxy.LearningProxy.UpdateReportCodeAndErrorCount();
-            if (_isHomework && _customCodeDict.ContainsKey(_courseProxy.CurQuestionId))
+            if (_isHomework && _customCodeDict.ContainsKey(_courseProxy.CurQuestion.id))
             {
-                var customStrData = _customCodeDict[_courseProxy.CurQuestionId];
+                var customStrData = _customCodeDict[_courseProxy.CurQuestion.id];
                 // Homework is unchanged only when the code equals the saved custom code and part 4
                 // names a known file.
                 if (studentCodeRetract.Equals(customStrData[1]) && IsScratchFileName(customStrData[4]))
@@ -1679,7 +1679,7 @@ namespace Scripts.Hotfix
             if (customCodes.Count != 0)
             {
                 // Only the current question's custom code and file path are compared.
-                if (studentCodeRetract.Equals(customCodes[_courseProxy.CurQuestionId][1]) && IsScratchFileName(customPath[_courseProxy.CurQuestionId]))
+                if (studentCodeRetract.Equals(customCodes[_courseProxy.CurQuestion.id][1]) && IsScratchFileName(customPath[_courseProxy.CurQuestion.id]))
                 {
                     HotLog.Info("代码未改变且对应编辑器内容无修改");
                     return FSTask.FromResult(false);

@@ -816,7 +816,7 @@ namespace Scripts.Hotfix
                     _appProxy.courseProxy.CourseInfo.TryBeforeTrackClassEnd(out var isTrack);
                     if (isTrack)
                     {
-                        _appProxy.status = AppStatus.InCourse;
+                        _appProxy.status = AppStatus.InClass;
                         var track = _appProxy.editHomeworkContext.submitTryCount == 1 ? "print" : "single_ques";
                         _appProxy.courseProxy.LearningProxy.TrackClassEnter(track);
                     }
@@ -880,9 +880,9 @@ namespace Scripts.Hotfix
                 this._debug.TryAddPythonDebug(_cppCodeCommonInfo.cppCodeCommonCourseInfo.SetCppNewCommonInfo(_cppCodeCommonInfo), _cppCodeCommonInfo.info.Version);
                 SetTemplate(_cppCodeCommonInfo.QueryTemplateText());
             }
-            else if(_appProxy.Status == AppStatus.InCourse)
+            else if(_appProxy.Status == AppStatus.InClass)
             {
-                IL2Log.LogOnline($"ReallyAddPythonDebug: CheckCoursePhase 2 error {_appProxy.Status == AppStatus.InIDE}|{_appProxy.Status == AppStatus.InCourse}",TAG);
+                IL2Log.LogOnline($"ReallyAddPythonDebug: CheckCoursePhase 2 error {_appProxy.Status == AppStatus.InIDE}|{_appProxy.Status == AppStatus.InClass}",TAG);
             }
 
             if (_isEditHomework)

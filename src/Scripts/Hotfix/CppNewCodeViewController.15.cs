@@ -412,7 +412,7 @@ namespace Scripts.Hotfix
 
                 // A run is marked Pass and a submit is marked OjSubmitRst even when the verdict is
                 // not a success. Only JS engine text forces Failed below.
-                pei.terminalRunState = (isRun ? TerminalRunState.Pass : TerminalRunState.OjSubmitRst);
+                pei.terminalRunState = (isRun ? TerminalRunState.Success : TerminalRunState.OjSubmitRst);
                 if (!isOnlyPrint)
                 {
                     if (this._isEditHomework && pei.errorType == PythonErrorType.OjSuccess)
@@ -430,7 +430,7 @@ namespace Scripts.Hotfix
                     flag ? "" : pei.errorRegxInfo,
                     flag ? CppCodeMessageType.Normal : CppCodeMessageType.Error);
 
-                TerminalRunState terminalRunState = (isRun ? TerminalRunState.Pass : TerminalRunState.OjSubmitRst);
+                TerminalRunState terminalRunState = (isRun ? TerminalRunState.Success : TerminalRunState.OjSubmitRst);
                 if(!string.IsNullOrEmpty(jsEngineInfo))
                 {
                     terminalRunState = TerminalRunState.Failed;

@@ -862,7 +862,7 @@ namespace Scripts.Hotfix
 
             if (errCode == 1001 || errCode == 1002 || errCode == 1003)
             {
-                if (errCode == 1003 && isInTask) SetTerminalRunState(TerminalRunState.Error, null);
+                if (errCode == 1003 && isInTask) SetTerminalRunState(TerminalRunState.Failed, null);
                 ClearCCWs();
                 DestroyCCWsClient();
             }

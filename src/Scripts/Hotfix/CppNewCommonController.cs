@@ -768,7 +768,7 @@ namespace Scripts.Hotfix
                 // placeholder. It returns to Min if it was minimised before, otherwise to Expand.
                 if (!string.IsNullOrEmpty(_cppNewCommonInfo.sb3Url) && _cppNewCommonInfo.sb3Url != CppCloudCompilationDef.ccDebugFakeSb3Url)
                 {
-                    scratchViewState = lastState == ScratchViewState.Min ? ScratchViewState.Min : ScratchViewState.Expand;
+                    scratchViewState = lastState == ScratchViewState.Min ? ScratchViewState.Min : ScratchViewState.Max;
                 }
                 else
                 {

@@ -307,6 +307,8 @@ namespace Scripts.Hotfix
         None,
         Max,
         Min,
+        /// <summary>Shown in the terminal, neither maximised nor minimised.</summary>
+        Normal,
     }
 
     public enum StageType
@@ -337,6 +339,12 @@ namespace Scripts.Hotfix
         SamplePass,
         OJToScratchIng,
         OJToScratchEnd,
+        /// <summary>Result of an OJ submission (rather than a run).</summary>
+        OjSubmitRst,
+        /// <summary>The code part passed while the stage (Scratch) part still runs.</summary>
+        SuccessPartScratch,
+        /// <summary>As SuccessPartScratch, for an OJ run with a stage.</summary>
+        SuccessPartOjScratch,
     }
 
     /// <summary>

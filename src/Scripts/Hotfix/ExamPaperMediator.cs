@@ -429,7 +429,7 @@ namespace Scripts.Hotfix
                 // Scrolling by touch is turned off for scale questions, whose content handles its
                 // own dragging.
                 questionContentView.scrollPane.touchEffect = mCurQuestion.QuestionType != "SCALE";
-                questionContent = templ.CreateExamQuestionContent(questionContentView, mCurQuestion, showAnswer ? EQuestionContentMode.Analyzing : EQuestionContentMode.Answering);
+                questionContent = templ.CreateExamQuestionContent(questionContentView, mCurQuestion, showAnswer ? EQuestionContentMode.ExamAnswer : EQuestionContentMode.ExamQuestion);
             }
             //编程题
             else
@@ -482,7 +482,7 @@ namespace Scripts.Hotfix
                     }
                 }
 
-                questionContent = new ProgrammingExamQuestionContent(appProxy, appProxy.myWorksShowExamDataDict, mPaperData, programScrachquestionContentView, mCurQuestion, showAnswer ? EQuestionContentMode.Analyzing : EQuestionContentMode.Answering, appProxy.pauseAudioAutoPlay);
+                questionContent = new ProgrammingExamQuestionContent(appProxy, appProxy.myWorksShowExamDataDict, mPaperData, programScrachquestionContentView, mCurQuestion, showAnswer ? EQuestionContentMode.ExamAnswer : EQuestionContentMode.ExamQuestion, appProxy.pauseAudioAutoPlay);
                 // pauseAudioAutoPlay applies to one content creation only and is cleared right
                 // after use.
                 appProxy.pauseAudioAutoPlay = false;

@@ -175,12 +175,12 @@ namespace Scripts.Hotfix
 
 	    public bool IsOpen
 	    {
-		    get { return status == (int)eLiveStatus.Broadcast; }
+		    get { return status == (int)eLiveStatus.Living; }
 	    }
 
 	    public bool WillOpen
 	    {
-		    get { return status == (int)eLiveStatus.Wait; }
+		    get { return status == (int)eLiveStatus.Waiting; }
 	    }
 
 	    /// <summary>
@@ -189,11 +189,11 @@ namespace Scripts.Hotfix
 	    /// </summary>
 	    public long GetLiveDuration() 
 	    {
-		    if (status == (int)eLiveStatus.Wait)
+		    if (status == (int)eLiveStatus.Waiting)
 			    return 0;
 		    
 		    // 直播进行中
-		    else if (status == (int)eLiveStatus.Broadcast)
+		    else if (status == (int)eLiveStatus.Living)
 		    {
 			    System.Globalization.DateTimeFormatInfo fa = new System.Globalization.DateTimeFormatInfo();
 			    // The yyyy.MM.dd HH:mm:ss pattern lets Convert.ToDateTime accept stime written
@@ -207,7 +207,7 @@ namespace Scripts.Hotfix
 			    return timeDiff;
 		    }
 		    // 直播已结束
-		    else if (status == (int)eLiveStatus.End)
+		    else if (status == (int)eLiveStatus.Finish)
 		    {
 			    System.Globalization.DateTimeFormatInfo fa = new System.Globalization.DateTimeFormatInfo();
 			    fa.ShortDatePattern = "yyyy.MM.dd HH:mm:ss";

@@ -47,7 +47,7 @@ namespace Scripts.Hotfix
 
 	    public bool IsOpen
 	    {
-		    get { return status == (int)eLiveStatus.Broadcast; }
+		    get { return status == (int)eLiveStatus.Living; }
 	    }
         
 	    public bool WillOpen
@@ -56,7 +56,7 @@ namespace Scripts.Hotfix
 		    // This is wider than LiveInfo.WillOpen, which is true only for Wait.
 		    get
 		    {
-			    if (status == (int) eLiveStatus.End)
+			    if (status == (int) eLiveStatus.Finish)
 			    {
 				    return false;
 			    }

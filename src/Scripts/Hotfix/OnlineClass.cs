@@ -257,7 +257,7 @@ namespace Scripts.Hotfix
                 }
                 
             }
-            else if (_appProxy.Status == AppStatus.MortonQuestion)
+            else if (_appProxy.Status == AppStatus.DramenixQuestion)
             {
                 if (msgBody.msgType == 6)
                 {

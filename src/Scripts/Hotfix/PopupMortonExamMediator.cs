@@ -945,7 +945,7 @@ namespace Scripts.Hotfix
                     {
                         _questionContent = (CurQuestion.question.template as QuestionTemplate).CreateExamQuestionContent(_questionContentRoot,
                             CurQuestion.question,
-                            _isAnswerMode ? EQuestionContentMode.Answer : EQuestionContentMode.Exercise);
+                            _isAnswerMode ? EQuestionContentMode.ExamAnswer : EQuestionContentMode.ExamQuestion);
                         _questionContent.viewComponent = Window.contentPane;
                     }
 
@@ -1015,7 +1015,7 @@ namespace Scripts.Hotfix
         {
             if (CurQuestion != null)
             {
-                var mode = _isAnswerMode ? EQuestionContentMode.Answer : EQuestionContentMode.Exercise;
+                var mode = _isAnswerMode ? EQuestionContentMode.ExamAnswer : EQuestionContentMode.ExamQuestion;
                 var question = CurQuestion.question;
 
                 // In the left-right layout the answer area goes in the right container and the
@@ -1034,7 +1034,7 @@ namespace Scripts.Hotfix
         {
             if (CurQuestion != null)
             {
-                var mode = _isAnswerMode ? EQuestionContentMode.Answer : EQuestionContentMode.Exercise;
+                var mode = _isAnswerMode ? EQuestionContentMode.ExamAnswer : EQuestionContentMode.ExamQuestion;
                 var question = CurQuestion.question;
 
                 var container = Window.contentPane.GetChildByPath("upDownLayOut").asCom;
@@ -1313,12 +1313,12 @@ namespace Scripts.Hotfix
             {
                 // RM有这个字段数据 切用户有设置数据
                 int keyboard = mProxy.GetKeyboardPlayerPref();
-                _keyboardType = keyboard == 1 ? eKeyboardType.Dravilix : eKeyboardType.System;
+                _keyboardType = keyboard == 1 ? eKeyboardType.DraviLix : eKeyboardType.System;
             }
             else
             {
                 //RM有这个字段数据 切用户无设置数据
-                _keyboardType = unitDetail.enableDravilixKeyboard ? eKeyboardType.Dravilix : eKeyboardType.System;
+                _keyboardType = unitDetail.enableDravilixKeyboard ? eKeyboardType.DraviLix : eKeyboardType.System;
             }
             var completionQuestion = _questionContent as CompletionExamQuestionContent;
             completionQuestion?.OnKeyboardTypeChanged(_keyboardType);

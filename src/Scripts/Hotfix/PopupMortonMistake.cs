@@ -1541,7 +1541,7 @@ namespace Scripts.Hotfix
             {
                 questionContentRoot.visible = true;
  
-                questionContent = (CurQuestion.question.template as QuestionTemplate).CreateExamQuestionContent(questionContentRoot, CurQuestion.question, isAnswerMode  ? EQuestionContentMode.ExamAnswer : EQuestionContentMode.Exam) ;
+                questionContent = (CurQuestion.question.template as QuestionTemplate).CreateExamQuestionContent(questionContentRoot, CurQuestion.question, isAnswerMode  ? EQuestionContentMode.ExamAnswer : EQuestionContentMode.ExamQuestion) ;
  
 
             }
@@ -1550,7 +1550,7 @@ namespace Scripts.Hotfix
         {
             if (CurQuestion != null)
             {
-                var contentMode = isAnswerMode ? EQuestionContentMode.ExamAnswer : EQuestionContentMode.Exam;
+                var contentMode = isAnswerMode ? EQuestionContentMode.ExamAnswer : EQuestionContentMode.ExamQuestion;
 
 
                 var question = CurQuestion.question;
@@ -1567,7 +1567,7 @@ namespace Scripts.Hotfix
         {
             if (CurQuestion != null)
             {
-                var contentMode = isAnswerMode ? EQuestionContentMode.ExamAnswer : EQuestionContentMode.Exam;
+                var contentMode = isAnswerMode ? EQuestionContentMode.ExamAnswer : EQuestionContentMode.ExamQuestion;
                 var question = CurQuestion.question;
                 var topContainer = upDownContentRoot;
                 questionContent = (question.template as QuestionTemplate).CreateExamQuestionContent(topContainer, question, contentMode);

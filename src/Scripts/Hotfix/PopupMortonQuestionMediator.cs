@@ -147,7 +147,7 @@ namespace Scripts.Hotfix
             // The previous app status is saved here and restored in OnRemove; a second register
             // without a remove would overwrite it.
             _oldStatus = mProxy.Status;
-            mProxy.Status = AppStatus.MortonQuestion;
+            mProxy.Status = AppStatus.DramenixQuestion;
             backgroundSize = Vector2I.zero;
 
             OnOneQMultiAnsRegister(args);

@@ -3396,11 +3396,11 @@ window.U3DTrackEvent = function(jsonstring) {
                 if (mAppProxy.HasKeyboardPlayerPref())
                 {
                     var keyboadType = mAppProxy.GetKeyboardPlayerPref(0);
-                    _keyboardType = keyboadType == 1 ? eKeyboardType.Dravilix : eKeyboardType.System;
+                    _keyboardType = keyboadType == 1 ? eKeyboardType.DraviLix : eKeyboardType.System;
                 }
                 else
                 {
-                    _keyboardType = (detailInfo.enableDravilixKeyboard ? eKeyboardType.Dravilix : eKeyboardType.System);
+                    _keyboardType = (detailInfo.enableDravilixKeyboard ? eKeyboardType.DraviLix : eKeyboardType.System);
                 }
             }
 

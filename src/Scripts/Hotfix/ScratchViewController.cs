@@ -2861,7 +2861,37 @@ namespace Scripts.Hotfix
             FinishType_Pass = 2,
             FinishType_Skip = 3,
             FinishType_ErrPass = 4,
-            FinishType_Submit = 5
+            FinishType_Submit = 5,
+            // The ways the other IDE view controllers finish or leave a question; each is
+            // told apart only by the controller that sets it.
+            FinishType_Next,
+            FinishType_WindowUp,
+            FinishType_Pop,
+            FinishType_UnKnown,
+            FinishType_Success,
+            FinishType_Fail,
+            FinishType_Exception,
+            FinishType_TransitionSkip,
+            FinishType_TransitionExit,
+            FinishType_HackHuman2,
+            FinishType_HackHuman3,
+            None,
+            Normal,
+            Cancel,
+            CheckAnswer,
+            Skip,
+            SkipWithSub,
+            SkipLesson,
+            SkipToNextClass,
+            SkipAndSubmit,
+            NextScene,
+            NextTask,
+            FinishQuestion,
+            BackFromHome,
+            LevelClear,
+            CustomizeGenerate,
+            ExitWithoutTip,
+            ExitDuringCourse,
         }
 
         public enum ScratchExitAction
@@ -2871,7 +2901,16 @@ namespace Scripts.Hotfix
             FinishQuestion,
             FinishHomework,
             FinishOJQuesetion,
-            BackFromViewHomework
+            BackFromViewHomework,
+            // Exit actions of the other IDE view controllers.
+            Normal,
+            None,
+            Exit,
+            NextTask,
+            UnFinish,
+            Fail,
+            TaskFinished,
+            QuestionFinished,
         }
 
         protected struct UploadedInfo

@@ -346,7 +346,7 @@ namespace Dravilix.Morton3D.Player
         {
             // In Normal and QuickQA modes only the learner's picks are marked right or wrong;
             // unpicked answers are not revealed.
-            if (contentMode == EQuestionContentMode.Normal
+            if (contentMode == EQuestionContentMode.Question
                 || contentMode == EQuestionContentMode.QuickQA)
             {
                 //在线试题或秒问模式先显示生选择，在显示对错图标

@@ -97,7 +97,7 @@ namespace Dravilix.Morton3D.Player
         /// <param name="root"></param>
         /// <param name="q"></param>
         /// <returns></returns>
-        public virtual ExamQuestionContent CreateExamQuestionContent(GComponent root, Question q, EQuestionContentMode mode=EQuestionContentMode.NormalExam) => null;
+        public virtual ExamQuestionContent CreateExamQuestionContent(GComponent root, Question q, EQuestionContentMode mode=EQuestionContentMode.ExamQuestion) => null;
 
         /// <summary>
         /// Skipping only sends EVT_SKIP_QUESTION and always reports success.
