@@ -1048,6 +1048,15 @@ namespace Scripts.Hotfix
         // read; each starts at the value that its first reader expects.
 
         // --- user and session ---
+        // PlayerPrefs keys of the saved login (beside "USERID").
+        public const string TokenKey = "LOGINTOKEN";
+        public const string TeacherModeTokenKey = "TEACHER_MODE_TOKEN";
+        public const string TeacherModeUserID = "TEACHER_MODE_USERID";
+        public const string LOGINPHONE = "LOGINPHONE";
+
+        /// <summary>The registered AppProxy (null before it is registered).</summary>
+        public static AppProxy Instance => VeryFacade.Instance.RetrieveProxy(Name) as AppProxy;
+
         private long userid;
         private static bool isChecking;
         private (string, string, string, string) _variables = ("", "", "", "");
@@ -1164,6 +1173,23 @@ namespace Scripts.Hotfix
         private int voiceIndex;
         private int imageIndex;
         private int textIndex;
+
+        /// <summary>
+        /// Whether an IM message comes from the teacher of the cached class: the sender is
+        /// "teacher:&lt;teacherId&gt;", the form in which messages to the teacher are addressed.
+        /// False while no class info is loaded.
+        /// </summary>
+        public bool IsCurrentTeacherMsg(string sender)
+        {
+            return _classInfo != null && sender == $"teacher:{_classInfo.teacherId}";
+        }
+
+        /// <summary>The homework data of a unit fetched so far, or null.</summary>
+        public MyWorkUnitData GetUnitData(int unitId)
+        {
+            unitDataDic.TryGetValue(unitId, out var data);
+            return data;
+        }
 
         #endregion
     }

@@ -816,7 +816,7 @@ namespace Scripts.Hotfix
                     _appProxy.courseProxy.CourseInfo.TryBeforeTrackClassEnd(out var isTrack);
                     if (isTrack)
                     {
-                        _appProxy.status = AppStatus.InClass;
+                        _appProxy.Status = AppStatus.InClass;
                         var track = _appProxy.editHomeworkContext.submitTryCount == 1 ? "print" : "single_ques";
                         _appProxy.courseProxy.LearningProxy.TrackClassEnter(track);
                     }

@@ -430,7 +430,7 @@ namespace Scripts.Hotfix
                 _isStopRun = false;
                 
                 var rt = CppStudentAPI.POST("/python/run/code/api",
-                    $"{{\"code\": {JsonUtility.ToJson(resultCode)}, \"stu_id\": {_appProxy.UserId}, \"time_out\":99999, \"class_id\":-1, \"XL_TOKEN\":\"{_appProxy.Token}\", \"lang\": \"C++\"}}");
+                    $"{{\"code\": {JsonUtility.ToJson(resultCode)}, \"stu_id\": {_appProxy.UserId}, \"time_out\":99999, \"class_id\":-1, \"XL_TOKEN\":\"{_appProxy.AccessToken}\", \"lang\": \"C++\"}}");
 
                 var jsErrorSuccessRt = new TaskCompletionSource<string>();
                 // The continuation lambda is async, so ContinueWith hands back the outer task,
@@ -740,7 +740,7 @@ namespace Scripts.Hotfix
             {
                 Facade.SendNotification("EVT_COMP_ANSWER", answer);
             }
-            var rt = CppStudentAPI.POST("/python/run/code/api", $@"{{""code"":{JsonUtility.ToJson(resultCode)}, ""stu_id"":{_appProxy.UserId}, ""time_out"":99999, ""XL_TOKEN"":""{_appProxy.Token}"", ""is_submit"":true}}");
+            var rt = CppStudentAPI.POST("/python/run/code/api", $@"{{""code"":{JsonUtility.ToJson(resultCode)}, ""stu_id"":{_appProxy.UserId}, ""time_out"":99999, ""XL_TOKEN"":""{_appProxy.AccessToken}"", ""is_submit"":true}}");
             var isSuccess = false;
             await rt.ContinueWith(async task =>
             {

@@ -544,13 +544,13 @@ namespace Scripts.Hotfix
 
                     if (m_proxy.UsePublicRtcKey == true)
                     {
-                        LogInfoInMsg loginfo = new LogInfoInMsg(_rc.channelId, m_proxy.GetUserID(), LogInfoInMsg.MessageLevel.Info,
+                        LogInfoInMsg loginfo = new LogInfoInMsg(_rc.channelId, m_proxy.UserId, LogInfoInMsg.MessageLevel.Info,
                             "正在使用App默认RTC配置" , DateTime.Now);
                         m_proxy.AddGroupLiveRoomLog(loginfo);
                     }
                     else
                     {
-                        LogInfoInMsg loginfo = new LogInfoInMsg(_rc.channelId, m_proxy.GetUserID(), LogInfoInMsg.MessageLevel.Info,
+                        LogInfoInMsg loginfo = new LogInfoInMsg(_rc.channelId, m_proxy.UserId, LogInfoInMsg.MessageLevel.Info,
                             "未使用App默认RTC配置" , DateTime.Now);
                         m_proxy.AddGroupLiveRoomLog(loginfo);
                     }
@@ -568,7 +568,7 @@ namespace Scripts.Hotfix
                     m_rtcEngine_group.enterRoom(ref trtcParam, TRTCAppScene.TRTCAppSceneLIVE);
                     UnityEngine.Debug.LogFormat("JoinLiveRoomGroup {0} {1}", GroupLiveRoomRc.channelId, GroupLiveRoomRc.localUid);
 
-                    LogInfoInMsg loginfo2 = new LogInfoInMsg(_rc.channelId, m_proxy.GetUserID(), LogInfoInMsg.MessageLevel.Info,
+                    LogInfoInMsg loginfo2 = new LogInfoInMsg(_rc.channelId, m_proxy.UserId, LogInfoInMsg.MessageLevel.Info,
                         "JoinLiveRoomGroup " + GroupLiveRoomRc.channelId + " " + GroupLiveRoomRc.localUid, DateTime.Now);
                     m_proxy.AddGroupLiveRoomLog(loginfo2);
                 }
