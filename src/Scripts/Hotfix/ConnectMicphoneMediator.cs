@@ -952,6 +952,17 @@ namespace Scripts.Hotfix
         public static bool IsHandleAudioConflict = true;
 
         /// <summary>
+        /// Records the new call state and applies it to the players: an incoming call (Call)
+        /// pauses the course video, an ongoing call scales the volumes by VolumeScaleFactory, and
+        /// None or Refuse restore them.
+        /// </summary>
+        public static void HandleAudioAndVideoConflict(UserConnectMicphoneState state)
+        {
+            CurreUserConnectMicphoneState = state;
+            HandleVideoConflict(VolumeScaleFactory, state == UserConnectMicphoneState.Call);
+        }
+
+        /// <summary>
         /// Applies ducking according to the static call state, which is set elsewhere. While
         /// ringing with isCall true, course video is paused. While ringing with isCall false, the
         /// video volume is scaled. The course video player takes priority over the other player.

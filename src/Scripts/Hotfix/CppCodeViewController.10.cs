@@ -112,7 +112,7 @@ namespace Scripts.Hotfix
             this.isIdeFocus = false;
             // Releasing Shift on blur is done only for the PC browser with a live native browser,
             // so a Shift held when focus left is not left pressed.
-            PCEmbeddedBrowser pcBrowser = this.browser as PCEmbeddedBrowser;
+            PCEmbeddedBrowser pcBrowser = this.IdeBrowser as PCEmbeddedBrowser;
             if (pcBrowser != null && pcBrowser.NativeBrowser != null)
                 pcBrowser.NativeBrowser.PressKey(KeyCode.LeftShift, KeyAction.Release);
         }
@@ -133,7 +133,7 @@ namespace Scripts.Hotfix
             // The value is placed inside a double-quoted JavaScript string literal, so backslash
             // is escaped first; escaping it after the quote would double the backslashes added for
             // quotes and newlines. A value of a"b becomes ScratchRunEnd("a\"b").
-            this.browser?.EvaluateJavaScript(funcName + "(\"" + escaped + "\")", (Action<string>)(data => { }), false);
+            this.IdeBrowser?.EvaluateJavaScript(funcName + "(\"" + escaped + "\")", (Action<string>)(data => { }), false);
         }
 
         private void OnSetScratchVariable(ZenFulcrum.EmbeddedBrowser.JSONNode args)
@@ -225,7 +225,7 @@ namespace Scripts.Hotfix
                 this.isOJCompileIng = false;
                 return;
             }
-            if (this.browser == null)
+            if (this.IdeBrowser == null)
             {
                 global::IL2Log.LogError("window.SetError browser 为 null，释放锁", TAG);
                 this.isOJCompileIng = false;
@@ -234,7 +234,7 @@ namespace Scripts.Hotfix
             // The error type is only known on the page, so the handling continues in the callback.
             // Only "syntax_error" is handled; any other type leaves isOJCompileIng set by this
             // method.
-            this.browser.EvaluateJavaScript("window.GetCPPErrorType()", (Action<string>)(errorType =>
+            this.IdeBrowser.EvaluateJavaScript("window.GetCPPErrorType()", (Action<string>)(errorType =>
             {
                 if (errorType == "syntax_error")
                 {

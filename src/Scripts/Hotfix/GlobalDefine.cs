@@ -7,6 +7,9 @@ namespace Scripts.Hotfix
     /// </summary>
     public static class GlobalDefine
     {
+        /// <summary>Phone country code used when none is chosen (China).</summary>
+        public const string DEFAULT_COUNTRY_CODE = "86";
+
         /// <summary>
         /// HT聊天的平台
         /// </summary>

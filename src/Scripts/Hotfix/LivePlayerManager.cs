@@ -17,6 +17,12 @@ namespace Scripts.Hotfix
     {
         public static LivePlayerManager Instance = new LivePlayerManager();
 
+        // Notifications about the teacher in the live room (the names the live-room mediators
+        // listen for).
+        public const string EVENT_LIVE_ROOM_TEACHER_STATE = "EVENT_LIVE_ROOM_TEACHER_STATE";
+        public const string EVENT_LIVE_ROOM_CAMERA = "EVENT_LIVE_ROOM_CAMERA";
+        public const string EVENT_LIVE_ROOM_TEACHER_MIC_STATE = "EVENT_LIVE_ROOM_TEACHER_MIC_STATE";
+
         // rtc类型
         public eStudentRtcType StudentRtcType;
 

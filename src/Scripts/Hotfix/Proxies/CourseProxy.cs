@@ -30,6 +30,8 @@ namespace Scripts.Hotfix.Proxies
         public const string EVENT_CHANGE_SCENE = "EVENT_CHANGE_SCENE";
         public const string EVENT_ENTER_CALCULUS = "EVENT_ENTER_CALCULUS";
         public const string EVENT_EXIT_CALCULUS = "EVENT_EXIT_CALCULUS";
+        /// <summary>Asks the device to lock its screen (offline version).</summary>
+        public const string CMD_LOCK_SCREEN = "CMD_LOCK_SCREEN";
         public const string EVENT_ENTER_QUESTION = "EVENT_ENTER_QUESTION";
         public const string EVENT_LEAVE_QUESTION = "EVENT_LEAVE_QUESTION";
         public const string EVENT_ENTER_SCRATCH_EXAM = "EVENT_ENTER_SCRATCH_EXAM";
