@@ -125,6 +125,9 @@ namespace Scripts.Hotfix{
         /// OnRegister runs from the constructor, so every field it sets is ready as soon as the
         /// controller exists.
         /// </summary>
+        /// <summary>The class view's root component.</summary>
+        public GComponent View => ViewComponent;
+
         public ClassViewController(GComponent view, VeryMediator mediator) : base(view, mediator)
         {
             OnRegister(null);

@@ -13,6 +13,9 @@ namespace Scripts.Hotfix
         /// </summary>
         private Dictionary<int, SubjectData> _subjectDataDic;
         public int LearningSubjectId { get; set; }
+
+        /// <summary>The subjects held, in the order they were added (a fresh list each time).</summary>
+        public List<SubjectData> SubjectList => new List<SubjectData>(_subjectDataDic.Values);
         public int LearningTemplateId { get; set; }
         public int LearningLevelId { get; set; }
 

@@ -158,7 +158,7 @@ namespace Scripts.Hotfix
                 // The flag is checked again after the delay so no increment lands after the stage
                 // has stopped.
                 if (!_stageBegun) break;
-                var cur = EventManager.GetEventSafe("stage.duration");
+                var cur = EventManager.Get("stage.duration");
                 // A value that is not a number resets the counter to 0 instead of throwing; "7"
                 // becomes "8".
                 var val = int.TryParse(cur, out var c) ? c + 1 : 0;
@@ -177,7 +177,7 @@ namespace Scripts.Hotfix
                 // The input wait may end during the delay; checking again keeps the counter from
                 // moving after that.
                 if (!isWaitingInput) break;
-                var cur = EventManager.GetEventSafe("code.duration");
+                var cur = EventManager.Get("code.duration");
                 var val = int.TryParse(cur, out var c) ? c + 1 : 0;
                 EventManager.FireEvent("code.duration", val.ToString());
             }
@@ -202,7 +202,7 @@ namespace Scripts.Hotfix
                 // unavailable.
                 if (ruleProxy == null || !ruleProxy.IsLoaded) break;
 
-                var cur = EventManager.GetEventSafe(RuleConstants.EventIdClientH5Duration);
+                var cur = EventManager.Get(RuleConstants.EventIdClientH5Duration);
                 // Same step rule as the other tickers: a non-numeric value restarts at 0,
                 // otherwise it grows by one.
                 var val = int.TryParse(cur, out var c) ? c + 1 : 0;

@@ -58,5 +58,15 @@ namespace Dravilix.Morton3D.Player
         }
 
         public virtual void Update() { }
+
+        /// <summary>
+        /// 创建考试绘制的内容
+        /// (the view that shows this question in an exam, mistake book or question popup; null
+        /// for templates that have none)
+        /// </summary>
+        /// <param name="root"></param>
+        /// <param name="q"></param>
+        /// <returns></returns>
+        public virtual ExamQuestionContent CreateExamQuestionContent(FairyGUI.GComponent root, Question q, EQuestionContentMode mode = EQuestionContentMode.ExamQuestion) => null;
     }
 }

@@ -92,14 +92,6 @@ namespace Dravilix.Morton3D.Player
         }
 
         /// <summary>
-        /// 创建考试绘制的内容
-        /// </summary>
-        /// <param name="root"></param>
-        /// <param name="q"></param>
-        /// <returns></returns>
-        public virtual ExamQuestionContent CreateExamQuestionContent(GComponent root, Question q, EQuestionContentMode mode=EQuestionContentMode.ExamQuestion) => null;
-
-        /// <summary>
         /// Skipping only sends EVT_SKIP_QUESTION and always reports success.
         /// </summary>
         public override bool SkipQuestion()
