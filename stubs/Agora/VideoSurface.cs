@@ -37,6 +37,12 @@ namespace Agora.Rtc
             SourceType = sourceType;
         }
 
+        /// <summary>Changes whose video is shown (same as SetForUser).</summary>
+        public void ChangeUserInfo(uint uid, string channelId = "", VIDEO_SOURCE_TYPE sourceType = VIDEO_SOURCE_TYPE.VIDEO_SOURCE_CAMERA_PRIMARY)
+        {
+            SetForUser(uid, channelId, sourceType);
+        }
+
         /// <summary>Turns the surface on or off.</summary>
         public void SetEnable(bool enable)
         {

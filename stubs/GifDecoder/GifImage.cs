@@ -12,5 +12,11 @@ namespace GifDecoder
 
         /// <summary>How long the frame shows, in seconds.</summary>
         public float DelaySeconds;
+
+        /// <summary>The delay, with the browsers' rule for too-short delays: under 0.02 s counts as 0.1 s.</summary>
+        public float SafeDelaySeconds
+        {
+            get { return DelaySeconds < 0.02f ? 0.1f : DelaySeconds; }
+        }
     }
 }

@@ -8,7 +8,7 @@ using UnityEngine;
 namespace GifDecoder
 {
     /// <summary>A GIF file read block by block.</summary>
-    public class GifStream
+    public class GifStream : IDisposable
     {
         /// <summary>The kind of block that comes next.</summary>
         public enum Token
@@ -53,7 +53,7 @@ namespace GifDecoder
         {
             this.data = data ?? new byte[0];
             Header = new GifHeader();
-            ReadHeader();
+            ParseHeader();
         }
 
         /// <summary>The logical screen size and colours.</summary>
@@ -98,6 +98,19 @@ namespace GifDecoder
         public bool HasMoreData
         {
             get { return CurrentToken != Token.EndOfFile; }
+        }
+
+        /// <summary>Reads the header (already read when the stream was made) and returns it.</summary>
+        public GifHeader ReadHeader()
+        {
+            return Header;
+        }
+
+        /// <summary>Drops the decoded canvas.</summary>
+        public void Dispose()
+        {
+            canvas = null;
+            previous = null;
         }
 
         /// <summary>Goes back to the first frame and clears the canvas.</summary>
@@ -223,7 +236,7 @@ namespace GifDecoder
             return image;
         }
 
-        private void ReadHeader()
+        private void ParseHeader()
         {
             if (data.Length < 13 || data[0] != 'G' || data[1] != 'I' || data[2] != 'F')
             {

@@ -34,6 +34,12 @@ namespace trtc
             StreamType = streamType;
         }
 
+        /// <summary>Whether this render is on and shows <paramref name="userId"/>.</summary>
+        public bool IsRenderEnable(string userId)
+        {
+            return Enabled && UserId == (userId ?? "");
+        }
+
         public void SetEnable(bool enable)
         {
             Enabled = enable;

@@ -93,6 +93,12 @@ namespace ZenFulcrum.EmbeddedBrowser
             }
         }
 
+        /// <summary>The value as JSON text (same as <see cref="AsJSON"/>).</summary>
+        public string ToJSON()
+        {
+            return AsJSON;
+        }
+
         /// <summary>The value converted to <typeparamref name="T"/>.</summary>
         public T As<T>()
         {
