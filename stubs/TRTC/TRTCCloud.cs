@@ -9,7 +9,7 @@ using System.Threading;
 namespace trtc
 {
     /// <summary>A local-only TRTC cloud.</summary>
-    public class TRTCCloud : ITRTCCloud, ITXDeviceManager, ITXAudioEffectManager
+    public class TRTCCloud : ITRTCCloud, ITXDeviceManager, ITXAudioEffectManager, IDeprecatedTRTCCloud
     {
         private readonly List<ITRTCCloudCallback> callbacks = new List<ITRTCCloudCallback>();
         private readonly SynchronizationContext context = SynchronizationContext.Current;
@@ -185,6 +185,10 @@ namespace trtc
         }
 
         public void enableVoiceEarMonitor(bool enable)
+        {
+        }
+
+        public void setVideoEncoderMirror(bool mirror)
         {
         }
 
