@@ -116,15 +116,6 @@ namespace FairyGUI
         private void DispatchOnChanged()
         {
             DispatchEvent("onChanged");
-            if (gOwner != null)
-            {
-                gOwner.DispatchEvent("onChanged");
-            }
-        }
-
-        public GObject[] GetChildren()
-        {
-            return new GObject[0];
         }
     }
 }
