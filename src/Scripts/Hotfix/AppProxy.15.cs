@@ -9,7 +9,6 @@ using LitJson;
 using PartyGames;
 using PartyGames.MusicTable;
 using Scripts.Application;
-using UnityEditor.U2D.Common;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Light;

@@ -13,7 +13,6 @@ using VeryFS.Creation.Common;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
 using VeryFS.Creation.Runtime;
-using UnityEngine.GameFoundation;
 using Scripts.Application;
 using GameFoundationInstance = VeryFS.Framework.Runtime.MVC.GameFoundation;
 using GameFoundation = UnityEngine.GameFoundation.GameFoundation;

@@ -25,7 +25,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using UnityEngine;
-using UnityEngine.Scripting;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Common;
 using VeryFS.Framework.Network;

@@ -4,7 +4,6 @@ using System.Linq;
 using FairyGUI;
 using VeryFS.Framework.App;
 using LitJson;
-using UnityEditor.VersionControl;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Requests;

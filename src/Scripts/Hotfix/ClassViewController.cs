@@ -22,7 +22,6 @@ using LitJson;
 using PureMVC.Interfaces;
 using PureMVC.Patterns.Proxy;
 using UnityEngine;
-using UnityEngine.Serialization;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.Http;

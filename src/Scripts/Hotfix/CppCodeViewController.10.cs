@@ -25,8 +25,6 @@ using Scripts.Application;
 using Scripts.ScratchIDE;
 using Scripts.ScratchIDE.Proxy;
 using UniScratch;
-using UnityEngine.Scripting;
-using UnityEngine.Windows.WebCam;
 using LitJson;
 using MessageType = ScratchIDE.Proxy.MessageType;
 

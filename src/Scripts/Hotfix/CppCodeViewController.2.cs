@@ -6,7 +6,6 @@ using ArchiveModule;
 using BestHTTP;
 using DG.Tweening;
 using FairyGUI;
-using FairyGUI.Dynamic;
 using GameFramework;
 using GameMain;
 using GameMain.Modules;

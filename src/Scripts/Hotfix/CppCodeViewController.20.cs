@@ -1,10 +1,8 @@
 using System;
 using Cysharp.Text;
 using FairyGUI;
-using FairyGUI.Dynamic;
 using FairyGUI.Dynamic.Parser;
 using FairyGUI.Utils;
-using FairyGUI.Voice;
 using Dravilix.Morton3D;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.CPP;

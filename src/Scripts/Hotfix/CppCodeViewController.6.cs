@@ -32,7 +32,6 @@ using UnityEngine.SceneManagement;
 using Scripts.ScratchIDE;
 using Dll.Lib.Agora;
 using UnityEngine.Networking;
-using UnityEngine.Scripting;
 using VeryFS.Framework.Runtime;
 
 namespace Scripts.Hotfix

@@ -10,7 +10,6 @@ using Scripts.Application;
 using Scripts.ScratchIDE;
 using Scripts.ScratchIDE.Proxy;
 using UnityEngine;
-using UnityEngine.Diagnostics;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;

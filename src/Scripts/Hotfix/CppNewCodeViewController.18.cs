@@ -14,7 +14,6 @@ using System.IO;
 using System.IO.Compression;
 using ExpressionEvaluator;
 using FairyGUI;
-using FairyGUI.Dynamic;
 using Dravilix.Zendenix.YN.Scratch.FairyGui;
 using Scripts.Hotfix.Scripts.Hotfix.View.CppNew;
 using UnityEngine;
@@ -25,7 +24,6 @@ using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.Logger;
 using VeryFS.Utilities.Async;
 using DG.Tweening;
-using UnityEngine.Analytics;
 using File = System.IO.File;
 
 namespace Scripts.Hotfix

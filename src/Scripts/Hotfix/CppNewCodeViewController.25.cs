@@ -50,7 +50,6 @@ using ProtoBuf;
 using Scripts.Hotfix.Machine;
 using Scripts.Hotfix.Proxies.Model.ModelAndView;
 using UnityEngine.Networking;
-using UnityEngine.AddressableAssets;
 
 namespace Scripts.Hotfix
 {

@@ -10,7 +10,6 @@ using Newtonsoft.Json;
 using Scripts.Application;
 using ScratchIDE.Proxy;
 using UnityEngine;
-using UnityEngine.Scripting;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;

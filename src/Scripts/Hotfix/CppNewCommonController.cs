@@ -1,6 +1,5 @@
 using FairyGUI;
 using System;
-using UnityEditor.PackageManager;
 using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.Networking;
@@ -10,7 +9,6 @@ using PureMVC.Interfaces;
 using VeryFS.Framework.App;
 using System.Security.Cryptography;
 using System.Threading;
-using UnityEngine.Assertions;
 using VeryFS.Utilities.Async;
 using Dravilix.Morton3D.Player.CppNew;
 using IL2CPPLog = IL2Log;

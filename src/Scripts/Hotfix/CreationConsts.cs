@@ -2,7 +2,6 @@ using FairyGUI;
 using Hetu.IDE;
 using Hetu.IDE.UI;
 using Scripts.Application;
-using UnityEngine.Scripting;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;

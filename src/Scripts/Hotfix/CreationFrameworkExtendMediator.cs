@@ -6,7 +6,6 @@ using Scripts.Application;
 using Scripts.ScratchIDE.Repository;
 using System;
 using UnityEngine;
-using UnityEngine.Scripting;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;

@@ -22,7 +22,6 @@ namespace Scripts.Hotfix
     using Spine.Unity.Modules;
     using UnityEngine;
     using UnityEngine.Events;
-    using UnityEngine.Serialization;
     using VeryFS.Creation.Common;
     using VeryFS.Creation.Common.Runtime;
     using VeryFS.Creation.Runtime;

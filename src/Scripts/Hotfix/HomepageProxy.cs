@@ -2,7 +2,6 @@ using LitJson;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Android;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 using System;

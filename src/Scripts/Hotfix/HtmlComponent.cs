@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using FairyGUI;
-using FairyGUI.Dynamic;
 using FairyGUI.Utils;
 using UnityEngine;
 using VeryFS.Framework.Runtime.MVC;

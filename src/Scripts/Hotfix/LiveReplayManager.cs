@@ -1,7 +1,6 @@
 using LitJson;
 using System;
 using System.Collections.Generic;
-using UnityEditor;
 using UnityEngine;
 using UnityEngine.Networking;
 using VeryFS.Framework.App;

@@ -13,7 +13,6 @@ using FairyGUI;
 using VeryFS.Framework.Services;
 using Common;
 using ImLib;
-using FairyGUI.Dynamic;
 using Spine.Unity;
 using Scripts.ScratchIDE;
 using VeryFS.Framework.App;

@@ -6,7 +6,6 @@ using ScratchIDE.Menu;
 using Scripts.Application;
 using Scripts.Hotfix.Proxies;
 using UnityEngine;
-using UnityEngine.Diagnostics;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.Extension;
 using VeryFS.Framework.Runtime.MVC;

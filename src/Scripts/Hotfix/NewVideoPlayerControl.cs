@@ -1,6 +1,4 @@
 using FairyGUI;
-using FairyGUI.Dynamic;
-using FairyGUI.UIPlayEffect;
 using FairyGUI.Utils;
 using Newtonsoft.Json.Linq;
 using Scripts.Hotfix.Proxies;

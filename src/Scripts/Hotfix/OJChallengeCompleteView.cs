@@ -1,4 +1,3 @@
-using FairyGUI.UIPlayEffect;
 using FairyGUI.Utils;
 using FairyGUI;
 using Scripts.Hotfix.Proxies;

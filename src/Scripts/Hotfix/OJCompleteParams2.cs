@@ -1,6 +1,5 @@
 using AnimError;
 using FairyGUI;
-using FairyGUI.UIPlayEffect;
 using FairyGUI.Utils;
 using Newtonsoft.Json;
 using Scripts.Hotfix.Proxies;

@@ -5,7 +5,6 @@ using Scripts.Application;
 using Scripts.ScratchIDE.Repository;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Scripting;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;

@@ -4,7 +4,6 @@ using FairyGUI;
 using Spine;
 using Spine.Unity;
 using UnityEngine;
-using UnityEngine.Scripting;
 using System.Collections.Generic;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;

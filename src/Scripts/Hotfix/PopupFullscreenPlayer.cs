@@ -2,7 +2,6 @@ using FairyGUI;
 using UnityEngine;
 using Hetu.IDE;
 using Hetu.Morton3D.Message;
-using UnityEngine.TextCore;
 using VeryFS.Creation.Common;
 using VeryFS.Creation.Runtime;
 using VeryFS.Framework.App;

@@ -3,7 +3,6 @@ using Newtonsoft.Json.Linq;
 using PureMVC.Interfaces;
 using SimpleJSON;
 using System;
-using UnityEditor;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using PureMVC.Interfaces;
 using System;
-using UnityEditor;
 using UnityEngine;
 using UnityEngine.UI;
 using VeryFS.Framework.App;

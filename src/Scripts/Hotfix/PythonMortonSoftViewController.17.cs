@@ -9,7 +9,6 @@ using Action = System.Action;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
-using UnityEngine.Bindings;
 using System.Text;
 using System.Linq;
 using IL2CSharp.Automation.Helper;
@@ -19,7 +18,6 @@ using UnityEngine.EventSystems;
 using ScratchIDE;
 using System.Diagnostics;
 using Object = UnityEngine.Object;
-using UnityEngine.TextCore.LowLevel;
 
 namespace Scripts.Hotfix
 {

@@ -10,7 +10,6 @@ using RenderHeads.Media.AVProVideo;
 using Scripts.Hotfix;
 using Scripts.Hotfix.Proxies;
 using UnityEngine;
-using UnityEngine.Android;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;

@@ -18,7 +18,6 @@ using Scripts.ScratchIDE.Proxy;
 using ScratchIDE.Proxy;
 using SensorsAnalyticsSDK;
 using UnityEngine;
-using UnityEngine.Scripting;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Proxy;
 using VeryFS.Framework.Runtime;

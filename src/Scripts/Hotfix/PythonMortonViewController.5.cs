@@ -15,7 +15,6 @@ using Scripts.ScratchIDE.View.Layout.FloatView;
 using Scripts.ScratchIDE.View.Layout.HardwareView;
 using Scripts.ScratchIDE.View.Widget;
 using Tencent.RTC;
-using TMPro;
 using UnityEngine;
 using UnityEngine.Networking;
 using VeryFS.Framework.Runtime;

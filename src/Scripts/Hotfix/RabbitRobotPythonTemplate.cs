@@ -9,7 +9,6 @@ using System;
 using VeryFS.Hotfix.Utilities;
 using VeryFS.Utilities.Async;
 using Cysharp.Threading.Tasks;
-using UnityEngine.Diagnostics;
 
 namespace Scripts.Hotfix
 {

@@ -9,7 +9,6 @@ using Scripts.ScratchIDE.Proxy;
 using System.Linq;
 using System.Net.NetworkInformation;
 using UnityEngine;
-using UnityEngine.Scripting;
 using VeryFS.Creation.Common;
 using VeryFS.Creation.Runtime;
 using VeryFS.Framework.App;

@@ -9,7 +9,6 @@ using VeryFS.Utilities.Async;
 using VeryFS.Framework.Runtime.FUI.window;
 using System.Collections.Generic;
 using FairyGUI;
-using UnityEngine.Windows;
 using Protocol;
 using Scripts.ScratchIDE.Proxy;
 

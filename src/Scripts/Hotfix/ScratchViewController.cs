@@ -36,7 +36,6 @@ using VeryFS.Framework.Runtime.MVC;
 using DG.Tweening.Core.Easing;
 using Scripts.Hotfix.AICourse;
 using Scripts.Hotfix.Data;
-using UnityEngine.Assertions.Must;
 using __Generated__.Scripts.Hotfix;
 using UnityEngine.UI;
 using UnityEngine.Video;

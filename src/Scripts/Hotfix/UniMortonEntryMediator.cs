@@ -1,7 +1,6 @@
 using VeryFS.Framework.Runtime.MVC;
 using UnityEngine;
 using FairyGUI;
-using TMPro;
 using Scripts.Application;
 using Scripts.ScratchIDE;
 using static Scripts.Application.NotiDefine;

@@ -1,6 +1,5 @@
 using System.IO.Compression;
 using FairyGUI;
-using FairyGUI.Dynamic;
 using LitJson;
 using Scripts.Application;
 using UnityEngine;

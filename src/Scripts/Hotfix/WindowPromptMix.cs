@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using FairyGUI;
-using FairyGUI.Dynamic;
 using LitJson;
 using Scripts.Application;
 using Scripts.Application.Runtime;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using LitJson;
 using Scripts.Hotfix.PuppyBot.Core;
 using UnityEngine;
-using UnityEngine.TextCore;
 using VeryFS.Framework.App;
 using VeryFS.Utilities.Async;
 
