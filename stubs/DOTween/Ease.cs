@@ -1,5 +1,5 @@
-// Stand-in for DOTween's DG.Tweening.Ease and LoopType (the library is not here): the easing curves
-// that tweens and sequences can take, and how loops repeat.
+// Stand-in for DOTween's DG.Tweening.Ease (the library is not here): the easing curves that tweens
+// and sequences can take.
 namespace DG.Tweening
 {
     /// <summary>An easing curve; <see cref="Core.Easing.EaseManager"/> evaluates it.</summary>
@@ -37,16 +37,5 @@ namespace DG.Tweening
         InBounce,
         OutBounce,
         InOutBounce
-    }
-
-    /// <summary>How a looping tween starts each new loop.</summary>
-    public enum LoopType
-    {
-        /// <summary>Each loop starts again from the beginning.</summary>
-        Restart,
-        /// <summary>Every other loop runs backwards.</summary>
-        Yoyo,
-        /// <summary>Each loop goes on from where the last one ended (treated as Restart here).</summary>
-        Incremental
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for UniTask's Cysharp.Threading.Tasks.PlayerLoopTiming and UniTaskStatus (the library
-// is not here): the point of the frame at which a wait resumes, and the state of a task.
+// Stand-in for UniTask's Cysharp.Threading.Tasks.PlayerLoopTiming (the library is not here): the
+// point of the frame at which a wait resumes.
 namespace Cysharp.Threading.Tasks
 {
     /// <summary>Where in the frame a frame-based wait resumes (all run on the frame tick here).</summary>
@@ -19,14 +19,5 @@ namespace Cysharp.Threading.Tasks
         LastPreLateUpdate,
         PostLateUpdate,
         LastPostLateUpdate
-    }
-
-    /// <summary>The state of a <see cref="UniTask"/>.</summary>
-    public enum UniTaskStatus
-    {
-        Pending,
-        Succeeded,
-        Faulted,
-        Canceled
     }
 }

@@ -7,9 +7,6 @@ using Best.HTTP.Response;
 
 namespace Best.HTTP
 {
-    /// <summary>Makes the stream a response body is written to.</summary>
-    public delegate DownloadContentStream DownloadStreamFactory(HTTPRequest request, HTTPResponse response, IDownloadContentBufferAvailable bufferAvailableHandler);
-
     /// <summary>How a response body is received.</summary>
     public class DownloadSettings
     {
@@ -30,25 +27,5 @@ namespace Best.HTTP
 
         /// <summary>Called as body bytes arrive: (request, downloaded, length or -1).</summary>
         public Action<HTTPRequest, long, long> OnDownloadProgress;
-    }
-
-    /// <summary>Time limits of a request.</summary>
-    public class TimeoutSettings
-    {
-        public TimeSpan ConnectTimeout = TimeSpan.FromSeconds(20);
-        public TimeSpan Timeout = TimeSpan.FromSeconds(60);
-    }
-
-    /// <summary>How often a failed request is tried again.</summary>
-    public class RetrySettings
-    {
-        public int MaxRetries = 1;
-    }
-
-    /// <summary>What a request sends.</summary>
-    public class UploadSettings
-    {
-        /// <summary>The body to send, or null.</summary>
-        public Stream UploadStream;
     }
 }
