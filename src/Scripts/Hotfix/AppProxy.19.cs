@@ -7,7 +7,6 @@ using Scripts.Framework.Runtime.SDK;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
-using Tencent;
 using Scripts.Hotfix.Proxies;
 using NativePlatformPlugin;
 using CloudFrameLib;

@@ -39,7 +39,6 @@ using Hotfix.UI.Controllers;
 using Scripts.Hotfix.FindUniverse.Controllers;
 using Scripts.Hotfix.FindUniverse.Views;
 using Scripts.Hotfix.FindUniverse.Motions;
-using ZFBrowser;
 using Scripts.Hotfix.HomeView;
 using Scripts.Hotfix.HomeView.Vote;
 using Scripts.Hotfix.DiagnosticInterface;

@@ -7,7 +7,6 @@ namespace Scripts.Hotfix
 
 	using LitJson;
 
-	using Spine.Unity.Modules.AttachmentTools;
 
 	using UnityEngine;
 	using UnityEngine.Networking;

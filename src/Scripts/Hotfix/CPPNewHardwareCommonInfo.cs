@@ -1,4 +1,3 @@
-using Coffee.UIExtensions;
 using Dravilix.Morton3D.Player;
 using Newtonsoft.Json;
 using VeryFS.Framework.App;

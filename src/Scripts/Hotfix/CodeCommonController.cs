@@ -23,7 +23,6 @@ using VeryFS.Utilities.Async;
 using VeryFS.Utilities.Platform;
 using VeryFS.UtilityUIComponent.Views;
 using WebAPI;
-using ZFBrowser;
 
 namespace Scripts.Hotfix
 {

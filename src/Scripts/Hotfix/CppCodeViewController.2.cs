@@ -17,7 +17,6 @@ using Scripts.Application.Public.Const;
 using Scripts.Application.Public.Util;
 using Scripts.ScratchIDE.Proxy;
 using Scripts.ScratchIDE.Util;
-using UniRx;
 using UnityEngine;
 using UnityEngine.Networking;
 using ZenFulcrum.EmbeddedBrowser;

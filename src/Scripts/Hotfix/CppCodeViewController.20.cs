@@ -1,5 +1,4 @@
 using System;
-using Cysharp.Text;
 using FairyGUI;
 using FairyGUI.Dynamic.Parser;
 using FairyGUI.Utils;

@@ -29,7 +29,6 @@ using Object = System.Object;
 using Scripts.Hotfix;
 using Scripts.Hotfix.Event;
 using Scripts.Hotfix.ScratchIDE.Common.ValueObjects;
-using CSharpMath.Editor.View;
 using Dravilix.Morton3D.Data;
 using Dravilix.Morton3D.Util;
 using FairyGUI.Utils;

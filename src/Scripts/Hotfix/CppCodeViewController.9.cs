@@ -9,7 +9,6 @@ using VeryFS.Framework.Runtime;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
 using System.Net.Http;
-using ZFBrowser;
 using PureMVC.Interfaces;
 using ScratchIDE.Proxy;
 using System.Text.RegularExpressions;

@@ -4,7 +4,6 @@ using UnityEngine;
 using Scripts.Application;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Runtime.Audio;
-using ZFBrowser;
 using UnityEngine.Video;
 using DG.Tweening;
 using UnityEngine.UI;

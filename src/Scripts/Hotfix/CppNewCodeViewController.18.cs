@@ -12,7 +12,6 @@ using SimpleJSON;
 using System;
 using System.IO;
 using System.IO.Compression;
-using ExpressionEvaluator;
 using FairyGUI;
 using Dravilix.Zendenix.YN.Scratch.FairyGui;
 using Scripts.Hotfix.Scripts.Hotfix.View.CppNew;

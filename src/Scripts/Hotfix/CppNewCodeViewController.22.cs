@@ -1,5 +1,4 @@
 using BestHTTP;
-using Cysharp.Text;
 using Mediapipe.Mediapipe_Runtime;
 using Scripts.Application;
 using Scripts.Application.UI;
@@ -28,7 +27,6 @@ using System;
 using System.Collections.Generic;
 using System.Net.Http;
 using BestWebSockets;
-using CSharpMath.SkiaSharp;
 using FairyGUI;
 using DravilixOssFileStorageRuntime;
 using DravilixSocket.Runtime.Http;

@@ -31,7 +31,6 @@ using VeryFS.Utilities.AudioSystem;
 using VeryFS.Utilities.Async;
 using Scripts.Hotfix.AB;
 using Scripts.App.Machine;
-using SensorsAnalytics.Runtime;
 using Scripts.Hotfix.Proxies.Model.UserModel;
 using Scripts.Hotfix.Http;
 using Scripts.ScratchIDE.Model;

@@ -1,4 +1,3 @@
-using cn.sensorsdata.analytics.csharp_sdk;
 
 using System;
 using System.Collections.Generic;

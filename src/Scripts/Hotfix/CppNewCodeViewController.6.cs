@@ -29,7 +29,6 @@ using EventType = PureMVC.Interfaces.EventType;
 using FileSystemExtent = VeryFS.Framework.Runtime.FileSystemExtent;
 using Dravilix.Morton3D.Player;
 using MVCBase;
-using CSharpMath;
 using Dravilix.Morton3D.Proxy.Python;
 using Dravilix.Morton3D.Tools.Path;
 

@@ -24,7 +24,6 @@ using ScratchIDE.Proxy;
 using SensorsAnalytics;
 using Spine;
 using Spine.Unity;
-using UniRx;
 using ICSharpCode.SharpZipLib.Zip; 
 using ICSharpCode.SharpZipLib.Core;
 using Scripts.Hotfix.Util;

@@ -4,7 +4,6 @@ using Cysharp.Threading.Tasks;
 using FairyGUI;
 using Dravilix.Morton3D.Runtime;
 using Newtonsoft.Json.Linq;
-using NativeCamera;
 using Proto;
 using PureMVC.Interfaces;
 using Creation;

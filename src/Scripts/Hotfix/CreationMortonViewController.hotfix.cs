@@ -19,7 +19,6 @@ namespace Scripts.Hotfix
     using Scripts.ScratchIDE;
     using SensorsAnalytics;
     using Spine.Unity;
-    using Spine.Unity.Modules;
     using UnityEngine;
     using UnityEngine.Events;
     using VeryFS.Creation.Common;

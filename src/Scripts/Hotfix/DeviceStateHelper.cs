@@ -3,7 +3,6 @@ using UnityEngine;
 namespace Scripts.Hotfix
 {
     using UnityEngine;
-    using Agora.Engine;
     using System.Collections.Generic;
     using Scripts.ScratchIDE;
 

@@ -8,7 +8,6 @@ using IDEGUI.Data;
 using LitJson;
 using Scripts.ScratchIDE;
 using ScratchIDE.Proxy;
-using Sentry.Unity;
 using UnityEngine;
 using UnityEngine.Networking;
 using VeryFS.Framework.App;

@@ -13,7 +13,6 @@ using DG.Tweening.Core;
 using Scripts.Hotfix.Controls;
 using Scripts.Hotfix.Proxies;
 using Scripts.Application;
-using Spine.Unity.AnimationTools;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
 

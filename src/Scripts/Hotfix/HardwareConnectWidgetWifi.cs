@@ -10,7 +10,6 @@ using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using ZFBrowser;
 
 namespace Scripts.Hotfix
 {

@@ -6,7 +6,6 @@ using Scripts.ScratchIDE.Data;
 using VeryS3KLogger;
 using UnityEngine;
 using Scripts.Application;
-using Sensors.Unity;
 
 namespace Scripts.Hotfix {
     /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Best.HTTP.Shared.Extensions;
 using LitJson;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;

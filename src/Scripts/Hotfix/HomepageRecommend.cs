@@ -1,4 +1,3 @@
-using Best.HTTP.Shared.Extensions;
 using LitJson;
 using VeryFS.Framework.App;
 

@@ -1,7 +1,5 @@
 using System;
 using System.Text.RegularExpressions;
-using CSharpMath.Rendering.FrontEnd;
-using CSharpMath.SkiaSharp;
 using FairyGUI;
 using FairyGUI.Utils;
 using Newtonsoft.Json.Linq;

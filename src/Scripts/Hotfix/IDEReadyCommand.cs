@@ -11,7 +11,6 @@ using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.UIModule;
 using VeryFS.Framework.Runtime.FUI.window;
 using VeryFS.Framework.Runtime.FUI.controls;
-using UniRx;
 using FairyGUI;
 using Dravilix.Morton3D.Player;
 using Scripts.ScratchIDE;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Best.HTTP.Shared.Extensions;
 using IDEGUI.Data;
 using IDEGUI.Data.Confg;
 using LitJson;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using cn.rongcloud.im.unity;
 using Common;
 using LitJson;
 using UnityEngine;

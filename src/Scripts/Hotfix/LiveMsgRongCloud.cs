@@ -3,7 +3,6 @@ using System.Text;
 using Base64Decoder;
 using Common;
 using Google.Protobuf;
-using cn.rongcloud.im.unity;
 using Scripts.Hotfix;
 using UnityEngine;
 using VeryFS.Framework.App;

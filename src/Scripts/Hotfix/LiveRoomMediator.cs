@@ -18,7 +18,6 @@ using Scripts.ScratchIDE;
 using VeryFS.Framework.App;
 using ZenFulcrum.EmbeddedBrowser;
 using SensorsAnalytics;
-using Aliyun.OSS.Util;
 namespace Scripts.Hotfix
 {
     [View("LiveRoom.Main")]

@@ -1,4 +1,3 @@
-using ExpressionEvaluator;
 using FairyGUI;
 using LitJson;
 using PureMVC.Interfaces;

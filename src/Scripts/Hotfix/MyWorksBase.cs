@@ -9,7 +9,6 @@ using Application.ShineCoding;
 using UnityEngine;
 using Application.Mediator.Universal;
 using VeryFS.Utilities;
-using Aliyun.OSS.Util;
 using SensorsAnalyticsSDK;
 using Application.ShineCoding.Creation.Ext;
 using Application.HomeWork.Universal;

@@ -1,5 +1,4 @@
 using System;
-using Agora.Scenarios;
 using AirTest;
 using Cysharp.Threading.Tasks;
 using DG.Tweening;

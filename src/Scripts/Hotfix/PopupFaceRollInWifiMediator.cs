@@ -1,4 +1,3 @@
-using Agora.Scenarios;
 using AirTest;
 using FairyGUI;
 using LitJson;

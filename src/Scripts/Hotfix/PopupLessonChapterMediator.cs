@@ -5,7 +5,6 @@ using PureMVC.Interfaces;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using SensorsData.Analytics.IO.IDE;
 using UnityEngine;
 using VeryFS.Utilities.Async;
 using LitJson;

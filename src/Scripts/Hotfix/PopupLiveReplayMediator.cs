@@ -19,7 +19,6 @@ using Common.Data.RespInfo.Course;
 using FairyGUI;
 using FairyGUI.Utils;
 using Spine.Unity;
-using Spine.Unity.Examples;
 using Scripts.Application.Model.Class;
 
 namespace Scripts.Hotfix

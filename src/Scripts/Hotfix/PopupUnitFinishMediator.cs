@@ -11,7 +11,6 @@ using VeryFS.Utilities.File;
 using QRCodeTool;
 using Scripts.Hotfix;
 using Scripts.Hotfix.Proxies;
-using UniRx;
 using Object = UnityEngine.Object;
 using VeryFS.Framework.Runtime.Log;
 using GoldReward;

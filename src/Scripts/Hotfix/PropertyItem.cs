@@ -2,7 +2,6 @@ using VeryFS.Creation.Runtime;
 using FairyGUI;
 using System;
 using UnityEngine;
-using Spine.Unity.AttachmentTools;
 using Engine.Scene;
 using System.Reflection;
 using Hetu.Block.Instructions;

@@ -1,4 +1,3 @@
-using Coffee.UIEffects;
 using Cysharp.Threading.Tasks;
 using FairyGUI;
 using PureMVC.Interfaces;
@@ -12,7 +11,6 @@ using UnityEngine;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using ZFBrowser;
 using static Base64Decoder;
 
 namespace Scripts.Hotfix

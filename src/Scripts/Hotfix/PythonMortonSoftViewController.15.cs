@@ -17,7 +17,6 @@ using Scripts.Hotfix.CacheCommitModel;
 using Scripts.ScratchIDE.Architecture;
 using Scripts.ScratchIDE.MortonComponents;
 using Scripts.ScratchIDE.Scharts;
-using Tencent.IMSDK;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Core.MVC;

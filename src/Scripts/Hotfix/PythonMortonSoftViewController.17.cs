@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using LitJson;
-using CSharpMath;
 using MulticastDelegate = System.MulticastDelegate;
 using Dictionary = System.Collections.Generic.Dictionary<string, object>;
 using Action = System.Action;

@@ -25,7 +25,6 @@ using Scripts.ScratchIDE;
 using Scripts.ScratchIDE.Proxy;
 using HoQ.AirTestMoveSDK;
 
-using ZFBrowser;
 using VeryFS.BehaviorTree.Runtime;
 using Yumi.BTNode;
 using Yumi.BTNode.Data;

@@ -3,7 +3,6 @@ using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Runtime.Net;
 using FairyGUI;
 using LitJson;
-using NativeCamera;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -14,7 +14,6 @@ using Scripts.ScratchIDE.View.Layout;
 using Scripts.ScratchIDE.View.Layout.FloatView;
 using Scripts.ScratchIDE.View.Layout.HardwareView;
 using Scripts.ScratchIDE.View.Widget;
-using Tencent.RTC;
 using UnityEngine;
 using UnityEngine.Networking;
 using VeryFS.Framework.Runtime;

@@ -1,4 +1,3 @@
-using Best.HTTP.Shared.Extensions;
 using LitJson;
 using Scripts.Application.Domain;
 using VeryFS.Framework.App;

@@ -22,8 +22,6 @@ using VeryFS.Utilities.Async;
 using Object = UnityEngine.Object;
 using ScratchIDEProxy = Scripts.Application.ScratchIDEProxy;
 using XilParser;
-using Sensors;
-using TapticPlugin;
 using ScratchIDE.Undo;
 
 

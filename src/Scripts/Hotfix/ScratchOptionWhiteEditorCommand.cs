@@ -15,7 +15,6 @@ using Scripts.ScratchIDE.Proxy;
 using Formatting = Newtonsoft.Json.Formatting;
 using Newtonsoft.Json;
 using Scripts.Hotfix.Proxies;
-using UniRx;
 
 namespace Scripts.Hotfix
 {

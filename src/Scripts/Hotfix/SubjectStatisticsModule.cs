@@ -1,6 +1,5 @@
 using FairyGUI;
 using PureMVC.Interfaces;
-using SensorsData.Analytics.IO.IDE;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using Best.HTTP.Shared.PlatformSupport.Memory;
 using Best.WebSockets;
-using Best.WebSockets.Implementations;
 using LitJson;
 using System;
 using System.Collections.Generic;

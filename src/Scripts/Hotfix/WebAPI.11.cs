@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using ExpressionEvaluator;
 using Hetu;
 using LitJson;
 using UnityEngine;

@@ -6,7 +6,6 @@ using VeryFS.Utilities.Async;
 using VeryFS.Framework.App;
 using LitJson;
 using Aliyun.OSS;
-using Aliyun.OSS.Util;
 using UnityEngine.Networking;
 using VeryFS.Framework.Runtime;
 using System.Security.Cryptography;

@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using ExpressionEvaluator;
 using LitJson;
 using Newtonsoft.Json;
 using Scripts.Application;

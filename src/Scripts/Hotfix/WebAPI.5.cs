@@ -10,9 +10,7 @@ using VeryFS.Framework.App;
 using VeryFS.Framework.Common;
 using VeryFS.Framework.Generic;
 using VeryFS.Utilities.Async;
-using ZFBrowser;
 using BestHTTP;
-using TencentIMSDK;
 
 namespace Scripts.Hotfix
 {

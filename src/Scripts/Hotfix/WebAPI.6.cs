@@ -17,7 +17,6 @@ using VeryFS.Framework.App.Models;
 using VeryFS.Log;
 using VeryFS.Utilities.Async;
 using System.Net.Http;
-using Aliyun.OSS.Util;
 
 
 #if BEST_HTTP

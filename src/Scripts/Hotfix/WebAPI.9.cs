@@ -47,7 +47,6 @@ using VeryFS.Utilities.Extensions;
 using WindowsNative;
 using WindowsNative.Win32;
 using XXHashDotNet;
-using ZFBrowser;
 using Task = VeryFS.Utilities.Async.TaskFlowApi.Task;
 using VeryFS.Creation.Const;
 using VeryFS.Creation.Import;

@@ -4,7 +4,6 @@ using System.Net;
 using System.Net.Http;
 using System.Text;
 using Aliyun.OSS;
-using Aliyun.OSS.Util;
 using LitJson;
 using UnityEngine;
 using System.Linq;

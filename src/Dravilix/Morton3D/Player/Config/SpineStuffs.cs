@@ -1,5 +1,4 @@
 using System.Linq;
-using ExpressionEvaluator;
 using Newtonsoft.Json;
 using Scripts.Hotfix;
 using Dravilix.Morton3D.Runtime;
