@@ -8,8 +8,9 @@ namespace Config
         private readonly string[] mMd5;
         private readonly string[] mTags;
 
-        public RoleInfo(string name, RoleType type, string[] md5, string[] tags)
+        public RoleInfo(string name, RoleType type, string[] md5, string[] tags, string json = "")
         {
+            Json = json ?? string.Empty;
             Name = name;
             Type = type;
             mMd5 = md5 ?? new string[0];
@@ -18,6 +19,9 @@ namespace Config
 
         public string Name { get; }
         public RoleType Type { get; }
+
+        /// <summary>The material's project text (a sprite's saved JSON).</summary>
+        public string Json { get; }
 
         /// <summary>The md5 of image <paramref name="j"/>.</summary>
         public string Md5(int j)
