@@ -20,6 +20,7 @@ namespace VeryFS.Creation.Runtime
         private readonly BoolProperty mVisible = new BoolProperty("Visible", true);
         private readonly ObjectProperty mFollow = new ObjectProperty("Follow");
         private readonly StringProperty mFollowNode = new StringProperty("FollowNode", string.Empty);
+        private readonly Vector2Property mFollowOffset = new Vector2Property("FollowOffset", Vector2.zero);
 
         /// <summary>The display object (null until initialized).</summary>
         protected GObject mGO;
@@ -35,6 +36,7 @@ namespace VeryFS.Creation.Runtime
             RegisterProperty(PropertyGroup.Property, mVisible);
             RegisterProperty(PropertyGroup.Property, mFollow);
             RegisterProperty(PropertyGroup.Property, mFollowNode);
+            RegisterProperty(PropertyGroup.Property, mFollowOffset);
         }
 
         /// <summary>The display object.</summary>
@@ -52,6 +54,9 @@ namespace VeryFS.Creation.Runtime
 
         /// <summary>The dummy point of <see cref="Follow"/> this one follows.</summary>
         public string FollowNode { get => mFollowNode.Value; set => mFollowNode.Value.Assign(value); }
+
+        /// <summary>Where this object sits relative to what it follows.</summary>
+        public Vector2 FollowOffset { get => mFollowOffset.Value; set => mFollowOffset.Value.Assign(value); }
 
         /// <summary>Copies position, size, pivot, scale, rotation and visibility to the display object.</summary>
         public void SyncGO()

@@ -1,16 +1,14 @@
 // Stand-in for the block IDE's Hetu.IDE.TransitionEffect (the block IDE is not here): the screen
-// fade between scenes. Nothing is drawn; each step is counted.
-using System.Threading.Tasks;
+// fade between scenes. It lives in src/, not stubs/, because it is one of the app's MonoSingleton
+// objects. Nothing is drawn; each step is counted.
+using VeryFS.Framework.Runtime;
+using VeryFS.Utilities.Async;
 
 namespace Hetu.IDE
 {
     /// <summary>The screen fade between scenes: Next steps it (fade out, then in). Nothing is drawn.</summary>
-    public class TransitionEffect
+    public class TransitionEffect : MonoSingleton<TransitionEffect>
     {
-        private static TransitionEffect sInstance;
-
-        public static TransitionEffect Instance => sInstance ?? (sInstance = new TransitionEffect());
-
         public static TransitionEffect GetInstance()
         {
             return Instance;
@@ -23,17 +21,30 @@ namespace Hetu.IDE
         public bool IsBlack { get; private set; }
 
         /// <summary>Runs the next step of the fade.</summary>
-        public Task Next()
+        public FSTask Next()
         {
             TransitionCount++;
             IsBlack = TransitionCount % 2 == 1;
-            return Task.CompletedTask;
+            return FSTask.CompletedTask;
         }
 
         /// <summary>Turns the screen black at once (no step is counted).</summary>
         public void InsertBlack()
         {
             IsBlack = true;
+        }
+
+        /// <summary>Whether a fade is under way (the screen is black).</summary>
+        public bool ExistTransition()
+        {
+            return IsBlack;
+        }
+
+        /// <summary>Ends any fade: the screen shows again and the count starts over.</summary>
+        public void Clear()
+        {
+            IsBlack = false;
+            TransitionCount = 0;
         }
     }
 }
