@@ -54,7 +54,7 @@ namespace IDEGUI
                 return null;
             }
             var texture = new Texture2D(2, 2);
-            return texture.LoadImage(file.file.GetBytes()) ? new TextureAsset(md5, texture) : null;
+            return texture.LoadImage(file.file.GetBytes()) ? new TextureAsset(texture) { assetId = md5 } : null;
         }
 
         /// <summary>Stops the requests still running; their images come back null.</summary>

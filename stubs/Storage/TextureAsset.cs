@@ -1,25 +1,45 @@
 // Stand-in for the block IDE's Storage.TextureAsset (the block IDE is not here): an image asset of
 // the IDE's storage, decoded to a texture.
+using System;
 using UnityEngine;
 
 namespace Storage
 {
-    /// <summary>An image asset: its id and decoded texture.</summary>
-    public class TextureAsset
+    /// <summary>An image asset: its decoded texture, the part of it that is drawn, and its id.</summary>
+    public class TextureAsset : IDisposable
     {
-        public TextureAsset(string assetId, Texture2D texture)
+        public TextureAsset(Texture2D texture)
+            : this(texture, texture != null ? new Rect(0, 0, texture.width, texture.height) : default)
         {
-            this.assetId = assetId;
-            this.texture = texture;
         }
 
-        /// <summary>The asset's id (its md5).</summary>
-        public readonly string assetId;
+        /// <summary>An asset drawn from the <paramref name="rect"/> part of <paramref name="texture"/> (as for vector images).</summary>
+        public TextureAsset(Texture2D texture, Rect rect)
+        {
+            this.texture = texture;
+            this.rect = rect;
+        }
 
-        /// <summary>The decoded image.</summary>
-        public readonly Texture2D texture;
+        /// <summary>The asset's id (its md5), when known.</summary>
+        public string assetId { get; set; } = string.Empty;
+
+        /// <summary>The decoded image (null once disposed).</summary>
+        public Texture2D texture { get; private set; }
+
+        /// <summary>The part of the texture that is drawn.</summary>
+        public Rect rect { get; }
 
         public int width => texture != null ? texture.width : 0;
         public int height => texture != null ? texture.height : 0;
+
+        /// <summary>Frees the texture.</summary>
+        public void Dispose()
+        {
+            if (texture != null)
+            {
+                UnityEngine.Object.Destroy(texture);
+                texture = null;
+            }
+        }
     }
 }
