@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using VeryFS.Utilities.Async;
 
 namespace VeryFS.Framework.Utility
 {
@@ -102,6 +103,41 @@ namespace VeryFS.Framework.Utility
             Texture.Stop();
             Texture = null;
             OnWebCamStopped?.Invoke();
+        }
+
+        /// <summary>
+        /// Takes one picture as JPEG bytes (the camera is started first if it is not running);
+        /// <paramref name="callback"/> gets null if there is no camera.
+        /// </summary>
+        public async void CaptureJPGAsync(Action<byte[]> callback, int quality = 90, int width = 640, int height = 480, int fps = 30)
+        {
+            if (!IsRunning)
+            {
+                WebCamError outcome = WebCamError.None;
+                StartWebCam(null, width, height, fps, (error, message) => outcome = error);
+                if (outcome != WebCamError.Success)
+                {
+                    callback?.Invoke(null);
+                    return;
+                }
+                await FSTask.NextFrame();
+            }
+            WebCamTexture camera = Texture;
+            if (camera == null)
+            {
+                callback?.Invoke(null);
+                return;
+            }
+            Texture2D frame = new Texture2D(camera.width, camera.height);
+            frame.SetPixels32(camera.GetPixels32());
+            frame.Apply();
+            callback?.Invoke(frame.EncodeToJPG(quality));
+        }
+
+        /// <summary>As <see cref="CaptureJPGAsync"/>, the JPEG as Base64 text (null if there is no camera).</summary>
+        public void CaptureJPGBase64Async(Action<string> callback, int quality = 90, int width = 640, int height = 480, int fps = 30)
+        {
+            CaptureJPGAsync(bytes => callback?.Invoke(bytes != null ? Convert.ToBase64String(bytes) : null), quality, width, height, fps);
         }
 
         public void Dispose()
