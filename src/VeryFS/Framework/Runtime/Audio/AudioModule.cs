@@ -18,6 +18,7 @@ namespace VeryFS.Framework.Runtime
         private static readonly List<SoundInstance> Playing = new List<SoundInstance>();
         private static readonly HashSet<AudioChannel> PausedChannels = new HashSet<AudioChannel>();
         private static readonly Dictionary<AudioChannel, float> Volumes = new Dictionary<AudioChannel, float>();
+        private static readonly HashSet<string> Missing = new HashSet<string>();
         private static bool _mixerPaused;
 
         /// <summary>Whether sounds on <paramref name="channel"/> are paused (by the channel or the mixer).</summary>
@@ -42,7 +43,7 @@ namespace VeryFS.Framework.Runtime
             byte[] bytes = await ReadBytesAsync(url);
             if (bytes == null)
             {
-                Debug.LogWarning("[AudioModule] sound not found: " + url);
+                Warn("[AudioModule] sound not found: ", url);
                 return;
             }
             Clips[url] = new SoundClip(url, bytes);
@@ -95,7 +96,7 @@ namespace VeryFS.Framework.Runtime
             SoundClip clip = null;
             if (url == null || !Clips.TryGetValue(url, out clip))
             {
-                Debug.LogWarning("[AudioModule] sound not loaded: " + url);
+                Warn("[AudioModule] sound not loaded: ", url);
             }
             Playing.RemoveAll(i => !i.IsPlaying);
             SoundInstance instance = new SoundInstance(clip, channel);
@@ -176,6 +177,15 @@ namespace VeryFS.Framework.Runtime
         public static List<string> GetDriversName()
         {
             return new List<string>();
+        }
+
+        /// <summary>Warns about a sound once (a missing sound is not reported again each time it is played).</summary>
+        private static void Warn(string text, string url)
+        {
+            if (Missing.Add(url ?? string.Empty))
+            {
+                Debug.LogWarning(text + url);
+            }
         }
 
         private static void UpdateClocks()
