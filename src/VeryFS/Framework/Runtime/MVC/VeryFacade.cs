@@ -53,7 +53,10 @@ namespace VeryFS.Framework.Runtime.MVC
             {
                 return;
             }
-            _pending.Enqueue(new Notification(notificationName, body, type));
+            lock (_pending)
+            {
+                _pending.Enqueue(new Notification(notificationName, body, type));
+            }
         }
 
         /// <summary>Delivers a notification to its command and mediators at once.</summary>
@@ -79,15 +82,20 @@ namespace VeryFS.Framework.Runtime.MVC
         }
 
         /// <summary>
-        /// Delivers the notifications queued before this call (called once a frame); those queued
-        /// while delivering wait for the next frame.
+        /// Delivers the notifications queued before this call (called once a frame, on the main
+        /// thread); those queued while delivering wait for the next frame. Notifications may be
+        /// queued from any thread.
         /// </summary>
         public void Update()
         {
-            int count = _pending.Count;
-            for (int i = 0; i < count && _pending.Count > 0; i++)
+            INotification[] due;
+            lock (_pending)
             {
-                INotification notification = _pending.Dequeue();
+                due = _pending.ToArray();
+                _pending.Clear();
+            }
+            foreach (INotification notification in due)
+            {
                 try
                 {
                     NotifyObservers(notification);
