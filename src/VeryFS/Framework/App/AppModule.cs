@@ -1,5 +1,7 @@
 using System;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 
@@ -151,13 +153,13 @@ namespace VeryFS.Framework.App
         }
 
         /// <summary>
-        /// Changes to the scene <paramref name="sceneName"/>; completes on the next frame, when
-        /// the scene counts as loaded.
+        /// Changes to the scene <paramref name="sceneName"/> (in place of the open ones);
+        /// completes when the engine has loaded it.
         /// </summary>
         public static async FSTask ChangeSceneAsync(string sceneName, int mode = 0, bool showLoading = false)
         {
             CurrentScene = sceneName;
-            await FSTask.NextFrame();
+            await SceneManager.LoadSceneAsync(sceneName, LoadSceneMode.Single).AsTask();
         }
     }
 }
