@@ -93,6 +93,29 @@ namespace VeryFS.Framework.Runtime
             OnPageLoaded?.Invoke();
         }
 
+        /// <summary>As <see cref="LoadURL"/>.</summary>
+        public void Load(string url)
+        {
+            LoadURL(url);
+        }
+
+        /// <summary>Whether the page may be inspected with a remote debugger.</summary>
+        public bool WebContentsDebuggingEnabled { get; private set; }
+
+        public void SetWebContentsDebuggingEnabled(bool enabled)
+        {
+            WebContentsDebuggingEnabled = enabled;
+        }
+
+        /// <summary>The app went to the background (true) or came back (false): the page's timers stop or go on.</summary>
+        public void OnApplicationPause(bool paused)
+        {
+            Paused = paused;
+        }
+
+        /// <summary>Whether the page is paused with the app.</summary>
+        public bool Paused { get; private set; }
+
         /// <summary>Loads the page again.</summary>
         public void Reload(bool ignoreCache = false)
         {
@@ -192,6 +215,12 @@ namespace VeryFS.Framework.Runtime
             {
                 Img.alpha = alpha;
             }
+        }
+
+        /// <summary>As <see cref="SetVisibleAlpha"/>.</summary>
+        public void SetWebViewVisibleAlpha(float alpha)
+        {
+            SetVisibleAlpha(alpha);
         }
 
         /// <summary>Closes the view.</summary>
