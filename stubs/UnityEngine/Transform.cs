@@ -22,7 +22,26 @@ namespace UnityEngine
 
         public bool hasChanged { get; set; }
 
-        internal void CopyFrom(Transform other)
+        /// <summary>Takes the place of another transform of the same object (parent, children, sibling index).</summary>
+        internal void TakeOver(Transform old)
+        {
+            CopyFrom(old);
+            parentTransform = old.parentTransform;
+            if (parentTransform != null)
+            {
+                int i = parentTransform.children.IndexOf(old);
+                parentTransform.children[i] = this;
+            }
+            foreach (Transform c in old.children)
+            {
+                c.parentTransform = this;
+                children.Add(c);
+            }
+            old.children.Clear();
+            old.parentTransform = null;
+        }
+
+        internal virtual void CopyFrom(Transform other)
         {
             localPos = other.localPos;
             localRot = other.localRot;
@@ -285,6 +304,20 @@ namespace UnityEngine
         public Vector3 TransformPoint(float x, float y, float z)
         {
             return TransformPoint(new Vector3(x, y, z));
+        }
+
+        /// <summary>The world-space box around a local-space box (its eight corners transformed).</summary>
+        internal Bounds TransformBounds(Bounds local)
+        {
+            Vector3 min = local.min;
+            Vector3 max = local.max;
+            Bounds world = new Bounds(TransformPoint(min), Vector3.zero);
+            for (int i = 1; i < 8; i++)
+            {
+                Vector3 corner = new Vector3((i & 1) != 0 ? max.x : min.x, (i & 2) != 0 ? max.y : min.y, (i & 4) != 0 ? max.z : min.z);
+                world.Encapsulate(TransformPoint(corner));
+            }
+            return world;
         }
 
         public Vector3 InverseTransformPoint(Vector3 p)

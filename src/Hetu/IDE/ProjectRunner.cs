@@ -32,6 +32,12 @@ namespace Hetu.IDE
         /// <summary>The runner's state.</summary>
         public RunnerStatus Status { get; set; } = RunnerStatus.Pending;
 
+        /// <summary>Why the last open failed (see ErrorCodes; 0 when it did not).</summary>
+        public int ErrorCode { get; set; }
+
+        /// <summary>A message for the learner about the last failure.</summary>
+        public string CustomMessage { get; set; } = string.Empty;
+
         /// <summary>The context of the running project.</summary>
         public CreationContext Context { get; private set; }
 
@@ -68,6 +74,7 @@ namespace Hetu.IDE
                 var global = new GlobalContext { root = project.scene };
                 Context = new CreationContext(global);
                 Object.context = Context;
+                project.ChangeContext(Context);
                 project.scene.Initialize();
                 Context.Play();
                 Status = RunnerStatus.Running;
@@ -113,10 +120,33 @@ namespace Hetu.IDE
             OnProjectEndRun?.Invoke(null, context);
         }
 
+        /// <summary>
+        /// Restarts at project <paramref name="toIndex"/> of the last solution opened through
+        /// StartSolution (stopping <paramref name="from"/> first).
+        /// </summary>
+        public void FromTo(Project from, int toIndex, string fromName, string toName)
+        {
+            mHistory.Add("fromto " + (from?.name ?? string.Empty) + "->#" + toIndex);
+            if (Project != null && Project == from)
+            {
+                StopProject();
+            }
+            if (mLastSolutionCommand != null && mLastSolution?.context != null)
+            {
+                StartSolution(mLastSolutionCommand, RunCreativeProjectParameter.FromContext(mLastSolution.context, toIndex)
+                    .SetStartProgress(mLastSolution.startProgress).SetEndProgress(mLastSolution.endProgress));
+            }
+        }
+
+        private string mLastSolutionCommand;
+        private RunCreativeProjectParameter mLastSolution;
+
         /// <summary>Opens a project of a solution by sending <paramref name="commandName"/> with <paramref name="parameter"/>.</summary>
         public void StartSolution(string commandName, RunCreativeProjectParameter parameter)
         {
             Status = RunnerStatus.Loading;
+            mLastSolutionCommand = commandName;
+            mLastSolution = parameter;
             mHistory.Add("solution " + commandName + " #" + (parameter?.projectIndex ?? -1));
             VeryFacade.Instance.SendNotification(commandName, parameter);
         }
