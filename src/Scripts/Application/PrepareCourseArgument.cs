@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using LitJson;
-using VeryFS.Framework.App;
 
 namespace Scripts.Application
 {
@@ -11,7 +10,7 @@ namespace Scripts.Application
     /// AppModule.LaunchArgument; PrepareCourseCommand reads it and moves it from Preparing to
     /// Started.
     /// </summary>
-    public class PrepareCourseArgument : LaunchArgument
+    public class PrepareCourseArgument
     {
         public enum State
         {
