@@ -41,6 +41,9 @@ namespace Hetu.IDE
         /// <summary>The context of the running project.</summary>
         public CreationContext Context { get; private set; }
 
+        /// <summary>The loader of the additive scene loaded for the project (null when none).</summary>
+        public SceneLoader SceneLoader { get; set; }
+
         /// <summary>The name of the additive scene loaded for the project (null when none).</summary>
         public string SceneName { get; set; }
 
@@ -154,6 +157,7 @@ namespace Hetu.IDE
         /// <summary>Forgets the additive scene loaded for the project.</summary>
         public void UnloadAddtiveScene()
         {
+            SceneLoader = null;
             SceneName = null;
         }
     }
