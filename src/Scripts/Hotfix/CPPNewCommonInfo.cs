@@ -1,11 +1,9 @@
-using Coffee.UIExtensions;
 using FairyGUI;
 using Dravilix.Morton3D.Player;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
-using UnityEditor;
 using UnityEngine;
 using UnityEngine.Networking;
 using VeryFS.Framework.App;

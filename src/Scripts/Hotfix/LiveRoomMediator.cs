@@ -13,13 +13,11 @@ using FairyGUI;
 using VeryFS.Framework.Services;
 using Common;
 using ImLib;
-using FairyGUI.Dynamic;
 using Spine.Unity;
 using Scripts.ScratchIDE;
 using VeryFS.Framework.App;
 using ZenFulcrum.EmbeddedBrowser;
 using SensorsAnalytics;
-using Aliyun.OSS.Util;
 namespace Scripts.Hotfix
 {
     [View("LiveRoom.Main")]
