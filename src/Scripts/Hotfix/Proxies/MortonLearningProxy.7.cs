@@ -139,7 +139,7 @@ namespace Scripts.Hotfix.Proxies
             var eventType = eventData.ReadString("eventType");
             if (flush || IsDebug)
             {
-                WebAPI.WebAPI.Instance.MortonSendQuestLearningEvent(AddCommon(eventData, eventType, eventType != "heartBeat", overrideCommonData: overrideCommonData));
+                WebAPI.Instance.MortonSendQuestLearningEvent(AddCommon(eventData, eventType, eventType != "heartBeat", overrideCommonData: overrideCommonData));
             }
             else
             {
@@ -149,7 +149,7 @@ namespace Scripts.Hotfix.Proxies
                 }
                 catch (Exception e)
                 {
-                    WebAPI.WebAPI.Instance.TrackU3D(_appProxy.BuildTrackU3DData("u3d_tech_common_error", new JsonData { ["errorCode"] = 1001, ["errorInfo"] = "morton learning event cache is over 10k" }, 0));
+                    WebAPI.Instance.TrackU3D(_appProxy.BuildTrackU3DData("u3d_tech_common_error", new JsonData { ["errorCode"] = 1001, ["errorInfo"] = "morton learning event cache is over 10k" }, 0));
                 }
             }
         }
@@ -460,12 +460,12 @@ namespace Scripts.Hotfix.Proxies
             {
                 if (_appProxy.QuestManager.NeedReportLearningEvent)
                 {
-                    WebAPI.WebAPI.Instance.MortonSendQuestIdeActionLearningEvent(data);
+                    WebAPI.Instance.MortonSendQuestIdeActionLearningEvent(data);
                 }
             }
             else
             {
-                WebAPI.WebAPI.Instance.MortonSendIdeActionLearningEvent(data);
+                WebAPI.Instance.MortonSendIdeActionLearningEvent(data);
             }
         }
 
@@ -704,7 +704,7 @@ namespace Scripts.Hotfix.Proxies
             batchDef.Add(Units.GetUnitDependenceInfoAction());
             batchDef.Add(Units.GetUnitSpecialBranchInfoAction());
             batchDef.Add(Units.GetUnitVariablesAction());
-            var response = await WebAPI.WebAPI.Instance.BatchRequestAsync(batchDef);
+            var response = await WebAPI.Instance.BatchRequestAsync(batchDef);
             if (response.Result != 0)
             {
                 return;
@@ -741,7 +741,7 @@ namespace Scripts.Hotfix.Proxies
                 }
             }
             if(eventCountDictionary.Count == 0) return;
-            var successResponse = await WebAPI.WebAPI.Instance.BatchRequestAsync(def, (count, total) => { });
+            var successResponse = await WebAPI.Instance.BatchRequestAsync(def, (count, total) => { });
             foreach(var item in successResponse.Response)
             {
                 if(item.Code == 0)

@@ -32,6 +32,37 @@ namespace Scripts.Hotfix.Proxies
     {
         private string TAG = "[MortonLearningProxy]-";
 
+        // Time spent on the code of the current question: StartCodeCheckTime starts counting
+        // (again), StopCodeCheckTime stops it, GetCodeCheckTime reads the seconds counted so far.
+        private float _codeCheckStartTime = -1f;
+        private float _codeCheckSeconds;
+
+        public void StartCodeCheckTime()
+        {
+            _codeCheckSeconds = 0f;
+            _codeCheckStartTime = Time.realtimeSinceStartup;
+        }
+
+        public void StopCodeCheckTime()
+        {
+            if (_codeCheckStartTime >= 0f)
+            {
+                _codeCheckSeconds += Time.realtimeSinceStartup - _codeCheckStartTime;
+                _codeCheckStartTime = -1f;
+            }
+        }
+
+        /// <summary>Whole seconds counted, including the running stretch if not stopped.</summary>
+        public int GetCodeCheckTime()
+        {
+            float seconds = _codeCheckSeconds;
+            if (_codeCheckStartTime >= 0f)
+            {
+                seconds += Time.realtimeSinceStartup - _codeCheckStartTime;
+            }
+            return (int)seconds;
+        }
+
         public MortonLearningProxy(bool isExam = false)
         {
             _appProxy = null;

@@ -15,6 +15,8 @@ namespace Dravilix.Morton3D.Player.Config
     public class SoCalculusBoard : SceneObject
     {
         public string calculusKey;
+        /// <summary>Ids of the exam questions on this board; set when an exam is entered.</summary>
+        public System.Collections.Generic.List<int> questionIdList;
 
         public string secretKey;
 
