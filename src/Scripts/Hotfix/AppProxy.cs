@@ -410,7 +410,7 @@ namespace Scripts.Hotfix
                                     // can unlock through any of the three units, while in a group
                                     // of 4 only 101 is checked.
                                     var hasUploaded = await CheckHomeworkUploaded(result[0]);
-                                    a.isUnlock = hasUploaded;
+                                    a.unlock = hasUploaded;
                                     if (result.Length >= group.totalCount)
                                     {
                                         for (int i = 0; i < result.Length; i++)
@@ -420,7 +420,7 @@ namespace Scripts.Hotfix
                                             if (!hasUploaded)
                                             {
                                                 hasUploaded = await CheckHomeworkUploaded(unitId);
-                                                a.isUnlock = hasUploaded;
+                                                a.unlock = hasUploaded;
                                             }
                                         }
 
@@ -439,7 +439,7 @@ namespace Scripts.Hotfix
                             {
                                 // Without a LoginProxy, isUnlock keeps whatever value it had from
                                 // before.
-                                a.isUnlock = loginProxy.IsPayMember;
+                                a.unlock = loginProxy.IsPayMember;
                             }
                         }
 

@@ -457,7 +457,7 @@ namespace Scripts.Hotfix
             try
             {
                 HttpRequest.RequestData requestData = await HttpRequest.Instance.AsyncRequest(url, upload: learningEventData.Encodeing(), method: "POST", contentType: "application/json", timeout: timeout);
-                return new WebAPIErrorData() { responseCode = requestData.request.responseCode };
+                return new WebAPIErrorData() { errorcode = requestData.request.responseCode };
             }
             catch (IdeApiException ex)
             {
@@ -468,7 +468,7 @@ namespace Scripts.Hotfix
                     string message = StatusConstant.Unknown == ex.Response.Status
                         ? ex.Message
                         : ex.Response.Status;
-                    return new WebAPIErrorData() { responseCode = ex.Response.Code, message = message };
+                    return new WebAPIErrorData() { errorcode = ex.Response.Code, error = message };
                 }
 
                 // An IdeApiException without a response yields a default WebAPIErrorData with
