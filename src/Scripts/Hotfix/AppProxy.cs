@@ -1162,6 +1162,10 @@ namespace Scripts.Hotfix
         // --- homework and my works ---
         public MyWorkEditContext editHomeworkContext;
         public bool homeworkIsResumeFromUnity;
+        /// <summary>Content of the remark put on a work that has none (a marker, never shown).</summary>
+        public readonly string DefaultOpusRemarkData = "__default_remark__";
+        /// <summary>What is shown in place of that marker ("no remarks yet").</summary>
+        public readonly string DefaultRemarkData = "暂无评语";
         private string currentMyWorkUrl;
         private string teacherAvatar;
         private HomeworkReddot homeworkReddot;
@@ -1182,6 +1186,15 @@ namespace Scripts.Hotfix
         public bool IsCurrentTeacherMsg(string sender)
         {
             return _classInfo != null && sender == $"teacher:{_classInfo.teacherId}";
+        }
+
+        /// <summary>
+        /// The class's link-mic mark for the current lesson as FetchLinkTagAsync last read it:
+        /// its number (1 means the learner is linked first), or 0 when there is none.
+        /// </summary>
+        public int GetLinkPriority()
+        {
+            return int.TryParse(_currentLinkTag, out var priority) ? priority : 0;
         }
 
         /// <summary>The homework data of a unit fetched so far, or null.</summary>
