@@ -54,6 +54,28 @@ namespace Scripts.Hotfix
         public string draftDebugPoints;
         public string draftDebugPointsMd5;
 
+        // State of the question in the new C++/Python IDE that the view controller keeps here.
+        public string templateCode;
+        public bool isTemplateCode;
+        /// <summary>"languagetask" or "componenttask"; empty when not set.</summary>
+        public string ideTaskType = string.Empty;
+        public bool isLightMode;
+        public bool maxAssistance;
+        public bool isLoadingWithLocalCache;
+        public bool isInCloudCode;
+        public bool isEnableForceChangeToCloud;
+        public bool isScratch;
+        public bool hasModifyAnswer;
+        public string currentStudentCode = string.Empty;
+        public int lineCount;
+        public string openFilePath;
+        public string projectHomeworkId;
+        public string workDraftUrl;
+        public string stageWaterText;
+        public string courseICON;
+        public string experimentName;
+        public string businessTypeName;
+
 
         private CPPNewRegConfig _codeCommonRegConfig;
 

@@ -70,6 +70,11 @@ namespace Scripts.Hotfix
         }
 
         public bool isRun = false;
+        /// <summary>Where the parsed error sits: its line, column and highlighted length.</summary>
+        public int LineNumber;
+        public int ParsedColumnNumber;
+        public int HighlightLength;
+        public bool isOJJsRunMode;
         public string jsEngineErrorInfo = "";
         public bool isJsToOj = false;
         public bool isTranslateIng = false;

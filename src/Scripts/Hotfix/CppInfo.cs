@@ -52,6 +52,17 @@ namespace Scripts.Hotfix
 
         public int stageDecouplingType;
 
+        // State of the question in the C++ IDE that the view controller keeps here.
+        public string templateCode;
+        public string templateFileName;
+        public int maxSolutionCodeRow;
+        public string defaultJsonName;
+        public string defaultSvgName;
+        public string defaultZipName;
+        public string frontCodePattern = string.Empty;
+        public bool isFromGreoSave;
+        public int courseId;
+
         /// <summary>
         /// JS-to-Scratch mode needs the PtoS IDE type and a set sb3 address.
         /// </summary>
