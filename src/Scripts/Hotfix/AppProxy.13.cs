@@ -95,6 +95,8 @@ namespace Scripts.Hotfix
             public string audio;
             //是否已经解锁
             public bool unlock;
+            /// <summary>Whether it was unlocked before the latest recount.</summary>
+            public bool wasUnlock;
             //是否是新成就
             public bool isNew;
 

@@ -443,7 +443,7 @@ namespace Scripts.Hotfix
                             }
                         }
 
-                        if (a.isUnlock)
+                        if (a.unlock)
                         {
                             cur++;
                             totalUnlock++;
@@ -460,7 +460,7 @@ namespace Scripts.Hotfix
                         // in every group, except one that was unlocked before and is locked now.
                         if (achievementUnlockDirty)
                         {
-                            if (a.wasUnlock && a.isUnlock == false)
+                            if (a.wasUnlock && a.unlock == false)
                             {
 
                             }

@@ -19,6 +19,9 @@ namespace Scripts.Hotfix
 			public Texture2D bg;
 			public List<Achievement> achievements;
 			public bool isNew;
+			/// <summary>Achievements in the group, and how many of them are unlocked (set by the recount).</summary>
+			public int totalCount;
+			public int curCount;
 			public bool unlock {
 				get {
 					if (achievements != null) {
