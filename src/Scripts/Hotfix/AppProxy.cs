@@ -1063,6 +1063,12 @@ namespace Scripts.Hotfix
         private bool[] _abTestBatchResult;
         private Dictionary<string, string> _extraHeaders;
         private bool mIsInWhiteList;
+        /// <summary>Wait between two QR-code login checks, in milliseconds.</summary>
+        private int intervalTime = 1000;
+        private FSTimer timer;
+        /// <summary>Optional extension that the online-status report carries (set by the Scratch 2D proxy).</summary>
+        public Func<OnLineStatusExtention> getOnlineStatusExtentionFunc;
+        private string sdkVersion;
 
         // --- analytics: filled once by the tracking setup ---
         private string uuid;
@@ -1115,6 +1121,7 @@ namespace Scripts.Hotfix
         private Dictionary<int, List<(int, JsonData)>> cachedLiveCourseQuizMsg = new Dictionary<int, List<(int, JsonData)>>();
         private Dictionary<int, Dictionary<int, (string, string, int)>> allChaptersNodeCheckpointsDic = new Dictionary<int, Dictionary<int, (string, string, int)>>();
         private Dictionary<int, Dictionary<int, LiveCourseNodeAnswer>> chapterQuizAnswersDic = new Dictionary<int, Dictionary<int, LiveCourseNodeAnswer>>();
+        private Dictionary<int, LiveCourseNodeAnswer> liveCourseAllNodeAnswersDic = new Dictionary<int, LiveCourseNodeAnswer>();
         private Dictionary<int, string> questionIdDic = new Dictionary<int, string>();
         private Dictionary<int, JsonData> draftFileDic = new Dictionary<int, JsonData>();
         private List<AreaCode> codeList = new List<AreaCode>();
@@ -1122,6 +1129,11 @@ namespace Scripts.Hotfix
         private float lastRequestQuestionTime;
         private string _currentLinkTag = "";
         private int _filterSoftPythonCode = -1;
+        private List<UnitItemMoton> unitsData = new List<UnitItemMoton>();
+        private bool countDown;
+        private bool _hasEntered;
+        /// <summary>Avatar URLs that replace entries of the official list, by list index.</summary>
+        private Dictionary<int, string> tempHeadUrlDic = new Dictionary<int, string>();
 
         // --- exams ---
         public ExamMortonData ExamMortonData;
@@ -1145,6 +1157,8 @@ namespace Scripts.Hotfix
         private HomeworkReddot mExamNewCommentData;
         private DateTime beginTime = DateTime.Now;
         private int millisecCostInHomework;
+        /// <summary>Progress shown while a homework is packed and uploaded, in percent.</summary>
+        private int process;
 
         // --- mistakes ---
         /// <summary>Raised whenever one of the mistake counts is set.</summary>
@@ -1152,6 +1166,8 @@ namespace Scripts.Hotfix
         private int _curAllUnCorrectMistakeCount;
         private int _curCorrectMistakeCount;
         public int curLevelAndUnitMistakeCount;
+        /// <summary>Newest change time (utime) among the revised mistakes fetched, or 0.</summary>
+        public long lastModifyTime;
         /// <summary>Uncorrected mistakes per subject id.</summary>
         public Dictionary<int, int> unCorrectMistakeCountDic = new Dictionary<int, int>();
         private Dictionary<int, Dravilix.Morton3D.Player.Question> _allQuestionDic = new Dictionary<int, Dravilix.Morton3D.Player.Question>();
