@@ -19,5 +19,10 @@ namespace Scripts.Hotfix
         //cpp js代码地址
         public static readonly string CppCachePath = UnityEngine.Application.persistentDataPath + "/CppCache/";
 
+        // Names used for a project's stage files when the project library gives none.
+        public static readonly string DefaultJsonName = "default.json";
+        public static readonly string DefaultSvgName = "default.svg";
+        public static readonly string DefaultZipName = "default.zip";
+
     }
 }

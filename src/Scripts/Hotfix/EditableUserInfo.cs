@@ -14,6 +14,12 @@ namespace Scripts.Hotfix
         public string currentNickname;
         public string currentRawName;
 
+        // The same values under the names that the school student API takes as its keys
+        // (see AppProxy.SaveUserData, which names them with nameof).
+        public string Name { get => currentNickname; set => currentNickname = value; }
+        public string FaceUrl { get => currentAvatar; set => currentAvatar = value; }
+        public UserGender Gender { get => currentGender; set => currentGender = value; }
+
         /// <summary>
         /// Builds the profile update payload; childBirthday is in milliseconds since the Unix
         /// epoch.

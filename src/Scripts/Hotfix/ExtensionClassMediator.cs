@@ -827,6 +827,11 @@ namespace Scripts.Hotfix
         /// same.
         /// </summary>
         public string cardStatus;       //UNLOCKED, LOCKED, NEW
+        // Values of cardStatus.
+        public const string STATUS_LOCKED = "LOCKED";
+        public const string STATUS_NEW = "NEW";
+        public const string STATUS_LEARNING = "LEARNING";
+        public const string STATUS_DONE = "DONE";
         public int categoryId;          //分类id
         public int id;
         public int classId;

@@ -22,6 +22,10 @@ namespace Scripts.Hotfix
         public const string EVENT_LIVE_ROOM_TEACHER_STATE = "EVENT_LIVE_ROOM_TEACHER_STATE";
         public const string EVENT_LIVE_ROOM_CAMERA = "EVENT_LIVE_ROOM_CAMERA";
         public const string EVENT_LIVE_ROOM_TEACHER_MIC_STATE = "EVENT_LIVE_ROOM_TEACHER_MIC_STATE";
+        public const string EVENT_LIVE_ROOM_MAIN_SCREEN = "EVENT_LIVE_ROOM_MAIN_SCREEN";
+        public const string EVENT_LIVE_ROOM_LOCAL_MIC_VOLUME = "EVENT_LIVE_ROOM_LOCAL_MIC_VOLUME";
+        public const string EVENT_STUDENT_CAMERA_PLAY = "EVENT_STUDENT_CAMERA_PLAY";
+        public const string EVENT_STUDENT_CAMERA_STOP = "EVENT_STUDENT_CAMERA_STOP";
 
         // rtc类型
         public eStudentRtcType StudentRtcType;
