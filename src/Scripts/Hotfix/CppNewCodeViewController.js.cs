@@ -512,11 +512,11 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
                     {
                         case StageType.Normal:
                             initContext = new IDEPlayerInitContext();
-                            initContext.url = sb3Url;
+                            ((IDEPlayerInitContext)initContext).url = sb3Url;
                             break;
                         case StageType.CreativeStage:
                             initContext = new StageViewCreativeInitContext();
-                            initContext.url = sb3Url;
+                            ((StageViewCreativeInitContext)initContext).url = sb3Url;
                             break;
                     }
                     // A stage kept from an earlier load (unloadLast false) is reused as is. Only a

@@ -88,7 +88,7 @@ namespace Scripts.Hotfix
             for (int i = 0; i < pagesUse.Count; ++i)
             {
                 var item = pagesUse[i];
-                if (item.infoType == EImgTxtElementType.Text || item.infoType == EImgTxtElementType.Img)
+                if (item.infoType == EImgTxtElementType.Txt || item.infoType == EImgTxtElementType.Img)
                 {
                     isOnlyHaveText = false;
                 }
@@ -114,7 +114,7 @@ namespace Scripts.Hotfix
                 }
                 // Any element that is neither Text nor Code, including a removed Audio entry,
                 // turns off the narrower centred text layout.
-                if (!(item.infoType == EImgTxtElementType.Text || item.infoType == EImgTxtElementType.Code))
+                if (!(item.infoType == EImgTxtElementType.Txt || item.infoType == EImgTxtElementType.Code))
                 {
                     isTextCenter = false;
                 }

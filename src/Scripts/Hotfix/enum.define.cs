@@ -469,6 +469,8 @@ namespace Scripts.Hotfix
         wait = 2,
         compileSuccess = 3,
         compileFailed = 4,
+        /// <summary>Compiled and now being judged.</summary>
+        judging = 5,
     }
 
     internal enum OJCompileState
