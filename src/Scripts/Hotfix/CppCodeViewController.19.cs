@@ -97,7 +97,7 @@ namespace Scripts.Hotfix
 		/// <param name="internalTime">每次判断的间隔ms</param>
 		/// <param name="funcName">方法标记</param>
 		/// <returns>返回true标识方法执行超时或者失败</returns>
-		async FSTask<bool> TimeOutCheck(Func<bool> condition, float time, int internalTime, string funcName)
+		async FSTask<bool> TimeOutCheck(Func<bool> condition, float time, int internalTime, string funcName = "")
 		{
 			// A condition that already holds returns false at once, with no delay and no log.
 			if (condition.Invoke()) return false;//一开始就成功退出

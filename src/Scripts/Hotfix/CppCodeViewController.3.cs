@@ -277,7 +277,7 @@ namespace Scripts.Hotfix
         /// isClick separates a user stop from an internal stop. Only a click commits a "stop"
         /// answer, and only a click outside OJ mode counts as a failed result.
         /// </summary>
-        public override void StopRun(bool isClick)
+        public override void StopRun(bool isClick = false)
         {
             IL2Log.LogOnline("StopRun",TAG);
             scratchVariables.Clear();

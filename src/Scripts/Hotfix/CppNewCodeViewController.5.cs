@@ -970,7 +970,7 @@ namespace Scripts.Hotfix
             }
         }
 
-        public void SetTerminalRunState(TerminalRunState terminalRunState, CPPNewErrorInfo cppErrorInfo,
+        public void SetTerminalRunState(TerminalRunState terminalRunState, CPPNewErrorInfo cppErrorInfo = null,
             bool isShowErrorCase = false, bool isSubmitMode = false)
         {
             try

@@ -78,7 +78,7 @@ namespace Scripts.Hotfix {
         /// A missing Img is only logged here; the call still goes ahead as long as the browser
         /// object exists.
         /// </summary>
-        public void CallIDEJsWithCallBack(string funcName, string value, Action<string> callback)
+        public void CallIDEJsWithCallBack(string funcName, string value, Action<string> callback = null)
         {
             if (_ideBrowser == null || _ideBrowser!.Img == null)
             {

@@ -146,7 +146,7 @@ namespace Scripts.Hotfix
             }
         }
 
-        public void CheckPrompt(float dt)
+        public void CheckPrompt(float dt = 0f)
         {
             _appProxy.PromptDatas?.CheckPrompt();
         }

@@ -319,7 +319,7 @@ namespace Scripts.Hotfix.Proxies
             LearningProxy.ApplicationPaused = paused;
         }
 
-        public async FSTask Shutdown(bool finish)
+        public async FSTask Shutdown(bool finish = false)
         {
             HotLog.LogTrack(Name, $"Shutdown finish={finish}");
             if (AVGStage.Instance.SupportTransition) {
