@@ -93,7 +93,7 @@ namespace Scripts.Hotfix
                 HandleAudioAndVideoConflict(UserConnectMicphoneState.Refuse);
                 // Status 4 tells the teacher the student hung up. Fail reason 4 in the tracked
                 // event marks a refusal made by the student.
-                m_proxy.SendConnectMicphoneCmdMsg(status:4);
+                m_proxy.SendConnectMicphoneCmdMsg(4);
                 _hideAndRemove();
 
                 JsonData track_json = new JsonData();
@@ -117,7 +117,7 @@ namespace Scripts.Hotfix
             {
                 Facade.ShowHint("已挂断", autoHide: false);
                 AudioModule.PlaySound("audio/refuse_call.mp3", AudioChannel.Cartoon);
-                m_proxy.SendConnectMicphoneCmdMsg(status:4);
+                m_proxy.SendConnectMicphoneCmdMsg(4);
                 _hideAndRemove();
 
                 JsonData track_json = new JsonData();

@@ -26,7 +26,7 @@ namespace Scripts.Hotfix
                
             var url = IMHost + "/im-business/v1/external/triggerNotify";
             var result = await HttpRequest.Instance.SendRequest(url, body, "POST");
-            CommonResultHandler(result, url, ignoreUnknownError: false);
+            CommonResultHandler(result, url);
         }
         /// <summary>
         /// 切换课件切片 
@@ -37,7 +37,7 @@ namespace Scripts.Hotfix
             // Only the URL is passed, so the method and the other options take the defaults of
             // SendRequest.
             var result = await HttpRequest.Instance.SendRequest(url, null);
-            CommonResultHandler(result, url, ignoreUnknownError: false);
+            CommonResultHandler(result, url);
         }
         /// <summary>
         /// 查询己方是否成功投屏
@@ -48,7 +48,7 @@ namespace Scripts.Hotfix
             // Uses GET with a 10 second timeout and MsgBoxType.None, so a failure here shows no
             // message box to the user.
             var result = await HttpRequest.Instance.SendRequest(url, null, "GET", true, "application/json", true, 10, MsgBoxType.None);
-            CommonResultHandler(result, url, ignoreUnknownError:false);
+            CommonResultHandler(result, url);
         }
         /// <summary>
         /// 下发当前节点信息
@@ -59,7 +59,7 @@ namespace Scripts.Hotfix
             // Same as the query above except the sixth argument is false and the message box type
             // is left at its default.
             var result = await HttpRequest.Instance.SendRequest(url, null, "GET", true, "application/json", false, 10);
-            CommonResultHandler(result, url, ignoreUnknownError: false);
+            CommonResultHandler(result, url);
         }
 
         // 触发闭式莫顿完成, 收集回答(包括回答和成功基数)
@@ -67,7 +67,7 @@ namespace Scripts.Hotfix
         {
             var url = $"{CrmHost}/crm-teaching-preparation/v1/prompt/api/project/{questionId}/closedMortonPrompt?userId={userId}&classId={classId}&unitId={unitId}";
             var result = await HttpRequest.Instance.SendRequest(url, null);
-            CommonResultHandler(result, url, ignoreUnknownError: false);
+            CommonResultHandler(result, url);
         }
         
 
@@ -101,7 +101,7 @@ namespace Scripts.Hotfix
                 body["params"] = paramsData;
             }
             var result = await HttpRequest.Instance.SendRequest(url, body, "POST");
-            CommonResultHandler(result, url, ignoreUnknownError: false);
+            CommonResultHandler(result, url);
         }
         /// <summary>
         /// 触发策划预设的行为
@@ -117,7 +117,7 @@ namespace Scripts.Hotfix
             body["liveId"] = liveId;
             body["questionStage"] = questionStage;
             var result = await HttpRequest.Instance.SendRequest(url, body, "POST");
-            CommonResultHandler(result, url, ignoreUnknownError: false);
+            CommonResultHandler(result, url);
         }
         
         /// <summary>
@@ -128,14 +128,14 @@ namespace Scripts.Hotfix
         {
             var url = $"{IMHost}/onlineclass-teacher-side/v1/gwpub/linkTag?classId={classId}&userId={userId}";
             var result = await HttpRequest.Instance.SendRequest(url);
-            CommonResultHandler(result, url, ignoreUnknownError: false);
+            CommonResultHandler(result, url);
         }
 
         public async FSTask SelfIntroductionVideo(int classId)
         {
             var url = $"{IMHost}/onlineclass-teacher-side/v1/gwpub/teacher/selfIntroductionVideo?classId={classId}";
             var result = await HttpRequest.Instance.SendRequest(url);
-            CommonResultHandler(result, url, ignoreUnknownError: false);
+            CommonResultHandler(result, url);
         }
 
         #region U3D数据上传
