@@ -16,6 +16,22 @@ namespace Scripts.Hotfix
 
         /// <summary>The subjects held, in the order they were added (a fresh list each time).</summary>
         public List<SubjectData> SubjectList => new List<SubjectData>(_subjectDataDic.Values);
+
+        // Introductions of the question kinds that a learner has been shown in this course;
+        // AppProxy drops them all when the course data is released.
+        public object StudentChatVideo;
+        public object StudentDragIntroduce;
+        public object StudentImageGrid;
+        public object StudentMemoryGridIntroduce;
+        public object StudentMemoryPlusIntroduce;
+        public object StudentProgramFillInTheBlankIntroduce;
+        public object StudentSituationCreationOddEven;
+        public object StudentSoCalculusIntroduce;
+        public object StudentStudentSituationCreationGuessNumber;
+        public object StudentStudentSituationCreationOne;
+        public object StudentVideoSetup;
+        public object StudentVoiceMemoIntroduce;
+        public object StudentWordContinueIntroduce;
         public int LearningTemplateId { get; set; }
         public int LearningLevelId { get; set; }
 

@@ -25,6 +25,8 @@ namespace Scripts.Hotfix.Proxies
     public class CourseProxy : VeryProxy
     {
         public const string Name = "CourseProxy";
+        /// <summary>The registered CourseProxy (null before it is registered).</summary>
+        public static CourseProxy Instance => VeryFacade.Instance.RetrieveProxy(Name) as CourseProxy;
         public override string ProxyName { get; } = CourseProxy.Name;
 
         public const string EVENT_CHANGE_SCENE = "EVENT_CHANGE_SCENE";
