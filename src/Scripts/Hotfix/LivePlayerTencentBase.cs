@@ -895,7 +895,7 @@ namespace Scripts.Hotfix
 
             if (available)
             {
-                if (m_proxy.isInDramenixCourse)
+                if (m_proxy.isInMortonCourse)
                 {
                     UnityEngine.Debug.LogFormat("OnUserSubStreamAvailable isInDramenixCourse return");
                     return;

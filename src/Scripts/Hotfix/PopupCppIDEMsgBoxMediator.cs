@@ -392,10 +392,10 @@ namespace Scripts.Hotfix
             Dictionary<string, object> ret = appProxy.BuildCommonTrackProperties(true);
             
             CourseProxy courseProxy = (CourseProxy)Facade.RetrieveProxy("CourseProxy");
-            courseProxy.LearningProxy.FillDramenixUnitCommonProperties(ret);
-            courseProxy.LearningProxy.FillDramenixElementCommonProperties(ret);
-            courseProxy.LearningProxy.FillDramenixChapterCommonProperties(ret);
-            courseProxy.LearningProxy.FillDramenixNodeCommonProperties(ret);
+            courseProxy.LearningProxy.FillMortonUnitCommonProperties(ret);
+            courseProxy.LearningProxy.FillMortonElementCommonProperties(ret);
+            courseProxy.LearningProxy.FillMortonChapterCommonProperties(ret);
+            courseProxy.LearningProxy.FillMortonNodeCommonProperties(ret);
             courseProxy.LearningProxy.FillCourseCommonProperties(ret);
             return ret;
         }

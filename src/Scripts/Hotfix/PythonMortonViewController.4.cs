@@ -255,7 +255,7 @@ namespace Scripts.Hotfix
                 ["unitId"] = _courseStartInfo.unitId,
                 ["lessonId"] = _courseStartInfo.lessonId,
                 ["sceneId"] = _courseStartInfo.sceneId,
-                ["describe"] = _courseProxy.GetLearningUnitDetailItem()?.description.ToJson(),
+                ["describe"] = _appProxy.GetLearningUnitDetailItem()?.description.ToJson(),
                 ["autotestResult"] = autotestResult,
                 ["courseId"] = _courseStartInfo.courseId.ParseInt(0),
                 ["courseName"] = _courseStartInfo.courseName,

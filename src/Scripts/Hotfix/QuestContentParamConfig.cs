@@ -16,7 +16,7 @@ namespace Scripts.Hotfix
         public UnitItemDetailInfo DetailInfo { get; private set; }
         public override void FromJson(JsonData json)
         {
-            var chapter = new DramenixUnitChapter();
+            var chapter = new MortonUnitChapter();
             var jsonData = new JsonData();
             jsonData["itemType"] = "LEARNING_LINK";
             jsonData["item"] = json;

@@ -14,7 +14,7 @@ namespace Dravilix.Morton3D.Player
         int ChapterId { get; set; }
         int CurrentNodeId { get; }
         Scripts.Hotfix.UserOrderGrade UserOrderGrade { get; set; }
-        Scripts.Hotfix.DramenixUnitChapter ChapterData { get; set; }
+        Scripts.Hotfix.MortonUnitChapter ChapterData { get; set; }
         Scripts.Hotfix.UnitLearningInfo UnitLearningInfo { get; }
         Scripts.Hotfix.ChapterLearningProcess ChapterLearningProcess { get; }
         IActionObject ActionObject { get; }
