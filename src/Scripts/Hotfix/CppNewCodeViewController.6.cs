@@ -1171,12 +1171,12 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
         bool isCheckAfter = true, bool isSysError = false,string defaultCheckAfterMsg=null,bool isAutoSave = true) //增加字段传参
     {
         var answerBuilder = await this.ForcePrepareSnapshotAnswer(isAutoSave
-            ? Dravilix.Morton3D.Player.EventBuilder.EventType.AUTO_SAVE
+            ? Dravilix.Morton3D.Player.EventBuilder.EventType.AutoSave
             : Dravilix.Morton3D.Player.EventBuilder.EventType.STATIC_COMMIT);
         var answerBuilderCopy = answerBuilder;
         answerBuilderCopy.SetSaveType(1);
         answerBuilderCopy.SetCommitEventType(isAutoSave
-            ? Dravilix.Morton3D.Player.EventBuilder.EventType.AUTO_SAVE
+            ? Dravilix.Morton3D.Player.EventBuilder.EventType.AutoSave
             : Dravilix.Morton3D.Player.EventBuilder.EventType.STATIC_COMMIT);
 
         var isRight = GetIsRightStatus(false);

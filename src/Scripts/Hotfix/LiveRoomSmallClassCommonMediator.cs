@@ -1668,7 +1668,7 @@ namespace Scripts.Hotfix
             // wait for the IDE to save first.
             bool quitImmediately = curNode == null || curNode.node == null || isCommit ||
                                    mProxy.Status != App.AppStatus.InIDE ||
-                                   curNode.liveCourseIDEType == LiveCourseMorton.LiveCourseIDEType.None ||
+                                   curNode.liveCourseIDEType == LiveCourseMorton.LiveCourseIDEType.NONE ||
                                    PopupLoadingMediator.IsVisible;
 
             if (quitImmediately)
