@@ -564,7 +564,7 @@ namespace Scripts.Hotfix
                 }
 
                 var jsonData = new LitJson.JsonData();
-                jsonData["classId"] = lessonData.ClassId.ToString();
+                jsonData["classId"] = lessonData.classId.ToString();
                 jsonData["timestamp"] = CurLiveClassInfo == null ? DateTime.Now.ToString("yyyyMMddHHmm") : CurLiveClassInfo.timestamp;
                 var rootData = await HttpRequest.Instance.PostJsonRequest(WebAPI.Instance.roomHost + "live-service/v2/gw/courseware/unit-unlock-info", jsonData.ToJson());
                 if (rootData == null)

@@ -813,12 +813,12 @@ namespace Scripts.Hotfix
                 //如果作业还没进track，就重新进入Track，特定情况IDE加载失败才会走这个流程
                 if (!_appProxy.homeworkIsResumeFromUnity)
                 {
-                    _appProxy.courseProxy.CourseInfo.TryBeforeTrackClassEnd(out var isTrack);
+                    _courseProxy.CourseInfo.TryBeforeTrackClassEnd(out var isTrack);
                     if (isTrack)
                     {
                         _appProxy.Status = AppStatus.InClass;
                         var track = _appProxy.editHomeworkContext.submitTryCount == 1 ? "print" : "single_ques";
-                        _appProxy.courseProxy.LearningProxy.TrackClassEnter(track);
+                        _courseProxy.LearningProxy.TrackClassEnter(track);
                     }
                 }
 

@@ -16,6 +16,8 @@ namespace Scripts.Hotfix
     public class FreeCreationProxy : VeryProxy
     {
         public const string Name = "FreeCreationProxy";
+        /// <summary>The registered FreeCreationProxy (null before it is registered).</summary>
+        public static FreeCreationProxy Instance => VeryFacade.Instance.RetrieveProxy(Name) as FreeCreationProxy;
         public override string ProxyName { get; } = Name;
 
         public bool OpenHardwareTemplate = true; //是否开启硬件模版作品
