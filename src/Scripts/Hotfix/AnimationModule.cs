@@ -2,7 +2,6 @@ using Hetu.Block.Instructions;
 using Hetu.Block;
 
 using VeryFS.Creation.Runtime;
-using VeryFS.Creation.Runtime.Instructions;
 
 using VeryFS.Creation.Editor;
 using Hetu;

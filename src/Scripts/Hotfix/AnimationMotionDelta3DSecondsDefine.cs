@@ -2,7 +2,6 @@ using UnityEngine;
 
 using VeryFS.Creation.Common;
 using VeryFS.Creation.Runtime;
-using VeryFS.Creation.Runtime.UndoCommand;
 
 using Hetu.Block;
 using Hetu.IDE;

@@ -2,7 +2,6 @@ using Hetu.Block;
 using Hetu.Block.Instructions;
 
 using VeryFS.Creation.Runtime;
-using VeryFS.Creation.Runtime.UndoCommand;
 using Hetu;
 using Hetu.IDE;
 

@@ -2,7 +2,6 @@ using Hetu.IDE;
 using LitJson;
 using Scripts.Application;
 using Scripts.Brush;
-using Scripts.ScratchIDE.Proxy;
 using System;
 using System.Collections.Generic;
 using System.Net.NetworkInformation;

@@ -18,8 +18,6 @@ using Scripts.Application;
 using Scripts.Hotfix.Framework.GAJson;
 using Scripts.Hotfix.Managers;
 using Scripts.Hotfix.Proxies;
-using Scripts.ScratchIDE;
-using Scripts.ScratchIDE.Proxy;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -51,10 +51,6 @@ namespace Scripts.Hotfix
     using Dravilix.Visual3D;
     using Scripts.Hotfix.Proxies.Account;
     using Scripts.Hotfix.AdventureGameViewUI;
-    using Scripts.ScratchIDE;
-    using Scripts.ScratchIDE.Common;
-    using Scripts.ScratchIDE.Scripts.EditorCommon;
-    using Scripts.ScratchIDE.Services;
     using Scripts.Scripts.Const;
     using Scripts.Scripts.Utility;
     using Stampit.Core.Extend;

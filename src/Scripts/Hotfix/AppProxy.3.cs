@@ -41,7 +41,6 @@ using Scripts.Hotfix.Runtime;
 using Scripts.Hotfix.Serialization.Model;
 using Scripts.Hotfix.Xca;
 using Scripts.Installer.Utility;
-using Scripts.ScratchIDE;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;

@@ -10,7 +10,6 @@ using LitJson;
 using Scripts.Hotfix.Proxies;
 using Scripts.Hotfix.UI;
 using Scripts.Application.Models;
-using Scripts.ScratchIDE.Proxy;
 using Scripts.Application.Common;
 using VeryFS.Utilities;
 using Scripts.Application;
@@ -19,10 +18,8 @@ using VeryFS.Utilities.Async;
 using VeryFS.Framework.Runtime;
 using Scripts.Hotfix.Models;
 using Scripts.Hotfix.Data;
-using Scripts.ScratchIDE.Models;
 using Scripts.Hotfix.Define;
 using Scripts.Hotfix.Services;
-using Scripts.ScratchIDE;
 
 namespace Scripts.Hotfix
 {

@@ -13,7 +13,6 @@ using VeryFS.Framework.App;
 using Newtonsoft.Json;
 using VeryFS.Framework.Runtime.UI;
 using VeryFS.Framework.Runtime.Assets;
-using Scripts.ScratchIDE;
 using PureBehaviorTree4net;
 using VeryFS.Utilities.Async;
 using VeryFS.Utilities;

@@ -16,7 +16,6 @@ using UnityEngine.Networking;
 using VeryFS.Framework.Runtime.Utilities;
 using VeryFS.Framework.App;
 using Dravilix.Creation;
-using Scripts.ScratchIDE;
 using Dravilix.CDN;
 using Dravilix.Morton3DEditor;
 using Dravilix.Creation.UIView;

@@ -21,7 +21,6 @@ using RoboRyanTron.Unite.EventBus;
 using Newtonsoft.Json;
 using VeryFS.Framework.App;
 using ZFBrowserPlugin;
-using Scripts.ScratchIDE.Proxy;
 using Beebyte.Obfuscator;
 using Hetu.Runtime;
 using VInspector;

@@ -1,5 +1,3 @@
-using Scripts.ScratchIDE;
-using Scripts.ScratchIDE.Extern;
 using UnityEngine;
 using Scripts.Application;
 using VeryFS.Framework.Runtime.MVC;

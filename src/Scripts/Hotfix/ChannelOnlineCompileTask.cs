@@ -1,7 +1,6 @@
 using System;
 using LitJson;
 using Scripts.Application;
-using Scripts.ScratchIDE;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;

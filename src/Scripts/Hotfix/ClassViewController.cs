@@ -12,7 +12,6 @@ using Scripts.Brush.Transmission;
 using Scripts.Graphics;
 using Scripts.Hotfix.Proxies;
 using Scripts.Player;
-using Scripts.ScratchIDE;
 using Scripts.Utils;
 using Scripts.Utils.TimeOut;
 using Scripts.Utils.VoiceToText;

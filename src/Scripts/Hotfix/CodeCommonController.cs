@@ -8,8 +8,6 @@ using Newtonsoft.Json;
 using PureMVC.Interfaces;
 using Scripts.Application;
 using Scripts.Hotfix.Proxies;
-using Scripts.ScratchIDE.model;
-using Scripts.ScratchIDE.Proxy;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Enumerates;

@@ -1,5 +1,4 @@
 using System;
-using Scripts.ScratchIDE.Proxy;
 using UnityEngine;
 using LitJson;
 using UnityEngine.Profiling;

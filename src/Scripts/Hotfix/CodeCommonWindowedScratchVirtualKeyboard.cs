@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using FairyGUI;
 using Newtonsoft.Json;
 using PureMVC.Patterns.Mediator;
-using Scripts.ScratchIDE.Proxy;
 using SkiaSharp;
 using UnityEngine;
 using UnityEngine.Networking;

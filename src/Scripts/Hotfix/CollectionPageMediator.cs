@@ -11,7 +11,6 @@ using System.Threading;
 using Config;
 using IDEGUI;
 using IDEGUI.Data;
-using Scripts.ScratchIDE;
 using Scripts.GameCenter.Runtime;
 using Spine.Unity;
 using VeryFS.Framework.Utility;

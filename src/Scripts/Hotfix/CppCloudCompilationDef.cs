@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using FairyGUI;
-using Hetu.Core;
 using Hetu.IDE;
 using Hetu.Launcher;
 using LitJson;

@@ -1,6 +1,5 @@
 using FairyGUI;
 using PureMVC.Interfaces;
-using Scripts.ScratchIDE.Proxy;
 using System;
 using System.Text;
 using UnityEngine;

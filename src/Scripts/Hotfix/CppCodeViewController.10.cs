@@ -22,8 +22,6 @@ using VeryFS.Utilities;
 using ScratchIDE.Proxy;
 using VeryFS.Utilities.Grid;
 using Scripts.Application;
-using Scripts.ScratchIDE;
-using Scripts.ScratchIDE.Proxy;
 using UniScratch;
 using LitJson;
 using MessageType = ScratchIDE.Proxy.MessageType;

@@ -8,7 +8,6 @@ using VeryFS.Framework.Runtime;
 using VeryFS.Utilities;
 using VeryFS.Creation.Runtime;
 using Scripts.Application;
-using Scripts.ScratchIDE.Proxy;
 using Scripts.Hotfix;
 using static UnityEngine.Networking.UnityWebRequest;
 using ZXing;

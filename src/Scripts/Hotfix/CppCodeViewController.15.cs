@@ -4,7 +4,6 @@ using System.IO.Compression;
 using System.Linq;
 using FairyGUI;
 using Scripts.Application;
-using Scripts.ScratchIDE;
 using UnityEngine;
 using UnityEngine.Networking;
 using VeryFS.Framework.App;

@@ -5,7 +5,6 @@ using Dravilix.Morton3D.Proxies;
 using Dravilix.Morton3D.Utils;
 using Scripts.Hotfix.LiveCourseMorton;
 using Scripts.Hotfix.Proxies;
-using Scripts.ScratchIDE.Proxy;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Utilities.Async;

@@ -10,14 +10,11 @@ using VeryFS.Utilities.Async;
 using System.IO;
 using YooAsset;
 using VeryFS.Framework.App;
-using Scripts.ScratchIDE.Proxy;
 using System.Linq;
 using Hetu;
 using Newtonsoft.Json;
 using Hetu.Block;
 using Hetu.IDE;
-using Scripts.ScratchIDE;
-using Scripts.ScratchIDE.View;
 using VeryFS.BehaviorTree.Runtime;
 using Object = UnityEngine.Object;
 

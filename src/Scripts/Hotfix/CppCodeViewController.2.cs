@@ -15,8 +15,6 @@ using Newtonsoft.Json.Linq;
 using PureMVC.Patterns;
 using Scripts.Application.Public.Const;
 using Scripts.Application.Public.Util;
-using Scripts.ScratchIDE.Proxy;
-using Scripts.ScratchIDE.Util;
 using UnityEngine;
 using UnityEngine.Networking;
 using ZenFulcrum.EmbeddedBrowser;

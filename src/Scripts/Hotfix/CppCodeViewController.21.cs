@@ -5,8 +5,6 @@ using UnityEngine;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.App;
 using VeryFS.Utilities.Async;
-using Scripts.ScratchIDE;
-using Scripts.ScratchIDE.Proxy;
 
 namespace Scripts.Hotfix
 {

@@ -24,7 +24,6 @@ using Scripts.Hotfix.Data.Connection;
 using Scripts.Hotfix.Data.CppCodeRunValue;
 using Scripts.Hotfix.Data.UGC.Questions.Python;
 using Scripts.Hotfix.Proxies;
-using Scripts.ScratchIDE.Proxy;
 using IEnumerator = System.Collections.IEnumerator;
 using IL2Log = global::IL2Log;
 using Touch = UnityEngine.Touch;

@@ -18,7 +18,6 @@ using ScratchIDE.FbsData;
 using Dravilix.Morton3D;
 using Dravilix.Morton3D.Event;
 using Dravilix.Morton3D.Player;
-using Scripts.ScratchIDE;
 using Scripts.Hotfix.Mediators;
 using Scripts.Hotfix.Proxies;
 using Scripts.Hotfix.Events;

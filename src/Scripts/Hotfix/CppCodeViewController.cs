@@ -7,8 +7,6 @@ using System.Threading;
 using FairyGUI;
 using LitJson;
 using Scripts.Application;
-using Scripts.ScratchIDE;
-using Scripts.ScratchIDE.Proxy;
 using UnityEngine;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;

@@ -13,7 +13,6 @@ using PureMVC.Interfaces;
 using SFB;
 using ScratchIDE;
 using Scripts.Application;
-using Scripts.ScratchIDE;
 using VeryFS.Framework.Runtime;
 using System.IO.Compression;
 using Dravilix.Morton3D.Player;

@@ -9,7 +9,6 @@ using Scripts.Application;
 using LitJson;
 using System.Text.RegularExpressions;
 using VeryFS.Framework.Runtime;
-using Scripts.ScratchIDE;
 using System.Text;
 using System.Linq;
 using Debug = UnityEngine.Debug;

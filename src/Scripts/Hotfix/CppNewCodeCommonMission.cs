@@ -17,8 +17,6 @@ using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.Network;
 using AudioType = UnityEngine.AudioType;
-using Hetu.Core.Engine;
-using Hetu.Core.Frontend.Packer;
 using Scripts.Hotfix.SoftSchema.Strategy;
 using Scripts.Hotfix.UIComponents;
 using Scripts.Hotfix.UIComponents.Widgets.CSV;

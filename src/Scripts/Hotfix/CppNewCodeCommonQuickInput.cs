@@ -7,8 +7,6 @@ using UnityEngine;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.DataTypes;
-using Scripts.ScratchIDE.Proxy;
-using Scripts.ScratchIDE.View;
 using VeryFS.Creation.Editor;
 
 namespace Scripts.Hotfix

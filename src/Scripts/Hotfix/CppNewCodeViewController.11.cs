@@ -29,7 +29,6 @@ using VeryFS.Utilities.Async;
 using Core;
 using FairyGUI;
 using DG.Tweening;
-using Scripts.ScratchIDE.Proxy;
 using Scripts.Brush;
 using uid = System.Int64;
 using cid = System.Int64;

@@ -2,7 +2,6 @@ using System;
 using Dravilix.Morton3D.Player;
 using LitJson;
 using Scripts.Application;
-using Scripts.ScratchIDE;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;

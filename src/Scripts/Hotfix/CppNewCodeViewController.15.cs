@@ -17,7 +17,6 @@ namespace Scripts.Hotfix
     using Dravilix.Morton3D.Player.Critmux;
     using Dravilix.Morton3D.Player.ChartParser;
     using Scripts.Hotfix.Proxies;
-    using Scripts.ScratchIDE;
     using System;
     using System.Collections.Generic;
     using System.IO;

@@ -5,8 +5,6 @@ using Dravilix.Morton3D.Player.EventBuilder;
 using Dravilix.Morton3D.Player.req;
 using Newtonsoft.Json;
 using Scripts.Application;
-using Scripts.ScratchIDE;
-using Scripts.ScratchIDE.Common;
 using SFB;
 using SimpleJSON;
 using System;

@@ -10,8 +10,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PuerPlayer;
 using System.IO.Compression;
-using Scripts.ScratchIDE;
-using Scripts.ScratchIDE.Proxy;
 using UnityEngine;
 using VeryFS.Business.Runtime.Services.Feature;
 using VeryFS.Eng.Services;

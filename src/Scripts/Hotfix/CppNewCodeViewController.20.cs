@@ -10,8 +10,6 @@ using VeryFS.Utilities.Async;
 using XUtliPoolLib;
 using FairyGUI;
 using VeryFS.Framework.Runtime.Module;
-using Scripts.ScratchIDE.Mediator;
-using Scripts.ScratchIDE.Proxy;
 using VeryFS.Framework.Input;
 using Hetu.Definition;
 using ScratchIDE.Utility;

@@ -8,20 +8,14 @@ using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 using VeryFS.Utilities.SystemUtils;
 using UIUtils = Scripts.Application.Utilities.UIUtils;
-using Scripts.ScratchIDE.Event;
 using Newtonsoft.Json;
-using Scripts.ScratchIDE;
 using Dravilix.Morton3D.Proxy;
 using Scripts.Application.Proxy;
 using VeryFS.Framework.Runtime.Assets;
 using System.Threading;
-using Scripts.ScratchIDE.UI;
 using Scripts.Application;
 using Dravilix.Morton3D.Player.Proxy;
-using Scripts.ScratchIDE.Define;
-using Scripts.ScratchIDE.UI.GameView_3D;
 using Dravilix.Morton3D.Player;
-using Scripts.ScratchIDE.View;
 using Dravilix.Morton3D.Proxy.PhotonNetwork;
 
 namespace Scripts.Hotfix

@@ -10,7 +10,6 @@ using LitJson;
 using PureMVC.Interfaces;
 using Newtonsoft.Json;
 using Scripts.Hotfix;
-using Scripts.ScratchIDE.Proxy;
 using Spine.Unity;
 using TableConfig;
 using UnityEngine;

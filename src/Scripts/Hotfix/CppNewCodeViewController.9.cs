@@ -5,8 +5,6 @@ using FairyGUI;
 using Python2CS;
 using Scripts.Player.Utility;
 using UnityEngine;
-using Scripts.ScratchIDE;
-using Scripts.ScratchIDE.Proxy;
 using VeryFS.Framework.App;
 using VeryFS.Utilities.Async;
 using Debug = UnityEngine.Debug;

@@ -3,7 +3,6 @@ using Hetu.IDE;
 using Hetu.IDE.UI;
 using PureMVC.Interfaces;
 using Scripts.Application;
-using Scripts.ScratchIDE.Repository;
 using System;
 using UnityEngine;
 using VeryFS.Framework.App;

@@ -16,7 +16,6 @@ namespace Scripts.Hotfix
     using Scripts.Hotfix;
     using Scripts.Hotfix.Morton;
     using Scripts.Hotfix.Proxies;
-    using Scripts.ScratchIDE;
     using SensorsAnalytics;
     using Spine.Unity;
     using UnityEngine;

@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using PureMVC.Patterns;
 using Scripts.Application;
 using Scripts.Application.Constant;
-using Scripts.ScratchIDE.Proxy;
 using SensorsAnalytics;
 using UnityEngine;
 using VeryFS.Framework.Runtime.MVC;

@@ -4,7 +4,6 @@ namespace Scripts.Hotfix
 {
     using UnityEngine;
     using System.Collections.Generic;
-    using Scripts.ScratchIDE;
 
     /// <summary>
     /// Reports microphone and camera availability into a caller-supplied property map, under the

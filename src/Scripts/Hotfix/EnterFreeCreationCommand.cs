@@ -5,7 +5,6 @@ using VeryFS.Framework.Runtime.MVC;
 using PureMVC.Interfaces;
 using Scripts.Hotfix.Hardware;
 using Scripts.HT;
-using Scripts.ScratchIDE;
 using VeryFS.Framework.App;
 using Hetu.IDE;
 using Hetu.IDE.UI;

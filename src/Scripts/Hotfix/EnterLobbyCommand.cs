@@ -6,7 +6,6 @@ using System.IO;
 using System.Net;
 using IDEGUI.Data;
 using LitJson;
-using Scripts.ScratchIDE;
 using ScratchIDE.Proxy;
 using UnityEngine;
 using UnityEngine.Networking;

@@ -6,7 +6,6 @@ using FairyGUI;
 using LitJson;
 using PureMVC.Interfaces;
 using Scripts.Hotfix.Proxies;
-using Scripts.ScratchIDE.Proxy;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;

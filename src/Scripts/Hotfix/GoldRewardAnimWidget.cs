@@ -2,7 +2,6 @@ using System;
 using Cysharp.Threading.Tasks;
 using FairyGUI;
 using Scripts.Config;
-using Scripts.ScratchIDE;
 using UnityEngine;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Utility;

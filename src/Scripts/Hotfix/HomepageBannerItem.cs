@@ -3,7 +3,6 @@ using FairyGUI;
 using IDEGUI.Data;
 using LitJson;
 using Scripts.Application;
-using Scripts.ScratchIDE;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
 using Scripts;
-using Scripts.ScratchIDE.Proxy;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;
 using LitJson;

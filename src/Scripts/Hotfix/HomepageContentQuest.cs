@@ -11,7 +11,6 @@ using VeryS3KLogger;
 using FSTask = VeryFS.Utilities.Async.FSTask;
 using IDEGUI.Data;
 using PureMVC.Interfaces;
-using Scripts.ScratchIDE.Data;
 
 namespace Scripts.Hotfix {
     /// <summary>

@@ -1,5 +1,4 @@
 using Scripts;
-using Scripts.ScratchIDE.Proxy;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;
 using LitJson;
@@ -7,7 +6,6 @@ using System;
 using VeryFS.Utilities.Log;
 using System.Diagnostics;
 using VeryFS.Utilities.Async;
-using Scripts.ScratchIDE;
 using System.IO;
 using UnityEngine;
 

@@ -13,7 +13,6 @@ using VeryFS.Framework.Runtime.FUI.window;
 using VeryFS.Framework.Runtime.FUI.controls;
 using FairyGUI;
 using Dravilix.Morton3D.Player;
-using Scripts.ScratchIDE;
 using VeryFS.Framework.Runtime.FUI.media;
 using Protocol;
 using Scripts.Hotfix.Proxies;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Scripts.ScratchIDE.UMI.Popup;
 using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using IDEGUI.Data;
-using IDEGUI.Data.Confg;
 using LitJson;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;

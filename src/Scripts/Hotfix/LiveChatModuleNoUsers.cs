@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using FairyGUI;
 using LitJson;
-using Scripts.ScratchIDE.Proxy;
 using SensorsAnalytics;
 using UnityEngine;
 using VeryFS.Framework.App.Services.Http;

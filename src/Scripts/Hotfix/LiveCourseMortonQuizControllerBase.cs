@@ -13,7 +13,6 @@ using Dravilix.Morton3D.Player.Config;
 using Dravilix.Morton3D.Player.Share;
 using Scripts.Hotfix.LiveCourseMorton;
 using Scripts.Hotfix.Proxies;
-using Scripts.ScratchIDE.Utils;
 
 namespace Scripts.Hotfix
 {

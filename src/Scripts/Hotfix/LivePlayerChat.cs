@@ -6,7 +6,6 @@ using UnityEngine.Video;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.FGUI;
 using VeryFS.Framework.Runtime.MVC;
-using Scripts.ScratchIDE.Proxy;
 using SensorsAnalytics;
 
 namespace Scripts.Hotfix

@@ -7,7 +7,6 @@ using VeryFS.Utilities.Async;
 using FairyGUI;
 using Common;
 using Hetu;
-using Scripts.ScratchIDE;
 using UnityEngine;
 using Scripts.Application;
 using Hetu.IDE;
@@ -15,7 +14,6 @@ using System.Runtime.CompilerServices;
 using VeryFS.Utilities.Log;
 using UI.CourseLiveView;
 using Scripts.Hotfix.LiveCourse;
-using Hetu.Math;
 
 namespace Scripts.Hotfix
 {

@@ -14,7 +14,6 @@ using VeryFS.Framework.Services;
 using Common;
 using ImLib;
 using Spine.Unity;
-using Scripts.ScratchIDE;
 using VeryFS.Framework.App;
 using ZenFulcrum.EmbeddedBrowser;
 using SensorsAnalytics;

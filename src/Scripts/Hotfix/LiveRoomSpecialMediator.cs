@@ -1,7 +1,6 @@
 using FairyGUI;
 using Scripts.Application.CompQueue;
 using UnityEngine;
-using Scripts.ScratchIDE;
 using VeryFS.Creation.Common;
 using VeryFS.Creation.Runtime;
 using VeryFS.Framework.App;

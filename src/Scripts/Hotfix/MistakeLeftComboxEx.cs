@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using FairyGUI;
 using PureMVC.Patterns;
-using Scripts.ScratchIDE.Proxy;
 using Scripts.Hotfix.Proxies;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Audio;

@@ -3,10 +3,8 @@ using System;
 using FairyGUI;
 
 using VeryFS.Creation.Runtime;
-using VeryFS.Creation.Runtime.UndoCommand;
 using VeryFS.Creation.Editor;
 
-using Hetu.Community;
 using Hetu.Block;
 using Hetu.Block.Instructions;
 using Hetu;

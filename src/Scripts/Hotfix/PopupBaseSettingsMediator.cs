@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using FairyGUI;
 using LitJson;
 using PureMVC.Interfaces;
-using Scripts.ScratchIDE;
-using Scripts.ScratchIDE.Runtime.ScratchCore;
 using Scripts.Application.Services;
 using UnityEngine;
 using VeryFS.Framework.App;

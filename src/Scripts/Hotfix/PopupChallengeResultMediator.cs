@@ -1,7 +1,6 @@
 using FairyGUI;
 using PureMVC.Interfaces;
 using Scripts.HotUpdate;
-using Scripts.ScratchIDE;
 using Spine;
 using Spine.Unity;
 using UnityEngine;

@@ -2,7 +2,6 @@ using FairyGUI;
 using Hetu.IDE.UI;
 using PureMVC.Interfaces;
 using Scripts.Application;
-using Scripts.ScratchIDE.Repository;
 using System.Collections.Generic;
 using UnityEngine;
 using VeryFS.Framework.App;

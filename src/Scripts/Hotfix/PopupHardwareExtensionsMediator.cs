@@ -8,7 +8,6 @@ using VeryFS.Framework.Runtime.MVC;
 using Scripts.Application;
 using Scripts.Hotfix.Hardware;
 using ScratchIDE.Proxy;
-using Scripts.ScratchIDE;
 using Scripts.Hotfix.Proxies;
 using VeryFS.Framework.App;
 using VeryFS.Utilities;

@@ -1,6 +1,5 @@
 using Dravilix.Morton3D.Profiler;
 using PureMVC.Interfaces;
-using Scripts.ScratchIDE;
 using FairyGUI;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;

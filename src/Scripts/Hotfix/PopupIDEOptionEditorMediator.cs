@@ -1,7 +1,6 @@
 using Dravilix.Morton3D.Profiler;
 using PureMVC.Interfaces;
 using System.Collections.Generic;
-using Scripts.ScratchIDE;
 using FairyGUI;
 using Scripts.Application;
 using UnityEngine;

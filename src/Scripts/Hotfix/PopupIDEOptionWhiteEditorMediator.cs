@@ -2,7 +2,6 @@ using System;
 using Dravilix.Morton3D.Profiler;
 using PureMVC.Interfaces;
 using System.Collections.Generic;
-using Scripts.ScratchIDE;
 using FairyGUI;
 using Scripts.Application;
 using ScratchIDE.Proxy;

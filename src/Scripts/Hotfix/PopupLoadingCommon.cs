@@ -1,5 +1,4 @@
 using FairyGUI;
-using Scripts.ScratchIDE;
 using System;
 using VeryFS.Framework.Declare;
 using VeryFS.Framework.Runtime;

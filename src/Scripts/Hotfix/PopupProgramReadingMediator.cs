@@ -40,9 +40,7 @@ using Dravilix.Morton3D.Player.Config;
 using Dravilix.Morton3D.Runtime;
 using Scripts.Api;
 using Scripts.Hotfix.Msg;
-using Scripts.ScratchIDE;
 using Scripts.Hotfix.Proxies;
-using Scripts.ScratchIDE.Proxy;
 
 namespace Scripts.Hotfix
 {

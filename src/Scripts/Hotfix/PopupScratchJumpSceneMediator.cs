@@ -1,7 +1,6 @@
 using System;
 using FairyGUI;
 using Scripts.Application;
-using Scripts.ScratchIDE.Proxy;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;

@@ -22,7 +22,6 @@ namespace Scripts.Hotfix
     using VeryFS.Framework.Runtime.IDEToolsProxy;
     using Scripts.Hotfix;
     using Scripts.Hotfix.Proxies;
-    using Scripts.ScratchIDE.Runtime.ScratchCore;
 
     [View("PopupSettings.Main")]
     public class PopupSettingsMediator : PopupBaseSettingsMediator

@@ -1,6 +1,5 @@
 using PureMVC.Interfaces;
 using ZenFulcrum.EmbeddedBrowser;
-using Scripts.ScratchIDE.Proxy;
 using UnityEngine;
 using FairyGUI;
 using VeryFS.Framework.App;

@@ -1,5 +1,4 @@
 using ZenFulcrum.EmbeddedBrowser;
-using Scripts.ScratchIDE.Proxy;
 using VeryFS.Framework.App;
 using PureMVC.Interfaces;
 using UnityEngine;

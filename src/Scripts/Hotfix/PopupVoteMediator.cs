@@ -5,7 +5,6 @@ using FairyGUI;
 using Hetu.IDE;
 using UnityEngine;
 using Scripts.Application;
-using Hetu.Math;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Runtime;
 

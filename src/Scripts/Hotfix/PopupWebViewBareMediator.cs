@@ -5,7 +5,6 @@ using FairyGUI;
 using Dravilix.Morton3D.Runtime;
 using LitJson;
 using PureMVC.Interfaces;
-using Scripts.ScratchIDE.Proxy;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;

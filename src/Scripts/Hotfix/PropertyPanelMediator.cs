@@ -1,7 +1,6 @@
 using FairyGUI;
 using Hetu.IDE;
 using PureMVC.Interfaces;
-using VeryFS.Creation.Runtime.MVC;
 using VeryFS.Creation.Runtime;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;

@@ -2,8 +2,6 @@ using Cysharp.Threading.Tasks;
 using FairyGUI;
 using PureMVC.Interfaces;
 using Scripts.Application;
-using Scripts.ScratchIDE;
-using Scripts.ScratchIDE.Proxy;
 using ScratchLogisticsBehavior.ClassBehaviorTree.Internal;
 using System;
 using System.Net.Http;

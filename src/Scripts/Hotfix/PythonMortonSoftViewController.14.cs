@@ -23,8 +23,6 @@ using Scripts.Hotfix.MortonSkulpt;
 using Scripts.Hotfix.Proxies;
 using Scripts.Hotfix.View;
 using Scripts.HotUpdate.Utility;
-using Scripts.ScratchIDE;
-using Scripts.ScratchIDE.Proxy;
 using Scripts.UI.Components;
 using System;
 using System.IO.Compression;

@@ -8,8 +8,6 @@ using PureMVC.Interfaces;
 using PureMVC.Patterns;
 using Scripts.Brush;
 using Scripts.ProxyExtension;
-using Scripts.ScratchIDE;
-using Scripts.ScratchIDE.Proxy;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;

@@ -4,8 +4,6 @@ using System.Text;
 using FairyGUI;
 using UnityEngine;
 using ScratchIDE.Proxy;
-using Scripts.ScratchIDE.Proxy;
-using Scripts.ScratchIDE;
 using Scripts.Hotfix.Proxies;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;

@@ -6,7 +6,6 @@ using Scripts.Application.App;
 using Scripts.Application.Flow;
 using Scripts.Creation.Experiences.Learning;
 using Scripts.Creation.Favorite;
-using Scripts.ScratchIDE;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;

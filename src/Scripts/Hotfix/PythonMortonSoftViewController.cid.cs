@@ -21,8 +21,6 @@ using Dravilix.Morton3D.Runtime;
 using Scripts.Application;
 
 using Dravilix.IDE;
-using Scripts.ScratchIDE;
-using Scripts.ScratchIDE.Proxy;
 using HoQ.AirTestMoveSDK;
 
 using VeryFS.BehaviorTree.Runtime;

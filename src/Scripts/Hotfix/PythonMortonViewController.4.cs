@@ -11,7 +11,6 @@ using Hetu.IDE;
 using LitJson;
 using ScratchIDE.Proxy;
 using Scripts.Application;
-using Scripts.ScratchIDE;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Hotfix;

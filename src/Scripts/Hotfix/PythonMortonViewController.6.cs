@@ -8,7 +8,6 @@ using ICode;
 using Scripts.Application;
 using Scripts.CreationApp;
 using Scripts.CreationApp.Editor;
-using Scripts.ScratchIDE;
 using UnityEngine;
 using VeryFS.Creation.Common;
 using VeryFS.Creation.Editor;

@@ -8,8 +8,6 @@ using FairyGUI;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.EventBuilder;
 
-using Scripts.ScratchIDE;
-using Scripts.ScratchIDE.Proxy;
 using Scripts.Hotfix.Controls;
 using Scripts.Hotfix.Util;
 using Scripts.Hotfix.Proxies;

@@ -9,7 +9,6 @@ using Scripts.Application;
 #if UNITY_IPHONE
 using ScratchIDE.Proxy;
 #endif
-using Scripts.ScratchIDE;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;

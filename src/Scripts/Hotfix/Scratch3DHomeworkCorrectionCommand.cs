@@ -5,7 +5,6 @@ using Hetu.IDE;
 using Hetu.IDE.UI;
 using PureMVC.Patterns.Proxy;
 using Scripts.Application;
-using Scripts.ScratchIDE.Proxy;
 using System.Linq;
 using System.Net.NetworkInformation;
 using UnityEngine;

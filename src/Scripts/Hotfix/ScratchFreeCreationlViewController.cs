@@ -2,7 +2,6 @@ using System;
 using FairyGUI;
 using LitJson;
 using Scripts.Application;
-using Scripts.ScratchIDE;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.KSTask;

@@ -7,13 +7,11 @@ using VeryFS.Framework.Runtime.UIModule;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
 using VeryFS.Framework.Runtime.FUI.window;
-using Scripts.ScratchIDE;
 using Dravilix.Morton3D.Player;
 using VeryFS.Framework.Runtime.FUI.controls;
 using System.Collections.Generic;
 using FairyGUI;
 using Protocol;
-using Scripts.ScratchIDE.Proxy;
 using VeryFS.Framework.Runtime.debug;
 using Scripts.Hotfix.Proxies;
 

@@ -10,7 +10,6 @@ using VeryFS.Framework.Runtime.FUI.window;
 using System.Collections.Generic;
 using FairyGUI;
 using Protocol;
-using Scripts.ScratchIDE.Proxy;
 
 using Formatting = Newtonsoft.Json.Formatting;
 using Newtonsoft.Json;

@@ -9,7 +9,6 @@ using Dravilix.Morton3D.Runtime;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
-using Scripts.ScratchIDE.Proxy;
 using Scripts.Hotfix.Proxies;
 using ScratchIDE.Proxy;
 using Scripts.Block;

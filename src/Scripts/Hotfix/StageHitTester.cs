@@ -3,7 +3,6 @@ using Hetu.Block.UI;
 using Hetu.IDE;
 using Hetu.IDE.UI;
 using Scripts.HT;
-using Scripts.ScratchIDE;
 using System;
 using UnityEngine;
 using VeryFS.Creation.Editor;

@@ -13,7 +13,6 @@ using FSTask = VeryFS.Utilities.Async.FSTask;
 using Hetu.Block;
 using Hetu.IDE;
 using VeryFS.Creation.Common;
-using VeryFS.Creation.Runtime.Component;
 using VeryFS.Framework.Runtime.API;
 using VeryFS.Framework.Runtime.Pool;
 using VeryFS.Utilities;

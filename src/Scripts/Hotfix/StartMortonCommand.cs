@@ -6,7 +6,6 @@ using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
 using Dravilix.Morton3D.Runtime;
 using Scripts.Application;
-using Scripts.ScratchIDE;
 using PureMVC.Interfaces;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;

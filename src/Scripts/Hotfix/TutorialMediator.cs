@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using FairyGUI;
 using PartyManage;
 using PureMVC.Interfaces;
-using Scripts.ScratchIDE;
 using UniversalUtilities;
 using UnityEngine;
 using VeryFS.Framework.App;

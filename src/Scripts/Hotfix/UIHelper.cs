@@ -1,5 +1,4 @@
 using Hetu.IDE;
-using Scripts.ScratchIDE;
 using System.Collections.Generic;
 using VeryFS.Creation.Editor;
 using VeryFS.Creation.Runtime;

@@ -21,7 +21,6 @@ using Debug = UnityEngine.Debug;
 using System.Diagnostics.Tracing;
 using VeryFS.Utilities.Async;
 using VeryFS.Framework;
-using Scripts.ScratchIDE;
 using Scripts.Application.Abstracts;
 using SensorsAnalytics;
 using UnityEngine.Rendering;

@@ -1,4 +1,3 @@
-using Scripts.ScratchIDE;
 using FairyGUI;
 using Scripts.Application;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using VeryFS.Framework.Runtime.MVC;
 using UnityEngine;
 using FairyGUI;
 using Scripts.Application;
-using Scripts.ScratchIDE;
 using static Scripts.Application.NotiDefine;
 using static Scripts.Application.ConstDefine;
 using VeryFS.Framework.App;

@@ -6,10 +6,8 @@ using UniversalUtilities;
 using FairyGUI;
 using PartyManage;
 using Scripts.Application;
-using Scripts.ScratchIDE;
 using VeryFS.Utilities.Async;
 using VeryFS.Utilities.Async.Promise;
-using Scripts.ScratchIDE.Opcode.Extension;
 
 namespace Scripts.Hotfix
 {

@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using PartyManage;
 using Scripts.Application;
-using Scripts.ScratchIDE;
 
 namespace Scripts.Hotfix
 {

@@ -8,7 +8,6 @@ using Scripts.Hotfix.Services.Univeresal.Models;
 using Scripts.Hotfix.Services.Univeresal.Offline;
 using Scripts.Hotfix.Services.Univeresal.Popups;
 using Scripts.Hotfix.Services.Univeresal.ViewModels;
-using Scripts.ScratchIDE.Proxy;
 using ScratchIDE.FlatBuffers;
 using System;
 using System.Linq;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Hotfix;
 using LitJson;
 using Scripts.Application;
-using Scripts.ScratchIDE.Proxy;
 using UnityEngine;
 using VeryFS.Framework;
 using VeryFS.Framework.App;

@@ -1,5 +1,4 @@
 using Scripts.Application;
-using Scripts.ScratchIDE.Proxy;
 using VeryFS.Framework.App;
 using LitJson;
 using System;

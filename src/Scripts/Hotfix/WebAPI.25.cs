@@ -9,7 +9,6 @@ using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
 using FrameworkHttpRequest = VeryFS.Framework.App.HttpRequest;
 using LitJson;
-using Scripts.ScratchIDE;
 
 namespace Scripts.Hotfix
 {

@@ -9,8 +9,6 @@ using Scripts.Application.Media;
 using Scripts.FileSys;
 using Scripts.Hotfix.Auth;
 using Scripts.Hotfix.Manager;
-using Scripts.ScratchIDE;
-using Scripts.ScratchIDE.WebAPI;
 using UnityEngine;
 using UnityEngine.Networking;
 using VeryFS.Framework.App;

@@ -2,8 +2,6 @@ using System;
 using FairyGUI;
 using LitJson;
 using Scripts.Application;
-using Scripts.ScratchIDE.Proxy;
-using Scripts.ScratchIDE.Utils;
 using UnityEngine;
 using UnityEngine.Networking;
 using VeryFS.ArtKit.Waterfall;

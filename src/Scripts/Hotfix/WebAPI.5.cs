@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Scripts.Hotfix;
-using Scripts.ScratchIDE.Proxy;
 using UnityEngine;
 using UnityEngine.Networking;
 using LitJson;

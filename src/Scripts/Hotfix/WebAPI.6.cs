@@ -11,7 +11,6 @@ using VeryFS.Framework.App;
 using VeryFS.Utilities.Files;
 using Cysharp.Threading.Tasks;
 using Scripts.Application.Hotfix.Core.Common;
-using Scripts.ScratchIDE.VM;
 using UnityEngine.Events;
 using VeryFS.Framework.App.Models;
 using VeryFS.Log;

@@ -21,7 +21,6 @@ using XXHashDotNet;
 using System.Security.Cryptography;
 using Scripts.Application.EditorAssets;
 using Scripts.Application.Module.Course;
-using Scripts.ScratchIDE;
 using VeryFS.Creation.Utilities;
 using VeryFS.Framework;
 using VeryFS.Framework.Runtime;

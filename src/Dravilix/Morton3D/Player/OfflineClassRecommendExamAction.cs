@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Dravilix.Morton3D.Player;
 using LitJson;
-using Scripts.ScratchIDE.Model;
 using Scripts.Hotfix;
 using Scripts.Hotfix.Proxies;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Scripts.ScratchIDE.Proxy;
 using Scripts.Hotfix.Proxies;
 using Dravilix.Morton3D.Player;
 using VeryFS.Framework.Runtime.MVC;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Dravilix.Morton3D.Player.Config;
-using Scripts.ScratchIDE.Proxy;
 using UnityEngine;
 
 #endregion

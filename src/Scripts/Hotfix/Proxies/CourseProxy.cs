@@ -4,7 +4,6 @@ using Dravilix.Morton3D.Player.Config;
 using Dravilix.Morton3D.Runtime;
 using LitJson;
 using Scripts.Application;
-using Scripts.ScratchIDE.Proxy;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

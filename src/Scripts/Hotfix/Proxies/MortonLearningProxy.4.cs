@@ -10,7 +10,6 @@ using Scripts.Application;
 using Scripts.Application.Models;
 using Scripts.Application.Proxies.Product.Server;
 using Scripts.Application.Proxies.Teach;
-using Scripts.ScratchIDE.Proxy;
 using SensorsAnalytics;
 using UnityEngine;
 using VeryFS.Framework.App;

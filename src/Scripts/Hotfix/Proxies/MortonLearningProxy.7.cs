@@ -29,7 +29,6 @@ using System;
 using Esperantist;
 using Google.Protobuf.Collections;
 using Scripts.Hotfix.Proxies;
-using Scripts.ScratchIDE.ProxyUse;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Utility;
 using VeryFS.Morton3D.Player.Runtime.Record;

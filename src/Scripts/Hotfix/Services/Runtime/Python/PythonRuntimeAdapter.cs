@@ -6,7 +6,6 @@ using FairyGUI;
 using UnityEngine;
 using Scripts.Application;
 using Scripts.Application.Services;
-using Scripts.ScratchIDE;
 using Scripts.Brush;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities.Async;
