@@ -2,6 +2,7 @@ using Cysharp.Threading.Tasks;
 using Dravilix.Morton3D.Player;
 using IDEGUI;
 using IDEGUI.Data;
+using CorrectType = IDEGUI.Data.CorrectType;
 using Scripts.Application;
 using Scripts.Hotfix;
 using Scripts.Hotfix.Proxies;

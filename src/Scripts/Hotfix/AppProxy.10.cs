@@ -16,6 +16,7 @@ using UniFramework.Event;
 using Runtime.Framework.HandlerUtility;
 using VeryFramework.Device;
 using VeryFS.Framework.App;
+using DeviceInfo = VeryFS.Framework.App.DeviceInfo;
 using VeryFS.Framework.Exceptions;
 using VeryFS.Framework.Runtime.Http;
 using VeryFS.Framework.Runtime.MVC;

@@ -10,6 +10,7 @@ using Debug = UnityEngine.Debug;
 using UnityEngine.Networking;
 using static UnityEngine.Networking.UnityWebRequest;
 using Dravilix.Morton3D.Player.Config;
+using Question = Dravilix.Morton3D.Player.Question;
 using Dravilix.Morton3D.Player;
 using Scripts.Application;
 using Scripts.Application.Share;

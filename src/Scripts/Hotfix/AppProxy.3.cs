@@ -15,6 +15,7 @@ using FlatBuffers;
 using Dravilix.Compiler.LittleC;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
+using Question = Dravilix.Morton3D.Player.Question;
 using Dravilix.Morton3D.Player.EventParams;
 using LitJson;
 using MathCore.Algebra;

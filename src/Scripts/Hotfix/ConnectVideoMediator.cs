@@ -10,6 +10,7 @@ using VeryFS.Framework.App;
 using VeryFS.Utilities;
 using Scripts.Application.Models;
 using Agora.Rtc;
+using DeviceInfo = Agora.Rtc.DeviceInfo;
 using System;
 
 namespace Scripts.Hotfix

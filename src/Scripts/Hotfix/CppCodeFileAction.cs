@@ -10,10 +10,11 @@ using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 using YYXBasePlugin;
-using Config = Dravilix.Morton3D.Player.Config;
 
 namespace Scripts.Hotfix
 {
+    using Config = Dravilix.Morton3D.Player.Config;
+
     /// <summary>
     /// 代码块，通用-服务器传
     /// </summary>

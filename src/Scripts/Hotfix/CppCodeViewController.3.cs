@@ -26,7 +26,6 @@ using Scripts.Hotfix.Data.UGC.Questions.Python;
 using Scripts.Hotfix.Proxies;
 using Scripts.ScratchIDE.Proxy;
 using IEnumerator = System.Collections.IEnumerator;
-using IL2Log = global::IL2Log;
 using Touch = UnityEngine.Touch;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
@@ -34,9 +33,7 @@ using VeryFS.Utilities.Async;
 using VeryFS.Utilities.UI;
 using System.Threading.Tasks;
 using Cysharp.Threading.Tasks;
-using IL2CppUtility = global::IL2CppUtility;
 using System.IO.Compression;
-using Base64Decoder = global::Base64Decoder;
 
 namespace Scripts.Hotfix
 {

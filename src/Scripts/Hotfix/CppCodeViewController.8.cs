@@ -22,8 +22,6 @@ using ZXing.QrCode;
 using static UnityEngine.UI.GridLayoutGroup;
 using Scripts;
 using System.IO.Compression;
-using IL2Log = global::IL2Log;
-using IL2CppUtility = global::IL2CppUtility;
 
 namespace Scripts.Hotfix
 {

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
+using Question = Dravilix.Morton3D.Player.Question;
 using Dravilix.Morton3D.Runtime;
 using Scripts.Hotfix;
 using UnityEngine;

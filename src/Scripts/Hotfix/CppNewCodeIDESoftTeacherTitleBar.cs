@@ -10,6 +10,7 @@ using Scripts.Hotfix.CppNew;
 using Scripts.Hotfix.Proxies;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
+using Question = Dravilix.Morton3D.Player.Question;
 using Dravilix.Morton3D.Player.CppNew;
 
 namespace Scripts.Hotfix

@@ -7,7 +7,7 @@ using ET;
 using IL2CPP;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
-using Dravilix.Morton3D.Player.Config.Question;
+using static Dravilix.Morton3D.Player.Config.Question;
 using Dravilix.Morton3D.Player.Config.Template;
 using Dravilix.Morton3D.Player.Data;
 using Dravilix.Morton3D.PythonScriptIDE;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
+using Question = Dravilix.Morton3D.Player.Config.Question;
 using Scripts.Hotfix.Proxies;
 using VeryFS.Framework.Runtime.MVC;
 

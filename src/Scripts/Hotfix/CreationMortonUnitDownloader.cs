@@ -7,6 +7,7 @@ using DG.Tweening;
 using FairyGUI;
 using Hetu.IDE;
 using Dravilix.Morton3D.Player.Config;
+using Question = Dravilix.Morton3D.Player.Question;
 using Dravilix.Morton3D.Player;
 using UnityEngine;
 using Debug = UnityEngine.Debug;

@@ -5,6 +5,7 @@ using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
+using Question = Dravilix.Morton3D.Player.Config.Question;
 using org.matheval;
 using UnityEngine;
 

@@ -1,5 +1,6 @@
 using System;
 using Dravilix.Morton3D.Player.Config;
+using Question = Dravilix.Morton3D.Player.Question;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Runtime;
 using UnityEngine;

@@ -6,6 +6,7 @@ using LitJson;
 using PureMVC.Interfaces;
 using SensorsAnalytics;
 using VeryFS.Framework.App;
+using DeviceInfo = VeryFS.Framework.App.DeviceInfo;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;

@@ -5,6 +5,7 @@ using FairyGUI;
 using UnityEngine;
 using Agora.Rtc;
 using VeryFS.Framework.App;
+using DeviceInfo = VeryFS.Framework.App.DeviceInfo;
 using LitJson;
 using Cysharp.Threading.Tasks;
 using VeryFS.Utilities.Async;

@@ -5,6 +5,7 @@ using System.Linq;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Base;
 using Dravilix.Morton3D.Player.Config;
+using Question = Dravilix.Morton3D.Player.Question;
 using Dravilix.Morton3D.Player.CPP;
 using Dravilix.Morton3D.Player.CppNew;
 using Dravilix.Morton3D.Player.Numerical;

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using FairyGUI;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
+using Question = Dravilix.Morton3D.Player.Question;
 using Dravilix.Morton3D.Runtime;
 using FSTask = VeryFS.Utilities.Async.FSTask;
 using PureMVC.Interfaces;

@@ -4,6 +4,7 @@ using FairyGUI;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
 using Dravilix.Morton3D.Runtime;
+using EventContext = FairyGUI.EventContext;
 using LitJson;
 using Scripts.Hotfix.Proxies;
 using SensorsAnalytics;

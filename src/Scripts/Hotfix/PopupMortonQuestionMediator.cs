@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Dravilix.Morton3D.Runtime;
+using EventContext = FairyGUI.EventContext;
 using Scripts.Application;
 using Scripts.Hotfix.LiveCourseMorton;
 using Scripts.Hotfix.Proxies;

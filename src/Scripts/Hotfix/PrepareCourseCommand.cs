@@ -8,6 +8,7 @@ using FairyGUI;
 using Dravilix.Block;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
+using Question = Dravilix.Morton3D.Player.Question;
 using LitJson;
 using PureMVC.Interfaces;
 using Scripts.Application;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
+using Question = Dravilix.Morton3D.Player.Config.Question;
 using Dravilix.Morton3D.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 

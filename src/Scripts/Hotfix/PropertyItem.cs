@@ -1,4 +1,5 @@
 using VeryFS.Creation.Runtime;
+using UIObject = VeryFS.Creation.Runtime.UIObject;
 using FairyGUI;
 using System;
 using UnityEngine;

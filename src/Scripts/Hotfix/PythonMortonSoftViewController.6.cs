@@ -9,6 +9,7 @@ using Scripts.ScratchIDE;
 using Scripts.Hotfix.Proxies;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
+using Question = Dravilix.Morton3D.Player.Question;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Runtime;
 using Scripts.Application;

@@ -18,6 +18,7 @@ using static FairyGUI.Relations;
 using AssetType = VeryFS.Framework.Runtime.AssetType;
 using Dravilix.Morton3D.Player.Config;
 using Dravilix.Morton3D.Runtime;
+using EventContext = FairyGUI.EventContext;
 using Spine;
 using AnimationState = Spine.AnimationState;
 using Question = Dravilix.Morton3D.Player.Question;

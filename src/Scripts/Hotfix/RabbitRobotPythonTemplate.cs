@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
+using Question = Dravilix.Morton3D.Player.Question;
 using UnityEngine;
 using Dravilix.Morton3D.Runtime;
 using VeryFS.Framework.Runtime.MVC;

@@ -10,6 +10,7 @@ namespace Scripts.Hotfix
     using Dravilix.Morton3D.Player;
     using Dravilix.Morton3D.Player.Character;
     using Dravilix.Morton3D.Player.Config;
+    using Question = Dravilix.Morton3D.Player.Question;
     using Dravilix.Morton3D.Runtime;
     using FairyGUI;
     using ScratchIDE.Proxy;

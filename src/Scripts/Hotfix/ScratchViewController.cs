@@ -20,6 +20,7 @@ using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Utility;
 using static UnityEngine.UI.Image;
 using Dravilix.Morton3D.Player.Config;
+using Question = Dravilix.Morton3D.Player.Question;
 using Dravilix.Morton3D.Constants;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;

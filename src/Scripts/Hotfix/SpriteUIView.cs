@@ -5,6 +5,7 @@ using UnityEngine;
 using Hetu.Block;
 using Hetu.Block.UI;
 using VeryFS.Creation.Runtime;
+using UIObject = VeryFS.Creation.Runtime.UIObject;
 using Hetu.IDE;
 using FairyGUI;
 using LitJson;

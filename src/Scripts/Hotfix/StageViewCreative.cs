@@ -12,6 +12,7 @@ using VeryFS.Utilities.Async;
 using FSTask = VeryFS.Utilities.Async.FSTask;
 using Hetu.Block;
 using Hetu.IDE;
+using Sprite = Hetu.IDE.Sprite;
 using VeryFS.Creation.Common;
 using VeryFS.Creation.Runtime.Component;
 using VeryFS.Framework.Runtime.API;

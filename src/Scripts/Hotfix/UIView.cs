@@ -6,6 +6,7 @@ using LitJson;
 using SkiaSharp;
 using UnityEngine;
 using VeryFS.Creation.Runtime;
+using UIObject = VeryFS.Creation.Runtime.UIObject;
 using Hetu.IDE;
 using ScratchIDE;
 using Scripts.Event;

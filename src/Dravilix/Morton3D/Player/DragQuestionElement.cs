@@ -538,7 +538,7 @@ namespace Dravilix.Morton3D.Player
                 }
             }
 
-            public void CreateDefaultMagneticPointView(Question.LayOutType layoutType = Question.LayOutType.Default) {
+            public void CreateDefaultMagneticPointView(Config.Question.LayOutType layoutType = Config.Question.LayOutType.Default) {
                 foreach (var p in points)
                 {
                     p.CreateView(layoutType);
@@ -584,9 +584,9 @@ namespace Dravilix.Morton3D.Player
                 dragObject = dragObj;
             }
 
-            public void CreateView(Question.LayOutType layoutType = Question.LayOutType.Default)
+            public void CreateView(Config.Question.LayOutType layoutType = Config.Question.LayOutType.Default)
             {
-                var viewName = layoutType == Question.LayOutType.Default ? "DragObjectContainer" : "DragObjectContainer_FunC";
+                var viewName = layoutType == Config.Question.LayOutType.Default ? "DragObjectContainer" : "DragObjectContainer_FunC";
                 _view = UIPackage.CreateObject("Morton", viewName).asCom;
                 _view.GetController("state").SetSelectedPage("normal");
                 house?.houseView.asCom.AddChild(_view);

@@ -33,7 +33,7 @@ namespace Dravilix.Morton3D.Player
         /// </summary>
         public TextDefine[] textFields;
         
-        public Question commonConfig;
+        public Config.Question commonConfig;
 
         protected QuestionTemplate(IConfig config)
         {
@@ -42,7 +42,7 @@ namespace Dravilix.Morton3D.Player
             bool hasQuestionDirName = config.ReadBool("isRecommend", false);
             // This must run before the picture and audio setup below, because they read
             // commonConfig.questionId.
-            commonConfig = new Question(config);
+            commonConfig = new Config.Question(config);
             textFields = config.ReadArray("contexts").Select(i => new TextDefine(i))
                 .ToArray();
             images = config.ReadArray("pictures").Select(i => new ImageDefine(i)).ToArray();

@@ -8,7 +8,7 @@ using Dravilix.Morton3D.Utilities;
 using UnityEngine;
 
 using FairyGUI;
-using Dravilix.Morton3D.Player.Config.Question;
+using static Dravilix.Morton3D.Player.Config.Question;
 using Scripts.Hotfix;
 using UnityEngine.Events;
 using VeryFS.Utilities.Async;

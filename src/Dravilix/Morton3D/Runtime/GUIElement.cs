@@ -281,8 +281,8 @@ namespace Dravilix.Morton3D.Runtime
         {
         }
 
-        void OnGObjectClick(EventContext ctx) => DispatchEvent("onClick", this, ctx);
-        void OnGObjectAddedToStage(EventContext ctx) => DispatchEvent("onShown", this, ctx);
-        void OnGObjectRemovedFromStage(EventContext ctx) => DispatchEvent("onHidden", this, ctx);
+        void OnGObjectClick(FairyGUI.EventContext ctx) => DispatchEvent("onClick", this, ctx);
+        void OnGObjectAddedToStage(FairyGUI.EventContext ctx) => DispatchEvent("onShown", this, ctx);
+        void OnGObjectRemovedFromStage(FairyGUI.EventContext ctx) => DispatchEvent("onHidden", this, ctx);
     }
 }

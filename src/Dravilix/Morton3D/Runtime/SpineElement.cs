@@ -58,7 +58,7 @@ namespace Dravilix.Morton3D.Runtime
         public override float Height => mBox.height;
         public override float Width => mBox.width;
 
-        private void GBboxOnClick(EventContext ctx)
+        private void GBboxOnClick(FairyGUI.EventContext ctx)
         {
             Debug.LogFormat("OnClick {0} IsLoop {1} IsPlaying {2} ", name,IsLoop,IsPlaying);
             // Clicks are swallowed while a non-looping clip is still playing.

@@ -12,6 +12,7 @@ using VeryFS.Utilities.Async;
 using MediapipeFrame = Mediapipe.Unity.Experimental.TextureFrame;
 using MediapipeFramePool = Mediapipe.Unity.Experimental.TextureFramePool;
 using MediapipeGpuManager = Mediapipe.Unity.GpuManager;
+using Debug = UnityEngine.Debug;
 
 namespace Scripts.Hotfix.MediaPipe
 {

@@ -1,6 +1,7 @@
 using FairyGUI;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
+using Question = Dravilix.Morton3D.Player.Question;
 using Dravilix.Morton3D.Runtime;
 using LitJson;
 using Scripts.Application;
