@@ -3,7 +3,7 @@ using FairyGUI;
 using Dravilix.Morton3D;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.CPP;
-using Dravilix.Morton3D.Player.EventBuilder;
+using static Dravilix.Morton3D.Player.EventBuilder;
 using IL2;
 using IL2Cpp;
 using LitJson;

@@ -16,7 +16,7 @@ using ServicesProxy = Scripts.Hotfix.Proxies.ServicesProxy;
 
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.CPP;
-using Dravilix.Morton3D.Player.EventBuilder;
+using static Dravilix.Morton3D.Player.EventBuilder;
 using Dravilix.Morton3D.Proto.Inter.Answer;
 using Scripts.Application;
 using Scripts.Hotfix.Data;

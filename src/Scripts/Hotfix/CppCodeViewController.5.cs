@@ -8,7 +8,7 @@ using System.IO;
 using Scripts.Misc;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
-using Dravilix.Morton3D.Player.EventBuilder;
+using static Dravilix.Morton3D.Player.EventBuilder;
 using Dravilix.Morton3D.Player.Interaction;
 using Dravilix.Player.Base;
 using ScratchIDE.FileSystem;

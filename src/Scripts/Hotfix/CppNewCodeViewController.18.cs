@@ -1,7 +1,7 @@
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.App;
 using Dravilix.Morton3D.Player.CppNew;
-using Dravilix.Morton3D.Player.EventBuilder;
+using static Dravilix.Morton3D.Player.EventBuilder;
 using Dravilix.Morton3D.Player.req;
 using Newtonsoft.Json;
 using Scripts.Application;

@@ -9,7 +9,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using VeryFS.Framework.Proxies;
 using SoftLogic;
-using Dravilix.Morton3D.Player.EventBuilder;
+using static Dravilix.Morton3D.Player.EventBuilder;
 using Action = System.Action;
 using Scripts.Application;
 using Scripts.Application.Common;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using FairyGUI;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.CppNew;
-using Dravilix.Morton3D.Player.EventBuilder;
+using static Dravilix.Morton3D.Player.EventBuilder;
 using LitJson;
 using Scripts.Hotfix.Manager.Execution;
 using Scripts.Hotfix.Proxies;

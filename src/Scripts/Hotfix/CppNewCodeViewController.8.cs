@@ -10,7 +10,7 @@ using System.IO;
 using System.Text;
 using System.Linq;
 using System.Threading.Tasks;
-using Dravilix.Morton3D.Player.EventBuilder;
+using static Dravilix.Morton3D.Player.EventBuilder;
 using Scripts.Hotfix.Extensions;
 
 using VeryFS.Utilities.Async;

@@ -22,7 +22,7 @@ using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
 using ZenFulcrum.EmbeddedBrowser;
 using Debug = UnityEngine.Debug;
-using Dravilix.Morton3D.Player.EventBuilder;
+using static Dravilix.Morton3D.Player.EventBuilder;
 using Scripts.Hotfix.Hardware;
 using Scripts.Hotfix.Proxies;
 

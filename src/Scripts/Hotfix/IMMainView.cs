@@ -15,7 +15,7 @@ using VeryFS.Utilities.Async;
 using VeryFS.Framework.Runtime.MVC;
 using Scripts.Hotfix.Proxies;
 using System.Linq;
-using Dravilix.Morton3D.Player.Config.Scene;
+using static Dravilix.Morton3D.Player.Config.Scene;
 using VeryFS.Framework.App;
 using Object = UnityEngine.Object;
 using RuntimePlatform = UnityEngine.RuntimePlatform;

@@ -4,7 +4,7 @@ using LitJson;
 using PureMVC.Interfaces;
 using ScratchIDE.Proxy;
 using Scripts.Application;
-using Scripts.Hotfix.Hardware.DravilixDog;
+using static Scripts.Hotfix.Hardware.DravilixDog;
 using Scripts.Hotfix.Services.Hardware;
 using Scripts.Hotfix.Services.Runtime.Python;
 using System;

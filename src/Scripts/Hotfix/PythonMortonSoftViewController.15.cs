@@ -7,7 +7,7 @@ using Hotfix.CourseSection.ViewController;
 using Hotfix.CourseSection.ViewController.Python;
 using Hotfix.Views;
 using Cysharp.Threading.Tasks;
-using Dravilix.Morton3D.Player.EventBuilder;
+using static Dravilix.Morton3D.Player.EventBuilder;
 using Hotfix.CourseSection.View;
 using Hotfix.Utility;
 using LitJson;

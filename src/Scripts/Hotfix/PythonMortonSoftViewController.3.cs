@@ -18,7 +18,7 @@ using Hetu.IDE;
 using System.Linq;
 using System.IO;
 using LitJson;
-using Dravilix.Morton3D.Player.EventBuilder;
+using static Dravilix.Morton3D.Player.EventBuilder;
 using Scripts.Application;
 
 namespace Scripts.Hotfix

@@ -1,9 +1,9 @@
 using FairyGUI;
-using Dravilix.Morton3D.Player.EventBuilder;
+using static Dravilix.Morton3D.Player.EventBuilder;
 using LitJson;
 using ScratchIDE.Proxy;
 using Scripts.Application;
-using Scripts.Hotfix.Hardware.DravilixAI;
+using static Scripts.Hotfix.Hardware.DravilixAI;
 using Scripts.Hotfix.Proxies;
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,7 @@ using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 using FairyGUI;
 using Dravilix.Morton3D.Player;
-using Dravilix.Morton3D.Player.EventBuilder;
+using static Dravilix.Morton3D.Player.EventBuilder;
 
 using Scripts.ScratchIDE;
 using Scripts.ScratchIDE.Proxy;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using FairyGUI;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
-using Dravilix.Morton3D.Player.EventBuilder;
+using static Dravilix.Morton3D.Player.EventBuilder;
 using LitJson;
 using PureMVC.Interfaces;
 using Scripts.Hotfix.Proxies;

@@ -4,7 +4,7 @@ using Scripts.Hotfix;
 using System.IO;
 using System.IO.Compression;
 using System.Text;
-using Scripts.Hotfix.Hardware.DravilixAI;
+using static Scripts.Hotfix.Hardware.DravilixAI;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;

@@ -2,7 +2,7 @@ using VeryFS.Framework.Runtime.MVC;
 using UnityEngine;
 using UnityEngine.UI;
 using AppSvc;
-using Scripts.Hotfix.Hardware.DravilixAI;
+using static Scripts.Hotfix.Hardware.DravilixAI;
 using VeryFS.Utilities.Async;
 
 namespace Dravilix.Morton3D.Player

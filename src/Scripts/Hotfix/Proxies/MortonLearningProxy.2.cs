@@ -2,7 +2,7 @@ using Dravilix.Morton3D.Model;
 using Dravilix.Morton3D.Player;
 using Newtonsoft.Json;
 using Scripts.Application;
-using Scripts.Hotfix.Hardware.DravilixAI;
+using static Scripts.Hotfix.Hardware.DravilixAI;
 using ScratchIDE.Proxy.Model;
 using Spine;
 using System.Collections.Generic;

@@ -9,7 +9,7 @@ using Dravilix.Morton3D.Editor.Inner;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
 using Question = Dravilix.Morton3D.Player.Question;
-using Dravilix.Morton3D.Player.EventBuilder;
+using static Dravilix.Morton3D.Player.EventBuilder;
 using Dravilix.Morton3D.Runtime;
 using Dravilix.Scratch3D.Blocks.LiveSocket;
 using LitJson;
