@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using LitJson;
 using Scripts.Application;
 using Scripts.Hotfix;
+using GlobalDefine = Scripts.Hotfix.GlobalDefine;
 using Scripts.Hotfix.Proxies;
 using UnityEngine;
 using UnityEngine.Networking;

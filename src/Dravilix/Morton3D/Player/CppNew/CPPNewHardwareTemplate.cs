@@ -1,6 +1,7 @@
 using Dravilix.Morton3D.Player.Config;
 using Scripts.Application;
 using Scripts.Hotfix;
+using GlobalDefine = Scripts.Hotfix.GlobalDefine;
 using Scripts.Hotfix.Proxies;
 using UnityEngine;
 using System.Collections.Generic;

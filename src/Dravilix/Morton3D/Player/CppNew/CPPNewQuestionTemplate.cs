@@ -8,6 +8,7 @@ using Dravilix.Morton3D.Runtime;
 using LitJson;
 using Scripts.Application;
 using Scripts.Hotfix;
+using GlobalDefine = Scripts.Hotfix.GlobalDefine;
 using Scripts.Hotfix.Proxies;
 using Scripts.ScratchIDE;
 using Scripts.ScratchIDE.Runtime;
