@@ -16,7 +16,7 @@ using ServicesProxy = Scripts.Hotfix.Proxies.ServicesProxy;
 
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.CPP;
-using Dravilix.Morton3D.Player.EventBuilder;
+using static Dravilix.Morton3D.Player.EventBuilder;
 using Dravilix.Morton3D.Proto.Inter.Answer;
 using Scripts.Application;
 using Scripts.Hotfix.Data;
@@ -25,7 +25,6 @@ using Scripts.Hotfix.Data.CppCodeRunValue;
 using Scripts.Hotfix.Data.UGC.Questions.Python;
 using Scripts.Hotfix.Proxies;
 using IEnumerator = System.Collections.IEnumerator;
-using IL2Log = global::IL2Log;
 using Touch = UnityEngine.Touch;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
@@ -33,9 +32,7 @@ using VeryFS.Utilities.Async;
 using VeryFS.Utilities.UI;
 using System.Threading.Tasks;
 using Cysharp.Threading.Tasks;
-using IL2CppUtility = global::IL2CppUtility;
 using System.IO.Compression;
-using Base64Decoder = global::Base64Decoder;
 
 namespace Scripts.Hotfix
 {
