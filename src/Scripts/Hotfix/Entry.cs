@@ -12,28 +12,17 @@ namespace Scripts.Hotfix
     using Utilities;
     using Framework.Runtime;
     using Framework.Runtime.MVC;
-    using Framework.Runtime.ModuleAsync;
-    using Framework.Runtime.ModuleEx;
     using FairyGUI;
-    using Framework.Runtime.Mediators;
-    using MVC;
     using Framework.App;
-    using Mediators;
     using Application;
     using Framework.Utility;
     using Application.Models;
-    using Framework.App.HttpRequest;
-    using Script.MVC;
     using Utilities.Async;
-    using Login.MVC;
     using global::Commands;
-    using Proxy;
     using Hetu.IDE;
     using SensorsAnalytics;
     using Hardware;
-    using Scratch3DHomeworkCorrection;
     using ScratchIDE;
-    using Snackbar.Runtime.MVC;
 
     public static class Entry
     {
