@@ -8,14 +8,15 @@ namespace Scripts.Application
     /// Reads the special launch mode from the command line. A launcher (a teacher's preview link,
     /// the project editor, the homework correction tool) starts the app with
     /// <c>-launchArgument &lt;json&gt;</c> (or <c>-launchArgument=&lt;json&gt;</c>): a JSON object whose
-    /// "type" names the mode and whose other keys are the fields of that mode's argument:
+    /// "type" names the mode, as a <see cref="LaunchType"/> name or number, and whose other keys
+    /// are the fields of that mode's argument:
     /// <list type="bullet">
-    /// <item>"PrepareCourse": <see cref="PrepareCourseArgument"/></item>
-    /// <item>"PreviewSB3": <see cref="PreviewSB3Argument"/></item>
-    /// <item>"PrewMorton": <see cref="PrewMortonArgument"/></item>
-    /// <item>"Scratch3DHomeworkCorrection": <see cref="Scratch3DHomeworkCorrectionArgument"/></item>
+    /// <item>PrepareCourse (1): <see cref="PrepareCourseArgument"/></item>
+    /// <item>PreviewSB3 (2): <see cref="PreviewSB3Argument"/></item>
+    /// <item>PrewMorton (3): <see cref="PrewMortonArgument"/></item>
+    /// <item>Scratch3DHomeworkCorrection (4): <see cref="Scratch3DHomeworkCorrectionArgument"/></item>
     /// </list>
-    /// The type is matched without regard to case, with or without the "Argument" ending.
+    /// A name is matched without regard to case, with or without the "Argument" ending.
     /// </summary>
     public static class LaunchArgumentParser
     {
@@ -42,20 +43,24 @@ namespace Scripts.Application
             try
             {
                 JsonData root = JsonMapper.ToObject(json);
-                string type = root.IsObject && root.ContainsKey("type") && root["type"] != null ? root["type"].ToString() : string.Empty;
-                switch (Normalize(type))
+                LaunchType type = root.IsObject && root.ContainsKey("type") ? TypeOf(root["type"]) : LaunchType.None;
+                if (type == LaunchType.None)
                 {
-                    case "preparecourse":
-                        return JsonMapper.ToObject<PrepareCourseArgument>(json);
-                    case "previewsb3":
-                        return JsonMapper.ToObject<PreviewSB3Argument>(json);
-                    case "prewmorton":
-                        return JsonMapper.ToObject<PrewMortonArgument>(json);
-                    case "scratch3dhomeworkcorrection":
-                        return JsonMapper.ToObject<Scratch3DHomeworkCorrectionArgument>(json);
+                    UnityEngine.Debug.LogWarning("[LaunchArgument] no known type in " + Option);
+                    return null;
+                }
+                root["type"] = (int)type;
+                string data = root.ToJson();
+                switch (type)
+                {
+                    case LaunchType.PrepareCourse:
+                        return JsonMapper.ToObject<PrepareCourseArgument>(data);
+                    case LaunchType.PreviewSB3:
+                        return JsonMapper.ToObject<PreviewSB3Argument>(data);
+                    case LaunchType.PrewMorton:
+                        return JsonMapper.ToObject<PrewMortonArgument>(data);
                     default:
-                        UnityEngine.Debug.LogWarning("[LaunchArgument] unknown type: " + type);
-                        return null;
+                        return JsonMapper.ToObject<Scratch3DHomeworkCorrectionArgument>(data);
                 }
             }
             catch (Exception e)
@@ -90,11 +95,25 @@ namespace Scripts.Application
             return null;
         }
 
-        private static string Normalize(string type)
+        private static LaunchType TypeOf(JsonData value)
         {
-            string name = (type ?? string.Empty).Trim().ToLowerInvariant();
-            const string suffix = "argument";
-            return name.EndsWith(suffix, StringComparison.Ordinal) ? name.Substring(0, name.Length - suffix.Length) : name;
+            if (value == null)
+            {
+                return LaunchType.None;
+            }
+            if (value.IsInt || value.IsLong)
+            {
+                long number = value.IsInt ? (int)value : (long)value;
+                return Enum.IsDefined(typeof(LaunchType), (int)number) ? (LaunchType)(int)number : LaunchType.None;
+            }
+            string name = value.ToString().Trim();
+            const string suffix = "Argument";
+            if (name.EndsWith(suffix, StringComparison.OrdinalIgnoreCase))
+            {
+                name = name.Substring(0, name.Length - suffix.Length);
+            }
+            LaunchType type;
+            return Enum.TryParse(name, true, out type) && Enum.IsDefined(typeof(LaunchType), type) ? type : LaunchType.None;
         }
     }
 }
