@@ -187,6 +187,26 @@ namespace VeryFS.Framework.Runtime.MVC
             return FSTask.FromResult(RetrieveOrMakeView(viewName));
         }
 
+        /// <summary>
+        /// The view for <paramref name="viewName"/> if it may be opened: a view opens only if a
+        /// mediator factory was registered under its name (VeryMediator.RegisterFactory). Logs
+        /// an error and gives null otherwise.
+        /// </summary>
+        private async FSTask<ViewComponent> RetrieveOpenableViewAsync(string viewName)
+        {
+            if (!VeryMediator.HasFactory(viewName))
+            {
+                Debug.LogError("[VeryFacade] no mediator is registered for view " + viewName);
+                return null;
+            }
+            ViewComponent view = await RetrieveViewAsync(viewName);
+            if (view == null)
+            {
+                Debug.LogError("[VeryFacade] no view " + viewName);
+            }
+            return view;
+        }
+
         /// <summary>Every view made so far.</summary>
         public IEnumerable<ViewComponent> Views
         {
@@ -239,14 +259,14 @@ namespace VeryFS.Framework.Runtime.MVC
         /// <summary>
         /// Shows the popup <paramref name="viewName"/> with its mediators registered with
         /// <paramref name="args"/>; completes with the popup's result when it hides (-1 if the view
-        /// cannot be made; 0 at once for a view that is not a popup).
+        /// cannot be opened: no mediator is registered for it; 0 at once for a view that is not a
+        /// popup).
         /// </summary>
         public async FSTask<int> ShowWindowAsync(string viewName, object[] args = null, bool modal = true)
         {
-            ViewComponent view = await RetrieveViewAsync(viewName);
+            ViewComponent view = await RetrieveOpenableViewAsync(viewName);
             if (view == null)
             {
-                Debug.LogError("[VeryFacade] no view " + viewName);
                 return -1;
             }
             UIPopup popup = view.Object as UIPopup;
@@ -278,10 +298,9 @@ namespace VeryFS.Framework.Runtime.MVC
         /// </summary>
         public async FSTask ShowMediators(string viewName, params object[] args)
         {
-            ViewComponent view = await RetrieveViewAsync(viewName);
+            ViewComponent view = await RetrieveOpenableViewAsync(viewName);
             if (view == null)
             {
-                Debug.LogError("[VeryFacade] no view " + viewName);
                 return;
             }
             view.RemoveMediators();
@@ -318,10 +337,9 @@ namespace VeryFS.Framework.Runtime.MVC
 
         private async FSTask ShowScreenAsync(string viewName, object[] args, bool back)
         {
-            ViewComponent view = await RetrieveViewAsync(viewName);
+            ViewComponent view = await RetrieveOpenableViewAsync(viewName);
             if (view == null)
             {
-                Debug.LogError("[VeryFacade] no view " + viewName);
                 return;
             }
             ViewComponent from = _currentView;
