@@ -9,8 +9,9 @@ namespace VeryFS.Framework.Runtime
 {
     /// <summary>
     /// The UI side of the framework: FairyGUI packages, the view objects made from
-    /// "Resource.Package" names (a Resource starting with "Popup" or "MsgBox" is a popup), the
-    /// shared message box, the modal wait, hints and the sub-window of the two-window mode.
+    /// "Resource.Package" names (a Resource starting with "Popup" is a popup, one starting with
+    /// "MsgBox" a message box), the shared message box, the modal wait, hints and the sub-window
+    /// of the two-window mode.
     /// </summary>
     public static class UIModule
     {
@@ -101,7 +102,7 @@ namespace VeryFS.Framework.Runtime
             PreloadPackage(package);
             GObject created = UIPackage.CreateObject(package, resource);
             GComponent component = created != null ? created.asCom : null;
-            if (viewName == MsgBoxViewName)
+            if (resource.StartsWith("MsgBox", StringComparison.Ordinal))
             {
                 MsgBoxWindow msgBox = new MsgBoxWindow();
                 msgBox.name = viewName;
