@@ -5,7 +5,7 @@ using VeryFS.Utilities.Async;
 namespace VeryFS.Framework.Runtime
 {
     /// <summary>
-    /// The shared message box ("MsgBox.Common"): a title, a prompt and up to three buttons
+    /// A message box ("MsgBox.Common", or another MsgBox* view): a title, a prompt and up to three buttons
     /// ("okButton" result 1, "cancelButton" result 0, "closeButton" result -1), reused by every
     /// call of <see cref="UIModule.MsgBox"/>.
     /// </summary>
