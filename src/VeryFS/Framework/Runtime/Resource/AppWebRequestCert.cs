@@ -13,7 +13,7 @@ namespace VeryFS.Framework.Runtime
         {
             try
             {
-                using (X509Certificate2 certificate = new X509Certificate2(certificateData))
+                using (X509Certificate2 certificate = X509CertificateLoader.LoadCertificate(certificateData))
                 using (X509Chain chain = new X509Chain())
                 {
                     chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
