@@ -30,6 +30,12 @@ namespace VeryFS.Framework.App
             get { return _feedingComplete && PlayedSeconds >= FedSeconds; }
         }
 
+        /// <summary>Whether fed audio is playing now.</summary>
+        public bool IsPlaying
+        {
+            get { return _samplesFed > 0 && _clock.IsRunning && _clock.Elapsed.TotalSeconds < FedSeconds; }
+        }
+
         /// <summary>How long the fed audio lasts, in seconds.</summary>
         public double FedSeconds
         {
