@@ -31,9 +31,9 @@ namespace VeryFS.Framework.App
         }
 
         /// <summary>Whether fed audio is playing now.</summary>
-        public bool IsPlaying
+        public bool IsPlaying()
         {
-            get { return _samplesFed > 0 && _clock.IsRunning && _clock.Elapsed.TotalSeconds < FedSeconds; }
+            return _samplesFed > 0 && _clock.IsRunning && _clock.Elapsed.TotalSeconds < FedSeconds;
         }
 
         /// <summary>How long the fed audio lasts, in seconds.</summary>
