@@ -31,7 +31,6 @@ using VeryFS.Utilities.AudioSystem;
 using VeryFS.Utilities.Async;
 using Scripts.Hotfix.AB;
 using Scripts.App.Machine;
-using SensorsAnalytics.Runtime;
 using Scripts.Hotfix.Proxies.Model.UserModel;
 using Scripts.Hotfix.Http;
 using Scripts.ScratchIDE.Model;
@@ -50,7 +49,6 @@ using ProtoBuf;
 using Scripts.Hotfix.Machine;
 using Scripts.Hotfix.Proxies.Model.ModelAndView;
 using UnityEngine.Networking;
-using UnityEngine.AddressableAssets;
 
 namespace Scripts.Hotfix
 {

@@ -19,10 +19,8 @@ namespace Scripts.Hotfix
     using Scripts.ScratchIDE;
     using SensorsAnalytics;
     using Spine.Unity;
-    using Spine.Unity.Modules;
     using UnityEngine;
     using UnityEngine.Events;
-    using UnityEngine.Serialization;
     using VeryFS.Creation.Common;
     using VeryFS.Creation.Common.Runtime;
     using VeryFS.Creation.Runtime;

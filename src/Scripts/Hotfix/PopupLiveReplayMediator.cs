@@ -3,7 +3,6 @@ using Newtonsoft.Json.Linq;
 using PureMVC.Interfaces;
 using SimpleJSON;
 using System;
-using UnityEditor;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
@@ -20,7 +19,6 @@ using Common.Data.RespInfo.Course;
 using FairyGUI;
 using FairyGUI.Utils;
 using Spine.Unity;
-using Spine.Unity.Examples;
 using Scripts.Application.Model.Class;
 
 namespace Scripts.Hotfix

@@ -9,14 +9,12 @@ using VeryFS.Utilities.Async;
 using VeryFS.Framework.Runtime.FUI.window;
 using System.Collections.Generic;
 using FairyGUI;
-using UnityEngine.Windows;
 using Protocol;
 using Scripts.ScratchIDE.Proxy;
 
 using Formatting = Newtonsoft.Json.Formatting;
 using Newtonsoft.Json;
 using Scripts.Hotfix.Proxies;
-using UniRx;
 
 namespace Scripts.Hotfix
 {
