@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
-using VeryFS.Framework.Runtime.AssetManagement;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;

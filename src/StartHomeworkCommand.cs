@@ -1,5 +1,4 @@
 using Scripts.Application;
-using Scripts.Brush;
 using Scripts.Hotfix;
 using Scripts.Hotfix.Proxies;
 using System;

@@ -1,3 +1,4 @@
+using VeryFS.Framework.App;
 using System.Collections.Generic;
 using LitJson;
 
@@ -10,7 +11,7 @@ namespace Scripts.Application
     /// AppModule.LaunchArgument; PrepareCourseCommand reads it and moves it from Preparing to
     /// Started.
     /// </summary>
-    public class PrepareCourseArgument
+    public class PrepareCourseArgument : LaunchArgument
     {
         public enum State
         {

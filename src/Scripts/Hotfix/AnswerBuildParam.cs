@@ -1,4 +1,3 @@
-using Dravilix.Morton3D.Player.Layout;
 
 namespace Scripts.Hotfix {
     /// <summary>

@@ -17,8 +17,6 @@ using Runtime.Framework.HandlerUtility;
 using VeryFramework.Device;
 using VeryFS.Framework.App;
 using DeviceInfo = VeryFS.Framework.App.DeviceInfo;
-using VeryFS.Framework.Exceptions;
-using VeryFS.Framework.Runtime.Http;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Utility;
 using VeryFS.Utilities;

@@ -15,7 +15,6 @@ using Hetu.IDE;
 using FairyGUI;
 using StdLib;
 using Hetu.Block.Sound;
-using VeryFS.NewLesson;
 using VeryFS.Creation.Common;
 using static VeryFS.Framework.Runtime.AssetLoader;
 using BELRONEX.Morton.QuizGame;

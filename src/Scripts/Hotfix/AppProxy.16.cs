@@ -9,7 +9,6 @@ using SensorsAnalytics;
 using UnityEngine;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
-using Vip;
 using static System.String;
 using Random = UnityEngine.Random;
 

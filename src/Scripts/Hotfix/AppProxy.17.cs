@@ -4,8 +4,6 @@ using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using UnityEngine;
-using VeryFS.Utilities.ZipArchiveUtility;
-using VeryFS.Utilities.ZipArchiveUtility.Unzip;
 using Cysharp.Threading.Tasks;
 using Spine.Unity;
 using UnityEngine.Video;

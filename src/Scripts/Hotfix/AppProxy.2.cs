@@ -24,12 +24,8 @@ using System.Linq;
 using System.Text;
 using UnityEngine;
 using VeryFS.Framework.App;
-using VeryFS.Framework.Common;
-using VeryFS.Framework.Network;
-using VeryFS.Framework.Resource;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.ScratchIDE.ProjectProtoBuf;
 using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix

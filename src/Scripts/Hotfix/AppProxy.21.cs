@@ -6,9 +6,7 @@ using VeryFS.Framework.Runtime.MVC;
 using UnityEngine;
 using System.Collections.Generic;
 using Scripts.Hotfix.Proxies;
-using AirTest;
 using VeryFS.Utilities;
-using Scripts.Hotfix.Page.Game;
 using System.Linq;
 using VeryFS.Utilities.Async;
 

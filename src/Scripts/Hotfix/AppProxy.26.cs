@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.App;
 using VeryFS.Utilities;
-using VeryFS.Framework.Runtime.UIComponent;
-using VeryFS.Framework.Base;
 using UnityEngine;
 using VeryFS.Utilities.Async;
 using FairyGUI;

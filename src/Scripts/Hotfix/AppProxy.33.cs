@@ -7,14 +7,10 @@ using FairyGUI;
 using LitJson;
 using UnityEngine;
 using UnityEngine.Networking;
-using VeryFS.AI;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
-using VeryFS.Framework.Runtime.FSS;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Tools;
 using VeryFS.Utilities.Async;
-using VeryFS.Utilities.Extension;
 using static Common;
 using StringBuilder = System.Text.StringBuilder;
 

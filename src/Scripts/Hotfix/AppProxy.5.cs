@@ -45,7 +45,6 @@ using VeryFS.Framework.App;
 using KnowledgeLib.Hotfix.Proxies;
 using Scripts.Hotfix.ProblemRateCorrect;
 using Hotfix.UI.Functions;
-using VeryFS.Framework.Extensions;
 using Scripts.Hotfix.RobotClass;
 using Scripts.Hotfix.Plot.UI;
 using Scripts.Hotfix.HomeCourse;

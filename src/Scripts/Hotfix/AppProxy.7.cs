@@ -26,7 +26,7 @@ using VeryFS;
 using VeryFS.Framework.App;
 using VeryFS.Utilities;
 using VeryFS.Framework.Runtime;
-using VeryFS.Framework.Runtime.UIModule;
+using static VeryFS.Framework.Runtime.UIModule;
 using VeryFS.Framework.Utility;
 using VeryFS.Utilities.Async;
 using Console = System.Console;
@@ -43,7 +43,6 @@ using Scripts.Hotfix.StateMachine;
 using Hotfix.AI;
 using VeryFS.Framework.Runtime.MVC;
 using Common.Providers;
-using VeryFS.Framework.Mgr;
 using UnityEngine.EventSystems;
 /// <summary>
 /// 应用代理，管理游戏的综合逻辑

@@ -7,14 +7,9 @@ using VeryFS.Framework.Utility;
 using VeryFS.Framework.App;
 using Storage;
 using VeryFS.Utilities;
-using VeryFS.Utilities.Update;
-using VeryFS.Framework.Runtime.UI;
 using Scripts.Application;
 using FairyGUI;
 using VeryFS.Creation.Runtime;
-using VeryFS.Framework.Runtime.AssetManagement;
-using VeryFS.Framework.Runtime.Common;
-using VeryFS.Managers.PrefabManageNamespace;
 using System.Threading.Tasks;
 using System.Linq;
 using Scripts.Hotfix.LiveCourseMorton;
@@ -41,7 +36,6 @@ using PhysicsDesignCooking.UI;
 using ScratchIDE.Proxy.MKKeyboard;
 using EDRecorder;
 using SensorsAnalytics;
-using VeryFS.Foundation;
 using LitJson;
     
 namespace Scripts.Hotfix

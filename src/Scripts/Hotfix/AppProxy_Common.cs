@@ -2,7 +2,6 @@ namespace Scripts.Hotfix
 {
 	using System;
 	using FairyGUI;
-	using Proto;
 	using UnityEngine;
 	using VeryFS.Framework.Runtime.MVC;
 	using VeryFS.Utilities.Async;

@@ -1,19 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
-using Dravilix.Apm.Android;
-using Dravilix.CommonSDK;
-using Dravilix.RTCRecordAgora.Extension;
 using Newtonsoft.Json;
 using Dravilix.Morton3D.Player.Config;
 using LitJson;
-using Scripts.Application.Interfaces;
 using Scripts.Application.Models;
-using Scripts.Application.Proxies;
 using Scripts.Hotfix.Proxies;
 using UnityEngine;
 using VeryFS.Framework.App;
-using VeryFS.Framework.App.Utils;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 

@@ -3,7 +3,6 @@
  */
 using UnityEngine;
 using Dravilix.Morton3D.Runtime;
-using Dravilix.Morton3D.Runtime.Runing;
 using Hetu.Block;
 using Hetu.Block.Instructions;
 using SimpleJSON;

@@ -1,4 +1,3 @@
-using Dravilix.Morton3D.Player.Avatar;
 using System;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;

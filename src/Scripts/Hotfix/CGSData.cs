@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Scripts.Application.Models;
-using Scripts.Application.Runtime;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;

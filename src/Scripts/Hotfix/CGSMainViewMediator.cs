@@ -1,5 +1,4 @@
 using FairyGUI;
-using Proxy;
 using PureMVC.Interfaces;
 using Scripts.Application;
 using UnityEngine;

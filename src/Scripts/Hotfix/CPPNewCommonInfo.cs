@@ -7,11 +7,8 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.Networking;
 using VeryFS.Framework.App;
-using VeryFS.Framework.Data;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities;
-using VeryFS.Utilities.Component.MessageBox;
-using VeryFS.Utilities.LogSystem;
 using Object = System.Object;
 
 namespace Scripts.Hotfix

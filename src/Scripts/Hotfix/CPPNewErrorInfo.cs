@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using VeryFS.Framework.App;
-using VeryFS.Framework.Data;
 
 namespace Scripts.Hotfix
 {

@@ -1,8 +1,6 @@
 using Dravilix.Morton3D.Player;
 using Newtonsoft.Json;
 using VeryFS.Framework.App;
-using VeryFS.Framework.Data;
-using VeryFS.Utilities.Component.MessageBox;
 using Object = System.Object;
 
 namespace Scripts.Hotfix

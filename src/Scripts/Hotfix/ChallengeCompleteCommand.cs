@@ -5,7 +5,6 @@ using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using BestHTTP.JSON.LitJson;
 using PureMVC.Interfaces;
 
 namespace Scripts.Hotfix

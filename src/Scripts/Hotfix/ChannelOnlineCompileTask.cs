@@ -4,7 +4,6 @@ using Scripts.Application;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
-using VeryFS.Framework.Runtime.Diagnostics;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 

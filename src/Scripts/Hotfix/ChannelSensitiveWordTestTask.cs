@@ -3,11 +3,8 @@ using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
-using MyUnityProject;
 using VeryFS.Utilities;
 using Scripts.Application;
-using VeryFS.Framework.App.Module;
-using VeryFS.Framework.Runtime.LitProto;
 
 namespace Scripts.Hotfix
 {

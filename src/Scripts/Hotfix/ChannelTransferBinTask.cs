@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
-using MyUnityProject;
 using VeryFS.Utilities;
 using Scripts.Application;
-using VeryFS.Framework.App.Module;
 
 namespace Scripts.Hotfix
 {

@@ -1,13 +1,9 @@
 using System.Text;
 using UnityEngine;
-using VeryFS.Framework.Runtime.Log;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
-using MyUnityProject;
-using VeryFS.Utilities.File;
 using VeryFS.Utilities;
 using Scripts.Application;
-using VeryFS.Framework.App.Module;
 
 namespace Scripts.Hotfix
 {

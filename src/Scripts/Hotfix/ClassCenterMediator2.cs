@@ -2,7 +2,6 @@ using FairyGUI;
 using LitJson;
 using PureMVC.Interfaces;
 using Scripts.Application;
-using Scripts.Hotfix.Commands;
 using Scripts.Hotfix.Proxies;
 using SensorsAnalytics;
 using System;

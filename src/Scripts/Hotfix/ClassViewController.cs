@@ -23,18 +23,10 @@ using PureMVC.Patterns.Proxy;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
-using VeryFS.Framework.Runtime.Http;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Utility;
-using VeryFS.PPT.Runtime;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using VeryFS.Utilities.Extends;
-using VeryFS.Utilities.Loading;
-using VeryFS.Utilities.Net;
-using VeryFS.Utilities.ScratchIDE.Blocks.Jungle;
-using VeryFS.Utilities.ScratchIDE.Definitions;
-using VeryFS.Utilities.ThreeDState.States;
 
 namespace Scripts.Hotfix{
     public class ClassViewController : MediatorViewController

@@ -10,16 +10,9 @@ using Scripts.Application;
 using Scripts.Hotfix.Proxies;
 using UnityEngine;
 using VeryFS.Framework.App;
-using VeryFS.Framework.Enumerates;
-using VeryFS.Framework.Event;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Framework.Runtime.MVC.Extensions.UIMediatorBase;
-using VeryFS.Framework.Runtime.Platform;
-using VeryFS.Framework.Runtime.Resource;
 using VeryFS.Utilities.Async;
-using VeryFS.Utilities.Platform;
-using VeryFS.UtilityUIComponent.Views;
 using WebAPI;
 
 namespace Scripts.Hotfix

@@ -5,7 +5,6 @@ using UnityEngine.Profiling;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Framework.Runtime.Platform;
 
 namespace Scripts.Hotfix
 {

@@ -11,11 +11,8 @@ using System.Text;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using VeryFS.Framework.App;
-using VeryFS.ScratchIDE;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using VeryFS.Utilities.Json;
-using VeryFS.Utilities.Threading;
 using ArgcType = VeryFS.Framework.App.ArgcType;
 
 namespace Scripts.Hotfix

@@ -4,21 +4,13 @@ using System.IO;
 using FairyGUI;
 using LitJson;
 using PureMVC.Interfaces;
-using ScratchIDE.FlatBuffers.Protocol;
 using Scripts.Application;
 using UnityEngine;
 using VeryFS.Framework.Runtime;
-using VeryFS.Framework.Runtime.Resource;
 using VeryFS.Utilities.Async;
-using VeryFS.UtilityUIComponent.Views;
 using Newtonsoft.Json;
 using VeryFS.Framework.App;
-using VeryFS.Framework.Enumerates;
-using VeryFS.Framework.Event;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Framework.Runtime.MVC.Extensions.UIMediatorBase;
-using VeryFS.Framework.Runtime.Platform;
-using VeryFS.Utilities.Platform;
 using Object = System.Object;
 
 namespace Scripts.Hotfix

@@ -2,8 +2,6 @@ using System;
 using FairyGUI;
 using PureMVC.Interfaces;
 using Scripts;
-using Scripts.Cpp;
-using Scripts.IDE;
 using UnityEngine;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;

@@ -9,7 +9,6 @@ using IDEGUI.Data;
 using Scripts.Application;
 using Spine.Unity;
 using Storage;
-using Storage.PureMVC;
 using UnityEngine;
 using VeryFS.Framework.Utility;
 

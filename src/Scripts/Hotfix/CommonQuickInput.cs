@@ -8,8 +8,6 @@ using FairyGUI.Utils;
 using UnityEngine;
 using SensorsAnalyticsSDK;
 using VeryFS.Framework.App;
-using Scratch.Serialization;
-using ZFBrowserDomain;
 using Spine.Unity;
 using VeryFS.Framework.Runtime.MVC;
 

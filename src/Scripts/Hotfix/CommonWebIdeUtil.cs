@@ -5,7 +5,6 @@ using UnityEngine.Networking;
 using VeryFS.Framework.Runtime;
 using VeryFS;
 using VeryFS.Utilities.Async;
-using VeryFS.IL2Core;
 using VeryFS.Framework.Runtime.MVC;
 using CommonFramework.Module.Curriculum;
 using ScratchIDE2;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DG.Tweening;
 using FairyGUI;
 using FairyGUI.Utils;
-using FramePackage;
 using Dravilix.Morton3D.Player;
 using UnityEngine;
 using VeryFS.Creation;

@@ -1,7 +1,6 @@
 using FairyGUI;
 using LitJson;
 using PureMVC.Interfaces;
-using Scripts.Hotfix.Fallible;
 using Scripts.Hotfix.Proxies;
 using System;
 using UnityEngine;

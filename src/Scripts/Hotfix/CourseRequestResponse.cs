@@ -1,5 +1,4 @@
 using LitJson;
-using FEC.App.Jos;
 
 namespace Scripts.Hotfix
 {

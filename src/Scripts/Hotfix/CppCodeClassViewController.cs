@@ -4,13 +4,9 @@ using System;
 using System.Text;
 using UnityEngine;
 using VeryFS.Framework.App;
-using VeryFS.Framework.Event;
-using VeryFS.Framework.Runtime.GUI;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Framework.Runtime.UI;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using VeryFS.Utilities.Instance;
 using LitJson;
 
 namespace Scripts.Hotfix

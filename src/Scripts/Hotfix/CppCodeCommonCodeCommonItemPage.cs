@@ -1,5 +1,4 @@
 using FairyGUI;
-using Itfsw.Qrcode;
 using UnityEngine;
 namespace Scripts.Hotfix
 {

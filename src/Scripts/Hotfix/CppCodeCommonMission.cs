@@ -3,9 +3,7 @@ using VeryFS.Framework.App;
 using UnityEngine;
 using Newtonsoft.Json;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Framework.Runtime.Net.RESTful;
 using VeryFS.Utilities.Async;
-using Hetu.Block.AST;
 
 namespace Scripts.Hotfix
 {

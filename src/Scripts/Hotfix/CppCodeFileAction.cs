@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
-using Dravilix.Morton3D.Buildin;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Runtime;
 using LitJson;
@@ -9,7 +8,6 @@ using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
-using YYXBasePlugin;
 
 namespace Scripts.Hotfix
 {

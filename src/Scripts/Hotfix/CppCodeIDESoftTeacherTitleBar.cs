@@ -1,8 +1,6 @@
 using FairyGUI;
-using Dravilix.Morton3D.LightOJ;
 using Dravilix.Morton3D.Player.Config;
 using Dravilix.Morton3D.Player.CPP;
-using JALVEDOR.Code.DefaultNamespace.ScratchIDE.Common.View.TaskTitle;
 using System.IO;
 using UnityEngine;
 using VeryFS.Framework.Runtime.MVC;

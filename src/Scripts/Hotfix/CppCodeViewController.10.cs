@@ -4,15 +4,12 @@ using System.Text;
 using FairyGUI;
 
 using VeryFS.Creation.Runtime;
-using VeryFS.FairyGUIPlugin;
-using VeryFS.FairyGUIPlugin.Proxy;
 using VeryFS.Framework.Runtime;
 using UnityEngine;
 using ZenFulcrum.EmbeddedBrowser;
 using UnityEngine.UI;
 using VeryFS.Utilities.Async;
 using DG.Tweening;
-using VeryFS.Creation.Bricks;
 using VeryFS.Creation.Common;
 
 using ScratchIDE;
@@ -20,7 +17,6 @@ using VeryFS;
 using VeryFS.Creation;
 using VeryFS.Utilities;
 using ScratchIDE.Proxy;
-using VeryFS.Utilities.Grid;
 using Scripts.Application;
 using UniScratch;
 using LitJson;

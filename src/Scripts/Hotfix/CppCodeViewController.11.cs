@@ -23,7 +23,6 @@ using VeryFS.Utilities.Async;
 using Scripts.Application.API;
 using Newtonsoft.Json;
 using VeryFS.Framework.Runtime;
-using VeryFS.Framework.Runtime.Audio;
 using static IL2CppUtility;
 
 namespace Scripts.Hotfix

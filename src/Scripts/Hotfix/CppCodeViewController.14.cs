@@ -12,10 +12,7 @@ using Scripts.Hotfix;
 using static UnityEngine.Networking.UnityWebRequest;
 using ZXing;
 using VeryFS.Framework.App;
-using VeryFS.Utilities.IO;
 using VeryFS.Utilities.Async;
-using VeryFS.Utilities.Lang;
-using VeryFS.Utilities.Net;
 using FairyGUI;
 using Application = UnityEngine.Application;
 

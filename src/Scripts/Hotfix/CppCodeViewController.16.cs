@@ -1,12 +1,11 @@
 using UnityEngine;
-using VeryFS.Framework.App.Log;
+using static VeryFS.Framework.App.Log;
 using HighSpeedScratch.CameraSystem;
 using VeryFS.Framework.App;
 using Spine.Unity;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using FairyGUI;
-using VeryFS.Framework.Runtime.Log;
 using System;
 using Dravilix.Feedback;
 using Dravilix.Morton3D.Player;

@@ -1,16 +1,11 @@
 using System;
 using FairyGUI;
-using FairyGUI.Dynamic.Parser;
 using FairyGUI.Utils;
 using Dravilix.Morton3D;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.CPP;
-using HighQuality.GameScriptLibrary;
-using NativePlatformPlugin;
-using Puerts;
 using ScratchIDE.Proxy;
 using Scripts.Application;
-using Scripts.ClassRoom;
 using SkiaSharp;
 using UnityEngine;
 using VeryFS.Framework.App;

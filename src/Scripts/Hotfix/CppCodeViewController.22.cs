@@ -10,7 +10,6 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using VeryFS.Utilities;
-using VeryFS.Utilities.Coroutines;
 using static Dravilix.Morton3D.Player;
 using static Pomelo.AddReceiverReq.Types;
 using static Scripts.Application.CppPyTeachModeTerminalView;

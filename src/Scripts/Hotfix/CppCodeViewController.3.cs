@@ -29,7 +29,6 @@ using Touch = UnityEngine.Touch;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using VeryFS.Utilities.UI;
 using System.Threading.Tasks;
 using Cysharp.Threading.Tasks;
 using System.IO.Compression;

@@ -18,7 +18,6 @@ using Scripts.Hotfix.SceneItems.TransferItems;
 using LitJson;
 using skulpt.cs;
 using DG.Tweening;
-using VeryFS.Framework.Runtime.Setting;
 using VeryFS.Utilities.Async;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;

@@ -1,5 +1,4 @@
 using FairyGUI;
-using JALVEDOR.Code.DefaultNamespace.ScratchIDE.Common.View.OfflineIDE;
 
 namespace Scripts.Hotfix
 {

@@ -1,7 +1,6 @@
 using FairyGUI;
 using Newtonsoft.Json;
 using VeryFS.Framework.App;
-using DigitalRubyShared;
 using VeryFS.Utilities.Async;
 using UnityEngine;
 

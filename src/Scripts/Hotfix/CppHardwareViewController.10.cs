@@ -20,7 +20,6 @@ using Scripts.Hotfix.Proxies;
 using ScratchIDE.Proxy;
 using UnityAsync.VeryFS;
 using VeryFS.Framework.App;
-using VeryFS.Framework.Runtime.Core;
 using VeryFS.Utilities.Async;
 using VeryFS.Utilities.Singleton;
 using Vexe.Runtime.Extensions;

@@ -32,8 +32,6 @@ using AirTest;
 using ZenFulcrum.EmbeddedBrowser;
 using VeryFS.Utilities;
 using Scripts.Hotfix.Hardware;
-using VeryFS.Git.Utlities;
-using VeryFS.Framework.Editor;
 using Debug = UnityEngine.Debug;
 using VeryFS.Utilities.Async;
 

@@ -15,7 +15,6 @@ using ScratchBlockCmdCodeGen;
 using HT.Assets;
 using HT.Blocks;
 #endif
-using VeryFS.Framework.App.Network;
 using static SimpleJSON.JSONNode;
 using VeryFS.Framework.App;
 using ScratchProto;
@@ -26,7 +25,6 @@ using static ZF.ScratchIDE.IDE.PortMonitor;
 using static ZF.ScratchIDE.IDE.BlockScript;
 using static ZF.ScratchIDE.IDE.ActivateWire;
 using static ZF.ScratchIDE.IDE.WireTool;
-using VeryFS.Framework.App.Audio;
 using static Dravilix.Morton3D.Player.CppQuestionAnswerV2.DetailData.Builder;
 using static UnityEngine.UI.ScrollRect;
 using MessagePack;

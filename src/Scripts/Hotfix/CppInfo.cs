@@ -2,17 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using FairyGUI;
-using HighlightingSystem;
 using SensorsAnalyticsSDK;
 using Spine;
 using Newtonsoft.Json;
 using UnityEngine.Networking;
 using VeryFS.Framework.App;
-using VeryFS.Framework.Runtime.Net.WebSocket;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 using UnityEngine;
-using Scratch.Serialization;
 using Newtonsoft;
 
 namespace Scripts.Hotfix

@@ -15,13 +15,11 @@ using UnityEngine;
 using UnityEngine.Networking;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
-using VeryFS.Framework.Runtime.Network;
 using AudioType = UnityEngine.AudioType;
 using Scripts.Hotfix.SoftSchema.Strategy;
 using Scripts.Hotfix.UIComponents;
 using Scripts.Hotfix.UIComponents.Widgets.CSV;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Framework.Runtime.UI.Components;
 using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix

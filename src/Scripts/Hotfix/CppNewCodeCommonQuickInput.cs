@@ -1,12 +1,9 @@
 using System.Collections.Generic;
 using FairyGUI;
-using IDE.Scripts.ScratchIDE.Util;
-using Plugins.JSON;
 using Scripts.Application;
 using UnityEngine;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Utilities.DataTypes;
 using VeryFS.Creation.Editor;
 
 namespace Scripts.Hotfix

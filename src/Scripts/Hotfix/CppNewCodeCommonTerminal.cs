@@ -4,15 +4,12 @@ using VeryFS.Framework.Runtime;
 using UnityEngine;
 using FairyGUI;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Framework.Runtime.MVC.Mediator;
 using Random = UnityEngine.Random;
 using PureMVC.Interfaces;
 using System.Text.RegularExpressions;
 using DG.Tweening;
-using HS.Blockly;
 using System.Linq;
 using VeryFS.Framework.App;
-using HS;
 using Scripts.Hotfix.Proxies;
 using System.Globalization;
 

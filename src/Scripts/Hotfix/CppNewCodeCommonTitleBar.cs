@@ -1,22 +1,17 @@
 using System;
-using Scratch.Model;
 
 using UnityEngine;
 using BestHTTP;
-using Scripts.HotFix.Scratch.Common;
 using Scripts.Application;
 
 using System.Web;
 using DG.Tweening;
 using FairyGUI;
 using FairyGUI.Utils;
-using GOEngine.Unity3D;
 using LitJson;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.RuntimeTimer;
 
-using Scripts.HotFix.Scratch.ScratchIDE.Common.Data;
 using SensorsAnalytics;
 using VeryFS.Utilities.Async;
 #if AIRTEST

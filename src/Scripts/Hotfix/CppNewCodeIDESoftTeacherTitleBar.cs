@@ -6,7 +6,6 @@ using UnityEngine;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Runtime;
 using LitJson;
-using Scripts.Hotfix.CppNew;
 using Scripts.Hotfix.Proxies;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;

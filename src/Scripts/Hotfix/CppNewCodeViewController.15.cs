@@ -5,17 +5,8 @@ namespace Scripts.Hotfix
     using IL2Log = global::IL2Log;
     using IL2CppUtility = global::IL2CppUtility;
     using FairyGUI;
-    using Dravilix.Morton3D.Common;
-    using Dravilix.Morton3D.Common.Interfaces;
-    using Dravilix.Morton3D.EXCL;
     using Dravilix.Morton3D.Player;
-    using Dravilix.Morton3D.Player.Audios;
     using Dravilix.Morton3D.Player.CppNew;
-    using Dravilix.Morton3D.Player.Stage;
-    using Dravilix.Morton3D.Player.VSCloud;
-    using Dravilix.Morton3D.Player.WebIde;
-    using Dravilix.Morton3D.Player.Critmux;
-    using Dravilix.Morton3D.Player.ChartParser;
     using Scripts.Hotfix.Proxies;
     using System;
     using System.Collections.Generic;
@@ -26,10 +17,6 @@ namespace Scripts.Hotfix
     using VeryFS.Framework.Runtime.MVC;
     using VeryFS.Utilities;
     using VeryFS.Utilities.Async;
-    using VeryFS.Utilities.FileHelpers;
-    using VeryFS.Utilities.Loading;
-    using VeryFS.Utilities.Platform;
-    using VeryFS.Utilities.Threading;
 
     public partial class CppNewCodeViewController : ScratchMortonViewController, ICodeIdeViewController
     {

@@ -18,7 +18,6 @@ using UnityEngine.Networking;
 using UnityEngine.UI;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
-using VeryFS.Framework.Runtime.Logger;
 using VeryFS.Utilities.Async;
 using DG.Tweening;
 using File = System.IO.File;

@@ -1,26 +1,17 @@
 using System;
 using System.IO;
 using System.Text;
-using Scripts.Hotfix.BuryingPoint;
-using Scripts.Hotfix.Define;
-using Scripts.Hotfix.Model;
+using static Scripts.Hotfix.Model;
 using Scripts.Hotfix.Proxies;
-using Scripts.Hotfix.Views.Experiment.Modules;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using PuerPlayer;
 using System.IO.Compression;
 using UnityEngine;
-using VeryFS.Business.Runtime.Services.Feature;
-using VeryFS.Eng.Services;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
-using VeryLimit_V3;
 using Object = UnityEngine.Object;
-using VeryFS.Creation.Runtime.Scripts.Scratch;
-using VeryFS.Creation.Runtime.API;
 
 namespace Scripts.Hotfix
 {

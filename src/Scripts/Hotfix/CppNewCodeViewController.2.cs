@@ -6,13 +6,10 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using LitJson;
-using AOT;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using Game.Infrastructure.CC;
-using Game.Infrastructure.CC.Ws;
 using SensorsAnalytics;
 
 namespace Scripts.Hotfix

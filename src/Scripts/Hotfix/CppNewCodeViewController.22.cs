@@ -27,12 +27,10 @@ using Newtonsoft.Json.Linq;
 using SensorsAnalytics;
 using UEClient.ZFBinaryProtocol;
 using UnityEngine;
-using VeryFS.CourseProtocols;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using VeryFS.Utilities.Collection;
 using CommonSettingsProxyConstants = Scripts.Hotfix.Proxies.CommonSettingsProxy.CommonSettingsProxyConstants;
 using Debug = IL2Log;
 

@@ -11,7 +11,6 @@ using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using VeryFS.Utilities.UI;
 using ZenFulcrum.EmbeddedBrowser;
 using static Scripts.ScratchIDE.MorphExtension;
 using IApplication = VeryFS.Framework.Runtime.IApplication;

@@ -20,7 +20,6 @@ using UnityEngine;
 
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
-using VeryFS.Seven;
 using VeryFS.Utilities.Async;
 
 using Debug = UnityEngine.Debug;

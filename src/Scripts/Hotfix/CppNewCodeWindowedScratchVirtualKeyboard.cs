@@ -1,6 +1,5 @@
 using FairyGUI;
 using LitJson;
-using Scripts.Hotfix.CppNew;
 using UnityEngine;
 using VeryFS.Framework.Runtime.MVC;
 

@@ -21,7 +21,6 @@ namespace Scripts.Hotfix
     using UnityEngine;
     using UnityEngine.Events;
     using VeryFS.Creation.Common;
-    using VeryFS.Creation.Common.Runtime;
     using VeryFS.Creation.Runtime;
     using VeryFS.Framework.App;
     using VeryFS.Framework.Runtime;
@@ -29,9 +28,6 @@ namespace Scripts.Hotfix
     using VeryFS.Framework.Utility;
     using VeryFS.Utilities;
     using VeryFS.Utilities.Async;
-    using VeryFS.Utilities.Attribute;
-    using VeryFS.Utilities.GUIDebug;
-    using VeryFS.Utilities.TCP;
     using Debug = UnityEngine.Debug;
     using Object = VeryFS.Creation.Runtime.Object;
     using Random = UnityEngine.Random;

@@ -4,7 +4,6 @@ using Scripts.Hotfix.Proxies;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Framework.Runtime.Player;
 using PureMVC.Interfaces;
 
 namespace Scripts.Hotfix

@@ -1,6 +1,5 @@
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Runtime;
-using VeryFS.Framework.Runtime.AssetsManagement;
 using VeryFS.Utilities;
 using PureMVC.Interfaces;
 using LitJson;

@@ -1,7 +1,6 @@
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities;
-using VeryFS.Framework.Runtime.AssetsManagement;
 using PureMVC.Interfaces;
 
 namespace Scripts.Hotfix

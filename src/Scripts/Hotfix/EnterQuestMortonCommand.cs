@@ -2,7 +2,6 @@ using PureMVC.Interfaces;
 using System.Diagnostics;
 using System;
 using VeryFS.Framework.App;
-using VeryFS.Framework.MVC;
 using VeryFS.Utilities.Async;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;

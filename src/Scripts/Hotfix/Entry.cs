@@ -481,7 +481,7 @@ namespace Scripts.Hotfix
 
         public static void SendStartupResultEvent()
         {
-            if (!BaseLauncher.HasSendStartupResult && Application.GlobalDefine.SendStartupResult)
+            if (!BaseLauncher.HasSendStartupResult && GlobalDefine.SendStartupResult)
             {
                 AppProxy mProxy = VeryFacade.Instance.RetrieveProxy("AppProxy") as AppProxy;
                 Dictionary<string, object> trackProperties = mProxy.BuildCommonTrackProperties(false);

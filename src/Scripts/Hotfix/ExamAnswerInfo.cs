@@ -4,7 +4,6 @@ using UnityEngine;
 using VeryFS.Framework.App;
 using Object = System.Object;
 using VeryFS.Framework.Runtime;
-using Scripts.Core.Framework;
 
 
 #region Einstein Framework Define

@@ -3,7 +3,6 @@ using Type = System.Type;
 using VeryFS.Framework.App;
 using Object = System.Object;
 using VeryFS.Framework.Runtime;
-using Scripts.Core.Framework;
 
 
 namespace Scripts.Hotfix

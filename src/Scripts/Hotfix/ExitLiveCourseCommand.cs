@@ -2,10 +2,8 @@ using FairyGUI;
 using PureMVC.Interfaces;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
-using VeryFS.Framework.Runtime.FUI.controls;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
-using VeryFS.Utilities.StepCtrl;
 using Scripts.Hotfix.Proxies;
 
 namespace Scripts.Hotfix

@@ -11,7 +11,6 @@ using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Utility;
-using VeryFS.Scripts.Data;
 using VeryFS.Utilities;
 using SensorsAnalytics;
 

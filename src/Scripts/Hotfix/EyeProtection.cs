@@ -1,4 +1,3 @@
-using Scripts.Hotfix.Config;
 using Scripts.Hotfix.Proxies;
 using System.Collections.Generic;
 using System.IO;
@@ -8,7 +7,6 @@ using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
-using VeryFS.Utilities.Ini;
 
 namespace Scripts.Hotfix
 {

@@ -2,7 +2,6 @@ using FairyGUI;
 using Dravilix.Morton3D;
 using Dravilix.Morton3D.Player;
 using LitJson;
-using Scripts.Hotfix.Coder;
 using UnityEngine;
 
 namespace Scripts.Hotfix

@@ -4,12 +4,10 @@ using VeryFS.Framework.Runtime.MVC;
 using System.Collections.Generic;
 using System;
 using VeryFS.Framework.App;
-using VeryFS.Framework.UI;
 using VeryFS.Utilities.Async;
 using Scripts.Application;
 using LitJson;
 using Dravilix.Morton3D.Player;
-using Scripts.Brush;
 
 namespace Scripts.Hotfix
 {

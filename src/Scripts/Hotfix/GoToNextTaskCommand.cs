@@ -2,7 +2,6 @@ using System;
 using Cysharp.Threading.Tasks;
 using Dravilix.Morton3D.Player;
 using LitJson;
-using PopupScratch2DMorton;
 using PureMVC.Interfaces;
 using UnityEngine;
 using Scripts.Hotfix.Proxies;

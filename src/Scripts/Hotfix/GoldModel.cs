@@ -9,12 +9,7 @@ using UnityEngine.Events;
 using System.Collections.Generic;
 using VeryFS.Framework.App;
 using Scripts.Hotfix.Proxies;
-using Scripts.Hotfix.ModuleBase;
-using Scripts.Hotfix.APIs;
 using Scripts.Application;
-using Scripts.Hotfix.Views;
-using Scripts.Hotfix.APIs.Data;
-using Scripts.Hotfix.UserModelDataDefine;
 
 namespace Scripts.Hotfix
 {

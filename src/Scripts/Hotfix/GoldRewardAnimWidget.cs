@@ -1,11 +1,9 @@
 using System;
 using Cysharp.Threading.Tasks;
 using FairyGUI;
-using Scripts.Config;
 using UnityEngine;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Utility;
-using ScratchIDE.Proto;
 
 namespace Scripts.Hotfix
 {

@@ -10,7 +10,6 @@ using VeryFS.Framework.Runtime.MVC;
 using Scripts.Hotfix.Hardware;
 using Spine;
 using DG.Tweening.Core;
-using Scripts.Hotfix.Controls;
 using Scripts.Hotfix.Proxies;
 using Scripts.Application;
 using VeryFS.Utilities;

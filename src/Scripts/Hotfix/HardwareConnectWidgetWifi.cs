@@ -2,7 +2,6 @@ using System;
 using Cysharp.Threading.Tasks;
 using FairyGUI;
 using ScratchIDE.Proxy;
-using ScratchIDE.Ruler;
 using Scripts.Application;
 using Scripts.Hotfix.Proxies;
 using UnityEngine;

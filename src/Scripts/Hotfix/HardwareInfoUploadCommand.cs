@@ -1,7 +1,6 @@
 using PureMVC.Interfaces;
 using System;
 using System.Collections.Generic;
-using VeryFS.Framework.Network;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using Scripts.Hotfix.Proxies;

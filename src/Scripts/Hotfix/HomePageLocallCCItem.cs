@@ -1,13 +1,10 @@
 using FairyGUI;
 using LitJson;
-using PlatformExtension;
 using PureMVC.Interfaces;
 using UnityEngine;
 using VeryFS.BehaviorTree.Runtime;
 using VeryFS.Framework.App;
-using VeryFS.Framework.Runtime.GUI;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Framework.Runtime.Services;
 using Cysharp.Threading.Tasks;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;

@@ -1,6 +1,5 @@
 using IDEGUI.Data;
 using LitJson;
-using Scripts.Scratch;
 using UnityEngine;
 using VeryFS.Framework.App;
 

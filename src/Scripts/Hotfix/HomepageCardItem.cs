@@ -1,5 +1,4 @@
 using FairyGUI;
-using Scripts.Application.Consts;
 using UnityEngine;
 using VeryFS.Framework;
 using VeryFS.Framework.App;

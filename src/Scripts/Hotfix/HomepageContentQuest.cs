@@ -7,7 +7,6 @@ using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
-using VeryS3KLogger;
 using FSTask = VeryFS.Utilities.Async.FSTask;
 using IDEGUI.Data;
 using PureMVC.Interfaces;

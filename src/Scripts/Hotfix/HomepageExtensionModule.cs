@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using FairyGUI;
 using PureMVC.Interfaces;
 using Scripts.Hotfix.Proxies;
-using VeryS3KLogger;
 using UnityEngine;
 using Scripts.Application;
 

@@ -3,7 +3,6 @@ using LitJson;
 using PureMVC.Interfaces;
 using UnityEngine;
 using VeryFS.Framework.App;
-using VeryFS.Framework.Domain;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using SystemUtil = VeryFS.Framework.Utility.SystemUtil;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Scripts.Application;
-using Scripts.Application.Consts;
 using Scripts.Hotfix.Proxies;
 using VeryFS.Framework;
 using VeryFS.Framework.App;

@@ -5,7 +5,6 @@ using UnityEngine;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Utility;
 using Scripts.Application;
-using Scripts.Webview;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 

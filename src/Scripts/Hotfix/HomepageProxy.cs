@@ -17,7 +17,6 @@ using DG.Tweening;
 using Scripts.Hotfix;
 using UnityEngine.Networking;
 using VeryFS.Utilities;
-using VeryFS.Utilities.Serialization;
 using AccountProxy = Scripts.Hotfix.Proxies.AccountProxy;
 
 namespace Scripts.Hotfix

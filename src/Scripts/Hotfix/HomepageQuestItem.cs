@@ -1,6 +1,5 @@
 using FairyGUI;
 using Scripts.Application;
-using Scripts.Application.Consts;
 using Scripts.Hotfix.Proxies;
 using UnityEngine;
 using VeryFS.Framework.Runtime.MVC;

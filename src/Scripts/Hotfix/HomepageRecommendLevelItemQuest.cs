@@ -1,9 +1,7 @@
 using System;
 using FairyGUI;
 using PureMVC.Interfaces;
-using Scripts.Application.Consts;
 using Scripts.Hotfix.Proxies;
-using Scripts.Hotfix.Proxy;
 using UnityEngine;
 using VeryFS.Framework;
 using VeryFS.Framework.App;

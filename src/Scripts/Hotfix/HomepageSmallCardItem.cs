@@ -1,5 +1,4 @@
 using FairyGUI;
-using Scripts.Application.Consts;
 
 namespace Scripts.Hotfix
 {

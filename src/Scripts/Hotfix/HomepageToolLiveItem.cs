@@ -3,7 +3,6 @@ using FairyGUI;
 using VeryFS.Framework.Runtime.MVC;
 using Spine.Unity;
 using UnityEngine;
-using VeryFS.Framework.Runtime.GUI;
 using VeryFS.Utilities.Async;
 using VeryFS.Utilities;
 

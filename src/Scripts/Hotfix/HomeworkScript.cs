@@ -1,4 +1,3 @@
-using Game.Task;
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -14,7 +13,6 @@ using UnityEngine.Networking;
 using VeryFS.Framework.App;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using ZF.Logging;
 using Debug = UnityEngine.Debug;
 using Object = UnityEngine.Object;
 using Random = System.Random;

@@ -1,25 +1,11 @@
 using Cysharp.Threading.Tasks;
 using PureMVC.Interfaces;
 using PureMVC.Patterns;
-using Scripts.CoreMain.Data;
-using Scripts.CoreMain.Manager;
-using Scripts.CoreMain.UI.Interface;
-using Scripts.CoreMain.UI.VM;
-using Scripts.CoreMain.Util;
-using Scripts.DataCollection;
-using Scripts.LifecycleManager;
-using Scripts.MortonProcedure;
-using Scripts.MortonChapter;
 using UnityEngine;
 using VeryFS.Framework.App;
-using VeryFS.Framework.Runtime.DataCollection;
-using VeryFS.Framework.Runtime.Lifecycle;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Framework.Runtime.UI;
-using VeryFS.Unity.Packaging;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Log;
-using VeryFS.Utilities.Task;
 
 namespace Scripts.Hotfix
 {

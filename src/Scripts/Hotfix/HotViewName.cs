@@ -1,12 +1,9 @@
 using System;
 using UnityEngine;
-using VeryFS.Application.Runtime;
 using VeryFS.Creation.Runtime;
 using VeryFS.Framework;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using VeryGameFramework.Extensions.Apis;
-using VeryGameFramework.Extensions.Runtime;
 namespace Scripts.Hotfix
 {
 	/// <summary>

@@ -1,20 +1,14 @@
 using PureMVC.Interfaces;
 using System;
 using UnityEngine;
-using VeryFS.Framework.Network;
 using VeryFS.Framework.Runtime.MVC;
 using System.Linq;
-using ZBar;
 using Scripts.Application;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.App;
-using VeryFS.Framework.Runtime.UIModule;
-using VeryFS.Framework.Runtime.FUI.window;
-using VeryFS.Framework.Runtime.FUI.controls;
+using static VeryFS.Framework.Runtime.UIModule;
 using FairyGUI;
 using Dravilix.Morton3D.Player;
-using VeryFS.Framework.Runtime.FUI.media;
-using Protocol;
 using Scripts.Hotfix.Proxies;
 
 namespace Scripts.Hotfix

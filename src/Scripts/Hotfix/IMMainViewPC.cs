@@ -7,7 +7,6 @@ using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Gas;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
 

@@ -1,16 +1,11 @@
 using PureMVC.Interfaces;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Framework.Runtime.UIModule;
+using static VeryFS.Framework.Runtime.UIModule;
 using System.Collections.Generic;
 using UnityEngine;
-using VeryFS.Framework.Network;
-using VeryFS.Framework.Runtime.FUI.window;
-using VeryFS.Framework.Runtime.FUI.controls;
 using Dravilix.Morton3D.Player;
 using VeryFS.Framework.Runtime;
-using VeryFS.Framework.Runtime.FUI.media;
 using FairyGUI;
-using Protocol;
 using Scripts.Hotfix.Proxies;
 
 namespace Scripts.Hotfix

@@ -2,7 +2,6 @@ using VeryFS.Framework.Runtime.MVC;
 using FairyGUI;
 using VeryFS.Utilities;
 using UnityEngine;
-using VeryFS.Creation.ReadPro;
 
 namespace Scripts.Hotfix {
     /// <summary>

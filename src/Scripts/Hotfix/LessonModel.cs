@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
-using DataModel;
 using LitJson;
 using UnityEngine;
 using VeryFS.Framework.App;
-using VeryFS.Framework.Runtime.Networking;
 using VeryFS.Utilities;
-using VeryFS.Utilities.MiscHelper;
 
 namespace Scripts.Hotfix
 {

@@ -4,7 +4,6 @@ using FairyGUI;
 using LitJson;
 using SensorsAnalytics;
 using UnityEngine;
-using VeryFS.Framework.App.Services.Http;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Utility;

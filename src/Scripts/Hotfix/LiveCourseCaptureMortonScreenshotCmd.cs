@@ -2,14 +2,11 @@ using PureMVC.Interfaces;
 using UnityEngine;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
-using VeryFS.Framework.Runtime.FUI.utils;
 using VeryFS.Framework.Runtime;
 using FairyGUI;
-using Kitty.Core;
 using VeryFS.Utilities.Async;
 using Cysharp.Threading.Tasks;
 using Dravilix.Morton3D.Player;
-using HT.Framework;
 using Scripts.Hotfix.Proxies;
 using System;
 

@@ -1,7 +1,5 @@
 namespace Scripts.Hotfix  {
-    using VeryFS.Framework.Common;
     using VeryFS.Utilities;
-    using VeryFS.Utilities.Extensions;
 
     public class LiveDataPPT : LiveDataBase {
 		public LiveDataPPT() {}

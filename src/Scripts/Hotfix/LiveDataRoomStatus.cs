@@ -1,7 +1,5 @@
 namespace Scripts.Hotfix  {
     using Common;
-    using VeryFS.Framework.Common;
-    using VeryFS.Utilities.Extensions;
     using LitJson;
     using UnityEngine;
     using VeryFS.Framework.App;

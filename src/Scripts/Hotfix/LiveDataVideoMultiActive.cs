@@ -1,5 +1,4 @@
 using LitJson;
-using Scripts.Hotfix.Common;
 using UnityEngine;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.App;

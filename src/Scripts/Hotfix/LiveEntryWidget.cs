@@ -9,7 +9,6 @@ using UnityEngine;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.App;
 using VeryFS.Utilities.Async;
-using VeryFS.Utilities.Addressables;
 using static Scripts.Hotfix.LogCollectorManager;
 using VeryFS.Framework.Utility;
 

@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using Base64Decoder;
+using static Base64Decoder;
 using Common;
 using Google.Protobuf;
 using Scripts.Hotfix;

@@ -6,8 +6,6 @@ using VeryFS.Framework.Utility;
 using VeryFS.Utilities.Async;
 using System.Runtime.CompilerServices;
 using Common;
-using cfg.unitItem;
-using cfg.course;
 using UnityEngine;
 
 namespace Scripts.Hotfix

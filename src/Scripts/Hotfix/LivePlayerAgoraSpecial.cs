@@ -4,7 +4,6 @@ using DG.Tweening;
 using FairyGUI;
 using LitJson;
 using UnityEngine;
-using VeryFS.Framework.Common;
 using VeryFS.Framework.Runtime.MVC;
 using Agora.Rtc;
 

@@ -4,7 +4,6 @@ using LitJson;
 using UnityEngine;
 using UnityEngine.Video;
 using VeryFS.Framework.App;
-using VeryFS.Framework.Runtime.FGUI;
 using VeryFS.Framework.Runtime.MVC;
 using SensorsAnalytics;
 

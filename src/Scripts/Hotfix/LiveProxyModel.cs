@@ -1,8 +1,6 @@
 using ScratchIDE.Proxy;
 using UnityEngine;
 using VeryFS.Framework.App;
-using VeryFS.Framework.Runtime.Networking;
-using VeryFS.Framework.Runtime.Networking.Restful;
 
 namespace Scripts.Hotfix
 {

@@ -1,7 +1,6 @@
 using Common;
 using Newtonsoft.Json;
 using PureMVC.Patterns.Facade;
-using Scripts.Hotfix.LiveRoomPlayer;
 using UnityEngine;
 using VeryFS.Framework.Runtime.MVC;
 using static PureMVC.Patterns.Facade.Facade;

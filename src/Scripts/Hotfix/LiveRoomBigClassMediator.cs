@@ -1,4 +1,3 @@
-using AppShareCfg;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -9,14 +8,10 @@ using LitJson;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
-using VeryFS.Net;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 using FairyGUI;
 using Scripts.Hotfix;
-using Scripts.Hotfix.ScratchIDE;
-using VeryFS.Framework.Runtime.EventTracker;
-using Scripts.Application.InGame;
 using Common;
 using Scripts.Hotfix.LiveCourseMorton;
 

@@ -12,8 +12,7 @@ using Scripts.Application;
 using Hetu.IDE;
 using System.Runtime.CompilerServices;
 using VeryFS.Utilities.Log;
-using UI.CourseLiveView;
-using Scripts.Hotfix.LiveCourse;
+using static Scripts.Hotfix.LiveCourse;
 
 namespace Scripts.Hotfix
 {

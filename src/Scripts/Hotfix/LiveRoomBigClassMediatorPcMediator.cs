@@ -9,13 +9,10 @@ using VeryFS.Utilities.Log;
 using Scripts.Application;
 using Common;
 using Hetu.IDE;
-using VeryFS.Framework.Runtime.MVC.Commands;
 using VeryFS.Utilities.Async;
 using Scripts.Hotfix.Proxies;
-using Scripts.Hotfix.Utility;
 using Hetu;
-using LiveRoom;
-using Scripts.Hotfix.LiveCourse;
+using static Scripts.Hotfix.LiveCourse;
 
 namespace Scripts.Hotfix
 {

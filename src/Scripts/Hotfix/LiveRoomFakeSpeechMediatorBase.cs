@@ -3,14 +3,11 @@ using FairyGUI;
 using PureMVC.Interfaces;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Framework.Runtime.ResMgr;
-using VeryFS.Framework.Utils;
 using UnityEngine;
 using System;
 using Cysharp.Threading.Tasks;
 
 using Scripts.Application;
-using Scripts.Hotfix.Component;
 
 namespace Scripts.Hotfix
 {

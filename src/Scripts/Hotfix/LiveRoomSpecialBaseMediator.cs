@@ -7,7 +7,6 @@ using PureMVC.Interfaces;
 using Guid = System.Guid;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Framework.Runtime.JSBridge;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
 using VeryFS.Framework.App;

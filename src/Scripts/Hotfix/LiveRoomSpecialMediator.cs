@@ -1,5 +1,4 @@
 using FairyGUI;
-using Scripts.Application.CompQueue;
 using UnityEngine;
 using VeryFS.Creation.Common;
 using VeryFS.Creation.Runtime;

@@ -1,5 +1,4 @@
 using FairyGUI;
-using Framework;
 using PureMVC.Interfaces;
 using Common;
 using UnityEngine;

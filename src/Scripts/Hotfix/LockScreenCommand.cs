@@ -1,9 +1,8 @@
 using FairyGUI;
 using PureMVC.Interfaces;
 using VeryFS.Framework.Runtime;
-using VeryFS.Framework.Runtime.FUI.controls;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Framework.Runtime.UIModule;
+using static VeryFS.Framework.Runtime.UIModule;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
 using Scripts.Hotfix.Proxies;

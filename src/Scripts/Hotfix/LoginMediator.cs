@@ -11,7 +11,6 @@ using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Framework.Runtime.Window;
 using VeryFS.Framework.Utility;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;

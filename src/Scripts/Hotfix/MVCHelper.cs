@@ -4,7 +4,6 @@ using System.Text;
 using Newtonsoft.Json;
 using FairyGUI;
 using Scripts.Hotfix;
-using VeryFS.Creation.Editor.UI;
 using VeryFS.Framework.Runtime.MVC;
 
 namespace Scripts.Hotfix

@@ -3,11 +3,8 @@ using FairyGUI;
 using PureMVC.Patterns;
 using Scripts.Hotfix.Proxies;
 using VeryFS.Framework.App;
-using VeryFS.Framework.Audio;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Framework.Runtime.Tweener;
-using VeryFS.Framework.UI.Components;
 
 namespace Scripts.Hotfix
 {

@@ -1,15 +1,11 @@
 using System;
 using FairyGUI;
 using PureMVC.Interfaces;
-using Scripts.Application.MVC.UI;
 using Scripts.Hotfix.Services.Runtime;
 using Scripts.Hotfix.Services.Runtime.Python;
-using Scripts.Hotfix.Services.Runtime.Python.Models;
-using Scripts.Hotfix.Services.Runtime.Python.Preload;
 using Spine.Unity;
 using UnityEngine;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Framework.Services.Language;
 using VeryFS.Framework.Utility;
 using VeryFS.Utilities.Async;
 

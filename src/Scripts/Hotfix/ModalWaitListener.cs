@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using FairyGUI;
 using ScratchIDE;
-using ScratchIDE.Menu;
 using Scripts.Application;
 using Scripts.Hotfix.Proxies;
 using UnityEngine;
 using VeryFS.Framework.Runtime;
-using VeryFS.Framework.Runtime.Extension;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Utilities.Server;
 
 namespace Scripts.Hotfix
 {

@@ -12,13 +12,9 @@ using Dravilix.Morton3D.Player.Numerical;
 using ScratchIDE.FlatBuffers;
 using UnityEngine;
 using VeryFS.Framework.App;
-using VeryFS.Framework.Numeric;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities.Async;
-using VeryFS.Utilities.Debug;
-using VeryFS.Utilities.NumericEx;
 using LitJson;
-using VeryFS.Framework.Application.Services;
 using Object = UnityEngine.Object;
 
 namespace Scripts.Hotfix

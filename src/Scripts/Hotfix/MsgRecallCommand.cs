@@ -1,11 +1,9 @@
 using PureMVC.Interfaces;
 using System;
 using UnityEngine;
-using VeryFS.Framework.Network;
-using VeryFS.Framework.Network.SSPType;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Framework.Runtime.UIModule;
+using static VeryFS.Framework.Runtime.UIModule;
 using VeryFS.Utilities.Async;
 using Scripts.Hotfix.Proxies;
 

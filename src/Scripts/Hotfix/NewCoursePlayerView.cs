@@ -10,7 +10,6 @@ using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Framework.Runtime.Utility;
 using VeryFS.Framework.Utility;
 using VeryFS.Utilities;
 using EventContext = FairyGUI.EventContext;

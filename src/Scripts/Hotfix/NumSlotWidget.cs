@@ -3,14 +3,12 @@ namespace Scripts.Hotfix
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using Brush;
     using Cysharp.Threading.Tasks;
     using FairyGUI;
     using Spine.Unity;
     using VeryFS.Framework.Runtime;
     using VeryFS.Framework.Utility;
     using VeryFS.Utilities.Async;
-    using VeryFS.Utility;
     using Vector2 = UnityEngine.Vector2;
     using Vector3 = UnityEngine.Vector3;
 

@@ -6,8 +6,6 @@ using UnityEngine;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.App;
 using VeryFS.Utilities.Async;
-using VeryFS.Framework.Analytics;
-using Scripts.Networking;
 using VeryFS.Framework.Runtime;
 using UnityEngine.UI;
 

@@ -1,4 +1,3 @@
-using AnimError;
 using FairyGUI;
 using FairyGUI.Utils;
 using Newtonsoft.Json;
@@ -6,7 +5,6 @@ using Scripts.Hotfix.Proxies;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using VeryFS.Framework.Analytics;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;

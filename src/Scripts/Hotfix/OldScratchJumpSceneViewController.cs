@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using FairyGUI;
-using Dravilix.Morton3D.IDE.Project;
 using UnityEngine;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using FairyGUI;
 using Dravilix.Morton3D.Player;
-using Morton3D.Program;
 using UnityEngine;
 using VeryFS.Framework.Runtime.MVC;
 

@@ -12,7 +12,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using VeryFS.Creation.Common;
 using VeryFS.Utilities;
-using VeryFS.Utilities.App;
 using VeryFS.Utilities.Async;
 using VeryFS.Creation.Runtime;
 

@@ -5,7 +5,6 @@ using System.IO;
 using System.Runtime.InteropServices;
 using Newtonsoft.Json;
 using VeryFS.Framework.App;
-using VeryFS.Framework.Net;
 using VeryFS.Framework.Utility;
 using VeryFS.Utilities.Async;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Framework.Runtime.Bundle;
 using UnityEngine;
 namespace Scripts.Hotfix
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using LitJson;
 using Scripts.Application.Models;
-using Scripts.Application.UI;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;

@@ -2,11 +2,9 @@ using System.Collections.Generic;
 using FairyGUI;
 using LitJson;
 using PureMVC.Interfaces;
-using Scripts.Application.Services;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
-using VeryFS.Framework.Runtime.AB;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Utility;
 

@@ -4,7 +4,6 @@ using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.App;
 using UnityEngine;
 using Scripts.Hotfix.Hardware;
-using Scripts.Hotfix.ScratchSetting;
 using Scripts.Hotfix.Proxies;
 namespace Scripts.Hotfix
 {

@@ -3,11 +3,8 @@ using PureMVC.Interfaces;
 using Scripts.Application;
 using System;
 using UnityEngine;
-using VeryFS.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.HotReload;
-using VeryFS.UI;
 using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix

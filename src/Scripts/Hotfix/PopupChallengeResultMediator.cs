@@ -1,6 +1,5 @@
 using FairyGUI;
 using PureMVC.Interfaces;
-using Scripts.HotUpdate;
 using Spine;
 using Spine.Unity;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using FairyGUI;
 using PureMVC.Interfaces;
-using Scripts.HotUpdate;
 using UnityEngine;
 using VeryFS.Utilities;
 using VeryFS.Framework.App;

@@ -4,12 +4,10 @@ using PureMVC.Interfaces;
 using UnityEngine;
 using VeryFS.Framework.Runtime;
 using FairyGUI;
-using FairyGUI.Dynamic.Input;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;
 using Common;
 using Scripts.Application;
-using VeryFS.Framework.Runtime.Net;
 
 namespace Scripts.Hotfix
 {

@@ -9,17 +9,13 @@ using LitJson;
 using VeryFS.Framework.App;
 using SensorsAnalytics;
 using VeryFS.Framework.Runtime;
-using VeryFS.Fgui.FSUIKit;
 using VeryFS.Framework.Runtime.MVC;
 using IDEGUI;
 using IDEGUI.Data;
 using Scripts.Application;
 using Spine.Unity;
 using UnityEngine.UI;
-using VeryFS.Framework.Fgui.FSUIKit;
-using VeryFS.Framework.Runtime.RES;
 using VeryFS.Framework.Utility;
-using VeryFS.Framework.Utils;
 using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix

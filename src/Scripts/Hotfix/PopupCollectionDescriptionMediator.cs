@@ -1,12 +1,9 @@
 using Storage;
 using Cysharp.Threading.Tasks;
 using FairyGUI;
-using VeryFS.Framework.Fgui.FSUIKit;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Framework.Runtime.RES;
 using VeryFS.Framework.Utility;
-using VeryFS.Framework.Utils;
 using UnityEngine;
 using VeryFS.Utilities;
 using static UnityEngine.EventSystems.EventTrigger;

@@ -1,16 +1,13 @@
 using System;
 using System.Collections.Generic;
-using cfg;
 using FairyGUI;
 using LitJson;
 using PureMVC.Interfaces;
-using Scripts.Networking.Dealer.Entity;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
-using WebHttpClient;
 
 namespace Scripts.Hotfix
 {

@@ -1,5 +1,4 @@
 using FairyGUI;
-using Scripts.Hotfix.ScratchSetting;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.App;

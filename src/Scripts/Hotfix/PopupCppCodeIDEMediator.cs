@@ -7,10 +7,6 @@ using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Framework.Component;
-using VeryFS.Loader;
-using VeryFS.OSS;
-using VeryFS.Runtime.Core;
 using PureMVC.Interfaces;
 
 namespace Scripts.Hotfix

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
 using FairyGUI;
 using PureMVC.Interfaces;
-using Scripts.ViewComponent;
-using Scripts.Hotfix.Mediators;
 using Scripts.Hotfix.Proxies;
 using Spine.Unity;
 using UnityEngine;

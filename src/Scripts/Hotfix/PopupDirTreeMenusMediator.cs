@@ -5,7 +5,6 @@ using System.IO;
 using UnityEngine;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.HotReload;
 
 namespace Scripts.Hotfix
 {

@@ -1,5 +1,4 @@
 using System;
-using AirTest;
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
 using FairyGUI;

@@ -1,4 +1,3 @@
-using AirTest;
 using FairyGUI;
 using LitJson;
 using PureMVC.Interfaces;

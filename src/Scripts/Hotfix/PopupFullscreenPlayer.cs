@@ -1,7 +1,6 @@
 using FairyGUI;
 using UnityEngine;
 using Hetu.IDE;
-using Hetu.Morton3D.Message;
 using VeryFS.Creation.Common;
 using VeryFS.Creation.Runtime;
 using VeryFS.Framework.App;

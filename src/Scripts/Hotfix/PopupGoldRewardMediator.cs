@@ -1,5 +1,4 @@
 using FairyGUI;
-using Hetu.ScratchVM.Brush;
 using LitJson;
 using PureMVC.Interfaces;
 using Scripts.Application;

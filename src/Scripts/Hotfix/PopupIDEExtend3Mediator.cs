@@ -1,4 +1,3 @@
-using Dravilix.Morton3D.Profiler;
 using PureMVC.Interfaces;
 using FairyGUI;
 using VeryFS.Framework.Runtime;

@@ -1,4 +1,3 @@
-using Dravilix.Morton3D.Profiler;
 using PureMVC.Interfaces;
 using System.Collections.Generic;
 using FairyGUI;

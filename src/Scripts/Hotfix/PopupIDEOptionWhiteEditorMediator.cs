@@ -1,5 +1,4 @@
 using System;
-using Dravilix.Morton3D.Profiler;
 using PureMVC.Interfaces;
 using System.Collections.Generic;
 using FairyGUI;

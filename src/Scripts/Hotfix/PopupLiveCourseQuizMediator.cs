@@ -1,15 +1,11 @@
 using FairyGUI;
 using FairyGUI.Utils;
-using Core;
 using PureMVC.Interfaces;
-using Scripts.Core;
-using Scripts.Core.App.LiveCourse;
 using UnityEngine;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 
 using VeryFS.Utilities.Async;
-using VeryFS.Utilities.Async.Scripting;
 
 
 namespace Scripts.Hotfix

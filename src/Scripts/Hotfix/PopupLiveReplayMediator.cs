@@ -13,7 +13,6 @@ using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
 using TencentRTC;
 using LitJson;
-using VeryFS.Text;
 using static FairyGUI.GTextField;
 using Common.Data.RespInfo.Course;
 using FairyGUI;

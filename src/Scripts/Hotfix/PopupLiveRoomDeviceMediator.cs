@@ -10,7 +10,6 @@ using UnityEngine;
 
 using Agora.Rtc;
 
-using VeryFS.HotReload;
 
 namespace Scripts.Hotfix
 {

@@ -1,6 +1,5 @@
 using FairyGUI;
 using System;
-using VeryFS.Framework.Declare;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Utility;

@@ -3,7 +3,6 @@ using PureMVC.Interfaces;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using VeryFS.Framework.Runtime.UI;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using FairyGUI;
 using PureMVC.Interfaces;
 using Scripts.Hotfix.Proxies;
-using Scripts.Hotfix.Views.Base;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;

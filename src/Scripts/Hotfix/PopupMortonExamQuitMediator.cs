@@ -3,7 +3,6 @@ using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Utility;
-using VeryFS.Utilities.Extensions;
 using UnityEngine;
 namespace Scripts.Hotfix
 {

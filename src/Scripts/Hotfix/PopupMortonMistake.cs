@@ -1,19 +1,15 @@
 using FairyGUI;
 using FairyGUI.Utils;
-using Scripts.Main.Aspectj;
 using PureMVC.Interfaces;
 using System.Collections.Generic;
 using System;
 using UnityEngine;
-using Dravilix.Morton3D.Core;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
-using Dravilix.Morton3D.Player.Config.Data;
 using VeryFS.Utilities.Async;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.App;
-using Scripts.Framework.Mistake;
 using System.Linq;
 using LitJson;
 

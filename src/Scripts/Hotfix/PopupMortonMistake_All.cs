@@ -1,7 +1,5 @@
 using FairyGUI;
 using PureMVC.Interfaces;
-using AnimatorCore.Challenge;
-using VeryFS.Core.Mistakes;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;

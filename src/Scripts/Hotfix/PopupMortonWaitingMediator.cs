@@ -5,7 +5,6 @@ using VeryFS.Framework.Runtime ;
 using VeryFS.Framework.Runtime.MVC ;
 using VeryFS.Utilities ;
 using VeryFS.Utilities.Async ;
-using VeryFS.Utilities.Diagnostics ;
 using FairyGUI ;
 using PureMVC . Interfaces ;
 

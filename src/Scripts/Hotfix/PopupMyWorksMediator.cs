@@ -1,7 +1,6 @@
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using FairyGUI;
-using puremvc.unity.utils;
 using UnityEngine;
 
 namespace Scripts.Hotfix

@@ -7,7 +7,6 @@ using VeryFS.Framework.Runtime.MVC;
 using UnityEngine;
 using System.Collections.Generic;
 using Scripts.Application;
-using VeryFS.Framework.Runtime.Event;
 using LitJson;
 
 namespace Scripts.Hotfix

@@ -9,7 +9,7 @@ using FairyGUI;
 using Dravilix.Morton3D.Player;
 using Scripts.Hotfix.Data;
 using Scripts.Hotfix.Message;
-using Scripts.Hotfix.Model;
+using static Scripts.Hotfix.Model;
 using Scripts.Hotfix.Operation;
 using Scripts.Hotfix.Proxies;
 using Scripts.Hotfix.Trackers;

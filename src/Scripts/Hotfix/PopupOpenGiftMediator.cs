@@ -3,7 +3,6 @@ using VeryFS.Framework.Utility;
 using Spine.Unity;
 using System;
 using UnityEngine;
-using VeryFS.Framework.ExceptionCheck;
 
 namespace Scripts.Hotfix
 {

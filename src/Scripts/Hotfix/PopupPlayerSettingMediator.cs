@@ -1,5 +1,4 @@
 using Scripts.Application.MainModule.Dlg_PlayerSetting.VideoPlayer;
-using VeryFS.Creation.Attribute;
 using VeryFS.Creation.Common;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;

@@ -25,7 +25,6 @@ using PureMVC.Interfaces;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using VeryFS.Config.Client;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using SensorsAnalytics;

@@ -7,13 +7,8 @@ using PureMVC.Interfaces;
 using Scripts.Application;
 using Scripts.Runtime.UI.HotUpdate;
 using UnityEngine;
-using VeryFS.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.HotReload;
-using VeryFS.HotReload.Common.UIModule;
-using VeryFS.OpenHarmony;
-using VeryFS.UI;
 using AppConst = VeryFS.HotReload.Common.AppConst;
 
 namespace Scripts.Hotfix

@@ -6,8 +6,6 @@ using Scripts.Hotfix;
 using Scripts.Hotfix.Proxies;
 using UnityEngine;
 using LitJson;
-using Scripts.Application.App;
-using Scripts.Hotfix.UI;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;

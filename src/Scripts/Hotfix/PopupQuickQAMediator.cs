@@ -7,7 +7,6 @@ using UnityEngine;
 
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.ScratchIDE.Proxy;
 
 namespace Scripts.Hotfix
 {

@@ -7,13 +7,9 @@ using Newtonsoft.Json;
 using PureMVC.Interfaces;
 using UnityEngine;
 using VeryFS.Framework.Runtime;
-using VeryFS.Framework.Runtime.Async;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Framework.Runtime.System;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using VeryFS.Utilities.Contract;
-using VeryFS.Utilities.Network.HTTP;
 using FSTask = VeryFS.Utilities.Async.FSTask;
 
 namespace Scripts.Hotfix

@@ -12,13 +12,11 @@ using Scripts.Hotfix.Proxies;
 using ScratchIDE;
 using ScratchIDE.Proxy;
 using UnityEngine;
-using VeryFS.Framework.Base;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Utility;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using VeryFS.Utilities.Audio;
 using Time = UnityEngine.Time;
 
 namespace Scripts.Hotfix

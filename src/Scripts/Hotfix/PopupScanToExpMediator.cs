@@ -2,7 +2,6 @@ using System;
 using FairyGUI;
 using LitJson;
 using PureMVC.Interfaces;
-using Scripts.Application.UI;
 using Scripts.Hotfix.Proxies;
 using UnityEngine;
 using VeryFS.Framework.App;

@@ -1,5 +1,4 @@
 using FairyGUI;
-using ND.Framework.UI;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;

@@ -1,7 +1,6 @@
 using FairyGUI;
 using LitJson;
 using PureMVC.Interfaces;
-using Scripts.Application.UI;
 using UnityEngine;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;

@@ -1,11 +1,9 @@
-using ND.Framework.UI;
 using VeryFS.Framework.Runtime;
 using FairyGUI;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
 using Scripts.Application.Models;
 using Newtonsoft.Json;
-using Network;
 
 namespace Scripts.Hotfix
 {

@@ -3,23 +3,15 @@ namespace Scripts.Hotfix
     using Cysharp.Threading.Tasks;
     using VeryFS.Utilities;
     using Scripts.Application.Models;
-    using Scripts.Application.Services;
-    using Scripts.AvatarLib.Models;
-    using ComponentUtils;
     using FairyGUI;
     using LitJson;
     using PureMVC.Interfaces;
     using UnityEngine;
     using VeryFS.Framework.Runtime;
-    using VeryFS.Config;
     using VeryFS.Framework.Runtime.MVC;
-    using VeryFS.Framework.Runtime.Audio;
-    using VeryFS.Framework.Runtime.AB;
-    using Scripts.Proto;
     using VeryFS.Framework.App;
     using VeryFS.Framework.Utility;
     using VeryFS.Utilities.Async;
-    using VeryFS.Framework.Runtime.IDEToolsProxy;
     using Scripts.Hotfix;
     using Scripts.Hotfix.Proxies;
 

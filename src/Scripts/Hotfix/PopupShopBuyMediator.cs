@@ -6,9 +6,7 @@ using IDEGUI.Data;
 using System.Linq;
 using Newtonsoft.Json;
 using System;
-using VeryFS.Framework.App.Components;
 using VeryFS.Framework.Runtime.MVC;
-using BgBrowser.Scripts;
 using FairyGUI;
 
 namespace Scripts.Hotfix

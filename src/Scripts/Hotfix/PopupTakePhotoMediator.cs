@@ -5,14 +5,11 @@ using FairyGUI.Utils;
 using UnityEngine;
 using PureMVC.Interfaces;
 using VeryFS.Framework.Runtime;
-using VeryFS.Framework.Runtime.BT;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Framework.Runtime.Util;
 using VeryFS.Framework.Utility;
 using VeryFS.Framework.App;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using VeryFS.Utilities.Extensions;
 using Dravilix.Morton3D.Player;
 using System.IO;
 

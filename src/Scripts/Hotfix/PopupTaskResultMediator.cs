@@ -1,4 +1,3 @@
-using ND.Framework.UI;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.App;
 using FairyGUI;

@@ -2,7 +2,6 @@ using System;
 using FairyGUI;
 using LitJson;
 using PureMVC.Interfaces;
-using Scripts.ClassicReading.Proxies;
 using Spine.Unity;
 using UnityEngine;
 using Debug = UnityEngine.Debug;

@@ -1,19 +1,13 @@
 using System;
 using FairyGUI;
-using VeryFS.Framework.Core.ResourceUtilities;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Framework.Runtime.Native;
-using VeryFS.Framework.Runtime.Shedule;
 using VeryFS.Framework.Utility;
 using VeryFS.Utilities.Async;
-using VeryFS.Utilities.File;
 using QRCodeTool;
 using Scripts.Hotfix;
 using Scripts.Hotfix.Proxies;
 using Object = UnityEngine.Object;
-using VeryFS.Framework.Runtime.Log;
-using GoldReward;
 using SensorsAnalytics;
 using UnityEngine;
 

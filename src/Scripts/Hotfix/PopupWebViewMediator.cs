@@ -7,7 +7,6 @@ using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
-using VeryFS.Utilities.Security.Json;
 using UnityEngine;
 using UnityEngine.Profiling;
 using FairyGUI;

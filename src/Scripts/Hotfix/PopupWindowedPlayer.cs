@@ -1,6 +1,5 @@
 using FairyGUI;
 using Hetu.IDE;
-using Hetu.Morton3D.Message;
 using UnityEngine;
 using VeryFS.Creation.Common;
 using VeryFS.Creation.Runtime;

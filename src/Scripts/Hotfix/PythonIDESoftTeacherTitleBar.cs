@@ -3,11 +3,9 @@ using System.IO;
 using FairyGUI;
 using Dravilix.Morton3D.Player;
 using LitJson;
-using Scripts.Hotfix.UI;
 using UnityEngine;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Framework.Runtime.Unity;
 using VeryFS.Framework.Utility;
 using Dravilix.Morton3D.Player.Config;
 

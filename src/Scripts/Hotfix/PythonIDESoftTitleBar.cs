@@ -8,7 +8,6 @@ using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
 using Scripts.Application;
 using Scripts.Hotfix.Proxies;
-using Scripts.Hotfix.Modules;
 
 namespace Scripts.Hotfix
 {

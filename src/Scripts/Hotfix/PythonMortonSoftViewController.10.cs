@@ -2,7 +2,6 @@ using Cysharp.Threading.Tasks;
 using FairyGUI;
 using PureMVC.Interfaces;
 using Scripts.Application;
-using ScratchLogisticsBehavior.ClassBehaviorTree.Internal;
 using System;
 using System.Net.Http;
 using UnityEngine;

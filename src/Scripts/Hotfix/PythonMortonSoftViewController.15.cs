@@ -16,19 +16,15 @@ using Newtonsoft.Json;
 using Scripts.Hotfix.CacheCommitModel;
 using UnityEngine;
 using VeryFS.Framework.App;
-using VeryFS.Framework.Core.MVC;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using VeryFS.Utilities.Extensions;
 using MIMETIA.Framework.Loopper.MiniGame;
 using Object = UnityEngine.Object;
 using Scripts.Hotfix;
 using Scripts.Hotfix.LiveCourseMorton;
 using Scripts.Hotfix.Morton_IDE;
 using Scripts.Hotfix.Proxies;
-using VeryFS.Creation.Com;
 using VeryFS.Creation.Runtime;
-using VeryFS.Framework.Resource;
 using Zip = Scripts.Hotfix.Morton_IDE.Zip;
 
 namespace Scripts.Hotfix

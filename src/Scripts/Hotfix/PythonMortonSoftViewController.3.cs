@@ -12,7 +12,6 @@ using VeryFS.Framework.Runtime;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;
 using FairyGUI;
-using VeryFS.Creation.Common.CreateCommon;
 using System.Text.RegularExpressions;
 using Hetu.IDE;
 using System.Linq;

@@ -12,7 +12,6 @@ using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Runtime;
 using Scripts.Application;
 using LitJson;
-using VeryFS.Game;
 using DG.Tweening;
 using Scripts.Hotfix.Hardware;
 using VeryFS.Framework.App;

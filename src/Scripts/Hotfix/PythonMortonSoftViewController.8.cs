@@ -9,7 +9,7 @@ using LitJson;
 using Scripts.Hotfix.Apis;
 using Scripts.Hotfix.Bridge;
 using Scripts.Hotfix.Creation;
-using Scripts.Hotfix.Model;
+using static Scripts.Hotfix.Model;
 using Scripts.Hotfix.Proxies;
 using ScratchIDE;
 using System.Text;

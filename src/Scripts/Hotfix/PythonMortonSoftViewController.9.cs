@@ -1,15 +1,9 @@
 using System;
 using FairyGUI;
 using LitJson;
-using RSG;
-using Scripts.Application.App;
-using Scripts.Application.Flow;
-using Scripts.Creation.Experiences.Learning;
-using Scripts.Creation.Favorite;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
-using VeryFS.Framework.Runtime.Debugging;
 using VeryFS.Utilities.Async;
 
 

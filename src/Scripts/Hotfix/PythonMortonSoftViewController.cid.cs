@@ -6,12 +6,9 @@ using UnityEngine;
 
 using Cysharp.Threading.Tasks;
 
-using VeryFS.Framework.Device;
 using VeryFS.Utilities;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.App;
-using VeryFS.Framework.Resource;
-using VeryFS.Framework.Request;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 

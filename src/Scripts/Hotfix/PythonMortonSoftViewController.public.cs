@@ -1,6 +1,5 @@
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Framework.Runtime.Net;
 using FairyGUI;
 using LitJson;
 using System;
@@ -22,7 +21,6 @@ using HardwarePlugin.Mediapipe;
 using BestHTTP;
 using BestHTTP.SignalRCore;
 using SkiaSharp;
-using VeryFS.Framework.Runtime.Redd;
 using HardwarePlugin.PriviLio.Curriculum;
 
 namespace Scripts.Hotfix

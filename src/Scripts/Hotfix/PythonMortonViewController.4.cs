@@ -13,7 +13,6 @@ using ScratchIDE.Proxy;
 using Scripts.Application;
 using UnityEngine;
 using VeryFS.Framework.App;
-using VeryFS.Framework.Hotfix;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;

@@ -16,7 +16,6 @@ using Client.MissionComponent;
 using Dravilix.Morton3D.Player;
 using UnityEngine.Events;
 using VeryFS.Framework.App;
-using VeryFS.Utilities.Runtime;
 using EventType = VeryFS.Framework.Runtime.EventType;
 using Image = UnityEngine.UI.Image;
 using KeyboardType = Scripts.ScratchIDE.Native.KeyboardType;

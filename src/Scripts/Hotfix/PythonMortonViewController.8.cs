@@ -5,7 +5,6 @@ using Scripts.Application;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.KSTask;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
 

@@ -1,5 +1,4 @@
 using LitJson;
-using Scripts.Application.Domain;
 using VeryFS.Framework.App;
 
 namespace Scripts.Hotfix

@@ -4,7 +4,6 @@ using Dravilix.Morton3D.Runtime;
 using PureMVC.Interfaces;
 using UnityEngine;
 using VeryFS.Creation.Editor;
-using VeryFS.Creation.Viewer;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;
 

@@ -7,7 +7,6 @@ using Dravilix.Morton3D.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using LitJson;
 using System;
-using VeryFS.Hotfix.Utilities;
 using VeryFS.Utilities.Async;
 using Cysharp.Threading.Tasks;
 

@@ -1,7 +1,5 @@
 using Cysharp.Threading.Tasks;
 using Dravilix.Morton3D;
-using Dravilix.Morton3D.Branch;
-using Dravilix.Morton3D.Branch.Proto;
 using Dravilix.Morton3D.Player;
 using LitJson;
 using Scripts.Application;

@@ -1,4 +1,3 @@
-using Dravilix.Morton3D.Core.Tool;
 using System;
 using System.Threading;
 using UnityEngine;

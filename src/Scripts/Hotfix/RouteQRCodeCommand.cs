@@ -1,4 +1,3 @@
-using Proto;
 using PureMVC.Interfaces;
 using System;
 using System.Diagnostics;

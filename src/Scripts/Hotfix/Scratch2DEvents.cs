@@ -229,8 +229,8 @@ namespace Scripts.Hotfix
             VeryFacade.Instance.RegisterCommand(CMD_START_CHAPTER, () => new global::StartChapterCommand());
             VeryFacade.Instance.RegisterCommand(CMD_VIDEO_PLAY_END, () => new global::VideoPlayEndCommand());
             VeryFacade.Instance.RegisterCommand(CMD_CHAPTER_COMPLETE, () => new ChapterCompleteCommand());
-            VeryFacade.Instance.RegisterCommand(CMD_IDE_ENTERED, () => new global::IDEEnteredCommand());
-            VeryFacade.Instance.RegisterCommand(CMD_EXAM_SUBMIT_ANSWER, () => new global::ExamSubmitAnswerCommand());
+            VeryFacade.Instance.RegisterCommand(CMD_IDE_ENTERED, () => new IDEEnteredCommand());
+            VeryFacade.Instance.RegisterCommand(CMD_EXAM_SUBMIT_ANSWER, () => new ExamSubmitAnswerCommand());
             VeryFacade.Instance.RegisterCommand(CMD_SUBMIT_HOMEWORK, () => new SubmitHomeworkCommand());
             VeryFacade.Instance.RegisterCommand(CMD_START_HOMEWORK, () => new global::StartHomeworkCommand());
             // These three names are string literals with no constant in this class, so a sender
@@ -241,7 +241,7 @@ namespace Scripts.Hotfix
             VeryFacade.Instance.RegisterCommand(CMD_GOTO_NEXT_TASK, () => new GoToNextTaskCommand());
             VeryFacade.Instance.RegisterCommand(CMD_CHALLENGE_COMPLETE, () => new ChallengeCompleteCommand());
             VeryFacade.Instance.RegisterCommand(CMD_IDE_INITIALIZED, () => new IDEInitializedCommand());
-            VeryFacade.Instance.RegisterCommand(CMD_PREPARE_COURSE, () => new global::PrepareCourseCommand());
+            VeryFacade.Instance.RegisterCommand(CMD_PREPARE_COURSE, () => new PrepareCourseCommand());
             VeryFacade.Instance.RegisterCommand(CMD_PREVIEW_SB3, () => new global::PreviewSB3Command());
             // NOTIFY_HARDWARE_ACTION is the only hardware notification bound to a command. The
             // other NOTIFY_HARDWARE names only reach mediators that list them.

@@ -4,7 +4,6 @@ using LitJson;
 using Scripts.Application;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.KSTask;
 using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix

@@ -3,16 +3,12 @@ using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Framework.Runtime.UIModule;
+using static VeryFS.Framework.Runtime.UIModule;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using VeryFS.Framework.Runtime.FUI.window;
 using Dravilix.Morton3D.Player;
-using VeryFS.Framework.Runtime.FUI.controls;
 using System.Collections.Generic;
 using FairyGUI;
-using Protocol;
-using VeryFS.Framework.Runtime.debug;
 using Scripts.Hotfix.Proxies;
 
 namespace Scripts.Hotfix

@@ -3,13 +3,11 @@ using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Framework.Runtime.UIModule;
+using static VeryFS.Framework.Runtime.UIModule;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using VeryFS.Framework.Runtime.FUI.window;
 using System.Collections.Generic;
 using FairyGUI;
-using Protocol;
 
 using Formatting = Newtonsoft.Json.Formatting;
 using Newtonsoft.Json;

@@ -1,18 +1,14 @@
 using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Dravilix.Block;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
-using Dravilix.Morton3D.Player.Condition;
 using Dravilix.Morton3D.Runtime;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 using Scripts.Hotfix.Proxies;
 using ScratchIDE.Proxy;
-using Scripts.Block;
-using Scripts.Brush;
 using LitJson;
 using ScratchIDEProxy = Scripts.Application.ScratchIDEProxy;
 

@@ -5,7 +5,7 @@ using FairyGUI;
 using Dravilix.Morton3D;
 using Dravilix.Morton3D.Runtime;
 using Dravilix.Morton3D.Player;
-using IDEGUI.Data.DataIDE;
+using static IDEGUI.Data.DataIDE;
 using LitJson;
 using PureMVC.Interfaces;
 using Scripts.Application;

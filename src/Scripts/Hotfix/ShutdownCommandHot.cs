@@ -4,7 +4,6 @@ using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;
 using Scripts.Application;
 using Scripts.Hotfix.Proxies;
-using VeryFS.Framework.Runtime.Constants;
 using VeryFS.Utilities;
 
 namespace Scripts.Hotfix

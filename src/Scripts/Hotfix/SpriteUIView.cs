@@ -9,7 +9,6 @@ using UIObject = VeryFS.Creation.Runtime.UIObject;
 using Hetu.IDE;
 using FairyGUI;
 using LitJson;
-using VeryFS.Definitions;
 using Hetu.Block.Instructions;
 using VeryFS.Utilities;
 using VeryFS.Framework.Runtime;

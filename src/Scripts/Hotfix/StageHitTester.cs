@@ -2,15 +2,12 @@ using FairyGUI;
 using Hetu.Block.UI;
 using Hetu.IDE;
 using Hetu.IDE.UI;
-using Scripts.HT;
 using System;
 using UnityEngine;
 using VeryFS.Creation.Editor;
 using VeryFS.Creation.Runtime;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
-using VeryFS.Framework.Runtime.Resources;
-using VeryFS.Framework.Runtime.Serialization;
 using VeryFS.Utilities;
 using Object = VeryFS.Creation.Runtime.Object;
 

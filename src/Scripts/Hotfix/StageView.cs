@@ -8,7 +8,6 @@ using UnityEngine.SceneManagement;
 using VeryFS.BehaviorTree.Runtime;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
-using VeryFS.Framework.Runtime.FUI;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 using F = Hetu.IDE.Flow;

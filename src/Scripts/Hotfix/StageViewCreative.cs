@@ -7,17 +7,13 @@ using VeryFS.Creation.Runtime;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Framework.Runtime.SimpleDebug;
 using VeryFS.Utilities.Async;
 using FSTask = VeryFS.Utilities.Async.FSTask;
 using Hetu.Block;
 using Hetu.IDE;
 using Sprite = Hetu.IDE.Sprite;
 using VeryFS.Creation.Common;
-using VeryFS.Framework.Runtime.API;
-using VeryFS.Framework.Runtime.Pool;
 using VeryFS.Utilities;
-using VeryFS.Utilities.ECS;
 using Object = VeryFS.Creation.Runtime.Object;
 
 namespace Scripts.Hotfix  // 必须是这个命名空间,不可更改

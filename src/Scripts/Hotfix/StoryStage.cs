@@ -4,7 +4,6 @@ using System;
 using UnityEngine;
 using VeryFS.Creation.Runtime;
 using VeryFS.Framework.Runtime;
-using VeryFS.Utilities.ECS;
 using Object = UnityEngine.Object;
 
 namespace Scripts.Hotfix

@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using DataModel;
 using LitJson;
 using ScratchIDE.Proxy;
 using UnityEngine;
 using VeryFS.Framework.App;
-using VeryFS.Framework.Runtime.Networking;
 using VeryFS.Utilities;
-using VeryFS.Utilities.MiscHelper;
 
 namespace Scripts.Hotfix
 {

@@ -3,7 +3,6 @@ using UnityEngine;
 using VeryFS.Framework.Runtime;
 using Scripts.Application.Models;
 using SensorsAnalyticsSDK;
-using VeryFS.Framework.App.Components;
 using Hetu.Avatar;
 using VeryFS.Framework.Runtime.MVC;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
-using Dravilix.Morton3D.Player.UI;
 using LitJson;
 using System;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using FairyGUI.Utils;
-using GOEngine.Unity3D;
 using UnityEngine;
 
 namespace Scripts.Hotfix

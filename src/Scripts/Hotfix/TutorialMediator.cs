@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
 using FairyGUI;
-using PartyManage;
 using PureMVC.Interfaces;
-using UniversalUtilities;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
-using VeryFS.Utilities.Async.Promise;
 
 namespace Scripts.Hotfix
 {

@@ -1,18 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
-using BestHTTP.Logger;
 using DG.Tweening;
 using FairyGUI;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Scripts.Application;
 using Scripts.Application.Models;
-using Scripts.Lightsaber.Models;
-using Scripts.Lightsaber.Views;
 using UnityEngine;
 using VeryFS.Framework.App;
-using VeryFS.Framework.Core.Views;
 using VeryFS.Framework.Runtime;
 
 using VeryFS.Framework.Runtime.MVC;
@@ -21,7 +17,6 @@ using Debug = UnityEngine.Debug;
 using System.Diagnostics.Tracing;
 using VeryFS.Utilities.Async;
 using VeryFS.Framework;
-using Scripts.Application.Abstracts;
 using SensorsAnalytics;
 using UnityEngine.Rendering;
 

@@ -10,7 +10,6 @@ using UIObject = VeryFS.Creation.Runtime.UIObject;
 using Hetu.IDE;
 using ScratchIDE;
 using Scripts.Event;
-using VeryFS.Framework.App.VFS;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;

@@ -2,7 +2,6 @@ using FairyGUI;
 using Scripts.Application;
 using System.Collections.Generic;
 using UnityEngine;
-using VeryFS.String;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.App;
 using static Scripts.Application.ConstDefine;

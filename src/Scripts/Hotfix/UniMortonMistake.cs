@@ -3,7 +3,6 @@ using UnityEngine;
 using VeryFS.Framework.Runtime.MVC;
 using FairyGUI;
 using VeryFS.Framework.App;
-using Lesson;
 
 namespace Scripts.Hotfix
 {

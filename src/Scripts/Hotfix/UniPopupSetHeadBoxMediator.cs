@@ -2,12 +2,9 @@ using PureMVC.Interfaces;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;
-using UniversalUtilities;
 using FairyGUI;
-using PartyManage;
 using Scripts.Application;
 using VeryFS.Utilities.Async;
-using VeryFS.Utilities.Async.Promise;
 
 namespace Scripts.Hotfix
 {

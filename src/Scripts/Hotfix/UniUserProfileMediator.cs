@@ -2,10 +2,8 @@ using FairyGUI;
 using PureMVC.Interfaces;
 using UnityEngine;
 using VeryFS.Framework.Runtime.MVC;
-using UniversalUtilities;
 using System;
 using System.Collections.Generic;
-using PartyManage;
 using Scripts.Application;
 
 namespace Scripts.Hotfix

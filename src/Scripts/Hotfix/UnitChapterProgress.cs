@@ -1,5 +1,4 @@
 using LitJson;
-using Scripts.Application.Runtime;
 using UnityEngine;
 using VeryFS.Framework.App;
 

@@ -7,7 +7,6 @@ using UnityEngine.Profiling;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities.Async;
-using VeryFS.Utilities.Extension;
 
 namespace Scripts.Hotfix
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using FairyGUI;
-using AnimatorCore.Challenge;
 
 namespace Scripts.Hotfix
 {

@@ -1,12 +1,8 @@
 using FairyGUI;
 using Scripts.Application;
-using Scripts.Hotfix.Services.Runtime.ViewModels;
-using Scripts.Hotfix.Web;
 using System;
 using UnityEngine;
 using VeryFS.Framework.App;
-using VeryFS.Framework.Creation;
-using VeryFS.Framework.Localization;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Utility;

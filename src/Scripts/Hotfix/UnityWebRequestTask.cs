@@ -6,8 +6,6 @@ using System.Text;
 using System;
 using VeryFS.Framework.Utility;
 using VeryFS.Utilities.Async;
-using VeryFS.Framework.AppEvent;
-using VeryFS.Framework.Core;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 

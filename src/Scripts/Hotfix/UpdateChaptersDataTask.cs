@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
 using Dravilix.Morton3D;
-using Dravilix.Morton3D.Branch;
-using Dravilix.Morton3D.Branch.Proto;
 using Dravilix.Morton3D.Player;
 using LitJson;
 using Scripts.Application;

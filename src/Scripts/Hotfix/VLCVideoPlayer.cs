@@ -6,7 +6,6 @@ using VeryFS.Framework.Runtime;
 using UnityEngine;
 using UnityEngine.Rendering;
 using Scripts.Hotfix.Proxies;
-using VeryFS.Framework.Log;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
 

@@ -5,7 +5,6 @@ using VeryFS.Framework.App;
 using DG.Tweening;
 using UnityEngine.Networking;
 using System.Security.Cryptography;
-using VeryFS.Framework.Resource;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities.Async;
 using Object = UnityEngine.Object;

@@ -5,7 +5,6 @@ using VeryFS.Framework.Runtime.MVC;
 using LitJson;
 using Scripts.Application.Models;
 using VeryFS.Framework.App;
-using Scripts.Application.GameSettings;
 using Scripts.Hotfix.Proxies;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;

@@ -5,7 +5,6 @@ using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities.Async;
-using VeryFS.Utilities.Network;
 
 namespace Scripts.Hotfix
 {

@@ -14,7 +14,6 @@ using UnityEngine.Networking;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities.Async;
-using VeryFS.Utilities.Threading;
 using Task = System.Threading.Tasks.Task;
 
 namespace Scripts.Hotfix

@@ -4,7 +4,6 @@ using LitJson;
 using Scripts.Application.Models;
 using UnityEngine;
 using VeryFS.Framework.App;
-using VeryFS.Framework.Event;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;

@@ -4,7 +4,6 @@ using LitJson;
 using Scripts.Application;
 using UnityEngine;
 using UnityEngine.Networking;
-using VeryFS.ArtKit.Waterfall;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities.Async;

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
 using UnityEngine;
-using VeryFS.Utilities.Logging;
 using System.Text;
 using System.Linq;
 using BestHTTP;

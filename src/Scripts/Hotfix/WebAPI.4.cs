@@ -7,7 +7,6 @@ using UnityEngine.Networking;
 using BestHTTP;
 using BestHTTP.WebSocket;
 
-using VeryFS.Framework.Logging;
 
 using Scripts.Application;
 using LitJson;

@@ -6,8 +6,6 @@ using UnityEngine;
 using UnityEngine.Networking;
 using LitJson;
 using VeryFS.Framework.App;
-using VeryFS.Framework.Common;
-using VeryFS.Framework.Generic;
 using VeryFS.Utilities.Async;
 using BestHTTP;
 

@@ -5,15 +5,11 @@ using System;
 using System.Text.RegularExpressions;
 using LitJson;
 using VeryFS.Framework.Runtime;
-using VeryFS.Framework.Runtime.Utilities;
 using VeryFS.Utilities;
 using VeryFS.Framework.App;
-using VeryFS.Utilities.Files;
 using Cysharp.Threading.Tasks;
 using Scripts.Application.Hotfix.Core.Common;
 using UnityEngine.Events;
-using VeryFS.Framework.App.Models;
-using VeryFS.Log;
 using VeryFS.Utilities.Async;
 using System.Net.Http;
 

@@ -1,6 +1,5 @@
 using System;
 using LitJson;
-using Scripts.Event;
 using UnityEngine;
 using UnityEngine.Networking;
 using VeryFS.Framework.App;

@@ -5,10 +5,8 @@ using Scripts.Application;
 using UnityEngine;
 using VeryFS.Framework.Runtime.MVC;
 using Debug = UnityEngine.Debug;
-using Scripts.Application.Runtime;
 using Scripts.Hotfix.Proxies;
 using VeryFS.Framework.App;
-using VeryFS.Framework.Hotfix.Modules;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities;
 

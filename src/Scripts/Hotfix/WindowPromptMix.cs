@@ -7,7 +7,6 @@ using UnityEngine;
 using VeryFS.Framework.Runtime.MVC;
 using Debug = UnityEngine.Debug;
 using Timer = Scripts.Application.Tools.Timer;
-using VeryFS.Framework.Hotfix.HotAssets.MatrixAssets;
 using VeryFS.Framework.Runtime;
 
 namespace Scripts.Hotfix

@@ -1,7 +1,5 @@
 using LitJson;
-using ScratchIDE.Proxies;
 using UnityEngine;
-using Scripts.Hotfix.Config;
 using Scripts.Hotfix;
 namespace Dravilix.Morton3D.Player
 {

@@ -13,7 +13,6 @@ using EventContext = FairyGUI.EventContext;
 using Image = FairyGUI.Image;
 using Margin = FairyGUI.Margin;
 using Random = UnityEngine.Random;
-using VeryFS.Framework.Runtime.Extension;
 
 namespace Dravilix.Morton3D.Player
 {

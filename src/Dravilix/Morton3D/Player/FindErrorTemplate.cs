@@ -5,7 +5,6 @@ using Scripts.DLTemplate.Library;
 using Scripts.Hotfix;
 using Scripts.Hotfix.Proxies;
 using VeryFS.BehaviorTree.Runtime;
-using VeryFS.Framework.Runtime.FairyGUI;
 using VeryFS.Framework.Runtime.MVC;
 using ScratchPlayer = Scripts.Hotfix.ScratchPlayer;
 

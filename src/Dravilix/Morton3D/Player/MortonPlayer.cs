@@ -6,7 +6,6 @@ using Dravilix.Morton3D.Player.Config;
 using Dravilix.Morton3D.Runtime;
 using Hetu.Block;
 using Hetu.IDE;
-using LibGameData;
 using LitJson;
 using Scripts.Application;
 using SensorsAnalytics;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using AppSvc;
 using Scripts.Hotfix;
 using System.IO;
 using System.IO.Compression;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using VeryFS.Utilities;
-using VeryFS.Utilities.Compress;
 using Dravilix.Morton3D.Player.Config;
 using global::Scripts.Application;
 using VeryFS.Utilities.Async;

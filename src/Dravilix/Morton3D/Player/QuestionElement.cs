@@ -8,7 +8,6 @@ using VeryFS.BehaviorTree.Runtime;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
-using VeryFS.Utilities.UISafeManager;
 
 namespace Dravilix.Morton3D.Player
 {

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
-using Hetu.Blockly;
 using FairyGUI;
 using Dravilix.Morton3D.Runtime;
-using Scripts.Brush;
 using Scripts.Hotfix;
 using Scripts.Hotfix.Proxies;
 using UnityEngine;

@@ -3,7 +3,6 @@ using Scripts.Hotfix.Proxies;
 using Dravilix.Morton3D.Player;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.BehaviorTree.Runtime;
-using Dravilix.Morton3D.Player.QuestionEvent;
 
 namespace Dravilix.Morton3D.Player
 {

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using Framework;
 using FairyGUI;
-using Framework.Runtime;
 using UnityEngine;
 using VeryFS.Utilities.Async;
 using static Dravilix.Morton3D.Player.WireQuestionTemplate;

@@ -10,7 +10,6 @@ using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.App;
 using VeryFS.BehaviorTree.Runtime;
-using Dravilix.Morton3D.Player.QuestionEvent;
 using Scripts.Hotfix;
 using Scripts.Hotfix.Proxies;
 

@@ -5,7 +5,6 @@ using VeryFS.Utilities.Async;
 using VeryFS.Framework.Runtime;
 using FairyGUI;
 using VeryFS.BehaviorTree.Runtime;
-using VeryFS.Gamelogic.Interactable;
 using Scripts.Hotfix.Proxies;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;

@@ -12,7 +12,6 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.Networking;
 using VeryFS.Framework.App;
-using VeryFS.Framework.Localization;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Utility;

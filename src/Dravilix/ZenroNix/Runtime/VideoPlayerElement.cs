@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using FairyGUI;
 using UnityEngine;
 using UnityEngine.Video;
-using Util;
 using VeryFS.Framework.Runtime.MVC;
 
 namespace Dravilix.Morton3D.Runtime

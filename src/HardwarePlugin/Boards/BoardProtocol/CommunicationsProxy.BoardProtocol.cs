@@ -1,13 +1,10 @@
 using System;
 using System.Threading.Tasks;
 using LitJson;
-using BestHTTP.Connections;
 using HardwarePlugin.Core;
 using UnityEngine;
 using Hetu.Block;
 using PureMVC.Interfaces;
-using Scripts.Hotfix.ResourceStore;
-using Scripts.Hotfix.ScratchTI;
 using Scripts.Hotfix.Proxies;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;

@@ -20,6 +20,8 @@ namespace Scripts.Application.Models
             { "MapConfigData", MapConfigData.Load },
             { "LevelItemConfigData", LevelItemConfigData.Load },
             { "LevelPageConfigData", LevelPageConfigData.Load },
+            { "I18N_zh_CNData", I18N_zh_CNData.Load },
+            { "I18N_zh_CN_CreationData", I18N_zh_CN_CreationData.Load },
         };
 
         /// <summary>Names of all tables, in load order.</summary>

@@ -1,9 +1,7 @@
-using Dravilix.Morton3D.Model;
 using Dravilix.Morton3D.Player;
 using Newtonsoft.Json;
 using Scripts.Application;
 using static Scripts.Hotfix.Hardware.DravilixAI;
-using ScratchIDE.Proxy.Model;
 using Spine;
 using System.Collections.Generic;
 using VeryFS.Framework.Runtime.MVC;

@@ -7,9 +7,7 @@ using Dravilix.Morton3D.Player;
 using LitJson;
 using Scripts.Application;
 using ScratchIDE.Proxy;
-using Dravilix.Morton3D.Player.Controllers;
 using Dravilix.Morton3D.Player.Config;
-using VeryFS.Framework.Network.WebAPI;
 using VeryFS.Framework.Utility;
 using VeryFS.Utilities;
 namespace Scripts.Hotfix.Proxies

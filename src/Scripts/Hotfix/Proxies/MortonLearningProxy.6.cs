@@ -20,7 +20,6 @@ using UnityEngine;
 using UnityEngine.Networking;
 using VeryFS.Creation.Runtime;
 using VeryFS.Framework.App;
-using VeryFS.Framework.Core;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Utility;
 using VeryFS.Utilities.Async;

@@ -2,7 +2,6 @@ using VeryFS.Framework.App;
 using System.Collections.Generic;
 using Dravilix.Morton3D.Player;
 using VeryFS.Utilities.Async;
-using VeryFS.Framework.Launcher;
 using UnityEngine;
 using System;
 using LitJson;

@@ -46,7 +46,7 @@ namespace VeryFS.Framework.App
         public static event Action onLateUpdate;
 
         /// <summary>The parsed launch argument (what the app was started to do), null for a normal start.</summary>
-        public static object LaunchArgument { get; set; }
+        public static LaunchArgument LaunchArgument { get; set; }
 
         /// <summary>Whether a live course is going on.</summary>
         public static bool IsInLiveCourse { get; set; }

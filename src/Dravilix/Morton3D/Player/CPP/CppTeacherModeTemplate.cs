@@ -1,5 +1,4 @@
 using UnityEngine;
-using Dravilix.Morton3D.Player.Data;
 using VeryFS.Framework.Runtime.MVC;
 using Scripts.Hotfix;
 

@@ -9,7 +9,6 @@ using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
 using UnityEngine;
 using Dravilix.Morton3D.Runtime;
-using Scripts.Brush;
 using Scripts.Hotfix;
 
 namespace Dravilix.Morton3D.Player.Config

@@ -3,7 +3,6 @@ using System.Linq;
 using LitJson;
 using Scripts.Hotfix;
 using VeryFS.BehaviorTree.Runtime;
-using VeryFS.Framework.API.Tracking;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;

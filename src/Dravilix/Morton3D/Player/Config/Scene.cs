@@ -5,12 +5,10 @@ using UnityEngine;
 using LitJson;
 using Dravilix.Morton3D.Runtime;
 using VeryFS.BehaviorTree.Runtime;
-using VeryFS.Framework.Utilities;
 using Scripts.Hotfix;
 using Scripts.Hotfix.Proxies;
 using VeryFS.Framework.App;
 using Dravilix.Morton3D.Player.Config;
-using Scripts.Hotfix.Controls;
 using VeryFS.Framework.Runtime;
 
 namespace Dravilix.Morton3D.Player.Config

@@ -15,7 +15,6 @@ using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using VeryFS.Utilities.Metric;
 using CorrectType = Scripts.Hotfix.CorrectType;
 using Font = Scripts.ScratchIDE.Stage.Font;
 using HTMAppProxy = Scripts.ScratchIDE.Proxy.AppProxy;
