@@ -18,20 +18,14 @@ using Scripts.Application;
 using Scripts.Hotfix.Framework.GAJson;
 using Scripts.Hotfix.Managers;
 using Scripts.Hotfix.Proxies;
-using Scripts.ScratchIDE;
-using Scripts.ScratchIDE.Proxy;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using UnityEngine;
 using VeryFS.Framework.App;
-using VeryFS.Framework.Common;
-using VeryFS.Framework.Network;
-using VeryFS.Framework.Resource;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.ScratchIDE.ProjectProtoBuf;
 using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix

@@ -26,13 +26,12 @@ using VeryFS;
 using VeryFS.Framework.App;
 using VeryFS.Utilities;
 using VeryFS.Framework.Runtime;
-using VeryFS.Framework.Runtime.UIModule;
+using static VeryFS.Framework.Runtime.UIModule;
 using VeryFS.Framework.Utility;
 using VeryFS.Utilities.Async;
 using Console = System.Console;
 using Debug = UnityEngine.Debug;
 using OperatingSystem = System.OperatingSystem;
-using Scripts.ScratchIDE.UI;
 using Hotfix.SkitScene;
 using Scripts.Hotfix.LiveCourseMorton;
 using Hotfix.LiveClass;
@@ -41,11 +40,9 @@ using System.Linq;
 using Scripts.Hotfix.Home;
 using Platforms;
 using Scripts.Hotfix.StateMachine;
-using Scripts.ScratchIDE;
 using Hotfix.AI;
 using VeryFS.Framework.Runtime.MVC;
 using Common.Providers;
-using VeryFS.Framework.Mgr;
 using UnityEngine.EventSystems;
 /// <summary>
 /// 应用代理，管理游戏的综合逻辑

@@ -1,5 +1,3 @@
-using Scripts.ScratchIDE;
-using Scripts.ScratchIDE.Extern;
 using UnityEngine;
 using Scripts.Application;
 using VeryFS.Framework.Runtime.MVC;
@@ -7,7 +5,6 @@ using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using BestHTTP.JSON.LitJson;
 using PureMVC.Interfaces;
 
 namespace Scripts.Hotfix

@@ -1,11 +1,9 @@
 using System;
 using LitJson;
 using Scripts.Application;
-using Scripts.ScratchIDE;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
-using VeryFS.Framework.Runtime.Diagnostics;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 

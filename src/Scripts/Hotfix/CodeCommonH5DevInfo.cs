@@ -1,12 +1,10 @@
 using System;
-using Scripts.ScratchIDE.Proxy;
 using UnityEngine;
 using LitJson;
 using UnityEngine.Profiling;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Framework.Runtime.Platform;
 
 namespace Scripts.Hotfix
 {

@@ -4,24 +4,13 @@ using System.IO;
 using FairyGUI;
 using LitJson;
 using PureMVC.Interfaces;
-using ScratchIDE.FlatBuffers.Protocol;
 using Scripts.Application;
-using Scripts.ScratchIDE.model;
-using Scripts.ScratchIDE.Proxy;
 using UnityEngine;
 using VeryFS.Framework.Runtime;
-using VeryFS.Framework.Runtime.Resource;
 using VeryFS.Utilities.Async;
-using VeryFS.UtilityUIComponent.Views;
 using Newtonsoft.Json;
-using Scripts.ScratchIDE.utils;
 using VeryFS.Framework.App;
-using VeryFS.Framework.Enumerates;
-using VeryFS.Framework.Event;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Framework.Runtime.MVC.Extensions.UIMediatorBase;
-using VeryFS.Framework.Runtime.Platform;
-using VeryFS.Utilities.Platform;
 using Object = System.Object;
 
 namespace Scripts.Hotfix

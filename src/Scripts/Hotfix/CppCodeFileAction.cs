@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
-using Dravilix.Morton3D.Buildin;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Runtime;
 using LitJson;
@@ -9,11 +8,11 @@ using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
-using YYXBasePlugin;
-using Config = Dravilix.Morton3D.Player.Config;
 
 namespace Scripts.Hotfix
 {
+    using Config = Dravilix.Morton3D.Player.Config;
+
     /// <summary>
     /// 代码块，通用-服务器传
     /// </summary>

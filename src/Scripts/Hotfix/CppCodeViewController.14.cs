@@ -8,15 +8,11 @@ using VeryFS.Framework.Runtime;
 using VeryFS.Utilities;
 using VeryFS.Creation.Runtime;
 using Scripts.Application;
-using Scripts.ScratchIDE.Proxy;
 using Scripts.Hotfix;
 using static UnityEngine.Networking.UnityWebRequest;
 using ZXing;
 using VeryFS.Framework.App;
-using VeryFS.Utilities.IO;
 using VeryFS.Utilities.Async;
-using VeryFS.Utilities.Lang;
-using VeryFS.Utilities.Net;
 using FairyGUI;
 using Application = UnityEngine.Application;
 

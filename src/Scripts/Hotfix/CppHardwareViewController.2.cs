@@ -13,7 +13,6 @@ using PureMVC.Interfaces;
 using SFB;
 using ScratchIDE;
 using Scripts.Application;
-using Scripts.ScratchIDE;
 using VeryFS.Framework.Runtime;
 using System.IO.Compression;
 using Dravilix.Morton3D.Player;
@@ -33,8 +32,6 @@ using AirTest;
 using ZenFulcrum.EmbeddedBrowser;
 using VeryFS.Utilities;
 using Scripts.Hotfix.Hardware;
-using VeryFS.Git.Utlities;
-using VeryFS.Framework.Editor;
 using Debug = UnityEngine.Debug;
 using VeryFS.Utilities.Async;
 

@@ -16,13 +16,11 @@ namespace Scripts.Hotfix
     using Scripts.Hotfix;
     using Scripts.Hotfix.Morton;
     using Scripts.Hotfix.Proxies;
-    using Scripts.ScratchIDE;
     using SensorsAnalytics;
     using Spine.Unity;
     using UnityEngine;
     using UnityEngine.Events;
     using VeryFS.Creation.Common;
-    using VeryFS.Creation.Common.Runtime;
     using VeryFS.Creation.Runtime;
     using VeryFS.Framework.App;
     using VeryFS.Framework.Runtime;
@@ -30,9 +28,6 @@ namespace Scripts.Hotfix
     using VeryFS.Framework.Utility;
     using VeryFS.Utilities;
     using VeryFS.Utilities.Async;
-    using VeryFS.Utilities.Attribute;
-    using VeryFS.Utilities.GUIDebug;
-    using VeryFS.Utilities.TCP;
     using Debug = UnityEngine.Debug;
     using Object = VeryFS.Creation.Runtime.Object;
     using Random = UnityEngine.Random;

@@ -6,13 +6,11 @@ using FairyGUI;
 using LitJson;
 using PureMVC.Interfaces;
 using Scripts.Hotfix.Proxies;
-using Scripts.ScratchIDE.Proxy;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Utility;
-using VeryFS.Scripts.Data;
 using VeryFS.Utilities;
 using SensorsAnalytics;
 

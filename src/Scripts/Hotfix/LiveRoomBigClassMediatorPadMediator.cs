@@ -7,15 +7,12 @@ using VeryFS.Utilities.Async;
 using FairyGUI;
 using Common;
 using Hetu;
-using Scripts.ScratchIDE;
 using UnityEngine;
 using Scripts.Application;
 using Hetu.IDE;
 using System.Runtime.CompilerServices;
 using VeryFS.Utilities.Log;
-using UI.CourseLiveView;
-using Scripts.Hotfix.LiveCourse;
-using Hetu.Math;
+using static Scripts.Hotfix.LiveCourse;
 
 namespace Scripts.Hotfix
 {

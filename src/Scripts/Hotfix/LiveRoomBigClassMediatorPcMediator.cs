@@ -8,17 +8,11 @@ using DG.Tweening;
 using VeryFS.Utilities.Log;
 using Scripts.Application;
 using Common;
-using Scripts.ScratchIDE;
 using Hetu.IDE;
-using VeryFS.Framework.Runtime.MVC.Commands;
 using VeryFS.Utilities.Async;
 using Scripts.Hotfix.Proxies;
-using Scripts.ScratchIDE.Morton;
-using Scripts.ScratchIDE.Proxy;
-using Scripts.Hotfix.Utility;
 using Hetu;
-using LiveRoom;
-using Scripts.Hotfix.LiveCourse;
+using static Scripts.Hotfix.LiveCourse;
 
 namespace Scripts.Hotfix
 {

@@ -5,19 +5,16 @@ using System.Linq;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Base;
 using Dravilix.Morton3D.Player.Config;
+using Question = Dravilix.Morton3D.Player.Question;
 using Dravilix.Morton3D.Player.CPP;
 using Dravilix.Morton3D.Player.CppNew;
 using Dravilix.Morton3D.Player.Numerical;
 using ScratchIDE.FlatBuffers;
 using UnityEngine;
 using VeryFS.Framework.App;
-using VeryFS.Framework.Numeric;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities.Async;
-using VeryFS.Utilities.Debug;
-using VeryFS.Utilities.NumericEx;
 using LitJson;
-using VeryFS.Framework.Application.Services;
 using Object = UnityEngine.Object;
 
 namespace Scripts.Hotfix

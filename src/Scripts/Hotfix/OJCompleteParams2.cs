@@ -1,15 +1,10 @@
-using AnimError;
 using FairyGUI;
 using FairyGUI.Utils;
 using Newtonsoft.Json;
 using Scripts.Hotfix.Proxies;
-using Scripts.ScratchIDE.CourseHelp;
-using Scripts.ScratchIDE.util;
-using Scripts.ScratchIDE.Views.MainView;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using VeryFS.Framework.Analytics;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;

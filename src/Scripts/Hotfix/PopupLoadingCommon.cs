@@ -1,7 +1,5 @@
 using FairyGUI;
-using Scripts.ScratchIDE;
 using System;
-using VeryFS.Framework.Declare;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Utility;

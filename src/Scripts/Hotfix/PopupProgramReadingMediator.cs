@@ -25,7 +25,6 @@ using PureMVC.Interfaces;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using VeryFS.Config.Client;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using SensorsAnalytics;
@@ -37,12 +36,12 @@ using FairyGUI.Utils;
 using Bright.Serialization;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
+using Question = Dravilix.Morton3D.Player.Question;
 using Dravilix.Morton3D.Runtime;
+using EventContext = FairyGUI.EventContext;
 using Scripts.Api;
 using Scripts.Hotfix.Msg;
-using Scripts.ScratchIDE;
 using Scripts.Hotfix.Proxies;
-using Scripts.ScratchIDE.Proxy;
 
 namespace Scripts.Hotfix
 {

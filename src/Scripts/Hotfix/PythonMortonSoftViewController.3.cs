@@ -12,13 +12,12 @@ using VeryFS.Framework.Runtime;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;
 using FairyGUI;
-using VeryFS.Creation.Common.CreateCommon;
 using System.Text.RegularExpressions;
 using Hetu.IDE;
 using System.Linq;
 using System.IO;
 using LitJson;
-using Dravilix.Morton3D.Player.EventBuilder;
+using static Dravilix.Morton3D.Player.EventBuilder;
 using Scripts.Application;
 
 namespace Scripts.Hotfix

@@ -1,6 +1,5 @@
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Framework.Runtime.Net;
 using FairyGUI;
 using LitJson;
 using System;
@@ -21,11 +20,7 @@ using Newtonsoft.Json;
 using HardwarePlugin.Mediapipe;
 using BestHTTP;
 using BestHTTP.SignalRCore;
-using Scripts.ScratchIDE.Proxy.menu.item;
-using Scripts.ScratchIDE.Widget;
-using Scripts.ScratchIDE.chap_6;
 using SkiaSharp;
-using VeryFS.Framework.Runtime.Redd;
 using HardwarePlugin.PriviLio.Curriculum;
 
 namespace Scripts.Hotfix

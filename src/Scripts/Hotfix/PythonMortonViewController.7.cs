@@ -6,10 +6,8 @@ using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 using FairyGUI;
 using Dravilix.Morton3D.Player;
-using Dravilix.Morton3D.Player.EventBuilder;
+using static Dravilix.Morton3D.Player.EventBuilder;
 
-using Scripts.ScratchIDE;
-using Scripts.ScratchIDE.Proxy;
 using Scripts.Hotfix.Controls;
 using Scripts.Hotfix.Util;
 using Scripts.Hotfix.Proxies;

@@ -1,12 +1,12 @@
 using System.Collections.Generic;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
+using Question = Dravilix.Morton3D.Player.Question;
 using UnityEngine;
 using Dravilix.Morton3D.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using LitJson;
 using System;
-using VeryFS.Hotfix.Utilities;
 using VeryFS.Utilities.Async;
 using Cysharp.Threading.Tasks;
 

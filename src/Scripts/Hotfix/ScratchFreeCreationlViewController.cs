@@ -2,10 +2,8 @@ using System;
 using FairyGUI;
 using LitJson;
 using Scripts.Application;
-using Scripts.ScratchIDE;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.KSTask;
 using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix

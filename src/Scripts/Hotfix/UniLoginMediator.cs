@@ -1,9 +1,7 @@
-using Scripts.ScratchIDE;
 using FairyGUI;
 using Scripts.Application;
 using System.Collections.Generic;
 using UnityEngine;
-using VeryFS.String;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.App;
 using static Scripts.Application.ConstDefine;

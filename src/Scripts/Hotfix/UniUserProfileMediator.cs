@@ -2,12 +2,9 @@ using FairyGUI;
 using PureMVC.Interfaces;
 using UnityEngine;
 using VeryFS.Framework.Runtime.MVC;
-using UniversalUtilities;
 using System;
 using System.Collections.Generic;
-using PartyManage;
 using Scripts.Application;
-using Scripts.ScratchIDE;
 
 namespace Scripts.Hotfix
 {

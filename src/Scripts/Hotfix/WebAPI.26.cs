@@ -9,14 +9,11 @@ using Scripts.Application.Media;
 using Scripts.FileSys;
 using Scripts.Hotfix.Auth;
 using Scripts.Hotfix.Manager;
-using Scripts.ScratchIDE;
-using Scripts.ScratchIDE.WebAPI;
 using UnityEngine;
 using UnityEngine.Networking;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities.Async;
-using VeryFS.Utilities.Threading;
 using Task = System.Threading.Tasks.Task;
 
 namespace Scripts.Hotfix

@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Scripts.Hotfix;
-using Scripts.ScratchIDE.Proxy;
 using UnityEngine;
 using UnityEngine.Networking;
 using LitJson;
 using VeryFS.Framework.App;
-using VeryFS.Framework.Common;
-using VeryFS.Framework.Generic;
 using VeryFS.Utilities.Async;
 using BestHTTP;
 

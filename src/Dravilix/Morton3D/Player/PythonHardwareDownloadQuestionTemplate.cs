@@ -1,10 +1,9 @@
 using System.Collections.Generic;
-using AppSvc;
 using Scripts.Hotfix;
 using System.IO;
 using System.IO.Compression;
 using System.Text;
-using Scripts.Hotfix.Hardware.DravilixAI;
+using static Scripts.Hotfix.Hardware.DravilixAI;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;

@@ -1,10 +1,8 @@
 using UnityEngine;
-using Scripts.ScratchIDE.Proxy;
 using Scripts.Hotfix.Proxies;
 using Dravilix.Morton3D.Player;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.BehaviorTree.Runtime;
-using Dravilix.Morton3D.Player.QuestionEvent;
 
 namespace Dravilix.Morton3D.Player
 {

@@ -1,10 +1,10 @@
 using FairyGUI;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
+using Question = Dravilix.Morton3D.Player.Question;
 using Dravilix.Morton3D.Runtime;
 using LitJson;
 using Scripts.Application;
-using Scripts.ScratchIDE.Proxy;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
