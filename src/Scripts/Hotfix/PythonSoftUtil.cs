@@ -1440,6 +1440,54 @@ namespace Scripts.Hotfix
         /// The count is the number of '\n' separators plus one. "a\nb\n" gives 3, because the
         /// trailing newline yields an empty last segment.
         /// </summary>
+        /// <summary>The text of a file, or an empty string when it does not exist.</summary>
+        public static string ReadStringFile(string path)
+        {
+            return File.Exists(path) ? File.ReadAllText(path) : string.Empty;
+        }
+
+        /// <summary>Writes text to a file, creating its folder first.</summary>
+        public static void WriteStringFile(string path, string content)
+        {
+            string dir = Path.GetDirectoryName(path);
+            if (!string.IsNullOrEmpty(dir))
+            {
+                Directory.CreateDirectory(dir);
+            }
+            File.WriteAllText(path, content ?? string.Empty);
+        }
+
+        /// <summary>Saves a code file of the local workspace.</summary>
+        public static void SaveTextFileToLocal(string path, string content)
+        {
+            WriteStringFile(path, content);
+        }
+
+        /// <summary>Creates a folder (and its parents); false when that fails.</summary>
+        public static bool CreateFolder(string path)
+        {
+            try
+            {
+                Directory.CreateDirectory(path);
+                return true;
+            }
+            catch (Exception e)
+            {
+                Debug.LogError($"CreateFolder {path} failed: {e.Message}");
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// The JSON text of data, escaped to sit inside a double-quoted JavaScript string (the form
+        /// in which the IDE's JS functions take their argument).
+        /// </summary>
+        public static string JsonDataToStr(JsonData data)
+        {
+            string json = data == null ? "null" : data.ToJson();
+            return json.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n").Replace("\r", "\\r");
+        }
+
         public static int GetStringLineCount(string sourceStr)
         {
             if (string.IsNullOrEmpty(sourceStr)) return 0;
