@@ -41,6 +41,14 @@ namespace Scripts.Hotfix {
             private string _editableDataMD5;
             private CodeCommonInfo _codeCommonInfo;
             private string _aiSesssionIds;
+            // Values for SetSaveType and SetIsRight (1 right, 0 wrong; -1 is "not set").
+            public const int SaveType1 = 1;
+            public const int SaveType3 = 3;
+            public const int SaveType4 = 4;
+            public const int RunTypeRight = 1;
+            public const int RunTypeError = 0;
+
+            public string EditableData => _editableData;
             public int IsRight => _isRight;
             public int SaveType => _saveType;
             public string ErrorType => _errorType;
