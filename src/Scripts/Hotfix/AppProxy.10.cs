@@ -803,7 +803,7 @@ namespace Scripts.Hotfix
             // The screenshot path is prefixed with the player-log marker.
             jsonData["screenShot"] = "${playerLog}" + screenPhoto;
             // The server timestamp lets reports line up with server time.
-            jsonData["clientTime"] = TimeUtil.ServerTimestamp;
+            jsonData["clientTime"] = TimeUtil.GetTimestampMillisecond();
 
             // The zip decoded as text is used only for its length in logs.
             string save = System.Text.Encoding.UTF8.GetString(param.ToArray());

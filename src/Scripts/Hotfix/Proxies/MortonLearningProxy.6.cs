@@ -591,7 +591,7 @@ namespace Scripts.Hotfix.Proxies
             Debug.Log("[treasure] lastUpdateTimestamp=" + lastUpdateTimestamp.ToString());
             // The server is asked again only when the cache is empty or the last update is more
             // than 3600 seconds old. Otherwise the cached "left,timestamp" string is used.
-            if (TimeUtil.GetServerStdNowTick() > (lastUpdateTimestamp + 3600) || lastUpdateTimestamp == 0)
+            if (TimeUtil.GetTimestampSecond() > (lastUpdateTimestamp + 3600) || lastUpdateTimestamp == 0)
             {
                 // 超过1小时 再次请求
                 await WebAPI.Instance.RequestGetLearningData2(_appProxy.UserId, UnitId, keyName);
@@ -882,7 +882,7 @@ namespace Scripts.Hotfix.Proxies
 
             var groupId = studyClass.studyClassId;
             var dtLastUpload = TimeUtil.ConvertFromDateTimeToLong(studyClass.updateTime);
-            long dtCur = TimeUtil.GetServerStdNowTickMs();
+            long dtCur = TimeUtil.GetTimestampMillisecond();
             var sceneId = scene.id;
             var userId = AppProxyHandle.UserId;
             var date = TimeUtil.ConvertFromTimeStampToDateTimeString(dtCur);
@@ -947,7 +947,7 @@ namespace Scripts.Hotfix.Proxies
                     return;
                 }
 
-                await TimeUtil.AsyncWaitForSeconds(1);
+                await FSTask.Delay(1000);
                 
                 Debug.Log($"runserver request {course.packId}, {course.groupId}, {course.courseId}, requestId:{reqeustId}");
                 
