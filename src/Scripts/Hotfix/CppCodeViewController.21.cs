@@ -16,7 +16,7 @@ namespace Scripts.Hotfix
             {
                 // The window state is recorded before any view change, so it reflects the request
                 // even if reattaching throws.
-                _cppCodeCommonInfo.RunInWindowState = isOpen ? CodeCommonInfo.runInWindowState.isOpen : CodeCommonInfo.runInWindowState.isClose;
+                _cppCodeCommonInfo.RunInWindowState = isOpen ? CodeCommonInfo.runInWindowState.Open : CodeCommonInfo.runInWindowState.None;
                 try
                 {
                     // Opening while the stage is not running takes the close path, so the stage

@@ -178,7 +178,7 @@ namespace Scripts.Hotfix
         {
             if (StageView != null)
             {
-                _cppCodeCommonInfo.RunInWindowState = isOpen ? CodeCommonInfo.runInWindowState.open : CodeCommonInfo.runInWindowState.close;
+                _cppCodeCommonInfo.RunInWindowState = isOpen ? CodeCommonInfo.runInWindowState.Open : CodeCommonInfo.runInWindowState.None;
             }
             else
             {

@@ -20,7 +20,7 @@ namespace Scripts.Hotfix
             }
             // The window state is recorded before the stage moves, so it reflects the requested
             // mode even if the attach below throws.
-            _pythonComminInfo.RunInWindowState = isOpen ? CodeCommonInfo.runInWindowState.runInWindow : CodeCommonInfo.runInWindowState.runInScreen;
+            _pythonComminInfo.RunInWindowState = isOpen ? CodeCommonInfo.runInWindowState.Open : CodeCommonInfo.runInWindowState.None;
             try
             {
                 if (isOpen)
