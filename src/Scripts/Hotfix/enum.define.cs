@@ -39,6 +39,17 @@ namespace Scripts.Hotfix
         CombineError = 8,
         CCError = 9,
         CompileError = 10,
+        // Kinds of message that the new IDE view controllers print or route.
+        Error,
+        SystemError,
+        RunTime,
+        Code,
+        RegexError,
+        JsError,
+        CCOutput,
+        BS2,
+        softwareError,
+        softwareRegError,
     }
 
     public enum CppCodeRunState
