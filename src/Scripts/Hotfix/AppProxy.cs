@@ -1085,6 +1085,13 @@ namespace Scripts.Hotfix
         public bool IsRQRecording;
         public bool IsInRQRecordQuestion;
         public bool IsFreeCreation;
+        /// <summary>Error code of the last IDE run, reported with the score and then reset.</summary>
+        public int IdeErrorCode = (int)IdeErrorType.IdeErrorDefault;
+        // Voice calls and live rooms go through the RTC SDK stand-in: no native microphone
+        // channel and no public RTC key.
+        public bool UseNativeMic;
+        public bool NativeMicConnecting;
+        public bool UsePublicRtcKey;
         public PromptData PromptDatas;
         /// <summary>Audio presets per unit id.</summary>
         public Dictionary<int, List<PresetVoiceItem>> PresetVoicesData = new Dictionary<int, List<PresetVoiceItem>>();
