@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
 using UnityEngine;
-using VeryFS.Utilities.Logging;
+using Log = VeryFS.Framework.App.Log;
 using System.Text;
 using System.Linq;
 using BestHTTP;

@@ -98,6 +98,12 @@ namespace Scripts.Hotfix
             }
         }
 
+        /// <summary>The API host (<see cref="strHost"/>) of the single instance, for building request URLs.</summary>
+        public static string GetWebUrl
+        {
+            get { return Instance.strHost; }
+        }
+
         public string PyApiHost
         {
             get
@@ -492,6 +498,22 @@ namespace Scripts.Hotfix
             {
                 HotLog.Error($"WebAPI result handler {strResult} has e {e.Message}");
             }
+        }
+
+        /// <summary>
+        /// Reads a response with <see cref="CommonResultHandler"/> and tells whether it succeeded
+        /// (error code 0); a failure is logged with its URL. <paramref name="log"/> also logs
+        /// every answer.
+        /// </summary>
+        private bool CheckError(string strResult, string url, bool log = false)
+        {
+            CommonResultHandler(strResult, url, log);
+            if (errorCode != 0)
+            {
+                HotLog.Error($"{TAG} {url} failed: code {errorCode}, {errorMsg}");
+                return false;
+            }
+            return true;
         }
         #endregion
 
