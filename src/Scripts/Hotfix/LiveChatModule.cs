@@ -17,6 +17,9 @@ namespace Scripts.Hotfix
     /// </summary>
     public class LiveChatModule
     {
+        /// <summary>Sent when a popup of the live room opens or closes (arguments: visible, the popup).</summary>
+        private const string EVENT_LIVE_ROOM_TOGGLE_WINDOW = NotificationConst.EVENT_LIVE_ROOM_TOGGLE_WINDOW;
+
         private Controller _tabCtrl;
         private Controller _silenceTypeCtrl;
         private Controller _chatLimitCtrl;

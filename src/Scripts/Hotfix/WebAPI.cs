@@ -515,6 +515,88 @@ namespace Scripts.Hotfix
             }
             return true;
         }
+
+        /// <summary>
+        /// GETs <paramref name="url"/> and copies the JSON answer into <paramref name="result"/>
+        /// (it stays as it is when no JSON came). An answer whose "code" is not 0 is logged, unless
+        /// <paramref name="ignoreDomainError"/> leaves it to the caller.
+        /// </summary>
+        private async FSTask ApiRequestGet(string url, JsonData result, Dictionary<string, string> extraHeader = null, bool ignoreDomainError = false)
+        {
+            string response = await VeryFS.Framework.App.HttpRequest.Instance.SendRequestWithHeaders(url, null, "GET", false,
+                VeryFS.Framework.App.HttpRequest.DefaultContentType, false, -1, extraHeader);
+            FillApiResult(url, response, result, ignoreDomainError);
+        }
+
+        /// <summary>
+        /// POSTs the JSON text <paramref name="jsonData"/> to <paramref name="url"/> and copies the
+        /// JSON answer into <paramref name="result"/>, as <see cref="ApiRequestGet"/> does.
+        /// </summary>
+        private async FSTask ApiRequestPost(string url, JsonData result, string jsonData, Dictionary<string, string> extraHeader = null, bool ignoreDomainError = false)
+        {
+            string response;
+            if (extraHeader == null)
+            {
+                response = await VeryFS.Framework.App.HttpRequest.Instance.SendRequest(url, jsonData, "POST");
+            }
+            else
+            {
+                JsonData body = string.IsNullOrEmpty(jsonData) ? null : JsonMapper.ToObject(jsonData);
+                response = await VeryFS.Framework.App.HttpRequest.Instance.SendRequestWithHeaders(url, body, "POST", false,
+                    VeryFS.Framework.App.HttpRequest.DefaultContentType, false, -1, extraHeader);
+            }
+            FillApiResult(url, response, result, ignoreDomainError);
+        }
+
+        /// <summary>POSTs the JSON text without the modal wait and without reading the answer.</summary>
+        private async FSTask ApiRequestPostNoWait(string url, string jsonData)
+        {
+            await VeryFS.Framework.App.HttpRequest.Instance.SendRequest(url, jsonData, "POST", true,
+                VeryFS.Framework.App.HttpRequest.DefaultContentType, false, -1, MsgBoxType.None);
+        }
+
+        private static void FillApiResult(string url, string response, JsonData result, bool ignoreDomainError)
+        {
+            if (string.IsNullOrEmpty(response) || result == null)
+            {
+                return;
+            }
+            JsonData answer;
+            try
+            {
+                answer = JsonMapper.ToObject(response);
+            }
+            catch (Exception e)
+            {
+                HotLog.Error($"{TAG} {url} answered no JSON: {e.Message}");
+                return;
+            }
+            if (answer == null)
+            {
+                return;
+            }
+            if (answer.IsArray)
+            {
+                result.SetJsonType(JsonType.Array);
+                foreach (JsonData item in answer)
+                {
+                    result.Add(item);
+                }
+                return;
+            }
+            if (!answer.IsObject)
+            {
+                return;
+            }
+            foreach (string key in answer.Keys)
+            {
+                result[key] = answer[key];
+            }
+            if (!ignoreDomainError && answer.ContainsKey("code") && answer["code"] != null && answer["code"].IsInt && (int)answer["code"] != 0)
+            {
+                HotLog.Error($"{TAG} {url} failed: code {(int)answer["code"]}");
+            }
+        }
         #endregion
 
         #region homework and learning
