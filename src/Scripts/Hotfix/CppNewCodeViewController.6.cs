@@ -10,7 +10,6 @@ using LitJson;
 using PureMVC.Interfaces;
 using Newtonsoft.Json;
 using Scripts.Hotfix;
-using Scripts.ScratchIDE.Proxy;
 using Spine.Unity;
 using TableConfig;
 using UnityEngine;
@@ -29,7 +28,6 @@ using EventType = PureMVC.Interfaces.EventType;
 using FileSystemExtent = VeryFS.Framework.Runtime.FileSystemExtent;
 using Dravilix.Morton3D.Player;
 using MVCBase;
-using CSharpMath;
 using Dravilix.Morton3D.Proxy.Python;
 using Dravilix.Morton3D.Tools.Path;
 

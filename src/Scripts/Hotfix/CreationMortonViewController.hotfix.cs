@@ -16,10 +16,8 @@ namespace Scripts.Hotfix
     using Scripts.Hotfix;
     using Scripts.Hotfix.Morton;
     using Scripts.Hotfix.Proxies;
-    using Scripts.ScratchIDE;
     using SensorsAnalytics;
     using Spine.Unity;
-    using Spine.Unity.Modules;
     using UnityEngine;
     using UnityEngine.Events;
     using VeryFS.Creation.Common;

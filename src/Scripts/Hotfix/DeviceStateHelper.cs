@@ -3,9 +3,7 @@ using UnityEngine;
 namespace Scripts.Hotfix
 {
     using UnityEngine;
-    using Agora.Engine;
     using System.Collections.Generic;
-    using Scripts.ScratchIDE;
 
     /// <summary>
     /// Reports microphone and camera availability into a caller-supplied property map, under the

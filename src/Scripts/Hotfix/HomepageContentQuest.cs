@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
 using FairyGUI;
 using Scripts.Hotfix.Proxies;
-using Sensors.Unity;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;
@@ -12,7 +11,6 @@ using VeryS3KLogger;
 using FSTask = VeryFS.Utilities.Async.FSTask;
 using IDEGUI.Data;
 using PureMVC.Interfaces;
-using Scripts.ScratchIDE.Data;
 
 namespace Scripts.Hotfix {
     /// <summary>

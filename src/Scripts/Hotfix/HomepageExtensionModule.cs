@@ -2,11 +2,9 @@ using System.Collections.Generic;
 using FairyGUI;
 using PureMVC.Interfaces;
 using Scripts.Hotfix.Proxies;
-using Scripts.ScratchIDE.Data;
 using VeryS3KLogger;
 using UnityEngine;
 using Scripts.Application;
-using Sensors.Unity;
 
 namespace Scripts.Hotfix {
     /// <summary>

@@ -14,11 +14,9 @@ using VeryFS.Framework.Services;
 using Common;
 using ImLib;
 using Spine.Unity;
-using Scripts.ScratchIDE;
 using VeryFS.Framework.App;
 using ZenFulcrum.EmbeddedBrowser;
 using SensorsAnalytics;
-using Aliyun.OSS.Util;
 namespace Scripts.Hotfix
 {
     [View("LiveRoom.Main")]

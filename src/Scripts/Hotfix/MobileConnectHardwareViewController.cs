@@ -1,10 +1,9 @@
-using ExpressionEvaluator;
 using FairyGUI;
 using LitJson;
 using PureMVC.Interfaces;
 using ScratchIDE.Proxy;
 using Scripts.Application;
-using Scripts.Hotfix.Hardware.DravilixDog;
+using static Scripts.Hotfix.Hardware.DravilixDog;
 using Scripts.Hotfix.Services.Hardware;
 using Scripts.Hotfix.Services.Runtime.Python;
 using System;

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Dravilix.Morton3D.Runtime;
+using EventContext = FairyGUI.EventContext;
 using Scripts.Application;
 using Scripts.Hotfix.LiveCourseMorton;
 using Scripts.Hotfix.Proxies;
@@ -147,7 +148,7 @@ namespace Scripts.Hotfix
             // The previous app status is saved here and restored in OnRemove; a second register
             // without a remove would overwrite it.
             _oldStatus = mProxy.Status;
-            mProxy.Status = AppStatus.MortonQuestion;
+            mProxy.Status = AppStatus.DramenixQuestion;
             backgroundSize = Vector2I.zero;
 
             OnOneQMultiAnsRegister(args);

@@ -37,12 +37,12 @@ using FairyGUI.Utils;
 using Bright.Serialization;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
+using Question = Dravilix.Morton3D.Player.Question;
 using Dravilix.Morton3D.Runtime;
+using EventContext = FairyGUI.EventContext;
 using Scripts.Api;
 using Scripts.Hotfix.Msg;
-using Scripts.ScratchIDE;
 using Scripts.Hotfix.Proxies;
-using Scripts.ScratchIDE.Proxy;
 
 namespace Scripts.Hotfix
 {
@@ -3396,11 +3396,11 @@ window.U3DTrackEvent = function(jsonstring) {
                 if (mAppProxy.HasKeyboardPlayerPref())
                 {
                     var keyboadType = mAppProxy.GetKeyboardPlayerPref(0);
-                    _keyboardType = keyboadType == 1 ? eKeyboardType.Dravilix : eKeyboardType.System;
+                    _keyboardType = keyboadType == 1 ? eKeyboardType.DraviLix : eKeyboardType.System;
                 }
                 else
                 {
-                    _keyboardType = (detailInfo.enableDravilixKeyboard ? eKeyboardType.Dravilix : eKeyboardType.System);
+                    _keyboardType = (detailInfo.enableDravilixKeyboard ? eKeyboardType.DraviLix : eKeyboardType.System);
                 }
             }
 

@@ -11,7 +11,6 @@ using VeryFS.Utilities.File;
 using QRCodeTool;
 using Scripts.Hotfix;
 using Scripts.Hotfix.Proxies;
-using UniRx;
 using Object = UnityEngine.Object;
 using VeryFS.Framework.Runtime.Log;
 using GoldReward;
@@ -477,8 +476,8 @@ namespace Scripts.Hotfix
             }
             catch (Exception e)
             {
-                HotLog.LogError($"CheckNextLesson Got FAIL={recommendedLesson == null}");
-                HotLog.LogException(e);
+                HotLog.Error($"CheckNextLesson Got FAIL={recommendedLesson == null}");
+                HotLog.Error(e);
             }
             
             return recommendedLesson;

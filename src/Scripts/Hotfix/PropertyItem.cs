@@ -1,8 +1,8 @@
 using VeryFS.Creation.Runtime;
+using UIObject = VeryFS.Creation.Runtime.UIObject;
 using FairyGUI;
 using System;
 using UnityEngine;
-using Spine.Unity.AttachmentTools;
 using Engine.Scene;
 using System.Reflection;
 using Hetu.Block.Instructions;

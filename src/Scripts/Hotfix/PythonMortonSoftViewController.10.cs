@@ -1,10 +1,7 @@
-using Coffee.UIEffects;
 using Cysharp.Threading.Tasks;
 using FairyGUI;
 using PureMVC.Interfaces;
 using Scripts.Application;
-using Scripts.ScratchIDE;
-using Scripts.ScratchIDE.Proxy;
 using ScratchLogisticsBehavior.ClassBehaviorTree.Internal;
 using System;
 using System.Net.Http;
@@ -12,7 +9,6 @@ using UnityEngine;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using ZFBrowser;
 using static Base64Decoder;
 
 namespace Scripts.Hotfix

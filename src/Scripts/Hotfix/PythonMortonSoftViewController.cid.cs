@@ -21,11 +21,8 @@ using Dravilix.Morton3D.Runtime;
 using Scripts.Application;
 
 using Dravilix.IDE;
-using Scripts.ScratchIDE;
-using Scripts.ScratchIDE.Proxy;
 using HoQ.AirTestMoveSDK;
 
-using ZFBrowser;
 using VeryFS.BehaviorTree.Runtime;
 using Yumi.BTNode;
 using Yumi.BTNode.Data;

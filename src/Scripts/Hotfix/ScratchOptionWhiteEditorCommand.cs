@@ -10,12 +10,10 @@ using VeryFS.Framework.Runtime.FUI.window;
 using System.Collections.Generic;
 using FairyGUI;
 using Protocol;
-using Scripts.ScratchIDE.Proxy;
 
 using Formatting = Newtonsoft.Json.Formatting;
 using Newtonsoft.Json;
 using Scripts.Hotfix.Proxies;
-using UniRx;
 
 namespace Scripts.Hotfix
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Scripts.Hotfix;
-using Scripts.ScratchIDE.Proxy;
 using UnityEngine;
 using UnityEngine.Networking;
 using LitJson;
@@ -10,9 +9,7 @@ using VeryFS.Framework.App;
 using VeryFS.Framework.Common;
 using VeryFS.Framework.Generic;
 using VeryFS.Utilities.Async;
-using ZFBrowser;
 using BestHTTP;
-using TencentIMSDK;
 
 namespace Scripts.Hotfix
 {

@@ -11,13 +11,11 @@ using VeryFS.Framework.App;
 using VeryFS.Utilities.Files;
 using Cysharp.Threading.Tasks;
 using Scripts.Application.Hotfix.Core.Common;
-using Scripts.ScratchIDE.VM;
 using UnityEngine.Events;
 using VeryFS.Framework.App.Models;
 using VeryFS.Log;
 using VeryFS.Utilities.Async;
 using System.Net.Http;
-using Aliyun.OSS.Util;
 
 
 #if BEST_HTTP
