@@ -52,6 +52,18 @@ namespace Scripts.Hotfix
         /// Key under which this proxy is registered and retrieved from the facade.
         /// </summary>
         public const string Name = "AppProxy";
+
+        /// <summary>The saved key of the login token (read back at start-up for the auto login).</summary>
+        public const string TokenKey = "LOGINTOKEN";
+
+        /// <summary>The saved key of the same token for the teacher mode.</summary>
+        public const string TeacherModeTokenKey = "TEACHERMODETOKEN";
+
+        /// <summary>The saved key (and tracking field) of the phone number last logged in with.</summary>
+        public const string LOGINPHONE = "LOGINPHONE";
+
+        /// <summary>Sent when a login attempt ends (arguments: succeeded, the hint to show).</summary>
+        public const string EVENT_LOGIN_RESULT = "EVENT_LOGIN_RESULT";
         public CodeIDEType CodeIdeType = CodeIDEType.Morec;
         public CppIDEType CppIdeType = CppIDEType.Pangu;
         public GeneGuideType curGuideType = GeneGuideType.None;

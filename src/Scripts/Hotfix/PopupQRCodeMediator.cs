@@ -14,6 +14,8 @@ namespace Scripts.Hotfix
     [View("PopupQRCode.Common")]
     public class PopupQRCodeMediator : VeryMediator
     {
+        private const string EVENT_LOGIN_RESULT = AppProxy.EVENT_LOGIN_RESULT;
+
         private static readonly string[] notificationInterests = new[]
         {
             EVENT_LOGIN_RESULT

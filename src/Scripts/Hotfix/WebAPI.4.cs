@@ -57,7 +57,7 @@ namespace Scripts.Hotfix {
 
         //9.8.2.2.2.2.	题目列表
         public async FSTask GetQuestionList(long questionId) {
-            var userSnapshot = Singleton<DalvoniaAPI>.Inst.GetUserSnapshot();
+            var userSnapshot = DalvoniaAPI.Inst.GetUserSnapshot();
             string classId = userSnapshot.classId.ToString();             //班级Id
             string subjectId = userSnapshot.subjectId.ToString();         //学科Id
             string unitId = userSnapshot.unitId.ToString();               //单元Id
