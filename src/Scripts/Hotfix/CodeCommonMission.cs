@@ -20,6 +20,12 @@ namespace Scripts.Hotfix
 {
     public abstract class CodeCommonMission
     {
+        /// <summary>Logs an error of the mission through the IDE log, with its tag.</summary>
+        protected static void LogError(string message, string tag = null)
+        {
+            IL2Log.LogError(message, tag);
+        }
+
         #region 任务目标音频播放
         protected const float CLICK_PREVIEW_TIME_INTERNAL = 1.5f;// 防止多次点击预览图片，导致game view貌似闪退卡死
         protected float lastClickPreviewImgTime = 0;
