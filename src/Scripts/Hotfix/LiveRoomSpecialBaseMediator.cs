@@ -24,6 +24,7 @@ using Scripts.Application.Utils;
 using Scripts.Common.Utils;
 using System.Globalization;
 using Scripts.Hotfix.Utils;
+using static Scripts.Hotfix.HotEvents;
 
 namespace Scripts.Hotfix
 {
@@ -35,9 +36,6 @@ namespace Scripts.Hotfix
     /// </summary>
     public class LiveRoomSpecialBaseMediator : VeryMediator
     {
-        /// <summary>Sent when a popup of the live room opens or closes (arguments: visible, the popup).</summary>
-        private const string EVENT_LIVE_ROOM_TOGGLE_WINDOW = NotificationConst.EVENT_LIVE_ROOM_TOGGLE_WINDOW;
-
         protected AppProxy mProxy;
         private LiveStudentData m_self_data;
 

@@ -21,6 +21,8 @@ namespace Scripts.Hotfix
     [View("PopupQuestion.Main")]
     public class PopupQuestionMediator : VeryMediator
     {
+        private const string EVENT_QUESTION_STATE = HotEvents.EVENT_QUESTION_STATE;
+
         private static readonly string[] notificationInterests = new[] { EVENT_QUESTION_STATE };
 
         protected AppProxy mProxy;
