@@ -46,6 +46,30 @@ namespace Scripts.Hotfix
         /// Key under which this proxy is registered and retrieved from the facade.
         /// </summary>
         public const string Name = "AppProxy";
+
+        /// <summary>The saved key of the login token (read back at start-up for the auto login).</summary>
+        public const string TokenKey = "LOGINTOKEN";
+
+        /// <summary>The saved key of the same token for the teacher mode.</summary>
+        public const string TeacherModeTokenKey = "TEACHERMODETOKEN";
+
+        /// <summary>The saved key (and tracking field) of the phone number last logged in with.</summary>
+        public const string LOGINPHONE = "LOGINPHONE";
+
+        /// <summary>Sent when a login attempt ends (arguments: succeeded, the hint to show).</summary>
+        public const string EVENT_LOGIN_RESULT = "EVENT_LOGIN_RESULT";
+
+        /// <summary>Sent when the verification code has been sent (or failed to be).</summary>
+        public const string EVENT_SENT_VERFYCODE = "EVENT_SENT_VERFYCODE";
+
+        /// <summary>Sent when saving the user's profile has ended.</summary>
+        public const string EVENT_SAVEUSER_RESULT = "EVENT_SAVEUSER_RESULT";
+
+        /// <summary>Sent when the login QR code has expired.</summary>
+        public const string EVENT_QRC_CODE_EXPIRE = "EVENT_QRC_CODE_EXPIRE";
+
+        /// <summary>Sent when the account must be bound before going on.</summary>
+        public const string EVENT_TIP_BIND = "EVENT_TIP_BIND";
         public CodeIDEType CodeIdeType = CodeIDEType.Morec;
         public CppIDEType CppIdeType = CppIDEType.Pangu;
         public GeneGuideType curGuideType = GeneGuideType.None;

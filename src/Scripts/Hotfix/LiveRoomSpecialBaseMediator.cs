@@ -24,6 +24,7 @@ using Scripts.Application.Utils;
 using Scripts.Common.Utils;
 using System.Globalization;
 using Scripts.Hotfix.Utils;
+using static Scripts.Hotfix.HotEvents;
 
 namespace Scripts.Hotfix
 {

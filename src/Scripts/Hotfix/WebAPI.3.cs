@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
 using UnityEngine;
+using Log = VeryFS.Framework.App.Log;
 using System.Text;
 using System.Linq;
 using BestHTTP;
