@@ -53,6 +53,12 @@ namespace Scripts.Hotfix
         /// <summary>The saved key of the same token for the teacher mode.</summary>
         public const string TeacherModeTokenKey = "TEACHERMODETOKEN";
 
+        /// <summary>The saved key of the user id that the teacher mode logs in as.</summary>
+        public const string TeacherModeUserID = "TEACHERMODEUSERID";
+
+        /// <summary>The version key under which a unit's learning info is saved on the server.</summary>
+        public const string UnitInfoVersionKey = "unit_info_v2";
+
         /// <summary>The saved key (and tracking field) of the phone number last logged in with.</summary>
         public const string LOGINPHONE = "LOGINPHONE";
 
@@ -70,6 +76,12 @@ namespace Scripts.Hotfix
 
         /// <summary>Sent when the account must be bound before going on.</summary>
         public const string EVENT_TIP_BIND = "EVENT_TIP_BIND";
+
+        /// <summary>
+        /// The day (a server day key) whose live-class data is asked for; below 0 (the default)
+        /// the current live class's own timestamp is used.
+        /// </summary>
+        public long TimeKeyWord = -1;
         public CodeIDEType CodeIdeType = CodeIDEType.Morec;
         public CppIDEType CppIdeType = CppIDEType.Pangu;
         public GeneGuideType curGuideType = GeneGuideType.None;
