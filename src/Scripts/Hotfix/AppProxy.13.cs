@@ -6,21 +6,14 @@ using VeryFS.Framework.App;
 using DG.Tweening;
 using System;
 using Dravilix.Morton3D.Player;
-using Dravilix.Consult;
 using ScratchIDE.Proxy;
-using NativeGalleryNamespace;
-using ZW.Linq;
 using Object = UnityEngine.Object;
 using Hetu.IDE;
 using FairyGUI;
-using StdLib;
-using Hetu.Block.Sound;
 using VeryFS.Creation.Common;
 using static VeryFS.Framework.Runtime.AssetLoader;
-using BELRONEX.Morton.QuizGame;
 using Assert = UnityEngine.Assertions.Assert;
 using VeryFS.Utilities.Async;
-using BELRONEX.Morton.QuizGame.ClusterResources;
 using ZXing.Datamatrix.Encoder;
 
 namespace Scripts.Hotfix

@@ -3,14 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using LitJson;
-using Scripts.Framework.Runtime.SDK;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 using Scripts.Hotfix.Proxies;
-using NativePlatformPlugin;
-using CloudFrameLib;
-using ScratchGame;
 
 namespace Scripts.Hotfix
 {

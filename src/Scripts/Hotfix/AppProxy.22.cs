@@ -1,9 +1,6 @@
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
-using Dravilix.Utilites.Network.AdSaaS.Protocol.Def;
-using Dravilix.Utilites.Network.AdSaaS.Protocol.Entity;
 using LitJson;
-using Scripts.Hotfix.Morton;
 using Scripts.Hotfix.Proxies;
 using System;
 using System.Collections.Generic;

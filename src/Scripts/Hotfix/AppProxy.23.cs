@@ -14,11 +14,9 @@ using Spine;
 using VeryFS.Creation.Runtime;
 using LitJson;
 using VeryFS.Utilities;
-using Fix;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
 using PlayerQuestion = Dravilix.Morton3D.Player.Question;
-using Skia.Common;
 using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix

@@ -13,9 +13,7 @@ using Dravilix.Morton3D.Player.Config;
 using Question = Dravilix.Morton3D.Player.Question;
 using Dravilix.Morton3D.Player;
 using Scripts.Application;
-using Scripts.Application.Share;
 using LitJson;
-using Scripts.Application.Call;
 
 namespace Scripts.Hotfix
 {

@@ -6,7 +6,6 @@ using VeryFS.Framework.App;
 using LitJson;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Requests;
 using ScratchIDE;
 using UnityEngine.Networking;
 using VeryFS.BehaviorTree.Runtime;

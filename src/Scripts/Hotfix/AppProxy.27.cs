@@ -5,7 +5,6 @@ using StringTokenizer = System.String;
 using Array = System.Array;
 using LitJson;
 using System.Net.NetworkInformation;
-using BestHTTP.Forms;
 
 namespace Scripts.Hotfix
 {

@@ -5,20 +5,14 @@ using VeryFS.Framework.Runtime.MVC;
 using UnityEngine.Networking;
 using System.Text;
 using System;
-using Scripts.Hotfix.Proxy.PK;
 using LitJson;
 using Scripts.Hotfix.Proxies;
-using Scripts.Hotfix.UI;
 using Scripts.Application.Models;
-using Scripts.Application.Common;
 using VeryFS.Utilities;
 using Scripts.Application;
 using VeryFS.Framework.App;
 using VeryFS.Utilities.Async;
 using VeryFS.Framework.Runtime;
-using Scripts.Hotfix.Models;
-using Scripts.Hotfix.Data;
-using Scripts.Hotfix.Define;
 using Scripts.Hotfix.Services;
 
 namespace Scripts.Hotfix

@@ -11,7 +11,6 @@ using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
-using static Common;
 using StringBuilder = System.Text.StringBuilder;
 
 namespace Scripts.Hotfix

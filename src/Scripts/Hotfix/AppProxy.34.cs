@@ -1,12 +1,10 @@
 using System;
 using LitJson;
-using ScratchProxy;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
-using Scripts.Core.Framework;
 
 
 namespace Scripts.Hotfix {

@@ -8,29 +8,12 @@ using System.Linq;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using Hetu.IDE.API;
-using Hetu.IDE.Block.API;
-using RoboRyanTron.Unite.EventBus;
 using Newtonsoft.Json;
 using VeryFS.Framework.App;
-using ZFBrowserPlugin;
-using Beebyte.Obfuscator;
-using Hetu.Runtime;
-using VInspector;
 using Scripts.Application;
-using Scripts.Hotfix.Events;
-using Scripts.Hotfix.Extensions;
-using Scripts.Hotfix.Commands;
-using Scripts.ExamSystem;
-using Scripts.Hotfix.UI;
-using Scripts.Hotfix.UI.Adapter;
-using Scripts.Hotfix.UI.IMScreenShare;
-using Scripts.Application.Debugger;
 using Scripts.Application.Models;
 using Scripts.Hotfix.Proxies;
 using SensorsAnalytics;
-using Scripts.Hotfix.Proxies.States;
-using static ParseInputRoleTypesResponse;
 
 namespace Scripts.Hotfix
 {

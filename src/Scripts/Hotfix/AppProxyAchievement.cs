@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Base;
 using LitJson;
 using Storage;
 using UnityEngine;
