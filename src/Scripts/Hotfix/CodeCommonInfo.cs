@@ -20,7 +20,7 @@ namespace Scripts.Hotfix
     public abstract class CodeCommonInfo
     {
         private const string TAG = "[CodeCommonInfo.AI]";
-        public const string WebRegexServerHost = "http://203.0.113.10/textjs/parse"; 
+        public static string WebRegexServerHost = Scripts.Application.Models.GlobalSettings.WebRegexServerUrl;
         #region [AIGC]
 
         public ArgcType argcType;

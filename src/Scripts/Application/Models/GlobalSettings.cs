@@ -14,6 +14,9 @@ namespace Scripts.Application.Models
         /// <summary>Base URL of the HTTP gateway all API paths are appended to.</summary>
         public static string HttpGatewayUrl = "http://127.0.0.1:8080";
 
+        /// <summary>The service that turns a code-check script into its rule JSON (this machine by default).</summary>
+        public static string WebRegexServerUrl = "http://127.0.0.1:8080/textjs/parse";
+
         /// <summary>Cookies the gateway handed out at login, sent with later page loads.</summary>
         public static string Cookies = string.Empty;
 
