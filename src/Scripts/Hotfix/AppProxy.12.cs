@@ -1,5 +1,6 @@
 using UnityEngine;
 using LitJson;
+using FairyGUI;
 using UnityEngine.Networking;
 using System.Net.Sockets;
 using System;

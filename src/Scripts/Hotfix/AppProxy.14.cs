@@ -10,6 +10,7 @@ using VeryFS.BehaviorTree;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities;
+using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix

@@ -10,6 +10,7 @@ using ScratchIDE;
 using UnityEngine.Networking;
 using VeryFS.BehaviorTree.Runtime;
 using VeryFS.Utilities;
+using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 using Debug = UnityEngine.Debug;
 using FileAccess = VeryFS.Framework.App.FileAccess;

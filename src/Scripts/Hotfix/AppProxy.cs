@@ -22,6 +22,7 @@ using System.Collections;
 using System.IO.Compression;
 using SensorsAnalytics;
 using LitJson;
+using VeryFS.Utilities.Async;
     
 namespace Scripts.Hotfix
 {
