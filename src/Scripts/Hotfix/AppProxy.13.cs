@@ -12,7 +12,6 @@ using Hetu.IDE;
 using FairyGUI;
 using VeryFS.Creation.Common;
 using static VeryFS.Framework.Runtime.AssetLoader;
-using Assert = UnityEngine.Assertions.Assert;
 using VeryFS.Utilities.Async;
 using ZXing.Datamatrix.Encoder;
 

@@ -12,8 +12,6 @@ using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
 using VeryFS.Creation.Runtime;
 using Scripts.Application;
-using GameFoundationInstance = VeryFS.Framework.Runtime.MVC.GameFoundation;
-using GameFoundation = UnityEngine.GameFoundation.GameFoundation;
 
 
 namespace Scripts.Hotfix

@@ -13,7 +13,6 @@ using VeryFS.Utilities;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 using Debug = UnityEngine.Debug;
-using FileAccess = VeryFS.Framework.App.FileAccess;
 
 namespace Scripts.Hotfix
 {

@@ -9,7 +9,6 @@ using UnityEngine;
 using Common;
 using System.Linq;
 using System.Text;
-using ReturnCode = Scripts.Application.ReturnCode;
 using VeryFS.Framework.Runtime.MVC;
 using LitJson;
 using DG.Tweening;

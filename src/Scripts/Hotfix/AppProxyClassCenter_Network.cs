@@ -20,7 +20,7 @@ namespace Scripts.Hotfix
 	partial class AppProxy : VeryProxy
 	{
 		/// <summary> 获取老师在线状态 </summary>
-		public async FSTask GetOnlineStatus(int classId, bool forceReload = false, string user = null, String[] targetUsers = null)
+		public async FSTask GetOnlineStatus(int classId, bool? forceReload = false, string user = null, String[] targetUsers = null)
 		{
 			try
 			{

@@ -156,8 +156,10 @@ namespace VeryFS.Framework.Runtime
         /// Shows the shared message box; completes with 1 (confirm), 0 (cancel) or -1 (closed).
         /// <paramref name="okbtnname"/> and <paramref name="cancelbtnname"/> replace the button
         /// texts; <paramref name="openUrl"/>, if given, is opened when the box is confirmed.
+        /// While a box shown with a <paramref name="uniqueName"/> is open, another call with the
+        /// same name shows nothing and completes with -1 (closed).
         /// </summary>
-        public static async FSTask<int> MsgBox(string title, string desc, MsgBoxType type = MsgBoxType.OK, string okbtnname = null, string cancelbtnname = null, string openUrl = null)
+        public static async FSTask<int> MsgBox(string title, string desc, MsgBoxType type = MsgBoxType.OK, string okbtnname = null, string cancelbtnname = null, string openUrl = null, string uniqueName = null)
         {
             UIMsgBox box = GetObject(MsgBoxViewName) as UIMsgBox;
             if (box == null)
@@ -165,14 +167,32 @@ namespace VeryFS.Framework.Runtime
                 Debug.LogError("[UIModule] MsgBox " + title + ": " + desc);
                 return (int)MsgBoxRes.CLOSE;
             }
+            if (!string.IsNullOrEmpty(uniqueName) && !_openUniqueMsgBoxes.Add(uniqueName))
+            {
+                return (int)MsgBoxRes.CLOSE;
+            }
             box.SetContent(title, desc, okbtnname, cancelbtnname, IsTwoButtons(type) ? "okCancel" : "okOnly");
-            int result = await box.ShowModal();
+            int result;
+            try
+            {
+                result = await box.ShowModal();
+            }
+            finally
+            {
+                if (!string.IsNullOrEmpty(uniqueName))
+                {
+                    _openUniqueMsgBoxes.Remove(uniqueName);
+                }
+            }
             if (result == (int)MsgBoxRes.OK && !string.IsNullOrEmpty(openUrl))
             {
                 UnityEngine.Application.OpenURL(openUrl);
             }
             return result;
         }
+
+        /// <summary>The unique names of the message boxes that are open now.</summary>
+        private static readonly System.Collections.Generic.HashSet<string> _openUniqueMsgBoxes = new System.Collections.Generic.HashSet<string>();
 
         /// <summary>The message box of the main window in the two-window mode (the shared one otherwise).</summary>
         public static FSTask<int> MsgBoxMultiMian(string title, string desc, MsgBoxType type = MsgBoxType.OK, string okbtnname = null, string cancelbtnname = null, string openUrl = null)
