@@ -1,5 +1,6 @@
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
+using Dravilix.Utilites.Network.AdSaaS.Protocol.Def;
 using LitJson;
 using Scripts.Hotfix.Proxies;
 using System;

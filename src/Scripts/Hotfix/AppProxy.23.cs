@@ -23,6 +23,10 @@ namespace Scripts.Hotfix
 {
     public partial class AppProxy:VeryProxy, IAppProxyClassCenterHandle
     {
+            /// <summary>The user id that the teacher mode logs in as (the staff user that
+            /// <see cref="EnsureTeacherModeStaffAuth"/> takes by default).</summary>
+            public const long DefaultTeacherModeUserId = 1000000000001;
+
             /// <summary>
             /// 教师视图：已有有效 UserId/AccessToken 时直接返回成功；否则尝试重新拉取 Staff+Token 并 DoAccessLogin。
             /// </summary>
@@ -140,7 +144,7 @@ namespace Scripts.Hotfix
             param["title"] = "安全验证";
             param["url"] = "http://game.local/code/index_pc.html";
             Debug.Log(param["url"]);
-            int result = await Facade.ShowWindowAsync("PopupVerfyView.Common", param, true);
+            int result = await Facade.ShowWindowAsync("PopupVerfyView.Common", new object[] { param }, true);
             return result;
         }
 

@@ -210,6 +210,21 @@ namespace Scripts.Hotfix
 			}
 		}
 		
+		/// <summary>
+		/// Reads one of the course's "userLevelUnitItems": its id and name, whether it is
+		/// locked, and its homework state (keys as in the unit items that the course lists).
+		/// </summary>
+		private MyWorkUnitData SetUnitData(LitJson.JsonData jData)
+		{
+			var unitData = new MyWorkUnitData();
+			unitData.unitId = jData.ReadInt("unitId", 0);
+			unitData.unitName = jData.ReadString("name", "");
+			unitData.isLocked = jData.ReadBool("lock", false);
+			unitData.haveHomework = jData.ReadBool("hasHomework", false);
+			unitData.homeworkCommitTime = jData.ReadLong("homeworkCommitTime", 0);
+			return unitData;
+		}
+
 		/// item数据设置
 		public async FSTask<MyWorkShowData> SetData(LitJson.JsonData jData)
 		{
@@ -482,7 +497,7 @@ namespace Scripts.Hotfix
 					{
 						// The download is awaited before the index is taken, so remarks are
 						// numbered in document order.
-						await DownloadVoice(info.content);
+						await DownLoadAudioFile(info.content);
 						voiceIndex += 1;
 						info.resIndex = voiceIndex;
 						info.onlyVoiceId = onlyId;
@@ -490,7 +505,7 @@ namespace Scripts.Hotfix
 					
 					if (info.type == MyWorkRemarkInfoType.Image)
 					{
-						await DownloadImage(info.content);
+						await DownLoadImageFile(info.content);
 						imageIndex += 1;
 						info.resIndex = imageIndex;
 					}

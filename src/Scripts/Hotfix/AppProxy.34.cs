@@ -112,7 +112,7 @@ namespace Scripts.Hotfix {
                             PendingStrategyJson = strategyJson;
                             
                             // 保持向后兼容：也存储到 RuleProxy
-                            var ruleProxy = Facade.RetrieveProxy(RuleProxy.NameDefine) as RuleProxy;
+                            var ruleProxy = Facade.RetrieveProxy(RuleProxy.Name) as RuleProxy;
                             // The same parsed object goes to both AppProxy and RuleProxy, and
                             // nothing is stored in RuleProxy if that proxy is not registered.
                             ruleProxy?.StoreUnitData(strategyJson);

@@ -867,7 +867,7 @@ namespace Scripts.Hotfix
                     // 荔枝金币直播期间 设计不允许弹出页面，如弹出会关闭金币直播间
                     if (!LiveProxy.ShowingLiveView)
                     {
-                        await base.Facade.ShowWindowAsync("PopupWebView.Common", param);
+                        await base.Facade.ShowWindowAsync("PopupWebView.Common", new object[] { param });
                     }
 
                 }

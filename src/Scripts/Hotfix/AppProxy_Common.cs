@@ -8,7 +8,7 @@ namespace Scripts.Hotfix
 
 	public partial class AppProxy : VeryProxy
 	{
-		public async FSTask<String> GetEditorString()
+		public async FSTask<String> GetIDECode()
 		{
 			// Returns "" when the mediator for the current IDE type is not registered or its view
 			// controller is of another type.
