@@ -136,17 +136,17 @@ namespace Scripts.Hotfix
         }
 
         /// <summary>
-        /// The lower-case and upper-case variants differ only in the flags: this one plays the BGM
-        /// and resets learning data, the other does neither.
+        /// The lower-case and upper-case variants differ only in the flags: this one hides the
+        /// side panel and disposes the open course view, the other does neither.
         /// </summary>
         public async FSTask leaveLiveCourse()
         {
-            await this.LeaveLiveCourseMortonQuiz(playedBGM: true, resetLearningData: true);
+            await this.LeaveLiveCourseMortonQuiz(disposeMultiWindow: true, disposeMortonLiveCourse: true);
         }
 
         public async FSTask LeaveLiveCourse()
         {
-            await this.LeaveLiveCourseMortonQuiz(playedBGM: false, resetLearningData: false);
+            await this.LeaveLiveCourseMortonQuiz(disposeMultiWindow: false, disposeMortonLiveCourse: false);
         }
 
         /// <summary>

@@ -293,14 +293,14 @@ namespace Scripts.Hotfix
             catch (Exception ex)
             {
                 UnityEngine.Debug.LogError($"UploadWork exception:{ex.Message}");
-                var body = new LitJson.JsonData();
-                body["uuId"] = uuId;
+                var errBody = new LitJson.JsonData();
+                errBody["uuId"] = uuId;
                 // When the server reported success but something later threw, for example a
                 // missing miniProgramUrl, errorCode is 0 and 1003 is reported instead.
-                body["errorCode"] = WebAPI.Instance.errorCode == 0 ? 1003 : WebAPI.Instance.errorCode;
-                body["errorMsg"] = string.IsNullOrEmpty(WebAPI.Instance.errorMsg) ? "二维码生成失败" : WebAPI.Instance.errorMsg;
-                VeryFacade.Instance.SendNotification(AIDogProxy.EVT_DOG_EXP_WORK_QR_URL_RESULT, body);
-                body = null;
+                errBody["errorCode"] = WebAPI.Instance.errorCode == 0 ? 1003 : WebAPI.Instance.errorCode;
+                errBody["errorMsg"] = string.IsNullOrEmpty(WebAPI.Instance.errorMsg) ? "二维码生成失败" : WebAPI.Instance.errorMsg;
+                VeryFacade.Instance.SendNotification(AIDogProxy.EVT_DOG_EXP_WORK_QR_URL_RESULT, errBody);
+                errBody = null;
             }
         }
         #endregion
