@@ -12,6 +12,14 @@ namespace Scripts.Hotfix
     [View("PopupBluetoothKeyboardTips.PythonIDE")]//ui的包的名字.组件的名字
     public class PopupBluetoothKeyboardTipsMediator : VeryMediator
     {
+        /// <summary>Names of the view's children.</summary>
+        private static class UIName
+        {
+            public const string btnConnect = "btnConnect";
+            public const string btnUnConnect = "btnUnConnect";
+            public const string btnCheckTime = "btnCheckTime";
+        }
+
         static readonly string[] notificationInterests = new string[]
         {
             NotificationConst.EVENT_SHOW_SKIP,

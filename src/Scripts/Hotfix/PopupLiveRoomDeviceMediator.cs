@@ -16,6 +16,13 @@ namespace Scripts.Hotfix
     [View("PopupLiveRoomDevice.Main")]
     public class PopupLiveRoomDeviceMediator : VeryMediator
     {
+        /// <summary>Names of the view's children.</summary>
+        private static class UIName
+        {
+            public const string bgClick = "bgClick";
+            public const string container = "container";
+        }
+
         static readonly string[] notificationInterests = new string[] {
             NotificationConst.EVENT_LIVE_ROOM_UPDATE_DEVICE
         };

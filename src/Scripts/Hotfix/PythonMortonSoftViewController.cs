@@ -34,6 +34,41 @@ namespace Scripts.Hotfix
     {
         private const string TAG = "[PythonMortonSoftViewController]";
         private const string BrowserDisplayName = "#browser#";
+
+        /// <summary>
+        /// Gives the IDE page the keyboard (or takes it away). The IME is switched off when the
+        /// page loses the keyboard and no FairyGUI text field holds the touch; with the keyboard,
+        /// a locked English input forces it on, otherwise it is left on Auto.
+        /// </summary>
+        public void SetIdeFocused(bool flag)
+        {
+            if (_ideBrowser == null) return;
+            var nativeBrowser = (_ideBrowser as PCEmbeddedBrowser)?.NativeBrowser;
+            var eventTarget = nativeBrowser != null ? nativeBrowser.GetComponent<ZenFulcrum.EmbeddedBrowser.PointerFairyGUI>() : null;
+            bool hadInput = eventTarget == null || eventTarget.enableInput;
+            eventTarget?.SetKeyboardEnable(flag);
+            if (hadInput && !flag && !(Stage.inst.touchTarget is InputTextField))
+            {
+                UnityEngine.Input.imeCompositionMode = IMECompositionMode.Off;
+            }
+            else if (flag)
+            {
+                UnityEngine.Input.imeCompositionMode = _pythonComminInfo != null && _pythonComminInfo.lockEnglishInput
+                    ? IMECompositionMode.On
+                    : IMECompositionMode.Auto;
+            }
+        }
+
+        /// <summary>
+        /// Shows or hides the IDE page on mobile devices, where the native web view lies over the
+        /// UI (e.g. hidden while a loading cover or a shared node is shown). Desktop builds draw the
+        /// page inside the UI and are not changed.
+        /// </summary>
+        private void SetBrowserShowOnMobile(bool show)
+        {
+            if (!UnityEngine.Application.isMobilePlatform || _ideBrowser == null) return;
+            _ideBrowser.SetVisible(show);
+        }
         private const string ProjectCfgFile = "project.proj";
 
         private GComponent _rootView;
