@@ -17,6 +17,16 @@ namespace Scripts.Hotfix
     {
         public static LivePlayerManager Instance = new LivePlayerManager();
 
+        // Notifications about the teacher in the live room (the names the live-room mediators
+        // listen for).
+        public const string EVENT_LIVE_ROOM_TEACHER_STATE = "EVENT_LIVE_ROOM_TEACHER_STATE";
+        public const string EVENT_LIVE_ROOM_CAMERA = "EVENT_LIVE_ROOM_CAMERA";
+        public const string EVENT_LIVE_ROOM_TEACHER_MIC_STATE = "EVENT_LIVE_ROOM_TEACHER_MIC_STATE";
+        public const string EVENT_LIVE_ROOM_MAIN_SCREEN = "EVENT_LIVE_ROOM_MAIN_SCREEN";
+        public const string EVENT_LIVE_ROOM_LOCAL_MIC_VOLUME = "EVENT_LIVE_ROOM_LOCAL_MIC_VOLUME";
+        public const string EVENT_STUDENT_CAMERA_PLAY = "EVENT_STUDENT_CAMERA_PLAY";
+        public const string EVENT_STUDENT_CAMERA_STOP = "EVENT_STUDENT_CAMERA_STOP";
+
         // rtc类型
         public eStudentRtcType StudentRtcType;
 
