@@ -82,6 +82,27 @@ namespace Scripts.Hotfix
         /// the current live class's own timestamp is used.
         /// </summary>
         public long TimeKeyWord = -1;
+
+        /// <summary>The text shown for each error code a hardware board answers a transfer with.</summary>
+        public static readonly Dictionary<LiteProtoErr, string> LiteProtoErrDesc = new Dictionary<LiteProtoErr, string>
+        {
+            { LiteProtoErr.ANS_ERR_OK, "成功" },
+            { LiteProtoErr.ANS_ERR_FORMAT, "数据格式错误" },
+            { LiteProtoErr.ANS_ERR_UNSUPPOER, "设备不支持该指令" },
+            { LiteProtoErr.ANS_ERR_UNKNOWN, "未知错误" },
+            { LiteProtoErr.ANS_ERR_INVALID_ADDR, "无效的地址" },
+            { LiteProtoErr.ANS_ERR_LEN_MISMATCH, "数据长度不匹配" },
+            { LiteProtoErr.ANS_ERR_ONEWIRE_DEV, "单总线设备错误" },
+            { LiteProtoErr.ANS_ERR_INVALID_MTU, "无效的传输单元大小" },
+            { LiteProtoErr.ANS_ERR_CHECKSUM, "数据校验失败" },
+            { LiteProtoErr.ANS_ERR_OTA_CHECK_ERR, "固件校验失败" },
+            { LiteProtoErr.ANS_ERR_OTA_LEN_MISMATCH, "固件长度不匹配" },
+            { LiteProtoErr.ANS_ERR_OTA_UNALIGNED, "固件数据未对齐" },
+            { LiteProtoErr.ANS_ERR_OTA_OVERWRITE, "固件写入冲突" },
+            { LiteProtoErr.ANS_ERR_OTA_TARGET, "固件目标错误" },
+            { LiteProtoErr.ANS_ERR_SNED_FAIL, "发送失败" },
+            { LiteProtoErr.ANS_ERR_DISCONNECT, "设备已断开连接" },
+        };
         public CodeIDEType CodeIdeType = CodeIDEType.Morec;
         public CppIDEType CppIdeType = CppIDEType.Pangu;
         public GeneGuideType curGuideType = GeneGuideType.None;

@@ -1,0 +1,34 @@
+using VeryFS.Utilities.Async;namespace Scripts.Application.Settings
+{
+    /// <summary>
+    /// The exam-paper settings, switched on by their A/B test: initialised once when the experiment is
+    /// hit, and initialised again after <see cref="Inited"/> is cleared.
+    /// </summary>
+    public class ExamPaperSettings
+    {
+        private static ExamPaperSettings s_inst;
+
+        /// <summary>The single instance.</summary>
+        public static ExamPaperSettings Inst
+        {
+            get
+            {
+                if (s_inst == null)
+                {
+                    s_inst = new ExamPaperSettings();
+                }
+                return s_inst;
+            }
+        }
+
+        /// <summary>Whether the settings have been initialised (cleared to initialise them again).</summary>
+        public static bool Inited { get; set; }
+
+        /// <summary>Initialises the settings unless that has been done.</summary>
+        public FSTask Init()
+        {
+            Inited = true;
+            return FSTask.CompletedTask;
+        }
+    }
+}
