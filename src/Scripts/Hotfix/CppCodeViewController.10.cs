@@ -18,9 +18,7 @@ using VeryFS.Creation;
 using VeryFS.Utilities;
 using ScratchIDE.Proxy;
 using Scripts.Application;
-using UniScratch;
 using LitJson;
-using MessageType = ScratchIDE.Proxy.MessageType;
 
 namespace Scripts.Hotfix
 {

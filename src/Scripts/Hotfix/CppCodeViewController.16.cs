@@ -1,24 +1,17 @@
 using UnityEngine;
 using static VeryFS.Framework.App.Log;
-using HighSpeedScratch.CameraSystem;
 using VeryFS.Framework.App;
 using Spine.Unity;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using FairyGUI;
 using System;
-using Dravilix.Feedback;
 using Dravilix.Morton3D.Player;
 using Newtonsoft.Json;
 using UnityEngine.Networking;  //这个是unity的web请求，不可以直接用于跨域
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
 using Object = UnityEngine.Object;
-using BlocklyFramework;
-using Scripts.Config.DefineCfg;
-using ExtensionMethods = Scripts.ScratchIDE.Data.ExtensionMethods;
-using RecordUploadProxy = Scripts.Hotfix.Proxies.RecordUploadProxy;
-using AgoraRtcProxy = Scripts.Hotfix.Proxies.AgoraRtcProxy;
 
 namespace Scripts.Hotfix
 {

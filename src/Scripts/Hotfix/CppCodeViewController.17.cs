@@ -1,18 +1,15 @@
 using System;
 using FairyGUI;
 using Dravilix.Morton3D;
-using Dravilix.Morton3D.Proxies;
-using Dravilix.Morton3D.Utils;
 using Scripts.Hotfix.LiveCourseMorton;
 using Scripts.Hotfix.Proxies;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Utilities.Async;
 using static Dravilix.Morton3D.Player.EventBuilder;
-using CodeQuestionTemplate = Dravilix.Morton3D.Player.CodeQuestionTemplate;
+using CodeQuestionTemplate = Scripts.Hotfix.CodeQuestionTemplate;
 using GamePlayTemplate = Dravilix.Morton3D.Player.GamePlayTemplate;
 using EventType = Dravilix.Morton3D.Player.EventBuilder.EventType;
-using LiveClassErrorType = Scripts.Hotfix.LiveCourseMorton.LiveCourseUtils.LiveClassErrorType;
 
 namespace Scripts.Hotfix
 {

@@ -8,7 +8,6 @@ using VeryFS.Framework.Runtime;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
 using System.IO;
-using YooAsset;
 using VeryFS.Framework.App;
 using System.Linq;
 using Hetu;

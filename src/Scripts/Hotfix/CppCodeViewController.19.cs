@@ -4,12 +4,7 @@ using Dravilix.Morton3D;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.CPP;
 using static Dravilix.Morton3D.Player.EventBuilder;
-using IL2;
-using IL2Cpp;
 using LitJson;
-using Scratch;
-using Scratch.AI;
-using ScratchProject;
 using SkiaSharp;
 using System;
 using System.Collections.Generic;
@@ -22,8 +17,6 @@ using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using Debug = IL2.Core.Debug;
-using IResource = VeryFS.Framework.Asset.IResource;
 
 namespace Scripts.Hotfix
 {

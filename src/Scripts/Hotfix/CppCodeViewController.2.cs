@@ -2,23 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using ArchiveModule;
 using BestHTTP;
 using DG.Tweening;
 using FairyGUI;
-using GameFramework;
-using GameMain;
-using GameMain.Modules;
-using MyCNC;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PureMVC.Patterns;
-using Scripts.Application.Public.Const;
-using Scripts.Application.Public.Util;
 using UnityEngine;
 using UnityEngine.Networking;
 using ZenFulcrum.EmbeddedBrowser;
-using ScratchIDE.Proto;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities.Async;
@@ -27,7 +19,6 @@ using CourseProxy = Scripts.Hotfix.Proxies.CourseProxy;
 
 namespace Scripts.Hotfix
 {
-    using UITrigger = VeryFS.Framework.Runtime.UITrigger;
 
     public partial class CppCodeViewController : ScratchMortonViewController, ICodeIdeViewController
     {

@@ -1,18 +1,14 @@
 using Common;
-using Common.Utils;
 using FairyGUI;
 using Newtonsoft.Json;
 using Scripts.Application;
 using System;
 using System.Collections.Generic;
-using Ulitily;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using VeryFS.Utilities;
 using static Dravilix.Morton3D.Player;
-using static Pomelo.AddReceiverReq.Types;
-using static Scripts.Application.CppPyTeachModeTerminalView;
 
 
 namespace Scripts.Hotfix

@@ -14,33 +14,15 @@ using VeryFS.Framework.Runtime;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
 using VeryFS.Utilities.Log;
-using ScratchIDE.FbsData;
 using Dravilix.Morton3D;
-using Dravilix.Morton3D.Event;
 using Dravilix.Morton3D.Player;
-using Scripts.Hotfix.Mediators;
 using Scripts.Hotfix.Proxies;
-using Scripts.Hotfix.Events;
-using Logger = VeryFS.Framework.Runtime.Log.Logger;
 using Dravilix.Morton3D.Runtime;
 using SimpleJSON;
 using Object = System.Object;
 using Scripts.Hotfix;
-using Scripts.Hotfix.Event;
-using Scripts.Hotfix.ScratchIDE.Common.ValueObjects;
-using Dravilix.Morton3D.Data;
-using Dravilix.Morton3D.Util;
 using FairyGUI.Utils;
-using Logging;
 using Newtonsoft.Json.Linq;
-using PlatformPlugin;
-using Scripts.Application.Context;
-using static Scripts.Hotfix.FlowChartView;
-using Session = Dravilix.Morton3D.Session;
-using Tutorial = Dravilix.Morton3D.Player.Tutorial;
-using OpenFileDialog = Scripts.Hotfix.OpenFileDialog;
-using ScratchUtil = Scripts.Hotfix.ScratchUtil;
-using Dravilix.IDE.Block.Examples;
 
 namespace Scripts.Hotfix
 {

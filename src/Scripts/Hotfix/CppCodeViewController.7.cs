@@ -6,22 +6,11 @@ using Cysharp.Threading.Tasks;
 using VeryFS.Utilities.Async;
 using FairyGUI;
 using LitJson;
-using Scripts.Application.Manager.Scratch;
-using ScratchIDE.Grid;
-using ScratchIDE.Grid.DataStore;
 using UnityEngine;
-using Scripts.Application.Manager.Scratch.Utilities;
-using Scripts.Application.Manager.Scratch.STAT;
-using Scripts.Application.VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using Scripts.Application.VeryFS.Framework.Runtime.MVC;
 using AudioModule = VeryFS.Framework.Runtime.AudioModule;
-using ScratchIDE.Grid.ViewController.Blockly;
-using Scripts.Application.Manager.Scratch.Board.Staked;
-using Scripts.Application.Offline.Utilities;
 using VeryFS.Framework.App;
-using ScratchIDE.Grid.ViewController;
 
 namespace Scripts.Hotfix
 {

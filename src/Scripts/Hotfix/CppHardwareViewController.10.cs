@@ -2,27 +2,17 @@
 
 using System;
 using System.Text;
-using AirTest.U3d;
-using AirTest.U3d.Utils;
 using Cysharp.Threading.Tasks;
-using Base64Helper;
 using FairyGUI;
-using Dravilix.Game.Framework.Facade;
-using Dravilix.Game.Framework.Mediators;
-using Dravilix.Game.Framework.ViewControllers;
 using Hetu.IDE;
-using Hetu.Utils;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Scripts.Application;
-using Scripts.Extension;
 using Scripts.Hotfix.Proxies;
 using ScratchIDE.Proxy;
-using UnityAsync.VeryFS;
 using VeryFS.Framework.App;
 using VeryFS.Utilities.Async;
 using VeryFS.Utilities.Singleton;
-using Vexe.Runtime.Extensions;
 using Window = FairyGUI.Window;
 using UnityObject = UnityEngine.Object;
 

@@ -22,16 +22,8 @@ using UnityEngine.SceneManagement;
 using Newtonsoft.Json;
 
 using FairyGUI;
-using Scripts.Hotfix.Core;
 using Scripts.Application;
-using Scripts.Application.Setting;
-using Scripts.Hotfix.Utility;
-using Scripts.Hotfix.Communicates;
-using Scripts.Hotfix.Const;
 using static Scripts.Hotfix.Model;
-using Scripts.Hotfix.Network;
-using Scripts.Hotfix.Morton;
-using Scripts.Hotfix.Defines;
 using Scripts.Hotfix.Proxies;
 
 using PureMVC.Interfaces;

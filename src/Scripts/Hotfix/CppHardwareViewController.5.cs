@@ -9,7 +9,6 @@ using Hetu;
 using LitJson;
 using Newtonsoft.Json;
 using Scripts.Application;
-using ScratchIDE.FlatBuffers;
 using ScratchIDE.Proxy;
 using SensorsAnalytics;
 using UnityEngine;

@@ -4,29 +4,17 @@ using System.Text;
 using DG.Tweening;
 using FairyGUI;
 using VeryFS.Utilities.Async;
-using Dravilix.Cpp.Compiler;
-using MortonRecGames;
-using Scripts.Hotfix.Ad;
-using Scripts.Hotfix.Editor;
 using Google.Protobuf;
 using Google.Protobuf.Collections;
-using Dravilix.IDE;
 using LitJson;
 using Newtonsoft.Json;
 using VeryFS.Framework.App;
 using Scripts.Application;
-using TencentMsg;
 using UnityEngine;
 using ZenFulcrum.EmbeddedBrowser;
 using System.IO.Compression;
-using GenericMessages;
-using Dravilix.CourseCore;
-using Dravilix.Morton3D.CourseCore;
-using Sound;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities;
-using VolumeControl;
-using static ScratchBlockStorage;
 
 namespace Scripts.Hotfix
 {

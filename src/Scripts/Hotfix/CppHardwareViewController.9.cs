@@ -7,25 +7,13 @@ using Dravilix.Morton3D.Player;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Runtime.Utils.File;
 using VeryFS.Framework.Runtime;
-using ZF.ScratchIDE;
-using ZF.ScratchIDE.Expression;
-using ScratchAsset;
-using ScratchBlockCmdCodeGen;
 #if ENABLE_HT_BLOCK
 using HT.Assets;
 using HT.Blocks;
 #endif
 using static SimpleJSON.JSONNode;
 using VeryFS.Framework.App;
-using ScratchProto;
 using SimpleJSON;
-using static ZF.ScratchIDE.UIBlockHelper;
-using static ZF.ScratchIDE.IDE.IIDETool;
-using static ZF.ScratchIDE.IDE.PortMonitor;
-using static ZF.ScratchIDE.IDE.BlockScript;
-using static ZF.ScratchIDE.IDE.ActivateWire;
-using static ZF.ScratchIDE.IDE.WireTool;
-using static Dravilix.Morton3D.Player.CppQuestionAnswerV2.DetailData.Builder;
 using static UnityEngine.UI.ScrollRect;
 using MessagePack;
 

@@ -16,13 +16,9 @@ using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using Scripts.Hotfix.Morton;
 using Scripts.Hotfix.Proxies;
-using Scripts.Application.ServerProxy.Proto.Private;
 using ZenFulcrum.EmbeddedBrowser;
 using VeryFS.Utilities.Singleton;
-using Hotfix.Scratch.GUI;
-using Hotfix.Python;
 using Dravilix.Morton3D.Player;
 
 namespace Scripts.Hotfix

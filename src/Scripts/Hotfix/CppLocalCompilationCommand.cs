@@ -8,7 +8,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using PureMVC.Interfaces;
 using Scripts.Application;
-using Scripts.Application.Utility;
 using Scripts.Hotfix;
 using SensorsAnalytics;
 using UnityEngine;

@@ -5,14 +5,11 @@ using FairyGUI;
 using LitJson;
 using PureMVC.Patterns.Observer;
 using Scripts.Application;
-using Scripts.DataModel;
-using Scripts.Hotfix.PK.MissionSocket;
 using UnityEngine;
 using UnityEngine.Events;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities.Async;
-using ZBase.UnityScreenNavigator.Core.Drags;
 
 
 namespace Scripts.Hotfix

@@ -1,38 +1,17 @@
 using FairyGUI;
 using FairyGUI.Utils;
-using Dravilix.Live.Components.TouchHandlers;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Runtime;
-using Dravilix.Network;
-using HttpRequestUtil;
 using Newtonsoft.Json;
-using PlayerCore.ResLoading;
-using PlayerCore.Settings;
-using PlayerService;
-using PublicBasicDefine.Define;
-using Scripts.Application.Login.Services;
-using Scripts.App;
-using Scripts.App.Services;
 using Scripts.Application;
-using Scripts.Application.CreationHall;
-using Scripts.Application.Runtime;
-using Scripts.Hotfix.Command;
-using Scripts.Hotfix.GameSettings;
-using Scripts.Hotfix.Morton.Python;
-using Scripts.Hotfix.MortonSkulpt;
 using Scripts.Hotfix.Proxies;
-using Scripts.Hotfix.View;
-using Scripts.HotUpdate.Utility;
-using Scripts.UI.Components;
 using System;
 using System.IO.Compression;
-using ResourceApi;
 using UnityEngine;
 using UnityEngine.Networking;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 using Screen = UnityEngine.Screen;
-using SerializedProperty = Scripts.ScratchIDE.SerializedProperty;
 
 namespace Scripts.Hotfix {
     public partial class PythonMortonSoftViewController : ScratchMortonViewController, ICodeIdeViewController

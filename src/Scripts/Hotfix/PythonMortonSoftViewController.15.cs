@@ -2,30 +2,20 @@ using System;
 using System.Text;
 using DG.Tweening;
 using Dravilix.Morton3D.Player;
-using Hotfix.CourseSection;
-using Hotfix.CourseSection.ViewController;
-using Hotfix.CourseSection.ViewController.Python;
-using Hotfix.Views;
 using Cysharp.Threading.Tasks;
 using static Dravilix.Morton3D.Player.EventBuilder;
-using Hotfix.CourseSection.View;
-using Hotfix.Utility;
 using LitJson;
 using FairyGUI;
 using Newtonsoft.Json;
-using Scripts.Hotfix.CacheCommitModel;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using MIMETIA.Framework.Loopper.MiniGame;
 using Object = UnityEngine.Object;
 using Scripts.Hotfix;
 using Scripts.Hotfix.LiveCourseMorton;
-using Scripts.Hotfix.Morton_IDE;
 using Scripts.Hotfix.Proxies;
 using VeryFS.Creation.Runtime;
-using Zip = Scripts.Hotfix.Morton_IDE.Zip;
 
 namespace Scripts.Hotfix
 {

@@ -5,7 +5,6 @@ using LitJson;
 using PureMVC.Interfaces;
 using ScratchIDE.Proxy;
 using Scripts.Application;
-using Scripts.Application.Proxy;
 using UnityEngine;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities;

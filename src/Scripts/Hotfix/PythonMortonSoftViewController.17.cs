@@ -10,8 +10,6 @@ using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 using System.Text;
 using System.Linq;
-using IL2CSharp.Automation.Helper;
-using AGFMChannel;
 using Scripts.Hotfix;
 using UnityEngine.EventSystems;
 using ScratchIDE;

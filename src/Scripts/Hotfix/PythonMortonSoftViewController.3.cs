@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
 using ScratchIDE.Proxy;
-using BehaviorTools.Runtime.Bindables;
 using ZenFulcrum.EmbeddedBrowser;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.App;

@@ -1,13 +1,10 @@
 using Cysharp.Threading.Tasks;
-using Dev.Runtime.FileHelper;
 using HardwarePlugin.PriviLio.Common;
 using Dravilix.Morton3D.Player;
 using LitJson;
 using Newtonsoft.Json;
 using Scripts.Application;
-using Scripts.Application.Player.Module.Examination;
 using Scripts.Brush;
-using Scripts.Hotfix.Consts;
 using Scripts.Hotfix.Proxies;
 using Spine;
 using System;

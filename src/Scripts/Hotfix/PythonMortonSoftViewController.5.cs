@@ -7,7 +7,6 @@ using LitJson;
 using PureMVC.Interfaces;
 using PureMVC.Patterns;
 using Scripts.Brush;
-using Scripts.ProxyExtension;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;

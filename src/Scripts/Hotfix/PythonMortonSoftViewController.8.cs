@@ -6,18 +6,10 @@ using VeryFS.Framework.App;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
 using LitJson;
-using Scripts.Hotfix.Apis;
-using Scripts.Hotfix.Bridge;
-using Scripts.Hotfix.Creation;
 using static Scripts.Hotfix.Model;
 using Scripts.Hotfix.Proxies;
 using ScratchIDE;
 using System.Text;
-using Scripts.Application.Base;
-using Scripts.Application.Controls;
-using Scripts.Application.Data;
-using Scripts.Hotfix.Common;
-using Scripts.Hotfix.Share;
 using VeryFS.Creation.Common;
 
 namespace Scripts.Hotfix

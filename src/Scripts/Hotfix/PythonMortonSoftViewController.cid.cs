@@ -17,13 +17,8 @@ using Dravilix.Morton3D.Runtime;
 
 using Scripts.Application;
 
-using Dravilix.IDE;
-using HoQ.AirTestMoveSDK;
 
 using VeryFS.BehaviorTree.Runtime;
-using Yumi.BTNode;
-using Yumi.BTNode.Data;
-using Scripts.Morton.Serialize;
 
 namespace Scripts.Hotfix
 {

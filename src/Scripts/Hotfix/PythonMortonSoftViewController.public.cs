@@ -15,13 +15,9 @@ using Scripts.Hotfix.Proxies;
 using System.IO.Compression;
 using VeryFS.Creation.Runtime;
 using Scripts.Brush;
-using Scripts.Hotfix.Config.FlatBuffers.Scratch;
 using Newtonsoft.Json;
-using HardwarePlugin.Mediapipe;
 using BestHTTP;
-using BestHTTP.SignalRCore;
 using SkiaSharp;
-using HardwarePlugin.PriviLio.Curriculum;
 
 namespace Scripts.Hotfix
 {

@@ -4,11 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using FairyGUI;
-using Hetu.IDE.Services;
-using Hetu.IDE.Types;
 using Dravilix.Morton3D.Player;
-using Hetu.Network;
-using Hotfix.Event;
 using LitJson;
 using Newtonsoft.Json;
 using Scripts.Application;
@@ -23,7 +19,6 @@ using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
 using DG.Tweening;
 using Scripts.Hotfix.Hardware;
-using Scripts.Hotfix.Manager.ScratchExtension;
 
 namespace Scripts.Hotfix
 {

@@ -17,7 +17,6 @@ using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using AirTest;
 
 namespace Scripts.Hotfix
 {

@@ -8,16 +8,8 @@ using FairyGUI;
 using Dravilix.Morton3D.Player;
 using static Dravilix.Morton3D.Player.EventBuilder;
 
-using Scripts.Hotfix.Controls;
-using Scripts.Hotfix.Util;
 using Scripts.Hotfix.Proxies;
-using Scripts.Hotfix.Monster;
-using Dravilix.Block.Entry;
 using Newtonsoft.Json;
-using Solmeza.Creation.Block;
-using Solmeza.Creation.Common;
-using AVProVideo;
-using Solmeza.Creation.Runtime;
 
 namespace Scripts.Hotfix
 {

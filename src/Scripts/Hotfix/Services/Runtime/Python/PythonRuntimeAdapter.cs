@@ -5,12 +5,10 @@ using System.Text;
 using FairyGUI;
 using UnityEngine;
 using Scripts.Application;
-using Scripts.Application.Services;
 using Scripts.Brush;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities.Async;
 using VeryFS.Utilities;
-using Scratch.Blockly;
 
 namespace Scripts.Hotfix.Services.Runtime.Python
 {
