@@ -189,8 +189,18 @@ namespace Scripts.Hotfix
     /// <summary>
     /// FlatTaskProductModel.ts
     /// </summary>
-    public partial class CodeQuestionTemplate : GamePlayTemplate, ICodeQuestionTemplate
+    public abstract partial class CodeQuestionTemplate : GamePlayTemplate, ICodeQuestionTemplate
     {
+        /// <summary>
+        /// Makes the stage action that plays this question; each code question kind gives its own.
+        /// </summary>
+        public abstract StageElementAction CreateAction(Question q, IPlayer player, int errorCount);
+
+        /// <summary>
+        /// Opens the question's IDE view; each code question kind gives its own.
+        /// </summary>
+        public abstract void ShowQuestionUI();
+
         public CourseProxy CourseProxy { get; set; } =
            VeryFS.Framework.Runtime.MVC.VeryFacade.Instance.RetrieveProxy("CourseProxy") as CourseProxy;
         public AppProxy AppProxy { get; set; } =

@@ -7,6 +7,7 @@ using Question = Dravilix.Morton3D.Player.Question;
 using Dravilix.Morton3D.Runtime;
 using Scripts.Hotfix;
 using UnityEngine;
+using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix {
     /// <summary>

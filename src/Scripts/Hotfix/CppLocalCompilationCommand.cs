@@ -116,7 +116,7 @@ namespace Scripts.Hotfix
         private async FSTask<bool> DownloadLocalCCWin()
         {
             AppProxy appProxy = VeryFacade.Instance.RetrieveProxy("AppProxy") as AppProxy;
-            Dictionary<string, object> properties = appProxy.BuildCommonTrackProperties(isUser: true);
+            Dictionary<string, object> properties = appProxy.BuildCommonTrackProperties(true);
             try
             {
                 Debug.Log("[Local CC] Download win");
@@ -306,10 +306,10 @@ namespace Scripts.Hotfix
         private async FSTask<int> ShowDownloadIntro()
         {
             AppProxy appProxy = VeryFacade.Instance.RetrieveProxy("AppProxy") as AppProxy;
-            Dictionary<string, object> properties = appProxy.BuildCommonTrackProperties(isUser: true);
+            Dictionary<string, object> properties = appProxy.BuildCommonTrackProperties(true);
 
             SensorsDataAPI.Track("u3d_cpp_localcompile_mac_show", properties);
-            var rest = await Facade.ShowWindowAsync("PopupLocalCCInstallIntroView.Universal", new List<String>());
+            var rest = await Facade.ShowWindowAsync("PopupLocalCCInstallIntroView.Universal", new object[] { new List<String>() });
             return rest;
         }
 

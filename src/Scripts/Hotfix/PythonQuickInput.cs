@@ -124,7 +124,7 @@ namespace Scripts.Hotfix
                     // the run.
                     _codeIdeCommonViewController?.StageView?.CloseDiyAndQuickInput();
                     CloseQuickInputView(false);
-                    _codeIdeCommonViewController.StopRun();
+                    _codeIdeCommonViewController.StopRun(true);
                 });
 
                 var btnDownload = quickInputView.GetChild("btn_download");

@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using UnityEngine.Networking;
 using VeryFS.Utilities.Async;
 
 namespace VeryFS.Framework.Runtime
@@ -31,6 +32,25 @@ namespace VeryFS.Framework.Runtime
         public static FSTask AsTask(this AsyncOperation operation)
         {
             return Wait(operation);
+        }
+
+        /// <summary>
+        /// Awaits a web request and hands the request to <paramref name="onUpdate"/> once a frame
+        /// while it runs (for progress, or to abort it), the last time when it has finished.
+        /// </summary>
+        public static FSTask AsTask(this UnityWebRequestAsyncOperation operation, System.Action<UnityWebRequest> onUpdate)
+        {
+            return Wait(WatchRequest(operation, onUpdate));
+        }
+
+        private static IEnumerator WatchRequest(UnityWebRequestAsyncOperation operation, System.Action<UnityWebRequest> onUpdate)
+        {
+            while (!operation.isDone)
+            {
+                onUpdate?.Invoke(operation.webRequest);
+                yield return null;
+            }
+            onUpdate?.Invoke(operation.webRequest);
         }
 
         /// <summary>Lets an engine wait be awaited directly (<c>await new WaitForEndOfFrame()</c>).</summary>
