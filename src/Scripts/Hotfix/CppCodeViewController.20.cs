@@ -90,7 +90,7 @@ namespace Scripts.Hotfix
 
                 // The new judge gets language "7" and older judges get "C++". The flags and the 20
                 // here differ from the ones the JS path sends.
-                sessionKey = await apiRun.RunCppOJCodeSessionKey(this._appProxy.UserId.ToString(), this._appProxy.UserInfo?.nickname,this._cppCodeCommonInfo.ojProblemId,
+                sessionKey = await apiRun.PostRunCodeNew(this._appProxy.UserId.ToString(), this._appProxy.UserInfo?.nickname,this._cppCodeCommonInfo.ojProblemId,
                     textInEditor, this._cppCodeCommonInfo.IsNewOJJudge? "7" : "C++", this.GetOJInputAreaValue(), true, false, 20, this._cppCodeCommonInfo.IsNewOJJudge,  !this._cppCodeCommonInfo.isFreeCreation);
 
                 if (apiRun.errorCode == 0)
@@ -114,7 +114,7 @@ namespace Scripts.Hotfix
                         {
                             await FSTask.Delay(500);
 
-                            await apiRun.RunCppOJCode(sessionKey, true, false, runTimeOut, this._cppCodeCommonInfo.IsNewOJJudge);
+                            await apiRun.GetRunCodeResultEx(sessionKey, true, false, runTimeOut, this._cppCodeCommonInfo.IsNewOJJudge);
 
                             if (string.IsNullOrEmpty(OssHelper.LastOssURL))
                                 OssHelper.LastOssURL = this._cppCodeCommonInfo.draftUrl;
@@ -221,7 +221,7 @@ namespace Scripts.Hotfix
 
             string sessionKey = "";
 
-            sessionKey = await apiRun.RunCppOJCodeSessionKey(this._appProxy.UserId.ToString(),this._appProxy.UserInfo?.nickname, this._cppCodeCommonInfo.questionId,
+            sessionKey = await apiRun.PostRunCodeNew(this._appProxy.UserId.ToString(),this._appProxy.UserInfo?.nickname, this._cppCodeCommonInfo.questionId,
                 code, this._cppCodeCommonInfo.IsNewOJJudge? "7" : "C++", this.GetOJInputAreaValue(), false, true, 0,this._cppCodeCommonInfo.IsNewOJJudge, !this._cppCodeCommonInfo.IsNewOJJudge);
             if (apiRun.errorCode == 0)
             {
@@ -240,7 +240,7 @@ namespace Scripts.Hotfix
                     try
                     {
                         await FSTask.Delay(500);
-                        await apiRun.RunCppOJCode(sessionKey, false, true, 0, false);
+                        await apiRun.GetRunCodeResultEx(sessionKey, false, true, 0, false);
 
                         if (apiRun.errorCode == 0)
                         {

@@ -220,11 +220,11 @@ namespace Scripts.Hotfix
                 {
                     var webApi = WebAPI.Instance;
                     string sessionKey = "";
-                    sessionKey = await webApi.SubmitOJCode(appProxy.UserId.ToString(),
+                    sessionKey = await webApi.PostSubmissionNew(appProxy.UserId.ToString(),
                         appProxy.UserInfo?.nickname,
                         jsCppExJudgingOjId,
                         code,
-                        "C++", isShowError: true, isShowRetryDialog: false, timeoutSeconds: 30, isNewOJJudge: IsNewOJJudge);
+                        "C++", noWait: true, showRetry: false, timeOut: 30, isNewOJJudge: IsNewOJJudge);
                     if (webApi.errorCode == 0)
                     {
                         var data = webApi.requestedData["data"];
@@ -244,7 +244,7 @@ namespace Scripts.Hotfix
                         {
                             try
                             {
-                                await webApi.CheckOJSubmit(sessionKey, isShowError: true, isShowRetryDialog: false, timeoutSeconds: 30, false);
+                                await webApi.GetJudgementResultEx(sessionKey, noWait: true, showRetry: false, timeOut: 30, false);
                                 // Only error code 0 together with the "success" message counts as
                                 // a final verdict. Any other reply is treated as still pending.
                                 if (webApi.errorCode == 0 && webApi.errorMsg == "success")

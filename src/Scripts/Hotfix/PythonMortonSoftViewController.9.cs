@@ -166,7 +166,7 @@ namespace Scripts.Hotfix
             await SaveAsync(false, "AutoSave");
 
             
-            await api.SubmitOJCode(_appProxy.UserId.ToString(), _appProxy.UserInfo?.nickname, _pythonComminInfo.ojProblemId, codeStr, 
+            await api.PostSubmissionNew(_appProxy.UserId.ToString(), _appProxy.UserInfo?.nickname, _pythonComminInfo.ojProblemId, codeStr, 
                 "Python", false, true);
             
             ShowOjWait();
@@ -184,7 +184,7 @@ namespace Scripts.Hotfix
                         try
                         {
                             await FSTask.Delay(500);
-                            await api.CheckOJSubmit(key);
+                            await api.GetJudgementResultEx(key, false);
 
                             // A verdict is accepted only when both the error code is 0 and the
                             // message is exactly "success"; any other reply is logged and polled

@@ -65,6 +65,8 @@ namespace Scripts.Hotfix.Services.Runtime
         Timeout,
         ServerNotRunning,
         Canceled,
+        /// <summary>The server runs but the IDE page did not load in time.</summary>
+        PageNotLoaded,
     }
 
     public enum RuntimeKind

@@ -486,7 +486,7 @@ namespace Scripts.Hotfix.Services.Runtime.Python
                 // Bundled builds read the package from assets, while other builds download it.
                 if(VeryFS.Framework.App.AppDefines.IsUseBundleWeb){
                     var loader = AssetLoader.StartLoad("json/pythonwebcode.bytes");
-                    var ret = await ResourceAsyncExtensions.WaitForCompletion(loader);
+                    var ret = await loader.WaitForCompletion();
                     var textAsset = ret as UnityEngine.TextAsset;
                     if(textAsset == null){
                         Debug.LogError("PythonWeb");
