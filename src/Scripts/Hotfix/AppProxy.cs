@@ -411,7 +411,7 @@ namespace Scripts.Hotfix
                                     // can unlock through any of the three units, while in a group
                                     // of 4 only 101 is checked.
                                     var hasUploaded = await CheckHomeworkUploaded(result[0]);
-                                    a.isUnlock = hasUploaded;
+                                    a.unlock = hasUploaded;
                                     if (result.Length >= group.totalCount)
                                     {
                                         for (int i = 0; i < result.Length; i++)
@@ -421,7 +421,7 @@ namespace Scripts.Hotfix
                                             if (!hasUploaded)
                                             {
                                                 hasUploaded = await CheckHomeworkUploaded(unitId);
-                                                a.isUnlock = hasUploaded;
+                                                a.unlock = hasUploaded;
                                             }
                                         }
 
@@ -440,11 +440,11 @@ namespace Scripts.Hotfix
                             {
                                 // Without a LoginProxy, isUnlock keeps whatever value it had from
                                 // before.
-                                a.isUnlock = loginProxy.IsPayMember;
+                                a.unlock = loginProxy.IsPayMember;
                             }
                         }
 
-                        if (a.isUnlock)
+                        if (a.unlock)
                         {
                             cur++;
                             totalUnlock++;
@@ -461,7 +461,7 @@ namespace Scripts.Hotfix
                         // in every group, except one that was unlocked before and is locked now.
                         if (achievementUnlockDirty)
                         {
-                            if (a.wasUnlock && a.isUnlock == false)
+                            if (a.wasUnlock && a.unlock == false)
                             {
 
                             }
@@ -1049,12 +1049,27 @@ namespace Scripts.Hotfix
         // read; each starts at the value that its first reader expects.
 
         // --- user and session ---
+        // PlayerPrefs keys of the saved login (beside "USERID").
+        public const string TokenKey = "LOGINTOKEN";
+        public const string TeacherModeTokenKey = "TEACHER_MODE_TOKEN";
+        public const string TeacherModeUserID = "TEACHER_MODE_USERID";
+        public const string LOGINPHONE = "LOGINPHONE";
+
+        /// <summary>The registered AppProxy (null before it is registered).</summary>
+        public static AppProxy Instance => VeryFacade.Instance.RetrieveProxy(Name) as AppProxy;
+
         private long userid;
         private static bool isChecking;
         private (string, string, string, string) _variables = ("", "", "", "");
         private bool[] _abTestBatchResult;
         private Dictionary<string, string> _extraHeaders;
         private bool mIsInWhiteList;
+        /// <summary>Wait between two QR-code login checks, in milliseconds.</summary>
+        private int intervalTime = 1000;
+        private FSTimer timer;
+        /// <summary>Optional extension that the online-status report carries (set by the Scratch 2D proxy).</summary>
+        public Func<OnLineStatusExtention> getOnlineStatusExtentionFunc;
+        private string sdkVersion;
 
         // --- analytics: filled once by the tracking setup ---
         private string uuid;
@@ -1107,6 +1122,7 @@ namespace Scripts.Hotfix
         private Dictionary<int, List<(int, JsonData)>> cachedLiveCourseQuizMsg = new Dictionary<int, List<(int, JsonData)>>();
         private Dictionary<int, Dictionary<int, (string, string, int)>> allChaptersNodeCheckpointsDic = new Dictionary<int, Dictionary<int, (string, string, int)>>();
         private Dictionary<int, Dictionary<int, LiveCourseNodeAnswer>> chapterQuizAnswersDic = new Dictionary<int, Dictionary<int, LiveCourseNodeAnswer>>();
+        private Dictionary<int, LiveCourseNodeAnswer> liveCourseAllNodeAnswersDic = new Dictionary<int, LiveCourseNodeAnswer>();
         private Dictionary<int, string> questionIdDic = new Dictionary<int, string>();
         private Dictionary<int, JsonData> draftFileDic = new Dictionary<int, JsonData>();
         private List<AreaCode> codeList = new List<AreaCode>();
@@ -1114,6 +1130,11 @@ namespace Scripts.Hotfix
         private float lastRequestQuestionTime;
         private string _currentLinkTag = "";
         private int _filterSoftPythonCode = -1;
+        private List<UnitItemMoton> unitsData = new List<UnitItemMoton>();
+        private bool countDown;
+        private bool _hasEntered;
+        /// <summary>Avatar URLs that replace entries of the official list, by list index.</summary>
+        private Dictionary<int, string> tempHeadUrlDic = new Dictionary<int, string>();
 
         // --- exams ---
         public ExamMortonData ExamMortonData;
@@ -1137,6 +1158,8 @@ namespace Scripts.Hotfix
         private HomeworkReddot mExamNewCommentData;
         private DateTime beginTime = DateTime.Now;
         private int millisecCostInHomework;
+        /// <summary>Progress shown while a homework is packed and uploaded, in percent.</summary>
+        private int process;
 
         // --- mistakes ---
         /// <summary>Raised whenever one of the mistake counts is set.</summary>
@@ -1144,6 +1167,8 @@ namespace Scripts.Hotfix
         private int _curAllUnCorrectMistakeCount;
         private int _curCorrectMistakeCount;
         public int curLevelAndUnitMistakeCount;
+        /// <summary>Newest change time (utime) among the revised mistakes fetched, or 0.</summary>
+        public long lastModifyTime;
         /// <summary>Uncorrected mistakes per subject id.</summary>
         public Dictionary<int, int> unCorrectMistakeCountDic = new Dictionary<int, int>();
         private Dictionary<int, Dravilix.Morton3D.Player.Question> _allQuestionDic = new Dictionary<int, Dravilix.Morton3D.Player.Question>();
@@ -1154,6 +1179,10 @@ namespace Scripts.Hotfix
         // --- homework and my works ---
         public MyWorkEditContext editHomeworkContext;
         public bool homeworkIsResumeFromUnity;
+        /// <summary>Content of the remark put on a work that has none (a marker, never shown).</summary>
+        public readonly string DefaultOpusRemarkData = "__default_remark__";
+        /// <summary>What is shown in place of that marker ("no remarks yet").</summary>
+        public readonly string DefaultRemarkData = "暂无评语";
         private string currentMyWorkUrl;
         private string teacherAvatar;
         private HomeworkReddot homeworkReddot;
@@ -1165,6 +1194,32 @@ namespace Scripts.Hotfix
         private int voiceIndex;
         private int imageIndex;
         private int textIndex;
+
+        /// <summary>
+        /// Whether an IM message comes from the teacher of the cached class: the sender is
+        /// "teacher:&lt;teacherId&gt;", the form in which messages to the teacher are addressed.
+        /// False while no class info is loaded.
+        /// </summary>
+        public bool IsCurrentTeacherMsg(string sender)
+        {
+            return _classInfo != null && sender == $"teacher:{_classInfo.teacherId}";
+        }
+
+        /// <summary>
+        /// The class's link-mic mark for the current lesson as FetchLinkTagAsync last read it:
+        /// its number (1 means the learner is linked first), or 0 when there is none.
+        /// </summary>
+        public int GetLinkPriority()
+        {
+            return int.TryParse(_currentLinkTag, out var priority) ? priority : 0;
+        }
+
+        /// <summary>The homework data of a unit fetched so far, or null.</summary>
+        public MyWorkUnitData GetUnitData(int unitId)
+        {
+            unitDataDic.TryGetValue(unitId, out var data);
+            return data;
+        }
 
         #endregion
     }
