@@ -11,8 +11,8 @@ using Scripts.Application;
 using Scripts.Hotfix.Proxies;
 using ScratchIDE.Proxy;
 using VeryFS.Framework.App;
+using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using VeryFS.Utilities.Singleton;
 using Window = FairyGUI.Window;
 using UnityObject = UnityEngine.Object;
 

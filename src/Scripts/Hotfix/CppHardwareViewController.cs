@@ -13,12 +13,12 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using VeryFS.Framework.Runtime;
+using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
 using Scripts.Hotfix.Proxies;
 using ZenFulcrum.EmbeddedBrowser;
-using VeryFS.Utilities.Singleton;
 using Dravilix.Morton3D.Player;
 
 namespace Scripts.Hotfix
@@ -54,6 +54,9 @@ namespace Scripts.Hotfix
         private string receiveMsg;
         private float m_check_keyoard_hight_time;
         private CannelTaskQuene onlineCompileTaskQuene;
+
+        /// <summary>Opens the compiling popup, whose answer steers onlineCompileTaskQuene.</summary>
+        public void ShowCompileTipPop() => HardwareCompileTip.Show(Facade, () => onlineCompileTaskQuene, _courseProxy);
         private CannelTaskQuene cppRunTaskQuene;
         private CppHardwareCourseStartInfo _courseStartInfo;
         private GComponent _rootView;
@@ -418,7 +421,7 @@ namespace Scripts.Hotfix
             _quickInput = PythonQuickInput.NewPythonQuickInput(null, this, _rootView, _ideWebviewCom);
 
             //对接python quick input
-            _quickInput.SetEditorStatusFuncName = nameof(SetEditorStatus);
+            _quickInput.SetEditorStatusFuncName = "SetEditorStatus";
 
 
             #region 终端
@@ -504,7 +507,7 @@ namespace Scripts.Hotfix
                 var popuploadingMediator = Facade.RetrieveMediator("PopupLoadingMediator");
                 if (popuploadingMediator != null)
                 {
-                    var view = popuploadingMediator.ViewComponent;
+                    var view = popuploadingMediator.ViewComponent as GObject;
                     if (view != null && view.onStage)
                     {
                         UIUtil.BringViewToFront(view);

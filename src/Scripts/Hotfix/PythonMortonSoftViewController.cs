@@ -177,6 +177,9 @@ if rev_len != 1:
         /// </summary>
         CannelTaskQuene onlineCompileTaskQuene;
 
+        /// <summary>Opens the compiling popup, whose answer steers onlineCompileTaskQuene.</summary>
+        public void ShowCompileTipPop() => HardwareCompileTip.Show(Facade, () => onlineCompileTaskQuene, _courseProxy);
+
         /// <summary>
         /// cpp运行任务队列，限制最大只能有一个任务;
         /// </summary>

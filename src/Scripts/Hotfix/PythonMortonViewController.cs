@@ -216,6 +216,9 @@ namespace Scripts.Hotfix
         private byte[] ControlBoardResetBytes;
         private string ControlBoardResetBase64String;
         private CannelTaskQuene onlineCompileTaskQuene;
+
+        /// <summary>Opens the compiling popup, whose answer steers onlineCompileTaskQuene.</summary>
+        public void ShowCompileTipPop() => HardwareCompileTip.Show(Facade, () => onlineCompileTaskQuene, _courseProxy);
         private CannelTaskQuene cppRunTaskQuene;
         private string receiveMsg;
         private float m_check_keyoard_hight_time;

@@ -20,7 +20,7 @@ namespace Scripts.Hotfix
         /// be set before that call. The webview's default size and position are saved after it so
         /// the quick input can later restore the layout.
         /// </summary>
-        public static PythonQuickInput NewPythonQuickInput(PythonMortonSoftViewController ideSoftViewController, ScratchViewController ideViewController, GComponent rootView, GImage _ideWebviewCom, ICodeIdeMediator mediator)
+        public static PythonQuickInput NewPythonQuickInput(PythonMortonSoftViewController ideSoftViewController, ScratchViewController ideViewController, GComponent rootView, GImage _ideWebviewCom, ICodeIdeMediator mediator = null)
         {
             var pythonQuickInput = new PythonQuickInput();
             pythonQuickInput.isSoft = ideSoftViewController != null;
