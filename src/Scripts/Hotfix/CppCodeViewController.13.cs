@@ -12,6 +12,7 @@ using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
+using VeryFS.Utilities.Async;
 using Scripts.Hotfix.Proxies;
 
 namespace Scripts.Hotfix

@@ -157,7 +157,7 @@ namespace Scripts.Hotfix
 
 				if (!VeryFS.Framework.Runtime.AudioModule.IsSoundExists(normalizedUrl))
 				{
-					byte[] index = await VeryFS.Utilities.WebRequestUtil.DownLoadFile(normalizedUrl, null, false, "H5Entry");
+					byte[] index = await WebRequestUtil.DownLoadFile(normalizedUrl, null, false, "H5Entry");
 					// A download is kept only if the button still exists and no newer URL has been
 					// requested. An empty or null download is a failure and stops playback.
 					if (_btnJinNang != null && _h5EntryAudioUrl == normalizedUrl)
@@ -211,14 +211,14 @@ namespace Scripts.Hotfix
             // JS2ojError and never against OjSuccess.
             if (isJsToOJMode)
             {
-                pei.errorType = Dravilix.Morton3D.Player.CPP.PythonErrorType.JS2ojError;
+                pei.errorType = PythonErrorType.JS2ojError;
                 pei.jsEngineErrorInfo = jsEngineInfo;
             }
             var splitChar = "[^|^]";
 			var asb = QueryCachedCommitAnswerParamBuilder(true);
 			// On a submit that succeeded, any error text from the backend is dropped, which sends
 			// the flow to the success branch below.
-			if (!isRun && pei.errorType == Dravilix.Morton3D.Player.CPP.PythonErrorType.OjSuccess && !string.IsNullOrEmpty(pei.errorInfo))
+			if (!isRun && pei.errorType == PythonErrorType.OjSuccess && !string.IsNullOrEmpty(pei.errorInfo))
 			{
 				pei.errorInfo = string.Empty;
 				IL2Log.LogOnline($"后端在提交成功 的情况下  有些题型会返回报错  这种情况不当做报错处理 {pei.errorInfo}", null);
@@ -260,7 +260,7 @@ namespace Scripts.Hotfix
 						}
 						else
 						{
-							var isSuccess = (pei.errorType == Dravilix.Morton3D.Player.CPP.PythonErrorType.OjSuccess &&
+							var isSuccess = (pei.errorType == PythonErrorType.OjSuccess &&
 								string.IsNullOrEmpty(pei.errorInfo));
 
 							var msgType = isSuccess ? CppCodeMessageType.Normal : (isRegexError ? CppCodeMessageType.softwareRegError : CppCodeMessageType.softwareError);
@@ -428,7 +428,7 @@ namespace Scripts.Hotfix
 				pei.ojCompileRunState = isRun ? OJCompileRunState.judging : OJCompileRunState.compileSuccess;
 				if (!isOnlyPrint)
 				{
-					if (_isEditHomework && pei.errorType == Dravilix.Morton3D.Player.CPP.PythonErrorType.OjSuccess)
+					if (_isEditHomework && pei.errorType == PythonErrorType.OjSuccess)
 					{
 						// 编辑器编辑作业OJ通过时，自动关闭编辑器交还作业编辑回调
 						QuitIDE(ScratchViewController.ScratchExitAction.FinishHomework);

@@ -8,6 +8,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using VeryFS.Utilities;
+using VeryFS.Utilities.Async;
 using static Dravilix.Morton3D.Player;
 
 

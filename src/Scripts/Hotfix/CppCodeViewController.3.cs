@@ -417,7 +417,7 @@ namespace Scripts.Hotfix
 
             if (!isSyntaxCheckReady && GlobalDefine.IsUseNewLoading)
             {
-                Hotfix.Facade.ShowHint("语法判定中....");
+                Facade.ShowHint("语法判定中....");
                 return;
             }
             
@@ -425,7 +425,7 @@ namespace Scripts.Hotfix
             {
                 if (!scratchIdeIsReady)
                 {
-                    Hotfix.Facade.ShowHint("等待舞台区加载完成....");
+                    Facade.ShowHint("等待舞台区加载完成....");
                     return;
                 }
             } 
