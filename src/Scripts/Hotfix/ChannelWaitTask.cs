@@ -11,7 +11,7 @@ namespace Scripts.Hotfix
         /// The wait time in seconds is boxed into inObject and unboxed as a float in ExecTask, so
         /// it must stay a float.
         /// </summary>
-        public ChannelWaitTask(float sec, Action<int> t) : base(t)
+        public ChannelWaitTask(float sec, Action<int> t = null) : base(t)
         {
             inObject = sec;
         }

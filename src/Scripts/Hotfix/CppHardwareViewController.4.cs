@@ -184,7 +184,7 @@ namespace Scripts.Hotfix {
                   task1.CodeLineCount = codeLineCount;
                   task1.SetInPinValue(option);
 
-                  ChannelWaitTask waitD1 = new ChannelWaitTask(time: 0.5f);
+                  ChannelWaitTask waitD1 = new ChannelWaitTask(0.5f);
                   // 第二步： C3文件传输
                   ChannelDownloadBinTask task2 = new ChannelDownloadBinTask(v => {
                       var data = new JsonData();
@@ -193,7 +193,7 @@ namespace Scripts.Hotfix {
                       data["tip"] = "说明：编译代码需要连接网络，请保持网络顺畅，完成前请勿操作硬件";
                       Facade.SendNotificationImmediately("EVT_ONLINE_COMPILE_PROGRESS", data);
                   });
-                  ChannelWaitTask waitD2 = new ChannelWaitTask(time: 0.5f);
+                  ChannelWaitTask waitD2 = new ChannelWaitTask(0.5f);
 
                   ChannelInitDeviceTask task3_0 = new ChannelInitDeviceTask(v => {
                       var d = new JsonData();
@@ -602,7 +602,7 @@ namespace Scripts.Hotfix {
             if (_closing) return;
             if (!string.IsNullOrEmpty(error)) {
                 List<MixElement> mixElements = new List<MixElement>();
-                mixElements.Add(new MixElementTxt(EImgTxtElementType.Txt, 0, error, fontSize: 26, lineGap: 5));
+                mixElements.Add(new MixElementTxt(EImgTxtElementType.Txt, 0, error, fSize: 26, lineSpacing: 5));
                 Facade.ShowWindowAsync("PopupTextView.Common", new object[] { mixElements, "提示", "确 定", "TransferError", error }, true);
             }
         }
