@@ -151,7 +151,7 @@ namespace Scripts.Hotfix
                 }
 
                 await _this.RunJSErrorOJCode(isSuccess => _this.StopRun(false), _this.curRunStudentCodeStr, totalCompileCode, totalCompileStartRowNum,
-                    isShowJsError: true, jsErrorMsg: tempErrorMsg);
+                    isJsToOJMode: true, jsEngineErrorInfo: tempErrorMsg);
                 _this.CalculateOJListHeight();
             }
             catch (Exception ex)

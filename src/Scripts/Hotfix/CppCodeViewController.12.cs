@@ -53,7 +53,7 @@ namespace Scripts.Hotfix
                 // Exam papers and free-creation work are not saved from here.
                 if (!IsExamPaper() && !_cppCodeCommonInfo.isFreeCreation)
                 {
-                    await SaveAsync(false, cancellationToken:null,true,"");
+                    await SaveAsync(false, null, true, "");
                 }
                 UIUtil.EndCaptureWebView(WEBVIEW_UPLOAD_CONTEXT);
                 CombineErrorToTerminalAndErrorBox(paramListStr,false,false);
@@ -61,7 +61,7 @@ namespace Scripts.Hotfix
             }
             if (!IsExamPaper() && !_cppCodeCommonInfo.isFreeCreation)
             {
-                await SaveAsync(false, cancellationToken:null,true,"");
+                await SaveAsync(false, null, true, "");
             }
             // The new judge takes the language id "7" and the old one takes "C++"; the same flag
             // also sets the polling limits below.
@@ -305,7 +305,7 @@ namespace Scripts.Hotfix
             StopRun(false);
             if (!_cppCodeCommonInfo.isFreeCreation)
             {
-                await SaveAsync(false, cancellationToken:null,true,"");
+                await SaveAsync(false, null, true, "");
             }
             var isRight = this.GetIsRightStatus(true);
 

@@ -369,12 +369,12 @@ namespace Scripts.Hotfix
                 var eventName = args.TryGetValue("param1", out var p1) ? p1 : string.Empty;
                 var param = args.TryGetValue("param2", out var p2) ? p2 : string.Empty;
                 IL2Log.LogOnline($"window.OnCppEvent eventName={eventName} param={param}", TAG);
-                CheckSpecialMagic(eventName, param, magicParamIdx: "code.param");
+                CheckSpecialMagic(eventName, param, "code.param");
             }else if (path == "window.SendMessageToU3d") {
                 var eventName = args.TryGetValue("param1", out var p1) ? p1 : string.Empty;
                 var param = args.TryGetValue("param2", out var p2) ? p2 : string.Empty;
                 IL2Log.LogOnline($"window.SendMessageToU3d event={eventName} param={param}", TAG);
-                CheckSpecialMagic(eventName, param, magicParamIdx: "h5.param");
+                CheckSpecialMagic(eventName, param, "h5.param");
             }
         }
 

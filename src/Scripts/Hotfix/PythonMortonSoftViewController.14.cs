@@ -129,7 +129,7 @@ namespace Scripts.Hotfix {
                         {
                             EnsureSetSubmitBtnSaving(true);
                             bool isGoldCheckOut = IsGoldRewardUnit();
-                            this.Facade.ShowWindowAsync("PopupUpload.Morton", !isGoldCheckOut, async: !isGoldCheckOut);
+                            this.Facade.ShowWindowAsync("PopupUpload.Morton", new object[] { !isGoldCheckOut }, !isGoldCheckOut);
                             SaveHomeworkByType(EventBuilder.EventType.None, _isEditHomework); //提交作业不压关卡状态
                             CourseProxy.Stop_SW(false);
                             return;

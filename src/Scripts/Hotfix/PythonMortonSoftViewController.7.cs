@@ -308,7 +308,7 @@ namespace Scripts.Hotfix
                     PrintToTerminal(errorMsg, true);
                     // When the after-play check yields a tip, it is appended to the piece list and
                     // shown together with the error text.
-                    string tipMessage = _pythonComminInfo.CheckRegAfterPlay(code, printError: false);
+                    string tipMessage = _pythonComminInfo.CheckRegAfterPlay(code, false);
                     if (!string.IsNullOrEmpty(tipMessage))
                     {
                         var tipPiece = new CodeCommonPiece();

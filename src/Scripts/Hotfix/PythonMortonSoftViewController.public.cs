@@ -27,11 +27,11 @@ namespace Scripts.Hotfix
 
         public async void OnClickReset()
         {
-            if (!CheckIdeIsReady(isShowMessage: true))
+            if (!CheckIdeIsReady(true))
             {
                 return;
             }
-            StopRun(isDontShowTip: false);
+            StopRun(false);
             var content = _isEditHomework ? "确定要重做吗？" : "要恢复到预置代码吗？";
             var ret = await UIModule.MsgBox("提示", content);
             if (ret == 1)
@@ -79,7 +79,7 @@ namespace Scripts.Hotfix
                 return;
             }
 
-            StopRun(isDontShowTip: false);
+            StopRun(false);
             UIModule.ShowModalWait();
             CourseProxy.Start_SW();
             ClearConsole();
@@ -465,7 +465,7 @@ namespace Scripts.Hotfix
 
         public void CloseSelectCode(int index)
         {
-            StopRun(isDontShowTip: false);
+            StopRun(false);
             // The editor text is saved before the tab is removed, so closing a tab keeps its
             // unsaved edits in memory.
             SaveEditingStrToMem(curOpenFileName, () =>

@@ -282,7 +282,7 @@ namespace Scripts.Hotfix
                     string.IsNullOrWhiteSpace(await GetEditorString());
             }
             
-            s1 = Encoding.UTF8.GetString(await WebRequestUtil.DownLoadFile(_courseStartInfo.draftUrl, null, isShowTip: false));
+            s1 = Encoding.UTF8.GetString(await WebRequestUtil.DownLoadFile(_courseStartInfo.draftUrl, null, false));
             s2 = await GetEditorString();
              
             a = s1.GetHashCode();
@@ -322,7 +322,7 @@ namespace Scripts.Hotfix
             // from this save. An empty value means the save produced no upload and nothing is
             // submitted.
             _courseStartInfo.draftUrl = string.Empty;
-            await SaveAsync(fromAppbackHome: true);
+            await SaveAsync(true);
             if (string.IsNullOrEmpty(_courseStartInfo.draftUrl))
                 return;
 

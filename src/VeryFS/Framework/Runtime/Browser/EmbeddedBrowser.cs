@@ -28,11 +28,18 @@ namespace VeryFS.Framework.Runtime
             Transparent = transparent;
         }
 
-        /// <summary>Makes a web view in <paramref name="host"/> and loads <paramref name="url"/>.</summary>
-        public static EmbeddedBrowser Create(string url, GObject host, bool transparent = false, bool keepAlive = false, bool isNews = false)
+        /// <summary>
+        /// Makes a web view in <paramref name="host"/> and loads <paramref name="url"/>; with
+        /// <paramref name="isVisible"/> false the view starts hidden (<see cref="SetVisible"/>).
+        /// </summary>
+        public static EmbeddedBrowser Create(string url, GObject host, bool transparent = false, bool keepAlive = false, bool isNews = false, bool isVisible = true)
         {
             EmbeddedBrowser browser = new EmbeddedBrowser(host, transparent);
             browser.KeepAlive = keepAlive;
+            if (!isVisible)
+            {
+                browser.SetVisible(false);
+            }
             if (!string.IsNullOrEmpty(url))
             {
                 browser.LoadURL(url);
