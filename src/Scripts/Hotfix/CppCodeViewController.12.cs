@@ -65,7 +65,7 @@ namespace Scripts.Hotfix
             }
             // The new judge takes the language id "7" and the old one takes "C++"; the same flag
             // also sets the polling limits below.
-            string result = await api.SubmitOJCode(_appProxy.UserId.ToString(),
+            string result = await api.PostSubmissionNew(_appProxy.UserId.ToString(),
                 _appProxy.UserInfo?.nickname, _cppCodeCommonInfo.ojProblemId, jsonData,
                 _cppCodeCommonInfo.IsNewOJJudge ? "7" : "C++",
                 false, true, 20, _cppCodeCommonInfo.IsNewOJJudge,!_cppCodeCommonInfo.isFreeCreation);
@@ -90,13 +90,13 @@ namespace Scripts.Hotfix
                     try
                     {
                         await FSTask.Delay(500);
-                        await api.CheckOJSubmit(sessionKey, false,true, checkInternal, _cppCodeCommonInfo.IsNewOJJudge );
+                        await api.GetJudgementResultEx(sessionKey, false,true, checkInternal, _cppCodeCommonInfo.IsNewOJJudge );
                         // Only a success message ends polling with a verdict; any other reply is
                         // logged and retried until the limit.
                         if (api.errorCode == 0 && api.errorMsg == "success")
                         {
                             var data = api.requestedData["data"];
-                            ParseOJLocalResult(data);
+                            ParseOJLocalResult(data, false, false);
                             UIUtil.EndCaptureWebView(WEBVIEW_UPLOAD_CONTEXT);
                             return null;
                         }

@@ -360,7 +360,7 @@ namespace Scripts.Hotfix
                             isReset = true;
                         }
                     });
-                    await TimeOutCheck(() => isReset);
+                    await TimeOutCheck(() => isReset, 30f, 10);
                     await SetEditorString(isReset ? resetCode : defaultCodeFromServer);
                 }
                 else

@@ -626,7 +626,7 @@ namespace Scripts.Hotfix
                         if (this._cppCodeCommonInfo.isFreeCreation)
                         {
                             var proxy = VeryFacade.Instance.RetrieveProxy(FreeCreationProxy.NAME) as FreeCreationProxy;
-                            UniversalEventTrack.TrackPythonSoftFreeCreationRunFinish(proxy.CurCreationModel);
+                            UniversalEventTrack.TrackPythonSoftFreeCreationRunFinish(proxy.CurCreationModel, "");
                         }
                     });
 
@@ -643,7 +643,7 @@ namespace Scripts.Hotfix
             });
             RunSuccessTimes++;
 
-            this._cppCodeCommonInfo.cppCodeRunInfo.SetData(cppCommonInfo, CppCodeRunState.Success, "");
+            this._cppCodeCommonInfo.cppCodeRunInfo.SetData(cppCommonInfo, CppCodeRunState.Success, "", CppCodeMessageType.Normal);
             asb.SetIsRight(2);
             //答案提交
             asb.SetSaveType(1);

@@ -428,7 +428,7 @@ namespace Scripts.Hotfix
                 // Marks the page as fully loaded before the cached popups are replayed, so they
                 // are handled in the loaded state.
                 isFullWebLoaded = true;
-                HandleBrowserState();
+                HandleBrowserState(false);
 
                 await CacheHandlePopupShow();
 

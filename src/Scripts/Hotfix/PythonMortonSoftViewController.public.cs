@@ -329,7 +329,7 @@ namespace Scripts.Hotfix
 
         public async FSTask CacheEditingCode()
         {
-            await SaveEditingStrToMem();
+            await SaveEditingStrToMem(curOpenFileName);
         }
 
         public void RenameFile(string sourceFileName, string destFileName)

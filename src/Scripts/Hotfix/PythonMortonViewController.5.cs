@@ -115,7 +115,7 @@ namespace Scripts.Hotfix
 	        {
 		        IMHelper.Instance.SendHeartBeat = true;
 		        IMHelper.Instance.ClassId = unit.classId;
-		        await _appProxy.GetOnlineStatus(unit.classId, null, null);
+		        await _appProxy.GetOnlineStatus(unit.classId);
 	        }
 	        try
 	        {

@@ -208,12 +208,15 @@ namespace VeryFS.Framework.Runtime
 
         // ----- showing -----
 
-        public void SetVisible(bool visible)
+        /// <summary>Shows or hides the view; false when there is no host object to show it in.</summary>
+        public bool SetVisible(bool visible)
         {
-            if (Img != null)
+            if (Img == null)
             {
-                Img.visible = visible;
+                return false;
             }
+            Img.visible = visible;
+            return true;
         }
 
         public void SetVisibleAlpha(float alpha)

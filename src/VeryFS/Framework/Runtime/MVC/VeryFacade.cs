@@ -285,6 +285,15 @@ namespace VeryFS.Framework.Runtime.MVC
             return await hidden;
         }
 
+        /// <summary>
+        /// As <see cref="ShowWindowAsync(string, object[], bool)"/> with the arguments listed one by
+        /// one (a modal popup), e.g. <c>ShowWindowAsync("PopupUploadResult.Morton", 0)</c>.
+        /// </summary>
+        public FSTask<int> ShowWindowAsync(string viewName, params object[] args)
+        {
+            return ShowWindowAsync(viewName, args, true);
+        }
+
         /// <summary>Whether the view <paramref name="viewName"/> is showing.</summary>
         public bool IsViewShowing(string viewName)
         {
