@@ -23,6 +23,7 @@ using Object = System.Object;
 using Scripts.Hotfix;
 using FairyGUI.Utils;
 using Newtonsoft.Json.Linq;
+using Storage;
 
 namespace Scripts.Hotfix
 {

@@ -16,6 +16,7 @@ using DG.Tweening;
 using Scripts.Hotfix.Hardware;
 using VeryFS.Framework.App;
 using VeryFS.Utilities.Async;
+using Cysharp.Threading.Tasks;
 
 namespace Scripts.Hotfix
 {
