@@ -293,7 +293,7 @@ namespace Scripts.Hotfix
 
         protected async FSTask StartJsCcExJudging(string code)
         {
-            await cppExJudging.RunExJudging(code);
+            await RunJsCcExJudging(code);
         }
 
         private async void CppJsExJudgingPassAciton()
