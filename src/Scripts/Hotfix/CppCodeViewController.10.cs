@@ -5,6 +5,7 @@ using FairyGUI;
 
 using VeryFS.Creation.Runtime;
 using VeryFS.Framework.Runtime;
+using VeryFS.Framework.App;
 using UnityEngine;
 using ZenFulcrum.EmbeddedBrowser;
 using UnityEngine.UI;
