@@ -63,7 +63,7 @@ namespace Scripts.Hotfix
 
             await UIUtil.BeginCaptureWebView(WEBVIEW_UPLOAD_CONTEXT);
             
-            Facade.SendNotification(EVT.EVT_PYTHON_HIDE_FILESYSTEM_TREE);
+            Facade.SendNotification(HotEvents.EVT_PYTHON_HIDE_FILESYSTEM_TREE);
            
             SendPassSensor();
             OnCodeResultPass();

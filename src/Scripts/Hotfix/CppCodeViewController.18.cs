@@ -35,7 +35,7 @@ namespace Scripts.Hotfix
         }
 
         //浏览器中设置是否显示
-        async FSTask ResetBrowerVisible()
+        public async FSTask ResetBrowerVisible()
         {
             if (_ideBrowser == null)
             {

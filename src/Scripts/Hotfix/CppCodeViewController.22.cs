@@ -9,7 +9,7 @@ using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using static Dravilix.Morton3D.Player;
+using Dravilix.Morton3D.Player;
 
 
 namespace Scripts.Hotfix

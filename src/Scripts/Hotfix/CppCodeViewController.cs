@@ -829,6 +829,11 @@ namespace Scripts.Hotfix
         protected bool hasSetCursorDefault = false;
         private float turtleComStandardRate = 0;
         private CPPCommonInfo _cppCodeCommonInfo;
+
+        /// <summary>The code-only C++ IDE has no board to download to, so the button does nothing here.</summary>
+        public void OnClickBtnDownload()
+        {
+        }
         private List<string> openCodePages = new List<string>();
         private Dictionary<string, string> nameAndCodeDic = new Dictionary<string, string>();
         private Controller gRunState, ideModeController, ideModeRootController, terminalSizeController, _titleBarNodeTypeController;

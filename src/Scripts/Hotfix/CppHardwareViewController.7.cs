@@ -401,7 +401,7 @@ namespace Scripts.Hotfix
         public async FSTask SetFontSize(FontSize fntSize)
         {
             // Font size is applied only after the code webview has reported a successful load.
-            while (_ideBrowser != null && _ide_code_webview_load_succeed == false)
+            while (_ideBrowser != null && _ideBrowser.IsLoaded == false)
             {
                 await FSTask.Delay(100);
             }

@@ -5,7 +5,6 @@ using FairyGUI;
 using VeryFS.Utilities.Async;
 using Dravilix.Morton3D.Player;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Framework.Runtime.Utils.File;
 using VeryFS.Framework.Runtime;
 #if ENABLE_HT_BLOCK
 using HT.Assets;

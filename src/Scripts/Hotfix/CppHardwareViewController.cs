@@ -26,6 +26,12 @@ namespace Scripts.Hotfix
     public partial class CppHardwareViewController : ScratchMortonViewController
     {
         private const string TAG = "CppHardwareViewController";
+
+        /// <summary>Writes a debug line to the log, tagged with this view's name.</summary>
+        private static void LOGD(string message)
+        {
+            UnityEngine.Debug.Log($"[{TAG}] {message}");
+        }
         // web ide 对应提供给 scratch 的浏览器名
         private const string BrowserDisplayName = "#browser#";
         private const int WEBVIEW_CHANGEFONT_CONTEXT = 1;

@@ -56,7 +56,7 @@ namespace Scripts.Hotfix
                     var curTask = onlineCompileTaskQuene.GetCurrentTask();
                     // Waits for the current task to finish winding down, so the elapsed time read
                     // below covers the whole cancelled step.
-                    await FSTask.When(() => curTask.IsDone);
+                    await FSTask.When(() => curTask.isFinish);
                     // Compile and bin download are both recorded as a server compile cancel, using
                     // the queue's total time; a transfer is recorded as a hardware download
                     // cancel, using only that task's time.

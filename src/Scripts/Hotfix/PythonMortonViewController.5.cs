@@ -103,7 +103,7 @@ namespace Scripts.Hotfix
                     break;
             }
 
-            this.SetBrowserTitle(_ideBrowser, "ide");
+            UIUtil.SetBrowserTitle(_ideBrowser, "ide");
             this.InitBrowserEx(_ideBrowser);
             
             var fontSizeKey = _fontSize == FontSize.Big? "big":
