@@ -260,6 +260,72 @@ namespace Scripts.Hotfix
             return datas;
         }
         #endregion
+
+        /// <summary>
+        /// Registers the editor page's calls that keep Unity's focus flag and IME position in step
+        /// with the editor.
+        /// </summary>
+        private void InitBrowserEx(EmbeddedBrowser browser)
+        {
+            browser.RegisterFunction("window.EditorFocus", args =>
+            {
+                isIdeFocus = true;
+                Facade.SendNotification("EVT_PYTHON_IDE_FOCUS");
+                _quickInput?.OnEditorFocus();
+            });
+
+            browser.RegisterFunction("window.OnEditorBlur", args =>
+            {
+                isIdeFocus = false;
+            });
+
+            browser.RegisterFunction("window.UpdateEditorCursorPos", args =>
+            {
+                // The page sends a JSON array whose first element is the "x,y" string.
+                JsonData jd = JsonMapper.ToObject(args.AsJSON);
+                UpdateEditorCursorPos(jd[0].ToString());
+            });
+        }
+
+        /// <summary>
+        /// pos is "x,y" as fractions of the web view's size, moved to a centred origin (x=0.5
+        /// gives 0) and turned into screen space for the IME's composition window.
+        /// </summary>
+        private void UpdateEditorCursorPos(string pos)
+        {
+            string[] poss = pos.Split(',');
+            if (poss.Length == 2)
+            {
+                float x = float.Parse(poss[0]);
+                float y = float.Parse(poss[1]);
+                Vector2 po = _ideWebviewCom.LocalToGlobal(new Vector2(
+                    x * _ideWebviewCom.width - _ideWebviewCom.width / 2,
+                    y * _ideWebviewCom.height - _ideWebviewCom.height / 2));
+                Input.compositionCursorPos = po;
+            }
+        }
+
+        /// <summary>
+        /// Asks the editor page for its text; without a browser, or when the call throws, the
+        /// callback gets an empty string.
+        /// </summary>
+        private void GetCodes(Action<string> callback)
+        {
+            try
+            {
+                if (_ideBrowser == null)
+                {
+                    callback?.Invoke(string.Empty);
+                    return;
+                }
+                _ideBrowser.EvaluateJavaScript("GetEditorValue()", codes => callback?.Invoke(codes));
+            }
+            catch (Exception e)
+            {
+                Debug.LogErrorFormat("GetCodes exception {0}", e.ToString());
+                callback?.Invoke(string.Empty);
+            }
+        }
         
         private async FSTask<string> GetEditorString()
         {
