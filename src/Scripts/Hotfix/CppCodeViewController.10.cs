@@ -5,6 +5,7 @@ using FairyGUI;
 
 using VeryFS.Creation.Runtime;
 using VeryFS.Framework.Runtime;
+using VeryFS.Framework.App;
 using UnityEngine;
 using ZenFulcrum.EmbeddedBrowser;
 using UnityEngine.UI;
@@ -18,9 +19,7 @@ using VeryFS.Creation;
 using VeryFS.Utilities;
 using ScratchIDE.Proxy;
 using Scripts.Application;
-using UniScratch;
 using LitJson;
-using MessageType = ScratchIDE.Proxy.MessageType;
 
 namespace Scripts.Hotfix
 {

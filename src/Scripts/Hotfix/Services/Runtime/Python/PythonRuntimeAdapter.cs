@@ -5,12 +5,10 @@ using System.Text;
 using FairyGUI;
 using UnityEngine;
 using Scripts.Application;
-using Scripts.Application.Services;
 using Scripts.Brush;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities.Async;
 using VeryFS.Utilities;
-using Scratch.Blockly;
 
 namespace Scripts.Hotfix.Services.Runtime.Python
 {
@@ -488,7 +486,7 @@ namespace Scripts.Hotfix.Services.Runtime.Python
                 // Bundled builds read the package from assets, while other builds download it.
                 if(VeryFS.Framework.App.AppDefines.IsUseBundleWeb){
                     var loader = AssetLoader.StartLoad("json/pythonwebcode.bytes");
-                    var ret = await ResourceAsyncExtensions.WaitForCompletion(loader);
+                    var ret = await loader.WaitForCompletion();
                     var textAsset = ret as UnityEngine.TextAsset;
                     if(textAsset == null){
                         Debug.LogError("PythonWeb");
