@@ -89,8 +89,8 @@ namespace Scripts.Hotfix
             { LiteProtoErr.ANS_ERR_SNED_FAIL, "发送失败" },
             { LiteProtoErr.ANS_ERR_DISCONNECT, "设备已断开连接" },
         };
-        public CodeIDEType CodeIdeType = CodeIDEType.Morec;
-        public CppIDEType CppIdeType = CppIDEType.Pangu;
+        public CodeIDEType CodeIdeType = CodeIDEType.None;
+        public CppIDEType CppIdeType = CppIDEType.None;
         public GeneGuideType curGuideType = GeneGuideType.None;
 
         public DateTime StartDate { get; set; }
