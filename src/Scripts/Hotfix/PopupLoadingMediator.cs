@@ -37,7 +37,7 @@ namespace Scripts.Hotfix
         }
     }
 
-    [MVC.View(prefabName = "PopupLoading.Common")]
+    [View("PopupLoading.Common")]
     public class PopupLoadingMediator : VeryMediator
     {
         public const string Name = "PopupLoadingMediator";

@@ -18,7 +18,7 @@ namespace Scripts.Hotfix
     /// Same loading screen as PopupLoadingMediator but driven by its own notification names,
     /// without download tracking or a return button.
     /// </summary>
-    [MVC.View(prefabName = "PopupLoadingMulti.MultiWindowMain")]
+    [View("PopupLoadingMulti.MultiWindowMain")]
     public class PopupLoadingMultiMainMediator : VeryMediator
     {
         public override string MediatorName => "PopupLoadingMultiMainMediator";

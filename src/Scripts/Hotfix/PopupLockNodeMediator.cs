@@ -285,7 +285,7 @@ namespace Scripts.Hotfix
                 {
                     if (currentMsgBox != null && currentMsgBox.data is string value && value == "exit")
                     {
-                        FairyGUI.GRoot.inst.BringToFront(popup.Component);
+                        FairyGUI.GRoot.inst.BringToFront(popup.Window);
                     }
                 }
                 else

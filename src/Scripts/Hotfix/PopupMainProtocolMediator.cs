@@ -9,7 +9,7 @@ using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix
 {
-    [MVC.View(prefabName = "PopupMainProtocol.Main")]
+    [View("PopupMainProtocol.Main")]
     public class PopupMainProtocolMediator : VeryMediator
     {
         GComponent _mainView;

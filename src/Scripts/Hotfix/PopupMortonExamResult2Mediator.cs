@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using Dravilix.Morton3D.Player;
 using AudioModule = VeryFS.Framework.Runtime.AudioModule;
-using Scratch = Dravilix.Morton3D.Player.Scratch;
 using Hetu.IDE;
 using LitJson;
 using UnityEngine;

@@ -8,7 +8,6 @@ using VeryFS.Framework.Utility;
 using System;
 using Dravilix.Morton3D.Player;
 using AudioModule = VeryFS.Framework.Runtime.AudioModule;
-using Scratch = Dravilix.Morton3D.Player.Scratch;
 using Hetu.IDE;
 using LitJson;
 using UnityEngine;

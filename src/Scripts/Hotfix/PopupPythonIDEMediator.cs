@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
 using FairyGUI;
-using Googol.Events;
 using LitJson;
 using PureMVC.Interfaces;
 using Scripts.Application;
-using Scripts.Runtime.UI.HotUpdate;
 using UnityEngine;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using AppConst = VeryFS.HotReload.Common.AppConst;
 
 namespace Scripts.Hotfix
 {

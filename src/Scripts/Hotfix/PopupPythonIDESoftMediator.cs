@@ -141,7 +141,7 @@ namespace Scripts.Hotfix {
             ViewCom = ViewComponent;
             // Clicking this window does not raise it above other windows, so its stacking is left
             // to the layer notifications it handles.
-            this.ViewComponent.bringToFontOnClick = false;
+            (this.ViewComponent as VeryFS.Framework.Runtime.PopupWindow).bringToFontOnClick = false;
             (ViewComponent as VeryFS.Framework.Runtime.PopupWindow).onShowAnimation = (pop) => {
             };
             this.ViewComponent.MakeFullScreen();

@@ -685,7 +685,7 @@ namespace Scripts.Hotfix
                 {
                     titleCopy.textFormat = title.textFormat;
                     titleCopy.color = title.color;
-                    titleCopy.SetPosition(0, title.position.y);
+                    titleCopy.SetPosition(0, title.position.y, 0);
                 }
                 title.text = content;
                 titleCopy.text = content;

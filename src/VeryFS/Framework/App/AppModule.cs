@@ -161,5 +161,16 @@ namespace VeryFS.Framework.App
             CurrentScene = sceneName;
             await SceneManager.LoadSceneAsync(sceneName, LoadSceneMode.Single).AsTask();
         }
+
+        /// <summary>
+        /// Loads the prefab at <paramref name="url"/> and makes an instance of it; completes with
+        /// null if the prefab was not found.
+        /// </summary>
+        public static async FSTask<GameObject> CreatePrefabInstance(string url)
+        {
+            AssetLoader loader = AssetLoader.StartLoad(url);
+            GameObject prefab = await loader.WaitForCompletion() as GameObject;
+            return prefab != null ? UnityEngine.Object.Instantiate(prefab) : null;
+        }
     }
 }

@@ -257,6 +257,15 @@ namespace VeryFS.Framework.Runtime.MVC
         }
 
         /// <summary>
+        /// Shows the popup <paramref name="viewName"/> with the one argument
+        /// <paramref name="arg"/> (see the overload with an argument list).
+        /// </summary>
+        public FSTask<int> ShowWindowAsync(string viewName, object arg, bool modal = true)
+        {
+            return ShowWindowAsync(viewName, new object[] { arg }, modal);
+        }
+
+        /// <summary>
         /// Shows the popup <paramref name="viewName"/> with its mediators registered with
         /// <paramref name="args"/>; completes with the popup's result when it hides (-1 if the view
         /// cannot be opened: no mediator is registered for it; 0 at once for a view that is not a

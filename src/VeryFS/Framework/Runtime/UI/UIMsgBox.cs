@@ -14,10 +14,14 @@ namespace VeryFS.Framework.Runtime
         /// <summary>The window of the message box once it was made (null before).</summary>
         public static MsgBoxWindow WindowInstance { get; private set; }
 
+        /// <summary>The message box once it was made (null before).</summary>
+        public static UIMsgBox msgBoxInstance { get; private set; }
+
         public UIMsgBox(string viewName, MsgBoxWindow window)
             : base(viewName, window)
         {
             WindowInstance = window;
+            msgBoxInstance = this;
             window.Shown += () => HookPopupShowDelegate?.Invoke(window);
         }
 

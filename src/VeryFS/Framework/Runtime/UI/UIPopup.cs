@@ -22,6 +22,9 @@ namespace VeryFS.Framework.Runtime
         /// <summary>The popup's window.</summary>
         public PopupWindow Window { get; }
 
+        /// <summary>Marks that the popup was already shown once (set by its callers).</summary>
+        public bool wasShowPopup;
+
         public GComponent contentPane
         {
             get { return Window.contentPane; }
