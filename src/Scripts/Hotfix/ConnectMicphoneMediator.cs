@@ -93,7 +93,7 @@ namespace Scripts.Hotfix
                 HandleAudioAndVideoConflict(UserConnectMicphoneState.Refuse);
                 // Status 4 tells the teacher the student hung up. Fail reason 4 in the tracked
                 // event marks a refusal made by the student.
-                m_proxy.SendConnectMicphoneCmdMsg(status:4);
+                m_proxy.SendConnectMicphoneCmdMsg(4);
                 _hideAndRemove();
 
                 JsonData track_json = new JsonData();
@@ -117,7 +117,7 @@ namespace Scripts.Hotfix
             {
                 Facade.ShowHint("已挂断", autoHide: false);
                 AudioModule.PlaySound("audio/refuse_call.mp3", AudioChannel.Cartoon);
-                m_proxy.SendConnectMicphoneCmdMsg(status:4);
+                m_proxy.SendConnectMicphoneCmdMsg(4);
                 _hideAndRemove();
 
                 JsonData track_json = new JsonData();
@@ -950,6 +950,17 @@ namespace Scripts.Hotfix
 
         public static UserConnectMicphoneState CurreUserConnectMicphoneState { get; set; }
         public static bool IsHandleAudioConflict = true;
+
+        /// <summary>
+        /// Records the new call state and applies it to the players: an incoming call (Call)
+        /// pauses the course video, an ongoing call scales the volumes by VolumeScaleFactory, and
+        /// None or Refuse restore them.
+        /// </summary>
+        public static void HandleAudioAndVideoConflict(UserConnectMicphoneState state)
+        {
+            CurreUserConnectMicphoneState = state;
+            HandleVideoConflict(VolumeScaleFactory, state == UserConnectMicphoneState.Call);
+        }
 
         /// <summary>
         /// Applies ducking according to the static call state, which is set elsewhere. While
