@@ -59,7 +59,7 @@ namespace Scripts.Hotfix
         {
             HotLog.LogTrack(MediatorName, "OnCreate()");
             
-            var bgLoader = viewComponent.GetChild("bgLoader")?.asLoader;
+            var bgLoader = ViewComponent.GetChild("bgLoader")?.asLoader;
             if (bgLoader != null)
             {
                 if (DeviceInfo.LowMemoryDevice)
@@ -72,9 +72,9 @@ namespace Scripts.Hotfix
                 }
             }
 
-            var btnBack = viewComponent.GetChild("btnNavBack").asButton;
+            var btnBack = ViewComponent.GetChild("btnNavBack").asButton;
             btnBack.onClick.Add(() => { VeryFacade.Instance.NavigateBack(); });
-            var btnSettings = viewComponent.GetChild("btn_settings").asButton;
+            var btnSettings = ViewComponent.GetChild("btn_settings").asButton;
             btnSettings.onClick.Add(() =>
             {
                 var data = mProxy.BuildCommonTrackProperties(true);
@@ -83,10 +83,10 @@ namespace Scripts.Hotfix
                 UIUtil.ShowSettingPanel();
             });
 
-            pageList = viewComponent.GetChild("pageList").asList;
+            pageList = ViewComponent.GetChild("pageList").asList;
             pageList.onClickItem.Add(OnSelectPage);
 
-            classList = viewComponent.GetChild("classList").asList;
+            classList = ViewComponent.GetChild("classList").asList;
             classList.SetVirtual();
             classList.itemRenderer = RenderLiveClassItem;
             
@@ -131,7 +131,7 @@ namespace Scripts.Hotfix
             classList.scrollPane.onScrollEnd.Set(ScrollEnd); //滚动释放
             footer = classList.scrollPane.footer;
             SetFooterTipInfo(2, 0); //默认提示样式
-            empty = viewComponent.GetController("empty");
+            empty = ViewComponent.GetController("empty");
 
             dtformat = new DateTimeFormatInfo();
             dtformat.ShortDatePattern = "yyyy.MM.dd HH:mm:ss";
@@ -222,7 +222,7 @@ namespace Scripts.Hotfix
             
             if (!GlobalDefine.UseUniversal)
             {
-                _liveEntryWidget = new LiveEntryWidget(viewComponent.GetChild("liveEntry").asButton, "LiveClassList.Main");
+                _liveEntryWidget = new LiveEntryWidget(ViewComponent.GetChild("liveEntry").asButton, "LiveClassList.Main");
             }
 
             empty.selectedIndex = 0;

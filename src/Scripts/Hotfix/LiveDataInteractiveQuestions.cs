@@ -1,6 +1,7 @@
 namespace Scripts.Hotfix  {
 	using Common;
 	using LitJson;
+	using VeryFS.Framework.App;
 	using System.Collections.Generic;
 	using UnityEngine;
 

@@ -1,6 +1,7 @@
 namespace Scripts.Hotfix  {
 	using System.Collections.Generic;
     using LitJson;
+    using VeryFS.Framework.App;
 
     public class LiveDataVideoShowStudent {
         public string UserId;

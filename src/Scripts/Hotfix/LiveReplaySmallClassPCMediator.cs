@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using VeryFS.Framework.Runtime.MVC;
+using VeryFS.Framework.Utility;
 using static PureMVC.Patterns.Facade.Facade;
 using static Scripts.Hotfix.LogCollectorManager;
 using Object = UnityEngine.Object;

@@ -14,7 +14,8 @@ using VeryFS.Framework.Utility;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
 
-namespace Scripts.Hotfix;
+namespace Scripts.Hotfix
+{
 
 /// <summary>
 /// Mediator for the post-lesson emoji survey. It reads only questionnaires[0] of the JSON passed at
@@ -420,4 +421,5 @@ public class LiveRoomQuestionMediator : VeryMediator
         ((GObject)base.ViewComponent).RemoveFromStage();
         base.Facade.RetrieveView("LiveRoomQuestion.Main").RemoveMediators();
     }
+}
 }

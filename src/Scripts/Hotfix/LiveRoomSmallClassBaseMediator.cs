@@ -12,7 +12,8 @@ using VeryFS.Framework.Utility;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
 
-namespace Scripts.Hotfix;
+namespace Scripts.Hotfix
+{
 
 /// <summary>
 /// Shared small-group classroom behaviour for phone and tablet: gift, quick hand-up, hand-up info,
@@ -262,4 +263,5 @@ public abstract class LiveRoomSmallClassBaseMediator : LiveRoomSpecialBaseMediat
     {
         return await mortonController.EnableQuitLiveRoom();
     }
+}
 }

@@ -1,6 +1,7 @@
 using VeryFS.Framework.Runtime.MVC;
 
-namespace Scripts.Hotfix;
+namespace Scripts.Hotfix
+{
 
 /// <summary>
 /// 小班课 直播间
@@ -18,4 +19,5 @@ public class LiveRoomSmallClassMediator : LiveRoomSmallClassBaseMediator
         base.OnRegister(args);
         base.Facade.ShowWindowAsync("PopupLiveChat.Main", new object[] { false });
     }
+}
 }

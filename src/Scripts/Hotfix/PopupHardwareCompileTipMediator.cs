@@ -40,7 +40,7 @@ namespace Scripts.Hotfix
             ENUM_STYLE_TIP = 7,
         };
         public override string MediatorName { get => "PopupHardwareCompileTipMediator"; }
-        protected PopupWindow Window { get => _ViewComponent as PopupWindow; }
+        protected PopupWindow Window { get => ViewComponent as PopupWindow; }
 
         //主界面 Com
         private GComponent mLoadingCom;

@@ -21,7 +21,7 @@ namespace Scripts.Hotfix
 
         public override string MediatorName { get => "PopupHardwareMsgBoxCommonMediator"; }
 
-        private PopupWindow Window { get => _ViewComponent as PopupWindow; }
+        private PopupWindow Window { get => ViewComponent as PopupWindow; }
 
         public override void OnCreate()
         {

@@ -22,7 +22,7 @@ namespace Scripts.Hotfix
 
         public override string MediatorName { get => "PopupHardwareMsgBox"; }
 
-        private PopupWindow Window { get => _ViewComponent as PopupWindow; }
+        private PopupWindow Window { get => ViewComponent as PopupWindow; }
 
         public override void OnCreate()
         {
