@@ -39,6 +39,17 @@ namespace Scripts.Hotfix
         CombineError = 8,
         CCError = 9,
         CompileError = 10,
+        // Kinds of message that the new IDE view controllers print or route.
+        Error,
+        SystemError,
+        RunTime,
+        Code,
+        RegexError,
+        JsError,
+        CCOutput,
+        BS2,
+        softwareError,
+        softwareRegError,
     }
 
     public enum CppCodeRunState
@@ -469,6 +480,8 @@ namespace Scripts.Hotfix
         wait = 2,
         compileSuccess = 3,
         compileFailed = 4,
+        /// <summary>Compiled and now being judged.</summary>
+        judging = 5,
     }
 
     internal enum OJCompileState
