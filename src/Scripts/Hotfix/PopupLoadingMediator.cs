@@ -13,10 +13,7 @@ using Scripts.Hotfix.Proxies;
 using Spine.Unity;
 using VeryFS.Utilities.Async;
 using Scripts.Application;
-using Scripts.SensorsDataAPMPlus;
 using Newtonsoft.Json;
-using Scripts.Application.CourseProvider;
-using Scripts.Application.CourseProvider.CourseProvider;
 
 namespace Scripts.Hotfix
 {

@@ -1313,7 +1313,7 @@ namespace Scripts.Hotfix
             else if (unitDetail != null && mProxy.HasKeyboardPlayerPref() )
             {
                 // RM有这个字段数据 切用户有设置数据
-                int keyboard = mProxy.GetKeyboardPlayerPref();
+                int keyboard = mProxy.GetKeyboardPlayerPref(0);
                 _keyboardType = keyboard == 1 ? eKeyboardType.DraviLix : eKeyboardType.System;
             }
             else
@@ -1405,6 +1405,12 @@ namespace Scripts.Hotfix
         public bool NeedShowDifficulty(Dravilix.Morton3D.Player.Question question)
         {
             return true;
+        }
+
+        /// <summary>The wrong answers of the exam, counted once its result was shown (0 before).</summary>
+        public int GetWrongTimes()
+        {
+            return _hasShowResult ? _wrongNum : 0;
         }
     }
 }

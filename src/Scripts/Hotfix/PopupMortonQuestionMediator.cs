@@ -972,7 +972,7 @@ namespace Scripts.Hotfix
             else if (mProxy.HasKeyboardPlayerPref())
             {
                 // 键盘本地缓存优先
-                int localCache = mProxy.GetKeyboardPlayerPref();
+                int localCache = mProxy.GetKeyboardPlayerPref(0);
                 _keyboardType = localCache == (int)eKeyboardType.DraviLix ? eKeyboardType.DraviLix : eKeyboardType.System;
             }
             else

@@ -1,11 +1,8 @@
-using Scripts.Application.MainModule.Dlg_PlayerSetting.VideoPlayer;
 using VeryFS.Creation.Common;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using static VeryFS.Creation.Common.Brand;
 using static Scripts.Hotfix.VideoPlayers;
 using Newtonsoft.Json;
-using Scripts.Hotfix.Utilities;
 using LitJson;
 using VeryFS.Utilities.Async;
 using FairyGUI;

@@ -165,7 +165,7 @@ namespace Scripts.Hotfix
 			OnClickBtnZoom();
 			_contentCom.RemoveChildren(0, -1, true);
 
-			Facade.SendNotification(GeneralNotificationMediator.EVT_PROMPT_IMAGE_VIEW_CLOSED);
+			Facade.SendNotification(HotEvents.EVT_PROMPT_IMAGE_VIEW_CLOSED);
 		}
 
 		private void OnClickBtnZoom()

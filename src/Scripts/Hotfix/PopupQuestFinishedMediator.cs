@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
-using static PlayerCamera;
+using static Scripts.Hotfix.PlayerCamera;
 
 namespace Scripts.Hotfix
 {

@@ -32,9 +32,9 @@ namespace Scripts.Hotfix
         {
             HotLog.LogTrack(MediatorName, "OnCreate");
 
-            Window.LinkButtonResult("btnClose", RESULT_CLOSE);
-            Window.LinkButtonResult("btnCancel", RESULT_CANCEL);
-            Window.LinkButtonResult("btnOk", RESULT_OK);
+            Window.LinkButtonResult("btnClose", PopupWindow.RESULT_CLOSE);
+            Window.LinkButtonResult("btnCancel", PopupWindow.RESULT_CANCEL);
+            Window.LinkButtonResult("btnOk", PopupWindow.RESULT_OK);
             
             _inputMin = Window.contentPane.GetChild("inputMin").asTextInput;
             _inputMax = Window.contentPane.GetChild("inputMax").asTextInput;

@@ -207,7 +207,7 @@ namespace Scripts.Hotfix
         async void SwitchAccount()
         {
             var ret = await UIModule.MsgBox("Logout".Str(), "LogoutMsg".Str(), MsgBoxType.OkCancel, "logout");
-            if(ret == (int)(UIMsgBox.Result.OK))
+            if(ret == (int)(MsgBoxRes.OK))
             {
                 DoLoginout_Immediately();
             }

@@ -235,7 +235,7 @@ namespace Scripts.Hotfix
         private void ShowVideo(string url)
         {
             this._videoView.visible = true;
-            _videoPlayer.Play(url);
+            _videoPlayer.Play(url, false);
 
             _minMaxBtn.selected = false;
         }

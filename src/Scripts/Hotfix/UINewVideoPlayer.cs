@@ -757,7 +757,7 @@ namespace Scripts.Hotfix
                     _courseProxy.LearningProxy.VideoProgressVideoSpeedSelectEvent(mPlayer.time, mPlayer.playbackSpeed, mPlayer.length, mPlayer.url);
                 }
                 hideControllerTime = 3.0f;
-                var platform = Application.platform;
+                var platform = UnityEngine.Application.platform;
                 // On macOS and iOS the pause is applied again after a speed change, so a paused
                 // video stays paused.
                 if (!isPlaying && (platform == RuntimePlatform.OSXPlayer || platform == RuntimePlatform.OSXEditor || platform == RuntimePlatform.IPhonePlayer))

@@ -130,7 +130,7 @@ namespace Scripts.Hotfix
             }
         }
 
-        public static async FSTask<int> MsgBox(string viewName, string title, string prompt, string ok, string cancel, MsgBoxType boxType, Action<MsgBoxWindow> onPopupShow = null, object data = null)
+        public static async FSTask<int> MsgBox(string viewName, string title, string prompt, string ok = null, string cancel = null, MsgBoxType boxType = MsgBoxType.OK, Action<MsgBoxWindow> onPopupShow = null, object data = null)
         {
             // The same message box instance from UIModule is reused and reconfigured on every
             // call. Its returned int is whatever ShowModal resolves with.

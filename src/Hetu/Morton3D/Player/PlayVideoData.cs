@@ -1,0 +1,23 @@
+using System;
+
+namespace Hetu.Morton3D.Player
+{
+    /// <summary>
+    /// What a video popup is opened with: the video, whether it loops, whether the popup closes
+    /// when the video stops, and what is called when the popup is closed.
+    /// </summary>
+    public class PlayVideoData
+    {
+        /// <summary>The video's address (a web address or a local path).</summary>
+        public string url;
+
+        /// <summary>Whether the video starts again when it ends.</summary>
+        public bool loop;
+
+        /// <summary>Whether the popup closes when the video stops.</summary>
+        public bool closeWhenStop;
+
+        /// <summary>Called when the popup is closed.</summary>
+        public Action callback;
+    }
+}
