@@ -26,7 +26,7 @@ namespace Scripts.Hotfix
         /// for it.
         /// </summary>
         public double progress = -1;
-        public LoadingData(double progress, string title, string tip)
+        public LoadingData(double progress, string title, string tip = null)
         {
             this.progress = progress;
             this.title = title;

@@ -7,6 +7,7 @@ using DG.Tweening;
 using FairyGUI;
 using HardwarePlugin;
 using HardwarePlugin.ResourceUpdate;
+using HardwarePlugin.PriviLio;
 using HardwarePlugin.PriviLio.Common;
 using Newtonsoft.Json.Linq;
 using PureMVC.Interfaces;

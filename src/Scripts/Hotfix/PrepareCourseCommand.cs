@@ -681,7 +681,7 @@ namespace Scripts.Hotfix
             // 满足预执行章节结束动作的条件，直接调用强制结束章节
             if (end)
             {
-                cProxy.ChapterEnd(chapterData.id);
+                cProxy.ChapterEnd(chapterData.id, 0f);
             }
         }
 

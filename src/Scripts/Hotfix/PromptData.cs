@@ -6,6 +6,7 @@ using LitJson;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Utility;
+using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix
 {

@@ -3,12 +3,10 @@ using UIObject = VeryFS.Creation.Runtime.UIObject;
 using FairyGUI;
 using System;
 using UnityEngine;
-using Engine.Scene;
 using System.Reflection;
 using Hetu.Block.Instructions;
 using VeryFS.Framework.Runtime;
 using Hetu.IDE;
-using NativePlatformPlugin;
 using System.Collections.Generic;
 using System.Linq;
 using VeryFS.Utilities;
@@ -403,7 +401,7 @@ namespace Scripts.Hotfix
             {
                 // Float values are shown rounded to 3 decimals, e.g. 1.23456 shows as "1.235",
                 // while the stored value keeps full precision.
-                mInput.text = mFloatProperty.Value.Value.SafeRoundToString(3, false);
+                mInput.text = KeepNDecimalPlaces.SafeRoundToString(mFloatProperty.Value.Value, 3, false);
                 mSlider.value = mFloatProperty.Value;
             }
         }

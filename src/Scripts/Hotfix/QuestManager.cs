@@ -1183,7 +1183,7 @@ namespace Scripts.Hotfix
             {
                 var cost = TimeUtil.GetActiveTimeCostMillisecond(_startTime);
                 _courseProxy.LearningProxy.TrackTaskExit(quest.Id, quest.Type, quest.QuestConfig.QuestContent.ContentType,
-                    cost, quest.IsCompleted);
+                    cost, quest.IsCompleted, quest.IsCompleted ? 1f : 0f);
             }
         }
 

@@ -80,7 +80,7 @@ namespace Scripts.Hotfix
 
     {
 
-        public ImageFindErrorHotArea(QuestionFindError findError, HotZoneData data) : base(findError, data.id, data.linkGroupId)
+        public ImageFindErrorHotArea(QuestionFindError findError, HotZoneData data) : base(findError, data.id, data.linkGroupId, null)
 
         {
 

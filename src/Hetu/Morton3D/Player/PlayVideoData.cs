@@ -1,4 +1,5 @@
 using System;
+using UnityEngine;
 
 namespace Hetu.Morton3D.Player
 {
@@ -19,5 +20,17 @@ namespace Hetu.Morton3D.Player
 
         /// <summary>Called when the popup is closed.</summary>
         public Action callback;
+
+        /// <summary>Whether a windowed popup opens maximized.</summary>
+        public bool maximizeWindow;
+
+        /// <summary>
+        /// Where a windowed popup sits: "top left", "top", "top right", "left", "right",
+        /// "bottom left", "bottom", "bottom right"; anything else centres it.
+        /// </summary>
+        public string anchor;
+
+        /// <summary>Added to the anchored position of a windowed popup.</summary>
+        public Vector2 offset;
     }
 }

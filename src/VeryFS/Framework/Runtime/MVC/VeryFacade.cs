@@ -257,12 +257,12 @@ namespace VeryFS.Framework.Runtime.MVC
         }
 
         /// <summary>
-        /// Shows the popup <paramref name="viewName"/> with the one argument
-        /// <paramref name="arg"/> (see the overload with an argument list).
+        /// Shows the popup <paramref name="viewName"/>, modal or not, its mediators registered
+        /// with <paramref name="args"/> (see the overload with an argument list).
         /// </summary>
-        public FSTask<int> ShowWindowAsync(string viewName, object arg, bool modal = true)
+        public FSTask<int> ShowWindowAsync(string viewName, bool modal, params object[] args)
         {
-            return ShowWindowAsync(viewName, new object[] { arg }, modal);
+            return ShowWindowAsync(viewName, args, modal);
         }
 
         /// <summary>
@@ -292,6 +292,15 @@ namespace VeryFS.Framework.Runtime.MVC
             popup.Show(modal);
             view.RegisterMediators(args);
             return await hidden;
+        }
+
+        /// <summary>
+        /// As <see cref="ShowWindowAsync(string, object[], bool)"/> with the arguments listed one by
+        /// one (a modal popup), e.g. <c>ShowWindowAsync("PopupUploadResult.Morton", 0)</c>.
+        /// </summary>
+        public FSTask<int> ShowWindowAsync(string viewName, params object[] args)
+        {
+            return ShowWindowAsync(viewName, args, true);
         }
 
         /// <summary>Whether the view <paramref name="viewName"/> is showing.</summary>
