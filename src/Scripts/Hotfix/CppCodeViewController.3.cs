@@ -2,27 +2,18 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using FairyGUI;
-using FrameWork.UI;
 using LitJson;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ScratchIDE.Proxy;
-using ScratchIDE.Proxy.Notification.AssetsManager;
-using UI.PythonSoft.Testcase;
 using UnityEngine;
 using ZenFulcrum.EmbeddedBrowser;
 using Object = UnityEngine.Object;
-using ServicesProxy = Scripts.Hotfix.Proxies.ServicesProxy;
 
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.CPP;
 using static Dravilix.Morton3D.Player.EventBuilder;
-using Dravilix.Morton3D.Proto.Inter.Answer;
 using Scripts.Application;
-using Scripts.Hotfix.Data;
-using Scripts.Hotfix.Data.Connection;
-using Scripts.Hotfix.Data.CppCodeRunValue;
-using Scripts.Hotfix.Data.UGC.Questions.Python;
 using Scripts.Hotfix.Proxies;
 using IEnumerator = System.Collections.IEnumerator;
 using Touch = UnityEngine.Touch;
@@ -426,7 +417,7 @@ namespace Scripts.Hotfix
 
             if (!isSyntaxCheckReady && GlobalDefine.IsUseNewLoading)
             {
-                Hotfix.Facade.ShowHint("语法判定中....");
+                Facade.ShowHint("语法判定中....");
                 return;
             }
             
@@ -434,7 +425,7 @@ namespace Scripts.Hotfix
             {
                 if (!scratchIdeIsReady)
                 {
-                    Hotfix.Facade.ShowHint("等待舞台区加载完成....");
+                    Facade.ShowHint("等待舞台区加载完成....");
                     return;
                 }
             } 
@@ -635,7 +626,7 @@ namespace Scripts.Hotfix
                         if (this._cppCodeCommonInfo.isFreeCreation)
                         {
                             var proxy = VeryFacade.Instance.RetrieveProxy(FreeCreationProxy.NAME) as FreeCreationProxy;
-                            UniversalEventTrack.TrackPythonSoftFreeCreationRunFinish(proxy.CurCreationModel);
+                            UniversalEventTrack.TrackPythonSoftFreeCreationRunFinish(proxy.CurCreationModel, "");
                         }
                     });
 
@@ -652,7 +643,7 @@ namespace Scripts.Hotfix
             });
             RunSuccessTimes++;
 
-            this._cppCodeCommonInfo.cppCodeRunInfo.SetData(cppCommonInfo, CppCodeRunState.Success, "");
+            this._cppCodeCommonInfo.cppCodeRunInfo.SetData(cppCommonInfo, CppCodeRunState.Success, "", CppCodeMessageType.Normal);
             asb.SetIsRight(2);
             //答案提交
             asb.SetSaveType(1);

@@ -17,13 +17,8 @@ using Dravilix.Morton3D.Runtime;
 
 using Scripts.Application;
 
-using Dravilix.IDE;
-using HoQ.AirTestMoveSDK;
 
 using VeryFS.BehaviorTree.Runtime;
-using Yumi.BTNode;
-using Yumi.BTNode.Data;
-using Scripts.Morton.Serialize;
 
 namespace Scripts.Hotfix
 {
@@ -433,7 +428,7 @@ namespace Scripts.Hotfix
                 // Marks the page as fully loaded before the cached popups are replayed, so they
                 // are handled in the loaded state.
                 isFullWebLoaded = true;
-                HandleBrowserState();
+                HandleBrowserState(false);
 
                 await CacheHandlePopupShow();
 

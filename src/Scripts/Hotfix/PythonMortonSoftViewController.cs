@@ -2,23 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using FairyGUI;
-using Dravilix.Morton3D.Library.Utils;
 using Dravilix.Morton3D.Player.Config;
-using Dravilix.Morton3D.Player.Controllers;
-using Dravilix.Morton3D.Player.Quiz;
 using LitJson;
 using PureMVC.Interfaces;
 using ScratchIDE.Proxy;
 using Scripts.Application;
-using Scripts.Application.Create.Base;
-using Scripts.Application.Misc;
-using Scripts.Application.Utils;
-using Scripts.Core;
-using Scripts.Core.AppCore;
-using Scripts.Core.AppCore.Network;
-using Scripts.Hotfix.AIGC;
 using Scripts.Hotfix.Proxies;
-using Scripts.Scratch.Base.Util;
 using UnityEngine;
 using UnityEngine.Networking;
 using VeryFS.Framework.App;
@@ -187,6 +176,9 @@ if rev_len != 1:
         /// 在线编译队列
         /// </summary>
         CannelTaskQuene onlineCompileTaskQuene;
+
+        /// <summary>Opens the compiling popup, whose answer steers onlineCompileTaskQuene.</summary>
+        public void ShowCompileTipPop() => HardwareCompileTip.Show(Facade, () => onlineCompileTaskQuene, _courseProxy);
 
         /// <summary>
         /// cpp运行任务队列，限制最大只能有一个任务;
