@@ -88,7 +88,7 @@ namespace Scripts.Hotfix
 
             RenderTexture tempRenderTexture = null;
             //RenderHeads 是缩小的，奇怪其他则不能缩小了
-            if (VideoPlayerType.VideoPlayer == VideoPlayers.RenderHeads || IVideoPlayer.CurrentVideoPlayer is AVProVideoPlayer)
+            if (VideoPlayerType.VideoPlayer == VideoPlayers.AVPro || IVideoPlayer.CurrentVideoPlayer is AVProVideoPlayer)
             {
                 //为了提高效率，这里先进行一次缩小，然后再截取纹理
                 tempRenderTexture = RenderTexture.GetTemporary(texture.width / 4, texture.height / 4);

@@ -164,7 +164,7 @@ public class ChapterCompleteCommand : VeryCommand
     {
         // The popup gets the homework url only when homework exists; a result of 1 leaves the
         // course, any other value shows the jump-scene popup.
-        var isHomeVisible = await Facade.ShowWindowAsync("PopupUnitFinish.Morton", param: mainProxy.HasHomework ? new object[] {mainProxy.Homework.mpurl} : null);
+        var isHomeVisible = await Facade.ShowWindowAsync("PopupUnitFinish.Morton", args: mainProxy.HasHomework ? new object[] {mainProxy.Homework.mpurl} : null);
         if (isHomeVisible == 1)
         {
             mainProxy.TrackLeaveChapter();

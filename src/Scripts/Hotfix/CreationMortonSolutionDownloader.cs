@@ -63,7 +63,7 @@ namespace Scripts.Hotfix
                         continue;
                     }
                     string realPath = null;
-                    ResourceModule.ResourceLocation eRetType = ResourceModule.GetResourceFullPath(node.FilePath, false, ref realPath);
+                    ResourceModule.ResourceLocation eRetType = ResourceModule.GetResourceFullPath(node.FilePath, false, out realPath);
                     // Only items resolving to persistent local storage count toward Size. Other
                     // locations add nothing.
                     if (eRetType == ResourceModule.ResourceLocation.LocalPersistance)

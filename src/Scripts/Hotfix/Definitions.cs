@@ -127,6 +127,8 @@ namespace Scripts.Hotfix
     {
         PreClass,
         PostClass,
+        /// <summary>A pre-class quest that fills the wait before a class (the server names only PRE and POST).</summary>
+        PreClassBuffer,
     }
 
     /// <summary>

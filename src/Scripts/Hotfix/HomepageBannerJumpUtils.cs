@@ -25,7 +25,7 @@ namespace Scripts.Hotfix
 
         public static void JumpPage(HomepageBanner banner) 
         {
-            if (banner == null || banner.jumpType != (int)HomepageBanner.JumpType.INNER_PAGE)
+            if (banner == null || banner.jumpType != (int)HomepageBanner.JumpType.AppPage)
             {
                 return;
             }

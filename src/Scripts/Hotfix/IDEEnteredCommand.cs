@@ -29,7 +29,7 @@ namespace Scripts.Hotfix
                 ? ScratchIDEProxy.IDEMode.SUBMIT
                 : ScratchIDEProxy.IDEMode.EDIT;
             
-            var param = new PopupScratch2DMorton.PopupScratch2DMortonParam(true, projectInfo.name, mode);
+            var param = new PopupScratch2DMorton.PopupScratch2DMortonParam(true, projectInfo.name, mode, null);
             // The window is not awaited, so the code below runs while it is still opening.
             Facade.ShowWindowAsync("PopupScratch2DMorton.Morton", new object[] { param }, false);
 

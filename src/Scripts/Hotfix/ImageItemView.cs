@@ -2,7 +2,6 @@ using System;
 using FairyGUI;
 using UnityEngine;
 using VeryFS.Framework.Runtime.MVC;
-using Debug = VeryFS.Framework.Debug;
 
 namespace Scripts.Hotfix
 {

@@ -170,6 +170,12 @@ namespace VeryFS.Creation.Runtime
             }
         }
 
+        /// <summary>Visits this object and every object below it, depth first.</summary>
+        public void Traverse(Action<Object> visitor)
+        {
+            Traverse<Object>(visitor);
+        }
+
         /// <summary>The first object (this or below, depth first) that matches, or null.</summary>
         public Object Select(Func<Object, bool> match)
         {

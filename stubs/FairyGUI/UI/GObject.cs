@@ -615,6 +615,12 @@ namespace FairyGUI
             }
         }
 
+        /// <summary>Takes the object off the display tree (out of its parent, wherever that is).</summary>
+        public void RemoveFromStage()
+        {
+            RemoveFromParent();
+        }
+
         public virtual void Dispose()
         {
             if (isDisposed)

@@ -189,9 +189,15 @@ namespace FairyGUI
             return null;
         }
 
-        public bool hasModalWindow
+        /// <summary>Whether a modal window is up in <paramref name="root"/> (its modal layer is shown there).</summary>
+        public bool hasModalWindow(GComponent root)
         {
-            get { return _modalLayer != null && _modalLayer.parent != null; }
+            if (root == null || root == this)
+            {
+                return _modalLayer != null && _modalLayer.parent != null;
+            }
+            return (_modalLayer != null && _modalLayer.parent == root)
+                || (_modalLayerMultiMain != null && _modalLayerMultiMain.parent == root);
         }
 
         public bool modalWaiting

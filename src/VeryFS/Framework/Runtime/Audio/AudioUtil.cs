@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using VeryFS.Utilities.Async;
 
 namespace VeryFS.Framework.Runtime
 {
@@ -46,12 +47,15 @@ namespace VeryFS.Framework.Runtime
             }
         }
 
-        /// <summary>Plays <paramref name="url"/> on the effect channel once it is loaded.</summary>
-        public static async void PlaySound(string url, AudioChannel channel = AudioChannel.Effect)
+        /// <summary>
+        /// Plays <paramref name="url"/> on the effect channel once it is loaded; gives the playing
+        /// sound (null when there is nothing to play), so a caller may stop or loop it.
+        /// </summary>
+        public static async FSTask<ISoundInstance> PlaySound(string url, AudioChannel channel = AudioChannel.Effect)
         {
             if (string.IsNullOrEmpty(url))
             {
-                return;
+                return null;
             }
             if (!AudioModule.IsSoundExists(url))
             {
@@ -59,8 +63,9 @@ namespace VeryFS.Framework.Runtime
             }
             if (AudioModule.IsSoundExists(url))
             {
-                AudioModule.PlaySound(url, channel);
+                return AudioModule.PlaySound(url, channel);
             }
+            return null;
         }
     }
 }
