@@ -13,7 +13,7 @@ using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
-using WebAPI;
+using WebAPIErrorData = Scripts.Hotfix.WebAPI.WebAPIErrorData;
 
 namespace Scripts.Hotfix
 {

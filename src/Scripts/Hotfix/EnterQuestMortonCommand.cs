@@ -7,7 +7,6 @@ using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Utility;
 using Scripts.Hotfix.Proxies;
-using Hotfix.Network;
 
 namespace Scripts.Hotfix
 {

@@ -7,6 +7,7 @@ using System.Threading;
 using Dravilix.Morton3D.Player.Config;
 using UnityEngine;
 using VeryFS.Utilities.Async;
+using VeryFS.Utilities.Network;
 
 namespace Scripts.Hotfix
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using FairyGUI;
 using UnityEngine;
+using VeryFS.Framework.Runtime;
 
 namespace Scripts.Hotfix
 {
