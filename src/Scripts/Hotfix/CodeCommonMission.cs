@@ -1449,7 +1449,7 @@ namespace Scripts.Hotfix
                     if (!isOldTaskTarget)
                         continue;
 
-                    MixElement elementData = new MixElement(EImgTxtElementType.Img, index++, val, resizeSelf: false);
+                    MixElement elementData = new MixElement(EImgTxtElementType.Img, index++, val, false);
                     elements.Add(elementData);
                 }
                 else if (key == "pictureWithAudio")
@@ -1462,7 +1462,7 @@ namespace Scripts.Hotfix
                     imgElementUrls.Add(imageUrl);
                     if (!isOldTaskTarget)
                         continue;
-                    MixElement elementData = new MixElement(EImgTxtElementType.Img, index++, imageUrl, resizeSelf: false);
+                    MixElement elementData = new MixElement(EImgTxtElementType.Img, index++, imageUrl, false);
                     elements.Add(elementData);
                 }
                 else if (key == "text")
@@ -1496,7 +1496,7 @@ namespace Scripts.Hotfix
                     }
                     if (!isOldTaskTarget)
                         continue;
-                    elements.Add(new MixElement(EImgTxtElementType.Video, 0, val, resizeSelf: false));
+                    elements.Add(new MixElement(EImgTxtElementType.Video, 0, val, false));
                 }
             }
             return elements;

@@ -36,7 +36,7 @@ namespace Scripts.Hotfix
             appProxy.QuestManager.SetNextWeekStudyUnlockTime(0);
             appProxy.QuestManager.TotalRewardCoins = 0;
             // 获取订阅课程
-            SubjectsModel subjectsModel = await lessonProxy.RequestSubjects(needLocal: false);
+            SubjectsModel subjectsModel = await lessonProxy.RequestSubjects(false);
             if (subjectsModel != null)
             {
                 lessonProxy.model.Set(subjectsModel);

@@ -3,7 +3,7 @@ using Scripts.Hotfix.Proxies;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using LitJson;
-using PopupScratch2DMorton;
+using PopupScratch2DMortonParam = Scripts.Hotfix.PopupScratch2DMorton.PopupScratch2DMortonParam;
 using PureMVC.Interfaces;
 using UnityEngine;
 

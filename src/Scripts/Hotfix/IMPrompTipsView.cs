@@ -182,12 +182,12 @@ namespace Scripts.Hotfix {
                     _contentTypeCtrl.SetSelectedPage("txt");
                     List<MixElement> mixElements = new List<MixElement>();
                     if (info.ContainsKey("content")) {
-                        MixElementTxt mixElementTxt = new MixElementTxt(EImgTxtElementType.Txt, 0, (string)info["content"], paddingH: 26, paddingV: 5);
+                        MixElementTxt mixElementTxt = new MixElementTxt(EImgTxtElementType.Txt, 0, (string)info["content"], 26, 5);
                         mixElements.Add(mixElementTxt);
                     }
 
                     if (info.ContainsKey("additionalState")) {
-                        MixElementTxt mixElementTxt = new MixElementTxt(EImgTxtElementType.Txt, 0, (string)info["additionalState"], paddingH: 26, paddingV: 5);
+                        MixElementTxt mixElementTxt = new MixElementTxt(EImgTxtElementType.Txt, 0, (string)info["additionalState"], 26, 5);
                         mixElementTxt.fontSize = 20;
                         mixElements.Add(mixElementTxt);
                     }

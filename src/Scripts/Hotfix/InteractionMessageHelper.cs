@@ -197,8 +197,9 @@ namespace Scripts.Hotfix
                 bool findErrorFlag = false;
                 
                 // The fields in use are joined with "&&" into one boolean expression for matheval.
-                // A negative count, IdeOnly and NoRun each leave their field out of the AND. If
-                // every field is left out, the string stays empty and the rule never fires.
+                // A negative count, and None ("do not care") in stayInIDE or runCode, each leave
+                // their field out of the AND. If every field is left out, the string stays empty
+                // and the rule never fires.
                 string expStr = "";
                 //时长
                 switch (rule.condition.stayInIDE)
@@ -257,11 +258,11 @@ namespace Scripts.Hotfix
                 }
                 // stayInIDEFlag is appended even for modes not handled by the switch above, where
                 // it stays false and so blocks the rule.
-                if (rule.condition.stayInIDE != eStayInIDE.IdeOnly)
+                if (rule.condition.stayInIDE != eStayInIDE.None)
                 {
                     expStr += "stayInIDEFlag&&";
                 }
-                if (rule.condition.runCode != eRunCode.NoRun)
+                if (rule.condition.runCode != eRunCode.None)
                 {
                     // When runCodeFlag is added last it carries no "&&". TrimEnd removes the
                     // trailing "&&" in every other case.
