@@ -285,6 +285,31 @@ namespace VeryFS.Framework.Runtime.MVC
             return await hidden;
         }
 
+        /// <summary>
+        /// As <see cref="ShowWindowAsync(string, object[], bool)"/> with one argument, which the
+        /// popup's mediators get as args[0].
+        /// </summary>
+        public FSTask<int> ShowWindowAsync(string viewName, object arg, bool modal = true)
+        {
+            return ShowWindowAsync(viewName, new object[] { arg }, modal);
+        }
+
+        /// <summary>
+        /// As <see cref="ShowWindowAsync(string, object[], bool)"/> (modal) with two or more
+        /// arguments, which the popup's mediators get in order as args[0], args[1], ...
+        /// </summary>
+        public FSTask<int> ShowWindowAsync(string viewName, object arg0, object arg1, params object[] more)
+        {
+            object[] args = new object[2 + (more == null ? 0 : more.Length)];
+            args[0] = arg0;
+            args[1] = arg1;
+            if (more != null)
+            {
+                Array.Copy(more, 0, args, 2, more.Length);
+            }
+            return ShowWindowAsync(viewName, args, true);
+        }
+
         /// <summary>Whether the view <paramref name="viewName"/> is showing.</summary>
         public bool IsViewShowing(string viewName)
         {
