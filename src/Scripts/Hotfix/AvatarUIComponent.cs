@@ -24,6 +24,8 @@ namespace Scripts.Hotfix
 			Paishousahua = 3,
 			Waitousikao = 4,
 			weixiao = 5,
+			paizhaodongzuo = 6,
+			wo = 7,
 		}
 
 		public enum ItemEnum
@@ -387,6 +389,8 @@ namespace Scripts.Hotfix
 				AnimEnum.Paishousahua => "paishousahua",
 				AnimEnum.Waitousikao => "waitousikao",
 				AnimEnum.weixiao => "weixiao",
+				AnimEnum.paizhaodongzuo => "paizhaodongzuo",
+				AnimEnum.wo => "wo",
 				_ => "idle",
 			};
 			AvatarMgr.Instance.PlayerModel.PlayAnimation(animName);

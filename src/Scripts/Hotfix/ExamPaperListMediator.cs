@@ -185,7 +185,7 @@ namespace Scripts.Hotfix
 				uiObject["title"] = "星河赛考专区";
 				uiObject["url"] = "https://cdn.math-thinking.welvenex.com/u3d/competitionv2/index.html";
 				uiObject["uiStyle"] = 2;
-                if (Application.internetReachability == NetworkReachability.NotReachable)
+                if (UnityEngine.Application.internetReachability == NetworkReachability.NotReachable)
                 {
                     UIModule.MsgBox(I18NEx.Str("NetworkError").Value, I18NEx.Str("NetworkErrorMsg").Value, MsgBoxType.Ok, "networkError");
                 }

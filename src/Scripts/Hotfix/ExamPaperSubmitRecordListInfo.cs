@@ -3,6 +3,7 @@ using Type = System.Type;
 using VeryFS.Framework.App;
 using Object = System.Object;
 using VeryFS.Framework.Runtime;
+using VeryFS.Utilities.Async;
 
 
 namespace Scripts.Hotfix

@@ -2,6 +2,7 @@ using DG.Tweening;
 using FairyGUI;
 using IDEGUI.Data;
 using LitJson;
+using PureMVC.Interfaces;
 using Scripts.Application;
 using System;
 using System.Collections.Generic;

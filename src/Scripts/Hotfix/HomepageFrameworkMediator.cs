@@ -10,7 +10,6 @@ using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
-using VeryScratch;
 using Object = UnityEngine.Object;
 
 namespace Scripts.Hotfix
@@ -501,7 +500,7 @@ namespace Scripts.Hotfix
 
 						// No re-check while the Mine tab is active, and no new timer is scheduled
 						// in that case.
-						if (proxy.model.activateIndex != (int) HomepageIndex.Mine)
+						if (proxy.model.activateIndex != (int) HomepageTabs.Personal)
 						{
 							CheckLive();
 						}

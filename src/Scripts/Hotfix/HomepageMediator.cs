@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using FairyGUI;
 using LitJson;
 using PureMVC.Interfaces;
 using UnityEngine;
