@@ -241,7 +241,7 @@ namespace Scripts.Hotfix
             if (currentCategoryList.Count > 0)
             {
                 var cell = currentCategoryList[mCurrentRadioIndex];
-                ViewTaskQueue.Instance.Add(new RequestActivityLessonTask(cell.id, mCurrentSubjectId, (int)BundleModel.LessonLevelType.ExtendProject), true);
+                ViewTaskQueue.Instance.Add(new RequestActivityLessonTask(cell.id, mCurrentSubjectId, (int)SubjectCCData.Category.Extend), true);
             }
         }
 

@@ -134,7 +134,7 @@ namespace Scripts.Hotfix {
 
         public override void HandleNotification(PureMVC.Interfaces.INotification notification) {
             if (notification.Name == "EVENT_LIVE_ROOM_OPEN_QUESTION") {
-                _questionData = notification.Body as LRQuestionData;
+                _questionData = (LRQuestionData)notification.Body;
                 // State 0 opens a poll and state 1 shows its result. Any other state only hides
                 // the quiz panel.
                 _questionModule.visible = _questionData.state == 0;
@@ -197,7 +197,7 @@ namespace Scripts.Hotfix {
 				else if (notification.Name == "EVENT_LIVE_ROOM_OPEN_REDENVELOPE") {
                 _redEnvelopeModule.visible = true;
                 _popupEnvelopeAnim.Play();
-                var data = notification.Body as LRRedEnvelopeData;
+                var data = (LRRedEnvelopeData)notification.Body;
                 _envelopeAvatar.url = data.avatar;
                 _envelopeNickName.text = data.name;
                 _envelopeRewardNum.SetVar("rewardNum", $"{data.num}").FlushVars();

@@ -30,6 +30,12 @@ namespace Scripts.Hotfix
         // rtc类型
         public eStudentRtcType StudentRtcType;
 
+        // Notifications about the students, the room's video file and voice levels.
+        public const string EVENT_LIVE_ROOM_UPDATE_STUDENT = HotEvents.EVENT_LIVE_ROOM_UPDATE_STUDENT;
+        public const string EVENT_LIVE_ROOM_BROCER_STUDENT_LEAVE = HotEvents.EVENT_LIVE_ROOM_BROADCASTER_STUDENT_LEAVE;
+        public const string EVENT_LIVE_ROOM_MP4_OFFLINE = HotEvents.EVENT_LIVE_ROOM_MP4_OFFLINE;
+        public const string EVENT_LIVE_ROOM_REMOTE_MIC_VOLUME = HotEvents.EVENT_LIVE_ROOM_REMOTE_MIC_VOLUME;
+
         private ILivePlayer m_live_player;
         public ILivePlayer CurLivePlayer
         {

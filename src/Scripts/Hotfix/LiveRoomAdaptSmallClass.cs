@@ -14,8 +14,6 @@ using Hetu.IDE;
 using System.Linq;
 using VeryFS.Utilities.Async;
 using Scripts.Hotfix.Proxies;
-using static VeryFS.Framework.Runtime.LogicServerProxy;
-using LiveRoom;
 using Common;
 using Agora.Rtc;
 using Scripts.Hotfix.LiveCourseMorton;

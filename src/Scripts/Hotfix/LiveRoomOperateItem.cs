@@ -224,7 +224,7 @@ namespace Scripts.Hotfix
 
 
             // 更新 UI
-            VeryEngine.Instance.SendNotification("EVT_BRUSH_UPDATE_OPERATE", new object[] { liveRoomOperateId, updateUI });
+            VeryFacade.Instance.SendNotification("EVT_BRUSH_UPDATE_OPERATE", new object[] { liveRoomOperateId, updateUI });
         }
 
         private void RefreshUndoBtn()

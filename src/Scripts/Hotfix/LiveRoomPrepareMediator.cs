@@ -256,7 +256,7 @@ namespace Scripts.Hotfix
 
                     // Low-memory iPhones get their resolution set to a scale of 1 before the live
                     // room opens.
-                    if (DeviceInfo.LowMemoryDevice && Application.platform == RuntimePlatform.IPhonePlayer)
+                    if (DeviceInfo.LowMemoryDevice && UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer)
                         Utils.SetResolution(1f);
 
                     Debug.Log("btn_enter");

@@ -167,7 +167,7 @@ namespace Scripts.Hotfix
                 SetVisible(false);
                 // Sent immediately so the drawing exclude area is updated before the same touch is
                 // handled as a stroke.
-                VeryEngine.Instance.SendNotificationImmediately("EVT_BRUSH_UPDATE_EXCLUDE_AREA");
+                VeryFacade.Instance.SendNotificationImmediately("EVT_BRUSH_UPDATE_EXCLUDE_AREA");
             }
         }
 

@@ -807,9 +807,9 @@ namespace Scripts.Hotfix
                 hideControllerTime = 3f;
                 // On macOS and iOS a paused video is paused again after the speed change, because
                 // setting playbackSpeed on those players may resume playback.
-                if (!isPlaying && (Application.platform == RuntimePlatform.OSXPlayer ||
-                                   Application.platform == RuntimePlatform.OSXEditor ||
-                                   Application.platform == RuntimePlatform.IPhonePlayer))
+                if (!isPlaying && (UnityEngine.Application.platform == RuntimePlatform.OSXPlayer ||
+                                   UnityEngine.Application.platform == RuntimePlatform.OSXEditor ||
+                                   UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer))
                 {
                     mPlayer.Pause();
                 }

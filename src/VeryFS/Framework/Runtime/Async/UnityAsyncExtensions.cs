@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using UnityEngine.Networking;
 using VeryFS.Utilities.Async;
 
 namespace VeryFS.Framework.Runtime
@@ -33,6 +34,19 @@ namespace VeryFS.Framework.Runtime
             return Wait(operation);
         }
 
+        /// <summary>
+        /// Awaits a web request, calling <paramref name="onUpdate"/> with the request once a frame
+        /// while it runs (to report progress or abort it); a null callback only waits.
+        /// </summary>
+        public static FSTask AsTask(this UnityWebRequestAsyncOperation operation, System.Action<UnityWebRequest> onUpdate)
+        {
+            if (onUpdate == null)
+            {
+                return Wait(operation);
+            }
+            return Wait(Watch(operation, onUpdate));
+        }
+
         /// <summary>Lets an engine wait be awaited directly (<c>await new WaitForEndOfFrame()</c>).</summary>
         public static FSTask.Awaiter GetAwaiter(this YieldInstruction instruction)
         {
@@ -60,6 +74,15 @@ namespace VeryFS.Framework.Runtime
             }
             _runner.StartCoroutine(Routine(instruction, source));
             return source.Task;
+        }
+
+        private static IEnumerator Watch(UnityWebRequestAsyncOperation operation, System.Action<UnityWebRequest> onUpdate)
+        {
+            while (!operation.isDone)
+            {
+                onUpdate(operation.webRequest);
+                yield return null;
+            }
         }
 
         private static IEnumerator Routine(object instruction, FSTaskCompletionSource source)
