@@ -3,11 +3,17 @@ using FairyGUI;
 namespace VeryFS.Framework.Runtime
 {
     /// <summary>
-    /// Click helpers for display objects: a click handler plus, when given, the name of the mouse
-    /// cursor shown over the object (a cursor registered on the stage, e.g. "clickhand").
+    /// Helpers for display objects. The click helpers take a handler plus, when given, the name
+    /// of the mouse cursor shown over the object (a cursor registered on the stage, e.g. "clickhand").
     /// </summary>
-    public static class GObjectClickExtensions
+    public static class GObjectExtensions
     {
+        /// <summary>Takes the object off the stage (out of its parent); it can be added again later.</summary>
+        public static void RemoveFromStage(this GObject obj)
+        {
+            obj.RemoveFromParent();
+        }
+
         /// <summary>Adds a click handler to the object.</summary>
         public static void RegisterClick(this GObject obj, EventCallback0 callback, string cursor = null)
         {
