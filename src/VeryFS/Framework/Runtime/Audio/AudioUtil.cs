@@ -48,8 +48,8 @@ namespace VeryFS.Framework.Runtime
         }
 
         /// <summary>
-        /// Plays <paramref name="url"/> on the effect channel once it is loaded; the task gives the
-        /// playing sound (null when there is none to play).
+        /// Plays <paramref name="url"/> on the effect channel once it is loaded; gives the playing
+        /// sound (null when there is nothing to play), so a caller may stop or loop it.
         /// </summary>
         public static async FSTask<ISoundInstance> PlaySound(string url, AudioChannel channel = AudioChannel.Effect)
         {
