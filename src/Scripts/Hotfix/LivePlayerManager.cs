@@ -17,8 +17,24 @@ namespace Scripts.Hotfix
     {
         public static LivePlayerManager Instance = new LivePlayerManager();
 
+        // Notifications about the teacher in the live room (the names the live-room mediators
+        // listen for).
+        public const string EVENT_LIVE_ROOM_TEACHER_STATE = "EVENT_LIVE_ROOM_TEACHER_STATE";
+        public const string EVENT_LIVE_ROOM_CAMERA = "EVENT_LIVE_ROOM_CAMERA";
+        public const string EVENT_LIVE_ROOM_TEACHER_MIC_STATE = "EVENT_LIVE_ROOM_TEACHER_MIC_STATE";
+        public const string EVENT_LIVE_ROOM_MAIN_SCREEN = "EVENT_LIVE_ROOM_MAIN_SCREEN";
+        public const string EVENT_LIVE_ROOM_LOCAL_MIC_VOLUME = "EVENT_LIVE_ROOM_LOCAL_MIC_VOLUME";
+        public const string EVENT_STUDENT_CAMERA_PLAY = "EVENT_STUDENT_CAMERA_PLAY";
+        public const string EVENT_STUDENT_CAMERA_STOP = "EVENT_STUDENT_CAMERA_STOP";
+
         // rtc类型
         public eStudentRtcType StudentRtcType;
+
+        // Notifications about the students, the room's video file and voice levels.
+        public const string EVENT_LIVE_ROOM_UPDATE_STUDENT = HotEvents.EVENT_LIVE_ROOM_UPDATE_STUDENT;
+        public const string EVENT_LIVE_ROOM_BROCER_STUDENT_LEAVE = HotEvents.EVENT_LIVE_ROOM_BROADCASTER_STUDENT_LEAVE;
+        public const string EVENT_LIVE_ROOM_MP4_OFFLINE = HotEvents.EVENT_LIVE_ROOM_MP4_OFFLINE;
+        public const string EVENT_LIVE_ROOM_REMOTE_MIC_VOLUME = HotEvents.EVENT_LIVE_ROOM_REMOTE_MIC_VOLUME;
 
         private ILivePlayer m_live_player;
         public ILivePlayer CurLivePlayer
