@@ -171,7 +171,7 @@ namespace Scripts.Hotfix
             var costMilliSecTotal = Mathf.RoundToInt(timeElapsed * 1000);
             appProxy.elapsedTime = timeElapsed;
             // The last argument adds the time from earlier sessions to this session's time.
-            appProxy.SendLearningEventExamQuit(mPaperData, isclick: false, costMilliSec, costMilliSecTotal, appProxy.CostSecIncludePast + costMilliSec);
+            appProxy.SendLearningEventExamQuit(mPaperData, false, costMilliSec, costMilliSecTotal, appProxy.CostSecIncludePast + costMilliSec);
             CourseProxy.Stop_SW();
 
             appProxy.ExamLearningProxy.OnLeaveQuestion();

@@ -58,7 +58,7 @@ namespace Scripts.Hotfix
                 }
                 else
                 {
-                    global::PrepareCourseCommand.EnterMorton(Facade, unitCfg);
+                    PrepareCourseCommand.EnterMorton(Facade, unitCfg);
                 }
                 return;
             }

@@ -53,12 +53,12 @@ namespace Scripts.Hotfix
                 // 预览任务 直接let it go
                 if (courseArg.data.unitInfo.IsHaveUnitInfo() || courseArg.data.IsPreviewQuestV2)
                 {
-                    unitItemDetailInfo = global::PrepareCourseCommand.BuildUnitItemDetailInfo();
+                    unitItemDetailInfo = PrepareCourseCommand.BuildUnitItemDetailInfo();
                 }
                 else if(courseArg.data.IsPreviewUnit())
                 {
                     unitCfg.lessonLevelUnitData = new LessonLevelUnitData();
-                    unitItemDetailInfo = await global::PrepareCourseCommand.GetUnitChaptersZipInfo(courseArg.data.unitInfo.unitId);
+                    unitItemDetailInfo = await PrepareCourseCommand.GetUnitChaptersZipInfo(courseArg.data.unitInfo.unitId);
                 }
             }
             else if(appProxy.isInLiveCourse)
@@ -166,7 +166,7 @@ namespace Scripts.Hotfix
             else if (AppModule.LaunchArgument is PrepareCourseArgument isPreviewCourseArg2 && isPreviewCourseArg2.IsPreviewQuestV2)
             {
                 // 考试才走这
-                await global::PrepareCourseCommand.GetMorotnCfg();
+                await PrepareCourseCommand.GetMorotnCfg();
             }
             await EnterUnit(unitCfg);
         }

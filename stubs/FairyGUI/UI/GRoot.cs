@@ -176,6 +176,17 @@ namespace FairyGUI
             AdjustModalLayer();
         }
 
+        /// <summary>Puts an object that sits on the root (a view, not only a window) on top of the others.</summary>
+        public void BringToFront(GObject obj)
+        {
+            if (obj.parent == this)
+            {
+                SetChildIndex(obj, numChildren - 1);
+            }
+
+            AdjustModalLayer();
+        }
+
         public Window GetTopWindow()
         {
             for (int i = numChildren - 1; i >= 0; i--)

@@ -170,7 +170,7 @@ namespace Dravilix.Morton3D.Player
         /// Builds a learning-event record. The top-level businessKey is always present: it is
         /// copied from eventDetail when that has one, otherwise it is an empty string.
         /// </summary>
-        public static JsonData BuildEventJson(EventType eventType, MortonObjectType mortonObjectType, int sourceId, MortonObjectType parentType, int parentId, JsonData eventDetail)
+        public static JsonData BuildEventJson(EventType eventType, MortonObjectType mortonObjectType, int sourceId, MortonObjectType parentType, int parentId, JsonData eventDetail = null)
         {
             JsonData jsonObject = new JsonData();
             string eventName = EventType2String(eventType);

@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+
+namespace VeryFS.Framework.Runtime
+{
+    /// <summary>
+    /// The pool of effect objects that are not showing, kept per effect name for reuse (the one
+    /// instance is VeryFS.Utilities.Singleton&lt;EffectPool&gt;.Instance).
+    /// </summary>
+    public class EffectPool
+    {
+        /// <summary>Idle effects by effect name (the hot-update cleanup reads and empties it).</summary>
+        private readonly Dictionary<string, Queue<EffectGo>> mPoolDic = new Dictionary<string, Queue<EffectGo>>();
+    }
+}
