@@ -176,6 +176,17 @@ namespace FairyGUI
             AdjustModalLayer();
         }
 
+        /// <summary>Puts an object that sits on the root (a view, not only a window) on top of the others.</summary>
+        public void BringToFront(GObject obj)
+        {
+            if (obj.parent == this)
+            {
+                SetChildIndex(obj, numChildren - 1);
+            }
+
+            AdjustModalLayer();
+        }
+
         public Window GetTopWindow()
         {
             for (int i = numChildren - 1; i >= 0; i--)
@@ -189,9 +200,15 @@ namespace FairyGUI
             return null;
         }
 
-        public bool hasModalWindow
+        /// <summary>Whether a modal window is up in <paramref name="root"/> (its modal layer is shown there).</summary>
+        public bool hasModalWindow(GComponent root)
         {
-            get { return _modalLayer != null && _modalLayer.parent != null; }
+            if (root == null || root == this)
+            {
+                return _modalLayer != null && _modalLayer.parent != null;
+            }
+            return (_modalLayer != null && _modalLayer.parent == root)
+                || (_modalLayerMultiMain != null && _modalLayerMultiMain.parent == root);
         }
 
         public bool modalWaiting
