@@ -44,6 +44,7 @@ namespace Scripts.Hotfix
     {
         DOWNLOAD,
         REALTIME,
+        SIMULATION, // runs on the on-screen board rather than on the device
     }
 
     public enum PythonErrorType

@@ -35,6 +35,12 @@ namespace FairyGUI
             }
         }
 
+        /// <summary>The eased progress at time of a tween lasting duration (seconds).</summary>
+        public static float Evaluate(EaseType ease, float time, float duration)
+        {
+            return Evaluate(ease, duration > 0 ? Math.Min(time / duration, 1f) : 1f);
+        }
+
         private static float Pow(float x, float n)
         {
             return (float)Math.Pow(x, n);

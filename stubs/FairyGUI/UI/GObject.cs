@@ -500,6 +500,13 @@ namespace FairyGUI
         public string gameObjectName
         {
             get { return displayObject != null ? displayObject.gameObject.name : null; }
+            set
+            {
+                if (displayObject != null)
+                {
+                    displayObject.gameObject.name = value;
+                }
+            }
         }
 
         /// <summary>True while the object hangs under GRoot.inst.</summary>

@@ -10,8 +10,8 @@ namespace Dravilix.Morton3D.Player
         int SourceId { get; }
         int SourceIdRaw { get; }
         int ParentId { get; }
-        EventBuilder.DramenixObjectType SourceType { get; }
-        EventBuilder.DramenixObjectType ParentType { get; }
+        EventBuilder.MortonObjectType SourceType { get; }
+        EventBuilder.MortonObjectType ParentType { get; }
         string BusinessKey { get; }
 
         JsonData GetEventData();

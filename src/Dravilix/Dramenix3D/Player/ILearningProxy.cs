@@ -14,7 +14,7 @@ namespace Dravilix.Morton3D.Player
         int ChapterId { get; set; }
         int CurrentNodeId { get; }
         Scripts.Hotfix.UserOrderGrade UserOrderGrade { get; set; }
-        Scripts.Hotfix.DramenixUnitChapter ChapterData { get; set; }
+        Scripts.Hotfix.MortonUnitChapter ChapterData { get; set; }
         Scripts.Hotfix.UnitLearningInfo UnitLearningInfo { get; }
         Scripts.Hotfix.ChapterLearningProcess ChapterLearningProcess { get; }
         IActionObject ActionObject { get; }
@@ -40,7 +40,7 @@ namespace Dravilix.Morton3D.Player
             Action<string> failCallback = null, string fileName = "");
 
         FSTask<byte[]> DownloadFile(string fileName);
-        FSTask<DramenixHomework> RequestHomework(int homeworkId);
+        FSTask<MortonHomework> RequestHomework(int homeworkId);
 
         FSTask<bool> CommitHomework(int homeworkId, string answer, string questionType, JsonData customInfo,
             int questionId, int chaptedId);

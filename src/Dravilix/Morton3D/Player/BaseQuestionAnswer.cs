@@ -71,7 +71,15 @@ namespace Dravilix.Morton3D.Player
 
         protected abstract LitJson.JsonData BuildAnswerData();
 
-        public abstract string ToHomework();
+        /// <summary>
+        /// The answer as sent with a homework commit. Answers that upload a file return its URL;
+        /// by default it is the answer data as JSON.
+        /// </summary>
+        public virtual string ToHomework()
+        {
+            JsonData data = BuildAnswerData();
+            return data != null ? data.ToJson() : "";
+        }
 
         public virtual LitJson.JsonData ToEventCommonJson(int feedbackClickCount, int analyzeClickCount)
         {

@@ -47,7 +47,7 @@ namespace Dravilix.Morton3D.Player
             // Scenes are reported as learning events but not tracked.
             if (_obj.SourceType != EventBuilder.MortonObjectType.Scene)
             {
-                player.GetLearningProxy()?.TrackEvent(_obj.SourceIdRaw, _obj.SourceType.ToString());
+                player.GetLearningProxy()?.TrackEvent(_obj.SourceIdRaw, _obj.SourceType.ToString(), true);
             }
 
             var subPageType = player.Course.currentScene.subPageType;

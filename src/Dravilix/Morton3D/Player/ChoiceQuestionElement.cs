@@ -2,7 +2,6 @@ using FairyGUI;
 using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
-using Ex;
 
 namespace Dravilix.Morton3D.Player
 {
@@ -38,7 +37,7 @@ namespace Dravilix.Morton3D.Player
         /// Builds one option button from its definition; index picks the corner label from
         /// OPTION_INDEX_MAP, so it must stay within that map's range when numbers are shown.
         /// </summary>
-        protected void CreateOption(Dravilix.Morton3D.QuestionTemplate.OptionDefine define, bool displayNumber, int index, bool showFrame = true)
+        protected void CreateOption(Dravilix.Morton3D.Player.QuestionTemplate.OptionDefine define, bool displayNumber, int index, bool showFrame = true)
         {
             var compenent = UIPackage.CreateObject("Morton", "QOption").asButton;
             ((GTextField)compenent.GetChild("title")).text = define.text;

@@ -59,11 +59,11 @@ namespace Dravilix.Morton3D.Player
             return result;
         }
 
-        private void CreateOptionBlank(Morton3D.CompletionQuestionTemplate.BlankOption opt)
+        private void CreateOptionBlank(Morton3D.Player.CompletionQuestionTemplate.BlankOption opt)
         {
         }
 
-        private void CreateTextBlank(Morton3D.CompletionQuestionTemplate.BlankOption opt)
+        private void CreateTextBlank(Morton3D.Player.CompletionQuestionTemplate.BlankOption opt)
         {
             var compenent = UIPackage.CreateObject("Morton", "QTextInput").asLabel;
             compenent.text = "";
@@ -101,7 +101,7 @@ namespace Dravilix.Morton3D.Player
             });
         }
 
-        protected void CreateOption(Morton3D.QuestionTemplate.OptionDefine define, bool displayNumber, int index)
+        protected void CreateOption(Morton3D.Player.QuestionTemplate.OptionDefine define, bool displayNumber, int index)
         {
         }
 

@@ -1,4 +1,5 @@
 using Dravilix.Morton3D.Player.Config;
+using Dravilix.Morton3D.Runtime;
 using Scripts.Hotfix;
 using System;
 using System.Collections.Generic;

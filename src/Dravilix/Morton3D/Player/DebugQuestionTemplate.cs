@@ -13,6 +13,7 @@ using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Runtime;
 using Scripts.Hotfix;
+using Scripts.Hotfix.Proxies;
 using VeryFS.Utilities.Async;
 
 namespace Dravilix.Morton3D.Player

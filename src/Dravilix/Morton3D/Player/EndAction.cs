@@ -57,7 +57,7 @@ namespace Dravilix.Morton3D.Player
             learningProxy?.TrackEvent(
                 _obj.SourceType == EventBuilder.MortonObjectType.Scene ? -1 : _obj.SourceIdRaw,
                 _obj.SourceType.ToString(),
-                isTrackStart: false);
+                isEnter: false);
 
             // Quiz results are cached only for calculus boards in a gold-reward unit outside a
             // share node; the object is passed on as an Examination, so other types arrive as

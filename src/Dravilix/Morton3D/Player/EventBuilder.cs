@@ -37,6 +37,12 @@ namespace Dravilix.Morton3D.Player
             QuestionEnd = 16,	//实时推荐提交结束
             UpdateDraft = 17,   //更新草稿
             Action = 18,        //行为
+            TemporaryEnd = 19,  // an interim end that carries a snapshot
+            ForceEnd = 20,      // an end forced by leaving the course
+            ChapterEnd = 21,    // a chapter finished
+            ChapterPause = 22,  // a chapter left before its end
+            EndExam = 23,       // an exam ended after its result was shown
+            Exit = 24,          // an exam left before its result
         }
 
         public enum MortonObjectType
@@ -57,6 +63,9 @@ namespace Dravilix.Morton3D.Player
             Unknown,
             ChoiceQuestion, //动态配置的题目
             LiveWindow, //直播窗
+            UserAddVideo, // a video put on stage by a user
+            Student,
+            Teacher,
         }
 
         /// <summary>
@@ -76,6 +85,13 @@ namespace Dravilix.Morton3D.Player
                 return "end";
             }
             if (eventType == EventType.Homework)
+            {
+                return "end";
+            }
+            // The later end kinds go out as "end" too, told apart by eventData.state.
+            if (eventType == EventType.TemporaryEnd || eventType == EventType.ForceEnd ||
+                eventType == EventType.ChapterEnd || eventType == EventType.ChapterPause ||
+                eventType == EventType.EndExam || eventType == EventType.Exit)
             {
                 return "end";
             }
@@ -161,6 +177,12 @@ namespace Dravilix.Morton3D.Player
                     return "choiceQuestion";
                 case MortonObjectType.LiveWindow:
                     return "liveWindow";
+                case MortonObjectType.UserAddVideo:
+                    return "userAddVideo";
+                case MortonObjectType.Student:
+                    return "student";
+                case MortonObjectType.Teacher:
+                    return "teacher";
                 default:
                     return "unknown";
             }
@@ -221,15 +243,19 @@ namespace Dravilix.Morton3D.Player
                 jsonObject["eventData"]["excludeHideNode"] = true;
             }
             
-            // A state the caller supplied always wins. Otherwise End and QuestionEnd get 1, Quit
-            // 0, AutoSave 2 and SnapShot 3. Other types get no state.
+            // A state the caller supplied always wins. Otherwise End, QuestionEnd, ForceEnd,
+            // ChapterEnd and EndExam get 1, Quit, ChapterPause and Exit 0, AutoSave 2 and
+            // SnapShot and TemporaryEnd 3. Other types get no state.
             if (jsonObject["eventData"].ContainsKey("state") == false)
             {
-                if (eventType == EventType.End || eventType == EventType.QuestionEnd)
+                if (eventType == EventType.End || eventType == EventType.QuestionEnd ||
+                    eventType == EventType.ForceEnd || eventType == EventType.ChapterEnd ||
+                    eventType == EventType.EndExam)
                 {
                     jsonObject["eventData"]["state"] = 1;
                 }
-                else if (eventType == EventType.Quit)
+                else if (eventType == EventType.Quit || eventType == EventType.ChapterPause ||
+                         eventType == EventType.Exit)
                 {
                     jsonObject["eventData"]["state"] = 0;
                 }
@@ -237,7 +263,7 @@ namespace Dravilix.Morton3D.Player
                 {
                     jsonObject["eventData"]["state"] = 2;
                 }
-                else if (eventType == EventType.SnapShot)
+                else if (eventType == EventType.SnapShot || eventType == EventType.TemporaryEnd)
                 {
                     jsonObject["eventData"]["state"] = 3;
                 }

@@ -237,7 +237,7 @@ window.OnIframeLoad=function() {
             OnH5ElementLoaded(new JsonData());
             IsPageError = false;
             mStateCtrl.SetSelectedPage("success");
-            MoveOutBrowser();
+            MoveOutBrowser(true);
 
             VeryFacade.Instance.SendNotification("EVENT_H5ELEMENT_SHOW");
             SendMortonData2AIGC();

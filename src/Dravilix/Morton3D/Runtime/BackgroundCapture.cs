@@ -24,7 +24,7 @@ namespace Dravilix.Morton3D.Runtime
             _loader.size = container.size;
             // ScaleFree stretches the capture to the container, so a capture of another size still
             // covers the screen.
-            _loader.fill = LoaderFillType.ScaleFree;
+            _loader.fill = FillType.ScaleFree;
             container.AddChild(_loader);
             _root = container;
         }

@@ -1,4 +1,5 @@
 using FairyGUI;
+using VeryFS.Framework.Runtime;
 
 namespace Dravilix.Morton3D.Runtime
 {

@@ -57,7 +57,7 @@ namespace Dravilix.Morton3D.Runtime
 
             _loader = UIObjectFactory.NewObject(ObjectType.Loader).asLoader;
             _loader.size = container.size;
-            _loader.fill = LoaderFillType.ScaleFree;
+            _loader.fill = FillType.ScaleFree;
             container.AddChild(_loader);
 
             // A square of the longer side is used, so the circle can cover the whole screen. For

@@ -317,7 +317,7 @@ namespace Scripts.Hotfix.Proxies
             LearningProxy.ApplicationPaused = paused;
         }
 
-        public async FSTask Shutdown(bool finish)
+        public async FSTask Shutdown(bool finish = false)
         {
             HotLog.LogTrack(Name, $"Shutdown finish={finish}");
             if (AVGStage.Instance.SupportTransition) {
@@ -395,7 +395,7 @@ namespace Scripts.Hotfix.Proxies
                                  EventBuilder.MortonObjectType.Scene, Player.CurrentNodeId,
                                  EventBuilder.MortonObjectType.Arrangement, Player.Course.id,
                                  Player.Course.GetScene(Player.CurrentSceneId).GetEventData()));
-                        _learningProxy?.TrackEvent(-1, "Scene");
+                        _learningProxy?.TrackEvent(-1, "Scene", false);
                     }
                 }
                 JsonData jd = new JsonData(){ ["state"] = finish ? 1 : 0 };
@@ -737,7 +737,7 @@ namespace Scripts.Hotfix.Proxies
                             EventBuilder.MortonObjectType.Scene, Player.CurrentNodeId,
                             EventBuilder.MortonObjectType.Arrangement, Player.Course.id,
                             Player.Course.GetScene(Player.CurrentSceneId)?.GetEventData()));
-                    _learningProxy?.TrackEvent(-1, "Scene");
+                    _learningProxy?.TrackEvent(-1, "Scene", false);
                 }
             }
 

@@ -191,7 +191,7 @@ namespace Dravilix.Morton3D.Player.Config
                                 AVGStage.Instance.PauseAudioElements(true);
                                 return BTNodeStatus.Success;
                             });
-                            builder.Do(new EyeProtectionAction(player));
+                            builder.Do(new EyeProtectionAction(player, cal));
                             //抛出计算版离开事件
                             builder.Do(new SendEventAction(player.EventDispatcher, "onCheckRight_" + cal.uniqueName,
                                 cal.uniqueName));
@@ -224,7 +224,7 @@ namespace Dravilix.Morton3D.Player.Config
                         if (player.GetLearningProxy().UnitFinish != 1)
                         {
                             player.GetLearningProxy().UnitFinish = 1;
-                            player.GetLearningProxy().SendChapterEnd(isFinish:true);
+                            player.GetLearningProxy().SendChapterEnd(finish:true);
                         }
                         return BTNodeStatus.Success;
                     });

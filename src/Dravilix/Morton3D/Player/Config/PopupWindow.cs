@@ -74,7 +74,7 @@ namespace Dravilix.Morton3D.Player.Config
         {
             MortonLog.Trace("BuildEvent: {0}, {1}", uniqueName, eventType);
             var tb = new BehaviorTreeBuilder(uniqueName + "_" + eventType);
-            cmd.BuildActionNode(player, this, scene, tb, builtin: true);
+            cmd.BuildActionNode(player, this, scene, tb, buildTransition: true);
             var tree = tb.Build();
 
             // "isClose" has no matching action, so it is handled before the lookup and reuses

@@ -35,7 +35,7 @@ namespace Dravilix.Morton3D.Player.Config
             scaleValue = config.ReadInt("scaleValue", 100);
             // Any actionType outside the four listed throws, failing construction of the whole
             // option.
-            actions = config.ReadArray("actions").Select(i =>
+            actions = config.ReadArray("actions").Select<IConfig, ObjectAction>(i =>
             {
                 var actionType = i.ReadString("actionType");
                 return actionType switch
@@ -248,7 +248,7 @@ namespace Dravilix.Morton3D.Player.Config
             }
             
             builder.Do(new MoveAction(obj.uniqueName, pos))
-                .Do(new SendEventAction(player.EventDispatcher, $"onComplete_{obj.uniqueName}_{id}"))
+                .Do(new SendEventAction(player.EventDispatcher, $"onComplete_{obj.uniqueName}_{id}", obj.uniqueName))
                 .End();
         }
     }
@@ -273,7 +273,7 @@ namespace Dravilix.Morton3D.Player.Config
                 builder.Do(new HideAction(bgName));
             }
             
-            builder.Do(new SendEventAction(player.EventDispatcher, $"onComplete_{obj.uniqueName}_{id}"));
+            builder.Do(new SendEventAction(player.EventDispatcher, $"onComplete_{obj.uniqueName}_{id}", obj.uniqueName));
 
         }
     }

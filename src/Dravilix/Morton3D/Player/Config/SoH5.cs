@@ -222,7 +222,7 @@ namespace Dravilix.Morton3D.Player.Config
             const string captureId = "FadeH5Element";
             await UIUtil.BeginCaptureWebView(captureId);
             element.IsWaitCapture = false;
-            element.MoveOutBrowser();
+            element.MoveOutBrowser(true);
             element.SetWebviewAlpha(0);
             HotLog.Debug($"{TAG}CaptureWebview end at ={Time.frameCount}");
 

@@ -201,7 +201,7 @@ namespace Dravilix.Morton3D.Player.Config
                 .Do(new ScaleAction(obj.uniqueName, 1f))
                 .Do(new SetGUIOrderAction(obj.uniqueName, layer))
                 .Do(new MoveAction(obj.uniqueName, pos))
-                .Do(new SendEventAction(player.EventDispatcher, $"onComplete_{obj.uniqueName}_{this.id}"))
+                .Do(new SendEventAction(player.EventDispatcher, $"onComplete_{obj.uniqueName}_{this.id}", obj.uniqueName))
                 .End();
         }
     }

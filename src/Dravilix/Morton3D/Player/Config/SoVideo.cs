@@ -191,7 +191,7 @@ namespace Dravilix.Morton3D.Player.Config
                     return BTNodeStatus.Succeed;
                 })
                 .Do(new SetGUIOrderAction("VideoPlayer", 1000))
-                .Do(new PlayAction("VideoPlayer", videoRes.GetURL()))
+                .Do(new PlayAction("VideoPlayer", videoRes.GetURL(), false))
                 .Do("GoldRewardVideoDuration", () =>
                 {
                     var lessonPro = VeryFacade.Instance.RetrieveProxy("LessonProxy") as LessonProxy;

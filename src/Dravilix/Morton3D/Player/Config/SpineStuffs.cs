@@ -141,7 +141,7 @@ namespace Dravilix.Morton3D.Player.Config
             var eventPath = $"{uniqueName}_{eventType}";
             MortonLog.Trace(eventPath);
             var tb = new BehaviorTreeBuilder(eventPath);
-            cmd.BuildActionNode(player, this, scene, tb, builtin: true);
+            cmd.BuildActionNode(player, this, scene, tb, buildTransition: true);
             var tree = tb.Build();
 
             switch (eventType)

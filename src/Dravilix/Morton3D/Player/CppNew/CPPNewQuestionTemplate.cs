@@ -16,8 +16,6 @@ using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
 using CorrectType = Scripts.Hotfix.CorrectType;
-using Font = Scripts.ScratchIDE.Stage.Font;
-using HTMAppProxy = Scripts.ScratchIDE.Proxy.AppProxy;
 using Time = UnityEngine.Time;
 
 namespace Dravilix.Morton3D.Player.CppNew
@@ -188,7 +186,7 @@ namespace Dravilix.Morton3D.Player.CppNew
                                 if (questionItem.Has("stageShowRunning"))
                                 {
                                     bool stageShow = questionItem.ReadBool("stageShowRunning");
-                                    commonInfo.scratchRuningFoleState = stageShow ? ScratchRuningFoleState.show : ScratchRuningFoleState.hide;
+                                    commonInfo.scratchRuningFoleState = stageShow ? ScratchRuningFoleState.RuningShow : ScratchRuningFoleState.RuningHide;
                                 }
                                 if (questionItem.Has("version"))
                                 {
@@ -534,7 +532,7 @@ namespace Dravilix.Morton3D.Player.CppNew
             {
                 HasAlreadySubmitHomework = false;
                 
-                MortonHomework mortonHomework = await CourseProxy.LearningProxy.RequestHomework();
+                MortonHomework mortonHomework = await CourseProxy.LearningProxy.RequestHomework(0);
                 if (mortonHomework != null && mortonHomework.homeworkItems?.Count > 0)
                 {
                     HasAlreadySubmitHomework = true;

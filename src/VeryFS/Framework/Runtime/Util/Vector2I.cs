@@ -30,6 +30,12 @@ namespace VeryFS.Framework.Runtime
             return !(a == b);
         }
 
+        /// <summary>The same point as an engine vector.</summary>
+        public static implicit operator UnityEngine.Vector2(Vector2I v)
+        {
+            return new UnityEngine.Vector2(v.x, v.y);
+        }
+
         public bool Equals(Vector2I other)
         {
             return this == other;
