@@ -1,12 +1,10 @@
 using FairyGUI;
 using Dravilix.Morton3D.Runtime;
 using LitJson;
-using Scripts.DLTemplate.Library;
 using Scripts.Hotfix;
 using Scripts.Hotfix.Proxies;
 using VeryFS.BehaviorTree.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using ScratchPlayer = Scripts.Hotfix.ScratchPlayer;
 
 namespace Dravilix.Morton3D.Player
 {

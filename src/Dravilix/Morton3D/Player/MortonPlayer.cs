@@ -321,7 +321,7 @@ namespace Dravilix.Morton3D.Player
     
                 _learningProxyProxy?.ReportLearningEvent(
                     EventBuilder.BuildEventJson(EventBuilder.EventType.Begin, EventBuilder.MortonObjectType.Arrangement,
-                        _course.id, EventBuilder.MortonObjectType.Chapter, _learningProxyProxy.ChapterId));
+                        _course.id, EventBuilder.MortonObjectType.Chapter, _learningProxyProxy.ChapterId, null));
                 
                 _learningProxyProxy?.TrackEvent(-1, "Arrangement", true);
     
@@ -334,7 +334,7 @@ namespace Dravilix.Morton3D.Player
                 // Update and LateUpdate are hooked only after the start scene is entered. An
                 // exception before this point is only logged, so _started stays false and the
                 // per-frame work never runs.
-                _course.EnterStartScene(startSceneId, courseProxy.IsAutoEnter ? Dravilix.Morton3D.Player.Config.Scene.EnterType.Auto : Dravilix.Morton3D.Player.Config.Scene.EnterType.Normal);
+                _course.EnterStartScene(startSceneId, courseProxy.IsAutoEnter ? Dravilix.Morton3D.Player.Config.Scene.EnterType.Auto : Dravilix.Morton3D.Player.Config.Scene.EnterType.Start);
     
                 _started = true;
                 

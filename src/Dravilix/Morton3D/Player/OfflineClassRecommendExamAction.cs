@@ -458,7 +458,7 @@ namespace Dravilix.Morton3D.Player
                             lastDownloadTotalSize = downloadTotalSize;
 
                             string textInfo = "下载题目资源 " + VeryFS.Framework.Runtime.Utils.HumanReadableSize(diff) + "/s";
-                            LoadingData loadingData = new LoadingData(100 * downloadTotalSize / totalSize, textInfo);
+                            LoadingData loadingData = new LoadingData(100 * downloadTotalSize / totalSize, null, textInfo);
                             VeryFacade.Instance.SendNotification("EVT_UPDATE_UI_LOADING_DATA", loadingData);
                         }
                     }, result =>

@@ -609,7 +609,7 @@ namespace Dravilix.Morton3D.Player
             {
                 var audioClip = AudioPlayer.Clip;
                 if (audioClip != null)
-                    AudioPlayer.StopSoundByAudioName(audioClip.name);
+                    AudioPlayer.StopSoundByAudioName(audioClip.name, false);
             }
         }
 
@@ -645,7 +645,7 @@ namespace Dravilix.Morton3D.Player
             if (selectItem != null)
             {
                 analysisTabMark.SetTargetPos(selectItem.asCom.GetChild("n5"));
-                analysisTabMark.MoveToTarget(sender.asCom.GetChild("n5"));
+                analysisTabMark.MoveToTarget(sender.asCom.GetChild("n5"), null);
                 selectItem = sender;
             }
             else
@@ -717,10 +717,10 @@ namespace Dravilix.Morton3D.Player
             switch (remarkData.type)
             {
                 case MyWorkRemarkInfoType.Image:
-                    QuestionRenderHelper.RenderImage(appProxy, myWorkShowData, obj, remarkData);
+                    QuestionRenderHelper.RenderImage(appProxy, myWorkShowData, obj, remarkData, null);
                     break;
                 case MyWorkRemarkInfoType.Voice:
-                    QuestionRenderHelper.RenderVoice(appProxy, myWorkShowData, obj, remarkData, callback: async (context) =>
+                    QuestionRenderHelper.RenderVoice(appProxy, myWorkShowData, obj, remarkData, null, videoClickEvent: async (context) =>
                     {
                         var parent = (GObject)context.sender;
                         var voiceItem = parent.parent.asCom;
@@ -789,7 +789,7 @@ namespace Dravilix.Morton3D.Player
                     });
                     break;
                 case MyWorkRemarkInfoType.Text:
-                    QuestionRenderHelper.RenderText(appProxy, myWorkShowData, remarkList, obj, remarkData);
+                    QuestionRenderHelper.RenderText(appProxy, myWorkShowData, remarkList, obj, remarkData, null);
                     break;
             }
         }

@@ -1,7 +1,7 @@
 using VeryFS.Framework.Runtime.MVC;
 using UnityEngine;
 using UnityEngine.UI;
-using AppSvc;
+using Scripts.Hotfix;
 using static Scripts.Hotfix.Hardware.DravilixAI;
 using VeryFS.Utilities.Async;
 

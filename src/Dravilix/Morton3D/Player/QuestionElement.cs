@@ -189,7 +189,7 @@ namespace Dravilix.Morton3D.Player
         {
             PureMVC.Interfaces.IMediator mortonStageMediator =
                 VeryFacade.Instance.RetrieveMediator(new MortonStageMediator().MediatorName);
-            FairyGUI.GComponent mortonStage = mortonStageMediator.ViewComponent;
+            FairyGUI.GComponent mortonStage = (FairyGUI.GComponent)mortonStageMediator.ViewComponent;
             FairyGUI.GComponent contentArea = mortonStage.GetChild("gui").asCom;
             contentArea.opaque = enable_;
         }
@@ -222,7 +222,7 @@ namespace Dravilix.Morton3D.Player
                 });
 
                 // FeedbackClickCount goes up only when Init reports that feedback was started.
-                if (feedbackLogic.Init(isRight))
+                if (feedbackLogic.Init(isRight, null))
                 {
                     _question.FeedbackClickCount++;
                 }

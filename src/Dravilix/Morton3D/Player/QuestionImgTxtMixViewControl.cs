@@ -27,8 +27,11 @@ namespace Dravilix.Morton3D.Player
         private bool _isTask = false;
         public Action TaskVideoClick;
 
+        /// <summary>When set, every audio element starts playing on its own, not only those marked so.</summary>
+        private bool _autoPlayAudio = false;
+
         public QuestionImgTxtMixViewControl(GComponent view, int minH, int maxH,
-            List<MixElement> elementsData, AudioPlayer audioPlayer = null, bool isTask = false)
+            List<MixElement> elementsData, AudioPlayer audioPlayer = null, bool isTask = false, bool autoPlayAudio = false)
         {
             View = view;
             _minHeight = minH;
@@ -36,6 +39,7 @@ namespace Dravilix.Morton3D.Player
             _elementsData = elementsData;
             _audioPlayer = audioPlayer;
             _isTask = isTask;
+            _autoPlayAudio = autoPlayAudio;
         }
 
         private bool _disposed = false;
@@ -162,7 +166,7 @@ namespace Dravilix.Morton3D.Player
                         var stateCtl = item.asCom.GetController("state");
                         stateCtl.SetSelectedPage("loading");
                         var loader = item.asLabel.GetChild("icon").asLoader;
-                        FitImageContent fitImageContent = new FitImageContent((CustomGLoader)loader);
+                        FitImageContent fitImageContent = new FitImageContent((CustomGLoader)loader, false);
                         ((CustomGLoader)loader).DownloadCallback = (isOk, texture) =>
                         {
                             if (!isOk)
@@ -215,7 +219,7 @@ namespace Dravilix.Morton3D.Player
                         // Only the most recently built audio item's controller is kept; earlier
                         // audio items are not tracked by it.
                         audioController = item.asCom.GetController("playState");
-                        var audioCtl = new AudioPlayerControl(item.asCom, _audioPlayer, oneInfo.info, oneInfo.autoPlay);
+                        var audioCtl = new AudioPlayerControl(item.asCom, _audioPlayer, oneInfo.info, oneInfo.autoPlay || _autoPlayAudio);
                         audioCtl.PlayCallback = AudioPlayCallback;
                         audioCtl.StopCallback = AudioStopCallback;
                         _audioCtls.Add(audioCtl);

@@ -240,7 +240,7 @@ namespace Dravilix.Morton3D.Player
                     // text at size 26.
                     if (textElements.Count == 0)
                     {
-                        var normalTxt = new MixElementTxt(EImgTxtElementType.Txt, index++, CheckThemeColor(value, dark), fontSize: 26, sequence: 5);
+                        var normalTxt = new MixElementTxt(EImgTxtElementType.Txt, index++, CheckThemeColor(value, dark), fSize: 26, lineSpacing: 5);
                         mixElements.Add(normalTxt);
                     }
                     else

@@ -151,7 +151,7 @@ namespace Dravilix.Morton3D.Player
                                     exam.ParentId,
                                     exam.GetSnapshot(eventType == EventBuilder.EventType.AutoSave
                                         ? EventDefine.BehaviorReason.AutoSave
-                                        : EventDefine.BehaviorReason.ReviewSubmit)), async: false);
+                                        : EventDefine.BehaviorReason.ReviewSubmit)), flush: true);
                     });
                     // IDE2 questions get an extra node that holds the sequence in Wait until the
                     // question view reports it was removed.
@@ -168,7 +168,7 @@ namespace Dravilix.Morton3D.Player
                     }
                 }
                 if(examStatus == RecommendExamStatus.Success ){
-                    UniversalEventTrack.TrackRecommendationEnter(1);
+                    UniversalEventTrack.TrackRecommendationEnter(1, 1);
                 }
             }
             VeryFacade.Instance.SendNotificationImmediately(EventDefine.EVT_HIDE_POPUP_LOADING);
@@ -343,7 +343,7 @@ namespace Dravilix.Morton3D.Player
                             lastDownloadTotalSize = downloadTotalSize;
 
                             var downLoadSpeedStr = "下载题目资源 " + Utils.HumanReadableSize(recentDownloadSize) + "/s";
-                            var data = new LoadingData(100 * downloadTotalSize / totalSize, downLoadSpeedStr);
+                            var data = new LoadingData(100 * downloadTotalSize / totalSize, null, downLoadSpeedStr);
                             VeryFacade.Instance.SendNotification(
                                 EventDefine.EVT_UPDATE_UI_LOADING_DATA,
                                 data);

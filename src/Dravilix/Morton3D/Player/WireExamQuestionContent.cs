@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Dravilix.Morton3D.Consts;
-using Dravilix.Morton3D.Player.DataModule;
-using Dravilix.Morton3D.Player.DataModule.EffectEditor;
 using Dravilix.Morton3D.Utilities;
 
 using UnityEngine;

@@ -300,9 +300,9 @@ namespace Dravilix.Morton3D.Player
                 // Lines run between the centres of the two options, using their positions at click
                 // time.
                 var start = firstClickedElement.position;
-                start += firstClickedElement.size / 2;
+                start += (Vector3)(firstClickedElement.size / 2);
                 var end = currentElement.position;
-                end += currentElement.size / 2;
+                end += (Vector3)(currentElement.size / 2);
                 line_mesh.path.Create(new GPathPoint(start, GPathPoint.CurveType.Straight), new GPathPoint(end, GPathPoint.CurveType.Straight));
                 graph.shape.graphics.SetMeshDirty();
                 firstClickedElement = null;

@@ -767,14 +767,14 @@ namespace HardwarePlugin.Boards.PriviLio
         {
             var resolvedVoice = string.IsNullOrWhiteSpace(voice) ? DefaultVoiceName : voice.Trim();
             var voiceDef = AIDogProxy.GetVoiceNameDef(resolvedVoice);
-            var id = voiceDef.id;
-            var model = voiceDef.model;
+            var id = voiceDef.Item1;
+            var model = voiceDef.Item2;
             // An unknown voice name falls back to the default voice's id and model.
             if (string.IsNullOrEmpty(id))
             {
                 voiceDef = AIDogProxy.GetVoiceNameDef(DefaultVoiceName);
-                id = voiceDef.id;
-                model = voiceDef.model;
+                id = voiceDef.Item1;
+                model = voiceDef.Item2;
             }
 
             if (_coroutineHost == null)

@@ -332,7 +332,7 @@ namespace Scripts.Hotfix.Proxies
             UnitItemDetailInfo detailInfo = appProxy.GetLearningUnitDetailItem();
             MortonUnitChapter curChapter = detailInfo?.GetChapter(_learningProxy.ChapterId);
 
-            LearningUnit learningUnit = appProxy.GetLearningUnit();
+            UnitItemMoton learningUnit = appProxy.GetLearningUnit();
             LessonLevelUnitData luData = learningUnit?.lessonLevelUnitData;
             // In a weekly quest, and in a gold unit only on its last chapter, a forced screenshot
             // is taken before shutdown. Screenshot disposal is turned off so the image survives
@@ -446,7 +446,7 @@ namespace Scripts.Hotfix.Proxies
                     // The short delay after the capture gives the screenshot time to settle before
                     // the window opens over the stage.
                     await FSTask.Delay(100);
-                    await Facade.ShowWindowAsync(WindowAvatar.PopupChallengeCompleteMorton, new PopupChallengeCompleteArgs(goldRewardData));
+                    await Facade.ShowWindowAsync(HotViewName.PopupChallengeComplete, new PopupChallengeCompleteArgs(goldRewardData));
                 }
             }
             if (Player != null && !handledShutdown)
@@ -644,7 +644,7 @@ namespace Scripts.Hotfix.Proxies
                 }
                 else if (prepareCourseArgument.data.IsPreviewUnit())
                 {
-                    Facade.NavigateView(WindowAvatar.View_UILoading);
+                    Facade.NavigateView("Loading.Common");
                     SendNotification("CMD_ENTER_MORTON_CHAPTERS", learningUnit);
                     return;
                 }
@@ -1330,7 +1330,7 @@ namespace Scripts.Hotfix.Proxies
                 // question.
                 AbortQuestionCallback = SendEndTrack;
                 FinishQuestionCallback = SendEndTrack2;
-                Facade.ShowWindowAsync(WindowAvatar.PopupTakePhoto, false);
+                Facade.ShowWindowAsync("PopupTakePhoto.Morton", false);
             }
             else
             {
@@ -1417,7 +1417,7 @@ namespace Scripts.Hotfix.Proxies
                         ResourceManifest localManifest = null;
                         var checklistName = string.Format("course/{0}/checklist", arrangementID);
                         string fullPath = null;
-                        if (ResourceModule.GetResourceFullPath(ResourceModule.BundlesPathRelative + checklistName, false, ref fullPath) == ResourceModule.ResourceLocation.Persistent)
+                        if (ResourceModule.GetResourceFullPath(ResourceModule.BundlesPathRelative + checklistName, false, out fullPath) == ResourceModule.ResourceLocation.Persistent)
                         {
                             localManifest = ABLoader.LoadManifest(checklistName, false);
                         }
@@ -2017,11 +2017,11 @@ namespace Scripts.Hotfix.Proxies
             {
                 if (validPracticeChapters == null || validPracticeChapters.Count == 0)
                 {
-                    ret = await Facade.ShowWindowAsync(WindowAvatar.PopupUnitFinish, args);
+                    ret = await Facade.ShowWindowAsync(HotViewName.PopupUnitFinish, args);
                 }
                 else
                 {
-                    ret = await Facade.ShowWindowAsync(WindowAvatar.PopupUnitFinishWithPractice, args);
+                    ret = await Facade.ShowWindowAsync(HotViewName.PopupUnitFinishPractice, args);
                 }
             }
             else
@@ -2051,7 +2051,7 @@ namespace Scripts.Hotfix.Proxies
                     string jdStr = jd.ToJson();
                     GoldLog.Log("UnitFinish " + string.Format("goldNum-{0}, highlight-{1}", unitFinishData.goldNum, jdStr));
 
-                    ret = await Facade.ShowWindowAsync(WindowAvatar.PopupUnitFinishHighLight, unitFinishData);
+                    ret = await Facade.ShowWindowAsync(HotViewName.PopupUnitFinishHighLight, unitFinishData);
 
                 }
                 catch (Exception e)

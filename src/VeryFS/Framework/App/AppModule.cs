@@ -140,6 +140,19 @@ namespace VeryFS.Framework.App
             return FSTask.CompletedTask;
         }
 
+        /// <summary>
+        /// Lets go of an asset loaded from <paramref name="path"/>: a cached download of it is
+        /// given back and freed with the next sweep of unheld loaders.
+        /// </summary>
+        public static void UnloadAsset(string path)
+        {
+            AbstractResourceLoader loader;
+            if (path != null && AbstractResourceLoader.GetTypeDict(typeof(WwwLoader)).TryGetValue(path, out loader))
+            {
+                loader.Release();
+            }
+        }
+
         /// <summary>The app's version text.</summary>
         public static string GetVersionString()
         {

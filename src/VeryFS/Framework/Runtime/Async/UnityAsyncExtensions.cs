@@ -1,5 +1,7 @@
+using System;
 using System.Collections;
 using UnityEngine;
+using UnityEngine.Networking;
 using VeryFS.Utilities.Async;
 
 namespace VeryFS.Framework.Runtime
@@ -31,6 +33,28 @@ namespace VeryFS.Framework.Runtime
         public static FSTask AsTask(this AsyncOperation operation)
         {
             return Wait(operation);
+        }
+
+        /// <summary>
+        /// Waits for a web request; <paramref name="onProgress"/> (may be null) gets the request
+        /// on every frame until it is done, e.g. to show progress or abort it.
+        /// </summary>
+        public static FSTask AsTask(this UnityWebRequestAsyncOperation operation, Action<UnityWebRequest> onProgress)
+        {
+            if (onProgress == null)
+            {
+                return Wait(operation);
+            }
+            return Wait(PollRequest(operation, onProgress));
+        }
+
+        private static IEnumerator PollRequest(UnityWebRequestAsyncOperation operation, Action<UnityWebRequest> onProgress)
+        {
+            while (!operation.isDone)
+            {
+                onProgress(operation.webRequest);
+                yield return null;
+            }
         }
 
         /// <summary>Lets an engine wait be awaited directly (<c>await new WaitForEndOfFrame()</c>).</summary>

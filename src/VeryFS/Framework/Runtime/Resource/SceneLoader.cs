@@ -26,11 +26,17 @@ namespace VeryFS.Framework.Runtime
             sceneName = name;
         }
 
-        /// <summary>Starts loading the scene; <paramref name="callback"/> gets whether it loaded.</summary>
-        public static SceneLoader StartLoad(string path, Action<bool> callback = null)
+        /// <summary>
+        /// Starts loading the scene; <paramref name="callback"/> gets whether it loaded and
+        /// <paramref name="progressCallback"/> the progress from 0 to 1. <paramref name="mode"/>
+        /// says whether it opens next to the open scenes or in their place; the engine here
+        /// always loads in the background, so <paramref name="async"/> changes nothing.
+        /// </summary>
+        public static SceneLoader StartLoad(string path, Action<bool> callback = null, Action<float> progressCallback = null,
+            LoadSceneMode mode = LoadSceneMode.Additive, bool async = true)
         {
             SceneLoader loader = new SceneLoader(path);
-            loader.Run(callback);
+            loader.Run(callback, progressCallback, mode);
             return loader;
         }
 
@@ -64,7 +70,7 @@ namespace VeryFS.Framework.Runtime
             }
         }
 
-        private async void Run(Action<bool> callback)
+        private async void Run(Action<bool> callback, Action<float> progressCallback, LoadSceneMode mode)
         {
             try
             {
@@ -72,8 +78,11 @@ namespace VeryFS.Framework.Runtime
                 {
                     throw new ArgumentException("no scene name");
                 }
-                await SceneManager.LoadSceneAsync(sceneName, LoadSceneMode.Additive).AsTask();
+                AsyncOperation operation = SceneManager.LoadSceneAsync(sceneName, mode);
+                progressCallback?.Invoke(operation.progress);
+                await operation.AsTask();
                 isSuccess = true;
+                progressCallback?.Invoke(1f);
             }
             catch (Exception e)
             {
