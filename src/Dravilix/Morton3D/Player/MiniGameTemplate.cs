@@ -14,7 +14,6 @@ using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 using Debug = UnityEngine.Debug;
 using File = System.IO.File;
-using Plugins.MessageBuilder;
 
 namespace Dravilix.Morton3D.Player {
     public abstract class MiniGameTemplate : GamePlayTemplate {
@@ -592,7 +591,7 @@ namespace Dravilix.Morton3D.Player {
         /// 初始化打字游戏的 air test 委托
         /// </summary>
         public virtual void InitAirTestDelegate() {
-            PocoCustomListener pocoCustomListener = FindObjectOfType<PocoCustomListener>();
+            PocoCustomListener pocoCustomListener = UnityEngine.Object.FindObjectOfType<PocoCustomListener>();
             if (pocoCustomListener == null) return;
 
             pocoCustomListener.GetDomInfoDelegate = async (xPath, browserName, iframe) => {
@@ -627,7 +626,7 @@ namespace Dravilix.Morton3D.Player {
                 return Base64Decoder.Decode(domInfo);
             };
 
-            var entry = FindObjectOfType<AirTestEntry>();
+            var entry = UnityEngine.Object.FindObjectOfType<AirTestEntry>();
             if (entry != null) {
                 ZenFulcrum.EmbeddedBrowser.Browser.onAnyBrowserCreated += entry.OnAnyBrowserCreated;
                 // Removing the handler before adding it keeps it from being registered twice when

@@ -446,7 +446,7 @@ namespace Scripts.Hotfix.Proxies
                     // The short delay after the capture gives the screenshot time to settle before
                     // the window opens over the stage.
                     await FSTask.Delay(100);
-                    await Facade.ShowWindowAsync(HotViewName.PopupChallengeComplete, new PopupChallengeCompleteArgs(goldRewardData));
+                    await Facade.ShowWindowAsync(HotViewName.PopupChallengeComplete, new object[] { new PopupChallengeCompleteArgs(goldRewardData) });
                 }
             }
             if (Player != null && !handledShutdown)
@@ -1330,7 +1330,7 @@ namespace Scripts.Hotfix.Proxies
                 // question.
                 AbortQuestionCallback = SendEndTrack;
                 FinishQuestionCallback = SendEndTrack2;
-                Facade.ShowWindowAsync("PopupTakePhoto.Morton", false);
+                Facade.ShowWindowAsync("PopupTakePhoto.Morton", new object[] { false });
             }
             else
             {
@@ -2051,7 +2051,7 @@ namespace Scripts.Hotfix.Proxies
                     string jdStr = jd.ToJson();
                     GoldLog.Log("UnitFinish " + string.Format("goldNum-{0}, highlight-{1}", unitFinishData.goldNum, jdStr));
 
-                    ret = await Facade.ShowWindowAsync(HotViewName.PopupUnitFinishHighLight, unitFinishData);
+                    ret = await Facade.ShowWindowAsync(HotViewName.PopupUnitFinishHighLight, new object[] { unitFinishData });
 
                 }
                 catch (Exception e)

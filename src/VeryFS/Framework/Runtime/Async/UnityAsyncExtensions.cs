@@ -1,4 +1,3 @@
-using System;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -39,7 +38,7 @@ namespace VeryFS.Framework.Runtime
         /// Waits for a web request; <paramref name="onProgress"/> (may be null) gets the request
         /// on every frame until it is done, e.g. to show progress or abort it.
         /// </summary>
-        public static FSTask AsTask(this UnityWebRequestAsyncOperation operation, Action<UnityWebRequest> onProgress)
+        public static FSTask AsTask(this UnityWebRequestAsyncOperation operation, System.Action<UnityWebRequest> onProgress)
         {
             if (onProgress == null)
             {
@@ -48,7 +47,7 @@ namespace VeryFS.Framework.Runtime
             return Wait(PollRequest(operation, onProgress));
         }
 
-        private static IEnumerator PollRequest(UnityWebRequestAsyncOperation operation, Action<UnityWebRequest> onProgress)
+        private static IEnumerator PollRequest(UnityWebRequestAsyncOperation operation, System.Action<UnityWebRequest> onProgress)
         {
             while (!operation.isDone)
             {

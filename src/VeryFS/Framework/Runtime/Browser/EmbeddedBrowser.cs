@@ -69,8 +69,8 @@ namespace VeryFS.Framework.Runtime
         /// <summary>Called when a page has loaded.</summary>
         public Action OnPageLoaded;
 
-        /// <summary>Called when a page failed to load, with the error text.</summary>
-        public Action<string> OnPageError;
+        /// <summary>Called when a page failed to load.</summary>
+        public Action OnPageError;
 
         /// <summary>Called when the view is freed.</summary>
         public Action OnBrowserDestroyed;

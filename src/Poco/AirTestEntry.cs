@@ -1,0 +1,26 @@
+using System.Collections.Generic;
+using UnityEngine;
+using ZenFulcrum.EmbeddedBrowser;
+
+/// <summary>
+/// The test-automation (AirTest) entry of the scene: it keeps the embedded browsers that are
+/// open, so that the test driver can reach their pages. Screens hook its two handlers to the
+/// browsers' creation and destruction events.
+/// </summary>
+public class AirTestEntry : MonoBehaviour
+{
+    private readonly List<Browser> _browsers = new List<Browser>();
+
+    public void OnAnyBrowserCreated(Browser browser)
+    {
+        if (browser != null && !_browsers.Contains(browser))
+        {
+            _browsers.Add(browser);
+        }
+    }
+
+    public void OnAnyBrowserDestroyed(Browser browser)
+    {
+        _browsers.Remove(browser);
+    }
+}

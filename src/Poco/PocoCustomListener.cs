@@ -1,0 +1,22 @@
+using System;
+using UnityEngine;
+using VeryFS.Utilities.Async;
+
+/// <summary>
+/// The test-automation (Poco) listener of the scene: the screen that is showing hands it the
+/// answers to the test driver's custom queries. Each hook is null until a screen sets it.
+/// </summary>
+public class PocoCustomListener : MonoBehaviour
+{
+    /// <summary>Types a text into the screen's code editor.</summary>
+    public Action<string> SetTextDelegate;
+
+    /// <summary>The code that the screen's editor holds.</summary>
+    public Func<FSTask<string>> GetCodeDelegate;
+
+    /// <summary>
+    /// The description of a page element: its XPath, the name of the browser that shows it and
+    /// the frame index within the page.
+    /// </summary>
+    public Func<string, string, int, FSTask<string>> GetDomInfoDelegate;
+}
