@@ -1,7 +1,6 @@
 using Scripts.Application.Models;
 using FairyGUI;
 using Hotfix;
-using Hotfix.Proxy;
 using LitJson;
 using System.Collections.Generic;
 using PureMVC.Interfaces;
@@ -11,7 +10,6 @@ using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 using VeryFS.Framework.Runtime;
-using static Scripts.Application.Constants.ScratchConstants;
 using unity = UnityEngine;
 
 /// <summary>

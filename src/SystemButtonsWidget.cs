@@ -3,7 +3,6 @@ using Scripts.Hotfix;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;
-using static Scripts.Application.Constants.ScratchConstants;
 
 public class SystemButtonsWidget
 {

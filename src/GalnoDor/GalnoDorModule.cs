@@ -1,6 +1,7 @@
 using FairyGUI;
 using HardwarePlugin.Boards.PriviLio;
 using HardwarePlugin.Core;
+using HardwarePlugin.PriviLio;
 using HardwarePlugin.PriviLio.Common;
 
 namespace GalnoDor

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using HardwarePlugin.Core;
+using HardwarePlugin.PriviLio;
 using HardwarePlugin.PriviLio.Common;
 using FairyGUI;
 using UnityEngine;

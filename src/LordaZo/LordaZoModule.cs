@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using HardwarePlugin.Boards.BoardProtocol;
 using HardwarePlugin.Boards.PriviLio;
 using HardwarePlugin.Core;
+using HardwarePlugin.PriviLio;
 using HardwarePlugin.PriviLio.Common;
 using Newtonsoft.Json.Linq;
 using UnityEngine;

@@ -3,6 +3,7 @@ using System.Runtime.CompilerServices;
 using HardwarePlugin.Boards.BoardProtocol;
 using HardwarePlugin.Boards.PriviLio;
 using HardwarePlugin.Core;
+using HardwarePlugin.PriviLio;
 using HardwarePlugin.PriviLio.Common;
 using UnityEngine;
 using Debug = UnityEngine.Debug;

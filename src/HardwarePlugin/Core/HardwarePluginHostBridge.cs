@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using HardwarePlugin.PriviLio;
 using HardwarePlugin.PriviLio.Common;
 using Scripts.Application;
 using Scripts.Hotfix;

@@ -2,6 +2,7 @@ using System;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities.Async;
 using HardwarePlugin.Core;
+using HardwarePlugin.PriviLio.Common;
 using UnityEngine;
 
 namespace HardwarePlugin.PriviLio

@@ -258,9 +258,9 @@ namespace HardwarePlugin.ResourceUpdate
                 Debug.Log($"{TAG} unit indexed + cached: unitId={unitId}");
             }
 
-            // Ensured means at least one set was downloaded. UpToDate covers both the cached case
+            // Updated means at least one set was downloaded. UpToDate covers both the cached case
             // and the already-complete case.
-            var result = didDownload ? PriviLioResourceResult.Ensured : PriviLioResourceResult.UpToDate;
+            var result = didDownload ? PriviLioResourceResult.Updated : PriviLioResourceResult.UpToDate;
             Debug.Log($"{TAG} Ensure done → {result} (indexTotal={PriviLioResourceStore.IndexCount})");
             return result;
         }

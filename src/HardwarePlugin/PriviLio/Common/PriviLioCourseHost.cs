@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using FairyGUI;
 using HardwarePlugin.Core;
-using HardwarePlugin.PriviLio.PythonL1;
-using HardwarePlugin.PriviLio.PythonL2;
+using GalnoDor;
+using LordaZo;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -338,7 +338,7 @@ namespace HardwarePlugin.PriviLio.Common
 
                 // A bridge set through SetHostBridge replaces the default one for every course
                 // opened after that call.
-                _hostBridge = _customHostBridge ?? new HardwarePluginHostBridge(enableHostVoice: true, hostBrowser: hostBrowser);
+                _hostBridge = _customHostBridge ?? new HardwarePluginHostBridge(isMainHost: true, browser: hostBrowser);
                 _runtime = new HardwarePluginRuntime();
                 _activeModule = CreateModule(moduleId, _hostBridge);
                 if (_activeModule == null)

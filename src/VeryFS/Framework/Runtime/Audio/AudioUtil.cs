@@ -48,6 +48,37 @@ namespace VeryFS.Framework.Runtime
         }
 
         /// <summary>
+        /// <paramref name="pcm"/> (little-endian samples of <paramref name="bitsPerSample"/> bits,
+        /// interleaved over <paramref name="channels"/>) with a WAV header in front.
+        /// </summary>
+        public static byte[] AddWavHeader(byte[] pcm, int frequency, int channels, int bitsPerSample)
+        {
+            pcm = pcm ?? new byte[0];
+            channels = Math.Max(1, channels);
+            int blockAlign = channels * bitsPerSample / 8;
+            using (MemoryStream stream = new MemoryStream(44 + pcm.Length))
+            using (BinaryWriter writer = new BinaryWriter(stream))
+            {
+                writer.Write(Encoding.ASCII.GetBytes("RIFF"));
+                writer.Write(36 + pcm.Length);
+                writer.Write(Encoding.ASCII.GetBytes("WAVE"));
+                writer.Write(Encoding.ASCII.GetBytes("fmt "));
+                writer.Write(16);
+                writer.Write((short)1);
+                writer.Write((short)channels);
+                writer.Write(frequency);
+                writer.Write(frequency * blockAlign);
+                writer.Write((short)blockAlign);
+                writer.Write((short)bitsPerSample);
+                writer.Write(Encoding.ASCII.GetBytes("data"));
+                writer.Write(pcm.Length);
+                writer.Write(pcm);
+                writer.Flush();
+                return stream.ToArray();
+            }
+        }
+
+        /// <summary>
         /// Plays <paramref name="url"/> on the effect channel once it is loaded; the task gives the
         /// playing sound (null when there is none to play).
         /// </summary>
