@@ -35,25 +35,16 @@ namespace VeryFS.Framework.Runtime
         }
 
         /// <summary>
-        /// Waits for a web request; <paramref name="onProgress"/> (may be null) gets the request
-        /// on every frame until it is done, e.g. to show progress or abort it.
+        /// Awaits a web request, calling <paramref name="onUpdate"/> with the request once a frame
+        /// while it runs (to report progress or abort it); a null callback only waits.
         /// </summary>
-        public static FSTask AsTask(this UnityWebRequestAsyncOperation operation, System.Action<UnityWebRequest> onProgress)
+        public static FSTask AsTask(this UnityWebRequestAsyncOperation operation, System.Action<UnityWebRequest> onUpdate)
         {
-            if (onProgress == null)
+            if (onUpdate == null)
             {
                 return Wait(operation);
             }
-            return Wait(PollRequest(operation, onProgress));
-        }
-
-        private static IEnumerator PollRequest(UnityWebRequestAsyncOperation operation, System.Action<UnityWebRequest> onProgress)
-        {
-            while (!operation.isDone)
-            {
-                onProgress(operation.webRequest);
-                yield return null;
-            }
+            return Wait(Watch(operation, onUpdate));
         }
 
         /// <summary>Lets an engine wait be awaited directly (<c>await new WaitForEndOfFrame()</c>).</summary>
@@ -83,6 +74,15 @@ namespace VeryFS.Framework.Runtime
             }
             _runner.StartCoroutine(Routine(instruction, source));
             return source.Task;
+        }
+
+        private static IEnumerator Watch(UnityWebRequestAsyncOperation operation, System.Action<UnityWebRequest> onUpdate)
+        {
+            while (!operation.isDone)
+            {
+                onUpdate(operation.webRequest);
+                yield return null;
+            }
         }
 
         private static IEnumerator Routine(object instruction, FSTaskCompletionSource source)
