@@ -3,9 +3,10 @@ using System.Collections.Generic;
 using FairyGUI;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using TimeUtil = Scripts.Utilities.TimeUtil;
+using TimeUtil = Scripts.Hotfix.TimeUtil;
 
-namespace Scripts.Hotfix;
+namespace Scripts.Hotfix
+{
 
 /// <summary>
 /// Wraps a FairyGUI list whose scroll pane has a footer with controller "c1": state 0 idle, 1
@@ -153,4 +154,5 @@ public class RankingListWidget
             OnPullUpToRefreshListener?.Invoke();
         }
     }
+}
 }

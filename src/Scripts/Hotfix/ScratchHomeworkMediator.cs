@@ -8,9 +8,10 @@ using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using TimeUtil = Scripts.Utilities.TimeUtil;
+using TimeUtil = Scripts.Hotfix.TimeUtil;
 
-namespace Scripts.Hotfix;
+namespace Scripts.Hotfix
+{
 
 /// <summary>
 /// Shows one homework result: review status, submission time and teacher remarks, with share and
@@ -390,4 +391,5 @@ public class ScratchHomeworkMediator : VeryMediator
         }
     }
     #endregion
+}
 }

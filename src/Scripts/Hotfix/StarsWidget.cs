@@ -4,7 +4,8 @@ using VeryFS.Framework.Runtime;
 using VeryFS.Utilities.Async;
 using UnityEngine;
 
-namespace Scripts.Hotfix;
+namespace Scripts.Hotfix
+{
 
 /// <summary>
 /// Plays the star-rating Spine animations inside a GLoader3D.
@@ -122,4 +123,5 @@ public class StarsWidget
     {
         _starAnim.AnimationState.SetAnimation(0, animName, loop);
     }
+}
 }

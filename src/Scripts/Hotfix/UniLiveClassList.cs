@@ -1,8 +1,6 @@
 using FairyGUI;
 using Scripts.Application;
 using VeryFS.Framework.Runtime.MVC;
-using static Scripts.Application.ConstDefine;
-using static Scripts.Application.NotiDefine;
 
 namespace Scripts.Hotfix
 {

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.App;
-using static Scripts.Application.ConstDefine;
-using static Scripts.Application.NotiDefine;
 
 namespace Scripts.Hotfix
 {

@@ -2,8 +2,6 @@ using VeryFS.Framework.Runtime.MVC;
 using UnityEngine;
 using FairyGUI;
 using Scripts.Application;
-using static Scripts.Application.NotiDefine;
-using static Scripts.Application.ConstDefine;
 using VeryFS.Framework.App;
 
 

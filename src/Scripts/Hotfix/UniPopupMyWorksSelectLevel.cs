@@ -14,7 +14,7 @@ namespace Scripts.Hotfix {
     [View("PopupMyWorksSelectLevel.Universal")]
     public class UniPopupMyWorksSelectLevel : VeryMediator {
         private static readonly string[] notificationInterests = new string[] {
-            ClientNotificationEvents.ESCAPEKEYDOWN,
+            NotificationConst.ESCAPEKEYDOWN,
             RequestNotificationEvents.EVENT_VIEWTASK_STATUS_CHANGED
         };
 
@@ -117,7 +117,7 @@ namespace Scripts.Hotfix {
         public override void HandleNotification(INotification notification) {
             HotLog.Trace("{0}.HandleNotification()", MediatorName);
             switch (notification.Name) {
-                case ClientNotificationEvents.ESCAPEKEYDOWN: {
+                case NotificationConst.ESCAPEKEYDOWN: {
                         bool isShowing = (ViewComponent as Window)?.isShowing ?? false;
                         if (isShowing) {
                             Hide();

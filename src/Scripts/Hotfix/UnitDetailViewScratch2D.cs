@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.Profiling;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
+using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix
@@ -51,7 +52,7 @@ namespace Scripts.Hotfix
             var popuploadingMediator = Facade.RetrieveMediator("PopupLoadingMediator");
             if (null != popuploadingMediator)
             {
-                var view = popuploadingMediator.ViewComponent;
+                var view = popuploadingMediator.ViewComponent as GObject;
                 if (null != view && view.onStage)
                 {
                     UIUtil.BringViewToFront(view);

@@ -1255,7 +1255,7 @@ namespace Scripts.Hotfix
                             // An OJ match counts as finished only while it is current and its
                             // completionStatus is at least 2. An ended match reports "gameover"
                             // regardless of completion.
-                            if (unitData.ojMatchInfo.status == OJMatchStatus.CURRENT && unitData.ojMatchInfo.completionStatus >= 2)
+                            if (unitData.ojMatchInfo.status == OJMatchStatus.STARTED && (int)unitData.ojMatchInfo.completionStatus >= 2)
                             {
                                 status = "finish";
                             }

@@ -283,10 +283,10 @@ namespace Scripts.Hotfix
             // The source value is overwritten here, so the suggestion starts from the configured
             // default player; if that equals the current player, the next one in the list is used
             // instead.
-            suggest = (int)VideoPlayers.VideoPlayer;
-            if (DeviceInfo.IsCompatibleStarup && suggest == (int)VideoPlayers.RenderHeads)
+            suggest = (int)VideoPlayerType.VideoPlayer;
+            if (DeviceInfo.IsCompatibleStarup && suggest == (int)VideoPlayers.AVPro)
             {
-                suggest = (int)VideoPlayers.AVProVideo;
+                suggest = (int)VideoPlayers.Unity;
             }
             if (suggest == source)
             {

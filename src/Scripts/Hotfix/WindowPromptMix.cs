@@ -2,11 +2,9 @@ using System.Collections.Generic;
 using FairyGUI;
 using LitJson;
 using Scripts.Application;
-using Scripts.Application.Runtime;
 using UnityEngine;
 using VeryFS.Framework.Runtime.MVC;
 using Debug = UnityEngine.Debug;
-using Timer = Scripts.Application.Tools.Timer;
 using VeryFS.Framework.Runtime;
 
 namespace Scripts.Hotfix

@@ -315,6 +315,67 @@ namespace VeryFS.Framework.Runtime
             }
         }
 
+        /// <summary>
+        /// The component a view is placed in: the sub-window in two-window mode when the view or
+        /// its package is shown there, otherwise the stage root.
+        /// </summary>
+        public static GComponent GetAnchorParent(string viewName)
+        {
+            if (!IsSubWindowMode || SubwindowRoot == null || string.IsNullOrEmpty(viewName))
+            {
+                return GRoot.inst;
+            }
+            string resource;
+            string package;
+            SplitViewName(viewName, out resource, out package);
+            bool inSubWindow = SubWindowViews.Contains(viewName) || SubWindowPackages.Contains(package);
+            return inSubWindow ? SubwindowRoot : GRoot.inst;
+        }
+
+        /// <summary>
+        /// Ties a window made for <paramref name="viewName"/> to the component it is placed in
+        /// (the window and its content keep it as their anchor parent), names it, keeps
+        /// <paramref name="data"/> on it when given, and centres it in the anchor's area.
+        /// </summary>
+        public static void OnLoadEnd(Window window, GComponent anchorParent, string viewName, string url, object data)
+        {
+            if (window == null)
+            {
+                return;
+            }
+            window.name = viewName;
+            window.anchorParent = anchorParent;
+            if (window.contentPane != null)
+            {
+                window.contentPane.anchorParent = anchorParent;
+            }
+            if (data != null)
+            {
+                window.data = data;
+            }
+            if (anchorParent != null)
+            {
+                window.SetXY(anchorParent.x + (anchorParent.width - window.width) / 2,
+                    anchorParent.y + (anchorParent.height - window.height) / 2);
+            }
+        }
+
+        /// <summary>
+        /// Called when a window's content goes on the stage: the window is kept inside its anchor
+        /// parent's area.
+        /// </summary>
+        public static void OnAddStage(GComponent content, GComponent anchorParent)
+        {
+            GObject window = content != null ? content.parent : null;
+            if (window == null || anchorParent == null)
+            {
+                return;
+            }
+            float maxX = anchorParent.x + Mathf.Max(0, anchorParent.width - window.width);
+            float maxY = anchorParent.y + Mathf.Max(0, anchorParent.height - window.height);
+            window.SetXY(Mathf.Clamp(window.x, anchorParent.x, maxX), Mathf.Clamp(window.y, anchorParent.y, maxY));
+        }
+
         /// <summary>Sets the teacher's live screen of the sub-window (null: none).</summary>
         public static void SetSubwindowTeacherLiveScreen(GObject screen)
         {
