@@ -207,7 +207,9 @@ namespace Scripts.Hotfix
             ScratchHardware,
             Python,
             PythonHardware,
-            Cpp
+            Cpp,
+            /// <summary>The music-player board's workshop, shown on the Python page.</summary>
+            DFPlayer
         }
 
         public Type type;

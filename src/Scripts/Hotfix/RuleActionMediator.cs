@@ -339,7 +339,7 @@ namespace Scripts.Hotfix
                     VeryFS.Framework.App.Log.Info("[guide] TriggerGuideAction guideType=" + guideType);
                     if (guideType == "im")
                     {
-                        Facade.SendNotification("EVT_GENE_GUIDE_START", (int)EGeneGuideType.ImUsageGuide);
+                        Facade.SendNotification("EVT_GENE_GUIDE_START", (int)GeneGuideType.IM);
                     }
                     else if (guideType == "ide")
                     {
@@ -349,7 +349,7 @@ namespace Scripts.Hotfix
                     break;
                 case "scratch.guide":
                     VeryFS.Framework.App.Log.Info("[guide] TriggerGuideAction scratch im");
-                    Facade.SendNotification("EVT_GENE_GUIDE_START", (int)EGeneGuideType.ScratchImUsageGuide);
+                    Facade.SendNotification("EVT_GENE_GUIDE_START", (int)GeneGuideType.LowAgeIM);
                     break;
             }
         }
@@ -395,7 +395,7 @@ namespace Scripts.Hotfix
             url = url?.Trim();
             if (string.IsNullOrEmpty(url)) return;
 
-            var result = await HttpRequest.Instance.SendRequest(url: url, formTableData: null, method: "PUT");
+            var result = await HttpRequest.Instance.SendRequest(url: url, body: (string)null, method: "PUT");
             HotLog.Info($"[RuleActionMediator] h5.param PUT url={MaskToken(url)} result={result}");
         }
 

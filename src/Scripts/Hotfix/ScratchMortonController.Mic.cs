@@ -1,10 +1,8 @@
 using DG.Tweening;
 using FairyGUI;
-using ScratchIDE.Utility;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using UnityEngine;
-using Department = Scripts.Hotfix.Proxies.Department;
 
 namespace Scripts.Hotfix
 {

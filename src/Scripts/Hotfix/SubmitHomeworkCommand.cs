@@ -1,7 +1,6 @@
 using Cysharp.Threading.Tasks;
 using Dravilix.Morton3D.Player;
 using LitJson;
-using PopupScratch2DMorton;
 using PureMVC.Interfaces;
 using Scripts.Application;
 using Scripts.Hotfix.Proxies;

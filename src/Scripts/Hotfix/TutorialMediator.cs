@@ -270,7 +270,7 @@ namespace Scripts.Hotfix
                     }
                     else
                     {
-                        zoomLoader.texture.Reload(zoomRt);
+                        zoomLoader.texture.Reload(zoomRt, null);
                     }
 
                     zoomLoader.size = step.zoomSize;

@@ -230,6 +230,59 @@ namespace Scripts.Hotfix
             StopCurrent();
         }
 
+        /// <summary>
+        /// Lowers every other sound (the other audio sources and the course video) to
+        /// <see cref="DUCK_FACTOR"/> of its volume while the clips play; once, until
+        /// <see cref="RestoreVolume"/>.
+        /// </summary>
+        private void DuckVolume()
+        {
+            if (_volumeDucked)
+            {
+                return;
+            }
+            _volumeDucked = true;
+            _savedVolumes.Clear();
+            foreach (AudioSource source in UnityEngine.Object.FindObjectsOfType<AudioSource>())
+            {
+                if (source == null || source == _audioSource)
+                {
+                    continue;
+                }
+                _savedVolumes[source] = source.volume;
+                source.volume = source.volume * DUCK_FACTOR;
+            }
+            var video = UINewVideoPlayer.Current;
+            if (video != null && video.mPlayer != null)
+            {
+                _savedVideoVolume = video.mPlayer.volume;
+                video.mPlayer.volume = _savedVideoVolume * DUCK_FACTOR;
+            }
+        }
+
+        /// <summary>Gives the sounds lowered by <see cref="DuckVolume"/> their volume back (nothing if none was lowered).</summary>
+        private void RestoreVolume()
+        {
+            if (!_volumeDucked)
+            {
+                return;
+            }
+            _volumeDucked = false;
+            foreach (var pair in _savedVolumes)
+            {
+                if (pair.Key != null)
+                {
+                    pair.Key.volume = pair.Value;
+                }
+            }
+            _savedVolumes.Clear();
+            var video = UINewVideoPlayer.Current;
+            if (video != null && video.mPlayer != null)
+            {
+                video.mPlayer.volume = _savedVideoVolume;
+            }
+        }
+
         public void Destroy()
         {
             HotLog.LogTrack(TAG, "Destroy");

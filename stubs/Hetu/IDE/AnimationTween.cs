@@ -35,6 +35,12 @@ namespace Hetu.IDE
             GTween.Kill(target, propType, false);
         }
 
+        /// <summary>Stops every tween of <paramref name="target"/> where it is.</summary>
+        public static void Kill(object target)
+        {
+            GTween.Kill(target, TweenPropType.None, false);
+        }
+
         /// <summary>Whether any tween of <paramref name="target"/> runs.</summary>
         public static bool IsTweening(object target)
         {

@@ -8,6 +8,15 @@ namespace VeryFS.Framework.Runtime
     /// <summary>Plays short sounds by URL (loading each the first time); turns samples into PCM or WAV bytes.</summary>
     public static class AudioUtil
     {
+        /// <summary>The names of the microphones present, in name order.</summary>
+        public static string[] GetSortedMicrophoneDevices()
+        {
+            string[] devices = UnityEngine.Microphone.devices ?? new string[0];
+            string[] sorted = (string[])devices.Clone();
+            Array.Sort(sorted, StringComparer.Ordinal);
+            return sorted;
+        }
+
         /// <summary>
         /// The first <paramref name="sampleLength"/> frames of interleaved float samples
         /// (-1 to 1) as 16-bit little-endian PCM, with a WAV header when
