@@ -22,7 +22,7 @@ namespace Scripts.Hotfix
         {
             // Read before the layout is rebuilt; its variableUIRoot is moved under the stage
             // below.
-            GameComponent gameComponent = Runtime.Object.context.@global.GetComponent<GameComponent>();
+            GameComponent gameComponent = VeryFS.Creation.Runtime.Object.context.@global.GetComponent<GameComponent>();
             root = UIObjectFactory.NewObject(ObjectType.Component).asCom;
             root.size = parent.size;
             root.AddRelation(root, RelationType.Size); 
@@ -57,7 +57,7 @@ namespace Scripts.Hotfix
             RebindMisc(gameComponent.variableUIRoot, viewStage);
 
             // 重新绑定Core.ui到页面容器.
-            GComponent core = Runtime.Object.context.@global.ui.parent;
+            GComponent core = VeryFS.Creation.Runtime.Object.context.@global.ui.parent;
             core.pivot = Vector2.right;
             core.size = viewStage.size;
             core.AddRelation(viewStage, RelationType.Size);
@@ -99,7 +99,7 @@ namespace Scripts.Hotfix
         private void PrepareViewStage(GComponent spriteStage)
         {
             CreativeProject project = ProjectRunner.Instance.Project as CreativeProject;
-            Runtime.Object.context.@global.ui.stage.size = project.DesignStageViewport;
+            VeryFS.Creation.Runtime.Object.context.@global.ui.stage.size = project.DesignStageViewport;
 
             // 设置视窗大小,和精灵的缩放.
             var designedViewport = project.DesignStageViewport;
@@ -113,9 +113,9 @@ namespace Scripts.Hotfix
             spriteStage.scale = Vector2.one * (1.0f / max);
             // The viewport goes right after the stage in its parent, so it draws above the stage
             // and follows the parent's size.
-            spriteStage.parent.AddChildAt(Runtime.Object.context.@global.ui.viewport,
+            spriteStage.parent.AddChildAt(VeryFS.Creation.Runtime.Object.context.@global.ui.viewport,
                 spriteStage.parent.GetChildIndex(spriteStage) + 1);
-            Runtime.Object.context.@global.ui.viewport.AddRelation(spriteStage.parent, RelationType.Size);
+            VeryFS.Creation.Runtime.Object.context.@global.ui.viewport.AddRelation(spriteStage.parent, RelationType.Size);
         }
     }
 }

@@ -2,6 +2,7 @@ using LitJson;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities;
 

@@ -14,9 +14,9 @@ namespace Scripts.Hotfix
     // VLC 专用视频播放器
     public class VLCVideoPlayer : IVideoPlayer
     {
-        private const string TAG = $"[VLCVideoPlayer]";
+        private const string TAG = "[VLCVideoPlayer]";
 
-        private const string TAG_COST = $"[VLCProfiler]";
+        private const string TAG_COST = "[VLCProfiler]";
 
         #region 静态音量补偿配置 (映射: 应用音量 -> VLC 实际输出)
         
