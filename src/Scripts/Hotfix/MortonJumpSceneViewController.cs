@@ -558,7 +558,7 @@ namespace Scripts.Hotfix
                 UnityEngine.Debug.Log($"[HistoryVideo]scene type={sceneInfo.pageType.ToString()}, chapterfinished={isFinished}, nextScene={nextScene != null && nextScene.isUnlocked}");
 
                 if ((isFinished == true || (nextScene != null && nextScene.isUnlocked))
-                    && sceneInfo.pageType == PageTypes.视频
+                    && sceneInfo.pageType == Scene.PageType.Video
                     && mProxy.Player.Course.currentSceneId != sceneId)
                 {
                     var videos = sceneInfo.Find<SoVideo>();

@@ -35,6 +35,12 @@ namespace Scripts.Hotfix {
             Avatar,
         }
 
+        /// <summary>The cloud an upload config belongs to (<see cref="UploadCdnConfig.cloudId"/>; 0 is none).</summary>
+        public enum CloudId {
+            Ali = 1,
+            Tencent = 2,
+        }
+
         private Dictionary<SceneId, string> sceneNameDic;
         private Dictionary<SceneId, List<UploadCdnConfig>> cdnConfigs;
         public bool Enable;

@@ -64,7 +64,7 @@ namespace Scripts.Hotfix
                         // here.
                         lessonLevel.templateId = templateId;
                         lessonDetailData?.Add(lessonLevel);
-                        proxy.Facade.SendNotification(Constants.ViewEvent.EVT_LESSON_LEVEL_DETAIL_DATA_ACK, lessonLevel);
+                        proxy.Facade.SendNotification(HotEvents.EVT_LESSON_LEVEL_DETAIL_DATA_ACK, lessonLevel);
                     }
 
                 }

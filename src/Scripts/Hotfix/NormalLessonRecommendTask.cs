@@ -19,7 +19,7 @@ namespace Scripts.Hotfix{
         {
             var lessonProxy = Facade.RetrieveProxy("LessonProxy") as LessonProxy;
             UIModule.ShowModalWait();
-            data = await lessonProxy.RequestNormalLessonRecommend();
+            data = await lessonProxy.RequestNormalLessonRecommend(false);
             // The wait is closed before Finished so the status change runs with the modal already
             // gone.
             UIModule.CloseModalWait();

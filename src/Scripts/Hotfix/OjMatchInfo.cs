@@ -37,8 +37,8 @@ namespace Scripts.Hotfix
                 }
                 else
                 {
-                    // Any other string, including an empty one, counts as FINISHED.
-                    status = OJMatchStatus.FINISHED;
+                    // Any other string, including an empty one, counts as ENDED (finished).
+                    status = OJMatchStatus.ENDED;
                 }
             }
             else

@@ -414,7 +414,7 @@ namespace Scripts.Hotfix {
         {
             // Compiled binaries are cached under persistentDataPath/cpp_bin. The path is logged on
             // every call.
-            string savePath = Path.Combine(Device.Application.persistentDataPath, "cpp_bin");
+            string savePath = Path.Combine(UnityEngine.Device.Application.persistentDataPath, "cpp_bin");
             Debug.LogFormat("Down Local Path:" + savePath);
             return savePath;
         }

@@ -123,6 +123,13 @@ namespace Scripts.Hotfix
             return txSign;
         }
 
+        /// <summary>Uploads to the default bucket, region and CDN host with the built-in key.</summary>
+        public FSTask<string> AsyncUploadToOSS(long userId, string directory, string fileName, byte[] data, Action<string> progressCallback, Action<string> failCallback)
+        {
+            return AsyncUploadToOSSEx(userId, directory, fileName, data, System.IO.Path.GetExtension(fileName), progressCallback, failCallback,
+                new System.Collections.Generic.Dictionary<string, object>(), TencentOssBucket, TencentOssRegion, TencentCDNHost);
+        }
+
         public async FSTask<string> AsyncUploadToOSSEx(long userId, string directory, string fileName, byte[] data, string fileExt, Action<string> progressCallback, Action<string> failCallback, System.Collections.Generic.Dictionary<string, object> props, string ossBucketName, string ossEndPoint, string ossURL, string secretKey = "", string secretId = "", string token = "")
         {
             // NetErrorInfo is cleared at the start so a value left from an earlier call is not

@@ -35,7 +35,7 @@ namespace Scripts.Hotfix
             byte[] textBytes = Encoding.UTF8.GetBytes(text);
 
             // 2. 上传到oss
-            string uploadUrl = await WebAPI.Instance.UploadToOss(userId, textBytes, extName: ".txt", appUploadPath: "/appUploads", fileName:fileName);
+            string uploadUrl = await WebAPI.Instance.UploadToOss(userId, textBytes, ".txt", "/appUploads", fileName:fileName);
             // An empty URL is the only upload failure signal checked here.
             if (string.IsNullOrEmpty(uploadUrl))
             {

@@ -1,7 +1,6 @@
 using FairyGUI;
 using IDEGUI;
 using Storage;
-using Storage.PureMVC;
 using PureMVC.Interfaces;
 using UnityEngine;
 using VeryFS.Framework.Runtime;

@@ -3,7 +3,7 @@ using System;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;
-using Log = VeryFS.Creation.Runtime.Log;
+using Log = VeryFS.Framework.App.Log;
 namespace Scripts.Hotfix
 {
 

@@ -9,7 +9,6 @@ namespace Scripts.Hotfix
     using PureMVC.Interfaces;
     using UnityEngine;
     using VeryFS.Utilities.Async;
-    using View = VeryFS.Framework.Runtime.MVC.ViewAttribute;
 
     /// <summary>
     /// Popup for the class-attendance coin reward.

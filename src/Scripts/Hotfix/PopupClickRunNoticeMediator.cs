@@ -46,7 +46,7 @@ namespace Scripts.Hotfix
             // disconnected page, so text, tracking and buttons agree.
             Window.contentPane.GetController("state").SetSelectedIndex(state == 1 ? 1 : 0);
             _desc.text = state == 1 ? "连接成功，点击【开始】按钮立即体验吧" : "需要先连接主控板才能运行程序哦";
-            (Facade.RetrieveProxy("CourseProxy") as CourseProxy)?.LearningProxy.TrackHardwareNotice(state == 1 ? "coding_hardware_runnable_popup_show" : "coding_hardware_disconnected_popup_show", matchBoard);
+            (Facade.RetrieveProxy("CourseProxy") as CourseProxy)?.LearningProxy.TrackHardwareNotice(state == 1 ? "coding_hardware_runnable_popup_show" : "coding_hardware_disconnected_popup_show", matchBoard, null);
         }
 
         void ClickCloseBtn()

@@ -1,6 +1,7 @@
 using System;
 using FairyGUI;
 using PureMVC.Interfaces;
+using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Utility;

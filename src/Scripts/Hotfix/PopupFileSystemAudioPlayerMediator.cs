@@ -14,7 +14,7 @@ namespace Scripts.Hotfix
     /// <summary>
     /// Perspective Shortcut PyIDE 文件系统界面
     /// </summary>
-    [View(UrlRoot.PopupFileSystemAudioView.PythonIDE)]
+    [View(HotViewName.PopupFileSystemAudioView)]
     public class PopupFileSystemAudioPlayerMediator : VeryMediator
     {
         public override string MediatorName => nameof(PopupFileSystemAudioPlayerMediator);

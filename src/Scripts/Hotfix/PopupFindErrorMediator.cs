@@ -450,6 +450,12 @@ namespace Scripts.Hotfix
 
 
 
+        /// <summary>How many wrong answers the current find-the-error question has had.</summary>
+        public int GetWrongTimes()
+        {
+            return mTemplate != null ? mTemplate.WrongTimes : 0;
+        }
+
         public double GetGoldTargetCount(Question question)
 
         {

@@ -3,7 +3,6 @@ using UnityEngine;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities.Async;
-using HttpMethod = BestHTTP.HTTPMethods;
 
 namespace Scripts.Hotfix
 {

@@ -152,7 +152,7 @@ namespace Scripts.Hotfix
             var screeningMediator = Facade.RetrieveMediator(nameof(PopupLoadingMediator));
             if(screeningMediator != null)
             {
-                var go = screeningMediator.ViewComponent;
+                var go = screeningMediator.ViewComponent as GObject;
                 if(go != null && go.onStage)
                 {
 					UIUtil.BringViewToFront(go);

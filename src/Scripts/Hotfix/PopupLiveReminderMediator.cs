@@ -185,7 +185,7 @@ namespace Scripts.Hotfix
             var evtGuideProcessMediator = Facade.RetrieveMediator("PopupEyecareMediator");
             if (evtGuideProcessMediator != null)
             {
-                var comp = evtGuideProcessMediator.ViewComponent;
+                var comp = evtGuideProcessMediator.ViewComponent as GObject;
                 if (comp != null)
                 {
                     UIUtil.BringViewToFront(comp);

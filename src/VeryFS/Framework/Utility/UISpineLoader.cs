@@ -33,6 +33,12 @@ namespace VeryFS.Framework.Utility
         /// <summary>Whether the animation loops.</summary>
         public bool Loop { get; }
 
+        /// <summary>Whether the animation is centred in the loader.</summary>
+        public bool IsAlign { get; private set; }
+
+        /// <summary>Whether the animation goes with the loader (false: the caller disposes it).</summary>
+        public bool AutoDestroy { get; private set; }
+
         /// <summary>The animation's game object.</summary>
         public GameObject GameObject { get; private set; }
 
@@ -50,9 +56,17 @@ namespace VeryFS.Framework.Utility
         /// <paramref name="onLoaded"/> gets its game object on the next frame (unless disposed
         /// before).
         /// </summary>
-        public static UISpineLoader LoadSpine(GLoader3D loader, string prefabPath, float scale = 1f, Action<GameObject> onLoaded = null, bool loop = true, bool playOnLoad = true)
+        /// <remarks>
+        /// <paramref name="isAlign"/> centres the animation in the loader; with
+        /// <paramref name="autoDestroy"/> false the caller keeps the animation past the loader's
+        /// own life and disposes it itself.
+        /// </remarks>
+        public static UISpineLoader LoadSpine(GLoader3D loader, string prefabPath, float scale = 1f, Action<GameObject> onLoaded = null, bool loop = true, bool playOnLoad = true,
+            bool isAlign = false, bool autoDestroy = true)
         {
             UISpineLoader spine = new UISpineLoader(loader, prefabPath, scale, loop);
+            spine.IsAlign = isAlign;
+            spine.AutoDestroy = autoDestroy;
             spine.NotifyLoaded(onLoaded);
             return spine;
         }

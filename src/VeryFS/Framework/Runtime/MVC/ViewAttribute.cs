@@ -42,6 +42,11 @@ namespace VeryFS.Framework.Runtime.MVC
         {
         }
 
+        public ViewAttribute(string name, LayerType layer)
+            : this(name, (int)layer)
+        {
+        }
+
         public ViewAttribute(string name, UIPackageCategory category)
             : this(name, 0)
         {
@@ -117,6 +122,12 @@ namespace VeryFS.Framework.Runtime.MVC
     {
         HOMEPAGE = 0,
         POPUPS = 1,
+    }
+
+    /// <summary>The layers of the home page's screens.</summary>
+    public enum LayerType
+    {
+        HomeBase = 0,
     }
 
     /// <summary>The kinds of UI packages.</summary>

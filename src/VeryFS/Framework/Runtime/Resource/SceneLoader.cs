@@ -29,8 +29,20 @@ namespace VeryFS.Framework.Runtime
         /// <summary>Starts loading the scene; <paramref name="callback"/> gets whether it loaded.</summary>
         public static SceneLoader StartLoad(string path, Action<bool> callback = null)
         {
+            return StartLoad(path, callback, null);
+        }
+
+        /// <summary>
+        /// Starts loading the scene in the given mode; <paramref name="onProgress"/> gets the
+        /// progress (0 to 1) once a frame while it loads, <paramref name="callback"/> whether it
+        /// loaded. With <paramref name="allowSceneActivation"/> false the scene waits at 0.9 until
+        /// its operation is allowed to activate.
+        /// </summary>
+        public static SceneLoader StartLoad(string path, Action<bool> callback, Action<float> onProgress,
+            LoadSceneMode mode = LoadSceneMode.Additive, bool allowSceneActivation = true)
+        {
             SceneLoader loader = new SceneLoader(path);
-            loader.Run(callback);
+            loader.Run(callback, onProgress, mode, allowSceneActivation);
             return loader;
         }
 
@@ -64,7 +76,7 @@ namespace VeryFS.Framework.Runtime
             }
         }
 
-        private async void Run(Action<bool> callback)
+        private async void Run(Action<bool> callback, Action<float> onProgress, LoadSceneMode mode, bool allowSceneActivation)
         {
             try
             {
@@ -72,7 +84,18 @@ namespace VeryFS.Framework.Runtime
                 {
                     throw new ArgumentException("no scene name");
                 }
-                await SceneManager.LoadSceneAsync(sceneName, LoadSceneMode.Additive).AsTask();
+                AsyncOperation operation = SceneManager.LoadSceneAsync(sceneName, mode);
+                operation.allowSceneActivation = allowSceneActivation;
+                if (onProgress != null)
+                {
+                    while (!operation.isDone)
+                    {
+                        onProgress(operation.progress);
+                        await FSTask.NextFrame();
+                    }
+                    onProgress(1f);
+                }
+                await operation.AsTask();
                 isSuccess = true;
             }
             catch (Exception e)

@@ -51,6 +51,12 @@ namespace VeryFS.Framework.Runtime
         /// <summary>The request (set once started).</summary>
         public UnityWebRequest Request { get; private set; }
 
+        /// <summary>How far the download is, 0 to 1 (1 once done).</summary>
+        public float progress
+        {
+            get { return isCompleted ? 1f : Request != null ? Request.downloadProgress : 0f; }
+        }
+
         /// <summary>The downloaded bytes (null until done, or if it failed).</summary>
         public byte[] data { get; private set; }
 
