@@ -601,15 +601,15 @@ namespace Scripts.Hotfix
                             GComponent _getCom = _getStudentComByUid(_praiseStudent.Uid);
                             if (_getCom != null && _getCom.visible)
                             {
-                                m_effect_controller.PraiseStudent(_getCom, _praiseStudent, _praiseCoin);
+                                m_effect_controller.PraiseStudent(_getCom, _praiseStudent, _praiseCoin, false);
                             }
                             else
                             {
                                 int studentIndex = LivePlayerManager.Instance.GetStudentInCurPageIndex(_praiseStudent.Uid);
                                 if (studentIndex < 4)
-                                    m_effect_controller.PraiseStudent(m_parent.GetChild(string.Format("pc_student{0}", studentIndex + 1)).asCom, _praiseStudent, _praiseCoin);
+                                    m_effect_controller.PraiseStudent(m_parent.GetChild(string.Format("pc_student{0}", studentIndex + 1)).asCom, _praiseStudent, _praiseCoin, false);
                                 else
-                                    m_effect_controller.PraiseStudent(null, _praiseStudent, _praiseCoin);
+                                    m_effect_controller.PraiseStudent(null, _praiseStudent, _praiseCoin, false);
                             }
                         }
                     }

@@ -10,14 +10,14 @@ namespace Scripts.Hotfix
             HotViewName.RegisterMediatorFactory<PopupViewImageQuestMediator>(false);
             HotViewName.RegisterMediatorFactory<PopupVideoViewQuestMediator>(false);
             HotViewName.RegisterMediatorFactory<UniMistakeQuestMediator>(false);
-            HotViewName.RegisterMediatorFactory<PopupScratch2DMortonQuest>(false);
+            HotViewName.RegisterMediatorFactory<PopupScratch2DDramenixQuest>(false);
             HotViewName.RegisterMediatorFactory<PopupPythonIDEQuestMediator>(false);
             HotViewName.RegisterMediatorFactory<PopupPythonIDESoftQuestMediator>(false);
-            HotViewName.RegisterMediatorFactory<PopupMortonExamQuestMediator>(false);
+            HotViewName.RegisterMediatorFactory<PopupDramenixExamQuestMediator>(false);
             HotViewName.RegisterMediatorFactory<PopupCppHardIDEQuestMediator>(false);
             HotViewName.RegisterMediatorFactory<PopupCppCodeIDEMediatorQuestMediator>(false);
             HotViewName.RegisterMediatorFactory<PopupCppNewHardwareCodeIDEQuestMediator>(false);
-            HotViewName.RegisterMediatorFactory<PopupMortonQuestionQuestMediator>(false);
+            HotViewName.RegisterMediatorFactory<PopupDramenixQuestionQuestMediator>(false);
             HotViewName.RegisterMediatorFactory<PopupProgramReadingQuestMediator>(false);
             HotViewName.RegisterMediatorFactory<PopupRecordQuestMediator>(false);
             HotViewName.RegisterMediatorFactory<PopupCppNewCodeIDEQuestMediator>(false);

@@ -365,7 +365,7 @@ namespace Scripts.Hotfix
             else if (arg is PrepareCourseArgument prepareArg)
             {
                 Debug.Log("is PrepareCourseArgument IsPreviewMorton type = " + prepareArg.data.objectType);
-                bool ispreview = prepareArg.data.IsPreviewMorton();
+                bool ispreview = prepareArg.data.IsPreviewMorton;
                 bool isQuestion = prepareArg.data.objectType == PrewMortonArgument.ObjectType.Question.ToString() ||
                                   prepareArg.data.objectType == PrewMortonArgument.ObjectType.PaintingEditor.ToString();
 
@@ -1790,7 +1790,7 @@ namespace Scripts.Hotfix
                 return;
             }
 
-            Debug.Log($"[AIGCH5] Service port change. {global::PythonWebServer.Instance.Port}");
+            Debug.Log($"[AIGCH5] Service port change. {(global::PythonWebServer.Instance.Port)}");
             //动态更新H5 元素
             AVGStage.Instance?.UpdateAIGCH5ElementsServicePort(global::PythonWebServer.Instance.Port);
         }
