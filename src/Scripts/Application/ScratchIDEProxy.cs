@@ -146,6 +146,12 @@ namespace Scripts.Application
         /// <summary>Name of the current mode, e.g. "HardwareScratch".</summary>
         public static string GetIDEMode => Mode.ToString();
 
+        /// <summary>The IDE's data (learner, guide steps, shop), shared with the IDE.</summary>
+        public static IDEGUI.Data.DataManager DataManagerInstance()
+        {
+            return IDEGUI.Data.DataManager.Instance;
+        }
+
         /// <summary>The file the project is kept in between sessions.</summary>
         private static string LocalProjectPath => Path.Combine(UnityEngine.Application.persistentDataPath, "scratch", "local.sb3");
 

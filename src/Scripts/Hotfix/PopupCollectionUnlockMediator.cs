@@ -551,7 +551,7 @@ namespace Scripts.Hotfix
             freeCreationProxy.CurFreeCreationType = HomepageCreationModel.Type.Scratch;
             freeCreationProxy.CurEnterMineFreeCreation = null;
             freeCreationProxy.CurEnterOtherFreeCreation = null;
-            IProductQuestionTemplate baseQuestionTemplate = new Scratch2DMortonQuestionTemplate(null);
+            var baseQuestionTemplate = new Scratch2DMortonQuestionTemplate(null);
             VeryFacade.Instance.SendNotification("CMD_ENTER_FREE_CREATION", baseQuestionTemplate);
             // The role md5 for the new creation is set after the enter notification is sent.
             ScratchIDEProxy.FreeCreationWillAddRoleMD5 = product.md5;

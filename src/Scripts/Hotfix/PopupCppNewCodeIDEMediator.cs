@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using FairyGUI; 
-using IM;
 using PureMVC.Interfaces;
 using UnityEngine;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using IVeryDispose = VeryFS.Framework.Runtime.IVeryDispose;
 
 namespace Scripts.Hotfix
 {

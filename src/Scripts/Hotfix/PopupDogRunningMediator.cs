@@ -337,8 +337,8 @@ namespace Scripts.Hotfix
 			// After the view's own teardown, the proxy stops the AI chat, camera and microphone.
 			// Any route that removes this popup therefore shuts them off.
 			AIDogProxy.Instance.StopAIChat();
-			AIDogProxy.Instance.EnableCamera(false);
-			AIDogProxy.Instance.EnableMicrophone(false);
+			AIDogProxy.Instance.EnableCamera(false, null);
+			AIDogProxy.Instance.EnableMicrophone(false, null);
 		}
 		
 		private void OnUpdate()

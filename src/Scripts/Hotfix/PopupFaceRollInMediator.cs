@@ -378,7 +378,7 @@ namespace Scripts.Hotfix
                 return;
             }
 
-            var auth = await AIDogProxy.Instance.CheckAuthorization(true);
+            var auth = await AIDogProxy.Instance.CheckAuthorization(true, false);
             if (!auth)
                 return;
 

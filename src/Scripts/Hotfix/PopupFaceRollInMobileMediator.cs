@@ -72,7 +72,7 @@ namespace Scripts.Hotfix
             if (!isChecked)
                 return;
 
-            var auth = await AIDogProxy.Instance.CheckAuthorization(true);
+            var auth = await AIDogProxy.Instance.CheckAuthorization(true, false);
             if (!auth)
             {
                 return;

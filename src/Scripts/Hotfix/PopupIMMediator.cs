@@ -182,13 +182,13 @@ namespace Scripts.Hotfix
                     break;
                 case "EVENT_END_SCENE":
                 case "EVT_ON_JUMP_SCENE_OPEN":
-                    _mainView.CloseView(icCreatePullEnd: false);
+                    _mainView.CloseView(anim: false);
                     break;
                 case "EVT_GENE_GUIDE_FORCE_STOP":
-                    _mainView.CloseView(icCreatePullEnd: false);
+                    _mainView.CloseView(anim: false);
                     break;
                 case "CLOSE_IM_VIEW":
-                    _mainView.CloseView(icCreatePullEnd: false);
+                    _mainView.CloseView(anim: false);
                     break;
                 case "EVT_AUDIO_STOPPED":
                     _mainView.HandleAudioStopped((string)notification.Body);
