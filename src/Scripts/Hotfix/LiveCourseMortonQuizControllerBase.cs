@@ -10,7 +10,6 @@ using VeryFS.Utilities.Async;
 using FSTask = VeryFS.Utilities.Async.FSTask;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
-using Dravilix.Morton3D.Player.Share;
 using Scripts.Hotfix.LiveCourseMorton;
 using Scripts.Hotfix.Proxies;
 

@@ -1,7 +1,6 @@
 using FairyGUI;
 using Newtonsoft.Json;
 using PureMVC.Interfaces;
-using Scripts.Hotfix.SoundManager;
 using SensorsAnalytics;
 using System;
 using System.Linq;
@@ -9,7 +8,6 @@ using UnityEngine;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.App;
 using VeryFS.Utilities.Async;
-using static Scripts.Hotfix.LogCollectorManager;
 using VeryFS.Framework.Utility;
 
 

@@ -11,7 +11,6 @@ using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 using Scripts.Hotfix.LiveCourseMorton;
-using Scripts.Hotfix.LiveCourseMorton.Controller;
 
 
 using Agora.Rtc;

@@ -4,8 +4,6 @@ using FairyGUI;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PureMVC.Interfaces;
-using Scripts.Hotfix.LiveRoomPlayer;
-using Scripts.Hotfix.SoundManager;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,7 +11,6 @@ using UnityEngine;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Utility;
 using static PureMVC.Patterns.Facade.Facade;
-using static Scripts.Hotfix.LogCollectorManager;
 using Object = UnityEngine.Object;
 
 namespace Scripts.Hotfix

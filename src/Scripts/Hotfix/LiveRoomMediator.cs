@@ -10,7 +10,6 @@ using VeryFS.Utilities.Async;
 using LitJson;
 using FairyGUI;
 using Common;
-using ImLib;
 using Spine.Unity;
 using VeryFS.Framework.App;
 using ZenFulcrum.EmbeddedBrowser;

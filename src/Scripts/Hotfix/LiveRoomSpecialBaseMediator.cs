@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using UnityEngine.SceneManagement;
 using Common;
-using AiSchool.Protocol;
 using PureMVC.Interfaces;
 using Guid = System.Guid;
 using VeryFS.Framework.Runtime;
@@ -16,14 +15,8 @@ using FairyGUI;
 using LitJson;
 using SensorsAnalytics;
 using UnityEngine;
-using Scripts.Hotfix.Live;
-using Scripts.Hotfix.CourseMixLesson.Live;
 using Scripts.Hotfix.LiveCourseMorton;
-using Curtain;
-using Scripts.Application.Utils;
-using Scripts.Common.Utils;
 using System.Globalization;
-using Scripts.Hotfix.Utils;
 using static Scripts.Hotfix.HotEvents;
 
 namespace Scripts.Hotfix
@@ -1692,7 +1685,7 @@ namespace Scripts.Hotfix
                 // Quitting at once is allowed when nothing needs saving: no quiz node, the quiz
                 // already committed, not inside the IDE, or a node without an IDE. The loading
                 // popup being visible also counts.
-                bool quitImmediately = (curNode == null || curNode.node == null || isCommit || mProxy.Status != AppStatus.InIDE || curNode.liveCourseIDEType == AiSchool.Protocol.LiveCourseIDEType.LiveCourseIDETypeNone)
+                bool quitImmediately = (curNode == null || curNode.node == null || isCommit || mProxy.Status != AppStatus.InIDE || curNode.liveCourseIDEType == LiveCourseIDEType.NONE)
                                        || PopupLoadingMediator.IsVisible;
                 if (quitImmediately)
                 {

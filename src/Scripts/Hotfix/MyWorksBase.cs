@@ -4,15 +4,9 @@ using FairyGUI;
 using System.Collections.Generic;
 using System;
 using System.Linq;
-using Application.MyWorks;
-using Application.ShineCoding;
 using UnityEngine;
-using Application.Mediator.Universal;
 using VeryFS.Utilities;
 using SensorsAnalyticsSDK;
-using Application.ShineCoding.Creation.Ext;
-using Application.HomeWork.Universal;
-using Application.CourseData.Universal;
 
 namespace Scripts.Hotfix
 {

@@ -9,8 +9,6 @@ using LitJson;
 
 using Dravilix.Morton3D;
 using Dravilix.Morton3D.Player;
-using ScratchIDE.FlatBuffers;
-using Dravilix.Morton3D.IDE.Project;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;

@@ -1,6 +1,5 @@
 using FairyGUI;
 using PureMVC.Interfaces;
-using Scripts.HotUpdate;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
-using Hetu.IDE.Proxy;
 using UnityEngine;
 using Storage;
 using FairyGUI;

@@ -8,7 +8,6 @@ using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Utility;
-using ScratchIDE.Event;
 using Scripts.Application;
 using Config;
 using static Config.RoleInfo;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using FairyGUI;
 using Scripts.Hotfix.Proxies;
-using Dravilix.IDE;
-using Dravilix.Morton3D.Message;
 using Dravilix.Morton3D.Player;
 using Hetu.Block;
 using Hetu.IDE;

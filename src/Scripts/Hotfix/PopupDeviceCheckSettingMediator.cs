@@ -1,10 +1,8 @@
 using BestHTTP;
-using Core;
 using FairyGUI;
 using PureMVC.Interfaces;
 using PureMVC.Patterns;
 using SensorsAnalytics;
-using Scripts.Core;
 using UnityEngine;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;

@@ -1,13 +1,11 @@
 using FairyGUI;
 using Dravilix.Morton3D.Player.Config;
 using LitJson;
-using MCommand;
 using Newtonsoft.Json;
 using PureMVC.Patterns;
 using Scripts.Application;
 using SensorsAnalytics;
 using System;
-using Dravilix.Morton3D.Declare;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;

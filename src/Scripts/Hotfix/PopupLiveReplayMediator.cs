@@ -1,4 +1,3 @@
-using Dravilix.Down;
 using Newtonsoft.Json.Linq;
 using PureMVC.Interfaces;
 using SimpleJSON;
@@ -11,14 +10,11 @@ using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using TencentRTC;
 using LitJson;
 using static FairyGUI.GTextField;
-using Common.Data.RespInfo.Course;
 using FairyGUI;
 using FairyGUI.Utils;
 using Spine.Unity;
-using Scripts.Application.Model.Class;
 
 namespace Scripts.Hotfix
 {
