@@ -10,6 +10,7 @@ using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities;
 using Object = VeryFS.Creation.Runtime.Object;
+using HitTestContext = VeryFS.Creation.Editor.HitTestContext;
 
 namespace Scripts.Hotfix
 {
