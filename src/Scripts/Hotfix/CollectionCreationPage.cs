@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using FairyGUI;
 using IDEGUI.Data;
-using IDEGUI.Data.Addon;
 using PureMVC.Interfaces;
 using Spine.Unity;
 using UnityEngine;

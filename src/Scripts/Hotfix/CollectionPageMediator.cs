@@ -1,7 +1,6 @@
 using System;
 using FairyGUI;
 using Storage;
-using Storage.PureMVC;
 using PureMVC.Interfaces;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Runtime;
@@ -11,7 +10,7 @@ using System.Threading;
 using Config;
 using IDEGUI;
 using IDEGUI.Data;
-using Scripts.GameCenter.Runtime;
+using Scripts.Application;
 using Spine.Unity;
 using VeryFS.Framework.Utility;
 using UnityEngine;

@@ -67,7 +67,7 @@ namespace Scripts.Hotfix
                         ccBanner.GetTransition("detect").Play(); // 提示文本动效
                         
                         // 上报事件-开始检测编译环境
-                        Dictionary<string, object> dictionary = appProxy.BuildCommonTrackProperties(scratchelope: true);
+                        Dictionary<string, object> dictionary = appProxy.BuildCommonTrackProperties(true);
                         SensorsDataAPI.Track("u3d_cpp_localcompile_check_start", dictionary);
                     }
                     break;
@@ -79,7 +79,7 @@ namespace Scripts.Hotfix
                         
                         // 上报事件-结束检测编译环境
                         bool flag = (bool)notification.Body;
-                        Dictionary<string, object> dictionary = appProxy.BuildCommonTrackProperties(scratchelope: true);
+                        Dictionary<string, object> dictionary = appProxy.BuildCommonTrackProperties(true);
                         dictionary.Add("checkresult", flag ? "succeed" : "fail");
                         SensorsDataAPI.Track("u3d_cpp_localcompile_check_end", dictionary);
                     }
@@ -120,7 +120,7 @@ namespace Scripts.Hotfix
                         SetBannerStatus(true, 2);
                         ccFillImg.fillAmount = 0;
                         // 上报事件-本地编译edison&cpp文件下载开始
-                        Dictionary<string, object> dictionary = appProxy.BuildCommonTrackProperties(scratchelope: true);
+                        Dictionary<string, object> dictionary = appProxy.BuildCommonTrackProperties(true);
                         dictionary.Add("downloadstate", "start");
                         SensorsDataAPI.Track("u3d_cpp_localcompile_download", dictionary);
                     }
@@ -173,7 +173,7 @@ namespace Scripts.Hotfix
                             else SetRetryVisible(!rest);
                         });
                         // 上报事件-本地编译edison&cpp文件下载结束
-                        Dictionary<string, object> dictionary = appProxy.BuildCommonTrackProperties(scratchelope: true);
+                        Dictionary<string, object> dictionary = appProxy.BuildCommonTrackProperties(true);
                         dictionary.Add("downloadstate", rest ? "finish" : "error");
                         SensorsDataAPI.Track("u3d_cpp_localcompile_download", dictionary);
                     }

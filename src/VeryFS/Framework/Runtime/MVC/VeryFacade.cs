@@ -69,6 +69,22 @@ namespace VeryFS.Framework.Runtime.MVC
             NotifyObservers(new Notification(notificationName, body, type));
         }
 
+        /// <summary>
+        /// Delivers a notification at once whose body is the given values in order, as an object[]
+        /// (e.g. a header text and a progress number).
+        /// </summary>
+        public void SendNotificationImmediately(string notificationName, object arg0, object arg1, params object[] more)
+        {
+            object[] body = new object[2 + (more == null ? 0 : more.Length)];
+            body[0] = arg0;
+            body[1] = arg1;
+            if (more != null)
+            {
+                Array.Copy(more, 0, body, 2, more.Length);
+            }
+            SendNotificationImmediately(notificationName, body, null);
+        }
+
         /// <summary>As <see cref="SendNotification"/> (named for senders that are not logged).</summary>
         public void SendNoLogNotification(string notificationName, object body = null, string type = null)
         {

@@ -42,6 +42,11 @@ namespace VeryFS.Framework.Runtime.MVC
         {
         }
 
+        public ViewAttribute(string name, LayerType layer)
+            : this(name, (int)layer)
+        {
+        }
+
         public ViewAttribute(string name, UIPackageCategory category)
             : this(name, 0)
         {
