@@ -124,6 +124,12 @@ namespace VeryFS.Framework.Runtime.MVC
         POPUPS = 1,
     }
 
+    /// <summary>The layers of the home page's screens.</summary>
+    public enum LayerType
+    {
+        HomeBase = 0,
+    }
+
     /// <summary>The kinds of UI packages.</summary>
     public enum UIPackageCategory
     {
