@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using LitJson;
-using Scripts.Hotfix.Common;
+using Common;
 using VeryFS.Framework.App;
 using SensorsAnalytics;
 using VeryFS.Framework.Runtime.MVC;

@@ -61,7 +61,7 @@ namespace Scripts.Hotfix
 
                 // Must be set before the course task is prepared, since resource paths are
                 // resolved under course/{courseId}/.
-                Config.OnlineRes.S_ResourcePath = string.Format("course/{0}/", paperData.courseId);
+                Dravilix.Morton3D.Player.Config.OnlineRes.S_ResourcePath = string.Format("course/{0}/", paperData.courseId);
 
                 // 预处理 step1 精简检查
                 var courseTask = new CourseRequestTask(unitCfg);

@@ -1,6 +1,5 @@
 using FairyGUI;
 using PureMVC.Interfaces;
-using Scripts.Hotfix.Bridge;
 using Scripts.Hotfix.LiveCourseMorton;
 using Scripts.Hotfix.Proxies;
 using System;
@@ -75,7 +74,7 @@ namespace Scripts.Hotfix
                 progress = 5;
                 Facade.SendNotificationImmediately("EVT_UI_MULTI_MAIN_UI_LOADING_TEXT", "初始化莫顿课...");
                 Facade.SendNotificationImmediately("EVT_UI_MULTI_MAIN_LOADING_PROGRESS", progress);
-                appProxy.InitMortonLiveCourse(learningData, isNewInitialize: true);
+                appProxy.InitMortonLiveCourse(learningData, true);
 
                 await VeryFS.Utilities.Async.FSTask.Delay(500);
 

@@ -1,5 +1,4 @@
 using FairyGUI;
-using MikroSDK;
 using Newtonsoft.Json;
 using UnityEngine;
 using VeryFS.Framework.Runtime;
@@ -9,13 +8,9 @@ using VeryFS.Utilities.Async;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 using System;
-using ZalsaZo.FairyGUIEx;
 using Newtonsoft.Json.Linq;
 using Debug = UnityEngine.Debug;
 using VeryFS.Framework.App;
-using MikroSDK.Utils;
-using static ScratchAB.MoonTag;
-using static ZalsaZo.GeneGuideManager;
 
 namespace Scripts.Hotfix
 {
@@ -68,6 +63,7 @@ namespace Scripts.Hotfix
             LowAgeRecording,// 低龄点击发音后，显示对话界面
             LowAgeRecordingRemindStop,// 低龄提示点击发音按钮，停止开始对话
             LowAgeShowSendResult,// 低龄发送结果显示，提示语音识别到文字已发送
+            LowAgeShowClickExitBtn,// 展示低龄点击退出按钮（之后的步骤不由互动视图发出）
 
             CompleteLowAgeIM,// 结束低龄表情互动视图
         }

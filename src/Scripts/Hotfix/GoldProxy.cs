@@ -8,6 +8,7 @@ using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
+using Scripts.Hotfix.Proxies;
 
 namespace Scripts.Hotfix
 {
@@ -271,7 +272,7 @@ namespace Scripts.Hotfix
                 GoldLog.LogError("FillAttendGoldInfo exception-" + e.ToString());
             }            
         }
-        public void CheckAndShowAttendClassGold(LessonLevelUnitData lud,bool isFunc)
+        public void CheckAndShowAttendClassGold(LessonLevelUnitData lud,bool isFunc = false)
         {
             try
             {

@@ -135,7 +135,7 @@ namespace Scripts.Hotfix
             try
             {
                 string hardwareTestOk = HardwareManager.Instance.GetTestOkName(_matchBoard);
-                _courseProxy?.LearningProxy.TrackHardwareConnectButtonClickEvent(hardwareTestOk);
+                _courseProxy?.LearningProxy.TrackHardwareConnectButtonClickEvent(hardwareTestOk, "");
                 _btnConnect.GetController("state").SetSelectedIndex((int)HardwareConnectButtonStatusEnum.CONNECTING);
                 await CallConnect();
             }
@@ -154,14 +154,14 @@ namespace Scripts.Hotfix
             // logged as failure with the manager's last error code.
             if (HardwareManager.Instance.HardwareStatus == HardwareStatusEnum.PortOpen)
             {
-                _courseProxy?.LearningProxy.TrackHardwareConnectResultEvent(HardwareManager.Instance.BoardTestOk, true, HardwareManager.Instance.ConnectType, 0, HardwareManager.Instance.GetConnectCostTime(), autoConnect: IsAutoConnect, envType: "pythonRealtime");
+                _courseProxy?.LearningProxy.TrackHardwareConnectResultEvent(HardwareManager.Instance.BoardTestOk, true, HardwareManager.Instance.ConnectType, 0, HardwareManager.Instance.GetConnectCostTime(), isAuto: IsAutoConnect, mode: "pythonRealtime");
             }
             else
             {
                 _courseProxy?.LearningProxy.TrackHardwareConnectResultEvent(_matchBoard, false,
                                     HardwareManager.Instance.ConnectType,
                                     HardwareManager.Instance.LastErrorCode,
-                                    HardwareManager.Instance.GetConnectCostTime(), autoConnect: IsAutoConnect, envType: "pythonRealtime");
+                                    HardwareManager.Instance.GetConnectCostTime(), isAuto: IsAutoConnect, mode: "pythonRealtime");
             }
         }
 
