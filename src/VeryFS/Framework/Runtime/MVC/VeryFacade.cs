@@ -69,6 +69,22 @@ namespace VeryFS.Framework.Runtime.MVC
             NotifyObservers(new Notification(notificationName, body, type));
         }
 
+        /// <summary>
+        /// Delivers a notification at once whose body is the given values in order, as an object[]
+        /// (e.g. a header text and a progress number).
+        /// </summary>
+        public void SendNotificationImmediately(string notificationName, object arg0, object arg1, params object[] more)
+        {
+            object[] body = new object[2 + (more == null ? 0 : more.Length)];
+            body[0] = arg0;
+            body[1] = arg1;
+            if (more != null)
+            {
+                Array.Copy(more, 0, body, 2, more.Length);
+            }
+            SendNotificationImmediately(notificationName, body, null);
+        }
+
         /// <summary>As <see cref="SendNotification"/> (named for senders that are not logged).</summary>
         public void SendNoLogNotification(string notificationName, object body = null, string type = null)
         {
@@ -283,6 +299,31 @@ namespace VeryFS.Framework.Runtime.MVC
             popup.Show(modal);
             view.RegisterMediators(args);
             return await hidden;
+        }
+
+        /// <summary>
+        /// As <see cref="ShowWindowAsync(string, object[], bool)"/> with one argument, which the
+        /// popup's mediators get as args[0].
+        /// </summary>
+        public FSTask<int> ShowWindowAsync(string viewName, object arg, bool modal = true)
+        {
+            return ShowWindowAsync(viewName, new object[] { arg }, modal);
+        }
+
+        /// <summary>
+        /// As <see cref="ShowWindowAsync(string, object[], bool)"/> (modal) with two or more
+        /// arguments, which the popup's mediators get in order as args[0], args[1], ...
+        /// </summary>
+        public FSTask<int> ShowWindowAsync(string viewName, object arg0, object arg1, params object[] more)
+        {
+            object[] args = new object[2 + (more == null ? 0 : more.Length)];
+            args[0] = arg0;
+            args[1] = arg1;
+            if (more != null)
+            {
+                Array.Copy(more, 0, args, 2, more.Length);
+            }
+            return ShowWindowAsync(viewName, args, true);
         }
 
         /// <summary>Whether the view <paramref name="viewName"/> is showing.</summary>
