@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using Cysharp.Threading.Tasks;
 using FairyGUI;
-using Dravilix.IMUserAgent;
 using LitJson;
 using Newtonsoft.Json.Linq;
 using PureMVC.Interfaces;
@@ -12,13 +11,10 @@ using UnityEngine;
 using UnityEngine.Networking;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities.Async;
-using Client.MissionComponent;
 using Dravilix.Morton3D.Player;
 using UnityEngine.Events;
 using VeryFS.Framework.App;
-using EventType = VeryFS.Framework.Runtime.EventType;
 using Image = UnityEngine.UI.Image;
-using KeyboardType = Scripts.ScratchIDE.Native.KeyboardType;
 using VeryFS.Creation.Common;
 using Button = FairyGUI.GButton;
 using Exception = System.Exception;
@@ -119,7 +115,7 @@ namespace Scripts.Hotfix
 	        {
 		        IMHelper.Instance.SendHeartBeat = true;
 		        IMHelper.Instance.ClassId = unit.classId;
-		        await _appProxy.GetOnlineStatus(unit.classId, null, null);
+		        await _appProxy.GetOnlineStatus(unit.classId);
 	        }
 	        try
 	        {

@@ -20,7 +20,7 @@ namespace Scripts.Hotfix
         /// be set before that call. The webview's default size and position are saved after it so
         /// the quick input can later restore the layout.
         /// </summary>
-        public static PythonQuickInput NewPythonQuickInput(PythonMortonSoftViewController ideSoftViewController, ScratchViewController ideViewController, GComponent rootView, GImage _ideWebviewCom, ICodeIdeMediator mediator)
+        public static PythonQuickInput NewPythonQuickInput(PythonMortonSoftViewController ideSoftViewController, ScratchViewController ideViewController, GComponent rootView, GImage _ideWebviewCom, ICodeIdeMediator mediator = null)
         {
             var pythonQuickInput = new PythonQuickInput();
             pythonQuickInput.isSoft = ideSoftViewController != null;
@@ -124,7 +124,7 @@ namespace Scripts.Hotfix
                     // the run.
                     _codeIdeCommonViewController?.StageView?.CloseDiyAndQuickInput();
                     CloseQuickInputView(false);
-                    _codeIdeCommonViewController.StopRun();
+                    _codeIdeCommonViewController.StopRun(true);
                 });
 
                 var btnDownload = quickInputView.GetChild("btn_download");

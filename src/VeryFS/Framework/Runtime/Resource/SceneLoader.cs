@@ -26,23 +26,17 @@ namespace VeryFS.Framework.Runtime
             sceneName = name;
         }
 
-        /// <summary>Starts loading the scene; <paramref name="callback"/> gets whether it loaded.</summary>
-        public static SceneLoader StartLoad(string path, Action<bool> callback = null)
-        {
-            return StartLoad(path, callback, null);
-        }
-
         /// <summary>
-        /// Starts loading the scene in the given mode; <paramref name="onProgress"/> gets the
-        /// progress (0 to 1) once a frame while it loads, <paramref name="callback"/> whether it
-        /// loaded. With <paramref name="allowSceneActivation"/> false the scene waits at 0.9 until
-        /// its operation is allowed to activate.
+        /// Starts loading the scene; <paramref name="callback"/> gets whether it loaded and
+        /// <paramref name="progressCallback"/> the progress from 0 to 1. <paramref name="mode"/>
+        /// says whether it opens next to the open scenes or in their place; the engine here
+        /// always loads in the background, so <paramref name="async"/> changes nothing.
         /// </summary>
-        public static SceneLoader StartLoad(string path, Action<bool> callback, Action<float> onProgress,
-            LoadSceneMode mode = LoadSceneMode.Additive, bool allowSceneActivation = true)
+        public static SceneLoader StartLoad(string path, Action<bool> callback = null, Action<float> progressCallback = null,
+            LoadSceneMode mode = LoadSceneMode.Additive, bool async = true)
         {
             SceneLoader loader = new SceneLoader(path);
-            loader.Run(callback, onProgress, mode, allowSceneActivation);
+            loader.Run(callback, progressCallback, mode);
             return loader;
         }
 
@@ -76,7 +70,7 @@ namespace VeryFS.Framework.Runtime
             }
         }
 
-        private async void Run(Action<bool> callback, Action<float> onProgress, LoadSceneMode mode, bool allowSceneActivation)
+        private async void Run(Action<bool> callback, Action<float> progressCallback, LoadSceneMode mode)
         {
             try
             {
@@ -85,18 +79,10 @@ namespace VeryFS.Framework.Runtime
                     throw new ArgumentException("no scene name");
                 }
                 AsyncOperation operation = SceneManager.LoadSceneAsync(sceneName, mode);
-                operation.allowSceneActivation = allowSceneActivation;
-                if (onProgress != null)
-                {
-                    while (!operation.isDone)
-                    {
-                        onProgress(operation.progress);
-                        await FSTask.NextFrame();
-                    }
-                    onProgress(1f);
-                }
+                progressCallback?.Invoke(operation.progress);
                 await operation.AsTask();
                 isSuccess = true;
+                progressCallback?.Invoke(1f);
             }
             catch (Exception e)
             {
