@@ -25,11 +25,15 @@ namespace Scripts.Hotfix.Proxies
     public class CourseProxy : VeryProxy
     {
         public const string Name = "CourseProxy";
+        /// <summary>The registered CourseProxy (null before it is registered).</summary>
+        public static CourseProxy Instance => VeryFacade.Instance.RetrieveProxy(Name) as CourseProxy;
         public override string ProxyName { get; } = CourseProxy.Name;
 
         public const string EVENT_CHANGE_SCENE = "EVENT_CHANGE_SCENE";
         public const string EVENT_ENTER_CALCULUS = "EVENT_ENTER_CALCULUS";
         public const string EVENT_EXIT_CALCULUS = "EVENT_EXIT_CALCULUS";
+        /// <summary>Asks the device to lock its screen (offline version).</summary>
+        public const string CMD_LOCK_SCREEN = "CMD_LOCK_SCREEN";
         public const string EVENT_ENTER_QUESTION = "EVENT_ENTER_QUESTION";
         public const string EVENT_LEAVE_QUESTION = "EVENT_LEAVE_QUESTION";
         public const string EVENT_ENTER_SCRATCH_EXAM = "EVENT_ENTER_SCRATCH_EXAM";
@@ -317,7 +321,7 @@ namespace Scripts.Hotfix.Proxies
             LearningProxy.ApplicationPaused = paused;
         }
 
-        public async FSTask Shutdown(bool finish)
+        public async FSTask Shutdown(bool finish = false)
         {
             HotLog.LogTrack(Name, $"Shutdown finish={finish}");
             if (AVGStage.Instance.SupportTransition) {
