@@ -1,10 +1,7 @@
 using System;
-using Scratch.Model;
-using Scripts.HotFix.Scratch.ScratchIDE.Common.Data;
 using FairyGUI;
 using FairyGUI.Utils;
 using LitJson;
-using Scripts.HotFix.Scratch.Common;
 using SensorsAnalytics;
 using UnityEngine;
 

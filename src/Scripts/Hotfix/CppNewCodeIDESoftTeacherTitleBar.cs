@@ -281,7 +281,7 @@ namespace Scripts.Hotfix
             {
                 // The Creative3D command reuses the sb3 path but loads with a different stage
                 // type.
-                _codeCommonInfo.stageType = cmd == CMD_OPEN_CREATIVE3D ? StageType.Creative3D : StageType.Scratch;
+                _codeCommonInfo.stageType = cmd == CMD_OPEN_CREATIVE3D ? StageType.CreativeStage : StageType.Normal;
                 _codeCommonInfo.sb3Url = filePath;
                 _codeCommonViewController.GetQuickInput().CodeTerminal.OnRemove();
                 _codeCommonViewController.GetQuickInput().CodeTerminal.OnRegister(new object[] { _codeCommonInfo });

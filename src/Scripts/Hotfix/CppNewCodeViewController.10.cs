@@ -5,7 +5,6 @@ using System.Threading;
 using FairyGUI;
 using DG.Tweening;
 using LitJson;
-using Tools;
 using UnityEngine;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
@@ -13,9 +12,7 @@ using Debug = UnityEngine.Debug;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using ScratchIDE.Proxy;
-using ScratchIDE.Proxy.Python;
 using System.IO.Compression;
-using JapanMort.Scripts.Proxy;
 using Scripts.Application;
 
 namespace Scripts.Hotfix

@@ -2,7 +2,6 @@
 
 using System;
 using LitJson;
-using ScratchIDE.FlatBuffers;
 using UnityEngine;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities.Async;

@@ -8,7 +8,6 @@ using Spine;
 using UnityEngine;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities.Async;
-using VeryFS.Utilities.Singleton;
 using Debug = System.Diagnostics.Debug;
 using File = System.IO.File;
 

@@ -6,7 +6,6 @@ using VeryFS.Framework.Runtime.MVC;
 using UnityEngine.Video;
 using DG.Tweening;
 using UnityEngine.UI;
-using Scripts.Hotfix_UI;
 using VeryFS.Framework.Utility;
 using VeryFS.Utilities.Async;
 using LitJson;

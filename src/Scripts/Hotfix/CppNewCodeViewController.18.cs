@@ -1,8 +1,6 @@
 using Dravilix.Morton3D.Player;
-using Dravilix.Morton3D.Player.App;
 using Dravilix.Morton3D.Player.CppNew;
 using static Dravilix.Morton3D.Player.EventBuilder;
-using Dravilix.Morton3D.Player.req;
 using Newtonsoft.Json;
 using Scripts.Application;
 using SFB;
@@ -11,8 +9,6 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using FairyGUI;
-using Dravilix.Zendenix.YN.Scratch.FairyGui;
-using Scripts.Hotfix.Scripts.Hotfix.View.CppNew;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;

@@ -6,10 +6,7 @@ using VeryFS.Framework;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using XUtliPoolLib;
 using FairyGUI;
-using Hetu.Definition;
-using ScratchIDE.Utility;
 using LitJson;
 
 

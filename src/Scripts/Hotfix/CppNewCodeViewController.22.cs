@@ -1,37 +1,20 @@
 using BestHTTP;
-using Mediapipe.Mediapipe_Runtime;
 using Scripts.Application;
-using Scripts.Application.UI;
-using Scripts.Application.Utils;
-using Scripts.Hotfix.CourseEvents;
-using Scripts.Hotfix.Log;
-using Scripts.Hotfix.Package;
-using Scripts.Hotfix.Plugins.CartoonSpeech;
-using Scripts.Hotfix.Plugins.GeneralScratch.Script.Common;
-using Scripts.Hotfix.Plugins.GeneralScratch.Script.Common.CommunicateZFWorker;
 using Scripts.Hotfix.Proxies;
-using Scripts.Hotfix.View.CommonBottomView;
-using Scripts.Hotfix.View.DragContainerModule.View.Game;
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
-using BestWebSockets;
 using FairyGUI;
-using DravilixOssFileStorageRuntime;
-using DravilixSocket.Runtime.Http;
-using hetu;
 using Dravilix.Morton3D.Player;
 using Hetu.IDE;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SensorsAnalytics;
-using UEClient.ZFBinaryProtocol;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using CommonSettingsProxyConstants = Scripts.Hotfix.Proxies.CommonSettingsProxy.CommonSettingsProxyConstants;
 using Debug = IL2Log;
 
 namespace Scripts.Hotfix

@@ -1,6 +1,5 @@
 using Cysharp.Threading.Tasks;
 using FairyGUI;
-using OMScienceBase;
 using SkiaSharp;
 using System;
 using System.IO.Compression;
@@ -12,9 +11,6 @@ using VeryFS.Framework.Runtime;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
 using ZenFulcrum.EmbeddedBrowser;
-using static Scripts.ScratchIDE.MorphExtension;
-using IApplication = VeryFS.Framework.Runtime.IApplication;
-using Timer = VeryFS.Utilities.Timer;
 
 namespace Scripts.Hotfix
 {

@@ -6,15 +6,10 @@ using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
-using UIUtils = Scripts.Application.Utilities.UIUtils;
 using Newtonsoft.Json;
-using Dravilix.Morton3D.Proxy;
-using Scripts.Application.Proxy;
 using System.Threading;
 using Scripts.Application;
-using Dravilix.Morton3D.Player.Proxy;
 using Dravilix.Morton3D.Player;
-using Dravilix.Morton3D.Proxy.PhotonNetwork;
 
 namespace Scripts.Hotfix
 {

@@ -5,7 +5,6 @@ using System.Linq;
 
 using FairyGUI;
 
-using Hetu.Functional;
 
 using LitJson;
 
@@ -13,8 +12,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 using Scripts.Application;
-using Scripts.Editor;
-using Scripts.Proxy;
 
 using UnityEngine;
 

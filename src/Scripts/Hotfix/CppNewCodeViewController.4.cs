@@ -1,6 +1,4 @@
 using Commands;
-using Hetu1.Script.Parse;
-using Hetu2.Script.Parse;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -10,24 +10,17 @@ using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities.Async;
 using Dravilix.Morton3D.Player;
-using Dravilix.Morton3D.Model;
-using Debug = VeryFS.Framework.Runtime.Debug;
+using Debug = UnityEngine.Debug;
 using UnityEngine.Pool;
 using FairyGUI.Utils;
 using PimDeWitte.UnityMainThreadDispatcher;
-using Scripts.DataParser;
 using Scripts.Hotfix;
-using Scripts.Hotfix.LocalData;
 using static Scripts.Hotfix.Model;
-using Scripts.Hotfix.Model.Morton;
 using Scripts.Hotfix.Proxies;
 using System.Diagnostics;
 using System.Text.RegularExpressions;
-using Scripts.Hotfix.CodeCommon.vo;
-using Scripts.Hotfix.CodeCommon.MindPlatForm;
 using VeryFS.Utilities;
 using Cysharp.Threading.Tasks;
-using Scripts.Hotfix.Popup.Morton;
 
 namespace Scripts.Hotfix
 {

@@ -11,25 +11,17 @@ using PureMVC.Interfaces;
 using Newtonsoft.Json;
 using Scripts.Hotfix;
 using Spine.Unity;
-using TableConfig;
 using UnityEngine;
 using UnityEngine.Networking;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using static CppGlobelFunc;
-using Dravilix.Morton3D.Proxy;
 using Scripts.Application;
 using UnityEngine.Rendering;
 using ZenFulcrum.EmbeddedBrowser;
-using AbstractStageView = Scripts.ScratchIDE.AbstractStageView;
 using Debug = UnityEngine.Debug;
-using EventType = PureMVC.Interfaces.EventType;
 using FileSystemExtent = VeryFS.Framework.Runtime.FileSystemExtent;
 using Dravilix.Morton3D.Player;
-using MVCBase;
-using Dravilix.Morton3D.Proxy.Python;
-using Dravilix.Morton3D.Tools.Path;
 
 namespace Scripts.Hotfix {
 public partial class CppNewCodeViewController : ScratchMortonViewController, ICodeIdeViewController

@@ -5,7 +5,6 @@ using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.CppNew;
 using static Dravilix.Morton3D.Player.EventBuilder;
 using LitJson;
-using Scripts.Hotfix.Manager.Execution;
 using Scripts.Hotfix.Proxies;
 using UnityEngine;
 using VeryFS.Framework.App;

@@ -11,12 +11,10 @@ using System.Text;
 using System.Linq;
 using System.Threading.Tasks;
 using static Dravilix.Morton3D.Player.EventBuilder;
-using Scripts.Hotfix.Extensions;
 
 using VeryFS.Utilities.Async;
 using VeryFS.Framework.App;
 using LitJson;
-using NativePlatformPlugin;
 using PureMVC.Interfaces;
 using Scripts.Application;
 using Scripts.Hotfix.Proxies;
@@ -26,7 +24,6 @@ using Spine;
 using Spine.Unity;
 using ICSharpCode.SharpZipLib.Zip; 
 using ICSharpCode.SharpZipLib.Core;
-using Scripts.Hotfix.Util;
 using System.IO.Compression;
 
 namespace Scripts.Hotfix
@@ -1097,6 +1094,16 @@ namespace Scripts.Hotfix
         {
             await SaveAsync(true, null, _courseProxy.TutorialManager != null || !LearningProxy.OpenOssLog);
         }
+        /// <summary>
+        /// Saves under the event <paramref name="key"/>. An auto save or a save on closing runs
+        /// quietly: no wait indicator and no success alert.
+        /// </summary>
+        protected FSTask SaveAsync(bool autoSave, string key, bool isCloseMode = false)
+        {
+            bool quiet = autoSave || isCloseMode;
+            return SaveAsync(!quiet, key, !quiet);
+        }
+
         protected async override FSTask SaveAsync(bool showWait = true, string eventTypeStr = null, bool showSaveSuccess = true, string fileName = "")
         {
             // When offline, the wait indicator and success alert are both suppressed.

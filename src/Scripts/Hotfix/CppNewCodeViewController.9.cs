@@ -2,8 +2,6 @@ using System;
 using System.Text;
 using DG.Tweening;
 using FairyGUI;
-using Python2CS;
-using Scripts.Player.Utility;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Utilities.Async;

@@ -24,6 +24,29 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
 {
     private sealed partial class byh : System.Runtime.CompilerServices.IAsyncStateMachine
     {
+        // The machine's state: the resume point, the builder, the owner and the arguments of
+        // RunJSErrorOJCode, then the locals that live across awaits.
+        public int aagj;
+        public VeryFS.Utilities.Async.TaskMethodBuilder<string> aagk;
+        public CppNewCodeViewController aagl;
+        public Action<bool> runComplete;
+        public string caoncatPreCode;
+        public string code;
+        public int lineCount;
+        public bool isJsToOJMode;
+        public string jsEngineErrorInfo;
+        private WebAPI aagm;
+        private CPPNewQuestionTemplate aagn;
+        private string aago;
+        private string aagp;
+        private JsonData aagq;
+        private int aagr;
+        private JsonData aags;
+        private Exception aagt;
+        private Exception aagu;
+        private VeryFS.Utilities.Async.FSTask.Awaiter aagv;
+        private VeryFS.Utilities.Async.FSTask<string>.Awaiter aagw;
+
         /// <summary>
         /// Resumable state for the OJ run. aagj holds the resume point: 0 after writing the editor,
         /// 1 after the session-key request, 2 after the poll delay, 3 after a poll request, 4 after
@@ -695,7 +718,7 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
 
         internal void aakd(ZenFulcrum.EmbeddedBrowser.JSONNode args)
         {
-            CppNewCodeMissionController cppNewCodeCommonMission = this.aakb.CppNewCodeCommonMission;
+            CppNewCodeCommonMission cppNewCodeCommonMission = this.aakb.CppNewCodeCommonMission;
             if (cppNewCodeCommonMission != null)
             {
                 if (cppNewCodeCommonMission.imitationContentWebBrowser != null)
@@ -717,7 +740,7 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
 
         internal void aake(ZenFulcrum.EmbeddedBrowser.JSONNode args)
         {
-            CppNewCodeMissionController cppNewCodeCommonMission = this.aakb.CppNewCodeCommonMission;
+            CppNewCodeCommonMission cppNewCodeCommonMission = this.aakb.CppNewCodeCommonMission;
             if (cppNewCodeCommonMission != null)
             {
                 if (cppNewCodeCommonMission.imitationContentWebBrowser != null)

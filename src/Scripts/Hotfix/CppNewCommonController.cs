@@ -603,7 +603,7 @@ namespace Scripts.Hotfix
 
         protected float _tipSoundTime = 0;
         private string TipAppearSound = "audio/tips.mp3";
-        private void OnPromptTriggered(VeryFS.Prompts.Prompt config)
+        private void OnPromptTriggered(Prompt config)
         {
             //出现语音提示
             if (Time.realtimeSinceStartup - _tipSoundTime > 1f)

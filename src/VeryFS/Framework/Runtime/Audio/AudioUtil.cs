@@ -46,12 +46,15 @@ namespace VeryFS.Framework.Runtime
             }
         }
 
-        /// <summary>Plays <paramref name="url"/> on the effect channel once it is loaded.</summary>
-        public static async void PlaySound(string url, AudioChannel channel = AudioChannel.Effect)
+        /// <summary>
+        /// Plays <paramref name="url"/> on the effect channel once it is loaded; the task gives the
+        /// playing sound, or null when there is no URL or the sound could not be loaded.
+        /// </summary>
+        public static async VeryFS.Utilities.Async.FSTask<ISoundInstance> PlaySound(string url, AudioChannel channel = AudioChannel.Effect)
         {
             if (string.IsNullOrEmpty(url))
             {
-                return;
+                return null;
             }
             if (!AudioModule.IsSoundExists(url))
             {
@@ -59,8 +62,9 @@ namespace VeryFS.Framework.Runtime
             }
             if (AudioModule.IsSoundExists(url))
             {
-                AudioModule.PlaySound(url, channel);
+                return AudioModule.PlaySound(url, channel);
             }
+            return null;
         }
     }
 }

@@ -201,12 +201,15 @@ namespace VeryFS.Framework.Runtime
 
         // ----- showing -----
 
-        public void SetVisible(bool visible)
+        /// <summary>Shows or hides the page's image; false when there is no image yet.</summary>
+        public bool SetVisible(bool visible)
         {
             if (Img != null)
             {
                 Img.visible = visible;
+                return true;
             }
+            return false;
         }
 
         public void SetVisibleAlpha(float alpha)
