@@ -9,6 +9,7 @@ using UnityEngine.Networking;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities;
+using Scripts.Hotfix.Proxies;
 using Object = System.Object;
 
 namespace Scripts.Hotfix
@@ -50,6 +51,54 @@ namespace Scripts.Hotfix
         public bool submitPass;
         public string draftDebugPoints;
         public string draftDebugPointsMd5;
+
+        // Lesson settings and run state that the C++ view controller reads and sets.
+        [JsonIgnore]
+        public CourseProxy CourseProxy { get; set; }
+        public bool enableFdAlarm;
+        public bool fullScreenCodeTurtle;
+        public bool hidePrintBoxResult;
+        public bool isCanRun;
+        public bool isEditHomework;
+        public bool isRemoteCCSDKCheck;
+        public bool isSameDay;
+        public bool isSwitchCompile;
+        public bool needRawCode;
+        public bool saveRunWindowScreen;
+        public bool useFrontendCacheResult;
+        public bool useSegmentParsingJs;
+        public bool IdeHardwareIsAvailable;
+        public bool IdeIsActiveHardware;
+        /// <summary>0 when the lesson does not commit by itself once finished.</summary>
+        public int FinishAutoCommit;
+        public int spaceIndentCount;
+        public int studentExtraIndentCount;
+        public string plotPixMap;
+        public string sb3Token;
+        public string sb3UploadUrl;
+        public string sessionId;
+        public string classId;
+        public string lessonId;
+        public string chapterName;
+        public string editableCode;
+        public string curRunCodeDir;
+        public string cacheFile;
+        public string kernal;
+        public string CurrentHttpURL;
+        public string SubmitLoseParam;
+        // The run configuration handed to the compile service.
+        public string studentKey;
+        public string studentId;
+        public string token;
+        public string type;
+        public string apiEnv;
+        public string appChannel;
+        public string appVersion;
+        public string chainId;
+        public string deviceFlag;
+        public string extendJson;
+        public string programType;
+        public string srcProjectCode;
 
         // State of the question in the new C++/Python IDE that the view controller keeps here.
         public string templateCode;

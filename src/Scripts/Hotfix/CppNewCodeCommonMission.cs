@@ -1672,5 +1672,21 @@ namespace Scripts.Hotfix
         #endregion
 
         #endregion
+
+        // The mission's log lines, written through IL2Log under the caller's tag.
+        private static void Log(string message, string tag = null)
+        {
+            IL2Log.Log(message, tag);
+        }
+
+        private static void LogError(string message, string tag = null)
+        {
+            IL2Log.LogError(message, tag);
+        }
+
+        private static void LogOnline(string message, string tag = null)
+        {
+            IL2Log.LogOnline(message, tag);
+        }
     }
 }

@@ -3000,7 +3000,7 @@ namespace Scripts.Hotfix
                         actualRefreshCount = 0f;
                         FoldScratchView();
                         FoldAndUnFoldTerminal(true);
-                        await cppNewCodeViewController.ClickSubmit();
+                        await cppNewCodeViewController.ClickOjSubmit();
                     }
                 });
             }
@@ -3027,7 +3027,7 @@ namespace Scripts.Hotfix
                         anim?.Stop();
 
                         lastOjClickTime = Time.time;
-                        await cppNewCodeViewController.ClickSubmit();
+                        await cppNewCodeViewController.ClickOjSubmit();
 
                     }
 

@@ -14,11 +14,22 @@ using VeryFS.Framework.Runtime.MVC;
 using ScratchIDE.Proxy;
 using System.IO.Compression;
 using Scripts.Application;
+using Scripts.Hotfix.Proxies;
 
 namespace Scripts.Hotfix
 {
     public partial class CppNewCodeViewController : ScratchMortonViewController,ICodeIdeViewController
     {
+        // Start-up state kept by this part.
+        private CancellationTokenSource _checkTokenSource;
+        private CancellationTokenSource _logTaskTokenSource;
+        private bool ideIsAlreadyTriger;
+        private bool _isOpenFullScreen;
+        private bool _isSameDay;
+        private string _alertContent;
+        private GLoader courseIcon;
+        private GObject bgImage;
+
         private async void BroswerMobile(string path, Dictionary<string, string> args)
         {
 

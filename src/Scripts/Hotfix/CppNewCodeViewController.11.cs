@@ -38,6 +38,9 @@ namespace Scripts.Hotfix
 {
     public partial class CppNewCodeViewController : ScratchMortonViewController, ICodeIdeViewController
     {
+        // The JS code last built for the stage.
+        private string _dataJsCode;
+
         public static bool isJsVerifyIng = false;
         public static string _jsValueContent = null;
 

@@ -13,6 +13,11 @@ namespace Scripts.Hotfix
 {
     public partial class CppNewCodeViewController : ScratchMortonViewController, ICodeIdeViewController
     {
+        // OJ judging state kept by this part.
+        private string allOJData;
+        private bool isClearTerminal;
+        private bool isTickCheckFinish;
+
         #region CCDebugWindow
         private void CCDebugNotifyEnableCustomBreakPoints(bool enable)
         {

@@ -26,6 +26,10 @@ namespace Scripts.Hotfix
 {
     public partial class CppNewCodeViewController : ScratchMortonViewController, ICodeIdeViewController
     {
+        // Run state kept by this part.
+        private bool isRunScuess;
+        private bool _isStopRun;
+
         private float turtleComStandardRate = 0f;
         private List<string> openCodePages = new();
         private Dictionary<string, string> nameAndCodeDic = new();

@@ -17,6 +17,7 @@ using VeryFS.Framework.Runtime;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
 using Scripts.Application;
+using Scripts.Hotfix.Proxies;
 using UnityEngine.Rendering;
 using ZenFulcrum.EmbeddedBrowser;
 using Debug = UnityEngine.Debug;
@@ -26,6 +27,13 @@ using Dravilix.Morton3D.Player;
 namespace Scripts.Hotfix {
 public partial class CppNewCodeViewController : ScratchMortonViewController, ICodeIdeViewController
 {
+    // The embedded stage's layers, and the pending OJ-input callback.
+    private GComponent _EmbedStage;
+    private GComponent _Stage;
+    private GButton _ScaleStage;
+    private bool _isNeedRegCallBack;
+    private Action<string, bool, bool> _regCallBack;
+
     //需要返回当前编辑代码
     public async FSTask<byte[]> GetCodeDraft()
     {

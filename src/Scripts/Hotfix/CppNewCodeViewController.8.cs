@@ -30,6 +30,15 @@ namespace Scripts.Hotfix
 {
     public partial class CppNewCodeViewController : ScratchMortonViewController, ICodeIdeViewController
     {
+        // Run, save and JS-update state kept by this part.
+        private bool isCorrectFinish;
+        private int updateNum;
+        private bool _leaveCourseIgnoreSaveAlert;
+        private string _newCacheCodeFileName;
+        private string _currentSaveFileName;
+        private string localJsCodeVersion;
+        private string mainJsName;
+
         protected override async void OnClickBtnComplete()
         {
             // The completion hook gets whether homework was already submitted, with false when

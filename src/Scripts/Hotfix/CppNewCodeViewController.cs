@@ -58,6 +58,15 @@ namespace Scripts.Hotfix
         public CancellationTokenSource errorTranslateCancelToken;
         public CancellationTokenSource errorExplainCancelToken;
         private const string TAG = "CppNewCodeViewController";
+        // Save and commit state of the current attempt.
+        private int _preStartSaveCodeTaskId;
+        private bool isCommitStarting;
+        private bool isAutoSaveRunLoopStart;
+        // The last error reported by the IDE page, tracked once when the question is left.
+        private string lastErrorData;
+        private string lastErr_Message;
+        private string lastErr_ExceptionMessage;
+        private bool activelyTrackError;
         private const string BrowserDisplayName = "#browser#";
         private const string WEBVIEW_CHANGEFONT_CONTEXT = "WEBVIEW_CHANGEFONT_CONTEXT";
         private const string WEBVIEW_SHOWHINT_CONTEXT = "WEBVIEW_SHOWHINT_CONTEXT";
@@ -1180,5 +1189,23 @@ namespace Scripts.Hotfix
         }
 
         #endregion
+
+        /// <summary>Writes a line to the log under this controller's tag.</summary>
+        private void Log(string message, string tag = null)
+        {
+            IL2Log.Log(message, tag ?? TAG);
+        }
+
+        /// <summary>Writes a line to the online log, the one read back from the web pages.</summary>
+        private void LogToWebPage(string message)
+        {
+            IL2Log.LogOnline(message, TAG);
+        }
+
+        /// <summary>Writes an error snapshot: where it happened, what kind, and the message.</summary>
+        private void printEmergencySnapshotLog(string source, string kind, string message)
+        {
+            IL2Log.LogError($"[{source}][{kind}] {message}", TAG);
+        }
     }
 }

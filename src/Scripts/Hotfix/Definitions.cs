@@ -165,6 +165,8 @@ namespace Scripts.Hotfix
         Hide,
         Normal,
         QuickLowAge,
+        /// <summary>The input box has a screen of its own (the code area keeps its full size).</summary>
+        InputScreen,
     }
 
     public enum RefBusinessOpenType
