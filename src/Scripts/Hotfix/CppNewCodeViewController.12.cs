@@ -274,7 +274,7 @@ namespace Scripts.Hotfix
         /// Shows a message box while the web view is captured. It returns the chosen button, or 0
         /// if anything throws.
         /// </summary>
-        private async FSTask<int> ShowCCMsgBoxWithWebCapture(string title, string msg, VeryFS.Framework.Runtime.MsgBoxType type)
+        private async FSTask<int> ShowCCMsgBoxWithWebCapture(string title, string msg, VeryFS.Framework.Runtime.MsgBoxType type = VeryFS.Framework.Runtime.MsgBoxType.Ok)
         {
             int result;
             try

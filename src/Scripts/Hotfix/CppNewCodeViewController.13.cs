@@ -23,7 +23,7 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
     /// </summary>
     public async FSTask<int> ShowCCMsgBoxWithWebCapture(string style, string title, string msg, string okName,
         string cancleName,
-        MsgBoxType type)
+        MsgBoxType type = MsgBoxType.Ok)
     {
         try
         {

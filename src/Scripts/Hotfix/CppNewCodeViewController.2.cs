@@ -680,12 +680,12 @@ namespace Scripts.Hotfix
         #endregion
 
         #region tools
-        private void CustomLogCC(string tag, string msg, string code = null, int level = 0)
+        private void CustomLogCC(string tag, string msg, string code = null, int logType = 0)
         {
             string log = string.IsNullOrEmpty(code) ? $"[WSClient] [CPP CC]  {tag ?? "Unknown"}: {msg}" :
                                                     $"[WSClient] [CPP CC]  {tag ?? "Unknown"} [{code}]:  {msg}";
             // Levels other than 0, 1 and 2 produce no log.
-            switch(level)
+            switch(logType)
             {
                 case 0:
                     Debug.Log(log);

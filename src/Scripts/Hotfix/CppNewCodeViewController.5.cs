@@ -1248,7 +1248,7 @@ namespace Scripts.Hotfix
                 }
 
                 SetTerminalRunState(TerminalRunState.None, null, false, false);
-                _commonQuickInput.AddPythonQuickInputSensor("learning_class_cpp_reset_click");
+                CodeCommonQuickInput.AddPythonQuickInputSensor("learning_class_cpp_reset_click");
             }
         }
 

@@ -14,6 +14,7 @@ using Spine.Unity;
 using UnityEngine;
 using UnityEngine.Networking;
 using VeryFS.Framework.Runtime;
+using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
 using Scripts.Application;
@@ -702,7 +703,7 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
             {
                 if (_courseProxy.LearningProxy != null)
                 {
-                    _courseProxy.LearningProxy.TrackErrors(Facade.Instance.RetrieveProxy<CourseProxy>().CurQuestion.content.url, (Facade.Instance.RetrieveProxy<CourseProxy>().CurQuestion as CodeQuestionTemplate)?.editorCode, "HIDDEN_PRINT_ERROR", finalValue, _cppCodeCommonInfo.SubmitLoseParam);
+                    _courseProxy.LearningProxy.TrackErrors(VeryFacade.Instance.RetrieveProxy<CourseProxy>().CurQuestion.content.url, (VeryFacade.Instance.RetrieveProxy<CourseProxy>().CurQuestion as CodeQuestionTemplate)?.editorCode, "HIDDEN_PRINT_ERROR", finalValue, _cppCodeCommonInfo.SubmitLoseParam);
 
                 }
                 var cppCodeMessageType = CppCodeMessageType.CCError;
@@ -733,7 +734,7 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
             var finalValue = StringUtil.Unescape(StringUtil.ConvertToMono(errorMsg, browser.browser));
             if (_courseProxy.LearningProxy != null)
             {
-                _courseProxy.LearningProxy.TrackErrors(Facade.Instance.RetrieveProxy<CourseProxy>().CurQuestion.content.url, (Facade.Instance.RetrieveProxy<CourseProxy>().CurQuestion as CodeQuestionTemplate)?.editorCode, "REG_ERROR", finalValue, _cppCodeCommonInfo.SubmitLoseParam);
+                _courseProxy.LearningProxy.TrackErrors(VeryFacade.Instance.RetrieveProxy<CourseProxy>().CurQuestion.content.url, (VeryFacade.Instance.RetrieveProxy<CourseProxy>().CurQuestion as CodeQuestionTemplate)?.editorCode, "REG_ERROR", finalValue, _cppCodeCommonInfo.SubmitLoseParam);
 
             }
  

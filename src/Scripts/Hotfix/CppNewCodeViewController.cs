@@ -1190,10 +1190,17 @@ namespace Scripts.Hotfix
 
         #endregion
 
-        /// <summary>Writes a line to the log under this controller's tag.</summary>
-        private void Log(string message, string tag = null)
+        /// <summary>Writes a line to the log under this controller's tag; to the online log when asked.</summary>
+        private void Log(string message, bool online = false)
         {
-            IL2Log.Log(message, tag ?? TAG);
+            if (online)
+            {
+                IL2Log.LogOnline(message, TAG);
+            }
+            else
+            {
+                IL2Log.Log(message, TAG);
+            }
         }
 
         /// <summary>Writes a line to the online log, the one read back from the web pages.</summary>

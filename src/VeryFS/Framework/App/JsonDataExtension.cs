@@ -291,6 +291,59 @@ namespace VeryFS.Framework.App
             return json.ToJson();
         }
 
+        /// <summary>The map as a JSON object text.</summary>
+        public static string ToJsonString(this IDictionary<string, string> map)
+        {
+            return JsonMapper.ToJson(map);
+        }
+
+        /// <summary>
+        /// The value itself as <typeparamref name="T"/>: a number, bool or string converted to it
+        /// (enums from their number), anything else mapped from its JSON; default for null.
+        /// </summary>
+        public static T As<T>(this JsonData json)
+        {
+            if (json == null)
+            {
+                return default(T);
+            }
+            if (json is T same)
+            {
+                return same;
+            }
+            object raw = null;
+            if (json.IsInt)
+            {
+                raw = (int)json;
+            }
+            else if (json.IsLong)
+            {
+                raw = (long)json;
+            }
+            else if (json.IsDouble)
+            {
+                raw = (double)json;
+            }
+            else if (json.IsBoolean)
+            {
+                raw = (bool)json;
+            }
+            else if (json.IsString)
+            {
+                raw = (string)json;
+            }
+            if (raw == null)
+            {
+                return JsonMapper.ToObject<T>(json.ToJson());
+            }
+            Type target = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
+            if (target.IsEnum)
+            {
+                return (T)Enum.ToObject(target, Convert.ToInt64(raw, System.Globalization.CultureInfo.InvariantCulture));
+            }
+            return (T)Convert.ChangeType(raw, target, System.Globalization.CultureInfo.InvariantCulture);
+        }
+
         /// <summary>The data as JSON text.</summary>
         public static string GetJsonString(this JsonData json)
         {
