@@ -192,10 +192,10 @@ namespace Scripts.Hotfix
                         });
                         break;
                     case 5:
-                        PrintCustomError2TerminalWithoutModify(errorMsg ?? "", logError: true);
+                        PrintCustomError2TerminalWithoutModify(errorMsg ?? "", checkAfter: true);
                         break;
                     default:
-                        PrintCustomError2TerminalWithoutModify(ccErrorMsg ?? "", logError: true);
+                        PrintCustomError2TerminalWithoutModify(ccErrorMsg ?? "", checkAfter: true);
                         break;
                 }
                 

@@ -45,7 +45,7 @@ namespace Scripts.Hotfix
             // This is set before the asynchronous JS query so the OJ check counts as in progress
             // while the editor answers. The finally block below always clears it.
             isOJCompileIng = true;
-            browser?.EvaluateJavaScript("window.GetCPPErrorType()", async (errorInfo) =>
+            _ideBrowser?.EvaluateJavaScript("window.GetCPPErrorType()", async (errorInfo) =>
             {
                 IL2Log.LogOnline($"window.GetCPPErrorType(){errorInfo}", TAG);
                 // The raw message is the first element of the JSON array. It is rechecked against

@@ -428,7 +428,7 @@ namespace Scripts.Hotfix
             // StopRun only fires on a transition from running to stopped, and only when forced.
             if (!isRunning && _isRunning && isForceStop)
             {
-                StopRun(); // 会触发原脚本的停止控件
+                StopRun(false); // 会触发原脚本的停止控件
                 OnCCDebugTaskStop();
             }
         }

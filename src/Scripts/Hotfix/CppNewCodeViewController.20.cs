@@ -3,6 +3,8 @@ using System.Linq;
 using PureMVC.Interfaces;
 using UnityEngine;
 using VeryFS.Framework;
+using Scripts.Application;
+using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;

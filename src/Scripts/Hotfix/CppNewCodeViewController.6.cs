@@ -754,7 +754,7 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
             }
             // 有可能代码处理完回调先于runCode，再重置下状态 
             if (_commonInfo.isRunning)
-                StopRun();
+                StopRun(false);
 
             Debug.LogFormat("{1}生成提交参数和草稿---运行Finish---code{0} Doversion CppVersion ",GetEditorString(),System.DateTime.Now);
             if (CodeCommonErrorInfo == null)

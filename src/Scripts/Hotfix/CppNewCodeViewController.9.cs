@@ -9,7 +9,7 @@ using Debug = UnityEngine.Debug;
 
 namespace Scripts.Hotfix
 {
-    public partial class CppNewCodeViewController : ScratchMortonViewController, ScratchIDE.ICodeIdeViewController
+    public partial class CppNewCodeViewController : ScratchMortonViewController, ICodeIdeViewController
     {
 
         //============视图组件==================
