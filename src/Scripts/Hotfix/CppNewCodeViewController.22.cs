@@ -220,7 +220,7 @@ namespace Scripts.Hotfix
             // popup's argument and flag are the inverse of the golden-reward check.
             if (backAction == ScratchExitAction.FinishHomework)
             {
-                EnsureSetSubmitBtnSaving();
+                EnsureSetSubmitBtnSaving(true);
                 Facade.ShowWindowAsync("PopupUpload.Morton", new object[] {!isGolden}, !isGolden);
                 SaveHomeworkByType(EventBuilder.EventType.None, _isEditHomework);
                 CourseProxy.Stop_SW();
@@ -251,7 +251,7 @@ namespace Scripts.Hotfix
                     // false and no result popup follows.
                     if (!(isSkip || backAction == ScratchExitAction.FinishOJQuesetion))
                     {
-                        EnsureSetSubmitBtnSaving();
+                        EnsureSetSubmitBtnSaving(true);
                         Facade.ShowWindowAsync("PopupUpload.Morton", new object[] {!isGolden}, !isGolden);
                         hasSaveEdit = true;
                         await FSTask.Delay(1000);

@@ -22,6 +22,12 @@ namespace Scripts.Hotfix
         #region 初始化数据
         private string tempErrorMsg;
 
+        /// <summary>
+        /// The controller itself, under the name this part's JS-engine error handling reads its
+        /// run state through.
+        /// </summary>
+        private CppNewCodeViewController _cppNewCommonController => this;
+
         async void CheckSystemError(string errorInfo)
         {
             IL2Log.LogOnline("window.GetCPPErrorType()" + errorInfo, TAG);
@@ -104,7 +110,7 @@ namespace Scripts.Hotfix
         #endregion
         #region 倒计时
         //通关弹弹框倒计时
-        protected override async FSTask DoCountDown(bool isHomework)
+        protected async FSTask DoCountDown(bool isHomework)
         {
             Scripts.Hotfix.Proxies.CourseProxy.Start_SW();
             try
@@ -177,7 +183,7 @@ namespace Scripts.Hotfix
                 else if (unitData != null && unitData.IsGoldRewardUnit())
                 {
                     msgbox.alpha = 0;
-                    await Facade.ShowWindowAsync("PopupChallengeComplete.Morton", new PopupChallengeCompleteArgs(null,isHomework));
+                    await Facade.ShowWindowAsync("PopupChallengeComplete.Morton", new object[] { new PopupChallengeCompleteArgs(null,isHomework) });
                     Facade.SendNotification("EVT_POPUP_MSGBOX_CLOSE");
 
                     ScratchViewController.ISCOUNTDOWNING = false;

@@ -51,7 +51,7 @@ namespace Scripts.Hotfix
                 // default zip name.
                 if (_cppCodeCommonInfo.ideType != PythonSoftIdeType.Skulpt)
                 {
-                    defaultCodeFromServer = bytes.GetEncodingBOMStr();
+                    defaultCodeFromServer = IL2CppUtility.GetEncodingBOMStr(bytes);
                     CallJsCode("SetEditorDefaultValue", Base64Decoder.Base64Encode(defaultCodeFromServer), true);
                     haveLoadCode = true;
                 }
@@ -191,7 +191,7 @@ namespace Scripts.Hotfix
             _cppNewCodeCommonTerminal.SwitchTranslateExplainMode(true);
             newErrorInfo.AITranslateState = AITranslateState.None;
             newErrorInfo.isTranslateIng = true;
-            (long start, string data) tagData = GetAuthorize();
+            (long start, string data) tagData = GetAuthorize().ToValueTuple();
             string explainData = "";
             try
             {

@@ -1354,7 +1354,7 @@ namespace Scripts.Hotfix
                     GetContentFromServer(_cppCodeCommonInfo.projectUrl, (c) => {
                         if (!isReset)
                         {
-                            resetCode = c.GetEncodingBOMStr();
+                            resetCode = IL2CppUtility.GetEncodingBOMStr(c);
                             isReset = true;
                         }                        
                     }, false, false);
