@@ -154,7 +154,7 @@ namespace Scripts.Hotfix {
                     }
                     else
                     {
-                        asb.SetEditableData("");
+                        asb.SetEditableData("", "");
                     }
                 }
             }
@@ -517,7 +517,7 @@ namespace Scripts.Hotfix {
             // run is counted and committed as a success before the code has been fetched, checked
             // or run, including when the pre-play regex check later rejects it.
             RunSuccessTimes++;
-            _cppCodeCommonInfo.cppCodeRunInfo.SetData(_cppCodeCommonInfo, CppCodeRunState.Success);
+            _cppCodeCommonInfo.cppCodeRunInfo.SetData(_cppCodeCommonInfo, CppCodeRunState.Success, "", CppCodeMessageType.Normal);
             asb.SetIsRight(2);
             asb.SetSaveType(1);
             asb.SetCommitEventType(EventType.AutoSave);
