@@ -13,6 +13,17 @@ namespace Scripts.Hotfix
         public string memoryused;
         public string submissionid;
         public string userOut;
+        // What the error-explain and error-translate requests send: the code kind (only kind 1
+        // is sent for translation), the user's source, the question and the editor block the
+        // error is in.
+        public int CodeType;
+        public string Info_SourceContent;
+        public string QuestionId;
+        public string BlockID;
+        /// <summary>The error text as the regex check reported it.</summary>
+        public string ErrorContent;
+        /// <summary>The rich-text tag that opens an error's colour in the terminal (closed by &lt;/color&gt;).</summary>
+        public string ErrorColor = "<color=#ff0000>";
         public CppNewOjSample[] samplesAll;// All
         public CppNewResultCases[] resultCases; // 提交判题服务返回的结果
 
