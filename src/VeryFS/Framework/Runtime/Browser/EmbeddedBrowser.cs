@@ -28,11 +28,18 @@ namespace VeryFS.Framework.Runtime
             Transparent = transparent;
         }
 
-        /// <summary>Makes a web view in <paramref name="host"/> and loads <paramref name="url"/>.</summary>
-        public static EmbeddedBrowser Create(string url, GObject host, bool transparent = false, bool keepAlive = false, bool isNews = false)
+        /// <summary>
+        /// Makes a web view in <paramref name="host"/> and loads <paramref name="url"/>; with
+        /// <paramref name="isVisible"/> false the view starts hidden (<see cref="SetVisible"/>).
+        /// </summary>
+        public static EmbeddedBrowser Create(string url, GObject host, bool transparent = false, bool keepAlive = false, bool isNews = false, bool isVisible = true)
         {
             EmbeddedBrowser browser = new EmbeddedBrowser(host, transparent);
             browser.KeepAlive = keepAlive;
+            if (!isVisible)
+            {
+                browser.SetVisible(false);
+            }
             if (!string.IsNullOrEmpty(url))
             {
                 browser.LoadURL(url);
@@ -201,15 +208,15 @@ namespace VeryFS.Framework.Runtime
 
         // ----- showing -----
 
-        /// <summary>Shows or hides the page's image; false when there is no image yet.</summary>
+        /// <summary>Shows or hides the view; false when there is no host object to show it in.</summary>
         public bool SetVisible(bool visible)
         {
-            if (Img != null)
+            if (Img == null)
             {
-                Img.visible = visible;
-                return true;
+                return false;
             }
-            return false;
+            Img.visible = visible;
+            return true;
         }
 
         public void SetVisibleAlpha(float alpha)
