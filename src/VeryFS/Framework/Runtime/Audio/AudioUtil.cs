@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using VeryFS.Utilities.Async;
 
 namespace VeryFS.Framework.Runtime
 {
@@ -47,10 +48,10 @@ namespace VeryFS.Framework.Runtime
         }
 
         /// <summary>
-        /// Plays <paramref name="url"/> on the effect channel once it is loaded; the task gives the
-        /// playing sound, or null when there is no URL or the sound could not be loaded.
+        /// Plays <paramref name="url"/> on the effect channel once it is loaded; gives the playing
+        /// sound (null when there is nothing to play), so a caller may stop or loop it.
         /// </summary>
-        public static async VeryFS.Utilities.Async.FSTask<ISoundInstance> PlaySound(string url, AudioChannel channel = AudioChannel.Effect)
+        public static async FSTask<ISoundInstance> PlaySound(string url, AudioChannel channel = AudioChannel.Effect)
         {
             if (string.IsNullOrEmpty(url))
             {
