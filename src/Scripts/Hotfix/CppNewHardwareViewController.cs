@@ -1495,7 +1495,7 @@ if rev_len != 1:
                 _courseProxy.LearningProxy.TrackClassHardwareCodeRunCodeEvent(_isHomework, true, RunCodeBlockName, "learning_class_cpp_runCode",
                     HardwareCommonInfo.controlBoardType, "", _connectWidget.IsAutoConnect);
             }
-            _codeCommonInfo.cppCodeRunInfo.SetData(_codeCommonInfo, Hardware.CppCodeRunState.Success, "", CppCodeMessageType.Normal);  
+            _codeCommonInfo.cppCodeRunInfo.SetData(_codeCommonInfo, CppCodeRunState.Success, "", CppCodeMessageType.Normal);  
         }
 
         string GetCacheDirectoryPath() {
