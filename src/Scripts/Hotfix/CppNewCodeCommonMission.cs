@@ -5,20 +5,15 @@ using System.IO;
 using System.Net;
 using DG.Tweening;
 using FairyGUI;
-using Hetu.ScratchVM;
 using LitJson;
 using Newtonsoft.Json;
 using PureMVC.Interfaces;
-using Scripts.Hotfix.Modules;
 using Scripts.Hotfix.Proxies;
 using UnityEngine;
 using UnityEngine.Networking;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using AudioType = UnityEngine.AudioType;
-using Scripts.Hotfix.SoftSchema.Strategy;
-using Scripts.Hotfix.UIComponents;
-using Scripts.Hotfix.UIComponents.Widgets.CSV;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 
@@ -1677,5 +1672,21 @@ namespace Scripts.Hotfix
         #endregion
 
         #endregion
+
+        // The mission's log lines, written through IL2Log under the caller's tag.
+        private static void Log(string message, string tag = null)
+        {
+            IL2Log.Log(message, tag);
+        }
+
+        private static void LogError(string message, string tag = null)
+        {
+            IL2Log.LogError(message, tag);
+        }
+
+        private static void LogOnline(string message, string tag = null)
+        {
+            IL2Log.LogOnline(message, tag);
+        }
     }
 }
