@@ -3,9 +3,7 @@ using System.IO;
 using System.Text;
 using System.Threading.Tasks;
 using FairyGUI;
-using IM;
 using Newtonsoft.Json;
-using Scripts.Application.Code;
 using Scripts.Hotfix;
 using Scripts.Hotfix.Proxies;
 using UnityEngine;
@@ -194,8 +192,8 @@ public class LocalCCManager
         /// </summary>
         public bool IsLocalCCEnvironmentReady()
     {
-        return UnityEngine.PlayerPrefs.GetInt(DiskDataType.IsLocalCCEnvironmentEnable.ToString(),(int)BoolValue.False)
-            == (int)BoolValue.True && UnityEngine.PlayerPrefs.GetInt(DiskDataType.IsForbidLocalCCEnvironment.ToString(), (int)BoolValue.False) == (int)BoolValue.False;
+        return UnityEngine.PlayerPrefs.GetInt(PlayerPrefsKeyDef.IsLocalCCEnvironmentEnable,(int)BoolValue.False)
+            == (int)BoolValue.True && UnityEngine.PlayerPrefs.GetInt(PlayerPrefsKeyDef.IsForbidLocalCCEnvironment, (int)BoolValue.False) == (int)BoolValue.False;
     }
     #endregion
 }

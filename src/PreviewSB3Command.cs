@@ -53,8 +53,8 @@ public class PreviewSB3Command : VeryCommand
             while (PluginVLC.onThreading) { await VeryFS.Framework.Runtime.UnityAsyncExtensions.AsTask( new WaitForEndOfFrame()); }
 
             // PreviewSB3Argument的逻辑保利用插件版本提示更新的流程
-            while (Scripts.Application.ExtensionManager.ExtensionStatus != Scripts.Application.ExtensionManager.ExtensionLoadStatus.none
-                && Scripts.Application.ExtensionManager.ExtensionStatus != Scripts.Application.ExtensionManager.ExtensionLoadStatus.completed)
+            while (ScratchIDE.Proxy.ExtensionManager.ExtensionStatus != ScratchIDE.Proxy.ExtensionManager.ExtensionLoadStatus.UNINITIALISED
+                && ScratchIDE.Proxy.ExtensionManager.ExtensionStatus != ScratchIDE.Proxy.ExtensionManager.ExtensionLoadStatus.SUCCESS)
             {
                 await FSTask.Delay(100);
             }

@@ -107,7 +107,7 @@ public class StartChapterCommand : VeryCommand
                     var userInfo = appProxy.UserInfo;
                     if (mainProxy.ReviewType == EReviewType.NONE || mainProxy.ReviewType == EReviewType.SAVED)
                     {
-                        await api.RequestLastCommitHomework(userInfo.id, appProxy.GetLearningSubjectId(), mainProxy.SelectedUnit.unitId, projectInfo.id);
+                        await api.RequestLastCommitHomework(userInfo.id, appProxy.GetLearningSubjectId(), mainProxy.SelectedUnit.unitId, projectInfo.id, 0);
                         if (api.errorCode != 0)
                         {
                             // Unlike the exam path, a failed request here aborts the whole chapter

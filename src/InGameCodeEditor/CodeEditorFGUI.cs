@@ -759,7 +759,7 @@ namespace InGameCodeEditor
                         // Shapes come in text-field coordinates and are moved by the input field's
                         // position into the code container, which holds the highlight layer.
                         shape.position += inputField.xy;
-                        result.Add(this.highlights.BuildRect(shape, hasLeftLine: true, hasRightLine: true));
+                        result.Add(this.highlights.BuildRect(shape, paddingLeft: true, paddingRight: true));
                     }
                 }
                 else
@@ -770,7 +770,7 @@ namespace InGameCodeEditor
                         {
                             var s = shape;
                             s.position += inputField.xy;
-                            result.Add(this.highlights.BuildRect(s, hasLeftLine: !hasLeftGap, hasRightLine: !hasRightGap));
+                            result.Add(this.highlights.BuildRect(s, paddingLeft: !hasLeftGap, paddingRight: !hasRightGap));
                         }
                     }
                 }

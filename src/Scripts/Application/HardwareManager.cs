@@ -423,9 +423,10 @@ namespace Scripts.Application
             return true;
         }
 
-        /// <summary>Leaves real-time mode; onDone runs when it has been left.</summary>
-        public async FSTask ExitRealTime(bool waitThread = true, bool showPopup = false, bool waitIdle = true, Action onDone = null)
+        /// <summary>Leaves real-time mode; onDone runs when it has been left. Gives whether it was in it.</summary>
+        public async FSTask<bool> ExitRealTime(bool waitThread = true, bool showPopup = false, bool waitIdle = true, Action onDone = null)
         {
+            bool wasInRealTime = _inRealTime;
             _inRealTime = false;
             _inputsCallback = null;
             if (ControlBoard != null)
@@ -434,6 +435,7 @@ namespace Scripts.Application
                 ControlBoard.ResetBinRealtime();
             }
             onDone?.Invoke();
+            return wasInRealTime;
         }
 
         /// <summary>

@@ -20,6 +20,12 @@ namespace Scripts.Application
         {
             /// <summary>Name of an <see cref="ObjectType"/>.</summary>
             public string objectType = string.Empty;
+
+            /// <summary>Id of the object (the course package it is stored under).</summary>
+            public int objectId;
+
+            /// <summary>Where the object's zipped package is downloaded from.</summary>
+            public string zipUrl;
         }
 
         public Data data = new Data();

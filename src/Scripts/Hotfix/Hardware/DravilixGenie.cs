@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Scripts.Application;
 using VeryFS.Utilities.Async;
-using EntryType = DRAVILIX.Block.EntryType;
 using UnityEngine;
 using VeryFS.Framework.Runtime;
 

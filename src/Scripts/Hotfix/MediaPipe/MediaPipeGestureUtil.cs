@@ -302,9 +302,9 @@ namespace Scripts.Hotfix.MediaPipe
         {
             var modelLoader = AssetLoader.StartLoad(
                 _modelAssetPath,
-                finishCallback: null,
-                doClear: true,
-                isCache: false);
+                null,
+                true,
+                false);
             Debug.LogFormat("tester--- 摄像头 media pipe load model {0}", _modelAssetPath);
             _modelLoader = modelLoader;
             try
