@@ -449,9 +449,9 @@ namespace HardwarePlugin.PriviLio.Common
         {
             switch (moduleId)
             {
-                case GalnoDorModule.ModuleId:
+                case GalnoDorModule.ModuleIdConst:
                     return new GalnoDorModule(hostBridge);
-                case LordaZoModule.ModuleId:
+                case LordaZoModule.ModuleIdConst:
                     return new LordaZoModule(hostBridge);
                 default:
                     return null;
@@ -764,7 +764,7 @@ namespace HardwarePlugin.PriviLio.Common
         private static readonly Dictionary<string, CourseConfig> CourseConfigs = new Dictionary<string, CourseConfig>
         {
             {
-                GalnoDorModule.ModuleId,
+                GalnoDorModule.ModuleIdConst,
                 new CourseConfig
                 {
                     EditorScenePath = "Assets/BundleResources/scene/hardwareplugin/privilio_python_l1.unity",
@@ -772,7 +772,7 @@ namespace HardwarePlugin.PriviLio.Common
                 }
             },
             {
-                LordaZoModule.ModuleId,
+                LordaZoModule.ModuleIdConst,
                 new CourseConfig
                 {
                     EditorScenePath = "Assets/BundleResources/scene/hardwareplugin/privilio_python_l2.unity",
