@@ -654,7 +654,7 @@ namespace Scripts.Hotfix
                 // begin record written by EnterChapterSetData is closed at once.
                 if (endImmediately)
                 {
-                    cProxy.ChapterEnd(chapterData.id);
+                    cProxy.ChapterEnd(chapterData.id, 0f);
                 }
 
                 if (morton.classId > 0 && SubjectsDefine.IsFormalCourse(morton.subjectId, morton.categoryId))
@@ -910,7 +910,7 @@ namespace Scripts.Hotfix
                         unitData?.ChapterEnd(chapterData.id);
                         // Unlike the other overload, this one also ends the chapter on the course
                         // proxy.
-                        cProxy.ChapterEnd(chapterData.id);
+                        cProxy.ChapterEnd(chapterData.id, 0f);
 
                         Facade.ShowWindowAsync("PopupEyecareView.Common", chapterData, isAuto);
                         break;
@@ -1573,9 +1573,9 @@ namespace Scripts.Hotfix
                         // A match chapter is always listed. Its unlocked, finished and ended flags
                         // come from the match status, and it unlocks only after the unit is
                         // finished.
-                        chapter.unlocked = lud.ojMatchInfo.status >= OJMatchStatus.UNLOCKED && lud.IsFinished;
-                        chapter.finished = lud.ojMatchInfo.status == OJMatchStatus.PLAYING &&
-                                           lud.ojMatchInfo.completionStatus >= OJMatchCompletionStatus.COMPLETED;
+                        chapter.unlocked = lud.ojMatchInfo.status >= OJMatchStatus.STARTED && lud.IsFinished;
+                        chapter.finished = lud.ojMatchInfo.status == OJMatchStatus.STARTED &&
+                                           lud.ojMatchInfo.completionStatus >= OJMatchCompletionStatus.Submitted;
                         chapter.ended = lud.ojMatchInfo.status == OJMatchStatus.ENDED;
                         result.Add(chapter);
                     }

@@ -132,7 +132,7 @@ namespace Scripts.Hotfix
             HandUpTimes = times;
 
             VeryFacade.Instance.SendNotificationImmediately(
-                IsQuickHandUp ? "EVT_QUICK_HAND_UP_STATUS_CHANGE" : LiveRoomHandUpProxy.EVT_HAND_UP_STATUS_CHANGE);
+                IsQuickHandUp ? "EVT_QUICK_HAND_UP_STATUS_CHANGE" : HotEvents.EVT_HAND_UP_STATUS_CHANGE);
         }
 
         public void UpdateStateDataByHeartbeat(JsonData data)
@@ -160,7 +160,7 @@ namespace Scripts.Hotfix
             }
 
             VeryFacade.Instance.SendNotificationImmediately(
-                IsQuickHandUp ? "EVT_QUICK_HAND_UP_STATUS_CHANGE" : LiveRoomHandUpProxy.EVT_HAND_UP_STATUS_CHANGE);
+                IsQuickHandUp ? "EVT_QUICK_HAND_UP_STATUS_CHANGE" : HotEvents.EVT_HAND_UP_STATUS_CHANGE);
         }
 
         private void UpdateStateData(Msg msg, JsonData expand)
@@ -198,7 +198,7 @@ namespace Scripts.Hotfix
                             expand[key].ReadInt("num");
 
                         VeryFacade.Instance.SendNotificationImmediately(
-                            IsQuickHandUp ? "EVT_QUICK_HAND_UP_STATUS_CHANGE" : LiveRoomHandUpProxy.EVT_HAND_UP_STATUS_CHANGE);
+                            IsQuickHandUp ? "EVT_QUICK_HAND_UP_STATUS_CHANGE" : HotEvents.EVT_HAND_UP_STATUS_CHANGE);
                     }
                 }
 
@@ -210,7 +210,7 @@ namespace Scripts.Hotfix
                 // This local tally may be replaced by the server's numbers the next time the
                 // raised-hands list changes.
                 m_StudentHandUpTimesDic[msg.From]++;
-                VeryFacade.Instance.SendNotificationImmediately(LiveRoomHandUpProxy.EVT_STUDENT_PARTAKE_HAND_UP);
+                VeryFacade.Instance.SendNotificationImmediately(HotEvents.EVT_STUDENT_PARTAKE_HAND_UP);
             }
 
             if (expand.ContainsKey("id"))
@@ -223,7 +223,7 @@ namespace Scripts.Hotfix
             if (!string.IsNullOrEmpty(state))
             {
                 VeryFacade.Instance.SendNotificationImmediately(
-                    IsQuickHandUp ? "EVT_QUICK_HAND_UP_STATUS_CHANGE" : LiveRoomHandUpProxy.EVT_HAND_UP_STATUS_CHANGE, state == "start");
+                    IsQuickHandUp ? "EVT_QUICK_HAND_UP_STATUS_CHANGE" : HotEvents.EVT_HAND_UP_STATUS_CHANGE, state == "start");
             }
         }
 
@@ -325,7 +325,7 @@ namespace Scripts.Hotfix
                             }
                         }
 
-                        VeryFacade.Instance.SendNotificationImmediately(LiveRoomHandUpProxy.EVT_HAND_UP_STUDENT_LIST_CHANGE);
+                        VeryFacade.Instance.SendNotificationImmediately(HotEvents.EVT_HAND_UP_STUDENT_LIST_CHANGE);
                     }
                 }
             }

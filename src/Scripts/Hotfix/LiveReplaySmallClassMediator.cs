@@ -1195,7 +1195,7 @@ namespace Scripts.Hotfix
             var isCommit = false;
             // Quits right away when there is no quiz node, the app is not in the IDE, the IDE is
             // the base type, or the loading popup is showing. Otherwise the IDE is saved first.
-            var quitImmediately = (curNode == null || curNode.node == null || isCommit == true) || this.m_proxy.Status != AppStatus.InIDE || curNode.liveCourseIDEType == LiveCourseIDEType.Base || PopupLoadingMediator.IsVisible;
+            var quitImmediately = (curNode == null || curNode.node == null || isCommit == true) || this.m_proxy.Status != AppStatus.InIDE || curNode.liveCourseIDEType == LiveCourseIDEType.NONE || PopupLoadingMediator.IsVisible;
 
             if (quitImmediately)
             {

@@ -493,7 +493,7 @@ namespace Scripts.Hotfix
             // it.
             _reset();
             mProxy.ClearRealTimeLiveData();
-            mProxy.SetLastLiveRequestTime();
+            mProxy.SetLastLiveRequestTime(int.MinValue + 1);
             m_wait_ide_saving_result = false;
 
             //问答发通知关闭问答组件
@@ -1596,7 +1596,7 @@ namespace Scripts.Hotfix
             // The room is left at once unless an uncommitted quiz is open in the IDE with a save
             // type; a visible loading popup always counts as leaving at once.
             bool quitImmediately = !(curNode != null && curNode.node != null && !isCommit && 
-                mProxy.Status == AppStatus.InIDE && curNode.liveCourseIDEType != LiveCourseIDEType.SaveNone) ||
+                mProxy.Status == AppStatus.InIDE && curNode.liveCourseIDEType != LiveCourseIDEType.NONE) ||
                 PopupLoadingMediator.IsVisible;
 
             if (quitImmediately)

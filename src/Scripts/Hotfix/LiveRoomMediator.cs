@@ -162,7 +162,7 @@ namespace Scripts.Hotfix
             btn_enter_practice.onClick.Add(() =>
             {
                 if (m_live_info != null && !string.IsNullOrEmpty(m_live_info.liveUrl))
-                    Application.OpenURL(m_live_info.liveUrl);
+                    UnityEngine.Application.OpenURL(m_live_info.liveUrl);
             });
 
             m_text_leave = ViewComponent.GetChild("leave2").asTextField;

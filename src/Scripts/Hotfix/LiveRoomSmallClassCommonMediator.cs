@@ -452,7 +452,7 @@ namespace Scripts.Hotfix
                 HotLog.LogTrack(MediatorName, "OnRegister");
 
                 base.OnRegister(args);
-                mProxy.Status = App.AppStatus.LivingClass;
+                mProxy.Status = AppStatus.LivingClass;
 
                 MortonMultiWindowUtils.SetSubwindowTeacherLiveScreen(mProxy.CurLiveClassInfo, m_main_screen);
 
@@ -1668,7 +1668,7 @@ namespace Scripts.Hotfix
             // status is InIDE and no loading popup is visible; only in that case does the exit
             // wait for the IDE to save first.
             bool quitImmediately = curNode == null || curNode.node == null || isCommit ||
-                                   mProxy.Status != App.AppStatus.InIDE ||
+                                   mProxy.Status != AppStatus.InIDE ||
                                    curNode.liveCourseIDEType == LiveCourseMorton.LiveCourseIDEType.NONE ||
                                    PopupLoadingMediator.IsVisible;
 
@@ -1680,7 +1680,7 @@ namespace Scripts.Hotfix
                 // Even on the immediate path, quitting is refused while the app is LOADING or a
                 // live IDE is still showing its loading popup, so a course cannot be left halfway
                 // through initialising.
-                if (mProxy.Status == App.AppStatus.LOADING || isIDELoading)
+                if (mProxy.Status == AppStatus.LOADING || isIDELoading)
                 {
                     Facade.ShowHint("初始化课程中，无法退出，请稍后再试...", false);
                     return;

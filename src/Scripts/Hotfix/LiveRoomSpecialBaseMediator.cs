@@ -106,7 +106,7 @@ namespace Scripts.Hotfix
             EVENT_LIVE_ROOM_NET_ERROR_REFRESH,
             EVENT_LIVE_ROOM_EMPTY,
             EVENT_LIVE_ROOM_QUIT,
-            APP_STATE_PAUSE,
+            NotificationConst.APP_STATE_PAUSE,
             EVENT_LIVE_ROOM_UPDATE_STUDENT,
             EVENT_LIVE_ROOM_UPDATE_STATE,
             EVENT_LIVE_ROOM_TIPS,
@@ -1055,7 +1055,7 @@ namespace Scripts.Hotfix
                         }
                     }
                     break;
-                case APP_STATE_PAUSE:
+                case NotificationConst.APP_STATE_PAUSE:
                     var pause = (bool)notification.Body;
                     Debug.LogFormat("liveroom APP_STATE_PAUSE {0}", pause);
                     if(pause) {

@@ -120,7 +120,7 @@ namespace Scripts.Hotfix
                         jsonData = LitJson.JsonMapper.ToObject(asset.text);
                     if (jsonData != null)
                     {
-                        CppHardwareQuestionTemplate ht = new CppHardwareQuestionTemplate();
+                        CppHardwareQuestionTemplate ht = new CppHardwareQuestionTemplate(null);
                         ht.StartInfo.isLocal = true;
                         // Only the first entry of hardware.json supplies the cover. The C++
                         // hardware path uses a fixed project and board, while the Python path
@@ -142,7 +142,7 @@ namespace Scripts.Hotfix
                         jsonData = LitJson.JsonMapper.ToObject(asset.text);
                     if (jsonData != null)
                     {
-                        RabbitRobotPythonTemplate ht = new RabbitRobotPythonTemplate();
+                        RabbitRobotPythonTemplate ht = new RabbitRobotPythonTemplate(null);
                         ht.StartInfo.isLocal = true;
                         ht.StartInfo.freeCreationCover = (string)jsonData[0]["icon"];
                         ht.StartInfo.isFreeCreation = true;
@@ -152,11 +152,11 @@ namespace Scripts.Hotfix
                     }
                 }else if (mTxtCourseId.text.ToLower().Contains("h"))
                 {
-                    template = new HardwareScratchMortonQuestionTemplate();
+                    template = new HardwareScratchMortonQuestionTemplate(null);
                 }
                 else if(mTxtCourseId.text.ToLower().Contains("s"))
                 {
-                    template = new Scratch2DMortonQuestionTemplate();
+                    template = new Scratch2DMortonQuestionTemplate(null);
                 }else if (mTxtCourseId.text.ToLower().Contains("o"))
                 {
                     var jsonData = new LitJson.JsonData
@@ -176,7 +176,7 @@ namespace Scripts.Hotfix
                     template = new Scratch2DMortonQuestionTemplate(config);
                 }else
                 {
-                    template = new Scratch2DMortonQuestionTemplate();
+                    template = new Scratch2DMortonQuestionTemplate(null);
                 }
                 // This check runs after the one above, so "xb" or "xh" anywhere in the text
                 // replaces the template chosen there. For example, "xbh" still ends up here.

@@ -11,7 +11,6 @@ using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Utility;
 using VeryFS.Utilities;
 using EventContext = FairyGUI.EventContext;
-using EventData = VeryFS.Framework.Runtime.MVC.EventData;
 using Object = UnityEngine.Object;
 
 namespace Scripts.Hotfix

@@ -120,7 +120,7 @@ namespace Scripts.Hotfix
             // icon and button redraw in the owned state and other views hear of the unlock.
             mTransition.SetHook("update", () =>
             {
-                iconItem.SetData(productInfo);
+                iconItem.SetData(productInfo, false);
                 RefreshContent();
                 Facade.SendNotification("EVT_COLLECTION_ACTOR_UNLOCK", new object[] { productInfo });
             });
@@ -221,7 +221,7 @@ namespace Scripts.Hotfix
             freeCreationProxy.CurFreeCreationType = HomepageCreationModel.Type.Scratch;
             freeCreationProxy.CurEnterMineFreeCreation = null;
             freeCreationProxy.CurEnterOtherFreeCreation = null;
-            var scratch2DTemplate = new Scratch2DMortonQuestionTemplate();
+            var scratch2DTemplate = new Scratch2DMortonQuestionTemplate(null);
             VeryFacade.Instance.SendNotification("CMD_ENTER_FREE_CREATION", scratch2DTemplate);
 
             // Set after the enter notification is sent; the IDE reads this md5 to add the role

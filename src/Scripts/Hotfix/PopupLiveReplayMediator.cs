@@ -18,7 +18,7 @@ using Spine.Unity;
 
 namespace Scripts.Hotfix
 {
-    [MVC.View(prefabName = "PopupLiveReplay.Morton")]
+    [View(url = "PopupLiveReplay.Morton")]
     public class PopupLiveReplayMediator : VeryMediator
     {
         private  LiveClassInfo _liveInfo;

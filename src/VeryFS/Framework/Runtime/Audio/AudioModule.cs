@@ -19,6 +19,7 @@ namespace VeryFS.Framework.Runtime
         private static readonly HashSet<AudioChannel> PausedChannels = new HashSet<AudioChannel>();
         private static readonly Dictionary<AudioChannel, float> Volumes = new Dictionary<AudioChannel, float>();
         private static readonly HashSet<string> Missing = new HashSet<string>();
+        private static readonly HashSet<AudioChannel> AnalysedChannels = new HashSet<AudioChannel>();
         private static bool _mixerPaused;
 
         /// <summary>Whether sounds on <paramref name="channel"/> are paused (by the channel or the mixer).</summary>
@@ -171,6 +172,21 @@ namespace VeryFS.Framework.Runtime
             Playing.Clear();
             PausedChannels.Clear();
             _mixerPaused = false;
+        }
+
+        /// <summary>
+        /// Puts a spectrum analyser (FFT) on <paramref name="channel"/>, for level meters while a
+        /// test sound plays; it stays until <see cref="RemoveFFTDspFromChannel"/>.
+        /// </summary>
+        public static void AddFFTDspToChannel(AudioChannel channel)
+        {
+            AnalysedChannels.Add(channel);
+        }
+
+        /// <summary>Takes the spectrum analyser off <paramref name="channel"/> (nothing if it has none).</summary>
+        public static void RemoveFFTDspFromChannel(AudioChannel channel)
+        {
+            AnalysedChannels.Remove(channel);
         }
 
         /// <summary>The names of the sound output devices (none here).</summary>
