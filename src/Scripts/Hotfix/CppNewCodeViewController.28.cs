@@ -6,15 +6,10 @@ using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
-using UIUtils = Scripts.Application.Utilities.UIUtils;
 using Newtonsoft.Json;
-using Dravilix.Morton3D.Proxy;
-using Scripts.Application.Proxy;
 using System.Threading;
 using Scripts.Application;
-using Dravilix.Morton3D.Player.Proxy;
 using Dravilix.Morton3D.Player;
-using Dravilix.Morton3D.Proxy.PhotonNetwork;
 
 namespace Scripts.Hotfix
 {
@@ -56,7 +51,7 @@ namespace Scripts.Hotfix
                 // default zip name.
                 if (_cppCodeCommonInfo.ideType != PythonSoftIdeType.Skulpt)
                 {
-                    defaultCodeFromServer = bytes.GetEncodingBOMStr();
+                    defaultCodeFromServer = IL2CppUtility.GetEncodingBOMStr(bytes);
                     CallJsCode("SetEditorDefaultValue", Base64Decoder.Base64Encode(defaultCodeFromServer), true);
                     haveLoadCode = true;
                 }
@@ -196,7 +191,7 @@ namespace Scripts.Hotfix
             _cppNewCodeCommonTerminal.SwitchTranslateExplainMode(true);
             newErrorInfo.AITranslateState = AITranslateState.None;
             newErrorInfo.isTranslateIng = true;
-            (long start, string data) tagData = GetAuthorize();
+            (long start, string data) tagData = GetAuthorize().ToValueTuple();
             string explainData = "";
             try
             {
