@@ -7,8 +7,8 @@ namespace RenderHeads.Media.AVProVideo
     /// <summary>Resampled video frames.</summary>
     public class ResampleBuffer
     {
-        /// <summary>The resampled frames, one texture per plane (null: nothing is decoded).</summary>
-        public Texture[] OutputTexture
+        /// <summary>The resampled frames, one texture per buffer slot (null: nothing is decoded).</summary>
+        public RenderTexture[] OutputTexture
         {
             get { return null; }
         }

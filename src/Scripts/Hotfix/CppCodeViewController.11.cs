@@ -3,24 +3,18 @@ using Dravilix.Morton3D.Player.CPP;
 using System;
 using Cysharp.Threading.Tasks;
 using FairyGUI;
-using Resources;
 using PureMVC.Patterns;
-using Scratch;
-using SimpleGL;
 using UnityEngine;
 using ZenFulcrum.EmbeddedBrowser;
 using System.Linq;
 using static VeryFS.Framework.Runtime.UIModule;
-using HttpUtil = Scripts.Application.API.HttpUtil;
 using JSONNode = ZenFulcrum.EmbeddedBrowser.JSONNode;
 using LitJson;
-using Pipoor;
 using VeryFS.Framework.App;
 using VeryFS.Utilities;
 using Debug = UnityEngine.Debug;
 using Vec2 = UnityEngine.Vector2;
 using VeryFS.Utilities.Async;
-using Scripts.Application.API;
 using Newtonsoft.Json;
 using VeryFS.Framework.Runtime;
 using static IL2CppUtility;
@@ -157,7 +151,7 @@ namespace Scripts.Hotfix
                 }
 
                 await _this.RunJSErrorOJCode(isSuccess => _this.StopRun(false), _this.curRunStudentCodeStr, totalCompileCode, totalCompileStartRowNum,
-                    isShowJsError: true, jsErrorMsg: tempErrorMsg);
+                    isJsToOJMode: true, jsEngineErrorInfo: tempErrorMsg);
                 _this.CalculateOJListHeight();
             }
             catch (Exception ex)

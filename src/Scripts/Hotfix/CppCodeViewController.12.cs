@@ -53,7 +53,7 @@ namespace Scripts.Hotfix
                 // Exam papers and free-creation work are not saved from here.
                 if (!IsExamPaper() && !_cppCodeCommonInfo.isFreeCreation)
                 {
-                    await SaveAsync(false, cancellationToken:null,true,"");
+                    await SaveAsync(false, null, true, "");
                 }
                 UIUtil.EndCaptureWebView(WEBVIEW_UPLOAD_CONTEXT);
                 CombineErrorToTerminalAndErrorBox(paramListStr,false,false);
@@ -61,11 +61,11 @@ namespace Scripts.Hotfix
             }
             if (!IsExamPaper() && !_cppCodeCommonInfo.isFreeCreation)
             {
-                await SaveAsync(false, cancellationToken:null,true,"");
+                await SaveAsync(false, null, true, "");
             }
             // The new judge takes the language id "7" and the old one takes "C++"; the same flag
             // also sets the polling limits below.
-            string result = await api.SubmitOJCode(_appProxy.UserId.ToString(),
+            string result = await api.PostSubmissionNew(_appProxy.UserId.ToString(),
                 _appProxy.UserInfo?.nickname, _cppCodeCommonInfo.ojProblemId, jsonData,
                 _cppCodeCommonInfo.IsNewOJJudge ? "7" : "C++",
                 false, true, 20, _cppCodeCommonInfo.IsNewOJJudge,!_cppCodeCommonInfo.isFreeCreation);
@@ -90,13 +90,13 @@ namespace Scripts.Hotfix
                     try
                     {
                         await FSTask.Delay(500);
-                        await api.CheckOJSubmit(sessionKey, false,true, checkInternal, _cppCodeCommonInfo.IsNewOJJudge );
+                        await api.GetJudgementResultEx(sessionKey, false,true, checkInternal, _cppCodeCommonInfo.IsNewOJJudge );
                         // Only a success message ends polling with a verdict; any other reply is
                         // logged and retried until the limit.
                         if (api.errorCode == 0 && api.errorMsg == "success")
                         {
                             var data = api.requestedData["data"];
-                            ParseOJLocalResult(data);
+                            ParseOJLocalResult(data, false, false);
                             UIUtil.EndCaptureWebView(WEBVIEW_UPLOAD_CONTEXT);
                             return null;
                         }
@@ -305,7 +305,7 @@ namespace Scripts.Hotfix
             StopRun(false);
             if (!_cppCodeCommonInfo.isFreeCreation)
             {
-                await SaveAsync(false, cancellationToken:null,true,"");
+                await SaveAsync(false, null, true, "");
             }
             var isRight = this.GetIsRightStatus(true);
 

@@ -11,29 +11,30 @@ using PureMVC.Interfaces;
 using Newtonsoft.Json;
 using Scripts.Hotfix;
 using Spine.Unity;
-using TableConfig;
 using UnityEngine;
 using UnityEngine.Networking;
 using VeryFS.Framework.Runtime;
+using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using static CppGlobelFunc;
-using Dravilix.Morton3D.Proxy;
 using Scripts.Application;
+using Scripts.Hotfix.Proxies;
 using UnityEngine.Rendering;
 using ZenFulcrum.EmbeddedBrowser;
-using AbstractStageView = Scripts.ScratchIDE.AbstractStageView;
 using Debug = UnityEngine.Debug;
-using EventType = PureMVC.Interfaces.EventType;
 using FileSystemExtent = VeryFS.Framework.Runtime.FileSystemExtent;
 using Dravilix.Morton3D.Player;
-using MVCBase;
-using Dravilix.Morton3D.Proxy.Python;
-using Dravilix.Morton3D.Tools.Path;
 
 namespace Scripts.Hotfix {
 public partial class CppNewCodeViewController : ScratchMortonViewController, ICodeIdeViewController
 {
+    // The embedded stage's layers, and the pending OJ-input callback.
+    private GComponent _EmbedStage;
+    private GComponent _Stage;
+    private GButton _ScaleStage;
+    private bool _isNeedRegCallBack;
+    private Action<string, bool, bool> _regCallBack;
+
     //需要返回当前编辑代码
     public async FSTask<byte[]> GetCodeDraft()
     {
@@ -702,7 +703,7 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
             {
                 if (_courseProxy.LearningProxy != null)
                 {
-                    _courseProxy.LearningProxy.TrackErrors(Facade.Instance.RetrieveProxy<CourseProxy>().CurQuestion.content.url, (Facade.Instance.RetrieveProxy<CourseProxy>().CurQuestion as CodeQuestionTemplate)?.editorCode, "HIDDEN_PRINT_ERROR", finalValue, _cppCodeCommonInfo.SubmitLoseParam);
+                    _courseProxy.LearningProxy.TrackErrors(VeryFacade.Instance.RetrieveProxy<CourseProxy>().CurQuestion.content.url, (VeryFacade.Instance.RetrieveProxy<CourseProxy>().CurQuestion as CodeQuestionTemplate)?.editorCode, "HIDDEN_PRINT_ERROR", finalValue, _cppCodeCommonInfo.SubmitLoseParam);
 
                 }
                 var cppCodeMessageType = CppCodeMessageType.CCError;
@@ -733,7 +734,7 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
             var finalValue = StringUtil.Unescape(StringUtil.ConvertToMono(errorMsg, browser.browser));
             if (_courseProxy.LearningProxy != null)
             {
-                _courseProxy.LearningProxy.TrackErrors(Facade.Instance.RetrieveProxy<CourseProxy>().CurQuestion.content.url, (Facade.Instance.RetrieveProxy<CourseProxy>().CurQuestion as CodeQuestionTemplate)?.editorCode, "REG_ERROR", finalValue, _cppCodeCommonInfo.SubmitLoseParam);
+                _courseProxy.LearningProxy.TrackErrors(VeryFacade.Instance.RetrieveProxy<CourseProxy>().CurQuestion.content.url, (VeryFacade.Instance.RetrieveProxy<CourseProxy>().CurQuestion as CodeQuestionTemplate)?.editorCode, "REG_ERROR", finalValue, _cppCodeCommonInfo.SubmitLoseParam);
 
             }
  
@@ -753,7 +754,7 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
             }
             // 有可能代码处理完回调先于runCode，再重置下状态 
             if (_commonInfo.isRunning)
-                StopRun();
+                StopRun(false);
 
             Debug.LogFormat("{1}生成提交参数和草稿---运行Finish---code{0} Doversion CppVersion ",GetEditorString(),System.DateTime.Now);
             if (CodeCommonErrorInfo == null)

@@ -9,7 +9,6 @@ using FairyGUI;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.CppNew;
 using LitJson;
-using MecanumWheelCar;
 using Newtonsoft.Json;
 using PureMVC.Interfaces;
 using Scripts.Application;
@@ -1496,7 +1495,7 @@ if rev_len != 1:
                 _courseProxy.LearningProxy.TrackClassHardwareCodeRunCodeEvent(_isHomework, true, RunCodeBlockName, "learning_class_cpp_runCode",
                     HardwareCommonInfo.controlBoardType, "", _connectWidget.IsAutoConnect);
             }
-            _codeCommonInfo.cppCodeRunInfo.SetData(_codeCommonInfo, Hardware.CppCodeRunState.Success, "", CppCodeMessageType.Normal);  
+            _codeCommonInfo.cppCodeRunInfo.SetData(_codeCommonInfo, CppCodeRunState.Success, "", CppCodeMessageType.Normal);  
         }
 
         string GetCacheDirectoryPath() {

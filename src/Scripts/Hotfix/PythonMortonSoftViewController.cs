@@ -2,23 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using FairyGUI;
-using Dravilix.Morton3D.Library.Utils;
 using Dravilix.Morton3D.Player.Config;
-using Dravilix.Morton3D.Player.Controllers;
-using Dravilix.Morton3D.Player.Quiz;
 using LitJson;
 using PureMVC.Interfaces;
 using ScratchIDE.Proxy;
 using Scripts.Application;
-using Scripts.Application.Create.Base;
-using Scripts.Application.Misc;
-using Scripts.Application.Utils;
-using Scripts.Core;
-using Scripts.Core.AppCore;
-using Scripts.Core.AppCore.Network;
-using Scripts.Hotfix.AIGC;
 using Scripts.Hotfix.Proxies;
-using Scripts.Scratch.Base.Util;
 using UnityEngine;
 using UnityEngine.Networking;
 using VeryFS.Framework.App;
@@ -34,6 +23,41 @@ namespace Scripts.Hotfix
     {
         private const string TAG = "[PythonMortonSoftViewController]";
         private const string BrowserDisplayName = "#browser#";
+
+        /// <summary>
+        /// Gives the IDE page the keyboard (or takes it away). The IME is switched off when the
+        /// page loses the keyboard and no FairyGUI text field holds the touch; with the keyboard,
+        /// a locked English input forces it on, otherwise it is left on Auto.
+        /// </summary>
+        public void SetIdeFocused(bool flag)
+        {
+            if (_ideBrowser == null) return;
+            var nativeBrowser = (_ideBrowser as PCEmbeddedBrowser)?.NativeBrowser;
+            var eventTarget = nativeBrowser != null ? nativeBrowser.GetComponent<ZenFulcrum.EmbeddedBrowser.PointerFairyGUI>() : null;
+            bool hadInput = eventTarget == null || eventTarget.enableInput;
+            eventTarget?.SetKeyboardEnable(flag);
+            if (hadInput && !flag && !(Stage.inst.touchTarget is InputTextField))
+            {
+                UnityEngine.Input.imeCompositionMode = IMECompositionMode.Off;
+            }
+            else if (flag)
+            {
+                UnityEngine.Input.imeCompositionMode = _pythonComminInfo != null && _pythonComminInfo.lockEnglishInput
+                    ? IMECompositionMode.On
+                    : IMECompositionMode.Auto;
+            }
+        }
+
+        /// <summary>
+        /// Shows or hides the IDE page on mobile devices, where the native web view lies over the
+        /// UI (e.g. hidden while a loading cover or a shared node is shown). Desktop builds draw the
+        /// page inside the UI and are not changed.
+        /// </summary>
+        private void SetBrowserShowOnMobile(bool show)
+        {
+            if (!UnityEngine.Application.isMobilePlatform || _ideBrowser == null) return;
+            _ideBrowser.SetVisible(show);
+        }
         private const string ProjectCfgFile = "project.proj";
 
         private GComponent _rootView;
@@ -187,6 +211,9 @@ if rev_len != 1:
         /// 在线编译队列
         /// </summary>
         CannelTaskQuene onlineCompileTaskQuene;
+
+        /// <summary>Opens the compiling popup, whose answer steers onlineCompileTaskQuene.</summary>
+        public void ShowCompileTipPop() => HardwareCompileTip.Show(Facade, () => onlineCompileTaskQuene, _courseProxy);
 
         /// <summary>
         /// cpp运行任务队列，限制最大只能有一个任务;

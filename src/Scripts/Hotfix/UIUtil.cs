@@ -130,7 +130,7 @@ namespace Scripts.Hotfix
             }
         }
 
-        public static async FSTask<int> MsgBox(string viewName, string title, string prompt, string ok, string cancel, MsgBoxType boxType, Action<MsgBoxWindow> onPopupShow = null, object data = null)
+        public static async FSTask<int> MsgBox(string viewName, string title, string prompt, string ok = null, string cancel = null, MsgBoxType boxType = MsgBoxType.OK, Action<MsgBoxWindow> onPopupShow = null, object data = null)
         {
             // The same message box instance from UIModule is reused and reconfigured on every
             // call. Its returned int is whatever ShowModal resolves with.
@@ -685,7 +685,7 @@ namespace Scripts.Hotfix
                 {
                     titleCopy.textFormat = title.textFormat;
                     titleCopy.color = title.color;
-                    titleCopy.SetPosition(0, title.position.y);
+                    titleCopy.SetPosition(0, title.position.y, 0);
                 }
                 title.text = content;
                 titleCopy.text = content;

@@ -140,6 +140,19 @@ namespace VeryFS.Framework.App
             return FSTask.CompletedTask;
         }
 
+        /// <summary>
+        /// Lets go of an asset loaded from <paramref name="path"/>: a cached download of it is
+        /// given back and freed with the next sweep of unheld loaders.
+        /// </summary>
+        public static void UnloadAsset(string path)
+        {
+            AbstractResourceLoader loader;
+            if (path != null && AbstractResourceLoader.GetTypeDict(typeof(WwwLoader)).TryGetValue(path, out loader))
+            {
+                loader.Release();
+            }
+        }
+
         /// <summary>The app's version text.</summary>
         public static string GetVersionString()
         {
@@ -160,6 +173,17 @@ namespace VeryFS.Framework.App
         {
             CurrentScene = sceneName;
             await SceneManager.LoadSceneAsync(sceneName, LoadSceneMode.Single).AsTask();
+        }
+
+        /// <summary>
+        /// Loads the prefab at <paramref name="url"/> and makes an instance of it; completes with
+        /// null if the prefab was not found.
+        /// </summary>
+        public static async FSTask<GameObject> CreatePrefabInstance(string url)
+        {
+            AssetLoader loader = AssetLoader.StartLoad(url);
+            GameObject prefab = await loader.WaitForCompletion() as GameObject;
+            return prefab != null ? UnityEngine.Object.Instantiate(prefab) : null;
         }
     }
 }

@@ -2,55 +2,87 @@ using System.Collections.Generic;
 using RenderHeads.Media.AVProVideo;
 using UnityEngine;
 using UnityEngine.Video;
+using VeryFS.Framework.Runtime;
 
 namespace VeryFS.Framework.Utility
 {
     /// <summary>
-    /// Keeps the app's video players: each player is a component on its own game object under the
-    /// manager's object (which survives scene loads); a released player is stopped, set inactive
-    /// and handed out again by the next Get.
+    /// Lends out video players and takes them back: engine video players that draw into a render
+    /// texture of the size asked for, and AVPro media players. Each player lives on its own game
+    /// object under the manager's; a player given back is stopped and kept for the next caller.
     /// </summary>
-    public class VideoPlayerManager : MonoBehaviour
+    public class VideoPlayerManager : MonoSingleton<VideoPlayerManager>
     {
-        private static VideoPlayerManager _instance;
+        private static readonly Stack<VideoPlayer> FreeVideoPlayers = new Stack<VideoPlayer>();
+        private static readonly Stack<MediaPlayer> FreeAVProPlayers = new Stack<MediaPlayer>();
 
-        private readonly Stack<MediaPlayer> _idleAVProPlayers = new Stack<MediaPlayer>();
-        private readonly Stack<VideoPlayer> _idleVideoPlayers = new Stack<VideoPlayer>();
-
-        /// <summary>The manager, made on first use.</summary>
-        public static VideoPlayerManager Instance
+        /// <summary>
+        /// An engine video player for a URL, not playing, that draws into a render texture of
+        /// <paramref name="width"/> × <paramref name="height"/>.
+        /// </summary>
+        public static VideoPlayer GetVideoPlayer(int width, int height)
         {
-            get
+            VideoPlayer player = null;
+            while (player == null && FreeVideoPlayers.Count > 0)
             {
-                if (_instance == null)
-                {
-                    GameObject go = new GameObject("VideoPlayerManager");
-                    DontDestroyOnLoad(go);
-                    _instance = go.AddComponent<VideoPlayerManager>();
-                }
-                return _instance;
+                player = FreeVideoPlayers.Pop();
             }
+            if (player == null)
+            {
+                GameObject holder = new GameObject("VideoPlayer");
+                holder.transform.SetParent(Instance.transform);
+                player = holder.AddComponent<VideoPlayer>();
+            }
+            player.gameObject.SetActive(true);
+            player.source = VideoSource.Url;
+            player.playOnAwake = false;
+            player.isLooping = false;
+            player.playbackSpeed = 1f;
+            player.renderMode = VideoRenderMode.RenderTexture;
+            RenderTexture texture = player.targetTexture;
+            if (texture == null || texture.width != width || texture.height != height)
+            {
+                if (texture != null)
+                {
+                    texture.Release();
+                }
+                player.targetTexture = new RenderTexture(width, height, 0);
+            }
+            return player;
         }
 
-        /// <summary>An AVPro player, idle or new.</summary>
+        /// <summary>Takes back a player of <see cref="GetVideoPlayer"/>: it is stopped and kept.</summary>
+        public static void ReleaseVideoPlayer(VideoPlayer player)
+        {
+            if (player == null)
+            {
+                return;
+            }
+            player.Stop();
+            player.url = null;
+            player.gameObject.SetActive(false);
+            FreeVideoPlayers.Push(player);
+        }
+
+        /// <summary>An AVPro media player, not playing.</summary>
         public static MediaPlayer GetAVProPlayer()
         {
-            VideoPlayerManager manager = Instance;
-            while (manager._idleAVProPlayers.Count > 0)
+            MediaPlayer player = null;
+            while (player == null && FreeAVProPlayers.Count > 0)
             {
-                MediaPlayer idle = manager._idleAVProPlayers.Pop();
-                if (idle != null)
-                {
-                    idle.gameObject.SetActive(true);
-                    return idle;
-                }
+                player = FreeAVProPlayers.Pop();
             }
-            GameObject go = new GameObject("AVProPlayer");
-            go.transform.SetParent(manager.transform);
-            return go.AddComponent<MediaPlayer>();
+            if (player == null)
+            {
+                GameObject holder = new GameObject("AVProPlayer");
+                holder.transform.SetParent(Instance.transform);
+                player = holder.AddComponent<MediaPlayer>();
+            }
+            player.gameObject.SetActive(true);
+            return player;
         }
 
-        /// <summary>Stops <paramref name="player"/> and keeps it for the next <see cref="GetAVProPlayer"/>.</summary>
+        /// <summary>Takes back a player of <see cref="GetAVProPlayer"/>: it is stopped and kept.</summary>
         public static void ReleaseAVProPlayer(MediaPlayer player)
         {
             if (player == null)
@@ -59,48 +91,7 @@ namespace VeryFS.Framework.Utility
             }
             player.Stop();
             player.gameObject.SetActive(false);
-            Instance._idleAVProPlayers.Push(player);
-        }
-
-        /// <summary>
-        /// An engine video player, idle or new, that plays from a URL into a
-        /// <paramref name="width"/> x <paramref name="height"/> target texture.
-        /// </summary>
-        public static VideoPlayer GetVideoPlayer(int width, int height)
-        {
-            VideoPlayerManager manager = Instance;
-            VideoPlayer player = null;
-            while (player == null && manager._idleVideoPlayers.Count > 0)
-            {
-                player = manager._idleVideoPlayers.Pop();
-            }
-            if (player == null)
-            {
-                GameObject go = new GameObject("VideoPlayer");
-                go.transform.SetParent(manager.transform);
-                player = go.AddComponent<VideoPlayer>();
-                player.source = VideoSource.Url;
-                player.playOnAwake = false;
-            }
-            player.gameObject.SetActive(true);
-            RenderTexture target = player.targetTexture;
-            if (target == null || target.width != width || target.height != height)
-            {
-                player.targetTexture = new RenderTexture(width, height, 0);
-            }
-            return player;
-        }
-
-        /// <summary>Stops <paramref name="player"/> and keeps it for the next <see cref="GetVideoPlayer"/>.</summary>
-        public static void ReleaseVideoPlayer(VideoPlayer player)
-        {
-            if (player == null)
-            {
-                return;
-            }
-            player.Stop();
-            player.gameObject.SetActive(false);
-            Instance._idleVideoPlayers.Push(player);
+            FreeAVProPlayers.Push(player);
         }
     }
 }
