@@ -365,7 +365,7 @@ namespace Scripts.Hotfix
                 // On any exception, the current version file is copied into the error folder as
                 // <name>.js. The workspace then opens from what is already on disk.
                 var fileName = Path.GetFileNameWithoutExtension(getFilePath);
-                IL2Log.LogOnline($"{fileName}更新失败", ex);
+                IL2Log.LogOnline($"{fileName}更新失败: {ex}", TAG);
 
                 if (!Directory.Exists(ErrorFileFolder))
                 {
