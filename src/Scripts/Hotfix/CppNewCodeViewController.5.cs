@@ -1114,7 +1114,7 @@ namespace Scripts.Hotfix
         private async void ConfirmComplete()
         {
             
-            Log.Info("[ExamPaper] python ConfirmComplete");
+            VeryFS.Framework.App.Log.Info("[ExamPaper] python ConfirmComplete");
             _appProxy.ExamLearningProxy.TrackCompleteExamEvent();
             switch (await UIModule.MsgBox("", "确认完成当前题目吗？", MsgBoxType.OkCancel))
             {

@@ -13,6 +13,7 @@ using Scripts.Hotfix;
 using Spine.Unity;
 using UnityEngine;
 using UnityEngine.Networking;
+using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
