@@ -46,6 +46,12 @@ namespace UnityEngine
             Play(stateName, layer, 0f);
         }
 
+        /// <summary>Fades into <paramref name="stateName"/> on <paramref name="layer"/>, starting at <paramref name="normalizedTimeOffset"/> of it.</summary>
+        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer, float normalizedTimeOffset)
+        {
+            Play(stateName, layer, normalizedTimeOffset);
+        }
+
         public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration)
         {
             Play(stateName, -1, 0f);

@@ -289,7 +289,7 @@ namespace Scripts.Hotfix
                         }
                         else
                         {
-                            m_3DModel.Initialize();
+                            m_3DModel.Initialize(null, null);
                         }
                     }
                 }

@@ -8,16 +8,11 @@ using System;
 using Scripts.Hotfix.Proxies;
 using VeryFS.Framework.App;
 using SensorsAnalyticsSDK;
-using Hetu.IDE.Proxy;
-using Scripts.Hotfix.UI.MainScene;
 using VeryFS.Framework.Runtime;
-using PopupFAQView = Scripts.Hotfix.UI.PopupFAQView;
-using PopupHelpAndFeedback = Scripts.Hotfix.UI.PopupHelpAndFeedback;
 using DG.Tweening;
 using Scripts.Hotfix;
 using UnityEngine.Networking;
 using VeryFS.Utilities;
-using AccountProxy = Scripts.Hotfix.Proxies.AccountProxy;
 
 namespace Scripts.Hotfix
 {

@@ -32,5 +32,13 @@ namespace VeryFS.Framework.Runtime
             }
             return null;
         }
+
+        /// <summary>Puts <paramref name="transform"/> back at its parent's origin: no offset, no rotation, scale 1.</summary>
+        public static void Reset(this Transform transform)
+        {
+            transform.localPosition = Vector3.zero;
+            transform.localRotation = Quaternion.identity;
+            transform.localScale = Vector3.one;
+        }
     }
 }
