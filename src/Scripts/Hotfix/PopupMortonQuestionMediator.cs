@@ -137,7 +137,7 @@ namespace Scripts.Hotfix
         private void OnClickScrollDown()
         {
             if (questionContent != null)
-                questionContent.ScroolDown(20);
+                questionContent.ScroolDown(20, true);
         }
         public override void OnRegister(object[] args)
         {

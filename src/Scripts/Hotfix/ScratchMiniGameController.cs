@@ -4,15 +4,12 @@ using Cysharp.Threading.Tasks;
 using FairyGUI;
 using Dravilix.Morton3D.Player;
 using Scripts.Application;
-using Scripts.Hotfix.BuildConfig;
 using Scripts.Hotfix.Proxies;
 using UnityEngine;
-using PopupWindowsLib;
 using ScratchIDE.Proxy;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities;
-using DrasaLia.Unity.Morton;
 using Time = UnityEngine.Time;
 
 using PureMVC.Interfaces;

@@ -9,7 +9,6 @@ using VeryFS.Creation.Runtime;
 using UIObject = VeryFS.Creation.Runtime.UIObject;
 using Hetu.IDE;
 using ScratchIDE;
-using Scripts.Event;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
