@@ -6,7 +6,6 @@ using FairyGUI;
 using Dravilix.Morton3D;
 using Dravilix.Morton3D.Player;
 using Newtonsoft.Json;
-using NoHotUpdate;
 using Scripts.Hotfix;
 using Scripts.Hotfix.Proxies;
 using ScratchIDE;
@@ -159,7 +158,7 @@ namespace Scripts.Hotfix
                 maskAll.visible = false;
                 HotLog.LogTrack(MediatorName, "OnRegister");
                 mProxy = Facade.RetrieveProxy(nameof(CourseProxy)) as CourseProxy;
-                mAppProxy = Facade.RetrieveProxy(nameof(NoHotUpdate.AppProxy)) as AppProxy;
+                mAppProxy = Facade.RetrieveProxy(nameof(AppProxy)) as AppProxy;
                 mAppProxy.IsInRQRecordQuestion = true;
                 UIMsgBox.WindowInstance?.Hide();
                 IsVisible = true;
@@ -1301,6 +1300,15 @@ namespace Scripts.Hotfix
         }
 
         /// <summary>
+        /// The answers judged wrong since the question opened: each shows a tip and commits a
+        /// wrong answer.
+        /// </summary>
+        public int GetWrongTimes()
+        {
+            return showTipCount;
+        }
+
+        /// <summary>
         /// Gold needs keywords, a kept answer and a configured check. A side effect is that hasGold
         /// is written into question.gameData on every call.
         /// </summary>
@@ -2178,7 +2186,7 @@ namespace Scripts.Hotfix
                     showTipCount += 1;
                     mProxy.LearningProxy.TrackAudioQuestionTipShow(1);
                     UpdateTxtPassed(false, playAnim, isFirstUnPass);
-                    mTemplate.WrongAnswer();
+                    mTemplate.WrongAnswer(EventBuilder.EventType.None);
                 }
             }
             else if (result.Contains("*"))
@@ -2190,7 +2198,7 @@ namespace Scripts.Hotfix
                 showTipCount += 1;
                 mProxy.LearningProxy.TrackAudioQuestionTipShow(2);
                 UpdateTxtPassed(false, playAnim, isFirstUnPass);
-                mTemplate.WrongAnswer();
+                mTemplate.WrongAnswer(EventBuilder.EventType.None);
             }
             else
             {
@@ -2236,7 +2244,7 @@ namespace Scripts.Hotfix
                             showTipCount += 1;
                             mProxy.LearningProxy.TrackAudioQuestionTipShow(2);
                             UpdateTxtPassed(false, playAnim, isFirstUnPass);
-                            mTemplate.WrongAnswer();
+                            mTemplate.WrongAnswer(EventBuilder.EventType.None);
 
                         }
                         else
@@ -2245,7 +2253,7 @@ namespace Scripts.Hotfix
                             showTipCount += 1;
                             mProxy.LearningProxy.TrackAudioQuestionTipShow(2);
                             UpdateTxtPassed(false, playAnim, isFirstUnPass);
-                            mTemplate.WrongAnswer();
+                            mTemplate.WrongAnswer(EventBuilder.EventType.None);
                         }
                     }
                     else
@@ -2285,7 +2293,7 @@ namespace Scripts.Hotfix
                         showTipCount += 1;
                         mProxy.LearningProxy.TrackAudioQuestionTipShow(2);
                         UpdateTxtPassed(false, playAnim, isFirstUnPass);
-                        mTemplate.WrongAnswer();
+                        mTemplate.WrongAnswer(EventBuilder.EventType.None);
                     }
                     else
                     {
@@ -2529,7 +2537,7 @@ namespace Scripts.Hotfix
                 submitingCtrl = root.GetChild("btnSubmit").asCom.GetController("submit");
                 summitingAnim = root.GetChild("btnSubmit").asCom.GetTransition("submitting");
                 playStateCtrl = root.GetChild("btnPlay").asButton.GetController("state");
-                mAppProxy = VeryFacade.Instance.RetrieveProxy(nameof(NoHotUpdate.AppProxy)) as AppProxy;
+                mAppProxy = VeryFacade.Instance.RetrieveProxy(nameof(AppProxy)) as AppProxy;
             }
 
             public void HideSumbitAndRedo(bool visible = false)
@@ -2627,7 +2635,7 @@ namespace Scripts.Hotfix
                                 // can load them.
                                 url = ResourceModule.FileProtocol + url;
                             }
-                            mAudioClip = await WebRequestUtil.GetAudioClip(url, audioType: AudioType.WAV, playable: false);
+                            mAudioClip = await WebRequestUtil.GetAudioClip(url, audioType: AudioType.WAV, streamAudio: false);
                             if (qstateCtrl.selectedIndex == QuestionState.Start)
                             {
                                 DestroyAudioClip();

@@ -1900,7 +1900,7 @@ namespace Scripts.Hotfix
                     {
                         speakerCtl.SetSelectedPage("on");
                         _taskAudioUrl = audioElement.info;
-                        AudioClip clip = await WebRequestUtil.GetAudioClip(audioElement.info, UnityEngine.AudioType.MPEG, false, onAudioClipLoaded: null,playOnEndOfFrame:true);
+                        AudioClip clip = await WebRequestUtil.GetAudioClip(audioElement.info, UnityEngine.AudioType.MPEG, false, downloadHandlerCallback: null, streamAudio: true);
                         // The speaker may have been turned off while the clip downloaded; the clip
                         // is then not played.
                         if (speakerCtl.selectedPage == "off")

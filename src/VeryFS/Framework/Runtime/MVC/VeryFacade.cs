@@ -362,6 +362,16 @@ namespace VeryFS.Framework.Runtime.MVC
         }
 
         /// <summary>
+        /// As <see cref="NavigateView"/>, but the old screen is hidden at once, without
+        /// NavigateUICommand's transition.
+        /// </summary>
+        public async FSTask NavigateViewImmediately(string viewName, params object[] args)
+        {
+            NavigateUICommand.Push(viewName, args);
+            await ShowScreenAsync(viewName, args, false, true);
+        }
+
+        /// <summary>
         /// Goes back to the previous screen, which gets <paramref name="args"/> in OnRegister, or
         /// (none given) the arguments it was shown with before. Does nothing on the first screen.
         /// </summary>
@@ -376,7 +386,7 @@ namespace VeryFS.Framework.Runtime.MVC
             ShowScreenAsync(previous.Name, backArgs, true).Forget();
         }
 
-        private async FSTask ShowScreenAsync(string viewName, object[] args, bool back)
+        private async FSTask ShowScreenAsync(string viewName, object[] args, bool back, bool immediately = false)
         {
             ViewComponent view = await RetrieveOpenableViewAsync(viewName);
             if (view == null)
@@ -405,7 +415,7 @@ namespace VeryFS.Framework.Runtime.MVC
             };
             Func<string, string, bool> immediate = NavigateUICommand.WillNavigateImmediate;
             Action<ViewComponent, ViewComponent, Action> transition = back ? NavigateUICommand.BackTransition : NavigateUICommand.NavigateTransition;
-            if (transition == null || immediate == null || immediate(from.Name, view.Name))
+            if (immediately || transition == null || immediate == null || immediate(from.Name, view.Name))
             {
                 finish();
             }
