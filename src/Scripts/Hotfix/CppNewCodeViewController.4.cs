@@ -1,6 +1,4 @@
 using Commands;
-using Hetu1.Script.Parse;
-using Hetu2.Script.Parse;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,6 +13,11 @@ namespace Scripts.Hotfix
 {
     public partial class CppNewCodeViewController : ScratchMortonViewController, ICodeIdeViewController
     {
+        // OJ judging state kept by this part.
+        private string allOJData;
+        private bool isClearTerminal;
+        private bool isTickCheckFinish;
+
         #region CCDebugWindow
         private void CCDebugNotifyEnableCustomBreakPoints(bool enable)
         {

@@ -10,29 +10,26 @@ using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities.Async;
 using Dravilix.Morton3D.Player;
-using Dravilix.Morton3D.Model;
-using Debug = VeryFS.Framework.Runtime.Debug;
+using Debug = UnityEngine.Debug;
 using UnityEngine.Pool;
 using FairyGUI.Utils;
 using PimDeWitte.UnityMainThreadDispatcher;
-using Scripts.DataParser;
 using Scripts.Hotfix;
-using Scripts.Hotfix.LocalData;
 using static Scripts.Hotfix.Model;
-using Scripts.Hotfix.Model.Morton;
 using Scripts.Hotfix.Proxies;
 using System.Diagnostics;
 using System.Text.RegularExpressions;
-using Scripts.Hotfix.CodeCommon.vo;
-using Scripts.Hotfix.CodeCommon.MindPlatForm;
 using VeryFS.Utilities;
 using Cysharp.Threading.Tasks;
-using Scripts.Hotfix.Popup.Morton;
 
 namespace Scripts.Hotfix
 {
     public partial class CppNewCodeViewController : ScratchMortonViewController, ICodeIdeViewController
     {
+        // Run state kept by this part.
+        private bool isRunScuess;
+        private bool _isStopRun;
+
         private float turtleComStandardRate = 0f;
         private List<string> openCodePages = new();
         private Dictionary<string, string> nameAndCodeDic = new();
@@ -1117,7 +1114,7 @@ namespace Scripts.Hotfix
         private async void ConfirmComplete()
         {
             
-            Log.Info("[ExamPaper] python ConfirmComplete");
+            VeryFS.Framework.App.Log.Info("[ExamPaper] python ConfirmComplete");
             _appProxy.ExamLearningProxy.TrackCompleteExamEvent();
             switch (await UIModule.MsgBox("", "确认完成当前题目吗？", MsgBoxType.OkCancel))
             {
@@ -1251,7 +1248,7 @@ namespace Scripts.Hotfix
                 }
 
                 SetTerminalRunState(TerminalRunState.None, null, false, false);
-                _commonQuickInput.AddPythonQuickInputSensor("learning_class_cpp_reset_click");
+                CodeCommonQuickInput.AddPythonQuickInputSensor("learning_class_cpp_reset_click");
             }
         }
 
@@ -1357,7 +1354,7 @@ namespace Scripts.Hotfix
                     GetContentFromServer(_cppCodeCommonInfo.projectUrl, (c) => {
                         if (!isReset)
                         {
-                            resetCode = c.GetEncodingBOMStr();
+                            resetCode = IL2CppUtility.GetEncodingBOMStr(c);
                             isReset = true;
                         }                        
                     }, false, false);

@@ -11,12 +11,10 @@ using System.Text;
 using System.Linq;
 using System.Threading.Tasks;
 using static Dravilix.Morton3D.Player.EventBuilder;
-using Scripts.Hotfix.Extensions;
 
 using VeryFS.Utilities.Async;
 using VeryFS.Framework.App;
 using LitJson;
-using NativePlatformPlugin;
 using PureMVC.Interfaces;
 using Scripts.Application;
 using Scripts.Hotfix.Proxies;
@@ -26,13 +24,21 @@ using Spine;
 using Spine.Unity;
 using ICSharpCode.SharpZipLib.Zip; 
 using ICSharpCode.SharpZipLib.Core;
-using Scripts.Hotfix.Util;
 using System.IO.Compression;
 
 namespace Scripts.Hotfix
 {
     public partial class CppNewCodeViewController : ScratchMortonViewController, ICodeIdeViewController
     {
+        // Run, save and JS-update state kept by this part.
+        private bool isCorrectFinish;
+        private int updateNum;
+        private bool _leaveCourseIgnoreSaveAlert;
+        private string _newCacheCodeFileName;
+        private string _currentSaveFileName;
+        private string localJsCodeVersion;
+        private string mainJsName;
+
         protected override async void OnClickBtnComplete()
         {
             // The completion hook gets whether homework was already submitted, with false when
@@ -359,7 +365,7 @@ namespace Scripts.Hotfix
                 // On any exception, the current version file is copied into the error folder as
                 // <name>.js. The workspace then opens from what is already on disk.
                 var fileName = Path.GetFileNameWithoutExtension(getFilePath);
-                IL2Log.LogOnline($"{fileName}更新失败", ex);
+                IL2Log.LogOnline($"{fileName}更新失败: {ex}", TAG);
 
                 if (!Directory.Exists(ErrorFileFolder))
                 {
@@ -1097,6 +1103,16 @@ namespace Scripts.Hotfix
         {
             await SaveAsync(true, null, _courseProxy.TutorialManager != null || !LearningProxy.OpenOssLog);
         }
+        /// <summary>
+        /// Saves under the event <paramref name="key"/>. An auto save or a save on closing runs
+        /// quietly: no wait indicator and no success alert.
+        /// </summary>
+        protected FSTask SaveAsync(bool autoSave, string key, bool isCloseMode = false)
+        {
+            bool quiet = autoSave || isCloseMode;
+            return SaveAsync(!quiet, key, !quiet);
+        }
+
         protected async override FSTask SaveAsync(bool showWait = true, string eventTypeStr = null, bool showSaveSuccess = true, string fileName = "")
         {
             // When offline, the wait indicator and success alert are both suppressed.

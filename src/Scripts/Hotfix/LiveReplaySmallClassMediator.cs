@@ -11,7 +11,6 @@ using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 using Scripts.Hotfix.LiveCourseMorton;
-using Scripts.Hotfix.LiveCourseMorton.Controller;
 
 
 using Agora.Rtc;
@@ -1196,7 +1195,7 @@ namespace Scripts.Hotfix
             var isCommit = false;
             // Quits right away when there is no quiz node, the app is not in the IDE, the IDE is
             // the base type, or the loading popup is showing. Otherwise the IDE is saved first.
-            var quitImmediately = (curNode == null || curNode.node == null || isCommit == true) || this.m_proxy.Status != AppStatus.InIDE || curNode.liveCourseIDEType == LiveCourseIDEType.Base || PopupLoadingMediator.IsVisible;
+            var quitImmediately = (curNode == null || curNode.node == null || isCommit == true) || this.m_proxy.Status != AppStatus.InIDE || curNode.liveCourseIDEType == LiveCourseIDEType.NONE || PopupLoadingMediator.IsVisible;
 
             if (quitImmediately)
             {

@@ -137,7 +137,7 @@ namespace Scripts.Hotfix
         private void OnClickScrollDown()
         {
             if (questionContent != null)
-                questionContent.ScroolDown(20);
+                questionContent.ScroolDown(20, true);
         }
         public override void OnRegister(object[] args)
         {
@@ -972,7 +972,7 @@ namespace Scripts.Hotfix
             else if (mProxy.HasKeyboardPlayerPref())
             {
                 // 键盘本地缓存优先
-                int localCache = mProxy.GetKeyboardPlayerPref();
+                int localCache = mProxy.GetKeyboardPlayerPref(0);
                 _keyboardType = localCache == (int)eKeyboardType.DraviLix ? eKeyboardType.DraviLix : eKeyboardType.System;
             }
             else

@@ -35,22 +35,16 @@ namespace VeryFS.Framework.Runtime
         }
 
         /// <summary>
-        /// Awaits a web request and hands the request to <paramref name="onUpdate"/> once a frame
-        /// while it runs (for progress, or to abort it), the last time when it has finished.
+        /// Awaits a web request, calling <paramref name="onUpdate"/> with the request once a frame
+        /// while it runs (to report progress or abort it); a null callback only waits.
         /// </summary>
         public static FSTask AsTask(this UnityWebRequestAsyncOperation operation, System.Action<UnityWebRequest> onUpdate)
         {
-            return Wait(WatchRequest(operation, onUpdate));
-        }
-
-        private static IEnumerator WatchRequest(UnityWebRequestAsyncOperation operation, System.Action<UnityWebRequest> onUpdate)
-        {
-            while (!operation.isDone)
+            if (onUpdate == null)
             {
-                onUpdate?.Invoke(operation.webRequest);
-                yield return null;
+                return Wait(operation);
             }
-            onUpdate?.Invoke(operation.webRequest);
+            return Wait(Watch(operation, onUpdate));
         }
 
         /// <summary>Lets an engine wait be awaited directly (<c>await new WaitForEndOfFrame()</c>).</summary>
@@ -80,6 +74,15 @@ namespace VeryFS.Framework.Runtime
             }
             _runner.StartCoroutine(Routine(instruction, source));
             return source.Task;
+        }
+
+        private static IEnumerator Watch(UnityWebRequestAsyncOperation operation, System.Action<UnityWebRequest> onUpdate)
+        {
+            while (!operation.isDone)
+            {
+                onUpdate(operation.webRequest);
+                yield return null;
+            }
         }
 
         private static IEnumerator Routine(object instruction, FSTaskCompletionSource source)

@@ -1,12 +1,22 @@
 using System;
 using System.IO;
 using System.Text;
+using VeryFS.Utilities.Async;
 
 namespace VeryFS.Framework.Runtime
 {
     /// <summary>Plays short sounds by URL (loading each the first time); turns samples into PCM or WAV bytes.</summary>
     public static class AudioUtil
     {
+        /// <summary>The names of the microphones present, in name order.</summary>
+        public static string[] GetSortedMicrophoneDevices()
+        {
+            string[] devices = UnityEngine.Microphone.devices ?? new string[0];
+            string[] sorted = (string[])devices.Clone();
+            Array.Sort(sorted, StringComparer.Ordinal);
+            return sorted;
+        }
+
         /// <summary>
         /// The first <paramref name="sampleLength"/> frames of interleaved float samples
         /// (-1 to 1) as 16-bit little-endian PCM, with a WAV header when
@@ -46,12 +56,46 @@ namespace VeryFS.Framework.Runtime
             }
         }
 
-        /// <summary>Plays <paramref name="url"/> on the effect channel once it is loaded.</summary>
-        public static async void PlaySound(string url, AudioChannel channel = AudioChannel.Effect)
+        /// <summary>
+        /// <paramref name="pcm"/> (little-endian samples of <paramref name="bitsPerSample"/> bits,
+        /// interleaved over <paramref name="channels"/>) with a WAV header in front.
+        /// </summary>
+        public static byte[] AddWavHeader(byte[] pcm, int frequency, int channels, int bitsPerSample)
+        {
+            pcm = pcm ?? new byte[0];
+            channels = Math.Max(1, channels);
+            int blockAlign = channels * bitsPerSample / 8;
+            using (MemoryStream stream = new MemoryStream(44 + pcm.Length))
+            using (BinaryWriter writer = new BinaryWriter(stream))
+            {
+                writer.Write(Encoding.ASCII.GetBytes("RIFF"));
+                writer.Write(36 + pcm.Length);
+                writer.Write(Encoding.ASCII.GetBytes("WAVE"));
+                writer.Write(Encoding.ASCII.GetBytes("fmt "));
+                writer.Write(16);
+                writer.Write((short)1);
+                writer.Write((short)channels);
+                writer.Write(frequency);
+                writer.Write(frequency * blockAlign);
+                writer.Write((short)blockAlign);
+                writer.Write((short)bitsPerSample);
+                writer.Write(Encoding.ASCII.GetBytes("data"));
+                writer.Write(pcm.Length);
+                writer.Write(pcm);
+                writer.Flush();
+                return stream.ToArray();
+            }
+        }
+
+        /// <summary>
+        /// Plays <paramref name="url"/> on the effect channel once it is loaded; the task gives the
+        /// playing sound (null when there is none to play).
+        /// </summary>
+        public static async FSTask<ISoundInstance> PlaySound(string url, AudioChannel channel = AudioChannel.Effect)
         {
             if (string.IsNullOrEmpty(url))
             {
-                return;
+                return null;
             }
             if (!AudioModule.IsSoundExists(url))
             {
@@ -59,8 +103,9 @@ namespace VeryFS.Framework.Runtime
             }
             if (AudioModule.IsSoundExists(url))
             {
-                AudioModule.PlaySound(url, channel);
+                return AudioModule.PlaySound(url, channel);
             }
+            return null;
         }
     }
 }

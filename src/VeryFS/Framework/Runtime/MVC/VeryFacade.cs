@@ -69,6 +69,22 @@ namespace VeryFS.Framework.Runtime.MVC
             NotifyObservers(new Notification(notificationName, body, type));
         }
 
+        /// <summary>
+        /// Delivers a notification at once whose body is the given values in order, as an object[]
+        /// (e.g. a header text and a progress number).
+        /// </summary>
+        public void SendNotificationImmediately(string notificationName, object arg0, object arg1, params object[] more)
+        {
+            object[] body = new object[2 + (more == null ? 0 : more.Length)];
+            body[0] = arg0;
+            body[1] = arg1;
+            if (more != null)
+            {
+                Array.Copy(more, 0, body, 2, more.Length);
+            }
+            SendNotificationImmediately(notificationName, body, null);
+        }
+
         /// <summary>As <see cref="SendNotification"/> (named for senders that are not logged).</summary>
         public void SendNoLogNotification(string notificationName, object body = null, string type = null)
         {
@@ -286,11 +302,27 @@ namespace VeryFS.Framework.Runtime.MVC
         }
 
         /// <summary>
-        /// As <see cref="ShowWindowAsync(string, object[], bool)"/> with the arguments listed one by
-        /// one (a modal popup), e.g. <c>ShowWindowAsync("PopupUploadResult.Morton", 0)</c>.
+        /// As <see cref="ShowWindowAsync(string, object[], bool)"/> with one argument, which the
+        /// popup's mediators get as args[0].
         /// </summary>
-        public FSTask<int> ShowWindowAsync(string viewName, params object[] args)
+        public FSTask<int> ShowWindowAsync(string viewName, object arg, bool modal = true)
         {
+            return ShowWindowAsync(viewName, new object[] { arg }, modal);
+        }
+
+        /// <summary>
+        /// As <see cref="ShowWindowAsync(string, object[], bool)"/> (modal) with two or more
+        /// arguments, which the popup's mediators get in order as args[0], args[1], ...
+        /// </summary>
+        public FSTask<int> ShowWindowAsync(string viewName, object arg0, object arg1, params object[] more)
+        {
+            object[] args = new object[2 + (more == null ? 0 : more.Length)];
+            args[0] = arg0;
+            args[1] = arg1;
+            if (more != null)
+            {
+                Array.Copy(more, 0, args, 2, more.Length);
+            }
             return ShowWindowAsync(viewName, args, true);
         }
 
@@ -330,6 +362,16 @@ namespace VeryFS.Framework.Runtime.MVC
         }
 
         /// <summary>
+        /// As <see cref="NavigateView"/>, but the old screen is hidden at once, without
+        /// NavigateUICommand's transition.
+        /// </summary>
+        public async FSTask NavigateViewImmediately(string viewName, params object[] args)
+        {
+            NavigateUICommand.Push(viewName, args);
+            await ShowScreenAsync(viewName, args, false, true);
+        }
+
+        /// <summary>
         /// Goes back to the previous screen, which gets <paramref name="args"/> in OnRegister, or
         /// (none given) the arguments it was shown with before. Does nothing on the first screen.
         /// </summary>
@@ -344,7 +386,7 @@ namespace VeryFS.Framework.Runtime.MVC
             ShowScreenAsync(previous.Name, backArgs, true).Forget();
         }
 
-        private async FSTask ShowScreenAsync(string viewName, object[] args, bool back)
+        private async FSTask ShowScreenAsync(string viewName, object[] args, bool back, bool immediately = false)
         {
             ViewComponent view = await RetrieveOpenableViewAsync(viewName);
             if (view == null)
@@ -373,7 +415,7 @@ namespace VeryFS.Framework.Runtime.MVC
             };
             Func<string, string, bool> immediate = NavigateUICommand.WillNavigateImmediate;
             Action<ViewComponent, ViewComponent, Action> transition = back ? NavigateUICommand.BackTransition : NavigateUICommand.NavigateTransition;
-            if (transition == null || immediate == null || immediate(from.Name, view.Name))
+            if (immediately || transition == null || immediate == null || immediate(from.Name, view.Name))
             {
                 finish();
             }
