@@ -131,7 +131,7 @@ namespace Scripts.Hotfix
                 {
                     // The notification is sent before mStatus is overwritten, so the array holds
                     // [old, new]. Setting the same value sends nothing, but it is still logged.
-                    Facade?.SendNotification(Events.EVENT_APP_STATUS_CHANGE, new AppStatus[] { mStatus, value});
+                    Facade?.SendNotification(HotEvents.EVENT_APP_STATUS_CHANGE, new AppStatus[] { mStatus, value});
                 }
 
                 mStatus = value;
@@ -399,7 +399,7 @@ namespace Scripts.Hotfix
             // Without course data, the counts and the update event are skipped entirely.
             if (_courseData == null)
             {
-                await UIModule.MsgBox(I18NClient.LanPackStr("CourseDataEmpty").Value, MsgBoxButton.YES);
+                await UIModule.MsgBox(I18NEx.Str("CourseDataEmpty").Value, MsgBoxButton.YES);
                 return;
             }
 
@@ -507,7 +507,7 @@ namespace Scripts.Hotfix
                     group.curCount = cur;
                 }
 
-                SendNotification(Events.EVENT_ACHIEVEMENT_UPDATE);
+                SendNotification(HotEvents.EVENT_ACHIEVEMENT_UPDATE);
 
                 // With nothing unlocked, the guide-shown flag and the show count are cleared, so
                 // the first unlock shows the guide again.
@@ -698,6 +698,62 @@ namespace Scripts.Hotfix
                 }
             }
             AchievementCache.SetString(VisitedAchievementKey, value);
+        }
+
+        /// <summary>
+        /// Reads the saved visited groups and achievements back: whatever is not among them is
+        /// new (the reverse of <see cref="SaveVisitedGroup"/> and <see cref="SaveVisitedAchievement"/>);
+        /// and which achievements were unlocked when <see cref="SaveAchievementUnlock"/> last ran.
+        /// </summary>
+        private void UpdateVisited()
+        {
+            var visitedGroups = ParseIdSet(AchievementCache.GetString(VisitedGroupKey, ""));
+            foreach (var kv in achievementGroups)
+            {
+                kv.Value.isNew = !visitedGroups.Contains(kv.Key);
+            }
+            var visitedAchievements = ParseIdSet(AchievementCache.GetString(VisitedAchievementKey, ""));
+            var unlockedAchievements = ParseIdSet(AchievementCache.GetString(UnlockedAchievementKey, ""));
+            foreach (var kv in achievements)
+            {
+                kv.Value.isNew = !visitedAchievements.Contains(kv.Key);
+                kv.Value.wasUnlock = unlockedAchievements.Contains(kv.Key);
+            }
+        }
+
+        /// <summary>
+        /// Saves which achievements are unlocked now (ids joined with "|", as the visited ones),
+        /// so that the next recount knows each one's <see cref="Achievement.wasUnlock"/>.
+        /// </summary>
+        private void SaveAchievementUnlock()
+        {
+            string value = "";
+            foreach (var kv in achievements)
+            {
+                if (kv.Value.unlock)
+                {
+                    value += value.Length > 0 ? "|" + kv.Key.ToString() : kv.Key.ToString();
+                }
+            }
+            AchievementCache.SetString(UnlockedAchievementKey, value);
+        }
+
+        private const string UnlockedAchievementKey = "unlocked_achievement";
+
+        private static HashSet<int> ParseIdSet(string ids)
+        {
+            var set = new HashSet<int>();
+            if (!string.IsNullOrEmpty(ids))
+            {
+                foreach (var part in ids.Split('|'))
+                {
+                    if (int.TryParse(part, out int id))
+                    {
+                        set.Add(id);
+                    }
+                }
+            }
+            return set;
         }
 
         /// <summary>

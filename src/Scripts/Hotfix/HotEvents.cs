@@ -660,6 +660,8 @@ namespace Scripts.Hotfix
        public const string EVT_LIVE_COURSE_QUIZ_TOGGLE = "EVT_LIVE_COURSE_QUIZ_TOGGLE";
 
        public const string EVENT_APP_STATUS_CHANGE = "EVENT_APP_STATUS_CHANGE";
+       /// <summary>Sent by AppProxy when the achievements' unlock counts have been recounted.</summary>
+       public const string EVENT_ACHIEVEMENT_UPDATE = "EVENT_ACHIEVEMENT_UPDATE";
        
        /// <summary>
        /// Although it uses the EVENT_ prefix, this name is registered as a command in

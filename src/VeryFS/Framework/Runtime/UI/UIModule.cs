@@ -191,6 +191,12 @@ namespace VeryFS.Framework.Runtime
             return result;
         }
 
+        /// <summary>Shows <paramref name="desc"/> in the shared message box, without a title.</summary>
+        public static FSTask<int> MsgBox(string desc, MsgBoxButton buttons)
+        {
+            return MsgBox(string.Empty, desc, MsgBoxType.OK);
+        }
+
         /// <summary>The unique names of the message boxes that are open now.</summary>
         private static readonly System.Collections.Generic.HashSet<string> _openUniqueMsgBoxes = new System.Collections.Generic.HashSet<string>();
 
