@@ -32,6 +32,8 @@ namespace Scripts.Hotfix
         public object StudentVideoSetup;
         public object StudentVoiceMemoIntroduce;
         public object StudentWordContinueIntroduce;
+        /// <summary>The course's review groups (null until they are known).</summary>
+        public CourseReviewData[] ReviewData;
         public int LearningTemplateId { get; set; }
         public int LearningLevelId { get; set; }
 

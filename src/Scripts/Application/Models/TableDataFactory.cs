@@ -22,6 +22,7 @@ namespace Scripts.Application.Models
             { "LevelPageConfigData", LevelPageConfigData.Load },
             { "I18N_zh_CNData", I18N_zh_CNData.Load },
             { "I18N_zh_CN_CreationData", I18N_zh_CN_CreationData.Load },
+            { "AchievementData", AchievementData.Load },
         };
 
         /// <summary>Names of all tables, in load order.</summary>
