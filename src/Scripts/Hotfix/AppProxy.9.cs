@@ -406,6 +406,12 @@ namespace Scripts.Hotfix
             Debug.LogFormat("RequestWeeklyStudyQuestList({0}) count={1}", VeryFacade.Instance.GetProxy<LiveClassProxy>().CurSelectedCourse,WebAPI.Instance.QuestList.quests.Count);
         }
 
+        /// <summary>The tracking session's id: the launcher's when it has one, else a new one.</summary>
+        private string sessionId;
+
+        /// <summary>The term (of the learner's class) that tracking events carry; 0 while unknown.</summary>
+        public int TermId { get; set; }
+
         public string SessionId { get { return sessionId; } }
         public string deviceId { get; private set; }
         public string os { get; private set; }
