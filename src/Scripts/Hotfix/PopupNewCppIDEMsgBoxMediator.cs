@@ -7,17 +7,12 @@ using System.Linq;
 using System.Threading;
 using FairyGUI;
 using Dravilix.Morton3D.Player;
-using Scripts.Hotfix.Data;
-using Scripts.Hotfix.Message;
 using static Scripts.Hotfix.Model;
-using Scripts.Hotfix.Operation;
 using Scripts.Hotfix.Proxies;
-using Scripts.Hotfix.Trackers;
-using Scripts.Hotfix.View;
-using Scripts.Utility.Extension;
 using UnityEngine;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
+using VeryFS.Framework.Utility;
 using VeryFS.Utilities.Async;
 using PureMVC.Interfaces;
 
@@ -569,7 +564,7 @@ namespace Scripts.Hotfix
 
             timeOutNextLevelCenter.onClick.Add(() =>
             {
-                if (!Application.isEditor)
+                if (!UnityEngine.Application.isEditor)
                 {
                     isBreakAutoNextLevel = true;
                 }

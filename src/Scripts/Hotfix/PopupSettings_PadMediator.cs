@@ -1,26 +1,17 @@
 using System;
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
-using Editor.VeryFS.Framework.Runtime.MVC;
 using FairyGUI;
-using Hetu.Data;
 using LitJson;
 using PureMVC.Interfaces;
 using Scripts.Hotfix;
-using Scripts.Application.Managers;
-using Scripts.Application.Proxy;
-using Scripts.Application.Services;
-using Scripts.Hotfix.Data;
 using Scripts.Hotfix.Proxies;
-using Scripts.VFS.FileImporter;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using WebAPI = VeryFS.Framework.Core.WebAPI;
-using VFSModule = Scripts.VFS.VFSModule;
 using Scripts.Application.Models;
 
 

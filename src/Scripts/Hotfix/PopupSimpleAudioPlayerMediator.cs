@@ -1,15 +1,7 @@
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
-using Editor.VeryFS.Framework.Runtime.MVC;
 using FairyGUI;
-using Hetu.Data;
 using LitJson;
-using Scripts.Application.Managers;
-using Scripts.Application.Proxy;
-using Scripts.Application.Services;
-using Scripts.Hotfix.Audio;
-using Scripts.Hotfix.Data;
-using Scripts.VFS.FileImporter;
 using UnityEngine;
 using UnityEngine.Networking;
 using VeryFS.Framework.App;
@@ -17,7 +9,6 @@ using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using VFSModule = Scripts.VFS.VFSModule;
 
 namespace Scripts.Hotfix
 {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Dravilix.Morton3D.Player.Config;
 using LitJson;
+using VeryFS.Framework.App;
 using UnityEngine;
 
 namespace Scripts.Hotfix

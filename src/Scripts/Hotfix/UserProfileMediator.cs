@@ -8,6 +8,7 @@ using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
+using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix
@@ -67,7 +68,7 @@ namespace Scripts.Hotfix
             if (bg != null)
             {
 
-                bg.icon = AppModule.GetLoadingBackgroundUrl();
+                bg.icon = AppModule.GetClassCenterBackgroundUrl();
                 btnBack = bg.GetChild("btnNavBack").asCom.asButton;
                 btnBack.onClick.Set(OnClose);
             }
