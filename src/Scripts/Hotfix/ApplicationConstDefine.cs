@@ -4,6 +4,6 @@ namespace Scripts.Hotfix
     public static class ApplicationConstDefine
     {
         /// <summary>Sent when a simulated classmate starts (1) or stops (0) speaking.</summary>
-        public const string EVENT_LIVE_ROOM_FAKE_SPEECH_STATE = HotEvents.EVENT_LIVE_ROOM_FAKE_SPEECH_STATE;
+        public const string EVENT_LIVE_ROOM_FAKE_SPEECH_STATE = "EVENT_LIVE_ROOM_FAKE_SPEECH_STATE";
     }
 }

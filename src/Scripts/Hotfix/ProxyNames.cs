@@ -1,11 +1,11 @@
 namespace Scripts.Hotfix
 {
-    /// <summary>The registered names of the proxies.</summary>
+    /// <summary>The registered names of the proxies (each proxy's Name, its class name).</summary>
     public static class ProxyNames
     {
-        public const string AppProxy = global::Scripts.Hotfix.AppProxy.Name;
-        public const string LessonProxy = global::Scripts.Hotfix.LessonProxy.Name;
-        public const string HomepageProxy = global::Scripts.Hotfix.HomepageProxy.Name;
-        public const string FreeCreationProxy = global::Scripts.Hotfix.FreeCreationProxy.Name;
+        public const string AppProxy = "AppProxy";
+        public const string LessonProxy = "LessonProxy";
+        public const string HomepageProxy = "HomepageProxy";
+        public const string FreeCreationProxy = "FreeCreationProxy";
     }
 }
