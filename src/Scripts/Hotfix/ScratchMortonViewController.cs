@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using FairyGUI;
-using Dravilix.IDE;
-using Dravilix.Morton3D.ConfigSchema.Scratch2DMorton;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
 using Dravilix.Morton3D.Runtime;
@@ -21,8 +19,6 @@ using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
 using Object = UnityEngine.Object;
 using ScratchIDEProxy = Scripts.Application.ScratchIDEProxy;
-using XilParser;
-using ScratchIDE.Undo;
 
 
 namespace Scripts.Hotfix
@@ -364,7 +360,7 @@ namespace Scripts.Hotfix
                         // URL is committed with "?uploading=true". Otherwise the draft URL is
                         // committed, falling back to the original sb3 URL.
                         _courseProxy.CurQuestion?.CommitAnswer(
-                            BuildScratchAnswer(hasModify && !string.IsNullOrEmpty(OssHelper.LastOssURL) ? $"{OssHelper.LastOssURL}?uploading=true" : url,
+                            BuildAnswerMethod(hasModify && !string.IsNullOrEmpty(OssHelper.LastOssURL) ? $"{OssHelper.LastOssURL}?uploading=true" : url,
                                 _lastHomeworkCapture, _isRight,
                                 BlockOperationRecord.Copy(_blockOperationRecords), 1), eventType);
                     }
@@ -398,7 +394,7 @@ namespace Scripts.Hotfix
                 }
 
                 var uploadUrlTask =
-                    UploadSb3(_courseProxy.CurQuestion.id, showWait == false, retry: false, fileName: fileName);
+                    UploadSb3(_courseProxy.CurQuestion.id, showWait == false, useCache: false, fileName: fileName);
 
                 var uploadedInfo = await uploadUrlTask;
                 var uploadUrl = $"{OssHelper.LastOssURL}?uploading=true";
@@ -471,7 +467,7 @@ namespace Scripts.Hotfix
                 {
                     _savedSb3UrlThisRound = uploadedInfo.URL;
                     _courseProxy.CurQuestion?.CommitAnswer(
-                        BuildScratchAnswer(uploadedInfo.URL, _lastHomeworkCapture, _isRight,
+                        BuildAnswerMethod(uploadedInfo.URL, _lastHomeworkCapture, _isRight,
                             uploadedInfo.BlockOperationRecords, showWait ? 2 : 1), eventType);
                 }
                 else
@@ -482,7 +478,7 @@ namespace Scripts.Hotfix
                         // The URL is empty but an AutoSave still commits the reserved LastOssURL
                         // with "?uploading=true", so the draft points at the pending file.
                         _courseProxy.CurQuestion?.CommitAnswer(
-                            BuildScratchAnswer(uploadUrl, _lastHomeworkCapture, _isRight,
+                            BuildAnswerMethod(uploadUrl, _lastHomeworkCapture, _isRight,
                                 uploadedInfo.BlockOperationRecords, showWait ? 2 : 1), eventType);
                     }
                 }
@@ -528,7 +524,7 @@ namespace Scripts.Hotfix
 
             _courseProxy.SubmitCustomHomeworkOnlyOSS(".sb3", _lastHomework, url =>
                 {
-                    var answer = BuildScratchAnswer(url, _lastHomeworkCapture, _isRight, _blockOperationRecords, 4);
+                    var answer = BuildAnswerMethod(url, _lastHomeworkCapture, _isRight, _blockOperationRecords, 4);
                     answer.IsCompleted = true;
                     _courseProxy.CurQuestion?.CommitAnswer(answer, EventBuilder.EventType.SnapShot);
                     return answer;
@@ -754,7 +750,7 @@ namespace Scripts.Hotfix
                 _courseProxy.SubmitCustomHomeworkOnlyOSS(".sb3", _lastHomework,
                     url =>
                     {
-                        var answer = BuildScratchAnswer(url, _lastHomeworkCapture, _isRight, _blockOperationRecords, 4);
+                        var answer = BuildAnswerMethod(url, _lastHomeworkCapture, _isRight, _blockOperationRecords, 4);
                         answer.IsCompleted = true;
                         _courseProxy.CurQuestion?.CommitAnswer(answer, EventBuilder.EventType.None);
                         return answer;
@@ -867,7 +863,7 @@ namespace Scripts.Hotfix
                             try
                             {
                                 _courseProxy.CurQuestion?.CommitAnswer(
-                                    BuildScratchAnswer(uploadedInfo.URL, _lastHomeworkCapture, _isRight,
+                                    BuildAnswerMethod(uploadedInfo.URL, _lastHomeworkCapture, _isRight,
                                         uploadedInfo.BlockOperationRecords,
                                         hardwareOptType),
                                     backAction == ScratchExitAction.BackFromQuestion
@@ -923,7 +919,7 @@ namespace Scripts.Hotfix
                             url = _savedSb3UrlThisRound;
 
                         _courseProxy.CurQuestion?.CommitAnswer(
-                            BuildScratchAnswer(url, _lastHomeworkCapture, _isRight,
+                            BuildAnswerMethod(url, _lastHomeworkCapture, _isRight,
                                 BlockOperationRecord.Copy(ScratchIDEProxy.BlockOperationRecords), hardwareOptType),
                             backAction == ScratchExitAction.BackFromQuestion
                                 ? EventBuilder.EventType.SnapShot
@@ -1023,13 +1019,13 @@ namespace Scripts.Hotfix
         {
             // When the view is added to the stage it could cover loading popups that are already
             // open, so those are brought back to the front.
-            var loadingView = Facade.RetrieveMediator("PopupLoadingMediator")?.ViewComponent;
+            var loadingView = Facade.RetrieveMediator("PopupLoadingMediator")?.ViewComponent as GObject;
             if (loadingView != null && loadingView.onStage)
             {
                 UIUtil.BringViewToFront(loadingView);
             }
 
-            var loadingView2 = Facade.RetrieveMediator("PopupCommonCodeLoadingMediator")?.ViewComponent;
+            var loadingView2 = Facade.RetrieveMediator("PopupCommonCodeLoadingMediator")?.ViewComponent as GObject;
             if (loadingView2 != null && loadingView2.onStage)
             {
                 UIUtil.BringViewToFront(loadingView2);
@@ -1043,7 +1039,7 @@ namespace Scripts.Hotfix
         {
             UnityEngine.Debug.LogFormat("devon--- save one scratch answer");
 
-            var uploadUrlTask = UploadSb3(_courseProxy.CurQuestion.id, isSnapshot: false);
+            var uploadUrlTask = UploadSb3(_courseProxy.CurQuestion.id, useCache: false);
 
             string captureUrl = "";
 
@@ -1067,7 +1063,7 @@ namespace Scripts.Hotfix
                 captureUrl);
             // Commits with type 5 even when the upload URL is null.
             _courseProxy.CurQuestion.CommitAnswer(
-                BuildScratchAnswer(uploadedInfo.URL, captureUrl, _isRight, uploadedInfo.BlockOperationRecords, 5),
+                BuildAnswerMethod(uploadedInfo.URL, captureUrl, _isRight, uploadedInfo.BlockOperationRecords, 5),
                 EventBuilder.EventType.None);
         }
 

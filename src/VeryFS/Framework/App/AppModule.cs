@@ -133,6 +133,32 @@ namespace VeryFS.Framework.App
             IsBootstrapVisible = false;
         }
 
+        /// <summary>
+        /// Covers the screen with the loading screen (the boot screen) while a scene changes;
+        /// each call is ended by one <see cref="RemoveScreenLoader"/>, and the cover goes when the
+        /// last one ends.
+        /// </summary>
+        public static FSTask AddScreenLoader()
+        {
+            _screenLoaders++;
+            return ShowBootstrap();
+        }
+
+        /// <summary>Ends one <see cref="AddScreenLoader"/>; the cover goes with the last.</summary>
+        public static void RemoveScreenLoader()
+        {
+            if (_screenLoaders > 0)
+            {
+                _screenLoaders--;
+            }
+            if (_screenLoaders == 0)
+            {
+                HideBootstrap();
+            }
+        }
+
+        private static int _screenLoaders;
+
         /// <summary>Shows the boot screen again.</summary>
         public static FSTask ShowBootstrap()
         {

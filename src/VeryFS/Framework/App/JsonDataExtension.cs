@@ -215,6 +215,15 @@ namespace VeryFS.Framework.App
             }
         }
 
+        /// <summary>
+        /// Sets the field <paramref name="key"/> to <paramref name="value"/> (so that
+        /// <c>new JsonData { { "key", value } }</c> builds an object).
+        /// </summary>
+        public static void Add(this JsonData json, string key, JsonData value)
+        {
+            json[key] = value;
+        }
+
         /// <summary>Sets the field only when the value says something: a string that is not null,
         /// empty or blank (stored trimmed), or a number that is not 0. Makes the data an object.</summary>
         public static void AddTrim(this JsonData json, string key, string value)
