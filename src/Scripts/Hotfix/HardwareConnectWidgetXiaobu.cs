@@ -51,7 +51,7 @@ namespace Scripts.Hotfix
         private BlockStep _currentBlockStep;
         private BlockStep _lastBlockStep;
 
-        public HardwareConnectWidgetXiaobu(ScratchViewController ideViewController, GComponent viewCom, string matchBoard, string minVersion, Action<bool,int>connectionChanged, bool hasExtension, bool downloadMode)
+        public HardwareConnectWidgetXiaobu(ScratchViewController ideViewController, GComponent viewCom, string matchBoard = null, string minVersion = null, Action<bool,int>connectionChanged = null, bool hasExtension = false, bool downloadMode = false)
         {
             _parentController = ideViewController;
             viewCom.visible = false;

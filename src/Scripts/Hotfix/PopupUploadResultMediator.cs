@@ -22,6 +22,15 @@ namespace Scripts.Hotfix
         static readonly string[] notificationInterests = new string[] {};
         Controller mode;
         GTextField _extraInfo;
+        /// <summary>The popup's first argument: which result page it shows.</summary>
+        public enum UploadResult
+        {
+            /// <summary>Saved; closes by itself.</summary>
+            SUCCESS = 0,
+            /// <summary>Saving failed; closes by itself.</summary>
+            FAIL = 1,
+        }
+
         public override string MediatorName { get { return "PopupUploadResultMediator"; } }
 
         private PopupWindow Window { get { return ViewComponent as PopupWindow; } }
