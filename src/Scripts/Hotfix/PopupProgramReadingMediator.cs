@@ -33,19 +33,16 @@ using UnityEngine;
 using UnityEngine.Networking;
 using FairyGUI;
 using FairyGUI.Utils;
-using Bright.Serialization;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
 using Question = Dravilix.Morton3D.Player.Question;
 using Dravilix.Morton3D.Runtime;
 using EventContext = FairyGUI.EventContext;
-using Scripts.Api;
-using Scripts.Hotfix.Msg;
 using Scripts.Hotfix.Proxies;
 
 namespace Scripts.Hotfix
 {
-    [View("PopupProgramReading.Morton", ViewZOrder.Popup)]
+    [View("PopupProgramReading.Morton", ViewLayer.PopupLayer)]
     public class PopupProgramReadingMediator : VeryMediator
         , IQuestionGold
         , IQuestionBehaviorInfo
@@ -2242,7 +2239,7 @@ window.U3DTrackEvent = function(jsonstring) {
                 return null;
             }
             var mark = PBMark.FromLabelPool(_markLabelPool, Window.contentPane);
-            mark.SetStyle((PBMark.Style)((mTemplate.markConfig.color == MarkConfig.Color.Blue) ? (int)PBMark.Style.Blue : (int)PBMark.Style.Red));
+            mark.SetStyle((PBMark.Style)((mTemplate.markConfig.color == MarkConfig.Color.Blue) ? (int)PBMark.Style.Blue : (int)PBMark.Style.Green));
             mark.SetGap(new Vector2(xGap, yGap), left, right);
             mark.MarkText(target, xy, size, left, right);
             mark.Show();
@@ -2266,7 +2263,7 @@ window.U3DTrackEvent = function(jsonstring) {
             }
 
             var mark = PBMark.FromPool(_markPool, Window.contentPane);
-            mark.SetStyle((PBMark.Style)((mTemplate.markConfig.color == MarkConfig.Color.Blue) ? (int)PBMark.Style.Blue : (int)PBMark.Style.Red));
+            mark.SetStyle((PBMark.Style)((mTemplate.markConfig.color == MarkConfig.Color.Blue) ? (int)PBMark.Style.Blue : (int)PBMark.Style.Green));
             mark.SetGap(new Vector2(xGap, yGap));
             mark.Mark(target);
             mark.Show();
@@ -2289,7 +2286,7 @@ window.U3DTrackEvent = function(jsonstring) {
                 xy = rect.position;
                 size = rect.size;
             }
-            mark.SetStyle((PBMark.Style)((mTemplate.markConfig.color == MarkConfig.Color.Blue) ? (int)PBMark.Style.Blue : (int)PBMark.Style.Red));
+            mark.SetStyle((PBMark.Style)((mTemplate.markConfig.color == MarkConfig.Color.Blue) ? (int)PBMark.Style.Blue : (int)PBMark.Style.Green));
             mark.SetGap(new Vector2(xGap, yGap));
             mark.Mark(parent, xy, size, anchor);
             mark.Show();
@@ -3196,7 +3193,7 @@ window.U3DTrackEvent = function(jsonstring) {
                 await UnityAsyncExtensions.AsTask(new WaitForEndOfFrame());
                 var rect = blank.parent.TransformRect(blankRect, GRoot.inst);
 
-                var bubblePos = mTemplate.answerMode == eAnswerMode.COMPLETION_ONE ? BlankBubbleTip.BubblePosition.BottomUp : BlankBubbleTip.BubblePosition.TopDown;
+                var bubblePos = mTemplate.answerMode == eAnswerMode.COMPLETION_ONE ? BlankBubbleTip.BubblePosition.Bottom : BlankBubbleTip.BubblePosition.Top;
                 _blankBubbleTip?.Dispose();
                 _blankBubbleTip = new BlankBubbleTip(5);
                 _blankBubbleTip.feedbackCfg = fb;

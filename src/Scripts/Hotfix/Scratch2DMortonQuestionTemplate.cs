@@ -851,7 +851,7 @@ namespace Scripts.Hotfix
                             // takes over.
                             if (_currentErrorCount < _maxErrorCount)
                             {
-                                feedbackLogic?.Init();
+                                feedbackLogic?.Init(false, null);
                             }
                             // 积累出错次数
                             if (
