@@ -99,6 +99,9 @@ namespace Scripts.Hotfix
         public string extendJson;
         public string programType;
         public string srcProjectCode;
+        public PythonEditType editType;
+        public CcCompilationType compilationType;
+        public PbdDisplayShowMode PbdDisplayShowMode;
 
         // State of the question in the new C++/Python IDE that the view controller keeps here.
         public string templateCode;

@@ -24,6 +24,7 @@ namespace Scripts.Hotfix
         public string ErrorContent;
         /// <summary>The rich-text tag that opens an error's colour in the terminal (closed by &lt;/color&gt;).</summary>
         public string ErrorColor = "<color=#ff0000>";
+        public CPPParseStatus CPPParseStatus;
         public CppNewOjSample[] samplesAll;// All
         public CppNewResultCases[] resultCases; // 提交判题服务返回的结果
 
