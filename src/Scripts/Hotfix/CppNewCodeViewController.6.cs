@@ -666,7 +666,7 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
                 return;
             }
 
-            RunCode();
+            RunCode("normal");
         }));
         browser.RegisterFunction("window.OpenQuickInput", new Browser.JSCallback((args) =>
         {
