@@ -52,12 +52,12 @@ namespace Scripts.Hotfix
             base.OnRegister_OJ();
             // Only non-homework hardware lessons switch the title bar and take over the commit
             // button.
-            if (!_codeComminInfo.isHomework && _codeComminInfo.hardwareMode != HardwareMode.none)
+            if (!_codeComminInfo.isHomework && _codeComminInfo.hardwareMode != GameDef.HardwareMode.None)
             {
                 SetCodeTitleBarMode(0);
             }
             
-            if (!_codeComminInfo.isHomework && _codeComminInfo.hardwareMode != HardwareMode.none)
+            if (!_codeComminInfo.isHomework && _codeComminInfo.hardwareMode != GameDef.HardwareMode.None)
             {
                 // Set replaces any earlier handler, so the commit button only runs the completion
                 // callback.
