@@ -124,7 +124,7 @@ namespace Scripts.Hotfix
                 }
                 // Saving is awaited before the answer is committed. Closing always commits the
                 // answer as right (1).
-                await SaveAsync(autoSave: false, key: "AutoSave", isCloseMode: true);
+                await SaveAsync(showWait: false, eventTypeStr: "AutoSave", showSaveSuccess: false);
                 var commitAnswerBuilder = QueryCachedCommitAnswerParamBuilder();
                 commitAnswerBuilder.SetIsRight(1);
                 TryCommitCurrentQuestionAnswer(commitAnswerBuilder);
@@ -133,7 +133,7 @@ namespace Scripts.Hotfix
             {
                 ExcutePythonFinish();
                 StopRun(false);
-                await SaveAsync(autoSave: false, key: "AutoSave", isCloseMode: true);
+                await SaveAsync(showWait: false, eventTypeStr: "AutoSave", showSaveSuccess: false);
                 var commitAnswerBuilder = QueryCachedCommitAnswerParamBuilder();
                 commitAnswerBuilder.SetIsRight(1);
                 TryCommitCurrentQuestionAnswer(commitAnswerBuilder);
@@ -172,7 +172,7 @@ namespace Scripts.Hotfix
                         ExcutePythonFinish();
                         this.SetWebH5Visiable(false);
                     }
-                    await SaveAsync(autoSave: false, key: "AutoSave", isCloseMode: true);
+                    await SaveAsync(showWait: false, eventTypeStr: "AutoSave", showSaveSuccess: false);
                     var commitAnswerBuilder = QueryCachedCommitAnswerParamBuilder();
                     commitAnswerBuilder.SetIsRight(1);
                     TryCommitCurrentQuestionAnswer(commitAnswerBuilder);
@@ -183,7 +183,7 @@ namespace Scripts.Hotfix
                     // Without H5 there is no callback to wait for, so Kill is sent and the save
                     // goes ahead at once.
                     CallJsCode("Kill", "", true);
-                    await SaveAsync(autoSave: false, key: "AutoSave", isCloseMode: true);
+                    await SaveAsync(showWait: false, eventTypeStr: "AutoSave", showSaveSuccess: false);
                     var commitAnswerBuilder = QueryCachedCommitAnswerParamBuilder();
                     commitAnswerBuilder.SetIsRight(1);
                     TryCommitCurrentQuestionAnswer(commitAnswerBuilder);                    

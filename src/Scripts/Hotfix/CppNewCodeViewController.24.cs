@@ -30,7 +30,7 @@ namespace Scripts.Hotfix
 		// The pass is written into the learning info and saved before the snapshot answer is
 		// prepared, so the committed answer follows the saved state.
 		_courseProxy.LearningProxy.UnitLearningInfo.GetOrCreateSoValue(_courseProxy.LearningProxy.ChapterId, _courseProxy.LearningProxy.CurrentCalculusId, "isRight", true).value = 1;
-		await SaveAsync(autoSave: false, "AutoSave");
+		await SaveAsync(showWait: false, "AutoSave");
 		var editorCode = await GetEditorString();
 		var codeBlockCount = editorCode;
 		var ansParamBuilder = await ForcePrepareSnapshotAnswer(EventType.AutoSave);

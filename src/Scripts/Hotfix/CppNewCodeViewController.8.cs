@@ -1103,16 +1103,6 @@ namespace Scripts.Hotfix
         {
             await SaveAsync(true, null, _courseProxy.TutorialManager != null || !LearningProxy.OpenOssLog);
         }
-        /// <summary>
-        /// Saves under the event <paramref name="key"/>. An auto save or a save on closing runs
-        /// quietly: no wait indicator and no success alert.
-        /// </summary>
-        protected FSTask SaveAsync(bool autoSave, string key, bool isCloseMode = false)
-        {
-            bool quiet = autoSave || isCloseMode;
-            return SaveAsync(!quiet, key, !quiet);
-        }
-
         protected async override FSTask SaveAsync(bool showWait = true, string eventTypeStr = null, bool showSaveSuccess = true, string fileName = "")
         {
             // When offline, the wait indicator and success alert are both suppressed.
