@@ -2,7 +2,6 @@
 
 using System;
 using LitJson;
-using ScratchIDE.FlatBuffers;
 using UnityEngine;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities.Async;
@@ -24,7 +23,7 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
     /// </summary>
     public async FSTask<int> ShowCCMsgBoxWithWebCapture(string style, string title, string msg, string okName,
         string cancleName,
-        MsgBoxType type)
+        MsgBoxType type = MsgBoxType.Ok)
     {
         try
         {

@@ -6,7 +6,6 @@ using VeryFS.Framework.Runtime.MVC;
 using UnityEngine.Video;
 using DG.Tweening;
 using UnityEngine.UI;
-using Scripts.Hotfix_UI;
 using VeryFS.Framework.Utility;
 using VeryFS.Utilities.Async;
 using LitJson;
@@ -46,7 +45,7 @@ namespace Scripts.Hotfix
             // This is set before the asynchronous JS query so the OJ check counts as in progress
             // while the editor answers. The finally block below always clears it.
             isOJCompileIng = true;
-            browser?.EvaluateJavaScript("window.GetCPPErrorType()", async (errorInfo) =>
+            _ideBrowser?.EvaluateJavaScript("window.GetCPPErrorType()", async (errorInfo) =>
             {
                 IL2Log.LogOnline($"window.GetCPPErrorType(){errorInfo}", TAG);
                 // The raw message is the first element of the JSON array. It is rechecked against
@@ -125,7 +124,7 @@ namespace Scripts.Hotfix
                 }
                 // Saving is awaited before the answer is committed. Closing always commits the
                 // answer as right (1).
-                await SaveAsync(autoSave: false, key: "AutoSave", isCloseMode: true);
+                await SaveAsync(showWait: false, eventTypeStr: "AutoSave", showSaveSuccess: false);
                 var commitAnswerBuilder = QueryCachedCommitAnswerParamBuilder();
                 commitAnswerBuilder.SetIsRight(1);
                 TryCommitCurrentQuestionAnswer(commitAnswerBuilder);
@@ -134,7 +133,7 @@ namespace Scripts.Hotfix
             {
                 ExcutePythonFinish();
                 StopRun(false);
-                await SaveAsync(autoSave: false, key: "AutoSave", isCloseMode: true);
+                await SaveAsync(showWait: false, eventTypeStr: "AutoSave", showSaveSuccess: false);
                 var commitAnswerBuilder = QueryCachedCommitAnswerParamBuilder();
                 commitAnswerBuilder.SetIsRight(1);
                 TryCommitCurrentQuestionAnswer(commitAnswerBuilder);
@@ -173,7 +172,7 @@ namespace Scripts.Hotfix
                         ExcutePythonFinish();
                         this.SetWebH5Visiable(false);
                     }
-                    await SaveAsync(autoSave: false, key: "AutoSave", isCloseMode: true);
+                    await SaveAsync(showWait: false, eventTypeStr: "AutoSave", showSaveSuccess: false);
                     var commitAnswerBuilder = QueryCachedCommitAnswerParamBuilder();
                     commitAnswerBuilder.SetIsRight(1);
                     TryCommitCurrentQuestionAnswer(commitAnswerBuilder);
@@ -184,7 +183,7 @@ namespace Scripts.Hotfix
                     // Without H5 there is no callback to wait for, so Kill is sent and the save
                     // goes ahead at once.
                     CallJsCode("Kill", "", true);
-                    await SaveAsync(autoSave: false, key: "AutoSave", isCloseMode: true);
+                    await SaveAsync(showWait: false, eventTypeStr: "AutoSave", showSaveSuccess: false);
                     var commitAnswerBuilder = QueryCachedCommitAnswerParamBuilder();
                     commitAnswerBuilder.SetIsRight(1);
                     TryCommitCurrentQuestionAnswer(commitAnswerBuilder);                    

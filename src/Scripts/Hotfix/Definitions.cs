@@ -127,6 +127,8 @@ namespace Scripts.Hotfix
     {
         PreClass,
         PostClass,
+        /// <summary>A pre-class quest that fills the wait before a class (the server names only PRE and POST).</summary>
+        PreClassBuffer,
     }
 
     /// <summary>
@@ -165,6 +167,8 @@ namespace Scripts.Hotfix
         Hide,
         Normal,
         QuickLowAge,
+        /// <summary>The input box has a screen of its own (the code area keeps its full size).</summary>
+        InputScreen,
     }
 
     public enum RefBusinessOpenType
