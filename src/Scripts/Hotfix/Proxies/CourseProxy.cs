@@ -1796,7 +1796,7 @@ namespace Scripts.Hotfix.Proxies
             properties["event_type"] = "LEARNING_CONTENT";
         }
 
-        public void FillCommonLearningTrackProperties(Dictionary<string, object> properties, MortonUnitChapter chapterInfo, bool isInnerScene)
+        public void FillCommonLearningTrackProperties(Dictionary<string, object> properties, MortonUnitChapter chapterInfo, bool isInnerScene = true)
         {
             properties["unit_id"] = LearningProxy.UnitId;
             properties["chapter_id"] = CurChapterId;
@@ -1829,7 +1829,7 @@ namespace Scripts.Hotfix.Proxies
             }
         }
 
-        public JsonData FillCommonLearningTrackJsonData(MortonUnitChapter chapterInfo, bool isInnerScene)
+        public JsonData FillCommonLearningTrackJsonData(MortonUnitChapter chapterInfo, bool isInnerScene = true)
         {
             JsonData data = new JsonData();
             data["unit_id"] = LearningProxy.UnitId;

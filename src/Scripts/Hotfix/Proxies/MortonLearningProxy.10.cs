@@ -65,7 +65,7 @@ namespace Scripts.Hotfix.Proxies
                     // variable name is still registered below.
                     if (courseInfo != null)
                     {
-                        var unitLearningInfo = await handle.GetUnitLearningInfo(userId, courseInfo.classId, courseInfo.subjectId, courseInfo.templateId, unit.unitId, unitInfoVersion);
+                        var unitLearningInfo = await handle.GetUnitLearningInfo(userId, courseInfo.classId, courseInfo.subjectId, courseInfo.templateId, unit.unitId, unitInfoVersion, "");
 
                         proxy.LearningProxy.OtherUnitsLearningInfo.Add(unit.unitId, unitLearningInfo);
                     }
