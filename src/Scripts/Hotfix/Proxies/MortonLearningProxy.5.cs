@@ -582,7 +582,7 @@ namespace Scripts.Hotfix.Proxies
             {
                 var data = JsonMapper.ToObject(firstEvent);
                 HTAPMUtil.StartPerfScope("morton-" + data["eventType"]);
-                var statusCode = await WebAPI.Instance.MortonSendLearningEventAsync(data);
+                var statusCode = (await WebAPI.Instance.MortonSendLearningEventAsync(data.ToJson())).ret;
                 HTAPMUtil.EndPerfScope("morton-" + data["eventType"]);
                 Debug.LogFormat("devlog--- send learning event {0}, result code {1}", firstEvent, statusCode);
                 if (statusCode == 10070201)

@@ -6,7 +6,6 @@ using UnityEngine;
 using System;
 using LitJson;
 using TweenSettingsExtensions = DG.Tweening.TweenSettingsExtensions;
-using URLLoader = VeryFS.Framework.App.URLLoader;
 
 namespace Scripts.Hotfix.Proxies
 {

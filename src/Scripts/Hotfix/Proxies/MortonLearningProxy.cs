@@ -17,7 +17,6 @@ using UnityEngine.SceneManagement;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Utility;
-using Execution = Dravilix.Morton3D.Player.Execution;
 using Random = System.Random;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;

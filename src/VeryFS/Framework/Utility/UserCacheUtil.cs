@@ -99,6 +99,12 @@ namespace VeryFS.Framework.Utility
             SetString(key, json);
         }
 
+        /// <summary>Keeps a JSON value under <paramref name="key"/>.</summary>
+        public void SetJson(string key, JsonData json)
+        {
+            SetString(key, json != null ? json.ToJson() : null);
+        }
+
         private void LoadValues()
         {
             string text = Read(ValuesFile);
