@@ -183,6 +183,33 @@ namespace Scripts.Hotfix.Proxies
             return UserCache.GetInt(key, -1);
         }
 
+        /// <summary>Keeps a state of the current chapter under <paramref name="key"/> in the user's cache.</summary>
+        public void WriteCacheState(string key, JsonData currentState)
+        {
+            UserCache.SetJson(BuildUserCacheKey(key), currentState);
+        }
+
+        /// <summary>The state kept under <paramref name="key"/> for the current chapter (null if none).</summary>
+        public JsonData ReadCacheState(string key)
+        {
+            return UserCache.GetJson(BuildUserCacheKey(key));
+        }
+
+        /// <summary>Keeps a file of the current chapter in the user's cache folder.</summary>
+        public void WriteCacheFile(string fileName, byte[] fileData)
+        {
+            string path = Path.Combine(UserCache.Folder, BuildUserCacheKey(fileName));
+            Directory.CreateDirectory(UserCache.Folder);
+            File.WriteAllBytes(path, fileData ?? new byte[0]);
+        }
+
+        /// <summary>A file of the current chapter from the user's cache folder (null if none).</summary>
+        public byte[] ReadCacheFile(string fileName)
+        {
+            string path = Path.Combine(UserCache.Folder, BuildUserCacheKey(fileName));
+            return File.Exists(path) ? File.ReadAllBytes(path) : null;
+        }
+
         public void SetCacheSceneId(int sceneId)
         {
             string key = BuildUserCacheKey("CurrentScene");
