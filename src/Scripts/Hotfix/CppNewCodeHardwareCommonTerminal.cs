@@ -1,10 +1,7 @@
 using System;
-using Scratch.Model;
-using Scripts.HotFix.Scratch.ScratchIDE.Common.Data;
 using FairyGUI;
 using FairyGUI.Utils;
 using LitJson;
-using Scripts.HotFix.Scratch.Common;
 using SensorsAnalytics;
 using UnityEngine;
 
@@ -55,12 +52,12 @@ namespace Scripts.Hotfix
             base.OnRegister_OJ();
             // Only non-homework hardware lessons switch the title bar and take over the commit
             // button.
-            if (!_codeComminInfo.isHomework && _codeComminInfo.hardwareMode != HardwareMode.none)
+            if (!_codeComminInfo.isHomework && _codeComminInfo.hardwareMode != GameDef.HardwareMode.None)
             {
                 SetCodeTitleBarMode(0);
             }
             
-            if (!_codeComminInfo.isHomework && _codeComminInfo.hardwareMode != HardwareMode.none)
+            if (!_codeComminInfo.isHomework && _codeComminInfo.hardwareMode != GameDef.HardwareMode.None)
             {
                 // Set replaces any earlier handler, so the commit button only runs the completion
                 // callback.

@@ -5,7 +5,6 @@ using System.Threading;
 using FairyGUI;
 using DG.Tweening;
 using LitJson;
-using Tools;
 using UnityEngine;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
@@ -13,15 +12,24 @@ using Debug = UnityEngine.Debug;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using ScratchIDE.Proxy;
-using ScratchIDE.Proxy.Python;
 using System.IO.Compression;
-using JapanMort.Scripts.Proxy;
 using Scripts.Application;
+using Scripts.Hotfix.Proxies;
 
 namespace Scripts.Hotfix
 {
     public partial class CppNewCodeViewController : ScratchMortonViewController,ICodeIdeViewController
     {
+        // Start-up state kept by this part.
+        private CancellationTokenSource _checkTokenSource;
+        private CancellationTokenSource _logTaskTokenSource;
+        private bool ideIsAlreadyTriger;
+        private bool _isOpenFullScreen;
+        private bool _isSameDay;
+        private string _alertContent;
+        private GLoader courseIcon;
+        private GObject bgImage;
+
         private async void BroswerMobile(string path, Dictionary<string, string> args)
         {
 

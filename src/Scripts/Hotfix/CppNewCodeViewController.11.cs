@@ -3,18 +3,9 @@ using System.Collections.Generic;
 using System.IO.Compression;
 using System.Linq;
 using System.Threading.Tasks;
-using ET;
-using IL2CPP;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
 using static Dravilix.Morton3D.Player.Config.Question;
-using Dravilix.Morton3D.Player.Config.Template;
-using Dravilix.Morton3D.Player.Data;
-using Dravilix.Morton3D.PythonScriptIDE;
-using Dravilix.Morton3D.Scanner.Proxy;
-using Scripts.OnlineCss;
-using Scripts.Scanner.Proxy;
-using Scripts.Utilities;
 using Scripts.Application;
 using UnityEngine;
 using VeryFS.Framework.App;
@@ -22,7 +13,6 @@ using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using Core;
 using FairyGUI;
 using DG.Tweening;
 using Scripts.Brush;
@@ -32,22 +22,15 @@ using tid = System.Int64;
 using aid = System.Int64;
 using gid = System.Int64;
 using Scripts.Hotfix;
-using PythonScriptConst = Dravilix.Morton3D.PythonScriptIDE.PythonScriptConst;
 using System.Text.RegularExpressions;
-using static IL2CPP.IL2ForHtml;
-using WSA;
 using System.Text;
-using static Scripts.Application.ShareInteractiveView;
 using Base64 = Base64Decoder;
 using PythonServer = PythonWebServer;
 using Type = System.Type;
 using Object = UnityEngine.Object;
-using WorkerMessageInfo = Dravilix.Morton3D.PythonScriptIDE.WorkerMessageInfo;
 using UnityEngine.Networking;
 using System.Diagnostics.Contracts;
 using Application = UnityEngine.Application;
-using Dravilix.Morton3D.PythonScriptIDE.Task;
-using Dravilix.Morton3D.PythonScriptIDE.Task.TaskCondition;
 using Hetu.Block;
 
 
@@ -55,6 +38,9 @@ namespace Scripts.Hotfix
 {
     public partial class CppNewCodeViewController : ScratchMortonViewController, ICodeIdeViewController
     {
+        // The JS code last built for the stage.
+        private string _dataJsCode;
+
         public static bool isJsVerifyIng = false;
         public static string _jsValueContent = null;
 

@@ -5,7 +5,6 @@ using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.CppNew;
 using static Dravilix.Morton3D.Player.EventBuilder;
 using LitJson;
-using Scripts.Hotfix.Manager.Execution;
 using Scripts.Hotfix.Proxies;
 using UnityEngine;
 using VeryFS.Framework.App;
@@ -155,7 +154,7 @@ namespace Scripts.Hotfix {
                     }
                     else
                     {
-                        asb.SetEditableData("");
+                        asb.SetEditableData("", "");
                     }
                 }
             }
@@ -518,7 +517,7 @@ namespace Scripts.Hotfix {
             // run is counted and committed as a success before the code has been fetched, checked
             // or run, including when the pre-play regex check later rejects it.
             RunSuccessTimes++;
-            _cppCodeCommonInfo.cppCodeRunInfo.SetData(_cppCodeCommonInfo, CppCodeRunState.Success);
+            _cppCodeCommonInfo.cppCodeRunInfo.SetData(_cppCodeCommonInfo, CppCodeRunState.Success, "", CppCodeMessageType.Normal);
             asb.SetIsRight(2);
             asb.SetSaveType(1);
             asb.SetCommitEventType(EventType.AutoSave);
