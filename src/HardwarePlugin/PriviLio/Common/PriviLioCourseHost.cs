@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using FairyGUI;
 using HardwarePlugin.Core;
-using HardwarePlugin.PriviLio.PythonL1;
-using HardwarePlugin.PriviLio.PythonL2;
+using GalnoDor;
+using LordaZo;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -338,7 +338,7 @@ namespace HardwarePlugin.PriviLio.Common
 
                 // A bridge set through SetHostBridge replaces the default one for every course
                 // opened after that call.
-                _hostBridge = _customHostBridge ?? new HardwarePluginHostBridge(enableHostVoice: true, hostBrowser: hostBrowser);
+                _hostBridge = _customHostBridge ?? new HardwarePluginHostBridge(isMainHost: true, browser: hostBrowser);
                 _runtime = new HardwarePluginRuntime();
                 _activeModule = CreateModule(moduleId, _hostBridge);
                 if (_activeModule == null)
@@ -449,9 +449,9 @@ namespace HardwarePlugin.PriviLio.Common
         {
             switch (moduleId)
             {
-                case GalnoDorModule.ModuleId:
+                case GalnoDorModule.ModuleIdConst:
                     return new GalnoDorModule(hostBridge);
-                case LordaZoModule.ModuleId:
+                case LordaZoModule.ModuleIdConst:
                     return new LordaZoModule(hostBridge);
                 default:
                     return null;
@@ -764,7 +764,7 @@ namespace HardwarePlugin.PriviLio.Common
         private static readonly Dictionary<string, CourseConfig> CourseConfigs = new Dictionary<string, CourseConfig>
         {
             {
-                GalnoDorModule.ModuleId,
+                GalnoDorModule.ModuleIdConst,
                 new CourseConfig
                 {
                     EditorScenePath = "Assets/BundleResources/scene/hardwareplugin/privilio_python_l1.unity",
@@ -772,7 +772,7 @@ namespace HardwarePlugin.PriviLio.Common
                 }
             },
             {
-                LordaZoModule.ModuleId,
+                LordaZoModule.ModuleIdConst,
                 new CourseConfig
                 {
                     EditorScenePath = "Assets/BundleResources/scene/hardwareplugin/privilio_python_l2.unity",
