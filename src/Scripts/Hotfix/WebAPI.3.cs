@@ -588,7 +588,7 @@ namespace Scripts.Hotfix
 		
 		public async FSTask CheckToken(string userId, string token)
         {
-            string url = $"{WebHost.GetWebUrl}/api/v1/app/user/token/check";
+            string url = $"{GetWebUrl}/api/v1/app/user/token/check";
             var header = new Dictionary<string, string>() {
                 { "userId", userId },
                 { "token", token },
@@ -725,7 +725,7 @@ namespace Scripts.Hotfix
 		
 		public async FSTask GetMistakeLevelCatalogueV2(long userId, int subjectId, int courseCategoryId)
 		{
-			var url = $"{WebHost.GetWebUrl}/api/v1/app/student/wrongset/phase/catalogue";
+			var url = $"{GetWebUrl}/api/v1/app/student/wrongset/phase/catalogue";
             
 			var header = new Dictionary<string, string>()
 			{

@@ -97,6 +97,12 @@ namespace Scripts.Hotfix
             }
         }
 
+        /// <summary>
+        /// Users kept out of every A/B test batch group whatever the server answers (none unless
+        /// added here).
+        /// </summary>
+        private static readonly HashSet<long> limitNormalPeopleIds = new HashSet<long>();
+
         /// <summary>The API host (<see cref="strHost"/>) of the single instance, for building request URLs.</summary>
         public static string GetWebUrl
         {
