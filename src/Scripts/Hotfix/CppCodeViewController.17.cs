@@ -1,18 +1,15 @@
 using System;
 using FairyGUI;
 using Dravilix.Morton3D;
-using Dravilix.Morton3D.Proxies;
-using Dravilix.Morton3D.Utils;
 using Scripts.Hotfix.LiveCourseMorton;
 using Scripts.Hotfix.Proxies;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Utilities.Async;
 using static Dravilix.Morton3D.Player.EventBuilder;
-using CodeQuestionTemplate = Dravilix.Morton3D.Player.CodeQuestionTemplate;
+using CodeQuestionTemplate = Scripts.Hotfix.CodeQuestionTemplate;
 using GamePlayTemplate = Dravilix.Morton3D.Player.GamePlayTemplate;
 using EventType = Dravilix.Morton3D.Player.EventBuilder.EventType;
-using LiveClassErrorType = Scripts.Hotfix.LiveCourseMorton.LiveCourseUtils.LiveClassErrorType;
 
 namespace Scripts.Hotfix
 {
@@ -66,7 +63,7 @@ namespace Scripts.Hotfix
 
             await UIUtil.BeginCaptureWebView(WEBVIEW_UPLOAD_CONTEXT);
             
-            Facade.SendNotification(EVT.EVT_PYTHON_HIDE_FILESYSTEM_TREE);
+            Facade.SendNotification(HotEvents.EVT_PYTHON_HIDE_FILESYSTEM_TREE);
            
             SendPassSensor();
             OnCodeResultPass();

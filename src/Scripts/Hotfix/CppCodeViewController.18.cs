@@ -8,7 +8,6 @@ using VeryFS.Framework.Runtime;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
 using System.IO;
-using YooAsset;
 using VeryFS.Framework.App;
 using System.Linq;
 using Hetu;
@@ -36,7 +35,7 @@ namespace Scripts.Hotfix
         }
 
         //浏览器中设置是否显示
-        async FSTask ResetBrowerVisible()
+        public async FSTask ResetBrowerVisible()
         {
             if (_ideBrowser == null)
             {

@@ -2,8 +2,6 @@ using System;
 using System.Text;
 using DG.Tweening;
 using FairyGUI;
-using Python2CS;
-using Scripts.Player.Utility;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Utilities.Async;
@@ -11,7 +9,7 @@ using Debug = UnityEngine.Debug;
 
 namespace Scripts.Hotfix
 {
-    public partial class CppNewCodeViewController : ScratchMortonViewController, ScratchIDE.ICodeIdeViewController
+    public partial class CppNewCodeViewController : ScratchMortonViewController, ICodeIdeViewController
     {
 
         //============视图组件==================

@@ -1,15 +1,13 @@
 namespace Scripts.Hotfix
 {
-    /// <summary>How a code question shows the syntax analyser's failure in its output.</summary>
+    /// <summary>
+    /// How a failed syntax analysis is shown in the terminal: with the coloured hint (None, the
+    /// default), not at all (Empty), or as a plain hint with the error line (Normal).
+    /// </summary>
     public enum PbdDisplayShowMode
     {
-        /// <summary>The failure with its exception name, coloured as an error.</summary>
-        None = 0,
-
-        /// <summary>Nothing is shown.</summary>
-        Empty = 1,
-
-        /// <summary>The failure with the offending code.</summary>
-        Normal = 2,
+        None,
+        Empty,
+        Normal,
     }
 }

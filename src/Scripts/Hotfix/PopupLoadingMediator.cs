@@ -13,10 +13,7 @@ using Scripts.Hotfix.Proxies;
 using Spine.Unity;
 using VeryFS.Utilities.Async;
 using Scripts.Application;
-using Scripts.SensorsDataAPMPlus;
 using Newtonsoft.Json;
-using Scripts.Application.CourseProvider;
-using Scripts.Application.CourseProvider.CourseProvider;
 
 namespace Scripts.Hotfix
 {
@@ -29,7 +26,7 @@ namespace Scripts.Hotfix
         /// for it.
         /// </summary>
         public double progress = -1;
-        public LoadingData(double progress, string title, string tip)
+        public LoadingData(double progress, string title, string tip = null)
         {
             this.progress = progress;
             this.title = title;
@@ -37,7 +34,7 @@ namespace Scripts.Hotfix
         }
     }
 
-    [MVC.View(prefabName = "PopupLoading.Common")]
+    [View("PopupLoading.Common")]
     public class PopupLoadingMediator : VeryMediator
     {
         public const string Name = "PopupLoadingMediator";

@@ -2,17 +2,12 @@ using Cysharp.Threading.Tasks;
 using FairyGUI;
 using Newtonsoft.Json.Linq;
 using Scripts.Application;
-using Scripts.Hotfix.Managers.Analytics;
 using Scripts.Hotfix.Proxies;
 using System;
 using DG.Tweening;
 using UnityEngine;
-using ScratchIDE.Core.Code;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using VPTL.AI.Core;
-using VPTL.Unity.Core;
-using VPTL.Unity.Runtime;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
 using ZXing;
@@ -61,7 +56,7 @@ namespace Scripts.Hotfix
                     var curTask = onlineCompileTaskQuene.GetCurrentTask();
                     // Waits for the current task to finish winding down, so the elapsed time read
                     // below covers the whole cancelled step.
-                    await FSTask.When(() => curTask.IsDone);
+                    await FSTask.When(() => curTask.isFinish);
                     // Compile and bin download are both recorded as a server compile cancel, using
                     // the queue's total time; a transfer is recorded as a hardware download
                     // cancel, using only that task's time.

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using Cysharp.Threading.Tasks;
 using FairyGUI;
-using Dravilix.IMUserAgent;
 using LitJson;
 using Newtonsoft.Json.Linq;
 using PureMVC.Interfaces;
@@ -12,13 +11,10 @@ using UnityEngine;
 using UnityEngine.Networking;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities.Async;
-using Client.MissionComponent;
 using Dravilix.Morton3D.Player;
 using UnityEngine.Events;
 using VeryFS.Framework.App;
-using EventType = VeryFS.Framework.Runtime.EventType;
 using Image = UnityEngine.UI.Image;
-using KeyboardType = Scripts.ScratchIDE.Native.KeyboardType;
 using VeryFS.Creation.Common;
 using Button = FairyGUI.GButton;
 using Exception = System.Exception;
@@ -107,7 +103,7 @@ namespace Scripts.Hotfix
                     break;
             }
 
-            this.SetBrowserTitle(_ideBrowser, "ide");
+            UIUtil.SetBrowserTitle(_ideBrowser, "ide");
             this.InitBrowserEx(_ideBrowser);
             
             var fontSizeKey = _fontSize == FontSize.Big? "big":
@@ -119,7 +115,7 @@ namespace Scripts.Hotfix
 	        {
 		        IMHelper.Instance.SendHeartBeat = true;
 		        IMHelper.Instance.ClassId = unit.classId;
-		        await _appProxy.GetOnlineStatus(unit.classId, null, null);
+		        await _appProxy.GetOnlineStatus(unit.classId);
 	        }
 	        try
 	        {
@@ -264,6 +260,72 @@ namespace Scripts.Hotfix
             return datas;
         }
         #endregion
+
+        /// <summary>
+        /// Registers the editor page's calls that keep Unity's focus flag and IME position in step
+        /// with the editor.
+        /// </summary>
+        private void InitBrowserEx(EmbeddedBrowser browser)
+        {
+            browser.RegisterFunction("window.EditorFocus", args =>
+            {
+                isIdeFocus = true;
+                Facade.SendNotification("EVT_PYTHON_IDE_FOCUS");
+                _quickInput?.OnEditorFocus();
+            });
+
+            browser.RegisterFunction("window.OnEditorBlur", args =>
+            {
+                isIdeFocus = false;
+            });
+
+            browser.RegisterFunction("window.UpdateEditorCursorPos", args =>
+            {
+                // The page sends a JSON array whose first element is the "x,y" string.
+                JsonData jd = JsonMapper.ToObject(args.AsJSON);
+                UpdateEditorCursorPos(jd[0].ToString());
+            });
+        }
+
+        /// <summary>
+        /// pos is "x,y" as fractions of the web view's size, moved to a centred origin (x=0.5
+        /// gives 0) and turned into screen space for the IME's composition window.
+        /// </summary>
+        private void UpdateEditorCursorPos(string pos)
+        {
+            string[] poss = pos.Split(',');
+            if (poss.Length == 2)
+            {
+                float x = float.Parse(poss[0]);
+                float y = float.Parse(poss[1]);
+                Vector2 po = _ideWebviewCom.LocalToGlobal(new Vector2(
+                    x * _ideWebviewCom.width - _ideWebviewCom.width / 2,
+                    y * _ideWebviewCom.height - _ideWebviewCom.height / 2));
+                Input.compositionCursorPos = po;
+            }
+        }
+
+        /// <summary>
+        /// Asks the editor page for its text; without a browser, or when the call throws, the
+        /// callback gets an empty string.
+        /// </summary>
+        private void GetCodes(Action<string> callback)
+        {
+            try
+            {
+                if (_ideBrowser == null)
+                {
+                    callback?.Invoke(string.Empty);
+                    return;
+                }
+                _ideBrowser.EvaluateJavaScript("GetEditorValue()", codes => callback?.Invoke(codes));
+            }
+            catch (Exception e)
+            {
+                Debug.LogErrorFormat("GetCodes exception {0}", e.ToString());
+                callback?.Invoke(string.Empty);
+            }
+        }
         
         private async FSTask<string> GetEditorString()
         {

@@ -500,6 +500,13 @@ namespace FairyGUI
         public string gameObjectName
         {
             get { return displayObject != null ? displayObject.gameObject.name : null; }
+            set
+            {
+                if (displayObject != null)
+                {
+                    displayObject.gameObject.name = value;
+                }
+            }
         }
 
         /// <summary>True while the object hangs under GRoot.inst.</summary>
@@ -613,6 +620,12 @@ namespace FairyGUI
             {
                 parent.RemoveChild(this);
             }
+        }
+
+        /// <summary>Takes the object off the display tree (out of its parent, wherever that is).</summary>
+        public void RemoveFromStage()
+        {
+            RemoveFromParent();
         }
 
         public virtual void Dispose()

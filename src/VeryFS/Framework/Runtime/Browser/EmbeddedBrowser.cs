@@ -28,11 +28,18 @@ namespace VeryFS.Framework.Runtime
             Transparent = transparent;
         }
 
-        /// <summary>Makes a web view in <paramref name="host"/> and loads <paramref name="url"/>.</summary>
-        public static EmbeddedBrowser Create(string url, GObject host, bool transparent = false, bool keepAlive = false, bool isNews = false)
+        /// <summary>
+        /// Makes a web view in <paramref name="host"/> and loads <paramref name="url"/>; with
+        /// <paramref name="isVisible"/> false the view starts hidden (<see cref="SetVisible"/>).
+        /// </summary>
+        public static EmbeddedBrowser Create(string url, GObject host, bool transparent = false, bool keepAlive = false, bool isNews = false, bool isVisible = true)
         {
             EmbeddedBrowser browser = new EmbeddedBrowser(host, transparent);
             browser.KeepAlive = keepAlive;
+            if (!isVisible)
+            {
+                browser.SetVisible(false);
+            }
             if (!string.IsNullOrEmpty(url))
             {
                 browser.LoadURL(url);
@@ -69,8 +76,8 @@ namespace VeryFS.Framework.Runtime
         /// <summary>Called when a page has loaded.</summary>
         public Action OnPageLoaded;
 
-        /// <summary>Called when a page failed to load, with the error text.</summary>
-        public Action<string> OnPageError;
+        /// <summary>Called when a page failed to load.</summary>
+        public Action OnPageError;
 
         /// <summary>Called when the view is freed.</summary>
         public Action OnBrowserDestroyed;
@@ -201,12 +208,15 @@ namespace VeryFS.Framework.Runtime
 
         // ----- showing -----
 
-        public void SetVisible(bool visible)
+        /// <summary>Shows or hides the view; false when there is no host object to show it in.</summary>
+        public bool SetVisible(bool visible)
         {
-            if (Img != null)
+            if (Img == null)
             {
-                Img.visible = visible;
+                return false;
             }
+            Img.visible = visible;
+            return true;
         }
 
         public void SetVisibleAlpha(float alpha)
