@@ -47,20 +47,8 @@ namespace Scripts.Hotfix
         /// </summary>
         public const string Name = "AppProxy";
 
-        /// <summary>The saved key of the login token (read back at start-up for the auto login).</summary>
-        public const string TokenKey = "LOGINTOKEN";
-
-        /// <summary>The saved key of the same token for the teacher mode.</summary>
-        public const string TeacherModeTokenKey = "TEACHERMODETOKEN";
-
-        /// <summary>The saved key of the user id that the teacher mode logs in as.</summary>
-        public const string TeacherModeUserID = "TEACHERMODEUSERID";
-
         /// <summary>The version key under which a unit's learning info is saved on the server.</summary>
         public const string UnitInfoVersionKey = "unit_info_v2";
-
-        /// <summary>The saved key (and tracking field) of the phone number last logged in with.</summary>
-        public const string LOGINPHONE = "LOGINPHONE";
 
         /// <summary>Sent when a login attempt ends (arguments: succeeded, the hint to show).</summary>
         public const string EVENT_LOGIN_RESULT = "EVENT_LOGIN_RESULT";

@@ -27,16 +27,6 @@ namespace Scripts.Hotfix
     {
         private const string logTag = "[WSClient] [CPP CC] ";
 
-        /// <summary>
-        /// Writes a line to the app log and to the IDE page's console, so the code checker's steps
-        /// can be followed next to the page's own messages.
-        /// </summary>
-        private void LogToWebPage(string message)
-        {
-            UnityEngine.Debug.Log(logTag + message);
-            _ideBrowser?.EvaluateJavaScript("console.log(" + JsonConvert.SerializeObject(logTag + message) + ")", null, false);
-        }
-
         private bool _isCCDebugMode = false;
         private bool _isInCCDebugBreak = false;
 
