@@ -1124,6 +1124,12 @@ namespace Scripts.Hotfix
         // read; each starts at the value that its first reader expects.
 
         // --- user and session ---
+        // PlayerPrefs keys of the saved login (beside "USERID").
+        public const string TokenKey = "LOGINTOKEN";
+        public const string TeacherModeTokenKey = "TEACHER_MODE_TOKEN";
+        public const string TeacherModeUserID = "TEACHER_MODE_USERID";
+        public const string LOGINPHONE = "LOGINPHONE";
+
         /// <summary>The registered AppProxy (null before it is registered).</summary>
         public static AppProxy Instance => VeryFacade.Instance.RetrieveProxy(Name) as AppProxy;
 
