@@ -22,7 +22,7 @@ namespace Scripts.Hotfix
         /// The request is sent with this.UserId, and the userId parameter only appears in the error
         /// log.
         /// </summary>
-        async FSTask<CourseTemplate> IAppProxyClassCenterHandle.ReqeustTemplateConfig(long userId, int subjectId, int templateId)
+        public async FSTask<CourseTemplate> ReqeustTemplateConfig(long userId, int subjectId, int templateId)
         {
             try
             {
@@ -87,7 +87,7 @@ namespace Scripts.Hotfix
             return null;
         }
 
-        async FSTask<UnitItemDetailInfo> IAppProxyClassCenterHandle.RequestUnitDetailConfig(int subjectId, int unitId)
+        public async FSTask<UnitItemDetailInfo> RequestUnitDetailConfig(int subjectId, int unitId)
         {
             try
             {

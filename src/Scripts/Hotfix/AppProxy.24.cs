@@ -80,7 +80,7 @@ namespace Scripts.Hotfix
             catch (Exception ex)
             {
                 Log.Error("[AppProxy] GetSubjectUnit  error:");
-                Facade.SendNotification(WarningMediator.EVT_MISTAKE_SHOW_NET_ERROR);
+                Facade.SendNotification(EventID.EVT_MISTAKE_SHOW_NET_ERROR);
             }
 
             // On error the list is still returned, possibly partial or empty, rather than null.
@@ -132,7 +132,7 @@ namespace Scripts.Hotfix
             }
             catch (Exception ex)
             {
-                Facade.SendNotification(WarningMediator.EVT_MISTAKE_SHOW_NET_ERROR);
+                Facade.SendNotification(EventID.EVT_MISTAKE_SHOW_NET_ERROR);
                 UIModule.CloseModalWait();
                 return;
             }
@@ -214,7 +214,7 @@ namespace Scripts.Hotfix
             }
             catch (Exception e)
             {
-                Facade.SendNotification(WarningMediator.EVT_MISTAKE_SHOW_NET_ERROR);
+                Facade.SendNotification(EventID.EVT_MISTAKE_SHOW_NET_ERROR);
                 // Returning here skips the callback, so callers waiting on it are not resumed
                 // after a failure.
                 return;
@@ -282,7 +282,7 @@ namespace Scripts.Hotfix
             }
             else
             {
-                Facade.SendNotification(WarningMediator.EVT_MISTAKE_SHOW_NET_ERROR);
+                Facade.SendNotification(EventID.EVT_MISTAKE_SHOW_NET_ERROR);
             }
 
         }
@@ -337,7 +337,7 @@ namespace Scripts.Hotfix
             }
             catch (Exception ex)
             {
-                Facade.SendNotification(WarningMediator.EVT_MISTAKE_SHOW_NET_ERROR);
+                Facade.SendNotification(EventID.EVT_MISTAKE_SHOW_NET_ERROR);
                 UIModule.CloseModalWait();
                 return;
             }

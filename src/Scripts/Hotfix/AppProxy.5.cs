@@ -767,9 +767,9 @@ namespace Scripts.Hotfix
 
                 Debug.Log($"[Live Course] Quiz status change. node:{scInfo.courseInfo.parentSourceId} questionStage:{scInfo.courseInfo.questionStage}. status changed {nodeAnswer.status} -> {newStatus}");
 
-                // None and unchanged statuses are ignored, so a repeated broadcast sends no second
-                // event.
-                if (newStatus != LiveCourseQuizStatus.None && newStatus != nodeAnswer.status)
+                // Unstart (what an unknown status reads as) and unchanged statuses are ignored, so a
+                // repeated broadcast sends no second event.
+                if (newStatus != LiveCourseQuizStatus.Unstart && newStatus != nodeAnswer.status)
                 {
                     string eventName = null;
                     bool sendScEvent = true;
