@@ -283,6 +283,9 @@ namespace Scripts.Hotfix
             return ret;
         }
 
+        /// <summary>The subjects whose exam papers are asked for (Scratch and Python, as the paper list shows).</summary>
+        private int[] limitSubjects = { SubjectsDefine.SCRATCH, SubjectsDefine.PYTHON };
+
         private async FSTask GetRecentlyFinishedHomeworkInfo()
         {
             try
