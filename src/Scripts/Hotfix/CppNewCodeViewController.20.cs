@@ -3,13 +3,12 @@ using System.Linq;
 using PureMVC.Interfaces;
 using UnityEngine;
 using VeryFS.Framework;
+using Scripts.Application;
+using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using XUtliPoolLib;
 using FairyGUI;
-using Hetu.Definition;
-using ScratchIDE.Utility;
 using LitJson;
 
 

@@ -44,6 +44,7 @@ namespace Scripts.Hotfix
     {
         DOWNLOAD,
         REALTIME,
+        SIMULATION, // runs on the on-screen board rather than on the device
     }
 
     public enum PythonErrorType
@@ -127,6 +128,8 @@ namespace Scripts.Hotfix
     {
         PreClass,
         PostClass,
+        /// <summary>A pre-class quest that fills the wait before a class (the server names only PRE and POST).</summary>
+        PreClassBuffer,
     }
 
     /// <summary>
@@ -165,6 +168,8 @@ namespace Scripts.Hotfix
         Hide,
         Normal,
         QuickLowAge,
+        /// <summary>The input box has a screen of its own (the code area keeps its full size).</summary>
+        InputScreen,
     }
 
     public enum RefBusinessOpenType

@@ -40,7 +40,7 @@ namespace Dravilix.Morton3D.Player
             Action<string> failCallback = null, string fileName = "");
 
         FSTask<byte[]> DownloadFile(string fileName);
-        FSTask<DramenixHomework> RequestHomework(int homeworkId);
+        FSTask<MortonHomework> RequestHomework(int homeworkId);
 
         FSTask<bool> CommitHomework(int homeworkId, string answer, string questionType, JsonData customInfo,
             int questionId, int chaptedId);
