@@ -14,7 +14,32 @@ namespace Dravilix.Morton3D.Player
             errorReg = 0,
             notErrorReg = 1,
             None = 2,
+            // The kinds below go out by name (AnswerBuildParam.Builder.SetRunErrorType), so their
+            // numbers carry no meaning.
+            errorRegBefore,     // a rule check before the run failed
+            errorRegAfter,      // a rule check after the run failed
+            notErrorCpp,        // a C++ run passed the after-run check
+            pythonError,        // the runtime itself failed
+            Code,               // the code raised the error
+            UA,                 // the error came from outside the code
+            RuntimeError,       // a board run failed
+            RegexBeforePlayError, // a board rule check before play failed
+            ParseCppError,      // the C++ code did not parse
         }
+
+        /// <summary>
+        /// Save kinds of a hardware answer, sent as save_type. The server's numbers for these are
+        /// not known here: the members keep their declaration order.
+        /// </summary>
+        public enum SaveType
+        {
+            Save,
+            Snapshot,
+            Manual,
+        }
+
+        /// <summary>The name of the event type a C++ save commits with unless told otherwise.</summary>
+        public const string Cpp_Save = nameof(EventType.Save);
 
         public enum EventType
         {
@@ -43,6 +68,21 @@ namespace Dravilix.Morton3D.Player
             ChapterPause = 22,  // a chapter left before its end
             EndExam = 23,       // an exam ended after its result was shown
             Exit = 24,          // an exam left before its result
+            // Commit kinds of the code IDEs: they only travel with an answer, never by number.
+            Save,
+            SaveAndExit,
+            UserSave,
+            Submit,
+            SubmitAnswer,
+            EditCourse,
+            Back,
+            Finish,
+            TrackOJ,
+            STATIC_COMMIT,
+            CppQuestionFinished,
+            Running,
+            ProgramReady,
+            FreeTry,
         }
 
         public enum MortonObjectType
@@ -91,7 +131,8 @@ namespace Dravilix.Morton3D.Player
             // The later end kinds go out as "end" too, told apart by eventData.state.
             if (eventType == EventType.TemporaryEnd || eventType == EventType.ForceEnd ||
                 eventType == EventType.ChapterEnd || eventType == EventType.ChapterPause ||
-                eventType == EventType.EndExam || eventType == EventType.Exit)
+                eventType == EventType.EndExam || eventType == EventType.Exit ||
+                eventType == EventType.Finish)
             {
                 return "end";
             }
@@ -244,13 +285,13 @@ namespace Dravilix.Morton3D.Player
             }
             
             // A state the caller supplied always wins. Otherwise End, QuestionEnd, ForceEnd,
-            // ChapterEnd and EndExam get 1, Quit, ChapterPause and Exit 0, AutoSave 2 and
+            // ChapterEnd, EndExam and Finish (an exam board answered to its end) get 1, Quit, ChapterPause and Exit 0, AutoSave 2 and
             // SnapShot and TemporaryEnd 3. Other types get no state.
             if (jsonObject["eventData"].ContainsKey("state") == false)
             {
                 if (eventType == EventType.End || eventType == EventType.QuestionEnd ||
                     eventType == EventType.ForceEnd || eventType == EventType.ChapterEnd ||
-                    eventType == EventType.EndExam)
+                    eventType == EventType.EndExam || eventType == EventType.Finish)
                 {
                     jsonObject["eventData"]["state"] = 1;
                 }
