@@ -260,7 +260,7 @@ namespace Scripts.Hotfix
             // This call passes an explicit timeout of 5, while most calls here use the request
             // helper's default.
             var jsonresult = await HttpRequest.Instance.SendRequest(
-                path, null, "GET", true, timeOut: 5);
+                path, null, "GET", true, timeout: 5);
             CommonResultHandler(jsonresult, path);
         }
 
@@ -288,7 +288,7 @@ namespace Scripts.Hotfix
 
             // The outfit list gets a longer explicit timeout of 8 than the shelf query.
             var jsonresult = await HttpRequest.Instance.SendRequest(
-                path, null, "GET", true, timeOut: 8);
+                path, null, "GET", true, timeout: 8);
             CommonResultHandler(jsonresult, path);
         }
     }

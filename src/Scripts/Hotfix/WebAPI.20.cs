@@ -75,7 +75,7 @@ namespace Scripts.Hotfix
                 }
             }
 
-            var response = await HttpRequest.Instance.SendRequest(url, requestParams, "POST", noWait, showRetry: showRetry, timeOut: timeOut);
+            var response = await HttpRequest.Instance.SendRequest(url, requestParams, "POST", noWait, showRetry: showRetry, timeout: timeOut);
             CommonResultHandler(response, url);
             RecordDelay?.Invoke((long)((Time.time - requestTime) * 1000));
             return submissionId;
@@ -143,7 +143,7 @@ namespace Scripts.Hotfix
         {
             string url = isNewOJJudge ? $"{strHost}/online-judge-service/self/htoj/v1/async/judgeResult?sessionKey={sessionKey}" : $"{strHost}/online-judge-service/self/oj/v1/async/judgeResult?sessionKey={sessionKey}";
             float requestTime = Time.time;
-            var response = await HttpRequest.Instance.SendRequest(url, null, "GET", noWait, showRetry: showRetry, timeOut: timeOut);
+            var response = await HttpRequest.Instance.SendRequest(url, null, "GET", noWait, showRetry: showRetry, timeout: timeOut);
             CommonResultHandlerEx(response, url);
             RecordDelay?.Invoke((long)((Time.time - requestTime) * 1000));
         }
@@ -152,7 +152,7 @@ namespace Scripts.Hotfix
         {
             string url = isNewOJJudge ? $"{strHost}/online-judge-service/self/htoj/v1/async/runCodeResult?sessionKey={sessionKey}" : $"{strHost}/online-judge-service/self/oj/v1/async/runCodeResult?sessionKey={sessionKey}";
             float requestTime = Time.time;
-            var response = await HttpRequest.Instance.SendRequest(url, null, "GET", noWait, showRetry: showRetry, timeOut: timeOut);
+            var response = await HttpRequest.Instance.SendRequest(url, null, "GET", noWait, showRetry: showRetry, timeout: timeOut);
             CommonResultHandlerEx(response, url);
             RecordDelay?.Invoke((long)((Time.time - requestTime) * 1000));
         }

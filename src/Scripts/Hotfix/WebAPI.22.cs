@@ -5,6 +5,7 @@ using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities.Async;
+using VeryFS.Utilities.Network;
 
 namespace Scripts.Hotfix
 {

@@ -109,18 +109,23 @@ namespace VeryFS.Framework.App
 
         /// <summary>
         /// Sends a request with a JSON body; completes with the response text (null if no answer
-        /// came). <paramref name="timeout"/> is in seconds (-1: none).
+        /// came). <paramref name="timeout"/> is in seconds (-1: none); with
+        /// <paramref name="showRetry"/> a failed request offers to be sent again, and
+        /// <paramref name="type"/> is the kind of message box a failure shows.
+        /// <paramref name="requireToken"/>, <paramref name="reqOnErr"/> and <paramref name="down"/>
+        /// are the callers' hints for the server's gateway; the requests here are sent the same
+        /// way with or without them.
         /// </summary>
-        public FSTask<string> SendRequest(string url, JsonData body = null, string method = "GET", bool noWait = false, string contentType = DefaultContentType, bool retry = false, int timeout = -1, MsgBoxType msgBoxType = MsgBoxType.Warring, bool ignoreResultCheck = false)
+        public FSTask<string> SendRequest(string url, JsonData body = null, string method = "GET", bool noWait = false, string contentType = DefaultContentType, bool showRetry = false, int timeout = -1, MsgBoxType type = MsgBoxType.Warring, bool ignoreResultCheck = false, bool requireToken = false, bool reqOnErr = false, bool down = false)
         {
-            return SendTextAsync(url, GetUploadBytes(url, body), method, noWait, contentType, retry, timeout, msgBoxType, null);
+            return SendTextAsync(url, GetUploadBytes(url, body), method, noWait, contentType, showRetry, timeout, type, null);
         }
 
         /// <summary>As the JSON overload, with a body given as text.</summary>
-        public FSTask<string> SendRequest(string url, string body, string method = "GET", bool noWait = false, string contentType = DefaultContentType, bool retry = false, int timeout = -1, MsgBoxType msgBoxType = MsgBoxType.Warring, bool ignoreResultCheck = false)
+        public FSTask<string> SendRequest(string url, string body, string method = "GET", bool noWait = false, string contentType = DefaultContentType, bool showRetry = false, int timeout = -1, MsgBoxType type = MsgBoxType.Warring, bool ignoreResultCheck = false, bool requireToken = false, bool reqOnErr = false, bool down = false)
         {
             byte[] upload = body != null ? new UTF8Encoding(false).GetBytes(body) : null;
-            return SendTextAsync(url, upload, method, noWait, contentType, retry, timeout, msgBoxType, null);
+            return SendTextAsync(url, upload, method, noWait, contentType, showRetry, timeout, type, null);
         }
 
         /// <summary>As <see cref="SendRequest(string, JsonData, string, bool, string, bool, int, MsgBoxType, bool)"/>, with extra headers.</summary>
