@@ -52,7 +52,7 @@ namespace Scripts.Hotfix
                 {
                     Debug.LogWarningFormat("lmorgan--- send {2} to {3} has error code {0} with msg {1}", errorCode, errorMsg, learningEventData, url);
                     var headers = data.request.GetResponseHeaders();
-                    string headerJson = headers != null ? JsonExtension.ToJsonString(headers) : null;
+                    string headerJson = headers != null ? JsonDataExtension.ToJsonString(headers) : null;
                     Debug.LogWarningFormat("lmorgan--- with response header is {0}", headerJson ?? "no response header");
                 }
                 else
@@ -105,7 +105,7 @@ namespace Scripts.Hotfix
                 {
                     Debug.LogWarningFormat("lmorgan--- send {2} to {3} has error code {0} with msg {1}", errorCode, errorMsg, learningEventData, url);
                     var headers = data.request.GetResponseHeaders();
-                    string headerJson = headers != null ? JsonExtension.ToJsonString(headers) : null;
+                    string headerJson = headers != null ? JsonDataExtension.ToJsonString(headers) : null;
                     Debug.LogWarningFormat("lmorgan--- with response header is {0}", headerJson ?? "no response header");
                 }
                 else

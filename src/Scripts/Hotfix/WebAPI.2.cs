@@ -480,7 +480,7 @@ namespace Scripts.Hotfix
                 // the default response code.
                 return new WebAPIErrorData()
                 {
-                    message = exception.Message
+                    error = exception.Message
                 };
             }
         }

@@ -208,18 +208,22 @@ namespace VeryFS.Framework.App
             return data;
         }
 
-        /// <summary>Starts a request and calls <paramref name="callback"/> when it ends.</summary>
-        public RequestData PostRequest(string url, Action<RequestData> callback, byte[] upload = null, string method = "POST")
+        /// <summary>
+        /// Starts a request and calls <paramref name="callback"/> when it ends (<paramref name="timeout"/>
+        /// in seconds, -1: none). The callback form shows no message box, so
+        /// <paramref name="showRetry"/> offers nothing here: the callback sees the failure.
+        /// </summary>
+        public RequestData PostRequest(string url, Action<RequestData> callback, byte[] upload = null, string method = "POST", string contentType = DefaultContentType, bool showRetry = false, int timeout = -1)
         {
-            RequestData data = new RequestData(url, method, upload, DefaultContentType, -1);
+            RequestData data = new RequestData(url, method, upload, contentType, timeout);
             SendThenCall(data, callback);
             return data;
         }
 
         /// <summary>Starts a request with a JSON body and calls <paramref name="callback"/> when it ends.</summary>
-        public RequestData PostRequest(string url, Action<RequestData> callback, JsonData upload, string method = "POST")
+        public RequestData PostRequest(string url, Action<RequestData> callback, JsonData upload, string method = "POST", string contentType = DefaultContentType, bool showRetry = false, int timeout = -1)
         {
-            return PostRequest(url, callback, GetUploadBytes(url, upload), method);
+            return PostRequest(url, callback, GetUploadBytes(url, upload), method, contentType, showRetry, timeout);
         }
 
         private async void SendThenCall(RequestData data, Action<RequestData> callback)
