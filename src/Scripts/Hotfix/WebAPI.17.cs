@@ -63,6 +63,24 @@ namespace Scripts.Hotfix
         }
 
         /// <summary>
+        /// The IDEs' name for <see cref="UpdatePythonCppHistoryTip"/>: asks for tips on a run error
+        /// of the code; they come back as EVT_PYTHON_AND_CPP_RUN_ERROR_TIP_BACK with the reqId.
+        /// </summary>
+        public FSTask SendCppPythonRunError(string userAnswerTxt, string answerUrl, string reqId, string errorMsg)
+        {
+            return UpdatePythonCppHistoryTip(userAnswerTxt, answerUrl, reqId, errorMsg);
+        }
+
+        /// <summary>
+        /// The IDEs' name for <see cref="PythonCodeToFlowChart"/>: sends the code to be compared
+        /// with the answer at answerUrl (when a question is skipped).
+        /// </summary>
+        public FSTask SendCppPythonAnswerTxtCompare(string userAnswerTxt, string answerUrl)
+        {
+            return PythonCodeToFlowChart(userAnswerTxt, answerUrl);
+        }
+
+        /// <summary>
         /// Python代码转成伪代码图片
         /// </summary>
         public async FSTask PythonCodeToFlowChart(string userAnswerTxt, string answerUrl)

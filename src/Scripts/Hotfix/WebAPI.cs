@@ -163,6 +163,47 @@ namespace Scripts.Hotfix
                 return "https://api.testing.eduapp.example" ;
             }
         }
+        /// <summary>
+        /// Base of the mistakes-book service, with its closing '/': callers append paths such as
+        /// "API30/api/stu/mistake/list". It is the gateway of <see cref="Scripts.Application.Models.GlobalSettings"/>.
+        /// </summary>
+        public static string VASQK_HOST
+        {
+            get { return Scripts.Application.Models.GlobalSettings.HttpGatewayUrl.TrimEnd('/') + "/"; }
+        }
+
+        /// <summary>
+        /// Base of the reading-quest service, without a closing '/': callers append
+        /// DataDefine.v3 and the path. It is the gateway of the settings.
+        /// </summary>
+        public static string hetu_host
+        {
+            get { return Scripts.Application.Models.GlobalSettings.HttpGatewayUrl.TrimEnd('/'); }
+        }
+
+        /// <summary>
+        /// Base of the live-question middle service, with its closing '/' (callers append
+        /// "live-question/..."). It is the gateway of the settings.
+        /// </summary>
+        public string middleHost
+        {
+            get { return Scripts.Application.Models.GlobalSettings.HttpGatewayUrl.TrimEnd('/') + "/"; }
+        }
+
+        /// <summary>
+        /// Course categories that the mistakes book asks the server about (sent as ccid/ccId).
+        /// The server's numbers for them are not known here: the members keep their declaration
+        /// order.
+        /// </summary>
+        public enum CourseCategoryType
+        {
+            Morton,
+            ExamPaper,
+        }
+
+        /// <summary>The category of the course being learnt (the mistakes book picks its exam-paper variant by it).</summary>
+        public CourseCategoryType CurrentCourseCategoryType { get; set; }
+
         public string CrmHost
         {
             get
