@@ -36,6 +36,7 @@ namespace Dravilix.Morton3D.Player
             Save,
             Snapshot,
             Manual,
+            CommitState,    // the C++ IDE's save of the commit state
         }
 
         /// <summary>The name of the event type a C++ save commits with unless told otherwise.</summary>
