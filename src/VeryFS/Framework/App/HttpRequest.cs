@@ -109,18 +109,23 @@ namespace VeryFS.Framework.App
 
         /// <summary>
         /// Sends a request with a JSON body; completes with the response text (null if no answer
-        /// came). <paramref name="timeout"/> is in seconds (-1: none).
+        /// came). <paramref name="timeout"/> is in seconds (-1: none); with
+        /// <paramref name="showRetry"/> a failed request offers to be sent again, and
+        /// <paramref name="type"/> is the kind of message box a failure shows.
+        /// <paramref name="requireToken"/>, <paramref name="reqOnErr"/> and <paramref name="down"/>
+        /// are the callers' hints for the server's gateway; the requests here are sent the same
+        /// way with or without them.
         /// </summary>
-        public FSTask<string> SendRequest(string url, JsonData body = null, string method = "GET", bool noWait = false, string contentType = DefaultContentType, bool retry = false, int timeout = -1, MsgBoxType msgBoxType = MsgBoxType.Warring, bool ignoreResultCheck = false)
+        public FSTask<string> SendRequest(string url, JsonData body = null, string method = "GET", bool noWait = false, string contentType = DefaultContentType, bool showRetry = false, int timeout = -1, MsgBoxType type = MsgBoxType.Warring, bool ignoreResultCheck = false, bool requireToken = false, bool reqOnErr = false, bool down = false)
         {
-            return SendTextAsync(url, GetUploadBytes(url, body), method, noWait, contentType, retry, timeout, msgBoxType, null);
+            return SendTextAsync(url, GetUploadBytes(url, body), method, noWait, contentType, showRetry, timeout, type, null);
         }
 
         /// <summary>As the JSON overload, with a body given as text.</summary>
-        public FSTask<string> SendRequest(string url, string body, string method = "GET", bool noWait = false, string contentType = DefaultContentType, bool retry = false, int timeout = -1, MsgBoxType msgBoxType = MsgBoxType.Warring, bool ignoreResultCheck = false)
+        public FSTask<string> SendRequest(string url, string body, string method = "GET", bool noWait = false, string contentType = DefaultContentType, bool showRetry = false, int timeout = -1, MsgBoxType type = MsgBoxType.Warring, bool ignoreResultCheck = false, bool requireToken = false, bool reqOnErr = false, bool down = false)
         {
             byte[] upload = body != null ? new UTF8Encoding(false).GetBytes(body) : null;
-            return SendTextAsync(url, upload, method, noWait, contentType, retry, timeout, msgBoxType, null);
+            return SendTextAsync(url, upload, method, noWait, contentType, showRetry, timeout, type, null);
         }
 
         /// <summary>As <see cref="SendRequest(string, JsonData, string, bool, string, bool, int, MsgBoxType, bool)"/>, with extra headers.</summary>
@@ -203,18 +208,22 @@ namespace VeryFS.Framework.App
             return data;
         }
 
-        /// <summary>Starts a request and calls <paramref name="callback"/> when it ends.</summary>
-        public RequestData PostRequest(string url, Action<RequestData> callback, byte[] upload = null, string method = "POST")
+        /// <summary>
+        /// Starts a request and calls <paramref name="callback"/> when it ends (<paramref name="timeout"/>
+        /// in seconds, -1: none). The callback form shows no message box, so
+        /// <paramref name="showRetry"/> offers nothing here: the callback sees the failure.
+        /// </summary>
+        public RequestData PostRequest(string url, Action<RequestData> callback, byte[] upload = null, string method = "POST", string contentType = DefaultContentType, bool showRetry = false, int timeout = -1)
         {
-            RequestData data = new RequestData(url, method, upload, DefaultContentType, -1);
+            RequestData data = new RequestData(url, method, upload, contentType, timeout);
             SendThenCall(data, callback);
             return data;
         }
 
         /// <summary>Starts a request with a JSON body and calls <paramref name="callback"/> when it ends.</summary>
-        public RequestData PostRequest(string url, Action<RequestData> callback, JsonData upload, string method = "POST")
+        public RequestData PostRequest(string url, Action<RequestData> callback, JsonData upload, string method = "POST", string contentType = DefaultContentType, bool showRetry = false, int timeout = -1)
         {
-            return PostRequest(url, callback, GetUploadBytes(url, upload), method);
+            return PostRequest(url, callback, GetUploadBytes(url, upload), method, contentType, showRetry, timeout);
         }
 
         private async void SendThenCall(RequestData data, Action<RequestData> callback)
