@@ -374,7 +374,7 @@ namespace Scripts.Hotfix
                     {
                         // The shared WebAPI instance's errorCode and requestedData are read right
                         // after each await, before the next request reuses them.
-                        await webapi.RequestCourseUnitList(userId, subjectId, templateId, courseLevel.levelId);
+                        await webapi.RequestCourseUnitList(userId, subjectId, templateId, courseLevel.id);
                         if (webapi.errorCode == 0)
                         {
                             var levelUnitsData = webapi.requestedData["data"];

@@ -234,6 +234,9 @@ namespace Scripts.Hotfix
         /// Drops the per-course URL lists and the student intro data, then clears CourseData.
         /// Calling it again after CourseData is null does nothing.
         /// </summary>
+        /// <summary>The download urls of the live course's units, by unit id.</summary>
+        public Dictionary<int, UnitUrlData> UnitUrls = new Dictionary<int, UnitUrlData>();
+
         public void DisposeMortonLiveCourseData()
         {
             if (CourseData != null)
