@@ -25,6 +25,12 @@ namespace Scripts.Hotfix
 {
     public partial class AppProxy : VeryProxy, IAppProxyClassCenterHandle
     {
+        /// <summary>The class whose live lessons are asked for; 0 until known (then the current live class's).</summary>
+        public int ClassId;
+
+        /// <summary>The timer that polls for the live question (null while none runs).</summary>
+        private FairyGUI.TimerCallback LastPollingQuestionTimer;
+
         public string _getLiveTypeTrackName(LiveClassInfo _info)
         {
 

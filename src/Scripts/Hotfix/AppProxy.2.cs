@@ -411,25 +411,25 @@ namespace Scripts.Hotfix
             int unitId = -1;
             int templateId = oneSubject.defaultTemplateId;
             // CHUZHONG_PYTHON always uses template 0 unless an explicit positive tId overrides it.
-            if (oneSubject.subject == SubjectDefine.SUBJECT_CHUZHONG_PYTHON)
+            if (oneSubject.id == SubjectDefine.SUBJECT_CHUZHONG_PYTHON)
                 templateId = 0;
             if (tId > 0) templateId = tId;
 
-            subjectData = _courseData.GetSubject(oneSubject.subject);
+            subjectData = _courseData.GetSubject(oneSubject.id);
             // An existing subject is reused. A missing template gets default config, and an
             // existing one has its last-learn time refreshed to now.
             if (subjectData == null)
-                subjectData = new SubjectData(oneSubject.subject);
+                subjectData = new SubjectData(oneSubject.id);
             else if (subjectData.GetTemplate(templateId) == null)
-                subjectData.AddTemplate(CourseTemplate.GetDefaultCourseTemplateConfig(oneSubject.subject, templateId));
+                subjectData.AddTemplate(CourseTemplate.GetDefaultCourseTemplateConfig(oneSubject.id, templateId));
             else
                 subjectData.GetTemplate(templateId).RecordLearningProgress.LastLearnTime = DateTime.Now.Ticks;
-            if (oneSubject.subject == SubjectDefine.SUBJECT_CHUZHONG_PYTHON)
+            if (oneSubject.id == SubjectDefine.SUBJECT_CHUZHONG_PYTHON)
             {
                 var protoResponse = await Skynet.Send<ChapterEnterInfo>(RedisDb.MortonDB, QueryChapterEnterInfo.DbCmd,
                     new QueryChapterEnterInfo()
                     {
-                        SubjectId = oneSubject.subject,
+                        SubjectId = oneSubject.id,
                         ChapterId = lId != 1 ? (1011 + lId - 1) : 1,
                     });
                 var defaultChapter = new MortonUnitChapter(protoResponse.Chapters[0]);
@@ -443,14 +443,14 @@ namespace Scripts.Hotfix
             }
             else
             {
-                courseLevels = await GetCourseLevelList(oneSubject.subject, templateId);
+                courseLevels = await GetCourseLevelList(oneSubject.id, templateId);
                 // With no explicit level the subject's defaultLevelIndex is used. An unknown lId
                 // falls back to the first level.
                 courseLevel = lId > 0 ? courseLevels.Find(x => x.id == lId) : courseLevels[oneSubject.defaultLevelIndex];
                 if (courseLevel == null) courseLevel = courseLevels[0];
                 levelId = courseLevel.id;
 
-                courseUnitItems = await GetCourseUnitList(0, oneSubject.subject, templateId, levelId);
+                courseUnitItems = await GetCourseUnitList(0, oneSubject.id, templateId, levelId);
                 // Throws if the level has no units, because the first unit is taken as the
                 // default.
                 courseUnitItem = courseUnitItems[0];
