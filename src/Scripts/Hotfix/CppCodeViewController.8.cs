@@ -1117,7 +1117,7 @@ namespace Scripts.Hotfix
                 var questionId = learningProxy.CurQuestionId;
 
                 // 1. 位图缓存未开启，需要再截一张图发送作品服务；开启了就拿服务端返回的作品url
-                if (!((CppCodeCommonInfo)cppCommonInfo).isScreenShotOpen)
+                if (!((CPPCommonInfo)cppCommonInfo).isScreenShotOpen)
                 {
                     HotLog.Info("take screenshot start");
 
@@ -1146,7 +1146,7 @@ namespace Scripts.Hotfix
                 }
 
                 // 3. 上传作品到服务端
-                ScratchWorkInfo.Brand brand = ((CppCodeCommonInfo)cppCommonInfo).brandInfo?.SetCoverUrl(ogProfileTaskProxy.uploadedUrl).SetThumbnails(ogProfileTaskProxy.uploadedUrls);
+                ScratchWorkInfo.Brand brand = ((CPPCommonInfo)cppCommonInfo).brandInfo?.SetCoverUrl(ogProfileTaskProxy.uploadedUrl).SetThumbnails(ogProfileTaskProxy.uploadedUrls);
                 WorksUploader worksUploader = new(WorksType.QUESTION, chapterId, questionId, brand, isLookBack: isDebugMode);
                 var vsBrandResult = await worksUploader.StartUploadClick();
                 // Failure is only announced as a message; the work id and title are set only on
@@ -1234,7 +1234,7 @@ namespace Scripts.Hotfix
                     _courseProxy.LearningProxy.StopCodeCheckTime();
                     _isHomeworkSaved = true;
                     if (HasEssayTips)
-                        ((CppCodeCommonInfo)cppCommonInfo).templateCode = studentCodeRetract;
+                        ((CPPCommonInfo)cppCommonInfo).templateCode = studentCodeRetract;
 
                     if (cppCommonInfo.ideType == PythonSoftIdeType.SOFT || cppCommonInfo.ideType == PythonSoftIdeType.OJ)
                     {
