@@ -21,6 +21,15 @@ namespace Scripts.Hotfix
     public partial class CppCodeViewController : ScratchMortonViewController, ICodeIdeViewController
     {
         private const float JS_FILE_SET_TIMEOUT = 20f;
+
+        /// <summary>
+        /// Hides the network wait shown while the project is fetched from the server (the modal
+        /// wait that running a preview shows), once the code is loaded or loading has failed.
+        /// </summary>
+        private void HideNetLoader()
+        {
+            UIModule.CloseModalWait();
+        }
         private const float JS_VALUE_READ_TIMEOUT = 10f;
         private const string H5DisplayRuleByDelay = "BY_DELAY";
         private const string H5DisplayRuleByErrorCount = "BY_ERROR_COUNT";
