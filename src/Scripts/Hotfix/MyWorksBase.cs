@@ -6,6 +6,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using VeryFS.Utilities;
+using VeryFS.Utilities.Async;
 using SensorsAnalyticsSDK;
 
 namespace Scripts.Hotfix
@@ -250,7 +251,7 @@ namespace Scripts.Hotfix
             // appears only the first time.
             if (data.score < 5)
             {
-                com.GetController("isNew").SetSelectedIndex(data.correctedStatus == MyWorkCorrectedStatus.Waiting ? 2 : 0);
+                com.GetController("isNew").SetSelectedIndex(data.correctedStatus == CorrectedStatus.WaitCorrected ? 2 : 0);
             }
             else
             {

@@ -75,6 +75,15 @@ namespace VeryFS.Framework.App
         /// <summary>The background image of the class centre (empty: the view's own).</summary>
         public static string ClassCenterBackgroundUrl { get; set; } = string.Empty;
 
+        /// <summary>The background image of the login screen (empty: the view's own).</summary>
+        public static string LoginBackgroundUrl { get; set; } = string.Empty;
+
+        /// <summary>The background image of the login screen of the universal look (empty: the view's own).</summary>
+        public static string UniversalLoginBackgroundUrl { get; set; } = string.Empty;
+
+        /// <summary>The background image of the main screen (empty: the view's own).</summary>
+        public static string MainBackgroundUrl { get; set; } = string.Empty;
+
         /// <summary>One frame: delivers queued notifications, then calls <see cref="onUpdate"/>.</summary>
         public static void Update()
         {
@@ -163,6 +172,18 @@ namespace VeryFS.Framework.App
         public static string GetClassCenterBackgroundUrl()
         {
             return ClassCenterBackgroundUrl;
+        }
+
+        /// <summary>The background image of the login screen, of the universal look or the classic one.</summary>
+        public static string GetLoginBackgroundUrl(bool universal)
+        {
+            return universal ? UniversalLoginBackgroundUrl : LoginBackgroundUrl;
+        }
+
+        /// <summary>The background image of the main screen.</summary>
+        public static string GetMainBackgroundUrl()
+        {
+            return MainBackgroundUrl;
         }
 
         /// <summary>
