@@ -268,15 +268,15 @@ namespace Scripts.Hotfix
 
             // These three types are handled whatever the status, after the status-specific
             // handling above.
-            if (msgBody.msgType == (int) CustomMsgType.OfflineClassCmdMsg)
+            if (msgBody.msgType == (int) CustomMsgType.OfflineClassCmd)
             {
                 HandleOfflineClassCmdMsg(message);
             }
-            else if (msgBody.msgType == (int) CustomMsgType.DistributeQuestionMsg)
+            else if (msgBody.msgType == (int) CustomMsgType.OfflineCalss_DistributeQuestion)
             {
                 HandleDistributeQuestionMsg(message);
             }
-            else if (msgBody.msgType == (int)CustomMsgType.OfflineClassJumpToNodeMsg)
+            else if (msgBody.msgType == (int)CustomMsgType.OfflineClass_JumpToNode)
             {
                 HandleOfflineClassJumpToNodeMsg(message);
             }
