@@ -764,7 +764,7 @@ namespace Scripts.Hotfix
                 if (scrollToIndex > -1)
                 {
                     _followScroll = followScroll;
-                    _mainList.ScrollToView(scrollToIndex, anim: false, setFirst: true);
+                    _mainList.ScrollToView(scrollToIndex, ani: false, setFirst: true);
                 }
                 UpdateArrowButtonVisible();
             }
@@ -1295,11 +1295,11 @@ namespace Scripts.Hotfix
                 float delta = evt.mouseWheelDelta / Stage.devicePixelRatio;
                 if (delta < 0)
                 {
-                    _listCom.scrollPane.ScrollUp(0.3f);
+                    _listCom.scrollPane.ScrollUp(0.3f, true);
                 }
                 else
                 {
-                    _listCom.scrollPane.ScrollDown(0.3f);
+                    _listCom.scrollPane.ScrollDown(0.3f, true);
                 }
             }
             private void OnUnitItemRemovedFromStage(EventContext eventContext)
@@ -1930,7 +1930,7 @@ namespace Scripts.Hotfix
                     {
                         _listCom.ScrollToView(scrollToIndex - 2);
                     }
-                    _listCom.ScrollToView(scrollToIndex, anim: true, setFirst: true);
+                    _listCom.ScrollToView(scrollToIndex, ani: true, setFirst: true);
                 }
 
                 if(!_scrolling)
@@ -1968,7 +1968,7 @@ namespace Scripts.Hotfix
                             _listCom.scrollPane.SetPosY(0, false);
                         }
 
-                        _listCom.ScrollToView(scrollToIndex, anim: anim, setFirst: false);
+                        _listCom.ScrollToView(scrollToIndex, ani: anim, setFirst: false);
                         int childIndex = _listCom.ItemIndexToChildIndex(scrollToIndex);
                         GObject child = null;
                         try
@@ -2243,7 +2243,7 @@ namespace Scripts.Hotfix
                 if (index >= 0)
                 {
                     _followScroll = followScroll;
-                    _listCom.ScrollToView(index, anim: true, setFirst: true);
+                    _listCom.ScrollToView(index, ani: true, setFirst: true);
                 }
             }
 

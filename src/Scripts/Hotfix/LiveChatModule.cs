@@ -7,7 +7,7 @@ using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Utility;
 using UnityEngine;
 using SensorsAnalytics;
-using static Common;
+using Common;
 using Debug = UnityEngine.Debug;
 
 namespace Scripts.Hotfix
@@ -164,7 +164,7 @@ namespace Scripts.Hotfix
         /// </summary>
         public void Register()
         {
-            _appProxy = _facade.RetrieveProxy(AppProxy.ProxyName) as AppProxy;
+            _appProxy = _facade.RetrieveProxy(AppProxy.Name) as AppProxy;
 
             _oldCaretSize = UIConfig.inputCaretSize;
             UIConfig.inputCaretSize = 3;
@@ -541,7 +541,7 @@ namespace Scripts.Hotfix
                                   isForceStudy: false, 
                                   isSmollClassInviteUplink: true);
 
-                var param = (VeryFacade.Instance.RetrieveProxy(AppProxy.ProxyName) as AppProxy).BuildLiveTrackProperties();
+                var param = (VeryFacade.Instance.RetrieveProxy(AppProxy.Name) as AppProxy).BuildLiveTrackProperties();
                 param["message_type"] = "text";
                 SensorsDataAPI.Track("coding_live_message", param);
             }
@@ -641,7 +641,7 @@ namespace Scripts.Hotfix
                                        isForceStudy: false, 
                                        isSmollClassInviteUplink: true);
 
-            var param = (VeryFacade.Instance.RetrieveProxy(AppProxy.ProxyName) as AppProxy).BuildLiveTrackProperties();
+            var param = (VeryFacade.Instance.RetrieveProxy(AppProxy.Name) as AppProxy).BuildLiveTrackProperties();
             param["message_type"] = "image";
             SensorsDataAPI.Track("coding_live_message", param);
         }

@@ -22,12 +22,12 @@ namespace Scripts.Hotfix
 
         private static readonly string[] notificationInterests = new[]
         {
-            UI.ON_HIDE_TOPBAR,
-            UI.ON_TOOLBAR_MENU_ACTION,
-            UI.ON_TOOLBAR_MENU_CREATED,
-            UI.ON_ATTACH_RIGHTBARITEM,
-            UI.ON_DETACH_RIGHTBARITEM,
-            UI.ON_VIDEOWINDOW_SHOW,
+            CreationEvent.ON_HIDE_TOPBAR,
+            CreationEvent.ON_TOOLBAR_MENU_ACTION,
+            CreationEvent.ON_TOOLBAR_MENU_CREATED,
+            CreationEvent.ON_ATTACH_RIGHTBARITEM,
+            CreationEvent.ON_DETACH_RIGHTBARITEM,
+            CreationEvent.ON_VIDEOWINDOW_SHOW,
         };
 
         private PopupWindow Window => ViewComponent as PopupWindow;
@@ -75,8 +75,8 @@ namespace Scripts.Hotfix
             rightMenuList.ResizeToFit();
             // Registering marks the end of loading: the loading popup is hidden and the top bar
             // starts out hidden.
-            VeryFacade.Instance.SendNotification(Core.TECH_KEY_ENTER);
-            VeryFacade.Instance.SendNotification(Core.EVT_HIDE_POPUP_LOADING);
+            VeryFacade.Instance.SendNotification(HotEvents.TECH_KEY_ENTER);
+            VeryFacade.Instance.SendNotification(HotEvents.EVT_HIDE_POPUP_LOADING);
             topBarCtrl.SetSelectedPage("hide");
         }
 
@@ -94,23 +94,23 @@ namespace Scripts.Hotfix
 
             switch (notification.Name)
             {
-                case UI.ON_ATTACH_RIGHTBARITEM:
+                case CreationEvent.ON_ATTACH_RIGHTBARITEM:
                     // Attached items go in front of the quit button, and the list is resized to
                     // match.
                     rightMenuList.AddChildAt((GObject)notification.Body, 0);
                     rightMenuList.ResizeToFit();
                     break;
-                case UI.ON_DETACH_RIGHTBARITEM:
+                case CreationEvent.ON_DETACH_RIGHTBARITEM:
                     rightMenuList.ResizeToFit();
                     break;
-                case UI.ON_HIDE_TOPBAR:
+                case CreationEvent.ON_HIDE_TOPBAR:
                     bool hide = (bool)notification.Body;
                     topBarCtrl.SetSelectedPage(hide ? "hide" : "show");
                     break;
-                case UI.ON_VIDEOWINDOW_SHOW:
+                case CreationEvent.ON_VIDEOWINDOW_SHOW:
                     ResetLayer((Window)notification.Body);
                     break;
-                case UI.ON_TOOLBAR_MENU_ACTION:
+                case CreationEvent.ON_TOOLBAR_MENU_ACTION:
 
                     var eventName = (string)notification.Body;
                     if (eventName == CreationConsts.TOOLBAR_BUTTON_QUIT)
@@ -135,7 +135,7 @@ namespace Scripts.Hotfix
             btnMenu.data = eventName;
             btnMenu.onClick.Set(() =>
             {
-                Facade.SendNotification(UI.ON_TOOLBAR_MENU_ACTION, eventName);
+                Facade.SendNotification(CreationEvent.ON_TOOLBAR_MENU_ACTION, eventName);
             });
             btnMenu.GetController("act").SetSelectedPage(pageName);
         }

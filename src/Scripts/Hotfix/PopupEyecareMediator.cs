@@ -9,6 +9,7 @@ using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Utility;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
+using Scripts.Hotfix.Proxies;
 using EventContext = FairyGUI.EventContext;
 
 namespace Scripts.Hotfix
@@ -155,7 +156,7 @@ namespace Scripts.Hotfix
                 var nextChapter = unitCfg?.detailInfo?.GetNextChapter(_chapterData.id);
                 if (nextChapter != null && _autoNext)
                 {
-                    AVGStage.Instance.DoFade(false, time: 0.5f);
+                    AVGStage.Instance.DoFade(false, duration: 0.5f);
                 }
             }
         }
