@@ -1412,7 +1412,7 @@ namespace Scripts.Hotfix
                                         }
                                         else
                                         {
-                                            _lessonProxy.GetUnitLearningProgress(_appProxy.UserId, unitUser.classId, unitUser.subjectId, unitUser.templateId, unitUser.unitId);
+                                            _lessonProxy.GetUnitLearningProgress(_appProxy.UserId, unitUser.classId, unitUser.subjectId, unitUser.templateId, unitUser.unitId, data.isExtendLesson);
                                         }
                                     }
                                     else

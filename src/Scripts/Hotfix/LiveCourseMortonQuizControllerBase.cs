@@ -234,8 +234,8 @@ namespace Scripts.Hotfix
 
             if(waitSubmitAnswerOnQuizEnd)
             {
-                var answer = await UIModule.MsgBoxMultiMian(content: "学习数据上传中，是否确认退出", style: MsgBoxType.YesNo);
-                return answer == (int)AnswerType.Yes;
+                var answer = await UIModule.MsgBoxMultiMian("", "学习数据上传中，是否确认退出", MsgBoxType.YesNo);
+                return answer == MsgBoxResult.Yes;
             }
 
 
@@ -251,7 +251,7 @@ namespace Scripts.Hotfix
             {
                 enableMortonCourse?.Invoke(true);
                 lastEnterMortonTime = Time.realtimeSinceStartup;
-                appProxy.EnterLiveCourseMortonQuiz();
+                appProxy.EnterLiveCourseMortonQuiz(appProxy.isStudent);
             }
             else
             {
@@ -525,7 +525,7 @@ namespace Scripts.Hotfix
 
             if (curQuizNodeData.isPyIDE)
             {
-                await UIUtil.BeginCaptureWebView(this, singleShot: true, showFinishedTextOnBrowser: true);
+                await UIUtil.BeginCaptureWebView(this, allowDuplicate: false, hideWebView: false);
             }
 
             if(!PopupLoadingMultiMainMediator.IsVisible) VeryFacade.Instance.ShowWindowAsync("PopupLoadingMulti.MultiWindowMain", null, true);
@@ -648,7 +648,7 @@ namespace Scripts.Hotfix
             {
                 waitRetryEnterQuiz = false;
                 Debug.Log($"{logTag} Retry enter course.  inlive: {appProxy.isInLiveCourse}. in quiz: {appProxy.isInQuizStatus}.  morton: {appProxy.isMortonDownloaded}.  node: {appProxy.liveCourseNodeId} -> {appProxy.currentQuizNodeId} player:{courseProxy.Player != null} appStatus: {appProxy.Status}");
-                await UIUtil.MsgBox("MsgBoxStyle3.MultiWindowMain", "", "题目获取异常，请点击重试", "重试", type: MsgBoxType.Ok);
+                await UIUtil.MsgBox("MsgBoxStyle3.MultiWindowMain", "", "题目获取异常，请点击重试", "重试", boxType: MsgBoxType.Ok);
                 Debug.Log($"{logTag} Start re-enter course.");
                 TryEnterMortonCourse();
             }
