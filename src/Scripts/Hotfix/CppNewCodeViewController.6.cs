@@ -13,6 +13,7 @@ using Scripts.Hotfix;
 using Spine.Unity;
 using UnityEngine;
 using UnityEngine.Networking;
+using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
@@ -665,7 +666,7 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
                 return;
             }
 
-            RunCode();
+            RunCode("normal");
         }));
         browser.RegisterFunction("window.OpenQuickInput", new Browser.JSCallback((args) =>
         {

@@ -365,7 +365,7 @@ namespace Scripts.Hotfix
                 // On any exception, the current version file is copied into the error folder as
                 // <name>.js. The workspace then opens from what is already on disk.
                 var fileName = Path.GetFileNameWithoutExtension(getFilePath);
-                IL2Log.LogOnline($"{fileName}更新失败", ex);
+                IL2Log.LogOnline($"{fileName}更新失败: {ex}", TAG);
 
                 if (!Directory.Exists(ErrorFileFolder))
                 {
@@ -1103,16 +1103,6 @@ namespace Scripts.Hotfix
         {
             await SaveAsync(true, null, _courseProxy.TutorialManager != null || !LearningProxy.OpenOssLog);
         }
-        /// <summary>
-        /// Saves under the event <paramref name="key"/>. An auto save or a save on closing runs
-        /// quietly: no wait indicator and no success alert.
-        /// </summary>
-        protected FSTask SaveAsync(bool autoSave, string key, bool isCloseMode = false)
-        {
-            bool quiet = autoSave || isCloseMode;
-            return SaveAsync(!quiet, key, !quiet);
-        }
-
         protected async override FSTask SaveAsync(bool showWait = true, string eventTypeStr = null, bool showSaveSuccess = true, string fileName = "")
         {
             // When offline, the wait indicator and success alert are both suppressed.
