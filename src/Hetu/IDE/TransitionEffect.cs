@@ -20,6 +20,24 @@ namespace Hetu.IDE
         /// <summary>Whether the screen is black now.</summary>
         public bool IsBlack { get; private set; }
 
+        /// <summary>The effect of the fade out and of the fade in set by the last <see cref="Play"/> (e.g. "circle").</summary>
+        public string OutEffect { get; private set; }
+
+        public string InEffect { get; private set; }
+
+        /// <summary>
+        /// Sets up a fade: out with <paramref name="outEffect"/> over <paramref name="outDuration"/>
+        /// seconds, then in with <paramref name="inEffect"/>; the following <see cref="Next"/> calls
+        /// run its steps.
+        /// </summary>
+        public void Play(string outEffect, string inEffect, float outDuration, float inDuration)
+        {
+            OutEffect = outEffect;
+            InEffect = inEffect;
+            TransitionCount = 0;
+            IsBlack = false;
+        }
+
         /// <summary>Runs the next step of the fade.</summary>
         public FSTask Next()
         {

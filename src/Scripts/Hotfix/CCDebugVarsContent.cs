@@ -4,7 +4,7 @@ using System;
 using VeryFS.Utilities.Async;
 using FairyGUI;
 using System.Linq;
-using CppCloudCompilationDef;
+using VariableInfo = Scripts.Hotfix.CppCloudCompilationDef.VariableInfo;
 using UnityEngine;
 using VeryFS.Framework.Runtime;
 

@@ -4,16 +4,14 @@ using Cysharp.Threading.Tasks;
 using FairyGUI;
 using Dravilix.Morton3D.Runtime;
 using Newtonsoft.Json.Linq;
-using Proto;
 using PureMVC.Interfaces;
-using Creation;
 using Scripts.Hotfix.Proxies;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
+using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using ZF.Extensions.TouGuang.Runtime;
 
 namespace Scripts.Hotfix
 {
@@ -371,7 +369,7 @@ namespace Scripts.Hotfix
             var mediator = Facade.RetrieveMediator("PopupLoadingMediator");
             if (mediator != null)
             {
-                var view = mediator.ViewComponent;
+                var view = mediator.ViewComponent as GComponent;
                 if (view != null && view.onStage)
                 {
                     UIUtil.BringViewToFront(view);
@@ -380,7 +378,7 @@ namespace Scripts.Hotfix
             mediator = Facade.RetrieveMediator("PopupCommonCodeLoadingMediator");
             if (mediator != null)
             {
-                var view = mediator.ViewComponent;
+                var view = mediator.ViewComponent as GComponent;
                 if (view != null && view.onStage)
                 {
                     UIUtil.BringViewToFront(view);
