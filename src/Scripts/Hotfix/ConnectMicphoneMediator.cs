@@ -10,7 +10,6 @@ using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using Scripts.Application.Config;
 using Scripts.Application.Models;
 using ScratchIDE.Proxy;
 using LitJson;
@@ -71,7 +70,7 @@ namespace Scripts.Hotfix
                 // and the popup stays open.
                 if (m_proxy.IsRQRecording)
                 {
-                    Facade.ShowHint("请先完成录音再接听", autoHide: false);
+                    Facade.ShowHint("请先完成录音再接听", false);
                     return;
                 }
 
@@ -88,7 +87,7 @@ namespace Scripts.Hotfix
             });
             (m_call_com.GetChild("refuse").asGraph).onClick.Add(() =>
             {
-                Facade.ShowHint("已挂断", autoHide: false);
+                Facade.ShowHint("已挂断", false);
                 AudioModule.PlaySound("audio/refuse_call.mp3", AudioChannel.Cartoon); 
                 HandleAudioAndVideoConflict(UserConnectMicphoneState.Refuse);
                 // Status 4 tells the teacher the student hung up. Fail reason 4 in the tracked
@@ -115,7 +114,7 @@ namespace Scripts.Hotfix
             m_text_time = m_calling_com.GetChild("time").asTextField;
             (m_calling_com.GetChild("hangup").asButton).onClick.Add(() =>
             {
-                Facade.ShowHint("已挂断", autoHide: false);
+                Facade.ShowHint("已挂断", false);
                 AudioModule.PlaySound("audio/refuse_call.mp3", AudioChannel.Cartoon);
                 m_proxy.SendConnectMicphoneCmdMsg(4);
                 _hideAndRemove();
@@ -355,7 +354,7 @@ namespace Scripts.Hotfix
                 // this check from firing.
                 if ((Time.realtimeSinceStartup - m_show_time > 66) && m_call_com.visible)
                 {
-                    Facade.ShowHint("接听超时，已挂断！", autoHide: false);
+                    Facade.ShowHint("接听超时，已挂断！", false);
                     _hideAndRemove();
                 }
 
@@ -601,7 +600,7 @@ namespace Scripts.Hotfix
 
         public void _onUserOffline()
         {
-            Facade.ShowHint("通话已结束", autoHide: false);
+            Facade.ShowHint("通话已结束", false);
 
             //关闭老师演示视频
             VeryFacade.Instance.SendNotificationImmediately("CMD_TEACHER_SHARE_SCREEN", new object[]{ "close", (uint)0, "" });
@@ -1068,6 +1067,37 @@ namespace Scripts.Hotfix
                 if(IVideoPlayer.CurrentVideoPlayer != null)
                     IVideoPlayer.CurrentVideoPlayer.volume = 1;
                 SetAudioSource(1);
+            }
+        }
+
+        /// <summary>The sound channels' volumes from before a call lowered them (null while none is lowered).</summary>
+        private static Dictionary<AudioChannel, float> _volumesBeforeCall;
+
+        /// <summary>
+        /// Sets the app's sound channels to <paramref name="volumeScale"/> of their volumes from
+        /// before the call; 1 gives every channel its old volume back.
+        /// </summary>
+        private static void SetAudioSource(float volumeScale)
+        {
+            if (_volumesBeforeCall == null)
+            {
+                if (volumeScale >= 1f)
+                {
+                    return;
+                }
+                _volumesBeforeCall = new Dictionary<AudioChannel, float>();
+                foreach (AudioChannel channel in Enum.GetValues(typeof(AudioChannel)))
+                {
+                    _volumesBeforeCall[channel] = AudioModule.GetVolume(channel);
+                }
+            }
+            foreach (KeyValuePair<AudioChannel, float> pair in _volumesBeforeCall)
+            {
+                AudioModule.ChangeVolume(pair.Value * volumeScale, pair.Key);
+            }
+            if (volumeScale >= 1f)
+            {
+                _volumesBeforeCall = null;
             }
         }
     }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using Aliyun.OSS;
 using BestHTTP;
-using Dreamteck.Splines;
 using FairyGUI;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
@@ -18,6 +17,7 @@ using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
+using VeryFS.Utilities.Async;
 using Object = System.Object;
 
 namespace Scripts.Hotfix
