@@ -27,9 +27,9 @@ namespace Scripts.Hotfix
         private Transition mSubmitGuideAnim;
         private static readonly string[] notificationInterests = new[]
        {
-            UI.ON_MENUBAR_UPDATE_PROJECTNAME,
-            UI.ON_VIDEOWINDOW_SHOW,
-            Core.SHOW_SUBMIT_GUIDE,
+            CreationEvent.ON_MENUBAR_UPDATE_PROJECTNAME,
+            CreationEvent.ON_VIDEOWINDOW_SHOW,
+            CreationEvent.SHOW_SUBMIT_GUIDE,
             "Hetu.IDE.GameStart"
         };
 
@@ -69,20 +69,20 @@ namespace Scripts.Hotfix
         {
             switch (notification.Name)
             {
-                case UI.ON_MENUBAR_UPDATE_PROJECTNAME:
+                case CreationEvent.ON_MENUBAR_UPDATE_PROJECTNAME:
                     mProjectNameText.text = (string)notification.Body;
                     break;
-                case UI.ON_VIDEOWINDOW_SHOW:
+                case CreationEvent.ON_VIDEOWINDOW_SHOW:
                     ResetLayer((Window)notification.Body);
                     break;
-                case Core.SHOW_SUBMIT_GUIDE:
+                case CreationEvent.SHOW_SUBMIT_GUIDE:
                     mSubmitGuideAnim.Play(null);
                     break;
                 case "Hetu.IDE.GameStart":
                     // On game start the project is saved first, and only then is the run event
                     // sent.
-                    SendNotification(Core.IDE_SAVE, "AutoSave");
-                    SendNotification(Core.EVT_IDE_CLICK_BUTTON_RUN, true);
+                    SendNotification(Scratch2DEvents.IDE_SAVE, "AutoSave");
+                    SendNotification(HotEvents.EVT_IDE_CLICK_BUTTON_RUN, true);
                     break;
             }
         }
@@ -121,7 +121,7 @@ namespace Scripts.Hotfix
 
             mToolbarExtendList.ResizeToFit();
             // Tells others the toolbar is built and passes the list so they can add to it.
-            SendNotification(UI.ON_TOOLBAR_MENU_CREATED, mToolbarExtendList);
+            SendNotification(CreationEvent.ON_TOOLBAR_MENU_CREATED, mToolbarExtendList);
         }
 
         private void AddToolbarMenu(string pageName, string eventName)
@@ -133,7 +133,7 @@ namespace Scripts.Hotfix
             // Set rather than Add, so a reused pooled button keeps only one handler.
             btnMenu.onClick.Set(() =>
             {
-                Facade.SendNotification(UI.ON_TOOLBAR_MENU_ACTION, eventName);
+                Facade.SendNotification(CreationEvent.ON_TOOLBAR_MENU_ACTION, eventName);
             });
             btnMenu.GetController("act").SetSelectedPage(pageName);
         }

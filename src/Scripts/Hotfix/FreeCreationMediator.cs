@@ -404,7 +404,7 @@ namespace Scripts.Hotfix
             switch (_freeCreationProxy.CurFreeCreationType)
             {
                 case HomepageCreationModel.Type.Scratch:
-                    var scratch = new Scratch2DMortonQuestionTemplate();
+                    var scratch = new Scratch2DMortonQuestionTemplate(null);
                     if (_item != null)
                     {
                         scratch._sb3Url = _item.Url;
@@ -412,7 +412,7 @@ namespace Scripts.Hotfix
                     VeryFacade.Instance.SendNotification("CMD_ENTER_FREE_CREATION", scratch);
                     break;
                 case HomepageCreationModel.Type.ScratchHardware:
-                    var scraHard = new HardwareScratchMortonQuestionTemplate();
+                    var scraHard = new HardwareScratchMortonQuestionTemplate(null);
                     if (_item != null)
                     {
                         scraHard._sb3Url = _item.Url;
@@ -420,7 +420,7 @@ namespace Scripts.Hotfix
                     Facade.SendNotification("CMD_ENTER_FREE_CREATION", scraHard);
                     break;
                 case HomepageCreationModel.Type.Python:
-                    var pySkult = new PythonSkulptQuestionTemplate();
+                    var pySkult = new PythonSkulptQuestionTemplate(null);
                     var codeInfo = pySkult.CodeCommonInfo;
                     codeInfo.isFreeCreation = true;
                     codeInfo.defaultOpenFile = "code.py";
@@ -439,7 +439,7 @@ namespace Scripts.Hotfix
                             var cfg = await _freeCreationProxy.GetHardwareConfig();
                             if (cfg != null && cfg.Count > ret)
                             {
-                                var temp = new RabbitRobotPythonTemplate();
+                                var temp = new RabbitRobotPythonTemplate(null);
                                 temp.StartInfo.isLocal = true;
                                 temp.StartInfo.freeCreationCover = (string)cfg[ret]["icon"];
                                 temp.StartInfo.isFreeCreation = true;
@@ -458,7 +458,7 @@ namespace Scripts.Hotfix
                     }
                     else
                     {
-                        var temp = new RabbitRobotPythonTemplate();
+                        var temp = new RabbitRobotPythonTemplate(null);
                         temp.StartInfo.freeCreationCover = _item.Cover;
                         temp.StartInfo.isFreeCreation = true;
                         _appProxy.IsFreeCreation = true;
@@ -487,7 +487,7 @@ namespace Scripts.Hotfix
             switch (_freeCreationProxy.CurFreeCreationType)
             {
                 case HomepageCreationModel.Type.Scratch:
-                    var scratch = new Scratch2DMortonQuestionTemplate();
+                    var scratch = new Scratch2DMortonQuestionTemplate(null);
                     if (_item != null)
                     {
                         scratch._sb3Url = _item.Url;
@@ -496,7 +496,7 @@ namespace Scripts.Hotfix
                     VeryFacade.Instance.SendNotification("CMD_ENTER_FREE_CREATION", scratch);
                     break;
                 case HomepageCreationModel.Type.ScratchHardware:
-                    var scraHard = new HardwareScratchMortonQuestionTemplate();
+                    var scraHard = new HardwareScratchMortonQuestionTemplate(null);
                     if (_item != null)
                     {
                         scraHard._sb3Url = _item.Url;
@@ -505,7 +505,7 @@ namespace Scripts.Hotfix
                     Facade.SendNotification("CMD_ENTER_FREE_CREATION", scraHard);
                     break;
                 case HomepageCreationModel.Type.PythonHardware:
-                    var temp = new RabbitRobotPythonTemplate();
+                    var temp = new RabbitRobotPythonTemplate(null);
                     temp.StartInfo.isFreeCreation = true;
                     _appProxy.IsFreeCreation = true;
                     temp.StartInfo.projectUrl = _item.Url;
@@ -514,7 +514,7 @@ namespace Scripts.Hotfix
                     Facade.SendNotification("CMD_ENTER_FREE_CREATION", temp);
                     break;
                 case HomepageCreationModel.Type.Python:
-                    var pySkult = new PythonSkulptQuestionTemplate();
+                    var pySkult = new PythonSkulptQuestionTemplate(null);
                     var codeInfo = pySkult.CodeCommonInfo;
                     codeInfo.isFreeCreation = true;
                     codeInfo.defaultOpenFile = "code.py";
@@ -723,7 +723,7 @@ namespace Scripts.Hotfix
                         if (m_qrcode_loader.texture == null)
                             m_qrcode_loader.texture = new NTexture(tex);
                         else
-                            m_qrcode_loader.texture.Reload(tex);
+                            m_qrcode_loader.texture.Reload(tex, null);
                         PopupQRCode(share);
 
                         JsonData json = new JsonData();
