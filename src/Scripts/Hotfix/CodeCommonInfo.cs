@@ -1,5 +1,4 @@
 using Dravilix.Morton3D.Player.Config;
-using IL2Project.ScratchIDE.Proxy.Utilities.Json;
 using LitJson;
 using System;
 using System.Collections;
@@ -13,7 +12,6 @@ using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using ArgcType = VeryFS.Framework.App.ArgcType;
 
 namespace Scripts.Hotfix
 {
@@ -100,7 +98,7 @@ namespace Scripts.Hotfix
         /// </summary>
         public void ParseText2Text(Dravilix.Morton3D.Player.Config.IConfig questionConfig)
         {
-            if (argcType != VeryFS.Framework.App.ArgcType.Text2Text) return;
+            if (argcType != ArgcType.Text2Text) return;
 
             // AI生成相关
             if (questionConfig.Has("appConfig"))
@@ -129,7 +127,7 @@ namespace Scripts.Hotfix
         /// </summary>
         public void ParseIntelligentAgent(Dravilix.Morton3D.Player.Config.IConfig questionConfig)
         {
-            if (argcType != VeryFS.Framework.App.ArgcType.IntelligentAgent) return;
+            if (argcType != ArgcType.IntelligentAgent) return;
 
             // AI生成相关
             if (questionConfig.Has("appConfig"))
@@ -160,7 +158,7 @@ namespace Scripts.Hotfix
         public void ParseText2Image(Dravilix.Morton3D.Player.Config.IConfig questionConfig)
         {
             // For Text2Image, the whole appConfig is kept as raw JSON, in addition to robotId.
-            if (argcType != VeryFS.Framework.App.ArgcType.Text2Image) return;
+            if (argcType != ArgcType.Text2Image) return;
 
             if (questionConfig.Has("appConfig"))
             {
@@ -204,15 +202,15 @@ namespace Scripts.Hotfix
         {
             if (argcTypeStr == "Text2Text")
             {
-                argcType = VeryFS.Framework.App.ArgcType.Text2Text;
+                argcType = ArgcType.Text2Text;
             }
             else if (argcTypeStr == "IntelligentAgent")
             {
-                argcType = VeryFS.Framework.App.ArgcType.IntelligentAgent;
+                argcType = ArgcType.IntelligentAgent;
             }
             else if (argcTypeStr == "Text2Image")
             {
-                argcType = VeryFS.Framework.App.ArgcType.Text2Image;
+                argcType = ArgcType.Text2Image;
             }
 
         }
@@ -594,7 +592,7 @@ namespace Scripts.Hotfix
                         if (test is List<string> comStrs)
                         {
                             var csStr = cs[0];
-                            if (jsFileKey == CppCourseConfig.frontCode || jsFileKey == CppCourseConfig.rearCode)
+                            if (jsFileKey == frontCode || jsFileKey == rearCode)
                             {
                                 SetCodeStr(jsFileKey, GetMultiLineCodeStr(csStr, comStrs));
                             }

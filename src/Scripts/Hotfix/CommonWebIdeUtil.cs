@@ -6,8 +6,6 @@ using VeryFS.Framework.Runtime;
 using VeryFS;
 using VeryFS.Utilities.Async;
 using VeryFS.Framework.Runtime.MVC;
-using CommonFramework.Module.Curriculum;
-using ScratchIDE2;
 using VeryFS.Framework.App;
 using UnityEngine;
 using VeryFS.Utilities;
@@ -558,7 +556,7 @@ namespace Scripts.Hotfix
                     {
                         PythonWebServer.ServerPath = CppConstDefine.WebCodeType;
                     }
-                    else if (_iCodeIdeViewController is PythonDramenixSoftViewController)
+                    else if (_iCodeIdeViewController is PythonMortonSoftViewController)
                     {
                         PythonWebServer.ServerPath = "PythonWeb";
                     }
@@ -587,9 +585,9 @@ namespace Scripts.Hotfix
                         CppCodeViewController c = (CppCodeViewController)_iCodeIdeViewController;//C++-旧IDE
                         c.InitBrowserEx(b);
                     }
-                    else if (_iCodeIdeViewController is PythonDramenixSoftViewController)
+                    else if (_iCodeIdeViewController is PythonMortonSoftViewController)
                     {
-                        PythonDramenixSoftViewController c = (PythonDramenixSoftViewController)_iCodeIdeViewController;//python-编程空间
+                        PythonMortonSoftViewController c = (PythonMortonSoftViewController)_iCodeIdeViewController;//python-编程空间
                         c.InitBrowserEx(b);
                     }
                 }
@@ -717,9 +715,9 @@ namespace Scripts.Hotfix
                             CppCodeViewController c = (CppCodeViewController)codeIdeViewController;//C++-旧IDE
                             c.InitBrowserEx(browser);
                         }
-                        else if (codeIdeViewController is PythonDramenixSoftViewController)
+                        else if (codeIdeViewController is PythonMortonSoftViewController)
                         {
-                            PythonDramenixSoftViewController c = (PythonDramenixSoftViewController)codeIdeViewController;//python-编程空间
+                            PythonMortonSoftViewController c = (PythonMortonSoftViewController)codeIdeViewController;//python-编程空间
                             c.InitBrowserEx(browser);
                         }
                     }

@@ -5,7 +5,7 @@ namespace Scripts.Hotfix
     public class CppConstDefine
     {
         public static readonly string Launguage = "C++";
-        public static readonly string WebCodeType = "CppWeb";
+        public const string WebCodeType = "CppWeb";
         public static readonly string CodeSuffix = ".cpp";
         //PersistentDataPath目录中记录解压版本的文件
         public static readonly string CodeBundlePath = "json/cppwebcode.bytes";
