@@ -88,7 +88,7 @@ namespace Scripts.Hotfix
         /// <summary>
         /// 名称解析入口：按 GestureNameMap 解析 GestureName
         /// </summary>
-        private static void ResolveGestureName(MediaPipeHandGestureResult h, Vector3[] lms,
+        private static void ResolveGestureName(MediaPipe.MediaPipeHandGestureResult h, Vector3[] lms,
             ref string name, ref float confidence)
         {
             if (GestureNameMap.TryGetValue(h.Gesture, out var mapped)) name = mapped;

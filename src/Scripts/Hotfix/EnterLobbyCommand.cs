@@ -12,10 +12,8 @@ using UnityEngine.Networking;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Utility;
-using WebGLCallsExport;
 using PureMVC.Interfaces;
 using VeryFS.Framework.Runtime.MVC;
-using Logbus;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
 using Scripts.Hotfix.Proxies;
@@ -447,7 +445,7 @@ namespace Scripts.Hotfix
                 if (result == 1)
                 {
                     AppDefines.isOldSDKUpload = true;
-                    Logbus.HotLog.Debug($"[EnterLobby] OssTextUtil content mismatch on Mac, switch to old SDK upload");
+                    HotLog.Debug($"[EnterLobby] OssTextUtil content mismatch on Mac, switch to old SDK upload");
                     WebAPI.Instance.TrackU3D(proxy.BuildTrackU3DData("oss_sdk_check", UnityEngine.Application.platform.ToString() + "_misMatch", 0));
                 }
             }
