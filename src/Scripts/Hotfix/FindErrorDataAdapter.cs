@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using BestHTTP;
-using CodeFindError;
-using QuestionFindError;
+using static Scripts.Hotfix.CodeFindError;
+using static Scripts.Hotfix.QuestionFindError;
 using UnityEngine;
 using VeryFS.Utilities.Async;
 
@@ -36,7 +36,8 @@ namespace Scripts.Hotfix
                 case FindErrorDisplayMode.IMAGE:
                     return ConvertImage(sourceInfo as FindErrorImageInfo);
                    
-                case FindErrorDisplayMode.CODE:
+                case FindErrorDisplayMode.LONG_CODE:
+                case FindErrorDisplayMode.SHORT_CODE:
                     // Only the code path awaits, because a long-code source may need a network
                     // download.
                     return await ConvertCode(sourceInfo as FindErrorCodeInfo);
