@@ -1097,6 +1097,12 @@ namespace Scripts.Hotfix
            
         }
 
+        /// <summary>As <see cref="AddMsg(IMMessage[], bool)"/> for one message.</summary>
+        public void AddMsg(IMMessage msg, bool sort = false)
+        {
+            AddMsg(new IMMessage[] { msg }, sort);
+        }
+
         public void AddMsg(IMMessage[] msgs, bool sort = false)
         {
             try

@@ -17,6 +17,8 @@ using Scripts.Hotfix.Proxies;
 using System.Linq;
 using static Dravilix.Morton3D.Player.Config.Scene;
 using VeryFS.Framework.App;
+using VeryFS.Utilities;
+using SensorsAnalytics;
 using Object = UnityEngine.Object;
 using RuntimePlatform = UnityEngine.RuntimePlatform;
 
@@ -829,7 +831,7 @@ namespace Scripts.Hotfix
             msg.rendererObj = obj;
             var stateCtl = obj.asCom.GetController("state");
             var body = msg.msgBody as AIAnswerWaitMsgBody;
-            stateCtl.SetSelectedPage(body.IsTimeout() ? "timeout" : "waiting");
+            stateCtl.SetSelectedPage(body.IsTimeout(15) ? "timeout" : "waiting");
             var retryBtn = obj.asCom.GetChild("retryBtn").asButton;
             retryBtn.onClick.Set(async () =>
             {

@@ -17,8 +17,8 @@ namespace Scripts.Hotfix
         public bool IsLoading { get; set; }
         public bool IsPrepared { get; private set; }
 
-        /// <summary>Asks the player whether this audio is playing.</summary>
-        public Func<bool> isPlayingDelegate;
+        /// <summary>Asks the player whether it is playing this audio's clip.</summary>
+        public Func<AudioClip, bool> isPlayingDelegate;
         public Action onStateChanged;
         public Action onStopCallBack;
 
@@ -26,7 +26,7 @@ namespace Scripts.Hotfix
         private byte[] _data;
         private string _fileName;
 
-        public bool IsPlaying => _playing && (isPlayingDelegate == null || isPlayingDelegate());
+        public bool IsPlaying => _playing && (isPlayingDelegate == null || isPlayingDelegate(GetAudioClip()));
 
         public AudioRes()
         {

@@ -56,6 +56,18 @@ namespace VeryFS.Framework.Runtime
             }
         }
 
+        /// <summary>The whole of <paramref name="clip"/> as a 16-bit WAV file (empty for no clip).</summary>
+        public static byte[] GetSoundData(UnityEngine.AudioClip clip)
+        {
+            if (clip == null)
+            {
+                return Array.Empty<byte>();
+            }
+            float[] samples = new float[clip.samples * Math.Max(1, clip.channels)];
+            clip.GetData(samples, 0);
+            return GetPCMData(samples, clip.frequency, clip.samples, clip.channels, true);
+        }
+
         /// <summary>
         /// <paramref name="pcm"/> (little-endian samples of <paramref name="bitsPerSample"/> bits,
         /// interleaved over <paramref name="channels"/>) with a WAV header in front.

@@ -41,6 +41,12 @@ namespace VeryFS.Framework.Runtime
 
         // ----- packages and view objects -----
 
+        /// <summary>The FairyGUI package <paramref name="packageName"/> as it is loaded now (its package is null if it is not).</summary>
+        public static UIPackageRef FindPackage(string packageName)
+        {
+            return new UIPackageRef(packageName, string.IsNullOrEmpty(packageName) ? null : UIPackage.GetByName(packageName));
+        }
+
         /// <summary>Adds the FairyGUI package <paramref name="packageName"/> unless it is there already.</summary>
         public static UIPackage PreloadPackage(string packageName)
         {
