@@ -14,17 +14,19 @@ using Spine;
 using VeryFS.Creation.Runtime;
 using LitJson;
 using VeryFS.Utilities;
-using Fix;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
 using PlayerQuestion = Dravilix.Morton3D.Player.Question;
-using Skia.Common;
 using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix
 {
     public partial class AppProxy:VeryProxy, IAppProxyClassCenterHandle
     {
+            /// <summary>The user id that the teacher mode logs in as (the staff user that
+            /// <see cref="EnsureTeacherModeStaffAuth"/> takes by default).</summary>
+            public const long DefaultTeacherModeUserId = 1000000000001;
+
             /// <summary>
             /// 教师视图：已有有效 UserId/AccessToken 时直接返回成功；否则尝试重新拉取 Staff+Token 并 DoAccessLogin。
             /// </summary>
@@ -142,7 +144,7 @@ namespace Scripts.Hotfix
             param["title"] = "安全验证";
             param["url"] = "http://game.local/code/index_pc.html";
             Debug.Log(param["url"]);
-            int result = await Facade.ShowWindowAsync("PopupVerfyView.Common", param, true);
+            int result = await Facade.ShowWindowAsync("PopupVerfyView.Common", new object[] { param }, true);
             return result;
         }
 

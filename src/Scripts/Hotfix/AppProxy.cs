@@ -15,28 +15,14 @@ using System.Linq;
 using Scripts.Hotfix.LiveCourseMorton;
 using ScratchIDE.Proxy;
 using Dravilix.Morton3D.Player;
-using Scripts.HotfixExternsMortonPlayer;
-using Scripts.Application.EventTrack;
 using Scripts.Hotfix.Proxies;
-using Scripts.Application.Modules;
 using Scripts.Application.Models;
-using Scripts.MainFrame;
-using Scripts.Application.API;
-using Scripts.Framework.Update;
-using Scripts.HotfixExterns.Misc.Msgboxs;
-using Scripts.Runtime.Network.LiteProtoMsg;
-using Scripts.Application.Environments;
-using Possum;
 using Dravilix.Morton3D.Player.Config;
 using System.Collections;
 using System.IO.Compression;
-using Scripts.HotfixExterns.Misc;
-using Emirates;
-using PhysicsDesignCooking.UI;
-using ScratchIDE.Proxy.MKKeyboard;
-using EDRecorder;
 using SensorsAnalytics;
 using LitJson;
+using VeryFS.Utilities.Async;
     
 namespace Scripts.Hotfix
 {
@@ -103,8 +89,8 @@ namespace Scripts.Hotfix
             { LiteProtoErr.ANS_ERR_SNED_FAIL, "发送失败" },
             { LiteProtoErr.ANS_ERR_DISCONNECT, "设备已断开连接" },
         };
-        public CodeIDEType CodeIdeType = CodeIDEType.Morec;
-        public CppIDEType CppIdeType = CppIDEType.Pangu;
+        public CodeIDEType CodeIdeType = CodeIDEType.None;
+        public CppIDEType CppIdeType = CppIDEType.None;
         public GeneGuideType curGuideType = GeneGuideType.None;
 
         public DateTime StartDate { get; set; }
@@ -902,7 +888,7 @@ namespace Scripts.Hotfix
                     // 荔枝金币直播期间 设计不允许弹出页面，如弹出会关闭金币直播间
                     if (!LiveProxy.ShowingLiveView)
                     {
-                        await base.Facade.ShowWindowAsync("PopupWebView.Common", param);
+                        await base.Facade.ShowWindowAsync("PopupWebView.Common", new object[] { param });
                     }
 
                 }
@@ -1094,12 +1080,6 @@ namespace Scripts.Hotfix
         // read; each starts at the value that its first reader expects.
 
         // --- user and session ---
-        // PlayerPrefs keys of the saved login (beside "USERID").
-        public const string TokenKey = "LOGINTOKEN";
-        public const string TeacherModeTokenKey = "TEACHER_MODE_TOKEN";
-        public const string TeacherModeUserID = "TEACHER_MODE_USERID";
-        public const string LOGINPHONE = "LOGINPHONE";
-
         /// <summary>The registered AppProxy (null before it is registered).</summary>
         public static AppProxy Instance => VeryFacade.Instance.RetrieveProxy(Name) as AppProxy;
 
