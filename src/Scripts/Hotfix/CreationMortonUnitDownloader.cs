@@ -215,7 +215,7 @@ namespace Scripts.Hotfix
         /// Runs the same URL collection as StartDownload but downloads nothing. Size ends up
         /// nonzero when at least one prepared downloader reports bytes.
         /// </summary>
-        public async VeryFS.Utilities.Async.FSTask PrepareDownload(UnitUrlData urlData, Action onPrepared)
+        public async VeryFS.Utilities.Async.FSTask PrepareDownload(UnitUrlData urlData, Action onPrepared = null)
         {
             Size = 0;
 

@@ -247,7 +247,7 @@ namespace Scripts.Hotfix
             // Pending taps are cleared before sending, so taps made after this call are counted
             // toward the next timer tick.
             m_SelectMeBtnClickedTimes = 0;
-            m_AppProxy.SendHandUpMsg(m_Data.Id, "handUp", handUpTimes);
+            m_AppProxy.SendHandUpMsg(m_Data.Id, "handUp", handUpTimes, false);
         }
 
         private void PlayLoadingAnim()

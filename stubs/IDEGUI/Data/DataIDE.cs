@@ -31,6 +31,15 @@ namespace IDEGUI.Data
         /// <summary>The host the IDE's assets come from.</summary>
         public static string defaultAssetHost = string.Empty;
 
+        private string mAssetHost;
+
+        /// <summary>The host this IDE's assets come from: the one set here, else <see cref="defaultAssetHost"/>.</summary>
+        public string AssetHost
+        {
+            get { return string.IsNullOrEmpty(mAssetHost) ? defaultAssetHost : mAssetHost; }
+            set { mAssetHost = value; }
+        }
+
         /// <summary>The material the shop guide offers.</summary>
         public string GuideMaterialId = string.Empty;
 
