@@ -459,7 +459,7 @@ namespace Scripts.Hotfix
                             {
                                 if (cmd.type == "view_communicate")
                                 {
-                                    if (_appProxy.curGuideType != GuideType.None)
+                                    if (_appProxy.curGuideType != GeneGuideType.None)
                                     {
                                         Debug.Log("ConnectMicphoneMediator OnRegister InGuide hang up");
                                         _appProxy.SendConnectMicphoneCmdMsg(10);
