@@ -4,20 +4,16 @@ using System.Collections.Generic;
 using UnityEngine;
 using LitJson;
 using Scripts.Hotfix;
-using Scripts.Hotfix.Mediator;
 
 using Vector3 = UnityEngine.Vector3;
 using Quaternion = UnityEngine.Quaternion;
 using Vector2 = UnityEngine.Vector2;
 using FairyGUI;
 using Hetu.Block;
-using NetMsg;
 using System.IO;
-using Scripts.Application.UserCodeEditor.RunnerWebView;
 using Best.WebSockets;
 using VeryFS.Utilities.Async;
 using SensorsAnalytics;
-using Scripts.Application.AppConstants;
 using Debug = UnityEngine.Debug;
 using VeryFS.Framework.App;
 using Cysharp.Threading.Tasks;
@@ -1462,7 +1458,7 @@ namespace Scripts.Hotfix
             wsUrl = wsUrl.Replace("https://", "wss://").Replace("http://", "ws://");
             Debug.Log($"{logTag}Starting WebSocket client. URL: {wsUrl}");
 
-            wsClient = new WSClient(wsUrl, _appProxy.UserId, _appProxy.AccessToken, cacheSize:5000);
+            wsClient = new WSClient(wsUrl, _appProxy.UserId, _appProxy.AccessToken, maxRecvBuffer: 5000);
             
 
             wsClient.OnRecievedMessage += HandleWsMessage;
@@ -1767,7 +1763,7 @@ namespace Scripts.Hotfix
 
             if (!wsClient.isOpen)
             {
-                wsClient.TryReconnect();
+                wsClient.TryReconnect(WebSocketStatusCodes.Reserved);
             }
             
             // The connection is checked every 5 seconds. A success stops the cycle and resets the
