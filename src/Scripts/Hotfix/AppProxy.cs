@@ -15,28 +15,14 @@ using System.Linq;
 using Scripts.Hotfix.LiveCourseMorton;
 using ScratchIDE.Proxy;
 using Dravilix.Morton3D.Player;
-using Scripts.HotfixExternsMortonPlayer;
-using Scripts.Application.EventTrack;
 using Scripts.Hotfix.Proxies;
-using Scripts.Application.Modules;
 using Scripts.Application.Models;
-using Scripts.MainFrame;
-using Scripts.Application.API;
-using Scripts.Framework.Update;
-using Scripts.HotfixExterns.Misc.Msgboxs;
-using Scripts.Runtime.Network.LiteProtoMsg;
-using Scripts.Application.Environments;
-using Possum;
 using Dravilix.Morton3D.Player.Config;
 using System.Collections;
 using System.IO.Compression;
-using Scripts.HotfixExterns.Misc;
-using Emirates;
-using PhysicsDesignCooking.UI;
-using ScratchIDE.Proxy.MKKeyboard;
-using EDRecorder;
 using SensorsAnalytics;
 using LitJson;
+using VeryFS.Utilities.Async;
     
 namespace Scripts.Hotfix
 {
@@ -82,8 +68,29 @@ namespace Scripts.Hotfix
         /// the current live class's own timestamp is used.
         /// </summary>
         public long TimeKeyWord = -1;
-        public CodeIDEType CodeIdeType = CodeIDEType.Morec;
-        public CppIDEType CppIdeType = CppIDEType.Pangu;
+
+        /// <summary>The text shown for each error code a hardware board answers a transfer with.</summary>
+        public static readonly Dictionary<LiteProtoErr, string> LiteProtoErrDesc = new Dictionary<LiteProtoErr, string>
+        {
+            { LiteProtoErr.ANS_ERR_OK, "成功" },
+            { LiteProtoErr.ANS_ERR_FORMAT, "数据格式错误" },
+            { LiteProtoErr.ANS_ERR_UNSUPPOER, "设备不支持该指令" },
+            { LiteProtoErr.ANS_ERR_UNKNOWN, "未知错误" },
+            { LiteProtoErr.ANS_ERR_INVALID_ADDR, "无效的地址" },
+            { LiteProtoErr.ANS_ERR_LEN_MISMATCH, "数据长度不匹配" },
+            { LiteProtoErr.ANS_ERR_ONEWIRE_DEV, "单总线设备错误" },
+            { LiteProtoErr.ANS_ERR_INVALID_MTU, "无效的传输单元大小" },
+            { LiteProtoErr.ANS_ERR_CHECKSUM, "数据校验失败" },
+            { LiteProtoErr.ANS_ERR_OTA_CHECK_ERR, "固件校验失败" },
+            { LiteProtoErr.ANS_ERR_OTA_LEN_MISMATCH, "固件长度不匹配" },
+            { LiteProtoErr.ANS_ERR_OTA_UNALIGNED, "固件数据未对齐" },
+            { LiteProtoErr.ANS_ERR_OTA_OVERWRITE, "固件写入冲突" },
+            { LiteProtoErr.ANS_ERR_OTA_TARGET, "固件目标错误" },
+            { LiteProtoErr.ANS_ERR_SNED_FAIL, "发送失败" },
+            { LiteProtoErr.ANS_ERR_DISCONNECT, "设备已断开连接" },
+        };
+        public CodeIDEType CodeIdeType = CodeIDEType.None;
+        public CppIDEType CppIdeType = CppIDEType.None;
         public GeneGuideType curGuideType = GeneGuideType.None;
 
         public DateTime StartDate { get; set; }
@@ -881,7 +888,7 @@ namespace Scripts.Hotfix
                     // 荔枝金币直播期间 设计不允许弹出页面，如弹出会关闭金币直播间
                     if (!LiveProxy.ShowingLiveView)
                     {
-                        await base.Facade.ShowWindowAsync("PopupWebView.Common", param);
+                        await base.Facade.ShowWindowAsync("PopupWebView.Common", new object[] { param });
                     }
 
                 }
@@ -1073,12 +1080,6 @@ namespace Scripts.Hotfix
         // read; each starts at the value that its first reader expects.
 
         // --- user and session ---
-        // PlayerPrefs keys of the saved login (beside "USERID").
-        public const string TokenKey = "LOGINTOKEN";
-        public const string TeacherModeTokenKey = "TEACHER_MODE_TOKEN";
-        public const string TeacherModeUserID = "TEACHER_MODE_USERID";
-        public const string LOGINPHONE = "LOGINPHONE";
-
         /// <summary>The registered AppProxy (null before it is registered).</summary>
         public static AppProxy Instance => VeryFacade.Instance.RetrieveProxy(Name) as AppProxy;
 

@@ -2,23 +2,22 @@ using System;
 
 namespace Scripts.Hotfix
 {
-    /// <summary>
-    /// One line of a live room's log that is sent along with the room's messages: the channel,
-    /// the learner, how important it is, the text and when it happened.
-    /// </summary>
+    /// <summary>One line of a live room's log: which room and user, how severe, what, and when.</summary>
     public class LogInfoInMsg
     {
-        /// <summary>How important a log line is.</summary>
+        /// <summary>How severe a log line is.</summary>
         public enum MessageLevel
         {
             Info,
+            Warning,
+            Error,
         }
 
-        public string channelId;
-        public long userId;
-        public MessageLevel level;
-        public string message;
-        public DateTime time;
+        public readonly string channelId;
+        public readonly long userId;
+        public readonly MessageLevel level;
+        public readonly string message;
+        public readonly DateTime time;
 
         public LogInfoInMsg(string channelId, long userId, MessageLevel level, string message, DateTime time)
         {
@@ -27,6 +26,12 @@ namespace Scripts.Hotfix
             this.level = level;
             this.message = message;
             this.time = time;
+        }
+
+        /// <summary>The line as text, e.g. "2026-01-02 10:00:00 [Info] room=abc user=7 JoinLiveRoomGroup abc 7".</summary>
+        public override string ToString()
+        {
+            return $"{time:yyyy-MM-dd HH:mm:ss} [{level}] room={channelId} user={userId} {message}";
         }
     }
 }
