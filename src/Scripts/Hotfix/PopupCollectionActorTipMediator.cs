@@ -532,7 +532,7 @@ namespace Scripts.Hotfix
             else
             {
                 var cancellationTokenSource = new System.Threading.CancellationTokenSource();
-                AsyncTextureOperation assetLoader = mWebHelper.RequestImage(md5, cancellationTokenSource.Token);
+                var assetLoader = mWebHelper.RequestImage(md5, cancellationTokenSource.Token);
                 TextureAsset texture = await assetLoader.Task;
                 if(texture != null)
                 {
