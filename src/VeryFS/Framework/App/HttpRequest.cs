@@ -116,6 +116,17 @@ namespace VeryFS.Framework.App
             return SendTextAsync(url, GetUploadBytes(url, body), method, noWait, contentType, retry, timeout, msgBoxType, null);
         }
 
+        /// <summary>
+        /// As the JSON overload, saying how the answer may be got: <paramref name="needCache"/>
+        /// allows a stored answer (requests here are never stored, so each one goes out), and
+        /// <paramref name="useCookie"/> sends the cookies kept from earlier answers, which every
+        /// request of the engine does.
+        /// </summary>
+        public FSTask<string> SendRequest(string url, JsonData body, string method, bool needCache, bool useCookie)
+        {
+            return SendTextAsync(url, GetUploadBytes(url, body), method, false, DefaultContentType, false, -1, MsgBoxType.Warring, null);
+        }
+
         /// <summary>As the JSON overload, with a body given as text.</summary>
         public FSTask<string> SendRequest(string url, string body, string method = "GET", bool noWait = false, string contentType = DefaultContentType, bool retry = false, int timeout = -1, MsgBoxType msgBoxType = MsgBoxType.Warring, bool ignoreResultCheck = false)
         {
