@@ -151,7 +151,7 @@ namespace Scripts.Hotfix
             _appProxy.PromptDatas?.CheckPrompt();
         }
         
-        public void CheckCrmPrompt(float dt)
+        public void CheckCrmPrompt(float dt = 0f)
         {
             _appProxy.PromptDatas?.CheckCrmPrompt();
         }
