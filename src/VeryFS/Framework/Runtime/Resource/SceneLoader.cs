@@ -26,17 +26,23 @@ namespace VeryFS.Framework.Runtime
             sceneName = name;
         }
 
+        /// <summary>Starts loading the scene; <paramref name="callback"/> gets whether it loaded.</summary>
+        public static SceneLoader StartLoad(string path, Action<bool> callback = null)
+        {
+            return StartLoad(path, callback, null);
+        }
+
         /// <summary>
-        /// Starts loading the scene; <paramref name="callback"/> gets whether it loaded and
-        /// <paramref name="progressCallback"/> the progress from 0 to 1. <paramref name="mode"/>
-        /// says whether it opens next to the open scenes or in their place; the engine here
-        /// always loads in the background, so <paramref name="async"/> changes nothing.
+        /// Starts loading the scene in the given mode; <paramref name="onProgress"/> gets the
+        /// progress (0 to 1) once a frame while it loads, <paramref name="callback"/> whether it
+        /// loaded. With <paramref name="allowSceneActivation"/> false the scene waits at 0.9 until
+        /// its operation is allowed to activate.
         /// </summary>
-        public static SceneLoader StartLoad(string path, Action<bool> callback = null, Action<float> progressCallback = null,
-            LoadSceneMode mode = LoadSceneMode.Additive, bool async = true)
+        public static SceneLoader StartLoad(string path, Action<bool> callback, Action<float> onProgress,
+            LoadSceneMode mode = LoadSceneMode.Additive, bool allowSceneActivation = true)
         {
             SceneLoader loader = new SceneLoader(path);
-            loader.Run(callback, progressCallback, mode);
+            loader.Run(callback, onProgress, mode, allowSceneActivation);
             return loader;
         }
 
@@ -70,7 +76,7 @@ namespace VeryFS.Framework.Runtime
             }
         }
 
-        private async void Run(Action<bool> callback, Action<float> progressCallback, LoadSceneMode mode)
+        private async void Run(Action<bool> callback, Action<float> onProgress, LoadSceneMode mode, bool allowSceneActivation)
         {
             try
             {
@@ -79,10 +85,18 @@ namespace VeryFS.Framework.Runtime
                     throw new ArgumentException("no scene name");
                 }
                 AsyncOperation operation = SceneManager.LoadSceneAsync(sceneName, mode);
-                progressCallback?.Invoke(operation.progress);
+                operation.allowSceneActivation = allowSceneActivation;
+                if (onProgress != null)
+                {
+                    while (!operation.isDone)
+                    {
+                        onProgress(operation.progress);
+                        await FSTask.NextFrame();
+                    }
+                    onProgress(1f);
+                }
                 await operation.AsTask();
                 isSuccess = true;
-                progressCallback?.Invoke(1f);
             }
             catch (Exception e)
             {
