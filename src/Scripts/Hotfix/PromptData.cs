@@ -102,7 +102,7 @@ namespace Scripts.Hotfix
         /// With msgDrive true, triggered entries whose config was not re-added (wrong project or
         /// disabled) are dropped from memory; the file keeps them until the next Save.
         /// </summary>
-        public void Init(bool msgDrive)
+        public void Init(bool msgDrive = false)
         {
             string json = cacheUtil.Read($"{projectId}.json");
             if (!string.IsNullOrEmpty(json))

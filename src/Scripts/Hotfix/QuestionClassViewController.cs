@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BestHTTP.Statistics;
 using FairyGUI;
 using Google.Protobuf;
 using Dravilix.Morton3D.Player;
@@ -15,7 +14,6 @@ using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using XLua;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
 
@@ -72,7 +70,7 @@ namespace Scripts.Hotfix
                 Debug.LogFormat("btnIm show : {0}, {1}", _showIM, AppModule.IsInLiveCourse);
                 var showBtnIm = _showIM && !AppModule.IsInLiveCourse;
                 SetIMBtnVisible(showBtnIm, "InitIMEntry2");
-                _appProxy.GetHistoryIMMessage(1, 15);
+                _appProxy.GetHistoryIMMessage(1, 15, "", 0, 0);
                 _btnIm.onClick.Set(OnClickBtnIM);
                 if (_learningUnit.IsLowAge())
                 {
@@ -98,7 +96,7 @@ namespace Scripts.Hotfix
                 _classInfo = classInfo;
                 IMHelper.Instance.ClassId = _learningUnit.classId;
                 await _appProxy.GetOnlineStatus(_learningUnit.classId);
-                await _appProxy.GetUnreadMsgCount();
+                await _appProxy.GetUnreadMsgCount(null, null);
             }
         }
         

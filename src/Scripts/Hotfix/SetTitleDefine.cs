@@ -1,6 +1,7 @@
 using Hetu.Block;
 using VeryFS.Creation.Runtime;
 using Hetu.Block.Instructions;
+using Hetu.IDE;
 using VeryFS.Utilities;
 using VeryFS.Creation.Runtime;
 
@@ -147,7 +148,7 @@ namespace Scripts.Hotfix
     }
 
     [HetuExtension("UI")]
-    [BlockDefineExtensionHotfix(extensionCategory: "looks")]
+    [BlockDefineExtensionHotfix("looks")]
     internal sealed class SetTransparencyUIDefine : BlockDefineHotfixImpl<SetUITransparency>
     {
         public override string Name { get { return "SetTransparencyUI"; } }

@@ -10,7 +10,6 @@ using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
-using F = Hetu.IDE.Flow;
 
 namespace Scripts.Hotfix
 {
@@ -420,7 +419,7 @@ namespace Scripts.Hotfix
                         AvatarMgr.Instance.PlayerModel.OnEquipDone += onInitialized;
 						if (appProxy.UserId == -1) 
 						{
-							AvatarMgr.Instance.PlayerModel.Initialize (null);
+							AvatarMgr.Instance.PlayerModel.Initialize (null, null);
 						}
 						else
 						{

@@ -7,7 +7,7 @@ using VeryFS.Creation.Runtime;
 namespace Scripts.Hotfix
 {
     [HetuExtension("UI")]
-    [BlockDefineExtensionHotfix(extensionCategory: "looks")]
+    [BlockDefineExtensionHotfix("looks")]
     internal sealed class GotoFrontBackDefine : BlockDefineHotfixImpl<MoveLayer>
     {
         public override string Name { get { return "GotoFrontBack"; } }
@@ -23,7 +23,7 @@ namespace Scripts.Hotfix
     }
 
     [HetuExtension("UI")]
-    [BlockDefineExtensionHotfix(extensionCategory: "looks")]
+    [BlockDefineExtensionHotfix("looks")]
     internal sealed class GoForwardBackwardLayersDefine : BlockDefineHotfixImpl<MoveLayer>
     {
         public override string Name { get { return "GoForwardBackwardLayers"; } }
@@ -41,7 +41,7 @@ namespace Scripts.Hotfix
     }
 
     [HetuExtension("UI")]
-    [BlockDefineExtensionHotfix(extensionCategory: "motion")]
+    [BlockDefineExtensionHotfix("motion")]
     internal sealed class FollowNodeDefine : BlockDefineHotfixImpl<FollowNode>
     {
         public override string Name { get { return "FollowNode"; } }

@@ -16,6 +16,9 @@ namespace Hetu.Block
         /// <summary>The place of the block in its category.</summary>
         public virtual int SortId => 0;
 
+        /// <summary>The block's place among its category's blocks (with <see cref="SortId"/>).</summary>
+        public virtual int OrderId => 0;
+
         /// <summary>Whether the block is shown in the palette by default.</summary>
         public virtual bool IsDefault => false;
 
