@@ -318,8 +318,8 @@ namespace Scripts.Hotfix.Proxies
                         temp.ParentType,
                         temp.ParentId,
                         _hardwareInfo),
-                    isLog: false,
-                    onResResult: null);
+                    flush: false,
+                    overrideCommonData: null);
             }
             else
             {
@@ -329,8 +329,8 @@ namespace Scripts.Hotfix.Proxies
                         EventBuilder.MortonObjectType.Unit,
                         -1,
                         _hardwareInfo),
-                    isLog: false,
-                    onResResult: null);
+                    flush: false,
+                    overrideCommonData: null);
             }
         }
 
@@ -390,8 +390,8 @@ namespace Scripts.Hotfix.Proxies
                         temp.ParentType,
                         temp.ParentId,
                         _hardwareInfo),
-                    isLog: false,
-                    onResResult: null);
+                    flush: false,
+                    overrideCommonData: null);
             }
             else
             {
@@ -401,8 +401,8 @@ namespace Scripts.Hotfix.Proxies
                         EventBuilder.MortonObjectType.Unit,
                         -1,
                         _hardwareInfo),
-                    isLog: false,
-                    onResResult: null);
+                    flush: false,
+                    overrideCommonData: null);
             }
         }
         #endregion

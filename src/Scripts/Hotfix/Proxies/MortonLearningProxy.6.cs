@@ -4,18 +4,13 @@ using System.Drawing.Printing;
 using System.Linq;
 using Agora.Rtc;
 using DG.Tweening.Core;
-using Dravilix.Block;
-using Dravilix.Morton3D.Editor.Inner;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
 using Question = Dravilix.Morton3D.Player.Question;
 using static Dravilix.Morton3D.Player.EventBuilder;
 using Dravilix.Morton3D.Runtime;
-using Dravilix.Scratch3D.Blocks.LiveSocket;
 using LitJson;
 using Scripts.Application;
-using Scripts.Hotfix.Modules.Morton.WebAPI;
-using Scripts.Hotfix.Providers;
 using UnityEngine;
 using UnityEngine.Networking;
 using VeryFS.Creation.Runtime;
@@ -23,7 +18,6 @@ using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Utility;
 using VeryFS.Utilities.Async;
-using Random = Dravilix.Creation.Random;
 
 #pragma warning disable CS4014
 

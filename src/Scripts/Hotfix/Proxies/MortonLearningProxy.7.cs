@@ -1,30 +1,22 @@
 using System.Collections.Generic;
 using Scripts.Hotfix;
-using Dravilix.Block.Event;
 using VeryFS.Framework.Runtime.MVC;
 using System.Linq;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
-using Dravilix.Morton3D.Player.Requirement;
-using WebAPI;
-using Scripts.Hotfix.ConceptVerse;
-using VisualScript.UnitBase;
 using SensorsAnalytics;
 using Newtonsoft.Json;
 using UnityEngine.SceneManagement;
 using Scripts.Application;
-using BlockLanguage;
 using Debug = UnityEngine.Debug;
 using LitJson;
 using System;
-using Esperantist;
 using Google.Protobuf.Collections;
 using Scripts.Hotfix.Proxies;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Utility;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using VisualScript.Blocks;
 
 namespace Scripts.Hotfix.Proxies
 {
@@ -746,6 +738,12 @@ namespace Scripts.Hotfix.Proxies
             public double lastNodePercent;
             public double currentNodePercent;
             public bool isEndNode;
+
+            /// <summary>Nodes visited since the last effectiveness upload.</summary>
+            public int visitedNodes;
+
+            /// <summary>Time spent on nodes since the last effectiveness upload, in seconds.</summary>
+            public int residenceTime;
         }
     }
 }

@@ -181,7 +181,7 @@ namespace Scripts.Hotfix.Proxies
                         ext["currentRoundUnitBeginTime"] = _courseBeginTimestamp;
                         ext["currentRoundUnitCostSec"] = TimeUtil.GetActiveTimeCostMillisecond(_courseBeginTimeActivity);
                         ReportLearningEvent(EventBuilder.BuildEventJson(EventBuilder.EventType.HeartBeat, _actionObject.SourceType, _actionObject.SourceId, _actionObject.ParentType, _actionObject.ParentId, ext),
-                            isHeartbeat: true);
+                            flush: false);
                         await FSTask.Delay(5000);
                     }
                     catch (Exception e)
