@@ -8,29 +8,12 @@ using System.Linq;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using Hetu.IDE.API;
-using Hetu.IDE.Block.API;
-using RoboRyanTron.Unite.EventBus;
 using Newtonsoft.Json;
 using VeryFS.Framework.App;
-using ZFBrowserPlugin;
-using Beebyte.Obfuscator;
-using Hetu.Runtime;
-using VInspector;
 using Scripts.Application;
-using Scripts.Hotfix.Events;
-using Scripts.Hotfix.Extensions;
-using Scripts.Hotfix.Commands;
-using Scripts.ExamSystem;
-using Scripts.Hotfix.UI;
-using Scripts.Hotfix.UI.Adapter;
-using Scripts.Hotfix.UI.IMScreenShare;
-using Scripts.Application.Debugger;
 using Scripts.Application.Models;
 using Scripts.Hotfix.Proxies;
 using SensorsAnalytics;
-using Scripts.Hotfix.Proxies.States;
-using static ParseInputRoleTypesResponse;
 
 namespace Scripts.Hotfix
 {
@@ -422,6 +405,12 @@ namespace Scripts.Hotfix
             _questManager.InitData(WebAPI.Instance.QuestList);
             Debug.LogFormat("RequestWeeklyStudyQuestList({0}) count={1}", VeryFacade.Instance.GetProxy<LiveClassProxy>().CurSelectedCourse,WebAPI.Instance.QuestList.quests.Count);
         }
+
+        /// <summary>The tracking session's id: the launcher's when it has one, else a new one.</summary>
+        private string sessionId;
+
+        /// <summary>The term (of the learner's class) that tracking events carry; 0 while unknown.</summary>
+        public int TermId { get; set; }
 
         public string SessionId { get { return sessionId; } }
         public string deviceId { get; private set; }
