@@ -925,7 +925,7 @@ namespace Scripts.Hotfix
             // so each submission is sent and never served from cache.
             var strUrl = this.strHost + $"/api/course/learning/progress";
             var headers = HttpRequest.Instance.GetCommonHeaders();
-            headers.Add(new KeyValuePair<string, string>("X-TASK-ID",$"{DateTimeOffset.Now.ToUnixTimeMilliseconds()}"));// 占位，将会被HTTP队列更正
+            headers["X-TASK-ID"] = $"{DateTimeOffset.Now.ToUnixTimeMilliseconds()}";// 占位，将会被HTTP队列更正
             var req = await WebRequestTaskQueue.Instance.AddHttpTask(
                 $"POST_{strUrl}", strUrl, HTTP.HTTPMethods.Post, headers, 
                 body: postData.ToJson(), cacheable: false, multithread: true 
@@ -957,7 +957,7 @@ namespace Scripts.Hotfix
         {
             var strUrl = this.strHost + $"/api/homeworks";
             var headers = HttpRequest.Instance.GetCommonHeaders();
-            headers.Add(new KeyValuePair<string, string>("X-TASK-ID",$"{DateTimeOffset.Now.ToUnixTimeMilliseconds()}"));// 占位，将会被HTTP队列更正
+            headers["X-TASK-ID"] = $"{DateTimeOffset.Now.ToUnixTimeMilliseconds()}";// 占位，将会被HTTP队列更正
             var req = await WebRequestTaskQueue.Instance.AddHttpTask(
                 $"POST_{strUrl}", strUrl, HTTP.HTTPMethods.Post, headers, 
                 body: bodyData.ToJson(), cacheable: false, multithread: true 
@@ -1013,7 +1013,7 @@ namespace Scripts.Hotfix
         {
             var strUrl = this.strHost + "/api/exams";
             var headers = HttpRequest.Instance.GetCommonHeaders();
-            headers.Add(new KeyValuePair<string, string>("X-TASK-ID",$"{DateTimeOffset.Now.ToUnixTimeMilliseconds()}"));// 占位，将会被HTTP队列更正
+            headers["X-TASK-ID"] = $"{DateTimeOffset.Now.ToUnixTimeMilliseconds()}";// 占位，将会被HTTP队列更正
             var req = await WebRequestTaskQueue.Instance.AddHttpTask(
                 $"POST_{strUrl}", strUrl, HTTP.HTTPMethods.Post, headers, 
                 body: bodyData.ToJson(), cacheable: false, multithread: true 

@@ -159,5 +159,46 @@ namespace Scripts.Hotfix
             RequestResponse response = await task.WaitResult();
             return response as WebRequestResponse;
         }
+
+        private readonly Dictionary<string, (HTTP.HTTPRequest, Exception, List<HTTP.HTTPResponse>)> mHttpCache =
+            new Dictionary<string, (HTTP.HTTPRequest, Exception, List<HTTP.HTTPResponse>)>();
+
+        private long mHttpTaskId;
+
+        /// <summary>
+        /// Sends a request through the HTTP client with the queue's common headers, then the
+        /// given ones; its X-TASK-ID header is set to the queue's own running task number.
+        /// Completes with (the request, the failure or null, the answers). With
+        /// <paramref name="cacheable"/> a successful answer is kept under <paramref name="key"/>
+        /// and given back for that key without sending again. The client sends off the main
+        /// thread whatever <paramref name="multithread"/> says.
+        /// </summary>
+        public async FSTask<(HTTP.HTTPRequest, Exception, List<HTTP.HTTPResponse>)> AddHttpTask(string key, string url,
+            HTTP.HTTPMethods method, Dictionary<string, string> headers, string body = null, bool cacheable = false,
+            bool multithread = false)
+        {
+            (HTTP.HTTPRequest, Exception, List<HTTP.HTTPResponse>) cached;
+            if (cacheable && key != null && mHttpCache.TryGetValue(key, out cached))
+            {
+                return cached;
+            }
+            var allHeaders = new Dictionary<string, string>(mCachedHeaders);
+            if (headers != null)
+            {
+                foreach (KeyValuePair<string, string> header in headers)
+                {
+                    allHeaders[header.Key] = header.Value;
+                }
+            }
+            allHeaders["X-TASK-ID"] = (++mHttpTaskId).ToString();
+            var result = body != null
+                ? await HTTP.HTTPRequest.CreateAsync(url, method, body, null, allHeaders)
+                : await HTTP.HTTPRequest.CreateAsync(url, method, allHeaders);
+            if (cacheable && key != null && result.Item3.Count > 0 && result.Item3[0].IsSuccess)
+            {
+                mHttpCache[key] = result;
+            }
+            return result;
+        }
     }
 }
