@@ -8,7 +8,6 @@ using LitJson;
 using UnityEngine;
 using System.Linq;
 using System.Runtime.InteropServices;
-using HetuScript;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities.Async;
@@ -444,6 +443,12 @@ namespace Scripts.Hotfix
             return false;
         }
 
+        /// <summary>The headers every API request carries (a copy of the common ones).</summary>
+        private Dictionary<string, string> GetDefaultHttpHeader()
+        {
+            return HttpRequest.Instance.GetCommonHeaders();
+        }
+
         /// <summary>
         /// This variant prefers "code" over "errCode" and "msg" over "errMsg", and skips keys whose
         /// value is null. Its precedence differs from CommonResultHandler on purpose, so the two
@@ -815,7 +820,7 @@ namespace Scripts.Hotfix
                 {
                     if (requestedData.ContainsKey("data") && requestedData["data"] is JsonData data)
                     {
-                        return data["words_result"]?[0]?["words"] as String;
+                        return data["words_result"]?[0]?["words"]?.ToString();
                     }
                     else return null;
                 }
@@ -1355,6 +1360,17 @@ namespace Scripts.Hotfix
             return ""; //走到这里说明失败了，通过埋点提交关键信息，收集问题
         }
         
+        /// <summary>
+        /// The Tencent path of <see cref="UploadToOss"/>: the same token-and-retry loop as
+        /// <see cref="UploadToOssBySDK"/>, whose attempts go to Tencent's storage while the saved
+        /// OSS type is not Aliyun (<see cref="UseAliyun"/>).
+        /// </summary>
+        private FSTask<string> UploadToTencentOssBySDK(long userId, byte[] uploadData, string fileExt, string destDir = "/appUploads",
+            string fileName = "")
+        {
+            return UploadToOssBySDK(userId, uploadData, fileExt, destDir, fileName);
+        }
+
         private void UploadLog(string msg, string buketName, string endPoint, MultiCdnUpload.SceneId sceneId, string fileExt, bool isError = false)
         {
             if (isError)
