@@ -13,9 +13,7 @@ using Dravilix.Morton3D.Player.Config;
 using Question = Dravilix.Morton3D.Player.Question;
 using Dravilix.Morton3D.Player;
 using Scripts.Application;
-using Scripts.Application.Share;
 using LitJson;
-using Scripts.Application.Call;
 
 namespace Scripts.Hotfix
 {
@@ -82,7 +80,7 @@ namespace Scripts.Hotfix
             catch (Exception ex)
             {
                 Log.Error("[AppProxy] GetSubjectUnit  error:");
-                Facade.SendNotification(WarningMediator.EVT_MISTAKE_SHOW_NET_ERROR);
+                Facade.SendNotification(EventID.EVT_MISTAKE_SHOW_NET_ERROR);
             }
 
             // On error the list is still returned, possibly partial or empty, rather than null.
@@ -134,7 +132,7 @@ namespace Scripts.Hotfix
             }
             catch (Exception ex)
             {
-                Facade.SendNotification(WarningMediator.EVT_MISTAKE_SHOW_NET_ERROR);
+                Facade.SendNotification(EventID.EVT_MISTAKE_SHOW_NET_ERROR);
                 UIModule.CloseModalWait();
                 return;
             }
@@ -216,7 +214,7 @@ namespace Scripts.Hotfix
             }
             catch (Exception e)
             {
-                Facade.SendNotification(WarningMediator.EVT_MISTAKE_SHOW_NET_ERROR);
+                Facade.SendNotification(EventID.EVT_MISTAKE_SHOW_NET_ERROR);
                 // Returning here skips the callback, so callers waiting on it are not resumed
                 // after a failure.
                 return;
@@ -284,7 +282,7 @@ namespace Scripts.Hotfix
             }
             else
             {
-                Facade.SendNotification(WarningMediator.EVT_MISTAKE_SHOW_NET_ERROR);
+                Facade.SendNotification(EventID.EVT_MISTAKE_SHOW_NET_ERROR);
             }
 
         }
@@ -339,7 +337,7 @@ namespace Scripts.Hotfix
             }
             catch (Exception ex)
             {
-                Facade.SendNotification(WarningMediator.EVT_MISTAKE_SHOW_NET_ERROR);
+                Facade.SendNotification(EventID.EVT_MISTAKE_SHOW_NET_ERROR);
                 UIModule.CloseModalWait();
                 return;
             }

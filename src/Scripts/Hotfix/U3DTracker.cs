@@ -4,34 +4,43 @@ using VeryFS.Framework.Runtime.MVC;
 namespace Scripts.Hotfix
 {
     /// <summary>
-    /// The app's event tracker: events go to the API's batched report (<see cref="WebAPI.TrackU3D"/>).
+    /// Sends the app's own analytics events ("u3d" events): built like
+    /// <see cref="AppProxy.BuildTrackU3DData(string, JsonData, int)"/> and queued with the web API's
+    /// batches (<see cref="WebAPI.TrackU3D"/>).
     /// </summary>
     public class U3DTracker
     {
-        private static U3DTracker instance;
+        /// <summary>The one tracker.</summary>
+        public static U3DTracker Instance { get; } = new U3DTracker();
 
-        public static U3DTracker Instance
-        {
-            get { return instance ?? (instance = new U3DTracker()); }
-        }
-
-        /// <summary>Whether events go to the test environment (kept in step with <see cref="WebAPI.IsTesting"/>).</summary>
+        /// <summary>Whether events go to the testing environment (kept in step with <see cref="WebAPI.IsTesting"/>).</summary>
         public static bool IsTesting { get; set; }
 
-        /// <summary>An event record of the given type and details, as the app builds them.</summary>
+        /// <summary>
+        /// An event list of one event: the app's common fields (once the app's proxy is there),
+        /// the type, its details and the result (0: normal).
+        /// </summary>
         public static JsonData BuildTrackU3DData(string eventType, JsonData eventInfo, int res = 0)
         {
-            AppProxy appProxy = VeryFacade.Instance.RetrieveProxy("AppProxy") as AppProxy;
-            return appProxy != null ? appProxy.BuildTrackU3DData(eventType, eventInfo, res) : null;
+            AppProxy appProxy = VeryFacade.Instance.RetrieveProxy(AppProxy.Name) as AppProxy;
+            if (appProxy != null)
+            {
+                return appProxy.BuildTrackU3DData(eventType, eventInfo, res);
+            }
+            JsonData properties = new JsonData();
+            properties["event_type"] = eventType;
+            properties["event_info"] = eventInfo;
+            properties["event_result"] = res;
+            JsonData eventList = new JsonData();
+            eventList.SetJsonType(JsonType.Array);
+            eventList.Add(properties);
+            return eventList;
         }
 
-        /// <summary>Queues an event record for the report (none for null).</summary>
-        public void TrackU3D(JsonData eventJson)
+        /// <summary>Queues the events of <paramref name="eventList"/> to be sent.</summary>
+        public void TrackU3D(JsonData eventList)
         {
-            if (eventJson != null)
-            {
-                WebAPI.Instance.TrackU3D(eventJson);
-            }
+            WebAPI.Instance.TrackU3D(eventList);
         }
     }
 }
