@@ -7,7 +7,6 @@ using UnityEngine.Networking;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities.Async;
-using Vector = Scripts.ScratchIDE.Utils.Vector;
 
 namespace Scripts.Hotfix
 {
