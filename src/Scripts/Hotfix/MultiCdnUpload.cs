@@ -33,6 +33,8 @@ namespace Scripts.Hotfix {
             OnlineClass,
             Log,
             Avatar,
+            /// <summary>Course files (the API's default upload scene); it has no upload config of its own.</summary>
+            Course,
         }
 
         /// <summary>The cloud an upload config belongs to (<see cref="UploadCdnConfig.cloudId"/>; 0 is none).</summary>
