@@ -80,11 +80,11 @@ namespace Scripts.Hotfix
             body["levelId"] = levelId;
             // pages is serialized to a JSON string first, so it is sent as a string value holding
             // an array, not as a nested array.
-            body["pages"] = JsonMapper.Serialize(pages);
+            body["pages"] = JsonMapper.ToJson(pages);
             // unitContentTypes is optional; when null the key is omitted, whereas pages is always
             // serialized.
             if (unitContentTypes != null)
-                body["unitContentTypes"] = JsonMapper.Serialize(unitContentTypes);
+                body["unitContentTypes"] = JsonMapper.ToJson(unitContentTypes);
             byte[] upload = Encoding.UTF8.GetBytes(JsonMapper.ToJson(body));
             string url = strHost + "/courseware/course/list-related-unit";
             await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json");
@@ -593,9 +593,9 @@ namespace Scripts.Hotfix
             body["classId"] = classId;
             body["templateId"] = templateId;
             // Like pages above, both arrays travel as JSON strings inside the body.
-            body["sourceTypes"] = JsonMapper.Serialize(sourceTypes);
+            body["sourceTypes"] = JsonMapper.ToJson(sourceTypes);
             body["tenantId"] = tenantId;
-            body["unitIds"] = JsonMapper.Serialize(unitIds);
+            body["unitIds"] = JsonMapper.ToJson(unitIds);
 
             byte[] upload = Encoding.UTF8.GetBytes(JsonMapper.ToJson(body));
             string url = strHost + "/learning-event/q/student/v3/learning-process";

@@ -32,7 +32,7 @@ namespace VeryFS.Framework.App
             public UnityWebRequest request;
 
             /// <summary>The request's download handler.</summary>
-            public DownloadHandler handler;
+            public UnityEngine.Networking.DownloadHandler handler;
 
             /// <summary>The response text of any answer; null if no answer came.</summary>
             public string response;

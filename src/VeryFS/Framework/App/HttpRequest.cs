@@ -210,13 +210,33 @@ namespace VeryFS.Framework.App
 
         /// <summary>
         /// Sends a request; completes with its <see cref="RequestData"/>. The download handler is
-        /// made by <paramref name="handlerFactory"/> from the URL (a buffer if none).
+        /// made by <paramref name="handlerFactory"/> from the URL (a buffer if none). With
+        /// <paramref name="retry"/> a request that got no answer offers to be sent again;
+        /// <paramref name="extraHeader"/> goes with the common headers.
         /// </summary>
-        public async FSTask<RequestData> AsyncRequest(string url, Func<string, DownloadHandler> handlerFactory = null, byte[] upload = null, string method = "GET", string contentType = DefaultContentType, int timeout = -1)
+        public async FSTask<RequestData> AsyncRequest(string url, Func<string, UnityEngine.Networking.DownloadHandler> handlerFactory = null, byte[] upload = null, string method = "GET", string contentType = DefaultContentType, int timeout = -1, bool retry = false, Dictionary<string, string> extraHeader = null)
         {
-            RequestData data = new RequestData(url, method, upload, contentType, timeout);
-            await SendAsync(data, handlerFactory != null ? handlerFactory(url) : null, null, true);
-            return data;
+            while (true)
+            {
+                RequestData data = new RequestData(url, method, upload, contentType, timeout);
+                await SendAsync(data, handlerFactory != null ? handlerFactory(url) : null, extraHeader, true);
+                if (data.response != null || !retry)
+                {
+                    return data;
+                }
+                int choice = await UIModule.MsgBox("网络错误", "网络出小差了\n请检查网络正常后重试", MsgBoxType.RetryCancel, "重试");
+                if (choice != (int)MsgBoxRes.OK)
+                {
+                    IsRequestCanceled = true;
+                    return data;
+                }
+            }
+        }
+
+        /// <summary>A download handler that decodes the answer as an image (a readable texture).</summary>
+        public UnityEngine.Networking.DownloadHandler GetDownloadHandlerAsync(string url)
+        {
+            return new DownloadHandlerTexture(true);
         }
 
         /// <summary>
@@ -257,7 +277,7 @@ namespace VeryFS.Framework.App
             return MakeRequest(data, null, null);
         }
 
-        private UnityWebRequest MakeRequest(RequestData data, DownloadHandler handler, Dictionary<string, string> extraHeader)
+        private UnityWebRequest MakeRequest(RequestData data, UnityEngine.Networking.DownloadHandler handler, Dictionary<string, string> extraHeader)
         {
             UnityWebRequest request = new UnityWebRequest(data.url, data.method);
             request.downloadHandler = handler ?? new DownloadHandlerBuffer();
@@ -292,7 +312,7 @@ namespace VeryFS.Framework.App
         /// is the response text of any answer (null if none came), <see cref="RequestData.IsError"/>
         /// tells whether it failed.
         /// </summary>
-        private async FSTask SendAsync(RequestData data, DownloadHandler handler, Dictionary<string, string> extraHeader, bool noWait)
+        private async FSTask SendAsync(RequestData data, UnityEngine.Networking.DownloadHandler handler, Dictionary<string, string> extraHeader, bool noWait)
         {
             UnityWebRequest request = MakeRequest(data, handler, extraHeader);
             data.request = request;
