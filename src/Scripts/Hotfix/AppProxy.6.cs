@@ -569,6 +569,20 @@ namespace Scripts.Hotfix {
         }
         #endregion
 
+        /// <summary>
+        /// Sends <paramref name="request"/> and waits for it to end; the caller still checks the
+        /// response code and disposes the request.
+        /// </summary>
+        public async FSTask<WebRequestResult> SendRequest(UnityWebRequest request)
+        {
+            var result = new WebRequestResult();
+            await VeryFS.Framework.Runtime.UnityAsyncExtensions.AsTask(request.SendWebRequest());
+            result.error = request.error;
+            result.success = string.IsNullOrEmpty(request.error);
+            result.responseText = request.downloadHandler?.text ?? string.Empty;
+            return result;
+        }
+
         // 下载数据
         private async FSTask LiveCourseFillUnitUrlData(CourseProxy courseProxy, UnitItemMoton unitData) {
             // 检查缓存记录
