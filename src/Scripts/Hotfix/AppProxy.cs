@@ -1296,6 +1296,24 @@ namespace Scripts.Hotfix
             return int.TryParse(_currentLinkTag, out var priority) ? priority : 0;
         }
 
+        /// <summary>1 while the learner is in a voice call with the teacher, else 0.</summary>
+        public int GetIsInCall()
+        {
+            return string.IsNullOrEmpty(ConnectMicphoneChannelName) ? 0 : 1;
+        }
+
+        /// <summary>The class teacher's nickname from the cached class info (empty before it is fetched).</summary>
+        public string TeacherName => _classInfo?.teacherNickName ?? string.Empty;
+
+        /// <summary>The class teacher's avatar URL from the cached class info (empty before it is fetched).</summary>
+        public string TeacherAvatar => _classInfo?.teacherAvatarUrl ?? string.Empty;
+
+        /// <summary>Which build of the app this is; the partner build asks the learning APIs with the student's id.</summary>
+        public static AppSourceEnum Source = AppSourceEnum.Default;
+
+        /// <summary>Whether the partner build shows its children's content (then it asks as the app's own build does).</summary>
+        public static bool KidsContent;
+
         /// <summary>The homework data of a unit fetched so far, or null.</summary>
         public MyWorkUnitData GetUnitData(int unitId)
         {
