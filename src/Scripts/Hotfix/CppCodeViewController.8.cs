@@ -731,7 +731,7 @@ namespace Scripts.Hotfix
         /// </summary>
         public async FSTask<bool> GetProjectData(byte[] Codes = null)
         {
-            CppCodeCommonInfo cppCodecomInfo = _cppCodeCommonInfo as CppCodeCommonInfo;
+            CPPCommonInfo cppCodecomInfo = _cppCodeCommonInfo as CPPCommonInfo;
             string localPath = "";
 
             if (cppCodecomInfo == null)
@@ -791,7 +791,7 @@ namespace Scripts.Hotfix
             {
                 if (_rootView != null)
                 {
-                    CppCodeCommonInfo cppInfo = _cppCodeCommonInfo as CppCodeCommonInfo;
+                    CPPCommonInfo cppInfo = _cppCodeCommonInfo as CPPCommonInfo;
                     // Homework with a root view uses code type 6 and the homework line limit;
                     // without a view it is 2; non-homework is 1.
                     codeType = 6;

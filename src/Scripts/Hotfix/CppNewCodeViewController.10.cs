@@ -135,7 +135,7 @@ namespace Scripts.Hotfix
             }
             else if (path == "window.SetError")
             {
-                if (_cppCodeCommonInfo.hardwareMode != CppCodeCommonInfo.HardwareMode.None) return;
+                if (_cppCodeCommonInfo.hardwareMode != GameDef.HardwareMode.None) return;
                 IL2Log.LogOnline("window.SetError",TAG);
                 if (args.TryGetValue("param1",out var jsonData))
                 {
