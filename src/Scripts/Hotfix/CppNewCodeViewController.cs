@@ -27,6 +27,12 @@ namespace Scripts.Hotfix
     {
         private const string logTag = "[WSClient] [CPP CC] ";
 
+        /// <summary>Shows a short message to the pupil (a toast).</summary>
+        private void ShowToast(string text)
+        {
+            ToastUtil.Info(text);
+        }
+
         private bool _isCCDebugMode = false;
         private bool _isInCCDebugBreak = false;
 
