@@ -30,6 +30,12 @@ namespace Scripts.Hotfix
         {
             UIModule.CloseModalWait();
         }
+
+        /// <summary>Whether the question is an online-judge (OJ) question.</summary>
+        private bool IsOJ()
+        {
+            return _cppCodeCommonInfo != null && _cppCodeCommonInfo.ideType == PythonSoftIdeType.OJ;
+        }
         private const float JS_VALUE_READ_TIMEOUT = 10f;
         private const string H5DisplayRuleByDelay = "BY_DELAY";
         private const string H5DisplayRuleByErrorCount = "BY_ERROR_COUNT";
