@@ -72,6 +72,16 @@ namespace Scripts.Hotfix
                 return !isSoftPythonAvailable;
             return false;
         }
+        // Experiment results that ExecuteAbTest sets from the batch (false until it has run).
+        /// <summary>Whether the learner sees the new home area.</summary>
+        public bool IsNewHomeArea { get; set; }
+        /// <summary>Whether the shops of the gold experiment are used.</summary>
+        public bool IsUseGoldExperimentShops { get; set; }
+        /// <summary>Whether the lottery goes through its API.</summary>
+        public bool IsUseLotteryApi { get; set; }
+        /// <summary>Whether C++ code is compiled on the device.</summary>
+        public bool IsCppLocalCompilation { get; set; }
+
         public async FSTask CheckUseOldOssSdk()
         {
             var abTestBatchGroupJson = VersionSwitcherSettings.Inst.GetAbTestBatchGroupJson();

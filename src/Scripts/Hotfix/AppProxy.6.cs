@@ -569,6 +569,12 @@ namespace Scripts.Hotfix {
         }
         #endregion
 
+        /// <summary>Whether <paramref name="path"/> names a file that exists and is not empty.</summary>
+        private static bool LiveCourseIsAvailableFile(string path)
+        {
+            return !string.IsNullOrEmpty(path) && System.IO.File.Exists(path) && new System.IO.FileInfo(path).Length > 0;
+        }
+
         /// <summary>
         /// Sends <paramref name="request"/> and waits for it to end; the caller still checks the
         /// response code and disposes the request.
