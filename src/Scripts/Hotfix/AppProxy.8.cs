@@ -589,7 +589,7 @@ namespace Scripts.Hotfix
         public async FSTask GetMistakeList(int _subjectId, int courseCategoryId, string mistakeType, int page, int pageSize, Action finishCallback, int levelId = 0, int unitId = 0)
         {
             WebAPI api = WebAPI.Instance;
-            if (api.CourseCategoryType == WebAPI.CourseCategoryType.ExamPaper)
+            if (api.CurrentCourseCategoryType == WebAPI.CourseCategoryType.ExamPaper)
             {
                 // levelId and unitId are not passed on, so exam-paper results are never narrowed
                 // by level or unit.
@@ -611,7 +611,7 @@ namespace Scripts.Hotfix
                 jsonType = JsonApiType.None,
                 headers = HttpRequest.Instance.GetCommonHeaders(),
             };
-            pump.AddQuery("ccid", (int)api.CourseCategoryType);
+            pump.AddQuery("ccid", (int)api.CurrentCourseCategoryType);
             pump.AddQuery("userID", UserId);
             pump.AddQuery("subject_id", _subjectId);
             var req = CustomGetRequest.Get(pump);
@@ -686,7 +686,7 @@ namespace Scripts.Hotfix
         public async FSTask GetMistakeListEx(int courseCategoryId, int subjectId, string mistakeType, int page, int pageSize, Action finishCallback, int levelId = 0, int unitId = 0)
         {
             WebAPI api = WebAPI.Instance;
-            if (api.CourseCategoryType == WebAPI.CourseCategoryType.ExamPaper)
+            if (api.CurrentCourseCategoryType == WebAPI.CourseCategoryType.ExamPaper)
             {
                 // Only unitId is passed on, so the exam-paper path adds to the per-level total
                 // only when a unit is given.
@@ -1030,7 +1030,7 @@ namespace Scripts.Hotfix
         /// </summary>
         public async FSTask<List<MistakeTempCatalogue>> GetTempCatalogue(int subjectId, int courseCategoryId)
         {
-            if (WebAPI.Instance.CourseCategoryType == WebAPI.CourseCategoryType.ExamPaper)
+            if (WebAPI.Instance.CurrentCourseCategoryType == WebAPI.CourseCategoryType.ExamPaper)
             {
                 return await GetExamPaperTempCatalogue(subjectId, courseCategoryId);
             }
