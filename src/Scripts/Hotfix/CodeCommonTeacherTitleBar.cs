@@ -534,7 +534,7 @@ namespace Scripts.Hotfix
                 await _codeCommonViewController.InitProjectData(judgeData, _codeCommonInfo.grammarJudgementUrl);
             }
             // This runs last, after the player and the judge file have loaded or been skipped.
-            _codeCommonViewController.ResetProjectByUrl(_codeCommonInfo.projectUrl, false);
+            _codeCommonViewController.ResetProjectByUrl(_codeCommonInfo.projectUrl, false, false, false);
         }
 
         protected bool CheckIdeTypeCorrect(string ideType)
