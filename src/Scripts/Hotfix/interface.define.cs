@@ -127,7 +127,7 @@ namespace Scripts.Hotfix
         /// isByLive, isReset and resetDefaultCode are separate switches. Pass each one
         /// deliberately.
         /// </summary>
-        void ResetProjectByUrl(string projectUrl, bool isByLive = false, bool isReset = false, bool resetDefaultCode = false);
+        void ResetProjectByUrl(string projectUrl, bool isByLive, bool isReset, bool resetDefaultCode);
         bool HasCachePopUpOnlySelf { get; }
         VeryFS.Utilities.Async.FSTask<bool> IsCodeOrFileChanged();
         string _workspaceHash { get; set; }
