@@ -317,7 +317,7 @@ namespace Scripts.Hotfix
                         var chapterProgress = lessonProxy.model.GetUnitChapterProgress(userInfo.unitId);
                         if (chapterProgress == null)
                         {
-                            lessonProxy.GetUnitLearningProgress(appProxy.UserId, userInfo.classId, userInfo.subjectId, userInfo.templateId, userInfo.unitId);
+                            lessonProxy.GetUnitLearningProgress(appProxy.UserId, userInfo.classId, userInfo.subjectId, userInfo.templateId, userInfo.unitId, false);
                         }
                     }
                 }
