@@ -11,6 +11,8 @@ namespace Scripts.Hotfix
     public enum CorrectedStatus
     {
         WaitCorrected = 0,
-        Corrected = 1
+        Corrected = 1,
+        /// <summary>Marked, with a low score: the pupil is asked to correct the work.</summary>
+        Correct = 2
     }
 }
