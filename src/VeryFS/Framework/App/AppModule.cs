@@ -168,11 +168,13 @@ namespace VeryFS.Framework.App
 
         private static int _screenLoaders;
 
-        /// <summary>Shows the boot screen again.</summary>
-        public static FSTask ShowBootstrap()
+        /// <summary>Shows the boot screen again; gives the screen, to set its text and bar.</summary>
+        public static FSTask<UIBootstrap> ShowBootstrap()
         {
             IsBootstrapVisible = true;
-            return FSTask.CompletedTask;
+            FSTask<UIBootstrap> shown = FSTask<UIBootstrap>.Create();
+            shown.SetResult(UIBootstrap.Instance);
+            return shown;
         }
 
         /// <summary>
