@@ -31,6 +31,12 @@ namespace IDEGUI.Data
         /// <summary>The host the IDE's assets come from.</summary>
         public static string defaultAssetHost = string.Empty;
 
+        /// <summary>The host the IDE's assets come from (<see cref="defaultAssetHost"/>).</summary>
+        public string AssetHost
+        {
+            get { return defaultAssetHost; }
+        }
+
         /// <summary>The material the shop guide offers.</summary>
         public string GuideMaterialId = string.Empty;
 
