@@ -6,14 +6,13 @@ using VeryFS.Framework.App;
 using LitJson;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Requests;
 using ScratchIDE;
 using UnityEngine.Networking;
 using VeryFS.BehaviorTree.Runtime;
 using VeryFS.Utilities;
+using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 using Debug = UnityEngine.Debug;
-using FileAccess = VeryFS.Framework.App.FileAccess;
 
 namespace Scripts.Hotfix
 {

@@ -31,10 +31,13 @@ namespace IDEGUI.Data
         /// <summary>The host the IDE's assets come from.</summary>
         public static string defaultAssetHost = string.Empty;
 
-        /// <summary>The host the IDE's assets come from (<see cref="defaultAssetHost"/>).</summary>
+        private string mAssetHost;
+
+        /// <summary>The host this IDE's assets come from: the one set here, else <see cref="defaultAssetHost"/>.</summary>
         public string AssetHost
         {
-            get { return defaultAssetHost; }
+            get { return string.IsNullOrEmpty(mAssetHost) ? defaultAssetHost : mAssetHost; }
+            set { mAssetHost = value; }
         }
 
         /// <summary>The material the shop guide offers.</summary>
