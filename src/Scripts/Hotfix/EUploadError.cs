@@ -2,19 +2,19 @@ using System;
 
 namespace Scripts.Hotfix
 {
-    /// <summary>Why an upload to the object storage failed; flags, checked in priority order.</summary>
+    /// <summary>
+    /// Why an upload failed, as flags. An upload's result text is its URL, or "error_" followed
+    /// by these flags as a number and, after a '_', the reason (see <see cref="UploadResultExtensions"/>).
+    /// </summary>
     [Flags]
     public enum EUploadError
     {
         None = 0,
-
-        /// <summary>The storage token has expired and must be fetched again.</summary>
+        /// <summary>The token ran out: fetch a new one.</summary>
         TokenExpired = 1,
-
-        /// <summary>There was no storage token yet.</summary>
+        /// <summary>There was no token: start again from fetching one.</summary>
         NoToken = 2,
-
-        /// <summary>The upload itself failed (worth reporting and retrying later).</summary>
+        /// <summary>The storage service failed: wait long before trying again.</summary>
         ESC_FAILED = 4,
     }
 }
