@@ -8,6 +8,8 @@ using Dravilix.Morton3D.Runtime;
 using LitJson;
 using Scripts.Application;
 using Scripts.Application.Models;
+using Scripts.Application.Proxies.Product.Server;
+using Scripts.Application.Proxies.Teach;
 using SensorsAnalytics;
 using UnityEngine;
 using VeryFS.Framework.App;

@@ -642,7 +642,7 @@ namespace Scripts.Hotfix.Proxies
             param["liveActionIds"].SetJsonType(JsonType.Array);
             param["liveActionIds"].Add(sourceId);
             param["appId"] = AppProxyHandle.currentUnitSubjectType;
-            param["userId"] = VeryFacade.Instance.RetrieveProxy(AppInfoProxy.NAME).As<AppInfoProxy>().UserId;
+            param["userId"] = AppProxyHandle.UserId;
             var result = await WebAPI.Instance.MortongetLiveActionInfoAsync(param);
             return result;
         }

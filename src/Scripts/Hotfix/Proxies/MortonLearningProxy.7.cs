@@ -1,22 +1,30 @@
 using System.Collections.Generic;
 using Scripts.Hotfix;
+using Dravilix.Block.Event;
 using VeryFS.Framework.Runtime.MVC;
 using System.Linq;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
+using Dravilix.Morton3D.Player.Requirement;
+using WebAPI;
+using Scripts.Hotfix.ConceptVerse;
+using VisualScript.UnitBase;
 using SensorsAnalytics;
 using Newtonsoft.Json;
 using UnityEngine.SceneManagement;
 using Scripts.Application;
+using BlockLanguage;
 using Debug = UnityEngine.Debug;
 using LitJson;
 using System;
+using Esperantist;
 using Google.Protobuf.Collections;
 using Scripts.Hotfix.Proxies;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Utility;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
+using VisualScript.Blocks;
 
 namespace Scripts.Hotfix.Proxies
 {
@@ -352,9 +360,9 @@ namespace Scripts.Hotfix.Proxies
                 var webErrorData = retValue.webAPIErrorData[i];
                 if (webErrorData.webAPIError.ErrorCode != 200)
                 {
-                    JsonData jsonData = JsonData.FromJson(dataList[i].errorData);
+                    JsonData jsonData = JsonMapper.ToObject(dataList[i].errorData);
                     string eventType = jsonData.ReadString("eventType", "");
-                    if (!eventType.Empty())
+                    if (!string.IsNullOrEmpty(eventType))
                     {
                         Dictionary<string, object> eventProperties = AppProxyHandle.BuildCommonTrackProperties();
                         eventProperties["taskId"] = AppProxyHandle.TaskId;
