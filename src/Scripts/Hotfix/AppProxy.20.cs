@@ -1,12 +1,6 @@
-using Game1Character;
-using Dravilix.Morton3D.Calculus;
-using Dravilix.Morton3D.House;
-using Dravilix.Morton3D.House.DegreeProcess;
-using Dravilix.Morton3D.House.Tutorial;
 using Dravilix.Morton3D.Player;
 using LitJson;
 using Scripts.Hotfix.Proxies;
-using UnityFileTransferLib;
 using VeryFS.Framework.App;
 using VeryFS.Utilities.Async;
 using Object = UnityEngine.Object;
@@ -17,43 +11,6 @@ namespace Scripts.Hotfix
     using System.Collections.Generic;
     using UnityEngine;
 
-    using Shuxue;
-    using Framework.FingerprintDetection;
-    using Framework.Runtime.Patch;
-    using Dravilix.AppCommon;
-    using Dravilix.AppCommon.Message;
-    using Dravilix.Codebase;
-    using Dravilix.Codebase.Comic;
-    using Dravilix.Codebase.Config;
-    using Dravilix.Codebase.Config.Excel;
-    using Dravilix.Codebase.Excel;
-    using Dravilix.Client.MessageProtocol;
-    using Dravilix.Client.MessageProtocol.Base;
-    using Dravilix.Client.MessageProtocol.Shop;
-    using Dravilix.Codebase.Board;
-    using Dravilix.Codebase.CardPlayer;
-    using Dravilix.Codebase.CreationProject;
-    using Dravilix.Codebase.Excels;
-    using Dravilix.Codebase.ProtoBuffGen;
-    using Dravilix.Codebase.ProtoBuffGen.Scene;
-    using Dravilix.Codebase.ProtoBuffGen.Scene.Character;
-    using Dravilix.Codebase.ProtoBuffGen.Scene.Piano;
-    using Dravilix.Codebase.ScratchScene;
-    using Dravilix.Codebase.Session;
-    using Dravilix.Codebase.SRP;
-    using Dravilix.Codebase.System;
-    using Dravilix.Codebase.System.Debug;
-    using Dravilix.Codebase.Tutorial;
-    using Dravilix.Codebase.UI;
-    using Dravilix.Codebase.UI.Window.ShoppngCart;
-    using Dravilix.LiveCourse.Impl.Event;
-    using Dravilix.LiveCourse.Impl.Model;
-    using Dravilix.Visual3D;
-    using Scripts.Hotfix.Proxies.Account;
-    using Scripts.Hotfix.AdventureGameViewUI;
-    using Scripts.Scripts.Const;
-    using Scripts.Scripts.Utility;
-    using Stampit.Core.Extend;
     using VeryFS.Framework.Runtime.MVC;
     using VeryFS.Utilities;
     using Object = UnityEngine.Object;
@@ -325,6 +282,9 @@ namespace Scripts.Hotfix
             }
             return ret;
         }
+
+        /// <summary>The subjects whose exam papers are asked for (Scratch and Python, as the paper list shows).</summary>
+        private int[] limitSubjects = { SubjectsDefine.SCRATCH, SubjectsDefine.PYTHON };
 
         private async FSTask GetRecentlyFinishedHomeworkInfo()
         {

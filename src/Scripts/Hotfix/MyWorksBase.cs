@@ -4,15 +4,10 @@ using FairyGUI;
 using System.Collections.Generic;
 using System;
 using System.Linq;
-using Application.MyWorks;
-using Application.ShineCoding;
 using UnityEngine;
-using Application.Mediator.Universal;
 using VeryFS.Utilities;
+using VeryFS.Utilities.Async;
 using SensorsAnalyticsSDK;
-using Application.ShineCoding.Creation.Ext;
-using Application.HomeWork.Universal;
-using Application.CourseData.Universal;
 
 namespace Scripts.Hotfix
 {
@@ -256,7 +251,7 @@ namespace Scripts.Hotfix
             // appears only the first time.
             if (data.score < 5)
             {
-                com.GetController("isNew").SetSelectedIndex(data.correctedStatus == MyWorkCorrectedStatus.Waiting ? 2 : 0);
+                com.GetController("isNew").SetSelectedIndex(data.correctedStatus == CorrectedStatus.WaitCorrected ? 2 : 0);
             }
             else
             {

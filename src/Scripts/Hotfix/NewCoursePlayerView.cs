@@ -3,9 +3,7 @@ using Cysharp.Threading.Tasks;
 using FairyGUI;
 using LitJson;
 using PureMVC.Interfaces;
-using Scripts.Hotfix.Procedure;
 using Scripts.Hotfix.Proxies;
-using Scripts.Hotfix.Scratch;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
@@ -13,7 +11,6 @@ using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Utility;
 using VeryFS.Utilities;
 using EventContext = FairyGUI.EventContext;
-using EventData = VeryFS.Framework.Runtime.MVC.EventData;
 using Object = UnityEngine.Object;
 
 namespace Scripts.Hotfix

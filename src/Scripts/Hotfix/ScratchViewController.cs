@@ -9,9 +9,7 @@ using static IDEGUI.Data.DataIDE;
 using LitJson;
 using PureMVC.Interfaces;
 using Scripts.Application;
-using Scripts.Config;
 using Scripts.Hotfix.Proxies;
-using Scratch2d.Extensions;
 using ScratchIDE.Proxy;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -21,32 +19,16 @@ using VeryFS.Framework.Utility;
 using static UnityEngine.UI.Image;
 using Dravilix.Morton3D.Player.Config;
 using Question = Dravilix.Morton3D.Player.Question;
-using Dravilix.Morton3D.Constants;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using Dravilix.Morton3D.Local;
 using Object = UnityEngine.Object;
 using Scripts.Hotfix.LiveCourseMorton;
-using Scripts.Proxies;
-using IDEGUI.Widgets;
 using DG.Tweening;
-using Scripts.Config.Enums;
-using Scripts.Config.ProtoDto;
 using Scripts.Hotfix;
 using VeryFS.Framework.Runtime.MVC;
 using DG.Tweening.Core.Easing;
-using Scripts.Hotfix.AICourse;
-using Scripts.Hotfix.Data;
-using __Generated__.Scripts.Hotfix;
 using UnityEngine.UI;
 using UnityEngine.Video;
-using Automation.ExampleRuntimeTest;
-using Scripts.Config.Client;
-using Scripts.Utility;
-using Scripts.Proxies.UserData;
-using Scripts.Proxies.My;
-using Scripts.Proxies.OnlineClass;
-using static PopupHomeworkSubmit;
 
 namespace Scripts.Hotfix
 {
@@ -1900,7 +1882,7 @@ namespace Scripts.Hotfix
                     {
                         speakerCtl.SetSelectedPage("on");
                         _taskAudioUrl = audioElement.info;
-                        AudioClip clip = await WebRequestUtil.GetAudioClip(audioElement.info, UnityEngine.AudioType.MPEG, false, onAudioClipLoaded: null,playOnEndOfFrame:true);
+                        AudioClip clip = await WebRequestUtil.GetAudioClip(audioElement.info, UnityEngine.AudioType.MPEG, false, downloadHandlerCallback: null, streamAudio: true);
                         // The speaker may have been turned off while the clip downloaded; the clip
                         // is then not played.
                         if (speakerCtl.selectedPage == "off")

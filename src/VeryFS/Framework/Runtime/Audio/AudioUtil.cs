@@ -8,6 +8,15 @@ namespace VeryFS.Framework.Runtime
     /// <summary>Plays short sounds by URL (loading each the first time); turns samples into PCM or WAV bytes.</summary>
     public static class AudioUtil
     {
+        /// <summary>The names of the microphones present, in name order.</summary>
+        public static string[] GetSortedMicrophoneDevices()
+        {
+            string[] devices = UnityEngine.Microphone.devices ?? new string[0];
+            string[] sorted = (string[])devices.Clone();
+            Array.Sort(sorted, StringComparer.Ordinal);
+            return sorted;
+        }
+
         /// <summary>
         /// The first <paramref name="sampleLength"/> frames of interleaved float samples
         /// (-1 to 1) as 16-bit little-endian PCM, with a WAV header when
@@ -45,6 +54,18 @@ namespace VeryFS.Framework.Runtime
                 writer.Flush();
                 return stream.ToArray();
             }
+        }
+
+        /// <summary>The whole of <paramref name="clip"/> as a 16-bit WAV file (empty for no clip).</summary>
+        public static byte[] GetSoundData(UnityEngine.AudioClip clip)
+        {
+            if (clip == null)
+            {
+                return Array.Empty<byte>();
+            }
+            float[] samples = new float[clip.samples * Math.Max(1, clip.channels)];
+            clip.GetData(samples, 0);
+            return GetPCMData(samples, clip.frequency, clip.samples, clip.channels, true);
         }
 
         /// <summary>

@@ -41,6 +41,12 @@ namespace VeryFS.Framework.Runtime
 
         // ----- packages and view objects -----
 
+        /// <summary>The FairyGUI package <paramref name="packageName"/> as it is loaded now (its package is null if it is not).</summary>
+        public static UIPackageRef FindPackage(string packageName)
+        {
+            return new UIPackageRef(packageName, string.IsNullOrEmpty(packageName) ? null : UIPackage.GetByName(packageName));
+        }
+
         /// <summary>Adds the FairyGUI package <paramref name="packageName"/> unless it is there already.</summary>
         public static UIPackage PreloadPackage(string packageName)
         {
@@ -156,8 +162,10 @@ namespace VeryFS.Framework.Runtime
         /// Shows the shared message box; completes with 1 (confirm), 0 (cancel) or -1 (closed).
         /// <paramref name="okbtnname"/> and <paramref name="cancelbtnname"/> replace the button
         /// texts; <paramref name="openUrl"/>, if given, is opened when the box is confirmed.
+        /// While a box shown with a <paramref name="uniqueName"/> is open, another call with the
+        /// same name shows nothing and completes with -1 (closed).
         /// </summary>
-        public static async FSTask<int> MsgBox(string title, string desc, MsgBoxType type = MsgBoxType.OK, string okbtnname = null, string cancelbtnname = null, string openUrl = null)
+        public static async FSTask<int> MsgBox(string title, string desc, MsgBoxType type = MsgBoxType.OK, string okbtnname = null, string cancelbtnname = null, string openUrl = null, string uniqueName = null)
         {
             UIMsgBox box = GetObject(MsgBoxViewName) as UIMsgBox;
             if (box == null)
@@ -165,14 +173,38 @@ namespace VeryFS.Framework.Runtime
                 Debug.LogError("[UIModule] MsgBox " + title + ": " + desc);
                 return (int)MsgBoxRes.CLOSE;
             }
+            if (!string.IsNullOrEmpty(uniqueName) && !_openUniqueMsgBoxes.Add(uniqueName))
+            {
+                return (int)MsgBoxRes.CLOSE;
+            }
             box.SetContent(title, desc, okbtnname, cancelbtnname, IsTwoButtons(type) ? "okCancel" : "okOnly");
-            int result = await box.ShowModal();
+            int result;
+            try
+            {
+                result = await box.ShowModal();
+            }
+            finally
+            {
+                if (!string.IsNullOrEmpty(uniqueName))
+                {
+                    _openUniqueMsgBoxes.Remove(uniqueName);
+                }
+            }
             if (result == (int)MsgBoxRes.OK && !string.IsNullOrEmpty(openUrl))
             {
                 UnityEngine.Application.OpenURL(openUrl);
             }
             return result;
         }
+
+        /// <summary>Shows <paramref name="desc"/> in the shared message box, without a title.</summary>
+        public static FSTask<int> MsgBox(string desc, MsgBoxButton buttons)
+        {
+            return MsgBox(string.Empty, desc, MsgBoxType.OK);
+        }
+
+        /// <summary>The unique names of the message boxes that are open now.</summary>
+        private static readonly System.Collections.Generic.HashSet<string> _openUniqueMsgBoxes = new System.Collections.Generic.HashSet<string>();
 
         /// <summary>The message box of the main window in the two-window mode (the shared one otherwise).</summary>
         public static FSTask<int> MsgBoxMultiMian(string title, string desc, MsgBoxType type = MsgBoxType.OK, string okbtnname = null, string cancelbtnname = null, string openUrl = null)
@@ -313,6 +345,67 @@ namespace VeryFS.Framework.Runtime
             {
                 _subWindowBackground.visible = visible;
             }
+        }
+
+        /// <summary>
+        /// The component a view is placed in: the sub-window in two-window mode when the view or
+        /// its package is shown there, otherwise the stage root.
+        /// </summary>
+        public static GComponent GetAnchorParent(string viewName)
+        {
+            if (!IsSubWindowMode || SubwindowRoot == null || string.IsNullOrEmpty(viewName))
+            {
+                return GRoot.inst;
+            }
+            string resource;
+            string package;
+            SplitViewName(viewName, out resource, out package);
+            bool inSubWindow = SubWindowViews.Contains(viewName) || SubWindowPackages.Contains(package);
+            return inSubWindow ? SubwindowRoot : GRoot.inst;
+        }
+
+        /// <summary>
+        /// Ties a window made for <paramref name="viewName"/> to the component it is placed in
+        /// (the window and its content keep it as their anchor parent), names it, keeps
+        /// <paramref name="data"/> on it when given, and centres it in the anchor's area.
+        /// </summary>
+        public static void OnLoadEnd(Window window, GComponent anchorParent, string viewName, string url, object data)
+        {
+            if (window == null)
+            {
+                return;
+            }
+            window.name = viewName;
+            window.anchorParent = anchorParent;
+            if (window.contentPane != null)
+            {
+                window.contentPane.anchorParent = anchorParent;
+            }
+            if (data != null)
+            {
+                window.data = data;
+            }
+            if (anchorParent != null)
+            {
+                window.SetXY(anchorParent.x + (anchorParent.width - window.width) / 2,
+                    anchorParent.y + (anchorParent.height - window.height) / 2);
+            }
+        }
+
+        /// <summary>
+        /// Called when a window's content goes on the stage: the window is kept inside its anchor
+        /// parent's area.
+        /// </summary>
+        public static void OnAddStage(GComponent content, GComponent anchorParent)
+        {
+            GObject window = content != null ? content.parent : null;
+            if (window == null || anchorParent == null)
+            {
+                return;
+            }
+            float maxX = anchorParent.x + Mathf.Max(0, anchorParent.width - window.width);
+            float maxY = anchorParent.y + Mathf.Max(0, anchorParent.height - window.height);
+            window.SetXY(Mathf.Clamp(window.x, anchorParent.x, maxX), Mathf.Clamp(window.y, anchorParent.y, maxY));
         }
 
         /// <summary>Sets the teacher's live screen of the sub-window (null: none).</summary>
