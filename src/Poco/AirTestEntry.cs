@@ -23,4 +23,21 @@ public class AirTestEntry : MonoBehaviour
     {
         _browsers.Remove(browser);
     }
+
+    /// <summary>
+    /// Closes every browser it keeps (a screen calls this when it leaves, so that no page of
+    /// it stays open for the next one) and forgets them.
+    /// </summary>
+    public void CloseBrowsers()
+    {
+        var browsers = _browsers.ToArray();
+        _browsers.Clear();
+        foreach (var browser in browsers)
+        {
+            if (browser != null)
+            {
+                Object.Destroy(browser.gameObject);
+            }
+        }
+    }
 }

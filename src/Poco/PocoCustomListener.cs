@@ -14,6 +14,12 @@ public class PocoCustomListener : MonoBehaviour
     /// <summary>The code that the screen's editor holds.</summary>
     public Func<FSTask<string>> GetCodeDelegate;
 
+    /// <summary>The book's (teacher's) code of the screen, as it would run on the board.</summary>
+    public Func<FSTask<string>> GetBookCodeDelegate;
+
+    /// <summary>The pupil's own code of the screen, as it would run on the board.</summary>
+    public Func<FSTask<string>> GetStudentCodeDelegate;
+
     /// <summary>
     /// The description of a page element: its XPath, the name of the browser that shows it and
     /// the frame index within the page.

@@ -31,6 +31,15 @@ namespace Scripts.Hotfix
             return isReady;
         }
 
+        /// <summary>
+        /// Called when the grammar config that the new loading starts in the background is ready:
+        /// from then on the code can be syntax-checked.
+        /// </summary>
+        private void OnGrammarConfigInited(bool isReady)
+        {
+            isSyntaxCheckReady = isReady;
+        }
+
 
         public async FSTask<bool> InitJsHandlerConfig()
         {

@@ -153,7 +153,7 @@ namespace Scripts.Hotfix
             DestroyBrowser();
             CodeCommonErrorInfo = null;
             //异常退出后影响后续上课；
-            AirTestEntry airTestEntry = FindObjectOfType<AirTestEntry>();
+            AirTestEntry airTestEntry = UnityEngine.Object.FindObjectOfType<AirTestEntry>();
             if (airTestEntry != null)
             {
                 Browser.onAnyBrowserCreated -= airTestEntry.OnAnyBrowserCreated;
@@ -428,7 +428,7 @@ namespace Scripts.Hotfix
                     isSyntaxCheckReady = false;
                     // New loading: config init finishes through OnGrammarConfigInited, so true
                     // here only means the init has started.
-                    InitGrammarConfigEx(_ideBrowser, _cppCodeCommonInfo.grammarJudgementUrl, bytesData, OnGrammarConfigInited);
+                    InitGrammarConfig(_ideBrowser, _cppCodeCommonInfo.grammarJudgementUrl, bytesData, OnGrammarConfigInited);
                     if (_cppCodeCommonInfo.isTeacherMode)
                     {
                         UIModule.CloseModalWait();
