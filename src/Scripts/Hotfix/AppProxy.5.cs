@@ -1,23 +1,6 @@
 using FairyGUI;
-using Taltedor.Creation.Toolkit.Unity;
-using Hotfix.UI.Proxy;
-using ScratchAPI.Scripts;
-using Scripts.Hotfix.AR;
-using Scripts.Hotfix.DataRecovery;
-using Scripts.Hotfix.EventDispatcher;
-using Scripts.Hotfix.Extension;
 using Scripts.Hotfix.LiveCourseMorton;
-using Scripts.Hotfix.Plot.Framework;
-using Scripts.Hotfix.Plot.Manager;
 using Scripts.Hotfix.Proxies;
-using Scripts.Hotfix.RpcProto;
-using Scripts.Hotfix.Scratch;
-using Scripts.Hotfix.Scratch.Teaching;
-using Scripts.Hotfix.UI.Controllers;
-using Scripts.Hotfix.UI.EliminateUI;
-using Scripts.Hotfix.UI.Proxies;
-using Scripts.Hotfix.UI.Views;
-using Scripts.Hotfix.UI.Views.DiagnosticInterface;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -26,28 +9,11 @@ using UnityEngine;
 using Common;
 using System.Linq;
 using System.Text;
-using ReturnCode = Scripts.Application.ReturnCode;
 using VeryFS.Framework.Runtime.MVC;
 using LitJson;
-using Scripts.Hotfix.IRCode.Proxies;
-using Scripts.Hotfix.CollectBottles;
-using Scripts.Hotfix.RankDetails;
 using DG.Tweening;
-using Hotfix.UI.Controllers;
-using Scripts.Hotfix.FindUniverse.Controllers;
-using Scripts.Hotfix.FindUniverse.Views;
-using Scripts.Hotfix.FindUniverse.Motions;
-using Scripts.Hotfix.HomeView;
-using Scripts.Hotfix.HomeView.Vote;
-using Scripts.Hotfix.DiagnosticInterface;
 using VeryFS.Utilities.Async;
 using VeryFS.Framework.App;
-using KnowledgeLib.Hotfix.Proxies;
-using Scripts.Hotfix.ProblemRateCorrect;
-using Hotfix.UI.Functions;
-using Scripts.Hotfix.RobotClass;
-using Scripts.Hotfix.Plot.UI;
-using Scripts.Hotfix.HomeCourse;
 
 namespace Scripts.Hotfix
 {
@@ -801,9 +767,9 @@ namespace Scripts.Hotfix
 
                 Debug.Log($"[Live Course] Quiz status change. node:{scInfo.courseInfo.parentSourceId} questionStage:{scInfo.courseInfo.questionStage}. status changed {nodeAnswer.status} -> {newStatus}");
 
-                // None and unchanged statuses are ignored, so a repeated broadcast sends no second
-                // event.
-                if (newStatus != LiveCourseQuizStatus.None && newStatus != nodeAnswer.status)
+                // Unstart (what an unknown status reads as) and unchanged statuses are ignored, so a
+                // repeated broadcast sends no second event.
+                if (newStatus != LiveCourseQuizStatus.Unstart && newStatus != nodeAnswer.status)
                 {
                     string eventName = null;
                     bool sendScEvent = true;

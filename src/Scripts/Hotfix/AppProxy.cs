@@ -15,28 +15,14 @@ using System.Linq;
 using Scripts.Hotfix.LiveCourseMorton;
 using ScratchIDE.Proxy;
 using Dravilix.Morton3D.Player;
-using Scripts.HotfixExternsMortonPlayer;
-using Scripts.Application.EventTrack;
 using Scripts.Hotfix.Proxies;
-using Scripts.Application.Modules;
 using Scripts.Application.Models;
-using Scripts.MainFrame;
-using Scripts.Application.API;
-using Scripts.Framework.Update;
-using Scripts.HotfixExterns.Misc.Msgboxs;
-using Scripts.Runtime.Network.LiteProtoMsg;
-using Scripts.Application.Environments;
-using Possum;
 using Dravilix.Morton3D.Player.Config;
 using System.Collections;
 using System.IO.Compression;
-using Scripts.HotfixExterns.Misc;
-using Emirates;
-using PhysicsDesignCooking.UI;
-using ScratchIDE.Proxy.MKKeyboard;
-using EDRecorder;
 using SensorsAnalytics;
 using LitJson;
+using VeryFS.Utilities.Async;
     
 namespace Scripts.Hotfix
 {
@@ -47,20 +33,8 @@ namespace Scripts.Hotfix
         /// </summary>
         public const string Name = "AppProxy";
 
-        /// <summary>The saved key of the login token (read back at start-up for the auto login).</summary>
-        public const string TokenKey = "LOGINTOKEN";
-
-        /// <summary>The saved key of the same token for the teacher mode.</summary>
-        public const string TeacherModeTokenKey = "TEACHERMODETOKEN";
-
-        /// <summary>The saved key of the user id that the teacher mode logs in as.</summary>
-        public const string TeacherModeUserID = "TEACHERMODEUSERID";
-
         /// <summary>The version key under which a unit's learning info is saved on the server.</summary>
         public const string UnitInfoVersionKey = "unit_info_v2";
-
-        /// <summary>The saved key (and tracking field) of the phone number last logged in with.</summary>
-        public const string LOGINPHONE = "LOGINPHONE";
 
         /// <summary>Sent when a login attempt ends (arguments: succeeded, the hint to show).</summary>
         public const string EVENT_LOGIN_RESULT = "EVENT_LOGIN_RESULT";
@@ -103,8 +77,8 @@ namespace Scripts.Hotfix
             { LiteProtoErr.ANS_ERR_SNED_FAIL, "发送失败" },
             { LiteProtoErr.ANS_ERR_DISCONNECT, "设备已断开连接" },
         };
-        public CodeIDEType CodeIdeType = CodeIDEType.Morec;
-        public CppIDEType CppIdeType = CppIDEType.Pangu;
+        public CodeIDEType CodeIdeType = CodeIDEType.None;
+        public CppIDEType CppIdeType = CppIDEType.None;
         public GeneGuideType curGuideType = GeneGuideType.None;
 
         public DateTime StartDate { get; set; }
@@ -145,7 +119,7 @@ namespace Scripts.Hotfix
                 {
                     // The notification is sent before mStatus is overwritten, so the array holds
                     // [old, new]. Setting the same value sends nothing, but it is still logged.
-                    Facade?.SendNotification(Events.EVENT_APP_STATUS_CHANGE, new AppStatus[] { mStatus, value});
+                    Facade?.SendNotification(HotEvents.EVENT_APP_STATUS_CHANGE, new AppStatus[] { mStatus, value});
                 }
 
                 mStatus = value;
@@ -413,7 +387,7 @@ namespace Scripts.Hotfix
             // Without course data, the counts and the update event are skipped entirely.
             if (_courseData == null)
             {
-                await UIModule.MsgBox(I18NClient.LanPackStr("CourseDataEmpty").Value, MsgBoxButton.YES);
+                await UIModule.MsgBox(I18NEx.Str("CourseDataEmpty").Value, MsgBoxButton.YES);
                 return;
             }
 
@@ -521,7 +495,7 @@ namespace Scripts.Hotfix
                     group.curCount = cur;
                 }
 
-                SendNotification(Events.EVENT_ACHIEVEMENT_UPDATE);
+                SendNotification(HotEvents.EVENT_ACHIEVEMENT_UPDATE);
 
                 // With nothing unlocked, the guide-shown flag and the show count are cleared, so
                 // the first unlock shows the guide again.
@@ -715,6 +689,62 @@ namespace Scripts.Hotfix
         }
 
         /// <summary>
+        /// Reads the saved visited groups and achievements back: whatever is not among them is
+        /// new (the reverse of <see cref="SaveVisitedGroup"/> and <see cref="SaveVisitedAchievement"/>);
+        /// and which achievements were unlocked when <see cref="SaveAchievementUnlock"/> last ran.
+        /// </summary>
+        private void UpdateVisited()
+        {
+            var visitedGroups = ParseIdSet(AchievementCache.GetString(VisitedGroupKey, ""));
+            foreach (var kv in achievementGroups)
+            {
+                kv.Value.isNew = !visitedGroups.Contains(kv.Key);
+            }
+            var visitedAchievements = ParseIdSet(AchievementCache.GetString(VisitedAchievementKey, ""));
+            var unlockedAchievements = ParseIdSet(AchievementCache.GetString(UnlockedAchievementKey, ""));
+            foreach (var kv in achievements)
+            {
+                kv.Value.isNew = !visitedAchievements.Contains(kv.Key);
+                kv.Value.wasUnlock = unlockedAchievements.Contains(kv.Key);
+            }
+        }
+
+        /// <summary>
+        /// Saves which achievements are unlocked now (ids joined with "|", as the visited ones),
+        /// so that the next recount knows each one's <see cref="Achievement.wasUnlock"/>.
+        /// </summary>
+        private void SaveAchievementUnlock()
+        {
+            string value = "";
+            foreach (var kv in achievements)
+            {
+                if (kv.Value.unlock)
+                {
+                    value += value.Length > 0 ? "|" + kv.Key.ToString() : kv.Key.ToString();
+                }
+            }
+            AchievementCache.SetString(UnlockedAchievementKey, value);
+        }
+
+        private const string UnlockedAchievementKey = "unlocked_achievement";
+
+        private static HashSet<int> ParseIdSet(string ids)
+        {
+            var set = new HashSet<int>();
+            if (!string.IsNullOrEmpty(ids))
+            {
+                foreach (var part in ids.Split('|'))
+                {
+                    if (int.TryParse(part, out int id))
+                    {
+                        set.Add(id);
+                    }
+                }
+            }
+            return set;
+        }
+
+        /// <summary>
         /// The first achievement whose unit list contains unitId wins. Its group and id are set
         /// even when the guide was already shown.
         /// </summary>
@@ -902,7 +932,7 @@ namespace Scripts.Hotfix
                     // 荔枝金币直播期间 设计不允许弹出页面，如弹出会关闭金币直播间
                     if (!LiveProxy.ShowingLiveView)
                     {
-                        await base.Facade.ShowWindowAsync("PopupWebView.Common", param);
+                        await base.Facade.ShowWindowAsync("PopupWebView.Common", new object[] { param });
                     }
 
                 }

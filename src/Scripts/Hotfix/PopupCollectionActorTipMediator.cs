@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
-using Hetu.IDE.Proxy;
 using UnityEngine;
 using Storage;
 using FairyGUI;
@@ -121,7 +120,7 @@ namespace Scripts.Hotfix
             // icon and button redraw in the owned state and other views hear of the unlock.
             mTransition.SetHook("update", () =>
             {
-                iconItem.SetData(productInfo);
+                iconItem.SetData(productInfo, false);
                 RefreshContent();
                 Facade.SendNotification("EVT_COLLECTION_ACTOR_UNLOCK", new object[] { productInfo });
             });
@@ -222,7 +221,7 @@ namespace Scripts.Hotfix
             freeCreationProxy.CurFreeCreationType = HomepageCreationModel.Type.Scratch;
             freeCreationProxy.CurEnterMineFreeCreation = null;
             freeCreationProxy.CurEnterOtherFreeCreation = null;
-            var scratch2DTemplate = new Scratch2DMortonQuestionTemplate();
+            var scratch2DTemplate = new Scratch2DMortonQuestionTemplate(null);
             VeryFacade.Instance.SendNotification("CMD_ENTER_FREE_CREATION", scratch2DTemplate);
 
             // Set after the enter notification is sent; the IDE reads this md5 to add the role
@@ -533,7 +532,7 @@ namespace Scripts.Hotfix
             else
             {
                 var cancellationTokenSource = new System.Threading.CancellationTokenSource();
-                AsyncTextureOperation assetLoader = mWebHelper.RequestImage(md5, cancellationTokenSource.Token);
+                var assetLoader = mWebHelper.RequestImage(md5, cancellationTokenSource.Token);
                 TextureAsset texture = await assetLoader.Task;
                 if(texture != null)
                 {

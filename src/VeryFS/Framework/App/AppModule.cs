@@ -75,6 +75,15 @@ namespace VeryFS.Framework.App
         /// <summary>The background image of the class centre (empty: the view's own).</summary>
         public static string ClassCenterBackgroundUrl { get; set; } = string.Empty;
 
+        /// <summary>The background image of the login screen (empty: the view's own).</summary>
+        public static string LoginBackgroundUrl { get; set; } = string.Empty;
+
+        /// <summary>The background image of the login screen of the universal look (empty: the view's own).</summary>
+        public static string UniversalLoginBackgroundUrl { get; set; } = string.Empty;
+
+        /// <summary>The background image of the main screen (empty: the view's own).</summary>
+        public static string MainBackgroundUrl { get; set; } = string.Empty;
+
         /// <summary>One frame: delivers queued notifications, then calls <see cref="onUpdate"/>.</summary>
         public static void Update()
         {
@@ -133,6 +142,32 @@ namespace VeryFS.Framework.App
             IsBootstrapVisible = false;
         }
 
+        /// <summary>
+        /// Covers the screen with the loading screen (the boot screen) while a scene changes;
+        /// each call is ended by one <see cref="RemoveScreenLoader"/>, and the cover goes when the
+        /// last one ends.
+        /// </summary>
+        public static FSTask AddScreenLoader()
+        {
+            _screenLoaders++;
+            return ShowBootstrap();
+        }
+
+        /// <summary>Ends one <see cref="AddScreenLoader"/>; the cover goes with the last.</summary>
+        public static void RemoveScreenLoader()
+        {
+            if (_screenLoaders > 0)
+            {
+                _screenLoaders--;
+            }
+            if (_screenLoaders == 0)
+            {
+                HideBootstrap();
+            }
+        }
+
+        private static int _screenLoaders;
+
         /// <summary>Shows the boot screen again.</summary>
         public static FSTask ShowBootstrap()
         {
@@ -163,6 +198,18 @@ namespace VeryFS.Framework.App
         public static string GetClassCenterBackgroundUrl()
         {
             return ClassCenterBackgroundUrl;
+        }
+
+        /// <summary>The background image of the login screen, of the universal look or the classic one.</summary>
+        public static string GetLoginBackgroundUrl(bool universal)
+        {
+            return universal ? UniversalLoginBackgroundUrl : LoginBackgroundUrl;
+        }
+
+        /// <summary>The background image of the main screen.</summary>
+        public static string GetMainBackgroundUrl()
+        {
+            return MainBackgroundUrl;
         }
 
         /// <summary>

@@ -121,6 +121,17 @@ namespace VeryFS.Framework.App
             return SendTextAsync(url, GetUploadBytes(url, body), method, noWait, contentType, showRetry, timeout, type, null);
         }
 
+        /// <summary>
+        /// As the JSON overload, saying how the answer may be got: <paramref name="needCache"/>
+        /// allows a stored answer (requests here are never stored, so each one goes out), and
+        /// <paramref name="useCookie"/> sends the cookies kept from earlier answers, which every
+        /// request of the engine does.
+        /// </summary>
+        public FSTask<string> SendRequest(string url, JsonData body, string method, bool needCache, bool useCookie)
+        {
+            return SendTextAsync(url, GetUploadBytes(url, body), method, false, DefaultContentType, false, -1, MsgBoxType.Warring, null);
+        }
+
         /// <summary>As the JSON overload, with a body given as text.</summary>
         public FSTask<string> SendRequest(string url, string body, string method = "GET", bool noWait = false, string contentType = DefaultContentType, bool showRetry = false, int timeout = -1, MsgBoxType type = MsgBoxType.Warring, bool ignoreResultCheck = false, bool requireToken = false, bool reqOnErr = false, bool down = false)
         {
@@ -208,18 +219,22 @@ namespace VeryFS.Framework.App
             return data;
         }
 
-        /// <summary>Starts a request and calls <paramref name="callback"/> when it ends.</summary>
-        public RequestData PostRequest(string url, Action<RequestData> callback, byte[] upload = null, string method = "POST")
+        /// <summary>
+        /// Starts a request and calls <paramref name="callback"/> when it ends (<paramref name="timeout"/>
+        /// in seconds, -1: none). The callback form shows no message box, so
+        /// <paramref name="showRetry"/> offers nothing here: the callback sees the failure.
+        /// </summary>
+        public RequestData PostRequest(string url, Action<RequestData> callback, byte[] upload = null, string method = "POST", string contentType = DefaultContentType, bool showRetry = false, int timeout = -1)
         {
-            RequestData data = new RequestData(url, method, upload, DefaultContentType, -1);
+            RequestData data = new RequestData(url, method, upload, contentType, timeout);
             SendThenCall(data, callback);
             return data;
         }
 
         /// <summary>Starts a request with a JSON body and calls <paramref name="callback"/> when it ends.</summary>
-        public RequestData PostRequest(string url, Action<RequestData> callback, JsonData upload, string method = "POST")
+        public RequestData PostRequest(string url, Action<RequestData> callback, JsonData upload, string method = "POST", string contentType = DefaultContentType, bool showRetry = false, int timeout = -1)
         {
-            return PostRequest(url, callback, GetUploadBytes(url, upload), method);
+            return PostRequest(url, callback, GetUploadBytes(url, upload), method, contentType, showRetry, timeout);
         }
 
         private async void SendThenCall(RequestData data, Action<RequestData> callback)
