@@ -347,33 +347,6 @@ namespace Scripts.Hotfix
             return true;
         }
 
-        public async FSTask<CourseTemplate> ReqeustTemplateConfig(long userId, int subjectId, int templateId)
-        {
-            var req = new QueryTemplateConfig();
-            req.UserId = userId;
-            req.SubjectId = subjectId;
-            req.TemplateId = templateId;
-            var data = await Skynet.Send<PlayerTemplate>(RedisDb.MortonDB, QueryTemplateConfig.DbCmd, req);
-            var result = CourseTemplate.ParseFromProtoTemplateConfig(data);
-            return result;
-        }
-
-        public async FSTask<UnitItemDetailInfo> RequestUnitDetailConfig(int subjectId, int unitId)
-        {
-            // Tries the locally loaded config first and asks the server only when no entry exists
-            // for unitId.
-            var result = (UnitItemDetailInfo)(await ResManager.LoadConfig<List<UnitItemDetailInfo>>(Name, "unit_detail_" + subjectId, key: unitId));
-            if (result == null)
-            {
-                var req = new QueryUnitEnterInfo();
-                req.SubjectId = subjectId;
-                req.UnitId = unitId;
-                var data = await Skynet.Send<UnitEnterInfo>(RedisDb.MortonDB, QueryUnitEnterInfo.DbCmd, req);
-                result = UnitItemDetailInfo.ParseFromProtoUnitEnterInfo(data);
-            }
-            return result;
-        }
-
         #region HotfixProxy方法
         public void SetLearningUnitDetailItem(UnitItemDetailInfo detailInfo)
         {
