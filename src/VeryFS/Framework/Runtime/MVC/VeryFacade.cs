@@ -326,6 +326,15 @@ namespace VeryFS.Framework.Runtime.MVC
             return ShowWindowAsync(viewName, args, true);
         }
 
+        /// <summary>
+        /// As <see cref="ShowWindowAsync(string, object[], bool)"/> with the modal flag first and
+        /// the popup's arguments after it, as args[0], args[1], ...
+        /// </summary>
+        public FSTask<int> ShowWindowAsync(string viewName, bool modal, params object[] args)
+        {
+            return ShowWindowAsync(viewName, args, modal);
+        }
+
         /// <summary>Whether the view <paramref name="viewName"/> is showing.</summary>
         public bool IsViewShowing(string viewName)
         {
