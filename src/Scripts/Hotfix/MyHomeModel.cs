@@ -383,6 +383,12 @@ namespace Scripts.Hotfix
     {
         public int subjectId;
 
+        /// <summary>The class asked about (0 when the request is for the subject as a whole).</summary>
+        public int classId;
+
+        /// <summary>The class's learning template (0 when none is given).</summary>
+        public int templateId;
+
         public int[] ccIds;
 
         public string[] unitContentTypes;

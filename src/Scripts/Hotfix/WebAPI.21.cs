@@ -110,7 +110,7 @@ namespace Scripts.Hotfix
             // The sign is the MD5 of "userId#seconds#nonce", e.g. "100000000001#1700000000#abc";
             // changing the order or separator changes the signature.
             var str = $"{userId}#{curSecond}#{randStr}";
-            var md5 = Base.MD5.Get(Encoding.UTF8.GetBytes(str));
+            var md5 = HttpHelper.CalculateMD5Hash(str);
             var url = $"{strHost}/login/v1/internal/token/get?userId={userId}&t={curSecond}&nonceStr={randStr}&sign={md5}";
             var resp = await HttpRequest.Instance.SendRequest(url, (string)null);
             CommonResultHandler(resp, url);

@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Networking;
 using BestHTTP;
-using BestHTTP.WebSocket;
 
 
 using Scripts.Application;
@@ -201,7 +200,7 @@ namespace Scripts.Hotfix {
             JsonData requestData = new JsonData();
             requestData["Format"] = format;
             requestData["Token"] = token;
-            requestData["AudioDatas"] = audioDatas;
+            requestData["AudioDatas"] = Convert.ToBase64String(audioDatas);
             JsonData response = new JsonData();
             await ApiRequestPost(url, response, requestData.ToJson());
             // The result object is re-serialised to JSON text for the caller. null means the
