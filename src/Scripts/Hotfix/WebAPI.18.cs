@@ -291,5 +291,99 @@ namespace Scripts.Hotfix
                 path, null, "GET", true, timeout: 8);
             CommonResultHandler(jsonresult, path);
         }
+
+        #region 3D avatar and its shop
+        // The 3D avatar's wardrobe and shop. Each call leaves the answer in errorCode, errorMsg
+        // and requestedData (its "data" holds the items), as the avatar's proxies read them. The
+        // paths are those of the mall service on the API host.
+
+        /// <summary>Sends a request of the avatar's and reads its answer with CommonResultHandler.</summary>
+        private async VeryFS.Utilities.Async.FSTask AvatarRequest(string path, JsonData body = null)
+        {
+            var url = strHost + "/mall-service/v1/avatar/" + path;
+            var result = body == null
+                ? await HttpRequest.Instance.SendRequest(url, (string)null, "GET", true)
+                : await HttpRequest.Instance.SendRequest(url, body, "POST", true);
+            CommonResultHandler(result, url);
+        }
+
+        /// <summary>The equipment the user wears: data maps each part to its item id.</summary>
+        public VeryFS.Utilities.Async.FSTask RequestEquipsOnDress(long userId)
+        {
+            return AvatarRequest($"dress?userId={userId}");
+        }
+
+        /// <summary>The equipment the user wears in class (data as in <see cref="RequestEquipsOnDress"/>).</summary>
+        public VeryFS.Utilities.Async.FSTask RequestEquipsOnDressInClass(long userId)
+        {
+            return AvatarRequest($"dress/class?userId={userId}");
+        }
+
+        /// <summary>The makeup the user wears: data maps each part to its itemId and colorId.</summary>
+        public VeryFS.Utilities.Async.FSTask RequestMakeupOnDress(long userId)
+        {
+            return AvatarRequest($"makeup?userId={userId}");
+        }
+
+        /// <summary>The items the user owns: data maps each part to its list of items (itemId).</summary>
+        public VeryFS.Utilities.Async.FSTask RequestCupboardList(long userId)
+        {
+            return AvatarRequest($"cupboard?userId={userId}");
+        }
+
+        /// <summary>The shop items the user has looked at.</summary>
+        public VeryFS.Utilities.Async.FSTask RequestViewedShopList(long userId)
+        {
+            return AvatarRequest($"shop/viewed?userId={userId}");
+        }
+
+        /// <summary>The avatar shop's items and the user's coins for it.</summary>
+        public VeryFS.Utilities.Async.FSTask GetPlayer3DShopInfo(long userId)
+        {
+            return AvatarRequest($"shop?userId={userId}");
+        }
+
+        /// <summary>The user's avatar at a glance (what is worn, free makeups left, new items).</summary>
+        public VeryFS.Utilities.Async.FSTask RequestPlayer3DSummary(long userId)
+        {
+            return AvatarRequest($"summary?userId={userId}");
+        }
+
+        /// <summary>Marks shop items as looked at (body: userId and the items).</summary>
+        public VeryFS.Utilities.Async.FSTask ViewShopItem(JsonData json)
+        {
+            return AvatarRequest("shop/view", json);
+        }
+
+        /// <summary>Gives a new user the avatar's first outfit (body: userId and the parts).</summary>
+        public VeryFS.Utilities.Async.FSTask InitAvatar(JsonData json)
+        {
+            return AvatarRequest("init", json);
+        }
+
+        /// <summary>Puts on equipment (body: userId and partItems).</summary>
+        public VeryFS.Utilities.Async.FSTask WearEquip(JsonData json)
+        {
+            return AvatarRequest("wear", json);
+        }
+
+        /// <summary>Puts on equipment for class (body as in <see cref="WearEquip"/>).</summary>
+        public VeryFS.Utilities.Async.FSTask WearEquipInClass(JsonData json)
+        {
+            return AvatarRequest("wear/class", json);
+        }
+
+        /// <summary>Buys equipment with coins (body: userId and the items).</summary>
+        public VeryFS.Utilities.Async.FSTask BuyEquip(JsonData json)
+        {
+            return AvatarRequest("buy", json);
+        }
+
+        /// <summary>Saves the makeup (body: userId and partItems with their colours).</summary>
+        public VeryFS.Utilities.Async.FSTask SaveMakeup(JsonData json)
+        {
+            return AvatarRequest("makeup/save", json);
+        }
+        #endregion
     }
 }
