@@ -292,6 +292,38 @@ namespace Scripts.Hotfix
             CommonResultHandler(jsonresult, path);
         }
 
+        #region The exam pages' names for the calls above
+        /// <summary>The exam list's sort order of its labels (<see cref="LoadTagOrderData"/>).</summary>
+        public VeryFS.Utilities.Async.FSTask GetLabelSortOrder(long userId)
+        {
+            return LoadTagOrderData(userId);
+        }
+
+        /// <summary>The exam papers' mistakes book, filtered (<see cref="LoadPaperMistakeQuestionBookByFilterAsync"/>).</summary>
+        public VeryFS.Utilities.Async.FSTask GetExamPaperMistakeQuestionList(long userId, int courseCategoryId, int subjectId, string mistakeType, int page, int pageSize, int levelId, int unitId)
+        {
+            return LoadPaperMistakeQuestionBookByFilterAsync(userId, courseCategoryId, subjectId, mistakeType, page, pageSize, levelId, unitId);
+        }
+
+        /// <summary>The exam papers' level catalogue of mistakes (<see cref="LoadMistakeStaticLevelCatalogue"/>).</summary>
+        public VeryFS.Utilities.Async.FSTask GetExamPaperLevelCatalogue(long userId, int subjectId, int courseCategoryId)
+        {
+            return LoadMistakeStaticLevelCatalogue(userId, subjectId, courseCategoryId);
+        }
+
+        /// <summary>One page of the user's submitted exam papers (<see cref="LoadPaperUserExamAnswer"/>).</summary>
+        public VeryFS.Utilities.Async.FSTask GetExamPaperSubmitRecordList(long userId, int subjectId, int unitId, int current, int pageSize)
+        {
+            return LoadPaperUserExamAnswer(userId, subjectId, unitId, current, pageSize);
+        }
+
+        /// <summary>One page of the coin account's changes for a tab (<see cref="LoadGetUserCurrencyChangeDetail"/>).</summary>
+        public VeryFS.Utilities.Async.FSTask GetAccountBillList(long userId, int currentPage, int itemCountPerPage, int currentTabIndex)
+        {
+            return LoadGetUserCurrencyChangeDetail(userId, currentPage, itemCountPerPage, currentTabIndex);
+        }
+        #endregion
+
         #region 3D avatar and its shop
         // The 3D avatar's wardrobe and shop. Each call leaves the answer in errorCode, errorMsg
         // and requestedData (its "data" holds the items), as the avatar's proxies read them. The

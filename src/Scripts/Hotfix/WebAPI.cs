@@ -195,6 +195,12 @@ namespace Scripts.Hotfix
             get { return Scripts.Application.Models.GlobalSettings.HttpGatewayUrl.TrimEnd('/') + "/"; }
         }
 
+        /// <summary>Error codes of the API's answers (errorCode after CommonResultHandler).</summary>
+        public enum ErrorCode
+        {
+            SUCCEED = 0,
+        }
+
         /// <summary>
         /// Course categories that the mistakes book asks the server about (sent as ccid/ccId).
         /// The server's numbers for them are not known here: the members keep their declaration
