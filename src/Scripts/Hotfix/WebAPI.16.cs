@@ -289,6 +289,12 @@ namespace Scripts.Hotfix
                 ScratchIDEProxy.DataManagerInstance().Materials.UpdateProducts(data1);
             }
         }
+        /// <summary>The pages' name for <see cref="InitTotalCoin"/>: refreshes the user's coin total.</summary>
+        public FSTask GetTotalCoin(long userId)
+        {
+            return InitTotalCoin(userId);
+        }
+
         /// <summary>
         /// 获得金币总数
         /// </summary>

@@ -178,6 +178,18 @@ namespace Scripts.Hotfix
             CommonResultHandler(response, "");
         }
 
+        /// <summary>The IDE error box's name for <see cref="PostText2Speech"/>: submits the error text to be read out.</summary>
+        public FSTask PythonErrorText2Speech(string content, string userId, int unitId, int questionId, int templateId, List<CodeCommonPiece> contentPieceData)
+        {
+            return PostText2Speech(content, userId, unitId, questionId, templateId, contentPieceData);
+        }
+
+        /// <summary>The IDE error box's name for <see cref="GetText2Speech"/>: asks whether the submitted reading is ready.</summary>
+        public FSTask CheckText2SpeechSubmit(string userId, string taskId)
+        {
+            return GetText2Speech(userId, taskId);
+        }
+
         public async FSTask PostText2Speech(string content, string userId, int unitId, int questionId, int templateId, List<CodeCommonPiece> contentPieceData)
         {
             var url = $"{strHost}/einstein-logic/v1/text2speech/submit";
