@@ -27,6 +27,9 @@ namespace Scripts.Hotfix
     {
         private const string logTag = "[WSClient] [CPP CC] ";
 
+        /// <summary>The string table's section of the common texts.</summary>
+        private const string StringCommon = "StringCommon";
+
         /// <summary>Shows a short message to the pupil (a toast).</summary>
         private void ShowToast(string text)
         {
