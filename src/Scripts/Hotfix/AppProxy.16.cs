@@ -210,8 +210,9 @@ namespace Scripts.Hotfix
             if (id == null)
                 return null;
             WebAPI webapi = WebAPI.Instance;
+            // -1: not asked for one question (as the other unit-wide callers pass).
             await webapi.MortonListHomewrok(UserId, id.subjectId, id.unitId, id.classId, id.templateId, homeworkId,
-                GetLearningTemplate().courseCategoryId);
+                GetLearningTemplate().courseCategoryId, -1);
             if (webapi.errorCode == 0)
             {
                 MortonHomework homework = new MortonHomework();
