@@ -15,6 +15,7 @@ using UnityEngine.UI;
 using UniTask = Cysharp.Threading.Tasks.UniTask;
 using UniTaskStatus = Cysharp.Threading.Tasks.UniTaskStatus;
 using VeryFS.Utilities.Async;
+using VeryFS.Utilities.Log;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
@@ -26,14 +27,11 @@ using Cysharp.Threading.Tasks;
 using Dravilix.Morton3D;
 using Scripts.Hotfix.Proxies;
 using static Scripts.Hotfix.Quest;
-using Scripts.Hotfix.Quest.Review;
-using Scripts.Hotfix.Quest.Review.Propoup;
 using Agora;
 using SensorsAnalytics;
 using UnityEngine.EventSystems;
 using ICSharpCode.SharpZipLib.Zip;
 using static Scripts.Hotfix.LiveCourse;
-using Scripts.Hotfix.Quest.Critique.LittleStar;
 
 namespace Scripts.Hotfix
 {

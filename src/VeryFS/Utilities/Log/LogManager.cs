@@ -31,6 +31,15 @@ namespace VeryFS.Utilities.Log
             IsInitialized = true;
         }
 
+        /// <summary>Writes <paramref name="message"/> as an error of the app's default logger.</summary>
+        public static void LogError(string message)
+        {
+            GetLogger(DefaultLoggerName).Error(message);
+        }
+
+        /// <summary>The name of the logger that the static shortcuts write to.</summary>
+        public const string DefaultLoggerName = "App";
+
         /// <summary>The logger of that name, made on first request.</summary>
         public static Logger GetLogger(string name)
         {
