@@ -272,7 +272,7 @@ namespace Scripts.Hotfix
         {
             // If the lobby mediator already exists, loading is over and the message is sent at
             // once. Otherwise this waits for the LoadingEnd event and then another 3000 ms.
-            if (!VeryFS.Framework.Runtime.MVC.VeryFacade.Instance.HasMediator(Scripts.Hotfix.Commands.EnterLobbyCommand.NAME))
+            if (!VeryFS.Framework.Runtime.MVC.VeryFacade.Instance.HasMediator(EnterLobbyCommand.NAME))
             {
                 FSTaskCompletionSource _cs = new FSTaskCompletionSource();
 
