@@ -91,8 +91,8 @@ namespace Scripts.Hotfix
             // long as CaptchaAppIds.
             index = Mathf.Clamp(index, 0, CaptchaAppIds.Length - 1);
             var _businessTypes = GlobalSettings.BusinessTypes;
-            _variables.clientName = GlobalSettings.Clientnames[index];
-            _variables.businessTypes = _businessTypes[index];
+            _variables.Item3 = GlobalSettings.Clientnames[index];
+            _variables.Item4 = _businessTypes[index];
             return CaptchaAppIds[index];
         }
 
@@ -589,7 +589,7 @@ namespace Scripts.Hotfix
         public async FSTask GetMistakeList(int _subjectId, int courseCategoryId, string mistakeType, int page, int pageSize, Action finishCallback, int levelId = 0, int unitId = 0)
         {
             WebAPI api = WebAPI.Instance;
-            if (api.CourseCategoryType == WebAPI.CourseCategoryType.ExamPaper)
+            if (api.CurrentCourseCategoryType == WebAPI.CourseCategoryType.ExamPaper)
             {
                 // levelId and unitId are not passed on, so exam-paper results are never narrowed
                 // by level or unit.
@@ -686,7 +686,7 @@ namespace Scripts.Hotfix
         public async FSTask GetMistakeListEx(int courseCategoryId, int subjectId, string mistakeType, int page, int pageSize, Action finishCallback, int levelId = 0, int unitId = 0)
         {
             WebAPI api = WebAPI.Instance;
-            if (api.CourseCategoryType == WebAPI.CourseCategoryType.ExamPaper)
+            if (api.CurrentCourseCategoryType == WebAPI.CourseCategoryType.ExamPaper)
             {
                 // Only unitId is passed on, so the exam-paper path adds to the per-level total
                 // only when a unit is given.

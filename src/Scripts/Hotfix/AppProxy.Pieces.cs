@@ -1,0 +1,57 @@
+using System.Collections.Generic;
+using VeryFS.Framework.Runtime.MVC;
+using VeryFS.Utilities.Async;
+
+namespace Scripts.Hotfix
+{
+    /// <summary>
+    /// Members that AppProxy's pieces 2, 3 and 8 use and no other piece declares.
+    /// </summary>
+    public partial class AppProxy : VeryProxy, IAppProxyClassCenterHandle
+    {
+        /// <summary>Prefix of the per-user prefs key (KeyOfShow) that marks a prompt as shown.</summary>
+        private const string SHOWED = "SHOWED_";
+
+        /// <summary>The platform's move of an older app's login, made once by TransferData.</summary>
+        private PreLogin preLogin;
+
+        /// <summary>The work page that was last reported as opened.</summary>
+        private WorkType lastReportedWork;
+
+        /// <summary>
+        /// The works of one unit from the last GetMyWorks load, grouped by the homework question
+        /// they answer, in load order within each group; null when the unit has no works.
+        /// </summary>
+        public Dictionary<int, List<MyWorkShowData>> GetHomeWorkItemDic(int unitId)
+        {
+            List<MyWorkShowData> works;
+            if (unitHomeWorkDic == null || !unitHomeWorkDic.TryGetValue(unitId, out works) || works == null || works.Count == 0)
+            {
+                return null;
+            }
+            var groups = new Dictionary<int, List<MyWorkShowData>>();
+            foreach (var work in works)
+            {
+                List<MyWorkShowData> group;
+                if (!groups.TryGetValue(work.questionId, out group))
+                {
+                    group = new List<MyWorkShowData>();
+                    groups.Add(work.questionId, group);
+                }
+                group.Add(work);
+            }
+            return groups;
+        }
+
+        /// <summary>
+        /// Notes that the learner opened a work page (the mistakes book, the study works), before
+        /// the page's data is loaded.
+        /// </summary>
+        private FSTask NetworkWorkReporterImpl(WorkType type)
+        {
+            lastReportedWork = type;
+            HotLog.Info("WorkReporter", type.ToString());
+            return FSTask.CompletedTask;
+        }
+    }
+}
