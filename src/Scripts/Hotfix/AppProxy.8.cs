@@ -611,7 +611,7 @@ namespace Scripts.Hotfix
                 jsonType = JsonApiType.None,
                 headers = HttpRequest.Instance.GetCommonHeaders(),
             };
-            pump.AddQuery("ccid", (int)api.CourseCategoryType);
+            pump.AddQuery("ccid", (int)api.CurrentCourseCategoryType);
             pump.AddQuery("userID", UserId);
             pump.AddQuery("subject_id", _subjectId);
             var req = CustomGetRequest.Get(pump);
@@ -756,7 +756,7 @@ namespace Scripts.Hotfix
             }
             // Runs on success and failure alike. It is not awaited, so the counts may change after
             // finishCallback has run.
-            GetExamPaperMistakeCount();
+            GetExamPaperMistakeCount(new[] { subjectId });
         }
 
         public async FSTask GetExamPaperMistakeListEx(int courseCategoryId, int _subjectId, string mistakeType, int page, int pageSize, Action finishCallback, int levelId = 0, int unitId = 0)
@@ -1030,7 +1030,7 @@ namespace Scripts.Hotfix
         /// </summary>
         public async FSTask<List<MistakeTempCatalogue>> GetTempCatalogue(int subjectId, int courseCategoryId)
         {
-            if (WebAPI.Instance.CourseCategoryType == WebAPI.CourseCategoryType.ExamPaper)
+            if (WebAPI.Instance.CurrentCourseCategoryType == WebAPI.CourseCategoryType.ExamPaper)
             {
                 return await GetExamPaperTempCatalogue(subjectId, courseCategoryId);
             }

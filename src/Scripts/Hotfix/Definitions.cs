@@ -398,6 +398,8 @@ namespace Scripts.Hotfix
     {
         Temp,
         Formal,
+        /// <summary>A student account that a school created (it must bind a phone before logging in).</summary>
+        Student,
     }
 
     public enum VideoPlayers

@@ -353,6 +353,40 @@ namespace VeryFS.Framework.App
             return (T)Convert.ChangeType(raw, target, System.Globalization.CultureInfo.InvariantCulture);
         }
 
+        /// <summary>The value as text (numbers and booleans written out), or null when the value
+        /// is missing or JSON null.</summary>
+        public static string NullOrString(this JsonData json)
+        {
+            if (json == null)
+            {
+                return null;
+            }
+            switch (json.GetJsonType())
+            {
+                case JsonType.None:
+                    return null;
+                case JsonType.String:
+                    return (string)json;
+                case JsonType.Object:
+                case JsonType.Array:
+                    return json.ToJson();
+                default:
+                    return json.ToString();
+            }
+        }
+
+        /// <summary>The value as an int, or 0 when it is missing, JSON null or not a whole number
+        /// in int's range (numbers written as strings are parsed).</summary>
+        public static int IntOrZero(this JsonData json)
+        {
+            long number;
+            if (json == null || !TryLong(json, out number) || number < int.MinValue || number > int.MaxValue)
+            {
+                return 0;
+            }
+            return (int)number;
+        }
+
         /// <summary>The data as JSON text.</summary>
         public static string GetJsonString(this JsonData json)
         {
