@@ -91,8 +91,8 @@ namespace Scripts.Hotfix
             // long as CaptchaAppIds.
             index = Mathf.Clamp(index, 0, CaptchaAppIds.Length - 1);
             var _businessTypes = GlobalSettings.BusinessTypes;
-            _variables.clientName = GlobalSettings.Clientnames[index];
-            _variables.businessTypes = _businessTypes[index];
+            _variables.Item3 = GlobalSettings.Clientnames[index];
+            _variables.Item4 = _businessTypes[index];
             return CaptchaAppIds[index];
         }
 
@@ -756,7 +756,7 @@ namespace Scripts.Hotfix
             }
             // Runs on success and failure alike. It is not awaited, so the counts may change after
             // finishCallback has run.
-            GetExamPaperMistakeCount();
+            GetExamPaperMistakeCount(new[] { subjectId });
         }
 
         public async FSTask GetExamPaperMistakeListEx(int courseCategoryId, int _subjectId, string mistakeType, int page, int pageSize, Action finishCallback, int levelId = 0, int unitId = 0)
