@@ -43,6 +43,76 @@ namespace Scripts.Hotfix
         }
 
         /// <summary>
+        /// The learner's works of a subject, unit by unit for the given units (null when the
+        /// request fails). Each work carries its unit, question, commit and build times.
+        /// </summary>
+        public async FSTask<List<UnitHomeworks>> GetSubjectHomeworkV2(int subjectId, List<UnitItemMoton> unitsData)
+        {
+            var unitIds = new List<string>();
+            if (unitsData != null)
+            {
+                foreach (var unit in unitsData)
+                {
+                    unitIds.Add(unit.unitId.ToString());
+                }
+            }
+            string url = strHost + "/api/v2/homework/subject?subjectId=" + subjectId + "&unitIds=" + string.Join(",", unitIds);
+            string rt = await HttpRequest.Instance.SendRequest(url, (string)null, "GET", false, "application/json", true);
+            errorCode = -1;
+            errorMsg = "";
+            if (string.IsNullOrEmpty(rt))
+            {
+                return null;
+            }
+            try
+            {
+                requestedData = JsonMapper.ToObject(rt);
+                errorCode = requestedData.ReadInt("errcode", requestedData.ReadInt("errCode", -1));
+                errorMsg = requestedData.ReadString("errmsg", requestedData.ReadString("errMsg", ""));
+                if (errorCode != 0)
+                {
+                    return null;
+                }
+                var result = new List<UnitHomeworks>();
+                JsonData units = requestedData.Read("data");
+                if (units == null || !units.IsArray)
+                {
+                    return result;
+                }
+                foreach (JsonData unit in units)
+                {
+                    var entry = new UnitHomeworks { unitId = unit.ReadInt("unitId") };
+                    JsonData works = unit.Read("homeworks");
+                    if (works != null && works.IsArray)
+                    {
+                        entry.homeworkIds = new List<MyWorkShowData>();
+                        foreach (JsonData work in works)
+                        {
+                            entry.homeworkIds.Add(new MyWorkShowData
+                            {
+                                id = work.ReadInt("id"),
+                                subjectId = subjectId,
+                                unitId = entry.unitId,
+                                questionId = work.ReadInt("questionId"),
+                                url = work.ReadString("url", ""),
+                                commitTime = work.ReadLong("commitTime"),
+                                homeworkBuildTime = work.ReadLong("homeworkBuildTime"),
+                            });
+                        }
+                    }
+                    result.Add(entry);
+                }
+                return result;
+            }
+            catch (Exception e)
+            {
+                errorMsg = e.Message;
+                Debug.LogWarning("WebAPI.GetSubjectHomeworkV2: " + e.Message);
+                return null;
+            }
+        }
+
+        /// <summary>
         /// Posts a JSON body and keeps the answer: statusCode, requestedData, and errorCode and
         /// errorMsg from either casing of the error keys (-1 and the reason when none came).
         /// </summary>

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Question = Dravilix.Morton3D.Player.Question;
 
 namespace Scripts.Hotfix
 {
@@ -24,6 +25,45 @@ namespace Scripts.Hotfix
         public MistakeTempCatalogue(int id)
         {
             this.id = id;
+        }
+
+        /// <summary>The unit (by UUID) that the catalogue entry groups mistakes under.</summary>
+        public string unitUUID;
+        /// <summary>The entry's place in the catalogue, ascending.</summary>
+        public int catalogOrder;
+        /// <summary>The cached mistakes that belong to the entry, in question id order once
+        /// sorted.</summary>
+        public List<Question> questions = new List<Question>();
+
+        /// <summary>A catalogue entry of the question service's mistakes catalogue.</summary>
+        public MistakeTempCatalogue(ReadQuestExaminationSubject info)
+        {
+            id = info.id;
+            templateName = info.name;
+            subjectId = info.subjectId;
+            unitUUID = info.unitUUID;
+            catalogOrder = info.catalogOrder;
+        }
+
+        /// <summary>Empties the entry's mistakes before they are gathered again.</summary>
+        public void InitFilterData()
+        {
+            questions.Clear();
+        }
+
+        /// <summary>Adds a mistake to the entry, once.</summary>
+        public void AddQuestion(Question question)
+        {
+            if (question != null && !questions.Contains(question))
+            {
+                questions.Add(question);
+            }
+        }
+
+        /// <summary>Orders the entry's mistakes by question id.</summary>
+        public void SortQuestions()
+        {
+            questions.Sort((a, b) => a.id.CompareTo(b.id));
         }
     }
 }

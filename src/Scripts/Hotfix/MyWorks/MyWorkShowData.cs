@@ -39,6 +39,8 @@ namespace Scripts.Hotfix
         public string projectExtensionJsonMD5;
         /// <summary>Unix time in milliseconds.</summary>
         public long commitTime;
+        /// <summary>When the homework was built (ms since the epoch), as the subject's works list gives it.</summary>
+        public long homeworkBuildTime;
         /// <summary>Creation time as the server writes it (sortable text).</summary>
         public string createTime;
         /// <summary>Unix time in milliseconds.</summary>
