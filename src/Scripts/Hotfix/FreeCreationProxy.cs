@@ -370,7 +370,7 @@ namespace Scripts.Hotfix
             {
                 AppProxy appProxy = Facade.RetrieveProxy("AppProxy") as AppProxy;
                 WebAPI webAPI = WebAPI.Instance;
-                var url = await webAPI.UploadToOss(appProxy.UserId, homeworkData, fileExt, destDir: "/appUploads",
+                var url = await webAPI.UploadToOss(appProxy.UserId, homeworkData, fileExt, "/appUploads",
                     sceneId: MultiCdnUpload.SceneId.Project);
                 // An empty or whitespace URL is treated as a failed upload and routes to the retry
                 // prompt instead of committing a work without a project file.
@@ -385,7 +385,7 @@ namespace Scripts.Hotfix
                 string texurl;
                 if (_tex != null) //有截图数据
                 {
-                    texurl = await webAPI.UploadToOss(appProxy.UserId, _tex, ".jpg", destDir: "/appUploads",
+                    texurl = await webAPI.UploadToOss(appProxy.UserId, _tex, ".jpg", "/appUploads",
                         sceneId: MultiCdnUpload.SceneId.OnlineClass);
                     if (string.IsNullOrWhiteSpace(texurl))
                     {
