@@ -369,7 +369,7 @@ namespace Scripts.Hotfix
             {
                 runCodeHandler.StopProgress();
             }, true);
-            return codeCommonErrorInfo as CPPNewErrorInfo;
+            return CodeCommonErrorInfo as CPPNewErrorInfo;
         }
 
         /// <summary>
@@ -556,7 +556,7 @@ namespace Scripts.Hotfix
                         // Error notices are shown only for ordinary OJ runs whose result is
                         // neither a logical nor a complete error. A blank regex error first clears
                         // the counter.
-                        if (!isJsToOJMode && codeCommonErrorInfo is CPPNewErrorInfo { isLogicalError: false, isCompleteError: false })
+                        if (!isJsToOJMode && CodeCommonErrorInfo is CPPNewErrorInfo { isLogicalError: false, isCompleteError: false })
                         {
                             PromptData promptData = _appProxy.PromptDatas;
                             if (string.IsNullOrEmpty(runRegexError.ErrorContent?.Trim()))
@@ -683,7 +683,7 @@ namespace Scripts.Hotfix
             if (resultCode == null)
                 return "[]";
 
-            if (codeCommonErrorInfo is not CPPNewErrorInfo errorInfo)
+            if (CodeCommonErrorInfo is not CPPNewErrorInfo errorInfo)
                 return "[]";
 
             var progressView = _repo.LearningModel.progressViewBase;
@@ -837,7 +837,7 @@ namespace Scripts.Hotfix
             // is configured. This accounts for the line-number offset that injected code causes.
             var lines = !string.IsNullOrEmpty(_repo.AppProxy.IDEConfigModel.SMALLA_RAMMA_IDE_CHECK_MAIN_FUNCTION_CODE) ? 2 : 0;
             ////mco服务返回来的报错
-            if (codeCommonErrorInfo is CPPNewErrorInfo { ojParserErrorResult: not null } cCPPNewErrorInfo)
+            if (CodeCommonErrorInfo is CPPNewErrorInfo { ojParserErrorResult: not null } cCPPNewErrorInfo)
             {
                 OJParserErrorResult = cCPPNewErrorInfo.ojParserErrorResult;
             }
@@ -902,7 +902,7 @@ namespace Scripts.Hotfix
             }
 
             await ClearAfter();
-            if (!isJsToOJMode && !codeCommonErrorInfo.isLogicalError && !codeCommonErrorInfo.isCompleteError)
+            if (!isJsToOJMode && !CodeCommonErrorInfo.isLogicalError && !CodeCommonErrorInfo.isCompleteError)
             {
                 var promptData = _appProxy.PromptDatas;
                 if (string.IsNullOrEmpty(runRegexError.ErrorContent?.Trim()))
