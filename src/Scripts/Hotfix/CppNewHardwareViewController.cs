@@ -9,6 +9,7 @@ using FairyGUI;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.CppNew;
 using LitJson;
+using MecanumWheelCar;
 using Newtonsoft.Json;
 using PureMVC.Interfaces;
 using Scripts.Application;
