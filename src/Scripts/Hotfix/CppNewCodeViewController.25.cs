@@ -28,7 +28,11 @@ namespace Scripts.Hotfix
         /// </summary>
         private CppNewCodeViewController _cppNewCommonController => this;
 
-        async void CheckSystemError(string errorInfo)
+        /// <summary>
+        /// Handles a JS-engine error once the page has told its kind: errorInfo is the kind that
+        /// window.GetCPPErrorType() answered, jsonData the error text that window.SetError sent.
+        /// </summary>
+        async void CheckSystemError(string errorInfo, string jsonData)
         {
             IL2Log.LogOnline("window.GetCPPErrorType()" + errorInfo, TAG);
             // Searches the runner's JSON for digit-colon-digit pairs. If nothing is extracted, the
