@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix
 {
@@ -40,6 +41,91 @@ namespace Scripts.Hotfix
         public long GetStartEnterNodeTime()
         {
             return _curNodeClickTimestamp;
+        }
+
+        private MortonClassInfo _morton3DClassInfo;
+        private CourseArrangementResult _curArrangement;
+        private int _preRestoreNodeId = -1;
+        private long _preRestoreChapterId = -1;
+
+        /// <summary>The 3D-course class being learnt (null when none is set).</summary>
+        public MortonClassInfo GetMorton3DClassInfo()
+        {
+            return _morton3DClassInfo;
+        }
+
+        /// <summary>Sets the 3D-course class being learnt and its current arrangement.</summary>
+        public void SetMorton3DClassInfo(MortonClassInfo classInfo, CourseArrangementResult arrangement)
+        {
+            _morton3DClassInfo = classInfo;
+            _curArrangement = arrangement;
+        }
+
+        /// <summary>The current arrangement of the class (never null; its data is null when none is set).</summary>
+        public CourseArrangementResult GetCurArrangement()
+        {
+            return _curArrangement ?? (_curArrangement = new CourseArrangementResult());
+        }
+
+        /// <summary>
+        /// The node and chapter to restore the course at (set before the course opens), -1 and -1
+        /// when there is none.
+        /// </summary>
+        public (int, long) GetPreRestoreNodeIdAndChapterId()
+        {
+            return (_preRestoreNodeId, _preRestoreChapterId);
+        }
+
+        /// <summary>Sets the node and chapter to restore the course at (-1: none).</summary>
+        public void SetPreRestoreNodeIdAndChapterId(int nodeId, long chapterId)
+        {
+            _preRestoreNodeId = nodeId;
+            _preRestoreChapterId = chapterId;
+        }
+
+        /// <summary>
+        /// The chapter of the learning unit being learnt: the one to restore at, else the chapter
+        /// that is entered automatically; null when there is no learning unit or no such chapter.
+        /// </summary>
+        public FSTask<MortonUnitChapter> GetUnitChapter()
+        {
+            UnitItemMoton unit = GetLearningUnit();
+            MortonUnitChapter chapter = null;
+            if (unit != null && unit.detailInfo != null && _preRestoreChapterId >= 0)
+            {
+                chapter = unit.detailInfo.GetChapter((int)_preRestoreChapterId);
+            }
+            return FSTask.FromResult(chapter ?? AutoEnterChapter);
+        }
+
+        private StudyClass _learningClass;
+
+        /// <summary>The study class the user learns in (null when none is set).</summary>
+        public StudyClass GetLearningClass()
+        {
+            return _learningClass;
+        }
+
+        /// <summary>Sets the study class the user learns in.</summary>
+        public void SetLearningClass(StudyClass studyClass)
+        {
+            _learningClass = studyClass;
+        }
+
+        /// <summary>
+        /// The class and unit of the learning unit (zeros when there is none); the join,
+        /// arrangement and chapter group come from the arrangement's nodes.
+        /// </summary>
+        public UserUnitTime GetUserUnitTime()
+        {
+            UserUnitTime time = new UserUnitTime();
+            UnitItemMoton unit = GetLearningUnit();
+            if (unit != null)
+            {
+                time.classId = unit.classId;
+                time.unitId = unit.unitId;
+            }
+            return time;
         }
     }
 }

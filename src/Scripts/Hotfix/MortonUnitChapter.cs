@@ -98,6 +98,15 @@ namespace Scripts.Hotfix
         public int unitId;
         public bool ended = false;
 
+        /// <summary>The course nodes of the chapter.</summary>
+        public List<MortonUnitNode> nodes = new List<MortonUnitNode>();
+
+        /// <summary>The node with <paramref name="nodeId"/>, null when the chapter has none.</summary>
+        public MortonUnitNode GetNodeById(int nodeId)
+        {
+            return nodes?.Find(node => node != null && node.nodeId == nodeId);
+        }
+
         public bool TryParse(JsonData jsonData)
         {
             try

@@ -14,7 +14,7 @@ namespace Scripts.Hotfix
     /// Time helpers shared by the client: server-synced timestamps, interval callbacks driven from
     /// OnUpdate, and an active-time clock that subtracts pauses and idle spells.
     /// </summary>
-    public static class TimeUtil
+    public static partial class TimeUtil
     {
         /// <summary>
         /// One timer bucket per interval; every callback in the list fires together when the

@@ -2638,5 +2638,18 @@ namespace Scripts.Hotfix.Proxies
                 }
             }, false);
         }
+    
+
+        /// <summary>The resource files of the course being played (null: the whole package is here).</summary>
+        public CourseFileList CourseFiles { get; set; }
+
+        /// <summary>
+        /// True when the node's resource files must still be fetched before it opens: only the
+        /// needed files are loaded and the node's are not here yet.
+        /// </summary>
+        public bool IsNeedPrepareRes(MortonUnitNode node)
+        {
+            return node != null && CourseFiles != null && CourseFiles.LoadOnlyNeededRes && !CourseFiles.PreparedNodeIds.Contains(node.nodeId);
+        }
     }
 }
