@@ -482,6 +482,25 @@ namespace Scripts.Hotfix
         public List<RewardCountCell> rewardCountMap = new List<RewardCountCell>();
         public bool isLocalOpened = false;
 
+        /// <summary>The boxes left to open, as the learning data counts them.</summary>
+        public int left;
+        /// <summary>When the count was last updated (second timestamp).</summary>
+        public int lastUpdateTimestamp;
+        /// <summary>True when the count could not be had from the server nor the cache.</summary>
+        public bool isNetworkFailed;
+
+        public TreasureBoxData()
+        {
+        }
+
+        /// <summary>A count of boxes left, updated at <paramref name="lastUpdateTimestamp"/>.</summary>
+        public TreasureBoxData(int left, int lastUpdateTimestamp, bool isNetworkFailed = false)
+        {
+            this.left = left;
+            this.lastUpdateTimestamp = lastUpdateTimestamp;
+            this.isNetworkFailed = isNetworkFailed;
+        }
+
         /// <summary>
         /// Durations in each cell are in seconds, and the argument is in milliseconds. Both bounds
         /// are inclusive, and the first matching cell wins if ranges overlap. For example, min 60

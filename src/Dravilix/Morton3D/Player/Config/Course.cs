@@ -20,6 +20,10 @@ public class Course
     private const string TAG = "Course";
     public int id;
     public string key;
+    /// <summary>The course package, course group and course of the configuration (0 when it names none).</summary>
+    public int packId;
+    public int groupId;
+    public int courseId;
     public CourseNode[] nodes;
     public bool hasFinishClassFlag;
     public CourseEdge[] edges;
@@ -82,6 +86,9 @@ public class Course
 
         id = config.ReadInt("arrangementId");
         key = config.ReadString("courseKey");
+        packId = config.ReadInt("packId", 0);
+        groupId = config.ReadInt("groupId", 0);
+        courseId = config.ReadInt("courseId", 0);
         if (config.Has("skin"))
             skin = config.ReadString("skin");
 
