@@ -1,17 +1,92 @@
 using System;
+using System.Collections.Concurrent;
+using System.Threading;
+using UnityEngine;
+using VeryFS.Framework.App;
+using VeryFS.Framework.Runtime;
 
 namespace Host
 {
     /// <summary>
-    /// Plays the engine's part: starts the stand-in engine, calls Entry.Initialize() and
-    /// Entry.Startup(), then runs frames on the console.
+    /// Plays the engine's part: one main thread whose SynchronizationContext the frame loop pumps,
+    /// the framework's modules, <c>Entry.Initialize()</c> and <c>Entry.Startup()</c>, then frames.
+    /// The console is the screen and the touch: see <see cref="ConsoleScreen"/>.
     /// </summary>
     public static class Program
     {
+        private const float FrameSeconds = 1f / 30f;
+
         public static int Main(string[] args)
         {
-            Console.WriteLine("host: the start is not joined up yet");
+            var context = new FrameSynchronizationContext();
+            SynchronizationContext.SetSynchronizationContext(context);
+
+            AppModule.Initialize();
+            UIModule.Initialize();
+            // The engine finds the hot-update assembly's entry by name, as it loads the assembly at run time.
+            Type entry = typeof(AppModule).Assembly.GetType("Scripts.Hotfix.Entry");
+            if (entry == null)
+            {
+                Console.WriteLine("host: Scripts.Hotfix.Entry is not in this build (README: Left out of the build)");
+            }
+            else
+            {
+                TableLoader.OnTableLoaded = (Action<string, byte[]>)Delegate.CreateDelegate(
+                    typeof(Action<string, byte[]>), entry.GetMethod("LoadTable"));
+                entry.GetMethod("Initialize").Invoke(null, null);
+                entry.GetMethod("Startup").Invoke(null, null);
+            }
+
+            var lines = new BlockingCollection<string>();
+            var reader = new Thread(() =>
+            {
+                string line;
+                while ((line = Console.In.ReadLine()) != null)
+                {
+                    lines.Add(line);
+                }
+                lines.Add("quit");
+            });
+            reader.IsBackground = true;
+
+            var screen = new ConsoleScreen();
+            // Start-up runs until the first screen stands (or a few seconds pass), then the tree is shown.
+            RunFrames(context, 150, () => screen.HasScreen);
+            screen.PrintTree();
+            reader.Start();
+            Console.WriteLine("commands: tree, click <path>, type <path> <text>, quit");
+            while (!EngineLoop.QuitRequested)
+            {
+                Frame(context);
+                while (lines.TryTake(out string line))
+                {
+                    if (!screen.Execute(line))
+                    {
+                        EngineLoop.Shutdown();
+                        return 0;
+                    }
+                    RunFrames(context, 5, () => false);
+                }
+                Thread.Sleep((int)(FrameSeconds * 1000));
+            }
+            EngineLoop.Shutdown();
             return 0;
+        }
+
+        /// <summary>Runs up to <paramref name="count"/> frames, stopping early once <paramref name="done"/> holds.</summary>
+        internal static void RunFrames(FrameSynchronizationContext context, int count, Func<bool> done)
+        {
+            for (int i = 0; i < count && !done() && !EngineLoop.QuitRequested; i++)
+            {
+                Frame(context);
+            }
+        }
+
+        private static void Frame(FrameSynchronizationContext context)
+        {
+            context.Pump();
+            EngineLoop.Tick(FrameSeconds);
+            context.Pump();
         }
     }
 }
