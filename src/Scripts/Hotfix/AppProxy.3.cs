@@ -50,7 +50,7 @@ namespace Scripts.Hotfix
                 var cidArr = classIds.ToArray<int>();
                 // An empty class whitelist matches every class, the same as the current classId
                 // being listed.
-                if (cidArr.Length <= 0 || cidArr.Contains(classId))
+                if (cidArr.Length <= 0 || cidArr.Contains(ClassId))
                 {
                     JsonData courseData = JsonMapper.ToObject(CourseProxy.CurrentCourseJson);
                     var subject = courseData["subject"]["id"];
@@ -982,7 +982,7 @@ namespace Scripts.Hotfix
             // The question bank config is set before the draft request, so it is in place whatever
             // the request returns.
             LoadInteractContext.questionBankConfig = config.questionBankConfig;
-            var d = await GetDraft(paperData);
+            var d = await GetDraft(paperData, false);
             if (d != null)
             {
                 // json转换
