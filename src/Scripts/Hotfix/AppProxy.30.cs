@@ -239,7 +239,7 @@ namespace Scripts.Hotfix
                     var result = webApi.requestedData["data"].ReadBool("result");
                     body["result"] = result;
                     AIDogProxy.Instance.IsFaceRecorded = result;
-                    VeryFacade.Instance.SendNotification(AIDogProxy.EVT_DOG_REFRESH_FACE_INPUT_STATE, body);
+                    VeryFacade.Instance.SendNotification(HotEvents.EVT_DOG_REFRESH_FACE_INPUT_STATE, body);
                     body = null;
                 }
                 webApi = null;
@@ -277,7 +277,7 @@ namespace Scripts.Hotfix
                     url += $"&workURL={body.ReadString("workURL")}&needMic={needMic}&needCamera={needCamera}&needFaceInput={needFaceInput}";
                     url += "&boardName=" + boardName; 
                     json["qrUrl"] = url;
-                    VeryFacade.Instance.SendNotification(AIDogProxy.EVT_DOG_EXP_WORK_QR_URL_RESULT, json);
+                    VeryFacade.Instance.SendNotification(HotEvents.EVT_DOG_EXP_WORK_QR_URL_RESULT, json);
                     data = null;
                     json = null;
                     url = null;
@@ -299,7 +299,7 @@ namespace Scripts.Hotfix
                 // missing miniProgramUrl, errorCode is 0 and 1003 is reported instead.
                 errBody["errorCode"] = WebAPI.Instance.errorCode == 0 ? 1003 : WebAPI.Instance.errorCode;
                 errBody["errorMsg"] = string.IsNullOrEmpty(WebAPI.Instance.errorMsg) ? "二维码生成失败" : WebAPI.Instance.errorMsg;
-                VeryFacade.Instance.SendNotification(AIDogProxy.EVT_DOG_EXP_WORK_QR_URL_RESULT, errBody);
+                VeryFacade.Instance.SendNotification(HotEvents.EVT_DOG_EXP_WORK_QR_URL_RESULT, errBody);
                 errBody = null;
             }
         }
