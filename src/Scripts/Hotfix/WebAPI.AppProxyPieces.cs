@@ -17,6 +17,14 @@ namespace Scripts.Hotfix
         /// <summary>The HTTP status of the last login call (0 when no answer came).</summary>
         public int statusCode;
 
+        /// <summary>Whether touch points are filtered (multi-touch experiment; set by AppProxy's
+        /// A/B batch).</summary>
+        public static bool IsTouchPointFilterAvailable;
+
+        /// <summary>Whether external keyboards are told apart the new way (external-keyboard
+        /// experiment; set by AppProxy's A/B batch).</summary>
+        public static bool IsUseNewKeyBoard;
+
         /// <summary>
         /// Asks the server to text a verification code to the phone number, for the captcha app
         /// of the current platform. Returns the answer's data node (null on failure).

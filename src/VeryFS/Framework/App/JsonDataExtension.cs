@@ -387,6 +387,22 @@ namespace VeryFS.Framework.App
             return (int)number;
         }
 
+        /// <summary>The items of a JSON array, each read as <typeparamref name="T"/> (see
+        /// <see cref="As{T}"/>); empty for null or a value that is not an array.</summary>
+        public static T[] ToArray<T>(this JsonData json)
+        {
+            if (json == null || !json.IsArray)
+            {
+                return new T[0];
+            }
+            var items = new T[json.Count];
+            for (int i = 0; i < items.Length; i++)
+            {
+                items[i] = json[i].As<T>();
+            }
+            return items;
+        }
+
         /// <summary>The data as JSON text.</summary>
         public static string GetJsonString(this JsonData json)
         {
