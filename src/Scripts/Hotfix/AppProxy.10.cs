@@ -6,39 +6,27 @@ using System.Text;
 using System.Threading;
 using Agora.Rtc;
 using BestHTTP;
-using GameData;
 using I18N;
 using I18N.Codes;
 using LitJson;
 using ScratchIDE;
 using ScratchIDE.Proxy;
-using UniFramework.Event;
 using Runtime.Framework.HandlerUtility;
-using VeryFramework.Device;
 using VeryFS.Framework.App;
 using DeviceInfo = VeryFS.Framework.App.DeviceInfo;
+using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Utility;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using Runtime.Framework;
-using Runtime.Framework.Media;
-using Runtime.Mvc.Bean;
 using Scripts.Application;
-using Scripts.Application.Mediators;
 using Scripts.Application.Models;
 using Scripts.Brush;
-using Scripts.Utility.UI;
 using SensorsAnalytics;
-using UI.Mediator;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using Utility;
-using ScratchApplication = ScratchIDE.ScratchApplication;
-using ScratchApplicationProxy = ScratchIDE.ScratchApplicationProxy;
-using Scripts.Utility.DeviceInfo;
 
 //文件用于维系游戏中数据模块
 namespace Scripts.Hotfix
@@ -257,21 +245,21 @@ namespace Scripts.Hotfix
             var infoObject = responseData?["info"];
             if (infoObject == null)
             {
-                return ResourceError.NetworkingError;
+                return (int)ResourceError.NetworkingError;
             }
             // The status must be numeric text, or parsing throws.
             var errorStatus = int.Parse(infoObject[nameof(HttpResult.status)].ToString());
             switch (errorStatus)
             {
                 case 0:
-                    return ResourceError.Success;
+                    return (int)ResourceError.Success;
                 // This server status is the one case reported as inappropriate content. Every
                 // other non-zero status collapses into a network error.
                 case 3331201:
-                    return ResourceError.InappropriateContent;
+                    return (int)ResourceError.InappropriateContent;
 
                 default:
-                    return ResourceError.NetworkingError;
+                    return (int)ResourceError.NetworkingError;
             }
         }
 
