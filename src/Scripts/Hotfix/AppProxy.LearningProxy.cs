@@ -127,5 +127,50 @@ namespace Scripts.Hotfix
             }
             return time;
         }
+    
+
+        private readonly SdkState _sdkState = new SdkState();
+
+        /// <summary>The state of the app's native SDK.</summary>
+        public SdkState GetSdkState()
+        {
+            return _sdkState;
+        }
+
+        /// <summary>The ids of the task the user is doing (0: none), sent with quest learning events.</summary>
+        public long TaskId { get; set; }
+        public long BlockId { get; set; }
+        public long SettingId { get; set; }
+        public long BudgetId { get; set; }
+        public long ActivityId { get; set; }
+
+        /// <summary>Whether the live class's score is sent; false after a learning event could not be reported.</summary>
+        public bool LivesSendScore { get; private set; } = true;
+
+        /// <summary>Asks that the live class's score be sent (true) or held back (false).</summary>
+        public void RequestLivesSendScore(bool send)
+        {
+            LivesSendScore = send;
+        }
+
+        /// <summary>The subject of the learning unit (0 when there is none), the app id of live actions.</summary>
+        public int currentUnitSubjectType
+        {
+            get
+            {
+                UnitItemMoton unit = GetLearningUnit();
+                return unit != null ? unit.subjectId : 0;
+            }
+        }
+    
+
+        /// <summary>The notification sent with the server's answer to a committed homework (quest) answer.</summary>
+        public const string QuestResultEvent = "EVENT_QUEST_RESULT";
+
+        /// <summary>Tells the views the server's answer to a committed homework (quest) answer.</summary>
+        public void QuestResultNotify(Scripts.Application.Proxies.Teach.CommonResponse response)
+        {
+            SendNotification(QuestResultEvent, response);
+        }
     }
 }

@@ -1840,5 +1840,93 @@ namespace Scripts.Hotfix
 
             return jsonData;
         }
+    
+
+        /// <summary>
+        /// Asks the URL of the paper (layout file) of a homework of a subject, for the paper kinds
+        /// given; completes with the URL, or an empty text when none came.
+        /// </summary>
+        public static async FSTask<string> GetPaperURL(long[] paperTypes, int homeworkId, int subjectId)
+        {
+            string url = Scripts.Hotfix.WebAPI.Instance.strHost + "/learning-business-gateway/homework/v1/paper/url";
+            JsonData body = new JsonData();
+            body["homeworkId"] = homeworkId;
+            body["subjectId"] = subjectId;
+            body["paperTypes"] = new JsonData();
+            body["paperTypes"].SetJsonType(JsonType.Array);
+            foreach (long type in paperTypes ?? new long[0])
+            {
+                body["paperTypes"].Add(type);
+            }
+            string response = await HttpRequest.Instance.SendRequest(url, body, "POST", true);
+            JsonData data = ReadAnswerData(response);
+            if (data == null)
+            {
+                return string.Empty;
+            }
+            return data.IsString ? (string)data : data.ReadString("url", string.Empty);
+        }
+
+        /// <summary>
+        /// Downloads the paper at <paramref name="url"/>; completes with the homework read from it
+        /// (its paper and data group), or null when it could not be had or read.
+        /// </summary>
+        public static async FSTask<MortonHomework> GetPaperFromURL(string url)
+        {
+            if (string.IsNullOrEmpty(url))
+            {
+                return null;
+            }
+            string content = await HttpRequest.Instance.SendRequest(url, (JsonData)null, "GET", true);
+            Scripts.Application.Proxies.Teach.PaperHomework paper =
+                Scripts.Application.Proxies.Teach.IOJsonStringUtility.FromJson<Scripts.Application.Proxies.Teach.PaperHomework>(content);
+            if (paper == null)
+            {
+                return null;
+            }
+            MortonHomework homework = new MortonHomework();
+            homework.paperData = paper;
+            homework.lType = paper.lType;
+            return homework;
+        }
+
+        /// <summary>
+        /// Posts a homework answer (<paramref name="json"/>: the answer is JSON text, else plain
+        /// text) with the query <paramref name="urlParams"/>; completes with the answer's text, or
+        /// an empty text when none came.
+        /// </summary>
+        public static async FSTask<string> UploadAnswer(long[] paperTypes, string urlParams, string answer, bool json)
+        {
+            string url = Scripts.Hotfix.WebAPI.Instance.strHost + "/learning-business-gateway/homework/v1/paper/answer";
+            if (!string.IsNullOrEmpty(urlParams))
+            {
+                url += "?" + urlParams;
+            }
+            string response = await HttpRequest.Instance.SendRequest(url, answer ?? string.Empty, "POST", true,
+                json ? "application/json" : "text/plain");
+            return response ?? string.Empty;
+        }
+
+        /// <summary>The "data" of a JSON answer whose code is 0, else null.</summary>
+        private static JsonData ReadAnswerData(string response)
+        {
+            if (string.IsNullOrEmpty(response))
+            {
+                return null;
+            }
+            try
+            {
+                JsonData answer = JsonMapper.ToObject(response);
+                if (answer == null || !answer.IsObject || answer.ReadInt("code", -1) != 0 || !answer.ContainsKey("data"))
+                {
+                    return null;
+                }
+                return answer["data"];
+            }
+            catch (JsonException)
+            {
+                return null;
+            }
+        }
     }
 }

@@ -33,7 +33,7 @@ namespace Scripts.Hotfix
         private static readonly Regex RemoveNumSeg = new Regex("/\\d+(?=/|$)", RegexOptions.Compiled);
 
         /// <summary> 带错误码的异常消息 </summary>
-        public struct WebAPIErrorData
+        public partial struct WebAPIErrorData
         {
             /// <summary> 错误代码,比如401或404 </summary>
             public long errorcode;

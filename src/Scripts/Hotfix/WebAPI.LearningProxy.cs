@@ -13,6 +13,33 @@ namespace Scripts.Hotfix
     /// </summary>
     public partial class WebAPI
     {
+        /// <summary>The code and message of an answer (the form the learning-event reports use).</summary>
+        public struct WebAPIError
+        {
+            public long ErrorCode;
+            public string Message;
+        }
+
+        /// <summary>
+        /// The learning event sent (<see cref="errorData"/>) along with the answer's code and
+        /// message; <see cref="webAPIError"/> reads and writes the same code and message.
+        /// </summary>
+        public partial struct WebAPIErrorData
+        {
+            /// <summary>The learning event (JSON text) this answer is for.</summary>
+            public string errorData;
+
+            public WebAPIError webAPIError
+            {
+                get { return new WebAPIError { ErrorCode = errorcode, Message = error }; }
+                set
+                {
+                    errorcode = value.ErrorCode;
+                    error = value.Message;
+                }
+            }
+        }
+
         /// <summary>
         /// Reports (without waiting for the answer) how entering a course node went: the class,
         /// unit and node, whether it could be entered (else the error), whether its files had to

@@ -47,6 +47,10 @@ namespace Dravilix.Morton3D.Player
     
     public class MortonHomework
     {
+        /// <summary>The homework's paper (its layout), when the homework was read as a paper.</summary>
+        public Scripts.Application.Proxies.Teach.PaperHomework paperData;
+        /// <summary>The data group of the paper (the user data it is kept under).</summary>
+        public string lType;
         public string teacherName;
         public string teacherAvatar;
         public List<MortonHomeworkItem> homeworkItems = new List<MortonHomeworkItem>();

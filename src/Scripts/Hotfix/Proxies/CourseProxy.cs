@@ -2640,6 +2640,14 @@ namespace Scripts.Hotfix.Proxies
         }
     
 
+        /// <summary>What the units asked about depend on, their special branches and variables, by unit id (the answers' data).</summary>
+        public readonly Dictionary<int, JsonData> UnitDependenceInfos = new Dictionary<int, JsonData>();
+        public readonly Dictionary<int, JsonData> UnitSpecialBranchInfos = new Dictionary<int, JsonData>();
+        public readonly Dictionary<int, JsonData> UnitVariableInfos = new Dictionary<int, JsonData>();
+
+        /// <summary>How many learning events each other unit (module id) has.</summary>
+        public readonly Dictionary<string, int> OtherUnitEventCounts = new Dictionary<string, int>();
+
         /// <summary>The resource files of the course being played (null: the whole package is here).</summary>
         public CourseFileList CourseFiles { get; set; }
 

@@ -1,30 +1,26 @@
 using System.Collections.Generic;
 using Scripts.Hotfix;
-using Dravilix.Block.Event;
 using VeryFS.Framework.Runtime.MVC;
 using System.Linq;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.Config;
 using Dravilix.Morton3D.Player.Requirement;
-using WebAPI;
+using WebAPIError = Scripts.Hotfix.WebAPI.WebAPIError;
+using WebAPIErrorData = Scripts.Hotfix.WebAPI.WebAPIErrorData;
 using Scripts.Hotfix.ConceptVerse;
-using VisualScript.UnitBase;
 using SensorsAnalytics;
 using Newtonsoft.Json;
 using UnityEngine.SceneManagement;
 using Scripts.Application;
-using BlockLanguage;
 using Debug = UnityEngine.Debug;
 using LitJson;
 using System;
-using Esperantist;
 using Google.Protobuf.Collections;
 using Scripts.Hotfix.Proxies;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Utility;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using VisualScript.Blocks;
 
 namespace Scripts.Hotfix.Proxies
 {

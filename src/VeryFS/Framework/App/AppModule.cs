@@ -14,7 +14,7 @@ namespace VeryFS.Framework.App
     /// notifications, then calls <see cref="onUpdate"/>), pause and quit, the boot screen's
     /// progress, the current scene and the app-wide states (launch argument, live course, audit).
     /// </summary>
-    public static class AppModule
+    public static partial class AppModule
     {
         private static AppModuleBehaviour _behaviour;
 

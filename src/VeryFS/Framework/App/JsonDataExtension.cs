@@ -87,6 +87,30 @@ namespace VeryFS.Framework.App
             return Read(json, key);
         }
 
+        /// <summary>
+        /// The value at the key mapped into a new <paramref name="listType"/> (a list type, as
+        /// JsonMapper maps it); an empty list of that type when the key holds no array or the
+        /// value cannot be mapped.
+        /// </summary>
+        public static System.Collections.IList ReadMapper(this JsonData json, Type listType, string key)
+        {
+            JsonData value = Read(json, key);
+            if (value != null && value.IsArray)
+            {
+                try
+                {
+                    if (JsonMapper.ToObject(value.ToJson(), listType) is System.Collections.IList list)
+                    {
+                        return list;
+                    }
+                }
+                catch (JsonException)
+                {
+                }
+            }
+            return (System.Collections.IList)Activator.CreateInstance(listType);
+        }
+
         /// <summary>Whether the key holds a value (not JSON null); gives it out.</summary>
         public static bool TryGetValue(this JsonData json, string key, out JsonData value)
         {
