@@ -210,8 +210,9 @@ namespace Scripts.Hotfix
             if (id == null)
                 return null;
             WebAPI webapi = WebAPI.Instance;
+            // -1: not asked for one question (as the other unit-wide callers pass).
             await webapi.MortonListHomewrok(UserId, id.subjectId, id.unitId, id.classId, id.templateId, homeworkId,
-                GetLearningTemplate().courseCategoryId);
+                GetLearningTemplate().courseCategoryId, -1);
             if (webapi.errorCode == 0)
             {
                 MortonHomework homework = new MortonHomework();
@@ -374,7 +375,7 @@ namespace Scripts.Hotfix
                     {
                         // The shared WebAPI instance's errorCode and requestedData are read right
                         // after each await, before the next request reuses them.
-                        await webapi.RequestCourseUnitList(userId, subjectId, templateId, courseLevel.levelId);
+                        await webapi.RequestCourseUnitList(userId, subjectId, templateId, courseLevel.id);
                         if (webapi.errorCode == 0)
                         {
                             var levelUnitsData = webapi.requestedData["data"];

@@ -1,0 +1,155 @@
+using System;
+using System.Collections.Generic;
+using LitJson;
+using UnityEngine;
+using VeryFS.Framework.App;
+using VeryFS.Utilities.Async;
+
+namespace Scripts.Hotfix
+{
+    /// <summary>
+    /// The login calls that AppProxy's login piece makes: the verification code by captcha app
+    /// id and the WeChat login. Both keep their outcome in errorCode, errorMsg, requestedData
+    /// and statusCode, as the other calls do.
+    /// </summary>
+    public partial class WebAPI
+    {
+        /// <summary>The HTTP status of the last login call (0 when no answer came).</summary>
+        public int statusCode;
+
+        /// <summary>
+        /// Asks the server to text a verification code to the phone number, for the captcha app
+        /// of the current platform. Returns the answer's data node (null on failure).
+        /// </summary>
+        public async FSTask<JsonData> SendVerificationCodeAsync(string appId, string phoneNumber)
+        {
+            JsonData body = new JsonData();
+            body["appId"] = appId;
+            body["phoneNumber"] = phoneNumber;
+            body["platform"] = GlobalDefine.HTPlatform;
+            await SendLoginCallAsync(strHost + "/login/v3/account/oauth/verifyCode/send", body, null);
+            return errorCode == 0 && requestedData != null && requestedData.ContainsKey("data") ? requestedData["data"] : null;
+        }
+
+        /// <summary>Logs in with the code that the WeChat authorisation returned.</summary>
+        public async FSTask WechatLoginAsync(string code, string countryCode, Dictionary<string, string> extraHeader)
+        {
+            JsonData body = new JsonData();
+            body["code"] = code;
+            body["countryCode"] = countryCode;
+            body["platform"] = GlobalDefine.HTPlatform;
+            body["unionId"] = SystemInfo.deviceUniqueIdentifier;
+            await SendLoginCallAsync(strHost + "/login/v1/account/oauth/wechat", body, extraHeader);
+        }
+
+        /// <summary>
+        /// The learner's works of a subject, unit by unit for the given units (null when the
+        /// request fails). Each work carries its unit, question, commit and build times.
+        /// </summary>
+        public async FSTask<List<UnitHomeworks>> GetSubjectHomeworkV2(int subjectId, List<UnitItemMoton> unitsData)
+        {
+            var unitIds = new List<string>();
+            if (unitsData != null)
+            {
+                foreach (var unit in unitsData)
+                {
+                    unitIds.Add(unit.unitId.ToString());
+                }
+            }
+            string url = strHost + "/api/v2/homework/subject?subjectId=" + subjectId + "&unitIds=" + string.Join(",", unitIds);
+            string rt = await HttpRequest.Instance.SendRequest(url, (string)null, "GET", false, "application/json", true);
+            errorCode = -1;
+            errorMsg = "";
+            if (string.IsNullOrEmpty(rt))
+            {
+                return null;
+            }
+            try
+            {
+                requestedData = JsonMapper.ToObject(rt);
+                errorCode = requestedData.ReadInt("errcode", requestedData.ReadInt("errCode", -1));
+                errorMsg = requestedData.ReadString("errmsg", requestedData.ReadString("errMsg", ""));
+                if (errorCode != 0)
+                {
+                    return null;
+                }
+                var result = new List<UnitHomeworks>();
+                JsonData units = requestedData.Read("data");
+                if (units == null || !units.IsArray)
+                {
+                    return result;
+                }
+                foreach (JsonData unit in units)
+                {
+                    var entry = new UnitHomeworks { unitId = unit.ReadInt("unitId") };
+                    JsonData works = unit.Read("homeworks");
+                    if (works != null && works.IsArray)
+                    {
+                        entry.homeworkIds = new List<MyWorkShowData>();
+                        foreach (JsonData work in works)
+                        {
+                            entry.homeworkIds.Add(new MyWorkShowData
+                            {
+                                id = work.ReadInt("id"),
+                                subjectId = subjectId,
+                                unitId = entry.unitId,
+                                questionId = work.ReadInt("questionId"),
+                                url = work.ReadString("url", ""),
+                                commitTime = work.ReadLong("commitTime"),
+                                homeworkBuildTime = work.ReadLong("homeworkBuildTime"),
+                            });
+                        }
+                    }
+                    result.Add(entry);
+                }
+                return result;
+            }
+            catch (Exception e)
+            {
+                errorMsg = e.Message;
+                Debug.LogWarning("WebAPI.GetSubjectHomeworkV2: " + e.Message);
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Posts a JSON body and keeps the answer: statusCode, requestedData, and errorCode and
+        /// errorMsg from either casing of the error keys (-1 and the reason when none came).
+        /// </summary>
+        private async FSTask SendLoginCallAsync(string url, JsonData body, Dictionary<string, string> extraHeader)
+        {
+            errorCode = -1;
+            errorMsg = "";
+            statusCode = 0;
+            List<KeyValuePair<string, string>> headers = null;
+            if (extraHeader != null)
+            {
+                headers = new List<KeyValuePair<string, string>>(extraHeader);
+            }
+            HTTP.HTTPResponse response = await HttpRequest.Instance.SendRequestAsync(url, HTTP.HTTPMethods.Post, headers, body.ToJson(), "application/json");
+            if (response == null)
+            {
+                errorMsg = "no answer";
+                return;
+            }
+            statusCode = response.StatusCode;
+            try
+            {
+                requestedData = JsonMapper.ToObject(response.DataAsText);
+                if (requestedData.ContainsKey("errcode"))
+                    errorCode = (int)requestedData["errcode"];
+                else if (requestedData.ContainsKey("errCode"))
+                    errorCode = (int)requestedData["errCode"];
+                if (requestedData.ContainsKey("errmsg"))
+                    errorMsg = (string)requestedData["errmsg"];
+                else if (requestedData.ContainsKey("errMsg"))
+                    errorMsg = (string)requestedData["errMsg"];
+            }
+            catch (Exception e)
+            {
+                errorMsg = e.Message;
+                Debug.LogWarning("WebAPI login call " + url + ": " + e.Message);
+            }
+        }
+    }
+}
