@@ -241,7 +241,7 @@ namespace Scripts.Hotfix.Proxies
         /// <param name="expectedBoardName">期待的主板</param>
         /// <param name="downloadTime">下载时间戳</param>
         /// <param name="expectedPeripherals">期望关联的外设</param>
-        public void ReportHardwareInfo(string action, string mode, string expectedBoardName, long downloadTime, List<string> expectedPeripherals)
+        public void ReportHardwareInfo(string action, string mode, string expectedBoardName, long downloadTime = 0, List<string> expectedPeripherals = null)
         {
             // Nothing is reported without a current action object. Both the event's source and
             // parent IDs and the decision to report at all come from it.
