@@ -4,6 +4,7 @@ using LitJson;
 using SensorsAnalytics;
 using Storage;
 using VeryFS.Framework.App;
+using VeryFS.Framework.Runtime;
 using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix.Proxies
@@ -105,6 +106,70 @@ namespace Scripts.Hotfix.Proxies
         {
             TextureAsset asset;
             return _questionSnapshots.TryGetValue(questionId, out asset) ? asset : null;
+        }
+    
+
+        /// <summary>The shared click sound of buttons.</summary>
+        private const string ButtonClickSound = "audio/button_click.mp3";
+
+        /// <summary>
+        /// Plays the click sound of the kind given ("audio/button_click{kind}.mp3" when that
+        /// sound is loaded, else the shared click sound) on the effect channel.
+        /// </summary>
+        public void PlayButtonClickSoundEffect(int kind)
+        {
+            string sound = "audio/button_click" + kind + ".mp3";
+            AudioModule.PlaySound(AudioModule.IsSoundExists(sound) ? sound : ButtonClickSound, AudioChannel.Effect);
+        }
+
+        /// <summary>
+        /// Asks the current question again (its resources' URLs, after the old ones expired);
+        /// <paramref name="onSuccess"/> runs when the server gave it, else <paramref name="onFail"/>.
+        /// </summary>
+        public async void RequestCommonQuestion(Action onSuccess, Action onFail)
+        {
+            JsonData body = new JsonData();
+            body["userId"] = AppProxyHandle.UserId;
+            body["questionId"] = CourseProxy != null && CourseProxy.CurQuestion != null ? CourseProxy.CurQuestion.id : 0;
+            body["chapterId"] = _chapterId;
+            string url = WebAPI.Instance.strHost + "/learning-business-gateway/v1/question/common";
+            string response = await HttpRequest.Instance.SendRequest(url, body, "POST", true);
+            bool ok = false;
+            if (!string.IsNullOrEmpty(response))
+            {
+                try
+                {
+                    JsonData answer = JsonMapper.ToObject(response);
+                    ok = answer != null && answer.IsObject && answer.ReadInt("code", -1) == 0;
+                }
+                catch (JsonException)
+                {
+                    ok = false;
+                }
+            }
+            if (ok)
+            {
+                onSuccess?.Invoke();
+            }
+            else
+            {
+                onFail?.Invoke();
+            }
+        }
+
+        /// <summary>
+        /// Tracks an error the code IDE's page reported: the question's page, the code in the
+        /// editor, the kind of error and its text, and the submit's lost parameters.
+        /// </summary>
+        public void TrackErrors(string questionUrl, object editorCode, string errorType, string errorValue, string submitLoseParam)
+        {
+            Dictionary<string, object> properties = AppProxyHandle.BuildCommonTrackProperties();
+            properties["questionUrl"] = questionUrl ?? string.Empty;
+            properties["editorCode"] = editorCode != null ? editorCode.ToString() : string.Empty;
+            properties["errorType"] = errorType ?? string.Empty;
+            properties["errorValue"] = errorValue ?? string.Empty;
+            properties["submitLoseParam"] = submitLoseParam ?? string.Empty;
+            SensorsDataAPI.Track("coding_ide_error", properties);
         }
     }
 }
