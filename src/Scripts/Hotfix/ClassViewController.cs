@@ -576,7 +576,7 @@ namespace Scripts.Hotfix{
                 Debug.LogFormat("btnIm show : {0}, isLive{1}", _showIM, AppModule.IsInLiveCourse);
                 bool setbtn = _showIM && !AppModule.IsInLiveCourse;
                 SetIMBtnVisible(setbtn, "InitIMEntry2");
-                _appProxy.GetHistoryIMMessage();
+                _appProxy.GetHistoryIMMessage(1, 15, "", 0, 0);
                 _btnIm.onClick.Set(OnClickBtnIM);
 
                 // Low-age units get the low-age widget. Either way it wraps the same _btnIm.
@@ -615,7 +615,7 @@ namespace Scripts.Hotfix{
 
                 IMHelper.Instance.ClassId = _learningUnit.classId;
                 await _appProxy.GetOnlineStatus(_learningUnit.classId);
-                await _appProxy.GetUnreadMsgCount();
+                await _appProxy.GetUnreadMsgCount(null, null);
             }
 
             // The button is moved to where it would rest, its global point is read, and then it is

@@ -1429,7 +1429,7 @@ namespace Scripts.Hotfix
             {
                 IMHelper.Instance.SendHeartBeat = true;
 
-                m_proxy.GetHistoryIMMessage(pageIndex: 1);
+                m_proxy.GetHistoryIMMessage(1, 15, "", 0, 0);
                 {
                     await m_proxy.RefreshIMIdentity(m_proxy.UserId, classInfo.teacherId, m_proxy.CurLiveClassInfo.courseInfo.subject, "start");
                 }
@@ -2382,7 +2382,7 @@ namespace Scripts.Hotfix
                 Debug.Log($"{TAG} RequestUnitInfo Begin unitId:[{unitID}]");
 
                 var webApi = WebAPI.Instance;
-                await webApi.RequestUnitInfo(userId, subject: m_subjectId, courseId: templateId, unitId: unitID);
+                await webApi.RequestUnitInfo(userId, m_subjectId, templateId, unitID);
 
                 // Reads the error and data from the shared WebAPI instance right after the await;
                 // a failed request returns null.

@@ -222,7 +222,7 @@ namespace Scripts.Hotfix
                 var showIMEntryWidget = _showIM && !AppModule.IsInLiveCourse;
                 SetIMBtnVisible(showIMEntryWidget, "InitIMEntry2");
                 // Loads the first page of 15 history messages.
-                _appProxy.GetHistoryIMMessage(1, 15, time: 0);
+                _appProxy.GetHistoryIMMessage(1, 15, "", 0, 0);
                 _btnIm.onClick.Set(OnClickBtnIM);
                 {
                     _imEntryWidget = new IMEntryWidgetWithSpeaker(_appProxy, _btnIm, false);
@@ -232,7 +232,7 @@ namespace Scripts.Hotfix
                 }
 
                 // 获取班级课程的老师信息，并更新到 IM 表情
-                var classInfo = await _appProxy.GetClassInfo(_learningUnit.classId, offline: false);
+                var classInfo = await _appProxy.GetClassInfo(_learningUnit.classId, false);
                 // Without class info, the teacher avatar and name stay unset, but the steps that
                 // follow still run.
                 if (classInfo != null)
@@ -247,7 +247,7 @@ namespace Scripts.Hotfix
 
                 IMHelper.Instance.ClassId = _learningUnit.classId;
                 await _appProxy.GetOnlineStatus(_learningUnit.classId, null, null);
-                await _appProxy.GetUnreadMsgCount();
+                await _appProxy.GetUnreadMsgCount(null, null);
 
                 _btnIm.draggable = true;
                 // The top 56 units are left out so the button cannot be dragged over that strip.
