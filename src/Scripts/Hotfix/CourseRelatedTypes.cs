@@ -677,6 +677,22 @@ namespace Scripts.Hotfix {
         public string errmsg;
         public long expirationUnix;
         public long expirationDuration;
+        /// <summary>The storage endpoint and bucket that the credentials are for (set by the credential constructor).</summary>
+        public string endpoint;
+        public string bucketName;
+
+        public OssAliYun() {
+        }
+
+        /// <summary>Credentials from a token answer, for the given endpoint and bucket; the expiry is a Unix time in ms.</summary>
+        public OssAliYun(StorCredInfo cred, string endpoint, string bucketName) {
+            accessKeyId = cred.ak;
+            accessKeySecret = cred.sk;
+            securityToken = cred.stk;
+            expirationUnix = cred.exptime;
+            this.endpoint = endpoint;
+            this.bucketName = bucketName;
+        }
 
         /// <summary>
         /// Each credential field is set only when its key is present. A missing expiration key

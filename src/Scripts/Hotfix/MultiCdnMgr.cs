@@ -17,7 +17,7 @@ namespace Scripts.Hotfix
     /// RequestAgent, retrying on the next mirror of the same group and caching agents whose
     /// download succeeded, keyed by the URL that succeeded.
     /// </summary>
-    public class MultiCdnMgr
+    public partial class MultiCdnMgr
     {
         //单例
         private static MultiCdnMgr _instance;

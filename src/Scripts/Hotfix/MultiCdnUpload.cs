@@ -181,6 +181,11 @@ namespace Scripts.Hotfix {
             return json;
         }
 
+        /// <summary>Whether the upload type has a gateway scene, that is, upload configs to ask for.</summary>
+        public bool HasScene(SceneId sceneId) {
+            return sceneNameDic.ContainsKey(sceneId);
+        }
+
         public void ClearCache() {
             cdnConfigs.Clear();
         }

@@ -184,7 +184,7 @@ namespace Scripts.Hotfix
                 }
                 // Runs on any successful response, even with no stored record, so guide data is
                 // always re-initialised with an empty string in that case.
-                ScratchIDEProxy.DataManagerInstance().IDEData.InitGuideData(content);
+                ScratchIDEProxy.DataManagerInstance().IDEData.ParseGuideData(content);
             }
         }
 

@@ -10,6 +10,17 @@ namespace VeryFS.Framework.App
     /// </summary>
     public static class Log
     {
+        /// <summary>The names of the app's log events, by kind, for <c>VeryFS.Utilities.Log.LogMan</c>.</summary>
+        public static class Event
+        {
+            /// <summary>Events of the app's normal running.</summary>
+            public static class Natural
+            {
+                /// <summary>The web requests and their answers.</summary>
+                public const string Requests = "Requests";
+            }
+        }
+
         public static void Debug(object message, params object[] args)
         {
             UnityEngine.Debug.Log(Compose(message, args));
