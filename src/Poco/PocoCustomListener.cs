@@ -25,4 +25,14 @@ public class PocoCustomListener : MonoBehaviour
     /// the frame index within the page.
     /// </summary>
     public Func<string, string, int, FSTask<string>> GetDomInfoDelegate;
+
+    /// <summary>Drops every hook, as a screen does when it goes away.</summary>
+    public void ClearAirTestDelegate()
+    {
+        SetTextDelegate = null;
+        GetCodeDelegate = null;
+        GetBookCodeDelegate = null;
+        GetStudentCodeDelegate = null;
+        GetDomInfoDelegate = null;
+    }
 }

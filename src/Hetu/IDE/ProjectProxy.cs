@@ -30,6 +30,12 @@ namespace Hetu.IDE
             /// <summary>Whether Cancel was called.</summary>
             public bool IsCancelled { get; private set; }
 
+            /// <summary>
+            /// Told of every try after the first of a file (a fallback host): whether it worked,
+            /// why not, the address tried before and this one.
+            /// </summary>
+            public VeryFS.Framework.App.AssetDownloader.TrackMultiCdn TrackMultiCdnCallback { get; set; }
+
             /// <summary>Fetches from these hosts instead, trying them in order.</summary>
             public void RedirectHosts(List<string> hosts)
             {
@@ -76,16 +82,23 @@ namespace Hetu.IDE
                     }
                 }
                 urls.Add(unit.url);
+                string lastUrl = null;
                 foreach (var url in urls)
                 {
                     var file = CloudStorage.Instance.Create<CloudFile>(url);
                     await file.LoadFromCloud();
-                    if (file.state == StorageState.Completed)
+                    bool ok = file.state == StorageState.Completed;
+                    if (lastUrl != null)
+                    {
+                        TrackMultiCdnCallback?.Invoke(ok, ok ? null : file.Error, lastUrl, url);
+                    }
+                    if (ok)
                     {
                         LocalResourceStore.Put(string.IsNullOrEmpty(unit.hash) ? Guid.NewGuid().ToString("N") : unit.hash, file.file.GetBytes());
                         return true;
                     }
                     lastError = file.Error;
+                    lastUrl = url;
                 }
                 return false;
             }

@@ -220,8 +220,8 @@ namespace Scripts.Hotfix
                         _gestureUtil = new MediaPipe.MediaPipeGestureUtil(
                         TakeLocalImage,
                         HandleLocalGestureResult,
-                        minCameraDetectIntervalMs: 0,
-                        gestureTaskFile: "ai/mediapipe/gesture_recognizer_trans0807.bytes");
+                        videoRotationAngle: 0,
+                        modelAssetPath: "ai/mediapipe/gesture_recognizer_trans0807.bytes");
                 }
                 if (!_gestureUtil.IsInitialized)
                 {

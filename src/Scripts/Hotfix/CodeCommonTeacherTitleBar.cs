@@ -13,7 +13,6 @@ using VeryFS.Framework.Runtime;
 using VeryFS.Framework.App;
 using VeryFS.BehaviorTree.Runtime;
 using VeryFS.Framework.Runtime.MVC;
-using SimpleFileBrowser;
 using LitJson;
 using Spine;
 using Newtonsoft.Json;

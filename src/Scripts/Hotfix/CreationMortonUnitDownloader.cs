@@ -335,7 +335,7 @@ namespace Scripts.Hotfix
 
             List<string> cdnUrlList = null;
 
-            List<VeryFS.Framework.Runtime.CdnConfig> cdnConfigs = MultiCdnMgr.Instance.CdnConfigs;
+            List<CdnConfig> cdnConfigs = MultiCdnMgr.Instance.CdnConfigs;
 
             int index = 0;
             List<string> foundCdnConfigDomains = null;

@@ -126,7 +126,7 @@ namespace Scripts.Hotfix
                 if (!_missedCourseList.IsChildInView(item)) continue;
                 _exposedCourseIndices.Add(index);
                 var courseUnit = _missedCourses[index];
-                UniversalEventTrack.TrackCodingMajorClassCardShow(courseUnit.unitData);
+                UniversalEventTrack.TrackCodingMajorClassCardShow(courseUnit.unitData, true, true);
             }
         }
 
@@ -279,7 +279,7 @@ namespace Scripts.Hotfix
             // earlier course.
             component.GetChild("btnGoto").onClick.Set(() =>
             {
-                UniversalEventTrack.TrackCodingMajorClassCardClick(course.unitData);
+                UniversalEventTrack.TrackCodingMajorClassCardClick(course.unitData, true, true);
                 HomepageProxy proxy = VeryFacade.Instance.RetrieveProxy("HomepageProxy") as HomepageProxy;
                 proxy.EnterUnit(course);
                 // The entered unit is remembered so the next refill can scroll back to it through
@@ -288,7 +288,7 @@ namespace Scripts.Hotfix
             });
             component.GetChild("btnGotoGold").onClick.Set(() =>
             {
-                UniversalEventTrack.TrackCodingMajorClassCardClick(course.unitData);
+                UniversalEventTrack.TrackCodingMajorClassCardClick(course.unitData, true, true);
                 HomepageProxy proxy = VeryFacade.Instance.RetrieveProxy("HomepageProxy") as HomepageProxy;
                 proxy.EnterUnit(course);
                 proxy.model.attendMissingId = course.unitData.unitInfo.unitId;

@@ -122,7 +122,7 @@ namespace Scripts.Hotfix
                 if (ccData.categoryType == 0)
                 {
                     HotLog.LogTrack(MediatorName, "切换到学习：普通页面-" + ccData.ccName);
-                    ViewTaskQueue.Instance.Add(new NormalLessonRecommendTask(this), forceNetwork: true);
+                    ViewTaskQueue.Instance.Add(new NormalLessonRecommendTask(this), reInit: true);
                     proxy.CheckIsHasQuestion(false);
                     _normalLessonViewModule.RefreshCategoryDirectionCombox();
                     CheckLessonDataCache();
@@ -194,7 +194,7 @@ namespace Scripts.Hotfix
                         // template and level, and only when the level has unattended units.
                         if (levelDetail != null && levelDetail.HaveUnAttendedUnit() && timeNow - requestTime > 300)
                         {
-                            ViewTaskQueue.Instance.Add(new RelatedExtendCourseTask(this, liveTask.subjectId, liveTask.templateId, liveTask.courseLevel), forceNetwork: true);
+                            ViewTaskQueue.Instance.Add(new RelatedExtendCourseTask(this, liveTask.subjectId, liveTask.templateId, liveTask.courseLevel), reInit: true);
                             relatedCourseModel.AddRequestTime(liveTask.templateId, liveTask.courseLevel, timeNow);
                         }
                     }
@@ -394,7 +394,7 @@ namespace Scripts.Hotfix
                         ccIds = new int[] { ccDirection.courseCategoryId };
                     }
                 }
-                ViewTaskQueue.Instance.Add(new NormalLessonFrameTask(this, subjectIds, ccIds, filterContentTypes, filterUnitShowTypes), forceNetwork: true);
+                ViewTaskQueue.Instance.Add(new NormalLessonFrameTask(this, subjectIds, ccIds, filterContentTypes, filterUnitShowTypes), reInit: true);
             }
             else
             {
@@ -899,7 +899,7 @@ namespace Scripts.Hotfix
                     // loading text until a Refresh renders it again.
                     NormalLessonLevelTask levelTask = 
                         new NormalLessonLevelTask(this, levelFrame.subjectId, levelFrame.courseCategoryId, levelFrame.templateId, levelFrame.courseId);
-                    ViewTaskQueue.Instance.Add(levelTask, forceNetwork: true);
+                    ViewTaskQueue.Instance.Add(levelTask, reInit: true);
                 }
 
                 NormalLessonFrameModel frameModel = lessonProxy.model.Get<NormalLessonFrameModel>();
@@ -2159,7 +2159,7 @@ namespace Scripts.Hotfix
                                 {
                                     NormalLessonLevelTask levelTask =
                                         new NormalLessonLevelTask(this, item.subjectId, item.ccId, item.templateId, item.levelId);
-                                    ViewTaskQueue.Instance.Add(levelTask, forceNetwork: true);
+                                    ViewTaskQueue.Instance.Add(levelTask, reInit: true);
                                 }
                             }
                             

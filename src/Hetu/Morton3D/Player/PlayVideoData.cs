@@ -12,6 +12,9 @@ namespace Hetu.Morton3D.Player
         /// <summary>The video's address (a web address or a local path).</summary>
         public string url;
 
+        /// <summary>The kind of video: 1 a normal video with its control bar; anything else a cutscene.</summary>
+        public int type;
+
         /// <summary>Whether the video starts again when it ends.</summary>
         public bool loop;
 

@@ -64,8 +64,11 @@ namespace VeryFS.Framework.Utility
             callback?.Invoke(MicrophoneError.NoError, "started");
         }
 
-        /// <summary>What was recorded since the last read (or discard) as 16-bit PCM; empty if nothing.</summary>
-        public byte[] GetNewAudioDataAsPcmBytes()
+        /// <summary>
+        /// What was recorded since the last read (or discard) as 16-bit PCM; empty if nothing.
+        /// With <paramref name="mono"/> the channels are mixed down to one.
+        /// </summary>
+        public byte[] GetNewAudioDataAsPcmBytes(bool mono = false)
         {
             if (_clip == null)
             {
@@ -81,7 +84,23 @@ namespace VeryFS.Framework.Utility
             float[] samples = new float[count * _clip.channels];
             _clip.GetData(samples, _readPosition);
             _readPosition = position;
-            return AudioUtil.GetPCMData(samples, SampleRate, count, _clip.channels, false);
+            int channels = _clip.channels;
+            if (mono && channels > 1)
+            {
+                float[] mixed = new float[count];
+                for (int i = 0; i < count; i++)
+                {
+                    float sum = 0f;
+                    for (int c = 0; c < channels; c++)
+                    {
+                        sum += samples[i * channels + c];
+                    }
+                    mixed[i] = sum / channels;
+                }
+                samples = mixed;
+                channels = 1;
+            }
+            return AudioUtil.GetPCMData(samples, SampleRate, count, channels, false);
         }
 
         /// <summary>Drops what was recorded so far; the next read starts from now.</summary>
