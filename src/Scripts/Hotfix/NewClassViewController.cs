@@ -239,7 +239,7 @@ namespace Scripts.Hotfix
                 {
                     // The teacher busy state is "start" while a live replay is playing and "stop"
                     // otherwise.
-                    await _appProxy.RefreshIMIdentity(_appProxy.UserId, classInfo.teacherId, _learningUnit.subjectId, busyState: _appProxy.IsInLiveReplay ? "start" : "stop");
+                    await _appProxy.RefreshIMIdentity(_appProxy.UserId, classInfo.teacherId, _learningUnit.subjectId, _appProxy.IsInLiveReplay ? "start" : "stop");
 
                     _imEntryWidget.SetTeacherAvatar(classInfo.teacherAvatarUrl);
                     _imEntryWidget.SetTeacherName(classInfo.teacherNickName);
