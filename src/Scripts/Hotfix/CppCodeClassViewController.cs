@@ -108,7 +108,7 @@ namespace Scripts.Hotfix
         {
             if (_appProxy != null)
             {
-                var funcJS = await _appProxy.GetEditorString();
+                var funcJS = await _appProxy.GetIDECode();
                 // Encodes the code as UTF-8 and then Base64, so any characters pass to the native
                 // view as plain ASCII. For example, "ab" becomes "YWI=".
                 var base64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(funcJS));
