@@ -460,7 +460,7 @@ namespace Scripts.Hotfix
             try
             {
                 var webApi = WebAPI.Instance;
-                await webApi.RequestSensorVipConfig(userId, subjectIds);
+                await webApi.RequestVipEntranceData(userId, subjectIds);
                 if (webApi.errorCode == 0)
                 {
                     LitJson.JsonData dataJson = webApi.requestedData["data"];

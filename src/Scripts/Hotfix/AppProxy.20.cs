@@ -267,7 +267,7 @@ namespace Scripts.Hotfix
             // list and a false result.
             examPaperDataList = new List<ExamPaperData>();
             bool ret = false;
-            await WebAPI.Instance.GeExamPaperList(UserId, subjectId ,paperType);
+            await WebAPI.Instance.GetAllExamPapaers(UserId, subjectId ,paperType);
             if (WebAPI.Instance.errorCode == 0)
             {
                 JsonData data = WebAPI.Instance.requestedData["data"];
@@ -290,7 +290,7 @@ namespace Scripts.Hotfix
         {
             try
             {
-                await WebAPI.Instance.GetLatestExamPaper(UserId,limitSubjects);
+                await WebAPI.Instance.GetLastedExamPapaers(UserId,limitSubjects);
                  
                 // A fresh empty object is created even when the request fails, so callers never
                 // see a previous paper's data.

@@ -39,10 +39,10 @@ namespace Scripts.Hotfix
             List<MistakeTempCatalogue> list = new List<MistakeTempCatalogue>();
             // The call is started without awaiting and awaited inside the try, so a failure
             // surfaces there and the method still returns the list built so far.
-            api.GetSubjectUnit(subjectId, courseCategoryId, bPython);
+            FSTask request = api.GetSubjectUnit(subjectId, courseCategoryId, bPython);
             try
             {
-                await api;
+                await request;
                 JsonData data = api.requestedData["data"];
                 MistakeTempCatalogue mistakeTempCatalogue;
                 foreach (System.Collections.Generic.KeyValuePair<string, JsonData> itemData in data)

@@ -918,7 +918,7 @@ namespace Scripts.Hotfix
                 // including 0, is treated as success.
                 api.errorCode = 0;
                 WXLoginModify.IsWXNumber = false;
-                await api.ServerChangeToken(this.UserId, this.AccessToken);
+                await api.ChangeTokenAsync(this.AccessToken);
                 if (api.IsRequestCanceled)
                     return false;
                 var errocode = api.errorCode;

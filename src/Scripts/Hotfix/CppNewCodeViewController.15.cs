@@ -106,7 +106,7 @@ namespace Scripts.Hotfix
                 string text = "";
                 // The language field is "7" for the new judge and "C++" for the old one. The
                 // server expects these two values as they are.
-                text = await webAPI.RunCppOJCodeSessionKey(this._appProxy.UserId.ToString(),
+                text = await webAPI.PostRunCodeNew(this._appProxy.UserId.ToString(),
                     this._appProxy.UserInfo?.nickname, this._cppCodeCommonInfo.ojProblemId, text2,
                     this._cppCodeCommonInfo.IsNewOJJudge ? "7" : "C++", this.GetOJInputAreaValue(), true, false, 20,
                     this._cppCodeCommonInfo.IsNewOJJudge, !this._cppCodeCommonInfo.isFreeCreation);
@@ -128,7 +128,7 @@ namespace Scripts.Hotfix
                         try
                         {
                             await FSTask.Delay(500);
-                            await webAPI.RunCppOJCode(text, true, false, 20, _cppCodeCommonInfo.IsNewOJJudge);
+                            await webAPI.GetRunCodeResultEx(text, true, false, 20, _cppCodeCommonInfo.IsNewOJJudge);
                             // The result counts as final only when the error code is 0 and the
                             // message is exactly "success". Any other reply is logged and the loop
                             // polls again.

@@ -612,10 +612,10 @@ namespace Scripts.Hotfix
                 if (proxy.IsInWhiteList)
                 {
                     //获取引导数据
-                    api.RequestGuideData(userId);
+                    api.PollRequestStudyRatingWeek(userId);
                     //从服务器获取物料版本号
                     await proxy.CheckMaterialUpdateAsync(userId);
-                    await api.RequestProductInfo(userId);// 拉取付费角色信息
+                    await api.InitShelfInfo(userId);// 拉取付费角色信息
                     Log.Debug("[PaidCharacter] get data finish");
                 }
             }

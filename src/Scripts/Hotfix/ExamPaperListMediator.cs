@@ -452,7 +452,7 @@ namespace Scripts.Hotfix
 				}
 
 				// 科目和动态考卷分类数据请求
-				await WebAPI.Instance.GetExamListCategory(mAppProxy.UserId,limitSubjects);
+				await WebAPI.Instance.GetExamPapaerGroups(mAppProxy.UserId,limitSubjects);
 				if (WebAPI.Instance.errorCode == 0)
 				{
 					if (WebAPI.Instance.requestedData.ContainsKey("data") && WebAPI.Instance.requestedData["data"] != null)

@@ -435,7 +435,7 @@ namespace Scripts.Hotfix
             // Product info is requested only for users in the white list.
             if (!mProxy.IsInWhiteList) return;
 
-            WebAPI.Instance.UpdateProductInfo(mProxy.UserId);
+            WebAPI.Instance.UpdateShelfInfo(mProxy.UserId);
         }
 
         private void OnCoinChange(int coinNum)

@@ -727,7 +727,7 @@ namespace Scripts.Hotfix
         public async FSTask RequestFirstTimeEnterUI()
         {
             WebAPI webAPI = WebAPI.Instance;
-            var num = await webAPI.RequestExtraData(appProxy.UserId, "FirstTimeEnterUI");
+            var num = await webAPI.RecordUserActionAsync(appProxy.UserId, "FirstTimeEnterUI");
             // Any empty or missing stored value for this key means the user has not entered the UI
             // before. SaveFirstTimeEnterUI stores "true" to clear that state.
             isFirstTimeEnterUI = string.IsNullOrEmpty(num);
@@ -736,7 +736,7 @@ namespace Scripts.Hotfix
         public async FSTask SaveFirstTimeEnterUI()
         {
             WebAPI webAPI = WebAPI.Instance;
-            await webAPI.SaveExtraData(appProxy.UserId, "FirstTimeEnterUI", "true");
+            await webAPI.SaveUserDataAsync(appProxy.UserId, "FirstTimeEnterUI", "true");
         }
 
         public async FSTask<bool> SaveCaptureScreen(string imgUrl)

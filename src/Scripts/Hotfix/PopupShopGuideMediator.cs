@@ -183,7 +183,7 @@ namespace Scripts.Hotfix
         }
         private async FSTask<bool> Purchase()
         {
-            await WebAPI.Instance.RequestGoodsExchange(mAppProxy.UserId, mProductInfo.productId);
+            await WebAPI.Instance.DoExchange(mAppProxy.UserId, mProductInfo.productId);
             if (WebAPI.Instance.errorCode == 0)
             {
                 mProductInfo.isHad = true;

@@ -973,7 +973,7 @@ namespace Scripts.Hotfix
                         if (notification.Body != null && _appProxy.IsInWhiteList)
                         {
                             long time = (long)notification.Body;
-                            WebAPI.Instance.UpdateProductInfo(time);
+                            WebAPI.Instance.UpdateShelfInfo(time);
                             WebAPI.Instance.GetTotalCoin(time);
                         }
                     }
