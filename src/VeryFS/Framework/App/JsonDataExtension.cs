@@ -87,6 +87,30 @@ namespace VeryFS.Framework.App
             return Read(json, key);
         }
 
+        /// <summary>
+        /// The value at the key mapped into a new <paramref name="listType"/> (a list type, as
+        /// JsonMapper maps it); an empty list of that type when the key holds no array or the
+        /// value cannot be mapped.
+        /// </summary>
+        public static System.Collections.IList ReadMapper(this JsonData json, Type listType, string key)
+        {
+            JsonData value = Read(json, key);
+            if (value != null && value.IsArray)
+            {
+                try
+                {
+                    if (JsonMapper.ToObject(value.ToJson(), listType) is System.Collections.IList list)
+                    {
+                        return list;
+                    }
+                }
+                catch (JsonException)
+                {
+                }
+            }
+            return (System.Collections.IList)Activator.CreateInstance(listType);
+        }
+
         /// <summary>Whether the key holds a value (not JSON null); gives it out.</summary>
         public static bool TryGetValue(this JsonData json, string key, out JsonData value)
         {
@@ -385,6 +409,22 @@ namespace VeryFS.Framework.App
                 return 0;
             }
             return (int)number;
+        }
+
+        /// <summary>The items of a JSON array, each read as <typeparamref name="T"/> (see
+        /// <see cref="As{T}"/>); empty for null or a value that is not an array.</summary>
+        public static T[] ToArray<T>(this JsonData json)
+        {
+            if (json == null || !json.IsArray)
+            {
+                return new T[0];
+            }
+            var items = new T[json.Count];
+            for (int i = 0; i < items.Length; i++)
+            {
+                items[i] = json[i].As<T>();
+            }
+            return items;
         }
 
         /// <summary>The data as JSON text.</summary>
