@@ -230,7 +230,7 @@ namespace Scripts.Hotfix
         }
 
 
-        public async FSTask DoExchange(long userId, int productId)
+        public async FSTask DoExchange(long userId, long productId)
         {
             string url = strHost + "/mall-service/v1/goodsExchange";
             JsonData sendData = new JsonData();

@@ -12,7 +12,7 @@ namespace Scripts.Hotfix
     {
         #region 助手
 
-        private async FSTask TerminateStreamForRetry(long userId, int teacherId, string[] messageIds)
+        internal async FSTask TerminateStreamForRetry(long userId, int teacherId, string[] messageIds)
         {
             var url = IMHost + "/im-business/v1/ai/user/terminateStream";
             var json = new JsonData();
@@ -37,14 +37,14 @@ namespace Scripts.Hotfix
             CommonResultHandler(responseText, url, false);
         }
 
-        private async FSTask GetCurrentServerTime()
+        internal async FSTask GetCurrentServerTime()
         {
             var url = IMHost + "/im-business/v1/ai/chat/getCurrentTime";
             var responseText = await HttpRequest.Instance.SendRequest(url, null, "GET");
             CommonResultHandler(responseText, url, false);
         }
 
-        private async FSTask SetAiChatScore(int teacherId, string messageId, int score)
+        internal async FSTask SetAiChatScore(int teacherId, string messageId, int score)
         {
             // All values go into the query string without escaping, so messageId must not contain
             // characters such as '&' or '='.
@@ -53,7 +53,7 @@ namespace Scripts.Hotfix
             CommonResultHandler(responseText, url, false);
         }
         #endregion
-        private async FSTask RetryRequestAiChat(long userId, int teacherId, string messageId)
+        internal async FSTask RetryRequestAiChat(long userId, int teacherId, string messageId)
         {
             var url = IMHost + $"/im-business/v1/ai/user/retry";
             var json = new JsonData();
@@ -66,7 +66,7 @@ namespace Scripts.Hotfix
             CommonResultHandler(responseText, url, false);
         }
 
-        private async FSTask GetAiChatSessionInfo(long userId, long teacherId)
+        internal async FSTask GetAiChatSessionInfo(long userId, long teacherId)
         {
             var url = IMHost + $"/im-business/v1/ai/chat/getSessionInfo?userImId=ms:{userId}&teacherId={teacherId}";
             // Session info uses a short 3-second timeout so a slow server does not hold up opening
@@ -75,7 +75,7 @@ namespace Scripts.Hotfix
             CommonResultHandler(responseText, url, false);
         }
 
-        private async FSTask RecordSensitiveMessage(LitJson.JsonData learningInfo, string sender,
+        internal async FSTask RecordSensitiveMessage(LitJson.JsonData learningInfo, string sender,
             string[] targets,
             string content, string sessionId)
         {
@@ -111,7 +111,7 @@ namespace Scripts.Hotfix
             CommonResultHandler(responseText, url, false);
         }
 
-        private async FSTask Tts(string msgId, string text)
+        internal async FSTask Tts(string msgId, string text)
         {
             var url = IMHost + $"/im-business/v1/ai/chat/student/tts";
             var json = new JsonData();
@@ -141,7 +141,7 @@ namespace Scripts.Hotfix
             CommonResultHandler(responseText, url, false);
         }
 
-        private async FSTask GetUserUnreadCount(string user)
+        internal async FSTask GetUserUnreadCount(string user)
         {
             // The user value is placed in the query string unescaped.
             var url = IMHost + $"/im-business/v1/unreadMsgCounts?user={user}";

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Scripts.Hotfix;
+using Scripts.ScratchIDE.Proxy;
 using UnityEngine;
 using UnityEngine.Networking;
 using LitJson;
@@ -30,13 +31,13 @@ namespace Scripts.Hotfix
         {
             // Every dispatcher in this file follows this shape: when the current subject is
             // Scratch, the call goes to ScratchAPI and returns immediately; otherwise it goes to
-            // TQHotAPI. The early return keeps a request from ever reaching both backends.
+            // this API's own request. The early return keeps a request from ever reaching both backends.
             if (HotSubjectReplaceConst.Instance.IsScratchSubject)
             {
                 await ScratchAPI.Instance.RequestServerCalcul(userId, templateId, classId, unitId, chapterId, nodeId, sourceId, sourceType, businessKey, parameters, variables);
                 return;
             }
-            await TQHotAPI.RequestServerCalcul(userId, templateId, classId, unitId, chapterId, nodeId, sourceId, sourceType, businessKey, parameters, variables);
+            await RequestExpressionCalculate(userId, templateId, classId, unitId, chapterId, nodeId, sourceId, sourceType, businessKey, parameters, variables);
         }
 
         /// <summary>
@@ -49,7 +50,7 @@ namespace Scripts.Hotfix
                 await ScratchAPI.Instance.RequestNodePictureRuleUrl();
                 return;
             }
-            await TQHotAPI.RequestNodePictureRuleUrl();
+            await GetNodePictureRuleUrl();
         }
         
         /// <summary>
@@ -62,7 +63,7 @@ namespace Scripts.Hotfix
                 await ScratchAPI.Instance.RequestRecommendExamQuestions(eqParams);
                 return;
             }
-            await TQHotAPI.RequestRecommendExamQuestions(eqParams);
+            await RecommendExamQuestion(eqParams);
         }
 
         /// <summary>
@@ -75,7 +76,7 @@ namespace Scripts.Hotfix
                 await ScratchAPI.Instance.RequestQuestionsConfig(questionIds);
                 return;
             }
-            await TQHotAPI.RequestQuestionsConfig(questionIds);
+            await GetRecommendExamQuestionInfo(questionIds);
         }
 
         /// <summary>
@@ -85,44 +86,44 @@ namespace Scripts.Hotfix
             int tenantId, long userId, int subjectId, int classId, int templateId, int unitId, int chapterId)
         {
             // Unlike the dispatchers above, the methods from here through the hardware and board
-            // calls always go to TQHotAPI, regardless of whether the subject is Scratch.
-            await TQHotAPI.RequestChapterCalculusLearnProgress(tenantId, userId, subjectId, classId, templateId, unitId, chapterId);
+            // calls always go to this API's own requests, regardless of whether the subject is Scratch.
+            await RequestChapterCalculusProgress(tenantId, userId, subjectId, classId, templateId, unitId, chapterId);
         }
         /// <summary>
         /// 获取金币流水记录
         /// </summary>
         public async FSTask RequestGoldRewardRecord(long userId, int subjectId, int classId, int templateId, int unitId, List<int> eventTypes)
         {
-            await TQHotAPI.RequestGoldRewardRecord(userId, subjectId, classId, templateId, unitId, eventTypes);
+            await GetIssueGoldResult(userId, subjectId, classId, templateId, unitId, eventTypes);
         }
         /// <summary>
         /// 获取金币规则
         /// </summary>
         public async FSTask RequestGoldRuleCfg()
         {
-            await TQHotAPI.RequestGoldRuleCfg();
+            await GetIssueGoldConfig();
         }
         /// <summary>
         /// 获取周任务
         /// </summary>
         public async FSTask RequestWeeklyQuests(long userId, int templateId, int courseLevel, int unitSequence, int classId)
         {
-            await TQHotAPI.RequestWeeklyQuests(userId, templateId, courseLevel, unitSequence, classId);
+            await GetIssueGoldCodingTaskEventType(userId, templateId, courseLevel, unitSequence, classId);
         }
 
         /// <summary>
-        /// Always handled by TQHotAPI; no Scratch branch exists for hardware requests.
+        /// Always handled by this API's own request; no Scratch branch exists for hardware requests.
         /// </summary>
         public async FSTask PostHardwareSensitiveWordTest(long userId, string content)
         {
-            await TQHotAPI.PostHardwareSensitiveWordTest(userId, content);
+            await SendTextWatchRequest(userId, content);
         }
         /// <summary>
         /// 查询已绑定硬件
         /// </summary>
         public async FSTask GetBindDevice(long userId, long unitId, long unitVersion)
         {
-            await TQHotAPI.GetBindDevice(userId, unitId, unitVersion);
+            await GetHMAddressStatus(userId, unitId, unitVersion);
         }
         
         /// <summary>
@@ -130,7 +131,7 @@ namespace Scripts.Hotfix
         /// </summary>
         public async FSTask BindDevice(long userId, string macAddress, string boardName)
         {
-            await TQHotAPI.BindDevice(userId, macAddress, boardName);
+            await GetHMAddressBind(userId, macAddress, boardName);
         }
         /// <summary>
         /// md5Str and fileName are passed through unchanged alongside the code URL, for the target
@@ -138,14 +139,14 @@ namespace Scripts.Hotfix
         /// </summary>
         public async FSTask DownloadCodeToHardware(long userId, int unitId, int questionId, string codeUrl, string md5Str, string macAddress, string fileName)
         {
-            await TQHotAPI.DownloadCodeToHardware(userId, unitId, questionId, codeUrl, md5Str, macAddress, fileName);
+            await UpCodeFileToServer(userId, unitId, questionId, codeUrl, md5Str, macAddress, fileName);
         }
         /// <summary>
         /// codeId is forwarded as-is to query the status of an earlier download to the board.
         /// </summary>
         public async FSTask GetDownloadStatus(long userId, int codeId)
         {
-            await TQHotAPI.GetDownloadStatus(userId, codeId);
+            await GetUpCodeStatusForServer(userId, codeId);
         }
 
         /// <summary>C++报错解析，默认重试1次</summary>
@@ -153,7 +154,7 @@ namespace Scripts.Hotfix
         {
            // Timeout, retry count and cancellation are passed through unchanged. Retry count
            // defaults to 1, matching the summary's "retry once by default".
-           return await TQHotAPI.CppErrorExplain(userId, token, userCode, errorInfo, answer, timeOut, retryCount, cancellationToken); 
+           return await PostCppErrorTranslateData(userId, token, userCode, errorInfo, answer, timeOut, retryCount, cancellationToken); 
         }
         
         /// <summary> Block 软件报错解析 </summary>
@@ -161,7 +162,7 @@ namespace Scripts.Hotfix
         {
             // Same contract as CppErrorExplain, but only the user prompt is sent, with no code,
             // error text or answer.
-            return await TQHotAPI.CppErrorTranslate(userId, token, userPrompt, timeOut, retryCount, cancellationToken); 
+            return await PostCppErrorTranslateData(userId, token, userPrompt, timeOut, retryCount, cancellationToken); 
         }
         
         /// <summary>
@@ -294,7 +295,7 @@ namespace Scripts.Hotfix
                 await ScratchAPI.Instance.RequestIMToken(appId, userId);
                 return;
             }
-            await TQHotAPI.RequestIMToken(appId, userId);
+            await ReqImInfos(appId, userId);
         }
 
         public async FSTask RequestLiveRoomToken(long userId, string roomId, string groupId)
@@ -304,7 +305,7 @@ namespace Scripts.Hotfix
                 await ScratchAPI.Instance.RequestLiveRoomToken(userId, roomId, groupId);
                 return;
             }
-            await TQHotAPI.RequestLiveRoomToken(userId, roomId, groupId);
+            await ReqLiveImConfig(userId, roomId, groupId);
         }
 
         /// <summary>
@@ -318,7 +319,7 @@ namespace Scripts.Hotfix
                 await ScratchAPI.Instance.RequestLiveRoomTencentToken(userId, roomId, groupId);
                 return;
             }
-            await TQHotAPI.RequestLiveRoomTencentToken(userId, roomId, groupId);
+            await ReqLiveTencentImConfig(userId, roomId, groupId);
         }
         
         public async FSTask RequestLiveStickerConfig()
@@ -328,7 +329,7 @@ namespace Scripts.Hotfix
                 await ScratchAPI.Instance.RequestLiveStickerConfig();
                 return;
             }
-            await TQHotAPI.RequestLiveStickerConfig();
+            await RequestLiveResourcesList();
         }
 
         public async FSTask GetTeacherIntroVideo(int classId, int unitSequence, int courseLevel)
@@ -338,7 +339,7 @@ namespace Scripts.Hotfix
                 await ScratchAPI.Instance.GetTeacherIntroVideo(classId, unitSequence, courseLevel);
                 return;
             }
-            await TQHotAPI.GetTeacherIntroVideo(classId, unitSequence, courseLevel);
+            await GetCounselorVideoInfo(classId, unitSequence, courseLevel);
         }
         
         public async FSTask RequestClassInfo(int classId)
@@ -348,7 +349,7 @@ namespace Scripts.Hotfix
                 await ScratchAPI.Instance.RequestClassInfo(classId);
                 return;
             }
-            await TQHotAPI.RequestClassInfo(classId);
+            await Api_GetClassInfoTeacher(classId);
         }
 
         /// <summary>
@@ -362,7 +363,7 @@ namespace Scripts.Hotfix
                 await ScratchAPI.Instance.GetIMRoomID(classId, userId, unitId, teacherId);
                 return;
             }
-            await TQHotAPI.GetIMRoomID(classId, userId, unitId, teacherId);
+            await Api_EnterRoom(classId, userId, unitId, teacherId);
         }
         
         public async FSTask GetIMBroadcastRoomID(long classId, long userId, int unitId, int teacherId)
@@ -372,7 +373,7 @@ namespace Scripts.Hotfix
                 await ScratchAPI.Instance.GetIMBroadcastRoomID(classId, userId, unitId, teacherId);
                 return;
             }
-            await TQHotAPI.GetIMBroadcastRoomID(classId, userId, unitId, teacherId);
+            await Api_EnterRoom(classId, userId, unitId, teacherId);
         }
 
         /// <summary>
@@ -386,7 +387,7 @@ namespace Scripts.Hotfix
                 await ScratchAPI.Instance.RequestHistoryMessage(user, page, pageSize, targets, type, msgId, lastMaxId, roleId);
                 return;
             }
-            await TQHotAPI.RequestHistoryMessage(user, page, pageSize, targets, type, msgId, lastMaxId, roleId);
+            await Api_GetMsgHistory(user, page, pageSize, targets, type, msgId, lastMaxId, roleId);
         }
 
         /// <summary>
@@ -401,7 +402,7 @@ namespace Scripts.Hotfix
                 await ScratchAPI.Instance.SendIMTxtMessage(learningInfo, sender, targets, content, clientMsgId, sessionId, codeMsg, ignoreNotify);
                 return;
             }
-            await TQHotAPI.SendIMTxtMessage(learningInfo, sender, targets, content, clientMsgId, sessionId, codeMsg, ignoreNotify);
+            await Api_MsgSendTextSensitive(learningInfo, sender, targets, content, clientMsgId, sessionId, codeMsg, ignoreNotify);
         }
 
         public async FSTask SendIMImgMessage(JsonData learningInfo, string sender, string[] targets, string ossUrl, string clientMsgId = null, string sessionId = "", string codeMsg = "")
@@ -411,7 +412,7 @@ namespace Scripts.Hotfix
                 await ScratchAPI.Instance.SendIMImgMessage(learningInfo, sender, targets, ossUrl, clientMsgId, sessionId, codeMsg);
                 return;
             }
-            await TQHotAPI.SendIMImgMessage(learningInfo, sender, targets, ossUrl, clientMsgId, sessionId, codeMsg);
+            await Api_MsgSendImage(learningInfo, sender, targets, ossUrl, clientMsgId, sessionId, codeMsg);
         }
 
         /// <summary>
@@ -424,7 +425,7 @@ namespace Scripts.Hotfix
                 await ScratchAPI.Instance.SendIMAudioMessage(learningInfo, sender, targets, ossUrl, duration, clientMsgId, sessionId, codeMsg);
                 return;
             }
-            await TQHotAPI.SendIMAudioMessage(learningInfo, sender, targets, ossUrl, duration, clientMsgId, sessionId, codeMsg);
+            await Api_MsgSendAuido(learningInfo, sender, targets, ossUrl, duration, clientMsgId, sessionId, codeMsg);
         }
         
         /// <summary>
@@ -437,7 +438,7 @@ namespace Scripts.Hotfix
                 await ScratchAPI.Instance.SendIMAIStartMessage(learningInfo, sender, targets, sessionId, isThisQuestion, clientMsgId);
                 return;
             }
-            await TQHotAPI.SendIMAIStartMessage(learningInfo, sender, targets, sessionId, isThisQuestion, clientMsgId);
+            await Api_IMMsgSendAiStart(learningInfo, sender, targets, sessionId, isThisQuestion, clientMsgId);
         }
 
         /// <summary>
@@ -450,7 +451,7 @@ namespace Scripts.Hotfix
                 await ScratchAPI.Instance.SendIMSessionEndMessage(learningInfo, sender, targets, sessionId, clientMsgId);
                 return;
             }
-            await TQHotAPI.SendIMSessionEndMessage(learningInfo, sender, targets, sessionId, clientMsgId);
+            await Api_IMMsgSendAiEnd(learningInfo, sender, targets, sessionId, clientMsgId);
         }
         
         public async FSTask GetAIHistorySessionId(long userId, long teacherId)
@@ -460,7 +461,7 @@ namespace Scripts.Hotfix
                 await ScratchAPI.Instance.GetAIHistorySessionId(userId, teacherId);
                 return;
             }
-            await TQHotAPI.GetAIHistorySessionId(userId, teacherId);
+            await GetAiChatSessionInfo(userId, teacherId);
         }
 
         public async FSTask SendAIMessageEval(int teacherId, string messageId, int score)
@@ -470,7 +471,7 @@ namespace Scripts.Hotfix
                 await ScratchAPI.Instance.SendAIMessageEval(teacherId, messageId, score);
                 return;
             }
-            await TQHotAPI.SendAIMessageEval(teacherId, messageId, score);
+            await SetAiChatScore(teacherId, messageId, score);
         }
 
         public async FSTask SendRetryMessage(long userId, int teacherId, string messageId)
@@ -480,7 +481,7 @@ namespace Scripts.Hotfix
                 await ScratchAPI.Instance.SendRetryMessage(userId, teacherId, messageId);
                 return;
             }
-            await TQHotAPI.SendRetryMessage(userId, teacherId, messageId);
+            await RetryRequestAiChat(userId, teacherId, messageId);
         }
 
         /// <summary>
@@ -493,7 +494,7 @@ namespace Scripts.Hotfix
                 await ScratchAPI.Instance.SendLeaveMessage(learningInfo, sender, targets, content, sessionId);
                 return;
             }
-            await TQHotAPI.SendLeaveMessage(learningInfo, sender, targets, content, sessionId);
+            await RecordSensitiveMessage(learningInfo, sender, targets, content, sessionId);
         }
 
         public async FSTask TextToSpeech(string msgId, string text)
@@ -503,7 +504,7 @@ namespace Scripts.Hotfix
                 await ScratchAPI.Instance.TextToSpeech(msgId, text);
                 return;
             }
-            await TQHotAPI.TextToSpeech(msgId, text);
+            await Tts(msgId, text);
         }
 
         /// <summary>
@@ -517,7 +518,7 @@ namespace Scripts.Hotfix
                 await ScratchAPI.Instance.InterruptAIMsg(userId, teacherId, messageIds);
                 return;
             }
-            await TQHotAPI.InterruptAIMsg(userId, teacherId, messageIds);
+            await TerminateStreamForRetry(userId, teacherId, messageIds);
         }
 
         /// <summary>
@@ -531,7 +532,7 @@ namespace Scripts.Hotfix
                 await ScratchAPI.Instance.GetServerTimestamp();
                 return;
             }
-            await TQHotAPI.GetServerTimestamp();
+            await GetCurrentServerTime();
         }
 
         public async FSTask GetUnreadMsgCount(string user)
@@ -541,7 +542,7 @@ namespace Scripts.Hotfix
                 await ScratchAPI.Instance.GetUnreadMsgCount(user);
                 return;
             }
-            await TQHotAPI.GetUnreadMsgCount(user);
+            await GetUserUnreadCount(user);
         }
 
 

@@ -41,7 +41,7 @@ namespace Scripts.Hotfix
             /// <summary> 错误信息，比如Invalid key or token or timestamp or verb path. (or both are empty), error 401 invalid auth header. </summary>
             public string error;
 
-            public WebAPIErrorData(long errorcode, string error)
+            public WebAPIErrorData(long errorcode, string error) : this()
             {
                 this.errorcode = errorcode;
                 this.error = error;

@@ -21,12 +21,6 @@ namespace Scripts.Hotfix
         /// <summary>Whether the live mode's data may be read from the local store instead of asked for again.</summary>
         public static bool IsUsingCache;
 
-        /// <summary>Whether touch points are filtered (set from the multi-touch A/B batch).</summary>
-        public static bool IsTouchPointFilterAvailable;
-
-        /// <summary>Whether the new keyboard that filters external keyboards is used (set from its A/B batch).</summary>
-        public static bool IsUseNewKeyBoard;
-
         /// <summary>Whether the app runs in a cloud-rendered session (drawing is then done in step, not spread over frames).</summary>
         public bool isCloudRender;
         #endregion
@@ -57,6 +51,12 @@ namespace Scripts.Hotfix
         {
             string respString = await HttpRequest.Instance.SendRequest(url, body, "POST", true, "application/json", false, -1);
             CommonResultHandler(respString, url, false);
+        }
+
+        /// <summary>The learner's progress in the math (calculus) questions of one chapter of a unit.</summary>
+        private FSTask RequestChapterCalculusProgress(int tenantId, long userId, int subjectId, int classId, int templateId, int unitId, int chapterId)
+        {
+            return GetAndHandle($"{strHost}/einstein-logic/v1/calculus/chapter/learnProgress?tenantId={tenantId}&userId={userId}&subjectId={subjectId}&classId={classId}&templateId={templateId}&unitId={unitId}&chapterId={chapterId}");
         }
 
         /// <summary>The code of the course category of the OJ banner (data.code).</summary>
