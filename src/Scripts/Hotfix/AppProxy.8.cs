@@ -9,6 +9,7 @@ using VeryFS.Framework.App;
 using LitJson;
 using Scripts.Application.Models;
 using Dravilix.Morton3D.Player;
+using Environment = Scripts.Hotfix.ServerEnvironment;
 
 namespace Scripts.Hotfix
 {

@@ -17,6 +17,12 @@ namespace Scripts.Hotfix
         /// <summary>The HTTP status of the last login call (0 when no answer came).</summary>
         public int statusCode;
 
+        /// <summary>The server environment of the current host choice (see IsTesting).</summary>
+        public ServerEnvironment Environment
+        {
+            get { return IsTesting ? ServerEnvironment.Testing : ServerEnvironment.Product; }
+        }
+
         /// <summary>Whether touch points are filtered (multi-touch experiment; set by AppProxy's
         /// A/B batch).</summary>
         public static bool IsTouchPointFilterAvailable;
