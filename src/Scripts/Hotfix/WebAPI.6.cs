@@ -8,7 +8,8 @@ using VeryFS.Framework.Runtime;
 using VeryFS.Utilities;
 using VeryFS.Framework.App;
 using Cysharp.Threading.Tasks;
-using Scripts.Application.Hotfix.Core.Common;
+using Scripts.ScratchIDE.VM;
+using VeryFS.Utilities.Log;
 using UnityEngine.Events;
 using VeryFS.Utilities.Async;
 using System.Net.Http;
@@ -33,7 +34,7 @@ namespace Scripts.Hotfix
         private static readonly Regex RemoveNumSeg = new Regex("/\\d+(?=/|$)", RegexOptions.Compiled);
 
         /// <summary> 带错误码的异常消息 </summary>
-        public struct WebAPIErrorData
+        public partial struct WebAPIErrorData
         {
             /// <summary> 错误代码,比如401或404 </summary>
             public long errorcode;
