@@ -15,9 +15,6 @@ namespace Scripts.Hotfix
         /// <summary>The platform's move of an older app's login, made once by TransferData.</summary>
         private PreLogin preLogin;
 
-        /// <summary>The work page that was last reported as opened.</summary>
-        private WorkType lastReportedWork;
-
         /// <summary>
         /// The works of one unit from the last GetMyWorks load, grouped by the homework question
         /// they answer, in load order within each group; null when the unit has no works.
@@ -45,11 +42,10 @@ namespace Scripts.Hotfix
 
         /// <summary>
         /// Notes that the learner opened a work page (the mistakes book, the study works), before
-        /// the page's data is loaded.
+        /// the page's data is loaded. No report route is known, so it goes to the log only.
         /// </summary>
         private FSTask NetworkWorkReporterImpl(WorkType type)
         {
-            lastReportedWork = type;
             HotLog.Info("WorkReporter", type.ToString());
             return FSTask.CompletedTask;
         }

@@ -9,9 +9,7 @@ namespace Scripts.Hotfix
     /// </summary>
     public class PreLogin
     {
-        /// <summary>The prefs key of the saved login token.</summary>
-        protected const string TokenKey = "LOGINTOKEN";
-        /// <summary>The prefs key of the saved user id.</summary>
+        /// <summary>The prefs key of the saved user id (the token's is AppProxy.TokenKey).</summary>
         protected const string UserIdKey = "USERID";
 
         /// <summary>
@@ -27,7 +25,7 @@ namespace Scripts.Hotfix
                 Debug.Log("PreLogin: no login of an older app to move on " + GetType().Name);
                 return false;
             }
-            PlayerPrefs.SetString(TokenKey, token);
+            PlayerPrefs.SetString(AppProxy.TokenKey, token);
             PlayerPrefs.SetString(UserIdKey, userId);
             PlayerPrefs.Save();
             return true;
