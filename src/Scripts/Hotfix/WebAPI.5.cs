@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Scripts.Hotfix;
-using Scripts.ScratchIDE.Proxy;
+using ScratchIDE.Proxy;
 using UnityEngine;
 using UnityEngine.Networking;
 using LitJson;

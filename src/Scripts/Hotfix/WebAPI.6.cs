@@ -8,7 +8,7 @@ using VeryFS.Framework.Runtime;
 using VeryFS.Utilities;
 using VeryFS.Framework.App;
 using Cysharp.Threading.Tasks;
-using Scripts.ScratchIDE.VM;
+using ScratchIDE.VM;
 using VeryFS.Utilities.Log;
 using UnityEngine.Events;
 using VeryFS.Utilities.Async;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using LitJson;
 
-namespace Scripts.ScratchIDE.VM
+namespace ScratchIDE.VM
 {
     /// <summary>Conversions between the block VM's values and JSON.</summary>
     public static class ScratchValueUtil

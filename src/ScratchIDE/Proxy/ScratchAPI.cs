@@ -3,7 +3,7 @@ using LitJson;
 using Scripts.Hotfix;
 using VeryFS.Utilities.Async;
 
-namespace Scripts.ScratchIDE.Proxy
+namespace ScratchIDE.Proxy
 {
     /// <summary>
     /// Stand-in for the Scratch product's web API client (that product's build is not here):
