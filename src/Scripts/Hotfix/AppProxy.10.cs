@@ -715,7 +715,7 @@ namespace Scripts.Hotfix
             {
                 screenShotTask.SetResult();
             },
-            new RectInt(0, 0, (int)SettingModel.VIRTUAL_WIDTH, (int)SettingModel.VIRTUAL_HEIGHT)
+            new RectInt(0, 0, (int)VirtualConst.VIRTUAL_WIDTH, (int)VirtualConst.VIRTUAL_HEIGHT)
             );
 
             await screenShotTask;
