@@ -726,10 +726,11 @@ namespace Scripts.Hotfix
             string ossFilename = gameId + ".zip";
             // The archive is written into a MemoryStream and must be disposed, which writes the
             // central directory, before param.ToArray is read below.
+            string screenPhoto;
             using (var zipFile = new ZipArchive(param, ZipArchiveMode.Create))
             {
                 //页面截图
-                string screenPhoto = pf.brushModel.UploadScreen(gameId);
+                screenPhoto = pf.brushModel.UploadScreen(gameId);
 
                 //游戏log文件
                 StreamWriter gameLog =
@@ -1594,7 +1595,7 @@ namespace Scripts.Hotfix
             }
 
             // 验证 token 是否可用：如果 token 为空说明 userId 已改变但 token 还没换
-            if (string.IsNullOrEmpty(APP.appModel.Token))
+            if (string.IsNullOrEmpty(AccessToken))
             {
                 Log.Warning($"GetHardwareOnlineStatus 已跳过：Token 为空（UserId={UserId} Params.UserId={Params?.UserId}），等待换号完成");
                 return;
@@ -1620,8 +1621,7 @@ namespace Scripts.Hotfix
                         foreach (JsonData item in dataJson)
                         {
                             // Each device entry is parsed into its own info object.
-                            var info = new HardwareOnlineInfo();
-                            info.HandleRequestContent(item);
+                            var info = HardwareOnlineInfo.FromJson(item);
                             HardwareOnlineInfos.Add(info);
                         }
 

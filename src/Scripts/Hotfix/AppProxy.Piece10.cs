@@ -1,3 +1,10 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Networking;
+using VeryFS.Framework.Runtime;
+using VeryFS.Utilities.Async;
+
 namespace Scripts.Hotfix
 {
     /// <summary>Members that AppProxy.10.cs uses.</summary>
@@ -20,5 +27,22 @@ namespace Scripts.Hotfix
 
         /// <summary>The session token that goes with <see cref="AccessKeyId"/>.</summary>
         private string SecurityToken;
+
+        /// <summary>The ad campaign's poster images by entry (0 to 3); an entry once fetched is kept.</summary>
+        private readonly Dictionary<int, Texture2D> adCampaignPosterImages = new Dictionary<int, Texture2D>();
+
+        /// <summary>Downloads the image at <paramref name="url"/>; throws when the request fails.</summary>
+        private static async FSTask<Texture2D> EasyRequestImage(string url)
+        {
+            using (UnityWebRequest request = UnityWebRequestTexture.GetTexture(url))
+            {
+                await request.SendWebRequest();
+                if (request.error != null)
+                {
+                    throw new InvalidOperationException($"image request failed: {url}: {request.error}");
+                }
+                return DownloadHandlerTexture.GetContent(request);
+            }
+        }
     }
 }
