@@ -1454,7 +1454,7 @@ namespace Scripts.Hotfix
                 // 扫码/换号绑定成功后，本地缓存的硬件列表和角色配置已绑定到旧 userId，
                 // 必须清空并触发重新扫描+上传，以确保路由表与最新角色一致
                 ClearAllHardwareDownloadCache();
-                HardwareCache.SetValue(UserCacheKey.HARDWARE_SCAN_COMPLETED, false);
+                HardwareCache.SetBool(UserCacheKey.HARDWARE_SCAN_COMPLETED, false);
                 UnityEngine.Debug.Log("[HARDWARE-DIAG] 绑定后清空扫描缓存，下次进页面将重新扫描");
 
                 // 扫描并自动连接设备
@@ -2093,7 +2093,7 @@ namespace Scripts.Hotfix
                             {
                                 LiveClassInfo info = new LiveClassInfo();
                                 // Each class parses its own item.
-                                info.HandleRequestContent(item);
+                                info.FromJson(item);
                                 UnityEngine.Debug.LogWarning($"[ClassCourse.Diag] 14153直播中 {info.Describe()}");
                                 list.Add(info);
                             }
@@ -2108,7 +2108,7 @@ namespace Scripts.Hotfix
                             foreach (JsonData item in dataJson["futureClasses"])
                             {
                                 LiveClassInfo info = new LiveClassInfo();
-                                info.HandleRequestContent(item);
+                                info.FromJson(item);
                                 UnityEngine.Debug.LogWarning($"[ClassCourse.Diag] 14153未来课 {info.Describe()}");
                                 AddFutureLive(type, info);
                             }
