@@ -11,7 +11,6 @@ using I18N.Codes;
 using LitJson;
 using ScratchIDE;
 using ScratchIDE.Proxy;
-using Runtime.Framework.HandlerUtility;
 using VeryFS.Framework.App;
 using DeviceInfo = VeryFS.Framework.App.DeviceInfo;
 using VeryFS.Framework.Runtime;

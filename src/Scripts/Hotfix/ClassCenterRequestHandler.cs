@@ -1,6 +1,5 @@
 using System.Text;
 using LitJson;
-using Runtime.Framework.HandlerUtility;
 using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix

@@ -1,6 +1,6 @@
 using LitJson;
 
-namespace Runtime.Framework.HandlerUtility
+namespace Scripts.Hotfix
 {
     /// <summary>
     /// Reads the class-center server's replies, which have the shape

@@ -1,6 +1,6 @@
 using LitJson;
 
-namespace Runtime.Framework.HandlerUtility
+namespace Scripts.Hotfix
 {
     /// <summary>
     /// A piece of data that the class-center server sends: it reads itself from the reply's JSON.
