@@ -11,7 +11,6 @@ using I18N.Codes;
 using LitJson;
 using ScratchIDE;
 using ScratchIDE.Proxy;
-using Runtime.Framework.HandlerUtility;
 using VeryFS.Framework.App;
 using DeviceInfo = VeryFS.Framework.App.DeviceInfo;
 using VeryFS.Framework.Runtime;
@@ -715,7 +714,7 @@ namespace Scripts.Hotfix
             {
                 screenShotTask.SetResult();
             },
-            new RectInt(0, 0, (int)SettingModel.VIRTUAL_WIDTH, (int)SettingModel.VIRTUAL_HEIGHT)
+            new RectInt(0, 0, (int)VirtualConst.VIRTUAL_WIDTH, (int)VirtualConst.VIRTUAL_HEIGHT)
             );
 
             await screenShotTask;
@@ -726,10 +725,11 @@ namespace Scripts.Hotfix
             string ossFilename = gameId + ".zip";
             // The archive is written into a MemoryStream and must be disposed, which writes the
             // central directory, before param.ToArray is read below.
+            string screenPhoto;
             using (var zipFile = new ZipArchive(param, ZipArchiveMode.Create))
             {
                 //页面截图
-                string screenPhoto = pf.brushModel.UploadScreen(gameId);
+                screenPhoto = pf.brushModel.UploadScreen(gameId);
 
                 //游戏log文件
                 StreamWriter gameLog =
@@ -1453,7 +1453,7 @@ namespace Scripts.Hotfix
                 // 扫码/换号绑定成功后，本地缓存的硬件列表和角色配置已绑定到旧 userId，
                 // 必须清空并触发重新扫描+上传，以确保路由表与最新角色一致
                 ClearAllHardwareDownloadCache();
-                HardwareCache.SetValue(UserCacheKey.HARDWARE_SCAN_COMPLETED, false);
+                HardwareCache.SetBool(UserCacheKey.HARDWARE_SCAN_COMPLETED, false);
                 UnityEngine.Debug.Log("[HARDWARE-DIAG] 绑定后清空扫描缓存，下次进页面将重新扫描");
 
                 // 扫描并自动连接设备
@@ -1594,7 +1594,7 @@ namespace Scripts.Hotfix
             }
 
             // 验证 token 是否可用：如果 token 为空说明 userId 已改变但 token 还没换
-            if (string.IsNullOrEmpty(APP.appModel.Token))
+            if (string.IsNullOrEmpty(AccessToken))
             {
                 Log.Warning($"GetHardwareOnlineStatus 已跳过：Token 为空（UserId={UserId} Params.UserId={Params?.UserId}），等待换号完成");
                 return;
@@ -1620,8 +1620,7 @@ namespace Scripts.Hotfix
                         foreach (JsonData item in dataJson)
                         {
                             // Each device entry is parsed into its own info object.
-                            var info = new HardwareOnlineInfo();
-                            info.HandleRequestContent(item);
+                            var info = HardwareOnlineInfo.FromJson(item);
                             HardwareOnlineInfos.Add(info);
                         }
 
@@ -2093,7 +2092,7 @@ namespace Scripts.Hotfix
                             {
                                 LiveClassInfo info = new LiveClassInfo();
                                 // Each class parses its own item.
-                                info.HandleRequestContent(item);
+                                info.FromJson(item);
                                 UnityEngine.Debug.LogWarning($"[ClassCourse.Diag] 14153直播中 {info.Describe()}");
                                 list.Add(info);
                             }
@@ -2108,7 +2107,7 @@ namespace Scripts.Hotfix
                             foreach (JsonData item in dataJson["futureClasses"])
                             {
                                 LiveClassInfo info = new LiveClassInfo();
-                                info.HandleRequestContent(item);
+                                info.FromJson(item);
                                 UnityEngine.Debug.LogWarning($"[ClassCourse.Diag] 14153未来课 {info.Describe()}");
                                 AddFutureLive(type, info);
                             }
