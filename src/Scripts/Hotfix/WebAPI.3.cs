@@ -44,9 +44,9 @@ namespace Scripts.Hotfix
 			    d["cnName"] = nameData["zh-CN"];
 			    d["enName"] = nameData["en-US"];
 			    d["hkName"] = nameData["zh-HK"];
-			    // The display name is picked by TextUISys.NowLanguage, while cnName, enName and
+			    // The display name is picked by I18NEx.Language, while cnName, enName and
 			    // hkName keep all three variants whatever the current language is.
-			    string name = nameData[TextUISys.NowLanguage].GetString();
+			    string name = nameData[VeryFS.Utilities.I18NEx.Language].ToString();
 			    // Only four-character names are re-spaced: "ABCD" becomes "A B      C D", a single
 			    // space inside each pair and six spaces between the pairs. Names of any other
 			    // length are kept as they are.
@@ -164,7 +164,7 @@ namespace Scripts.Hotfix
 			header.Add("userId", userId.ToString());
 
 			var data = new Dictionary<string, string>();
-			data.Add("token", TokenSys.CurrentToken);
+			data.Add("token", Token);
 			
 			var responseJson = await HttpHelper.Get(url,MortonHttpOptions.Create(VTMHttpApplicationCode.KidsApp,"2.2.0"),header, data);
 			
@@ -277,12 +277,12 @@ namespace Scripts.Hotfix
 					// The type is set to array before any items are added, so a subject with no
 					// course categories still serializes as [] and not null.
 					allData.SetJsonType(JsonType.Array);
-					// CourseCategories must not be null for any subject, or this loop throws.
-					for (var j = 0; j < subjects[i].CourseCategories.Length; j++) {
-						var item = subjects[i].CourseCategories[j];
-						allData.Add(item.Id);
+					// ccids must not be null for any subject, or this loop throws.
+					for (var j = 0; j < subjects[i].ccids.Length; j++) {
+						var item = subjects[i].ccids[j];
+						allData.Add(item);
 					}
-					courseCategory["subjectId"] = subjects[i].SubjectId;
+					courseCategory["subjectId"] = subjects[i].id;
 					courseCategory["courseCategoryId"] = allData;
 					courseCategories.Add(courseCategory);
 				}
@@ -346,9 +346,9 @@ namespace Scripts.Hotfix
 
 			// This assumes the response holds data.value. If the key is missing or the body is
 			// empty, the lookup throws after CheckError has run.
-			var cmdString = JsonMapper.ToObject(dataJson)["data"]["value"].GetString();
+			var cmdString = JsonMapper.ToObject(dataJson)["data"]["value"].ToString();
 
-			FSDebug.Log($"DebugRobotConnector_LocalMoveDirection GetLogCMDInfo dataJson = {dataJson}");
+			Log.Debug($"DebugRobotConnector_LocalMoveDirection GetLogCMDInfo dataJson = {dataJson}");
 
 			return cmdString;
 		}
@@ -518,7 +518,7 @@ namespace Scripts.Hotfix
 			{
 				var data = _json.ToJson();
 			
-				FSDebug.Log("回答直播SendLiveMsgByJson = " + JsonMapper.ToJson(data));
+				Log.Debug("回答直播SendLiveMsgByJson = " + JsonMapper.ToJson(data));
 
 				var url = MortonBackendHost + "/kids-app-api/v2/live.message";
 				var header = new Dictionary<string, string>()
@@ -549,7 +549,7 @@ namespace Scripts.Hotfix
 			}
 			catch (Exception e)
 			{
-				FSDebug.LogError(e.Message);
+				Log.Error(e.Message);
 				BuglyAgent.ReportException(e, "u3d_bsync_web");
 				// When sending fails, the exception is reported and then the in-app console is
 				// opened.
@@ -609,11 +609,11 @@ namespace Scripts.Hotfix
 				, MortonHttpOptions.Create(VTMHttpApplicationCode.KidsApp, "2.2.1"));
 
 			var sb = new StringBuilder();
-			JsonData agreements = responseJson.GetJsonData("data");
+			JsonData agreements = JsonMapper.ToObject(responseJson)["data"];
 			// The hash covers both version strings, one per line, so a change to either agreement
 			// gives a new value.
-			sb.AppendLine(agreements["userAgreementVersion"].GetString());
-			sb.AppendLine(agreements["privacyAgreementVersion"].GetString());
+			sb.AppendLine(agreements["userAgreementVersion"].ToString());
+			sb.AppendLine(agreements["privacyAgreementVersion"].ToString());
 			// string.GetHashCode is not guaranteed to be stable across runtimes or processes, so
 			// this value is only meaningful within the current run.
 			AgreementData.AgreementHash = sb.ToString().GetHashCode();
@@ -849,11 +849,11 @@ namespace Scripts.Hotfix
 					var courseCategory = new JsonData();
 					var allData = new JsonData();
 					allData.SetJsonType(JsonType.Array);
-					for (var j = 0; j < subjects[i].CourseCategories.Length; j++) {
-						var item = subjects[i].CourseCategories[j];
-						allData.Add(item.Id);
+					for (var j = 0; j < subjects[i].ccids.Length; j++) {
+						var item = subjects[i].ccids[j];
+						allData.Add(item);
 					}
-					courseCategory["subjectId"] = subjects[i].SubjectId;
+					courseCategory["subjectId"] = subjects[i].id;
 					courseCategory["courseCategoryId"] = allData;
 					courseCategories.Add(courseCategory);
 				}

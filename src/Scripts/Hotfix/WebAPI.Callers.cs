@@ -21,6 +21,9 @@ namespace Scripts.Hotfix
         /// <summary>Whether the live mode's data may be read from the local store instead of asked for again.</summary>
         public static bool IsUsingCache;
 
+        /// <summary>When the learner last studied each subject's course category (set by <see cref="GetLatestMistakeSubject"/>).</summary>
+        public static LatestCourseInfo[] LatestCourseTime;
+
         /// <summary>Whether the app runs in a cloud-rendered session (drawing is then done in step, not spread over frames).</summary>
         public bool isCloudRender;
         #endregion

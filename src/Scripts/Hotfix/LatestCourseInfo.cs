@@ -1,0 +1,12 @@
+namespace Scripts.Hotfix
+{
+    /// <summary>When the learner last studied a subject's course category (from the mistakes' course replay list).</summary>
+    public class LatestCourseInfo
+    {
+        public int subjectId;
+        public int courseCategoryId;
+
+        /// <summary>The last study time, as a Unix time in ms.</summary>
+        public long latestTime;
+    }
+}
