@@ -770,7 +770,7 @@ namespace Scripts.Hotfix
                 }
 
                 var staffUserUIDApi = WebAPI.Instance;
-                await staffUserUIDApi.AccountWXLogin(staffUserId);
+                await staffUserUIDApi.GetMortonStaffTokenAsync(staffUserId);
                 if (staffUserUIDApi.errorCode != 0 || staffUserUIDApi.IsRequestCanceled || staffUserUIDApi.requestedData == null)
                 {
                     return false;
