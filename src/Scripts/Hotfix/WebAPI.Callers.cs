@@ -62,6 +62,25 @@ namespace Scripts.Hotfix
             return GetAndHandle($"{strHost}/einstein-logic/v1/calculus/chapter/learnProgress?tenantId={tenantId}&userId={userId}&subjectId={subjectId}&classId={classId}&templateId={templateId}&unitId={unitId}&chapterId={chapterId}");
         }
 
+        /// <summary>The IM service's current time (data, a Unix time in ms); 0 when it could not be had.</summary>
+        public async FSTask<long> ServerSystemTime()
+        {
+            await GetCurrentServerTime();
+            long time = 0;
+            if (errorCode == 0 && requestedData != null && requestedData.ContainsKey("data") && requestedData["data"] != null)
+            {
+                long.TryParse(requestedData["data"].ToString(), out time);
+            }
+            return time;
+        }
+
+        /// <summary>Marks the user's messages from the target user read (or their audio played); true when the service took it.</summary>
+        public async FSTask<bool> SetMsgReadStatus(string[] msgIds, string user, string targetUser, MsgReadStatus status)
+        {
+            await SendMsgReadStatus(msgIds, user, targetUser, status);
+            return errorCode == 0;
+        }
+
         /// <summary>The code of the course category of the OJ banner (data.code).</summary>
         public FSTask GetOJCode()
         {
