@@ -58,21 +58,6 @@ namespace Scripts.Hotfix
             Save();
         }
 
-        /// <summary>Adds again, at the end and in their order, the events that these answers are for.</summary>
-        public void PushCacheData(IEnumerable<WebAPI.WebAPIErrorData> answers)
-        {
-            if (answers == null)
-            {
-                return;
-            }
-            List<string> dataList = new List<string>();
-            foreach (WebAPI.WebAPIErrorData answer in answers)
-            {
-                dataList.Add(answer.errorData);
-            }
-            PushCacheData(dataList);
-        }
-
         /// <summary>The oldest event (null if none), left in the queue.</summary>
         public string GetNextData()
         {
