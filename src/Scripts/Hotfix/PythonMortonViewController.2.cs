@@ -1442,22 +1442,7 @@ namespace Scripts.Hotfix
             // (Encoding.Unicode) bytes of _openingFileContent.
             var byteArray = Encoding.UTF8.GetBytes(codes);
             
-            _courseProxy.SubmitCustomHomeworkOnlyOSS(PythonFileExt, byteArray, (string url) =>
-            {
-                AnswerBuildParam.Builder answerParamBuilder = QueryCachedCommitAnswerParamBuilder(true);
-                answerParamBuilder.SetIsRight(2);
-                answerParamBuilder.SetCommitEventType(EventBuilder.EventType.SnapShot);
-                answerParamBuilder.SetProjectUrl(url);
-                answerParamBuilder.SetSaveType(4);
-                answerParamBuilder.SetRunTimes(_clickDownloadCount);
-                AnswerBuildParam answerParam = answerParamBuilder.Build();
-
-                IQuestionAnswer answer = BuildAnswer(answerParam);
-                answer.IsCompleted = true;
-
-                CommitAnswer(answer, answerParam);
-                return answer;
-            }, null);
+            _courseProxy.SubmitCustomHomeworkOnlyOSS(PythonFileExt, byteArray, BuildHomeworkAnswer, null);
         }
 
         protected override async VeryFS.Utilities.Async.FSTask FinishQuestion(ScratchViewController.FinishType finishType)

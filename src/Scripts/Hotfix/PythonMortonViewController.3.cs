@@ -187,7 +187,7 @@ namespace Scripts.Hotfix
                         // snapshot; the base completion reads this cached builder, so it must not
                         // be recreated afterwards.
                         var aspBuilder1 = QueryCachedCommitAnswerParamBuilder(true);
-                        aspBuilder1.SetSaveType(AnswerBuildParam.SaveType.PUBLISHED);
+                        aspBuilder1.SetSaveType(HOMEWORK_SAVE);
                         aspBuilder1.SetCommitEventType(EventBuilder.EventType.SnapShot); //commit的时候update一下
 
                         if (!_isFreeCreation)
@@ -300,7 +300,7 @@ namespace Scripts.Hotfix
             // is stored.
             ClearCachedAnswerParamBuilder();
             var asb = QueryCachedCommitAnswerParamBuilder(true);
-            asb.SetSaveType(AnswerBuildParam.SaveType.AUTO_SAVE)
+            asb.SetSaveType(AUTO_SAVE)
                .SetCommitEventType(EventBuilder.EventType.AutoSave);
             await SaveAsync(false, "AutoSave", true);
 
@@ -483,7 +483,7 @@ namespace Scripts.Hotfix
                         {
                             var asb1 = QueryCachedCommitAnswerParamBuilder(true);
                             asb1.SetIsRight(0)
-                                .SetSaveType(AnswerBuildParam.SaveType.AUTO_SAVE)
+                                .SetSaveType(AUTO_SAVE)
                                 .SetRunErrorType(EventBuilder.RunCodeErrorType.notErrorReg)
                                 .SetCommitEventType(EventBuilder.EventType.AutoSave);
                             // The error detail records the failing task's code and message, for
@@ -764,7 +764,7 @@ namespace Scripts.Hotfix
                     asb.SetIsRight(0);
                     asb.SetRunErrorType(EventBuilder.RunCodeErrorType.notErrorReg)
                         .SetCommitEventType(EventBuilder.EventType.AutoSave)
-                        .SetSaveType(AnswerBuildParam.SaveType.AUTO_SAVE);
+                        .SetSaveType(AUTO_SAVE);
                     TryCommitCurrentQuestionAnswer(asb, true);
                     ShowErrorPopup(_boardErrorStr);
                 }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using BestHTTP;
+using Cysharp.Threading.Tasks;
 using FairyGUI;
 using FairyGUI.Utils;
 using Scripts.Application;
@@ -57,7 +58,7 @@ namespace Scripts.Hotfix
         }
         
         // 更新代码
-        protected override async FSTask DownloadLastSavedProject()
+        protected async FSTask DownloadLastSavedProject()
         {
             HotLog.LogTrack(TAG, $"DownloadDraft {this._courseStartInfo.draftUrl}");
             if (!string.IsNullOrEmpty(this._courseStartInfo.draftUrl))

@@ -67,7 +67,7 @@ namespace Scripts.Hotfix
                     }
                     DestroySpine();
                     Facade.SendNotification("CLOSE_IM_VIEW");
-                    Hide();
+                    Window.Hide();
                     VeryFacade.Instance.NavigateBack();
                     return;
                 }
@@ -118,7 +118,7 @@ namespace Scripts.Hotfix
                     EnsureSetSubmitBtnSaving(true);
                     bool isGiftUnit = this.IsGoldRewardUnit();
                     this.Facade.ShowWindowAsync("PopupUpload.Morton", new object[] { !isGiftUnit }, !isGiftUnit);
-                    _courseProxy.SubmitCustomHomeworkOnlyOSS(PythonFileExt, content);
+                    _courseProxy.SubmitCustomHomeworkOnlyOSS(PythonFileExt, content, BuildHomeworkAnswer);
                     return;
                 }
 

@@ -84,7 +84,7 @@ namespace Scripts.Hotfix
             TryCommitCurrentQuestionAnswer(builder, true);
         }
 
-        protected override async FSTask<bool> CheckCodeChange()
+        protected async FSTask<bool> CheckCodeChange()
         {
             // The title counts as a change too, so renaming a work without editing code still asks
             // to save.
@@ -92,7 +92,7 @@ namespace Scripts.Hotfix
             return changed;
         }
 
-        protected override async FSTask<bool> CodeIllegal()
+        protected async FSTask<bool> CodeIllegal()
         {
             bool isCodeChanged = await IsCodeChanged();
             var changed = isCodeChanged || _originFreeCreationTitle != inputTitle.text;

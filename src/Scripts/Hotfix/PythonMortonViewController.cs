@@ -534,7 +534,7 @@ namespace Scripts.Hotfix
                 var popuploadingMediator = Facade.RetrieveMediator("PopupLoadingMediator");
                 if (popuploadingMediator != null)
                 {
-                    var loadingView = popuploadingMediator.ViewComponent;
+                    var loadingView = popuploadingMediator.ViewComponent as GComponent;
                     if (loadingView != null && loadingView.onStage)
                     {
                         UIUtil.BringViewToFront(loadingView);

@@ -199,5 +199,15 @@ namespace Scripts.Hotfix
             base.InitOnRegister(codeTemplates, isDark, lockEng, useQuickDefault);
             UIUtil.quickInput = this;
         }
+
+        /// <summary>
+        /// Puts the current theme page on the bar's keyboard-settings button (the one button of
+        /// the bar that the IDE's theme swap does not reach through <see cref="CodeCommonQuickInput.SetTheme"/>).
+        /// </summary>
+        public void UpdateSettingBtnTheme()
+        {
+            var btn = quickInputView?.GetChild("btn_keyboard")?.asCom;
+            btn?.GetController("theme")?.SetSelectedPage(theme);
+        }
     }
 }

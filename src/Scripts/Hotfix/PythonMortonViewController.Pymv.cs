@@ -1,0 +1,333 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Text.RegularExpressions;
+using Dravilix.Morton3D.Player;
+using FairyGUI;
+using LitJson;
+using Scripts.Application;
+using Scripts.Hotfix.Hardware;
+using UnityEngine;
+using VeryFS.Framework.Runtime;
+using VeryFS.Utilities.Async;
+
+namespace Scripts.Hotfix
+{
+    /// <summary>
+    /// The members that the other pieces of the Python hardware IDE call but that no piece held:
+    /// the title-bar and reset actions, the terminal rows, the code assembly around the prefab
+    /// code, and the theme/keyboard steps of <c>SetTheme</c>.
+    /// </summary>
+    public partial class PythonMortonViewController
+    {
+        /// <summary>Id of the running UI tween that <c>SetTheme</c> kills; -1 when none runs.</summary>
+        private int _uiTweenId = -1;
+
+        /// <summary>Tid of the project that is open (0: none), from the start info or the reward.</summary>
+        private long _projectTid;
+
+        /// <summary>The editor text as UTF-8 bytes (the draft that the question template saves).</summary>
+        public FSTask<byte[]> GetCodeBytes()
+        {
+            return OnCodeFileWrite();
+        }
+
+        /// <summary>
+        /// Asks first; on OK a shared node or a homework edit goes back to its saved draft when
+        /// there is one, anything else to the starting project.
+        /// </summary>
+        public async void OnClickReset()
+        {
+            HotLog.LogTrack(TAG, "OnClickReset");
+            var content = _isEditHomework ? "确定要重做吗？" : "要恢复到预置代码吗？";
+            var ret = await UIModule.MsgBox("提示", content, MsgBoxType.OK_Cancel);
+            try
+            {
+                if (ret != 1)
+                {
+                    return;
+                }
+
+                if ((_courseProxy.IsInShareNode() || _isEditHomework) && !string.IsNullOrEmpty(_courseStartInfo.draftUrl))
+                {
+                    await DownloadDraft();
+                }
+                else
+                {
+                    ResetProject();
+                }
+            }
+            catch (Exception e)
+            {
+                Debug.LogErrorFormat("PopupPythonIDE OnClickReset exception : {0}", e.ToString());
+            }
+        }
+
+        /// <summary>
+        /// Closes every file tab, copies the starting project over the cache folder (files the
+        /// learner added go too) and opens scripts/main.py again.
+        /// </summary>
+        private async void ResetProject()
+        {
+            _openingFile = "";
+            _openingFileContent = "";
+            if (_fileTabList != null)
+            {
+                _fileTabList.numItems = 0;
+            }
+            _fileTabListData.Clear();
+
+            var cacheDirPath = GetCacheDirectoryPath();
+            if (Directory.Exists(cacheDirPath))
+            {
+                Directory.Delete(cacheDirPath, true);
+            }
+            CopyDirectory(ProjectPath, cacheDirPath);
+
+            var mainFile = new FileInfo(cacheDirPath + "/scripts/main" + PythonFileExt);
+            await OpenFile(mainFile.FullName);
+            _dirTreeNeedReCreate = true;
+            await FSTask.Delay(100);
+            SetIdeFocused(true);
+            await CheckBoard();
+        }
+
+        /// <summary>Opens a project file (a zip) and copies it over the cache folder.</summary>
+        private void OnClickImport()
+        {
+            StandaloneFileBrowser.OpenFilePanelAsync("打开工程文件", "", new[] { new ExtensionFilter("Python工程", "pyproj") }, false, async files =>
+            {
+                if (files == null || files.Length == 0 || string.IsNullOrEmpty(files[0]))
+                {
+                    return;
+                }
+
+                try
+                {
+                    _dirTreeNeedReCreate = true;
+                    byte[] bytes = File.ReadAllBytes(files[0]);
+                    // Unzips into a fresh temporary folder first, so a broken file leaves the
+                    // cache as it was.
+                    var tempDir = UnityEngine.Application.persistentDataPath + "/" + Guid.NewGuid().ToString("N");
+                    if (UnZipProject(bytes, tempDir))
+                    {
+                        CopyDirectory(tempDir, GetCacheDirectoryPath());
+                    }
+                    if (Directory.Exists(tempDir))
+                    {
+                        Directory.Delete(tempDir, true);
+                    }
+                    await InitViewData();
+                }
+                catch (Exception e)
+                {
+                    Debug.LogErrorFormat("PopupPythonIDE OnClickImport exception : {0}", e.ToString());
+                }
+            });
+        }
+
+        /// <summary>Saves the open file, then zips the project to the file the user picks.</summary>
+        private async void OnClickExport()
+        {
+            await SaveEditingFile();
+            StandaloneFileBrowser.SaveFilePanelAsync("保存工程文件", "", "", new[] { new ExtensionFilter("Python工程", "pyproj") }, file =>
+            {
+                if (!string.IsNullOrEmpty(file))
+                {
+                    ExportProject(file);
+                }
+            });
+        }
+
+        /// <summary>Shows the settings widget as a popup under the title bar's menu button.</summary>
+        private void OnClickSettings()
+        {
+            _settingsWidget.visible = true;
+            GRoot.inst.ShowPopup(_settingsWidget, _titleBar.GetChild("btn_menu"));
+        }
+
+        /// <summary>
+        /// Fills one terminal row; the last row, while the program runs, is the input line whose
+        /// text goes to the program's standard input on submit.
+        /// </summary>
+        private void RenderTerminalOutput(int index, GObject item)
+        {
+            if (index >= _runOutputInfo.Count)
+            {
+                return;
+            }
+
+            _outputItemCom = item.asCom;
+            _textInputCom = _outputItemCom.GetChild("input").asTextInput;
+            _textInputCom.editable = false;
+            _textInputCom.singleLine = false;
+            _textInputCom.text = _runOutputInfo[index].txt;
+            _outputItemCom.GetController("isError").SetSelectedPage(_runOutputInfo[index].isError ? "true" : "false");
+            _outputItemCom.GetController("isEven").SetSelectedPage(index % 2 == 0 ? "false" : "true");
+            if (index != _runOutputInfo.Count - 1 || !_isRunning)
+            {
+                return;
+            }
+
+            var caretSize = UIConfig.inputCaretSize;
+            UIConfig.inputCaretSize = 5;
+            _textInputCom.editable = true;
+            _textInputCom.RequestFocus();
+            _textInputCom.singleLine = true;
+            UIConfig.inputCaretSize = caretSize;
+            // Rows are reused: the submit handler is set once, not once a render.
+            if (_textInputCom.onSubmit.isEmpty)
+            {
+                var input = _textInputCom;
+                input.onSubmit.Set(context =>
+                {
+                    WriteToPython(input.text);
+                    _runOutputInfo.Insert(_runOutputInfo.Count - 1, new OutputInfo { isError = false, txt = input.text });
+                });
+            }
+        }
+
+        /// <summary>Adds one line to the terminal output.</summary>
+        private void PrintToTerminal(string str, bool error = false)
+        {
+            _runOutputInfo.Add(new OutputInfo { isError = error, txt = str });
+        }
+
+        /// <summary>Alpha 0 hides the browser without closing it, so it can be shown again.</summary>
+        private void SetBrowserShowAlpha(bool isShow)
+        {
+            _ideBrowser?.SetVisibleAlpha(isShow ? 1 : 0);
+        }
+
+        /// <summary>
+        /// Wraps the learner code with the prefab code (indent, hidden front and rear code) and,
+        /// unless told not to, with the Base64 exception handler; the line counts let error lines
+        /// be mapped back to the learner's lines.
+        /// </summary>
+        private string AssembleCodes(string codes, bool isSkipBase64Exception = false)
+        {
+            preLineCount = 0;
+            rearLineCount = 0;
+            if (_prefabCode != null)
+            {
+                if (_prefabCode.indent > 0)
+                {
+                    var indentStr = new string(' ', _prefabCode.indent);
+                    var sb = new StringBuilder();
+                    foreach (var line in codes.Replace("\r", string.Empty).Split('\n'))
+                    {
+                        sb.Append(indentStr).Append(line).AppendLine();
+                    }
+                    codes = sb.ToString();
+                }
+
+                codeLineCount = Regex.Matches(codes, "\n").Count + 1;
+                if (!string.IsNullOrEmpty(_prefabCode.frontHiddenCode))
+                {
+                    preLineCount = Regex.Matches(_prefabCode.frontHiddenCode, "\n").Count + 1;
+                    codes = _prefabCode.frontHiddenCode + "\n" + codes;
+                }
+
+                if (!string.IsNullOrEmpty(_prefabCode.rearHiddenCode))
+                {
+                    rearLineCount = Regex.Matches(_prefabCode.rearHiddenCode, "\n").Count + 1;
+                    codes = codes + "\n" + _prefabCode.rearHiddenCode;
+                }
+            }
+
+            if (!isSkipBase64Exception)
+            {
+                codes = Base64ExceptionHT.AddBase64Exception(codes);
+                preLineCount += Base64ExceptionHT.HeaderLines;
+            }
+            return codes;
+        }
+
+        /// <summary>
+        /// Free creation always passes. Otherwise the course's rules (regex) must pass; a failure
+        /// is printed, committed as a wrong answer, reported as hardware error 5001 and shown.
+        /// </summary>
+        private bool CheckCodes(bool freeCreation, string codes)
+        {
+            try
+            {
+                if (freeCreation)
+                {
+                    return true;
+                }
+
+                var regCheckRet = CheckRegBeforePlay(codes);
+                if (string.IsNullOrEmpty(regCheckRet))
+                {
+                    return true;
+                }
+
+                var errorRet = "提示：" + regCheckRet;
+                PrintToTerminal(errorRet, true);
+                var answerBuilder = QueryCachedCommitAnswerParamBuilder(true);
+                var detail = new JsonData { ["step"] = "regex", ["detail"] = errorRet };
+                answerBuilder.SetIsRight(0).SetErrorInfo(detail.ToJson()).SetRunErrorType(EventBuilder.RunCodeErrorType.errorReg);
+                TryCommitCurrentQuestionAnswer(answerBuilder, true);
+                HardwareManager.Instance.SetError(5001, errorRet, _courseStartInfo.matchBoard, "python");
+                var list = new List<MixElement> { new MixElementTxt(EImgTxtElementType.Txt, 0, regCheckRet, 26, 5) };
+                Facade.ShowWindowAsync("PopupTextView.Common", new object[] { list, "出错了", "确 定", "hardwareRegError", regCheckRet }, true);
+            }
+            catch (Exception e)
+            {
+                Debug.LogErrorFormat("run python exception {0}", e.ToString());
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Tells the editor page again which keyboard the learner chose (the custom one or the
+        /// system one); <paramref name="notice"/> false only sets the choice.
+        /// </summary>
+        private FSTask SetKeyboardStrategy(bool notice)
+        {
+            if (_quickInput != null)
+            {
+                if (notice)
+                {
+                    _quickInput.OnChangeKeyboardType(_isDiyKeyboard);
+                }
+                else
+                {
+                    _quickInput.useDiyKeyboard = _isDiyKeyboard;
+                }
+            }
+            return FSTask.CompletedTask;
+        }
+
+        /// <summary>
+        /// Swaps the editor page and the views to the dark or light theme. <paramref name="step"/>
+        /// is the callers' step number (always 1 here) and changes nothing.
+        /// </summary>
+        private async FSTask SetWebViewTheme(bool isDark, int step, bool captureWebview)
+        {
+            await DoSwapTheme(isDark, captureWebview);
+        }
+
+        /// <summary>
+        /// The answer of a submitted homework: a snapshot (save kind 4) of the uploaded file,
+        /// committed as completed.
+        /// </summary>
+        private IQuestionAnswer BuildHomeworkAnswer(string url)
+        {
+            AnswerBuildParam.Builder answerParamBuilder = QueryCachedCommitAnswerParamBuilder(true);
+            answerParamBuilder.SetIsRight(2);
+            answerParamBuilder.SetCommitEventType(EventBuilder.EventType.SnapShot);
+            answerParamBuilder.SetProjectUrl(url);
+            answerParamBuilder.SetSaveType(4);
+            answerParamBuilder.SetRunTimes(_clickDownloadCount);
+            AnswerBuildParam answerParam = answerParamBuilder.Build();
+
+            IQuestionAnswer answer = BuildAnswer(answerParam);
+            answer.IsCompleted = true;
+
+            CommitAnswer(answer, answerParam);
+            return answer;
+        }
+    }
+}
