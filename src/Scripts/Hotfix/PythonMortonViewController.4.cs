@@ -138,7 +138,7 @@ namespace Scripts.Hotfix
 
             string info = new JsonData
             {
-                ["courseId"] = _appProxy.CourseId + "",
+                ["courseId"] = _courseStartInfo.courseId + "",
                 ["courseName"] = _courseStartInfo.courseName,
                 ["ext"] = PythonFileExt,
             }.ToJson();
@@ -152,9 +152,8 @@ namespace Scripts.Hotfix
                         // The backslashes make the slashes literal, because a bare "/" in a .NET
                         // date format is the culture's date separator. For example, 2024-03-05
                         // with user 42 gives "2024/03/05/42" followed by the tick count.
-                        projectUrl = await OssHelper.UploadFile(DateTime.Now.ToString(@"yyyy\/MM\/dd\/") + _appProxy.UserId + DateTime.Now.Ticks,
-                            PythonFileExt,
-                            captureData);
+                        projectUrl = await _courseProxy.LearningProxy.UploadFile(PythonFileExt, captureData, null, null,
+                            DateTime.Now.ToString(@"yyyy\/MM\/dd\/") + _appProxy.UserId + DateTime.Now.Ticks);
                     }
                     catch (Exception e)
                     {
@@ -247,7 +246,7 @@ namespace Scripts.Hotfix
                 ["ext"] = PythonFileExt,
                 ["saveType"] = 3,
                 ["behaviorInfo"] =  Newtonsoft.Json.JsonConvert.SerializeObject(bi),
-                ["answers"] = Newtonsoft.Json.JsonConvert.SerializeObject(_courseProxy.CurQuestion.answers),
+                ["answers"] = Newtonsoft.Json.JsonConvert.SerializeObject(_courseProxy.CurQuestion.Answers),
                 ["cost"] = 0,
                 ["unitId"] = _courseStartInfo.unitId,
                 ["lessonId"] = _courseStartInfo.lessonId,

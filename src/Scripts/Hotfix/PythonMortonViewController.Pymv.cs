@@ -8,6 +8,7 @@ using FairyGUI;
 using LitJson;
 using Scripts.Application;
 using Scripts.Hotfix.Hardware;
+using SFB;
 using UnityEngine;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities.Async;
@@ -23,6 +24,9 @@ namespace Scripts.Hotfix
     {
         /// <summary>Id of the running UI tween that <c>SetTheme</c> kills; -1 when none runs.</summary>
         private int _uiTweenId = -1;
+
+        /// <summary>Tracking path of the score popup shown after a snapshot (guessed name).</summary>
+        private const string TrackDataScorePopPath = "u3d_score_pop";
 
         /// <summary>Tid of the project that is open (0: none), from the start info or the reward.</summary>
         private long _projectTid;

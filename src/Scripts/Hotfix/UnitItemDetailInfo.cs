@@ -28,6 +28,7 @@ namespace Scripts.Hotfix
         public int unitVersion;
         public List<string> customLabels = new List<string>();
         public bool enableTts; // 是否可以朗读
+        public JsonData description; // the unit's description, as the unit package gives it
         public string ttsVoice;
         public bool enableDravilixKeyboard = false;
 

@@ -38,5 +38,18 @@ namespace Dravilix.Morton3D.Player
 
             return json;
         }
+
+        /// <summary>Copies this question's behaviour values into <paramref name="target"/>.</summary>
+        public void Build(ref BehaviorInfo target)
+        {
+            if (target == null)
+            {
+                target = new BehaviorInfo();
+            }
+            target.isFirstTry = isFirstTry;
+            target.isAllCorrect = isAllCorrect;
+            target.remainingSecond = remainingSecond;
+            target.bonusNum = bonusNum;
+        }
     }
 }

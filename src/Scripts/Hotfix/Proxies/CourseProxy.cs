@@ -22,7 +22,7 @@ using Log = VeryFS.Framework.App.Log;
 
 namespace Scripts.Hotfix.Proxies
 {
-    public class CourseProxy : VeryProxy
+    public partial class CourseProxy : VeryProxy
     {
         public const string Name = "CourseProxy";
         /// <summary>The registered CourseProxy (null before it is registered).</summary>
