@@ -60,6 +60,8 @@ namespace Scripts.Hotfix
     {
         PythonOnly,
         PythonAndScratch,
+        /// <summary>Python beside Scratch, with the project kept in the cloud (a draft then holds both).</summary>
+        PythonWithScratchInCloud,
     }
 
     /// <summary>

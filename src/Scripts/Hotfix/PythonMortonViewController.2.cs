@@ -805,10 +805,11 @@ namespace Scripts.Hotfix
             var editorCodes = await GetEditorString();
             if (removeChinese)
             {
-                // Chinese text is stripped and pushed back into the editor. What the editor
-                // returns is stored as the saved content.
+                // Chinese text is stripped and pushed back into the editor; the cleaned text is
+                // stored as the saved content.
                 var content = RemoveChinese.RemoveChineseCodes(editorCodes);
-                editorCodes = await SetEditorString(content);
+                await SetEditorString(content);
+                editorCodes = content;
             }
             
             _openingFileContent = editorCodes;

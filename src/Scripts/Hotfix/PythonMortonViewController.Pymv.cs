@@ -31,6 +31,59 @@ namespace Scripts.Hotfix
         /// <summary>Tid of the project that is open (0: none), from the start info or the reward.</summary>
         private long _projectTid;
 
+        /// <summary>Whether the project was brought in from Scratch (reported with file events).</summary>
+        private bool _newProImportToScratch;
+
+        /// <summary>Ends the running Python program, if any.</summary>
+        private void StopPythonProcess()
+        {
+            var process = _pythonProcess;
+            if (process == null)
+            {
+                return;
+            }
+
+            try
+            {
+                if (!process.HasExited)
+                {
+                    process.Kill();
+                }
+            }
+            catch (Exception e)
+            {
+                Debug.LogWarningFormat("StopPythonProcess exception {0}", e.ToString());
+            }
+        }
+
+        /// <summary>
+        /// Shows the run button as running or stopped. Stopping waits a moment for output still
+        /// on its way, then drops the input row that was kept last while running.
+        /// </summary>
+        private async void SetRunButtonState(bool isRunning)
+        {
+            string targetPage = isRunning ? "true" : "false";
+            if (_runController.selectedPage == targetPage)
+            {
+                return;
+            }
+            _runController.SetSelectedPage(targetPage);
+            if (!isRunning && !_endOfStream)
+            {
+                await FSTask.Delay(100);
+            }
+            _isRunning = isRunning;
+            if (!isRunning)
+            {
+                if (_runOutputInfo.Count > 0)
+                {
+                    _runOutputInfo.RemoveAt(_runOutputInfo.Count - 1);
+                }
+                _terminalOutputList.numItems = _runOutputInfo.Count;
+                _pythonProcess = null;
+            }
+        }
+
         /// <summary>The editor text as UTF-8 bytes (the draft that the question template saves).</summary>
         public FSTask<byte[]> GetCodeBytes()
         {
