@@ -34,6 +34,17 @@ namespace Scripts.Hotfix
         /// <summary>Whether the project was brought in from Scratch (reported with file events).</summary>
         private bool _newProImportToScratch;
 
+        /// <summary>The answer the IDE records: the current question's id.</summary>
+        private RecordAnswerInfo _recordAnswer
+        {
+            get
+            {
+                var info = new RecordAnswerInfo();
+                info.unitQuestion.questionId = _courseProxy?.CurQuestion?.id ?? 0;
+                return info;
+            }
+        }
+
         /// <summary>Ends the running Python program, if any.</summary>
         private void StopPythonProcess()
         {

@@ -150,6 +150,10 @@ namespace Scripts.Hotfix
     public interface ICodeQuestionTemplate
     {
         UnityEngine.Rect[] IdeWebRects { get; set; }
+        /// <summary>The page of the course that the question sits on (0: not known).</summary>
+        int PageNumber => 0;
+        /// <summary>1 when the question is a free, hand-marked one (learners may leave it mid-course).</summary>
+        int IsFreeManual => 0;
         Dravilix.Morton3D.Player.Config.Question CommonConfig { get; set; }
         Scripts.Hotfix.Proxies.CourseProxy CourseProxy { get; set; }
         AppProxy AppProxy { get; set; }
