@@ -7,5 +7,11 @@ namespace Scripts.Hotfix
     {
         public bool isError;
         public string txt;
+
+        /// <summary>Drops the line's text once the terminal is cleared.</summary>
+        public void Destroy()
+        {
+            txt = null;
+        }
     }
 }

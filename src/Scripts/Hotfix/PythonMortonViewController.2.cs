@@ -1494,7 +1494,7 @@ namespace Scripts.Hotfix
             }
             
             // if perform monster adventure finish command
-            Facade.TriggerEvent("evt_exit_monster_adventure");
+            Facade.SendNotification("evt_exit_monster_adventure");
             
             if (isSubmit)
             {
