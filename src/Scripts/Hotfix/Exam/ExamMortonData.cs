@@ -12,7 +12,7 @@ namespace Scripts.Hotfix
     public class ExamMortonData
     {
         public Course Course { get; }
-        public List<PlayerQuestion> Questions { get; } = new List<PlayerQuestion>();
+        public List<PlayerQuestion> Questions { get; set; } = new List<PlayerQuestion>();
         /// <summary>Runs of the learner's code, by question id.</summary>
         public Dictionary<int, int> RunningCountForQuestion { get; } = new Dictionary<int, int>();
         /// <summary>Seconds the learner's code ran, by question id.</summary>

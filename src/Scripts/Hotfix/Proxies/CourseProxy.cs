@@ -27,6 +27,9 @@ namespace Scripts.Hotfix.Proxies
         public const string Name = "CourseProxy";
         /// <summary>The registered CourseProxy (null before it is registered).</summary>
         public static CourseProxy Instance => VeryFacade.Instance.RetrieveProxy(Name) as CourseProxy;
+
+        /// <summary>The morton.json of the course loaded last (null before any course).</summary>
+        public static string CurrentCourseJson { get; private set; }
         public override string ProxyName { get; } = CourseProxy.Name;
 
         public const string EVENT_CHANGE_SCENE = "EVENT_CHANGE_SCENE";
@@ -221,6 +224,7 @@ namespace Scripts.Hotfix.Proxies
             if (jd == null) {
                 throw new Exception($"error parse {courseId}.json");
             }
+            CurrentCourseJson = json;
             OnlineRes.S_ResourcePath = $"course/{courseId}/";
 
             _learningProxy.ResetData();

@@ -136,5 +136,51 @@ namespace VeryFS.Framework.Runtime
             folder = folder.Replace('\\', '/');
             return folder.EndsWith("/") ? folder : folder + "/";
         }
+
+        /// <summary>Resolves asset names to the paths they load from.</summary>
+        public sealed class PathResolver
+        {
+            /// <summary>The full path of <paramref name="relativePath"/> (see <see cref="GetResourceFullPath"/>).</summary>
+            public string GetPath(string relativePath)
+            {
+                GetResourceFullPath(relativePath, false, out var fullPath);
+                return fullPath;
+            }
+        }
+
+        /// <summary>Loads assets stored as JSON lists under the resource paths.</summary>
+        public sealed class AssetStore
+        {
+            /// <summary>
+            /// The list of <typeparamref name="T"/> stored in the asset <paramref name="name"/>;
+            /// empty when the asset is not there.
+            /// </summary>
+            public List<T> LoadAsset<T>(string name)
+            {
+                if (string.IsNullOrEmpty(name))
+                {
+                    return new List<T>();
+                }
+                GetResourceFullPath(name, false, out var fullPath);
+                if (!File.Exists(fullPath))
+                {
+                    return new List<T>();
+                }
+                return Newtonsoft.Json.JsonConvert.DeserializeObject<List<T>>(File.ReadAllText(fullPath)) ?? new List<T>();
+            }
+        }
+
+        /// <summary>The default resource set and its asset store.</summary>
+        public sealed class ResourceSet
+        {
+            /// <summary>The asset store of the set.</summary>
+            public AssetStore Resource { get; } = new AssetStore();
+        }
+
+        /// <summary>The path resolver of the resources.</summary>
+        public static PathResolver Instance { get; } = new PathResolver();
+
+        /// <summary>The default resource set.</summary>
+        public static ResourceSet DefaultResource { get; } = new ResourceSet();
     }
 }

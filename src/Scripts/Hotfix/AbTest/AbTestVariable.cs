@@ -1,0 +1,13 @@
+namespace Scripts.Hotfix
+{
+    /// <summary>
+    /// The local variables of the experiments that are decided on the device (the
+    /// AbTestVariable.asset), one field per experiment, named like its
+    /// <see cref="AppProxy.EABTestBatchType"/>.
+    /// </summary>
+    public class AbTestVariable
+    {
+        /// <summary>The quest home page experiment.</summary>
+        public BoolVariable EnableQuestHomepage = new BoolVariable();
+    }
+}
