@@ -44,6 +44,12 @@ namespace Scripts.Hotfix
             return FSTask.CompletedTask;
         }
 
+        /// <summary>Goes back to the start page: the first tab of the home page.</summary>
+        public void BackToStartPage()
+        {
+            Facade.SendNotification(HotEventsEx.EVENT_HOMEPAGE_GOTO, 0);
+        }
+
         /// <summary>Whether the batch entry <paramref name="eb"/> is the ConfigDownloadAreaSwitcher experiment.</summary>
         private static bool CheckIsNecessaryToCallConfigDownloadAreaSwitcher(EABTestBatchType eb)
         {

@@ -23,6 +23,15 @@ namespace Dravilix.Morton3D.Player
     public class Question
     {
         public int id;
+
+        /// <summary>The IDE whose judge checks this question's code.</summary>
+        public QuestionIDEType OJType { get; private set; }
+
+        /// <summary>Sets the IDE whose judge checks this question's code.</summary>
+        public void SetOJType(QuestionIDEType type)
+        {
+            OJType = type;
+        }
         public Examination examination;
         public string name;
         public bool fullScreen;

@@ -31,6 +31,8 @@ public class Course
     public CourseNode[] finalNodes;
     public Scene[] scenes;
     public bool attendanceReward;
+    /// <summary>The course's question bank settings ("questionBankConfig"); null when it has none.</summary>
+    public IConfig questionBankConfig;
     public CourseRewardDetail attendanceRewardDetail;
     public bool completionReward;
     public CourseRewardDetail completionRewardDetail;
@@ -105,6 +107,10 @@ public class Course
         scenes = config.ReadArray("senses").Select(i => new Scene(i,id)).ToArray();
 
         attendanceReward = config.ReadInt("attendance") == 1;
+        if (config.Has("questionBankConfig"))
+        {
+            questionBankConfig = config.Read("questionBankConfig");
+        }
         var detailsKey = "attendanceDetails";
         if (config.Has(detailsKey))
         {
