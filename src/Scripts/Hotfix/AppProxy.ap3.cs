@@ -1,4 +1,7 @@
 using System.Reflection;
+using Dravilix.Morton3D.Player;
+using LitJson;
+using Scripts.Hotfix.Proxies;
 using Scripts.Application.Settings;
 using VeryFS.Utilities.Async;
 
@@ -48,6 +51,47 @@ namespace Scripts.Hotfix
         public void BackToStartPage()
         {
             Facade.SendNotification(HotEventsEx.EVENT_HOMEPAGE_GOTO, 0);
+        }
+
+        /// <summary>
+        /// The route that takes a board's answer sheets. The server's route is not known here;
+        /// this one sits beside the exam answer routes of <see cref="GameDefines"/>.
+        /// </summary>
+        public const string UploadAnswerSheetsRoute = "/game/v1/exam/answer-sheets";
+
+        /// <summary>
+        /// Uploads the answer sheets of the board in scene <paramref name="sceneId"/>; true when the
+        /// server accepts them.
+        /// </summary>
+        public async FSTask<bool> UploadAnswerSheets(QuestionBank.AnswerSheets answerSheets, int sceneId)
+        {
+            var body = new JsonData();
+            body["userId"] = UserId;
+            body["sceneId"] = sceneId;
+            var sheets = new JsonData();
+            sheets.SetJsonType(JsonType.Array);
+            foreach (var student in answerSheets.students)
+            {
+                foreach (var answer in student.answers)
+                {
+                    var item = new JsonData();
+                    item["questionId"] = student.question.id;
+                    item["type"] = answer.type.ToString();
+                    item["value"] = answer.value ?? string.Empty;
+                    if (answer is StudentAnswer.CppData cpp)
+                    {
+                        item["runningCount"] = cpp.runningCount_;
+                        item["runningTime"] = cpp.runningTime;
+                        item["textCode"] = cpp.workspace?.textCode ?? string.Empty;
+                        item["blocklyCode"] = cpp.workspace?.blocklyCode ?? string.Empty;
+                    }
+                    sheets.Add(item);
+                }
+            }
+            body["answers"] = sheets;
+            var url = GameDefines.API_LuendApiHost + UploadAnswerSheetsRoute;
+            var result = await AppWebAPI.RequestAsync(url, HttpMethodType.POST, AppWebAPI.API_GameServerHost, body.ToJson(), true, true);
+            return HomeWorkProxy.IsSuccess(result);
         }
 
         /// <summary>Whether the batch entry <paramref name="eb"/> is the ConfigDownloadAreaSwitcher experiment.</summary>

@@ -27,12 +27,20 @@ namespace Dravilix.Morton3D.Player.Config
         public string[] knowledge;
         public string answerStatus;
         public string passedH5Url;
+        /// <summary>The answers collected on the board in a question-bank homework.</summary>
+        public QuestionBank questionBank = new QuestionBank();
+        /// <summary>The asset holding the board's interactions (null when the board names none).</summary>
+        public string interaction;
 
         public SoCalculusBoard(IConfig config) : base(config)
         {
 
 
             calculusKey = config.ReadString("calculusKey");
+            if (config.Has("interaction"))
+            {
+                interaction = config.ReadString("interaction");
+            }
             checkpointId = config.ReadInt("checkpointId",0);
             // secretKey stays null when the key is absent; callers must not assume it is set.
             if(config.Has("secretKey"))
