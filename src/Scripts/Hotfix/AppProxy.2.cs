@@ -366,7 +366,7 @@ namespace Scripts.Hotfix
         private async FSTask GetChallengeCourseState()
         {
             var courseProxy = VeryFacade.Instance.RetrieveProxy(CourseProxy.Name) as CourseProxy;
-            var data = await courseProxy.GetChallengeCourseState(UserId, Dravilix.Morton3D.Player.Config.Config.ClassId);
+            var data = await courseProxy.GetChallengeCourseState(UserId, courseProxy.LearningProxy.ClassId);
             HasChallengeCourse = data.ShowEntrance == 1;
         }
         #endregion

@@ -41,6 +41,29 @@ namespace Scripts.Hotfix
             starType = StarTypeString.Locked;
         }
 
+        /// <summary>An item whose unit is set afterwards (see <see cref="UnitId"/>).</summary>
+        public CGSItemData()
+            : this(0)
+        {
+        }
+
+        /// <summary>The challenge's name.</summary>
+        public string CGSName { get; set; }
+
+        public int UnitId
+        {
+            get { return unitId; }
+            set { unitId = value; }
+        }
+
+        public string UnitName { get; set; }
+
+        /// <summary>The learner's best score in the unit.</summary>
+        public int BestUnitScore { get; set; }
+
+        /// <summary>The share of learners below 97 points in the unit.</summary>
+        public float RankRate { get; set; }
+
         public LevelItemState GetState()
         {
             switch (starType)

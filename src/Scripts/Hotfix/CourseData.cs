@@ -50,6 +50,42 @@ namespace Scripts.Hotfix
         }
 
         public long LearningUnitBeginTime { get; set; }
+
+        /// <summary>The learner's place in the ranking list (1001: not ranked).</summary>
+        public int RankNumber { get; set; }
+
+        /// <summary>Every subject.</summary>
+        public List<SubjectData> ALL => SubjectList;
+
+        /// <summary>
+        /// Whether the cached config fits the request: the subject's templates are loaded and,
+        /// for a template id above 0, that template's levels, and for a level id above 0, that
+        /// level's units. Unit ids are not checked: a level's units come with the level.
+        /// </summary>
+        public bool IsMatchingVersion(int subjectId, int templateId, int levelId, int unitId)
+        {
+            var subject = GetSubject(subjectId);
+            if (subject == null || subject.CourseTemplateList.Count == 0)
+                return false;
+            if (templateId <= 0)
+                return true;
+            var template = subject.GetTemplate(templateId);
+            if (template == null || template.courseLevelList.Count == 0)
+                return false;
+            if (levelId <= 0)
+                return true;
+            var level = template.GetCourseLevel(levelId);
+            return level != null && level.units.Count > 0;
+        }
+
+        /// <summary>Drops the cached templates, levels and units of every subject, keeping where the learner stands.</summary>
+        public void ClearConfigData()
+        {
+            foreach (var subject in _subjectDataDic.Values)
+            {
+                subject.CourseTemplateList.Clear();
+            }
+        }
         public CourseData()
         {
             _subjectDataDic = new Dictionary<int, SubjectData>();

@@ -26,6 +26,27 @@ namespace Scripts.Hotfix
 
         public List<CourseLevel> courseLevelList = new List<CourseLevel>(); // 课时列表
 
+        private CourseLevelConfig _levelConfig;
+
+        /// <summary>The template's levels, and the units of the level last loaded.</summary>
+        public CourseLevelConfig LevelConfig => _levelConfig ?? (_levelConfig = new CourseLevelConfig(this));
+
+        /// <summary>When the learner last learned in this template.</summary>
+        public TemplateLearningRecord RecordLearningProgress { get; } = new TemplateLearningRecord();
+
+        /// <summary>
+        /// A template of the subject with nothing loaded yet, to be filled from the server; its
+        /// last-learn time is now.
+        /// </summary>
+        public static CourseTemplate GetDefaultCourseTemplateConfig(int subjectId, int templateId)
+        {
+            var template = new CourseTemplate();
+            template.subjectId = subjectId;
+            template.templateId = templateId;
+            template.RecordLearningProgress.LastLearnTime = System.DateTime.Now.Ticks;
+            return template;
+        }
+
         /// <summary>
         /// 用于界面显示的阶段名称，为空时取templateName
         /// </summary>

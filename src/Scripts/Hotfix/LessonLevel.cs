@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using VeryFS.Framework.App;
 using UnityEngine;
 using VeryFS.Framework;
@@ -34,6 +35,19 @@ namespace Scripts.Hotfix
         public LessonLevelUnitData[] unitsData;
 
         public bool isDirty;
+
+        /// <summary>The course category (ccid) of the level, as text, and the name it is shown under.</summary>
+        public string ccId;
+        public string cglName;
+
+        /// <summary>The level's content.</summary>
+        public string content;
+
+        /// <summary>The kind of module the level is.</summary>
+        public int moduleType;
+
+        /// <summary>The level's units.</summary>
+        public List<UnitItemMoton> units = new List<UnitItemMoton>();
 
         public void FromJson(JsonData json)
 		{

@@ -101,6 +101,25 @@ namespace Scripts.Hotfix
         /// <summary>The course nodes of the chapter.</summary>
         public List<MortonUnitNode> nodes = new List<MortonUnitNode>();
 
+        /// <summary>The level and the unit that the chapter belongs to (set when it is entered directly).</summary>
+        public int parentLevelId;
+        public int parentUnitId;
+
+        public MortonUnitChapter()
+        {
+        }
+
+        /// <summary>A chapter as the server names it for entering, under its level and unit.</summary>
+        public MortonUnitChapter(ChapterEnterInfo.Chapter chapter)
+        {
+            id = chapter.Id;
+            name = chapter.Name;
+            description = chapter.Description;
+            parentLevelId = chapter.LevelId;
+            parentUnitId = chapter.UnitId;
+            unitId = chapter.UnitId;
+        }
+
         /// <summary>The node with <paramref name="nodeId"/>, null when the chapter has none.</summary>
         public MortonUnitNode GetNodeById(int nodeId)
         {

@@ -14,6 +14,15 @@ namespace Scripts.Hotfix
 
         public int SelectedUnitId { get; set; }
 
+        /// <summary>The chapter being learned (0: none chosen).</summary>
+        public int SelectedChapterId { get; set; }
+
+        /// <summary>Whether the subject can be learned in this app.</summary>
+        public bool IsValid { get; private set; } = true;
+
+        /// <summary>Chapters entered directly, without their unit's list (see <see cref="AddChapter"/>).</summary>
+        public List<MortonUnitChapter> ChapterList { get; } = new List<MortonUnitChapter>();
+
         public Dictionary<int, Dictionary<int, UnitItemDetailInfo>>
             LevelUnitDetailDic
         { get; private set; } // levelId -> Dictionary<unitId, UnitItemDetailInfo>
@@ -75,6 +84,40 @@ namespace Scripts.Hotfix
                 }
             }
             return null;
+        }
+
+        /// <summary>The subject's templates, each as an entry of the template list.</summary>
+        public List<TemplateListItem> GetTemplateList()
+        {
+            var list = new List<TemplateListItem>();
+            foreach (CourseTemplate template in CourseTemplateList)
+            {
+                list.Add(new TemplateListItem(template));
+            }
+            return list;
+        }
+
+        /// <summary>Keeps a chapter entered directly; one with the same id is replaced.</summary>
+        public void AddChapter(MortonUnitChapter chapter)
+        {
+            if (chapter == null)
+                return;
+            ChapterList.RemoveAll(x => x.id == chapter.id);
+            ChapterList.Add(chapter);
+        }
+
+        /// <summary>Sets where the learner stands in the subject.</summary>
+        public void SetLearningInfo(int templateId, int levelId, int unitId, int chapterId)
+        {
+            SelectedTemplateId = templateId;
+            SelectedLevelId = levelId;
+            SelectedUnitId = unitId;
+            SelectedChapterId = chapterId;
+        }
+
+        public void SetIsValid(bool isValid)
+        {
+            IsValid = isValid;
         }
     }
 }

@@ -12,6 +12,15 @@ namespace Scripts.Hotfix
         public string subTitle;
         public int[] ccids;
 
+        /// <summary>The template that a new learner starts in.</summary>
+        public int defaultTemplateId;
+
+        /// <summary>The position, in the template's level list, of the level that a new learner starts in.</summary>
+        public int defaultLevelIndex;
+
+        /// <summary>Whether the subject can be learned in this app.</summary>
+        public bool isValid = true;
+
         public SubjectItemDefine(int id, string name, string subTitle, int[] ccids)
         {
             this.id = id;

@@ -56,6 +56,41 @@ namespace Scripts.Hotfix
 
         private int _unitContentSubjectIdTag;
 
+        public UnitItemMoton()
+        {
+        }
+
+        /// <summary>A copy of <paramref name="other"/>'s unit data (not its detail or lesson data).</summary>
+        public UnitItemMoton(UnitItemMoton other)
+        {
+            unitId = other.unitId;
+            name = other.name;
+            sequence = other.sequence;
+            clientSequence = other.clientSequence;
+            locked = other.locked;
+            beginTime = other.beginTime;
+            unitType = other.unitType;
+            unitContentType = other.unitContentType;
+            avatar = other.avatar;
+            classId = other.classId;
+            finishFlag = other.finishFlag;
+            isCurr = other.isCurr;
+            description = other.description;
+            ext = other.ext;
+            subjectId = other.subjectId;
+            templateId = other.templateId;
+            levelId = other.levelId;
+            firstAttendTime = other.firstAttendTime;
+            completePercent = other.completePercent;
+            categoryId = other.categoryId;
+            courseLevel = other.courseLevel;
+            learningReportType = other.learningReportType;
+            unitVersion = other.unitVersion;
+            unitShowType = other.unitShowType;
+            unitShowName = other.unitShowName;
+            _unitContentSubjectIdTag = other._unitContentSubjectIdTag;
+        }
+
         public int totalChapter { get; set; }
         public int completeChapter { get; set; }
 
@@ -163,6 +198,33 @@ namespace Scripts.Hotfix
         public int subjectId;
         public int templateId;
         public int courseCategoryId;
+
+        /// <summary>The level's course category as the course database names it.</summary>
+        public string CcId { get; set; }
+
+        /// <summary>The level's content.</summary>
+        public string Content { get; set; }
+
+        /// <summary>The kind of module the level is.</summary>
+        public int LevelType { get; set; }
+
+        public int Id
+        {
+            get { return id; }
+            set { id = value; }
+        }
+
+        public string Name
+        {
+            get { return name; }
+            set { name = value; }
+        }
+
+        public List<UnitItemMoton> Units
+        {
+            get { return units; }
+            set { units = value ?? new List<UnitItemMoton>(); }
+        }
         
         public UnitItemMoton GetUnitByIndex(int index)
         {

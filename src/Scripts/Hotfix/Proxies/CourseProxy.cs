@@ -2659,5 +2659,34 @@ namespace Scripts.Hotfix.Proxies
         {
             return node != null && CourseFiles != null && CourseFiles.LoadOnlyNeededRes && !CourseFiles.PreparedNodeIds.Contains(node.nodeId);
         }
+
+        /// <summary>Loads the subject's templates (and, for a template id above 0, its levels) into the app's course data.</summary>
+        public async FSTask GetTemplateConfig(long userId, int subjectId, int templateId)
+        {
+            await appProxy.GetCourseInfo(subjectId, templateId, 0, 0);
+        }
+
+        /// <summary>Loads the template's levels (and, for a level id above 0, its units) into the app's course data.</summary>
+        public async FSTask GetLevelConfig(long userId, int subjectId, int templateId, int levelId, bool forceRequest)
+        {
+            await appProxy.GetCourseInfo(subjectId, templateId, levelId, 0, forceRequest);
+        }
+
+        /// <summary>Asks the server whether the learner may enter the challenge course.</summary>
+        public async FSTask<ChallengeCourseState> GetChallengeCourseState(long userId, int classId)
+        {
+            var state = new ChallengeCourseState();
+            var webApi = WebAPI.Instance;
+            await webApi.GetChallengeCourseState(userId);
+            if (webApi.errorCode == 0 && webApi.requestedData != null && webApi.requestedData.ContainsKey("data"))
+            {
+                JsonData data = webApi.requestedData["data"];
+                if (data != null && data.ContainsKey("canEnter") && (bool)data["canEnter"])
+                {
+                    state.ShowEntrance = 1;
+                }
+            }
+            return state;
+        }
     }
 }

@@ -42,6 +42,9 @@ public class Course
     
     public Scene currentScene;
 
+    /// <summary>What this course asks of the progress requests.</summary>
+    public CourseLearningState LearningState { get; } = new CourseLearningState();
+
     public bool isBranch;
 
     IPlayer _player;
