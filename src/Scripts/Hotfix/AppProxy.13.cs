@@ -198,7 +198,7 @@ namespace Scripts.Hotfix
         }
 
 
-        public class HardwareOnlineInfo : IHardwareOnlineInfo
+        public partial class HardwareOnlineInfo : IHardwareOnlineInfo
         {
             public string MacAddress { get; private set; }
 

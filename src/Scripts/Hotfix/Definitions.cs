@@ -493,6 +493,12 @@ namespace Scripts.Hotfix
         XiaoZao = 8,
         DaBan = 9,
         JianMianHui = 10,
+
+        /// <summary>
+        /// The live classes going on now, as the live-class requests name them (type 1, "直播中课程");
+        /// shares its value with <see cref="XiangMu"/>.
+        /// </summary>
+        LIVE_TYPE_CURRENT_ACTIVE = 1,
     }
 
     public enum eLiveViewType

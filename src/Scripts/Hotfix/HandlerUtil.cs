@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using LitJson;
 
 namespace Scripts.Hotfix
@@ -48,6 +49,49 @@ namespace Scripts.Hotfix
             if (data != null)
             {
                 target.HandleRequestContent(data);
+            }
+        }
+
+        /// <summary>
+        /// Splits a reply's data text into its items: an array gives its elements, an object
+        /// gives itself, empty text gives none.
+        /// </summary>
+        public static List<JsonData> getMessageItems(string content)
+        {
+            var items = new List<JsonData>();
+            JsonData data = HandleData(content);
+            if (data == null)
+            {
+                return items;
+            }
+            if (data.IsArray)
+            {
+                foreach (JsonData item in data)
+                {
+                    items.Add(item);
+                }
+            }
+            else
+            {
+                items.Add(data);
+            }
+            return items;
+        }
+
+        /// <summary>
+        /// Hands a list of server data on: when it starts with a <see cref="LiveFilter"/>, the
+        /// filter gets the rest.
+        /// </summary>
+        public static void handleMsg(List<IServerData> messages)
+        {
+            if (messages == null || messages.Count == 0)
+            {
+                return;
+            }
+            var filter = messages[0] as LiveFilter;
+            if (filter != null)
+            {
+                filter.Apply(messages.GetRange(1, messages.Count - 1));
             }
         }
 

@@ -53,7 +53,7 @@ namespace Scripts.Hotfix
         }
 	}
 
-	public class LiveClassInfo
+	public class LiveClassInfo : IServerData
 	{
 		public int classId;//直播室对应classId
 		public string liveProduct;//后台的直播产品线ID
@@ -307,6 +307,18 @@ namespace Scripts.Hotfix
 			// Two rooms are equal when they share liveId and status, and every other field is
 			// ignored.
 			return (liveId == other.liveId && status == other.status);
+		}
+
+		/// <summary>Reads the class from a server reply item (as <see cref="FromJson"/>).</summary>
+		public virtual void HandleRequestContent(JsonData data)
+		{
+			FromJson(data);
+		}
+
+		/// <summary>A one-line summary for logs.</summary>
+		public string Describe()
+		{
+			return $"liveId={liveId} name={liveName} classId={classId} unitId={unitId} btype={btype} liveType={liveType} status={status} stime={stime}";
 		}
 	}
 }

@@ -15,5 +15,11 @@ namespace ScratchIDE.Proxy
 
         /// <summary>Battery level: 1 full, 2 middle, 3 low.</summary>
         int ElectricityLevel { get; }
+
+        /// <summary>The board's device type; null when the board did not say.</summary>
+        string HardwareDevice => null;
+
+        /// <summary>The character (role) the board is tied to; null when none is.</summary>
+        string AssciatedCharater => null;
     }
 }

@@ -1,0 +1,7 @@
+namespace Scripts.Hotfix
+{
+    /// <summary>A state in an experience class.</summary>
+    public class ExpState : ExpClassState
+    {
+    }
+}
