@@ -1028,7 +1028,7 @@ namespace Scripts.Hotfix
             _verifyMediator.Reload(url, true);
 
             VerifyHelper.CallVerifyWebStartFunc(VeryFS.Framework.Web.Browser.WebBrowserModule.SharedWebBrowser);
-            VeryFS.Framework.App.WebAPI.Instance.UploadQuickLoginLog(1);
+            WebAPI.Instance.UploadQuickLoginLog(1);
             VueResource.VueWindow.Update(true);
             Context.RegisterMediator(this);
 

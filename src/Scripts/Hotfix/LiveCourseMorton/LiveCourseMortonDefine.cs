@@ -54,6 +54,10 @@ namespace Scripts.Hotfix.LiveCourseMorton
         BigNormal,
         SmallBranch,
         BigBranch,
+        // The data versions that AppProxy stamps on a live course's data when no quiz node gives
+        // one; the server's numbers are not known here, so they follow on in order.
+        MORTON_V3,
+        MORTON_V4_BIG_CLASS,
     }
 
     public enum LiveCourseMortonQuizStatus

@@ -197,6 +197,46 @@ namespace VeryFS.Framework.Runtime
             return result;
         }
 
+        /// <summary>
+        /// Makes a window whose content is the component <paramref name="componentName"/> of the
+        /// package at <paramref name="packagePath"/> (its last part is the package name); null,
+        /// with an error logged, when there is no such component. A
+        /// <paramref name="fullScreen"/> window covers the stage; <paramref name="layer"/> is the
+        /// layer it belongs to (windows stack in show order here).
+        /// </summary>
+        public static FSTask<Window> CreateWindow(string packagePath, string componentName, bool fullScreen, UILayer layer)
+        {
+            UIPackage package = PreloadPackage(packagePath);
+            GObject created = package != null ? UIPackage.CreateObject(package.name, componentName) : null;
+            GComponent content = created != null ? created.asCom : null;
+            if (content == null)
+            {
+                Debug.LogError("[UIModule] no component " + componentName + " in package " + packagePath);
+                return FSTask.FromResult<Window>(null);
+            }
+            Window window = new Window();
+            window.name = componentName;
+            window.contentPane = content;
+            if (fullScreen)
+            {
+                window.MakeFullScreen();
+            }
+            return FSTask.FromResult(window);
+        }
+
+        /// <summary>
+        /// Shows an error in the shared message box and, once it is closed, calls
+        /// <paramref name="onClosed"/> (if given).
+        /// </summary>
+        public static async FSTask ShowMessageError(string desc, Action onClosed)
+        {
+            await MsgBox(string.Empty, desc);
+            if (onClosed != null)
+            {
+                onClosed();
+            }
+        }
+
         /// <summary>Shows <paramref name="desc"/> in the shared message box, without a title.</summary>
         public static FSTask<int> MsgBox(string desc, MsgBoxButton buttons)
         {
