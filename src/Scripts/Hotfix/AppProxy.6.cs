@@ -653,7 +653,7 @@ namespace Scripts.Hotfix {
             for (int i = 0; i < structure.nodes.Length; i++) {
                 var node = structure.nodes[i];
                 if (node == null || node.nodeType != CourseNode.Type.Scene || node.scene == null || node.scene.objects == null) continue;
-                for (int j = 0; j < node.scene.objects.Count; j++) {
+                for (int j = 0; j < node.scene.objects.Length; j++) {
                     var so = node.scene.objects[j];
                     if (so is SoQuestionnaire questionnaire) {
                         // Only the first questionnaire found with an existing first-page image

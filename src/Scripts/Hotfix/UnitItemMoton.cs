@@ -50,6 +50,12 @@ namespace Scripts.Hotfix
         /// -1 marks "no version received"; it stays -1 when the key is absent.
         /// </summary>
         public int unitVersion = -1;
+
+        /// <summary>The unit's course version, made from <see cref="unitVersion"/>.</summary>
+        public CourseVersion version
+        {
+            get { return new CourseVersion(unitVersion); }
+        }
         public UnitItemDetailInfo detailInfo;
         public int unitShowType;
         public UnitShowName unitShowName;

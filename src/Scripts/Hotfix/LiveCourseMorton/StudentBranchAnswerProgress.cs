@@ -198,6 +198,15 @@ namespace Scripts.Hotfix.LiveCourseMorton
         /// </summary>
         public string checkpointType;
 
+        /// <summary>
+        /// The units of the live course, whose unit and courseware data are fetched before the
+        /// lesson starts; filled by the caller, not read from or written to JSON.
+        /// </summary>
+        public List<Scripts.Hotfix.UnitItemMoton> units = new List<Scripts.Hotfix.UnitItemMoton>();
+
+        /// <summary>The school level (e.g. primary or middle school) of the class, as text; not in JSON.</summary>
+        public string schoolLevelText;
+
         public learningData()
         {
 
