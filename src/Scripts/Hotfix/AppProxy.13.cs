@@ -144,12 +144,43 @@ namespace Scripts.Hotfix
             public string shortName;
             public int code;
             public bool show = true;
+            /// <summary>The country name in pinyin, used to sort and search the list.</summary>
+            public string pinyin;
+
+            /// <summary>An empty entry, to be filled by <see cref="TryParse"/>.</summary>
+            public AreaCode()
+            {
+            }
+
             public AreaCode(JsonData data)
             {
                 Parse(data);
             }
 
-            private void Parse(JsonData data)
+            /// <summary>
+            /// An entry built in code (the offline fallback); codeText is the dialing code as
+            /// text, e.g. "86".
+            /// </summary>
+            public AreaCode(int id, string country, string name, string codeText, string pinyin, string shortName)
+            {
+                this.id = id;
+                this.country = country;
+                this.name = name;
+                int.TryParse(codeText, out this.code);
+                this.pinyin = pinyin;
+                this.shortName = shortName;
+            }
+
+            /// <summary>
+            /// Fills the entry from one item of the server's area list; false when a key is
+            /// missing or a number is bad (the fields read before the failure keep their values).
+            /// </summary>
+            public bool TryParse(JsonData data)
+            {
+                return Parse(data);
+            }
+
+            private bool Parse(JsonData data)
             {
                 // Any missing key or bad number is logged and swallowed, so a partly filled
                 // AreaCode is still returned; fields read before the failure keep their parsed
@@ -170,10 +201,12 @@ namespace Scripts.Hotfix
                         // while a missing key leaves it visible.
                         show = data["frontShow"].ToString() == "1";
                     }
+                    return true;
                 }
                 catch (Exception e)
                 {
                     Debug.LogFormat("AreaCode parse error:" + e.ToString());
+                    return false;
                 }
             }
 

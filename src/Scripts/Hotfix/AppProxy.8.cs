@@ -1295,7 +1295,7 @@ namespace Scripts.Hotfix
                         if (value.Key == DataDefine.unitContentTypeArg)
                         {
                             JsonData feature = new JsonData();
-                            foreach ((bool, int) p in value.Value.GetPythonKey())
+                            foreach ((bool, string) p in value.Value.GetPythonKey())
                             {
                                 if (p.Item1 == true)
                                 {
@@ -1311,7 +1311,7 @@ namespace Scripts.Hotfix
                                     {
                                         foreach (KeyValuePair<string, JsonData> p1 in value.Value[p.Item2].ToIEnumerable<KeyValuePair<string, JsonData>>())
                                         {
-                                            foreach ((bool, int) p2 in p1.Value.GetPythonKey("unitShowTypes"))
+                                            foreach ((bool, string) p2 in p1.Value.GetPythonKey("unitShowTypes"))
                                             {
                                                 if (p2.Item1 == true)
                                                 {
@@ -1331,7 +1331,7 @@ namespace Scripts.Hotfix
                         {
                             JsonData feature = new JsonData();
 
-                            foreach ((bool, int) p in value.Value.GetPythonKey())
+                            foreach ((bool, string) p in value.Value.GetPythonKey())
                             {
                                 if (p.Item1 == true)
                                 {

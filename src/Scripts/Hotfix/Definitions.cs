@@ -122,6 +122,15 @@ namespace Scripts.Hotfix
         Image,
         Video,
         Mistakes,
+        // The content kinds of the question service's filter masks (block, 3D, Python, software
+        // project, line and contest units). Their server numbers are not known here; they follow
+        // in this order, and the masks are matched by name.
+        Block,
+        Morton,
+        Python,
+        Soft,
+        Line,
+        Contest,
     }
 
     public enum QuestModule

@@ -154,6 +154,19 @@ namespace Dravilix.Morton3D.Player
             get { return !(template is Scratch2DMortonQuestionTemplate); }
         }       
 
+        /// <summary>The subject that the question belongs to (set for mistakes-book entries).</summary>
+        public int subjectId;
+        /// <summary>The unit (by UUID) that the question belongs to (set for mistakes-book entries).</summary>
+        public string unitUUID;
+
+        /// <summary>
+        /// An empty question for subclasses that fill themselves from other data (a mistakes-book
+        /// entry); attributes and template stay null.
+        /// </summary>
+        protected Question()
+        {
+        }
+
         public Question(IConfig config)
         {
             // The attribute schema is shared by all questions and registered once on first
