@@ -46,6 +46,17 @@ namespace Scripts.Hotfix
         public int status = 0;
         public bool isFromQueue = false;
 
+        /// <summary>The command itself, for messages built in code (contentType "CMD").</summary>
+        public CmdMsg cmdMsg;
+        /// <summary>The message kind, e.g. "CMD".</summary>
+        public string contentType;
+        /// <summary>Whether the message is to wake a sleeping client.</summary>
+        public bool wakeup;
+        /// <summary>The message that this one answers (0 for none).</summary>
+        public long replyMessageId;
+        /// <summary>The teaching assistant that the message goes to (0 for none).</summary>
+        public int teachingAssistantId;
+
         public CmdMsgBody(long messageId)
         {
             this.messageId = messageId;

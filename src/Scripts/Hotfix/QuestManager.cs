@@ -278,6 +278,15 @@ namespace Scripts.Hotfix
             _player3DProxy = VeryFacade.Instance.RetrieveProxy("Player3DProxy") as Player3DProxy;
         }
 
+        /// <summary>
+        /// Takes in a freshly requested weekly study quest list (the first fill after
+        /// <see cref="Init"/>); a null list clears the weekly quests.
+        /// </summary>
+        public void InitData(WeeklyStudyQuestList questList)
+        {
+            UpdateWeeklyStudyQuestList(questList?.quests?.ToArray(), true);
+        }
+
         public void Dispose()
         {
             _allQuests.Clear();
