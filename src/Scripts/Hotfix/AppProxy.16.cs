@@ -364,7 +364,12 @@ namespace Scripts.Hotfix
             {
                 // 请求模版数据
                 WebAPI webapi = WebAPI.Instance;
-                await webapi.RequestCourseLevelList(userId, subjectId, templateId);
+                // No filters: empty arrays, which the request leaves out of the body.
+                var noContentTypes = new JsonData();
+                noContentTypes.SetJsonType(JsonType.Array);
+                var noUnitShowTypes = new JsonData();
+                noUnitShowTypes.SetJsonType(JsonType.Array);
+                await webapi.RequestCourseLevelList(userId, subjectId, templateId, noContentTypes, noUnitShowTypes);
                 if (webapi.errorCode == 0)
                 {
                     var levelListJson = webapi.requestedData["data"];
@@ -375,7 +380,8 @@ namespace Scripts.Hotfix
                     {
                         // The shared WebAPI instance's errorCode and requestedData are read right
                         // after each await, before the next request reuses them.
-                        await webapi.RequestCourseUnitList(userId, subjectId, templateId, courseLevel.id);
+                        await webapi.RequestCourseUnitList(userId, subjectId, templateId, courseLevel.id,
+                            new string[] { "levelUnitList", "homework", "mistakeBook" }, null);
                         if (webapi.errorCode == 0)
                         {
                             var levelUnitsData = webapi.requestedData["data"];

@@ -471,11 +471,10 @@ namespace Scripts.Hotfix
                         foreach(var item in dataJson)
                         {
                             var lineData = (LitJson.JsonData)item;
-                            var dataItem = new VIPEntryItem();
-                            dataItem.Deserialize(lineData);
-                            // A duplicate SubjectId makes Add throw, and then SetVIPEntryConfigs
+                            var dataItem = VIPEntryItem.TryParse(lineData);
+                            // A duplicate modeId makes Add throw, and then SetVIPEntryConfigs
                             // is never called, so the earlier configs stay in place.
-                            dataItems.Add(dataItem.SubjectId, dataItem);
+                            dataItems.Add(dataItem.modeId, dataItem);
                         }
                         SensorsAnalyticsAgent.SetVIPEntryConfigs(dataItems);
                     }           

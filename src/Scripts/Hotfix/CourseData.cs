@@ -50,6 +50,12 @@ namespace Scripts.Hotfix
         }
 
         public long LearningUnitBeginTime { get; set; }
+
+        /// <summary>
+        /// The course level being learnt (null when none is chosen); <see cref="CourseLevel.Offline"/>
+        /// marks a course taken offline.
+        /// </summary>
+        public CourseLevel CurLevel { get; set; }
         public CourseData()
         {
             _subjectDataDic = new Dictionary<int, SubjectData>();

@@ -327,7 +327,7 @@ namespace Scripts.Hotfix
             }
         }
         
-        private async FSTask<string> GetEditorString()
+        internal async FSTask<string> GetEditorString()
         {
             string ret = "";
             bool flag = false;

@@ -66,6 +66,18 @@ namespace Scripts.Hotfix
         public const int HARDWARE = 11; // 硬件编程
 
         /// <summary>
+        /// Class terms asked for in the mall's buy sites when soft Python is filtered out. The
+        /// server's term ids are not known here, so the list is empty: no term filter is sent.
+        /// </summary>
+        public static readonly int[] ClassTermProgram = new int[0];
+
+        /// <summary>
+        /// Class terms asked for in the mall's buy sites otherwise. Empty for the same reason as
+        /// <see cref="ClassTermProgram"/>.
+        /// </summary>
+        public static readonly int[] ClassTermPython = new int[0];
+
+        /// <summary>
         /// Returns the first entry with a matching id, or null for an unknown subject, so callers
         /// must check for null.
         /// </summary>

@@ -147,6 +147,29 @@ namespace Scripts.Hotfix
 
             return false;
         }
+
+        /// <summary>
+        /// The scene nodes of this unit's course in sequence order, when that course is the one
+        /// loaded in the player; null otherwise.
+        /// </summary>
+        public List<Dravilix.Morton3D.Player.Config.CourseNode> GetCourseOutline()
+        {
+            var courseProxy = Proxies.CourseProxy.Instance;
+            var course = courseProxy?.Player?.Course;
+            if (course == null || courseProxy.LearningProxy == null || courseProxy.LearningProxy.UnitId != unitId)
+                return null;
+            var nodes = Dravilix.Morton3D.Player.Config.CourseNode.GetAllNodes(course.startNode);
+            if (nodes == null)
+                return null;
+            var outline = new List<Dravilix.Morton3D.Player.Config.CourseNode>();
+            foreach (var node in nodes)
+            {
+                if (node.nodeType == Dravilix.Morton3D.Player.Config.CourseNode.Type.Scene)
+                    outline.Add(node);
+            }
+            outline.Sort((a, b) => a.sequenceNo.CompareTo(b.sequenceNo));
+            return outline;
+        }
     }
 
     /// <summary>
@@ -197,6 +220,12 @@ namespace Scripts.Hotfix
 
             return null;
         }
+
+        /// <summary>
+        /// The level that stands for a course taken offline (see <see cref="CourseData.CurLevel"/>);
+        /// it belongs to no template.
+        /// </summary>
+        public static readonly CourseLevel Offline = new CourseLevel { id = -1, name = "Offline" };
 
         public List<UnitItemMoton> units = new List<UnitItemMoton>();
         public Dictionary<int, UnitItemDetailInfo> unitDetailsDic = new Dictionary<int, UnitItemDetailInfo>();

@@ -2659,5 +2659,15 @@ namespace Scripts.Hotfix.Proxies
         {
             return node != null && CourseFiles != null && CourseFiles.LoadOnlyNeededRes && !CourseFiles.PreparedNodeIds.Contains(node.nodeId);
         }
+
+        /// <summary>
+        /// The app's course data (held by AppProxy); a fresh one, seeded with the defined
+        /// subjects, when the app holds none yet.
+        /// </summary>
+        public FSTask<CourseData> GetCourseDataAsync()
+        {
+            var appProxy = Facade.RetrieveProxy(AppProxy.Name) as AppProxy;
+            return FSTask.FromResult(appProxy?.CourseData ?? new CourseData());
+        }
     }
 }
