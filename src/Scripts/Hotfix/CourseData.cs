@@ -86,6 +86,13 @@ namespace Scripts.Hotfix
                 subject.CourseTemplateList.Clear();
             }
         }
+
+        /// <summary>
+        /// The course level being learnt (null when none is chosen); <see cref="CourseLevel.Offline"/>
+        /// marks a course taken offline.
+        /// </summary>
+        public CourseLevel CurLevel { get; set; }
+
         public CourseData()
         {
             _subjectDataDic = new Dictionary<int, SubjectData>();

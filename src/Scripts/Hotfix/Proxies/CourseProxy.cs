@@ -2692,5 +2692,15 @@ namespace Scripts.Hotfix.Proxies
             }
             return state;
         }
+
+        /// <summary>
+        /// The app's course data (held by AppProxy); a fresh one, seeded with the defined
+        /// subjects, when the app holds none yet.
+        /// </summary>
+        public FSTask<CourseData> GetCourseDataAsync()
+        {
+            var appProxy = Facade.RetrieveProxy(AppProxy.Name) as AppProxy;
+            return FSTask.FromResult(appProxy?.CourseData ?? new CourseData());
+        }
     }
 }
