@@ -23,6 +23,15 @@ namespace Dravilix.Morton3D.Player
     public class Question
     {
         public int id;
+
+        /// <summary>The IDE whose judge checks this question's code.</summary>
+        public QuestionIDEType OJType { get; private set; }
+
+        /// <summary>Sets the IDE whose judge checks this question's code.</summary>
+        public void SetOJType(QuestionIDEType type)
+        {
+            OJType = type;
+        }
         public Examination examination;
         public string name;
         public bool fullScreen;
@@ -153,6 +162,19 @@ namespace Dravilix.Morton3D.Player
         {
             get { return !(template is Scratch2DMortonQuestionTemplate); }
         }       
+
+        /// <summary>The subject that the question belongs to (set for mistakes-book entries).</summary>
+        public int subjectId;
+        /// <summary>The unit (by UUID) that the question belongs to (set for mistakes-book entries).</summary>
+        public string unitUUID;
+
+        /// <summary>
+        /// An empty question for subclasses that fill themselves from other data (a mistakes-book
+        /// entry); attributes and template stay null.
+        /// </summary>
+        protected Question()
+        {
+        }
 
         public Question(IConfig config)
         {
