@@ -1227,9 +1227,9 @@ namespace Scripts.Hotfix
                             if(_runOutputInfo.Count > 0)
                             {
                                 var lastIndex = _runOutputInfo.Count - 1;
-                                var msg = PopUpBoradCommonTool.GetBoardErrorMessage(_runOutputInfo[lastIndex].content);
+                                var msg = PopUpBoradCommonTool.GetBoardErrorMessage(_runOutputInfo[lastIndex].txt);
                                 {
-                                    answerParamBuilder.SetErrorLogs(msg);
+                                    answerParamBuilder.SetErrorInfo(msg);
                                 }
                             }
                             if(_pythonProcess == null)
@@ -1262,7 +1262,7 @@ namespace Scripts.Hotfix
                             }
                             // This clears the error logs set from the last run output above, so
                             // the committed answer always carries empty error logs.
-                            answerParamBuilder.SetErrorLogs(string.Empty);
+                            answerParamBuilder.SetErrorInfo(string.Empty);
                             _courseProxy.AnswerContent.actionCount = _clickDownloadCount;
                             AnswerBuildParam answerParam = answerParamBuilder.Build();
 
@@ -1289,9 +1289,9 @@ namespace Scripts.Hotfix
                             if(_runOutputInfo.Count > 0)
                             {
                                 var lastIndex = _runOutputInfo.Count - 1;
-                                var msg = PopUpBoradCommonTool.GetBoardErrorMessage(_runOutputInfo[lastIndex].content);
+                                var msg = PopUpBoradCommonTool.GetBoardErrorMessage(_runOutputInfo[lastIndex].txt);
                                 {
-                                    answerParamBuilder.SetErrorLogs(msg);
+                                    answerParamBuilder.SetErrorInfo(msg);
                                 }
                             }
                             answerParamBuilder.SetSaveType(3);
@@ -1301,7 +1301,7 @@ namespace Scripts.Hotfix
                             {
                                 answerParamBuilder.SetCommitEventType(EventBuilder.EventType.CloseWithoutSave);
                             }
-                            answerParamBuilder.SetErrorLogs(string.Empty);
+                            answerParamBuilder.SetErrorInfo(string.Empty);
                             answerParamBuilder.SetRunTimes(_clickDownloadCount);
                             AnswerBuildParam answerParam = answerParamBuilder.Build();
 
@@ -1352,9 +1352,9 @@ namespace Scripts.Hotfix
                             if(_runOutputInfo.Count > 0)
                             {
                                 var lastIndex = _runOutputInfo.Count - 1;
-                                var msg = PopUpBoradCommonTool.GetBoardErrorMessage(_runOutputInfo[lastIndex].content);
+                                var msg = PopUpBoradCommonTool.GetBoardErrorMessage(_runOutputInfo[lastIndex].txt);
                                 {
-                                    answerParamBuilder.SetErrorLogs(msg);
+                                    answerParamBuilder.SetErrorInfo(msg);
                                 }
                             }
                             var saveType = _pythonProcess == null ? 1 : 3;
@@ -1367,7 +1367,7 @@ namespace Scripts.Hotfix
                             {
                                 answerParamBuilder.SetCommitEventType(EventBuilder.EventType.CloseWithoutSave);
                             }
-                            answerParamBuilder.SetErrorLogs(string.Empty);
+                            answerParamBuilder.SetErrorInfo(string.Empty);
                             _courseProxy.AnswerContent.actionCount = _clickDownloadCount;
                             AnswerBuildParam answerParam = answerParamBuilder.Build();
 

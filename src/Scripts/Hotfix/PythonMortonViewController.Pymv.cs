@@ -45,6 +45,24 @@ namespace Scripts.Hotfix
             }
         }
 
+        /// <summary>Where the Scratch half of a cloud draft is kept (in the project's cache folder).</summary>
+        private string DraftPath
+        {
+            get { return GetCacheDirectoryPath() + "/draft.sb3"; }
+        }
+
+        /// <summary>The folder of the files that ship with the app.</summary>
+        private static string BuildinFilePath
+        {
+            get { return UnityEngine.Application.streamingAssetsPath; }
+        }
+
+        /// <summary>Set when the learner saved by hand; a save without it that closes the IDE is a close without saving.</summary>
+        private bool _saveClicked;
+
+        /// <summary>Set once a save uploaded code that differs from what was open.</summary>
+        private bool _projectSaved;
+
         /// <summary>Ends the running Python program, if any.</summary>
         private void StopPythonProcess()
         {

@@ -84,6 +84,7 @@ namespace Dravilix.Morton3D.Player
             Running,
             ProgramReady,
             FreeTry,
+            CloseWithoutSave,   // the Python IDE left with changes its learner did not save
         }
 
         public enum MortonObjectType

@@ -1,3 +1,6 @@
+using System;
+using System.IO;
+using Dravilix.Morton3D.Player;
 using UnityEngine;
 using VeryFS.Utilities.Async;
 
@@ -21,6 +24,33 @@ namespace Scripts.Hotfix.Proxies
 
         /// <summary>Set once the learner changed the mission view of the question.</summary>
         public bool ViewChanged { get; set; }
+
+        /// <summary>The name of the course the learner's class takes (for the IDE's events).</summary>
+        public string ClassCourseName { get; set; } = string.Empty;
+
+        /// <summary>
+        /// Uploads one file of a Python project and hands its url to <paramref name="answerBuilder"/>,
+        /// which builds and commits the answer. The file's extension comes from
+        /// <paramref name="snapFile"/> (its local path plus ".snap"); <paramref name="fileName"/>
+        /// names the upload (empty: a generated name). A failed upload commits nothing.
+        /// </summary>
+        public async void SubmitPythonOSS(bool noWait, byte[] data, Func<string, IQuestionAnswer> answerBuilder, string fileName, string snapFile)
+        {
+            try
+            {
+                var localFile = snapFile != null && snapFile.EndsWith(".snap") ? snapFile.Substring(0, snapFile.Length - 5) : snapFile;
+                var ext = Path.GetExtension(localFile ?? string.Empty);
+                var url = await LearningProxy.UploadFile(ext, data, null, null, fileName ?? string.Empty);
+                if (!string.IsNullOrEmpty(url))
+                {
+                    answerBuilder?.Invoke(url);
+                }
+            }
+            catch (Exception e)
+            {
+                Debug.LogErrorFormat("SubmitPythonOSS exception {0}", e.ToString());
+            }
+        }
 
         /// <summary>The unit that a reward jumps to.</summary>
         public JumpUnitInfo GetJumpUnitInfo(long unitId)
