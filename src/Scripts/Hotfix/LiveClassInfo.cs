@@ -19,6 +19,9 @@ namespace Scripts.Hotfix
 		public int classId; //courseware模块下的classId
 		public int unitId;//M+课程单元，其他课程该字段没有
 		public int courseId; // 莫顿课程（M+）单元courseId
+		public bool btclass;//出题（ChuTi）直播课
+		public bool teklass;//Tek 直播课
+		public int stageId;//适配小班课的阶段Id
         public LiveCourseInfo()
         {
         }
@@ -71,7 +74,7 @@ namespace Scripts.Hotfix
 		public string videoCloud;//录制相关Id：录制直播上传到that－是那里是文件id，followme－录制任务id
 		public string imCloud;
 		public int id;
-		public eLiveType btype = eLiveType.None;
+		public Scripts.Hotfix.eLiveType btype = Scripts.Hotfix.eLiveType.None;
 		public string group;
 		public long courseTime;//课程开始时间
 		public Dictionary<int, LiveCourseInfo> allClassCourseInfo = new Dictionary<int, LiveCourseInfo>();
@@ -93,6 +96,23 @@ namespace Scripts.Hotfix
         public LiveCourseClientTag courseClientTag;
 		public bool isBigClassSmallGroup;
 		public bool liveOverGoBtcClass;
+		public int classCategory;//班级类别，2 与 102 为精品课
+		public int gradeId;//年级
+		public bool isCoachLive;
+		public bool isCademyChallengeClassLive;
+		public string timestamp;//yyyyMMddHHmm，请求解锁信息时用
+
+		/// <summary>
+		/// Live types sent as "liveType" when asking for the current question. The server's numbers
+		/// are not known here, so the members take their natural order.
+		/// </summary>
+		public enum eLiveType
+		{
+			ChangGui,
+			JingPin,
+			ChuTi,
+			Tek,
+		}
 
         /// <summary>
         /// A present client tag always wins, and liveType is only the fallback when the tag is
@@ -189,7 +209,7 @@ namespace Scripts.Hotfix
 			imCloud = json.ReadString("imCloud", "");
 			// The key here is capitalized, "Id", unlike the other keys.
 			id = json.ReadInt("Id", 0);
-			btype = (eLiveType) json.ReadInt("btype", 0);
+			btype = (Scripts.Hotfix.eLiveType) json.ReadInt("btype", 0);
 			group = json.ReadString("group", "");
 			courseTime = json.ReadLong("courseTime", 0);
 			recordUrl = json.ReadString("recordUrl", "");

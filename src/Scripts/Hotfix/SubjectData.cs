@@ -14,6 +14,9 @@ namespace Scripts.Hotfix
 
         public int SelectedUnitId { get; set; }
 
+        /// <summary>The chosen unit (template, level and unit ids as selected).</summary>
+        public Unit SelectedUnit => new Unit(SelectedTemplateId, SelectedLevelId, SelectedUnitId);
+
         public Dictionary<int, Dictionary<int, UnitItemDetailInfo>>
             LevelUnitDetailDic
         { get; private set; } // levelId -> Dictionary<unitId, UnitItemDetailInfo>

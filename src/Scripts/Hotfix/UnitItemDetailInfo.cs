@@ -42,6 +42,20 @@ namespace Scripts.Hotfix
         public bool screenshotEnabled = false;
         public bool enableReadCode = false;
         
+        /// <summary>
+        /// Builds a detail from the data object of a unit-item response; null when the data is
+        /// null or does not parse.
+        /// </summary>
+        public static UnitItemDetailInfo ParseJson(JsonData jsonData)
+        {
+            if (jsonData == null)
+            {
+                return null;
+            }
+            var info = new UnitItemDetailInfo();
+            return info.TryParse(jsonData) ? info : null;
+        }
+
         public bool TryParse(JsonData jsonData)
         {
             try

@@ -295,6 +295,8 @@ namespace Scripts.Hotfix
 
     internal enum ItemType
     {
+        /// <summary>No item chosen (the course player's reset state).</summary>
+        None = -1,
         TITLE = 0,
         NORMAL = 1,
         LIVE = 2,

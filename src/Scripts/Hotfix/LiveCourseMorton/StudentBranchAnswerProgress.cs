@@ -198,6 +198,17 @@ namespace Scripts.Hotfix.LiveCourseMorton
         /// </summary>
         public string checkpointType;
 
+        /// <summary>
+        /// The unit's resource files (a student loads the entry of type MortonPack).
+        /// </summary>
+        public List<UnitFile> unitFile = new List<UnitFile>();
+
+        /// <summary>
+        /// The unit's file manifest as JSON, checked against the local files before a teacher
+        /// downloads the unit.
+        /// </summary>
+        public string fileManifestJson;
+
         public learningData()
         {
 
@@ -363,6 +374,14 @@ namespace Scripts.Hotfix.LiveCourseMorton
 
                 WriteLocal();
             }
+        }
+
+        /// <summary>
+        /// Called when the live course is disposed. This progress subscribes to no events, so
+        /// there is nothing to take off.
+        /// </summary>
+        public void RemoveEvents()
+        {
         }
 
         public void WriteLocal()

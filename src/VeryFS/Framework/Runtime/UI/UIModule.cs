@@ -20,6 +20,9 @@ namespace VeryFS.Framework.Runtime
 
         private static int _modalWaitCount;
 
+        /// <summary>Makes UI abilities such as progress popups.</summary>
+        public static UIAbilityDisk Disk { get; } = new UIAbilityDisk();
+
         /// <summary>Whether the two-window mode (a sub-window beside the main one) is on.</summary>
         public static bool IsSubWindowMode { get; private set; }
 
