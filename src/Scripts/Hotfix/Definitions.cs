@@ -122,6 +122,15 @@ namespace Scripts.Hotfix
         Image,
         Video,
         Mistakes,
+        // The content kinds of the question service's filter masks (block, 3D, Python, software
+        // project, line and contest units). Their server numbers are not known here; they follow
+        // in this order, and the masks are matched by name.
+        Block,
+        Morton,
+        Python,
+        Soft,
+        Line,
+        Contest,
     }
 
     public enum QuestModule
@@ -493,6 +502,12 @@ namespace Scripts.Hotfix
         XiaoZao = 8,
         DaBan = 9,
         JianMianHui = 10,
+
+        /// <summary>
+        /// The live classes going on now, as the live-class requests name them (type 1, "直播中课程");
+        /// shares its value with <see cref="XiangMu"/>.
+        /// </summary>
+        LIVE_TYPE_CURRENT_ACTIVE = 1,
     }
 
     public enum eLiveViewType

@@ -22,11 +22,14 @@ using Log = VeryFS.Framework.App.Log;
 
 namespace Scripts.Hotfix.Proxies
 {
-    public class CourseProxy : VeryProxy
+    public partial class CourseProxy : VeryProxy
     {
         public const string Name = "CourseProxy";
         /// <summary>The registered CourseProxy (null before it is registered).</summary>
         public static CourseProxy Instance => VeryFacade.Instance.RetrieveProxy(Name) as CourseProxy;
+
+        /// <summary>The morton.json of the course loaded last (null before any course).</summary>
+        public static string CurrentCourseJson { get; private set; }
         public override string ProxyName { get; } = CourseProxy.Name;
 
         public const string EVENT_CHANGE_SCENE = "EVENT_CHANGE_SCENE";
@@ -221,6 +224,7 @@ namespace Scripts.Hotfix.Proxies
             if (jd == null) {
                 throw new Exception($"error parse {courseId}.json");
             }
+            CurrentCourseJson = json;
             OnlineRes.S_ResourcePath = $"course/{courseId}/";
 
             _learningProxy.ResetData();
@@ -2658,6 +2662,45 @@ namespace Scripts.Hotfix.Proxies
         public bool IsNeedPrepareRes(MortonUnitNode node)
         {
             return node != null && CourseFiles != null && CourseFiles.LoadOnlyNeededRes && !CourseFiles.PreparedNodeIds.Contains(node.nodeId);
+        }
+
+        /// <summary>Loads the subject's templates (and, for a template id above 0, its levels) into the app's course data.</summary>
+        public async FSTask GetTemplateConfig(long userId, int subjectId, int templateId)
+        {
+            await appProxy.GetCourseInfo(subjectId, templateId, 0, 0);
+        }
+
+        /// <summary>Loads the template's levels (and, for a level id above 0, its units) into the app's course data.</summary>
+        public async FSTask GetLevelConfig(long userId, int subjectId, int templateId, int levelId, bool forceRequest)
+        {
+            await appProxy.GetCourseInfo(subjectId, templateId, levelId, 0, forceRequest);
+        }
+
+        /// <summary>Asks the server whether the learner may enter the challenge course.</summary>
+        public async FSTask<ChallengeCourseState> GetChallengeCourseState(long userId, int classId)
+        {
+            var state = new ChallengeCourseState();
+            var webApi = WebAPI.Instance;
+            await webApi.GetChallengeCourseState(userId);
+            if (webApi.errorCode == 0 && webApi.requestedData != null && webApi.requestedData.ContainsKey("data"))
+            {
+                JsonData data = webApi.requestedData["data"];
+                if (data != null && data.ContainsKey("canEnter") && (bool)data["canEnter"])
+                {
+                    state.ShowEntrance = 1;
+                }
+            }
+            return state;
+        }
+
+        /// <summary>
+        /// The app's course data (held by AppProxy); a fresh one, seeded with the defined
+        /// subjects, when the app holds none yet.
+        /// </summary>
+        public FSTask<CourseData> GetCourseDataAsync()
+        {
+            var appProxy = Facade.RetrieveProxy(AppProxy.Name) as AppProxy;
+            return FSTask.FromResult(appProxy?.CourseData ?? new CourseData());
         }
     }
 }
