@@ -146,8 +146,8 @@ namespace Scripts.Hotfix
         }
 
         /// <summary>
-        /// Called when fresh question data has come: the strategy voice of the earlier question
-        /// is done with, so its last line is dropped.
+        /// Called when fresh question data has come and been stored. What it sends back is not
+        /// known here, so it only notes the refresh in the log.
         /// </summary>
         public void BackGarvirixAudioDataSend()
         {
