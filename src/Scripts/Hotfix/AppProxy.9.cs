@@ -403,7 +403,7 @@ namespace Scripts.Hotfix
             // list.
             ClearQuestData();
             _questManager.InitData(WebAPI.Instance.QuestList);
-            Debug.LogFormat("RequestWeeklyStudyQuestList({0}) count={1}", VeryFacade.Instance.GetProxy<LiveClassProxy>().CurSelectedCourse,WebAPI.Instance.QuestList.quests.Count);
+            Debug.LogFormat("RequestWeeklyStudyQuestList({0}) count={1}", recommendLevel?.courseId, WebAPI.Instance.QuestList.quests.Count);
         }
 
         /// <summary>The tracking session's id: the launcher's when it has one, else a new one.</summary>

@@ -23,7 +23,7 @@ using Scripts.Application;
 
 namespace Scripts.Hotfix
 {
-    public class EnterLobbyCommand : VeryCommand
+    public partial class EnterLobbyCommand : VeryCommand
     {
         private static bool isModalShow;
         private static bool isSkipLogin;
@@ -432,6 +432,7 @@ namespace Scripts.Hotfix
             {
                 HttpRequest.Instance.showModalWaitTimeMs = oldWaitTimeMs;
                 CloseModalWait();
+                RaiseUnityActionEvent(LoadingEnd);
                 VeryFS.Framework.Utility.UtilityHelper.DoLogEnd("[EnterLobby]ExecuteAsync");
             }
         }

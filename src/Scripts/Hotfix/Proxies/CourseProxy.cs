@@ -71,6 +71,12 @@ namespace Scripts.Hotfix.Proxies
 
         public string WaitingError;
 
+        /// <summary>
+        /// Whether the class info (and the weekly quests with it) may be asked for again; only
+        /// the test mode (WebAPI.IsTesting) reads it, to turn the refresh off.
+        /// </summary>
+        public bool enableRefreshClassInfo = true;
+
         public Question CurQuestion { get; private set; }
 
         public Question CurQuestion2 { get; private set; }

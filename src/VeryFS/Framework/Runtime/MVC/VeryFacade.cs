@@ -23,6 +23,22 @@ namespace VeryFS.Framework.Runtime.MVC
         private readonly Queue<INotification> _pending = new Queue<INotification>();
         private readonly Dictionary<string, ViewComponent> _views = new Dictionary<string, ViewComponent>();
         private ViewComponent _currentView;
+        private readonly Dictionary<Type, ICommand> _controllers = new Dictionary<Type, ICommand>();
+
+        /// <summary>
+        /// The long-lived instance of a command class (a controller), made on the first ask and
+        /// kept by the facade, for the state and events that outlive one notification.
+        /// </summary>
+        public T GetController<T>() where T : class, ICommand, new()
+        {
+            ICommand controller;
+            if (!_controllers.TryGetValue(typeof(T), out controller))
+            {
+                controller = new T();
+                _controllers[typeof(T)] = controller;
+            }
+            return (T)controller;
+        }
 
         /// <summary>The app's one facade.</summary>
         public static VeryFacade Instance
