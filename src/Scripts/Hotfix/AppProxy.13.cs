@@ -231,7 +231,7 @@ namespace Scripts.Hotfix
         }
 
 
-        public class HardwareOnlineInfo : IHardwareOnlineInfo
+        public partial class HardwareOnlineInfo : IHardwareOnlineInfo
         {
             public string MacAddress { get; private set; }
 

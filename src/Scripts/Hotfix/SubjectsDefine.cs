@@ -12,6 +12,15 @@ namespace Scripts.Hotfix
         public string subTitle;
         public int[] ccids;
 
+        /// <summary>The template that a new learner starts in.</summary>
+        public int defaultTemplateId;
+
+        /// <summary>The position, in the template's level list, of the level that a new learner starts in.</summary>
+        public int defaultLevelIndex;
+
+        /// <summary>Whether the subject can be learned in this app.</summary>
+        public bool isValid = true;
+
         public SubjectItemDefine(int id, string name, string subTitle, int[] ccids)
         {
             this.id = id;
@@ -64,6 +73,18 @@ namespace Scripts.Hotfix
         public const int PYTHON_CLASSIC = 2; // 经典Python
         public const int CPP_CLASSIC = 3; // 经典C++
         public const int HARDWARE = 11; // 硬件编程
+
+        /// <summary>
+        /// Class terms asked for in the mall's buy sites when soft Python is filtered out. The
+        /// server's term ids are not known here, so the list is empty: no term filter is sent.
+        /// </summary>
+        public static readonly int[] ClassTermProgram = new int[0];
+
+        /// <summary>
+        /// Class terms asked for in the mall's buy sites otherwise. Empty for the same reason as
+        /// <see cref="ClassTermProgram"/>.
+        /// </summary>
+        public static readonly int[] ClassTermPython = new int[0];
 
         /// <summary>
         /// Returns the first entry with a matching id, or null for an unknown subject, so callers

@@ -50,11 +50,52 @@ namespace Scripts.Hotfix
         /// -1 marks "no version received"; it stays -1 when the key is absent.
         /// </summary>
         public int unitVersion = -1;
+
+        /// <summary>The unit's course version, made from <see cref="unitVersion"/>.</summary>
+        public CourseVersion version
+        {
+            get { return new CourseVersion(unitVersion); }
+        }
         public UnitItemDetailInfo detailInfo;
         public int unitShowType;
         public UnitShowName unitShowName;
 
         private int _unitContentSubjectIdTag;
+
+        public UnitItemMoton()
+        {
+        }
+
+        /// <summary>A copy of <paramref name="other"/>'s unit data (not its detail or lesson data).</summary>
+        public UnitItemMoton(UnitItemMoton other)
+        {
+            unitId = other.unitId;
+            name = other.name;
+            sequence = other.sequence;
+            clientSequence = other.clientSequence;
+            locked = other.locked;
+            beginTime = other.beginTime;
+            unitType = other.unitType;
+            unitContentType = other.unitContentType;
+            avatar = other.avatar;
+            classId = other.classId;
+            finishFlag = other.finishFlag;
+            isCurr = other.isCurr;
+            description = other.description;
+            ext = other.ext;
+            subjectId = other.subjectId;
+            templateId = other.templateId;
+            levelId = other.levelId;
+            firstAttendTime = other.firstAttendTime;
+            completePercent = other.completePercent;
+            categoryId = other.categoryId;
+            courseLevel = other.courseLevel;
+            learningReportType = other.learningReportType;
+            unitVersion = other.unitVersion;
+            unitShowType = other.unitShowType;
+            unitShowName = other.unitShowName;
+            _unitContentSubjectIdTag = other._unitContentSubjectIdTag;
+        }
 
         public int totalChapter { get; set; }
         public int completeChapter { get; set; }
@@ -147,6 +188,29 @@ namespace Scripts.Hotfix
 
             return false;
         }
+
+        /// <summary>
+        /// The scene nodes of this unit's course in sequence order, when that course is the one
+        /// loaded in the player; null otherwise.
+        /// </summary>
+        public List<Dravilix.Morton3D.Player.Config.CourseNode> GetCourseOutline()
+        {
+            var courseProxy = Proxies.CourseProxy.Instance;
+            var course = courseProxy?.Player?.Course;
+            if (course == null || courseProxy.LearningProxy == null || courseProxy.LearningProxy.UnitId != unitId)
+                return null;
+            var nodes = Dravilix.Morton3D.Player.Config.CourseNode.GetAllNodes(course.startNode);
+            if (nodes == null)
+                return null;
+            var outline = new List<Dravilix.Morton3D.Player.Config.CourseNode>();
+            foreach (var node in nodes)
+            {
+                if (node.nodeType == Dravilix.Morton3D.Player.Config.CourseNode.Type.Scene)
+                    outline.Add(node);
+            }
+            outline.Sort((a, b) => a.sequenceNo.CompareTo(b.sequenceNo));
+            return outline;
+        }
     }
 
     /// <summary>
@@ -163,6 +227,33 @@ namespace Scripts.Hotfix
         public int subjectId;
         public int templateId;
         public int courseCategoryId;
+
+        /// <summary>The level's course category as the course database names it.</summary>
+        public string CcId { get; set; }
+
+        /// <summary>The level's content.</summary>
+        public string Content { get; set; }
+
+        /// <summary>The kind of module the level is.</summary>
+        public int LevelType { get; set; }
+
+        public int Id
+        {
+            get { return id; }
+            set { id = value; }
+        }
+
+        public string Name
+        {
+            get { return name; }
+            set { name = value; }
+        }
+
+        public List<UnitItemMoton> Units
+        {
+            get { return units; }
+            set { units = value ?? new List<UnitItemMoton>(); }
+        }
         
         public UnitItemMoton GetUnitByIndex(int index)
         {
@@ -197,6 +288,12 @@ namespace Scripts.Hotfix
 
             return null;
         }
+
+        /// <summary>
+        /// The level that stands for a course taken offline (see <see cref="CourseData.CurLevel"/>);
+        /// it belongs to no template.
+        /// </summary>
+        public static readonly CourseLevel Offline = new CourseLevel { id = -1, name = "Offline" };
 
         public List<UnitItemMoton> units = new List<UnitItemMoton>();
         public Dictionary<int, UnitItemDetailInfo> unitDetailsDic = new Dictionary<int, UnitItemDetailInfo>();
