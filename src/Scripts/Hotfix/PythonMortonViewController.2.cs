@@ -805,10 +805,11 @@ namespace Scripts.Hotfix
             var editorCodes = await GetEditorString();
             if (removeChinese)
             {
-                // Chinese text is stripped and pushed back into the editor. What the editor
-                // returns is stored as the saved content.
+                // Chinese text is stripped and pushed back into the editor; the cleaned text is
+                // stored as the saved content.
                 var content = RemoveChinese.RemoveChineseCodes(editorCodes);
-                editorCodes = await SetEditorString(content);
+                await SetEditorString(content);
+                editorCodes = content;
             }
             
             _openingFileContent = editorCodes;
@@ -1493,7 +1494,7 @@ namespace Scripts.Hotfix
             }
             
             // if perform monster adventure finish command
-            Facade.TriggerEvent("evt_exit_monster_adventure");
+            Facade.SendNotification("evt_exit_monster_adventure");
             
             if (isSubmit)
             {
