@@ -14,6 +14,9 @@ namespace Scripts.Hotfix
 
         public int SelectedUnitId { get; set; }
 
+        /// <summary>The chosen unit (template, level and unit ids as selected).</summary>
+        public Unit SelectedUnit => new Unit(SelectedTemplateId, SelectedLevelId, SelectedUnitId);
+
         /// <summary>The chapter being learned (0: none chosen).</summary>
         public int SelectedChapterId { get; set; }
 
