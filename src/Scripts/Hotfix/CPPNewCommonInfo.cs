@@ -751,6 +751,10 @@ namespace Scripts.Hotfix
         public string userCode = string.Empty;
         public string answerCode = string.Empty;
         public string explainResult = string.Empty;
+        /// <summary>The error text as the compiler gave it.</summary>
+        public string originResult = string.Empty;
+        /// <summary>The index of the error in the OJ error table, as text.</summary>
+        public string errorIndex = string.Empty;
         public bool isError = false;
         public CppNewCodeCommonTerminal.ErrorExplainState ErrorExplainState = CppNewCodeCommonTerminal.ErrorExplainState.None;
         public CppNewCodeCommonTerminal.ErrorState ErrorState = CppNewCodeCommonTerminal.ErrorState.None;

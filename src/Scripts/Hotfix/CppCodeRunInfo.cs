@@ -9,6 +9,9 @@ namespace Scripts.Hotfix
     /// </summary>
     public class CppCodeRunInfo
     {
+        /// <summary>The URL of the plot image that the run drew.</summary>
+        public string plotPixMap;
+
         /// <summary>
         /// 错误类型
         /// </summary>

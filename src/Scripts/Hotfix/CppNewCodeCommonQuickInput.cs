@@ -39,6 +39,12 @@ namespace Scripts.Hotfix
             cppNewCodeViewController = ideSoftViewController as CppNewCodeViewController;
         }
         
+        /// <summary>The enter key of the quick input, as the keyboard's enter button sends it.</summary>
+        public void OnClickEnter(object sender, object args)
+        {
+            VeryFacade.Instance.SendNotification("EVT_PYTHON_QUICK_INPUT_INSERT_CODE", KeyCode.KeypadEnter);
+        }
+
         public void WebBtnQuickInputCallBack()
         {
             // 如果 quickInput 已经打开 且不是自定义键盘 关闭

@@ -318,7 +318,7 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
         }
 
         turtleController.SpriteMap.size = 1000;
-        posColorCounts = new ushort[VirtualConst.VIRTUAL_WIDTH / cellW, VirtualConst.VIRTUAL_HEIGHT / cellW];
+        posColorCounts = new ushort[(int)VirtualConst.VIRTUAL_WIDTH / cellW, (int)VirtualConst.VIRTUAL_HEIGHT / cellW];
 
         turtleController.SpriteMap.unitPx = cellW;
 
@@ -1097,7 +1097,7 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
             UIManager.Instance.GetUIComponentFromCache<CPPNewExplainErrorBox>().CodeCommonErrorInfo = new CPPNewErrorInfo()
             {
                 ojParserErrorResult = null,
-                cppNewErrorExplainInfo = new CPPNewErrorExplainInfo
+                cppNewErrorExplainInfo = new CppNewErrorExplainInfo
                 {
                     originResult = errorMsg,
                     explainResult = explainResult,

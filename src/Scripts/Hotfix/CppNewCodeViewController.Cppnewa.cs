@@ -1,0 +1,301 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using FairyGUI;
+using UnityEngine;
+using VeryFS.Utilities.Async;
+using VeryFS.Framework.Runtime;
+
+namespace Scripts.Hotfix
+{
+    /// <summary>
+    /// The members that pieces 6 and 8 of the C++ IDE controller use and no other piece declares:
+    /// the turtle stage, the wait text, the save and exit helpers.
+    /// </summary>
+    public partial class CppNewCodeViewController
+    {
+        /// <summary>Printed to the terminal when the OJ check has closed the access.</summary>
+        private const string HAD_ACCESS_CLOSED = "Access closed";
+
+        /// <summary>Printed to the terminal when the OJ check waits for the enter key.</summary>
+        private const string HAD_PRESS_ENTER = "Press Enter";
+
+        /// <summary>The string table of the loading texts.</summary>
+        private const string StringPiano = "StringPiano";
+
+        /// <summary>The navigation cache key of the code edit page.</summary>
+        private const string scratchEditPage = "scratchEditPage";
+
+        // The stage's worker component, whose child holds the layer container.
+        private GComponent _Worker;
+        private GObject glcTurtle;
+        private TurtleStageController turtleController;
+        private Dictionary<string, FlashArea> _flashAreas;
+        private VirtualConst.STAGETURTLEMODE _stageMode;
+        private float _canvusScaleLimitMax;
+        private float _canvusScaleLimitMin;
+        private GImage _codeContentWebBrowserView;
+        private readonly ChangeMonkeyCodeParm _changeMonkeyCodeParm = new ChangeMonkeyCodeParm();
+        private readonly Stack<string> _waitTexts = new Stack<string>();
+        private Vector2 _scaleDragStart;
+
+        /// <summary>The code last read from the editor.</summary>
+        protected string CodeFromMemory { get; set; }
+
+        /// <summary>Whether the code runs and whether the run has finished.</summary>
+        private readonly CppNewRunState _commonInfo = new CppNewRunState();
+
+        /// <summary>The code question proxy, when one is registered.</summary>
+        protected CodeQuestionProxy CodeQuestionProxy => Facade.RetrieveProxy<CodeQuestionProxy>();
+
+        /// <summary>The view root: the popup stack over this view.</summary>
+        protected IdeViewRoot ViewRoot { get; } = new IdeViewRoot();
+
+        /// <summary>Whether a live IM class is on.</summary>
+        protected bool IsImLive { get; set; }
+
+        /// <summary>Whether the lesson is a course-and-knowledge module.</summary>
+        protected bool IsCaKModule { get; set; }
+
+        /// <summary>Whether the sounds are muted.</summary>
+        protected bool IsMuted { get; set; }
+
+        /// <summary>Where failed JS updates are copied.</summary>
+        protected string ErrorFileFolder => Path.Combine(UnityEngine.Application.persistentDataPath, "CppNewErrorFiles");
+
+        /// <summary>Where the code files are cached on this machine.</summary>
+        protected string LocalCachePath => Path.Combine(UnityEngine.Application.persistentDataPath, "CppNewCache");
+
+        private void OpenFileError(string message)
+        {
+            Debug.LogError(message);
+            ShowToast(message);
+        }
+
+        private void ScrollStage(float dx, float dy)
+        {
+            if (_EmbedStage == null) return;
+            _EmbedStage.SetPosition(_EmbedStage.x + dx, _EmbedStage.y + dy, 0);
+        }
+
+        private void SetStageMask(bool show)
+        {
+            if (_Stage != null) _Stage.visible = show || _Stage.visible;
+        }
+
+        private void OnClickScaleStage(EventContext context)
+        {
+            _scaleDragStart = context.inputEvent.position;
+        }
+
+        private void OnDragScaleStage(EventContext context)
+        {
+            if (_EmbedStage == null) return;
+            Vector2 pos = context.inputEvent.position;
+            float scale = _EmbedStage.scaleX + (pos.x - _scaleDragStart.x) / Math.Max(1f, _EmbedStage.width);
+            scale = Mathf.Clamp(scale, _canvusScaleLimitMin, _canvusScaleLimitMax);
+            _EmbedStage.SetScale(scale, scale);
+            _scaleDragStart = pos;
+        }
+
+        private void OnReleaseDragArea(EventContext context)
+        {
+            _scaleDragStart = Vector2.zero;
+        }
+
+        private void OnSwitchStage(string stageName)
+        {
+            if (_flashAreas == null) return;
+            foreach (var pair in _flashAreas)
+            {
+                if (pair.Value != null) pair.Value.Visible = pair.Key == stageName;
+            }
+        }
+
+        private void SetTurtlePioAreaPos()
+        {
+            if (turtleController == null || _EmbedStage == null) return;
+            turtleController.SetPosition(_EmbedStage.x, _EmbedStage.y);
+        }
+
+        private void EditorWorkAreaScale(bool focus)
+        {
+            if (_ideWebviewCom != null && focus) _ideWebviewCom.RequestFocus();
+        }
+
+        private void OnHardkeyboardClick()
+        {
+            _commonQuickInput?.OnClickEnter(null, null);
+        }
+
+        private void VerifyStudentRunSuccessOrNot()
+        {
+            _commonInfo.isExcuteFinish = true;
+        }
+
+        private void CheckExecAfterRun(Action closeBox, bool autoSave, bool isSysError = false)
+        {
+            if (isSysError || !autoSave)
+            {
+                closeBox?.Invoke();
+                return;
+            }
+            SaveAsync(true, null, false).ContinueWith(closeBox);
+        }
+
+        private void CloseBox()
+        {
+            HideWaitText(null);
+        }
+
+        private void UpdateRunState()
+        {
+            SendCustomNotification("EVT_CPP_NEW_RUN_STATE", _cppCodeCommonInfo);
+        }
+
+        private void SendCustomNotification(string name, object body)
+        {
+            Facade.SendNotification(name, body);
+        }
+
+        private void NavigateBack()
+        {
+            QuitIDE(ScratchExitAction.Exit);
+        }
+
+        private void On_Run_CodeClick(object sender, object args)
+        {
+            Facade.SendNotification("EVT_CPP_NEW_RUN_CODE", _cppCodeCommonInfo);
+        }
+
+        private void OnButtonResetClick(object sender, object args)
+        {
+            Facade.SendNotification("EVT_CPP_NEW_RESET_CODE", _cppCodeCommonInfo);
+        }
+
+        private void On_StopRun_CodeClick(object sender, object args)
+        {
+            Facade.SendNotification("EVT_CPP_NEW_STOP_CODE", _cppCodeCommonInfo);
+        }
+
+        private void CheckWorkSpace(bool useBackup)
+        {
+            Facade.SendNotification("EVT_CPP_NEW_CHECK_WORKSPACE", useBackup);
+        }
+
+        private void ShowWaitText(string text)
+        {
+            _waitTexts.Push(text);
+            ShowToast(text);
+        }
+
+        private void HideWaitText(string text)
+        {
+            if (_waitTexts.Count > 0) _waitTexts.Pop();
+        }
+
+        private void ShowError(string error)
+        {
+            Debug.LogError(error);
+            ShowToast(error);
+        }
+
+        private void CallWebJsWithCallBack(string funcName, string key, string value)
+        {
+            CallJsCode(funcName, key + "," + value);
+        }
+
+        private async FSTask<EmbeddedBrowser> LoadBrowser(GImage webViewCom, string webUrl)
+        {
+            await FSTask.NextFrame();
+            if (webViewCom == null) return null;
+            return EmbeddedBrowser.Create(webUrl, webViewCom);
+        }
+
+        private bool Animating()
+        {
+            return false;
+        }
+
+        private string GetTopViewName()
+        {
+            return ViewRoot.WindowPopupStack.Count > 0 ? ViewRoot.WindowPopupStack.Peek().ViewName : GetType().Name;
+        }
+
+        private void CallSetWebGLFocus()
+        {
+            _ideWebviewCom?.RequestFocus();
+        }
+
+        private void HideToolTip()
+        {
+            Facade.SendNotification("EVT_HIDE_TOOLTIP");
+        }
+
+        private bool CheckConfirmClose(Action onConfirm)
+        {
+            return false;
+        }
+
+        private async FSTask SaveCacheFile(string filePath)
+        {
+            if (string.IsNullOrEmpty(filePath)) return;
+            string code = await GetEditorString();
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filePath)));
+            File.WriteAllText(filePath, code ?? string.Empty);
+        }
+
+        private void BackUpDataToLocal(string filePath)
+        {
+            if (string.IsNullOrEmpty(filePath) || !File.Exists(filePath)) return;
+            Directory.CreateDirectory(LocalCachePath);
+            File.Copy(filePath, Path.Combine(LocalCachePath, Path.GetFileName(filePath)), true);
+        }
+
+        private bool CheckEditable()
+        {
+            return !_isHomework || _isEditHomework;
+        }
+
+        private async FSTask directFinish(bool isalert = true)
+        {
+            await base.FinishQuestion(FinishType.Normal);
+        }
+
+        private void BeginWaitingForSave()
+        {
+            ShowWaitText("Saving");
+        }
+
+        private void EndWaitingForSave()
+        {
+            HideWaitText("Saving");
+        }
+
+        private void SaveSuccessAlert()
+        {
+            ShowToast("Saved");
+        }
+
+        private void ShowOrHidePythonCheckTrial(bool isShow)
+        {
+            Facade.SendNotification("EVT_PYTHON_CHECK_TRIAL_VISIBLE", isShow);
+        }
+
+        private void TurtleDraw()
+        {
+            turtleController?.SpriteMap.redraw();
+        }
+
+        private void TurtleDrawNotice(string message)
+        {
+            PrintToTerminal(message);
+        }
+
+        private string LocalizeString(string table, string key)
+        {
+            // No string table is loaded here: the key is the text.
+            return key;
+        }
+    }
+}
