@@ -5,7 +5,7 @@ namespace Scripts.Hotfix
     /// <summary>Holds the data of the code question being answered.</summary>
     public class CodeQuestionProxy : VeryProxy
     {
-        public new const string NAME = "CodeQuestionProxy";
+        public const string NAME = "CodeQuestionProxy";
 
         /// <summary>The question's code data; null until a question is loaded.</summary>
         public CodeQuestionData CodeQuestionData { get; set; }
