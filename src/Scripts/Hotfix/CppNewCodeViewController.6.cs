@@ -18,6 +18,7 @@ using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
+using VeryFS.Utilities.Log;
 using Scripts.Application;
 using Scripts.Hotfix.Proxies;
 using UnityEngine.Rendering;

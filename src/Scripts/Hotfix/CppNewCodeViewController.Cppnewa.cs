@@ -51,6 +51,9 @@ namespace Scripts.Hotfix
         /// <summary>The view root: the popup stack over this view.</summary>
         protected IdeViewRoot ViewRoot { get; } = new IdeViewRoot();
 
+        /// <summary>The IDE's shared services.</summary>
+        protected IdeWorld World => IdeWorld.Instance;
+
         /// <summary>Whether a live IM class is on.</summary>
         protected bool IsImLive { get; set; }
 

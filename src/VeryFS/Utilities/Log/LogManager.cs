@@ -37,6 +37,26 @@ namespace VeryFS.Utilities.Log
             GetLogger(DefaultLoggerName).Error(message);
         }
 
+        /// <summary>Writes an app event (its number and text) as information of the default logger.</summary>
+        public static void LogEventy(int eventId, string message)
+        {
+            GetLogger(DefaultLoggerName).Info("[" + eventId + "] " + message);
+        }
+
+        /// <summary>Writes an app event of a source; <paramref name="isError"/> writes it as an error.</summary>
+        public static void LogEventy(string message, int eventId, string source, bool isError)
+        {
+            string line = "[" + eventId + "] " + source + ": " + message;
+            if (isError)
+            {
+                GetLogger(DefaultLoggerName).Error(line);
+            }
+            else
+            {
+                GetLogger(DefaultLoggerName).Info(line);
+            }
+        }
+
         /// <summary>The name of the logger that the static shortcuts write to.</summary>
         public const string DefaultLoggerName = "App";
 

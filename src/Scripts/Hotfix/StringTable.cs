@@ -1,0 +1,24 @@
+using System.Collections.Generic;
+
+namespace Scripts.Hotfix
+{
+    /// <summary>The app's texts by table and key; a key with no text gives the key itself.</summary>
+    public class StringTable
+    {
+        public const string DefaultTable = "StringCommon";
+
+        private readonly Dictionary<string, string> _texts = new Dictionary<string, string>();
+
+        public string this[string key] => this[DefaultTable, key];
+
+        public string this[string table, string key]
+        {
+            get { return _texts.TryGetValue(table + "/" + key, out string text) ? text : key; }
+        }
+
+        public void Set(string table, string key, string text)
+        {
+            _texts[table + "/" + key] = text;
+        }
+    }
+}
