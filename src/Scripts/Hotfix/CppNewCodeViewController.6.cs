@@ -164,7 +164,7 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
         
         if (_cppCodeCommonInfo.fullScreenCodeTurtle) return;
 
-        _Stage = _Worker.GetChildByName("图  层  容  器") as GComponent;
+        _Stage = _Worker.GetChild("图  层  容  器") as GComponent;
 
         GComponent gLayer;
 
@@ -193,7 +193,7 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
 
             if (_EmbedStage.asCom.scrollPane != null)
             {
-                _EmbedStage.asCom.scrollPane.onDrag.Add(new System.Action(() =>
+                _EmbedStage.asCom.scrollPane.onDrag.Add(new EventCallback0(() =>
                 {
                     if (_EmbedStage.asCom.scrollPane.isDragged)
                         ScrollStage(_EmbedStage.asCom.scrollPane.touchDragMoveVector.x, _EmbedStage.asCom.scrollPane.touchDragMoveVector.y);
@@ -261,14 +261,14 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
             {
                 _ScaleStage = gLayer.GetChild("RDragArea") as GButton;
                 _ScaleStage.onTouchBegin.Add(OnClickScaleStage);
-                _ScaleStage.onDrag.Add(OnDragScaleStage);
+                _ScaleStage.onDragMove.Add(OnDragScaleStage);
                 _ScaleStage.onTouchEnd.Add(OnReleaseDragArea);
             }
         
             // 乌龟画布拖拽
             if (_EmbedStage.asCom.scrollPane != null)
             {
-                _EmbedStage.asCom.scrollPane.onDrag.Add(new System.Action(() =>
+                _EmbedStage.asCom.scrollPane.onDrag.Add(new EventCallback0(() =>
                 {
                     if (_EmbedStage.asCom.scrollPane.isDragged)
                         ScrollStage(_EmbedStage.asCom.scrollPane.touchDragMoveVector.x, _EmbedStage.asCom.scrollPane.touchDragMoveVector.y);
@@ -785,7 +785,7 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
                 filePath = filePath.Replace("\"", "");
             }
 
-            filePath = filePath.CalculateRelativePath(_cppCodeCommonInfo.curRunCodeDir);
+            filePath = System.IO.Path.GetRelativePath(_cppCodeCommonInfo.curRunCodeDir, filePath);
             var newFilePath = VirtualConst.ROOT_SETTING + filePath;
 
             string path2;

@@ -157,7 +157,7 @@ namespace Scripts.Hotfix
                 {
                     // One buffer is shared by all entries and is emptied after each write.
                     var entryBuffer = new MemoryStream();
-                    using (ZipArchive archive = new ZipArchive(ms,  System.IO.Compression.ZipArchiveMode.Read, true, FairyGUI.UTF8Encoding.Utf8WithoutBOM))
+                    using (ZipArchive archive = new ZipArchive(ms,  System.IO.Compression.ZipArchiveMode.Read, true, new System.Text.UTF8Encoding(false)))
                     {
                         foreach (ZipArchiveEntry entry  in archive.Entries)
                         {
@@ -237,7 +237,7 @@ namespace Scripts.Hotfix
                     if (totalRead != zipEntry.Size) Debug.LogWarning($"Failed to read expected bytes for {zipEntry.Name}");
                     // The name is re-encoded to GB2312 bytes and then read back as UTF-8, so the
                     // resulting path depends on both mappings.
-                    string entryFileName = FairyGUI.UTF8Encoding.Utf8WithoutBOM.GetString(gb2312.GetBytes(zipEntry.Name));
+                    string entryFileName = new System.Text.UTF8Encoding(false).GetString(gb2312.GetBytes(zipEntry.Name));
                     string entryFilePath = $"{ProjectPath}{zipName}/{entryFileName}";
                     // The same containment rule as the other branch applies, so traversal names
                     // are dropped.
@@ -377,7 +377,7 @@ namespace Scripts.Hotfix
                 // ahead.
                 if (string.IsNullOrEmpty(data))
                 {
-                    error = "JS皆为空" + ex.ToString();
+                    string error = "JS皆为空" + ex.ToString();
                     ShowError(error);
                 }
                     
@@ -953,7 +953,7 @@ namespace Scripts.Hotfix
             if (backAction == ScratchExitAction.Exit || backAction == ScratchExitAction.NextTask)
             {
                 HideToolTip();
-                FinishQuestion(backAction == ScratchExitAction.Exit ? FinishType.Normal : FinishType.NextTask).SubmitOnComplete();
+                FinishQuestion(backAction == ScratchExitAction.Exit ? FinishType.Normal : FinishType.NextTask).LogAndForget();
                 return;
             }
             // When a confirm dialog is shown, this call ends, and the dialog re-enters QuitIDE
@@ -1039,7 +1039,7 @@ namespace Scripts.Hotfix
                                     });
                                     CloudCodeManager.ReportMakeRecord(onReport, null);
                                     CloudCodeManager.SetCardiacRootMeneurProgram(_courseProxy._courseUnitRo.UnitId, _cppCodeCommonInfo.lessonId, string.Empty, string.Empty);
-                                    await FSTask.FirstToComplete(promise, FSTask.Delay(2000));
+                                    await FSTask.WhenAny(promise, FSTask.Delay(2000));
                                 }
                             }
 
@@ -1284,7 +1284,7 @@ namespace Scripts.Hotfix
                     if (IsCaKModule)
                     {
                         if (IsMuted)
-                            ShowToast(_courseProxy.LearningProxy.GetString("StringCommon", "OperationFailed"));
+                            ShowToast(World.Get<StringTable>()["StringCommon", "OperationFailed"]);
                         else
                             _commonQuickInput.OnClickEnter(null, null);
                     }
@@ -1312,7 +1312,7 @@ namespace Scripts.Hotfix
                         return;
                     }
                     status = World.Get<StringTable>()[StringCommon, "RequestInput"];
-                    var result = await Facade.ShowWindowAsync(BasePopupViewController.s_view_input_panel, _courseProxy.LearningProxy.GetString(StringCommon, "RequestInput"));
+                    var result = await Facade.ShowWindowAsync(BasePopupViewController.s_view_input_panel, World.Get<StringTable>()[StringCommon, "RequestInput"]);
                     // A non-string or empty reply sends the __ERROR_NOT_INPUT__ marker instead of
                     // empty input.
                     if ((result as string)?.Length > 0)
