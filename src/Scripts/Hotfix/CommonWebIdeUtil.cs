@@ -16,6 +16,9 @@ namespace Scripts.Hotfix
 {
     public class CommonWebIdeUtil
     {
+        /// <summary>Posts the C++ code's run info (the plot image among it).</summary>
+        public const string EVT_CC_POST_CODE_RUNINFO = "EVT_CC_POST_CODE_RUNINFO";
+
         #region 单例
         private static CommonWebIdeUtil _instance = null;
         public static CommonWebIdeUtil Instance

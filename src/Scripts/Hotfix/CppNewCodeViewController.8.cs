@@ -953,7 +953,7 @@ namespace Scripts.Hotfix
             if (backAction == ScratchExitAction.Exit || backAction == ScratchExitAction.NextTask)
             {
                 HideToolTip();
-                FinishQuestion(backAction == ScratchExitAction.Exit ? FinishType.Normal : FinishType.NextTask).LogAndForget();
+                FinishQuestion(backAction == ScratchExitAction.Exit ? FinishType.Normal : FinishType.NextTask).Forget();
                 return;
             }
             // When a confirm dialog is shown, this call ends, and the dialog re-enters QuitIDE
@@ -965,7 +965,7 @@ namespace Scripts.Hotfix
             global::IL2Log.LogOnline(GetType().Name + " QuitIDE ", "ScratchViewController");
             await SaveCacheFile(_cppCodeCommonInfo.cacheFile);
             LearningProxy.LogInfo($"SavePythonText finish", "CppNewScratchViewController");
-            Facade.ExecuteCommand("SubCtrlInfoCommand", new ExecuteCommandParams("OpenMainCtrlBoard", "")); //小班课操控板开启 ，关闭下行
+            Facade.SendNotification("SubCtrlInfoCommand", new ExecuteCommandParams("OpenMainCtrlBoard", "")); //小班课操控板开启 ，关闭下行
             switch (backAction)
             {
                 case ScratchExitAction.Exit:
@@ -984,12 +984,12 @@ namespace Scripts.Hotfix
                             var jumpTarget = JumpTarget.BackScene;
                             if (CommonProperty.isLearningPage)
                             {
-                                Facade.RetrieveProxy<SelecteLearningProxy>().ShowPythonLearning().LogAndForget();
+                                Facade.RetrieveProxy<SelecteLearningProxy>().ShowPythonLearning().Forget();
                             }
                             else
                             {
                                 TodayLessonFlutterUtil.Jump(jumpTarget, 0,
-                                    tryCatch:FlutterUtil._gotoScene).LogAndForget();
+                                    tryCatch:FlutterUtil._gotoScene).Forget();
                             }
 
                         }

@@ -295,6 +295,12 @@ namespace Scripts.Hotfix
             PrintToTerminal(message);
         }
 
+        /// <summary>Calls the IDE page's function and hands its JSON answer on, read.</summary>
+        public void CallIDEJsWithCallBack<T>(string funcName, string value, Action<T> callback) where T : IL2JsonData
+        {
+            CallIDEJsWithCallBack(funcName, value, (string answer) => callback?.Invoke((T)IL2JsonData.Parse(answer)));
+        }
+
         private string LocalizeString(string table, string key)
         {
             // No string table is loaded here: the key is the text.

@@ -98,6 +98,8 @@ namespace Scripts.Hotfix
         AIDog = 6,
         Avatar = 7,
         HardwareDownload = 8,
+        /// <summary>The new C++ IDE (value after the known ones: a guess).</summary>
+        NewIde = 9,
     }
 
     /// <summary>

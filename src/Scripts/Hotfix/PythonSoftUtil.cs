@@ -18,6 +18,23 @@ namespace Scripts.Hotfix
 {
     public static class PythonSoftUtil
     {
+        /// <summary>The JSON settings for reading the page's messages into plain objects.</summary>
+        public static readonly Newtonsoft.Json.JsonSerializerSettings Default_ConvertToSimpleObject_settings =
+            new Newtonsoft.Json.JsonSerializerSettings { DateParseHandling = Newtonsoft.Json.DateParseHandling.None };
+
+        /// <summary>How many lines of the code are statements (neither blank nor comments).</summary>
+        public static int GetTrueBlockCount(string code)
+        {
+            if (string.IsNullOrEmpty(code)) return 0;
+            int count = 0;
+            foreach (string line in code.Split('\n'))
+            {
+                string text = line.Trim();
+                if (text.Length > 0 && !text.StartsWith("#") && !text.StartsWith("//")) count++;
+            }
+            return count;
+        }
+
         public static string jsCodeZipUrl {
             get { 
                 return "https://static.example/u3d/test/python/dist.zip";

@@ -11,6 +11,33 @@ namespace VeryFS.Framework.Runtime
     {
         public static readonly FileSystemExtent Instance = new FileSystemExtent();
 
+        /// <summary>List files only.</summary>
+        public const int FILES = 1;
+
+        /// <summary>List folders only.</summary>
+        public const int DIRECTORIES = 2;
+
+        /// <summary>
+        /// The names of the files (<see cref="FILES"/>) or folders (<see cref="DIRECTORIES"/>) or
+        /// both (any other value) in a folder; empty when there is no such folder.
+        /// </summary>
+        public List<string> GetFileOrDirectoryNames(string dirPath, out string path, int kind)
+        {
+            path = dirPath.Replace('\\', '/');
+            var names = new List<string>();
+            if (!Directory.Exists(dirPath)) return names;
+            if (kind != DIRECTORIES)
+            {
+                foreach (string file in Directory.GetFiles(dirPath)) names.Add(Path.GetFileName(file));
+            }
+            if (kind != FILES)
+            {
+                foreach (string dir in Directory.GetDirectories(dirPath)) names.Add(Path.GetFileName(dir));
+            }
+            names.Sort(System.StringComparer.Ordinal);
+            return names;
+        }
+
         /// <summary>
         /// The blocks of the file at <paramref name="filePath"/> (empty when there is no such file);
         /// <paramref name="path"/> gets the file's path with forward slashes.
