@@ -81,6 +81,12 @@ namespace Scripts.Hotfix
     public class CodeCommonErrorInfo
     {
         public int runResult;       // 运行结果 0 成功 1 错误 -1 特殊
+
+        /// <summary>Whether the run failed in the system rather than in the code (the special result, -1).</summary>
+        public bool IsSystemError()
+        {
+            return runResult == -1;
+        }
         public int result;          // 运行结果
         public int resultShow;      // typescript里这个值用！
         public int totalScore;      // 总答对得分

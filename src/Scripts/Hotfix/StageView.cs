@@ -165,6 +165,20 @@ namespace Scripts.Hotfix
             return false;
         }
 
+        /// <summary>Whether the stage's content has loaded.</summary>
+        public bool contentLoaded;
+
+        /// <summary>Whether the stage has a variable of that name.</summary>
+        public virtual bool ContainVariable(string name)
+        {
+            return false;
+        }
+
+        /// <summary>Hands the stage's output in as the answer (nothing on a stage without output).</summary>
+        public virtual void AnsweringOutput()
+        {
+        }
+
         public virtual string GetVariableValue(string name)
         {
             return string.Empty;
