@@ -56,6 +56,17 @@ namespace Scripts.Hotfix {
             public string ProjectUrl => _projectUrl;
             public bool EventTypeUpdated { get; private set; }
 
+            /// <summary>True once the answer of this builder has been committed.</summary>
+            public bool IsCommitted { get; set; }
+
+            /// <summary>The learner's front code sent with the answer.</summary>
+            public string FrontData { get; private set; }
+
+            public Builder SetFrontData(string frontData) {
+                FrontData = frontData;
+                return this;
+            }
+
             /// <summary>
             /// Passing no codeCommon clears any value stored earlier, since the field is always
             /// overwritten.

@@ -445,7 +445,7 @@ namespace Scripts.Hotfix
             IL2Log.Log($"<color=#22ffff>[46013]【停止运行】当前缓存Builder数量[{_answerParamBuilders.Count}]</color>");
             var builder = QueryCachedCommitAnswerParamBuilder();
             builder?.SetIsRight((int)QuestionAnswerIsRightType.Stop);
-            TryCommitCurrentQuestionAnswer(builder, stop: true);
+            TryCommitCurrentQuestionAnswer(builder, true);
             this._commonQuickInput.CloseQuickInputView(false);
             StopRun(true);
         }
