@@ -253,7 +253,7 @@ namespace Scripts.Hotfix
 
                 while (!StageView.IsWorkspaceCanStop())
                 {
-                    await FSUniTask.Delay(20);
+                    await FSTask.Delay(20);
                 }
             }
         }
@@ -540,7 +540,7 @@ namespace Scripts.Hotfix
             {
 
                 //返回主线程指定插入代码
-                NotificationCenter.SendNotification(NotifyID.CMD_IDE_EDITEREVALUATE, $"code={Base64Encoder.Base64Encode(_cppCodeCommonInfo.editableCode)}");
+                Facade.SendNotification(NotifyID.CMD_IDE_EDITEREVALUATE, $"code={Base64.Base64Encode(_cppCodeCommonInfo.editableCode)}");
             }
             else
             {
@@ -781,9 +781,9 @@ namespace Scripts.Hotfix
 
         public async FSTask<string> ErrorTranslateOrExplain(CPPNewErrorInfo newErrorInfo, string origionErrorMessage)
         {
-            switch (CodeCommonInfo.codeErrorTranslateType)
+            switch (_cppCodeCommonInfo.errorTranslateType)
             {
-                case ErrorTranslateType.WARringErrorData:
+                case ErrorTranslateType.ORIGINAL_WITH_TRANSLATION_EXPLAIN:
                     return await ErrorExpalin(newErrorInfo);
                 case ErrorTranslateType.REGEX_TRANSLATION:
                     return await ErrorTranslate(newErrorInfo, origionErrorMessage);

@@ -47,7 +47,7 @@ namespace Scripts.Hotfix
             // but the accident compile data is kept.
             if (isForbiden)
             {
-                SetTerminalRunState(TerminalRunState.Failed, isRunningError ? CommonDef.StudentRunJavaError : CommonDef.GlobalError);
+                SetTerminalRunState(TerminalRunState.Failed, new CPPNewErrorInfo { errorInfo = isRunningError ? CommonDef.StudentRunJavaError : CommonDef.GlobalError });
                 string title = $"系统繁忙(错误代码:{errCode})";
                 string content = $"第一想象服务异常，代码暂无法执行";
                 if (OperationSystem.currentPlatform == OperationSystem.Platform.WindowsEditor || OperationSystem.currentPlatform == OperationSystem.Platform.Windows)

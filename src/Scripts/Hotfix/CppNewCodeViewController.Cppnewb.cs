@@ -57,5 +57,46 @@ namespace Scripts.Hotfix
             }
             return FSTask.FromResult(explain);
         }
+
+        /// <summary>
+        /// Drops the run that failed in the cloud compile service: its session and pending run
+        /// message keys, so a new run can start.
+        /// </summary>
+        private void CCClearAccidentCompileData()
+        {
+            sessionKey = null;
+            lastRunMsgKey = null;
+        }
+
+        /// <summary>
+        /// Falls back from the cloud compile service to running the lesson locally: the code is
+        /// no longer in the cloud and the failed run is dropped.
+        /// </summary>
+        private FSTask CppAccidentSwitchSb3ByLocal()
+        {
+            _cppCodeCommonInfo.isInCloudCode = false;
+            CCClearAccidentCompileData();
+            return FSTask.Completed;
+        }
+
+        /// <summary>Reports a cloud-compile event of a class session to the analytics log.</summary>
+        private void CloundCompileReportEvent(string classId, string sessionId, string eventName, string param1,
+            string param2, string param3, string code, string content)
+        {
+            WXEventReport.ReportEvent("class_cpp_cloud_compile", "class_id", classId, "session_id", sessionId,
+                "event", eventName, "param1", param1, "param2", param2, "param3", param3, "code", code, "content", content);
+        }
+
+        /// <summary>Shows a message box with one confirm button and waits for it.</summary>
+        private async FSTask ShowCCConfirmMessage(string title, string content)
+        {
+            await ShowCCMsgBoxWithWebCapture(title, content, VeryFS.Framework.Runtime.MsgBoxType.Ok);
+        }
+
+        /// <summary>Stops the running code (not a click on the stop button).</summary>
+        private void Stop()
+        {
+            StopRun(false);
+        }
     }
 }

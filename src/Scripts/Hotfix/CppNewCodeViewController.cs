@@ -875,7 +875,7 @@ namespace Scripts.Hotfix
                 var errMsg = "代码执行出错，请重试。。。";
                 if (errCode == 1001) errMsg = "连接失败，请切换到本地服务";
                 else if (errCode == 1002) errMsg = "调试消息过多，请检查代码循环";
-                SetTerminalRunState(TerminalRunState.None, errMsg, false, false);
+                SetTerminalRunState(TerminalRunState.None, new CPPNewErrorInfo { errorInfo = errMsg }, false, false);
             }
 
             if (errCode == 1001 || errCode == 1002 || errCode == 1003)
