@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using Dravilix.Morton3D.Player;
@@ -414,6 +415,170 @@ namespace Scripts.Hotfix
 
             CommitAnswer(answer, answerParam);
             return answer;
+        }
+
+        /// <summary>The project's file tree (the cache folder), read by <see cref="UpdateFileItemInfo"/>.</summary>
+        private readonly PythonFileNode _subRoot = new PythonFileNode { IsDirectory = true };
+
+        private PythonFileSelectView _fileSelectViewObj;
+
+        /// <summary>The file chooser that lists <see cref="_subRoot"/>.</summary>
+        private PythonFileSelectView _fileSelectView
+        {
+            get
+            {
+                if (_fileSelectViewObj == null)
+                {
+                    _fileSelectViewObj = new PythonFileSelectView { Root = _subRoot };
+                }
+                return _fileSelectViewObj;
+            }
+        }
+
+        /// <summary>The terminal's model of the run (dropped when a draft is loaded).</summary>
+        private object _terminalModel;
+
+        /// <summary>The drawing board beside the IDE, when one is open (else null).</summary>
+        private IPapDrawing papDrawing = null;
+
+        /// <summary>The save-progress strip (timing only: the layout names no strip here).</summary>
+        private readonly SaveProgressCtl _saveProgressCtl = new SaveProgressCtl(null);
+
+        private Controller _loadingMask;
+
+        /// <summary>
+        /// The loading mask's state ("no": hidden): the controller "state" of the view's
+        /// "loadingMask" child (names guessed); a detached one when the layout has none.
+        /// </summary>
+        private Controller _loadingMaskController
+        {
+            get
+            {
+                if (_loadingMask == null)
+                {
+                    _loadingMask = _rootView?.GetChild("loadingMask")?.asCom?.GetController("state");
+                    if (_loadingMask == null)
+                    {
+                        var holder = new GComponent();
+                        var controller = new Controller();
+                        controller.name = "state";
+                        controller.AddPage("no");
+                        controller.AddPage("yes");
+                        holder.AddController(controller);
+                        _loadingMask = controller;
+                    }
+                }
+                return _loadingMask;
+            }
+        }
+
+        /// <summary>The action history to log once the running save is done (null: none).</summary>
+        private JsonData _saveLogObj;
+
+        /// <summary>The id of the next local snapshot.</summary>
+        private long snapShotId;
+
+        /// <summary>Logs the learner's action history that waited for a save.</summary>
+        private void OnSaveActionHistory(JsonData actionHistory)
+        {
+            HotLog.LogTrack(TAG, "OnSaveActionHistory", actionHistory.ToJson());
+        }
+
+        /// <summary>
+        /// Counts a snapshot of the open tabs (written as ".snap" files beside them). A local
+        /// snapshot ends there; any other is also committed as a snapshot answer (save kind 2).
+        /// </summary>
+        private void OnSnapShotAsync(bool isLocal, long id)
+        {
+            HotLog.LogTrack(TAG, "OnSnapShot", id.ToString());
+            snapShotId = id + 1;
+            if (isLocal)
+            {
+                return;
+            }
+
+            AnswerBuildParam.Builder answerParamBuilder = QueryCachedCommitAnswerParamBuilder(false);
+            answerParamBuilder.SetIsRight(0);
+            answerParamBuilder.SetCommitEventType(EventBuilder.EventType.SnapShot);
+            answerParamBuilder.SetSaveType(2);
+            answerParamBuilder.SetRunTimes(_clickDownloadCount);
+            AnswerBuildParam answerParam = answerParamBuilder.Build();
+            CommitAnswer(BuildAnswer(answerParam), answerParam);
+        }
+
+        /// <summary>
+        /// The upload popup's submit: the learner submitted, so the save that follows is not a
+        /// close without saving.
+        /// </summary>
+        private void SubmitBtnClick(PopupUploadCtl.UploadType uploadType)
+        {
+            HotLog.LogTrack(TAG, "SubmitBtnClick", uploadType.ToString());
+            _saveClicked = true;
+        }
+
+        /// <summary>
+        /// The Python text of a ".py1" file, which holds its code as JSON: the "code" field of an
+        /// object, or the lines of an array of strings. Text that is not such JSON is taken as it
+        /// is. <paramref name="file"/> only names the file in the log.
+        /// </summary>
+        private string FromJson(string content, string file)
+        {
+            if (string.IsNullOrEmpty(content))
+            {
+                return string.Empty;
+            }
+
+            try
+            {
+                var json = JsonMapper.ToObject(content);
+                if (json.IsObject && json.ContainsKey("code") && json["code"].IsString)
+                {
+                    return (string)json["code"];
+                }
+                if (json.IsArray)
+                {
+                    var sb = new StringBuilder();
+                    for (int i = 0; i < json.Count; i++)
+                    {
+                        if (i > 0)
+                        {
+                            sb.Append('\n');
+                        }
+                        sb.Append(json[i].IsString ? (string)json[i] : json[i].ToJson());
+                    }
+                    return sb.ToString();
+                }
+            }
+            catch (Exception e)
+            {
+                Debug.LogWarningFormat("FromJson {0} is not JSON code: {1}", file, e.Message);
+            }
+            return content;
+        }
+
+        /// <summary>Reads the cache folder into <paramref name="root"/> again (files and folders, by name).</summary>
+        private void UpdateFileItemInfo(PythonFileNode root)
+        {
+            root.Children.Clear();
+            var dir = GetCacheDirectoryPath();
+            if (Directory.Exists(dir))
+            {
+                AddFileNodes(root, dir);
+            }
+        }
+
+        private static void AddFileNodes(PythonFileNode folder, string path)
+        {
+            foreach (var sub in Directory.GetDirectories(path).OrderBy(p => p, StringComparer.Ordinal))
+            {
+                var node = new PythonFileNode { Name = Path.GetFileName(sub), IsDirectory = true, Parent = folder };
+                folder.Children.Add(node);
+                AddFileNodes(node, sub);
+            }
+            foreach (var file in Directory.GetFiles(path).OrderBy(p => p, StringComparer.Ordinal))
+            {
+                folder.Children.Add(new PythonFileNode { Name = Path.GetFileName(file), Parent = folder });
+            }
         }
     }
 }

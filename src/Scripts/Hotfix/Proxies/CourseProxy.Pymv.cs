@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Text;
 using Dravilix.Morton3D.Player;
 using UnityEngine;
 using VeryFS.Utilities.Async;
@@ -43,6 +45,7 @@ namespace Scripts.Hotfix.Proxies
                 var url = await LearningProxy.UploadFile(ext, data, null, null, fileName ?? string.Empty);
                 if (!string.IsNullOrEmpty(url))
                 {
+                    _pythonOssFiles[Path.GetFileName(localFile ?? string.Empty)] = url;
                     answerBuilder?.Invoke(url);
                 }
             }
@@ -80,6 +83,97 @@ namespace Scripts.Hotfix.Proxies
         public FSTask<bool> CheckConfigChanged(string domainName, GameObject view)
         {
             return FSTask.FromResult(ViewChanged);
+        }
+
+        /// <summary>The answer recorded for the open IDE.</summary>
+        public CourseAnswerContent AnswerContent { get; } = new CourseAnswerContent();
+
+        /// <summary>The Python IDE's view of the recorded answer (the same answer).</summary>
+        public CourseAnswerContent PythonAnswerContent
+        {
+            get { return AnswerContent; }
+        }
+
+        /// <summary>Uploaded Python project files by local file name to their url.</summary>
+        private readonly Dictionary<string, string> _pythonOssFiles = new Dictionary<string, string>();
+
+        /// <summary>Uploads still running that <see cref="WaitForTheCommands"/> waits for.</summary>
+        private readonly List<FSTask> _pendingCommands = new List<FSTask>();
+
+        /// <summary>
+        /// Forgets the uploaded copy of a project file: the next save uploads it again. (The
+        /// storage has no delete route here; the file stays where it was uploaded.)
+        /// </summary>
+        public void DeleteFileOss(string fileName)
+        {
+            if (!string.IsNullOrEmpty(fileName))
+            {
+                _pythonOssFiles.Remove(fileName);
+            }
+        }
+
+        /// <summary>The local file of the recorded answer's details (its mission text).</summary>
+        public string GetRecordAnswerDetailedPath()
+        {
+            return AnswerContent.recordAnswerInfo.detailedPath;
+        }
+
+        /// <summary>
+        /// Shows a short message (title and text) or, with <paramref name="show"/> false, shows
+        /// nothing: messages fade by themselves.
+        /// </summary>
+        public void ShowToast(string title, string content, bool show)
+        {
+            if (!show)
+            {
+                return;
+            }
+            var text = string.IsNullOrEmpty(title) ? content : title + " " + content;
+            if (!string.IsNullOrEmpty(text))
+            {
+                Debug.Log(text);
+            }
+        }
+
+        /// <summary>
+        /// Uploads the learner's project text of <see cref="AnswerContent"/> in the background;
+        /// its url lands in <c>AnswerContent.projectUrl</c>. Empty text uploads nothing.
+        /// </summary>
+        public void UploadAnswer()
+        {
+            var content = AnswerContent.User.project_content;
+            if (string.IsNullOrEmpty(content))
+            {
+                return;
+            }
+            _pendingCommands.Add(UploadAnswerAsync(Encoding.UTF8.GetBytes(content)));
+        }
+
+        private async FSTask UploadAnswerAsync(byte[] data)
+        {
+            try
+            {
+                var url = await LearningProxy.UploadFile(".json", data);
+                if (!string.IsNullOrEmpty(url))
+                {
+                    AnswerContent.projectUrl = url;
+                }
+            }
+            catch (Exception e)
+            {
+                Debug.LogErrorFormat("UploadAnswer exception {0}", e.ToString());
+            }
+        }
+
+        /// <summary>Waits until every upload that <see cref="UploadAnswer"/> started has ended.</summary>
+        public async FSTask WaitForTheCommands()
+        {
+            while (_pendingCommands.Count > 0)
+            {
+                var pending = _pendingCommands.ToArray();
+                _pendingCommands.Clear();
+                await FSTask.WhenAll(pending);
+            }
         }
     }
 }

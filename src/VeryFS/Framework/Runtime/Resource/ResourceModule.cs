@@ -24,6 +24,12 @@ namespace VeryFS.Framework.Runtime
         /// <summary>The protocol prefix of local file URLs.</summary>
         public const string FileProtocol = "file://";
 
+        /// <summary>
+        /// The root URL of the local resource server that desktop players read course files
+        /// from (set by the host; 127.0.0.1 by default).
+        /// </summary>
+        public static string LocalServer { get; set; } = "http://127.0.0.1:8080";
+
         /// <summary>The version of the downloaded asset set (0: only what shipped with the app).</summary>
         public static long AssetVersion { get; set; }
 
