@@ -580,5 +580,19 @@ namespace Scripts.Hotfix
                 folder.Children.Add(new PythonFileNode { Name = Path.GetFileName(file), Parent = folder });
             }
         }
+
+        /// <summary>
+        /// A server url as it is stored with an answer: percent-encoded where it holds characters
+        /// that a url may not (e.g. Chinese file names); anything that is not an absolute url
+        /// stays as it is.
+        /// </summary>
+        private static string EncodeServerUrl(string url)
+        {
+            if (!string.IsNullOrEmpty(url) && Uri.TryCreate(url, UriKind.Absolute, out var uri))
+            {
+                return uri.AbsoluteUri;
+            }
+            return url;
+        }
     }
 }

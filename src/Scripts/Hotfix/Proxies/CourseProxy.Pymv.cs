@@ -4,6 +4,7 @@ using System.IO;
 using System.Text;
 using Dravilix.Morton3D.Player;
 using UnityEngine;
+using VeryFS.Framework.Runtime;
 using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix.Proxies
@@ -131,7 +132,7 @@ namespace Scripts.Hotfix.Proxies
             var text = string.IsNullOrEmpty(title) ? content : title + " " + content;
             if (!string.IsNullOrEmpty(text))
             {
-                Debug.Log(text);
+                UIModule.ShowHint(text);
             }
         }
 

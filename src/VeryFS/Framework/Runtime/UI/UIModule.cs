@@ -281,6 +281,12 @@ namespace VeryFS.Framework.Runtime
             }
         }
 
+        /// <summary>Shows a short message as a hint; the kind changes nothing here.</summary>
+        public static void ShowMsg(string text, MessageType messageType = MessageType.Normal)
+        {
+            ShowHint(text);
+        }
+
         /// <summary>Shows <paramref name="text"/> over everything for 2 s (3.5 s with <paramref name="longTime"/>).</summary>
         public static async void ShowHint(string text, bool longTime = false)
         {

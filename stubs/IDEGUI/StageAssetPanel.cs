@@ -1,0 +1,25 @@
+// Stand-in for the block IDE's stage asset panel (the block IDE is not here): the materials given
+// to the learner that the stage has not taken in yet.
+using System;
+
+namespace IDEGUI
+{
+    /// <summary>The stage's asset panel: materials given to the learner and not yet taken in.</summary>
+    public class StageAssetPanel
+    {
+        /// <summary>How many given materials wait to be taken in.</summary>
+        public int PendingMaterialCount { get; set; }
+
+        /// <summary>Raised when the material guide opens (there are materials waiting).</summary>
+        public event Action MaterialGuideEntered;
+
+        /// <summary>Opens the material guide when materials wait; otherwise does nothing.</summary>
+        public void TryEnterMaterialGuide()
+        {
+            if (PendingMaterialCount > 0)
+            {
+                MaterialGuideEntered?.Invoke();
+            }
+        }
+    }
+}
