@@ -98,5 +98,31 @@ namespace Scripts.Hotfix
         {
             StopRun(false);
         }
+
+        /// <summary>True while the code runs in the cloud compile service (taken from the lesson's info).</summary>
+        private bool IsInCloud;
+
+        /// <summary>True in quiz mode: answers are captured automatically (there is a current question).</summary>
+        private bool InAutoCaptureModel;
+
+        /// <summary>
+        /// Puts the commit button back to its normal, usable look once a commit has ended.
+        /// </summary>
+        private void SetCommitBtnLight()
+        {
+            SetSubmitBtnSaving(false);
+        }
+
+        /// <summary>True when the device has a network connection.</summary>
+        private bool CheckNetworkConnect()
+        {
+            return UnityEngine.Application.internetReachability != UnityEngine.NetworkReachability.NotReachable;
+        }
+
+        /// <summary>Shows a message box (over a capture of the web view) and gives the button pressed.</summary>
+        private FSTask<int> ShowMsgBox(string title, string msg, VeryFS.Framework.Runtime.MsgBoxType type)
+        {
+            return ShowCCMsgBoxWithWebCapture(title, msg, type);
+        }
     }
 }
