@@ -294,7 +294,7 @@ if rev_len != 1:
 				//初始化下载按钮为灰
                 DownloadButtonEnabled = false;
                 _connectWidget = new NewHardwareConnectWidget(this, mhardwareWidget, HardwareCommonInfo.controlBoardType, HardwareCommonInfo.minVersion,
-                    OnConnectStateChanged, onlyAutoConnect:true, showUploadFirmware:HardwareCommonInfo.codeRunMode == PythonCodeRunMode.DOWNLOAD);
+                    OnConnectStateChanged, hasExtension: true, downloadMode: HardwareCommonInfo.codeRunMode == PythonCodeRunMode.DOWNLOAD);
                 //运行模式，默认下载
                 SetDownloadMode(HardwareCommonInfo.codeRunMode == PythonCodeRunMode.DOWNLOAD);
                 CompleteButtonEnabled = _codeCommonInfo.isHomework;
