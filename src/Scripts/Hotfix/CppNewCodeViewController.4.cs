@@ -1083,7 +1083,7 @@ namespace Scripts.Hotfix
                     return true;
                 }
                 count++;
-                await VeryFS.Utilities.Async.Task.Delay(internalTime);
+                await VeryFS.Utilities.Async.FSTask.Delay(internalTime);
             }
         }
         public async VeryFS.Utilities.Async.FSTask<string> GetUserExplainPrompt(string errorInfo)
@@ -1097,14 +1097,14 @@ namespace Scripts.Hotfix
                 if (this.IsNeedTranslate)
                 {
                     var context = errorInfo;
-                    var request = GetVerifyValue(this._ideBrowser, context);
+                    var request = GetVerifyValue(this._ideBrowser, context, null);
                     IL2Log.Log("userexplain b");
                     var result = await request;
                     IL2Log.Log("userexplain a");
                     // A null first reply is retried once; a second null still goes on to parsing.
                     if (result == null)
                     {
-                        trs = await GetVerifyValue(this._ideBrowser, context);
+                        trs = await GetVerifyValue(this._ideBrowser, context, null);
                         IL2Log.Log("userexplain1");
                     }
                     else
