@@ -656,10 +656,10 @@ namespace Scripts.Hotfix
             {
                 UnityMainThreadDispatcher.Instance().Enqueue(() =>
                 {
-                    Debug.LogError(e.Message, e.StackTrace);
+                    Debug.LogError(e.Message + "\n" + e.StackTrace);
                     if (e.InnerException != null)
                     {
-                        Debug.LogError(e.InnerException.Message, e.InnerException.StackTrace);
+                        Debug.LogError(e.InnerException.Message + "\n" + e.InnerException.StackTrace);
                     }
                 });
                 return "";
@@ -1076,7 +1076,7 @@ namespace Scripts.Hotfix
             {
                 // 某些弹出窗截图后会导致底部窗口被遮罩 
                 window.WindowView.visible = false;
-                await UIUtil.BeginCaptureWebView(window, sortingOrder: true, disableInteraction: true);
+                await UIUtil.BeginCaptureWebView(window, true, true);
                 window.WindowView.visible = true;
             }
             else
@@ -1119,9 +1119,9 @@ namespace Scripts.Hotfix
             switch (await UIModule.MsgBox("", "确认完成当前题目吗？", MsgBoxType.OkCancel))
             {
                 case 1:
-                    await UIUtil.BeginCaptureWebView("PopupExamPaperFinish.Exam", sortingOrder: true,
-                        disableInteraction: true);
-                    await Facade.ShowWindowAsync("PopupExamPaperFinish.Exam", args: new object[] { true }, needPopup: true);
+                    await UIUtil.BeginCaptureWebView("PopupExamPaperFinish.Exam", true,
+                        true);
+                    await Facade.ShowWindowAsync("PopupExamPaperFinish.Exam", args: new object[] { true }, modal: true);
                     UIUtil.EndCaptureWebView();
                     OnClickBtnComplete();
                     break;
@@ -1450,7 +1450,7 @@ namespace Scripts.Hotfix
         /// </summary>
         public async FSTask CacheEditingCode()
         {
-            var content = GetEditorString();
+            var content = await GetEditorString();
             if(content!=null && curOpenFileName != null)
             {
                 if (!nameAndCodeDic.ContainsKey(curOpenFileName))
