@@ -98,6 +98,8 @@ namespace Scripts.Hotfix
         AIDog = 6,
         Avatar = 7,
         HardwareDownload = 8,
+        /// <summary>A task lesson (the next number; the server's value is not known here).</summary>
+        TASK = 9,
     }
 
     /// <summary>
