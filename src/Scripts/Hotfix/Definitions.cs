@@ -98,8 +98,10 @@ namespace Scripts.Hotfix
         AIDog = 6,
         Avatar = 7,
         HardwareDownload = 8,
+        /// <summary>A task lesson (the next number; the server's value is not known here).</summary>
+        TASK = 9,
         /// <summary>The new C++ IDE (value after the known ones: a guess).</summary>
-        NewIde = 9,
+        NewIde = 10,
     }
 
     /// <summary>
