@@ -27,6 +27,19 @@ namespace Scripts.Brush
             return Guid.NewGuid().ToString("N");
         }
 
+        /// <summary>
+        /// Turns a JSON string value that came from a web page into plain text for the app: drops
+        /// the enclosing quotes (escapes stay, for <see cref="Unescape"/>).
+        /// </summary>
+        public static string ConvertToMono(string json, VeryFS.Framework.Runtime.EmbeddedBrowser browser)
+        {
+            if (json != null && json.Length >= 2 && json[0] == '"' && json[json.Length - 1] == '"')
+            {
+                return json.Substring(1, json.Length - 2);
+            }
+            return json;
+        }
+
         /// <summary>Turns escapes such as \n, \" and \u4e2d back into their characters.</summary>
         public static string Unescape(string text)
         {

@@ -19,6 +19,7 @@ using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
 using VeryFS.Utilities.Log;
+using StringUtil = Scripts.Brush.StringUtil;
 using Scripts.Application;
 using Scripts.Hotfix.Proxies;
 using UnityEngine.Rendering;

@@ -149,6 +149,15 @@ namespace VeryFS.Framework.Runtime
         }
 
         /// <summary>As <see cref="EvaluateJavaScript"/>.</summary>
+        /// <summary>The page's script side; the stand-in has one object for the view and its page.</summary>
+        public EmbeddedBrowser browser => this;
+
+        /// <summary>Runs a script in the page (the arguments are for the script's callback; none here).</summary>
+        public void RunJS(string script, object args)
+        {
+            ExecuteJs(script);
+        }
+
         public void ExecuteJs(string script)
         {
             EvaluateJavaScript(script);
