@@ -20,6 +20,9 @@ namespace Scripts.Hotfix
     /// </summary>
     public class CPPNewCommonInfo : CodeCommonInfo
     {
+        /// <summary>The prefab type of the machine the IDE runs for (its name, e.g. a student machine's).</summary>
+        public PriFabTypeBean priFabTypeBean = new PriFabTypeBean();
+
         public int tipClickCount;
         public float tipPageCostSec;
         public int stemClickCount;
