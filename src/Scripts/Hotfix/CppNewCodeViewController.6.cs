@@ -706,7 +706,7 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
             {
                 if (_courseProxy.LearningProxy != null)
                 {
-                    _courseProxy.LearningProxy.TrackErrors(VeryFacade.Instance.RetrieveProxy<CourseProxy>().CurQuestion.content.url, (VeryFacade.Instance.RetrieveProxy<CourseProxy>().CurQuestion as CodeQuestionTemplate)?.editorCode, "HIDDEN_PRINT_ERROR", finalValue, _cppCodeCommonInfo.SubmitLoseParam);
+                    _courseProxy.LearningProxy.TrackErrors(VeryFacade.Instance.RetrieveProxy<CourseProxy>().CurQuestion.content.url, (VeryFacade.Instance.RetrieveProxy<CourseProxy>().CurQuestion.template as CodeQuestionTemplate)?.editorCode, "HIDDEN_PRINT_ERROR", finalValue, _cppCodeCommonInfo.SubmitLoseParam);
 
                 }
                 var cppCodeMessageType = CppCodeMessageType.CCError;
@@ -737,7 +737,7 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
             var finalValue = StringUtil.Unescape(StringUtil.ConvertToMono(errorMsg, browser.browser));
             if (_courseProxy.LearningProxy != null)
             {
-                _courseProxy.LearningProxy.TrackErrors(VeryFacade.Instance.RetrieveProxy<CourseProxy>().CurQuestion.content.url, (VeryFacade.Instance.RetrieveProxy<CourseProxy>().CurQuestion as CodeQuestionTemplate)?.editorCode, "REG_ERROR", finalValue, _cppCodeCommonInfo.SubmitLoseParam);
+                _courseProxy.LearningProxy.TrackErrors(VeryFacade.Instance.RetrieveProxy<CourseProxy>().CurQuestion.content.url, (VeryFacade.Instance.RetrieveProxy<CourseProxy>().CurQuestion.template as CodeQuestionTemplate)?.editorCode, "REG_ERROR", finalValue, _cppCodeCommonInfo.SubmitLoseParam);
 
             }
  
