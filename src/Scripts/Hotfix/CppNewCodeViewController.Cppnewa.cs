@@ -301,6 +301,12 @@ namespace Scripts.Hotfix
             CallIDEJsWithCallBack(funcName, value, (string answer) => callback?.Invoke((T)IL2JsonData.Parse(answer)));
         }
 
+        /// <summary>Goes on to the next task (the answer result window's next button).</summary>
+        private void OnClickNextTask()
+        {
+            FinishQuestion(FinishType.NextTask).Forget();
+        }
+
         private string LocalizeString(string table, string key)
         {
             // No string table is loaded here: the key is the text.
