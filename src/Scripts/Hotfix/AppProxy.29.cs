@@ -17,7 +17,7 @@ namespace Scripts.Hotfix
 {
     public partial class AppProxy : VeryProxy, IAppProxyClassCenterHandle
     {
-        private async FSTask<bool> SendIMLeaveMessageToTeacher()
+        public async FSTask<bool> SendIMLeaveMessageToTeacher()
         {
             var webAPI = WebAPI.Instance;
             IMMessage textMsg = new IMMessage();

@@ -1254,9 +1254,9 @@ namespace Scripts.Hotfix
         /// <summary>Uncorrected mistakes per subject id.</summary>
         public Dictionary<int, int> unCorrectMistakeCountDic = new Dictionary<int, int>();
         private Dictionary<int, Dravilix.Morton3D.Player.Question> _allQuestionDic = new Dictionary<int, Dravilix.Morton3D.Player.Question>();
-        private List<Dravilix.Morton3D.Player.Question> _allQuestions = new List<Dravilix.Morton3D.Player.Question>();
+        public List<Dravilix.Morton3D.Player.Question> _allQuestions = new List<Dravilix.Morton3D.Player.Question>();
         private Dictionary<int, Dravilix.Morton3D.Player.Question> _unCorrectQuestionDic = new Dictionary<int, Dravilix.Morton3D.Player.Question>();
-        private List<Dravilix.Morton3D.Player.Question> _unCorrectQuestions = new List<Dravilix.Morton3D.Player.Question>();
+        public List<Dravilix.Morton3D.Player.Question> _unCorrectQuestions = new List<Dravilix.Morton3D.Player.Question>();
 
         // --- homework and my works ---
         public MyWorkEditContext editHomeworkContext;

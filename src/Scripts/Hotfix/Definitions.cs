@@ -505,6 +505,13 @@ namespace Scripts.Hotfix
         DaBan = 9,
         JianMianHui = 10,
 
+        // The next four are the live entry's lesson kinds (reading, contest, Q&A, final test).
+        // The server's numbers are not known here; they follow on after JianMianHui.
+        YueDuKeZhong = 11,
+        BiSai = 12,
+        WenDaKeZhong = 13,
+        ZuiZhongKaoCeShi = 14,
+
         /// <summary>
         /// The live classes going on now, as the live-class requests name them (type 1, "直播中课程");
         /// shares its value with <see cref="XiangMu"/>.

@@ -155,7 +155,7 @@ namespace Scripts.Hotfix
 
         private async FSTask GetMtWorkShowData()
         {
-            appProxy.myWorksShowExamDataDict = await appProxy.GetExtensionHomework(mPaperData.unitItemMorton.unitId, mPaperData.unitItemMorton.classId, mPaperData.unitItemMorton.categoryId, mPaperData.unitItemMorton.subjectId);
+            appProxy.myWorksShowExamDataDict = await appProxy.GetMyWorksNoForClass(mPaperData.unitItemMorton.unitId, mPaperData.unitItemMorton.classId, mPaperData.unitItemMorton.categoryId, mPaperData.unitItemMorton.subjectId);
         }
 
         private void SendArrangementBegin()

@@ -381,7 +381,7 @@ namespace Scripts.Hotfix
                 return;
             }
             HotLog.LogTrack(TAG, $"Begin JoinBroadcastRoom classId:{classId}, unitId:{unitId}");
-            var roomId = await _appProxy.GetIMBroadcastRoomID(classId, unitId);
+            var roomId = await _appProxy.GetClassRoomId(classId, unitId);
             if (!string.IsNullOrEmpty(roomId))
             {
                 JSWebAPI.Instance.JoinRCRoom(roomId);
@@ -2064,7 +2064,7 @@ namespace Scripts.Hotfix
                 var aiStartMsg = GetLastAIStartMessage();
                 if (aiStartMsg != null)
                 {
-                    await _appProxy.SendAIStartMessage(aiStartMsg, false);
+                    await _appProxy.SendStartAIMessage(aiStartMsg, false);
                 }
             }
             

@@ -771,7 +771,7 @@ namespace Scripts.Hotfix
                 if (IMHelper.Instance.isOperatorLocked)
                     return;
                 IMHelper.Instance.isOperatorLocked = true;
-                await _appProxy.SendAIStartMessage(msg, true);
+                await _appProxy.SendStartAIMessage(msg, true);
                 // The prompt message is removed after the server call, and a local reply is added
                 // in its place.
                 IMHelper.Instance.RemoveMsgById(msg.msgId);
@@ -785,7 +785,7 @@ namespace Scripts.Hotfix
                 if (IMHelper.Instance.isOperatorLocked)
                     return;
                 IMHelper.Instance.isOperatorLocked = true;
-                await _appProxy.SendAIStartMessage(msg, false);
+                await _appProxy.SendStartAIMessage(msg, false);
                 IMHelper.Instance.RemoveMsgById(msg.msgId);
                 IMHelper.Instance.AddAIStartTempleAnswerMsg("告诉我你遇到的问题吧~");
                 UpdateMsgListView();

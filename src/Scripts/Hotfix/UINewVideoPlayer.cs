@@ -25,6 +25,20 @@ namespace Scripts.Hotfix
         private const int StateFinished = 3;
         private const int StateError = 4;
 
+        /// <summary>
+        /// Pages of the player's "state" controller, for views that read it. BUFFERING has no page
+        /// of its own (waiting shows over the playing page), so the controller never holds it.
+        /// </summary>
+        public enum State
+        {
+            PLAYING = StateNormal,
+            PAUSED = StatePause,
+            ENDED = StateEnd,
+            FINISHED = StateFinished,
+            ERROR = StateError,
+            BUFFERING = 5,
+        }
+
         private static UINewVideoPlayer _ins;
         public static UINewVideoPlayer Current
         {
