@@ -12,7 +12,7 @@ namespace Scripts.Hotfix
     /// <summary>
     /// python和移动代码通用的标题栏
     /// </summary>
-    public class CodeCommonTitleBar : ScratchMortonViewController,ICodeIdeViewController
+    public partial class CodeCommonTitleBar : ScratchMortonViewController,ICodeIdeViewController
     {
         protected GComponent fak;
         protected GComponent _titleBar;
