@@ -110,6 +110,16 @@ namespace VeryFS.Framework.Runtime
             return !string.IsNullOrEmpty(hashName) && File.Exists(PersistentDataPath + BundlesPathRelative + hashName);
         }
 
+        /// <summary>The size in bytes of the downloaded file named <paramref name="hashName"/>, or 0 when there is none.</summary>
+        public static long GetResourceSize(string hashName)
+        {
+            if (!IsResourceExist(hashName))
+            {
+                return 0;
+            }
+            return new FileInfo(PersistentDataPath + BundlesPathRelative + hashName).Length;
+        }
+
         /// <summary>Writes a file, making its folder first.</summary>
         public static void WriteAllBytes(string path, byte[] bytes)
         {
