@@ -13,7 +13,6 @@ namespace Scripts.Hotfix
     using PureMVC.Patterns;
     using Scripts.Brush.Player.Third;
     using Scripts.Hotfix;
-    using Scripts.Hotfix.Morton;
     using Scripts.Hotfix.Proxies;
     using SensorsAnalytics;
     using Spine.Unity;
