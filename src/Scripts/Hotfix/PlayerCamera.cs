@@ -31,6 +31,8 @@ namespace Scripts.Hotfix
         public enum CameraSate
         {
             Greet, MakeFace, FullBody, Personal, CenterHalfBody, UnitFinish,
+            /// <summary>Close-up for photos; framed as the full-body view (the default anchor).</summary>
+            Portrait,
         }
         /// <summary>
         /// 显示 隐藏相机
