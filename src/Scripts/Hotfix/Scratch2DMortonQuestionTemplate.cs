@@ -2,13 +2,9 @@ namespace Scripts.Hotfix
 {
     using System;
     using System.Collections.Generic;
-    using AirTest;
-    using AppConfigNS;
     using LitJson;
     using Newtonsoft.Json;
-    using Dravilix.Morton3D.Editor;
     using Dravilix.Morton3D.Player;
-    using Dravilix.Morton3D.Player.Character;
     using Dravilix.Morton3D.Player.Config;
     using Question = Dravilix.Morton3D.Player.Question;
     using Dravilix.Morton3D.Runtime;
@@ -16,7 +12,6 @@ namespace Scripts.Hotfix
     using ScratchIDE.Proxy;
     using Scripts.Application;
     using Scripts.Hotfix.Proxies;
-    using Scripts.ScratchMorton;
     using UnityEngine;
     using VeryFS.Framework.App;
     using VeryFS.Framework.Runtime;
@@ -586,9 +581,9 @@ namespace Scripts.Hotfix
                 var result = await WebAPI.Instance.GenTestToken();
                 // The login only happens when a test token came back. The board options are
                 // fetched either way.
-                if (!string.IsNullOrEmpty(result.testToken))
+                if (!string.IsNullOrEmpty(result.Item2))
                 {
-                    _appProxy.DoAccessLogin(result.userId, result.testToken, false);
+                    _appProxy.DoAccessLogin(result.Item1, result.Item2, false);
                 }
                 await _appProxy.FetchAllWifiBoardDropdownOptions();
             }
