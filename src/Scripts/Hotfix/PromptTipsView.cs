@@ -67,10 +67,19 @@ namespace Scripts.Hotfix
         /// children; a missing one throws here.
         /// </summary>
         public PromptTipsView(GComponent view, System.Action<bool> clickCallback)
+            : this(view, view.GetChild("video_tips_list").asList, clickCallback)
+        {
+        }
+
+        /// <summary>
+        /// As above, for layouts whose video tips list lies outside the tips view: the view must
+        /// contain "tipList", "height" and "winAnchor".
+        /// </summary>
+        protected PromptTipsView(GComponent view, GList videoTipsList, System.Action<bool> clickCallback)
         {
             this._viewCom = view;
             this._tipsList = view.GetChild("tipList").asList;
-            this._videoTipsList = view.GetChild("video_tips_list").asList;
+            this._videoTipsList = videoTipsList;
             if(UIModule.IsSubWindowMode)
             {
                 // In sub-window mode the height cap is fixed at 556 - 140 = 416 instead of being
