@@ -288,7 +288,7 @@ namespace Scripts.Hotfix
             // and the commit returns early.
             TryCommitCurrentQuestionAnswer(QueryCachedCommitAnswerParamBuilder(false));
             var useId = UserInfo.Current.Meta.UserId;
-            if (AutoSaveHelper.NeedSaveCode(useId, _cppCodeCommonInfo.ProjectUrl, cppCommonInfo.ideType))
+            if (AutoSaveHelper.NeedSaveCode(useId, _cppCodeCommonInfo.projectUrl, cppCommonInfo.ideType))
             {
                 if (_cppCodeCommonInfo.isFreeCreation)
                 {

@@ -59,6 +59,55 @@ namespace Scripts.Hotfix
         public string frontCodePattern = string.Empty;
         public bool isFromGreoSave;
         public int courseId;
+        public int chapterId;
+
+        // Judging settings of the question, sent with every OJ run.
+        public string stdin = string.Empty;
+        public int judgeQuestionType;
+        public string CaseId = string.Empty;
+        public bool hasPicture;
+        public int gradingId;
+        /// <summary>OJ limits of the question (language, time limit); null when the question sets none.</summary>
+        public CPPConfigInfo configInfo;
+
+        // State of the question's code and its run.
+        public string[] codes;
+        public string projectDataCode;
+        public string endCodePattern = string.Empty;
+        public int homeworkMaxSolutionCodeRow = -1;
+        public bool isPlayed;
+        public bool isRunInnerInit;
+        public bool isScreenShotOpen;
+        public bool isUseBlockMode;
+        /// <summary>Placeholder name to text, handed to the page with the code.</summary>
+        public Dictionary<string, string> placeholderMap = new Dictionary<string, string>();
+        /// <summary>Grammar level name to whether it pauses the run.</summary>
+        public Dictionary<string, bool> syntaxLevelPauseMap = new Dictionary<string, bool>();
+        /// <summary>The report of an earlier submit, as JSON; empty when there is none.</summary>
+        public string OldReport = string.Empty;
+
+        // Upload addresses of the files a run produces.
+        public string userCourseUrl = string.Empty;
+        public string webTempSendFileUrl = string.Empty;
+        public string videoTempSendFileUrl = string.Empty;
+        public string audioTempSendFileUrl = string.Empty;
+        public string jsonTempSendUrl = string.Empty;
+
+        /// <summary>The saved project bytes of the question, null when nothing was saved.</summary>
+        public byte[] projectData;
+
+        /// <summary>Called after a study report was submitted.</summary>
+        public Action OnReportSubmit;
+
+        public byte[] GetProjectData()
+        {
+            return projectData;
+        }
+
+        public void ReportSubmitCallback()
+        {
+            OnReportSubmit?.Invoke();
+        }
 
         /// <summary>
         /// JS-to-Scratch mode needs the PtoS IDE type and a set sb3 address.
