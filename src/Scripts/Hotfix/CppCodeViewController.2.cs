@@ -795,7 +795,7 @@ namespace Scripts.Hotfix
             browser.RegisterFunction("window.ResetOutput",
                 args =>
                 {
-                    ResetOutput();
+                    ClearConsole();
                 });
             browser.RegisterFunction("window.WaitInput",
                 args =>

@@ -144,5 +144,18 @@ namespace Scripts.Hotfix
         }
 
         #endregion
+
+        #region Rule and focus
+
+        /// <summary>The rule proxy, or null while none is registered.</summary>
+        private RuleProxy _rule => Facade.RetrieveProxy("RuleProxy") as RuleProxy;
+
+        /// <summary>Tells the rest of the screen that the editor gained or lost focus.</summary>
+        private void TriggerOnIdeFocus()
+        {
+            Facade.SendNotification(isIdeFocus ? "EVT_PYTHON_IDE_FOCUS" : "EVT_PYTHON_IDE_NO_FOCUS", null, null);
+        }
+
+        #endregion
     }
 }

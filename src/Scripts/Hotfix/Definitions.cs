@@ -98,6 +98,12 @@ namespace Scripts.Hotfix
         AIDog = 6,
         Avatar = 7,
         HardwareDownload = 8,
+        // The software-project, input and FPGA IDEs named by the C++ screen; their server numbers
+        // are not known here, so they follow in this order.
+        SOFT = 9,
+        SOFT_PRO = 10,
+        INPUT = 11,
+        PythonFPGAFor510 = 12,
     }
 
     /// <summary>
