@@ -19,6 +19,7 @@ using System.IO;
 using ZXing.QrCode;
 using static UnityEngine.UI.GridLayoutGroup;
 using Scripts;
+using Scripts.Hotfix.Proxies;
 using System.IO.Compression;
 
 namespace Scripts.Hotfix

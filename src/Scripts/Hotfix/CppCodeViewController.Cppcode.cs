@@ -4,6 +4,7 @@ using System.IO;
 using System.Text;
 using FairyGUI;
 using UnityEngine;
+using Scripts.Hotfix.Proxies;
 using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix
@@ -156,6 +157,12 @@ namespace Scripts.Hotfix
             Facade.SendNotification(isIdeFocus ? "EVT_PYTHON_IDE_FOCUS" : "EVT_PYTHON_IDE_NO_FOCUS", null, null);
         }
 
+
+        /// <summary>The learning proxy of the current course.</summary>
+        private MortonLearningProxy learningProxy => _courseProxy?.LearningProxy;
+
+        /// <summary>The finish panel of the screen; null until one is attached.</summary>
+        private GameFinishViewController gameFinishViewController;
         #endregion
     }
 }
