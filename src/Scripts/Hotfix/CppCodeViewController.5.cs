@@ -711,74 +711,74 @@ namespace Scripts.Hotfix
             {
                 CreateMessageBox();
             }
-            msgbox.reload.visible = true;
+            msgbox.GetChild("reload").visible = true;
             if (_isHomework || _isEditHomework)
             {
-                msgbox.saveQuit.visible = true;
-                msgbox.saveQuit2.visible = true;
-                msgbox.save.visible = false;
-                msgbox.checkTitle.visible = false;
+                msgbox.GetChild("saveQuit").visible = true;
+                msgbox.GetChild("saveQuit2").visible = true;
+                msgbox.GetChild("save").visible = false;
+                msgbox.GetChild("checkTitle").visible = false;
             }
             else
             {
-                msgbox.save.visible = true;
-                msgbox.save.onClick.Set(OnClickSave);
-                msgbox.saveQuit.visible = false;
-                msgbox.saveQuit2.visible = false;
-                msgbox.checkTitle.visible = false;
+                msgbox.GetChild("save").visible = true;
+                msgbox.GetChild("save").onClick.Set(OnClickSave);
+                msgbox.GetChild("saveQuit").visible = false;
+                msgbox.GetChild("saveQuit2").visible = false;
+                msgbox.GetChild("checkTitle").visible = false;
             }
 
-            msgbox.competitiveContent.visible = false;
-            msgbox.quit.onClick.Set(() =>
+            msgbox.GetChild("competitiveContent").visible = false;
+            msgbox.GetChild("quit").onClick.Set(() =>
             {
                 DoQuitIDE();
             });
-            msgbox.continueEdit.visible = false;
-            msgbox.continueEdit.onClick.Set(() =>
+            msgbox.GetChild("continueEdit").visible = false;
+            msgbox.GetChild("continueEdit").onClick.Set(() =>
             {
                 msgbox.visible = false;
             });
-            msgbox.reload.onClick.Set(() =>
+            msgbox.GetChild("reload").onClick.Set(() =>
             {
                 msgbox.visible = false;
                 OnClickReload();
             });
-            msgbox.commit.onClick.Set(() =>
+            msgbox.GetChild("commit").onClick.Set(() =>
             {
                 msgbox.visible = false;
                 IL2Log.LogWarning("commit");
                 OnClickSubmit();
             });
-            if (msgbox.commitDone != null)
+            if (msgbox.GetChild("commitDone") != null)
             {
-                msgbox.commitDone.visible = false;
-                msgbox.commitDone.onClick.Set(() =>
+                msgbox.GetChild("commitDone").visible = false;
+                msgbox.GetChild("commitDone").onClick.Set(() =>
                 {
                     msgbox.visible = false;
                 });
             }
-            msgbox.msgTitle.visible = true;
-            if (!string.IsNullOrEmpty(msgbox.title2.text))
+            msgbox.GetChild("msgTitle").visible = true;
+            if (!string.IsNullOrEmpty(msgbox.GetChild("title2").text))
             {
-                msgbox.title2.visible = true;
-                msgbox.msgTitle.visible = true;
+                msgbox.GetChild("title2").visible = true;
+                msgbox.GetChild("msgTitle").visible = true;
 
                 if (_isHomework || _isEditHomework)
                 {
-                    msgbox.saveQuit.visible = false;
-                    msgbox.saveQuit2.visible = true;
+                    msgbox.GetChild("saveQuit").visible = false;
+                    msgbox.GetChild("saveQuit2").visible = true;
                 }
             }
             else
             {
-                msgbox.title2.visible = false;
+                msgbox.GetChild("title2").visible = false;
             }
             if (_isHomework && string.IsNullOrEmpty(_curCourseUnit.serialNumberContent))
             {
-                msgbox.title2.text = "0";
+                msgbox.GetChild("title2").text = "0";
             }
             msgbox.visible = true;
-            msgbox.loadingIcon.visible = false;
+            msgbox.GetChild("loadingIcon").visible = false;
             return FSTask.Empty;
         }
 

@@ -273,7 +273,7 @@ namespace Scripts.Hotfix
             else
             {
                 // The window is removed from its parent before the close animation starts.
-                windowedStage.RemoveSelfFromParent();
+                windowedStage.RemoveFromParent();
                 await ChangeScratchStatus(isOpen);
             }
         }
