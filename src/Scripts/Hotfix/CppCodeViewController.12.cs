@@ -258,7 +258,7 @@ namespace Scripts.Hotfix
             }
         }
         
-        protected override async FSTask OnToastRunCode()
+        protected async FSTask OnToastRunCode()
         {
             // The homework check must pass before anything is submitted or saved.
             SendSubmitEmptyHomework();

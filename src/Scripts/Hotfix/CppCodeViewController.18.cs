@@ -162,7 +162,7 @@ namespace Scripts.Hotfix
                     for (int i = 0; i < tempGrammarJSNoticdeDictKeys.Length; i++)
                     {
                         string key = tempGrammarJSNoticdeDictKeys[i];
-                        string verifyValue = await GetVerifyValue(_ideBrowser, "(\"noticeDict\",\"" + key + "\")",
+                        string verifyValue = await GetJsValue(_ideBrowser, "(\"noticeDict\",\"" + key + "\")",
                             key);
                         if (!String.IsNullOrEmpty(verifyValue))
                         {
@@ -178,7 +178,7 @@ namespace Scripts.Hotfix
                     // grammar JSON data was parsed.
                     if (_cppCodeCommonInfo.grammarJsonData == null)
                     {
-                        string frontEndCode = await GetVerifyValue(_ideBrowser, "(\"front_end_code\")",
+                        string frontEndCode = await GetJsValue(_ideBrowser, "(\"front_end_code\")",
                             "front_end_code");
                         // This defaults to three empty strings, so a missing value clears front,
                         // end and indent code.
@@ -194,7 +194,7 @@ namespace Scripts.Hotfix
                         if (tempFrontRears.Length >= 2) endCode = tempFrontRears[1];
                         if (tempFrontRears.Length >= 3) studentCodeRetract = tempFrontRears[2];
                         //服务器连接
-                        string serverContactCode = await GetVerifyValue(_ideBrowser, "(\"server_contact_code\")",
+                        string serverContactCode = await GetJsValue(_ideBrowser, "(\"server_contact_code\")",
                             "server_contact_code");
                         if (!String.IsNullOrEmpty(serverContactCode))
                         {

@@ -163,6 +163,9 @@ namespace Scripts.Hotfix
 
         /// <summary>The finish panel of the screen; null until one is attached.</summary>
         private GameFinishViewController gameFinishViewController;
+
+        /// <summary>The standard (non-OJ) terminal of the screen: the terminal view itself.</summary>
+        private GComponent _standardTerminalCom => _terminalView;
         #endregion
     }
 }
