@@ -345,7 +345,7 @@ namespace Scripts.Hotfix
         /// </summary>
         private async FSTask OjQueueTimeReportTask(bool isOpen)
         {
-            GComponent ojQueueCom = this._standardTerminalCom.GetChild("put_queue").AsCom;
+            GComponent ojQueueCom = this._standardTerminalCom.GetChild("put_queue").asCom;
             GObject ojAlert = ojQueueCom.GetChild("alert");
             int time = 0;
             while (ojQueueCom.visible && isOpen && ojAlert.visible)

@@ -582,7 +582,7 @@ namespace Scripts.Hotfix
         {
             // Builds on the cached builder. The project URL is set only when a draft URL exists.
             AnswerBuildParam.Builder asb = QueryCachedCommitAnswerParamBuilder(true); 
-            asb.SetSaveType((int)AnswerSaveTypeEnum.Normal);  
+            asb.SetSaveType((int)EventBuilder.SaveType.Save);  
             asb.SetCommitEventType(eventType);
             if (!string.IsNullOrEmpty( _cppCodeCommonInfo.draftUrl)) {
                 asb.SetProjectUrl(_cppCodeCommonInfo.draftUrl);
@@ -629,7 +629,7 @@ namespace Scripts.Hotfix
             asb.SetProjectUrl(uploadUrlTask.Result).SetCaptureUrl(captureUrl)
             //软件工程文件赋值到答案中
                 .SetEditableData(saveSoftProjectStr, _cppCodeCommonInfo.projectExtendJsonMD5, null)
-                .SetSaveType((int)AnswerSaveTypeEnum.Capture)
+                .SetSaveType((int)EventBuilder.SaveType.Snapshot)
                 .SetRunTimes(this.runClickTimes)  // 设置运行次数
                 .SetIsRight((int)AnswerIsRightEnum.passing)
                 .SetCommitEventType(EventBuilder.EventType.None);
