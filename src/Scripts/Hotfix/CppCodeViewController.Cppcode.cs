@@ -166,6 +166,18 @@ namespace Scripts.Hotfix
 
         /// <summary>The standard (non-OJ) terminal of the screen: the terminal view itself.</summary>
         private GComponent _standardTerminalCom => _terminalView;
+
+        /// <summary>The code to save: what the editor holds now.</summary>
+        private async FSTask<string> GetSaveCode()
+        {
+            return await GetEditorString();
+        }
+
+        /// <summary>The language this screen edits.</summary>
+        private string GetCodeLang()
+        {
+            return "cpp";
+        }
         #endregion
     }
 }
