@@ -199,11 +199,11 @@ namespace Scripts.Hotfix
                 // unavailable.
                 if (ruleProxy == null || !ruleProxy.IsLoaded) break;
 
-                var cur = EventManager.Get(RuleConstants.EventIdClientH5Duration);
+                var cur = EventManager.Get(RuleVarType.H5_DURATION);
                 // Same step rule as the other tickers: a non-numeric value restarts at 0,
                 // otherwise it grows by one.
                 var val = int.TryParse(cur, out var c) ? c + 1 : 0;
-                EventManager.FireEvent(RuleConstants.EventIdClientH5Duration, val.ToString());
+                EventManager.FireEvent(RuleVarType.H5_DURATION, val.ToString());
             }
         }
 
@@ -359,7 +359,7 @@ namespace Scripts.Hotfix
 
             CallJsCode("InitCode", new Dictionary<string, object> {
                 { "codeType", 1 },
-                { "userId", CttActivityRuntime.API.UserId.ToString() },
+                { "userId", _appProxy.UserId.ToString() },
                 { "frontCode", frontCode },
                 { "endCode", endCode },
                 { "studentCode", codes },
@@ -474,7 +474,7 @@ namespace Scripts.Hotfix
                 // is refreshed from the stored count.
                 if (wrongTimes != 0)
                 {
-                    EventManager.FireEvent(RuleConstants.EventIdClientH5Duration, "0");
+                    EventManager.FireEvent(RuleVarType.H5_DURATION, "0");
                     SetH5BtnVisibleByCodeErrorTimes(wrongTimes);
                 }
                 EventManager.FireEvent("code.errorCount", wrongTimes.ToString());
@@ -495,7 +495,7 @@ namespace Scripts.Hotfix
             {
                 // Default save path per chapter, question and user, for example
                 // "cpp_3_12_1001.data" under the persistent data folder.
-                var user_path = $"{UnityEngine.Application.persistentDataPath}/cpp_{_courseProxy.CurChapterId}_{_courseProxy.CurQuestion.id}_{CttActivityRuntime.API.UserId}.data";
+                var user_path = $"{UnityEngine.Application.persistentDataPath}/cpp_{_courseProxy.CurChapterId}_{_courseProxy.CurQuestion.id}_{_appProxy.UserId}.data";
                 bytesData = ExtendIO.ReadBytes(filePath == string.Empty ? user_path : filePath);
             }
 
@@ -611,7 +611,7 @@ namespace Scripts.Hotfix
                     CallJsCode("InitCode", new Dictionary<string, object> {
                         { "codeType", 2},
                         { "isNew", flag},
-                        { "userId", CttActivityRuntime.API.UserId.ToString()},
+                        { "userId", _appProxy.UserId.ToString()},
                         { "printTestResult", "F" },
                         {"totalLine", _cppCodeCommonInfo.maxSolutionCodeRow },
                         { "tutorialIndex", 0 },
@@ -659,7 +659,7 @@ namespace Scripts.Hotfix
 
                 CallJsCode("InitCode", new Dictionary<string, object> {
                     { "codeType", 1 },
-                    { "userId", CttActivityRuntime.API.UserId.ToString() },
+                    { "userId", _appProxy.UserId.ToString() },
                     { "frontCode", frontCode },
                     { "endCode", endCode },
                     { "studentCode", codes },
