@@ -581,7 +581,7 @@ namespace Scripts.Hotfix
                 OnCodeRunStart();
                 SetIdeFocused(false);
                 SetEnableStageInput();
-                Hotfix.Facade.SendNotificationImmediately(NotificationEnum.EVT_PYTHON_SOFT_START_RUN);
+                Facade.SendNotificationImmediately(NotificationEnum.EVT_PYTHON_SOFT_START_RUN);
                 
                 string type = "";
                 string jsCode = string.Empty;

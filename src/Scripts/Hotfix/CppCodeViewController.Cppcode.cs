@@ -178,6 +178,12 @@ namespace Scripts.Hotfix
         {
             return "cpp";
         }
+
+        /// <summary>Waits until the block IDE reports ready, at most as long as a JS file may take to set.</summary>
+        private async FSTask CheckReady()
+        {
+            await WaitUtilOrTimeOut(() => scratchIdeIsReady, JS_FILE_SET_TIMEOUT);
+        }
         #endregion
     }
 }
