@@ -184,6 +184,9 @@ namespace Scripts.Hotfix
         {
             await WaitUtilOrTimeOut(() => scratchIdeIsReady, JS_FILE_SET_TIMEOUT);
         }
+
+        /// <summary>Whether the open file's code has changes not yet cached; nothing marks it saved yet, so every cache call runs.</summary>
+        private eCodeState _nChangeCodeState = eCodeState.changed;
         #endregion
     }
 }
