@@ -187,6 +187,13 @@ namespace Scripts.Hotfix
 
         /// <summary>Whether the open file's code has changes not yet cached; nothing marks it saved yet, so every cache call runs.</summary>
         private eCodeState _nChangeCodeState = eCodeState.changed;
+
+        /// <summary>The app-wide commit-limit flag, kept on AppProxy.</summary>
+        private bool IsLimitCommitJudged
+        {
+            get => _appProxy.IsLimitCommitJudged;
+            set => _appProxy.IsLimitCommitJudged = value;
+        }
         #endregion
     }
 }
