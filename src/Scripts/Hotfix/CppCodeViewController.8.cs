@@ -783,7 +783,7 @@ namespace Scripts.Hotfix
             {
                 // When data arrives, the report is saved before the data is parsed, using the
                 // previous student code and -1 as its line count.
-                _cppCommonInfo.projectDataCode = studentCodeRetract;
+                _cppCodeCommonInfo.projectDataCode = studentCodeRetract;
                 _courseProxy.LearningProxy.SaveReport(-1);
                 _ = GetUploadFileAndDeleteFile(localPath);
             }

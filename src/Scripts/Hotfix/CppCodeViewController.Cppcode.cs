@@ -194,6 +194,18 @@ namespace Scripts.Hotfix
             get => _appProxy.IsLimitCommitJudged;
             set => _appProxy.IsLimitCommitJudged = value;
         }
+
+        /// <summary>
+        /// Calls a page function with one object argument: the dictionary, written as JSON (which
+        /// is a JS object literal), in both the IDE and the H5 page.
+        /// </summary>
+        public void CallJsCode(string funcName, Dictionary<string, object> args, bool enableLog = true)
+        {
+            var json = Newtonsoft.Json.JsonConvert.SerializeObject(args ?? new Dictionary<string, object>());
+            var call = funcName + "(" + json + ")";
+            _ideBrowser?.EvaluateJavaScript(call, data => { if (enableLog) IL2Log.Log(funcName + "-----IDE-----" + json, TAG); });
+            _webH5Browser?.EvaluateJavaScript(call, data => { if (enableLog) IL2Log.Log("-----webH5-----" + json, TAG); });
+        }
         #endregion
     }
 }
