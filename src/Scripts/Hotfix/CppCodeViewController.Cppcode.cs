@@ -206,6 +206,23 @@ namespace Scripts.Hotfix
             _ideBrowser?.EvaluateJavaScript(call, data => { if (enableLog) IL2Log.Log(funcName + "-----IDE-----" + json, TAG); });
             _webH5Browser?.EvaluateJavaScript(call, data => { if (enableLog) IL2Log.Log("-----webH5-----" + json, TAG); });
         }
+
+        /// <summary>
+        /// Calls a page function of the IDE with one string argument and hands back what the page
+        /// returns; null when there is no IDE page.
+        /// </summary>
+        private FSTask<string> CallJsCodeWithResultAsync(string funcName, string value)
+        {
+            var source = new FSTaskCompletionSource<string>();
+            if (_ideBrowser == null)
+            {
+                source.SetResult(null);
+                return source.Task;
+            }
+            var literal = Newtonsoft.Json.JsonConvert.SerializeObject(value ?? string.Empty);
+            _ideBrowser.EvaluateJavaScript(funcName + "(" + literal + ")", data => source.TrySetResult(data));
+            return source.Task;
+        }
         #endregion
     }
 }
