@@ -287,7 +287,7 @@ namespace Scripts.Hotfix
             // Passes false so no new builder is created here; with nothing cached this gets null
             // and the commit returns early.
             TryCommitCurrentQuestionAnswer(QueryCachedCommitAnswerParamBuilder(false));
-            var useId = UserInfo.Current.Meta.UserId;
+            var useId = _appProxy.UserId;
             if (AutoSaveHelper.NeedSaveCode(useId, _cppCodeCommonInfo.projectUrl, cppCommonInfo.ideType))
             {
                 if (_cppCodeCommonInfo.isFreeCreation)
