@@ -98,12 +98,14 @@ namespace Scripts.Hotfix
         AIDog = 6,
         Avatar = 7,
         HardwareDownload = 8,
+        /// <summary>A task lesson (the next number; the server's value is not known here).</summary>
+        TASK = 9,
         // The software-project, input and FPGA IDEs named by the C++ screen; their server numbers
         // are not known here, so they follow in this order.
-        SOFT = 9,
-        SOFT_PRO = 10,
-        INPUT = 11,
-        PythonFPGAFor510 = 12,
+        SOFT = 10,
+        SOFT_PRO = 11,
+        INPUT = 12,
+        PythonFPGAFor510 = 13,
     }
 
     /// <summary>
@@ -510,6 +512,13 @@ namespace Scripts.Hotfix
         XiaoZao = 8,
         DaBan = 9,
         JianMianHui = 10,
+
+        // The next four are the live entry's lesson kinds (reading, contest, Q&A, final test).
+        // The server's numbers are not known here; they follow on after JianMianHui.
+        YueDuKeZhong = 11,
+        BiSai = 12,
+        WenDaKeZhong = 13,
+        ZuiZhongKaoCeShi = 14,
 
         /// <summary>
         /// The live classes going on now, as the live-class requests name them (type 1, "直播中课程");
