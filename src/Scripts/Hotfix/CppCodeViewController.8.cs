@@ -19,6 +19,7 @@ using System.IO;
 using ZXing.QrCode;
 using static UnityEngine.UI.GridLayoutGroup;
 using Scripts;
+using Scripts.Hotfix.Proxies;
 using System.IO.Compression;
 
 namespace Scripts.Hotfix
@@ -198,11 +199,11 @@ namespace Scripts.Hotfix
                 // unavailable.
                 if (ruleProxy == null || !ruleProxy.IsLoaded) break;
 
-                var cur = EventManager.Get(RuleConstants.EventIdClientH5Duration);
+                var cur = EventManager.Get(RuleVarType.H5_DURATION);
                 // Same step rule as the other tickers: a non-numeric value restarts at 0,
                 // otherwise it grows by one.
                 var val = int.TryParse(cur, out var c) ? c + 1 : 0;
-                EventManager.FireEvent(RuleConstants.EventIdClientH5Duration, val.ToString());
+                EventManager.FireEvent(RuleVarType.H5_DURATION, val.ToString());
             }
         }
 
@@ -272,7 +273,7 @@ namespace Scripts.Hotfix
             else
             {
                 // The window is removed from its parent before the close animation starts.
-                windowedStage.RemoveSelfFromParent();
+                windowedStage.RemoveFromParent();
                 await ChangeScratchStatus(isOpen);
             }
         }
@@ -358,7 +359,7 @@ namespace Scripts.Hotfix
 
             CallJsCode("InitCode", new Dictionary<string, object> {
                 { "codeType", 1 },
-                { "userId", CttActivityRuntime.API.UserId.ToString() },
+                { "userId", _appProxy.UserId.ToString() },
                 { "frontCode", frontCode },
                 { "endCode", endCode },
                 { "studentCode", codes },
@@ -473,7 +474,7 @@ namespace Scripts.Hotfix
                 // is refreshed from the stored count.
                 if (wrongTimes != 0)
                 {
-                    EventManager.FireEvent(RuleConstants.EventIdClientH5Duration, "0");
+                    EventManager.FireEvent(RuleVarType.H5_DURATION, "0");
                     SetH5BtnVisibleByCodeErrorTimes(wrongTimes);
                 }
                 EventManager.FireEvent("code.errorCount", wrongTimes.ToString());
@@ -494,7 +495,7 @@ namespace Scripts.Hotfix
             {
                 // Default save path per chapter, question and user, for example
                 // "cpp_3_12_1001.data" under the persistent data folder.
-                var user_path = $"{UnityEngine.Application.persistentDataPath}/cpp_{_courseProxy.CurChapterId}_{_courseProxy.CurQuestion.id}_{CttActivityRuntime.API.UserId}.data";
+                var user_path = $"{UnityEngine.Application.persistentDataPath}/cpp_{_courseProxy.CurChapterId}_{_courseProxy.CurQuestion.id}_{_appProxy.UserId}.data";
                 bytesData = ExtendIO.ReadBytes(filePath == string.Empty ? user_path : filePath);
             }
 
@@ -610,7 +611,7 @@ namespace Scripts.Hotfix
                     CallJsCode("InitCode", new Dictionary<string, object> {
                         { "codeType", 2},
                         { "isNew", flag},
-                        { "userId", CttActivityRuntime.API.UserId.ToString()},
+                        { "userId", _appProxy.UserId.ToString()},
                         { "printTestResult", "F" },
                         {"totalLine", _cppCodeCommonInfo.maxSolutionCodeRow },
                         { "tutorialIndex", 0 },
@@ -658,7 +659,7 @@ namespace Scripts.Hotfix
 
                 CallJsCode("InitCode", new Dictionary<string, object> {
                     { "codeType", 1 },
-                    { "userId", CttActivityRuntime.API.UserId.ToString() },
+                    { "userId", _appProxy.UserId.ToString() },
                     { "frontCode", frontCode },
                     { "endCode", endCode },
                     { "studentCode", codes },
@@ -782,7 +783,7 @@ namespace Scripts.Hotfix
             {
                 // When data arrives, the report is saved before the data is parsed, using the
                 // previous student code and -1 as its line count.
-                _cppCommonInfo.projectDataCode = studentCodeRetract;
+                _cppCodeCommonInfo.projectDataCode = studentCodeRetract;
                 _courseProxy.LearningProxy.SaveReport(-1);
                 _ = GetUploadFileAndDeleteFile(localPath);
             }

@@ -100,6 +100,12 @@ namespace Scripts.Hotfix
         HardwareDownload = 8,
         /// <summary>A task lesson (the next number; the server's value is not known here).</summary>
         TASK = 9,
+        // The software-project, input and FPGA IDEs named by the C++ screen; their server numbers
+        // are not known here, so they follow in this order.
+        SOFT = 10,
+        SOFT_PRO = 11,
+        INPUT = 12,
+        PythonFPGAFor510 = 13,
     }
 
     /// <summary>
