@@ -300,8 +300,8 @@ namespace Scripts.Hotfix
                                            MsgType.kMsgTypeLoginRoom,
                                            cmd,
                                            "",
-                                           isForceStudy: false, 
-                                           isSmollClassInviteUplink: !isSpecialLeape);
+                                           _noWait: false,
+                                           withGroupId: !isSpecialLeape);
 
                 var param = _appProxy.BuildCommonTrackProperties();
                 param["live_id"] = LivePlayerManager.Instance.CurLiveClassInfo.liveId;
@@ -538,8 +538,8 @@ namespace Scripts.Hotfix
                                   MsgType.kMsgTypeRoomChattingMsg,
                                   cmd,
                                   chat.ToJson(),
-                                  isForceStudy: false, 
-                                  isSmollClassInviteUplink: true);
+                                  _noWait: false,
+                                  withGroupId: true);
 
                 var param = (VeryFacade.Instance.RetrieveProxy(AppProxy.Name) as AppProxy).BuildLiveTrackProperties();
                 param["message_type"] = "text";
@@ -638,8 +638,8 @@ namespace Scripts.Hotfix
                                        MsgType.kMsgTypeRoomChattingMsg,
                                        cmd,
                                        chat.ToJson(),
-                                       isForceStudy: false, 
-                                       isSmollClassInviteUplink: true);
+                                       _noWait: false,
+                                       withGroupId: true);
 
             var param = (VeryFacade.Instance.RetrieveProxy(AppProxy.Name) as AppProxy).BuildLiveTrackProperties();
             param["message_type"] = "image";
