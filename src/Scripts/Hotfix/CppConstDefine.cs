@@ -24,5 +24,8 @@ namespace Scripts.Hotfix
         public static readonly string DefaultSvgName = "default.svg";
         public static readonly string DefaultZipName = "default.zip";
 
+        /// <summary>The project server's address that project paths are appended to (the app's gateway).</summary>
+        public static string IP => Scripts.Application.Models.GlobalSettings.HttpGatewayUrl;
+
     }
 }

@@ -15,7 +15,7 @@ namespace Scripts.Hotfix
 
     public partial class CppHardwareViewController : ScratchMortonViewController
     {
-        public override async FSTask ViewProcess()
+        public async FSTask ViewProcess()
         {
             VeryFS.Framework.App.AppModule.onUpdate += OnUpdate;
             _appProxy.CodeIdeType = CodeIDEType.Python;

@@ -378,7 +378,7 @@ namespace Scripts.Hotfix
         /// Waits up to 5000 ms in 30 ms steps for the editor callback. When no callback arrives in
         /// time, the empty string is returned.
         /// </summary>
-        public override async FSTask<string> GetCodes()
+        public async FSTask<string> GetCodes()
         {
             string ret = "";
             bool flag = false;
