@@ -287,8 +287,8 @@ namespace Scripts.Hotfix
             // Passes false so no new builder is created here; with nothing cached this gets null
             // and the commit returns early.
             TryCommitCurrentQuestionAnswer(QueryCachedCommitAnswerParamBuilder(false));
-            var useId = UserInfo.Current.Meta.UserId;
-            if (AutoSaveHelper.NeedSaveCode(useId, _cppCodeCommonInfo.ProjectUrl, cppCommonInfo.ideType))
+            var useId = _appProxy.UserId;
+            if (AutoSaveHelper.NeedSaveCode(useId, _cppCodeCommonInfo.projectUrl, cppCommonInfo.ideType))
             {
                 if (_cppCodeCommonInfo.isFreeCreation)
                 {

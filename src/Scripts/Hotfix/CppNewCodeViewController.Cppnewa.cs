@@ -51,6 +51,9 @@ namespace Scripts.Hotfix
         /// <summary>The view root: the popup stack over this view.</summary>
         protected IdeViewRoot ViewRoot { get; } = new IdeViewRoot();
 
+        /// <summary>The IDE's shared services.</summary>
+        protected IdeWorld World => IdeWorld.Instance;
+
         /// <summary>Whether a live IM class is on.</summary>
         protected bool IsImLive { get; set; }
 
@@ -290,6 +293,18 @@ namespace Scripts.Hotfix
         private void TurtleDrawNotice(string message)
         {
             PrintToTerminal(message);
+        }
+
+        /// <summary>Calls the IDE page's function and hands its JSON answer on, read.</summary>
+        public void CallIDEJsWithCallBack<T>(string funcName, string value, Action<T> callback) where T : IL2JsonData
+        {
+            CallIDEJsWithCallBack(funcName, value, (string answer) => callback?.Invoke((T)IL2JsonData.Parse(answer)));
+        }
+
+        /// <summary>Goes on to the next task (the answer result window's next button).</summary>
+        private void OnClickNextTask()
+        {
+            FinishQuestion(FinishType.NextTask).Forget();
         }
 
         private string LocalizeString(string table, string key)
