@@ -19,7 +19,7 @@ namespace Scripts.Hotfix
         /// Sends the text to the browser editor and waits up to about 5 seconds for the page to
         /// answer; returns silently when there is no browser.
         /// </summary>
-        public override async FSTask SetEditorValue(string str)
+        public async FSTask SetEditorValue(string str)
         {
             if (_ideBrowser == null)
                 return;

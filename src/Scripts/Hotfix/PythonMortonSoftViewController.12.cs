@@ -119,7 +119,7 @@ namespace Scripts.Hotfix
             }
         }
 
-        public override async FSTask<bool> NewLoadWebView()
+        public async FSTask<bool> NewLoadWebView()
         {
             if (_ideBrowser == null)
             {

@@ -512,7 +512,7 @@ namespace Scripts.Hotfix
                 // browser and closing the window.
                 while (!isLoadWebBrowser && waitCount < 60)
                 {
-                    await Async.FSTask.Delay(500);
+                    await FSTask.Delay(500);
                     waitCount++;
                     if (waitCount >= 60)
                     {
@@ -604,7 +604,7 @@ namespace Scripts.Hotfix
             while (!isFinish && waitTime < 3000)
             {
                 waitTime += 200;
-                await Async.FSTask.Delay(200);
+                await FSTask.Delay(200);
             }
 
             if (waitTime >= 3000)
@@ -661,7 +661,7 @@ namespace Scripts.Hotfix
         {
             // The 2-second delay gives the editor page time to load before the data is pushed to
             // it.
-            await Async.FSTask.Delay(2000);
+            await FSTask.Delay(2000);
             if (!string.IsNullOrWhiteSpace(_pythonComminInfo.codeStrTemplates))
             {
                 string QuickListFio = Base64Decoder.Base64Encode(_pythonComminInfo.codeStrTemplates);

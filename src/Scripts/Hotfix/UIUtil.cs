@@ -24,6 +24,9 @@ namespace Scripts.Hotfix
 {
     public static class UIUtil
     {
+        /// <summary>Capture context label used by the code IDEs when they hide their web view for a capture.</summary>
+        public const string CaptureSource_Code = "Code";
+
         const float interval = 40f;
         const float speed = 100f;
 
