@@ -37,7 +37,7 @@ namespace Scripts.Hotfix
                 }
                 _webH5Browser = null;
             }
-            await CheckWebH5();
+            await CreateH5BrowserIfNeeded();
             CallJsCode("SetResourceDir", $"{workspace}/", true);
             NotifyJsWebPort();
             SetAssociateParam();
@@ -157,7 +157,7 @@ namespace Scripts.Hotfix
             bool isSuccess = false;
             CodeTimer.Start("CheckWebTurtle");
             // The turtle view is created before the IDE. If it fails, the IDE is never attempted.
-            isSuccess = await CheckWebTurtle();
+            isSuccess = await InitTurtleView();
             if (!isSuccess)
             {
                 Debug.LogError($"Python->CheckWebTurtle->失败");
@@ -166,7 +166,7 @@ namespace Scripts.Hotfix
             CodeTimer.Stop("CheckWebTurtle");
 
             CodeTimer.Start("222222222");
-            isSuccess = await CheckWebCodeIde();
+            isSuccess = await NewLoadWebView();
             if (!isSuccess)
             {
                 Debug.LogError($"Python->CheckWebCodeIde->失败");

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Scripts.Hotfix.Proxies;
+using UnityEngine;
 using VeryFS.Framework.Runtime;
 using VeryFS.Utilities.Async;
 
@@ -95,5 +97,170 @@ namespace Scripts.Hotfix
         {
             SetBrowserVisible(false);
         }
+
+        /// <summary>
+        /// The page URL for a browser being (re)created, built on the Python web server's current
+        /// port; states the Python screen does not create itself go to the mission helper.
+        /// </summary>
+        public string GetNewPortHttpURL(CreateWebBroswrState createWebComType, string defaultUrl)
+        {
+            switch (createWebComType)
+            {
+                case CreateWebBroswrState.IDE:
+                    PythonWebServer.ServerPath = "PythonWeb";
+                    return $"{PythonWebServer.GetHttpUrl()}ide.html";
+                case CreateWebBroswrState.PyTurtle:
+                    PythonWebServer.ServerPath = "PythonWeb";
+                    return $"{PythonWebServer.GetHttpUrl()}turtle.html";
+                case CreateWebBroswrState.H5:
+                    PythonWebServer.ServerPath = "PythonWeb";
+                    return $"{PythonWebServer.GetHttpUrl()}webview.html";
+            }
+            if (CodeCommonMission != null)
+            {
+                return CodeCommonMission.GetNewPortHttpURL(createWebComType, defaultUrl);
+            }
+            return defaultUrl;
+        }
+
+        /// <summary>
+        /// Defines window.SetIframeDomInfo in the page so it forwards its argument to __OnH5Msg
+        /// under the key 'SetIframeDomInfo' (automated UI tests read it).
+        /// </summary>
+        private void InitAirTestJavaScript(EmbeddedBrowser browser)
+        {
+            string js = @"window.SetIframeDomInfo=function(domInfo) {
+                var jsonData = {
+                    key : 'SetIframeDomInfo',
+                    value : domInfo
+                };
+                __OnH5Msg(jsonData);
+            };";
+            if (browser == null)
+            {
+                return;
+            }
+            browser.EvaluateJavaScript(js, null, true);
+        }
+
+        /// <summary>
+        /// Saves the homework: the project (zip for Skulpt, else the .py text) goes to the server,
+        /// the last capture too when there is one, and the answer is committed as a homework save
+        /// (save type 4, not judged: isRight 2) with the given event type.
+        /// </summary>
+        private async void SaveHomeworkByType(Dravilix.Morton3D.Player.EventBuilder.EventType eType, bool force = false)
+        {
+            CourseProxy.Start_SW();
+            try
+            {
+                var url = await UploadFileToServer(Guid.NewGuid().ToString("N"));
+                string captureUrl = "";
+                if (_lastCapture != null)
+                {
+                    captureUrl = await _courseProxy.LearningProxy.UploadFile(".jpg", _lastCapture.EncodeToJPG(), null, null, "");
+                }
+                var codes = await GetEditorString();
+                var editableData = await GetEditableData();
+                _pythonComminInfo.draftUrl = url;
+                _pythonComminInfo.projectExtendJson = editableData;
+                var builder = AnswerBuildParam.Builder.NewBuilder();
+                builder.SetProjectUrl(url)
+                    .SetCaptureUrl(captureUrl)
+                    .SetSaveType(4)
+                    .SetRunTimes(runClickTimes)
+                    .SetIsRight(2)
+                    .SetEditableData(editableData, _pythonComminInfo.projectExtendJsonMD5)
+                    .SetCommitEventType(eType)
+                    .SetCodeBlockCount(PythonSoftUtil.GetStringLineCount(codes));
+                TryCommitCurrentQuestionAnswer(builder);
+            }
+            catch (Exception ex)
+            {
+                UnityEngine.Debug.LogError($"SaveHomeworkByType {ex.Message}");
+            }
+            CourseProxy.Stop_SW(false);
+        }
+
+        /// <summary>
+        /// The screen state that the base screens set in their OnRegister (this screen does not
+        /// call it): the course proxy, whether a homework is being edited, not disposed.
+        /// </summary>
+        private void InitArgsData(object[] args)
+        {
+            _disposed = false;
+            _courseProxy = (CourseProxy)Facade.RetrieveProxy("CourseProxy");
+            _isEditHomework = _courseProxy != null && _courseProxy.CurQuestion != null
+                && _courseProxy.CurQuestion.template != null && _courseProxy.CurQuestion.template.editHomework;
+        }
+
+        /// <summary>Loads the project (server zip, template or teacher bytes) into the workspace.</summary>
+        public FSTask<bool> GetProjectData(byte[] Codes = null)
+        {
+            return InitThirdPartyRegionLibs(Codes);
+        }
+
+        /// <summary>Loads the project, the pupil's draft and the default code into the editor.</summary>
+        public async FSTask InitDefaultCode(byte[] bytesData = null)
+        {
+            await LoadProjectAsync(bytesData);
+        }
+
+        /// <summary>True when at most one popup is cached, including when there are none.</summary>
+        public bool HasCachePopUpOnlySelf
+        {
+            get { return popupCaches != null && popupCaches.Count <= 1; }
+        }
+
+        /// <summary>
+        /// Popups shown before the IDE page has fully loaded are remembered and handled by
+        /// <see cref="CacheHandlePopupShow"/>; later ones are handled at once.
+        /// </summary>
+        private async void HandlePopupShow(UIPopup popup, bool show)
+        {
+            if (popup == null)
+            {
+                return;
+            }
+            if (!isFullWebLoaded)
+            {
+                if (popupCaches == null)
+                {
+                    popupCaches = new Dictionary<UIPopup, bool>();
+                }
+                popupCaches[popup] = show;
+                return;
+            }
+            await CheckPopupView(popup, show);
+        }
+
+        /// <summary>Handles the popups remembered while the IDE page was loading, then forgets them.</summary>
+        private async FSTask CacheHandlePopupShow()
+        {
+            if (popupCaches == null)
+            {
+                return;
+            }
+            await CheckPopupViews();
+            popupCaches.Clear();
+        }
+
+        /// <summary>
+        /// Fetches the SB3 project for the stage player; an empty path loads nothing. The player
+        /// that shows it lives outside this assembly, so only the project bytes are kept.
+        /// </summary>
+        public async FSTask LoadSB3Player(string path, bool unloadLast = false)
+        {
+            if (unloadLast)
+            {
+                _sb3PlayerData = null;
+            }
+            if (string.IsNullOrEmpty(path))
+            {
+                return;
+            }
+            _sb3PlayerData = await GetDataFromServer(path);
+        }
+
+        private byte[] _sb3PlayerData;
     }
 }

@@ -30,7 +30,7 @@ namespace Scripts.Hotfix
 		/// exception lands in the catch below, which either quits at once or asks the user before
 		/// quitting.
 		/// </summary>
-		async override FSTask OnRegister(params object[] args)
+		public async override void OnRegister(params object[] args)
 		{
 			// The entry image stays hidden for the whole load; near the end only the class view
 			// visibility is set, and that depends on teacher mode.
@@ -125,7 +125,7 @@ namespace Scripts.Hotfix
 					var popupLoading = Facade.RetrieveMediator("PopupLoadingMediator");
 					if (popupLoading != null)
 					{
-						var tmp = popupLoading.ViewComponent;
+						var tmp = popupLoading.ViewComponent as GObject;
 						if (tmp != null && tmp.onStage)
 						{
 							UIUtil.BringViewToFront(tmp);
@@ -251,7 +251,7 @@ namespace Scripts.Hotfix
 
 				//初始化网页
 				CodeTimer.Start("初始化IDE");
-				bool webReady = await InitWebIde();
+				bool webReady = await CheckWebIdeAndTurtle();
 				if (webReady == false)
 				{
 					// If the browser fails to initialise, the method returns without closing the
@@ -351,7 +351,7 @@ namespace Scripts.Hotfix
 
 				if (_pythonComminInfo.isSupportH5)
 				{
-					var checkResult = await CheckWebH5();
+					var checkResult = await CreateH5BrowserIfNeeded();
 					// The capture list is set before the result is checked; a failed H5 check
 					// returns silently with the popup still showing.
 					CaptureEmbeddedBrowsers = new EmbeddedBrowser[] { CodeCommonMission.missionContentWebBrowser };
