@@ -171,7 +171,7 @@ namespace Scripts.Hotfix
                 _courseProxy.LearningProxy.TrackError(_courseProxy.CurQuestion.id, _courseProxy.CurQuestion.template.name, (int)ErrorCodeType.NotSummary, exc.ToString(), true);
                 Debug.LogErrorFormat(
                     "{0} exception : {1}",
-                    nameof(OnClickCaptureScreen), exc);
+                    nameof(CaptureScreenAsync), exc);
 
                 // The partial texture is destroyed so a failed capture does not leave a half-made
                 // screenshot in memory.
@@ -289,7 +289,7 @@ namespace Scripts.Hotfix
             //使用新的壳子，本地下载
             if (GlobalDefine.IsUseNewLoading)
             {
-                data = await GetDataFromServer(_pythonComminInfo.draftUrl, bReportError: false, bContinue: true);
+                data = await GetDataFromServer(_pythonComminInfo.draftUrl, false, true);
             }
             else
             {

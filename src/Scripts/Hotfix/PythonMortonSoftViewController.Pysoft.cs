@@ -262,5 +262,43 @@ namespace Scripts.Hotfix
         }
 
         private byte[] _sb3PlayerData;
+
+        /// <summary>
+        /// Sends the default editable data and the pupil's saved one to the IDE page
+        /// (SetEditableData(default, loaded)); nothing is sent without a default. Both values are
+        /// URI-escaped because they go inside double-quoted JavaScript string literals.
+        /// </summary>
+        private void SetEditableData()
+        {
+            if (string.IsNullOrEmpty(_pythonComminInfo.projectDefaultExtendJson))
+            {
+                return;
+            }
+            var defaultStr = Uri.EscapeUriString(_pythonComminInfo.projectDefaultExtendJson);
+            var loadStr = string.IsNullOrEmpty(_pythonComminInfo.projectExtendJson)
+                ? ""
+                : Uri.EscapeUriString(_pythonComminInfo.projectExtendJson);
+            _ideBrowser?.EvaluateJavaScript("SetEditableData(\"" + defaultStr + "\",\"" + loadStr + "\")", data => { });
+            IL2Log.LogOnline("SetEditableData->" + _pythonComminInfo.projectExtendJson, TAG);
+        }
+
+        /// <summary>Sends only the default editable data to the IDE page (no saved data).</summary>
+        private void SetDefaultEditableData()
+        {
+            if (string.IsNullOrEmpty(_pythonComminInfo.projectDefaultExtendJson))
+            {
+                return;
+            }
+            var defaultStr = Uri.EscapeUriString(_pythonComminInfo.projectDefaultExtendJson);
+            _ideBrowser?.EvaluateJavaScript("SetEditableData(\"" + defaultStr + "\",\"\")", data => { }, false);
+            IL2Log.LogOnline("SetEditableData->" + _pythonComminInfo.projectExtendJson, TAG);
+        }
+
+        /// <summary>The last segment of a slash-separated path or URL.</summary>
+        private string GetZipName(string fullName)
+        {
+            string[] names = fullName.Split('/');
+            return names[names.Length - 1];
+        }
     }
 }
