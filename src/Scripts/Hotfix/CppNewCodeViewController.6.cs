@@ -18,6 +18,8 @@ using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
+using VeryFS.Utilities.Log;
+using StringUtil = Scripts.Brush.StringUtil;
 using Scripts.Application;
 using Scripts.Hotfix.Proxies;
 using UnityEngine.Rendering;
@@ -163,7 +165,7 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
         
         if (_cppCodeCommonInfo.fullScreenCodeTurtle) return;
 
-        _Stage = _Worker.GetChildByName("图  层  容  器") as GComponent;
+        _Stage = _Worker.GetChild("图  层  容  器") as GComponent;
 
         GComponent gLayer;
 
@@ -192,7 +194,7 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
 
             if (_EmbedStage.asCom.scrollPane != null)
             {
-                _EmbedStage.asCom.scrollPane.onDrag.Add(new System.Action(() =>
+                _EmbedStage.asCom.scrollPane.onDrag.Add(new EventCallback0(() =>
                 {
                     if (_EmbedStage.asCom.scrollPane.isDragged)
                         ScrollStage(_EmbedStage.asCom.scrollPane.touchDragMoveVector.x, _EmbedStage.asCom.scrollPane.touchDragMoveVector.y);
@@ -260,14 +262,14 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
             {
                 _ScaleStage = gLayer.GetChild("RDragArea") as GButton;
                 _ScaleStage.onTouchBegin.Add(OnClickScaleStage);
-                _ScaleStage.onDrag.Add(OnDragScaleStage);
+                _ScaleStage.onDragMove.Add(OnDragScaleStage);
                 _ScaleStage.onTouchEnd.Add(OnReleaseDragArea);
             }
         
             // 乌龟画布拖拽
             if (_EmbedStage.asCom.scrollPane != null)
             {
-                _EmbedStage.asCom.scrollPane.onDrag.Add(new System.Action(() =>
+                _EmbedStage.asCom.scrollPane.onDrag.Add(new EventCallback0(() =>
                 {
                     if (_EmbedStage.asCom.scrollPane.isDragged)
                         ScrollStage(_EmbedStage.asCom.scrollPane.touchDragMoveVector.x, _EmbedStage.asCom.scrollPane.touchDragMoveVector.y);
@@ -704,7 +706,7 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
             {
                 if (_courseProxy.LearningProxy != null)
                 {
-                    _courseProxy.LearningProxy.TrackErrors(VeryFacade.Instance.RetrieveProxy<CourseProxy>().CurQuestion.content.url, (VeryFacade.Instance.RetrieveProxy<CourseProxy>().CurQuestion as CodeQuestionTemplate)?.editorCode, "HIDDEN_PRINT_ERROR", finalValue, _cppCodeCommonInfo.SubmitLoseParam);
+                    _courseProxy.LearningProxy.TrackErrors(VeryFacade.Instance.RetrieveProxy<CourseProxy>().CurQuestion.content.url, (VeryFacade.Instance.RetrieveProxy<CourseProxy>().CurQuestion.template as CodeQuestionTemplate)?.editorCode, "HIDDEN_PRINT_ERROR", finalValue, _cppCodeCommonInfo.SubmitLoseParam);
 
                 }
                 var cppCodeMessageType = CppCodeMessageType.CCError;
@@ -735,7 +737,7 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
             var finalValue = StringUtil.Unescape(StringUtil.ConvertToMono(errorMsg, browser.browser));
             if (_courseProxy.LearningProxy != null)
             {
-                _courseProxy.LearningProxy.TrackErrors(VeryFacade.Instance.RetrieveProxy<CourseProxy>().CurQuestion.content.url, (VeryFacade.Instance.RetrieveProxy<CourseProxy>().CurQuestion as CodeQuestionTemplate)?.editorCode, "REG_ERROR", finalValue, _cppCodeCommonInfo.SubmitLoseParam);
+                _courseProxy.LearningProxy.TrackErrors(VeryFacade.Instance.RetrieveProxy<CourseProxy>().CurQuestion.content.url, (VeryFacade.Instance.RetrieveProxy<CourseProxy>().CurQuestion.template as CodeQuestionTemplate)?.editorCode, "REG_ERROR", finalValue, _cppCodeCommonInfo.SubmitLoseParam);
 
             }
  
@@ -784,7 +786,7 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
                 filePath = filePath.Replace("\"", "");
             }
 
-            filePath = filePath.CalculateRelativePath(_cppCodeCommonInfo.curRunCodeDir);
+            filePath = System.IO.Path.GetRelativePath(_cppCodeCommonInfo.curRunCodeDir, filePath);
             var newFilePath = VirtualConst.ROOT_SETTING + filePath;
 
             string path2;
