@@ -37,6 +37,9 @@ namespace Scripts.Hotfix
         public string description;
         public string descriptionSource;
         public string courseName;
+
+        /// <summary>Id of the course the IDE was opened for (names the local project folder).</summary>
+        public long courseId;
         public string projectUrl;
         public string grammarJudgementUrl;
         public string sb3Url;

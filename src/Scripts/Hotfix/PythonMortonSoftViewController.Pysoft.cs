@@ -300,5 +300,24 @@ namespace Scripts.Hotfix
             string[] names = fullName.Split('/');
             return names[names.Length - 1];
         }
+
+        /// <summary>
+        /// Handles an "::edu_result" line from the run: a pass commits the answer as right and
+        /// shows the pass view; anything else goes to the terminal as an error, without the prefix.
+        /// </summary>
+        private async void OnResult(string result)
+        {
+            if (result != null && result.Contains("::edu_result:pass"))
+            {
+                var builder = AnswerBuildParam.Builder.NewBuilder();
+                builder.SetIsRight(1).SetRunTimes(runClickTimes);
+                TryCommitCurrentQuestionAnswer(builder);
+                await ShowPass();
+            }
+            else
+            {
+                PrintToTerminal((result ?? "").Replace("::edu_result:", ""), true);
+            }
+        }
     }
 }
