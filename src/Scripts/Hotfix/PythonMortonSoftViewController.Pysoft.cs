@@ -319,5 +319,23 @@ namespace Scripts.Hotfix
                 PrintToTerminal((result ?? "").Replace("::edu_result:", ""), true);
             }
         }
+
+        /// <summary>
+        /// Opens or closes the windowed stage (the small stage window beside the editor). No
+        /// size animation here: the window and its content are simply shown or hidden.
+        /// </summary>
+        protected async FSTask SetWindowedScratchStatus(bool isOpen)
+        {
+            if (windowedStage == null)
+            {
+                return;
+            }
+            windowedStage.visible = isOpen;
+            if (gWindowedContentCom != null)
+            {
+                gWindowedContentCom.visible = isOpen;
+            }
+            await FSTask.NextFrame();
+        }
     }
 }

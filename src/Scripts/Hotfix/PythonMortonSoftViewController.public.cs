@@ -211,7 +211,7 @@ namespace Scripts.Hotfix
                     {
                         if (!isReset)
                         {
-                            string codeStr = c.GetEncodingBOMStr();
+                            string codeStr = global::IL2CppUtility.GetEncodingBOMStr(c);
                             await SetEditorString(codeStr);
                             isReset = true;
                         }
@@ -422,7 +422,7 @@ namespace Scripts.Hotfix
                     }
                     else
                     {
-                        return await GetProjectData();
+                        return await PythonSoftUtil.GetZipData(ProjectPath + workspace);
                     }
                 default: break;
             }

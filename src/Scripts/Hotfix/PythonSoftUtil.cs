@@ -2175,5 +2175,50 @@ namespace Scripts.Hotfix
 
             return data;
         }
+
+        /// <summary>
+        /// Builds the Skulpt draft as zip bytes from the in-memory files: each file is stored
+        /// under its name without the workspace prefix; when no file is held, the default code is
+        /// stored as the project's only file, named after the project zip.
+        /// </summary>
+        public static async FSTask<byte[]> Skulpt_GetSkultFile(string zipName, string defaultCode, Dictionary<string, string> files, string workspacePrefix)
+        {
+            await FSTask.CompletedTask;
+            using (var memoryStream = new MemoryStream())
+            {
+                using (var zipArchive = new ZipArchive(memoryStream, ZipArchiveMode.Create, true))
+                {
+                    int count = 0;
+                    if (files != null)
+                    {
+                        foreach (var kv in files)
+                        {
+                            if (string.IsNullOrWhiteSpace(kv.Key))
+                            {
+                                continue;
+                            }
+                            var name = !string.IsNullOrEmpty(workspacePrefix) && kv.Key.StartsWith(workspacePrefix, StringComparison.Ordinal)
+                                ? kv.Key.Substring(workspacePrefix.Length)
+                                : kv.Key;
+                            var entry = zipArchive.CreateEntry(name);
+                            using (var writer = new StreamWriter(entry.Open(), new UTF8Encoding(false)))
+                            {
+                                writer.Write(kv.Value ?? "");
+                            }
+                            count++;
+                        }
+                    }
+                    if (count == 0 && !string.IsNullOrEmpty(defaultCode))
+                    {
+                        var entry = zipArchive.CreateEntry((string.IsNullOrEmpty(zipName) ? "main" : zipName) + ".py");
+                        using (var writer = new StreamWriter(entry.Open(), new UTF8Encoding(false)))
+                        {
+                            writer.Write(defaultCode);
+                        }
+                    }
+                }
+                return memoryStream.ToArray();
+            }
+        }
     }
 }
