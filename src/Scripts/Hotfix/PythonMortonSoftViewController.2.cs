@@ -393,7 +393,7 @@ namespace Scripts.Hotfix
                     // unescaped first.
                     setIframeDomInfoDelegate = (data) =>
                     {
-                        if (!Application.isMobilePlatform)
+                        if (!UnityEngine.Application.isMobilePlatform)
                         {
                             data = Uri.UnescapeDataString(data);
                         }
@@ -431,7 +431,7 @@ namespace Scripts.Hotfix
 
                 // The page returns encoded text, so it is decoded before being handed back to the
                 // test listener.
-                return domInfo.Decode();
+                return global::Base64Decoder.Decode(domInfo);
             };
 
             pocoListener.GetCodeDelegate = async () =>
@@ -520,7 +520,7 @@ namespace Scripts.Hotfix
                         // Outside free creation a manual stop records the current question as
                         // wrong and commits it before the run stops.
                         var builder = QueryCachedCommitAnswerParamBuilder(false);
-                        builder?.SetIsRight((int)AnswerBuildParam.RightType.Error);
+                        builder?.SetIsRight(AnswerBuildParam.Builder.RunTypeError);
                         TryCommitCurrentQuestionAnswer(builder, true);//异步执行，处理 当前题目的数据统计		
                     }
 
@@ -579,7 +579,7 @@ namespace Scripts.Hotfix
                     Debug.Log($"<color=#22ffff>[46013]【停止运行】当前缓存Builder数量[{_answerParamBuilders.Count}]</color>");
                     // 手动提交 处理 当前题目
                     var asb = QueryCachedCommitAnswerParamBuilder(true);
-                    asb.SetSaveType((int)AnswerBuildParam.SaveType.Form);
+                    asb.SetSaveType(AnswerBuildParam.Builder.SaveType1); // formal submit (1; 3 is a draft, 4 homework, 5 a skip)
                     asb.SetCommitEventType(EventBuilder.EventType.SnapShot);
                     // The run is stopped before submitting so the submitted code is not tied to a
                     // still-running program.
@@ -787,7 +787,7 @@ namespace Scripts.Hotfix
 
             _appProxy.ExamLearningProxy.TrackCompleteExamEvent();
             var errBox = await UIModule.MsgBox("", "确认完成当前题目吗？", MsgBoxType.OkCancel);
-            if (errBox == (int)BtnOp.Ok)
+            if (errBox == MsgBoxResult.OK)
             {
                 // The web view is captured before the finish popup opens and released after it
                 // closes, so the popup can be drawn above the browser image.
@@ -908,7 +908,7 @@ namespace Scripts.Hotfix
             _courseProxy.LearningProxy.TrackClassNodeListClickEvent();
             // Opening the level menu marks the current question wrong before the run is stopped.
             var builder = QueryCachedCommitAnswerParamBuilder(false);
-            builder?.SetIsRight((int)AnswerBuildParam.RightType.Error);
+            builder?.SetIsRight(AnswerBuildParam.Builder.RunTypeError);
             StopRun(false);
 
             int sceneId = await Facade.ShowWindowAsync("PopupScratchJumpScene.Main");

@@ -337,5 +337,11 @@ namespace Scripts.Hotfix
             }
             await FSTask.NextFrame();
         }
+
+        /// <summary>The homework button: leaves the IDE handing the homework in.</summary>
+        private void OnClickBtnHomeWork()
+        {
+            QuitIDE(ScratchExitAction.FinishHomework);
+        }
     }
 }
