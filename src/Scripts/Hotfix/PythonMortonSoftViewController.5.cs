@@ -356,7 +356,7 @@ namespace Scripts.Hotfix
                     // The IDE always gets the new port first. Then only the browser of the current
                     // create state reloads its page from the new server address.
                     CallJsCode("SetWebPort", script.Port.ToString());
-                    if (createWebBroswrState != CreateWebBroswrState.NoCreate)
+                    if (createWebBroswrState != CreateWebBroswrState.None)
                     {
                         if (createWebBroswrState == CreateWebBroswrState.IDE)
                         {

@@ -343,5 +343,13 @@ namespace Scripts.Hotfix
         {
             QuitIDE(ScratchExitAction.FinishHomework);
         }
+
+        /// <summary>
+        /// Called when a web capture has finished. As in the C++ IDEs, nothing runs in the turtle
+        /// page that would need stopping here.
+        /// </summary>
+        private void StopRunInTurtle()
+        {
+        }
     }
 }
