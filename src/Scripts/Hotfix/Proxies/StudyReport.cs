@@ -19,5 +19,9 @@ namespace Scripts.Hotfix.Proxies
         public bool hasUploadFile;
         /// <summary>True when the project's data must be built again (counts as a change of the code).</summary>
         public bool rebuildProjectData;
+        /// <summary>The id of the work uploaded for this question (0: none).</summary>
+        public int workId;
+        /// <summary>The title of the uploaded work.</summary>
+        public string workTitle = string.Empty;
     }
 }
