@@ -73,7 +73,8 @@ namespace Scripts.Hotfix
 
         private GTextField _txtComplete;
         private string _gameId;
-        private string hiddenContent;
+        /// <summary>The template's hidden items (each a JSON object with type and content), null when none.</summary>
+        private Newtonsoft.Json.Linq.JArray hiddenContent;
 
         #endregion
 

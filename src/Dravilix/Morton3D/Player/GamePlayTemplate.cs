@@ -13,6 +13,10 @@ namespace Dravilix.Morton3D.Player
     {
         public string name;
         public bool editHomework;
+        /// <summary>The code the question's editor starts with (empty: none).</summary>
+        public string templateCode = string.Empty;
+        /// <summary>The items hidden from the student (each a JSON object with type and content), null when none.</summary>
+        public Newtonsoft.Json.Linq.JArray hiddenContent;
         /// <summary>Common question data (id, texts, feedbacks, layout); set by question templates, null for others.</summary>
         public Config.Question commonConfig;
         /// <summary>

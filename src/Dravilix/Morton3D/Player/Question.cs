@@ -23,6 +23,10 @@ namespace Dravilix.Morton3D.Player
     public class Question
     {
         public int id;
+        /// <summary>The id of the course the question belongs to.</summary>
+        public int courseId;
+        /// <summary>The template code kept aside for homework, where the template shows empty.</summary>
+        public string homeworkTemplateCode = string.Empty;
 
         /// <summary>The IDE whose judge checks this question's code.</summary>
         public QuestionIDEType OJType { get; private set; }
