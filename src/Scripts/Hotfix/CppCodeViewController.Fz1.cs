@@ -12,6 +12,12 @@ namespace Scripts.Hotfix
         /// <summary>Index of the file name among the parts of MortonUtils.CodeToArrayString.</summary>
         private const int CustomCodeFileNamePart = 4;
 
+        /// <summary>The app's sprite loader.</summary>
+        private PrefabLoader PrefabLoader
+        {
+            get { return API.View.GetPrefabLoader(); }
+        }
+
         /// <summary>Sets the code that the editor puts before and after the student's code.</summary>
         private void SetFrontAndEndCode(string front, string end)
         {
