@@ -27,6 +27,20 @@ namespace FairyGUI
             uvRect = new Rect(0, 0, 1, 1);
         }
 
+        /// <summary>The part of the sprite's texture that the sprite covers.</summary>
+        public NTexture(Sprite sprite)
+        {
+            nativeTexture = sprite != null ? sprite.texture : null;
+            uvRect = new Rect(0, 0, 1, 1);
+            if (sprite != null && sprite.texture != null && sprite.texture.width > 0 && sprite.texture.height > 0)
+            {
+                Rect r = sprite.textureRect;
+                float w = sprite.texture.width;
+                float h = sprite.texture.height;
+                uvRect = new Rect(r.x / w, r.y / h, r.width / w, r.height / h);
+            }
+        }
+
         public NTexture(Texture texture, Texture alphaTexture, float xScale, float yScale)
         {
             nativeTexture = texture;
