@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using FairyGUI;
+using UnityEngine;
+using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix
 {
@@ -52,6 +55,45 @@ namespace Scripts.Hotfix
         private void SetCodeEditAreaState(bool editable)
         {
             CallJsCode("SetCodeEditAreaState", new Dictionary<string, object> { { "editable", editable } });
+        }
+
+        /// <summary>Width over height of the creation canvas (4:3, as the embedded stage keeps it).</summary>
+        private const float CreationCanvasRatio = 1.33f;
+
+        /// <summary>
+        /// The size of the creation canvas in the stage window: the window's stage component
+        /// width, and the height that keeps the 4:3 ratio.
+        /// </summary>
+        private (int width, float height) GetCreationCanvasSize()
+        {
+            GComponent stageCom = windowedStage != null ? windowedStage.GetChild("stageCom")?.asCom : null;
+            float width = stageCom != null ? stageCom.width : (gWindowedContentCom != null ? gWindowedContentCom.width : 0f);
+            return ((int)width, width / CreationCanvasRatio);
+        }
+
+        /// <summary>
+        /// Opens or closes the stage window. Opening resizes the window's content from
+        /// <paramref name="fromSize"/> to <paramref name="width"/> x <paramref name="height"/> over
+        /// <paramref name="duration"/> seconds and waits for it; closing puts the stage back.
+        /// </summary>
+        private async FSTask ChangeScratchStatus(bool isOpen, float duration = 0f, int width = 0, int height = 0, Vector2 fromSize = default)
+        {
+            await OpenCppWindowMode(isOpen);
+            if (!isOpen || gWindowedContentCom == null) return;
+            if (duration <= 0f)
+            {
+                gWindowedContentCom.size = new Vector2(width, height);
+                return;
+            }
+            gWindowedContentCom.size = fromSize;
+            gWindowedContentCom.TweenResize(new Vector2(width, height), duration);
+            await FSTask.Delay((int)(duration * 1000));
+        }
+
+        /// <summary>Hides the lower part of the finish view (its search part too), when the view is there.</summary>
+        private void HideLower()
+        {
+            gameFinishViewController?.HideLower();
         }
     }
 }
