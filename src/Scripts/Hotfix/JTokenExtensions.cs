@@ -24,7 +24,12 @@ namespace Scripts.Hotfix
         /// <summary>The member under key as an int; numbers and numeric strings are read.</summary>
         public static int GetInt(this JToken token, string key)
         {
-            JToken value = token?[key];
+            return token?[key].ToInt() ?? 0;
+        }
+
+        /// <summary>The token as an int; numbers and numeric strings are read, anything else is 0.</summary>
+        public static int ToInt(this JToken value)
+        {
             if (value == null)
             {
                 return 0;
