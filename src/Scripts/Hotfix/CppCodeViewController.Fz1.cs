@@ -95,5 +95,26 @@ namespace Scripts.Hotfix
         {
             gameFinishViewController?.HideLower();
         }
+
+        /// <summary>The learner's profile task (registered on first use).</summary>
+        private Proxies.ProfileTaskProxy ogProfileTaskProxy
+        {
+            get
+            {
+                var proxy = Facade.RetrieveProxy(Proxies.ProfileTaskProxy.NAME) as Proxies.ProfileTaskProxy;
+                if (proxy == null)
+                {
+                    proxy = new Proxies.ProfileTaskProxy();
+                    Facade.RegisterProxy(proxy);
+                }
+                return proxy;
+            }
+        }
+
+        /// <summary>The code type reported with the task: the IDE type's number.</summary>
+        private int GetCodeType()
+        {
+            return (int)_cppCodeCommonInfo.ideType;
+        }
     }
 }
