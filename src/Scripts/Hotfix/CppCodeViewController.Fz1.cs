@@ -116,5 +116,13 @@ namespace Scripts.Hotfix
         {
             return (int)_cppCodeCommonInfo.ideType;
         }
+
+        /// <summary>Where the homework's saving stands.</summary>
+        private WorkStatus _homeworkState = WorkStatus.NONE;
+
+        private void SetHomeworkState(WorkStatus state)
+        {
+            _homeworkState = state;
+        }
     }
 }

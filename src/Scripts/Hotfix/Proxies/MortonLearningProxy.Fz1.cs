@@ -34,5 +34,27 @@ namespace Scripts.Hotfix.Proxies
         {
             _studyReport.workTitle = title ?? string.Empty;
         }
+
+        /// <summary>Whether the questions of the report are all done (the report's question is done).</summary>
+        public bool CheckAllQuestionsDone()
+        {
+            return _studyReport.isDone;
+        }
+
+        /// <summary>Whether none of the report's questions is done yet.</summary>
+        public bool CheckAllQuestionsNotDone()
+        {
+            return !_studyReport.isDone;
+        }
+
+        /// <summary>
+        /// Sends the report of a normal question (data type 1) to the server; a look-back (debug)
+        /// run sends nothing.
+        /// </summary>
+        public void Report(bool isLookBack)
+        {
+            if (isLookBack) return;
+            _ = ReportCodeIdeData(1);
+        }
     }
 }

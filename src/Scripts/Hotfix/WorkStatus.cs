@@ -1,0 +1,10 @@
+namespace Scripts.Hotfix
+{
+    /// <summary>Where the saving of a homework work stands.</summary>
+    public enum WorkStatus
+    {
+        NONE,
+        SAVING,
+        COMPLETED
+    }
+}
