@@ -33,6 +33,9 @@ namespace Scripts.Hotfix
     {
         private CPPRegConfig _codeCommonRegConfig;
 
+        /// <summary>The brand (cover, thumbnails, title) of the work the question saves, null when it has none.</summary>
+        public ScratchWorkInfo.Brand brandInfo;
+
 
 
         public override CodeCommonRegConfig codeCommonRegConfig => _codeCommonRegConfig;
