@@ -124,5 +124,8 @@ namespace Scripts.Hotfix
         {
             _homeworkState = state;
         }
+
+        /// <summary>The status line shown over the screen while homework is submitted.</summary>
+        private readonly SubmitMessageView messageView = new SubmitMessageView();
     }
 }
