@@ -20,6 +20,9 @@ namespace Scripts.Hotfix
 {
     public abstract class CodeCommonMission
     {
+        /// <summary>The question the mission shows, with the code its editor starts from.</summary>
+        public MissionQuestionInfo questionURL;
+
         /// <summary>Logs an error of the mission through the IDE log, with its tag.</summary>
         protected static void LogError(string message, string tag = null)
         {

@@ -30,7 +30,7 @@ namespace Scripts.Hotfix
         protected GComponent _rootView;
         protected bool lockEnglish = false;
         protected bool needPlayDravilixKeyboardTip = false;
-        protected GComponent diyKeyboard;
+        public GComponent diyKeyboard;
         protected GButton _rootBtnQuickInput;
         public GButton RootBtnQuickInput { get => _rootBtnQuickInput; }
         public GImage IdeWebviewCom;

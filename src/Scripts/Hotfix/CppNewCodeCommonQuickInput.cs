@@ -45,6 +45,19 @@ namespace Scripts.Hotfix
             VeryFacade.Instance.SendNotification("EVT_PYTHON_QUICK_INPUT_INSERT_CODE", KeyCode.KeypadEnter);
         }
 
+        /// <summary>True when the system keyboard is used instead of the custom one.</summary>
+        public bool useStandardKeyboard => !useDiyKeyboard;
+
+        /// <summary>Sets the text of the custom keyboard's input line.</summary>
+        public void SetInputString(string value)
+        {
+            pinyuInput = value ?? string.Empty;
+            if (pinyuInputText != null)
+            {
+                pinyuInputText.text = pinyuInput;
+            }
+        }
+
         public void WebBtnQuickInputCallBack()
         {
             // 如果 quickInput 已经打开 且不是自定义键盘 关闭

@@ -41,6 +41,15 @@ namespace Scripts.Hotfix
         private float ccTypeTouchBeginTime;
 
         public const string TAG = "CppNewCodeCommonTerminal";
+
+        private string _rawText;
+
+        /// <summary>The terminal's output as plain text: what was set last, else the OJ output field's text.</summary>
+        public string rawText
+        {
+            get => _rawText ?? ojOutputTextFiled?.text;
+            set => _rawText = value;
+        }
         private const string FULL_WIDTH_KEY = "FKD";
         private const int WIDTH_KEY_COUNT = 3;
 

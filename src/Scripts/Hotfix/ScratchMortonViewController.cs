@@ -27,6 +27,15 @@ namespace Scripts.Hotfix
     {
         private const string TAG = "ScratchMortonViewController";
 
+        /// <summary>
+        /// Loads the stage's starting code. A plain Scratch stage starts from an empty project, so
+        /// there is nothing to load; the code IDEs that build on it load their own.
+        /// </summary>
+        public FSTask InitDefaultCode(byte[] bytesData = null)
+        {
+            return FSTask.CompletedTask;
+        }
+
         private static readonly string[] notificationInterests =
         {
         };

@@ -59,6 +59,14 @@ namespace Scripts.Hotfix
         }
 
         public string Error => error;
+
+        private StageBoardView boardView;
+
+        /// <summary>The stage's drawing board (its container).</summary>
+        public StageBoardView BoardView => boardView ??= new StageBoardView(container);
+
+        /// <summary>True once the workspace has no run going, so it can be stopped.</summary>
+        public virtual bool IsWorkspaceCanStop() => !IsRunning;
         public bool Initialized => initialized;
         public virtual bool IsRunning => false;
 
