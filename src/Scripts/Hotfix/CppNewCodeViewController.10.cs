@@ -894,7 +894,7 @@ namespace Scripts.Hotfix
             }
 
             if (_isEditHomework)
-                LoadCaidai(true);
+                LoadCaidai();
 
             HeadBarSetpotState();
 
@@ -925,7 +925,7 @@ namespace Scripts.Hotfix
                 AndroidCameraManager.Instance.StopCaptureFrame();
             }
 
-            IL2Log.LogOnline("IDE OnCreate函数结束 当前路径："+CommonWebIdeUtil.LastServerPath.Path(),TAG);
+            IL2Log.LogOnline("IDE OnCreate函数结束 当前路径："+CommonWebIdeUtil.LastServerPath,TAG);
 
             _classViewCom.visible = false;
             VeryFacade.Instance.SendNotification(ConstDefine.NotificationOnUIChange);
