@@ -1315,9 +1315,9 @@ namespace Scripts.Hotfix
                     var result = await Facade.ShowWindowAsync(BasePopupViewController.s_view_input_panel, World.Get<StringTable>()[StringCommon, "RequestInput"]);
                     // A non-string or empty reply sends the __ERROR_NOT_INPUT__ marker instead of
                     // empty input.
-                    if ((result as string)?.Length > 0)
+                    if (((object)result as string)?.Length > 0)
                     {
-                        UserStdIn = result as string;
+                        UserStdIn = (object)result as string;
                     }
                     else
                     {

@@ -683,5 +683,24 @@ namespace Dravilix.Morton3D.Player
         private float _answerStartTimeActivty;
         private long _answerStartTimestamp;
         public bool IsSkip { get; set; }
+
+        /// <summary>Where this question stands in its paper, as the tracking reads it.</summary>
+        public PaperPosition commonInfo = new PaperPosition();
+
+        /// <summary>Where this question's source lies, as the error tracking reads it.</summary>
+        public SourceInfo content = new SourceInfo();
+
+        /// <summary>The question's place in its paper: the first-level index and its own index.</summary>
+        public class PaperPosition
+        {
+            public int firstQuestionIndex;
+            public int questionIndex;
+        }
+
+        /// <summary>The address of the question's source.</summary>
+        public class SourceInfo
+        {
+            public string url;
+        }
     }
 }
