@@ -1121,7 +1121,7 @@ namespace Scripts.Hotfix
                 case 1:
                     await UIUtil.BeginCaptureWebView("PopupExamPaperFinish.Exam", true,
                         true);
-                    await Facade.ShowWindowAsync("PopupExamPaperFinish.Exam", args: new object[] { true }, modal: true);
+                    await Facade.ShowWindowAsync("PopupExamPaperFinish.Exam", new object[] { true }, true);
                     UIUtil.EndCaptureWebView();
                     OnClickBtnComplete();
                     break;
