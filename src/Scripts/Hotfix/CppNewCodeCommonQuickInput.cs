@@ -8,7 +8,7 @@ using VeryFS.Creation.Editor;
 
 namespace Scripts.Hotfix
 {
-    public class CppNewCodeCommonQuickInput : CodeCommonQuickInput
+    public partial class CppNewCodeCommonQuickInput : CodeCommonQuickInput
     {
         public CppNewCodeCommonTerminal cppNewCodeCommonTerminal => CodeTerminal as CppNewCodeCommonTerminal;
         
