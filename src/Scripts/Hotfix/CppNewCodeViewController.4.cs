@@ -1,4 +1,5 @@
 using Commands;
+using Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -962,7 +963,7 @@ namespace Scripts.Hotfix
                 var codeComonController = (CppNewCodeViewController)ViewController("Code");
                 if (codeComonController != null)
                 {
-                    codeComonController.isRunning = false;
+                    codeComonController._isRunning = false;
                     codeComonController.runState = RunState.none;
                     codeComonController.isJsEngineRuning = false;
                 }

@@ -54,6 +54,8 @@ namespace Scripts.Hotfix
         NormalError,
         JS2ojError,
         None,
+        /// <summary>The code does not parse (a grammar error), so no judging result follows.</summary>
+        CodeGrammerError,
     }
 
     public enum PythonIDEMode
