@@ -70,6 +70,16 @@ namespace Scripts.Hotfix
             _inputTipController.SetSelectedPage("false");
         }
 
+        /// <summary>
+        /// Empties the terminal's output and input rows (the screen's own ClearConsole). The
+        /// flag is what callers pass; what it switched beyond the clearing is not known here, so
+        /// both forms clear the same way.
+        /// </summary>
+        public void ClearTerminal(bool full = true)
+        {
+            ClearConsole();
+        }
+
         public bool DiyInsertTerminal(string code, string funName)
         {
             // Quick keys act only while a program runs and waits for stdin. Returning false lets

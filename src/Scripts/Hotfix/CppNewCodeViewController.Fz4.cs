@@ -12,6 +12,16 @@ namespace Scripts.Hotfix
         public bool isJsEngineRuning;
 
         /// <summary>
+        /// Clears the terminal and prints an OJ message there in the error colour, so that only
+        /// the latest judging message shows.
+        /// </summary>
+        private void ClearAndPrintToTerminal(string text)
+        {
+            _commonQuickInput?.CodeTerminal?.ClearTerminal();
+            PrintToTerminal(text, true);
+        }
+
+        /// <summary>
         /// Text typed through the quick input while a program waits for input: handed on to the
         /// running program as its next input line.
         /// </summary>
