@@ -1018,7 +1018,7 @@ namespace Scripts.Hotfix
                 string strCommonMsg = CovertErrorInfoForTranslate(cppCodeMessageType, $"{string_errorMessage}{tempInfo}", errorInfo);
                 if (isRun)
                 {
-                    var trs = await GetUserExplainPrompt(strCommonMsg);
+                    var trs = await GetUserExplainPrompt(strCommonMsg, isRun);
                     ClearAndPrintToTerminal(strCommonMsg + trs);
                     CustomLogCC("OJ", strCommonMsg);
                 }
@@ -1087,7 +1087,7 @@ namespace Scripts.Hotfix
                 await VeryFS.Utilities.Async.FSTask.Delay(internalTime);
             }
         }
-        public async VeryFS.Utilities.Async.FSTask<string> GetUserExplainPrompt(string errorInfo)
+        public async VeryFS.Utilities.Async.FSTask<string> GetUserExplainPrompt(string errorInfo, bool isRun)
         {
             // This flag is set even when judging is off, and GetVerifyValue clears it after its
             // call.
