@@ -1,5 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
+using CSharpMath.SkiaSharp;
 using FairyGUI;
 using FairyGUI.Utils;
 using Newtonsoft.Json.Linq;

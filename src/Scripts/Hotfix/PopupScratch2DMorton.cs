@@ -165,7 +165,7 @@ namespace Scripts.Hotfix
 
            
             // 进入view时检查是否有未发送的道具，有则弹框提示
-            UIManager.GlobalContext.uiManager.StageAssetPanel.TryEnterMaterialGuide();
+            IDEGUI.UIManager.GlobalContext.uiManager.StageAssetPanel.TryEnterMaterialGuide();
 
             if (UIModule.IsSubWindowMode)
             {

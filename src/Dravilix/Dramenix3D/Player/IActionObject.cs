@@ -20,6 +20,12 @@ namespace Dravilix.Morton3D.Player
         /// </summary>
         JsonData GetSnapshot(int state = 0);
 
+        /// <summary>
+        /// The state to snapshot the object in now; objects that keep no state of their own give
+        /// 0, the default snapshot.
+        /// </summary>
+        int currentState => 0;
+
         float StartTimeActivity { get; set; }
         long StartTimestamp { get; set; }
     }
