@@ -35,6 +35,12 @@ namespace VeryFS.Framework.Runtime
         public int result;
 
         /// <summary>
+        /// Whether the popup may be centred on the screen; callers that place it themselves (the
+        /// sub-window) turn it off.
+        /// </summary>
+        public bool setCenter = true;
+
+        /// <summary>
         /// This popup's show animation; it must call <see cref="CallOnShown"/> when done. An empty
         /// one shows the popup without animation.
         /// </summary>

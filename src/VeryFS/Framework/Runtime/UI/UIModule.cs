@@ -153,6 +153,20 @@ namespace VeryFS.Framework.Runtime
             return view != null ? view.Object : null;
         }
 
+        /// <summary>
+        /// Walks the view objects made so far, by view name (a snapshot: views made or removed
+        /// while walking are not seen).
+        /// </summary>
+        public static IEnumerator<KeyValuePair<string, UIObject>> GetUiObjectsInumerator()
+        {
+            var objects = new List<KeyValuePair<string, UIObject>>();
+            foreach (ViewComponent view in VeryFacade.Instance.Views)
+            {
+                objects.Add(new KeyValuePair<string, UIObject>(view.Name, view.Object));
+            }
+            return objects.GetEnumerator();
+        }
+
         // ----- message boxes -----
 
         /// <summary>Whether a message box of this kind shows a cancel button beside its confirm button.</summary>
