@@ -4,15 +4,15 @@ using UnityEngine;
 
 namespace VeryFS.Creation.Runtime
 {
-    /// <summary>A property holding a colour (saved as [r, g, b, a]).</summary>
-    public class ColorProperty : Property<Color>
+    /// <summary>A property holding a colour of bytes (saved as [r, g, b, a], 0 to 1 each).</summary>
+    public class ColorProperty : Property<Color32>
     {
-        public ColorProperty(string name, Color defaultValue)
+        public ColorProperty(string name, Color32 defaultValue)
             : base(name, defaultValue)
         {
         }
 
-        protected override bool TryConvert(object value, out Color result)
+        protected override bool TryConvert(object value, out Color32 result)
         {
             if (value is float[] a && a.Length >= 3)
             {
