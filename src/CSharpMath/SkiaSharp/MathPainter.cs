@@ -1,6 +1,7 @@
 // Stand-in for CSharpMath's CSharpMath.SkiaSharp.MathPainter (no registry serves the library): it
 // measures nothing and draws nothing. It lives in src/, not stubs/, because it builds on the served
 // SkiaSharp package, which only the hot-update assembly references.
+using System.Drawing;
 using SkiaSharp;
 
 namespace CSharpMath.SkiaSharp
@@ -18,9 +19,9 @@ namespace CSharpMath.SkiaSharp
         public string LaTeX { get; set; }
 
         /// <summary>The bounds of the formula relative to its baseline origin (here always empty).</summary>
-        public SKRect Measure()
+        public RectangleF Measure()
         {
-            return SKRect.Empty;
+            return RectangleF.Empty;
         }
 
         /// <summary>Draws the formula with its origin at (<paramref name="x"/>, <paramref name="y"/>) (here nothing is drawn).</summary>

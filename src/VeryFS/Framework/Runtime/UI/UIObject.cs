@@ -12,6 +12,16 @@ namespace VeryFS.Framework.Runtime
         {
             ViewName = viewName;
             Component = component;
+            isInSubWindowMode = UIModule.IsSubWindowMode;
+        }
+
+        /// <summary>Whether the object was made while the two-window mode was on.</summary>
+        public bool isInSubWindowMode;
+
+        /// <summary>The component the view is placed in (its component's anchor parent; null if none was set).</summary>
+        public GComponent AnchorParent
+        {
+            get { return Component != null ? Component.anchorParent : null; }
         }
 
         /// <summary>The view name, "Resource.Package".</summary>
