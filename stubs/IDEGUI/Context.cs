@@ -28,6 +28,15 @@ namespace IDEGUI
         /// <summary>Runs the project's block scripts.</summary>
         public readonly IDEBlockRunner blockRunner = new IDEBlockRunner();
 
+        /// <summary>The IDE's asset storage.</summary>
+        public readonly IDEStorage storage = new IDEStorage();
+
+        /// <summary>The project's targets and the one being edited.</summary>
+        public readonly TargetManager targetManager = new TargetManager();
+
+        /// <summary>The IDE's UI manager.</summary>
+        public UIManager uiManager = UIManager.GlobalContext.uiManager;
+
         /// <summary>Whether the project is opened from <see cref="projectLocalPath"/> rather than the chapter's URL.</summary>
         public static bool isOpenLocal;
 

@@ -10,5 +10,8 @@ namespace IDEGUI
 
         /// <summary>The stage's asset panel (roles, sounds, materials).</summary>
         public StageAssetPanel StageAssetPanel { get; } = new StageAssetPanel();
+
+        /// <summary>The panel listing the current target's costumes, backdrops and sounds.</summary>
+        public RoleEditorPanelView RolesEditorPanel { get; } = new RoleEditorPanelView();
     }
 }

@@ -723,7 +723,7 @@ namespace Scripts.Hotfix
         private void SetLoadImage(string fileName, string imageUrl, Action<TextureAsset, byte[]> callback)
         {
             MiniLoading loading = new MiniLoading();
-            loading.Display(UIManager.GlobalContext);
+            loading.Display(IDEGUI.UIManager.GlobalContext);
             WebRequestUtil.DownloadAllTypeImage(fileName, imageUrl, CacheDir, (texture, textureBytes) =>
             {
                 // The loading indicator is closed before the failure check, so it never stays open
