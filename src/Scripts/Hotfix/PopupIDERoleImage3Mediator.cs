@@ -11,7 +11,6 @@ using IDEGUI.Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PureMVC.Interfaces;
-using Scripts.Common;
 using Storage;
 using VeryFS.Framework;
 using VeryFS.Framework.App;
