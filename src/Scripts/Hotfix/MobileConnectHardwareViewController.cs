@@ -697,7 +697,7 @@ namespace Scripts.Hotfix
                     var codeToRun = code;
 
                     Debug.Log($"[MobileConnectHardware] OnClickExperience RunCode:\n{codeToRun}");
-                    await runtime.RunCodeAsync(codeToRun, enableReconnect: true);
+                    await runtime.RunCodeAsync(codeToRun, realTimeMode: true);
                 }
                 catch (Exception exception)
                 {

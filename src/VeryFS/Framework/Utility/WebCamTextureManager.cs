@@ -73,6 +73,30 @@ namespace VeryFS.Framework.Utility
             OnWebCamStarted?.Invoke();
         }
 
+        /// <summary>
+        /// Starts the camera as above, trying again up to <paramref name="retryCount"/> more times
+        /// while the start fails; <paramref name="callback"/> gets the last outcome.
+        /// </summary>
+        public void StartWebCam(string deviceName, int width, int height, int fps, Action<WebCamError, string> callback,
+            int retryCount)
+        {
+            for (int attempt = 0; ; attempt++)
+            {
+                WebCamError outcome = WebCamError.None;
+                string outcomeMessage = string.Empty;
+                StartWebCam(deviceName, width, height, fps, (error, message) =>
+                {
+                    outcome = error;
+                    outcomeMessage = message;
+                });
+                if (outcome == WebCamError.Success || attempt >= retryCount)
+                {
+                    callback?.Invoke(outcome, outcomeMessage);
+                    return;
+                }
+            }
+        }
+
         /// <summary>Pauses the running camera.</summary>
         public void Pause()
         {
