@@ -16,6 +16,10 @@ namespace Scripts.Hotfix {
         public string projectExtendJsonMD5 { get; private set; }
         public CodeCommonInfo codeCommonInfo { get; private set; }
         public Dravilix.Morton3D.Player.EventBuilder.EventType CommitEventType { get; private set; }
+        /// <summary>How many times the run was retried before this answer.</summary>
+        public int RetryTimes { get; private set; }
+        /// <summary>The app's outcome code for the run (an AchievementCodeEnum value).</summary>
+        public int AppErrCode { get; private set; }
 
         #region Builder
 
@@ -41,6 +45,8 @@ namespace Scripts.Hotfix {
             private string _editableDataMD5;
             private CodeCommonInfo _codeCommonInfo;
             private string _aiSesssionIds;
+            private int _retryTimes;
+            private int _appErrCode;
             // Values for SetSaveType and SetIsRight (1 right, 0 wrong; -1 is "not set").
             public const int SaveType1 = 1;
             public const int SaveType3 = 3;
@@ -61,6 +67,16 @@ namespace Scripts.Hotfix {
 
             /// <summary>The learner's front code sent with the answer.</summary>
             public string FrontData { get; private set; }
+
+            public Builder SetRetryTimes(int retryTimes) {
+                _retryTimes = retryTimes;
+                return this;
+            }
+
+            public Builder SetAppErrCode(int appErrCode) {
+                _appErrCode = appErrCode;
+                return this;
+            }
 
             public Builder SetFrontData(string frontData) {
                 FrontData = frontData;
@@ -164,6 +180,8 @@ namespace Scripts.Hotfix {
                     CaptureUrl = _captureUrl,
                     SaveType = _saveType,
                     RunTimes = _runTimes,
+                    RetryTimes = _retryTimes,
+                    AppErrCode = _appErrCode,
                     IsRight = _isRight,
                     ErrorInfo = _errorInfo,
                     CommitEventType = _eventType,
@@ -183,6 +201,8 @@ namespace Scripts.Hotfix {
                     CaptureUrl = _captureUrl,
                     SaveType = _saveType,
                     RunTimes = _runTimes,
+                    RetryTimes = _retryTimes,
+                    AppErrCode = _appErrCode,
                     IsRight = _isRight,
                     ErrorInfo = _errorInfo,
                     CommitEventType = _eventType,

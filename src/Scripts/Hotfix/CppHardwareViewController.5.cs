@@ -161,7 +161,7 @@ namespace Scripts.Hotfix
 
                 if (_courseStartInfo.isHomework)
                 {
-                    var dialog = await Facade.ShowWindowAsync("PopupCompileSuccess.Morton", new object[] { FreeCreationProxy.Instance.CurFreeCreationType }) as PopupCompileSuccess;
+                    var dialog = new PopupCompileSuccess(await Facade.ShowWindowAsync("PopupCompileSuccess.Morton", new object[] { FreeCreationProxy.Instance.CurFreeCreationType }));
                     if (FreeCreationProxy.Instance.CurFreeCreationType != CurFreeCreation.None)
                     {
                         dialog.SetOnCloseEvent(() =>

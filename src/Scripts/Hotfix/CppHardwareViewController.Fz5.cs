@@ -1,0 +1,92 @@
+using System.Collections.Generic;
+using UnityEngine;
+using VeryFS.Utilities.Async;
+
+namespace Scripts.Hotfix
+{
+    /// <summary>
+    /// What the hardware IDE's answer building (piece 5) reads besides the rest: the last
+    /// compile result, the connection flag, the snapshot upload and the per-quest settings.
+    /// </summary>
+    public partial class CppHardwareViewController
+    {
+        /// <summary>
+        /// The free-creation kinds this piece compares against the proxy's current one: None, and
+        /// the creation opened from the IDE (this IDE's hardware Python creation; a guess).
+        /// </summary>
+        private static class CurFreeCreation
+        {
+            public const HomepageCreationModel.Type None = HomepageCreationModel.Type.None;
+            public const HomepageCreationModel.Type CreationFromIDE = HomepageCreationModel.Type.PythonHardware;
+        }
+
+        /// <summary>Build settings of this assembly: a standalone player build, not a debug one.</summary>
+        private static class Config
+        {
+            public const bool IS_DEBUG = false;
+        }
+
+        /// <summary>
+        /// Settings of the current quest, as key/value text (filled by whoever loads the quest;
+        /// empty: every lookup gives its default).
+        /// </summary>
+        private static class questconfig
+        {
+            public static readonly QuestDictConfig QuestConfig = new QuestDictConfig();
+        }
+
+        /// <summary>A quest's key/value settings.</summary>
+        private sealed class QuestDictConfig
+        {
+            public readonly Dictionary<string, string> Values = new Dictionary<string, string>();
+
+            /// <summary>The value of <paramref name="key"/>, or <paramref name="defaultValue"/>.</summary>
+            public string GetDictConfigValue(string key, string defaultValue)
+            {
+                string value;
+                return key != null && Values.TryGetValue(key, out value) ? value : defaultValue;
+            }
+        }
+
+        /// <summary>The result of the last compile and download ("connect_ok" when it ran on the board).</summary>
+        private ConvertResult _compileResult = new ConvertResult();
+
+        /// <summary>Whether the last download went to a connected board.</summary>
+        private bool _connectHardware;
+
+        /// <summary>The course's mode as sent with the track events (empty: not set).</summary>
+        private string _courseProneMode = string.Empty;
+
+        /// <summary>What follows a successful download: the board's success timer starts.</summary>
+        private void HandleDownloadSuccessAction()
+        {
+            HandleHardwareDownloadSuccess();
+        }
+
+        /// <summary>
+        /// Uploads a snapshot and gives its address (empty when there is no picture):
+        /// <paramref name="captureData"/> when given, else the last capture of the stage.
+        /// </summary>
+        private async FSTask<string> CaptureScreenShot(byte[] captureData = null, string name = "snapshot",
+            bool isRunAnswer = false)
+        {
+            byte[] bytes = captureData ?? (_lastCapture != null ? _lastCapture.EncodeToJPG() : null);
+            if (bytes == null || bytes.Length == 0)
+            {
+                return string.Empty;
+            }
+            Debug.Log("[CppHardware] upload " + name + (isRunAnswer ? " (run answer)" : string.Empty));
+            string url = await _courseProxy.LearningProxy.UploadFile(".jpg", bytes);
+            return url ?? string.Empty;
+        }
+
+        /// <summary>
+        /// Reports the share of learners this run beats. The rank view of this layer is not in
+        /// the code here, so the rate is only logged.
+        /// </summary>
+        private void ShowNetRank(string rate)
+        {
+            Debug.Log("[CppHardware] net rank rate " + rate);
+        }
+    }
+}
