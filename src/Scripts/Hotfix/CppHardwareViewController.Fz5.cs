@@ -64,6 +64,18 @@ namespace Scripts.Hotfix
         }
 
         /// <summary>
+        /// After the homework's compile-success popup: saves (uploads) the work again when the
+        /// code or the title changed since the last save.
+        /// </summary>
+        private async void CheckCodeChangedAndUploadWork()
+        {
+            if (await CheckCodesChanged())
+            {
+                await SaveAsync(false, null, false, "");
+            }
+        }
+
+        /// <summary>
         /// Uploads a snapshot and gives its address (empty when there is no picture):
         /// <paramref name="captureData"/> when given, else the last capture of the stage.
         /// </summary>
