@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using FairyGUI;
+using Newtonsoft.Json;
 using UnityEngine;
 using VeryFS.Utilities.Async;
 
@@ -46,6 +48,60 @@ namespace Scripts.Hotfix
                 string value;
                 return key != null && Values.TryGetValue(key, out value) ? value : defaultValue;
             }
+        }
+
+        /// <summary>
+        /// Marks where a saved code file's IDE data (ScratchIDEData JSON) starts; the text before
+        /// it is the code. The marker's text is a guess: no writer of it is in the code here.
+        /// </summary>
+        private const string CacheTag = "#ScratchIDEData:";
+
+        /// <summary>Set when an empty file was opened (the next entry may start from the cache once).</summary>
+        private bool CacheEnable_OnceEntry;
+
+        /// <summary>Whether the course is in its challenge part (the IDE shows the "challenge" page).</summary>
+        private bool _isCourseChallenged;
+
+        /// <summary>Hands <paramref name="code"/> to the page's block editor (SetCodeToBlock).</summary>
+        private FSTask CppCallJsSetCodeToBlock(string code)
+        {
+            CallJsFunction("SetCodeToBlock", code);
+            return FSTask.CompletedTask;
+        }
+
+        /// <summary>Puts <paramref name="content"/> into the page's code editor (SetPythonString).</summary>
+        private void CppCallJsSetPythonString(string content)
+        {
+            CallJsFunction("SetPythonString", content);
+        }
+
+        /// <summary>
+        /// Calls the page's function <paramref name="funcName"/> with one text argument, written
+        /// as a JSON string so quotes and line breaks pass unchanged.
+        /// </summary>
+        private void CallJsFunction(string funcName, string value)
+        {
+            string argument = JsonConvert.ToString(value ?? string.Empty);
+            _ideBrowser?.EvaluateJavaScript(funcName + "(" + argument + ")", (data) =>
+            {
+                Debug.Log(funcName + " done");
+            }, true);
+        }
+
+        /// <summary>
+        /// Adds the tab data of <paramref name="filePath"/> and draws the list child that the
+        /// caller took from the pool for it (the last one).
+        /// </summary>
+        private FSTask AddFileTabItem(string filePath)
+        {
+            _fileTabListData.Add(filePath);
+            int index = _fileTabListData.Count - 1;
+            GObject child = index < _fileTabList.numChildren ? _fileTabList.GetChildAt(index) : null;
+            if (child != null)
+            {
+                RenderFileTabItem(index, child);
+            }
+            return FSTask.CompletedTask;
         }
 
         /// <summary>The result of the last compile and download ("connect_ok" when it ran on the board).</summary>
