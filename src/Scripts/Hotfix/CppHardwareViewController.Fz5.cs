@@ -104,6 +104,25 @@ namespace Scripts.Hotfix
             return FSTask.CompletedTask;
         }
 
+        /// <summary>The name of this IDE's mediator.</summary>
+        private string NAME => Mediator?.MediatorName;
+
+        /// <summary>Leaves the IDE through the common quit path with <paramref name="backAction"/>.</summary>
+        private FSTask QuitWithAction(ScratchExitAction backAction)
+        {
+            return base.QuitIDE(backAction);
+        }
+
+        /// <summary>
+        /// Resets the IDE in place (when a quit is skipped): every open file and tab is closed; the
+        /// project is loaded afresh on the next entry.
+        /// </summary>
+        private FSTask Reset()
+        {
+            CloseAllFiles();
+            return FSTask.CompletedTask;
+        }
+
         /// <summary>The result of the last compile and download ("connect_ok" when it ran on the board).</summary>
         private ConvertResult _compileResult = new ConvertResult();
 
