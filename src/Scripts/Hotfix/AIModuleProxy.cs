@@ -1,0 +1,20 @@
+namespace Scripts.Hotfix
+{
+    /// <summary>Holds the AI plugin in use (null: none chosen).</summary>
+    public class AIModuleProxy
+    {
+        private AIItemInfo _current;
+
+        /// <summary>The AI plugin in use, or null.</summary>
+        public AIItemInfo GetAIItemInfo()
+        {
+            return _current;
+        }
+
+        /// <summary>Makes <paramref name="info"/> the AI plugin in use.</summary>
+        public void SetAIItemInfo(AIItemInfo info)
+        {
+            _current = info;
+        }
+    }
+}
