@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using LitJson;
+using PureMVC.Interfaces;
+using VeryFS.Framework.Runtime;
+using VeryFS.Utilities.Async;
+
+namespace Scripts.Hotfix
+{
+    /// <summary>
+    /// Members of the C++ IDE screen that its pieces call but none of them declares.
+    /// </summary>
+    public partial class CppCodeViewController
+    {
+        /// <summary>
+        /// Checks the grammar rule script in the page: the form that takes the browser, the
+        /// script path and the script bytes.
+        /// </summary>
+        private FSTask<bool> InitGrammarConfig(EmbeddedBrowser embeddedBrowser, string jsPath, byte[] jsContent)
+        {
+            return JsFileContentIsValid(embeddedBrowser, jsPath, jsContent);
+        }
+
+        /// <summary>
+        /// Reads the grammar configuration JSON back from the IDE page (empty when the page gives
+        /// none in time).
+        /// </summary>
+        private async FSTask<string> GetJSonByJs()
+        {
+            string json = await GetJsValue(_ideBrowser, "(\"grammar_config\")", null);
+            return json ?? string.Empty;
+        }
+
+        /// <summary>
+        /// Loads the grammar configuration (the rule file's JSON form) from the server and applies
+        /// it. False when it cannot be fetched or holds no "noticeDict".
+        /// </summary>
+        private async FSTask<bool> InitGrammarConfigByServer()
+        {
+            if (string.IsNullOrEmpty(_cppCodeCommonInfo.grammarJudgementUrl))
+            {
+                return false;
+            }
+            try
+            {
+                string json = await _cppCodeCommonInfo.GetJsRegexFromWebJson(_cppCodeCommonInfo.grammarJudgementUrl);
+                if (string.IsNullOrEmpty(json))
+                {
+                    return false;
+                }
+                JsonData data = JsonMapper.ToObject(json);
+                if (!data.IsObject || !data.ContainsKey("noticeDict"))
+                {
+                    return false;
+                }
+                _cppCodeCommonInfo.grammarJsonContent = json;
+                _cppCodeCommonInfo.SetDataFromJson(json);
+                string[] frontRear = _cppCodeCommonInfo.codeCommonRegConfig.frontRearCode;
+                if (frontRear != null)
+                {
+                    if (frontRear.Length >= 1) frontCode = frontRear[0];
+                    if (frontRear.Length >= 2) endCode = frontRear[1];
+                    if (frontRear.Length >= 3) studentCodeRetract = frontRear[2];
+                }
+                return true;
+            }
+            catch (Exception e)
+            {
+                IL2Log.LogError("InitGrammarConfigByServer: " + e.Message, TAG);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Opens the file double-clicked in the file tree (the notification body is its name) as
+        /// the current code page.
+        /// </summary>
+        private void HandleEvtDoubleClickFileTreeItem(INotification notification)
+        {
+            string fileName = notification?.Body as string;
+            if (string.IsNullOrEmpty(fileName))
+            {
+                return;
+            }
+            if (!openCodePages.Contains(fileName))
+            {
+                openCodePages.Add(fileName);
+            }
+            OnSelectCode(fileName);
+        }
+
+        /// <summary>
+        /// Shows an error the page reported (its JSON, with the error type the page gave) in the
+        /// terminal and the error box, then releases the compile-error lock.
+        /// </summary>
+        private void CombineCppSoftErrorToTerminalAndErrorBox(string errorJson, bool isCheckAfter, bool isSysError, string errorType)
+        {
+            string message = errorJson ?? string.Empty;
+            try
+            {
+                JsonData data = JsonMapper.ToObject(message);
+                if (data.IsObject && data.ContainsKey("value"))
+                {
+                    message = data["value"].ToString();
+                }
+            }
+            catch (Exception)
+            {
+                // Not JSON: the text is shown as it came.
+            }
+            if (!string.IsNullOrEmpty(errorType))
+            {
+                PrintToTerminal(errorType, true);
+            }
+            CombineErrorToTerminalAndErrorBox(message, isCheckAfter, isSysError);
+            isOJCompileIng = false;
+        }
+    }
+}
