@@ -52,6 +52,9 @@ public class Course
     IPlayer _player;
     private Dictionary<int, CourseNode> _nodeMap = new Dictionary<int, CourseNode>();
     
+    /// <summary>Size of the code-IDE thumbnail saved as a question's snapshot (Scratch stage size, 480 x 360).</summary>
+    public int CodeThumbWidth = 480;
+    public int CodeThumbHeight = 360;
     public int currentSceneId = -1;
     public int currentNodeId = -1;
     public bool IsClickEnter;
