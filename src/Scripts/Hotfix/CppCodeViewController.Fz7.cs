@@ -115,5 +115,41 @@ namespace Scripts.Hotfix
             CombineErrorToTerminalAndErrorBox(message, isCheckAfter, isSysError);
             isOJCompileIng = false;
         }
+
+        /// <summary>
+        /// The creation mode that run tracking reports: "free_creation", "homework" or "challenge".
+        /// </summary>
+        private string CreationMode
+        {
+            get
+            {
+                if (_cppCodeCommonInfo != null && _cppCodeCommonInfo.isFreeCreation)
+                {
+                    return "free_creation";
+                }
+                return _isHomework ? "homework" : "challenge";
+            }
+        }
+
+        /// <summary>
+        /// Asks the guide character to show the tip <paramref name="tipKey"/> (its step
+        /// <paramref name="index"/>, -1 for the whole tip; looped or once).
+        /// </summary>
+        private void Live2dTips(string tipKey, int index, bool loop)
+        {
+            Facade.SendNotification("EVT_LIVE2D_TIPS", new object[] { tipKey, index, loop }, null);
+        }
+
+        /// <summary>Highlights the one-based <paramref name="line"/> of the editor in <paramref name="color"/>.</summary>
+        private void HighLightLine(int line, UnityEngine.Color color)
+        {
+            _ideBrowser?.EvaluateJavaScript("cppkeditor.setLineHighlight(" + line + ", \"#" + UnityEngine.ColorUtility.ToHtmlStringRGB(color) + "\")");
+        }
+
+        /// <summary>Highlights the one-based <paramref name="line"/> in the H5 view as well, when it is open.</summary>
+        private void H5Highlight(int line)
+        {
+            _webH5Browser?.EvaluateJavaScript("window.setLineHighlight(" + line + ")");
+        }
     }
 }
