@@ -151,5 +151,14 @@ namespace Scripts.Hotfix
         {
             _webH5Browser?.EvaluateJavaScript("window.setLineHighlight(" + line + ")");
         }
+
+        /// <summary>The window where a third party corrects the answer, while it is open (else null).</summary>
+        private FairyGUI.GComponent _thirdPartCorrectWindow;
+
+        /// <summary>Submits the current answer and finishes the question.</summary>
+        private FSTask SubmitAnswerAndFinishQuestion()
+        {
+            return FinishQuestion(ScratchViewController.FinishType.FinishType_Submit);
+        }
     }
 }
