@@ -160,5 +160,42 @@ namespace Scripts.Hotfix
         {
             return FinishQuestion(ScratchViewController.FinishType.FinishType_Submit);
         }
+
+        /// <summary>The filter operations named with a snapshot's code upload (none).</summary>
+        private readonly string[] _snapshotFilterOperations = new string[0];
+
+        /// <summary>The outcome of the last free-creation save (null before one).</summary>
+        private FreeCreationSaveInfo pendingFreeCreationSaveInfo;
+
+        /// <summary>
+        /// Saves the free-creation project: uploads its code and keeps the outcome as the pending
+        /// save info.
+        /// </summary>
+        private async FSTask<FreeCreationSaveInfo> SaveFreeCreationProject(bool isAuto, bool isSnapSaved, byte[] captureData, string[] operations)
+        {
+            var info = new FreeCreationSaveInfo();
+            try
+            {
+                string codes = await GetSaveCode();
+                info.projectUrl = await _cppCodeCommonInfo.projectUrlDal.UploadProjectAsync(codes, 2, operations);
+                info.success = !string.IsNullOrEmpty(info.projectUrl);
+                info.code = info.success ? 0 : -1;
+            }
+            catch (Exception e)
+            {
+                IL2Log.LogError("SaveFreeCreationProject: " + e.Message, TAG);
+                info.code = -1;
+            }
+            pendingFreeCreationSaveInfo = info;
+            return info;
+        }
+
+        /// <summary>
+        /// A png snapshot of the IDE screen; null, since nothing is rendered here to capture.
+        /// </summary>
+        private byte[] TakeSnapshot()
+        {
+            return null;
+        }
     }
 }

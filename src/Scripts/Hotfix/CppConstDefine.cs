@@ -5,6 +5,8 @@ namespace Scripts.Hotfix
     public class CppConstDefine
     {
         public static readonly string Launguage = "C++";
+        /// <summary>Whether the IDE works on files over FTP (off: the local copy is kept in sync).</summary>
+        public static bool IsFTP = false;
         public const string WebCodeType = "CppWeb";
         public static readonly string CodeSuffix = ".cpp";
         //PersistentDataPath目录中记录解压版本的文件

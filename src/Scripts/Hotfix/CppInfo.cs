@@ -33,6 +33,15 @@ namespace Scripts.Hotfix
     {
         private CPPRegConfig _codeCommonRegConfig;
 
+        /// <summary>Uploads the lesson's snapshot and project code.</summary>
+        public ProjectUrlDal projectUrlDal = new ProjectUrlDal();
+
+        /// <summary>Picks the project's files (its main file).</summary>
+        public IdeMultiFileFilter filter = new IdeMultiFileFilter();
+
+        /// <summary>The project's files on disk.</summary>
+        public SkulptFileSystemManager skulptFileSystemManager = new SkulptFileSystemManager();
+
 
 
         public override CodeCommonRegConfig codeCommonRegConfig => _codeCommonRegConfig;

@@ -1778,5 +1778,14 @@ namespace Scripts.Hotfix
             SensorsDataAPI.Track("avatar_click", properties);
         }
         #endregion
+
+        /// <summary>Tracks an upload of the pupil's code (its length) from the given scene.</summary>
+        public static void TrackCodeUpload(string code, MortonLess4SportNetwork.TrackIOTSceneType sceneType)
+        {
+            var prop = new Dictionary<string, object>();
+            prop["code_length"] = code != null ? code.Length : 0;
+            prop["scene_type"] = sceneType.ToString();
+            SensorsDataAPI.Track("code_upload", prop);
+        }
     }
 }
