@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using LitJson;
 using PureMVC.Interfaces;
 using VeryFS.Framework.Runtime;
@@ -196,6 +197,163 @@ namespace Scripts.Hotfix
         private byte[] TakeSnapshot()
         {
             return null;
+        }
+
+        private static readonly Regex ErrorLinePattern = new Regex(@":(\d+):(\d+):\s*(.*)$");
+
+        /// <summary>The last judged run: its code, pass and case counts, stderr status and error flag.</summary>
+        private (string code, int passCaseCount, int caseCount, int currentPassCaseCount, int notStdErrorStatus, bool isRunError) _sixTuple;
+
+        /// <summary>
+        /// Reads compiler error lines ("file:line:column: message") into the parsed errors; a line
+        /// without a position gets -1 for both.
+        /// </summary>
+        private static void ParseErrorLines(List<string> errorLines, ref OJParserErrorResult errorResult)
+        {
+            if (errorResult.ParsedErrors == null)
+            {
+                errorResult.ParsedErrors = new List<ParsedError>();
+            }
+            var info = new System.Text.StringBuilder();
+            foreach (string line in errorLines)
+            {
+                Match m = ErrorLinePattern.Match(line);
+                var error = new ParsedError { LineNumber = -1, ColumnNumber = -1, WarningMsgStrs = line.Trim() };
+                if (m.Success)
+                {
+                    error.LineNumber = int.Parse(m.Groups[1].Value);
+                    error.ColumnNumber = int.Parse(m.Groups[2].Value);
+                    error.WarningMsgStrs = m.Groups[3].Value.Trim();
+                }
+                errorResult.ParsedErrors.Add(error);
+                info.AppendLine(line);
+            }
+            if (string.IsNullOrEmpty(errorResult.Info))
+            {
+                errorResult.Info = info.ToString();
+            }
+        }
+
+        /// <summary>Reads a run's request JSON back: its settings and what it printed ("stdout").</summary>
+        private OJCommitCodeResult ParserCommitCodeResult(string requestResult)
+        {
+            var result = new OJCommitCodeResult();
+            JsonData data = JsonMapper.ToObject(string.IsNullOrEmpty(requestResult) ? "{}" : requestResult);
+            if (!data.IsObject)
+            {
+                return result;
+            }
+            if (data.ContainsKey("stdout") && data["stdout"] != null)
+            {
+                result.stdoutString = data["stdout"].ToString();
+            }
+            OJRunConfig config = default;
+            if (data.ContainsKey("language") && data["language"] != null) config.language = data["language"].ToString();
+            if (data.ContainsKey("timeLimit") && data["timeLimit"] != null && data["timeLimit"].IsInt) config.timeLimit = (int)data["timeLimit"];
+            if (data.ContainsKey("memoryLimit") && data["memoryLimit"] != null && data["memoryLimit"].IsInt) config.memoryLimit = (int)data["memoryLimit"];
+            if (data.ContainsKey("stdin") && data["stdin"] != null) config.stdin = data["stdin"].ToString();
+            result.ojRunConfig = config;
+            return result;
+        }
+
+        /// <summary>Whether judged errors are shown in the new form (as the judge gives them, not parsed here).</summary>
+        private bool EnableNewError(OJJudgeResult judged)
+        {
+            return _cppCodeCommonInfo != null && _cppCodeCommonInfo.IsNewOJJudge;
+        }
+
+        /// <summary>Reports the judged result of a committed run.</summary>
+        private void Send_JudgeCodeCommitResult(string committedCode, OJParserResult result)
+        {
+            var prop = new Dictionary<string, object>();
+            prop["code_length"] = committedCode != null ? committedCode.Length : 0;
+            prop["status"] = result.parsedResult != null ? result.parsedResult.status : -1;
+            prop["case_count"] = result.parsedResult != null ? result.parsedResult.resultCases.Length : 0;
+            SensorsAnalytics.SensorsDataAPI.Track("oj_judge_commit_result", prop);
+        }
+
+        /// <summary>Keeps the last judged run's six values.</summary>
+        private void UpdateSixTuple(string judgedCode)
+        {
+            _sixTuple = (judgedCode, passCaseCount, caseCount, currentPassCaseCount, _NotStdErrorStatus, isRunError);
+        }
+
+        /// <summary>Shows the wait while a run is judged.</summary>
+        private void ShowProgree()
+        {
+            UIModule.ShowModalWait();
+        }
+
+        /// <summary>Closes the wait shown while a run is judged.</summary>
+        private void CloseOJRunningProgree()
+        {
+            UIModule.CloseModalWait();
+        }
+
+        /// <summary>Shows the OJ run output panel.</summary>
+        private void ShowOJLocalRunner()
+        {
+            if (_ojRunOutputCom != null)
+            {
+                _ojRunOutputCom.visible = true;
+            }
+        }
+
+        /// <summary>The signed-in user's id (0 when none).</summary>
+        private long GetUserId(bool isRefresh)
+        {
+            return _appProxy != null ? _appProxy.UserId : 0;
+        }
+
+        /// <summary>Sends the code to the judge once more and prints its answer.</summary>
+        private async FSTask CommitCodeAndGetResult(string committedCode)
+        {
+            string result = await OJ2CSSendMediator.SendCodeAndConfigData(new object[] { committedCode }, isLocalMode, committedCode, _CppPreGround);
+            if (!string.IsNullOrEmpty(result))
+            {
+                AddTerminalTextAndScroll(result);
+            }
+        }
+
+        /// <summary>Tracks how the run's passed cases compare with the total.</summary>
+        private void SendStatisticsComparatetive()
+        {
+            var prop = new Dictionary<string, object>();
+            prop["pass_case_count"] = passCaseCount;
+            prop["case_count"] = caseCount;
+            prop["current_pass_case_count"] = currentPassCaseCount;
+            SensorsAnalytics.SensorsDataAPI.Track("oj_statistics_comparative", prop);
+        }
+
+        /// <summary>
+        /// Ends a judged run: prints the page data's output or error and tells
+        /// <paramref name="runComplete"/> whether the run passed without an error.
+        /// </summary>
+        private void OJRunningFinishedMainFunction(Action<bool> runComplete, string resultJson)
+        {
+            bool passed = false;
+            if (!string.IsNullOrEmpty(resultJson))
+            {
+                try
+                {
+                    JsonData data = JsonMapper.ToObject(resultJson);
+                    if (data.IsObject && data.ContainsKey("output") && data["output"] != null)
+                    {
+                        AddTerminalTextAndScroll(data["output"].ToString());
+                    }
+                    string err = data.IsObject && data.ContainsKey("errInfo") && data["errInfo"] != null ? data["errInfo"].ToString() : string.Empty;
+                    if (!string.IsNullOrEmpty(err))
+                    {
+                        AddTerminalTextAndScroll(err);
+                    }
+                    passed = string.IsNullOrEmpty(err) && data.IsObject && data.ContainsKey("status") && data["status"].IsInt && (int)data["status"] == OJStatusInfo.AcStatusCode;
+                }
+                catch (Exception e)
+                {
+                    IL2Log.LogError("OJRunningFinishedMainFunction: " + e.Message, TAG);
+                }
+            }
+            runComplete?.Invoke(passed);
         }
     }
 }

@@ -25,6 +25,9 @@ namespace Scripts.Hotfix
         public bool isExJudgingSuccess { get; protected set; } = false;
         private bool isExJudgingVailid { get; set; } = false;
 
+        /// <summary>Whether the current submission is judged by the extra JS judging (it is valid for it).</summary>
+        public bool isJsCppExJudging => isExJudgingVailid;
+
         private bool isEnableJsCppExJudgingLog = true;
 
         private System.Action<string, bool, bool, string> PrintNoticeErr;

@@ -1,0 +1,11 @@
+namespace Scripts.Hotfix
+{
+    /// <summary>The limits and input a judged run used.</summary>
+    public struct OJRunConfig
+    {
+        public string language;
+        public int timeLimit;
+        public int memoryLimit;
+        public string stdin;
+    }
+}
