@@ -76,6 +76,12 @@ namespace VeryFS.Framework.Runtime
         /// <summary>Called when a page has loaded.</summary>
         public Action OnPageLoaded;
 
+        /// <summary>Called when a touch lands outside the page and the page loses the keyboard.</summary>
+        public Action TouchLostFocusCallback;
+
+        /// <summary>Whether the page's messages go through the browser's own message channel.</summary>
+        public bool IsUsingBuiltInMessage { get; set; }
+
         /// <summary>Called when a page failed to load.</summary>
         public Action OnPageError;
 
