@@ -40,6 +40,12 @@ namespace Scripts.Hotfix
             this.container = container;
         }
 
+        /// <summary>A hash of the stage's state (size, place, error), to tell whether it changed.</summary>
+        public virtual int Hash
+        {
+            get { return (Width, Height, xy.x, xy.y, error, initialized).GetHashCode(); }
+        }
+
         public float Width
         {
             get => container.width;
