@@ -18,7 +18,7 @@ namespace Scripts.Hotfix
 		public ChannelTask resultOutTask;
 
 		protected Action<bool> onExecFinish;
-		protected Action<int> onProgress;
+		public Action<int> onProgress;
 		protected bool stop = false;
 
 		public bool isFinish = false;

@@ -22,6 +22,16 @@ namespace Scripts.Hotfix
 
         }
 
+        /// <summary>A transfer of <paramref name="req"/>'s bytes (as UTF-8 text) to its file on the board.</summary>
+        public ChannelTransferByteTask(ReqBurningModified req) : base(null)
+        {
+            FilePath = req?.filePath;
+            inObject = req?.data1 != null ? Encoding.UTF8.GetString(req.data1) : "";
+        }
+
+        /// <summary>The file on the board the bytes go to (null: the default file).</summary>
+        public string FilePath { get; }
+
         /// <summary>
         /// Hooked to the app update loop only while a transfer runs, so useTime counts just the
         /// transfer time.

@@ -18,6 +18,9 @@ namespace Scripts.Hotfix
     public abstract class CodeCommonInfo
     {
         private const string TAG = "[CodeCommonInfo.AI]";
+
+        /// <summary>The Python code sent to a board when there is no code to send.</summary>
+        public const string PY_CODE_DEFAULT = "";
         public static string WebRegexServerHost = Scripts.Application.Models.GlobalSettings.WebRegexServerUrl;
         #region [AIGC]
 

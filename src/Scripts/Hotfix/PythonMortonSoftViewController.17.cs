@@ -327,7 +327,7 @@ namespace Scripts.Hotfix
         /// </summary>
         private async void OnlineCompiling()
         {
-            var task2 = new ChannelSensitiveWordTestTask();
+            var task2 = new ChannelSensitiveWordTestTask(null);
             ChannelTransferByteTask task3 = null;
             task2.onProgress = (v) =>
             {
