@@ -1,4 +1,5 @@
 using Cysharp.Threading.Tasks;
+using HardwarePlugin.PriviLio;
 using HardwarePlugin.PriviLio.Common;
 using Dravilix.Morton3D.Player;
 using LitJson;
