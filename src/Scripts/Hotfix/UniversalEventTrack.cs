@@ -10,6 +10,15 @@ namespace Scripts.Hotfix
     public class UniversalEventTrack
     {
         /// <summary>
+        /// Ids of the tracked click events. The server's numbers are not known here: the members
+        /// keep their declaration order.
+        /// </summary>
+        public enum Event_ID
+        {
+            click_CodeSubmit,
+        }
+
+        /// <summary>
         /// Holds the realtimeSinceStartup value of the last run-finish event sent. It is static, so
         /// the one-second throttle is shared by every creation model and caller.
         /// </summary>
