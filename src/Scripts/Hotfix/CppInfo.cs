@@ -36,6 +36,15 @@ namespace Scripts.Hotfix
         /// <summary>The brand (cover, thumbnails, title) of the work the question saves, null when it has none.</summary>
         public ScratchWorkInfo.Brand brandInfo;
 
+        /// <summary>Uploads the lesson's snapshot and project code.</summary>
+        public ProjectUrlDal projectUrlDal = new ProjectUrlDal();
+
+        /// <summary>Picks the project's files (its main file).</summary>
+        public IdeMultiFileFilter filter = new IdeMultiFileFilter();
+
+        /// <summary>The project's files on disk.</summary>
+        public SkulptFileSystemManager skulptFileSystemManager = new SkulptFileSystemManager();
+
 
 
         public override CodeCommonRegConfig codeCommonRegConfig => _codeCommonRegConfig;

@@ -8,7 +8,7 @@ using VeryFS.Creation.Editor;
 
 namespace Scripts.Hotfix
 {
-    public class CppNewCodeCommonQuickInput : CodeCommonQuickInput
+    public partial class CppNewCodeCommonQuickInput : CodeCommonQuickInput
     {
         public CppNewCodeCommonTerminal cppNewCodeCommonTerminal => CodeTerminal as CppNewCodeCommonTerminal;
         
@@ -43,6 +43,19 @@ namespace Scripts.Hotfix
         public void OnClickEnter(object sender, object args)
         {
             VeryFacade.Instance.SendNotification("EVT_PYTHON_QUICK_INPUT_INSERT_CODE", KeyCode.KeypadEnter);
+        }
+
+        /// <summary>True when the system keyboard is used instead of the custom one.</summary>
+        public bool useStandardKeyboard => !useDiyKeyboard;
+
+        /// <summary>Sets the text of the custom keyboard's input line.</summary>
+        public void SetInputString(string value)
+        {
+            pinyuInput = value ?? string.Empty;
+            if (pinyuInputText != null)
+            {
+                pinyuInputText.text = pinyuInput;
+            }
         }
 
         public void WebBtnQuickInputCallBack()

@@ -11,7 +11,6 @@ using IDEGUI.Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PureMVC.Interfaces;
-using Scripts.Common;
 using Storage;
 using VeryFS.Framework;
 using VeryFS.Framework.App;
@@ -723,7 +722,7 @@ namespace Scripts.Hotfix
         private void SetLoadImage(string fileName, string imageUrl, Action<TextureAsset, byte[]> callback)
         {
             MiniLoading loading = new MiniLoading();
-            loading.Display(UIManager.GlobalContext);
+            loading.Display(IDEGUI.UIManager.GlobalContext);
             WebRequestUtil.DownloadAllTypeImage(fileName, imageUrl, CacheDir, (texture, textureBytes) =>
             {
                 // The loading indicator is closed before the failure check, so it never stays open

@@ -40,6 +40,12 @@ namespace Scripts.Hotfix
             this.container = container;
         }
 
+        /// <summary>A hash of the stage's state (size, place, error), to tell whether it changed.</summary>
+        public virtual int Hash
+        {
+            get { return (Width, Height, xy.x, xy.y, error, initialized).GetHashCode(); }
+        }
+
         public float Width
         {
             get => container.width;
@@ -59,6 +65,14 @@ namespace Scripts.Hotfix
         }
 
         public string Error => error;
+
+        private StageBoardView boardView;
+
+        /// <summary>The stage's drawing board (its container).</summary>
+        public StageBoardView BoardView => boardView ??= new StageBoardView(container);
+
+        /// <summary>True once the workspace has no run going, so it can be stopped.</summary>
+        public virtual bool IsWorkspaceCanStop() => !IsRunning;
         public bool Initialized => initialized;
         public virtual bool IsRunning => false;
 

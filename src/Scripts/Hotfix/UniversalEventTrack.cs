@@ -10,6 +10,15 @@ namespace Scripts.Hotfix
     public class UniversalEventTrack
     {
         /// <summary>
+        /// Ids of the tracked click events. The server's numbers are not known here: the members
+        /// keep their declaration order.
+        /// </summary>
+        public enum Event_ID
+        {
+            click_CodeSubmit,
+        }
+
+        /// <summary>
         /// Holds the realtimeSinceStartup value of the last run-finish event sent. It is static, so
         /// the one-second throttle is shared by every creation model and caller.
         /// </summary>
@@ -1778,5 +1787,14 @@ namespace Scripts.Hotfix
             SensorsDataAPI.Track("avatar_click", properties);
         }
         #endregion
+
+        /// <summary>Tracks an upload of the pupil's code (its length) from the given scene.</summary>
+        public static void TrackCodeUpload(string code, MortonLess4SportNetwork.TrackIOTSceneType sceneType)
+        {
+            var prop = new Dictionary<string, object>();
+            prop["code_length"] = code != null ? code.Length : 0;
+            prop["scene_type"] = sceneType.ToString();
+            SensorsDataAPI.Track("code_upload", prop);
+        }
     }
 }
