@@ -127,5 +127,19 @@ namespace Scripts.Hotfix
 
         /// <summary>The status line shown over the screen while homework is submitted.</summary>
         private readonly SubmitMessageView messageView = new SubmitMessageView();
+
+        /// <summary>
+        /// Decides from the stored error count whether the client H5 help shows because of errors,
+        /// and starts its duration ticker when it just began to show.
+        /// </summary>
+        private void SetH5BtnVisibleByCodeErrorTimes(int codeErrorTimes)
+        {
+            bool wasShown = _clientH5ShowByErrorCount;
+            _clientH5ShowByErrorCount = API.View.APP.UIApplicationSetting.IsCommonCodeH5ShowErrorCount(GetCodeLang(), codeErrorTimes);
+            if (_clientH5ShowByErrorCount && !wasShown)
+            {
+                _ = TickH5DurationAsync();
+            }
+        }
     }
 }
