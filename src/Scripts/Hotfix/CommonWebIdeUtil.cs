@@ -14,7 +14,7 @@ using FairyGUI;
 
 namespace Scripts.Hotfix
 {
-    public class CommonWebIdeUtil
+    public partial class CommonWebIdeUtil
     {
         /// <summary>Posts the C++ code's run info (the plot image among it).</summary>
         public const string EVT_CC_POST_CODE_RUNINFO = "EVT_CC_POST_CODE_RUNINFO";

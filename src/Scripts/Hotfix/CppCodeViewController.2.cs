@@ -619,14 +619,14 @@ namespace Scripts.Hotfix
             try
             {
                 var theJobj = PythonJsonParse.GetJObject(_localConfig.lastWork);
-                thePoject = JsonConvert.DeserializeObject<NewQuestionSubmitProject>(theJobj);
+                thePoject = JsonConvert.DeserializeObject<NewQuestionSubmitProject>(theJobj?.ToString());
                 sb3Path = thePoject.inputs ?? _localConfig.lastWork;
                 if (thePoject != null)
                 {
                     var sb3PathObj = PythonJsonParse.GetJObject(sb3Path);
                     if (sb3PathObj != null)
                     {
-                        sb3Path = sb3PathObj?.LocalFilePath ?? _localConfig.lastWork;
+                        sb3Path = (string)sb3PathObj?["LocalFilePath"] ?? _localConfig.lastWork;
                     }
                 }
             }
@@ -780,7 +780,7 @@ namespace Scripts.Hotfix
                 try
                 {
                     Debug.Log($"window.RunProject");
-                    await Facade.RetrieveProxy(NAME).SendNotification(EVT_RUN_PROJECT);
+                    Facade.RetrieveProxy(NAME)?.SendNotification(EVT_RUN_PROJECT);
                 }catch(Exception e)
                 {
                     Debug.LogError($"{e.Message}");
@@ -851,7 +851,7 @@ namespace Scripts.Hotfix
                 async args =>
                 {
                     Debug.Log($"window.ChapterPassed {args}");
-                    await Facade.RetrieveProxy(NAME).SendNotification(EVT_RUN_PROJECT,true);
+                    Facade.RetrieveProxy(NAME)?.SendNotification(EVT_RUN_PROJECT,true);
                 });
             browser.RegisterFunction("window.onH5Ready",
                 async args =>

@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace Scripts.Hotfix
 {
-    public class CppConstDefine
+    public partial class CppConstDefine
     {
         public static readonly string Launguage = "C++";
         /// <summary>Whether the IDE works on files over FTP (off: the local copy is kept in sync).</summary>

@@ -18,7 +18,7 @@ using PutObjectRequest = Aliyun.OSS.PutObjectRequest;
 
 namespace Scripts.Hotfix
 {
-    public class OssHelper
+    public partial class OssHelper
     {
         public const string OSS_ENDPOINT = "oss-accelerate.aliyuncs.com";
         public const string SB2_BUCKET_NAME = "project-uploads";

@@ -4,7 +4,7 @@ using ZenFulcrum.EmbeddedBrowser;
 namespace VeryFS.Framework.Runtime
 {
     /// <summary>The desktop web view: an <see cref="EmbeddedBrowser"/> over a native browser component (none here).</summary>
-    public class PCEmbeddedBrowser : EmbeddedBrowser
+    public partial class PCEmbeddedBrowser : EmbeddedBrowser
     {
         public PCEmbeddedBrowser(GObject host, bool transparent = false)
             : base(host, transparent)

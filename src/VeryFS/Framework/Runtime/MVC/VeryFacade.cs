@@ -16,7 +16,7 @@ namespace VeryFS.Framework.Runtime.MVC
     /// (<see cref="Update"/>, called by AppModule each frame);
     /// <see cref="SendNotificationImmediately"/> delivers it at once.
     /// </summary>
-    public class VeryFacade : Facade
+    public partial class VeryFacade : Facade
     {
         private static VeryFacade _instance;
 

@@ -13,7 +13,7 @@ namespace VeryFS.Framework.Runtime
     /// "MsgBox" a message box), the shared message box, the modal wait, hints and the sub-window
     /// of the two-window mode.
     /// </summary>
-    public static class UIModule
+    public static partial class UIModule
     {
         /// <summary>The view name of the shared message box.</summary>
         public const string MsgBoxViewName = "MsgBox.Common";
