@@ -950,5 +950,15 @@ namespace Scripts.Hotfix
         }
 
         #endregion
+
+        /// <summary>When (seconds since start-up) each page type last began its JS set-up.</summary>
+        public static readonly Dictionary<string, float> JsInitStartTimes = new Dictionary<string, float>();
+
+        /// <summary>Records that the page of <paramref name="webType"/> begins its JS set-up.</summary>
+        public static void EventJsInitStart(string webType)
+        {
+            JsInitStartTimes[webType ?? string.Empty] = Time.realtimeSinceStartup;
+            IL2Log.LogOnline("js init start " + webType, TAG);
+        }
     }
 }

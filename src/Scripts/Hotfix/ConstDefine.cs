@@ -93,5 +93,10 @@ namespace Scripts.Hotfix
         /// Upper bound on the number of question stages in a live course.
         /// </summary>
         public const int MAX_LIVE_COURSE_QUESTION_STAGE = 10;
+
+        ///<summary>
+        ///界面变化通知 (sent when a screen's layout has changed)
+        /// </summary>
+        public const string NotificationOnUIChange = "NotificationOnUIChange";
     }
 }

@@ -153,7 +153,7 @@ namespace Scripts.Hotfix
                         tempErrorMsg += Cpp_ErrorMatchMsgBox.Instance.GetPyErrorText(errorType,jsonData);
                         if (errorType=="Dravilix_Detect_Error")
                         {
-                            HardwareFunc_Error_Base errorInfo = sSerializer.Deserialize<HardwareFunc_Error_Base>(jsonData);
+                            HardwareFunc_Error_Base errorInfo = Newtonsoft.Json.JsonConvert.DeserializeObject<HardwareFunc_Error_Base>(jsonData);
                             CppCommandErrorInfo.Instance.ResetCppCommandErrorInfo(errorInfo);
                             CppCommandErrorInfo.Instance.CreateCppCommandErrorInfo(errorInfo);
                             CppHomeWorkErrorInfo.Instance.ResetCppCommandOJErrorInfo();
@@ -165,7 +165,7 @@ namespace Scripts.Hotfix
                             if (IsAIDogFuncError(errorType,jsonData))
                             {
                                 _alertContent = Cpp_ErrorMatchMsgBox.Instance.GetPyErrorText(errorType,jsonData);
-                                tempErrorMsg=new KeyValuePair<bool, string>(true, _alertContent).SerializeObject();
+                                tempErrorMsg=Newtonsoft.Json.JsonConvert.SerializeObject(new KeyValuePair<bool, string>(true, _alertContent));
                             }
                             else
                             {
@@ -782,13 +782,13 @@ namespace Scripts.Hotfix
             
             _cppNewCodeCommonIDEData = new CppNewCodeCommonIDEData(this);
             _cppNewCodeCommonIDEWebApply = new CppNewCodeCommonIDEWebApply(this);
-            _cppNewCodeCommonMission = new CppNewCodeCommonMission(this);
+            CodeCommonMission = new CppNewCodeCommonMission(this, _rootView);
             _cppNewCodeCommonWebControl = (CppNewCodeCommonWebControl) new CppNewCodeCommonWebControl(this).SetBaseDemand(demandType, connectWebSocket);
             _cppNewCodeCommonHomeWork = new CppNewCodeCommonHomeWork(this);
             _cppNewCodeCommonScratch = new CppNewCodeCommonScratch(this);
             CppNewCodeCommonCCDebugData.GetInstance().Init(this, _rootView);
 
-            _commonQuickInput = CppNewCodeCommonQuickInput.NewQuickInput(this,_rootView,_ideWebview,_codeCommonMediator);
+            _commonQuickInput = CppNewCodeCommonQuickInput.NewQuickInput(this,_rootView,_ideWebviewCom,_codeCommonMediator);
 
             _commonQuickInput.OnAppStateChange(_appProxy.Status);
             some_fuzhuyunyingController = valueaxsizefuzhuyingwenzi.GetController("fuzhuyunying");

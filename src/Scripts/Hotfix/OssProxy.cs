@@ -302,6 +302,12 @@ namespace Scripts.Hotfix
             string url = await OssAPI.Instance.UploadToOss(userId, data, fileExt, null, null, destDir, fileName);
             return url ?? "";
         }
+
+        /// <summary>Logs the upload endpoint and bucket the IDE will use (no request is made).</summary>
+        public static void Oss_Test()
+        {
+            IL2Log.LogOnline("oss endpoint " + HttpsEndpoint(OSS_ENDPOINT) + " bucket " + SB2_BUCKET_NAME, "OssHelper");
+        }
     }
 
     public class OssProxy_Aliyun_UnityWebRequest : OssProxy

@@ -50,6 +50,17 @@ namespace Scripts.Hotfix
         string MediatorName { get; }
         ICodeIdeViewController ViewController { get; }
         void UpdateFairyGUIKeyboardInput(bool keyboardInput);
+
+        /// <summary>Called when the IDE registers; mediators answer with their own OnRegister.</summary>
+        void OnRegister()
+        {
+        }
+
+        /// <summary>The command that ends the class from this IDE.</summary>
+        string FinalExitClass
+        {
+            get { return HotEvents.EVT_EXIT_CLASSROOM; }
+        }
     }
 
     public interface ICodeIdeViewController
