@@ -729,6 +729,8 @@ namespace FairyGUI
         }
 
         public GComponent asCom { get { return this as GComponent; } }
+        /// <summary>This object as a placeholder of a run-time made object, or null.</summary>
+        public ComponentProxy asComponentProxy { get { return this as ComponentProxy; } }
         public GButton asButton { get { return this as GButton; } }
         public GLabel asLabel { get { return this as GLabel; } }
         public GProgressBar asProgress { get { return this as GProgressBar; } }
