@@ -20,7 +20,7 @@ using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix{
-    public class ClassViewController : MediatorViewController
+    public partial class ClassViewController : MediatorViewController
     {
         /// <summary>
         /// Names this controller handles itself. HandleNotification also switches on names not in

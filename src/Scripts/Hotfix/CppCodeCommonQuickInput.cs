@@ -11,7 +11,7 @@ namespace Scripts.Hotfix
     /// <summary>
     /// C++ quick-input bar with its buttons; it also becomes the global UIUtil.quickInput.
     /// </summary>
-    public class CppCodeCommonQuickInput : CodeCommonQuickInput
+    public partial class CppCodeCommonQuickInput : CodeCommonQuickInput
     {
         private CppCodeViewController cppCodeViewController;
         /// <summary>

@@ -100,5 +100,110 @@ namespace Scripts.Hotfix
         {
             HotLog.Info($"[CppCode] generated code length {code?.Length ?? 0}");
         }
+
+        /// <summary>The code type the verifier last reported.</summary>
+        private int _debugCodeType;
+
+        /// <summary>
+        /// The OJ submit: the code is run as a judged run ("oj_submit"); the judge's answer comes
+        /// back through the OJ result flow.
+        /// </summary>
+        private async FSTask ClickOjSubmit()
+        {
+            await FSTask.CompletedTask;
+            RunCode("oj_submit");
+        }
+
+        /// <summary>A picture of the screen as JPEG bytes (for the work's cover).</summary>
+        private async FSTask<byte[]> GetBrandImageData()
+        {
+            await FSTask.NextFrame();
+            Texture2D shot = ScreenCapture.CaptureScreenshotAsTexture();
+            return shot != null ? shot.EncodeToJPG() : null;
+        }
+
+        /// <summary>Takes the thumbnail of the work as the question's snapshot (in the background).</summary>
+        private void UploadThumbnail()
+        {
+            _ = CaptureScreen();
+        }
+
+        /// <summary>Closes the right view: the gold label and the right/wrong state.</summary>
+        private FSTask CloseRightView()
+        {
+            QuestionGoldExtensions.CloseRightView(this);
+            rightState.SetState(0, false);
+            return FSTask.CompletedTask;
+        }
+
+        /// <summary>Takes the question's snapshot a few frames later, once the screen has settled.</summary>
+        private async FSTask TakeScreenshotAfterSeveralFrame()
+        {
+            await FSTask.DelayFrame(3);
+            await CaptureScreen();
+        }
+
+        /// <summary>Whether the IDE is shown in its short (half) form.</summary>
+        private bool _isShortView;
+
+        /// <summary>Shows the IDE in its short form or in full ("short" controller of the root view).</summary>
+        private void ControllerShortView(bool bShort)
+        {
+            _isShortView = bShort;
+            Controller ctrl = _rootView?.GetController("short");
+            if (ctrl != null && ctrl.pageCount > 1)
+                ctrl.selectedIndex = bShort ? 1 : 0;
+        }
+
+        /// <summary>True when the present question is judged by winning or losing (its template says so).</summary>
+        private bool IsWinLoseCode()
+        {
+            var template = _courseProxy?.CurQuestion?.template as CodeQuestionTemplate;
+            return template != null && template.isWinLose;
+        }
+
+        /// <summary>Uploads the local code file of the question and deletes it afterwards.</summary>
+        private async FSTask GetUploadFileAndDeleteFile(string localPath)
+        {
+            if (string.IsNullOrEmpty(localPath) || !ExtendIO.ExistFile(localPath))
+                return;
+            if (_courseProxy?.LearningProxy != null && _courseProxy.LearningProxy.HasUploadCodeIdeFile())
+                await _courseProxy.UploadCodeIdeFile();
+            try
+            {
+                System.IO.File.Delete(localPath);
+            }
+            catch (Exception e)
+            {
+                HotLog.Error($"delete {localPath} failed: {e.Message}");
+            }
+        }
+
+        /// <summary>
+        /// Runs the code once in debug form and, when the run has ended, calls back with its
+        /// result (wrong when the run ended in an error).
+        /// </summary>
+        private void PlayDebugAfterRun(Action<ResultType> onResult, bool isDebug)
+        {
+            _ = PlayDebugAfterRunAsync(onResult, isDebug);
+        }
+
+        private async FSTask PlayDebugAfterRunAsync(Action<ResultType> onResult, bool isDebug)
+        {
+            isRunError = false;
+            RunCode(isDebug ? "debug" : "homework");
+            await FSTask.WaitUntil(() => !_isRunning);
+            onResult?.Invoke(isRunError ? ResultType.TypeError : ResultType.TypeRight);
+        }
+
+        /// <summary>Fills the behaviour record of the present question and hands both on.</summary>
+        private void GetBehaviourRes(Action<Question, BehaviorInfo> onResult)
+        {
+            Question question = _courseProxy?.CurQuestion;
+            if (question == null)
+                return;
+            FillBehaviourInfo(question);
+            onResult?.Invoke(question, question.behaviorInfo);
+        }
     }
 }

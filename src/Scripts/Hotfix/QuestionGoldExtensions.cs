@@ -10,7 +10,7 @@ using VeryFS.Framework.Runtime;
 
 namespace Scripts.Hotfix
 {
-public static class QuestionGoldExtensions
+public static partial class QuestionGoldExtensions
 {
     public static void SetGoldLabelType(this IQuestionGold gold, string page)
     {
