@@ -205,5 +205,33 @@ namespace Scripts.Hotfix
             FillBehaviourInfo(question);
             onResult?.Invoke(question, question.behaviorInfo);
         }
+
+        /// <summary>Notification that asks the class screen for the next state of the course.</summary>
+        public const string GOTO_NEXT_MORTON_STATE = "GOTO_NEXT_MORTON_STATE";
+
+        /// <summary>Moves the course on to its next state; <paramref name="isHand"/> when the student asked for it.</summary>
+        private void GotoNextMortonState(bool isHand = false)
+        {
+            Facade.SendNotification(GOTO_NEXT_MORTON_STATE, isHand);
+        }
+
+        /// <summary>A passed question: the right state and the gold label are shown.</summary>
+        private void OnCnclickPass()
+        {
+            ShowRightFrame();
+            QuestionGoldExtensions.SetRightgoldLabel(this, OnCloseRightView, true);
+        }
+
+        /// <summary>The right view's close: it is closed (in the background).</summary>
+        private void OnCloseRightView()
+        {
+            _ = CloseRightView();
+        }
+
+        /// <summary>Shows the right state.</summary>
+        private void ShowRightFrame()
+        {
+            rightState.SetState(1, true);
+        }
     }
 }

@@ -7,7 +7,7 @@ namespace Scripts.Hotfix
     /// bytes of the submit (so "previous" can bring them back) and knows which IDE screen it
     /// belongs to.
     /// </summary>
-    public class GameFinishViewController
+    public partial class GameFinishViewController
     {
         /// <summary>Project bytes of the last submit, null when none were kept.</summary>
         public byte[] prevProjectDataBytes;

@@ -23,7 +23,7 @@ using ScratchIDEProxy = Scripts.Application.ScratchIDEProxy;
 
 namespace Scripts.Hotfix
 {
-    public class ScratchMortonViewController : ScratchViewController
+    public partial class ScratchMortonViewController : ScratchViewController
     {
         private const string TAG = "ScratchMortonViewController";
 

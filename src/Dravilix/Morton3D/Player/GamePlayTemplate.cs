@@ -9,7 +9,7 @@ namespace Dravilix.Morton3D.Player
     /// <summary>
     /// Base for question templates; these hooks only do work in the offline version.
     /// </summary>
-    public abstract class GamePlayTemplate
+    public abstract partial class GamePlayTemplate
     {
         public string name;
         public bool editHomework;

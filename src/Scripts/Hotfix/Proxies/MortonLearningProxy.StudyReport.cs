@@ -22,11 +22,11 @@ namespace Scripts.Hotfix.Proxies
         }
 
         /// <summary>Whether a submit of the same code as before is checked (and not taken as a change).</summary>
-        public bool CheckSameCode = true;
+        private bool _checkSameCode = true;
 
         public bool GetCheckSameCode()
         {
-            return CheckSameCode;
+            return _checkSameCode;
         }
 
         /// <summary>Keeps the student's present code in the report.</summary>

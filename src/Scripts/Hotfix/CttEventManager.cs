@@ -1,0 +1,29 @@
+using System;
+using System.Collections.Generic;
+
+namespace Scripts.Hotfix
+{
+    /// <summary>Events by number (e.g. 101000: a question's answer is compared), with listeners.</summary>
+    public static class CttEventManager
+    {
+        private static readonly Dictionary<int, Action<object>> Listeners = new Dictionary<int, Action<object>>();
+
+        public static void AddListener(int eventId, Action<object> listener)
+        {
+            Listeners.TryGetValue(eventId, out Action<object> present);
+            Listeners[eventId] = present + listener;
+        }
+
+        public static void RemoveListener(int eventId, Action<object> listener)
+        {
+            if (Listeners.TryGetValue(eventId, out Action<object> present))
+                Listeners[eventId] = present - listener;
+        }
+
+        public static void FireEvent(int eventId, object data)
+        {
+            if (Listeners.TryGetValue(eventId, out Action<object> listener))
+                listener?.Invoke(data);
+        }
+    }
+}
