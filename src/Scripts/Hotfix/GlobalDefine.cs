@@ -5,7 +5,7 @@ namespace Scripts.Hotfix
     /// <summary>
     /// 用于保存一些十分重要的检视项，回头反向定义到unity上，一旦客户端不同步或者异常就能检查到
     /// </summary>
-    public static class GlobalDefine
+    public static partial class GlobalDefine
     {
         /// <summary>Phone country code used when none is chosen (China).</summary>
         public const string DEFAULT_COUNTRY_CODE = "86";

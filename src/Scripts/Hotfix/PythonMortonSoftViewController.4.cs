@@ -637,14 +637,14 @@ namespace Scripts.Hotfix
 
         protected async FSTask ShowBattery()
         {
-            var view = VeryFacade.Instance.GetWindow(Statics.UIBundlePath.Window_SoftPythonBattery);
+            var view = VeryFacade.Instance.GetView(Statics.UIBundlePath.Window_SoftPythonBattery)?.Object;
             if (view != null && view.IsShowing)
                 return;
             var param = new JsonData();
-            param["contentType"] = JsonData.Type.String;
+            param["contentType"] = JsonType.String.ToString();
             param["content"] = "主控板电量不足，\n建议充电后继续使用哦~";
             var block = await VeryFacade.Instance.ShowWindowAsync(Statics.UIBundlePath.Window_SoftPythonBattery, param);
-            _ = (block as PopupBatteryBox)?.WaitHide();
+            _ = (VeryFacade.Instance.GetView(Statics.UIBundlePath.Window_SoftPythonBattery)?.Object as PopupBatteryBox)?.WaitHide();
         }
 
         /// <summary>

@@ -168,7 +168,7 @@ namespace Scripts.Hotfix
         public async FSTask ResetBrowerVisible()
         {
             await UniTask.DelayFrame(2);
-            if(IsWebBrower) _embeddedBrowser.Visible(true);
+            if(IsWebBrower) _embeddedBrowser.SetVisible(true);
         }
 
         protected override async void FreeCreationUpLoadAsync(string status, bool tips = true)
@@ -437,13 +437,13 @@ namespace Scripts.Hotfix
                 {
                     var cacheJsonStr = PlayerPrefs.GetString(killSpecialRegCacheKey);
                     var cacheJson = JsonMapper.ToObject(cacheJsonStr);
-                    var cacheUrl = cacheJson["url"].AsString;
-                    var cacheTime = long.Parse(cacheJson["time"].AsString);
+                    var cacheUrl = cacheJson["url"].ToString();
+                    var cacheTime = long.Parse(cacheJson["time"].ToString());
                     var disTime = DateTimeOffset.FromUnixTimeSeconds(CommonUtils.GetTimeStamp()).LocalDateTime - DateTimeOffset.FromUnixTimeMilliseconds(cacheTime).LocalDateTime;
                     var minutesGap = disTime.TotalMinutes;
                     if (minutesGap < 20)
                     {
-                        jsonData = cacheJson["json"].AsString;
+                        jsonData = cacheJson["json"].ToString();
                         killSpecialRegJsonUrl = cacheUrl;
                     }
                 }
@@ -456,7 +456,7 @@ namespace Scripts.Hotfix
             WWW www;
             if (string.IsNullOrEmpty(jsonData))
             {
-                killSpecialRegJsonUrl = _pythonComminInfo.grammarCheckUrl;
+                killSpecialRegJsonUrl = _pythonComminInfo.grammarJudgementUrl;
                 www = new WWW(killSpecialRegJsonUrl);
             }
             else
