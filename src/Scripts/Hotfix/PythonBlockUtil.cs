@@ -1,6 +1,5 @@
 using System;
-using System.Security.Cryptography;
-using System.Text;
+using VeryFS.Framework.Utility;
 using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix
@@ -19,22 +18,7 @@ namespace Scripts.Hotfix
                 return string.Empty;
             }
             string blocks = await getBlocks();
-            return Md5Hex(blocks);
-        }
-
-        /// <summary>The MD5 hash of <paramref name="text"/>'s UTF-8 bytes (hex, lower case).</summary>
-        public static string Md5Hex(string text)
-        {
-            using (MD5 md5 = MD5.Create())
-            {
-                byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes(text ?? string.Empty));
-                StringBuilder sb = new StringBuilder(hash.Length * 2);
-                foreach (byte b in hash)
-                {
-                    sb.Append(b.ToString("x2"));
-                }
-                return sb.ToString();
-            }
+            return UtilityHelper.GetMD5(blocks);
         }
     }
 }

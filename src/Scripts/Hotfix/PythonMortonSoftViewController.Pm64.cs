@@ -57,7 +57,7 @@ namespace Scripts.Hotfix
         /// <summary>The hash key of the code as last saved by this IDE.</summary>
         private string GetCodeHashKey()
         {
-            return PythonBlockUtil.Md5Hex(_lastSaveCodes ?? string.Empty);
+            return VeryFS.Framework.Utility.UtilityHelper.GetMD5(_lastSaveCodes ?? string.Empty);
         }
 
         /// <summary>
