@@ -7,7 +7,7 @@ namespace Scripts.Hotfix
     /// <summary>
     /// 错误提示信息类
     /// </summary>
-    public class CPPNewErrorInfo : CodeCommonErrorInfo
+    public partial class CPPNewErrorInfo : CodeCommonErrorInfo
     {
         public int timeused;
         public string memoryused;

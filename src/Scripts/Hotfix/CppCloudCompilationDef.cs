@@ -19,7 +19,7 @@ namespace Scripts.Hotfix
     /// Shared constants and parsers for compiling, running and debugging student C++ code, either
     /// through a local compiler service or the cloud gateway.
     /// </summary>
-    public class CppCloudCompilationDef
+    public partial class CppCloudCompilationDef
     {
         //是否启用本地调试接口，方便本地调试接口更改
         public static bool useLocalWs { get; set; } = false;

@@ -161,7 +161,7 @@ namespace Scripts.Hotfix
     /// Holds the parsed OJ output: the raw message, its source content and the error positions
     /// found in it.
     /// </summary>
-    public class OJParserErrorResult
+    public partial class OJParserErrorResult
     {
         public string Info = string.Empty;
         public string Info_SourceContent = string.Empty;

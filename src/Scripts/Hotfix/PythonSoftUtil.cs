@@ -16,7 +16,7 @@ using VeryFS.Framework.Runtime.MVC;
 
 namespace Scripts.Hotfix
 {
-    public static class PythonSoftUtil
+    public static partial class PythonSoftUtil
     {
         /// <summary>The JSON settings for reading the page's messages into plain objects.</summary>
         public static readonly Newtonsoft.Json.JsonSerializerSettings Default_ConvertToSimpleObject_settings =

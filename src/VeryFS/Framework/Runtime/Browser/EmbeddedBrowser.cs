@@ -305,6 +305,14 @@ namespace VeryFS.Framework.Runtime
         {
         }
 
+        private BrowserScriptLoader _loader;
+
+        /// <summary>The page's script loader (made on first use): runs script files and parser functions.</summary>
+        public BrowserScriptLoader loader
+        {
+            get { return _loader ?? (_loader = new BrowserScriptLoader(this)); }
+        }
+
         /// <summary>Frees the view.</summary>
         public virtual void Dispose()
         {
