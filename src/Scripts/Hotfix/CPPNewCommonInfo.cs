@@ -18,7 +18,7 @@ namespace Scripts.Hotfix
     /// Lesson data for the C++ editor: prompt counters, debug settings, stage-mode flags and the
     /// rule checks run before and after execution.
     /// </summary>
-    public class CPPNewCommonInfo : CodeCommonInfo
+    public partial class CPPNewCommonInfo : CodeCommonInfo
     {
         /// <summary>The prefab type of the machine the IDE runs for (its name, e.g. a student machine's).</summary>
         public PriFabTypeBean priFabTypeBean = new PriFabTypeBean();

@@ -16,7 +16,7 @@ namespace Scripts.Hotfix
     /// <summary>
     /// 终端、输入控制
     /// </summary>
-    public abstract class CodeCommonTerminal
+    public abstract partial class CodeCommonTerminal
     {
         public CodeCommonTerminal(ICodeIdeViewController ideViewController, GComponent viewCom)
         {

@@ -78,7 +78,7 @@ namespace Scripts.Hotfix
     /// <summary>
     /// code 错误信息
     /// </summary>
-    public class CodeCommonErrorInfo
+    public partial class CodeCommonErrorInfo
     {
         public int runResult;       // 运行结果 0 成功 1 错误 -1 特殊
 

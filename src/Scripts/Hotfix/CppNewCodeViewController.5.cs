@@ -416,7 +416,7 @@ namespace Scripts.Hotfix
                 if (resultCode == null)
                     return "";
                 // C++ OJ运行API
-                CloseQuickInputView();
+                _commonQuickInput.CloseQuickInputView();
                 isRunScuess = false;
                 //postshowhide和oj差不多
                 runCodeHandler.BeforeCodeRun(true);

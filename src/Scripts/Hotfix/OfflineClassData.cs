@@ -10,7 +10,7 @@ namespace Scripts.Hotfix
     /// <summary>
     /// 离线课堂数据
     /// </summary>
-    public class OfflineClassData
+    public partial class OfflineClassData
     {
         /// <summary>
         /// Prefix for every error this class logs, so its messages can be filtered in the console.

@@ -17,7 +17,7 @@ namespace Scripts.Hotfix
     {
     }
 
-    public abstract class AbstractStageView
+    public abstract partial class AbstractStageView
     {
         public const string StageInputArea = "StageInputArea";
         public const string AnswerInputArea = "AnswerInputArea";

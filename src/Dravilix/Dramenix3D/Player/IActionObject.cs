@@ -5,7 +5,7 @@ namespace Dravilix.Morton3D.Player
     /// <summary>
     /// The object being learned whose events and snapshots are reported.
     /// </summary>
-    public interface IActionObject
+    public partial interface IActionObject
     {
         int SourceId { get; }
         int SourceIdRaw { get; }

@@ -2,7 +2,7 @@ using LitJson;
 
 namespace Dravilix.Morton3D.Player
 {
-    public interface IQuestionAnswer
+    public partial interface IQuestionAnswer
     {
         /// <summary>
         /// IsRight is an int rather than a bool, so it can hold more than two states.
