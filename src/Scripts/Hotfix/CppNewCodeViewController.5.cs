@@ -473,7 +473,7 @@ namespace Scripts.Hotfix
                                 codeRuningUuid = Guid.NewGuid().ToString();
                                 AnswerCommonInfo answerProperty = new AnswerCommonInfo();
                                 var answerBuilder = AnswerCommonInfo.CreateBuilder();
-                                string code = GetEditorString();
+                                string code = await GetEditorString();
                                 int actionType = 3;
                                 int pythonSoftType = (int)PythonSoftType.Cpp_New;
 
@@ -519,7 +519,7 @@ namespace Scripts.Hotfix
                                 }
                                 else
                                 {
-                                    answer = AnswerBuider.Invoke(GameManager.Shared.GetCodeActualString(code), _cppCodeCommonInfo.templateCode, 2, _cppCodeCommonInfo.pythonSoftType, 1, 0, _courseProxy.GetLine(), "", "{}", CPPNewCommonInfo);
+                                    answer = AnswerBuider.Invoke(GameManager.Shared.GetCodeActualString(code), _cppCodeCommonInfo.templateCode, 2, (int)_cppCodeCommonInfo.pythonSoftType, 1, string.Empty, _courseProxy.GetLine(), "", 0, CPPNewCommonInfo);
                                 }
 
                                 if (AnswerBuider == null) _repo.LearningModel.questionObjectiveProxy.AddAnswer(answer);
@@ -714,7 +714,7 @@ namespace Scripts.Hotfix
             IQuestionAnswer answer;
             if (AnswerBuider == null)
             {
-                answer = _repo.LearningModel.questionObjectiveProxy.AnswerBuilder(null, GetEditorString(), 5,
+                answer = _repo.LearningModel.questionObjectiveProxy.AnswerBuilder(null, await GetEditorString(), 5,
                     answerCommonInfo.PythonSoftType.ToInt(), 1, 0, _courseProxy.GetLine(),
                     answerCommonInfo.ActualCode, answerCommonInfo.CodeAnalyze, answerCommonInfo.ExtraParams);
                 if (_repo.LearningModel.learningControlInfo.ideMission)
@@ -724,7 +724,7 @@ namespace Scripts.Hotfix
             }
             else
             {
-                answer = AnswerBuider.Invoke(GetEditorString(), _cppCodeCommonInfo.templateCode, 5, _cppCodeCommonInfo.pythonSoftType, 1, 0, _courseProxy.GetLine(), "", "{}", CPPNewCommonInfo);
+                answer = AnswerBuider.Invoke(await GetEditorString(), _cppCodeCommonInfo.templateCode, 5, (int)_cppCodeCommonInfo.pythonSoftType, 1, string.Empty, _courseProxy.GetLine(), "", 0, CPPNewCommonInfo);
             }
             if (AnswerBuider == null)
             {
@@ -774,7 +774,7 @@ namespace Scripts.Hotfix
                             result = $@"[{{""result"":""{re.ErrorContent}"",""snapshotURL"":""https://files.example/test_case/cpp_snapshot_01.png"",""code"": -1}}]";
                         }
                     }
-                    runRegexError.errorType = ErrorType.Logical;
+                    runRegexError.errorType = PythonErrorType.OjError;
                     runRegexError.ErrorContent = error.Message;
                 }
                 else
@@ -819,8 +819,8 @@ namespace Scripts.Hotfix
             }
             else
             {
-                answer = AnswerBuider.Invoke(code, _cppCodeCommonInfo.templateCode, 3, _cppCodeCommonInfo.pythonSoftType, 1, 0, _courseProxy.GetLine(), new Base64Util().Encode(code, true),
-                    syntaxResultStr, CPPNewCommonInfo);
+                answer = AnswerBuider.Invoke(code, _cppCodeCommonInfo.templateCode, 3, (int)_cppCodeCommonInfo.pythonSoftType, 1, string.Empty, _courseProxy.GetLine(), new Base64Util().Encode(code, true),
+                    syntaxResult?.lineCount ?? 0, CPPNewCommonInfo);
             }
 
             CodeErrorReporter codeErrorReporter = new CodeErrorReporter();

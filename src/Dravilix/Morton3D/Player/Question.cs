@@ -20,7 +20,7 @@ namespace Dravilix.Morton3D.Player
     /// One exercise: built from its config, it picks a template by questionType, records every
     /// committed answer with timing, and builds the report JSON for the learning service.
     /// </summary>
-    public class Question
+    public partial class Question
     {
         public int id;
         /// <summary>The id of the course the question belongs to.</summary>
