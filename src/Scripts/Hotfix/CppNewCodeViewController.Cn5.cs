@@ -182,14 +182,15 @@ namespace Scripts.Hotfix
         }
 
         /// <summary>
-        /// Counts an error of the latest run toward the error notices (the prompt data holds
-        /// which notices are switched off).
+        /// Lets the prompts react to the learner's errors: the prompt data reads the wrong times
+        /// from the error counter (<paramref name="errorCount"/> now) and checks its prompts.
         /// </summary>
         private FSTask ErrorNoticeShow(PromptData promptData, int errorCount, int startLine, int endLine)
         {
-            if (promptData != null && !string.IsNullOrEmpty(runRegexError.ErrorContent) && errorCount >= 0)
+            if (promptData != null)
             {
-                syntaxProxy.AddError();
+                promptData.WrongTimesFunc = syntaxProxy.GetCurrentErrorCount;
+                promptData.CheckPrompt();
             }
             return FSTask.CompletedTask;
         }
