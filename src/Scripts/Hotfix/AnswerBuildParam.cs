@@ -3,7 +3,7 @@ namespace Scripts.Hotfix {
     /// <summary>
     /// Immutable snapshot of one submitted answer; only the nested Builder can create or fill it.
     /// </summary>
-    public class AnswerBuildParam {
+    public partial class AnswerBuildParam {
         public string ProjectUrl { get; set; }
         public string CaptureUrl { get; private set; }
         public int SaveType { get; private set; }
@@ -28,7 +28,7 @@ namespace Scripts.Hotfix {
         }
 
         // Builder 类, 负责对象的建造
-        public class Builder {
+        public partial class Builder {
             /// <summary>
             /// -1 marks save kind and correctness as never set, so unset values stay
             /// distinguishable from 0.

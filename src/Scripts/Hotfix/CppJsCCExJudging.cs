@@ -7,7 +7,7 @@ using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix
 {
-    public class CppJsCCExJudging
+    public partial class CppJsCCExJudging
     {
         public static readonly string jsCppExJudgingLogTag = "CppExJudging";
 

@@ -330,7 +330,7 @@ namespace Scripts.Hotfix
             if (string.IsNullOrEmpty(builder?.ProjectUrl))
             {
                 const string pngFileName = "savedtoOss-draft.png";
-                var filePath = UnityPath.Combine(WSFileDir, pngFileName);
+                var filePath = Path.Combine(WSFileDir, pngFileName);
                 if (!File.Exists(filePath))
                 {
                     try
@@ -363,13 +363,10 @@ namespace Scripts.Hotfix
                         "https://uploads.example/file/uploadAppimg/",
                         captureData);
 #else
-                    var basicHttp = await WebAPI.Instance.LearningBehavior_GetOssUploadToken(
-                        GetChallengeName(), FileType.Png);
-                    if (basicHttp != null)
-                    {
-                        captureUrl = OssHelper.uploadToOSSSync("savedtoOss-draft.png", WSFileDir,
-                            basicHttp["BUCKET"].ToString(), basicHttp["KEY"].ToString());
-                    }
+                    // The picture goes up through the app's OSS helper, which fetches its own
+                    // upload token for the user.
+                    captureUrl = await OssAPI.Instance.UploadToOss(_appProxy.UserId, captureData, "png",
+                        null, null);
 #endif
                 }
                 catch (Exception e)
@@ -389,14 +386,14 @@ namespace Scripts.Hotfix
                     ["questionId"] = _courseProxy.CurQuestion.id,
                 };
 
-                data["questionType"] = _courseProxy.CurQuestion.TrackQuestionType;
+                data["questionType"] = _courseProxy.CurQuestion.template?.name;
                 data["url"] = captureUrl;
-                if (_courseProxy.Subject == EBookSubject.CPP && !_isHomework)
+                if (_appProxy.GetLearningSubjectId() == SubjectsDefine.CPP && !_isHomework)
                 {
                     data.Merge(JsonConvert.DeserializeObject<JsonData>(lastErrorData));
                 }
 
-                if (_courseProxy.Subject != EBookSubject.CPP || _isHomework)
+                if (_appProxy.GetLearningSubjectId() != SubjectsDefine.CPP || _isHomework)
                 {
                     data.Merge(new JsonData
                     {
@@ -416,7 +413,7 @@ namespace Scripts.Hotfix
 
                 activelyTrackError = false;
 
-                VeryFS.Framework.App.AppContext.Get<TrackManager>().Track(TrackType.Error, data, true);
+                HotLog.LogTrackError(TAG, data.ToJson());
             }
 
             #endregion
@@ -533,7 +530,7 @@ namespace Scripts.Hotfix
                 if (rs.srcstr == "" || rs.srcstr == null)
                 {
                     IL2Log.LogError("rs.srcstr is empty:" + curOpenFileName);
-                    rs.srcstr = GetCurrentCode(curOpenFileName);
+                    rs.srcstr = GetCodeFromMemByFileName(curOpenFileName);
                     Debug.Log("after rs get rs.srcstr" + rs.srcstr);
                 }
 
@@ -554,16 +551,16 @@ namespace Scripts.Hotfix
                 }
                 else if (IsInCloud && _cppCodeCommonInfo.isInCloudCode)
                 {
-                    cppJsonString = CallJsCode(IdeBrowser, "window.character_checker", jsonStr);
+                    cppJsonString = await CallJsCodeForResult("window.character_checker", jsonStr);
                     IL2Log.Log("CallJsCode, cppJsonString is:" + cppJsonString);
                 }
                 else
                 {
                     if (cppExJudging == null)
                     {
-                        cppExJudging = new CppJsCCExJudging();
+                        cppExJudging = new CppJsCCExJudging(isLocalMode, this._appProxy, PrintToTerminal, StopRunJudging, CppNewExJudgingPassAciton, PrintError2TerminalAfterJudgingFaild);
                     }
-                    cppExJudging.Init(LoaderCenter.I.onlineDataLoader);
+                    cppExJudging.InitJsCCExJudging();
                     cppExJudging.WaitFinish(false);
                     cppExJudging.DoChecking(rs.outstr, rs.srcstr, CppCheckerCombinePackage.NewEXCppInputPackages,
                         logFun: (s) => { Debug.Log("cppjsjudging 本地判断系统内部数据日志 logFun:" + s); });
@@ -713,7 +710,7 @@ namespace Scripts.Hotfix
             }
 
             await CreateCCWsConnect();
-            UnitCommands.CppLocalCompileConfigureCommand(isLocal);
+            CppCloudCompilationDef.useLocalWs = isLocal;
 
             if (showHint)
             {
@@ -750,23 +747,23 @@ namespace Scripts.Hotfix
 
             if (wsClient == null)
             {
-                wsClient = new WSClient(newWsServerUrl)
+                // WSClient takes the user and token, raises events, prefixes its own log tag and
+                // hands each text frame on as a string (read as JSON by HandleCCWsMessage).
+                wsClient = new WSClient(newWsServerUrl, _appProxy.UserId, _appProxy.AccessToken);
+                wsClient.OnConnected += (bool isReconnect) =>
                 {
-                    onConnect = (bool isReconnect) =>
-                    {
-                        OnCCWsConnect(isReconnect);
-                    },
-                    onDisconnected = (WebSocketStatusCodes code, string msg) =>
-                    {
-                        OnCCWsDisconnected(code, msg);
-                    },
-                    onMessageBuilder = msg =>
-                    {
-                        return WebSocketMessageBuilder.FromJson(msg);
-                    },
-                    logTag = logTag
+                    OnCCWsConnect(isReconnect);
                 };
-                wsClient.CreateWebSocket();
+                wsClient.OnDisconnected += (WebSocketStatusCodes code, string msg) =>
+                {
+                    OnCCWsDisconnected(code, msg);
+                };
+                wsClient.OnRecievedMessage += msg =>
+                {
+                    HandleCCWsMessage(msg);
+                };
+                wsClient.OnMsgCacheOverFlow += OnCCWsMsgCacheOverFlow;
+                wsClient.Connect();
             }
 
             if (wsClient.isOpen)

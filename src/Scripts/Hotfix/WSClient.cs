@@ -10,7 +10,7 @@ using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix
 {
-    public class WSClient
+    public partial class WSClient
     {
         public  string      serverUrl { get; private set; }
         public  string      token     { get; private set; }
