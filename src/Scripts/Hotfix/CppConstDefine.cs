@@ -26,6 +26,9 @@ namespace Scripts.Hotfix
         public static readonly string DefaultSvgName = "default.svg";
         public static readonly string DefaultZipName = "default.zip";
 
+        /// <summary>The project file of a saved draft, in the draft's folder.</summary>
+        public static readonly string FileName = "project.yaml";
+
         /// <summary>The project server's address that project paths are appended to (the app's gateway).</summary>
         public static string IP => Scripts.Application.Models.GlobalSettings.HttpGatewayUrl;
 

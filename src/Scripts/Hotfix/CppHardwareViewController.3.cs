@@ -134,7 +134,7 @@ namespace Scripts.Hotfix
         {
             NewProjectHelp.DeleteYAMLDir(GetCacheDirectoryPath());
             string yamlDir = QuestionPackageDir;
-            string extractPath = await base.GetExtractPath();
+            string extractPath = await GetExtractPath();
             string filePath = extractPath + "/" + CppConstDefine.FileName;
 
             StringBuilder stringBuilder = new StringBuilder();
@@ -627,7 +627,7 @@ namespace Scripts.Hotfix
             // project cannot survive the copy that follows.
             NewProjectHelp.DeleteYAMLDir(GetCacheDirectoryPath());//使用全新项目时清空缓存路径里的创作文件，确保之前的代码都被清空
             string yamlDir = QuestionPackageDir; //全新项目时的文件路径
-            string extractPath = await base.GetExtractPath(); //还未解压的yaml
+            string extractPath = await GetExtractPath(); //还未解压的yaml
 
             Debug.Log($"----------- path {extractPath}");
             if (string.IsNullOrEmpty(extractPath))
@@ -1123,7 +1123,7 @@ namespace Scripts.Hotfix
             // instead of submitting. The question is then finished in both cases.
             if (IsGoldRewardUnit() && MortonPassResolver.IsEQFinishTypeWithPassOutCome(finishType))
             {
-                var submitView = Facade.ShowWindowAsync(UIConst.PopupComplete, finishType);
+                var submitView = Facade.ShowOnlyWindowAsync(UIConst.PopupComplete, finishType);
                 await Timers.inst.SecondsAsync(5);
                 submitView.HideWindow();
             }

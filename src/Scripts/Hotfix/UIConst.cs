@@ -1,0 +1,18 @@
+using System;
+
+namespace Scripts.Hotfix
+{
+    /// <summary>
+    /// Names of the popups that the code IDE controllers open by a constant.
+    /// </summary>
+    public static class UIConst
+    {
+        /// <summary>
+        /// The prompt popup; its package is given beside it (the view is "PopupPromptWindow.&lt;package&gt;").
+        /// </summary>
+        public const string PopupPromptWindow = "PopupPromptWindow";
+
+        /// <summary>The popup shown when a question is completed.</summary>
+        public const string PopupComplete = HotViewName.PopupQuestionComplete;
+    }
+}

@@ -1,0 +1,34 @@
+using System;
+using VeryFS.Framework.Runtime.MVC;
+
+namespace Scripts.Hotfix
+{
+    /// <summary>
+    /// Opening a popup without waiting for it to close.
+    /// </summary>
+    public static class VeryFacadeWindowExtensions
+    {
+        /// <summary>
+        /// Opens the popup <paramref name="viewName"/> of package <paramref name="packageName"/>
+        /// (the view "viewName.packageName") with <paramref name="arg"/>, not modal, and gives
+        /// its handle at once.
+        /// </summary>
+        public static ShownWindow ShowOnlyWindowAsync(this VeryFacade facade, string viewName, string packageName, object arg)
+        {
+            string fullName = string.IsNullOrEmpty(packageName) ? viewName : viewName + "." + packageName;
+            return ShowOnlyWindowAsync(facade, fullName, arg);
+        }
+
+        /// <summary>
+        /// Opens the popup <paramref name="viewName"/> with <paramref name="arg"/>, not modal,
+        /// and gives its handle at once (a <see cref="PopupPromptWindow"/> for a prompt's arg).
+        /// </summary>
+        public static ShownWindow ShowOnlyWindowAsync(this VeryFacade facade, string viewName, object arg)
+        {
+            PopupPromptWindowArg promptArg = arg as PopupPromptWindowArg;
+            ShownWindow window = promptArg != null ? new PopupPromptWindow(viewName, promptArg) : new ShownWindow(viewName);
+            window.Closed = facade.ShowWindowAsync(viewName, arg, false);
+            return window;
+        }
+    }
+}
