@@ -221,7 +221,7 @@ namespace Scripts.Hotfix
     /// <summary>
     /// Progress for one unit: statistics counters, chapter progress and server variables.
     /// </summary>
-    public class UnitLearningInfo
+    public partial class UnitLearningInfo
     {
         public int id;
         public long version;

@@ -16,7 +16,7 @@ namespace Scripts.Hotfix
 {
     
     public
-    sealed class QuestManager : IDisposable
+    sealed partial class QuestManager : IDisposable
     {
         public const string FallbackNewEquipKey = "avatarTips.fallbackNewEquip";
         public const string FallbackStoreKey = "avatarTips.fallbackStore";

@@ -58,6 +58,10 @@ namespace Scripts.Hotfix
         }
         public UnitItemDetailInfo detailInfo;
         public int unitShowType;
+        /// <summary>Whether the unit is of the elite (honour) teaching material.</summary>
+        public bool isHonor;
+        /// <summary>The unit's learning type (0: the usual).</summary>
+        public int learningType;
         public UnitShowName unitShowName;
 
         private int _unitContentSubjectIdTag;

@@ -21,7 +21,7 @@ namespace Scripts.Hotfix
         public string name;
     }
 
-    public struct OtherUnitVarDef
+    public partial struct OtherUnitVarDef
     {
         public int unitId;
         public string varName;

@@ -1,19 +1,12 @@
 using System;
 using System.Collections.Generic;
-using Client.Mini.RTCSDK;
 using Dravilix.Morton3D.Player;
-using Dravilix.Morton3D.Player.Action;
 using Dravilix.Morton3D.Player.Config;
-using Dravilix.Morton3D.Player.Support;
 using LitJson;
 using Scripts.Application;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Utilities.Async;
-using JaldeliaTeach.Math.BranchGraph;
-using JaldeliaTeach.Math.BranchGraph.Data;
-using JaldeliaTeach.Math.BranchGraph.Runtime;
-using PopupVariables = Dravilix.Morton3D.Player.Support.PopupVariables;
 
 namespace Scripts.Hotfix.Proxies
 {
