@@ -109,7 +109,14 @@ namespace Scripts.Hotfix
         /// </summary>
         private async FSTask CheckEditIsReady(CancellationToken token)
         {
-            await FSTask.Delay(5000, token);
+            try
+            {
+                await FSTask.Delay(5000, token);
+            }
+            catch (OperationCanceledException)
+            {
+                return;
+            }
             if (token.IsCancellationRequested || IsLoadMethodsFinish)
             {
                 return;
