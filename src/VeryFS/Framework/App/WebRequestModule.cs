@@ -35,29 +35,4 @@ namespace VeryFS.Framework.App
             return response;
         }
     }
-
-    /// <summary>A download under way; <see cref="Response"/> completes with its answer.</summary>
-    public class WebRequestOperation
-    {
-        public WebRequestOperation(string url, FSTask<WebGetResponse> response)
-        {
-            Url = url;
-            Response = response;
-        }
-
-        public string Url { get; }
-
-        public FSTask<WebGetResponse> Response { get; }
-    }
-
-    /// <summary>The answer of a download.</summary>
-    public class WebGetResponse
-    {
-        public string RequestURL;
-        public UnityWebRequest.Result Result;
-        public byte[] Data;
-        public string Error;
-        public bool IsHttpError;
-        public long ResponseCode;
-    }
 }

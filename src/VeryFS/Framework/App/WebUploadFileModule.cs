@@ -38,23 +38,4 @@ namespace VeryFS.Framework.App
             return response;
         }
     }
-
-    /// <summary>An upload under way; <see cref="Response"/> completes with its answer.</summary>
-    public class WebUploadFileOperation
-    {
-        public WebUploadFileOperation(FSTask<WebUploadFileResponse> response)
-        {
-            Response = response;
-        }
-
-        public FSTask<WebUploadFileResponse> Response { get; }
-    }
-
-    /// <summary>The answer of an upload: <see cref="Ret"/> 0 when it succeeded; <see cref="URI"/> is where the file went.</summary>
-    public class WebUploadFileResponse
-    {
-        public int Ret;
-        public Uri URI;
-        public string Error;
-    }
 }
