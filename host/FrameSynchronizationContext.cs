@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Threading;
 
@@ -49,7 +50,16 @@ namespace Host
                 {
                     item = queue.Dequeue();
                 }
-                item.callback(item.state);
+                try
+                {
+                    item.callback(item.state);
+                }
+                catch (Exception e)
+                {
+                    // As in the engine, an exception thrown by an async void continuation is
+                    // logged and the frame goes on.
+                    UnityEngine.Debug.LogException(e);
+                }
             }
         }
     }

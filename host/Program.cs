@@ -50,14 +50,16 @@ namespace Host
             reader.IsBackground = true;
 
             var screen = new ConsoleScreen();
-            // Start-up runs until the first screen stands (or a few seconds pass), then the tree is shown.
+            // Start-up runs until the first screen stands (or a few seconds pass), then two seconds
+            // more for what that screen opens at once; then the tree is shown.
             RunFrames(context, 150, () => screen.HasScreen);
+            RunFrames(context, 60, () => false);
             screen.PrintTree();
             reader.Start();
             Console.WriteLine("commands: tree, click <path>, type <path> <text>, quit");
             while (!EngineLoop.QuitRequested)
             {
-                Frame(context);
+                RunFrames(context, 1, () => false);
                 while (lines.TryTake(out string line))
                 {
                     if (!screen.Execute(line))
@@ -67,7 +69,6 @@ namespace Host
                     }
                     RunFrames(context, 5, () => false);
                 }
-                Thread.Sleep((int)(FrameSeconds * 1000));
             }
             EngineLoop.Shutdown();
             return 0;
@@ -79,6 +80,7 @@ namespace Host
             for (int i = 0; i < count && !done() && !EngineLoop.QuitRequested; i++)
             {
                 Frame(context);
+                Thread.Sleep((int)(FrameSeconds * 1000));
             }
         }
 

@@ -9,7 +9,7 @@ namespace Scripts.Application
     /// real-time mode, how its battery level is read, and the builder of its handler. Each board
     /// class keeps one in its static BOARD_INFO and registers it with HardwareManager.
     /// </summary>
-    public class ControlBoardInfo
+    public struct ControlBoardInfo
     {
         /// <summary>Key of the board in the registry and in course configs, e.g. "controlBoard".</summary>
         public string BoardName;

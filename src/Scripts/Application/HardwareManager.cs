@@ -72,13 +72,13 @@ namespace Scripts.Application
         public ConnectParam LastConnectParam { get; private set; } = new ConnectParam();
 
         /// <summary>BoardName of the connected board, or null.</summary>
-        public string BoardName => ControlBoard?.BoardInfo?.BoardName;
+        public string BoardName => ControlBoard?.BoardInfo.BoardName;
         /// <summary>Shown name of the connected board, or null.</summary>
-        public string ShowName => ControlBoard?.BoardInfo?.ShowName;
+        public string ShowName => ControlBoard?.BoardInfo.ShowName;
         /// <summary>Test name the connected board answered with, or null.</summary>
         public string BoardTestOk { get; private set; }
-        public int BoardPID => ControlBoard?.BoardInfo?.Pid ?? 0;
-        public bool IsMicropython => ControlBoard != null && !string.IsNullOrEmpty(ControlBoard.BoardInfo?.ScratchPrePython);
+        public int BoardPID => ControlBoard?.BoardInfo.Pid ?? 0;
+        public bool IsMicropython => ControlBoard != null && !string.IsNullOrEmpty(ControlBoard.BoardInfo.ScratchPrePython);
         public string LastConnectBoardShowName { get; private set; }
         /// <summary>BoardName of the last board found during a search (it may not match).</summary>
         public string LastFoundBoard { get; private set; }
@@ -119,7 +119,7 @@ namespace Scripts.Application
 
         public void RegisterControlBoard(ControlBoardInfo info)
         {
-            if (info == null || string.IsNullOrEmpty(info.BoardName))
+            if (string.IsNullOrEmpty(info.BoardName))
             {
                 return;
             }
@@ -128,14 +128,14 @@ namespace Scripts.Application
 
         public void RegisterHubControlBoard(ControlBoardInfo info)
         {
-            if (info == null || string.IsNullOrEmpty(info.BoardName))
+            if (string.IsNullOrEmpty(info.BoardName))
             {
                 return;
             }
             _hubBoards[info.BoardName] = info;
         }
 
-        private ControlBoardInfo Find(string boardName)
+        private ControlBoardInfo? Find(string boardName)
         {
             if (string.IsNullOrEmpty(boardName))
             {
@@ -419,7 +419,7 @@ namespace Scripts.Application
             }
             ControlBoard.InputsCallback = onInputs;
             _inRealTime = true;
-            _runMode = ControlBoard.BoardInfo?.RealtimeMode ?? 1;
+            _runMode = ControlBoard.BoardInfo.RealtimeMode;
             return true;
         }
 

@@ -1197,7 +1197,7 @@ namespace Scripts.Hotfix
         private UnitItemDetailInfo _learningUnitDetailItem;
         private Dictionary<int, LessonLevel> _lessonLevels = new Dictionary<int, LessonLevel>();
         private List<int> _noTemplateSubject = new List<int>();
-        private QuestManager _questManager;
+        private QuestManager _questManager = new QuestManager();
         private NodePictureUrlData _nodePictureUrlData;
         private JsonData defaultEdgeJsonData;
         private Dictionary<string, LiveCourseBranchNode> liveCourseBranchNodes = new Dictionary<string, LiveCourseBranchNode>();
