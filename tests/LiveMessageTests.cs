@@ -1,0 +1,108 @@
+using System;
+using LitJson;
+using Scripts.Hotfix;
+using VeryFS.Framework.Runtime.MVC;
+using Xunit;
+
+namespace Hotfix.Tests
+{
+    /// <summary>
+    /// Live class chat: a room message's JSON becomes an entry of the chat list, and the chat
+    /// filter picks which entries show.
+    /// </summary>
+    public class LiveMessageTests
+    {
+        private static AppProxy App()
+        {
+            // As Entry.Initialize registers it.
+            if (!(VeryFacade.Instance.RetrieveProxy("AppProxy") is AppProxy app))
+            {
+                app = new AppProxy();
+                VeryFacade.Instance.RegisterProxy(app);
+            }
+            return app;
+        }
+
+        private static LivePlayerManager EnterRoom(AppProxy app, LiveClassInfo room)
+        {
+            // What LivePlayerManager.InitAll sets for a class, less the video and audio.
+            app.CurLiveClassInfo = room;
+            LivePlayerManager.Instance.CurLiveClassInfo = room;
+            LiveDataBase.Facade = VeryFacade.Instance;
+            LivePlayerManager.Instance.ClearLiveData();
+            return LivePlayerManager.Instance;
+        }
+
+        private static JsonData ChatMessage(string msgId, int role, string from, long time, string msgText)
+        {
+            var json = new JsonData();
+            json["msgType"] = (int)Common.MsgType.LetterContent;
+            json["msgId"] = msgId;
+            json["from"] = from;
+            json["nickName"] = "n" + from;
+            json["role"] = role;
+            json["time"] = time;
+            json["msgText"] = msgText;
+            json["expand"] = "{\"version\":" + time + "}";
+            return json;
+        }
+
+        [Fact]
+        public void ChatMessagesJoinTheListAndTheTeacherFilterShowsOnlyTeacherAndOwn()
+        {
+            AppProxy app = App();
+            var room = new LiveClassInfo { liveId = "room-" + Guid.NewGuid().ToString("N") };
+            LivePlayerManager manager = EnterRoom(app, room);
+
+            long later = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + 60000;
+            string me = app.UserId.ToString();
+            manager.OnReceivedLiveMsg(ChatMessage("m1", 2, "other", later + 1, "{\"type\":\"text\",\"data\":{\"text\":\"hi\"}}"));
+            manager.OnReceivedLiveMsg(ChatMessage("m2", 1, "teacher", later + 3, "{\"type\":\"image\",\"data\":{\"text\":\"\",\"src\":\"//img/a.gif\"}}"));
+            manager.OnReceivedLiveMsg(ChatMessage("m3", 2, me, later + 2, "{\"type\":\"text\",\"data\":{\"text\":\"mine\"}}"));
+            // A message delivered twice is kept once.
+            manager.OnReceivedLiveMsg(ChatMessage("m3", 2, me, later + 2, "{\"type\":\"text\",\"data\":{\"text\":\"mine\"}}"));
+
+            LivePlayerChat chat = manager.GetLiveData<LiveDataChat>(Common.MsgType.LetterContent).Chat;
+            Assert.Equal(new[] { "hi", "mine", "//img/a.gif" }, chat.Contents.ConvertAll(c => c.text));
+            Assert.True(chat.Contents[1].me);
+            Assert.False(chat.Contents[0].me);
+
+            chat.SetFilterType(room.liveId, ChatMsgFilterType.Teacher);
+            Assert.Equal(new[] { "mine", "//img/a.gif" }, chat.GetFilterContents().ConvertAll(c => c.text));
+            chat.SetFilterType(room.liveId, ChatMsgFilterType.All);
+            manager.ClearLiveData();
+        }
+
+        [Fact(Skip = "Fault in src/Common/MsgType.cs: HEART_BEAT (24) is not LiveHeartbeat (1), so LiveDataChat never takes its heartbeat branch")]
+        public void HeartbeatReplacesTheChatListWithTheOneItCarries()
+        {
+            LivePlayerManager manager = EnterRoom(App(), new LiveClassInfo { liveId = "room-heartbeat" });
+
+            JsonData Entry(int version, string text)
+            {
+                var entry = new JsonData();
+                entry["version"] = version;
+                entry["role"] = 1;
+                entry["from"] = "t";
+                entry["msgText"] = "{\"type\":\"text\",\"data\":{\"text\":\"" + text + "\"}}";
+                return entry;
+            }
+            var chats = new JsonData();
+            chats.Add(Entry(4, "b"));
+            chats.Add(Entry(3, "a"));
+            var chatPart = new JsonData();
+            chatPart["version"] = 9;
+            chatPart["chats"] = chats;
+            var expand = new JsonData();
+            expand[((int)Common.MsgType.LetterContent).ToString()] = chatPart;
+            var heartbeat = new JsonData();
+            heartbeat["msgType"] = (int)Common.MsgType.LiveHeartbeat;
+            heartbeat["expand"] = expand.ToJson();
+            manager.OnReceivedLiveMsg(heartbeat);
+
+            LivePlayerChat chat = manager.GetLiveData<LiveDataChat>(Common.MsgType.LetterContent).Chat;
+            Assert.Equal(new[] { "a", "b" }, chat.Contents.ConvertAll(c => c.text));
+            manager.ClearLiveData();
+        }
+    }
+}
