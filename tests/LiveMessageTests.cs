@@ -10,17 +10,29 @@ namespace Hotfix.Tests
     /// Live class chat: a room message's JSON becomes an entry of the chat list, and the chat
     /// filter picks which entries show.
     /// </summary>
-    public class LiveMessageTests
+    public class LiveMessageTests : IDisposable
     {
-        private static AppProxy App()
+        private bool registered;
+
+        private AppProxy App()
         {
             // As Entry.Initialize registers it.
             if (!(VeryFacade.Instance.RetrieveProxy("AppProxy") is AppProxy app))
             {
                 app = new AppProxy();
                 VeryFacade.Instance.RegisterProxy(app);
+                registered = true;
             }
             return app;
+        }
+
+        public void Dispose()
+        {
+            // Other jobs' tests run without the app proxy (its trackers need the course proxy).
+            if (registered)
+            {
+                VeryFacade.Instance.RemoveProxy("AppProxy");
+            }
         }
 
         private static LivePlayerManager EnterRoom(AppProxy app, LiveClassInfo room)
@@ -73,7 +85,7 @@ namespace Hotfix.Tests
             manager.ClearLiveData();
         }
 
-        [Fact(Skip = "Fault in src/Common/MsgType.cs: HEART_BEAT (24) is not LiveHeartbeat (1), so LiveDataChat never takes its heartbeat branch")]
+        [Fact]
         public void HeartbeatReplacesTheChatListWithTheOneItCarries()
         {
             LivePlayerManager manager = EnterRoom(App(), new LiveClassInfo { liveId = "room-heartbeat" });

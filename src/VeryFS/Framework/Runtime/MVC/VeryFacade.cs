@@ -382,7 +382,6 @@ namespace VeryFS.Framework.Runtime.MVC
         /// </summary>
         public async FSTask NavigateView(string viewName, params object[] args)
         {
-            NavigateUICommand.Push(viewName, args);
             await ShowScreenAsync(viewName, args, false);
         }
 
@@ -392,7 +391,6 @@ namespace VeryFS.Framework.Runtime.MVC
         /// </summary>
         public async FSTask NavigateViewImmediately(string viewName, params object[] args)
         {
-            NavigateUICommand.Push(viewName, args);
             await ShowScreenAsync(viewName, args, false, true);
         }
 
@@ -417,6 +415,11 @@ namespace VeryFS.Framework.Runtime.MVC
             if (view == null)
             {
                 return;
+            }
+            // Only a screen that opens goes on the navigation stack.
+            if (!back)
+            {
+                NavigateUICommand.Push(viewName, args);
             }
             ViewComponent from = _currentView;
             _currentView = view;
