@@ -7,11 +7,6 @@ namespace Scripts.Hotfix
     {
         private readonly List<OJBrowseBlockJSInfo> _browsedBlocks = new List<OJBrowseBlockJSInfo>();
 
-        public void AddBrowsedBlock(OJBrowseBlockJSInfo block)
-        {
-            _browsedBlocks.Add(block);
-        }
-
         public BrowseBlocksData GetBrowseBlocksData()
         {
             return new BrowseBlocksData { list = new List<OJBrowseBlockJSInfo>(_browsedBlocks) };

@@ -15,15 +15,9 @@ namespace Scripts.Hotfix
         /// <summary>Called for each output line with whether it came from a run (not only a check).</summary>
         public event Action<string, bool> OnOutputLine;
 
-        /// <summary>The lines of the last output handled.</summary>
-        public IList<string> LastOutput
-        {
-            get { return _lastOutput; }
-        }
-
         /// <summary>
         /// Handles one output event: every item of <paramref name="outputMessages"/> (an array)
-        /// becomes a line, kept in <see cref="LastOutput"/> and passed to
+        /// becomes a line, kept and passed to
         /// <see cref="OnOutputLine"/>.
         /// </summary>
         public void DoSingleTimeOutputEvent(JsonData outputMessages, bool isRun)

@@ -19,12 +19,6 @@ namespace Scripts.Hotfix
             /// <summary>Told of the operations of each save before its answer is sent.</summary>
             public Action<List<string>> AnswerFunc;
 
-            /// <summary>Records an operation for the next save.</summary>
-            public void Record(string operation)
-            {
-                _operations.Add(operation);
-            }
-
             /// <summary>The answer of a save: the operations recorded so far (taken, so the next starts empty).</summary>
             public SaveAnswer BuildAnswer()
             {

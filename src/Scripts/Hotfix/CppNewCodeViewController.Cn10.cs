@@ -11,9 +11,7 @@ namespace Scripts.Hotfix
     public enum CheckBGImageState
     {
         None,
-        Checking,
-        Ready,
-        Failed
+        Checking
     }
 
     /// <summary>The start-up parts of the C++ IDE that its registration builds (see OnRegister).</summary>

@@ -12,14 +12,6 @@ namespace Scripts.Hotfix
 
         private CancellationTokenSource _loadMethods;
 
-        /// <summary>Starts a load of the page's methods; a later start or cancel ends the earlier one.</summary>
-        public CancellationToken BeginLoadMethods()
-        {
-            _loadMethods?.Cancel();
-            _loadMethods = new CancellationTokenSource();
-            return _loadMethods.Token;
-        }
-
         /// <summary>Cancels a load of the page's methods still running from an earlier IDE, and completes.</summary>
         public FSTask IsLoadMethodsFinishAsyncCancel()
         {

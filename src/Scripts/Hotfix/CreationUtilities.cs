@@ -22,13 +22,6 @@ namespace Scripts.Hotfix
             return _worksBrand;
         }
 
-        /// <summary>Keeps the brand of the present work and its picture (any encoded image).</summary>
-        public static void SetWorksBrand(string brand, byte[] image)
-        {
-            _worksBrand = brand ?? string.Empty;
-            _brandImage = image;
-        }
-
         /// <summary>
         /// The brand picture scaled so that its longer edge is <paramref name="size"/> pixels, as
         /// PNG; null when there is no picture.

@@ -8,18 +8,6 @@ namespace Scripts.Hotfix
     {
         private static readonly Dictionary<int, Action<object>> Listeners = new Dictionary<int, Action<object>>();
 
-        public static void AddListener(int eventId, Action<object> listener)
-        {
-            Listeners.TryGetValue(eventId, out Action<object> present);
-            Listeners[eventId] = present + listener;
-        }
-
-        public static void RemoveListener(int eventId, Action<object> listener)
-        {
-            if (Listeners.TryGetValue(eventId, out Action<object> present))
-                Listeners[eventId] = present - listener;
-        }
-
         public static void FireEvent(int eventId, object data)
         {
             if (Listeners.TryGetValue(eventId, out Action<object> listener))

@@ -13,12 +13,6 @@ namespace Scripts.Hotfix
         /// <summary>The right (compared) text.</summary>
         public string modified = string.Empty;
 
-        public void SetTexts(string original, string modified)
-        {
-            this.original = original ?? string.Empty;
-            this.modified = modified ?? string.Empty;
-        }
-
         /// <summary>True when both texts are the same.</summary>
         public bool IsSame => original == modified;
     }

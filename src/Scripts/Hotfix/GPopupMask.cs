@@ -23,11 +23,6 @@ namespace Scripts.Hotfix
         /// <summary>The selected object, or null.</summary>
         public GObject Selected { get; private set; }
 
-        public void Select(GObject target)
-        {
-            Selected = target;
-        }
-
         /// <summary>Clears the selection.</summary>
         public void UnSelect()
         {

@@ -5,11 +5,6 @@ namespace Scripts.Hotfix
     {
         public object value;
 
-        public HabitValue(object value)
-        {
-            this.value = value;
-        }
-
         /// <summary>The value as text; empty for none.</summary>
         public string ToStr()
         {

@@ -3,8 +3,5 @@ namespace Scripts.Hotfix
     /// <summary>A hardware-function error that the C++ page detects in a program (its JSON).</summary>
     public class HardwareFunc_Error_Base
     {
-        public string errorType;
-        public string message;
-        public int line;
     }
 }

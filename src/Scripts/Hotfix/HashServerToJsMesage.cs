@@ -44,12 +44,5 @@ namespace Scripts.Hotfix
             this.getCodeLang = getCodeLang;
             this.setDebugCodeType = setDebugCodeType;
         }
-
-        /// <summary>Adds terminal output and passes it on.</summary>
-        public void Print(string text, bool isError)
-        {
-            realTerminalPrintStr += text ?? string.Empty;
-            onTerminalPrint?.Invoke(text, isError);
-        }
     }
 }

@@ -22,11 +22,5 @@ namespace Scripts.Hotfix
             if (!CodeMaxLines.TryGetValue(key, out int kept) || lineCount > kept)
                 CodeMaxLines[key] = lineCount;
         }
-
-        /// <summary>The largest line count kept for the question, or 0.</summary>
-        public static int GetCodeMaxLine(int courseId, int chapterId, int questionId)
-        {
-            return CodeMaxLines.TryGetValue(Key(courseId, chapterId, questionId), out int kept) ? kept : 0;
-        }
     }
 }

@@ -12,15 +12,5 @@ namespace Scripts.Hotfix
         {
             return kind != null && _profiles.TryGetValue(kind, out RuntimeProfile profile) ? profile : null;
         }
-
-        public void SetProfile(string kind, RuntimeProfile profile)
-        {
-            if (kind == null)
-                return;
-            if (profile == null)
-                _profiles.Remove(kind);
-            else
-                _profiles[kind] = profile;
-        }
     }
 }

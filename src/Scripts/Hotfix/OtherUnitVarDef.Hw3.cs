@@ -31,18 +31,6 @@ namespace Scripts.Hotfix
             this.learningInfo = learningInfo;
         }
 
-        /// <summary>The course summaries kept by unit.</summary>
-        public static IReadOnlyDictionary<int, CourseSummary> CourseSummaries
-        {
-            get { return _courseSummaries; }
-        }
-
-        /// <summary>The units gathered at the last course start.</summary>
-        public static IReadOnlyList<OtherUnitVarDef> OtherUnitSummaries
-        {
-            get { return _otherUnitSummaries; }
-        }
-
         /// <summary>Keeps <paramref name="summary"/> as <paramref name="unitId"/>'s course summary.</summary>
         public static void CreateOrUpdateCourseSummary(int unitId, CourseSummary summary)
         {

@@ -59,11 +59,5 @@ namespace Scripts.Hotfix
             }
             return null;
         }
-
-        /// <summary>Forgets every variable (a new quest starts).</summary>
-        public static void Clear()
-        {
-            _variables.Clear();
-        }
     }
 }

@@ -5,8 +5,6 @@ namespace Scripts.Hotfix
     /// <summary>One question's part of a profile: extra habits by name (e.g. "haveTooltip").</summary>
     public class ProfileQuestion
     {
-        public int id;
-
         public Dictionary<string, HabitValue> extendsHabits = new Dictionary<string, HabitValue>();
     }
 }

@@ -18,13 +18,6 @@ namespace Scripts.Hotfix
         /// <summary>Called when a similarity check of the submitted code is asked for.</summary>
         public static event Action OnCheckSimilarity;
 
-        /// <summary>Adds one action.</summary>
-        public static void Record(string action)
-        {
-            if (!string.IsNullOrEmpty(action))
-                Actions.Add(action);
-        }
-
         /// <summary>Reports the gathered actions and starts a new list.</summary>
         public static void Report(bool isDebugMode)
         {

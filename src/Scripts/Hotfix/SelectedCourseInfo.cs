@@ -5,8 +5,6 @@ namespace Scripts.Hotfix
     /// <summary>A selected course: its id and the hardware it uses on each platform.</summary>
     public class SelectedCourseInfo
     {
-        public long courseId;
-
         /// <summary>The hardware code (see <see cref="Const.HardwareType"/>) by platform type.</summary>
         public Dictionary<int, string> hardwareCodes = new Dictionary<int, string>();
 

@@ -13,24 +13,6 @@ namespace Scripts.Hotfix
         /// <summary>The volume (0..1) that sounds of the stage play at.</summary>
         public float CachedSoundVolume { get; private set; } = 1f;
 
-        /// <summary>The sprites the stage holds now.</summary>
-        public IList<object> Sprites
-        {
-            get { return _sprites; }
-        }
-
-        /// <summary>The sounds the stage holds now.</summary>
-        public IList<object> Sounds
-        {
-            get { return _sounds; }
-        }
-
-        /// <summary>The event handlers of the sprites, by event name.</summary>
-        public IDictionary<string, Action> SpriteEvents
-        {
-            get { return _spriteEvents; }
-        }
-
         /// <summary>Keeps the volume that the next sounds play at (clamped to 0..1).</summary>
         public void SetCachedSoundVolume(float volume)
         {

@@ -14,27 +14,12 @@ namespace FairyGUI
         public class WebView
         {
             public object BaseComponent { get; set; }
-
-            public WebView(object baseComponent)
-            {
-                BaseComponent = baseComponent;
-            }
         }
 
         private GObject _wrapped;
 
         /// <summary>The wrapped non-display part, or null.</summary>
         public object Component { get; set; }
-
-        /// <summary>Puts <paramref name="obj"/> in the placeholder's place (as its only child).</summary>
-        public void SetWrappedComponent(GObject obj)
-        {
-            if (_wrapped != null && _wrapped.parent == this)
-                RemoveChild(_wrapped);
-            _wrapped = obj;
-            if (obj != null)
-                AddChild(obj);
-        }
 
         /// <summary>The wrapped display object: the one set, else the first child, else null.</summary>
         public GObject GetWrappedComponent()

@@ -23,10 +23,5 @@ namespace Scripts.Hotfix.Proxies
         {
             return _courseProperties.TryGetValue(key, out object value) ? value : null;
         }
-
-        public void SetProperty(string key, object value)
-        {
-            _courseProperties[key] = value;
-        }
     }
 }

@@ -6,7 +6,7 @@ namespace VeryFS.Framework.Runtime
 {
     /// <summary>
     /// The parser functions of a browser page. With no JS engine here, a function answers only
-    /// when the page side has been played by <see cref="Define"/>; otherwise the answer is null.
+    /// when the page side has been played; otherwise the answer is null.
     /// </summary>
     public class BrowserScriptParser
     {
@@ -16,12 +16,6 @@ namespace VeryFS.Framework.Runtime
         public BrowserScriptParser(EmbeddedBrowser browser)
         {
             _browser = browser;
-        }
-
-        /// <summary>Plays the page's function <paramref name="functionName"/>.</summary>
-        public void Define(string functionName, Func<JsonData, string> function)
-        {
-            _functions[functionName] = function;
         }
 
         /// <summary>
