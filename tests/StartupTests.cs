@@ -20,6 +20,7 @@ namespace Hotfix.Tests
             }
             string configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
             string host = Path.Combine(root, "host", "bin", configuration, "net10.0", "Host.dll");
+            Assert.True(File.Exists(host), host);
             string data = Path.Combine(Path.GetTempPath(), "hotfix-start-" + Guid.NewGuid().ToString("N"));
 
             var start = new ProcessStartInfo("dotnet", "\"" + host + "\"")
