@@ -47,6 +47,19 @@ namespace Scripts.Hotfix
             VeryFacade.Instance.RegisterProxy(new LiveProxy());
             VeryFacade.Instance.RegisterProxy(new FreeCreationProxy());
             VeryFacade.Instance.RegisterProxy(new GoldProxy());
+            // The IDE, homework and review screens retrieve these proxies by name; nothing else
+            // registers them.
+            VeryFacade.Instance.RegisterProxy(new CodeQuestionProxy());
+            VeryFacade.Instance.RegisterProxy(new Proxies.HomeWorkProxy());
+            VeryFacade.Instance.RegisterProxy(new Proxies.ProfileTaskProxy());
+            VeryFacade.Instance.RegisterProxy(new Proxies.QuestionExcellentFinish());
+            VeryFacade.Instance.RegisterProxy(new Proxies.StageProxy());
+            VeryFacade.Instance.RegisterProxy(new SelecteLearningProxy());
+            VeryFacade.Instance.RegisterProxy(new ScratchIDESettingProxy());
+            VeryFacade.Instance.RegisterProxy(new ReviewProxy());
+            VeryFacade.Instance.RegisterProxy(new PythonSoftProxy());
+            VeryFacade.Instance.RegisterProxy(new OfficialProxy());
+            VeryFacade.Instance.RegisterProxy(new PythonEditeProxy());
 
             // Any existing free-creation command is removed first, so this registration replaces
             // it and does not collide with it.
