@@ -1,6 +1,5 @@
 using System.IO;
 using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
 using Scripts.Hotfix;
 using Scripts.Hotfix.Proxies;
@@ -22,11 +21,8 @@ namespace Hotfix.Tests
         /// <summary>A fresh start: the table loaded, the proxies registered (the signed-out user 0), and a recount.</summary>
         private static AppProxy Recount(bool saveUnlocks)
         {
-            StartWebApi();
             Entry.LoadTable("AchievementData", Encoding.UTF8.GetBytes(Table));
-            var app = new AppProxy();
-            VeryFacade.Instance.RegisterProxy(app);
-            VeryFacade.Instance.RegisterProxy(new CourseProxy());
+            AppProxy app = TestApp.Register();
             VeryFacade.Instance.RegisterProxy(new LoginProxy { IsPayMember = true });
             if (saveUnlocks)
             {
@@ -39,22 +35,6 @@ namespace Hotfix.Tests
             }
             Assert.True(recount.IsCompleted);
             return app;
-        }
-
-        /// <summary>WebAPI's first use starts the app's tracking loop, an async void that runs as long as the
-        /// app does; it is started outside xunit's context, which would otherwise wait for it to end.</summary>
-        private static void StartWebApi()
-        {
-            SynchronizationContext context = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(null);
-            try
-            {
-                _ = WebAPI.Instance;
-            }
-            finally
-            {
-                SynchronizationContext.SetSynchronizationContext(context);
-            }
         }
 
         private static void ForgetSavedAchievements()

@@ -10,29 +10,11 @@ namespace Hotfix.Tests
     /// Live class chat: a room message's JSON becomes an entry of the chat list, and the chat
     /// filter picks which entries show.
     /// </summary>
-    public class LiveMessageTests : IDisposable
+    public class LiveMessageTests
     {
-        private bool registered;
-
-        private AppProxy App()
+        private static AppProxy App()
         {
-            // As Entry.Initialize registers it.
-            if (!(VeryFacade.Instance.RetrieveProxy("AppProxy") is AppProxy app))
-            {
-                app = new AppProxy();
-                VeryFacade.Instance.RegisterProxy(app);
-                registered = true;
-            }
-            return app;
-        }
-
-        public void Dispose()
-        {
-            // Other jobs' tests run without the app proxy (its trackers need the course proxy).
-            if (registered)
-            {
-                VeryFacade.Instance.RemoveProxy("AppProxy");
-            }
+            return VeryFacade.Instance.RetrieveProxy("AppProxy") as AppProxy ?? TestApp.Register();
         }
 
         private static LivePlayerManager EnterRoom(AppProxy app, LiveClassInfo room)

@@ -1,4 +1,3 @@
-using System.Threading;
 using LitJson;
 using Scripts.Hotfix;
 using Scripts.Hotfix.Proxies;
@@ -16,12 +15,10 @@ namespace Hotfix.Tests
         /// from the homepage with the quest feature on.</summary>
         private static (QuestManager, Quest) EnterMistakeQuest(int expired)
         {
-            StartWebApi();
             var quest = new Quest();
             quest.FromJson(JsonMapper.ToObject("{\"id\":9,\"taskType\":\"CORRECT_MISTAKE\",\"taskGroup\":\"PRE\",\"coins\":30,\"expired\":" + expired
                 + ",\"taskConfig\":\"{\\\"taskName\\\":\\\"订正\\\",\\\"completionCondition\\\":{\\\"conditionType\\\":\\\"ALL_COMPLETE\\\"}}\"}"));
-            VeryFacade.Instance.RegisterProxy(new AppProxy());
-            VeryFacade.Instance.RegisterProxy(new CourseProxy());
+            TestApp.Register();
             QuestManager quests = ((AppProxy)VeryFacade.Instance.RetrieveProxy("AppProxy")).QuestManager;
             quests.Init();
             quests.SetQuestFeatureEnabled(true);
@@ -31,22 +28,6 @@ namespace Hotfix.Tests
             quests.GotoQuest(quest);
             Assert.Same(quest, quests.CurrentWeeklyStudyQuest);
             return (quests, quest);
-        }
-
-        /// <summary>WebAPI's first use starts the app's tracking loop, an async void that runs as long as the
-        /// app does; it is started outside xunit's context, which would otherwise wait for it to end.</summary>
-        private static void StartWebApi()
-        {
-            SynchronizationContext context = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(null);
-            try
-            {
-                _ = WebAPI.Instance;
-            }
-            finally
-            {
-                SynchronizationContext.SetSynchronizationContext(context);
-            }
         }
 
         private static void Frames(int count)

@@ -24,7 +24,7 @@ namespace Hotfix.Tests
             recommend.FromJson(JsonMapper.ToObject("{\"unitData\":{\"unitInfo\":{\"unitId\":501},\"unitUser\":{\"unitId\":501},\"unitTask\":["
                 + Task(1, "PRE_PREVIEW", "PRE", 0) + "," + Task(2, "POST_SUMMARY", "POST", 0) + "," + Task(3, "PRE_PREVIEW", "PRE", 1)
                 + ",{\"id\":4,\"taskType\":\"POST_CONSOLIDATION\",\"taskGroup\":\"POST\"}]}}"));
-            VeryFacade.Instance.RegisterProxy(new AppProxy());
+            TestApp.Register();
             QuestManager quests = ((AppProxy)VeryFacade.Instance.RetrieveProxy("AppProxy")).QuestManager;
             quests.Init();
             quests.SetQuestFeatureEnabled(true);
