@@ -74,10 +74,20 @@ namespace UnityEngine
             get { return Folder("app"); }
         }
 
-        /// <summary>Files shipped with the app ($HOTFIX_DATA/app/StreamingAssets).</summary>
+        /// <summary>
+        /// Files shipped with the app: res/StreamingAssets (res as for the UI layouts: $HOTFIX_RES,
+        /// else found upwards from the working directory), else $HOTFIX_DATA/app/StreamingAssets.
+        /// </summary>
         public static string streamingAssetsPath
         {
-            get { return Folder("app/StreamingAssets"); }
+            get
+            {
+                string ui = FairyGUI.LayoutReader.Root;
+                string shipped = ui == null ? null : Path.Combine(Path.GetDirectoryName(ui), "StreamingAssets");
+                return shipped != null && Directory.Exists(shipped)
+                    ? Path.GetFullPath(shipped).Replace('\\', '/')
+                    : Folder("app/StreamingAssets");
+            }
         }
 
         /// <summary>Cache folder ($HOTFIX_DATA/cache).</summary>
