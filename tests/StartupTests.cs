@@ -7,11 +7,14 @@ using Xunit;
 
 namespace Hotfix.Tests
 {
-    /// <summary>The start: the host runs Entry.Initialize and Entry.Startup to the login screen.</summary>
+    /// <summary>The start: the host runs Entry.Initialize and Entry.Startup to the login screen, which takes touches.</summary>
     public class StartupTests
     {
-        [Fact]
-        public void StartOpensTheLoginScreenAndItsConsentPopupClosesOnAgree()
+        /// <summary>
+        /// Starts the host on fresh data, waits for the login screen's consent popup, then types
+        /// <paramref name="commands"/> and quits; gives back all it printed.
+        /// </summary>
+        private static string RunHost(params string[] commands)
         {
             string root = AppContext.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "Hotfix.sln")))
@@ -55,21 +58,44 @@ namespace Hotfix.Tests
                     process.StandardInput.WriteLine("tree");
                     Thread.Sleep(200);
                 }
-                process.StandardInput.WriteLine("click PopupProtocol.Common/PopupProtocol/agreeButton");
+                foreach (string command in commands)
+                {
+                    process.StandardInput.WriteLine(command);
+                }
                 process.StandardInput.WriteLine("tree");
                 process.StandardInput.WriteLine("quit");
                 Assert.True(process.WaitForExit(60000));
                 Assert.Equal(0, process.ExitCode);
             }
             Directory.Delete(data, true);
+            return Output();
+        }
 
-            string text = Output();
+        [Fact]
+        public void StartOpensTheLoginScreenAndItsConsentPopupClosesOnAgree()
+        {
+            string text = RunHost("click PopupProtocol.Common/PopupProtocol/agreeButton");
+
             Assert.Contains("  Login.Universal [GComponent]", text);
             Assert.Contains("      btnLoginWithCode [GButton]", text);
             Assert.Contains("  PopupProtocol.Common [PopupWindow]", text);
             string last = text.Substring(text.LastIndexOf("GRoot [GRoot]", StringComparison.Ordinal));
             Assert.Contains("  Login.Universal [GComponent]", last);
             Assert.DoesNotContain("PopupProtocol.Common", last);
+        }
+
+        [Fact]
+        public void PasswordModeShowsThePasswordInputInPlaceOfTheCode()
+        {
+            string text = RunHost(
+                "click PopupProtocol.Common/PopupProtocol/agreeButton",
+                "click Login.Universal/loginInput/btnPasswordMode");
+
+            string last = text.Substring(text.LastIndexOf("GRoot [GRoot]", StringComparison.Ordinal));
+            Assert.Contains("      inputPassword [GTextInput]\n", last.Replace("\r", ""));
+            Assert.Contains("      inputVeryfyCode [GTextInput] hidden", last);
+            Assert.Contains("      btnLoginWithPwd [GButton] \"", last);
+            Assert.Contains("      btnLoginWithCode [GButton] hidden", last);
         }
     }
 }
