@@ -6,11 +6,15 @@ namespace VeryFS.Framework.Runtime.MVC
 {
     /// <summary>
     /// The screen navigation: the stack of screens (name and the arguments each was shown with),
-    /// and the hooks that animate a change of screen. Executed as a command, it navigates to the
-    /// notification's body (a view name, or an object[] of the name and its arguments).
+    /// and the hooks that animate a change of screen. Executed as a command ("NAVIGATE"), it
+    /// navigates to the notification's body (a view name, or an object[] of the name and its
+    /// arguments), or, with the type "__REMOVE_NAVIGATE_VIEWS", forgets the stack.
     /// </summary>
     public class NavigateUICommand : VeryCommand
     {
+        /// <summary>The notification this command is registered under.</summary>
+        public const string Name = "NAVIGATE";
+
         /// <summary>A screen on the stack.</summary>
         internal sealed class Entry
         {
@@ -81,6 +85,12 @@ namespace VeryFS.Framework.Runtime.MVC
 
         public override void Execute(INotification notification)
         {
+            // As NavigateUIManViewCommand: this type forgets the screens on the stack.
+            if (notification.Type == NavigateUIManViewCommand.RemoveNavigateViews)
+            {
+                Stack.Clear();
+                return;
+            }
             object[] target = notification.Body as object[];
             if (target != null && target.Length > 0 && target[0] is string)
             {

@@ -49,6 +49,8 @@ namespace VeryFS.Framework.Runtime.MVC
                 {
                     _instance = new VeryFacade();
                     GetInstance(() => _instance);
+                    // The framework's navigation command, sent as "NAVIGATE" (e.g. to forget the screens).
+                    _instance.RegisterCommand(NavigateUICommand.Name, () => new NavigateUICommand());
                 }
                 return _instance;
             }
