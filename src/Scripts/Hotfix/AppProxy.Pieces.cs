@@ -12,6 +12,9 @@ namespace Scripts.Hotfix
         /// <summary>Prefix of the per-user prefs key (KeyOfShow) that marks a prompt as shown.</summary>
         private const string SHOWED = "SHOWED_";
 
+        /// <summary>The name the callers retrieve this proxy by: PureMVC's inherited Proxy.NAME ("Proxy") would find nothing.</summary>
+        public new const string NAME = Name;
+
         /// <summary>The platform's move of an older app's login, made once by TransferData.</summary>
         private PreLogin preLogin;
 

@@ -14,6 +14,7 @@ namespace Scripts.Hotfix
     public class FreeCreationProxy : VeryProxy
     {
         public const string Name = "FreeCreationProxy";
+        public new const string NAME = Name;
         /// <summary>The registered FreeCreationProxy (null before it is registered).</summary>
         public static FreeCreationProxy Instance => VeryFacade.Instance.RetrieveProxy(Name) as FreeCreationProxy;
         public override string ProxyName { get; } = Name;

@@ -21,6 +21,7 @@ namespace Scripts.Hotfix
         public override string ProxyName { get; } = "GoldProxy";
 
         public const string Name = "GoldProxy";
+        public new const string NAME = Name;
 
         public const string GoldAudio = "audio/goldReward/gold.mp3";
 

@@ -23,6 +23,7 @@ namespace Scripts.Hotfix
     public class HomepageProxy : VeryProxy
     {
         public new const string Name = "HomepageProxy";
+        public new const string NAME = Name;
         public override string ProxyName { get; } = "HomepageProxy";
         
         

@@ -18,6 +18,7 @@ namespace Scripts.Hotfix
     public class LessonProxy : VeryProxy
     {
         public const string Name = "LessonProxy";
+        public new const string NAME = Name;
         public override string ProxyName { get; } = "LessonProxy";
 
         // 新讲座头像

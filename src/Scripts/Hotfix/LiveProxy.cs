@@ -20,6 +20,7 @@ namespace Scripts.Hotfix
     public class LiveProxy : VeryProxy
     {
         public const string Name = "LiveProxy";
+        public new const string NAME = Name;
 
         public static bool ShowingLiveView { get; set; }
 

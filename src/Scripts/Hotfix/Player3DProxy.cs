@@ -18,6 +18,7 @@ namespace Scripts.Hotfix
     public class Player3DProxy : VeryProxy
     {
         public const string Name = "Player3DProxy";
+        public new const string NAME = Name;
         public const int EmptyOrnamentId = 1056;
         AppProxy appProxy;
 

@@ -8,5 +8,8 @@ namespace Scripts.Hotfix.Proxies
 
         /// <summary>Whether the current class is being tracked.</summary>
         public CourseTrackInfo CourseInfo { get; } = new CourseTrackInfo();
+
+        /// <summary>The name the callers retrieve this proxy by: PureMVC's inherited Proxy.NAME ("Proxy") would find nothing.</summary>
+        public new const string NAME = Name;
     }
 }
