@@ -51,7 +51,6 @@ namespace Scripts.Hotfix
             // registers them.
             VeryFacade.Instance.RegisterProxy(new CodeQuestionProxy());
             VeryFacade.Instance.RegisterProxy(new Proxies.HomeWorkProxy());
-            VeryFacade.Instance.RegisterProxy(new Proxies.ProfileTaskProxy());
             VeryFacade.Instance.RegisterProxy(new Proxies.QuestionExcellentFinish());
             VeryFacade.Instance.RegisterProxy(new Proxies.StageProxy());
             VeryFacade.Instance.RegisterProxy(new SelecteLearningProxy());
