@@ -6,7 +6,7 @@ namespace Scripts.Hotfix
     /// <summary>
     /// Opening a popup without waiting for it to close.
     /// </summary>
-    public static class VeryFacadeWindowExtensions
+    public static class ShownWindowExtensions
     {
         /// <summary>
         /// Opens the popup <paramref name="viewName"/> of package <paramref name="packageName"/>
