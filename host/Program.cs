@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Concurrent;
+using System.Reflection;
 using System.Threading;
+using Scripts.Application;
+using Scripts.Application.Models;
 using UnityEngine;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
@@ -16,11 +19,15 @@ namespace Host
     {
         private const float FrameSeconds = 1f / 30f;
 
+        /// <summary>Where the app's settings put its servers by default.</summary>
+        private const string DefaultServer = "http://127.0.0.1:8080";
+
         public static int Main(string[] args)
         {
             var context = new FrameSynchronizationContext();
             SynchronizationContext.SetSynchronizationContext(context);
 
+            PointSettingsAtServer(Environment.GetEnvironmentVariable("HOTFIX_SERVER"));
             AppModule.Initialize();
             UIModule.Initialize();
             // The engine finds the hot-update assembly's entry by name, as it loads the assembly at run time.
@@ -72,6 +79,29 @@ namespace Host
             }
             EngineLoop.Shutdown();
             return 0;
+        }
+
+        /// <summary>
+        /// With HOTFIX_SERVER set, the app's servers that its settings name on this machine
+        /// (<see cref="GlobalSettings"/>: the gateway, the pages it links to) are the server stand-in.
+        /// </summary>
+        private static void PointSettingsAtServer(string server)
+        {
+            if (string.IsNullOrEmpty(server))
+            {
+                return;
+            }
+            foreach (Type settings in new[] { typeof(GlobalSettings), typeof(GlobalSetting) })
+            {
+                foreach (FieldInfo field in settings.GetFields(BindingFlags.Public | BindingFlags.Static))
+                {
+                    string value = field.FieldType == typeof(string) ? (string)field.GetValue(null) : null;
+                    if (value != null && value.StartsWith(DefaultServer, StringComparison.Ordinal))
+                    {
+                        field.SetValue(null, server.TrimEnd('/') + value.Substring(DefaultServer.Length));
+                    }
+                }
+            }
         }
 
         /// <summary>Runs up to <paramref name="count"/> frames, stopping early once <paramref name="done"/> holds.</summary>

@@ -1,5 +1,5 @@
 // Stand-in for Best HTTP's Best.HTTP.HTTPRequest (the library is not here): sends the request with
-// System.Net.Http (loopback hosts only), streams the body into DownloadContentStream and calls
+// System.Net.Http (this machine, or the server stand-in: LoopbackGuard), streams the body into DownloadContentStream and calls
 // back on the engine's main thread.
 using System;
 using System.Collections.Generic;
@@ -110,8 +110,8 @@ namespace Best.HTTP
             HTTPRequestStates final = HTTPRequestStates.Finished;
             try
             {
-                LoopbackGuard.Check(Uri);
                 HttpRequestMessage msg = new HttpRequestMessage(new HttpMethod(MethodType.ToString().ToUpperInvariant()), Uri);
+                msg.RequestUri = LoopbackGuard.Route(Uri, (k, v) => msg.Headers.TryAddWithoutValidation(k, v));
                 string contentType = null;
                 foreach (KeyValuePair<string, string> h in headers)
                 {

@@ -1,5 +1,5 @@
 // Stand-in for the HTTP client library's HTTP.HTTPRequest (the library is not here): a request
-// sent with System.Net.Http to this machine only (loopback hosts), awaited with CreateAsync; the
+// sent with System.Net.Http to this machine or the server stand-in (LoopbackGuard), awaited with CreateAsync; the
 // finished callback and the await both come back on the caller's (the engine's main) thread.
 using System;
 using System.Collections.Generic;
@@ -64,8 +64,8 @@ namespace HTTP
             List<HTTPResponse> responses = new List<HTTPResponse>();
             try
             {
-                Best.HTTP.LoopbackGuard.Check(uri);
                 HttpRequestMessage msg = new HttpRequestMessage(new HttpMethod(method.ToString().ToUpperInvariant()), uri);
+                msg.RequestUri = Best.HTTP.LoopbackGuard.Route(uri, (k, v) => msg.Headers.TryAddWithoutValidation(k, v));
                 if (headers != null)
                 {
                     foreach (KeyValuePair<string, string> h in headers)

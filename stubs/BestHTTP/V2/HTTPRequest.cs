@@ -1,5 +1,5 @@
 // Stand-in for Best HTTP 2's BestHTTP.HTTPRequest (the library is not here): a GET request sent with
-// System.Net.Http (loopback hosts only) and awaited with GetHTTPResponseAsync; download progress is
+// System.Net.Http (this machine or the server stand-in) and awaited with GetHTTPResponseAsync; download progress is
 // reported on the engine's main thread.
 using System;
 using System.IO;
@@ -34,8 +34,9 @@ namespace BestHTTP
         /// <summary>Sends the request and returns the whole response; throws when it fails.</summary>
         public async Task<HTTPResponse> GetHTTPResponseAsync(CancellationToken token = default(CancellationToken))
         {
-            Best.HTTP.LoopbackGuard.Check(Uri);
-            using (HttpResponseMessage res = await client.GetAsync(Uri, HttpCompletionOption.ResponseHeadersRead, token).ConfigureAwait(false))
+            HttpRequestMessage msg = new HttpRequestMessage(HttpMethod.Get, Uri);
+            msg.RequestUri = Best.HTTP.LoopbackGuard.Route(Uri, (k, v) => msg.Headers.TryAddWithoutValidation(k, v));
+            using (HttpResponseMessage res = await client.SendAsync(msg, HttpCompletionOption.ResponseHeadersRead, token).ConfigureAwait(false))
             {
                 long length = res.Content.Headers.ContentLength ?? -1;
                 MemoryStream body = new MemoryStream();

@@ -1,5 +1,5 @@
 // Stand-in for Best HTTP's Best.WebSockets.WebSocket (the library is not here): a WebSocket client
-// on System.Net.WebSockets.ClientWebSocket (loopback hosts only); its events come on the engine's
+// on System.Net.WebSockets.ClientWebSocket (this machine, or the server stand-in: LoopbackGuard); its events come on the engine's
 // main thread.
 using System;
 using System.Collections.Generic;
@@ -150,8 +150,7 @@ namespace Best.WebSockets
         {
             try
             {
-                LoopbackGuard.Check(Uri);
-                await s.ConnectAsync(Uri, token);
+                await s.ConnectAsync(LoopbackGuard.Route(Uri, s.Options.SetRequestHeader), token);
             }
             catch (Exception e)
             {

@@ -1,6 +1,6 @@
 // Stand-in for the 3D creation engine's VeryFS.Creation.Common.CloudFile (the engine is not here):
-// a file loaded from a URL. Here it is read from the local disk (a path or file:// URL) or from
-// 127.0.0.1 over HTTP; any other host is not reached and the file is Unavailable.
+// a file loaded from a URL. Here it is read from the local disk (a path or file:// URL) or over
+// HTTP from this machine, a host off it going to the server stand-in (HOTFIX_SERVER) or failing.
 using System;
 using System.IO;
 using System.Net.Http;
@@ -9,7 +9,7 @@ using Hetu.IDE;
 
 namespace VeryFS.Creation.Common
 {
-    /// <summary>A file loaded from a URL (local disk or 127.0.0.1 only).</summary>
+    /// <summary>A file loaded from a URL (local disk, this machine or the server stand-in).</summary>
     public class CloudFile : IStorage
     {
         /// <summary>What the file is for.</summary>
@@ -83,13 +83,11 @@ namespace VeryFS.Creation.Common
             {
                 if (Uri.TryCreate(Url, UriKind.Absolute, out var uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
                 {
-                    if (!uri.IsLoopback)
-                    {
-                        state = StorageState.Unavailable;
-                        Error = "Host not reachable here: " + uri.Host;
-                        return this;
-                    }
-                    var bytes = await sHttp.GetByteArrayAsync(uri);
+                    var request = new HttpRequestMessage(HttpMethod.Get, uri);
+                    request.RequestUri = Best.HTTP.LoopbackGuard.Route(uri, (k, v) => request.Headers.TryAddWithoutValidation(k, v));
+                    var response = await sHttp.SendAsync(request);
+                    response.EnsureSuccessStatusCode();
+                    var bytes = await response.Content.ReadAsByteArrayAsync();
                     file = new StorageData(bytes);
                 }
                 else

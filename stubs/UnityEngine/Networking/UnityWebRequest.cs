@@ -1,5 +1,6 @@
 // Stand-in for Unity's UnityEngine.Networking.UnityWebRequest (the engine is not here): hands the
-// request on to System.Net.Http. SendWebRequest starts an async send; the body arrives on a worker
+// request on to System.Net.Http (a host off this machine goes to the server stand-in, or is refused:
+// Best.HTTP.LoopbackGuard). SendWebRequest starts an async send; the body arrives on a worker
 // thread and is handed to the download handler on the main thread by the frame loop (EngineLoop),
 // which then sets result/error/responseCode and completes the operation. file:// URLs read the file.
 using System;
@@ -329,6 +330,7 @@ namespace UnityEngine.Networking
                 }
                 using (HttpRequestMessage message = new HttpRequestMessage(new HttpMethod(method ?? kHttpVerbGET), target))
                 {
+                    message.RequestUri = Best.HTTP.LoopbackGuard.Route(target, (k, v) => message.Headers.TryAddWithoutValidation(k, v));
                     message.Options.Set(OwnerKey, this);
                     byte[] body = uploadHandler != null ? uploadHandler.data : null;
                     if (body != null)
