@@ -34,7 +34,8 @@ namespace Scripts.Hotfix
         public async FSTask<bool> IsFilterSoftPython()
         {
             var pythonSwitcherJson = VersionSwitcherSettings.Inst.GetSwitcherJson(CoreParam.PYTHON_SWITCHER, string.Empty);
-            var jsonData = JsonMapper.ToObject(pythonSwitcherJson);
+            // LitJson reads empty text as an empty JsonData, not null; no switcher is null here.
+            var jsonData = string.IsNullOrEmpty(pythonSwitcherJson) ? null : JsonMapper.ToObject(pythonSwitcherJson);
             // A missing switcher or an array-shaped one is treated as filter on (returns true).
             if (jsonData == null || jsonData.IsArray)
             {
@@ -145,8 +146,8 @@ namespace Scripts.Hotfix
         }
 
         /// <summary>
-        /// Valid only after CheckUseOldOssSdk has filled _abTestBatchResult, and eType's ordinal
-        /// must be inside it.
+        /// Valid once CheckAbTestBatchGroup or CheckUseOldOssSdk has filled _abTestBatchResult, and
+        /// eType's ordinal must be inside it.
         /// </summary>
         public bool IsAbTestHit(AppProxy.EABTestBatchType eType)
         {
@@ -290,6 +291,8 @@ namespace Scripts.Hotfix
             var boolArray = JsonMapper.ToObject<bool[]>(abTestBatchGroupJson);
             if (boolArray != null)
             {
+                // IsAbTestHit answers from these results from here on (StartDeviceReport asks it next).
+                _abTestBatchResult = boolArray;
                 // The index doubles as the experiment enum, so position i in the server array is
                 // the result for (EABTestBatchType)i. Appending to the enum and to the server
                 // array must keep the same order.

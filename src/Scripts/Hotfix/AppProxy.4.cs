@@ -210,7 +210,7 @@ namespace Scripts.Hotfix
             LitJson.JsonData jd = await this.GetExamPaperList(subjectId, paperType);
             if(jd != null)
             {
-                if (jd.ContainsKey("code") && Convert.ToInt32(jd["code"]) == 200)
+                if (jd.ContainsKey("code") && (int)jd["code"] == 200)
                 {
                     LitJson.JsonData data = jd["data"];
                     if (data != null)
@@ -266,10 +266,10 @@ namespace Scripts.Hotfix
             if (jd != null)
             {
                 examAnswerInfo = new ExamAnswerInfo();
-                examAnswerInfo.id = Convert.ToInt32(jd["id"]);
+                examAnswerInfo.id = (int)jd["id"];
                 // costTime falls back to 0 when absent. id and answerInfo are read without such a
                 // check.
-                examAnswerInfo.costTime = Convert.ToInt32(jd.ContainsKey("costTime") ? jd["costTime"] : 0);
+                examAnswerInfo.costTime = (int)(jd.ContainsKey("costTime") ? jd["costTime"] : 0);
                 examAnswerInfo.Parse(jd["answerInfo"]);
             }
             return examAnswerInfo;
@@ -297,7 +297,7 @@ namespace Scripts.Hotfix
             LitJson.JsonData jd = await this.GetExamPaperList(subjectId, "");
             if(jd != null)
             {
-                if (jd.ContainsKey("code") && Convert.ToInt32(jd["code"]) == 200)
+                if (jd.ContainsKey("code") && (int)jd["code"] == 200)
                 {
                     LitJson.JsonData data = jd["data"];
                     // data is indexed without a null check, unlike GetPaperList. An empty paper
@@ -381,7 +381,7 @@ namespace Scripts.Hotfix
             LitJson.JsonData jd = await this.GetExamUnitItemDetail1(subjectId, unitId, categoryId);
             if (jd != null)
             {
-                if (jd.ContainsKey("code") && Convert.ToInt32(jd["code"]) == 200)
+                if (jd.ContainsKey("code") && (int)jd["code"] == 200)
                 {
                     LitJson.JsonData data = jd["data"];
                     examUnitItemDetailInfo =UnitItemDetailInfo.ParseJson(data);
@@ -827,7 +827,7 @@ namespace Scripts.Hotfix
             // Only a non-empty response with code 200 is parsed. Any other response gives null.
             if (jsonData.Count != 0)
             {
-                if (jsonData.ContainsKey("code") && Convert.ToInt32(jsonData["code"]) == 200)
+                if (jsonData.ContainsKey("code") && (int)jsonData["code"] == 200)
                 {
                     LitJson.JsonData data = jsonData["data"];
                     result = UnitItemDetailInfo.ParseJson(data);

@@ -18,6 +18,12 @@ namespace Scripts.Hotfix
         /// <summary>The platform's move of an older app's login, made once by TransferData.</summary>
         private PreLogin preLogin;
 
+        /// <summary>The device and session data that request headers and tracked events carry are read once, as the proxy is registered.</summary>
+        public override void OnRegister()
+        {
+            InitCommonTrackData();
+        }
+
         /// <summary>
         /// The works of one unit from the last GetMyWorks load, grouped by the homework question
         /// they answer, in load order within each group; null when the unit has no works.

@@ -40,13 +40,13 @@ namespace Scripts.Hotfix
         public const string EVENT_LOGIN_RESULT = "EVENT_LOGIN_RESULT";
 
         /// <summary>Sent when the verification code has been sent (or failed to be).</summary>
-        public const string EVENT_SENT_VERFYCODE = "EVENT_SENT_VERFYCODE";
+        public const string EVENT_SENT_VERFYCODE = "EVENT_LOGIN_SENT_VERFYCODE";
 
         /// <summary>Sent when saving the user's profile has ended.</summary>
         public const string EVENT_SAVEUSER_RESULT = "EVENT_SAVEUSER_RESULT";
 
         /// <summary>Sent when the login QR code has expired.</summary>
-        public const string EVENT_QRC_CODE_EXPIRE = "EVENT_QRC_CODE_EXPIRE";
+        public const string EVENT_QRC_CODE_EXPIRE = "event_login_QrCodeExpire";
 
         /// <summary>Sent when the account must be bound before going on.</summary>
         public const string EVENT_TIP_BIND = "EVENT_TIP_BIND";
@@ -988,15 +988,15 @@ namespace Scripts.Hotfix
 
         private bool isInited = false;
 
-        private List<MultiBodyInfo> multiBodyInfoList;
-        private Dictionary<int, MultiBodyInfo> multiBodyInfoDic;
+        private List<MultiBodyInfo> multiBodyInfoList = new List<MultiBodyInfo>();
+        private Dictionary<int, MultiBodyInfo> multiBodyInfoDic = new Dictionary<int, MultiBodyInfo>();
         #endregion teacher's materials
 
         public IngameAdsConfigs ingameAdsConfigs;
         long _lastRequestAdCampaignTime = 0;
 
         #region 日志问题
-        private float askInterval = 0;
+        private float askInterval = 5f; // the shortest interval that the server's answer may set, until one comes
         private float logDeltaTime = 0;
         private const string playerLog = "Player.log";
         private const string  prePlayerLog = "Player-prev.log";

@@ -835,6 +835,7 @@ namespace Scripts.Hotfix
         private static readonly string[] notificationInterests =
         {
             "EVENT_LOGIN_SENT_VERFYCODE",
+            AppCmd.SEND_VRCODE_RESULT,
             "EVENT_LOGIN_RESULT",
             "event_login_QrCodeExpire",
             "EVENT_TIP_BIND",
@@ -856,6 +857,13 @@ namespace Scripts.Hotfix
             {
                 case "EVENT_LOGIN_SENT_VERFYCODE":
                     OnVerfyCodeSent((int)notification.Body);
+                    break;
+                case AppCmd.SEND_VRCODE_RESULT:
+                    // The code request of SendVerfyCode: sent starts the same 60-second countdown, a failure shows its hint.
+                    if ((bool)notification.Body)
+                        OnVerfyCodeSent(60);
+                    else
+                        Facade.ShowHint(notification.Type, false);
                     break;
                 case "EVENT_LOGIN_RESULT":
                     OnLoginResult((bool)notification.Body, notification.Type);

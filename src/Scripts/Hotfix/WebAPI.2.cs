@@ -648,8 +648,10 @@ namespace Scripts.Hotfix
         {
             var ret = await HttpRequest.Instance.AsyncRequest(strHost + ApiUrls.CurrentTime, retry: retry);
             // The server timestamp is passed on as its string form; a reply without
-            // result.currentTimestamp throws here.
-            TimeSyncManager.SyncServerTime(JsonMapper.ToObject(ret.response)["result"]["currentTimestamp"].ToString());
+            // result.currentTimestamp throws here. The reply is kept for TimeUtil, which reads its data.
+            requestedData = JsonMapper.ToObject(ret.response);
+            errorCode = 0;
+            TimeSyncManager.SyncServerTime(requestedData["result"]["currentTimestamp"].ToString());
         }
 
         public async FSTask<Tuple<string, Texture2D>> GetQRCodeAsync()

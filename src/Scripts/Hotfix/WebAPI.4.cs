@@ -32,7 +32,8 @@ namespace Scripts.Hotfix {
             JsonData json = new JsonData();
 
             await ApiRequestGet(url, json, extraHeader);
-
+            // The caller (AppProxy) reads the answer from requestedData.
+            requestedData = json;
 
 
             // A missing code field stays 0. The message is logged only when msg is present, is a
