@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using UnityEngine;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 
@@ -18,10 +19,20 @@ namespace Scripts.Hotfix
         /// <summary>The platform's move of an older app's login, made once by TransferData.</summary>
         private PreLogin preLogin;
 
-        /// <summary>The device and session data that request headers and tracked events carry are read once, as the proxy is registered.</summary>
+        /// <summary>
+        /// The device and session data that request headers and tracked events carry are read once,
+        /// as the proxy is registered, and so is the login that DoAccessLogin kept (Entry's start
+        /// renews that token).
+        /// </summary>
         public override void OnRegister()
         {
             InitCommonTrackData();
+            string savedToken = PlayerPrefs.GetString(TokenKey, "");
+            long savedUserId;
+            if (!string.IsNullOrEmpty(savedToken) && long.TryParse(PlayerPrefs.GetString("USERID", ""), out savedUserId))
+            {
+                DoAccessLogin(savedUserId, savedToken, false);
+            }
         }
 
         /// <summary>

@@ -327,7 +327,7 @@ namespace FairyGUI
             }
 
             GObject obj = UIObjectFactory.NewObject(type) ?? new GComponent();
-            if (obj is GComponent inline && cj["children"] != null)
+            if (obj is GComponent inline && (cj["children"] != null || cj["controllers"] != null || cj["transitions"] != null))
             {
                 Construct(inline, cj, pkg);
             }
@@ -509,7 +509,7 @@ namespace FairyGUI
                 {
                     foreach (JObject ij in items)
                     {
-                        GObject item = Str(ij, "src") != null ? CreateChild(ij, pkg) : list.GetFromPool(null);
+                        GObject item = Str(ij, "src") != null || ij["children"] != null || ij["controllers"] != null ? CreateChild(ij, pkg) : list.GetFromPool(null);
                         list.AddChild(item);
                         ApplyCommon(item, ij, list, pkg);
                     }

@@ -1,0 +1,51 @@
+using System.Linq;
+using Xunit;
+
+namespace Hotfix.Tests
+{
+    /// <summary>Sign-in from the start against the server stand-in, and the home page it opens.</summary>
+    public class SignInTests
+    {
+        [Fact]
+        public void PhoneCodeSignInOpensTheHomePageWithTheUsersOwnDataAndIsKeptForTheNextStart()
+        {
+            using (var app = new AppRun(null))
+            {
+                app.Start();
+                string home = app.SignIn();
+
+                Assert.Contains("userName [GTextField] \"Lin Xiaoyu\"", home);
+                Assert.Contains("userCoin [GTextField] \"120\"", home);
+                Assert.Contains(app.Requests, r => r.StartsWith("POST api.eduapp.example /login/v3/account/oauth/verifyCode/send ") && r.Contains("\"phoneNumber\":\"13800001111\""));
+                Assert.Contains(app.Requests, r => r.StartsWith("POST api.eduapp.example /login/v2/account/oauth/verifyCode ") && r.Contains("\"verifyCode\":\"123456\""));
+                Assert.Contains(app.Requests, r => r.StartsWith("GET api.eduapp.example /einstein-logic/v1/users/10001"));
+
+                app.Quit();
+                app.Start();
+                string again = app.WaitFor("  HomepageView.Universal [", 60);
+                Assert.DoesNotContain("Login.Universal", again);
+                Assert.Equal(1, app.Requests.Count(r => r.Contains("/login/v2/account/oauth/verifyCode ")));
+            }
+        }
+
+        [Fact]
+        public void ASignInAnswerWithAnErrorCodeShowsItsMessageAndStaysOnTheLoginScreen()
+        {
+            using (var app = new AppRun("signin-refused"))
+            {
+                app.Start();
+                app.WaitFor("PopupProtocol.Common [PopupWindow]");
+                app.Do("click PopupProtocol.Common/PopupProtocol/agreeButton");
+                app.Do("type Login.Universal/loginInput/inputPhone 13800001111");
+                app.Do("click Login.Universal/loginInput/checkAgree");
+                app.Do("type Login.Universal/loginInput/inputVeryfyCode 123456");
+                app.Do("click Login.Universal/loginInput/btnLoginWithCode");
+
+                app.WaitForRequest("/login/v2/account/oauth/verifyCode ");
+                string tree = app.WaitFor("The code is wrong or has expired");
+                Assert.Contains("  Login.Universal [", tree);
+                Assert.DoesNotContain("HomepageView.Universal", tree);
+            }
+        }
+    }
+}
