@@ -21,7 +21,12 @@ namespace Aliyun.OSS
 
         public Stream Content { get; private set; }
 
-        /// <summary>Raised as the upload goes (never: nothing is sent).</summary>
+        /// <summary>Raised as the upload goes (here once, when the object has been sent).</summary>
         public event EventHandler<StreamTransferProgressArgs> StreamTransferProgress;
+
+        internal void ReportProgress(long increment, long transferred, long total)
+        {
+            StreamTransferProgress?.Invoke(this, new StreamTransferProgressArgs(increment, transferred, total));
+        }
     }
 }

@@ -1,9 +1,13 @@
 // Stand-in for the block IDE's IDEGUI.IDEPlayer (the block IDE is not here): a player of one
-// block project, shown in its own component. With no IDE runtime no project can be opened, so
-// Load reports failure (result 1) through OnResult and the player never runs.
+// block project, shown in its own component. Load reads the project file it is given (a local
+// path, or a URL fetched like any cloud file: this machine or the server stand-in) and reports
+// through OnResult whether it loaded; running the project's blocks is the block IDE's part, so a
+// loaded project only counts as playing.
 using System;
 using System.Threading.Tasks;
 using FairyGUI;
+using Hetu.IDE;
+using VeryFS.Creation.Common;
 
 namespace IDEGUI
 {
@@ -56,6 +60,7 @@ namespace IDEGUI
         public bool isRunning { get; private set; }
 
         private bool loaded;
+        private byte[] project;
         private bool constraintInputInRect;
         private bool cancelModalWaitOnlyOnMsgBox;
 
@@ -79,17 +84,33 @@ namespace IDEGUI
         }
 
         /// <summary>
-        /// Opens the project at <paramref name="url"/>; the result goes to OnResult. Without the
-        /// IDE runtime the project cannot be opened, so the result is always ResultFailed.
+        /// Opens the project file at <paramref name="url"/> and plays it when
+        /// <paramref name="autoPlay"/>; OnResult gets ResultOk once it is read, ResultFailed when
+        /// it cannot be.
         /// </summary>
-        public Task Load(string url, bool autoPlay, bool showLoading = false)
+        public async Task Load(string url, bool autoPlay, bool showLoading = false)
         {
             this.url = url;
             loaded = false;
             isRunning = false;
             answerView = null;
-            OnResult?.Invoke(ResultFailed);
-            return Task.CompletedTask;
+            project = null;
+            CloudFile file = CloudStorage.Instance.Create<CloudFile>(url);
+            await file.LoadFromCloud();
+            if (this.url != url || component == null)
+            {
+                return;
+            }
+            if (file.state != StorageState.Completed)
+            {
+                UnityEngine.Debug.LogWarning("[IDEPlayer] cannot load " + url + ": " + file.Error);
+                OnResult?.Invoke(ResultFailed);
+                return;
+            }
+            project = file.file.GetBytes();
+            loaded = true;
+            isRunning = autoPlay;
+            OnResult?.Invoke(ResultOk);
         }
 
         /// <summary>Plays the open project (nothing happens when none is open).</summary>
@@ -114,6 +135,7 @@ namespace IDEGUI
         {
             isRunning = false;
             loaded = false;
+            project = null;
             if (component != null)
             {
                 component.Dispose();

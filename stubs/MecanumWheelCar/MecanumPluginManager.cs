@@ -1,8 +1,10 @@
 // Stand-in for the virtual mecanum-wheel car plug-in (a simulator scene that drives a car with the
-// pupil's C++ code; the simulator is not here): it keeps what it is told (scene, code, keys,
-// runtime messages, errors) and the callbacks, and never becomes ready, so no car moves.
+// pupil's C++ code; the simulator is not here): it becomes ready at once (a handler of
+// OnPluginReady is told on the next frame) and keeps what it is told (scene, code, keys, the C++
+// runtime's messages in order, errors) and the callbacks; nothing is drawn or simulated.
 using System;
 using System.Collections.Generic;
+using UnityEngine;
 
 namespace MecanumWheelCar
 {
@@ -19,6 +21,8 @@ namespace MecanumWheelCar
         private Action<string> _messageCallback;
         private readonly HashSet<string> _pressedKeys = new HashSet<string>();
         private readonly Dictionary<string, object> _runInfo = new Dictionary<string, object>();
+        private readonly List<string> _cppMessages = new List<string>();
+        private Action _ready;
 
         /// <summary>The simulator (made on first use).</summary>
         public static MecanumPluginManager Instance
@@ -36,8 +40,29 @@ namespace MecanumWheelCar
         /// <summary>The scene configuration of the question (JSON) the car is driven in.</summary>
         public static string SceneConfig { get; private set; }
 
-        /// <summary>Raised when the simulator has loaded and can run code.</summary>
-        public event Action OnPluginReady;
+        /// <summary>Raised when the simulator has loaded and can run code: a handler is told on the next frame.</summary>
+        public event Action OnPluginReady
+        {
+            add
+            {
+                _ready += value;
+                EngineLoop.Post(() =>
+                {
+                    if (_ready != null && Array.IndexOf(_ready.GetInvocationList(), value) >= 0)
+                    {
+                        IsReady = true;
+                        value();
+                    }
+                });
+            }
+            remove
+            {
+                _ready -= value;
+            }
+        }
+
+        /// <summary>Whether the simulator has told that it is ready.</summary>
+        public bool IsReady { get; private set; }
 
         /// <summary>The code of the current run (null before the first).</summary>
         public string Code { get; private set; }
@@ -53,6 +78,12 @@ namespace MecanumWheelCar
 
         /// <summary>The last message of the C++ runtime.</summary>
         public string LastCppMessage { get; private set; }
+
+        /// <summary>The C++ runtime's messages (the car's commands) of the current run, in order.</summary>
+        public IList<string> CppMessages
+        {
+            get { return _cppMessages; }
+        }
 
         /// <summary>Sets the scene configuration of the question (JSON).</summary>
         public static void SetSceneConfig(string config)
@@ -97,6 +128,7 @@ namespace MecanumWheelCar
             Code = code;
             IsRunning = true;
             _runInfo.Clear();
+            _cppMessages.Clear();
         }
 
         /// <summary>Stops the run.</summary>
@@ -110,6 +142,7 @@ namespace MecanumWheelCar
         public void ReceiveCPPMsg(string message)
         {
             LastCppMessage = message;
+            _cppMessages.Add(message);
         }
 
         /// <summary>

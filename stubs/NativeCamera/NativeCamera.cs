@@ -1,6 +1,9 @@
-// Stand-in for the Native Camera plugin's NativeCamera (the phone camera is not here): this machine
-// has no camera, so taking a picture answers as cancelled; permissions count as granted (no
-// permission system) and images load from files like NativeGallery's.
+// Stand-in for the Native Camera plugin's NativeCamera (the phone's camera app is not here): the
+// camera is the engine stand-in's (WebCamTexture), whose picture HOTFIX_CAMERA_PICTURE names, so
+// taking a picture answers with that file (as cancelled without it); permissions count as granted
+// (no permission system) and images load from files like NativeGallery's.
+using System;
+using System.IO;
 using UnityEngine;
 
 /// <summary>The device's camera app.</summary>
@@ -16,10 +19,10 @@ public static class NativeCamera
 
     public delegate void CameraCallback(string path);
 
-    /// <summary>No camera here.</summary>
+    /// <summary>Whether the device has a camera (the engine's camera devices).</summary>
     public static bool DeviceHasCamera()
     {
-        return false;
+        return WebCamTexture.devices.Length > 0;
     }
 
     /// <summary>No permission system here: granted.</summary>
@@ -33,12 +36,13 @@ public static class NativeCamera
     {
     }
 
-    /// <summary>No camera: the callback gets null (cancelled).</summary>
+    /// <summary>Takes a picture: the callback gets HOTFIX_CAMERA_PICTURE's file, or null (cancelled).</summary>
     public static Permission TakePicture(CameraCallback callback, int maxSize = -1)
     {
+        string picture = Environment.GetEnvironmentVariable("HOTFIX_CAMERA_PICTURE");
         if (callback != null)
         {
-            callback(null);
+            callback(!string.IsNullOrEmpty(picture) && File.Exists(picture) ? picture : null);
         }
         return Permission.Granted;
     }

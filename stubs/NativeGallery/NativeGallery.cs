@@ -1,7 +1,8 @@
 // Stand-in for the Native Gallery plugin's NativeGallery (the phone gallery is not here): this
 // machine has no gallery app and no permission system, so permissions count as granted, saving
 // writes the image into a "Gallery/<album>" folder under Application.persistentDataPath, picking
-// from the gallery answers as cancelled, and images load from files.
+// from the gallery answers with the picture HOTFIX_GALLERY_PICTURE names (as cancelled without
+// it), and images load from files.
 using System;
 using System.IO;
 using UnityEngine;
@@ -84,12 +85,13 @@ public static class NativeGallery
         return Permission.Granted;
     }
 
-    /// <summary>There is no gallery picker here: the callback gets null (cancelled).</summary>
+    /// <summary>Picks a picture: the callback gets HOTFIX_GALLERY_PICTURE's file, or null (cancelled).</summary>
     public static Permission GetImageFromGallery(MediaPickCallback callback, string title = "", string mime = "image/*")
     {
+        string picture = Environment.GetEnvironmentVariable("HOTFIX_GALLERY_PICTURE");
         if (callback != null)
         {
-            callback(null);
+            callback(!string.IsNullOrEmpty(picture) && File.Exists(picture) ? picture : null);
         }
         return Permission.Granted;
     }

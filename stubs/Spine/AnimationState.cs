@@ -1,6 +1,6 @@
 // Stand-in for the Spine runtime's Spine.AnimationState (the library is not here): tracks of
 // animations whose time moves on with Update; Start, Complete and End fire as in Spine. An
-// animation that the skeleton data lacks plays as an empty animation of length 0.
+// animation that the skeleton data lacks is added to it as an empty animation of length 0.
 using System;
 using System.Collections.Generic;
 
@@ -32,7 +32,12 @@ namespace Spine
         /// <summary>Plays the animation named <paramref name="animationName"/> on a track, replacing what was there.</summary>
         public TrackEntry SetAnimation(int trackIndex, string animationName, bool loop)
         {
-            Animation animation = data.FindAnimation(animationName) ?? new Animation(animationName, 0f);
+            Animation animation = data.FindAnimation(animationName);
+            if (animation == null)
+            {
+                animation = new Animation(animationName, 0f);
+                data.Animations.Add(animation);
+            }
             return SetAnimation(trackIndex, animation, loop);
         }
 

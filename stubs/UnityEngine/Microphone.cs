@@ -1,40 +1,65 @@
-// Stand-in for Unity's UnityEngine.Microphone (the engine is not here): this machine offers no
-// recording device to the stand-in, so the device list is empty and Start records nothing.
+// Stand-in for Unity's UnityEngine.Microphone (the engine is not here): the machine has one
+// recording device, "Microphone", which records silence. Start gives a silent clip of the asked
+// length and frequency; the record position moves on with the frame clock (unscaled time),
+// wrapping round the clip when looping; a recording that does not loop ends when the clip is full.
 namespace UnityEngine
 {
-    /// <summary>Access to recording devices (none here).</summary>
+    /// <summary>Access to the recording device.</summary>
     public static class Microphone
     {
+        private static bool recording;
+        private static bool looping;
+        private static int samples;
+        private static int sampleRate;
+        private static float startTime;
+
+        /// <summary>The recording devices: the one microphone.</summary>
         public static string[] devices
         {
-            get { return new string[0]; }
+            get { return new[] { "Microphone" }; }
         }
 
-        /// <summary>No device: logs the failure and returns null, as the engine does.</summary>
+        /// <summary>Starts recording into a silent clip of <paramref name="lengthSec"/> seconds.</summary>
         public static AudioClip Start(string deviceName, bool loop, int lengthSec, int frequency)
         {
-            Debug.LogError("Microphone.Start: no microphone device is available");
-            return null;
+            AudioClip clip = AudioClip.Create("Microphone", lengthSec * frequency, 1, frequency, false);
+            recording = true;
+            looping = loop;
+            samples = lengthSec * frequency;
+            sampleRate = frequency;
+            startTime = Time.unscaledTime;
+            return clip;
         }
 
         public static void End(string deviceName)
         {
+            recording = false;
         }
 
         public static bool IsRecording(string deviceName)
         {
-            return false;
+            return recording && (looping || Recorded() < samples);
         }
 
+        /// <summary>The sample the recording has reached in its clip (0 when not recording).</summary>
         public static int GetPosition(string deviceName)
         {
-            return 0;
+            if (!IsRecording(deviceName) || samples <= 0)
+            {
+                return 0;
+            }
+            return (int)(Recorded() % samples);
         }
 
         public static void GetDeviceCaps(string deviceName, out int minFreq, out int maxFreq)
         {
             minFreq = 0;
             maxFreq = 0;
+        }
+
+        private static long Recorded()
+        {
+            return (long)((Time.unscaledTime - startTime) * sampleRate);
         }
     }
 }

@@ -1,12 +1,18 @@
-// Stand-in for Unity's UnityEngine.WebCamTexture (the engine is not here): this machine offers no
-// camera to the stand-in, so the device list is empty and Play never starts a picture (the texture
-// stays at the engine's 16x16 placeholder size).
+// Stand-in for Unity's UnityEngine.WebCamTexture (the engine is not here): the machine has one
+// camera device, "Camera", which sees the picture that the image file HOTFIX_CAMERA_PICTURE names
+// (PNG or JPEG); without it (or when the file cannot be read) it sees a blank black picture of the
+// requested size (640x480 when none is asked). Until Play the texture has the engine's 16x16
+// placeholder size; while it plays, every frame brings a new camera frame of that picture.
+using System;
+using System.IO;
+
 namespace UnityEngine
 {
-    /// <summary>A texture fed by a camera (no camera here).</summary>
+    /// <summary>A texture fed by the camera.</summary>
     public sealed class WebCamTexture : Texture
     {
-        private readonly Color32[] pixels = new Color32[16 * 16];
+        private Color32[] pixels = new Color32[16 * 16];
+        private bool playing;
 
         public WebCamTexture()
         {
@@ -37,9 +43,10 @@ namespace UnityEngine
             this.requestedFPS = requestedFPS;
         }
 
+        /// <summary>The camera devices: the one camera.</summary>
         public static WebCamDevice[] devices
         {
-            get { return new WebCamDevice[0]; }
+            get { return new[] { new WebCamDevice { name = "Camera", kind = WebCamKind.WideAngle } }; }
         }
 
         public string deviceName { get; set; }
@@ -52,12 +59,13 @@ namespace UnityEngine
 
         public bool isPlaying
         {
-            get { return false; }
+            get { return playing; }
         }
 
+        /// <summary>Whether a new camera frame came this frame (every frame while playing).</summary>
         public bool didUpdateThisFrame
         {
-            get { return false; }
+            get { return playing; }
         }
 
         public int videoRotationAngle
@@ -72,18 +80,35 @@ namespace UnityEngine
 
         public Vector2? autoFocusPoint { get; set; }
 
-        /// <summary>No camera: logs that nothing can be started.</summary>
+        /// <summary>Starts the camera: the texture takes the picture's size and pixels.</summary>
         public void Play()
         {
-            Debug.LogError("WebCamTexture.Play: no camera device is available");
+            string file = Environment.GetEnvironmentVariable("HOTFIX_CAMERA_PICTURE");
+            Texture2D picture = new Texture2D(2, 2);
+            if (!string.IsNullOrEmpty(file) && File.Exists(file) && picture.LoadImage(File.ReadAllBytes(file)))
+            {
+                width = picture.width;
+                height = picture.height;
+                pixels = picture.GetPixels32();
+            }
+            else
+            {
+                width = requestedWidth > 0 ? requestedWidth : 640;
+                height = requestedHeight > 0 ? requestedHeight : 480;
+                pixels = new Color32[width * height];
+                Array.Fill(pixels, new Color32(0, 0, 0, 255));
+            }
+            playing = true;
         }
 
         public void Pause()
         {
+            playing = false;
         }
 
         public void Stop()
         {
+            playing = false;
         }
 
         public Color32[] GetPixels32()
@@ -113,7 +138,7 @@ namespace UnityEngine
 
         public Color GetPixel(int x, int y)
         {
-            return pixels[Mathf.Clamp(y, 0, 15) * 16 + Mathf.Clamp(x, 0, 15)];
+            return pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
         }
     }
 }

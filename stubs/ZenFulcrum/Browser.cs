@@ -1,9 +1,16 @@
 // Stand-in for ZenFulcrum Embedded Browser's ZenFulcrum.EmbeddedBrowser.Browser (the browser engine
-// is not here): the component keeps its URL, size and registered JS functions, but no page ever
-// loads: each load reports onFetchError with {"error","url"}, and script calls do nothing.
+// is not here): the component keeps its URL, size and registered JS functions. A load fetches the
+// page like any cloud file (a local path or file:// URL, or HTTP: this machine, or the server
+// stand-in through LoopbackGuard) and, on a later frame, reports onLoad with {"status","url"}, or
+// onFetchError with {"error","url"} when the page is not there. Nothing is rendered and no script
+// runs: what a page would call, a test calls through the app's web view (EmbeddedBrowser), whose
+// registered functions and messages the code listens to.
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
+using Hetu.IDE;
 using UnityEngine;
+using VeryFS.Creation.Common;
 
 namespace ZenFulcrum.EmbeddedBrowser
 {
@@ -22,6 +29,9 @@ namespace ZenFulcrum.EmbeddedBrowser
         /// <summary>Raised when any browser component is destroyed.</summary>
         public static event Action<Browser> onAnyBrowserDestroyed;
 
+        /// <summary>Raised when a page has loaded, with {"status": 200, "url": ...}.</summary>
+        public event Action<JSONNode> onLoad;
+
         /// <summary>Raised when a page fails to load, with {"error": ..., "url": ...}.</summary>
         public event Action<JSONNode> onFetchError;
 
@@ -32,11 +42,8 @@ namespace ZenFulcrum.EmbeddedBrowser
             set { LoadURL(value, false); }
         }
 
-        /// <summary>Whether a page has loaded (never, here).</summary>
-        public bool IsLoaded
-        {
-            get { return false; }
-        }
+        /// <summary>Whether the page at <see cref="Url"/> has loaded.</summary>
+        public bool IsLoaded { get; private set; }
 
         /// <summary>Whether the browser is ready to take calls (never, here).</summary>
         public bool IsReady
@@ -53,20 +60,28 @@ namespace ZenFulcrum.EmbeddedBrowser
             Size = new Vector2(width, height);
         }
 
-        /// <summary>Starts loading <paramref name="address"/>: reports at once that no page can load.</summary>
+        /// <summary>Starts loading <paramref name="address"/>; onLoad or onFetchError follows on a later frame.</summary>
         public void LoadURL(string address, bool force)
         {
-            url = address ?? "";
-            Action<JSONNode> handler = onFetchError;
-            if (handler != null)
+            string loading = address ?? "";
+            url = loading;
+            IsLoaded = false;
+            CloudFile page = CloudStorage.Instance.Create<CloudFile>(loading);
+            Task.Run(() => page.LoadFromCloud()).ContinueWith(_ => EngineLoop.Post(() =>
             {
-                JSONNode error = JSONNode.Parse(Newtonsoft.Json.JsonConvert.SerializeObject(new Dictionary<string, string>
+                if (url != loading)
                 {
-                    { "error", "no browser engine in this build" },
-                    { "url", url }
-                }));
-                handler(error);
-            }
+                    return;
+                }
+                IsLoaded = page.state == StorageState.Completed;
+                Action<JSONNode> handler = IsLoaded ? onLoad : onFetchError;
+                if (handler != null)
+                {
+                    handler(JSONNode.Parse(Newtonsoft.Json.JsonConvert.SerializeObject(IsLoaded
+                        ? (object)new Dictionary<string, object> { { "status", 200 }, { "url", loading } }
+                        : new Dictionary<string, object> { { "error", page.Error }, { "url", loading } })));
+                }
+            }));
         }
 
         /// <summary>Lets pages call <paramref name="name"/>; the callback is kept (no page will call it).</summary>

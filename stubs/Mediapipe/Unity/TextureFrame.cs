@@ -1,5 +1,5 @@
 // Stand-in for the MediaPipe Unity plugin's Mediapipe.Unity.Experimental.TextureFrame (the plugin is not
-// here): a frame buffer of a pool; reading a texture into it fails (no GPU read-back).
+// here): a frame buffer of a pool; reading a texture into it ends at once (it keeps only its size).
 using UnityEngine;
 
 namespace Mediapipe.Unity.Experimental
@@ -20,10 +20,10 @@ namespace Mediapipe.Unity.Experimental
 
         public int Height { get; private set; }
 
-        /// <summary>Starts reading <paramref name="src"/> into the frame: fails at once.</summary>
+        /// <summary>Reads <paramref name="src"/> into the frame: done at once, failed without a texture.</summary>
         public TextureFrameReadRequest ReadTextureAsync(Texture src, bool flipHorizontally, bool flipVertically)
         {
-            return new TextureFrameReadRequest();
+            return new TextureFrameReadRequest(src == null);
         }
 
         /// <summary>The frame as an image for a task.</summary>

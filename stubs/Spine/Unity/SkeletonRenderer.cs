@@ -12,9 +12,9 @@ namespace Spine.Unity
         /// <summary>The asset the skeleton data comes from (none until one is given).</summary>
         public SkeletonDataAsset skeletonDataAsset;
 
-        private SkeletonData ownData = new SkeletonData();
+        private SkeletonData ownData = new SkeletonDataAsset().GetSkeletonData(true);
 
-        /// <summary>The skeleton's setup data: the data asset's, else an empty one.</summary>
+        /// <summary>The skeleton's setup data: the data asset's, else a blank placeholder asset's.</summary>
         public SkeletonData SkeletonData
         {
             get { return skeletonDataAsset != null ? skeletonDataAsset.GetSkeletonData(true) : ownData; }

@@ -7,10 +7,10 @@ using ZenFulcrum.EmbeddedBrowser;
 namespace VeryFS.Framework.Runtime
 {
     /// <summary>
-    /// A web view shown inside a FairyGUI object. There is no web engine here: a page "loads" at
-    /// once and stays empty, scripts sent to it are only recorded, and the page side is played by
-    /// whoever calls <see cref="InvokeFunction"/> (a registered page function) or
-    /// <see cref="PostMessage"/>.
+    /// A web view shown inside a FairyGUI object, over the embedded browser's component (its
+    /// stand-in fetches the page but renders nothing and runs no script): scripts sent to the page
+    /// are only recorded, and the page side is played by whoever calls
+    /// <see cref="InvokeFunction"/> (a registered page function) or <see cref="PostMessage"/>.
     /// </summary>
     public class EmbeddedBrowser
     {
@@ -19,6 +19,7 @@ namespace VeryFS.Framework.Runtime
         private readonly Dictionary<string, Browser.JSCallback> _functions = new Dictionary<string, Browser.JSCallback>();
         private readonly Dictionary<string, Action<JsonData>> _functionsEx = new Dictionary<string, Action<JsonData>>();
         private readonly List<string> _scripts = new List<string>();
+        private Browser _page;
 
         public EmbeddedBrowser(GObject host, bool transparent = false)
         {
@@ -97,13 +98,23 @@ namespace VeryFS.Framework.Runtime
             get { return _scripts; }
         }
 
-        /// <summary>Loads <paramref name="url"/>: the (empty) page counts as loaded at once.</summary>
+        /// <summary>Loads <paramref name="url"/>; OnPageLoaded, or OnPageError when the page is not there, follows on a later frame.</summary>
         public void LoadURL(string url, bool force = false)
         {
             Url = url;
             IsClose = false;
-            IsLoaded = true;
-            OnPageLoaded?.Invoke();
+            IsLoaded = false;
+            if (_page == null)
+            {
+                _page = new UnityEngine.GameObject(name).AddComponent<Browser>();
+                _page.onLoad += page =>
+                {
+                    IsLoaded = true;
+                    OnPageLoaded?.Invoke();
+                };
+                _page.onFetchError += error => OnPageError?.Invoke();
+            }
+            _page.LoadURL(url, force);
         }
 
         /// <summary>As <see cref="LoadURL"/>.</summary>
@@ -319,6 +330,11 @@ namespace VeryFS.Framework.Runtime
             IsDisposed = true;
             IsClose = true;
             IsLoaded = false;
+            if (_page != null)
+            {
+                UnityEngine.Object.Destroy(_page.gameObject);
+                _page = null;
+            }
             _functions.Clear();
             _functionsEx.Clear();
             OnBrowserDestroyed?.Invoke();
