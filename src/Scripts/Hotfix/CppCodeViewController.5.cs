@@ -702,111 +702,6 @@ namespace Scripts.Hotfix
             if (success) File.WriteAllText(file, editorString);
             AddCodeToMemByName(fileName, editorString);
         }
-        public override FSTask QuitIDE(ScratchExitAction backAction, bool isSkip = false, bool retry = false)
-        {
-            _backAction = backAction;
-            _isSkip = isSkip;
-            _retry = retry;
-            if (msgbox == null)
-            {
-                CreateMessageBox();
-            }
-            msgbox.GetChild("reload").visible = true;
-            if (_isHomework || _isEditHomework)
-            {
-                msgbox.GetChild("saveQuit").visible = true;
-                msgbox.GetChild("saveQuit2").visible = true;
-                msgbox.GetChild("save").visible = false;
-                msgbox.GetChild("checkTitle").visible = false;
-            }
-            else
-            {
-                msgbox.GetChild("save").visible = true;
-                msgbox.GetChild("save").onClick.Set(OnClickSave);
-                msgbox.GetChild("saveQuit").visible = false;
-                msgbox.GetChild("saveQuit2").visible = false;
-                msgbox.GetChild("checkTitle").visible = false;
-            }
-
-            msgbox.GetChild("competitiveContent").visible = false;
-            msgbox.GetChild("quit").onClick.Set(() =>
-            {
-                DoQuitIDE();
-            });
-            msgbox.GetChild("continueEdit").visible = false;
-            msgbox.GetChild("continueEdit").onClick.Set(() =>
-            {
-                msgbox.visible = false;
-            });
-            msgbox.GetChild("reload").onClick.Set(() =>
-            {
-                msgbox.visible = false;
-                OnClickReload();
-            });
-            msgbox.GetChild("commit").onClick.Set(() =>
-            {
-                msgbox.visible = false;
-                IL2Log.LogWarning("commit");
-                OnClickSubmit();
-            });
-            if (msgbox.GetChild("commitDone") != null)
-            {
-                msgbox.GetChild("commitDone").visible = false;
-                msgbox.GetChild("commitDone").onClick.Set(() =>
-                {
-                    msgbox.visible = false;
-                });
-            }
-            msgbox.GetChild("msgTitle").visible = true;
-            if (!string.IsNullOrEmpty(msgbox.GetChild("title2").text))
-            {
-                msgbox.GetChild("title2").visible = true;
-                msgbox.GetChild("msgTitle").visible = true;
-
-                if (_isHomework || _isEditHomework)
-                {
-                    msgbox.GetChild("saveQuit").visible = false;
-                    msgbox.GetChild("saveQuit2").visible = true;
-                }
-            }
-            else
-            {
-                msgbox.GetChild("title2").visible = false;
-            }
-            if (_isHomework && string.IsNullOrEmpty(_curCourseUnit.serialNumberContent))
-            {
-                msgbox.GetChild("title2").text = "0";
-            }
-            msgbox.visible = true;
-            msgbox.GetChild("loadingIcon").visible = false;
-            return FSTask.Empty;
-        }
-
-        protected override async FSTask FinishQuestion(ScratchViewController.FinishType finishType)
-        {
-            await CaptureScreen();
-
-            switch (finishType)
-            {
-                case ScratchViewController.FinishType.CheckAnswer:
-                    {
-                        _isOpenCheckRightWeb = true;
-                        var eventType = EventType.Running;
-                        var builder = QueryCachedCommitAnswerParamBuilder();
-                        var editableData = builder.EditableData;
-                        // 先检查作答，然后切换到运行双屏显示， 再提交
-                        CheckAnswer(true, eventType, CommitCallback, true, editableData);
-                    }
-                    break;
-                case ScratchViewController.FinishType.Skip:
-                    {
-                        OnClickSkip();
-                    }
-                    break;
-            }
-        }
-
-
 
         protected override void OnClickSave()
         {
@@ -863,21 +758,6 @@ namespace Scripts.Hotfix
                 return result;
             }
             return "";
-        }
-
-        protected override async FSTask SaveAsync(bool showWait = true, string eventTypeStr = null, bool showSaveSuccess = true, string fileName ="")
-        {
-#if BAN_HTTP
-            return;
-#endif
-            // 非服务器启动的编辑器工程 使用Saveas 保存 又会走Save流程
-            if (isSaveAsGlobalResource)
-            {
-                SaveAsGlobalRes();
-                return;
-            }
-            //废弃
-            return;
         }
 
         protected override async void OnLeave()

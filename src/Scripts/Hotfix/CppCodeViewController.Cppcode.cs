@@ -55,9 +55,6 @@ namespace Scripts.Hotfix
 
         private bool _isHomeworkSaved;
         private bool _isInTest;
-        private bool _isOpenCheckRightWeb;
-        private bool _isSkip;
-        private bool isSaveAsGlobalResource;
 
         /// <summary>The client H5 page shown for repeated code errors, empty when none.</summary>
         private string _currentClientH5;
@@ -113,10 +110,6 @@ namespace Scripts.Hotfix
         #endregion
 
         #region Quit and state helpers
-
-        /// <summary>What QuitIDE was asked to do once the player answers the quit box.</summary>
-        private ScratchExitAction _backAction;
-        private bool _retry;
 
         /// <summary>Whether the screen currently shows essay tips.</summary>
         private bool HasEssayTips { get; set; }

@@ -127,58 +127,6 @@ namespace Scripts.Hotfix
             ipgui.enableInput = flag;
         }
 
-        /// <summary>
-        /// The cached project is deleted before the draft is loaded from the extract path.
-        /// </summary>
-        private async FSTask DownloadDraft()
-        {
-            NewProjectHelp.DeleteYAMLDir(GetCacheDirectoryPath());
-            string yamlDir = QuestionPackageDir;
-            string extractPath = await GetExtractPath();
-            string filePath = extractPath + "/" + CppConstDefine.FileName;
-
-            StringBuilder stringBuilder = new StringBuilder();
-            stringBuilder.AppendLine(Util.stg("Morton.Python.Exit.Tips1"));
-            stringBuilder.AppendLine(Util.stg("Morton.Python.Exit.Tips2"));
-            // The prompt window is shown first and hidden only once the draft file exists and the
-            // exit is active. On any other path it stays open.
-            var tmp = Facade.ShowOnlyWindowAsync(UIConst.PopupPromptWindow, "PythonSettings", new PopupPromptWindowArg("", stringBuilder.ToString())) as PopupPromptWindow;
-            // This read throws if the file at filePath does not exist.
-            await File.ReadAllTextAsync(filePath);
-
-            if (File.Exists(filePath) && IsActiveExit())
-            {
-                tmp.HideWindow();
-                bool isDraftExist = YAMLProject.isProjExist(filePath);
-                if (isDraftExist)
-                {
-                    Debug.Log("yaml文件存在");
-                    await YAMLProject.LoadProjectInDiffPath(extractPath, yamlDir);
-                    bool mainCExist = File.Exists(GetCacheDirectoryPath() + "/dataFile.txt");
-
-                    // main.c文件存在
-                    if (mainCExist)
-                    {
-                        Debug.Log("main.c存在");
-                        //解析数据
-
-                        string mainCContent = File.ReadAllText(GetCacheDirectoryPath() + "/dataFile.txt");
-
-                        // Only the text after the first "//start coding\n" marker goes to the
-                        // block editor. A file that uses \r\n line endings will not match the
-                        // marker.
-                        string tag = "//start coding\n";
-                        int tagIndex = mainCContent.IndexOf(tag);
-                        if (tagIndex != -1)
-                        {
-                            string code = mainCContent.Substring(tagIndex + tag.Length);
-                            await CppCallJsSetCodeToBlock(code);
-                        }
-                    }
-                }
-            }
-        }
-
         private void OnApplicationShutDown()
         {
             _outputTimer?.Dispose();
@@ -1017,69 +965,6 @@ namespace Scripts.Hotfix
                     UniversalEventTrack.TrackCodingMajorCreationVideoClick(model);
                 };
             }
-        }
-
-        /// <summary>
-        /// Saves the editor text as the project URL with save type 2. A non-empty event string
-        /// overrides the Save event type.
-        /// </summary>
-        protected override async FSTask SaveAsync(bool showWait = true, string eventTypeStr = null,
-            bool showSaveSuccess = true, string fileName = "")
-        {
-            UnityEngine.Debug.Log("jdoe----SaveAsync()!");
-            string projectContent = await GetEditorString();
-
-            string eventType = string.IsNullOrEmpty(eventTypeStr) ? EventBuilder.Cpp_Save : eventTypeStr;
-            var answer = ctx.BuildAnswer();
-            //答题
-            AnswerBuildParam.Builder builder = QueryCachedCommitAnswerParamBuilder(true);
-            builder.SetProjectUrl(projectContent);
-            builder.SetSaveType(2);
-            builder.SetCommitEventType(EventBuilder.EventType.Save);
-            if (!string.IsNullOrEmpty(eventType))
-            {
-                var commitEventType = Util.GetEventBuilderEnumByString(eventType);
-                builder.SetCommitEventType(commitEventType);
-            }
-
-            var param = builder.Build();
-
-
-            // Answer operations are passed to AnswerFunc before the result is sent.
-            if (ctx.AnswerFunc != null)
-            {
-                ctx.AnswerFunc(answer.Operations);
-            }
-
-            AnswerResult(answer, param, async (result) =>
-            {
-                UnityEngine.Debug.Log($"QuestionAnswer {result.Content}");
-                if (showWait)
-                {
-                    await A_BlockingAndLoading();
-                    if (!string.IsNullOrEmpty(result.Source))
-                    {
-                        await A_ProjectLoadingFromURL(result.Source);
-                    }
-                    else
-                    {
-                        await A_UnblockingAndLoaded();
-                    }
-                }
-                if (showSaveSuccess)
-                {
-                    await A_PopupTips(Util.stg("common.msg.savesuccess"));
-                }
-                // The project is reloaded after saving only when both controllers are on their
-                // first page.
-                if (_pytAndBlockContainer.selectedIndex == 0 && _productiveController.selectedIndex == 0)
-                {
-                    OnProjectLoaded();
-                }
-            }, _ =>
-            {
-            });
-
         }
 
 

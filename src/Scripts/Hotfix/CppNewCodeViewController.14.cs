@@ -18,6 +18,164 @@ namespace Scripts.Hotfix
     /// </summary>
     public partial class CppNewCodeViewController : ScratchMortonViewController, ICodeIdeViewController
     {
+        /// <summary>
+        /// Loads grammar settings through the embedded browser. It first pushes the script, then
+        /// either parses the JSON the script produced or reads each setting key by key. It always
+        /// resets its shared flags and, on the shown paths, always returns true.
+        /// </summary>
+        protected virtual async FSTask<bool> InitGrammarConfig(EmbeddedBrowser embeddedBrowser, string jsPath,byte[] jsContent)
+        {
+            try
+            {
+                try
+                {
+                    // Waits for any other verification to finish. _jsValueContent and
+                    // _jsFileStatus are shared, so overlapping runs would read each other's
+                    // results.
+                    await FSTask.When(() => !isJsVerifyIng);
+                    isJsVerifyIng = true;
+                    if(jsContent==null)
+                    {
+                        IL2Log.LogOnline("JS地址:" + jsPath);
+                        embeddedBrowser?.EvaluateJavaScript($"GetJSFile(\"{jsPath}\")");
+                    }
+                    else
+                    {
+                        // The bytes are sent as Base64 so quotes or newlines in the script cannot
+                        // break the JavaScript string literal.
+                        var convertStr=Convert.ToBase64String(jsContent);
+                        embeddedBrowser?.EvaluateJavaScript($"SetJSContent(\"{convertStr}\")");
+                    }
+                    // TimeOutCheck returns true on timeout or cancellation and false once the
+                    // condition holds.
+                    var isTimeOut=await TimeOutCheck(() => _jsFileStatus, JS_FILE_SET_TIMEOUT,"InitGrammarConfig_jsFileStatus");
+                    
+                    if (isTimeOut)
+                    {
+                      
+                        _jsFileStatus = false;
+                        isJsVerifyIng = false;
+                        var cppCodeCommonInfo = _cppCodeCommonInfo;
+                        // On timeout the flags are cleared before falling back to GetJSonByJs, so
+                        // later waits do not see a stale status.
+                        cppCodeCommonInfo.grammarJsonContent = await GetJSonByJs();
+                    }
+     
+                    if (!string.IsNullOrEmpty(_cppCodeCommonInfo.grammarJsonContent))
+                    {
+                        _cppCodeCommonInfo.SetDataFromJson(_cppCodeCommonInfo.grammarJsonContent);
+                        _jsFileStatus = false;
+                        // frontRearCode holds the front code at index 0, the end code at 1 and the
+                        // student indentation at 2. Each index is read only if the array is long
+                        // enough.
+                        if (_cppCodeCommonInfo.codeCommonRegConfig.frontRearCode.Length >= 1)
+                        {
+                            frontCode = JsCodePreprocessing(_cppCodeCommonInfo.codeCommonRegConfig.frontRearCode[0]);
+                        }
+
+                        if (_cppCodeCommonInfo.codeCommonRegConfig.frontRearCode.Length >= 2)
+                        {
+                            endCode = JsCodePreprocessing(_cppCodeCommonInfo.codeCommonRegConfig.frontRearCode[1]);
+                        }
+
+                        if (_cppCodeCommonInfo.codeCommonRegConfig.frontRearCode.Length >= 3)
+                        {
+                            studentCodeRetract = _cppCodeCommonInfo.codeCommonRegConfig.frontRearCode[2];
+                        }
+                    }
+                    else
+                    {
+                        _jsFileStatus = false;
+                        // Each notice key is read on its own. An empty reply leaves that key's
+                        // rule unchanged.
+                        var noticeDictStrs = CodeCommonInfo.GetGrammarJSNoticdeDictKeys;
+                        foreach (var key in noticeDictStrs)
+                        {
+                            var key1 = key;
+                            var convertContent =
+                                await GetVerifyValue(_ideBrowser, $"(\"noticeDict\",\"{key1}\")", key1);
+                            if (!string.IsNullOrEmpty(convertContent))
+                            {
+                                await _cppCodeCommonInfo.SetNoticeRegConfig(convertContent, key, "_k=_", "_v=_");
+                            }
+
+                            // Cleared after every key so the next key's wait cannot pick up this
+                            // key's value.
+                            _jsValueContent = null;
+                        }
+
+
+
+                        // Browser reads run only while no JSON grammar data has been loaded.
+                        if (_cppCodeCommonInfo.grammarJsonData == null)
+                        {
+                            var convertContent = await GetVerifyValue(_ideBrowser, $"(\"front_end_code\")",
+                                "front_end_code");
+                            // Starts as three empty strings, so all three indices exist even when
+                            // the browser returns nothing.
+                            string[] frontRearCodes = new string[3] { "", "", "" };
+                            if (!string.IsNullOrEmpty(convertContent))
+                            {
+                                frontRearCodes =
+                                    await _cppCodeCommonInfo.SetFrontRearCodeConfig(convertContent, "_k=_",
+                                        "_v=_");
+                            }
+
+                            if (frontRearCodes.Length > 0)
+                            {
+                                frontCode = JsCodePreprocessing(frontRearCodes[0]);
+                            }
+
+                            if (frontRearCodes.Length > 1)
+                                endCode = JsCodePreprocessing(frontRearCodes[1]);
+                            if (frontRearCodes.Length >= 3)
+                                studentCodeRetract = frontRearCodes[2];
+                            var convertContent2 = await GetVerifyValue(_ideBrowser, $"(\"server_contact_code\")",
+                                "server_contact_code");
+                            if (!string.IsNullOrEmpty(convertContent2))
+                            {
+                                var cppCodeCommonInfo = _cppCodeCommonInfo.CPPRegConfig;
+
+                                var conacts =await _cppCodeCommonInfo.SetConcatServerCodeConfig(convertContent2,
+                                    "_k=_", "_v=_");
+                                cppCodeCommonInfo.serverContactCode = conacts;
+                            }
+
+                            var convertContent3 = await GetVerifyValue(_ideBrowser, $"(\"indent\")", "indent");
+                            if (!string.IsNullOrEmpty(convertContent3))
+                            {
+                                var cppCodeCommonInfo = _cppCodeCommonInfo.CPPRegConfig;
+
+                                var indentNumber =await _cppCodeCommonInfo.SetCodeIndentConfig(convertContent3,
+                                    "_k=_", "_v=_");
+                                cppCodeCommonInfo.indent = indentNumber;
+                            }
+                        }
+                        else
+                        {
+                            UnityEngine.Debug.LogError("CppNewCodeView->InitGrammarConfig->浏览器获取GetVerifyValue超时走Json了");
+                        }
+                    }
+
+                    isJsVerifyIng = false;
+                }
+                catch (Exception e)
+                {
+                    isJsVerifyIng = false;
+                    IL2Log.LogError("语法判定文件解析异常->" + e, TAG);
+                }
+            }
+            finally
+            {
+                // Runs on every exit, including exceptions, so the next call's wait at the top is
+                // not blocked.
+                _jsValueContent = null;
+                _jsFileStatus = false;
+                isJsVerifyIng = false;
+            }
+
+            return true;
+        }
         
         public async FSTask<bool> InitGrammarConfig(EmbeddedBrowser embeddedBrowser, string jsPath,byte[] jsContent,Action<bool> onGrammarConfigReady)
         {

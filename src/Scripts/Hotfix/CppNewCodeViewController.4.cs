@@ -737,31 +737,6 @@ namespace Scripts.Hotfix
         #endregion
         #region GrammarConfigLocal
 
-        protected virtual async VeryFS.Utilities.Async.FSTask<bool> InitGrammarConfig(EmbeddedBrowser embeddedBrowser, string jsPath, byte[] jsContent = null)
-        {
-            if (embeddedBrowser != null)
-            {
-                // Priority runs from embedded content, to a file path, to building the config from
-                // the server. Only a null browser returns false.
-                if (jsContent != null)
-                {
-                    embeddedBrowser.loader.Execute(jsContent);
-                }
-                else if (jsPath != null)
-                {
-                    var grammarData = System.IO.File.ReadAllBytes(jsPath);
-                    embeddedBrowser.loader.Execute(grammarData);
-                }
-                else
-                {
-                    await InitGrammarConfigByServer();
-                }
-
-                return true;
-            }
-            return false;
-        }
-
         private async VeryFS.Utilities.Async.FSTask<bool> InitGrammarConfigByServer()
         {
             LitJson.JsonData jsonData = await GetGrammarJsonData();

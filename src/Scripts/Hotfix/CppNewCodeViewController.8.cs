@@ -1099,37 +1099,6 @@ namespace Scripts.Hotfix
             }
         }
 
-        public async FSTask SaveAsync()
-        {
-            await SaveAsync(true, null, _courseProxy.TutorialManager != null || !LearningProxy.OpenOssLog);
-        }
-        protected async override FSTask SaveAsync(bool showWait = true, string eventTypeStr = null, bool showSaveSuccess = true, string fileName = "")
-        {
-            // When offline, the wait indicator and success alert are both suppressed.
-            if (!_courseProxy.NetworkConnected())
-            {
-                showWait = false;
-                showSaveSuccess = false;
-            }
-
-            if (showWait)
-            {
-                BeginWaitingForSave();
-            }
-
-            await SaveCodeToFile(fileName);
-
-            await FSTask.NextFrame();
-            if (showWait)
-            {
-                EndWaitingForSave();
-            }
-            if (showSaveSuccess && !_leaveCourseIgnoreSaveAlert)
-            {
-                SaveSuccessAlert();
-            }
-        }
-
         protected override async void OnLeave()
         {
             if (msgbox != null)

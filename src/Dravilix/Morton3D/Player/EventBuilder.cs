@@ -39,9 +39,6 @@ namespace Dravilix.Morton3D.Player
             CommitState,    // the C++ IDE's save of the commit state
         }
 
-        /// <summary>The name of the event type a C++ save commits with unless told otherwise.</summary>
-        public const string Cpp_Save = nameof(EventType.Save);
-
         public enum EventType
         {
             None = 0,
@@ -63,12 +60,12 @@ namespace Dravilix.Morton3D.Player
             QuestionEnd = 16,	//实时推荐提交结束
             UpdateDraft = 17,   //更新草稿
             Action = 18,        //行为
-            TemporaryEnd = 19,  // an interim end that carries a snapshot
-            ForceEnd = 20,      // an end forced by leaving the course
-            ChapterEnd = 21,    // a chapter finished
-            ChapterPause = 22,  // a chapter left before its end
-            EndExam = 23,       // an exam ended after its result was shown
-            Exit = 24,          // an exam left before its result
+            TemporaryEnd,       // an interim end that carries a snapshot
+            ForceEnd,           // an end forced by leaving the course
+            ChapterEnd,         // a chapter finished
+            ChapterPause,       // a chapter left before its end
+            EndExam,            // an exam ended after its result was shown
+            Exit,               // an exam left before its result
             // Commit kinds of the code IDEs: they only travel with an answer, never by number.
             Save,
             SaveAndExit,
@@ -85,6 +82,7 @@ namespace Dravilix.Morton3D.Player
             ProgramReady,
             FreeTry,
             CloseWithoutSave,   // the Python IDE left with changes its learner did not save
+            AnswerCompareSameResultNotSubmit, // the C++ IDE left a question without handing it in
         }
 
         public enum MortonObjectType
@@ -127,14 +125,6 @@ namespace Dravilix.Morton3D.Player
                 return "end";
             }
             if (eventType == EventType.Homework)
-            {
-                return "end";
-            }
-            // The later end kinds go out as "end" too, told apart by eventData.state.
-            if (eventType == EventType.TemporaryEnd || eventType == EventType.ForceEnd ||
-                eventType == EventType.ChapterEnd || eventType == EventType.ChapterPause ||
-                eventType == EventType.EndExam || eventType == EventType.Exit ||
-                eventType == EventType.Finish)
             {
                 return "end";
             }
@@ -286,19 +276,15 @@ namespace Dravilix.Morton3D.Player
                 jsonObject["eventData"]["excludeHideNode"] = true;
             }
             
-            // A state the caller supplied always wins. Otherwise End, QuestionEnd, ForceEnd,
-            // ChapterEnd, EndExam and Finish (an exam board answered to its end) get 1, Quit, ChapterPause and Exit 0, AutoSave 2 and
-            // SnapShot and TemporaryEnd 3. Other types get no state.
+            // A state the caller supplied always wins. Otherwise End and QuestionEnd get 1, Quit
+            // 0, AutoSave 2 and SnapShot 3. Other types get no state.
             if (jsonObject["eventData"].ContainsKey("state") == false)
             {
-                if (eventType == EventType.End || eventType == EventType.QuestionEnd ||
-                    eventType == EventType.ForceEnd || eventType == EventType.ChapterEnd ||
-                    eventType == EventType.EndExam || eventType == EventType.Finish)
+                if (eventType == EventType.End || eventType == EventType.QuestionEnd)
                 {
                     jsonObject["eventData"]["state"] = 1;
                 }
-                else if (eventType == EventType.Quit || eventType == EventType.ChapterPause ||
-                         eventType == EventType.Exit)
+                else if (eventType == EventType.Quit)
                 {
                     jsonObject["eventData"]["state"] = 0;
                 }
@@ -306,7 +292,7 @@ namespace Dravilix.Morton3D.Player
                 {
                     jsonObject["eventData"]["state"] = 2;
                 }
-                else if (eventType == EventType.SnapShot || eventType == EventType.TemporaryEnd)
+                else if (eventType == EventType.SnapShot)
                 {
                     jsonObject["eventData"]["state"] = 3;
                 }
