@@ -144,6 +144,89 @@ namespace Scripts.Hotfix
         }
 
         /// <summary>
+        /// The subject, template and level ids are each set only after the matching fetch returns
+        /// content. If any step finds nothing, the whole selection is redone by
+        /// InitDefaultCourseData.
+        /// </summary>
+        public async FSTask InitCourseData()
+        {
+            _courseData = new CourseData();
+            _presetVoicesData.Clear();
+            // A PrepareCourseArgument launch leaves the course data fresh and empty.
+            if (AppModule.LaunchArgument is PrepareCourseArgument) return;
+
+            bool needRecommendCourse = false;
+            var subject = await GetRecommendedSubjectData(SubjectsDefine.Subjects.ToArray(), -1);
+            // Every await is followed by a cancel check so a cancelled request never writes a
+            // partial selection.
+            if (WebAPI.Instance.IsRequestCanceled) return;
+
+            if (subject == null)
+            {
+                needRecommendCourse = true;
+                //初始化默认科目到课程库
+                await FilterNoCourseSubject();
+            }
+            else
+            {
+                var template = await GetCourseTemplateList(subject.SubjectId);
+                if (WebAPI.Instance.IsRequestCanceled) return;
+
+                if (template != null && template.Count > 0)
+                {
+                    _courseData.LearningSubjectId = subject.SubjectId;
+                    foreach (var t in template)
+                    {
+                        t.subjectId = subject.SubjectId;
+                    }
+                }
+
+                // This still runs when the template list was empty, so LearningTemplateId can be
+                // set while LearningSubjectId keeps its default.
+                var level = await GetCourseLevelList(subject.SubjectId, subject.SelectedTemplateId);
+                if (WebAPI.Instance.IsRequestCanceled) return;
+
+                if (level != null && level.Count > 0)
+                    _courseData.LearningTemplateId = subject.SelectedTemplateId;
+                else
+                    needRecommendCourse = true;
+
+                var unit = await GetCourseUnitList(UserId, subject.SubjectId, subject.SelectedTemplateId,
+                    subject.SelectedLevelId);
+                if (WebAPI.Instance.IsRequestCanceled) return;
+
+                if (unit != null && unit.Count > 0)
+                    _courseData.LearningLevelId = subject.SelectedLevelId;
+                else
+                    needRecommendCourse = true;
+
+                //初始化默认科目到课程库
+                await FilterNoCourseSubject();
+
+                // Live-lesson and progress data are loaded only after the three ids are set, since
+                // GetLearningLevel is derived from them.
+                var learningLevel = GetLearningLevel();
+                if (learningLevel != null)
+                {
+                    await RequestUnitLiveList(learningLevel.subjectId, learningLevel.courseCategoryId, learningLevel);
+                }
+
+                if (IsOldScratchCourse())
+                {
+                    var proxy = Facade.RetrieveProxy("Scratch2DProxy") as Scratch2DProxy;
+                    await proxy.GetUnitProgress(UserId, GetLearningLevel());
+                }
+            }
+
+            // Runs after FilterNoCourseSubject, so the fallback search sees the filtered subject
+            // list.
+            if (needRecommendCourse)
+            {
+                await InitDefaultCourseData();
+            }
+        }
+
+        /// <summary>
         /// Picks the first subject, template and level, in SubjectsDefine order, whose unit list is
         /// non-empty, then loads its live and progress data and stops. If no level has units, the
         /// subject and template ids may stay at the last ones tried with no level set.

@@ -195,7 +195,7 @@ namespace Scripts.Hotfix
             }   
         }      
 
-        public  async FSTask<SubjectData> GetRecommendedSubjectData(SubjectItemDefine[] subjects, int tId, int lId)
+        public  async FSTask<SubjectData> GetRecommendedSubjectData(SubjectItemDefine[] subjects, int tId = -1, int lId = -1)
         {                      
             try
             {

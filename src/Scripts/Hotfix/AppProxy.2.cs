@@ -213,34 +213,6 @@ namespace Scripts.Hotfix
                 _noTemplateSubject = new List<int> { SubjectDefine.SUBJECT_CHUZHONG_PYTHON, SubjectDefine.SUBJECT_HIGHTSCHOOL, SubjectDefine.SUBJECT_CHUZHONG };
         }
 
-        /// <summary>
-        /// Order matters here: UI config and cache are set up first, then the subject filter, then
-        /// the default course data, and analytics last.
-        /// </summary>
-        public async FSTask InitCourseData()
-        {
-            CGSUiConfigMgr.Init();
-            ProxyCache.Init();
-            await FilterNoCourseSubject();
-            await InitDefaultCourseData();
-            await AppProxyHelper.InitSensorsData();
-
-            if (AppHelper.IsMidwareVersion())
-            {
-                //中间件新版本需要做额外请求
-                await GetChallengeCourseState();
-                //显示一个假课程，等到调用FillCourseData的时候才会去请求
-            }
-            else
-            {
-                // Outside the midware version at least one default subject must have loaded. An
-                // empty ALL list throws from the indexer before the null check is reached.
-                var course = _courseData.ALL[0];
-                if (course == null)
-                    throw new Exception("No default data");
-            }
-        }
-
         public async FSTask<List<CourseTemplate>> GetCourseTemplateList(int subjectId)
         {
             var result = new List<CourseTemplate>();

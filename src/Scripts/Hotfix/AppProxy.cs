@@ -1181,7 +1181,8 @@ namespace Scripts.Hotfix
         public bool UsePublicRtcKey;
         public PromptData PromptDatas;
         /// <summary>Audio presets per unit id.</summary>
-        public Dictionary<int, List<PresetVoiceItem>> PresetVoicesData = new Dictionary<int, List<PresetVoiceItem>>();
+        public Dictionary<int, List<PresetVoiceItem>> PresetVoicesData => _presetVoicesData;
+        private readonly Dictionary<int, List<PresetVoiceItem>> _presetVoicesData = new Dictionary<int, List<PresetVoiceItem>>();
         private List<PresetVideoItem> _presetVideoList = new List<PresetVideoItem>();
         /// <summary>Video presets of the units fetched so far.</summary>
         public List<PresetVideoItem> PresetVideos => _presetVideoList;

@@ -250,7 +250,6 @@ namespace Scripts.Hotfix
                 defaultCodeFromServer = editorCodes;
             }
         }
-
         /// <summary>
         /// Handles a passing run. Share nodes, exam papers and teacher mode only show the result
         /// and commit nothing.
@@ -298,7 +297,7 @@ namespace Scripts.Hotfix
 
             await UIUtil.BeginCaptureWebView(WEBVIEW_UPLOAD_CONTEXT);
             
-            Facade.SendNotification(HotEvents.EVT_PYTHON_HIDE_FILESYSTEM_TREE);
+            Facade.SendNotification(EVT.EVT_PYTHON_HIDE_FILESYSTEM_TREE);
            
             SendPassSensor();
             OnCodeResultPass();

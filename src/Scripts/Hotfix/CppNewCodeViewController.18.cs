@@ -79,6 +79,97 @@ namespace Scripts.Hotfix
             });
         }
 
+        /// <summary>
+        /// 获取数据
+        /// </summary>
+        /// <param name="ur"></param>
+        /// <param name="resetDefaultUrl"></param>
+        /// <param name="useLocalCache"></param>
+        /// <returns></returns>
+        public async FSTask<byte[]> GetDataFromServer(string ur, string resetDefaultUrl = null, bool useLocalCache = true)
+        {
+            byte[] fromServerdata = null;
+            if (string.IsNullOrEmpty(ur))
+            {
+                IL2Log.LogOnline(" GetDataFromServer url is null", TAG);
+                return null;
+            }
+            try
+            {
+                // Loops until data is returned or the user confirms quitting; each pass tries the
+                // cache, then the primary address, then the fallback address.
+                while (fromServerdata == null)
+                {
+                    fromServerdata = null;
+                    if (useLocalCache)
+                        fromServerdata = PythonSoftUtil.CheckLocalFIle(CppNewConstDefine.CppNewCachePath, ur);
+                    if (fromServerdata == null)
+                    {
+                        fromServerdata = await PythonSoftUtil.DownloadProject(ur);
+
+                        if (useLocalCache)
+                            if (fromServerdata != null)
+                                PythonSoftUtil.WriteFileCacheToDisk(CppNewConstDefine.CppNewCachePath, ur,
+                                    fromServerdata);
+
+                        //如果没有拿到判断是否进行重定向到默认源
+                        if (fromServerdata == null && !string.IsNullOrEmpty(resetDefaultUrl))
+                        {
+                            IL2Log.LogOnline("资源" + ur + "异常-加载默认数据" + resetDefaultUrl, TAG);
+                            fromServerdata = await PythonSoftUtil.DownloadProject(resetDefaultUrl);
+                            if (fromServerdata == null)
+                            {
+                                IL2Log.LogOnline("资源" + ur + "和默认数据" + resetDefaultUrl + "均异常", TAG);
+                                // Both downloads failed: an empty array is returned instead of
+                                // null, so the caller gets a non-null result and the retry prompt
+                                // is skipped.
+                                fromServerdata = Array.Empty<byte>();
+                            }
+                            else
+                            {
+                                // The fallback's bytes are cached under the primary address, so
+                                // later cached reads for that address return the fallback content.
+                                PythonSoftUtil.WriteFileCacheToDisk(CppNewConstDefine.CppNewCachePath, ur,
+                                    fromServerdata);
+                            }
+                        }
+                    }
+
+
+                    if (fromServerdata == null)
+                    {
+                        IL2Log.LogError(" GetDataFromServer IDE退出" + " " + ur, TAG);
+                        // A result of 0 exits with null after sending the quit notification; any
+                        // other result falls through and retries the whole sequence.
+                        int res = await UIModule.MsgBox("网络异常...", "请检查网络正常后重试", MsgBoxType.Ok, "ideLoadErr");
+                        if (res == 0)
+                        {
+                            Facade.SendNotification("IDE_QUIT_FROM_ERR");
+                            IL2Log.LogError("下载工程包失败 IDE退出" + ur, TAG);
+                            return null;
+                        }
+                    }
+                    else
+                    {
+                        return fromServerdata;
+                    }
+
+                    // Resets before the next pass so the loop condition holds and the cache is
+                    // checked again.
+                    fromServerdata = null;
+                }
+            }
+            catch (Exception ex)
+            {
+                // Any exception ends the fetch with null and no prompt, unlike a failed download,
+                // which prompts the user.
+                IL2Log.LogError("GetDataFromServer Exception" + ex.Message, TAG);
+                return null;
+            }
+
+            return null;
+        }
+
         public async FSTask<byte[]> GetContentFromServer(string ur, bool isUseCache, bool overriderCache, System.Action<byte[]> callBack)
         {
             byte[] fromServerdata = null;

@@ -1400,54 +1400,6 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
         
     }
 
-    private async FSTask<byte[]> GetDataFromServer(string ur, string resetDefaultUrl = null, bool useLocalCache = true)
-    {
-        if (useLocalCache)
-        {
-            if (ResourceCache.Instance.DataDic.ContainsKey(ur))
-            {
-                return ResourceCache.Instance.DataDic[ur];
-            }
-        }
-
-        if (VirtualConst.WEB_GL_RESOURCE_HOTFIX_URL_PRE != null)
-        {
-            if (ur.StartsWith(GameResourceHotFix.ServerDownloadEntry))
-            {
-                var replaceUrl = ur.Replace(GameResourceHotFix.ServerDownloadEntry, VirtualConst.WEB_GL_RESOURCE_HOTFIX_URL_PRE);
-
-                byte[] data = await ServiceRequester.GetBytes(replaceUrl);
-                if (data != null)
-                {
-                    Debug.LogFormat("使用热更地址");
-                    ur = replaceUrl;
-                }
-                else
-                {
-                    Debug.LogFormat("不使用热更地址");
-                    ur = ur.Replace(GameResourceHotFix.ServerDownloadEntry, VirtualConst.WEB_GL_RESOURCE_URL_PRE);
-                }
-            }
-        }
-
-        if (string.IsNullOrEmpty(resetDefaultUrl))
-        {
-            return await ServiceRequester.GetBytes(ur);
-        }
-
-        //资源访问出错  当资源未找到的时候使用默认资源读取
-        bool isSuccess = true;
-        byte[] currBytes = await ServiceRequester.GetBytes(ur, (requestExceptionType, exceptionCode) =>
-        {
-            isSuccess = false;
-        });
-        if (!isSuccess)
-        {
-            currBytes = await ServiceRequester.GetBytes(resetDefaultUrl);
-        }
-        return currBytes;
-    }
-
     //Jira:SB3DGA-302 云盘户用户 cpp版切换步骤不可操作
     public async FSTask<byte[]> GetContentFromServer(string ur, Action<byte[]> callBack = null,
         bool isUseCache = true, bool overriderCache = false)

@@ -6,9 +6,6 @@ namespace Scripts.Hotfix
     /// <summary>Downloads the game's hot-fix resources, keeping what it fetched.</summary>
     public static class GameResourceHotFix
     {
-        /// <summary>The URL prefix under which the resources are served.</summary>
-        public static string ServerDownloadEntry = Scripts.Application.Models.GlobalSettings.HttpGatewayUrl + "/resource/";
-
         private static readonly Dictionary<string, byte[]> _cache = new Dictionary<string, byte[]>();
 
         public static async FSTask<byte[]> GetResourceBytes(string url, bool useCache = true, bool overrideCache = false)

@@ -24,12 +24,6 @@ namespace Scripts.Hotfix
         /// <summary>The turtle stage's current mode.</summary>
         public static STAGETURTLEMODE currStageTurtleMode = STAGETURTLEMODE.ByValue;
 
-        /// <summary>The WebGL resource hot-fix URL prefix, when one is set.</summary>
-        public static string WEB_GL_RESOURCE_HOTFIX_URL_PRE;
-
-        /// <summary>The WebGL resource URL prefix.</summary>
-        public static string WEB_GL_RESOURCE_URL_PRE = string.Empty;
-
         /// <summary>The layout settings by prefab type; a missing type gets the default settings.</summary>
         public static readonly DefaultDictionary currentVirtualConst = new DefaultDictionary();
 
