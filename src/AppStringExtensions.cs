@@ -95,4 +95,34 @@ public static class AppStringExtensions
         }
         return Path.GetFileName(path);
     }
+
+    /// <summary>The text without its empty or blank lines (lines joined with "\n").</summary>
+    public static string RemoveEmptyLines(this string text)
+    {
+        if (string.IsNullOrEmpty(text))
+        {
+            return text;
+        }
+        var kept = new System.Collections.Generic.List<string>();
+        foreach (string line in text.Replace("\r\n", "\n").Split('\n'))
+        {
+            if (line.Trim().Length > 0)
+            {
+                kept.Add(line);
+            }
+        }
+        return string.Join("\n", kept);
+    }
+
+    /// <summary>As <see cref="IL2CppUtility.SplitContentAndInsert"/>, called on the text.</summary>
+    public static string[] SplitContentAndInsert(this string text, string separator, string marker, int index)
+    {
+        return IL2CppUtility.SplitContentAndInsert(text, separator, marker, index);
+    }
+
+    /// <summary>As <see cref="IL2CppUtility.ReplaceTargetStr"/>, called on the text.</summary>
+    public static string ReplaceTargetStr(this string text, string target, string replacement)
+    {
+        return IL2CppUtility.ReplaceTargetStr(text, target, replacement);
+    }
 }

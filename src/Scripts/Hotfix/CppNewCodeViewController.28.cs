@@ -182,6 +182,134 @@ namespace Scripts.Hotfix
         }
 
         /// <summary>
+        /// 错误翻译
+        /// </summary>
+        public async FSTask<string> ErrorTranslate(CPPNewErrorInfo newErrorInfo, string origionErrorMessage)
+        {
+            // A fresh token source replaces the previous one on each request, so the
+            // IsCancellationRequested checks below only see cancellation of this request, not of
+            // an earlier one.
+            errorTranslateCancelToken = new CancellationTokenSource();
+            _cppNewCodeCommonTerminal.SwitchTranslateExplainMode(true);
+
+            newErrorInfo.AITranslateState = AITranslateState.None;
+            newErrorInfo.isTranslateIng = true;
+            (long start, string data) tagData = GetAuthorize().ToValueTuple();
+            // An empty message returns before the try block, so isTranslateIng stays true and
+            // AITranslateState stays None for this error info.
+            if (string.IsNullOrEmpty(origionErrorMessage)) { return string.Empty; }
+            try
+            {
+                if (!newErrorInfo.isTranslateIng)
+                {
+                    return origionErrorMessage;
+                }
+
+                if (IsNotNeedTranslate(origionErrorMessage))
+                {
+                    return origionErrorMessage;
+                }
+
+                var result = await WebAPI.Instance.CppErrorTranslate(tagData.start, tagData.data, origionErrorMessage, TRANSLATE_TIMEOUT_TIME, RETRY_MAX_COUNT, errorTranslateCancelToken.Token);
+
+
+                if (!newErrorInfo.isTranslateIng) { return origionErrorMessage; }
+                // The service reports 0 for success, -1 for timeout and -2 for cancel; any other
+                // code counts as a plain failure and the original message is kept.
+                if (result.errorCode == 0)//请求错误码
+                {
+                    origionErrorMessage = result.data;
+                    IL2Log.LogOnline("翻译接口请求成功");
+                    newErrorInfo.AITranslateState = AITranslateState.Success;
+                }
+                else if (result.errorCode == -1)//超时
+                {
+                    IL2Log.LogOnline("翻译接口请求失败+AITranslateState.TimeOut", TAG);
+                    newErrorInfo.AITranslateState = AITranslateState.TimeOut;
+                }
+                else if (result.errorCode == -2)
+                {
+                    newErrorInfo.AITranslateState = AITranslateState.Canncel;
+                }
+                else
+                {
+                    IL2Log.LogOnline("翻译接口请求失败+RETRY_MAX_COUNT");
+                    newErrorInfo.AITranslateState = AITranslateState.Failed;
+                }
+
+            }
+            catch (Exception e)
+            {
+                IL2Log.LogError(e.Message, $"{nameof(CppNewCodeViewController)}1-{nameof(ErrorTranslate)}");
+                // The delay runs before the state is set to Failed, so the panel update after an
+                // exception comes at least 200 ms later.
+                await FSTask.Delay(200);
+                IL2Log.LogError($"翻译接口请求失败");
+                newErrorInfo.AITranslateState = AITranslateState.Failed;
+            }
+            // isTranslateIng is checked again after the await because another path can clear it
+            // while the request is in flight; in that case the result is dropped and nothing is
+            // written to newErrorInfo or sent.
+            if (!newErrorInfo.isTranslateIng) { return origionErrorMessage; }
+            newErrorInfo.isTranslateIng = false;
+            // While isClickNextIng is set, the state is still updated but no panel data is built
+            // and no notification is sent.
+            if (!newErrorInfo.isClickNextIng)
+            {
+                try
+                {
+                    if (newErrorInfo.AITranslateState == AITranslateState.Success)
+                    {
+                        origionErrorMessage = origionErrorMessage.RemoveEmptyLines();
+                        // Regex translation inserts an empty entry at line 3 when splitting; other
+                        // translate types pass -1.
+                        int insertLineNum = _cppCodeCommonInfo.errorTranslateType == ErrorTranslateType.REGEX_TRANSLATION ? 3 : -1;
+                        string[] oriErrorPanelMessages = origionErrorMessage.SplitContentAndInsert(splitChar, "", insertLineNum);
+                        newErrorInfo.errorTrnaslateInfo = oriErrorPanelMessages;
+                        if (!errorTranslateCancelToken.IsCancellationRequested)
+                            VeryFacade.Instance.SendNotification("EVT_CPP_ERROR_TRANSLATE", newErrorInfo);
+                    }
+                    else
+                    {
+                        // A cancelled request returns without touching the panel; only timeout and
+                        // other failures fall through to be shown as Failed.
+                        if (newErrorInfo.AITranslateState == AITranslateState.Canncel)
+                        {
+                            return origionErrorMessage;
+                        }
+                        // TimeOut is folded into Failed here, so the panel sees the same state for
+                        // both, and the in-progress marker in the printed text is swapped for the
+                        // timeout text.
+                        newErrorInfo.AITranslateState = AITranslateState.Failed;
+                        if (newErrorInfo.printContents != null)
+                        {
+                            for (int i = 0; i < newErrorInfo.printContents.Length; i++)
+                            {
+                                newErrorInfo.printContents[i] = newErrorInfo.printContents[i].ReplaceTargetStr(TRANSLATE_ING_NOENTER, TRANSLATE_TIMEOUT);
+                            }
+                            newErrorInfo.errorTrnaslateInfo = newErrorInfo.printContents;
+                        }
+                        else if (newErrorInfo.ojParserErrorResult != null)
+                        {
+                            if (!string.IsNullOrEmpty(newErrorInfo.ojParserErrorResult.Info))
+                            {
+                                var strError = newErrorInfo.ojParserErrorResult.Info.ReplaceTargetStr(TRANSLATE_ING_NOENTER, TRANSLATE_TIMEOUT);
+                                newErrorInfo.errorTrnaslateInfo = new string[] { strError };
+                            }
+                        }
+                        if (!errorTranslateCancelToken.IsCancellationRequested)
+                            VeryFacade.Instance.SendNotification("EVT_CPP_ERROR_TRANSLATE", newErrorInfo);
+                    }
+                }
+                catch (Exception e)
+                {
+                    IL2Log.LogError(e.Message, $"{nameof(CppNewCodeViewController)}2-{nameof(ErrorTranslate)}");
+                }
+            }
+            return origionErrorMessage;
+        }
+
+        /// <summary>
         /// Same flow as ErrorTranslate, but the result goes to the new error panel, and on failure
         /// it falls back to a local parse of the error type instead of the printed text.
         /// </summary>

@@ -67,39 +67,5 @@ namespace Scripts.Hotfix
         {
             CallJsCode("OJSubmit", CppNewCodeCommonTerminal?.rawText ?? string.Empty);
         }
-    
-        /// <summary>
-        /// Posts the parameters as JSON to the URL and reads the answer as T. A token, when given,
-        /// goes in the Authorization header. Failures come back as an unsucceeded response (shown
-        /// as a tip when showError is set).
-        /// </summary>
-        private async FSTask<ResponseHelper> Post<T>(string url, Dictionary<string, string> header, string token,
-            Dictionary<string, object> paramDictionary, bool showError) where T : class
-        {
-            var result = new ResponseHelper();
-            var headers = header != null ? new Dictionary<string, string>(header) : new Dictionary<string, string>();
-            if (!string.IsNullOrEmpty(token))
-            {
-                headers["Authorization"] = token;
-            }
-            try
-            {
-                string body = JsonConvert.SerializeObject(paramDictionary ?? new Dictionary<string, object>());
-                string answer = await HttpHelper.Post(url, body, headers);
-                result.text = answer;
-                result.response = string.IsNullOrEmpty(answer) ? null : JsonConvert.DeserializeObject<T>(answer);
-                result.isSucceeded = result.response != null;
-            }
-            catch (Exception e)
-            {
-                result.isSucceeded = false;
-                result.text = e.Message;
-                if (showError)
-                {
-                    AppBridge.Instance.ShowTip(e.Message);
-                }
-            }
-            return result;
-        }
     }
 }

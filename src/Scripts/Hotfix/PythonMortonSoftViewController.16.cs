@@ -54,6 +54,58 @@ namespace Scripts.Hotfix
             }
         }
 
+        protected async FSTask OpenFile(string fileFullName, bool refreshTree = false)
+        {
+            // Both slash styles are turned into the platform separator, so the name lookup and the
+            // existence check work on any OS.
+            fileFullName = fileFullName.Replace('\\', Path.DirectorySeparatorChar).Replace('/', Path.DirectorySeparatorChar);
+            if (_pythonComminInfo.ideType == PythonSoftIdeType.Skulpt)
+            {
+                if (File.Exists(fileFullName))
+                {
+                    string fileName = GetFileName(fileFullName);
+                    if (fileName != curOpenFileName)
+                    {
+                        // The file being left is saved to memory first, so switching files keeps
+                        // unsaved edits. When nothing is open yet, there is nothing to save.
+                        if (!string.IsNullOrWhiteSpace(curOpenFileName))
+                        {
+                            await SaveEditingStrToMem(curOpenFileName);
+                        }
+                        string codes = string.Empty;
+                        // A page that is already open keeps its current content and is only
+                        // brought forward. Otherwise, in-memory code wins over the file on disk,
+                        // and disk content is cached on first read.
+                        if (!openCodePages.Contains(fileName))
+                        {
+                            codes = GetCodeFromMemByFileName(fileName);
+                            if (codes == null)
+                            {
+                                codes = File.ReadAllText(fileFullName);
+                                AddCodeToMemByName(fileName, codes);
+                            }
+
+                            // Only the first loaded code becomes the baseline for draft saving;
+                            // later file switches leave it unchanged.
+                            if(!string.IsNullOrEmpty(_pythonComminInfo.draftUrl) && string.IsNullOrEmpty(_lastSaveCodes))
+                            {
+                                Debug.Log($"在skulpt模式下，_lastSaveCodes设置为:{codes}");
+                                _lastSaveCodes = codes;
+                            }
+                        }
+                        AddCodeFileList(fileName, refreshTree);
+                    }
+                }
+                else
+                {
+                    // A missing file is not opened. The open-file state and the code item are
+                    // refreshed instead.
+                    CheckCurOpenFile();
+                    RefreshCodeItem(false);
+                }
+            }
+        }
+
         protected async FSTask NotifyOpenFile(PureMVC.Interfaces.INotification notification)
         {
             var msgId = (string) notification.Body;

@@ -422,34 +422,6 @@ namespace Scripts.Hotfix
             }
         }
 
-        private async FSTask<byte[]> GetDataFromServer(string ur,bool isShowRetry = true,bool useLocalCache = true)
-        {
-            if (ur.StartsWith("http:") || ur.StartsWith("https:"))
-            {
-                return await GetContentFromServer(ur);
-            }
-            else
-            {
-                UnityEngine.Debug.Log("[请求本地文件]======> " + ur);
-                var bytesReturn = await LoaderManager.Instance.LoadFileBytes(ur, 60000 * 3, true, isShowRetry, useLocalCache);
-                return bytesReturn;
-            }
-        }
-
-        private async FSTask<byte[]> GetContentFromServer(string ur)
-        {
-            //先检查是否本地缓存有，如果有直接加载缓存
-            byte[] byteReturn = CheckLocalFIle(ur);
-            if (byteReturn != null)
-            {
-                return byteReturn;
-            }
-            //以下为服务器下载文件逻辑
-            byteReturn = await LoaderManager.Instance.LoadFileBytes(ur, 60000 * 3, true, false, false, null, true);
-            WriteFileCacheToDisk(ur, byteReturn);
-            return byteReturn;
-        }
-
         private void WriteFileCacheToDisk(string url, byte[] data, bool overriderCache = false)
         {
             if (string.IsNullOrEmpty(url)) return;
@@ -496,22 +468,6 @@ namespace Scripts.Hotfix
         {
             byte[] fileDataJs = await GetDataFromServer("file:///" + PythonMortonSoftManager.o.GetPythonJsPath());
             InitProjectData(null);
-        }
-
-        public async FSTask<bool> InitProjectData(byte[] bytesData = null, string filePath = "")
-        {
-            ProjectPath = PythonCachePath = UnityEngine.Application.persistentDataPath.Replace('/', '\\');
-            ProjectPath += "\\";
-            PythonCachePath = ProjectPath + "cache\\";
-            ProjectPath += "python-soft-" + _pythonComminInfo.courseId + "\\";
-
-            if (Directory.Exists(ProjectPath)) DeleteFile(ProjectPath);
-
-            Directory.CreateDirectory(ProjectPath);
-
-            workspace = $"{_pythonComminInfo.courseId}";
-            Directory.CreateDirectory(ProjectPath + workspace);
-            return true;
         }
 
         public void CallJsCode(string funcName, string value = "", bool enableLog = true)

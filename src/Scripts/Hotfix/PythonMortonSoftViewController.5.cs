@@ -109,34 +109,6 @@ namespace Scripts.Hotfix
             return spiltArr[1];
         }
 
-        /// <summary>
-        /// 打开文件(C++ & Python)
-        /// </summary>
-        /// <param name="fileFullName"></param>
-        private async FSTask OpenFile(string fileFullName, bool refreshTree = false)
-        {
-            // 保存当前编辑区内容到文件
-            await SaveEditingStrToMem(curOpenFileName);
-            curOpenFileName = GetFileName(fileFullName);
-            // 打开文件夹并显示内容
-            GTextField textBlock = codePanel.curFileTitleTxt;
-            textBlock.text = curOpenFileName;
-            Facade.SendNotification("EDT_MORTON_FILE_OPENED", curOpenFileName);
-            // A missing file leaves the editor text unchanged, but the title and curOpenFileName
-            // still switch to it.
-            if (File.Exists(fileFullName))
-            {
-                string readText = File.ReadAllText(fileFullName);
-                CallJsCode("setValue", readText);
-            }
-            // A short pause lets the editor apply setValue before the tree selection is sent.
-            await FSTask.Delay(20);
-            if (refreshTree)
-            {
-                Facade.SendNotification("EVT_MORTON_FILE_TREE_SELECT", curOpenFileName);
-            }
-        }
-
         private async FSTask HandleEvtDoubleClickFileTreeItem(INotification notification)
         {
             string fileFullName = notification.Body as string;

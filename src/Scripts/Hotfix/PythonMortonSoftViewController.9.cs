@@ -60,6 +60,97 @@ namespace Scripts.Hotfix
             }
         }
 
+        public async FSTask<byte[]> GetDataFromServer(string ur, bool isShowRetry = true, bool useLocalCache = true)
+        {
+            if (string.IsNullOrEmpty(ur))
+            {
+                Debug.Log("[PythonMortonSoftViewController] GetDataFromServer url is null");
+                return null;
+            }
+
+            try
+            {
+                while (true)
+                {
+                    // result is reset to null on every pass and the cache check does not assign
+                    // it, so each retry always goes to the download.
+                    byte[] result = null;
+                    if (useLocalCache)
+                    {
+                        CheckLocalFIle(ur);
+                    }
+                    
+                    if (result == null)
+                    {
+                        result = await PythonSoftUtil.DownloadProject(ur);
+                        if (result != null)
+                        {
+                            // 存储到本地
+                            WriteFileCacheToDisk(ur, result);
+                        }
+                    }
+                    // Without a retry prompt a failed download returns null at once; with it, any
+                    // button other than 0 loops back and downloads again, with no limit on
+                    // attempts.
+                    if (result == null && isShowRetry)
+                    {
+                        Debug.Log($" GetDataFromServer IDE退出 {ur}");
+                        var ret = await UIModule.MsgBox("网络异常...", "请检查网络正常后重试", MsgBoxType.Vertical, "ideLoadErr");
+                        if (ret == 0)
+                        {
+                            // Button 0 leaves the IDE: course mode reports the error through a
+                            // notification, free creation marks the controller disposed and
+                            // navigates back.
+                            if (!this._pythonComminInfo.isFreeCreation)
+                            {
+                                Facade.SendNotification("IDE_QUIT_FROM_ERR");
+                            }
+                            else
+                            {
+                                _disposed = true;
+                                Facade.NavigateBack();
+                            }
+                            Debug.Log("[PythonMortonSoftViewController] 下载工程包失败 IDE退出");
+                            return null;
+                        }
+                        else
+                        {
+                            continue;
+                        }
+                    }
+                    else
+                    {
+                        return result;
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                Debug.LogErrorFormat("GetDataFromServer Exception{0}", e.Message);
+            }
+            return null;
+        }
+        
+        private async FSTask<byte[]> GetContentFromServer(string ur)
+        {
+            if (string.IsNullOrEmpty(ur))
+            {
+                IL2Log.LogOnline($" GetContentFromServer url is null", TAG);
+                return null;
+            }
+            
+            try
+            {
+                var result = await PythonSoftUtil.DownloadProject(ur);
+                return result;
+            }
+            catch
+            {
+                // ignored
+            }
+            return null;
+        }
+
         public async FSTask CheckGrammarConfigUrl()
         {
             if (!string.IsNullOrEmpty(_pythonComminInfo.grammarJudgementUrl))
@@ -84,6 +175,55 @@ namespace Scripts.Hotfix
                 }
 
             }
+        }
+        public async FSTask<bool> InitProjectData(byte[] bytesData, string filePath = "")
+        {
+            byte[] data = null;
+            // Supplied bytes are used only in teacher mode; otherwise they are ignored and the
+            // data comes from the judgement URL, and an empty URL counts as success.
+            if (bytesData != null && _pythonComminInfo.isTeacherMode)
+            {
+                data = bytesData;
+            }
+            else
+            {
+                if (string.IsNullOrEmpty(_pythonComminInfo.grammarJudgementUrl))
+                {
+                    return true;
+                }
+                data = await GetDataFromServer(_pythonComminInfo.grammarJudgementUrl, true, true);
+            }
+            if (data == null)
+            {
+                return false;
+            }
+            try
+            {
+                _pythonComminInfo.InitRegConfigFromJSFile();
+                if (_pythonComminInfo.isTeacherMode)
+                {
+                    // In teacher mode the judgement URL is replaced by the given file path before
+                    // the grammar config is built from it.
+                    _pythonComminInfo.grammarJudgementUrl = filePath;
+                }
+
+                // isSyntaxCheckReady stays false while the config loads and becomes true only
+                // after InitGrammarConfig succeeds.
+                isSyntaxCheckReady = false;
+                var ret = await InitGrammarConfig(_ideBrowser, _pythonComminInfo.grammarJudgementUrl, data);
+                if (!ret)
+                {
+                    return false;
+                }
+                isSyntaxCheckReady = true;
+                return true;
+            }
+            catch (Exception e)
+            {
+                Debug.LogErrorFormat("InitProjectData Exception{0}", e.Message);
+            }
+
+            return false;
         }
         public async FSTask<string> GetBlockCodes()
         {

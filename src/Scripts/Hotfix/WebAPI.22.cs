@@ -14,6 +14,62 @@ namespace Scripts.Hotfix
         #region AI Related
 
         /// <summary>
+        /// Sends raw audio bytes to the speech recognizer and joins every recognized sentence's
+        /// text in order. Returns null for null input, an empty response or any error status, and
+        /// an empty string when the service reports status 40270002.
+        /// </summary>
+        public async FSTask<string> GetAliAudio2Txt(byte[] audioDatas, string token, string format)
+        {
+            try
+            {
+                if (audioDatas == null) return null;
+                // The token is inserted as-is after "?", so it must already be a complete query
+                // pair. The sample rate is fixed at 16000, so the audio must match it. The last
+                // parameter is a URL-encoded JSON object that enables the system reserved word
+                // filter.
+                var url = $"https://nls-gateway-cn-shanghai.aliyuncs.com/stream/v1/FlashRecognizer?{token}&format={format}&sample_rate=16000&special_word_filter=%7B%22system_reserved_filter%22%3Atrue%7D";
+                var response = await HttpRequest.Instance.SendRequestWithBytes(url, audioDatas, WebRequestType.POST, true, "application/octet-stream");
+                string result = response;
+                try
+                {
+                    if (string.IsNullOrEmpty(result)) return null;
+
+                    JsonData obj = JsonMapper.ToObject(result);
+                    // Status is compared as text. Only "20000000" carries sentences, and any other
+                    // status falls through to reading "message".
+                    if (obj["status"].ToString() == "20000000")
+                    {
+                        JsonData sentences = obj["flash_result"]["sentences"];
+                        var sb = new StringBuilder();
+                        foreach (JsonData data in sentences)
+                        {
+                            sb.Append(data["text"].ToString());
+                        }
+                        return sb.ToString();
+                    }
+                    else if (obj["status"].ToString() == "40270002")
+                    {
+                        return "";
+                    }
+
+                    string errorMessage = obj["message"].ToString();
+                    Debug.LogError($"API Error: {errorMessage}");
+                    return null;
+                }
+                catch (Exception e)
+                {
+                    Debug.LogError($"GetAliAudio2Txt Error: {e.Message}");
+                    return null;
+                }
+            }
+            catch (Exception e)
+            {
+                // Rethrowing with "throw e" resets the stack trace to this line.
+                throw e;
+            }
+        }
+
+        /// <summary>
         /// Same recognizer, but the service fetches the audio itself from audioUrl. Unlike the byte
         /// version, status 40270002 has no special case, so it is logged as an error and returns
         /// null.

@@ -188,31 +188,6 @@ namespace Scripts.Hotfix {
             return res["result"]["Token"]["Id"].ToString();
         }
 
-        /// <summary>
-        /// This overload sends the audio bytes inline in the body under AudioDatas. The other
-        /// overload sends an AudioUrl instead. Both use the same endpoint.
-        /// </summary>
-        public async FSTask<string> GetAliAudio2Txt(
-            byte[] audioDatas, string token, string format = "wav") {
-            string url_base = GlobalSetting.s_APIServerURL;
-            string url_Path = "/dubbing-api/v1/asr/audio2Txt";
-            string url = url_base + url_Path;
-            JsonData requestData = new JsonData();
-            requestData["Format"] = format;
-            requestData["Token"] = token;
-            requestData["AudioDatas"] = Convert.ToBase64String(audioDatas);
-            JsonData response = new JsonData();
-            await ApiRequestPost(url, response, requestData.ToJson());
-            // The result object is re-serialised to JSON text for the caller. null means the
-            // response had no result, which differs from an empty string.
-            if (response.ContainsKey("result")) {
-                return response["result"].ToJson();
-            } else {
-                return null;
-            }
-
-        }
-
         public async FSTask<string> GetAliAudio2Txt(
             string audioUrl, string token, string format = "wav") {
             string url_base = GlobalSetting.s_APIServerURL;

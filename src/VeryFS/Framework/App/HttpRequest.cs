@@ -139,6 +139,12 @@ namespace VeryFS.Framework.App
             return SendTextAsync(url, upload, method, noWait, contentType, showRetry, timeout, type, null);
         }
 
+        /// <summary>As the text overload, with a body given as raw bytes (e.g. a recording).</summary>
+        public FSTask<string> SendRequestWithBytes(string url, byte[] body, string method, bool noWait, string contentType)
+        {
+            return SendTextAsync(url, body, method, noWait, contentType, false, -1, MsgBoxType.Warring, null);
+        }
+
         /// <summary>As <see cref="SendRequest(string, JsonData, string, bool, string, bool, int, MsgBoxType, bool)"/>, with extra headers.</summary>
         public FSTask<string> SendRequestWithHeaders(string url, JsonData body, string method, bool noWait, string contentType, bool retry, int timeout, Dictionary<string, string> extraHeader)
         {
