@@ -98,20 +98,6 @@ namespace Scripts.Hotfix
             return FSTask.FromResult(chapter ?? AutoEnterChapter);
         }
 
-        private StudyClass _learningClass;
-
-        /// <summary>The study class the user learns in (null when none is set).</summary>
-        public StudyClass GetLearningClass()
-        {
-            return _learningClass;
-        }
-
-        /// <summary>Sets the study class the user learns in.</summary>
-        public void SetLearningClass(StudyClass studyClass)
-        {
-            _learningClass = studyClass;
-        }
-
         /// <summary>
         /// The class and unit of the learning unit (zeros when there is none); the join,
         /// arrangement and chapter group come from the arrangement's nodes.

@@ -250,6 +250,41 @@ namespace Scripts.Hotfix
             return fileContent;
         }
 
+        /***
+         * 这个方法物理加载的代码
+         */
+        private async FSTask<byte[]> GetContentFromServer(string url, Action<byte[]> callBack = null, bool isUseCache = true)
+        {
+            try
+            {
+                if (string.IsNullOrEmpty(url))
+                {
+                    global::IL2Log.LogOnline($" GetContentFromServer url is null",TAG);
+                    return default;
+                }
+                
+                    byte[] localCache = null;
+                // The cache is read only when isUseCache is set; a download result is passed to
+                // the callback without being cached, and the callback may receive null.
+                if(isUseCache) localCache = PythonSoftUtil.CheckLocalFIle(CppConstDefine.CppCachePath, url);
+                    CodeTimer.Start("Cpp Old GetContentFromServer byDraft");
+
+                    if (localCache == null)
+                    {
+                        var content = await PythonSoftUtil.DownloadProject(url);
+                        localCache = content;
+                    }
+                    callBack?.Invoke(localCache);
+                    CodeTimer.Stop("Cpp Old GetContentFromServer byDraft");
+                    return localCache;
+
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
         private async FSTask IsTaskChangedCheck()
         {
             bool isChanged = await IsCodeOrFileChanged();

@@ -24,6 +24,53 @@ namespace Scripts.Hotfix
         
         #region web验证内容
 
+        //打开代码文件
+        async FSTask OpenFile(string fileFullName)
+        {
+            // Files are opened here only for the Skulpt IDE type. Other types ignore the request.
+            if (_cppCodeCommonInfo.ideType == PythonSoftIdeType.Skulpt)
+            {
+                if (File.Exists(fileFullName))
+                {
+                    string fileName = GetFileName(fileFullName);
+                    // Reopening the file that is already current does nothing, so unsaved editor
+                    // text is not reloaded.
+                    if (fileName != curOpenFileName)
+                    {
+                        if (!string.IsNullOrWhiteSpace(curOpenFileName))
+                        {
+                            // The current editor text is stored in memory before switching,
+                            // otherwise edits to the previous file would be lost.
+                            await SaveEditingStrToMem(curOpenFileName, null);
+                        }
+
+                        string code = string.Empty;
+                        // Pages already open keep their in-memory code. Otherwise the memory copy
+                        // is preferred, and the disk is read only when no copy exists, with the
+                        // result cached for later switches.
+                        if (!openCodePages.Contains(fileName))
+                        {
+                            code = GetCodeFromMemByFileName(fileName);
+                            if (code == null)
+                            {
+                                code = File.ReadAllText(fileFullName);
+                                AddCodeToMemByName(fileName, code);
+                            }
+                        }
+
+                        AddCodeFileList(fileName, false);
+                    }
+                }
+                else
+                {
+                    // A path that no longer exists only refreshes the current-file state and the
+                    // file list.
+                    CheckCurOpenFile();
+                    RefreshCodeItem();
+                }
+            }
+        }
+
         async FSTask Handle_updateCode(INotification notification)
         {
             // Non-string notification bodies are ignored.

@@ -164,12 +164,6 @@ namespace Scripts.Hotfix
             }
         }
         
-        async FSTask<byte[]> GetContentFromServer(string ur, System.Action<byte[]> callBack = null,bool isUseCache = true)
-        {
-            var bytes =  await DownloadService.DownloadDataTaskAsync(ur,null,isUseCache);
-            callBack?.Invoke(bytes);
-            return bytes;
-        }
         
         /// <summary>
         /// The value is inserted between double quotes unescaped. It must not contain a quote or

@@ -882,36 +882,6 @@ namespace Scripts.Hotfix
                 callBack();
             }
         }
-        private async FSTask OpenFile(string fileFullName)
-        {
-            var fileName = GetFileName(fileFullName);
-            if (_cppCodeCommonInfo.ideType == PythonSoftIdeType.Skulpt)
-            {
-                if (!ExistThisFile(ProjectPath + skulptZipName + '/' + fileName))
-                {
-                    return;
-                }
-                SaveEditingStrToMem(fileName);
-                if (!openCodePages.Contains(fileName))
-                {
-                    openCodePages.Add(fileName);
-                    CallMdApi(CodeConstDefine.SetNeedOpenFile, fileName);
-                }
-                string codes = "";
-                if (nameAndCodeDic != null && nameAndCodeDic.ContainsKey(fileName))
-                {
-                    codes = nameAndCodeDic[fileName];
-                }
-                else
-                {
-                    codes = File.ReadAllText(ProjectPath + skulptZipName + '/' + fileName);
-                }
-                var excuteCode = ConvertContent(codes);
-
-                SetEditor(excuteCode);
-
-            }
-        }
 
 
     }

@@ -258,18 +258,6 @@ namespace Scripts.Hotfix
             return await WebAPI.Instance.CreateNewProjectBy(_gameId, zipName);
         }
 
-        /// <summary>Calls a function of the IDE page with one argument.</summary>
-        private void CallMdApi(string api, string arg)
-        {
-            CallJsCode(api, arg);
-        }
-
-        /// <summary>A file's text as the editor takes it (one kind of line end).</summary>
-        private string ConvertContent(string codes)
-        {
-            return (codes ?? string.Empty).Replace("\r\n", "\n");
-        }
-
         /// <summary>What the result screen shows for this question.</summary>
         private SurpassResult GetSurpassResult(bool showAnimation)
         {
@@ -279,12 +267,6 @@ namespace Scripts.Hotfix
                 isSurpassIdeal = isSurpassIdeal,
                 showAnimation = showAnimation,
             };
-        }
-
-        /// <summary>Puts the code into the editor.</summary>
-        private void SetEditor(string code)
-        {
-            SetEditorString(code);
         }
     }
 }

@@ -89,12 +89,6 @@ namespace Scripts.Hotfix
             return !string.IsNullOrEmpty(fileName) && fileName.EndsWith(".sb3", StringComparison.OrdinalIgnoreCase);
         }
 
-        /// <summary>Whether a file exists on disk.</summary>
-        private bool ExistThisFile(string path)
-        {
-            return File.Exists(path);
-        }
-
         /// <summary>Decodes code bytes as UTF-8 text; with <paramref name="trimBom"/> a leading BOM is dropped.</summary>
         private string CodeStringBuilder(bool trimBom, byte[] data)
         {

@@ -44,6 +44,10 @@ namespace Scripts.Hotfix
         public PythonCodeRunMode codeRunMode = PythonCodeRunMode.DOWNLOAD;
         public bool openFileVisible = true;
         public bool saveFileVisible = true;
+        /// <summary>Whether the project's files show as tabs (the file directory is visible).</summary>
+        public bool directoryVisible = true;
+        /// <summary>Whether Chinese punctuation in the code is turned into ASCII marks.</summary>
+        public bool autoTranslatePunctuation;
         public bool inputCursorEnableInDraft;
         public bool bulkDeleteEnabled;
         public bool defaultMobileComment;

@@ -595,48 +595,6 @@ namespace Scripts.Hotfix
             }
         }
 
-        private async VeryFS.Utilities.Async.FSTask<string> OpenFile(string filePath)
-        {
-            var aeromics = MortonModules.Instance.Resolve<IAeromics>();
-            if (string.IsNullOrEmpty(filePath))
-            {
-                aeromics.Emit("aero_lite", new object[] { "open_python_file", _title ?? "python_commit" }, new Dictionary<string, object>
-                        {
-                            ["page_id"] = (int)_questionTemplate.PageNumber,
-                            ["file"] = (int)McPartConfig.CAMERA_CMD_OPEN_PYTHON_FILE,
-                            ["ide_scene"] = _newProImportToScratch ? 1 : 0,
-                            ["pyide"] = 1,
-                            ["unit_id"] = _recordAnswer.unitQuestion.questionId,
-                            ["python_file_path"] = filePath,
-                            ["python_file_name"] = "",
-                        });
-                return "";
-            }
-            var editorCodes = System.IO.File.ReadAllText(filePath);
-            int index = GetFileTabItemIndex(filePath);
-            if (index >= 0 && index < _fileTabListData.Count)
-            {
-                _fileTabList.selectedIndex = index;
-            }
-            _openingFile = filePath;
-            _openingFileContent = editorCodes;
-            await SetEditorString(editorCodes);
-            // The name sent with the event is the opposite extension: ".py" for a ".py1" file and
-            // ".py1" otherwise.
-            var file_path = filePath.EndsWith(".py1") ? ".py" : ".py1";
-            aeromics.Emit("aero_lite", new object[] { "open_python_file", _title ?? "python_commit" }, new Dictionary<string, object>
-                        {
-                            ["page_id"] = (int)_questionTemplate.PageNumber,
-                            ["file"] = (int)McPartConfig.CAMERA_CMD_OPEN_PYTHON_FILE,
-                            ["ide_scene"] = _newProImportToScratch ? 1 : 0,
-                            ["pyide"] = 1,
-                            ["unit_id"] = _recordAnswer.unitQuestion.questionId,
-                            ["python_file_path"] = filePath,
-                            ["python_file_name"] = file_path,
-                        });
-            return "";
-        }
-
         private int GetFileTabItemIndex(string filePath)
         {
             for (int i = 0; i < _fileTabListData.Count; i++)

@@ -100,6 +100,73 @@ namespace Scripts.Hotfix
             }
         }
         
+        public async FSTask<string> OpenFile(string filePath)
+        {
+            try 
+            {
+                HotLog.LogTrack(TAG, "OpenFile", filePath);
+                if (filePath == this._openingFile)
+                {
+                    // Reopening the file that is already open returns an empty string and leaves
+                    // the editor untouched.
+                    return string.Empty;
+                }
+                else
+                {
+                    if (!File.Exists(filePath))
+                    {
+                        UIModule.MsgBox("错误", "文件不存在");
+                        return string.Empty;
+                    }
+
+                    string content;
+                    if (_courseStartInfo.directoryVisible)
+                    {
+                        var isNewFile = true;
+                        // An already-open path only reselects its tab. A new path is appended and
+                        // selected, so each path appears in the tab list at most once.
+                        for (var i = 0; i < _fileTabListData.Count; i++)
+                        {
+                            if ((string)_fileTabListData[i] == filePath)
+                            {
+                                _fileTabList.selectedIndex = i;
+                                isNewFile = false;
+                                break;
+                            }
+                        }
+
+                        if (isNewFile)
+                        {
+                            _fileTabListData.Add(filePath);
+                            _fileTabList.numItems = _fileTabListData.Count;
+                            _fileTabList.selectedIndex = _fileTabList.numItems - 1;
+                        }
+
+                        _fileTabList.ScrollToView(_fileTabList.selectedIndex);
+                    }
+
+                    content = File.ReadAllText(filePath);
+                    // _openingFileContent keeps the text as read from disk. Only the copy sent to
+                    // the editor has Chinese characters removed, and only for files ending in
+                    // PythonFileExt.
+                    this._openingFile = filePath;
+                    this._openingFileContent = content;
+                    _ideWebviewCom.visible = true;
+                    if (filePath.EndsWith(PythonFileExt))
+                        content = RemoveChineseChars(content);
+                    await SetEditorString(content);
+                    return content;
+                }
+            } 
+            catch (Exception e) 
+            {
+                Debug.LogErrorFormat("OpenFile exception {0}, {1}", e.ToString(), e.StackTrace);
+            }
+            // Every failure is logged and turned into an empty string, so callers cannot tell an
+            // error from the already-open case.
+            return string.Empty;
+        }
+        
 
     }
 

@@ -594,5 +594,15 @@ namespace Scripts.Hotfix
             }
             return url;
         }
+
+        /// <summary>
+        /// Punctuation is converted only when the course enables autoTranslatePunctuation (as in
+        /// the C++ hardware IDE); otherwise the code is returned unchanged.
+        /// </summary>
+        private string RemoveChineseChars(string codes)
+        {
+            if (!_courseStartInfo.autoTranslatePunctuation) return codes;
+            return IL2CppUtility.ReplaceChineseSymbolCpp(codes);
+        }
     }
 }

@@ -27,11 +27,5 @@ namespace Scripts.Hotfix
             }
             return DateTimeToTimeStampSeconds(dt) * 1000 + dt.Millisecond;
         }
-
-        /// <summary>The local date-time text (yyyy-MM-dd HH:mm:ss) of a millisecond timestamp.</summary>
-        public static string ConvertFromTimeStampToDateTimeString(long timestampMilliseconds)
-        {
-            return TimeStampMillisecondsToDateTime(timestampMilliseconds).ToString(DateTimeFormat, CultureInfo.InvariantCulture);
-        }
     }
 }

@@ -78,32 +78,6 @@ namespace Scripts.Hotfix
             return TimeUtil.ConvertFromDateTimeToLong(dateTime) / 1000;
         }
 
-        /// <summary>The key of the counters of a scene's visited nodes for a user, group and date.</summary>
-        public static string BuildMonitorCountSceneNodeKey(long userId, int groupId, string date, int sceneId)
-        {
-            return string.Format("monitor_count_scene_node_{0}_{1}_{2}_{3}", userId, groupId, date, sceneId);
-        }
-
-        /// <summary>
-        /// Saves the nodes visited and the time spent in a scene since the last upload (the server
-        /// adds them to the counters under <paramref name="key"/>); the answer is in
-        /// <see cref="requestedData"/> when <see cref="errorCode"/> is 0.
-        /// </summary>
-        public async FSTask RequestOrSaveStudyEffectiveness(int groupId, long lastUploadTime, long currentTime, int visitedNodes, int residenceTime, string key, int sceneId)
-        {
-            string url = strHost + "/learning-business-gateway/v1/studyEffectiveness/save";
-            JsonData body = new JsonData();
-            body["groupId"] = groupId;
-            body["lastUploadTime"] = lastUploadTime;
-            body["currentTime"] = currentTime;
-            body["visitedNodes"] = visitedNodes;
-            body["residenceTime"] = residenceTime;
-            body["key"] = key;
-            body["sceneId"] = sceneId;
-            string response = await HttpRequest.Instance.SendRequest(url, body, "POST", true);
-            CommonResultHandler(response, url, false);
-        }
-
         /// <summary>
         /// Asks the live actions (drafts) named in <paramref name="param"/>; completes with the
         /// answer's "data", or null when the request failed.

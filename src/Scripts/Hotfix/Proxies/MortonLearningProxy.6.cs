@@ -865,34 +865,6 @@ namespace Scripts.Hotfix.Proxies
             }
         }
 
-        public async FSTask RequestEffectiveLearningDurationPercentData(Course course, Scene scene)
-        {
-            var studyClass = _appProxy.GetLearningClass();
-            if (studyClass == null)
-            {
-                Debug.LogError($"RequestEffectiveLearningDurationPercentData error: {nameof(studyClass)} is null");
-                return;
-            }
-
-            var groupId = studyClass.studyClassId;
-            var dtLastUpload = TimeUtil.ConvertFromDateTimeToLong(studyClass.updateTime);
-            long dtCur = TimeUtil.GetTimestampMillisecond();
-            var sceneId = scene.id;
-            var userId = AppProxyHandle.UserId;
-            var date = TimeUtil.ConvertFromTimeStampToDateTimeString(dtCur);
-            var key = WebAPI.BuildMonitorCountSceneNodeKey(userId, groupId, date, sceneId);
-
-            MortonLog.Info($"RequestEffectiveLearningDurationPercentData : groupId:{groupId}, dtLastUpload:{dtLastUpload}, dtCur:{dtCur}, visitedNodes:{nodesLearnPercent.visitedNodes}, residenceTime:{nodesLearnPercent.residenceTime}");
-            MortonLog.Info($"scene name:{scene.name} id:{scene.id}");
-            var webAPI = WebAPI.Instance;
-            await webAPI.RequestOrSaveStudyEffectiveness(groupId, dtLastUpload, dtCur, nodesLearnPercent.visitedNodes, nodesLearnPercent.residenceTime, key, sceneId);
-
-            // The counters are reset after the upload is awaited, so visits and time are reported
-            // only once for each upload.
-            nodesLearnPercent.visitedNodes = 0;
-            nodesLearnPercent.residenceTime = 0;
-        }
-
         #region 服务端的 CALCUL 解析
 
         public async FSTask RequestServerCalcul(Course course, List<string> variables)

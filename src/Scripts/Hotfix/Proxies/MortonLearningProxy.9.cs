@@ -100,6 +100,67 @@ namespace Scripts.Hotfix.Proxies
 
 			return response;
 		}
+		//请求课程时的操作点数据
+		public async FSTask RequestEffectiveLearningDurationPercentData(Course course, Scene scene)
+		{
+			// Without an event collector there are no events to report, so no percentages are
+			// requested.
+			if(_elpEventCollector == null || IsDebug)
+				return;
+			try
+			{
+				// The End event is added before the collector is serialized into the context, so
+				// the server sees it in this request.
+				AddCommon(EventBuilder.BuildEventJson(EventBuilder.EventType.End, scene.SourceType, scene.SourceId,scene.ParentType, scene.ParentId, scene.GetEventData()),
+					EventBuilder.EventType2String(EventBuilder.EventType.End));
+				// Tenant defaults to 1; a prepare-course launch argument takes precedence over
+				// live-class info.
+				var tenantId = 1;
+				var launchArg = AppModule.LaunchArgument;
+				if (launchArg is PrepareCourseArgument php)
+				{
+					tenantId = php.data.tenantId;
+				}
+				else if (AppProxyHandle.isInLiveCourse && !string.IsNullOrWhiteSpace(AppProxyHandle.LiveRoomId) && _appProxy.CurLiveClassInfo != null)
+				{
+					tenantId = _appProxy.CurLiveClassInfo.liveTenantId;
+				}
+				var context = new EffectiveLearningPercentContext();
+				var learningUnit = AppProxyHandle.GetLearningUnit();
+				context.chapterId = ChapterId;
+				context.unitId = UnitId;
+				context.nodeId = course.currentNodeId;
+				context.arrangementId = course.id;
+				context.sourceId = ActionObject.SourceId;
+				context.tenantId = tenantId;
+				context.events = _elpEventCollector.ToJsonData();
+				var list = course.BuildEffectiveLearningPercentConditions(course.CurrentNode);
+				// Each condition is queried on its own so one failure does not stop the rest; a
+				// failed query leaves its variable unset, which is treated as 0.
+				for (int i = 0; i < list.Length; ++i)
+				{
+					var query = list[i];
+					try
+					{
+						var percent = await AppProxyHandle.GetEffectivePercentValue(context, query);
+						if (percent != null)
+						{
+							UnitLearningInfo.CreateOrUpdateServerVariable(query.fullName, percent);
+						}
+					}
+					catch (Exception e)
+					{
+						HotLog.Debug($"[MortonBranch]RequestEffectiveLearningDurationPercentData {query.conditionName} failed, error={e}");
+						// 异常的当做0退出
+					}
+				}
+			}
+			catch (Exception e)
+			{
+				// 异常的当做0退出
+				HotLog.Debug($"[MortonBranch]RequestEffectiveLearningDurationPercentData failed, error={e}");
+			}
+		}
 		
 		private async FSTask RequestServerCalculation(Course course, List<string> variables)
 		{
