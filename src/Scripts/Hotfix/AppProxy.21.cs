@@ -149,6 +149,42 @@ namespace Scripts.Hotfix
             await this.LeaveLiveCourseMortonQuiz(disposeMultiWindow: false, disposeMortonLiveCourse: false);
         }
 
+        public async FSTask DownloadMortonCourseSync(CourseProxy courseProxy)
+        {
+            // The checks run in order subject, course, unit, so the user sees only the first
+            // missing piece, with one message for students and another for teachers.
+            var learningData = GetLiveCourseLearningUnitData();
+            if (!learningData.Item2) {
+                int _ = await UIModule.MsgBoxMultiMian(I18NEx.Str("Error"), isStudent ? "直播课学科数据异常，请联系指导老师！" : "获取学科数据失败，请检查直播间配置!", MsgBoxType.Single);
+                return;
+            }
+            if (!learningData.Item3) {
+                int _ = await UIModule.MsgBoxMultiMian(I18NEx.Str("Error"), isStudent ? "直播课课程数据异常，请联系指导老师！" : "获取课程数据失败，请检查直播间配置!", MsgBoxType.Single);
+                return;
+            }
+            if (learningData.Item1 == null) {
+                int _ = await UIModule.MsgBoxMultiMian(I18NEx.Str("Error"), isStudent ? "直播课章节数据异常，请联系指导老师！" : "获取Unit数据失败，请检查直播间配置!", MsgBoxType.Single);
+                return;
+            }
+
+            UnitItemMoton unit = learningData.Item1;
+            await LiveCourseFillUnitUrlData(courseProxy, unit);
+
+            // In the editor with local asset loading nothing is fetched, so the download-end
+            // notification is sent at once to keep listeners on the same path as a real download.
+            if (UnityEngine.Application.isEditor && ResourceModule.IsEditorLoadAsset) {
+                this.isMortonDownloaded = true;
+                VeryFacade.Instance.SendNotification("EVT_CHAPTER_DOWNLOAD_END", unit, null);
+            }
+            else {
+                courseProxy.StartDownLoad(unit);
+            }
+
+            // Short pause after the download starts or the notification is sent, before the caller
+            // resumes.
+            await FSTask.Delay(100);
+        }
+
         /// <summary>
         /// 没有数据时从服务器请求数据，然后录制模拟unit数据
         /// </summary>

@@ -19,7 +19,60 @@ namespace Scripts.Hotfix
 {
     public partial class AppProxy : VeryProxy, IAppProxyClassCenterHandle
     {
+        /// <summary>
+        /// 获取错题本，每级单元的错题的数量 
+        /// </summary>
+        public async FSTask GetMistakeCount(int[] subjectIds, int[] courseCategoryIds)
+        {
+            try
+            {
+                WebAPI api = WebAPI.Instance;
+                var gameInit = (AppProxy)Facade.RetrieveProxy(AppProxy.Name);
+                try
+                {
+                    await api.GetMistakeCount(gameInit.UserId, subjectIds, courseCategoryIds);
+                }
+                catch (Exception ex)
+                {
+                    Facade.SendNotification(EventID.EVT_MISTAKE_SHOW_NET_ERROR);
+                }
+                // A thrown request is only warned about, not returned from, so this check still
+                // runs on whatever errorCode the shared WebAPI instance holds.
+                if(api.errorCode == 0)
+                {
+                    var data = api.requestedData["data"];
+                    // The dictionary is cleared only once a successful response is in hand, so a
+                    // failed call keeps the previous counts.
+                    unCorrectMistakeCountDic.Clear();
+                    foreach (System.Collections.Generic.KeyValuePair<string, JsonData> pair in data)
+                    {
+                        int levelAndUnit = 0;
+                        var detail = pair.Key.Split('-');
+                        if(detail.Length == 1)
+                        {
+                            levelAndUnit = int.Parse(detail[0]);
+                        }else
+                        {
+                            // A key "L-U" packs into L * 10000 + U, so "3-12" becomes 30012 and a
+                            // bare "3" stays 3; unit numbers of 10000 or more would collide with
+                            // the next level, and a level above 214748 overflows int.Parse's
+                            // range.
+                            levelAndUnit = int.Parse(detail[0]) * 10000 + int.Parse(detail[1]);
+                        }
+                        // Add throws on a repeated packed key; the outer catch then reports a
+                        // network error and leaves the dictionary partly filled, since it was
+                        // cleared first.
+                        unCorrectMistakeCountDic.Add(levelAndUnit, (int)pair.Value);
+                        Debug.Log(pair.Key + " " + pair.Value);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Facade.SendNotification(EventID.EVT_MISTAKE_SHOW_NET_ERROR);
 
+            }
+        }
 
 
 

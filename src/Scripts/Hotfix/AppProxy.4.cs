@@ -790,34 +790,6 @@ namespace Scripts.Hotfix
             await MortonProxy.Instance.PlayerDispose();
         }
 
-        public async FSTask DownloadMortonCourseSync(CourseProxy courseProxy)
-        {
-            var progressPopup = UIModule.Disk.NewUIAbilityAsync<DownloadProgWindowMorton>();
-            // Every subject must have a SelectedUnit. Only units with no local folder are
-            // downloaded. A folder that exists is trusted and not rechecked.
-            for (int i = 0; i < _courseData.SubjectList.Count; i++)
-            {
-                SubjectData subject = _courseData.SubjectList[i];
-                Unit unit = subject.SelectedUnit;
-                var folderPath = UnitPathUtils.GetRootPath(subject.SubjectId, unit.UnitId);
-                if (!Directory.Exists(folderPath))
-                {
-                    await MortonCentralManage.Instance.FullDownloadUnit(subject.SubjectId, unit.TemplateId, unit.LevelId,
-                        unit.UnitId,
-                        OnDownloadCourseProgress,
-                        false,
-                        progressCB: (downloadProgress, fileCount, totalFileCount, extractRate, isExtracting) =>
-                            OnDownloadCourseProgress(progressPopup, downloadProgress, fileCount, totalFileCount,
-                                extractRate, isExtracting));
-                }
-                else
-                {
-                    Debug.Log($"5. 上课课程开课前下载资源.({i}/{_courseData.SubjectList.Count - 1})path: {folderPath}");
-                }
-            }
-
-            progressPopup.HidePopup();
-        }
 
         public async FSTask<UnitItemDetailInfo> GetLiveRoomUnitItemDetailInfo(int subjectId, int templateId, int levelId,
             int unitId, int categoryId)

@@ -860,51 +860,6 @@ namespace Scripts.Hotfix
         }
 
         /// <summary>
-        /// 获取错题本题目数量
-        /// </summary>
-        public async FSTask GetMistakeCount(int[] subjectIds, int[] courseCategoryIds)
-        {
-            WebAPI api = WebAPI.Instance;
-            JsonData _params = new JsonData();
-            _params.SetJsonType(JsonType.Array);
-            foreach (int subjectId in subjectIds)
-            {
-                _params.Add(subjectId);
-            }
-            var pump = new NetworkPayload
-            {
-                url = WebAPI.VASQK_HOST + "API30/api/stu/mistake/statistics",
-                body = _params.ToJson(),
-                isJson = true,
-                jsonType = JsonApiType.None,
-                headers = HttpRequest.Instance.GetCommonHeaders(),
-            };
-            // Only the first category id is used, so an empty array throws here before any request
-            // is made.
-            pump.AddQuery("ccid", courseCategoryIds[0]);
-            pump.AddQuery("userID", UserId);
-            var req = CustomPostRequest.Post(pump);
-            await req.SendAsync();
-            JsonData requestedData = JsonMapper.ToObject(req.downloadHandler.text);
-            HotLog.Info("statistics :" + requestedData.ToJson());
-            // The counters are zeroed only after the response arrives, so the old totals remain
-            // visible while the request is in flight.
-            CurCorrectMistakeCount = 0;
-            CurAllUnCorrectMistakeCount = 0;
-            if (requestedData.Read("code" , -1) == 200 &&
-                requestedData.ContainsKey("errcode") && (int)requestedData["errcode"] == 0 &&
-                requestedData.ContainsKey("data") && requestedData["data"] != null)
-            {
-                JsonData data = requestedData["data"];
-                foreach (JsonData item in data.ToIEnumerable<JsonData>())
-                {
-                    CurAllUnCorrectMistakeCount += (int)item.Read("unfixMistakeTotal", 0);
-                    CurCorrectMistakeCount += (int)item.Read("fixedMistakeTotal", 0);
-                }
-            }
-        }
-
-        /// <summary>
         /// Reports a retried answer and updates the counters locally. All errors are swallowed, so
         /// a failure shows up only as unchanged counts.
         /// </summary>

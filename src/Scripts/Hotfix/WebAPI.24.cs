@@ -83,6 +83,30 @@ namespace Scripts.Hotfix
             return;
         }
 
+        //国际版拓展课请求
+        public async FSTask RequestBtcCourseData(long userId, int classId, int templateId, int courseLevel, int unitSequence)
+        {
+            string url = "https://api.online-course.example/einstein-logic/uauth/v1/extended/studentQueryLiveExtendedLessons";//国际版拓展课请求
+            // When IsTesting is set, the call goes to the testing host. This endpoint uses fixed
+            // hosts and not strHost, so changing strHost does not move it.
+            if (IsTesting)
+            {
+                //切换测试环境
+                url = "https://api.testing.online-course.example/einstein-logic/uauth/v1/extended/studentQueryLiveExtendedLessons";//国际版拓展课请求
+            }
+
+            JsonData jsonData = new JsonData();
+            jsonData["userId"] = userId;
+            jsonData["classId"] = classId;
+            jsonData["templateId"] = templateId;
+            jsonData["courseLevel"] = courseLevel;
+            jsonData["unitSequence"] = unitSequence;
+            Debug.Log("RequestBtcCourseData: " + jsonData.ToJson());
+            var result = await HttpRequest.Instance.SendRequest(url, jsonData, "POST", false, "application/json");
+            CommonResultHandler(result, url, false);
+            return;
+        }
+
         /// <summary>
         /// 获取拓展课信息
         /// </summary>

@@ -669,6 +669,7 @@ namespace Scripts.Hotfix
 			
 			Log.Debug($"json : {json}");
 			Log.Debug($"responseJson: {responseJson}");
+			CommonResultHandler(responseJson, url);
 		}
 
 		public async FSTask ModifyMistake(int id, int isRight, string answer,int taskId,string taskGroup)

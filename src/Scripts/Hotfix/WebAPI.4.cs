@@ -696,20 +696,6 @@ namespace Scripts.Hotfix {
             }
         }
         
-        public async FSTask RequestBtcCourseData(long userId, int classId, int templateId, int courseLevel, int unitSequence) {
-            string uri = "/dubbing-api/v1/course/listCCM";
-            Dictionary<string, string> param = new Dictionary<string, string>();
-            param.Add("userId", userId.ToString());
-            param.Add("classId", classId.ToString());
-            param.Add("templateId", templateId.ToString());
-            param.Add("courseLevel", courseLevel.ToString());
-            param.Add("unitSequence", unitSequence.ToString());
-            string requestBase = GlobalSetting.s_APIServerURL + uri;
-            string requestUrl = DalvoniaAPI.Inst.HttpRequestWithParam(requestBase, param);
-            JsonData json = new JsonData();
-            await ApiRequestGet(requestUrl, json);
-        }
-
         public async FSTask RequestRelatedExtendLesson(long userId, int subjectId, int templateId, int courseLevel) {
             string uri = "/dubbing-api/v1/course/extendLesson";
             Dictionary<string, string> param = new Dictionary<string, string>();

@@ -31,7 +31,7 @@ namespace Dravilix.Morton3D.Player
         private bool _autoPlayAudio = false;
 
         public QuestionImgTxtMixViewControl(GComponent view, int minH, int maxH,
-            List<MixElement> elementsData, AudioPlayer audioPlayer = null, bool isTask = false, bool autoPlayAudio = false)
+            List<MixElement> elementsData, AudioPlayer audioPlayer = null, bool isTask = false)
         {
             View = view;
             _minHeight = minH;
@@ -39,6 +39,16 @@ namespace Dravilix.Morton3D.Player
             _elementsData = elementsData;
             _audioPlayer = audioPlayer;
             _isTask = isTask;
+        }
+
+        /// <summary>
+        /// As the other constructor; with <paramref name="autoPlayAudio"/> every audio element
+        /// starts playing on its own.
+        /// </summary>
+        public QuestionImgTxtMixViewControl(GComponent view, int minH, int maxH,
+            List<MixElement> elementsData, AudioPlayer audioPlayer, bool autoPlayAudio, bool isTask = false)
+            : this(view, minH, maxH, elementsData, audioPlayer, isTask)
+        {
             _autoPlayAudio = autoPlayAudio;
         }
 
