@@ -1,4 +1,5 @@
 using Scripts.Application;
+using Scripts.Brush;
 using Scripts.Hotfix;
 using Scripts.Hotfix.Proxies;
 using System;

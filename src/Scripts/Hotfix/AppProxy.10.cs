@@ -1886,6 +1886,38 @@ namespace Scripts.Hotfix
         }
 
         /// <summary>
+        /// An unknown status returns 0.
+        /// </summary>
+        public async FSTask<int> GetDownloadStatus(int codeId)
+        {
+            var param = new
+            {
+                codeId = codeId
+            };
+
+            JsonData json = await requestHandler.ClassCenterRequest("/api/scratch/hardware/code/download/status", "post", param);
+            if (json == null)
+            {
+                return 0;
+            }
+
+            int errorCode = HandlerUtil.HandleResultStatus(json);
+            // The download status is read only when the request itself succeeded.
+            if (errorCode == 0)
+            {
+                if (json.Keys.Contains("data"))
+                {
+                    // The download status is read from data.status. Failures and missing fields
+                    // give 0.
+                    return Convert.ToInt32(json["data"]?["status"]?.ToString() ?? "0");
+                }
+            }
+
+            return 0;
+        }
+
+
+        /// <summary>
         /// 代码敏感字检测
         /// </summary>
         /// <param name="code">散装积木拼接后的python代码</param>

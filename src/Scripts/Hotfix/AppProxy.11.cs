@@ -20,6 +20,7 @@ using System.Linq.Expressions;
 using DG.Tweening;
 using System.Security.Cryptography;
 using System.Net.NetworkInformation;
+using NativePlatformPlugin;
 using DownloadHandler = VeryFS.Framework.App.DownloadHandler;
 using LiveCourseNode = Scripts.Hotfix.LiveCourseMorton.LiveCourseNode;
 using CourseInfo = Scripts.Hotfix.LiveCourseMorton.CourseInfo;

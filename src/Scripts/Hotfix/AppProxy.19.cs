@@ -7,6 +7,7 @@ using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 using Scripts.Hotfix.Proxies;
+using NativePlatformPlugin;
 
 namespace Scripts.Hotfix
 {

@@ -62,30 +62,6 @@ namespace Scripts.Hotfix
            
         }
 
-        public async FSTask<int> GetDownloadStatus(int codeId)
-        {
-            var webApi = WebAPI.Instance;
-            await webApi.GetDownloadStatus(UserId,  codeId);
-            if (webApi.errorCode == 0)
-            {
-                var data = webApi.requestedData["data"];
-                var status = data.ReadInt("status", -1);
-                // Only status 1 sets the flag. Other statuses leave it unchanged, and nothing here
-                // resets it to false.
-                if (status == 1)
-                {
-                    HardwareManager.Instance.HasDownloadSuccess = true;
-                }
-                return status;
-            }
-            else
-            {
-                Debug.LogFormat("hwdev--- {0} get download {1} status has error {2}:{3}", UserId, codeId, webApi.errorCode, webApi.errorMsg);
-                return -1;
-            }
-           
-        }
-
         public async FSTask<List<LiveClassInfo>> RequestLiveList(eLiveType type, LiveClassPageInfo liveClassPageInfo)
         {
             var url = $"{WebAPI.Instance.LiveHost}/live-api/v1/auth/live/userLiveList";

@@ -28,6 +28,7 @@ using Debug = UnityEngine.Debug;
 using OperatingSystem = System.OperatingSystem;
 using Scripts.Hotfix.LiveCourseMorton;
 using System.Linq;
+using Platforms;
 using VeryFS.Framework.Runtime.MVC;
 using UnityEngine.EventSystems;
 /// <summary>

@@ -4,6 +4,7 @@ using FairyGUI.Utils;
 using Dravilix.Morton3D;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.CPP;
+using NativePlatformPlugin;
 using ScratchIDE.Proxy;
 using Scripts.Application;
 using SkiaSharp;

@@ -74,6 +74,52 @@ namespace Scripts.Hotfix
         #region CC WebSocket
 
         /// <summary>
+        /// Builds and connects the socket client only when none exists. Errors are logged and not
+        /// thrown, so callers can carry on after a failure.
+        /// </summary>
+        private async FSTask CreateCCWsConnect()
+        {
+            try
+            {
+                if (wsClient == null)
+                {
+                    CustomLogCC("初始化", "WebSocket");
+                    var url = wsServerUrl;
+                    if (isLocalMode)
+                    {
+                        // Local mode logs in with a generated test account. If it returns no
+                        // token, a dialog is shown and no client is created.
+                        var (newUserId, newAccessToken) = await WebAPI.Instance.GenTestToken();
+                        if (string.IsNullOrEmpty(newAccessToken))
+                        {
+                            await ShowCCMsgBoxWithWebCapture("提示", "云编译模式，获取测试账号失败", VeryFS.Framework.Runtime.MsgBoxType.OneButton);
+                            return;
+                        }
+
+                        _appProxy.DoAccessLogin(newUserId, newAccessToken);
+                        wsClient = new WSClient(url, newUserId, newAccessToken, 3000);
+                    }
+                    else
+                    {
+                        wsClient = new WSClient(url, this._appProxy.UserId, this._appProxy.AccessToken, 3000);
+                    }
+                    wsClient.OnRecievedMessage += HandleCCWsMessage;
+                    wsClient.OnConnected += OnCCWsConnect;
+                    wsClient.OnDisconnected += OnCCWsDisconnected;
+                    wsClient.OnUpdate += UpdateCCWs;
+                    wsClient.OnMsgCacheOverFlow += OnCCWsMsgCacheOverFlow;
+                    wsClient.Connect();
+                    CustomLogCC("初始化结束", "WebSocket");
+                }
+            }
+            catch (Exception ex)
+            {
+                string info = ex.Message + "\nTrace:\n" + ex.StackTrace;
+                CustomLogCC("初始化失败", info, logType: 2);
+            }
+        }
+
+        /// <summary>
         /// Closes the socket. When local compiling is enabled, it also forces a permanent switch to
         /// the cloud service with the given error code.
         /// </summary>

@@ -4,6 +4,7 @@ using Scripts.Hotfix.Proxies;
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
+using CSharpMath.SkiaSharp;
 using FairyGUI;
 using Dravilix.Morton3D.Player;
 using Hetu.IDE;

@@ -15,6 +15,7 @@ using static Dravilix.Morton3D.Player.EventBuilder;
 using VeryFS.Utilities.Async;
 using VeryFS.Framework.App;
 using LitJson;
+using NativePlatformPlugin;
 using PureMVC.Interfaces;
 using Scripts.Application;
 using Scripts.Hotfix.Proxies;

@@ -386,7 +386,7 @@ namespace Scripts.Hotfix
                     ["questionId"] = _courseProxy.CurQuestion.id,
                 };
 
-                data["questionType"] = _courseProxy.CurQuestion.template?.name;
+                data["questionType"] = _courseProxy.CurQuestion.TrackQuestionType;
                 data["url"] = captureUrl;
                 if (_appProxy.GetLearningSubjectId() == SubjectsDefine.CPP && !_isHomework)
                 {
@@ -413,7 +413,7 @@ namespace Scripts.Hotfix
 
                 activelyTrackError = false;
 
-                HotLog.LogTrackError(TAG, data.ToJson());
+                VeryFS.Framework.App.AppContext.Get<TrackManager>().Track(TrackType.Error, data, true);
             }
 
             #endregion
@@ -732,52 +732,6 @@ namespace Scripts.Hotfix
             CustomLogCC("切换编译服务", $"切换到 {(isLocal?"本地编译":"云编译")} reason: {reason}. errCode: {errCode}");
         }
 
-
-        private async FSTask CreateCCWsConnect
-        ()
-        {
-            var newWsServerUrl = wsServerUrl;
-            var isReconnecting4Send = wsClient?.bufferedAmount > 0;
-
-            CustomLogCC("wsClient", wsClient == null ? "null" : "not null",
-                $" wsClient.serverUrl: {wsClient?.serverUrl}, newWsServerUrl: {newWsServerUrl}. isReconnecting4Send: {isReconnecting4Send}");
-
-            var destroyWsClient = wsClient != null && (isReconnecting4Send || wsClient.serverUrl != newWsServerUrl);
-            if (destroyWsClient) DestroyCCWsClient();
-
-            if (wsClient == null)
-            {
-                // WSClient takes the user and token, raises events, prefixes its own log tag and
-                // hands each text frame on as a string (read as JSON by HandleCCWsMessage).
-                wsClient = new WSClient(newWsServerUrl, _appProxy.UserId, _appProxy.AccessToken);
-                wsClient.OnConnected += (bool isReconnect) =>
-                {
-                    OnCCWsConnect(isReconnect);
-                };
-                wsClient.OnDisconnected += (WebSocketStatusCodes code, string msg) =>
-                {
-                    OnCCWsDisconnected(code, msg);
-                };
-                wsClient.OnRecievedMessage += msg =>
-                {
-                    HandleCCWsMessage(msg);
-                };
-                wsClient.OnMsgCacheOverFlow += OnCCWsMsgCacheOverFlow;
-                wsClient.Connect();
-            }
-
-            if (wsClient.isOpen)
-            {
-                 OnCCWsConnect(false);
-                 Log("CC WebSocket: Send SendCCRecover");
-                 Task.Run( ()=> SendCCWsRecover());
-                 Log("CC WebSocket: Done SendCCRecover");
-            }
-            else if (!isWsReconnectingOnPlay)
-            {
-                wsClient.TryReconnect(WebSocketStatusCodes.NormalClosure, isInCCQuiz);
-            }
-        }
 
         private void UpdateCCWs()
         {

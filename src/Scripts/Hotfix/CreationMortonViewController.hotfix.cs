@@ -4,6 +4,7 @@ namespace Scripts.Hotfix
     using DG.Tweening;
     using FairyGUI;
     using FairyGUI.Utils;
+    using FlatBuffers;
     using Dravilix.Morton3D.Player;
     using Dravilix.Morton3D.Player.Config;
     using Dravilix.Morton3D.Runtime;

@@ -5,6 +5,7 @@ using System.Linq;
 using Newtonsoft.Json;
 using PureMVC.Patterns;
 using Scripts.Application;
+using Scripts.Application.Constant;
 using SensorsAnalytics;
 using UnityEngine;
 using VeryFS.Framework.Runtime.MVC;

@@ -8,6 +8,7 @@ using VeryFS.Utilities.Async;
 using Scripts.Application;
 using LitJson;
 using Dravilix.Morton3D.Player;
+using Scripts.Brush;
 
 namespace Scripts.Hotfix
 {

@@ -7,6 +7,7 @@ using System.Reflection;
 using Hetu.Block.Instructions;
 using VeryFS.Framework.Runtime;
 using Hetu.IDE;
+using NativePlatformPlugin;
 using System.Collections.Generic;
 using System.Linq;
 using VeryFS.Utilities;

@@ -53,6 +53,13 @@ namespace Scripts.Hotfix
         public const string TemplateName = "readbook";
 
         BookConfig _oneBook = null;
+
+        /// <summary>Reading a book commits no answer of its own, so there is no draft to restore.</summary>
+        public override IQuestionAnswer BuildAnswerFromJson(JsonData answerJson)
+        {
+            return null;
+        }
+
         /// <summary>
         /// Any exception while parsing leaves _oneBook null, and the popup is then shown with null.
         /// A page whose audio and lyric counts differ is skipped entirely.

@@ -9,6 +9,7 @@ using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 using Scripts.Hotfix.Proxies;
 using ScratchIDE.Proxy;
+using Scripts.Brush;
 using LitJson;
 using ScratchIDEProxy = Scripts.Application.ScratchIDEProxy;
 
@@ -19,6 +20,15 @@ namespace Scripts.Hotfix
         public const string TemplateName = "scratchChallenge";
         public string _sb3Url;
         private Dravilix.Morton3D.Player.Question _question;
+
+        /// <summary>
+        /// The challenge commits no answer of its own (its project is the Scratch IDE's), so there
+        /// is no draft to restore.
+        /// </summary>
+        public override IQuestionAnswer BuildAnswerFromJson(JsonData answerJson)
+        {
+            return null;
+        }
 
         /// <summary>
         /// Reads the project URL and task texts from the question config and pushes the task

@@ -8,6 +8,7 @@ using UnityEngine.UI;
 using VeryFS.Framework.Runtime.MVC;
 using System.Linq;
 using Common;
+using NativePlatformPlugin;
 
 namespace Scripts.Hotfix
 {

@@ -22,6 +22,11 @@ namespace Scripts.Hotfix
             // true in ReadingPhotoTemplate.
             VeryFacade.Instance.ShowWindowAsync("PopupTakePhoto.Morton", new object[] { false }, true);
         }
+
+        public override IQuestionAnswer BuildAnswerFromJson(JsonData answerJson)
+        {
+            return TakePhotoAnswer.FromJson(answerJson);
+        }
     }
 
     public class ReadingPhotoTemplate : CustomQuestionTemplate
@@ -31,6 +36,11 @@ namespace Scripts.Hotfix
         public ReadingPhotoTemplate(IConfig config) : base(config)
         {
 
+        }
+
+        public override IQuestionAnswer BuildAnswerFromJson(JsonData answerJson)
+        {
+            return TakePhotoAnswer.FromJson(answerJson);
         }
 
         public override void ShowQuestionUI()
@@ -65,5 +75,23 @@ namespace Scripts.Hotfix
         {
             return _url;
 		}
+
+        /// <summary>
+        /// The photo answer saved in <paramref name="answerJson"/>: its first "takePhoto" entry's
+        /// URL; null when it holds none.
+        /// </summary>
+        public static TakePhotoAnswer FromJson(JsonData answerJson)
+        {
+            if (answerJson.ContainsKey("answer") && answerJson["answer"].IsArray && answerJson["answer"].Count > 0)
+            {
+                var firstAnswer = answerJson["answer"][0];
+                if (firstAnswer.ContainsKey("type") && (string)firstAnswer["type"] == "takePhoto" && firstAnswer.ContainsKey("data") &&
+                    firstAnswer["data"].IsArray && firstAnswer["data"].Count > 0)
+                {
+                    return new TakePhotoAnswer(firstAnswer["data"][0].ToString());
+                }
+            }
+            return null;
+        }
 	}
 }

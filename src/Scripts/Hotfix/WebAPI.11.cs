@@ -253,6 +253,17 @@ namespace Scripts.Hotfix
             RecordDelay?.Invoke((int)((Time.time - startTime) * 1000f));
         }
 
+        public async FSTask PostVideoRead(int videoId, long userId)
+        {
+            string url = strHost + string.Format("/einstein-logic/v1/presetVideo/read?videoId={0}&userId={1}", videoId, userId);
+
+            string response = await HttpRequest.Instance.SendRequest(url, (string)null, "POST", true, "application/json", false, -1);
+            Debug.LogFormat("PostVideoRead response : {0}", response);
+            // An empty url is passed, so any failure handled here is not tied to the endpoint; no
+            // delay is recorded for this call.
+            CommonResultHandler(response, "", false);
+        }
+
         public async FSTask GetSystemTime(bool retry)
         {
             string url = strHost + "/client-prepare-service/v1/systemTime";

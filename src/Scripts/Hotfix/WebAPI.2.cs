@@ -630,18 +630,6 @@ namespace Scripts.Hotfix
             await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json");
         }
 
-        /// <summary> 视频阅读 </summary>
-        public async FSTask PostVideoRead(int videoId, long userId)
-        {
-            JsonData jsonData = new JsonData();
-
-            jsonData["videoId"] = videoId;
-            jsonData["userId"] = userId;
-
-            byte[] upload = Encoding.UTF8.GetBytes(JsonMapper.ToJson(jsonData));
-            string url = strHost + "/teaching/video/start";
-            await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json");
-        }
         #endregion
 
         public async FSTask RequestServerTime(bool retry)

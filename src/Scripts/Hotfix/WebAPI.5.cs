@@ -87,7 +87,7 @@ namespace Scripts.Hotfix
         {
             // Unlike the dispatchers above, the methods from here through the hardware and board
             // calls always go to this API's own requests, regardless of whether the subject is Scratch.
-            await RequestChapterCalculusProgress(tenantId, userId, subjectId, classId, templateId, unitId, chapterId);
+            await queryUnitProcess(tenantId, userId, subjectId, classId, templateId, unitId, chapterId);
         }
         /// <summary>
         /// 获取金币流水记录

@@ -56,12 +56,6 @@ namespace Scripts.Hotfix
             CommonResultHandler(respString, url, false);
         }
 
-        /// <summary>The learner's progress in the math (calculus) questions of one chapter of a unit.</summary>
-        private FSTask RequestChapterCalculusProgress(int tenantId, long userId, int subjectId, int classId, int templateId, int unitId, int chapterId)
-        {
-            return GetAndHandle($"{strHost}/einstein-logic/v1/calculus/chapter/learnProgress?tenantId={tenantId}&userId={userId}&subjectId={subjectId}&classId={classId}&templateId={templateId}&unitId={unitId}&chapterId={chapterId}");
-        }
-
         /// <summary>The IM service's current time (data, a Unix time in ms); 0 when it could not be had.</summary>
         public async FSTask<long> ServerSystemTime()
         {

@@ -71,15 +71,7 @@ namespace Dravilix.Morton3D.Player
 
         protected abstract LitJson.JsonData BuildAnswerData();
 
-        /// <summary>
-        /// The answer as sent with a homework commit. Answers that upload a file return its URL;
-        /// by default it is the answer data as JSON.
-        /// </summary>
-        public virtual string ToHomework()
-        {
-            JsonData data = BuildAnswerData();
-            return data != null ? data.ToJson() : "";
-        }
+        public abstract string ToHomework();
 
         public virtual LitJson.JsonData ToEventCommonJson(int feedbackClickCount, int analyzeClickCount)
         {

@@ -38,6 +38,12 @@ namespace Dravilix.Morton3D.Player
             return answerData;
         }
 
+        /// <summary>The answer as a homework commit carries it: its answer data as JSON.</summary>
+        public override string ToHomework()
+        {
+            return BuildAnswerData().ToJson();
+        }
+
         public void SetAnswer(int index, int isRight)
         {
             _isRight = isRight;

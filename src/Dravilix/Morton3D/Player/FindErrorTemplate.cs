@@ -19,6 +19,33 @@ namespace Dravilix.Morton3D.Player
         private FindErrorAnswer mAnswer = new FindErrorAnswer();
 
         public FindErrorAnswer Answer => mAnswer;
+
+        /// <summary>
+        /// Restores a saved answer of type "index": the error found is the uid of its first
+        /// dataDetails entry (written only for a right answer; -1 otherwise). Any other shape
+        /// returns null.
+        /// </summary>
+        public override IQuestionAnswer BuildAnswerFromJson(JsonData answerJson)
+        {
+            if (answerJson.ContainsKey("answer") && answerJson["answer"].IsArray && answerJson["answer"].Count > 0)
+            {
+                var firstAnswer = answerJson["answer"][0];
+                if (firstAnswer.ContainsKey("type") && (string)firstAnswer["type"] == "index")
+                {
+                    int errorIndex = -1;
+                    if (firstAnswer.ContainsKey("dataDetails") && firstAnswer["dataDetails"].IsArray &&
+                        firstAnswer["dataDetails"].Count > 0 && firstAnswer["dataDetails"][0]["uid"] != null &&
+                        firstAnswer["dataDetails"][0]["uid"].IsInt)
+                    {
+                        errorIndex = (int)firstAnswer["dataDetails"][0]["uid"];
+                    }
+                    var answer = new FindErrorAnswer();
+                    answer.SetAnswer(errorIndex, answerJson.ContainsKey("isRight") ? (int)answerJson["isRight"] : 0);
+                    return answer;
+                }
+            }
+            return null;
+        }
         
         public float EnterTime { get; set; }
 

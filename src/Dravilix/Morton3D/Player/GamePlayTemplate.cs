@@ -19,14 +19,7 @@ namespace Dravilix.Morton3D.Player
         public Newtonsoft.Json.Linq.JArray hiddenContent;
         /// <summary>Common question data (id, texts, feedbacks, layout); set by question templates, null for others.</summary>
         public Config.Question commonConfig;
-        /// <summary>
-        /// Rebuilds a committed answer from its saved JSON (a draft). Templates that keep no
-        /// drafts leave this as is: null, so nothing is restored.
-        /// </summary>
-        public virtual IQuestionAnswer BuildAnswerFromJson(JsonData answerJson)
-        {
-            return null;
-        }
+        public abstract IQuestionAnswer BuildAnswerFromJson(JsonData answerJson);
         public virtual void OnQuestionViewAppear()
         {
 			HotLog.LogTrack("GamePlayTemplate", "OnQuestionViewAppear " + name);

@@ -45,6 +45,15 @@ namespace Dravilix.Morton3D.Player {
         public abstract string AnswerType { get; }
 
         /// <summary>
+        /// A mini game restores its draft itself (ParseAnswerInfo, when it loads), so the
+        /// question's draft builds no answer here.
+        /// </summary>
+        public override IQuestionAnswer BuildAnswerFromJson(JsonData answerJson)
+        {
+            return null;
+        }
+
+        /// <summary>
         /// 准备阶段的等待时间，百分比
         /// </summary>
         protected virtual float WaitPrepare { get => 10f; }

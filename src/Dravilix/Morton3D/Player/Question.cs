@@ -87,6 +87,19 @@ namespace Dravilix.Morton3D.Player
             }
         }
 
+        /// <summary>
+        /// The question's type as tracking reports it: a custom question names its template
+        /// ("CUSTOM:" and the template's name), any other its questionType.
+        /// </summary>
+        public string TrackQuestionType
+        {
+            get
+            {
+                string questionType = this.attributes.GetStringValue("questionType");
+                return questionType == "CUSTOM" ? ("CUSTOM:" + this.template?.name) : questionType;
+            }
+        }
+
         public bool IsProgramming
         {
             get

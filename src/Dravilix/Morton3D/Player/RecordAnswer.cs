@@ -62,6 +62,12 @@ namespace Dravilix.Morton3D.Player
         /// Reset leaves IsPasssed, lastfeedbackIndex and txtContent as they were; only the
         /// counters, media, label and times go back to defaults.
         /// </summary>
+        /// <summary>The answer as a homework commit carries it: its answer data as JSON.</summary>
+        public override string ToHomework()
+        {
+            return BuildAnswerData().ToJson();
+        }
+
         public void Reset()
         {
             _isRight = 2;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
 using FairyGUI;
 using Dravilix.Morton3D.Runtime;
+using Scripts.Brush;
 using Scripts.Hotfix;
 using Scripts.Hotfix.Proxies;
 using UnityEngine;

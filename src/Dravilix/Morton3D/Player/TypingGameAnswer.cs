@@ -101,6 +101,12 @@ namespace Dravilix.Morton3D.Player
             _questionType = "TYPING";
         }
 
+        /// <summary>The answer as a homework commit carries it: its answer data as JSON.</summary>
+        public override string ToHomework()
+        {
+            return BuildAnswerData().ToJson();
+        }
+
         public void FromGameState(GameState state)
         {
             mAnswerData.enterTimes = state.enterTimes;

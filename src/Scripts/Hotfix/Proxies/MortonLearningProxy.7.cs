@@ -410,23 +410,6 @@ namespace Scripts.Hotfix.Proxies
         }
 
 
-        public async FSTask<WebAPIErrorData> MortonSendIdeActionLearningEventListAsync(string data, int timeout)
-        {
-            var info = UserQuestLearningEventCacheUtil;
-            // 不 upload data ，直接放到 cache里
-            info.PushCacheData(new List<string> { data });
-            _sendingQuestLearningEvent = false;
-            return new WebAPIErrorData
-            {
-                webAPIError = new WebAPIError
-                {
-                    Message = string.Empty,
-                    ErrorCode = 200,
-                },
-                errorData = data,
-            };
-        }
-
         public async FSTask MortonSendQuestLearningEventAsync(JsonData data)
         {
             await WebAPIWrapper.MortonSendQuestLearningEventAsync(data.GetJsonString());

@@ -212,6 +212,21 @@ namespace Scripts.Hotfix.Proxies
 			}
 		}
 
+		public async FSTask<WebAPI.WebAPIErrorData> MortonSendIdeActionLearningEventListAsync(string data, int timeout)
+		{
+			// In a weekly quest, events go to the quest endpoint only when reporting is enabled;
+			// otherwise a default result is returned and nothing is sent.
+			if (_appProxy.QuestManager.IsInWeeklyQuest())
+			{
+				if (_appProxy.QuestManager.NeedReportLearningEvent)
+				{
+					return await WebAPI.Instance.MortonSendQuestIdeActionLearningEventListAsync(data, timeout);
+				}
+				return default(WebAPI.WebAPIErrorData);
+			}
+			return await WebAPI.Instance.MortonSendIdeActionLearningEventListAsync(data, timeout);
+		}
+
 		private async FSTask MortonSendQuestLearningEventListAsync(LitJson.JsonData data)
 		{
 			var eventType = data.ReadString("eventType");

@@ -9,6 +9,7 @@ using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
 using UnityEngine;
 using Dravilix.Morton3D.Runtime;
+using Scripts.Brush;
 using Scripts.Hotfix;
 
 namespace Dravilix.Morton3D.Player.Config
