@@ -258,99 +258,6 @@ namespace Scripts.Hotfix
             return await WebAPI.Instance.CreateNewProjectBy(_gameId, zipName);
         }
 
-        /// <summary>Builds the quit box from the IDE's layout.</summary>
-        private void CreateMessageBox()
-        {
-            msgbox = _rootView.GetChild("msgbox")?.asCom;
-            if (msgbox == null)
-            {
-                msgbox = UIPackage.CreateObject("ScratchSoft", "msgbox").asCom;
-                GRoot.inst.AddChild(msgbox);
-            }
-            msgbox.visible = false;
-        }
-
-        /// <summary>Leaves the IDE as the quit box asked.</summary>
-        private async void DoQuitIDE()
-        {
-            msgbox.visible = false;
-            await base.QuitIDE(_backAction, _isSkip, _retry);
-            if (_backAction != ScratchExitAction.BackFromFreeCreation)
-            {
-                Facade.NavigateBack();
-            }
-        }
-
-        /// <summary>Starts the question again from the library project.</summary>
-        private async void OnClickReload()
-        {
-            StopRun();
-            await CopyLibDataToUserProjectDir(true);
-            nameAndCodeDic?.Clear();
-            await OpenFile(ProjectPath + workspace + "/" + _cppCodeCommonInfo.defaultOpenFile);
-        }
-
-        /// <summary>Hands the answer in: it is checked, then committed.</summary>
-        private async void OnClickSubmit()
-        {
-            await FinishQuestion(ScratchViewController.FinishType.CheckAnswer);
-        }
-
-        /// <summary>Skips the question.</summary>
-        private async void OnClickSkip()
-        {
-            await QuitIDE(ScratchExitAction.FinishQuestion, true);
-        }
-
-        /// <summary>
-        /// Runs the code to check the answer, commits it with <paramref name="eventType"/> when
-        /// <paramref name="commit"/> is set, then calls <paramref name="callback"/> with whether it
-        /// was committed.
-        /// </summary>
-        private void CheckAnswer(bool showResult, EventType eventType, Action<bool> callback, bool commit, string editableData)
-        {
-            RunCode(showResult ? "check" : "normal");
-            bool committed = false;
-            if (commit)
-            {
-                var builder = QueryCachedCommitAnswerParamBuilder();
-                if (builder != null)
-                {
-                    builder.SetCommitEventType(eventType);
-                    TryCommitCurrentQuestionAnswer(builder);
-                    committed = true;
-                }
-            }
-            callback?.Invoke(committed);
-        }
-
-        /// <summary>After the answer was checked: the pass screen when it was committed.</summary>
-        private async void CommitCallback(bool committed)
-        {
-            if (committed)
-            {
-                await ShowPass();
-            }
-        }
-
-        /// <summary>Saves the code as the shared resource (the editor was not opened from the server).</summary>
-        private async void SaveAsGlobalRes()
-        {
-            await SaveCodeToFile();
-        }
-
-        /// <summary>Calls a function of the IDE page with one argument.</summary>
-        private void CallMdApi(string api, string arg)
-        {
-            CallJsCode(api, arg);
-        }
-
-        /// <summary>A file's text as the editor takes it (one kind of line end).</summary>
-        private string ConvertContent(string codes)
-        {
-            return (codes ?? string.Empty).Replace("\r\n", "\n");
-        }
-
         /// <summary>What the result screen shows for this question.</summary>
         private SurpassResult GetSurpassResult(bool showAnimation)
         {
@@ -360,12 +267,6 @@ namespace Scripts.Hotfix
                 isSurpassIdeal = isSurpassIdeal,
                 showAnimation = showAnimation,
             };
-        }
-
-        /// <summary>Puts the code into the editor.</summary>
-        private void SetEditor(string code)
-        {
-            SetEditorString(code);
         }
     }
 }

@@ -15,6 +15,7 @@ using static Dravilix.Morton3D.Player.EventBuilder;
 using VeryFS.Utilities.Async;
 using VeryFS.Framework.App;
 using LitJson;
+using NativePlatformPlugin;
 using PureMVC.Interfaces;
 using Scripts.Application;
 using Scripts.Hotfix.Proxies;
@@ -1096,37 +1097,6 @@ namespace Scripts.Hotfix
                 builder.SetIsRight(2); //1 does not pass 2 pass
                 builder.SetCommitEventType(Dravilix.Morton3D.Player.EventBuilder.EventType.SnapShot);
                 SaveAsync(true, null, true, "");
-            }
-        }
-
-        public async FSTask SaveAsync()
-        {
-            await SaveAsync(true, null, _courseProxy.TutorialManager != null || !LearningProxy.OpenOssLog);
-        }
-        protected async override FSTask SaveAsync(bool showWait = true, string eventTypeStr = null, bool showSaveSuccess = true, string fileName = "")
-        {
-            // When offline, the wait indicator and success alert are both suppressed.
-            if (!_courseProxy.NetworkConnected())
-            {
-                showWait = false;
-                showSaveSuccess = false;
-            }
-
-            if (showWait)
-            {
-                BeginWaitingForSave();
-            }
-
-            await SaveCodeToFile(fileName);
-
-            await FSTask.NextFrame();
-            if (showWait)
-            {
-                EndWaitingForSave();
-            }
-            if (showSaveSuccess && !_leaveCourseIgnoreSaveAlert)
-            {
-                SaveSuccessAlert();
             }
         }
 
