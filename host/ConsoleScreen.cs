@@ -117,7 +117,10 @@ namespace Host
             action(target);
         }
 
-        /// <summary>Finds an object by its path of names from the root (the topmost match at each step).</summary>
+        /// <summary>
+        /// Finds an object by its path of names from the root (the topmost match at each step); a
+        /// step "#N" is the child at index N.
+        /// </summary>
         public static GObject Find(string path)
         {
             GObject current = GRoot.inst;
@@ -129,6 +132,12 @@ namespace Host
                     return null;
                 }
                 current = null;
+                int index;
+                if (name.StartsWith("#") && int.TryParse(name.Substring(1), out index))
+                {
+                    // "#2": the child at index 2 (list items often share one name).
+                    current = index >= 0 && index < component.numChildren ? component.GetChildAt(index) : null;
+                }
                 for (int i = component.numChildren - 1; i >= 0 && current == null; i--)
                 {
                     if (component.GetChildAt(i).name == name)
