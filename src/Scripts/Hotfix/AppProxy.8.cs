@@ -647,11 +647,11 @@ namespace Scripts.Hotfix
                             // the later one.
                             _allQuestionDic[question.GetHashCode()] = question;
 
-                            // An isCorrect value of 2 marks a question that is still unfixed. Only
-                            // the dictionary is filled; the unfixed list stays empty here.
+                            // An isCorrect value of 2 marks a question that is still unfixed.
                             if (question.isCorrect == 2)
                             {
                                 _unCorrectQuestionDic[question.GetHashCode()] = question;
+                                _unCorrectQuestions.Add(question);
                             }
                         }
                     }

@@ -689,6 +689,7 @@ namespace Scripts.Hotfix
 			
 			Log.Debug($"json : {json}");
 			Log.Debug($"responseJson: {responseJson}");
+			CommonResultHandler(responseJson, url);
 		}
 
 		// 是否有练习错题权限

@@ -40,14 +40,14 @@ namespace Dravilix.Morton3D.Player
         public string name;
         public bool fullScreen;
         public bool isRecommend;
-        public readonly Attributes attributes;
+        public Attributes attributes;
         public string stem;
         public Vector2Int stemCoordinate;
         public IOnlineRes stemAudio;
         public IOnlineRes backgroundRes;
         int _isRight = 0;
         private int difficulty;
-        public readonly GamePlayTemplate template;
+        public GamePlayTemplate template;
         public QuestionGameData gameData;
         public QuestionAnalyze analyze;
         private Action<EventBuilder.EventType> _snapshotHandle;
@@ -187,13 +187,22 @@ namespace Dravilix.Morton3D.Player
 
         /// <summary>
         /// An empty question for subclasses that fill themselves from other data (a mistakes-book
-        /// entry); attributes and template stay null.
+        /// entry); attributes and template stay null until <see cref="FromConfig"/> reads a config.
         /// </summary>
         protected Question()
         {
         }
 
         public Question(IConfig config)
+        {
+            FromConfig(config);
+        }
+
+        /// <summary>
+        /// Reads the question from its config (the constructor's work; a mistakes-book entry reads
+        /// the config that it carries).
+        /// </summary>
+        protected void FromConfig(IConfig config)
         {
             // The attribute schema is shared by all questions and registered once on first
             // construction; the registered defaults apply when a key is absent, e.g. difficulty
