@@ -23,7 +23,7 @@ namespace Scripts.Hotfix
     {
 
 
-        private async FSTask<bool> GetExamPapperDraft(ExamPaperData paperData, bool fillQuestion = true)
+        public async FSTask<bool> GetExamPapperDraft(ExamPaperData paperData, bool fillQuestion = true)
         {
             // The cache is bypassed here so the draft is always fetched again before it is applied
             // to the questions.
@@ -156,7 +156,7 @@ namespace Scripts.Hotfix
             return null;
         }
     
-        private async FSTask QueryAllExamHistory(List<int> unitIds, int subjectId)
+        public async FSTask QueryAllExamHistory(List<int> unitIds, int subjectId)
         {
             // Results are rebuilt from scratch on every call; units whose request fails or which
             // have no submissions get no entry.
@@ -261,7 +261,7 @@ namespace Scripts.Hotfix
         }
 
 
-        private async FSTask<bool> GetExamPaperListInfo(int subjectId, string paperType)
+        public async FSTask<bool> GetExamPaperListInfo(int subjectId, string paperType)
         {
             // The list is replaced before the request, so after a failure callers see an empty
             // list and a false result.

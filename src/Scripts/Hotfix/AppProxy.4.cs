@@ -252,10 +252,11 @@ namespace Scripts.Hotfix
 
         public async FSTask GetLatestExamPaper()
         {
-            // The results are discarded. Only the requests are made, for subject 1 homework and
-            // then rigorous exams, in that order.
+            // The list results are discarded. Only the requests are made, for subject 1 homework
+            // and then rigorous exams, in that order; the latest paper is then read.
             await this.GetPaperList(1, "HOMEWORK");
             await this.GetPaperList(1, "RIGOROUS_EXAM");
+            await this.GetRecentlyFinishedHomeworkInfo();
         }
 
 

@@ -371,7 +371,8 @@ namespace Scripts.Hotfix
             }
         }
 
-        private CourseData _courseData;
+        // Empty until a course is loaded, as ClearCourseData leaves it after a logout.
+        private CourseData _courseData = new CourseData();
 
         public async FSTask LoadAchievementConfig()
         {

@@ -55,6 +55,7 @@ namespace Scripts.Hotfix
                     }
                 }
                 appProxy.ExamMortonData = mortonData;
+                mortonData.CurPaper = mPaperData;
                 appProxy.ExamCalculusBoard = appProxy.GetExamCalculusBoad();
                 Facade.ShowWindowAsync("PopupLoadingCommon.Exam", null, false);
                 // Always reset here, even when the course is the same; CostSecIncludePast is left
@@ -101,7 +102,7 @@ namespace Scripts.Hotfix
                 }
                 else
                 {
-                    getDraftSuccess = await appProxy.GetQuestionDraft(mPaperData, isContinueAnswer);
+                    getDraftSuccess = await appProxy.GetExamPapperDraft(mPaperData, isContinueAnswer);
                 }
 
                 // Sent before the success check so the loading window always closes, even when the
@@ -132,7 +133,7 @@ namespace Scripts.Hotfix
         /// </summary>
         private async FSTask GetHistoryAnswerDraft()
         {
-            await appProxy.GetExamHistoryAnswer(new List<int> { mPaperData.unitInfo.unitId }, mPaperData.unitInfo.subjectId);
+            await appProxy.QueryAllExamHistory(new List<int> { mPaperData.unitInfo.unitId }, mPaperData.unitInfo.subjectId);
             if (appProxy.historyAnswerDic.ContainsKey(mPaperData.unitInfo.unitId))
             {
                 // Takes list[0], so the record list must be non-empty whenever the unit key is

@@ -308,7 +308,7 @@ namespace Scripts.Hotfix
 			// happens only if that paper has really been submitted.
 			if (mAppProxy.NeedShowNewCommentTag() && fromViewName == "HomepageView.Universal")
 			{
-				bool success = await mAppProxy.GetPaperList(mAppProxy.ExamNewCommentData.subjectId, mAppProxy.ExamNewCommentData.examPaperType);	
+				bool success = await mAppProxy.GetExamPaperListInfo(mAppProxy.ExamNewCommentData.subjectId, mAppProxy.ExamNewCommentData.examPaperType);	
 				if(success){
 					foreach (ExamPaperData paperData in mAppProxy.examPaperDataList)
 					{
@@ -531,7 +531,7 @@ namespace Scripts.Hotfix
 				// 试卷标签数据
 				mTagList = new List<string> { ALL_TAG };
 				await mAppProxy.GetExamNewCommentData();
-				bool success = await mAppProxy.GetPaperList(currentSubjectId, mCurrentPaperType);
+				bool success = await mAppProxy.GetExamPaperListInfo(currentSubjectId, mCurrentPaperType);
 				if(success)
 				{
 					List<int> unitIds = new List<int>();
@@ -550,7 +550,7 @@ namespace Scripts.Hotfix
 					{
 						// History is fetched before rendering because OnRenderPaperItem uses
 						// historyAnswerDic to decide whether to show the analysis tool.
-						await mAppProxy.GetExamHistoryAnswer(unitIds, currentSubjectId);
+						await mAppProxy.QueryAllExamHistory(unitIds, currentSubjectId);
 					}
 
 					RenderTagRaido();

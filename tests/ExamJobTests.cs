@@ -1,0 +1,79 @@
+using System.IO;
+using Xunit;
+
+namespace Hotfix.Tests
+{
+    /// <summary>
+    /// Exam papers from the start: the paper list of the home page's exam entry, a paper whose
+    /// course is on the device, answered and handed in with the score of its answers shown; and a
+    /// quit in the middle of a paper, which asks first.
+    /// </summary>
+    public class ExamJobTests
+    {
+        /// <summary>Starts, signs in and opens the paper "Motion quiz" (its course, as the CDN serves it, already on the device).</summary>
+        private static void OpenPaper(AppRun app)
+        {
+            string course = Path.Combine(app.RunData, "persistent", "course", "7101");
+            Directory.CreateDirectory(course);
+            File.Copy(Path.Combine(app.Data, "course", "7101", "morton.json"), Path.Combine(course, "morton.json"));
+            app.Start();
+            app.SignIn();
+            app.Do("click HomepageView.Universal/root/contentList/n0/special/icon");
+            app.WaitFor("title [GTextField] \"Motion quiz\"");
+            app.Do("click PaperList.Exam/center_content/item_list/#0/btn_start");
+            app.WaitFor("PopupContinueExam.Exam [");
+            app.Do("click PopupContinueExam.Exam/PopupContinueExam/btn_start");
+            app.WaitFor("txtStem [GTextField] \"Which block moves the sprite 10 steps?\"");
+        }
+
+        [Fact]
+        public void APaperIsAnsweredHandedInAndItsScoreShown()
+        {
+            using (var app = new AppRun("exams"))
+            {
+                OpenPaper(app);
+                app.Do("click ExamPaper.Exam/question_panel/content/ExamQuestionTemplete/#4");
+                app.Do("click ExamPaper.Exam/question_panel/btn_down");
+                app.WaitFor("txtStem [GTextField] \"Which block repeats forever?\"");
+                // The wrong option: the paper ends half right.
+                app.Do("click ExamPaper.Exam/question_panel/content/ExamQuestionTemplete/#3");
+                app.WaitFor("btn_submit_ahead [GButton] \"提前交卷 [size=19]2/2[/size]\"");
+
+                app.Do("click ExamPaper.Exam/btn_submit");
+                app.WaitFor("prompt [GTextField] \"确认交卷吗？\"");
+                app.Do("click MsgBox.Common/MsgBox/okButton");
+                string result = app.WaitFor("CorrectValue [GTextField] \"50[size=40]%[/size]\"");
+                Assert.Contains("QuestionCount [GTextField] \"答题数量：2/2\"", result);
+
+                Assert.Contains("{\"userId\":10001,\"unitId\":9101}", app.WaitForRequest("/game/v1/homework/confirm"));
+                // The board's end event carries the answers of the paper.
+                string answers = app.WaitForRequest("\\\"questionList\\\":[{\\\"id\\\":5101");
+                Assert.Contains("\\\"businessType\\\":\\\"EXAM_PAPER\\\"", answers);
+                Assert.Contains("\\\"id\\\":5102,\\\"isRight\\\":0", answers);
+            }
+        }
+
+        [Fact]
+        public void AQuitInTheMiddleOfAPaperAsksFirst()
+        {
+            using (var app = new AppRun("exams"))
+            {
+                OpenPaper(app);
+                app.Do("click ExamPaper.Exam/question_panel/content/ExamQuestionTemplete/#4");
+
+                app.Do("click ExamPaper.Exam/close");
+                app.WaitFor("prompt [GTextField] \"离开后会保存当前答题进度\"");
+                app.Do("click MsgBox.Common/MsgBox/cancelButton");
+                string stayed = app.Tree();
+                Assert.Contains("ExamPaper.Exam [", stayed);
+
+                app.Do("click ExamPaper.Exam/close");
+                app.WaitFor("prompt [GTextField] \"离开后会保存当前答题进度\"");
+                app.Do("click MsgBox.Common/MsgBox/okButton");
+                string list = app.WaitFor("PaperList.Exam [");
+                Assert.DoesNotContain("ExamPaper.Exam [", list);
+                Assert.DoesNotContain(app.Requests, r => r.Contains("/game/v1/homework/confirm"));
+            }
+        }
+    }
+}
