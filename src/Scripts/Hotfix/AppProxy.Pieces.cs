@@ -22,11 +22,12 @@ namespace Scripts.Hotfix
         /// <summary>
         /// The device and session data that request headers and tracked events carry are read once,
         /// as the proxy is registered, and so is the login that DoAccessLogin kept (Entry's start
-        /// renews that token).
+        /// renews that token). The course data starts empty, as a sign-out leaves it.
         /// </summary>
         public override void OnRegister()
         {
             InitCommonTrackData();
+            ClearCourseData();
             string savedToken = PlayerPrefs.GetString(TokenKey, "");
             long savedUserId;
             if (!string.IsNullOrEmpty(savedToken) && long.TryParse(PlayerPrefs.GetString("USERID", ""), out savedUserId))

@@ -2,12 +2,13 @@ namespace VeryFS.Framework.Runtime
 {
     /// <summary>
     /// The app's asset bundles: the checklist of every bundle the app has (<see cref="Manifest"/>;
-    /// null while the app runs without bundles) and checklists read from the bundles folder.
+    /// empty until downloaded checklists are merged into it) and checklists read from the bundles
+    /// folder.
     /// </summary>
     public static class ABLoader
     {
-        /// <summary>The checklist of the app's bundles (null: the app runs without bundles).</summary>
-        public static ResourceManifest Manifest { get; set; }
+        /// <summary>The checklist of the app's bundles (empty until downloaded checklists are merged into it).</summary>
+        public static ResourceManifest Manifest { get; set; } = new ResourceManifest();
 
         /// <summary>
         /// Reads the checklist <paramref name="relativePath"/> under the bundles folder (the

@@ -9,9 +9,9 @@ namespace VeryFS.Framework.Runtime
 {
     /// <summary>
     /// Loads one asset by path: a web address, a file URL or a resource path (found by
-    /// <see cref="ResourceModule"/>). The bytes are kept; text files (.txt, .json, .bytes, …)
-    /// also give a <see cref="TextAsset"/>, images a <see cref="Texture2D"/> and prefabs an empty
-    /// <see cref="GameObject"/> of their name.
+    /// <see cref="ResourceModule"/>, or in the bundles folder where downloaded packages lie). The
+    /// bytes are kept; text files (.txt, .json, .bytes, …) also give a <see cref="TextAsset"/>,
+    /// images a <see cref="Texture2D"/> and prefabs an empty <see cref="GameObject"/> of their name.
     /// </summary>
     public class AssetLoader
     {
@@ -166,6 +166,11 @@ namespace VeryFS.Framework.Runtime
             if (file == null)
             {
                 ResourceModule.GetResourceFullPath(path, false, out file);
+            }
+            if (file == null)
+            {
+                // A downloaded package's files lie in the bundles folder under their asset paths.
+                ResourceModule.GetResourceFullPath(ResourceModule.BundlesPathRelative + path, false, out file);
             }
             return file != null && File.Exists(file) ? File.ReadAllBytes(file) : null;
         }
