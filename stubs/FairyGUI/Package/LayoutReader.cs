@@ -22,7 +22,8 @@
 //   button: title, icon, mode (Common|Check|Radio), selected, controller + page (the page it selects)
 //   label: title, icon; loader/loader3d: url, fill, autoSize; graph: shape (rect|ellipse), color
 //   list: defaultItem ("ui://Pkg/Item"), layout, lineGap, columnGap, selectionMode, items (a count, or CHILDs)
-//   combobox: items, values; progressbar/slider: min, max, value
+//   combobox: items, values, dropdown ("ui://Pkg/Popup": the component its list drops down in);
+//   progressbar/slider: min, max, value
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -484,6 +485,11 @@ namespace FairyGUI
                 if (j["values"] is JArray values)
                 {
                     combo.values = values.ToObject<string[]>();
+                }
+
+                if (j["dropdown"] != null && UIPackage.CreateObjectFromURL(Str(j, "dropdown")) is GComponent dropdown)
+                {
+                    combo.dropdown = dropdown;
                 }
             }
             else if (obj is GProgressBar bar)

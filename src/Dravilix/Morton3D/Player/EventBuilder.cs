@@ -109,9 +109,10 @@ namespace Dravilix.Morton3D.Player
         }
 
         /// <summary>
-        /// Several event types share one wire name. Quit, AutoSave, SnapShot, End, QuestionEnd and
-        /// Homework all map to "end", and RunCodeError, UpdateDraft and None map to "unknown". The
-        /// receiving side can only tell the "end" kinds apart by eventData.state.
+        /// Several event types share one wire name. Quit, AutoSave, SnapShot, End, QuestionEnd,
+        /// Homework and the ends of a snapshot, a forced leave, a chapter (finished or paused) and an
+        /// exam (ended or left) all map to "end", and RunCodeError, UpdateDraft and None map to
+        /// "unknown". The receiving side can only tell the "end" kinds apart by eventData.state.
         /// </summary>
         public static string EventType2String(EventType eventType)
         {
@@ -125,6 +126,11 @@ namespace Dravilix.Morton3D.Player
                 return "end";
             }
             if (eventType == EventType.Homework)
+            {
+                return "end";
+            }
+            if (eventType == EventType.TemporaryEnd || eventType == EventType.ForceEnd || eventType == EventType.ChapterEnd ||
+                eventType == EventType.ChapterPause || eventType == EventType.EndExam || eventType == EventType.Exit)
             {
                 return "end";
             }
