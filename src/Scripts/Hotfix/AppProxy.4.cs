@@ -252,10 +252,12 @@ namespace Scripts.Hotfix
 
         public async FSTask GetLatestExamPaper()
         {
-            // The results are discarded. Only the requests are made, for subject 1 homework and
-            // then rigorous exams, in that order.
+            // The paper lists' results are discarded: only the requests are made, for subject 1
+            // homework and then rigorous exams, in that order. ExamLatestPaper comes from the
+            // latest papers' request.
             await this.GetPaperList(1, "HOMEWORK");
             await this.GetPaperList(1, "RIGOROUS_EXAM");
+            await this.GetRecentlyFinishedHomeworkInfo();
         }
 
 
