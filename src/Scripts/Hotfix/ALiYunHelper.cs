@@ -1,31 +1,31 @@
 using System;
-using System.IO;
+using System.Text;
+using UnityEngine.Networking;
+using VeryFS.Framework.Runtime;
 
 namespace Scripts.Hotfix
 {
     /// <summary>
-    /// Uploads to the storage service. The service is not here: a "public" upload is kept under
-    /// the app's persistent data folder, by its object name, and the callback gets that path.
+    /// Uploads to the storage service: a "public" upload is PUT to the upload host under its
+    /// object name, with the server callback that the service calls once it has the object.
     /// </summary>
     public class ALiYunHelper
     {
-        /// <summary>Stores <paramref name="bytes"/> as <paramref name="objectName"/>; <paramref name="onDone"/> gets the stored path, or the error.</summary>
-        public void UploadPublicByteData(byte[] bytes, string objectName, string callbackUrl, Action<string> onDone)
+        /// <summary>Stores <paramref name="bytes"/> as <paramref name="objectName"/>; <paramref name="onDone"/> gets its address, or the error.</summary>
+        public async void UploadPublicByteData(byte[] bytes, string objectName, string callbackUrl, Action<string> onDone)
         {
-            string result;
-            try
+            string url = OssHelper.OSS_URL + "/" + (objectName ?? string.Empty).TrimStart('/');
+            using (var request = new UnityWebRequest(url) { method = "PUT" })
             {
-                string name = string.IsNullOrEmpty(objectName) ? Guid.NewGuid().ToString("N") : objectName.TrimStart('/');
-                string path = Path.Combine(UnityEngine.Application.persistentDataPath, "uploads", name);
-                Directory.CreateDirectory(Path.GetDirectoryName(path));
-                File.WriteAllBytes(path, bytes ?? new byte[0]);
-                result = path;
+                request.uploadHandler = new UploadHandlerRaw(bytes ?? new byte[0]);
+                request.downloadHandler = new DownloadHandlerBuffer();
+                if (!string.IsNullOrEmpty(callbackUrl))
+                {
+                    request.SetRequestHeader("x-oss-callback", Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"callbackUrl\":\"" + callbackUrl + "\"}")));
+                }
+                await request.SendWebRequest();
+                onDone?.Invoke(request.isHttpError || request.isNetworkError ? "upload failed: " + request.error : url);
             }
-            catch (Exception e)
-            {
-                result = "upload failed: " + e.Message;
-            }
-            onDone?.Invoke(result);
         }
     }
 }

@@ -168,12 +168,15 @@ namespace Scripts.Hotfix
         }
 
         /// <summary>
-        /// Reports the share of learners this run beats. The rank view of this layer is not in
-        /// the code here, so the rate is only logged.
+        /// Shows the share of learners this run beats (<paramref name="rate"/>, e.g. "0.5") as a
+        /// hint; a rate that is not a number shows nothing.
         /// </summary>
         private void ShowNetRank(string rate)
         {
-            Debug.Log("[CppHardware] net rank rate " + rate);
+            if (float.TryParse(rate, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float value))
+            {
+                Facade.ShowHint($"超过了{value * 100:0}%的同学");
+            }
         }
     }
 }

@@ -48,8 +48,20 @@ namespace Scripts.Hotfix
         /// <summary>The code question proxy, when one is registered.</summary>
         protected CodeQuestionProxy CodeQuestionProxy => Facade.RetrieveProxy<CodeQuestionProxy>();
 
-        /// <summary>The view root: the popup stack over this view.</summary>
-        protected IdeViewRoot ViewRoot { get; } = new IdeViewRoot();
+        private readonly IdeViewRoot _viewRoot = new IdeViewRoot();
+
+        /// <summary>The view root: the popup stack over this view, named after this view's window.</summary>
+        protected IdeViewRoot ViewRoot
+        {
+            get
+            {
+                if (Window != null)
+                {
+                    _viewRoot.PrefabName = Window.name;
+                }
+                return _viewRoot;
+            }
+        }
 
         /// <summary>The IDE's shared services.</summary>
         protected IdeWorld World => IdeWorld.Instance;
@@ -235,9 +247,35 @@ namespace Scripts.Hotfix
             Facade.SendNotification("EVT_HIDE_TOOLTIP");
         }
 
+        /// <summary>Set once the learner has confirmed leaving; the quit that re-enters then goes on.</summary>
+        private bool _closeConfirmed;
+
+        /// <summary>
+        /// Asks before leaving while the code runs (the IDE's changed view, as IsViewChanged
+        /// tells it): true when the question is shown; on confirm <paramref name="onConfirm"/>
+        /// re-enters the quit, which then goes on.
+        /// </summary>
         private bool CheckConfirmClose(Action onConfirm)
         {
-            return false;
+            if (_closeConfirmed || !_isRunning)
+            {
+                _closeConfirmed = false;
+                return false;
+            }
+            ConfirmClose(onConfirm);
+            return true;
+        }
+
+        private async void ConfirmClose(Action onConfirm)
+        {
+            _hasMsgBoxShown = true;
+            int ret = await UIModule.MsgBox("确认离开吗？", "离开后将保存现在的进度", MsgBoxType.OK_Cancel);
+            _hasMsgBoxShown = false;
+            if (ret == 1)
+            {
+                _closeConfirmed = true;
+                onConfirm?.Invoke();
+            }
         }
 
         private async FSTask SaveCacheFile(string filePath)
@@ -309,8 +347,7 @@ namespace Scripts.Hotfix
 
         private string LocalizeString(string table, string key)
         {
-            // No string table is loaded here: the key is the text.
-            return key;
+            return World.Get<StringTable>()[table, key];
         }
     }
 }

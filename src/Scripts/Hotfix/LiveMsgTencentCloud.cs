@@ -1,13 +1,15 @@
 using UnityEngine;
+using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix
 {
     /// <summary>
-    /// The live room's second message channel, meant to run over Tencent Cloud IM. No IM SDK (nor
-    /// a stand-in for it) is in this build, so the channel initialises, never connects and drops
-    /// what it is asked to send: IsConnected stays false and ConnectStatus ends DisConnected after
-    /// a Connect attempt.
+    /// The live room's second message channel, over Tencent Cloud IM. Connect asks the app's
+    /// server for the room's Tencent IM login token, as the first channel does for its own; the
+    /// IM service itself (its SDK) is not in this build and stands in as never reachable: with a
+    /// token the login fails (CONNECT_FAILED), without one the channel stays DisConnected.
+    /// IsConnected stays false, and what it is asked to send is dropped.
     /// </summary>
     public class LiveMsgTencentCloud : ILiveMsg
     {
@@ -46,18 +48,26 @@ namespace Scripts.Hotfix
         }
 
         /// <summary>
-        /// Records the room and group and reports no connection (there is no IM service here).
+        /// Records the room and group, fetches the room's Tencent IM token and logs in with it,
+        /// which fails here (there is no IM service).
         /// </summary>
-        public FSTask Connect(string roomid, string groupid)
+        public async FSTask Connect(string roomid, string groupid)
         {
-            if (Inited)
+            if (!Inited)
             {
-                RoomId = roomid;
-                GroupId = groupid;
-                ConnectStatus = ConnectionStatus.DisConnected;
-                HotLog.LogTrack(TAG, "no IM service; not connected");
+                return;
             }
-            return FSTask.CompletedTask;
+            RoomId = roomid;
+            GroupId = groupid;
+            ConnectStatus = ConnectionStatus.Connecting;
+            var proxy = VeryFacade.Instance.RetrieveProxy(AppProxy.NAME) as AppProxy;
+            string token = proxy == null ? null : await proxy.GetLiveRoomTencentToken(roomid, groupid);
+            if (!Inited)
+            {
+                return;
+            }
+            ConnectStatus = string.IsNullOrEmpty(token) ? ConnectionStatus.DisConnected : ConnectionStatus.CONNECT_FAILED;
+            HotLog.LogTrack(TAG, string.IsNullOrEmpty(token) ? "token is null or empty." : "no IM service; login failed");
         }
 
         public void JoinLiveMsgRoom(string roomId)

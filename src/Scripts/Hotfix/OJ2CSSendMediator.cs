@@ -1,10 +1,13 @@
+using LitJson;
+using VeryFS.Framework.App;
 using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix
 {
     /// <summary>
-    /// Sends a run's code and settings to the judge and gives back its answer JSON. The judge
-    /// service is not part of this app (no address for it is known), so no answer comes: empty.
+    /// Sends a run's code and settings to the judge service over the app's requests and gives
+    /// back its answer JSON (the code names no route of its own, so it sits beside the judge's
+    /// other routes); empty when no answer comes.
     /// </summary>
     public static class OJ2CSSendMediator
     {
@@ -12,10 +15,15 @@ namespace Scripts.Hotfix
         /// The judge's answer for the run described by <paramref name="parameters"/> (by position:
         /// source, table, question, course task, user, preset data, OS, ...); empty when there is none.
         /// </summary>
-        public static FSTask<string> SendCodeAndConfigData(object[] parameters, bool isLocalMode, string code, string preCode)
+        public static async FSTask<string> SendCodeAndConfigData(object[] parameters, bool isLocalMode, string code, string preCode)
         {
-            HotLog.Info("OJ2CSSendMediator: no judge service to send the run to");
-            return FSTask.FromResult(string.Empty);
+            var body = new JsonData();
+            body["parameters"] = JsonMapper.ToObject(JsonMapper.ToJson(parameters ?? new object[0]));
+            body["isLocalMode"] = isLocalMode;
+            body["code"] = code ?? string.Empty;
+            body["preCode"] = preCode ?? string.Empty;
+            string answer = await HttpRequest.Instance.SendRequest(WebAPI.Instance.strHost + "/online-judge-service/self/oj/v1/codeAndConfig", body, "POST", true);
+            return answer ?? string.Empty;
         }
     }
 }

@@ -1,37 +1,59 @@
-using System;
-using System.Collections.Generic;
-using VeryFS.Framework.Runtime;
+using Dravilix.Morton3D.Player;
+using LitJson;
+using Scripts.Hotfix.Proxies;
+using VeryFS.Framework.App;
+using VeryFS.Framework.Runtime.MVC;
+using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix
 {
     /// <summary>
-    /// The student's actions in a code IDE (runs, edits, submits) gathered for the report, and the
-    /// similarity check of the submitted code.
+    /// The student's work in a code IDE reported to the app's server, and the similarity check of
+    /// the submitted code, both for the current question of the study report (the code names no
+    /// route of its own, so they sit beside the code IDE's report).
     /// </summary>
     public static class PythonAction
     {
-        private static readonly List<string> Actions = new List<string>();
+        private const string Route = "/learning-business-gateway/v1/codeIde/";
 
-        /// <summary>Called with the gathered actions and the debug flag when they are reported.</summary>
-        public static event Action<IList<string>, bool> OnReport;
-
-        /// <summary>Called when a similarity check of the submitted code is asked for.</summary>
-        public static event Action OnCheckSimilarity;
-
-        /// <summary>Reports the gathered actions and starts a new list.</summary>
+        /// <summary>Reports the question's code and submits; a debug (look-back) run reports nothing.</summary>
         public static void Report(bool isDebugMode)
         {
-            var reported = new List<string>(Actions);
-            Actions.Clear();
-            HotLog.Info($"[PythonAction] report {reported.Count} actions, debug={isDebugMode}");
-            OnReport?.Invoke(reported, isDebugMode);
+            if (!isDebugMode)
+            {
+                _ = Send("action");
+            }
         }
 
-        /// <summary>Asks for the similarity check of the submitted code.</summary>
-        public static void CheckSimilarity()
+        /// <summary>
+        /// Asks for the similarity check of the submitted code; the answer's data goes out as
+        /// <see cref="NotificationConstants.CHECK_SIMILARITY_RESULT"/>.
+        /// </summary>
+        public static async void CheckSimilarity()
         {
-            HotLog.Info("[PythonAction] check similarity");
-            OnCheckSimilarity?.Invoke();
+            string answer = await Send("similarity");
+            JsonData json = string.IsNullOrEmpty(answer) ? null : JsonMapper.ToObject(answer);
+            if (json != null && json.IsObject && json.ContainsKey("data"))
+            {
+                VeryFacade.Instance.SendNotification(NotificationConstants.CHECK_SIMILARITY_RESULT, json["data"]);
+            }
+        }
+
+        private static FSTask<string> Send(string path)
+        {
+            var courseProxy = VeryFacade.Instance.RetrieveProxy("CourseProxy") as CourseProxy;
+            var appProxy = VeryFacade.Instance.RetrieveProxy(AppProxy.NAME) as AppProxy;
+            if (courseProxy?.LearningProxy == null || appProxy == null)
+            {
+                return FSTask.FromResult(string.Empty);
+            }
+            StudyReport report = courseProxy.LearningProxy.StudyReportInProcess;
+            var body = new JsonData();
+            body["userId"] = appProxy.UserId;
+            body["questionId"] = report.questionId;
+            body["submitCount"] = report.submitCount;
+            body["studentCode"] = report.studentCode;
+            return HttpRequest.Instance.SendRequest(WebAPI.Instance.strHost + Route + path, body, "POST", true);
         }
     }
 }

@@ -1,8 +1,12 @@
 using System.Collections.Generic;
+using VeryFS.Utilities;
 
 namespace Scripts.Hotfix
 {
-    /// <summary>The app's texts by table and key; a key with no text gives the key itself.</summary>
+    /// <summary>
+    /// The app's texts by table and key; a key with no text of its own here gives the app's
+    /// translated text of the key (I18NEx), which is the key itself when it has none.
+    /// </summary>
     public class StringTable
     {
         public const string DefaultTable = "StringCommon";
@@ -13,7 +17,7 @@ namespace Scripts.Hotfix
 
         public string this[string table, string key]
         {
-            get { return _texts.TryGetValue(table + "/" + key, out string text) ? text : key; }
+            get { return _texts.TryGetValue(table + "/" + key, out string text) ? text : key.Str(); }
         }
 
         public void Set(string table, string key, string text)

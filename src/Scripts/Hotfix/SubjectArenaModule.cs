@@ -1,5 +1,5 @@
-using System;
 using LitJson;
+using VeryFS.Framework.App;
 using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix
@@ -33,18 +33,29 @@ namespace Scripts.Hotfix
         public SubjectArenaResourceConfig Config { get; private set; }
 
         /// <summary>
-        /// Loads the arena's resource configuration. No source of it is known here, so the
-        /// configuration is empty: every value in it reads as its default (e.g. a course id of 0,
-        /// which callers take as "no server value").
+        /// Loads the arena's resource configuration from the app's server; its answer's "data"
+        /// object holds the arena's values (the code names no route, so it is the module's own
+        /// name under the API host). When it can't be had, the values loaded before stay (none
+        /// at first: every value reads as its default, e.g. a course id of 0, which callers take
+        /// as "no server value").
         /// </summary>
-        public FSTask<SubjectArenaResourceConfig> LoadSubjectArenaResourceConfig()
+        public async FSTask<SubjectArenaResourceConfig> LoadSubjectArenaResourceConfig()
         {
-            if (Config == null)
+            Config = Config ?? new SubjectArenaResourceConfig();
+            string answer = await HttpRequest.Instance.SendRequest(WebAPI.Instance.strHost + "/subject-arena/v1/resource/config", (JsonData)null, "GET", true);
+            try
             {
-                Config = new SubjectArenaResourceConfig();
+                JsonData json = string.IsNullOrEmpty(answer) ? null : JsonMapper.ToObject(answer);
+                if (json != null && json.IsObject && json.ContainsKey("data") && json["data"] != null && json["data"].IsObject)
+                {
+                    Config.IsArenaFinish = json["data"];
+                }
             }
-
-            return FSTask.FromResult(Config);
+            catch (JsonException e)
+            {
+                HotLog.Warn("[SubjectArena] resource config not read: " + e.Message);
+            }
+            return Config;
         }
     }
 

@@ -1,15 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using LitJson;
+using Scripts.Hotfix;
 using UnityEngine;
+using VeryFS.Framework.Runtime.MVC;
 
 namespace VeryFS.Utilities
 {
     /// <summary>
     /// The game log: the lines the engine console has written (kept from the first use of the
     /// app's log system on, the last <see cref="MaxLines"/> of them), for error reports; and the
-    /// uploader of info events (<see cref="infoUploader"/>), which with no log service here writes
-    /// each event to the console and so into the game log.
+    /// uploader of info events (<see cref="infoUploader"/>), which writes each event to the console
+    /// (and so into the game log) and hands it to the app's event tracking upload (WebAPI.TrackU3D)
+    /// once the app proxy is registered.
     /// </summary>
     public static class Logger
     {
@@ -20,8 +24,8 @@ namespace VeryFS.Utilities
         private static readonly Queue<string> Lines = new Queue<string>();
         private static bool _collecting;
 
-        /// <summary>Sends info events (here: to the console).</summary>
-        public static ILogger infoUploader { get; } = new ConsoleInfoUploader();
+        /// <summary>Sends info events (to the console and the app's event tracking).</summary>
+        public static ILogger infoUploader { get; } = new TrackInfoUploader();
 
         /// <summary>The game log collected so far, oldest line first.</summary>
         public static string GetGameLog()
@@ -69,11 +73,16 @@ namespace VeryFS.Utilities
             }
         }
 
-        private sealed class ConsoleInfoUploader : ILogger
+        private sealed class TrackInfoUploader : ILogger
         {
             public void Track(string eventName, string key, string value)
             {
                 Debug.Log("[Track] " + eventName + " " + key + "=" + value);
+                var appProxy = VeryFacade.Instance.RetrieveProxy(AppProxy.NAME) as AppProxy;
+                if (appProxy != null)
+                {
+                    WebAPI.Instance.TrackU3D(appProxy.BuildTrackU3DData(eventName, new JsonData { [key ?? string.Empty] = value }));
+                }
             }
         }
     }

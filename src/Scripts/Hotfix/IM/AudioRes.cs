@@ -7,7 +7,8 @@ namespace Scripts.Hotfix
     /// <summary>
     /// Read-aloud audio of a chat message: either a URL of the audio or its bytes, which are
     /// written to the cache folder. The chat view drives it: it sets IsLoading while fetching,
-    /// calls PrepareAudio, plays localUrl and asks IsPlaying through isPlayingDelegate.
+    /// calls PrepareAudio, waits for IsPrepared, plays localUrl with the clip and asks IsPlaying
+    /// through isPlayingDelegate.
     /// </summary>
     public class AudioRes
     {
@@ -25,6 +26,7 @@ namespace Scripts.Hotfix
         private bool _playing;
         private byte[] _data;
         private string _fileName;
+        private AudioClip _clip;
 
         public bool IsPlaying => _playing && (isPlayingDelegate == null || isPlayingDelegate(GetAudioClip()));
 
@@ -45,8 +47,11 @@ namespace Scripts.Hotfix
             IsPrepared = false;
         }
 
-        /// <summary>Makes the audio ready to play: caches the bytes, or plays from the URL.</summary>
-        public void PrepareAudio()
+        /// <summary>
+        /// Makes the audio ready to play: caches the bytes, or plays from the URL, and loads its
+        /// clip; IsPrepared is set once the load has ended (the clip is null when it failed).
+        /// </summary>
+        public async void PrepareAudio()
         {
             if (_data != null && _data.Length > 0 && !string.IsNullOrEmpty(_fileName))
             {
@@ -59,17 +64,16 @@ namespace Scripts.Hotfix
             {
                 localUrl = ossUrl;
             }
+            _clip = string.IsNullOrEmpty(localUrl) ? null
+                : await WebRequestUtil.GetAudioClip(File.Exists(localUrl) ? new Uri(Path.GetFullPath(localUrl)).AbsoluteUri : localUrl, AudioType.MPEG, false, null, false);
             IsPrepared = !string.IsNullOrEmpty(localUrl);
             onStateChanged?.Invoke();
         }
 
-        /// <summary>
-        /// The decoded clip; audio files are not decoded here, so the player plays localUrl and
-        /// this is null.
-        /// </summary>
+        /// <summary>The clip that <see cref="PrepareAudio"/> loaded (null before, or when it failed).</summary>
         public AudioClip GetAudioClip()
         {
-            return null;
+            return _clip;
         }
 
         public void Play()

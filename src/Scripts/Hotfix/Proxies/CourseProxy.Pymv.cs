@@ -5,6 +5,7 @@ using System.Text;
 using Dravilix.Morton3D.Player;
 using UnityEngine;
 using VeryFS.Framework.Runtime;
+using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix.Proxies
@@ -16,8 +17,23 @@ namespace Scripts.Hotfix.Proxies
     /// </summary>
     public partial class CourseProxy
     {
-        /// <summary>The reward whose project the IDE edits (null: not a homework edit).</summary>
-        public CourseRewardInfo CurRewardInfo { get; set; }
+        /// <summary>
+        /// The reward whose project the IDE edits: the work that My Works opened for editing (the
+        /// current question's template is marked editHomework); null when the IDE edits none. It
+        /// names no project urls, so the IDE opens its standard project, and the work's code comes
+        /// from the question's draft.
+        /// </summary>
+        public CourseRewardInfo CurRewardInfo
+        {
+            get
+            {
+                if (CurQuestion?.template == null || !CurQuestion.template.editHomework)
+                {
+                    return null;
+                }
+                return new CourseRewardInfo { rewardUnitId = appProxy.editHomeworkContext?.homeworkInfo?.unitId ?? 0 };
+            }
+        }
 
         /// <summary>The auto-tester of the current question, when one runs (else null).</summary>
         public AutoTester _autotester;
@@ -78,12 +94,20 @@ namespace Scripts.Hotfix.Proxies
         }
 
         /// <summary>
-        /// Whether the view's config differs from the one the question started with. The start
-        /// config is not kept anywhere here, so only <see cref="ViewChanged"/> can tell.
+        /// Whether the learner's code in the open Python IDE differs from the work the question
+        /// started with (its draft, fetched through the app's requests; no draft: empty code).
+        /// False when no Python IDE is open.
         /// </summary>
-        public FSTask<bool> CheckConfigChanged(string domainName, GameObject view)
+        public async FSTask<bool> CheckConfigChanged(string domainName, GameObject view)
         {
-            return FSTask.FromResult(ViewChanged);
+            var ide = (VeryFacade.Instance.RetrieveMediator("PopupPythonIDEMediator") as PopupPythonIDEMediator)?.ViewController as PythonMortonViewController;
+            if (ide == null)
+            {
+                return false;
+            }
+            var draftUrl = (CurQuestion?.template as Scratch2DMortonQuestionTemplate)?.DraftUrl;
+            var saved = string.IsNullOrEmpty(draftUrl) ? null : await WebRequestUtil.DownLoadFile(draftUrl);
+            return Encoding.UTF8.GetString(saved ?? new byte[0]) != await ide.GetEditorString();
         }
 
         /// <summary>The answer recorded for the open IDE.</summary>

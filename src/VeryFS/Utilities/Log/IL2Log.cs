@@ -2,16 +2,16 @@ using VeryFS.Utilities.Log;
 
 /// <summary>
 /// The hot-update code's short log calls, each with an optional tag that names the caller. The
-/// "online" calls are the lines that would also go to the remote log collection; here, with no
-/// such service, they are written like the others. Lives in the global namespace, as its callers
-/// name it (<c>global::IL2Log</c>).
+/// "online" calls are the lines meant for the remote log collection: like every line they go to
+/// the console and so into the game log (<see cref="VeryFS.Utilities.Logger.GetGameLog"/>), which
+/// the app's log upload sends to its server. Lives in the global namespace, as its callers name
+/// it (<c>global::IL2Log</c>).
 /// </summary>
 public static class IL2Log
 {
     private static Logger _logger;
 
-    /// <summary>Whether the C++ IDE's extra remote log lines are sent (off: there is no remote
-    /// log service).</summary>
+    /// <summary>Whether the C++ IDE writes its extra remote log lines (off unless switched on).</summary>
     public static bool EnableHCOnlineLog = false;
 
     private static Logger Logger
