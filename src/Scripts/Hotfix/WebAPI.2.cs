@@ -630,26 +630,16 @@ namespace Scripts.Hotfix
             await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json");
         }
 
-        /// <summary> 视频阅读 </summary>
-        public async FSTask PostVideoRead(int videoId, long userId)
-        {
-            JsonData jsonData = new JsonData();
-
-            jsonData["videoId"] = videoId;
-            jsonData["userId"] = userId;
-
-            byte[] upload = Encoding.UTF8.GetBytes(JsonMapper.ToJson(jsonData));
-            string url = strHost + "/teaching/video/start";
-            await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json");
-        }
         #endregion
 
         public async FSTask RequestServerTime(bool retry)
         {
             var ret = await HttpRequest.Instance.AsyncRequest(strHost + ApiUrls.CurrentTime, retry: retry);
             // The server timestamp is passed on as its string form; a reply without
-            // result.currentTimestamp throws here.
-            TimeSyncManager.SyncServerTime(JsonMapper.ToObject(ret.response)["result"]["currentTimestamp"].ToString());
+            // result.currentTimestamp throws here. The reply is kept for TimeUtil, which reads its data.
+            requestedData = JsonMapper.ToObject(ret.response);
+            errorCode = 0;
+            TimeSyncManager.SyncServerTime(requestedData["result"]["currentTimestamp"].ToString());
         }
 
         public async FSTask<Tuple<string, Texture2D>> GetQRCodeAsync()

@@ -32,7 +32,8 @@ namespace Scripts.Hotfix {
             JsonData json = new JsonData();
 
             await ApiRequestGet(url, json, extraHeader);
-
+            // The caller (AppProxy) reads the answer from requestedData.
+            requestedData = json;
 
 
             // A missing code field stays 0. The message is logged only when msg is present, is a
@@ -186,31 +187,6 @@ namespace Scripts.Hotfix {
             await ApiRequestGet(url, res);
 
             return res["result"]["Token"]["Id"].ToString();
-        }
-
-        /// <summary>
-        /// This overload sends the audio bytes inline in the body under AudioDatas. The other
-        /// overload sends an AudioUrl instead. Both use the same endpoint.
-        /// </summary>
-        public async FSTask<string> GetAliAudio2Txt(
-            byte[] audioDatas, string token, string format = "wav") {
-            string url_base = GlobalSetting.s_APIServerURL;
-            string url_Path = "/dubbing-api/v1/asr/audio2Txt";
-            string url = url_base + url_Path;
-            JsonData requestData = new JsonData();
-            requestData["Format"] = format;
-            requestData["Token"] = token;
-            requestData["AudioDatas"] = Convert.ToBase64String(audioDatas);
-            JsonData response = new JsonData();
-            await ApiRequestPost(url, response, requestData.ToJson());
-            // The result object is re-serialised to JSON text for the caller. null means the
-            // response had no result, which differs from an empty string.
-            if (response.ContainsKey("result")) {
-                return response["result"].ToJson();
-            } else {
-                return null;
-            }
-
         }
 
         public async FSTask<string> GetAliAudio2Txt(
@@ -721,20 +697,6 @@ namespace Scripts.Hotfix {
             }
         }
         
-        public async FSTask RequestBtcCourseData(long userId, int classId, int templateId, int courseLevel, int unitSequence) {
-            string uri = "/dubbing-api/v1/course/listCCM";
-            Dictionary<string, string> param = new Dictionary<string, string>();
-            param.Add("userId", userId.ToString());
-            param.Add("classId", classId.ToString());
-            param.Add("templateId", templateId.ToString());
-            param.Add("courseLevel", courseLevel.ToString());
-            param.Add("unitSequence", unitSequence.ToString());
-            string requestBase = GlobalSetting.s_APIServerURL + uri;
-            string requestUrl = DalvoniaAPI.Inst.HttpRequestWithParam(requestBase, param);
-            JsonData json = new JsonData();
-            await ApiRequestGet(requestUrl, json);
-        }
-
         public async FSTask RequestRelatedExtendLesson(long userId, int subjectId, int templateId, int courseLevel) {
             string uri = "/dubbing-api/v1/course/extendLesson";
             Dictionary<string, string> param = new Dictionary<string, string>();
