@@ -32,6 +32,17 @@ namespace Hotfix.Tests
         }
 
         [Fact]
+        public void JudgedRunErrorIsShownInTheStudentsWords()
+        {
+            // As the C++ IDEs hand the message on once its lines are the student's own
+            // (CppCodeViewController.CheckSystemError, CppNewCodeViewController.ReplaceErrorMessage).
+            Assert.Equal("第3行 'x' 没有被定义",
+                IL2CppUtility.ReplaceTranslateMessage("main.c:3:5: error: 'x' was not declared in this scope"));
+            Assert.Equal("main.c:3:5: warning: unused variable 'y'",
+                IL2CppUtility.ReplaceTranslateMessage("main.c:3:5: warning: unused variable 'y'"));
+        }
+
+        [Fact]
         public void CompileServiceReplyIsReadIntoTheResult()
         {
             var result = new OnlineCompileResult();

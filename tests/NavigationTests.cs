@@ -85,7 +85,7 @@ namespace Hotfix.Tests
     /// </summary>
     public class MessageBoxTests
     {
-        private static GComponent OpenBox()
+        internal static GComponent OpenBox()
         {
             for (int i = GRoot.inst.numChildren - 1; i >= 0; i--)
             {

@@ -1,10 +1,13 @@
+using SensorsAnalytics;
+
 namespace Scripts.Hotfix
 {
-    /// <summary>Logs a command-track event to the online log.</summary>
+    /// <summary>Tracks a command event (a sensors analytics event name) and logs it to the online log.</summary>
     public static class CmdTrackLogger
     {
         public static void Track(string eventName)
         {
+            SensorsDataAPI.Track(eventName);
             IL2Log.LogOnline("track " + eventName, "CmdTrackLogger");
         }
     }
