@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using FairyGUI;
 using PureMVC.Interfaces;
 using PureMVC.Patterns.Facade;
 using PureMVC.Patterns.Observer;
@@ -222,13 +223,18 @@ namespace VeryFS.Framework.Runtime.MVC
         }
 
         /// <summary>
-        /// The view for <paramref name="viewName"/> if it may be opened: a view opens only if a
-        /// mediator factory was registered under its name (VeryMediator.RegisterFactory). Logs
-        /// an error and gives null otherwise.
+        /// The view for <paramref name="viewName"/> if it may be opened: a view opens if a
+        /// mediator factory was registered under its name (VeryMediator.RegisterFactory) or its
+        /// package holds its component (a view without code, such as the modal wait). Logs an
+        /// error and gives null otherwise.
         /// </summary>
         private async FSTask<ViewComponent> RetrieveOpenableViewAsync(string viewName)
         {
-            if (!VeryMediator.HasFactory(viewName))
+            string resource;
+            string package;
+            UIModule.SplitViewName(viewName, out resource, out package);
+            UIPackage pkg = UIModule.PreloadPackage(package);
+            if (!VeryMediator.HasFactory(viewName) && (pkg == null || pkg.GetItemByName(resource) == null))
             {
                 Debug.LogError("[VeryFacade] no mediator is registered for view " + viewName);
                 return null;
