@@ -29,15 +29,17 @@ namespace Hotfix.Tests
         }
 
         [Fact]
-        public void ASignInAnswerWithAnErrorCodeShowsItsMessageAndStaysOnTheLoginScreen()
+        public void TheLoginScreensChecksAndAnErrorAnswerKeepItOpenAndPasswordSignInGoesOn()
         {
             using (var app = new AppRun("signin-refused"))
             {
                 app.Start();
                 app.WaitFor("PopupProtocol.Common [PopupWindow]");
                 app.Do("click PopupProtocol.Common/PopupProtocol/agreeButton");
-                app.Do("type Login.Universal/loginInput/inputPhone 13800001111");
                 app.Do("click Login.Universal/loginInput/checkAgree");
+                app.Do("click Login.Universal/loginInput/btnLoginWithCode");
+                app.Do("type Login.Universal/loginInput/inputPhone 13800001111");
+                app.Do("click Login.Universal/loginInput/btnLoginWithCode");
                 app.Do("type Login.Universal/loginInput/inputVeryfyCode 123456");
                 app.Do("click Login.Universal/loginInput/btnLoginWithCode");
 
@@ -45,6 +47,16 @@ namespace Hotfix.Tests
                 string tree = app.WaitFor("The code is wrong or has expired");
                 Assert.Contains("  Login.Universal [", tree);
                 Assert.DoesNotContain("HomepageView.Universal", tree);
+                Assert.Contains("[Hint] invalidphone", app.Output);
+                Assert.Contains("[Hint] InputVerifyCodeHint", app.Output);
+                Assert.Single(app.Requests, r => r.Contains("/login/v2/account/oauth/verifyCode "));
+
+                app.Do("click Login.Universal/loginInput/btnPasswordMode");
+                app.Do("type Login.Universal/loginInput/inputPassword secret12");
+                app.Do("click Login.Universal/loginInput/btnLoginWithPwd");
+                string home = app.WaitFor("  HomepageView.Universal [", 60);
+                Assert.Contains("userName [GTextField] \"Lin Xiaoyu\"", home);
+                Assert.Contains(app.Requests, r => r.StartsWith("POST api.eduapp.example /login/v1/account/login ") && r.Contains("\"pwd\":\"secret12\""));
             }
         }
     }
