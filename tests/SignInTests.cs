@@ -16,6 +16,8 @@ namespace Hotfix.Tests
 
                 Assert.Contains("userName [GTextField] \"Lin Xiaoyu\"", home);
                 Assert.Contains("userCoin [GTextField] \"120\"", home);
+                Assert.Contains("name [GTextField] \"Unit 3: Animate a Sprite\"", home);
+                Assert.Contains("level [GTextField] \"Scratch Basics L1\"", home);
                 Assert.Contains(app.Requests, r => r.StartsWith("POST api.eduapp.example /login/v3/account/oauth/verifyCode/send ") && r.Contains("\"phoneNumber\":\"13800001111\""));
                 Assert.Contains(app.Requests, r => r.StartsWith("POST api.eduapp.example /login/v2/account/oauth/verifyCode ") && r.Contains("\"verifyCode\":\"123456\""));
                 Assert.Contains(app.Requests, r => r.StartsWith("GET api.eduapp.example /einstein-logic/v1/users/10001"));
