@@ -21,8 +21,9 @@
 //   text: text, fontSize, color ("#rrggbb"), autoSize, singleLine, ubb; input: prompt, maxLength, password
 //   button: title, icon, mode (Common|Check|Radio), selected, controller + page (the page it selects)
 //   label: title, icon; loader/loader3d: url, fill, autoSize; graph: shape (rect|ellipse), color
-//   list: defaultItem ("ui://Pkg/Item"), layout, lineGap, columnGap, selectionMode, items (a count, or CHILDs)
-//   combobox: items, values, dropdown ("ui://Pkg/Popup": the component its list drops down in);
+//   list: defaultItem ("ui://Pkg/Item"), layout, lineGap, columnGap, selectionMode, items (a count, or CHILDs),
+//         footer ("ui://Pkg/Footer": the scroll pane's footer)
+//   combobox: items, values, dropdown ("ui://Pkg/Popup", or a CHILD: the component its list drops down in);
 //   progressbar/slider: min, max, value
 using System;
 using System.Collections.Generic;
@@ -487,9 +488,12 @@ namespace FairyGUI
                     combo.values = values.ToObject<string[]>();
                 }
 
-                if (j["dropdown"] != null && UIPackage.CreateObjectFromURL(Str(j, "dropdown")) is GComponent dropdown)
+                // The dropdown: a component URL, or the popup written inline (a CHILD holding its "list").
+                GObject dropdown = j["dropdown"] is JObject dj ? CreateChild(dj, pkg)
+                    : j["dropdown"] != null ? UIPackage.CreateObjectFromURL(Str(j, "dropdown")) : null;
+                if (dropdown is GComponent popup)
                 {
-                    combo.dropdown = dropdown;
+                    combo.dropdown = popup;
                 }
             }
             else if (obj is GProgressBar bar)
@@ -511,6 +515,10 @@ namespace FairyGUI
                 list.lineGap = (int)Num(j, "lineGap", list.lineGap);
                 list.columnGap = (int)Num(j, "columnGap", list.columnGap);
                 list.selectionMode = ParseEnum(Str(j, "selectionMode"), list.selectionMode);
+                if (Str(j, "footer") != null)
+                {
+                    list.scrollPane.footer = UIPackage.CreateObjectFromURL(Str(j, "footer")).asCom;
+                }
                 if (j["items"] is JArray items)
                 {
                     foreach (JObject ij in items)
