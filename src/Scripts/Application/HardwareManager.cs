@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using BoardLink;
 using LitJson;
 using ScratchIDE.Proxy;
 using UnityEngine;
@@ -11,9 +12,9 @@ namespace Scripts.Application
     /// <summary>
     /// Keeps the registry of control boards and the state of the one board the app talks to:
     /// searching and connecting, real-time mode, downloads, battery level and the timings that
-    /// the screens report. Boards are reached over a serial port, Bluetooth or the desktop helper;
-    /// none of those links exists on this host, so every search ends with no board found and every
-    /// board operation answers that it could not be done.
+    /// the screens report. Boards are reached over a serial port, Bluetooth or the desktop helper,
+    /// here the link of <see cref="BoardPort"/>: a search finds the registered board that is
+    /// plugged in, or none, and every board operation goes over the open port.
     /// </summary>
     public class HardwareManager
     {
@@ -49,6 +50,7 @@ namespace Scripts.Application
 
         private readonly Dictionary<string, ControlBoardInfo> _hubBoards = new Dictionary<string, ControlBoardInfo>();
         private IHardwareConnect _link;
+        private BoardPort _port;
         private float _connectStartTime = -1f;
         private float _connectEndTime = -1f;
         private float _downloadStartTime = -1f;
@@ -216,8 +218,9 @@ namespace Scripts.Application
 
         /// <summary>
         /// Searches for one of the given boards (BoardName → lowest version; null for any board)
-        /// and connects to it. With no port or adapter on this host the search finds nothing: the
-        /// status goes back to None with NOT_FOUND_ANY as the step and ErrorNoLink as the code.
+        /// and connects to it. A registered board of another kind is found but not kept: the step
+        /// is NotMatch. When no board is found the status goes back to None with NOT_FOUND_ANY as
+        /// the step and ErrorNoLink as the code.
         /// </summary>
         public async FSTask Connect(Dictionary<string, string> boards, bool showMiddleBattery, List<string> extensions = null,
             bool isAutoConnect = false, bool autoConnect = false, bool noTestOk = false, bool retry = false)
@@ -253,7 +256,12 @@ namespace Scripts.Application
                 }
             }
 
-            // No serial port, Bluetooth adapter or helper exists here, so nothing can be found.
+            _port = BoardPort.Search(ControlBoardBuilder.Keys);
+            if (_port != null)
+            {
+                Open(ControlBoardBuilder[_port.Name], wanted, version);
+                return;
+            }
             _connectEndTime = Time.realtimeSinceStartup;
             ConnectType = string.Empty;
             HardwareStatus = HardwareStatusEnum.None;
@@ -261,6 +269,30 @@ namespace Scripts.Application
             LastErrorCode = ErrorNoLink;
             StopConnect = false;
             HardwareErrorHandler?.Invoke("connect", LastErrorCode, "no port or adapter to a board", wanted ?? string.Empty, version ?? string.Empty);
+        }
+
+        /// <summary>Opens the found board; one that is not the wanted kind is closed again.</summary>
+        private void Open(ControlBoardInfo info, string wanted, string version)
+        {
+            _connectEndTime = Time.realtimeSinceStartup;
+            LastFoundBoard = info.BoardName;
+            _link = new PortLink(_port);
+            ControlBoard = info.Builder(_link);
+            if (!string.IsNullOrEmpty(wanted) && GetBoardName(wanted) != info.BoardName)
+            {
+                Close();
+                CurrentBlockStep = BlockStep.NotMatch;
+                HardwareErrorHandler?.Invoke("connect", LastErrorCode, "board does not match", wanted, version ?? string.Empty);
+                return;
+            }
+            ConnectType = DefaultConnectType;
+            Electricity = _port.Battery;
+            CurrentBoardBinVersion = _port.Version;
+            BoardTestOk = info.TestOkName;
+            LastConnectBoardShowName = info.ShowName;
+            _runMode = _port.RunMode;
+            HardwareStatus = HardwareStatusEnum.Connected;
+            CurrentBlockStep = BlockStep.None;
         }
 
         /// <summary>Connects again with the arguments of the last Connect call.</summary>
@@ -304,6 +336,7 @@ namespace Scripts.Application
             ControlBoard?.Close();
             _link?.Close();
             _link = null;
+            _port = null;
             ControlBoard = null;
             HasHub = false;
             Electricity = 0;
@@ -418,6 +451,7 @@ namespace Scripts.Application
                 return false;
             }
             ControlBoard.InputsCallback = onInputs;
+            _port.Send("real time", "on");
             _inRealTime = true;
             _runMode = ControlBoard.BoardInfo.RealtimeMode;
             return true;
@@ -447,12 +481,16 @@ namespace Scripts.Application
             if (ControlBoard == null || !_inRealTime)
             {
                 onResult?.Invoke("error");
+                return;
             }
+            _port.Send("command", command);
+            onResult?.Invoke(string.Empty);
         }
 
         public void WriteHardwareRegister(byte offset, byte[] data)
         {
             ControlBoard?.WriteRegister(offset, data);
+            _port?.Send("register " + offset, BitConverter.ToString(data));
         }
 
         /// <summary>The board's run mode (1 real time, 2 running downloaded code), 0 with no board.</summary>
@@ -461,17 +499,19 @@ namespace Scripts.Application
             return ControlBoard == null ? 0 : _runMode;
         }
 
+        /// <summary>Reads the board's run mode again.</summary>
         public async FSTask RefreshRunMode(int mode)
         {
             if (ControlBoard != null)
             {
-                _runMode = mode;
+                _runMode = _port.RunMode;
             }
         }
 
-        /// <summary>Restarts the board's controller; false with no board.</summary>
+        /// <summary>Restarts the board's controller into run mode <paramref name="address"/>; false with no board.</summary>
         public async FSTask<bool> ResetMcu(byte address, int mode)
         {
+            _port?.Reset(address);
             return ControlBoard != null;
         }
 
@@ -480,6 +520,7 @@ namespace Scripts.Application
         {
             if (HardwareStatus == HardwareStatusEnum.Running)
             {
+                _port.Send("interrupt", "main.py");
                 HardwareStatus = HardwareStatusEnum.Connected;
             }
         }
@@ -490,8 +531,8 @@ namespace Scripts.Application
             _receiveHandler = onReceive;
             if (ControlBoard != null && ControlBoard.Connected)
             {
+                _port.Send("run", "main.py");
                 HardwareStatus = HardwareStatusEnum.Running;
-                _runMode = 2;
             }
         }
 
@@ -503,7 +544,12 @@ namespace Scripts.Application
         /// <summary>Asks the board for the status of the given registers; false with no board.</summary>
         public async FSTask<bool> RequestAllStatus(byte[] addresses, byte count)
         {
-            return ControlBoard != null && ControlBoard.Connected;
+            if (ControlBoard == null || !ControlBoard.Connected)
+            {
+                return false;
+            }
+            _runMode = _port.RunMode;
+            return true;
         }
 
         // ---- downloads ----
@@ -511,19 +557,37 @@ namespace Scripts.Application
         /// <summary>Copies Python files onto the board; false when no board is connected.</summary>
         public async FSTask<bool> DownloadFile(List<IMicroPythonFileInfo> files, int mode)
         {
-            return FinishDownload(BeginDownload() && files != null);
+            bool ok = BeginDownload() && files != null;
+            for (int i = 0; ok && i < files.Count; i++)
+            {
+                var file = (HardwarePythonFileInfo)files[i];
+                _port.Download(file.FileName, Convert.FromBase64String(file.Base64Content));
+            }
+            return FinishDownload(ok);
         }
 
         /// <summary>Sends binary files to the board, reporting progress 0..100.</summary>
         public async FSTask<bool> DownloadBinFiles(List<HardwareBinFileInfo> files, Action<int> onProgress, Func<bool> isStopped)
         {
-            return FinishDownload(BeginDownload() && files != null && !(isStopped?.Invoke() ?? false));
+            bool ok = BeginDownload() && files != null && !(isStopped?.Invoke() ?? false);
+            for (int i = 0; ok && i < files.Count; i++)
+            {
+                _port.Download(files[i].FileName, files[i].FileData);
+                onProgress?.Invoke((i + 1) * 100 / files.Count);
+            }
+            return FinishDownload(ok);
         }
 
         /// <summary>Sends one buffer to the board, reporting progress 0..100.</summary>
         public async FSTask<bool> DownloadByteBuffer(byte[] bytes, Action<int> onProgress, Func<bool> isStopped)
         {
-            return FinishDownload(BeginDownload() && bytes != null && !(isStopped?.Invoke() ?? false));
+            bool ok = BeginDownload() && bytes != null && !(isStopped?.Invoke() ?? false);
+            if (ok)
+            {
+                _port.Download("buffer", bytes);
+                onProgress?.Invoke(100);
+            }
+            return FinishDownload(ok);
         }
 
         private bool BeginDownload()
@@ -585,12 +649,12 @@ namespace Scripts.Application
 
         public async FSTask<bool> GetMtu()
         {
-            return false;
+            return ControlBoard != null;
         }
 
         public async FSTask<bool> SetMtu()
         {
-            return false;
+            return ControlBoard != null;
         }
 
         /// <summary>Closes everything when the app shuts down.</summary>
@@ -600,6 +664,26 @@ namespace Scripts.Application
             HardwareErrorHandler = null;
             HardwareInfoUpdatedHandler = null;
             onCppRuntimeErrorEvent = null;
+        }
+
+        /// <summary>The open port to a board, as the board handlers see their link.</summary>
+        private sealed class PortLink : IHardwareConnect
+        {
+            private readonly BoardPort _port;
+
+            public PortLink(BoardPort port)
+            {
+                _port = port;
+            }
+
+            public bool Opened => _port.IsOpen;
+            public bool FakeDisconnect { get; set; }
+            public int ProtocolVersion { get; set; }
+
+            public void Close()
+            {
+                _port.Close();
+            }
         }
     }
 }
