@@ -575,13 +575,15 @@ namespace Scripts.Hotfix
 
         /// <summary>
         /// GETs <paramref name="url"/> and copies the JSON answer into <paramref name="result"/>
-        /// (it stays as it is when no JSON came). An answer whose "code" is not 0 is logged, unless
+        /// (it stays as it is when no JSON came), and into errorCode and requestedData as every
+        /// request does. An answer whose "code" is not 0 is logged, unless
         /// <paramref name="ignoreDomainError"/> leaves it to the caller.
         /// </summary>
         private async FSTask ApiRequestGet(string url, JsonData result, Dictionary<string, string> extraHeader = null, bool ignoreDomainError = false)
         {
             string response = await VeryFS.Framework.App.HttpRequest.Instance.SendRequestWithHeaders(url, null, "GET", false,
                 VeryFS.Framework.App.HttpRequest.DefaultContentType, false, -1, extraHeader);
+            CommonResultHandler(response, url);
             FillApiResult(url, response, result, ignoreDomainError);
         }
 
@@ -602,6 +604,7 @@ namespace Scripts.Hotfix
                 response = await VeryFS.Framework.App.HttpRequest.Instance.SendRequestWithHeaders(url, body, "POST", false,
                     VeryFS.Framework.App.HttpRequest.DefaultContentType, false, -1, extraHeader);
             }
+            CommonResultHandler(response, url);
             FillApiResult(url, response, result, ignoreDomainError);
         }
 
