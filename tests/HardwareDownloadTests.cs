@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -165,34 +164,6 @@ namespace Hotfix.Tests
             // Line 4 of the compiled file is line 3 of the pupil's code (one line is put before it).
             Assert.Equal("第3行 'return' 前缺少逗号 ',' 或者分号 ';'", popup.GetChild("SampleErrorCom").asCom.GetChild("Desc").text);
             Assert.False(HardwareManager.Instance.HasDownloadSuccess);
-        }
-
-        /// <summary>The main thread's context: what is posted runs at the next frame.</summary>
-        private sealed class FrameContext : SynchronizationContext
-        {
-            private readonly ConcurrentQueue<(SendOrPostCallback, object)> posted = new ConcurrentQueue<(SendOrPostCallback, object)>();
-
-            public override void Post(SendOrPostCallback d, object state)
-            {
-                posted.Enqueue((d, state));
-            }
-
-            public void Frame()
-            {
-                Pump();
-                EngineLoop.Tick(0.1f);
-                Pump();
-                Thread.Sleep(2);
-            }
-
-            private void Pump()
-            {
-                int count = posted.Count;
-                for (int i = 0; i < count && posted.TryDequeue(out var item); i++)
-                {
-                    item.Item1(item.Item2);
-                }
-            }
         }
     }
 }

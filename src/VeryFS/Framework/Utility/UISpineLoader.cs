@@ -22,6 +22,7 @@ namespace VeryFS.Framework.Utility
             GameObject = new GameObject(System.IO.Path.GetFileNameWithoutExtension(prefabPath ?? string.Empty));
             GameObject.transform.localScale = new Vector3(scale, scale, scale);
             SkeletonAnimation = GameObject.AddComponent<Spine.Unity.SkeletonAnimation>();
+            loader?.SetWrapTarget(GameObject, false, 0, 0);
         }
 
         /// <summary>The loader the animation is shown in.</summary>
