@@ -16,6 +16,8 @@ namespace Hotfix.Tests
 
                 Assert.Contains("userName [GTextField] \"Lin Xiaoyu\"", home);
                 Assert.Contains("userCoin [GTextField] \"120\"", home);
+                Assert.Contains("name [GTextField] \"Unit 3: Animate a Sprite\"", home);
+                Assert.Contains("level [GTextField] \"Scratch Basics L1\"", home);
                 Assert.Contains(app.Requests, r => r.StartsWith("POST api.eduapp.example /login/v3/account/oauth/verifyCode/send ") && r.Contains("\"phoneNumber\":\"13800001111\""));
                 Assert.Contains(app.Requests, r => r.StartsWith("POST api.eduapp.example /login/v2/account/oauth/verifyCode ") && r.Contains("\"verifyCode\":\"123456\""));
                 Assert.Contains(app.Requests, r => r.StartsWith("GET api.eduapp.example /einstein-logic/v1/users/10001"));
@@ -29,15 +31,17 @@ namespace Hotfix.Tests
         }
 
         [Fact]
-        public void ASignInAnswerWithAnErrorCodeShowsItsMessageAndStaysOnTheLoginScreen()
+        public void TheLoginScreensChecksAndAnErrorAnswerKeepItOpenAndPasswordSignInGoesOn()
         {
             using (var app = new AppRun("signin-refused"))
             {
                 app.Start();
                 app.WaitFor("PopupProtocol.Common [PopupWindow]");
                 app.Do("click PopupProtocol.Common/PopupProtocol/agreeButton");
-                app.Do("type Login.Universal/loginInput/inputPhone 13800001111");
                 app.Do("click Login.Universal/loginInput/checkAgree");
+                app.Do("click Login.Universal/loginInput/btnLoginWithCode");
+                app.Do("type Login.Universal/loginInput/inputPhone 13800001111");
+                app.Do("click Login.Universal/loginInput/btnLoginWithCode");
                 app.Do("type Login.Universal/loginInput/inputVeryfyCode 123456");
                 app.Do("click Login.Universal/loginInput/btnLoginWithCode");
 
@@ -45,6 +49,16 @@ namespace Hotfix.Tests
                 string tree = app.WaitFor("The code is wrong or has expired");
                 Assert.Contains("  Login.Universal [", tree);
                 Assert.DoesNotContain("HomepageView.Universal", tree);
+                Assert.Contains("[Hint] invalidphone", app.Output);
+                Assert.Contains("[Hint] InputVerifyCodeHint", app.Output);
+                Assert.Single(app.Requests, r => r.Contains("/login/v2/account/oauth/verifyCode "));
+
+                app.Do("click Login.Universal/loginInput/btnPasswordMode");
+                app.Do("type Login.Universal/loginInput/inputPassword secret12");
+                app.Do("click Login.Universal/loginInput/btnLoginWithPwd");
+                string home = app.WaitFor("  HomepageView.Universal [", 60);
+                Assert.Contains("userName [GTextField] \"Lin Xiaoyu\"", home);
+                Assert.Contains(app.Requests, r => r.StartsWith("POST api.eduapp.example /login/v1/account/login ") && r.Contains("\"pwd\":\"secret12\""));
             }
         }
     }
