@@ -59,6 +59,8 @@ namespace Hotfix.Tests
             }
             HardwareManager.Instance.RegisterControlBoard(DravilixOmniCore.BOARD_INFO);
             HardwareManager.Instance.Connect(new Dictionary<string, string> { { DravilixOmniCore.BOARD_INFO.BoardName, "" } }, false).AsTask().Wait();
+            // As the IDE's connect widget clears it when the IDE opens.
+            HardwareManager.Instance.HasDownloadSuccess = false;
         }
 
         public void Dispose()
