@@ -1,8 +1,9 @@
 // Stand-in for the Agora RTC SDK's Agora.Rtc.RtcEngine (the SDK and its servers are not here): the
-// engine keeps its local settings and answers at once; there is no network, no camera and no
-// microphone, so joining a channel reports a lost connection, device lists are empty and media
-// players and recorders report failure. Events are posted to the creating thread's
-// SynchronizationContext when it has one.
+// engine keeps its local settings and answers at once; there is no camera and no microphone, so
+// device lists are empty and media players and recorders report failure. Joining a channel joins
+// the room of the RTC service stand-in (stubs/RtcService): the join succeeds and the users the
+// service lists for it are reported joined, sending no media; with no service the connection is
+// reported lost. Events are posted to the creating thread's SynchronizationContext when it has one.
 using System;
 using System.Threading;
 
@@ -22,7 +23,7 @@ namespace Agora.Rtc
         /// <summary>The settings given to Initialize, or null.</summary>
         public RtcEngineContext Context { get; private set; }
 
-        /// <summary>The channel joined last (not connected), or null.</summary>
+        /// <summary>The channel joined last, or null.</summary>
         public RtcConnection Connection { get; private set; }
 
         /// <summary>The role set last.</summary>
@@ -180,7 +181,7 @@ namespace Agora.Rtc
             return Ready();
         }
 
-        /// <summary>Accepts the call, then reports the connection as lost: there is no RTC service.</summary>
+        /// <summary>Joins the service's room: success, then the others in it (the connection is lost when there is no service).</summary>
         public int JoinChannel(string token, string channelId, uint uid, ChannelMediaOptions options)
         {
             return JoinChannelEx(token, new RtcConnection(channelId, uid), options);
@@ -202,7 +203,23 @@ namespace Agora.Rtc
                 ClientRole = options.clientRoleType.GetValue();
             }
             Connection = connection;
-            Post(h => h.OnConnectionLost(connection));
+            if (!RtcService.RtcRoom.Reachable)
+            {
+                Post(h => h.OnConnectionLost(connection));
+                return 0;
+            }
+            Post(h => h.OnJoinChannelSuccess(connection, 0));
+            RtcService.RtcRoom.Members(connection.channelId, ids =>
+            {
+                foreach (string id in ids)
+                {
+                    uint uid;
+                    if (uint.TryParse(id, out uid) && uid != connection.localUid)
+                    {
+                        Post(h => h.OnUserJoined(connection, uid, 0));
+                    }
+                }
+            });
             return 0;
         }
 

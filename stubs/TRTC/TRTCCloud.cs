@@ -1,7 +1,8 @@
-// Stand-in for Tencent's TRTC cloud (the SDK and its servers are not here): keeps local settings,
-// lists no devices, and answers enterRoom with onError(ERR_ROOM_ENTER_FAIL) and onEnterRoom(-3301):
-// the room cannot be reached. Callbacks are posted to the main thread's SynchronizationContext when
-// there is one.
+// Stand-in for Tencent's TRTC cloud (the SDK and its servers are not here): keeps local settings and
+// lists no devices. enterRoom enters the room of the RTC service stand-in (stubs/RtcService):
+// onEnterRoom reports success and the users the service lists for it enter, sending no media; with
+// no service it answers onError(ERR_ROOM_ENTER_FAIL) and onEnterRoom(-3301). Callbacks are posted to
+// the main thread's SynchronizationContext when there is one.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -47,15 +48,32 @@ namespace trtc
         {
         }
 
-        /// <summary>The room cannot be reached: onError and onEnterRoom report the failure.</summary>
+        /// <summary>Enters the service's room: success, then the others in it (a failure when there is no service).</summary>
         public override void enterRoom(ref TRTCParams param, TRTCAppScene scene)
         {
             RoomParams = param;
             Role = param.role;
-            Post(c =>
+            if (!RtcService.RtcRoom.Reachable)
             {
-                c.onError(TXLiteAVError.ERR_ROOM_ENTER_FAIL, "not connected: no TRTC service in this build");
-                c.onEnterRoom((int)TXLiteAVError.ERR_ROOM_ENTER_FAIL);
+                Post(c =>
+                {
+                    c.onError(TXLiteAVError.ERR_ROOM_ENTER_FAIL, "not connected: no TRTC service in this build");
+                    c.onEnterRoom((int)TXLiteAVError.ERR_ROOM_ENTER_FAIL);
+                });
+                return;
+            }
+            string self = param.userId;
+            string room = string.IsNullOrEmpty(param.strRoomId) ? param.roomId.ToString() : param.strRoomId;
+            Post(c => c.onEnterRoom(1));
+            RtcService.RtcRoom.Members(room, ids =>
+            {
+                foreach (string id in ids)
+                {
+                    if (id != self)
+                    {
+                        Post(c => c.onRemoteUserEnterRoom(id));
+                    }
+                }
             });
         }
 

@@ -136,6 +136,104 @@ namespace Scripts.Hotfix
 
         int _session;
         const string NOTI_UPDATED = "EVENT_LIVE_CLASSES_UPDATED";
+        public async FSTask GetLiveClassInfo()
+        {
+            // The session is captured before any await, so a reply that arrives after _session has
+            // changed can be recognised as belonging to an older request.
+            var session = _session;
+            var webApi = WebAPI.Instance;
+            try
+            {
+                // Class ids are loaded lazily on first use. If they are still empty, the update
+                // notification is sent anyway so listeners can stop waiting, and no request is
+                // made.
+                if (ClassIds == null || ClassIds.Length == 0)
+                {
+                    await InitClassesData();
+                    if(ClassIds == null || ClassIds.Length == 0)
+                    {
+                        Debug.LogError("[AppProxy_Live]: ClassIds is null");
+                        Facade.SendNotification(NOTI_UPDATED);
+                        return;
+                    }
+                }
+                await webApi.GetLiveClassInfo(UserId, UserInfo.childNickname, UserInfo.childAvatar, ClassIds);
+                // A stale reply returns before the cached lists are cleared or the notification is
+                // sent, which keeps newer data in place.
+                if (session != _session)
+                    return;
+                if (webApi.errorCode == 0)
+                {
+                    // The caches are cleared before parsing. An exception partway through the
+                    // parse leaves them partly filled.
+                    _activeLiveClasses.Clear();
+                    _futureLiveCounts.Clear();
+                    _todayFutureCount = 0;
+                    var data = webApi.requestedData["data"];
+                    if (data != null)
+                    {
+                        // active lives
+                        if (data.ContainsKey("lives"))
+                        {
+                            var liveList = data["lives"];
+                            if (liveList != null && liveList.Count > 0)
+                            {
+                                for (int i = 0; i < liveList.Count; i++)
+                                {
+                                    var liveItem = liveList[i];
+                                    var info = liveItem["info"];
+                                    var liveClass = new LiveClassInfo(info);
+                                    _activeLiveClasses.Add(liveClass);
+                                    // Live course class info
+                                    if (liveItem.ContainsKey("courses"))
+                                    {
+                                        var courses = liveItem["courses"];
+                                        if (courses != null && courses.Count > 0)
+                                        {
+                                            // Only the first course of each live is kept.
+                                            var courseInfo = new LiveCourseInfo(courses[0]);
+                                            liveClass.courseInfo = courseInfo;
+                                        }
+                                    }
+                                }// end foreach
+                            }
+                        }
+                        // future counts
+                        if (data.ContainsKey("futures"))
+                        {
+                            var futures = data["futures"];
+                            if (futures != null && futures.Count > 0)
+                            {
+                                for (int i = 0; i < futures.Count; i++) {
+                                    int btype = (int)futures[i]["bType"];
+                                    int count = (int)futures[i]["count"];
+                                    // Dictionary.Add throws on a repeated bType. That exception
+                                    // reaches the catch below and is rethrown.
+                                    _futureLiveCounts.Add(btype, count);
+                                }
+                            }
+                        }
+                        // today future count
+                        if (data.ContainsKey("todayFuture"))
+                        {
+                            _todayFutureCount = (int)data["todayFuture"];
+                        }
+                    }// end of data
+                    Facade.SendNotification(NOTI_UPDATED);
+                }
+                else
+                {
+                    // A server error is turned into an exception, so it goes through the same
+                    // log-and-rethrow path as a parse failure.
+                    throw new Exception(string.Format("errorCode:{0}, errMsg：{1}",webApi.errorCode, webApi.errorMsg));
+                }
+            }
+            catch (Exception e)
+            {
+                Debug.LogErrorFormat("[AppProxy_Live]:GetLiveClassInfo exception : {0}", e.ToString());
+                throw e;
+            }
+        }
 
         //自由练习课程列表
         public async FSTask RequestUnitLiveList(int subjectId, int courseCategoryId, CourseLevel level)

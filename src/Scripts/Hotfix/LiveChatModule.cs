@@ -172,7 +172,7 @@ namespace Scripts.Hotfix
             _userList.numItems = 0;
             // The scroll check reads the list state, so the history is loaded with scrollToBottom
             // forced true to start at the newest message.
-            RefreshChatList(true, LivePlayerManager.Instance.GetLiveData<LiveDataChat>(MsgType.kMsgTypeRoomChattingMsg));
+            RefreshChatList(true, LivePlayerManager.Instance.GetLiveData<LiveDataChat>(MsgType.kMsgTypeRoomChattingMsg, true));
             _chatEmojisPopup.visible = false;
             // A fresh provider per Register; UnRegister shuts it down, so image items must not be
             // filled between the two calls.

@@ -229,6 +229,7 @@ namespace Scripts.Hotfix
 			
 			Log.Debug($"json : {json}");
 			Log.Debug($"responseJson: {responseJson}");
+			CommonResultHandler(responseJson, url);
 		}
 
 		public async FSTask GetUnitLiveList(long userId, string nickName, string avatar, int subjectId, int courseCategoryId, int level, int templateId)
@@ -518,7 +519,7 @@ namespace Scripts.Hotfix
 			{
 				var data = _json.ToJson();
 			
-				Log.Debug("回答直播SendLiveMsgByJson = " + JsonMapper.ToJson(data));
+				Log.Debug("回答直播SendLiveMsgByJson = " + data);
 
 				var url = MortonBackendHost + "/kids-app-api/v2/live.message";
 				var header = new Dictionary<string, string>()
@@ -561,7 +562,7 @@ namespace Scripts.Hotfix
 		{
 			var data = _json.ToJson();
 			
-			Log.Debug($"回答直播SendLiveMsgByJson = {JsonMapper.ToJson(data)}");
+			Log.Debug($"回答直播SendLiveMsgByJson = {data}");
 			
 			var url = $"{MortonBackendHost}/kids-app-api/v2/live.replay.heartbeat";
 			var header = new Dictionary<string, string>()

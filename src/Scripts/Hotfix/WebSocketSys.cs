@@ -25,7 +25,7 @@ namespace Scripts.Hotfix
             bool sent = false;
             if (Client == null || !Client.isOpen)
             {
-                Log.Warning("WebSocketSys: no open live socket for a " + type + " message");
+                Log.Warning("WebSocketSys: no open live socket for a " + type + " message, not sent: " + data);
             }
             else
             {

@@ -21,7 +21,8 @@
 //   text: text, fontSize, color ("#rrggbb"), autoSize, singleLine, ubb; input: prompt, maxLength, password
 //   button: title, icon, mode (Common|Check|Radio), selected, controller + page (the page it selects)
 //   label: title, icon; loader/loader3d: url, fill, autoSize; graph: shape (rect|ellipse), color
-//   list: defaultItem ("ui://Pkg/Item"), layout, lineGap, columnGap, selectionMode, items (a count, or CHILDs)
+//   list: defaultItem ("ui://Pkg/Item"), layout, lineGap, columnGap, selectionMode, items (a count, or CHILDs),
+//         footer ("ui://Pkg/Footer": the scroll pane's footer component)
 //   combobox: items, values; progressbar/slider: min, max, value
 using System;
 using System.Collections.Generic;
@@ -505,6 +506,10 @@ namespace FairyGUI
                 list.lineGap = (int)Num(j, "lineGap", list.lineGap);
                 list.columnGap = (int)Num(j, "columnGap", list.columnGap);
                 list.selectionMode = ParseEnum(Str(j, "selectionMode"), list.selectionMode);
+                if (Str(j, "footer") != null)
+                {
+                    list.scrollPane.footer = UIPackage.CreateObjectFromURL(Str(j, "footer")).asCom;
+                }
                 if (j["items"] is JArray items)
                 {
                     foreach (JObject ij in items)

@@ -42,14 +42,14 @@ namespace FairyGUI
 
         public GComponent owner { get; private set; }
 
-        /// <summary>The bars, header and footer (made empty; not in the tree).</summary>
+        /// <summary>The bars, header and footer (made empty, the footer from the list's layout when it names one; not in the tree).</summary>
         public GScrollBar hzScrollBar { get; private set; }
 
         public GScrollBar vtScrollBar { get; private set; }
 
         public GComponent header { get; private set; }
 
-        public GComponent footer { get; private set; }
+        public GComponent footer { get; internal set; }
 
         public static ScrollPane draggingPane
         {

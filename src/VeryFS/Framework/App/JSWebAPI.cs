@@ -57,10 +57,14 @@ namespace VeryFS.Framework.App
             CallFunction("initRCIM", appKey);
         }
 
-        /// <summary>Connects the IM client with the user's token.</summary>
+        /// <summary>
+        /// Connects the IM client with the user's token. Its IM service is not here: the page
+        /// reports the connection failed (rcConnectStatus "CONNECT_FAILED").
+        /// </summary>
         public void ConnectRCIM(string token)
         {
             CallFunction("connectRCIM", token);
+            Page.InvokeFunction("rcConnectStatus", JSONNode.Parse("[\"CONNECT_FAILED\"]"));
         }
 
         /// <summary>Joins a chat room.</summary>

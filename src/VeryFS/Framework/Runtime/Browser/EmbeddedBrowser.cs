@@ -191,7 +191,7 @@ namespace VeryFS.Framework.Runtime
             List<string> parts = new List<string>();
             foreach (object arg in args)
             {
-                parts.Add(arg == null ? "null" : JsonMapper.ToJson(arg.ToString()));
+                parts.Add(arg == null ? "null" : new JsonData(arg.ToString()).ToJson());
             }
             EvaluateJavaScript(function + "(" + string.Join(",", parts) + ")");
         }

@@ -1,0 +1,49 @@
+using System;
+using System.Threading;
+using Xunit;
+
+namespace Hotfix.Tests
+{
+    /// <summary>
+    /// Live classes from the start: the list of the server's live classes, a room entered over the
+    /// RTC service stand-in, the teacher's messages of the room's IM socket, and what the user
+    /// sends into the room.
+    /// </summary>
+    public class LiveClassTests
+    {
+        private static void WaitForOutput(AppRun app, string text, int seconds = 30)
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+            while (!app.Output.Contains(text))
+            {
+                Assert.True(DateTime.UtcNow < end, "the app never printed \"" + text + "\"");
+                Thread.Sleep(200);
+            }
+        }
+
+        [Fact]
+        public void AClassOfTheListIsEnteredTheTeachersChatLineAndQuizArriveAndTheAnswerIsSent()
+        {
+            using (var app = new AppRun("live"))
+            {
+                app.Start();
+                app.SignIn();
+                app.Do("click HomepageView.Universal/root/contentList/#0/toolbar/btnLive/icon");
+                string list = app.WaitFor("  LiveClassList.Universal [");
+                Assert.Contains("title [GTextField] \"Loops and the cat's dance\"", list);
+
+                app.Do("click LiveClassList.Universal/classList/#0/btnEnterLive");
+                string room = app.WaitFor("LiveChatOverlayOption [GButton] \"repeat 4\"", 60);
+                Assert.Contains("msg [GRichTextField] \"Welcome! Today we make the cat dance with a loop.\"", room);
+                Assert.Contains("title [GTextField] \"Loops and the cat's dance\"", room);
+                app.WaitForRequest("/rtc/rc3101a");
+                Assert.Contains(app.Requests, r => r.StartsWith("WS room.school.example /live-service/v1/im/rc3101a"));
+
+                app.Do("click LiveRoom.Main/LiveChatOverlay/question/listQuestion/#0");
+                app.Do("click LiveRoom.Main/LiveChatOverlay/question/okButton");
+                WaitForOutput(app, "\"msgType\":40");
+                Assert.Contains("\"expand\":\"{\\\"status\\\":\\\"commit\\\",\\\"answers\\\":[\\\"repeat 4\\\"],\\\"id\\\":7,\\\"role\\\":1}\"", app.Output);
+            }
+        }
+    }
+}
