@@ -45,5 +45,35 @@ namespace Hotfix.Tests
                 Assert.Contains("\"expand\":\"{\\\"status\\\":\\\"commit\\\",\\\"answers\\\":[\\\"repeat 4\\\"],\\\"id\\\":7,\\\"role\\\":1}\"", app.Output);
             }
         }
+
+        [Fact]
+        public void ASmallGroupClassGoesThroughItsDeviceCheckToTheTencentRoomAndTheUsersChatLineIsSent()
+        {
+            using (var app = new AppRun("live"))
+            {
+                app.Start();
+                app.SignIn();
+                app.Do("click HomepageView.Universal/root/contentList/#0/toolbar/btnLive/icon");
+                app.WaitFor("  LiveClassList.Universal [");
+                app.Do("click LiveClassList.Universal/classList/#1/btnEnterLive");
+                app.WaitFor("  LiveRoomPrepare.Main [");
+                WaitForOutput(app, "LivePlayerTencentSpecial Init Success");
+
+                app.Do("click LiveRoomPrepare.Main/btn_enter");
+                string room = app.WaitFor("msg [GRichTextField] \"Hello everyone, turn on your cameras please.\"", 60);
+                Assert.Contains("  LiveRoomSpecial.Main [", room);
+                WaitForOutput(app, "Remote user joined 1090002");
+
+                app.Do("click LiveRoomSpecial.Main/btnChat");
+                app.WaitFor("PopupLiveChat.Main [");
+                app.Do("type PopupLiveChat.Main/PopupLiveChat/chat/chatInput Hi teacher, my camera is on!");
+                app.Do("click PopupLiveChat.Main/PopupLiveChat/chat/btnSend");
+                WaitForOutput(app, "\\\"text\\\":\\\"Hi teacher, my camera is on!\\\"");
+
+                app.Do("click LiveRoomSpecial.Main/btnLeaveLive");
+                string list = app.WaitFor("  LiveClassList.Universal [");
+                Assert.DoesNotContain("LiveRoomSpecial.Main", list);
+            }
+        }
     }
 }

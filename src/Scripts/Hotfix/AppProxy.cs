@@ -1060,7 +1060,7 @@ namespace Scripts.Hotfix
         ///gc
         public string LiveRoomId = null;//直播群id
         public string LiveGroupId = null;//班级id
-        public LiveRoomUserConfig LiveUserConfig = null;
+        public LiveRoomUserConfig LiveUserConfig = new LiveRoomUserConfig();
         ///gc
         public string RtcAppKey = null;//rtc appkey
         public string RtcToken = null;//加密后的rtc

@@ -1404,7 +1404,7 @@ namespace Scripts.Hotfix
                 _com.GetController("empty").selectedIndex = 0;
                 if (_data == m_self_data) _com.GetChild("name").asTextField.text = _data.Name + "(我)";
                 else _com.GetChild("name").asTextField.text = _data.Name;
-                LiveDataEngagement engagementData = LivePlayerManager.Instance.GetLiveData<LiveDataEngagement>(MsgType.MSG_TYPE_ENGAGEMENT);
+                LiveDataEngagement engagementData = LivePlayerManager.Instance.GetLiveData<LiveDataEngagement>(MsgType.MSG_TYPE_ENGAGEMENT, true);
                 string stickerUrl = engagementData.StickerData.GetStudentStickerUrl(_data.UserId);
                 _com.GetChild("sticker").asLoader.url = stickerUrl;
                 _com.GetChild("icon").asLoader.url = _data.Avatar;
