@@ -1,3 +1,4 @@
+using LitJson;
 using UnityEngine;
 using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
@@ -5,15 +6,20 @@ using VeryFS.Utilities.Async;
 namespace Scripts.Hotfix
 {
     /// <summary>
-    /// The live room's second message channel, over Tencent Cloud IM. Connect asks the app's
-    /// server for the room's Tencent IM login token, as the first channel does for its own; the
-    /// IM service itself (its SDK) is not in this build and stands in as never reachable: with a
-    /// token the login fails (CONNECT_FAILED), without one the channel stays DisConnected.
-    /// IsConnected stays false, and what it is asked to send is dropped.
+    /// The live room's second message channel, over Tencent Cloud IM. No IM SDK is in this build:
+    /// with the room's IM token (<see cref="AppProxy.GetLiveRoomTencentToken"/>) the channel opens
+    /// the room's socket on the live room host (<see cref="SocketPath"/>&lt;roomId&gt;), which
+    /// carries the room's messages as JSON text, one message a frame, both ways; received ones go
+    /// to the live player as the SDK's messages do. It is connected while that socket is open.
     /// </summary>
     public class LiveMsgTencentCloud : ILiveMsg
     {
         private const string TAG = "LiveMsgTencentCloud";
+
+        /// <summary>The path of the rooms' IM sockets on the live room host.</summary>
+        public const string SocketPath = "/live-service/v1/im/";
+
+        private WSClient _socket;
 
         public bool Inited { get; set; }
 
@@ -45,11 +51,13 @@ namespace Scripts.Hotfix
             ConnectStatus = ConnectionStatus.Unknown;
             RoomId = null;
             GroupId = null;
+            _socket?.DestroyWSClient();
+            _socket = null;
         }
 
         /// <summary>
-        /// Records the room and group, fetches the room's Tencent IM token and logs in with it,
-        /// which fails here (there is no IM service).
+        /// Takes the room's IM token and opens the room's socket; without a token the channel
+        /// stays unconnected.
         /// </summary>
         public async FSTask Connect(string roomid, string groupid)
         {
@@ -59,15 +67,21 @@ namespace Scripts.Hotfix
             }
             RoomId = roomid;
             GroupId = groupid;
-            ConnectStatus = ConnectionStatus.Connecting;
             var proxy = VeryFacade.Instance.RetrieveProxy(AppProxy.NAME) as AppProxy;
-            string token = proxy == null ? null : await proxy.GetLiveRoomTencentToken(roomid, groupid);
-            if (!Inited)
+            var token = await proxy.GetLiveRoomTencentToken(roomid, groupid);
+            if (string.IsNullOrEmpty(token) || !Inited)
             {
+                HotLog.LogTrack(TAG, "no IM token; not connected");
+                ConnectStatus = ConnectionStatus.DisConnected;
                 return;
             }
-            ConnectStatus = string.IsNullOrEmpty(token) ? ConnectionStatus.DisConnected : ConnectionStatus.CONNECT_FAILED;
-            HotLog.LogTrack(TAG, string.IsNullOrEmpty(token) ? "token is null or empty." : "no IM service; login failed");
+            ConnectStatus = ConnectionStatus.Connecting;
+            string url = (WebAPI.Instance.LiveRoomHost + SocketPath + roomid).Replace("https://", "wss://");
+            _socket = new WSClient(url, proxy.UserId, token);
+            _socket.OnConnected += reconnect => ConnectStatus = ConnectionStatus.Connected;
+            _socket.OnDisconnected += (code, message) => ConnectStatus = ConnectionStatus.DisConnected;
+            _socket.OnRecievedMessage += OnMessage;
+            _socket.Connect();
         }
 
         public void JoinLiveMsgRoom(string roomId)
@@ -84,13 +98,20 @@ namespace Scripts.Hotfix
             return Inited && ConnectStatus == ConnectionStatus.Connected;
         }
 
-        /// <summary>Drops the message when not connected, which is always the case here.</summary>
+        /// <summary>Sends the message's JSON text into the room; dropped when not connected.</summary>
         public void SendMessage(string targetId, string content)
         {
             if (!IsConnected())
             {
                 Debug.LogFormat("{0} SendMessage dropped, not connected: {1}", TAG, targetId);
+                return;
             }
+            _socket.SendMsg(content, false, false);
+        }
+
+        private void OnMessage(string text)
+        {
+            LivePlayerManager.Instance.OnReceivedLiveMsg(JsonMapper.ToObject(text), true);
         }
     }
 }
