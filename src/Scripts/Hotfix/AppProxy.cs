@@ -1136,7 +1136,7 @@ namespace Scripts.Hotfix
         private long userid;
         private static bool isChecking;
         private (string, string, string, string) _variables = ("", "", "", "");
-        private bool[] _abTestBatchResult;
+        private bool[] _abTestBatchResult = new bool[Enum.GetValues(typeof(EABTestBatchType)).Length];
         private Dictionary<string, string> _extraHeaders;
         private bool mIsInWhiteList;
         /// <summary>Wait between two QR-code login checks, in milliseconds.</summary>

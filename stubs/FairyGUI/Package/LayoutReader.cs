@@ -22,7 +22,7 @@
 //   button: title, icon, mode (Common|Check|Radio), selected, controller + page (the page it selects)
 //   label: title, icon; loader/loader3d: url, fill, autoSize; graph: shape (rect|ellipse), color
 //   list: defaultItem ("ui://Pkg/Item"), layout, lineGap, columnGap, selectionMode, items (a count, or CHILDs)
-//   combobox: items, values; progressbar/slider: min, max, value
+//   combobox: items, values, dropdown (a CHILD: the popup, holding its "list"); progressbar/slider: min, max, value
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -484,6 +484,12 @@ namespace FairyGUI
                 if (j["values"] is JArray values)
                 {
                     combo.values = values.ToObject<string[]>();
+                }
+
+                if (j["dropdown"] is JObject dropdown && CreateChild(dropdown, pkg) is GComponent popup)
+                {
+                    popup.name = "dropdown";
+                    combo.dropdown = popup;
                 }
             }
             else if (obj is GProgressBar bar)

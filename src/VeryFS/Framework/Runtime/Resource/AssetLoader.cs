@@ -167,6 +167,12 @@ namespace VeryFS.Framework.Runtime
             {
                 ResourceModule.GetResourceFullPath(path, false, out file);
             }
+            if (file == null)
+            {
+                // Bundled assets, and the course packages downloaded and unpacked beside them, are
+                // under the bundles folder.
+                ResourceModule.GetResourceFullPath(ResourceModule.BundlesPathRelative + path, false, out file);
+            }
             return file != null && File.Exists(file) ? File.ReadAllBytes(file) : null;
         }
 
