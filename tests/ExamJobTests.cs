@@ -54,6 +54,26 @@ namespace Hotfix.Tests
         }
 
         [Fact]
+        public void AHandedInPapersRecordsAreListedWithTheirScore()
+        {
+            using (var app = new AppRun("exams"))
+            {
+                app.Start();
+                app.SignIn();
+                app.Do("click HomepageView.Universal/root/contentList/n0/special/icon");
+                // The paper's submitted records, read per unit, offer its analysis and its records.
+                string list = app.WaitFor("title [GTextField] \"作答记录\"");
+                Assert.Contains("title [GTextField] \"查看解析\"", list);
+                Assert.Contains(app.Requests, r => r.Contains("/enhanced-learning/v1/paper/userExamAnswer?userId=10001&subjectId=17&unitId=9102&current=1&pageSize=1"));
+
+                app.Do("click PaperList.Exam/center_content/item_list/#1/list_toolset/#1");
+                string records = app.WaitFor("QuestionCount [GTextField] \"答题数量：2/2\"");
+                Assert.Contains("CorrectValue [GTextField] \"正确率：50%\"", records);
+                Assert.Contains("HighScore [GComponent]", records);
+            }
+        }
+
+        [Fact]
         public void AQuitInTheMiddleOfAPaperAsksFirst()
         {
             using (var app = new AppRun("exams"))
