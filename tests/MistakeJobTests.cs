@@ -1,3 +1,4 @@
+using System.IO;
 using Xunit;
 
 namespace Hotfix.Tests
@@ -33,6 +34,28 @@ namespace Hotfix.Tests
 
                 string after = app.WaitFor("left_txt [GTextField] \"剩余0个\"");
                 Assert.Contains("isEmpty [GComponent]\n", after.Replace("\r", ""));
+            }
+        }
+
+        [Fact]
+        public void ARedoTheServerRefusesIsNotCountedAsFixed()
+        {
+            using (var app = new AppRun("mistakes"))
+            {
+                File.WriteAllText(Path.Combine(app.Data, "kids-app-api", "v2", "student.wrongset.question.mark.json"), "{\"errcode\": 5001, \"errmsg\": \"busy\"}");
+                app.Start();
+                app.SignIn();
+                app.Do("click HomepageView.Universal/root/tabCom/tabList/n1");
+                app.WaitFor("statistics [GComponent]");
+                app.Do("click HomepageView.Universal/root/contentList/n1/statistics/mistake");
+                app.WaitFor("txtStem [GTextField] \"Which block moves the sprite 10 steps?\"");
+
+                app.Do("click Mistakes.Universal/content/ExamQuestionTemplete/#4");
+                app.Do("click Mistakes.Universal/btn_commit");
+                app.WaitForRequest("/kids-app-api/v2/student.wrongset.question.mark");
+                // The book moves on from the question, but the count of mistakes left is not lowered.
+                string after = app.WaitFor("isEmpty [GComponent]\n");
+                Assert.DoesNotContain("剩余0个", after);
             }
         }
     }
