@@ -1,5 +1,6 @@
 // Stand-in for the SensorsAnalytics SDK's SensorsDataAPI (the analytics service is not here):
-// events, logins and super properties are kept in memory and never sent anywhere.
+// events, logins and super properties are kept in memory and never sent anywhere; each event is
+// written to the console ("[SensorsData] <event> <properties as JSON>"), as the SDK's log does.
 using System;
 using System.Collections.Generic;
 
@@ -137,6 +138,7 @@ namespace SensorsAnalytics
             {
                 events.Add(e);
             }
+            UnityEngine.Debug.Log("[SensorsData] " + eventName + " " + Newtonsoft.Json.JsonConvert.SerializeObject(properties ?? new Dictionary<string, object>()));
         }
     }
 }

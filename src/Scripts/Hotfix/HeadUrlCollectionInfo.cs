@@ -1,15 +1,19 @@
 using System.Collections.Generic;
 using LitJson;
+using VeryFS.Framework.Runtime.MVC;
 
 namespace Scripts.Hotfix
 {
-    /// <summary>The avatar pictures a user may choose from.</summary>
+    /// <summary>
+    /// The avatar pictures a user may choose from; once read they are the app's head icon list
+    /// (<see cref="AppProxy.HeadIconList"/>), which the profile's avatar box offers.
+    /// </summary>
     public class HeadUrlCollectionInfo : IServerData
     {
         /// <summary>The pictures' URLs.</summary>
         public readonly List<string> HeadUrls = new List<string>();
 
-        /// <summary>Reads a list of URLs (text, or objects with "headUrl" or "url").</summary>
+        /// <summary>Reads a list of URLs (text, or objects with "headUrl" or "url") and hands it to AppProxy.</summary>
         public void HandleRequestContent(JsonData data)
         {
             HeadUrls.Clear();
@@ -35,6 +39,10 @@ namespace Scripts.Hotfix
                 {
                     HeadUrls.Add(item["url"].ToString());
                 }
+            }
+            if (VeryFacade.Instance.RetrieveProxy("AppProxy") is AppProxy appProxy)
+            {
+                appProxy.HeadIconList = new List<string>(HeadUrls);
             }
         }
     }

@@ -21,8 +21,10 @@
 //   text: text, fontSize, color ("#rrggbb"), autoSize, singleLine, ubb; input: prompt, maxLength, password
 //   button: title, icon, mode (Common|Check|Radio), selected, controller + page (the page it selects)
 //   label: title, icon; loader/loader3d: url, fill, autoSize; graph: shape (rect|ellipse), color
-//   list: defaultItem ("ui://Pkg/Item"), layout, lineGap, columnGap, selectionMode, items (a count, or CHILDs)
-//   combobox: items, values; progressbar/slider: min, max, value
+//   list: defaultItem ("ui://Pkg/Item"), layout, lineGap, columnGap, selectionMode, items (a count, or CHILDs),
+//         header, footer ("ui://Pkg/Comp": the scroll pane's pull-down header and pull-up footer)
+//   combobox: items, values, dropdown ("ui://Pkg/Comp": the drop-down component, holding a list "list");
+//   progressbar/slider: min, max, value
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -485,6 +487,11 @@ namespace FairyGUI
                 {
                     combo.values = values.ToObject<string[]>();
                 }
+
+                if (Str(j, "dropdown") != null)
+                {
+                    combo.dropdown = UIPackage.CreateObjectFromURL(Str(j, "dropdown")).asCom;
+                }
             }
             else if (obj is GProgressBar bar)
             {
@@ -505,6 +512,15 @@ namespace FairyGUI
                 list.lineGap = (int)Num(j, "lineGap", list.lineGap);
                 list.columnGap = (int)Num(j, "columnGap", list.columnGap);
                 list.selectionMode = ParseEnum(Str(j, "selectionMode"), list.selectionMode);
+                if (Str(j, "header") != null)
+                {
+                    list.scrollPane.header = UIPackage.CreateObjectFromURL(Str(j, "header")).asCom;
+                }
+
+                if (Str(j, "footer") != null)
+                {
+                    list.scrollPane.footer = UIPackage.CreateObjectFromURL(Str(j, "footer")).asCom;
+                }
                 if (j["items"] is JArray items)
                 {
                     foreach (JObject ij in items)

@@ -42,14 +42,14 @@ namespace FairyGUI
 
         public GComponent owner { get; private set; }
 
-        /// <summary>The bars, header and footer (made empty; not in the tree).</summary>
+        /// <summary>The bars, header and footer (made empty, or the list layout's header and footer; not in the tree).</summary>
         public GScrollBar hzScrollBar { get; private set; }
 
         public GScrollBar vtScrollBar { get; private set; }
 
-        public GComponent header { get; private set; }
+        public GComponent header { get; internal set; }
 
-        public GComponent footer { get; private set; }
+        public GComponent footer { get; internal set; }
 
         public static ScrollPane draggingPane
         {

@@ -381,10 +381,11 @@ namespace VeryFS.Framework.Runtime.MVC
         /// removed, the new one is shown with its mediators registered with
         /// <paramref name="args"/>, then (after NavigateUICommand's transition, if any) the old one
         /// is hidden. If the screen is on the navigation stack already, the stack goes back to it.
+        /// With no arguments the mediators get null, as a window shown without them does.
         /// </summary>
         public async FSTask NavigateView(string viewName, params object[] args)
         {
-            await ShowScreenAsync(viewName, args, false);
+            await ShowScreenAsync(viewName, args is { Length: 0 } ? null : args, false);
         }
 
         /// <summary>
@@ -393,7 +394,7 @@ namespace VeryFS.Framework.Runtime.MVC
         /// </summary>
         public async FSTask NavigateViewImmediately(string viewName, params object[] args)
         {
-            await ShowScreenAsync(viewName, args, false, true);
+            await ShowScreenAsync(viewName, args is { Length: 0 } ? null : args, false, true);
         }
 
         /// <summary>

@@ -10,11 +10,15 @@ namespace VeryFS.Framework.Runtime
     /// <summary>
     /// Loads one asset by path: a web address, a file URL or a resource path (found by
     /// <see cref="ResourceModule"/>). The bytes are kept; text files (.txt, .json, .bytes, …)
-    /// also give a <see cref="TextAsset"/>, images a <see cref="Texture2D"/> and prefabs an empty
-    /// <see cref="GameObject"/> of their name.
+    /// also give a <see cref="TextAsset"/>, images a <see cref="Texture2D"/> and prefabs a
+    /// <see cref="GameObject"/> of their name: empty, or built from the hierarchy that the file
+    /// holds as JSON (<c>{"children": [{"name": "StageRoot", "components": ["Camera"],
+    /// "children": [...]}]}</c>). A prefab is kept out of the scene (under an inactive holder), as
+    /// the engine keeps its assets, so only its instances are found by name.
     /// </summary>
     public class AssetLoader
     {
+        private static GameObject _prefabs;
         private readonly FSTaskCompletionSource<UnityEngine.Object> _done = new FSTaskCompletionSource<UnityEngine.Object>();
         private Action<bool, UnityEngine.Object> _callback;
         private bool _started;
@@ -190,9 +194,46 @@ namespace VeryFS.Framework.Runtime
                     Texture2D texture = new Texture2D(2, 2);
                     return texture.LoadImage(data) ? texture : null;
                 case ".prefab":
-                    return new GameObject(Path.GetFileNameWithoutExtension(path));
+                    GameObject prefab = new GameObject(Path.GetFileNameWithoutExtension(path));
+                    string json = Encoding.UTF8.GetString(data).Trim();
+                    if (json.StartsWith("{", StringComparison.Ordinal))
+                    {
+                        AddPrefabParts(prefab, Newtonsoft.Json.Linq.JObject.Parse(json));
+                    }
+                    if (_prefabs == null)
+                    {
+                        _prefabs = new GameObject("Prefabs");
+                        _prefabs.SetActive(false);
+                    }
+                    prefab.transform.SetParent(_prefabs.transform, false);
+                    return prefab;
                 default:
                     return null;
+            }
+        }
+
+        /// <summary>Adds the components and children that <paramref name="part"/> names to <paramref name="go"/>.</summary>
+        private static void AddPrefabParts(GameObject go, Newtonsoft.Json.Linq.JObject part)
+        {
+            if (part["components"] is Newtonsoft.Json.Linq.JArray components)
+            {
+                foreach (var component in components)
+                {
+                    Type type = typeof(GameObject).Assembly.GetType("UnityEngine." + component);
+                    if (type != null)
+                    {
+                        go.AddComponent(type);
+                    }
+                }
+            }
+            if (part["children"] is Newtonsoft.Json.Linq.JArray children)
+            {
+                foreach (Newtonsoft.Json.Linq.JObject child in children)
+                {
+                    GameObject childGo = new GameObject((string)child["name"]);
+                    childGo.transform.SetParent(go.transform, false);
+                    AddPrefabParts(childGo, child);
+                }
             }
         }
     }

@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using FairyGUI;
+using Scripts.Hotfix;
+using SensorsAnalytics;
+using UnityEngine;
+using VeryFS.Framework.Runtime;
+using VeryFS.Framework.Runtime.MVC;
+using Xunit;
+using ZenFulcrum.EmbeddedBrowser;
+
+namespace Hotfix.Tests
+{
+    /// <summary>Web views: a page loaded from the server stand-in, and the JS bridges answering what a page sends.</summary>
+    public class WebViewJobTests
+    {
+        [Fact]
+        public void TheSettingsAccountClosingPageLoadsFromTheServerInItsWebView()
+        {
+            using (var app = new AppRun("webview"))
+            {
+                app.Start();
+                app.SignIn();
+                app.Do("click HomepageView.Universal/root/tabCom/tabList/#3");
+                app.Do("click HomepageView.Universal/root/contentList/n3/btnSettings/icon");
+                app.WaitFor("  PopupSettings.Main [");
+                app.Do("click PopupSettings.Main/PopupSettings/btn_cancelAccount");
+
+                string tree = app.WaitFor("  PopupWinWebView.Main [");
+                Assert.Contains("webview [GImage]", tree);
+                string page = app.WaitForRequest("/fe-login/logout/step_1");
+                Assert.StartsWith("GET api.eduapp.example /fe-login/logout/step_1?HT_PLATFORM=", page);
+                Assert.Contains("userId=10001&token=tok-10001", page);
+                Assert.Contains("page loaded", app.Output);
+
+                // Back from the page: the app asks whether the account is still there.
+                app.Do("click PopupWinWebView.Main/PopupWinWebView/btn_back");
+                app.WaitForRequest("/api/v1/app/user/token/check");
+                Assert.DoesNotContain("PopupWinWebView.Main", app.Tree());
+            }
+        }
+
+        private static void Register<T>(string viewName) where T : VeryMediator, new()
+        {
+            // As HotViewName.RegisterMediatorFactory joins each mediator to its view.
+            if (VeryMediator.HasFactory(viewName))
+            {
+                return;
+            }
+            VeryMediator.RegisterFactory(viewName, uiObject =>
+            {
+                T mediator = new T();
+                mediator.ViewComponent = uiObject.Component;
+                mediator.OnCreate();
+                return mediator;
+            });
+        }
+
+        private static void Frames(int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                EngineLoop.Tick(1f / 30f);
+            }
+        }
+
+        [Fact]
+        public void AWindowClosePostedByThePageClosesTheWebView()
+        {
+            TestApp.Register();
+            Register<PopupWinWebViewMediator>("PopupWinWebView.Main");
+            var param = new LitJson.JsonData();
+            param["url"] = "https://h5.example/help";
+            Task<int> shown = VeryFacade.Instance.ShowWindowAsync("PopupWinWebView.Main", new object[] { param }).AsTask();
+            Frames(5);
+            Assert.False(shown.IsCompleted);
+            EmbeddedBrowser browser = BrowserOf(VeryFacade.Instance.RetrieveMediator("PopupWinWebViewMediator"));
+            Assert.Equal("https://h5.example/help", browser.Url);
+
+            browser.PostMessage("window.other", new Dictionary<string, string>());
+            Frames(5);
+            Assert.False(shown.IsCompleted);
+
+            browser.PostMessage("window.close", new Dictionary<string, string>());
+            Frames(5);
+            Assert.True(shown.IsCompleted);
+        }
+
+        /// <summary>The web view's browser (the mediator keeps it to itself).</summary>
+        private static EmbeddedBrowser BrowserOf(object mediator)
+        {
+            var field = typeof(PopupWinWebViewMediator).GetField("mBrowser", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            return (EmbeddedBrowser)field.GetValue(mediator);
+        }
+
+        [Fact]
+        public void ATrackingRequestOfTheTypingGameIsTrackedWithItsPropertiesPrefixedAndRounded()
+        {
+            TestApp.Register();
+            Register<PopupTypewritingWebViewMediator>("PopupTypewritingWebView.Common");
+            Task<int> shown = VeryFacade.Instance.ShowWindowAsync("PopupTypewritingWebView.Common").AsTask();
+            Frames(5);
+            var mediator = (PopupTypewritingWebViewMediator)VeryFacade.Instance.RetrieveMediator(PopupTypewritingWebViewMediator.Mname);
+            Assert.Equal("https://cdn.example/u3d/typing-game/iframe/index.html", mediator.Browser.Url);
+            Assert.Contains(mediator.Browser.EvaluatedScripts, s => s.StartsWith("SetUserId(\"", StringComparison.Ordinal));
+            SensorsDataAPI.ClearRecordedEvents();
+
+            bool answered = mediator.Browser.InvokeFunction("window.RequestContentTrack",
+                JSONNode.Parse("[\"typing_level_finish\", \"{\\\"score\\\": 0.123456, \\\"level\\\": 3, \\\"name\\\": \\\"home row\\\", \\\"skipped\\\": null}\"]"));
+            Assert.True(answered);
+            SensorsEvent tracked = SensorsDataAPI.RecordedEvents.Single(e => e.Name == "typing_level_finish");
+            Assert.Equal(0.1235, Convert.ToDouble(tracked.Properties["context_score"]), 6);
+            Assert.Equal(3, tracked.Properties["context_level"]);
+            Assert.Equal("home row", tracked.Properties["context_name"]);
+            Assert.False(tracked.Properties.ContainsKey("context_skipped"));
+
+            mediator.Browser.InvokeFunction("window.RequestContentTrack", JSONNode.Parse("[\"typing_game_open\"]"));
+            Assert.Contains(SensorsDataAPI.RecordedEvents, e => e.Name == "typing_game_open");
+
+            mediator.Browser.InvokeFunction("window.ExitGame", JSONNode.Parse("[]"));
+            Frames(5);
+            Assert.True(shown.IsCompleted);
+        }
+    }
+}
