@@ -122,8 +122,11 @@ namespace Scripts.Application
         /// <summary>Times the learner pressed the start (green flag) button.</summary>
         public static int ClickStartCount { get; set; }
 
-        /// <summary>Set once the IDE has loaded its project.</summary>
-        public static bool IsIDELoadFinish { get; set; }
+        /// <summary>
+        /// False while the IDE loads a project (until it has loaded it); true when no load is under
+        /// way, as at the start.
+        /// </summary>
+        public static bool IsIDELoadFinish { get; set; } = true;
 
         /// <summary>A role (by asset MD5) to add to the stage when free creation opens, or empty.</summary>
         public static string FreeCreationWillAddRoleMD5 { get; set; } = string.Empty;
