@@ -22,8 +22,8 @@
 //   button: title, icon, mode (Common|Check|Radio), selected, controller + page (the page it selects)
 //   label: title, icon; loader/loader3d: url, fill, autoSize; graph: shape (rect|ellipse), color
 //   list: defaultItem ("ui://Pkg/Item"), layout, lineGap, columnGap, selectionMode, items (a count, or CHILDs),
-//         header, footer ("ui://Pkg/Comp": the scroll pane's pull-down header and pull-up footer)
-//   combobox: items, values, dropdown ("ui://Pkg/Comp": the drop-down component, holding a list "list");
+//         footer ("ui://Pkg/Footer": the scroll pane's footer)
+//   combobox: items, values, dropdown ("ui://Pkg/Popup", or a CHILD: the component its list drops down in);
 //   progressbar/slider: min, max, value
 using System;
 using System.Collections.Generic;
@@ -488,9 +488,12 @@ namespace FairyGUI
                     combo.values = values.ToObject<string[]>();
                 }
 
-                if (Str(j, "dropdown") != null)
+                // The dropdown: a component URL, or the popup written inline (a CHILD holding its "list").
+                GObject dropdown = j["dropdown"] is JObject dj ? CreateChild(dj, pkg)
+                    : j["dropdown"] != null ? UIPackage.CreateObjectFromURL(Str(j, "dropdown")) : null;
+                if (dropdown is GComponent popup)
                 {
-                    combo.dropdown = UIPackage.CreateObjectFromURL(Str(j, "dropdown")).asCom;
+                    combo.dropdown = popup;
                 }
             }
             else if (obj is GProgressBar bar)
@@ -512,11 +515,6 @@ namespace FairyGUI
                 list.lineGap = (int)Num(j, "lineGap", list.lineGap);
                 list.columnGap = (int)Num(j, "columnGap", list.columnGap);
                 list.selectionMode = ParseEnum(Str(j, "selectionMode"), list.selectionMode);
-                if (Str(j, "header") != null)
-                {
-                    list.scrollPane.header = UIPackage.CreateObjectFromURL(Str(j, "header")).asCom;
-                }
-
                 if (Str(j, "footer") != null)
                 {
                     list.scrollPane.footer = UIPackage.CreateObjectFromURL(Str(j, "footer")).asCom;

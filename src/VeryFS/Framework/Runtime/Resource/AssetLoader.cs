@@ -9,12 +9,13 @@ namespace VeryFS.Framework.Runtime
 {
     /// <summary>
     /// Loads one asset by path: a web address, a file URL or a resource path (found by
-    /// <see cref="ResourceModule"/>). The bytes are kept; text files (.txt, .json, .bytes, …)
-    /// also give a <see cref="TextAsset"/>, images a <see cref="Texture2D"/> and prefabs a
-    /// <see cref="GameObject"/> of their name: empty, or built from the hierarchy that the file
-    /// holds as JSON (<c>{"children": [{"name": "StageRoot", "components": ["Camera"],
-    /// "children": [...]}]}</c>). A prefab is kept out of the scene (under an inactive holder), as
-    /// the engine keeps its assets, so only its instances are found by name.
+    /// <see cref="ResourceModule"/>, or in the bundles folder where downloaded packages lie). The
+    /// bytes are kept; text files (.txt, .json, .bytes, …) also give a <see cref="TextAsset"/>,
+    /// images a <see cref="Texture2D"/> and prefabs a <see cref="GameObject"/> of their name:
+    /// empty, or built from the hierarchy that the file holds as JSON (<c>{"children": [{"name":
+    /// "StageRoot", "components": ["Camera"], "children": [...]}]}</c>). A prefab is kept out of
+    /// the scene (under an inactive holder), as the engine keeps its assets, so only its instances
+    /// are found by name.
     /// </summary>
     public class AssetLoader
     {
@@ -170,6 +171,11 @@ namespace VeryFS.Framework.Runtime
             if (file == null)
             {
                 ResourceModule.GetResourceFullPath(path, false, out file);
+            }
+            if (file == null)
+            {
+                // A downloaded package's files lie in the bundles folder under their asset paths.
+                ResourceModule.GetResourceFullPath(ResourceModule.BundlesPathRelative + path, false, out file);
             }
             return file != null && File.Exists(file) ? File.ReadAllBytes(file) : null;
         }
