@@ -1,8 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
+using System.Text;
 using ScratchIDE.Proxy;
 using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.SceneManagement;
+using VeryFS.Framework.Runtime;
 using VeryFS.Utilities.Async;
 
 namespace Scripts.Application
@@ -12,10 +17,71 @@ namespace Scripts.Application
     /// (course ids, project URL, mode, host, options, callbacks) and what they ask it later
     /// (project bytes, variables, errors, run state). The IDE page itself is not here, so this
     /// keeps what it is given and answers from that: the project is what was saved or loaded,
-    /// variables are what was set, and nothing runs on its own.
+    /// variables are what was set, and nothing runs on its own. The IDE is the scene
+    /// "LoadingScene": loaded after a project was handed over, it opens that project (the draft,
+    /// else the project URL, else a new empty project) and reports the load's start and end to
+    /// the listener.
     /// </summary>
     public static class ScratchIDEProxy
     {
+        /// <summary>The scene the block IDE runs in.</summary>
+        private const string IDESceneName = "LoadingScene";
+
+        /// <summary>A new project: a stage with nothing on it (the project.json of an .sb3 file).</summary>
+        private const string NewProjectJson = "{\"targets\":[{\"isStage\":true,\"name\":\"Stage\",\"variables\":{},\"lists\":{},"
+            + "\"broadcasts\":{},\"blocks\":{},\"comments\":{},\"currentCostume\":0,\"costumes\":[],\"sounds\":[],\"volume\":100,"
+            + "\"layerOrder\":0}],\"monitors\":[],\"extensions\":[],\"meta\":{\"semver\":\"3.0.0\"}}";
+
+        /// <summary>Whether a project was handed over (InitializeIDEData) and not yet opened.</summary>
+        private static bool _projectGiven;
+
+        static ScratchIDEProxy()
+        {
+            SceneManager.sceneLoaded += (scene, mode) =>
+            {
+                if (scene.name == IDESceneName && _projectGiven)
+                {
+                    _projectGiven = false;
+                    OpenProject();
+                }
+            };
+        }
+
+        /// <summary>The IDE opens the project it was given and tells the listener when it starts and ends.</summary>
+        private static async void OpenProject()
+        {
+            Callbacks.OnLoadProjectStart?.Invoke();
+            string url = !string.IsNullOrEmpty(DraftUrl) ? DraftUrl : ProjectUrl;
+            byte[] data = null;
+            if (!string.IsNullOrEmpty(url))
+            {
+                UnityWebRequest request = UnityWebRequest.Get(url);
+                await request.SendWebRequest();
+                if (request.result == UnityWebRequest.Result.Success)
+                {
+                    data = request.downloadHandler.data;
+                }
+            }
+            _project = data ?? NewProject();
+            Sb3Changed = false;
+            Callbacks.OnLoadProjectEnd?.Invoke();
+        }
+
+        /// <summary>An .sb3 file holding only <see cref="NewProjectJson"/>.</summary>
+        private static byte[] NewProject()
+        {
+            var file = new MemoryStream();
+            using (var zip = new ZipArchive(file, ZipArchiveMode.Create, true))
+            {
+                using (Stream entry = zip.CreateEntry("project.json").Open())
+                {
+                    byte[] json = Encoding.UTF8.GetBytes(NewProjectJson);
+                    entry.Write(json, 0, json.Length);
+                }
+            }
+            return file.ToArray();
+        }
+
         /// <summary>Notification with the upload progress of a homework project.</summary>
         public const string EVT_HOMEWORK_UPLOAD_PROGRESS = "EVT_HOMEWORK_UPLOAD_PROGRESS";
 
@@ -176,6 +242,7 @@ namespace Scripts.Application
             UserId = userId;
             IsPreview = isPreview;
             DraftUrl = draftUrl;
+            _projectGiven = true;
             IsIDELoadFinish = false;
             ClickStartCount = 0;
             Sb3Changed = false;

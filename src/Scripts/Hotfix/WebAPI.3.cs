@@ -418,6 +418,7 @@ namespace Scripts.Hotfix
 			
 			Log.Debug($"json : {json}");
 			Log.Debug($"responseJson: {responseJson}");
+			CommonResultHandler(responseJson, url);
 		}
 
 
@@ -438,6 +439,7 @@ namespace Scripts.Hotfix
 			
 			Log.Debug($"json : {json}");
 			Log.Debug($"responseJson: {responseJson}");
+			CommonResultHandler(responseJson, url);
 		}
 
 		public async FSTask RequestFreeCreationMineList(long _userId, int _subjectId ,int category, int page, int pageSize = 32)
@@ -457,6 +459,7 @@ namespace Scripts.Hotfix
 			
 			Log.Debug($"json : {json}");
 			Log.Debug($"responseJson: {responseJson}");
+			CommonResultHandler(responseJson, url);
 		}
 
 		public async FSTask CommitFreeCreation(int _type,string _status,long _userId,string _url,
@@ -484,6 +487,7 @@ namespace Scripts.Hotfix
 			
 			Log.Debug($"json : {json}");
 			Log.Debug($"responseJson: {responseJson}");
+			CommonResultHandler(responseJson, url);
 		}
 
 		public async FSTask UpdateFreeCreation(int _id, bool _deleted = false)

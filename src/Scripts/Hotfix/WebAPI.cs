@@ -1240,7 +1240,7 @@ namespace Scripts.Hotfix
         {
             // The extension must match exactly, including the leading dot and the same letter
             // case. ".PNG" or "png" is rejected before any network call.
-            string[] exts = { ".aac", ".gif", ".flv", ".mp3", ".mp4", ".wav", ".wmv", ".bmp", ".jpg", ".jpeg", ".png", ".zip", ".dll", ".obj", ".dae", ".unity3d", ".assetbundle", ".mp3", ".wav", ".mp4", ".avi"};
+            string[] exts = { ".aac", ".gif", ".flv", ".mp3", ".mp4", ".wav", ".wmv", ".bmp", ".jpg", ".jpeg", ".png", ".zip", ".dll", ".obj", ".dae", ".unity3d", ".assetbundle", ".mp3", ".wav", ".mp4", ".avi", ".sb3"};
             if (System.Array.IndexOf(exts, fileExt) < 0)
             {
                 failCallback?.Invoke("file type error");
@@ -1287,6 +1287,7 @@ namespace Scripts.Hotfix
             {
                 Dictionary<string, object> props = new Dictionary<string, object>();//需要传值到网关的headers作为更多信息
                 props["clientVersion"] = HttpRequest.Instance.GetCommonHeader("HT_CLIENT_VERSION");
+                props["startTime"] = TimeUtil.GetTimestampMillisecond();
                 //1. get token
                 if (step == 0
                     || (exptime > 0 && System.DateTime.UtcNow.ToUnixTime() > exptime - MultiCdnTokenMaintainer.TokenExpireTimeMS)
