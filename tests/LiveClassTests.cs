@@ -29,13 +29,17 @@ namespace Hotfix.Tests
                 app.Start();
                 app.SignIn();
                 app.Do("click HomepageView.Universal/root/contentList/#0/toolbar/btnLive/icon");
-                string list = app.WaitFor("  LiveClassList.Universal [");
+                string list = app.WaitFor("PopupOpenedLiveView.Universal [");
+                Assert.Contains("  LiveClassList.Universal [", list);
                 Assert.Contains("title [GTextField] \"Loops and the cat's dance\"", list);
+                Assert.Contains("title [GTextField] \"Small group: sprites say hello\"", list);
 
-                app.Do("click LiveClassList.Universal/classList/#0/btnEnterLive");
+                // The class in progress is offered at once; entering it opens its room.
+                app.Do("click PopupOpenedLiveView.Universal/PopupOpenedLiveView/single/btnEnter");
                 string room = app.WaitFor("LiveChatOverlayOption [GButton] \"repeat 4\"", 60);
                 Assert.Contains("msg [GRichTextField] \"Welcome! Today we make the cat dance with a loop.\"", room);
                 Assert.Contains("title [GTextField] \"Loops and the cat's dance\"", room);
+                Assert.Contains("nickName [GTextField] \"Ms. Zhou\"", room);
                 app.WaitForRequest("/rtc/rc3101a");
                 Assert.Contains(app.Requests, r => r.StartsWith("WS room.school.example /live-service/v1/im/rc3101a"));
 
@@ -54,7 +58,8 @@ namespace Hotfix.Tests
                 app.Start();
                 app.SignIn();
                 app.Do("click HomepageView.Universal/root/contentList/#0/toolbar/btnLive/icon");
-                app.WaitFor("  LiveClassList.Universal [");
+                app.WaitFor("PopupOpenedLiveView.Universal [");
+                app.Do("click PopupOpenedLiveView.Universal/PopupOpenedLiveView/btnClose");
                 app.Do("click LiveClassList.Universal/classList/#1/btnEnterLive");
                 app.WaitFor("  LiveRoomPrepare.Main [");
                 WaitForOutput(app, "LivePlayerTencentSpecial Init Success");

@@ -76,7 +76,7 @@ namespace Common
         InteractiveQuestion = 26,
         LIVEMESSAGE = 27,
         LiveStatus = 28,
-        LotteryClaim = 29,
+        LotteryClaim = LiveAward,
         MSG_TYPE_LIVE_REQ = 30,
         MT_INTERACTIVE_STATUS = 31,
         MsgType_PartakeActivity = 32,
