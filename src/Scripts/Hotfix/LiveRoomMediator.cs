@@ -370,7 +370,7 @@ namespace Scripts.Hotfix
             LiveCourseInfo courseInfo = mProxy.CurLiveClassInfo.courseInfo;
             if(courseInfo != null)
             {
-                mProxy.RequestQuestionData(
+                mProxy.RequestLiveQuestionData(
                 mProxy.UserId,
                 "live",
                 courseInfo.unitId,

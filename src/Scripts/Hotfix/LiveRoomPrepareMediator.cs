@@ -473,7 +473,7 @@ namespace Scripts.Hotfix
             var courseInfo = m_live_info.courseInfo;
             if (courseInfo != null)
             {
-                this.mProxy.RequestQuestionData(
+                this.mProxy.RequestLiveQuestionData(
                     mProxy.UserId, "live",
                     courseInfo.unitId,
                     courseInfo.subject,

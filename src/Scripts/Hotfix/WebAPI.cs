@@ -575,7 +575,8 @@ namespace Scripts.Hotfix
 
         /// <summary>
         /// GETs <paramref name="url"/> and copies the JSON answer into <paramref name="result"/>
-        /// (it stays as it is when no JSON came). An answer whose "code" is not 0 is logged, unless
+        /// (it stays as it is when no JSON came), and into requestedData and errorCode, which the
+        /// callers of the API read. An answer whose "code" is not 0 is logged, unless
         /// <paramref name="ignoreDomainError"/> leaves it to the caller.
         /// </summary>
         private async FSTask ApiRequestGet(string url, JsonData result, Dictionary<string, string> extraHeader = null, bool ignoreDomainError = false)
@@ -583,6 +584,7 @@ namespace Scripts.Hotfix
             string response = await VeryFS.Framework.App.HttpRequest.Instance.SendRequestWithHeaders(url, null, "GET", false,
                 VeryFS.Framework.App.HttpRequest.DefaultContentType, false, -1, extraHeader);
             FillApiResult(url, response, result, ignoreDomainError);
+            CommonResultHandler(response, url);
         }
 
         /// <summary>
@@ -603,6 +605,7 @@ namespace Scripts.Hotfix
                     VeryFS.Framework.App.HttpRequest.DefaultContentType, false, -1, extraHeader);
             }
             FillApiResult(url, response, result, ignoreDomainError);
+            CommonResultHandler(response, url);
         }
 
         /// <summary>POSTs the JSON text without the modal wait and without reading the answer.</summary>
