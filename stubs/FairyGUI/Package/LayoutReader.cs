@@ -22,8 +22,9 @@
 //   button: title, icon, mode (Common|Check|Radio), selected, controller + page (the page it selects)
 //   label: title, icon; loader/loader3d: url, fill, autoSize; graph: shape (rect|ellipse), color
 //   list: defaultItem ("ui://Pkg/Item"), layout, lineGap, columnGap, selectionMode, items (a count, or CHILDs),
-//         footer ("ui://Pkg/Footer": the scroll pane's footer component)
-//   combobox: items, values; progressbar/slider: min, max, value
+//         footer ("ui://Pkg/Footer": the scroll pane's footer)
+//   combobox: items, values, dropdown ("ui://Pkg/Popup", or a CHILD: the component its list drops down in);
+//   progressbar/slider: min, max, value
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -485,6 +486,14 @@ namespace FairyGUI
                 if (j["values"] is JArray values)
                 {
                     combo.values = values.ToObject<string[]>();
+                }
+
+                // The dropdown: a component URL, or the popup written inline (a CHILD holding its "list").
+                GObject dropdown = j["dropdown"] is JObject dj ? CreateChild(dj, pkg)
+                    : j["dropdown"] != null ? UIPackage.CreateObjectFromURL(Str(j, "dropdown")) : null;
+                if (dropdown is GComponent popup)
+                {
+                    combo.dropdown = popup;
                 }
             }
             else if (obj is GProgressBar bar)

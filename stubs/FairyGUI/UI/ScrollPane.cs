@@ -42,7 +42,7 @@ namespace FairyGUI
 
         public GComponent owner { get; private set; }
 
-        /// <summary>The bars, header and footer (made empty, the footer from the list's layout when it names one; not in the tree).</summary>
+        /// <summary>The bars, header and footer (made empty, or a list's footer from its layout; not in the tree).</summary>
         public GScrollBar hzScrollBar { get; private set; }
 
         public GScrollBar vtScrollBar { get; private set; }
