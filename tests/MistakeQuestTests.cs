@@ -2,6 +2,7 @@ using LitJson;
 using Scripts.Hotfix;
 using Scripts.Hotfix.Proxies;
 using UnityEngine;
+using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
 using Xunit;
 
@@ -38,6 +39,16 @@ namespace Hotfix.Tests
             }
         }
 
+        /// <summary>
+        /// Closes the reward popup that paying the quest opens (no mediator counts it down here, as
+        /// only Entry registers them); the quest's own work ends with it.
+        /// </summary>
+        private static void CloseRewardPopup()
+        {
+            ((PopupWindow)VeryFacade.Instance.GetView("PopupQuestFinished.Universal").Object.Component).Hide();
+            Frames(5);
+        }
+
         [Fact]
         public void QuestIsDoneAndPaidOnlyOnceNoMistakeRemains()
         {
@@ -56,6 +67,8 @@ namespace Hotfix.Tests
             Assert.Null(quests.CurrentWeeklyStudyQuest);
             Assert.True(quests.IsQuestFinishedFlagSet(QuestBigType.WeeklyStudy));
             Assert.False(quests.IsQuestFinishedExpired(QuestBigType.WeeklyStudy));
+            CloseRewardPopup();
+            Assert.False(VeryFacade.Instance.IsViewShowing("PopupQuestFinished.Universal"));
         }
 
         [Fact]
