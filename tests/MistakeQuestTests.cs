@@ -61,9 +61,6 @@ namespace Hotfix.Tests
             Assert.Same(quest, quests.CurrentWeeklyStudyQuest);
 
             quests.FinishMistakeQuest();
-            // The finish popup (its mediator is not registered here) is closed as the learner closes it.
-            Frames(5);
-            ((FairyGUI.Window)FairyGUI.GRoot.inst.GetChild("PopupQuestFinished.Universal")).Hide();
             Frames(5);
             Assert.Equal(QuestStatus.Completed, quest.Status);
             Assert.Equal(30, quest.RewardedCoins);
