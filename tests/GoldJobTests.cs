@@ -4,7 +4,7 @@ using Xunit;
 namespace Hotfix.Tests
 {
     /// <summary>
-    /// Coins from the start: the role collection (opened from the home page's banner) spends the
+    /// Coins from the start: the role collection (opened from the profile tab's Func1) spends the
     /// coins of the bill account on a role the learner can afford, refuses one too dear, and the
     /// coin detail lists the account's changes.
     /// </summary>
@@ -16,7 +16,8 @@ namespace Hotfix.Tests
         {
             app.Start();
             app.SignIn();
-            app.Do("click HomepageView.Universal/root/contentList/n0/banner/banners/#0");
+            app.Do("click HomepageView.Universal/root/tabCom/tabList/#3");
+            app.Do("click HomepageView.Universal/root/contentList/n3/Func1");
             app.WaitFor("txt [GTextField] \"120\"");
             app.Do("click CollectionPage.Collection/tab_radio/role");
         }
