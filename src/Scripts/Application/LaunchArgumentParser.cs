@@ -24,21 +24,21 @@ namespace Scripts.Application
         public const string Option = "-launchArgument";
 
         /// <summary>
-        /// The launch argument of this process; null for an ordinary start (no option, or one that
-        /// cannot be read, which is logged).
+        /// The launch argument of this process; a <see cref="NormalCourseArgument"/> for an
+        /// ordinary start (no option, or one that cannot be read, which is logged).
         /// </summary>
         public static LaunchArgument Parse()
         {
             return Parse(Environment.GetCommandLineArgs());
         }
 
-        /// <summary>The launch argument in <paramref name="args"/> (null if there is none).</summary>
+        /// <summary>The launch argument in <paramref name="args"/> (an ordinary start's if there is none).</summary>
         public static LaunchArgument Parse(string[] args)
         {
             string json = FindOption(args);
             if (string.IsNullOrWhiteSpace(json))
             {
-                return null;
+                return new NormalCourseArgument();
             }
             try
             {
@@ -47,7 +47,7 @@ namespace Scripts.Application
                 if (type == LaunchType.None)
                 {
                     UnityEngine.Debug.LogWarning("[LaunchArgument] no known type in " + Option);
-                    return null;
+                    return new NormalCourseArgument();
                 }
                 root["type"] = (int)type;
                 string data = root.ToJson();
@@ -66,7 +66,7 @@ namespace Scripts.Application
             catch (Exception e)
             {
                 UnityEngine.Debug.LogWarning("[LaunchArgument] cannot read " + Option + ": " + e.Message);
-                return null;
+                return new NormalCourseArgument();
             }
         }
 

@@ -274,7 +274,7 @@ namespace Scripts.Hotfix
             _param["role"] = 2;
             _param["classModule"] = 0;
 
-            var _url = $"{WebAPI.Instance.roomHost}live-service/v2/gw/courseware/reward-gift?tag=collect";
+            var _url = $"{WebAPI.Instance.roomHost}/live-service/v2/gw/courseware/reward-gift?tag=collect";
             System.Threading.CancellationTokenSource cts = new System.Threading.CancellationTokenSource();
             System.Threading.CancellationTokenSource socketCancellationTokenSource = new System.Threading.CancellationTokenSource();
             var request = HttpRequest.Instance.PostJsonRequestToUniTask(_url, _param.ToJson());
@@ -534,7 +534,7 @@ namespace Scripts.Hotfix
                     jsonData["dayStart"] = TimeKeyWord.ToString();
                 }
 
-                var rootData = await HttpRequest.Instance.PostJsonRequest(WebAPI.Instance.roomHost + "live-service/v2/gw/courseware/unit-unlock-info", jsonData.ToJson());
+                var rootData = await HttpRequest.Instance.PostJsonRequest(WebAPI.Instance.roomHost + "/live-service/v2/gw/courseware/unit-unlock-info", jsonData.ToJson());
                 if (rootData == null)
                 {
                     SymevexLogBehavior.Log_SymevexLog_Error("unit-unlock-info 请求失败");
@@ -566,7 +566,7 @@ namespace Scripts.Hotfix
                 var jsonData = new LitJson.JsonData();
                 jsonData["classId"] = lessonData.classId.ToString();
                 jsonData["timestamp"] = CurLiveClassInfo == null ? DateTime.Now.ToString("yyyyMMddHHmm") : CurLiveClassInfo.timestamp;
-                var rootData = await HttpRequest.Instance.PostJsonRequest(WebAPI.Instance.roomHost + "live-service/v2/gw/courseware/unit-unlock-info", jsonData.ToJson());
+                var rootData = await HttpRequest.Instance.PostJsonRequest(WebAPI.Instance.roomHost + "/live-service/v2/gw/courseware/unit-unlock-info", jsonData.ToJson());
                 if (rootData == null)
                 {
                     SymevexLogBehavior.Log_SymevexLog_Error("unit-unlock-info 请求失败,据说服务器配置了一下问题");
@@ -894,7 +894,7 @@ namespace Scripts.Hotfix
         #region 数据接口
         public async FSTask<ClassInfo> GetClassInfoV2(int classId, bool reRequest = false)
         {
-            var rootData = await HttpRequest.Instance.GetRequest(WebAPI.Instance.roomHost + "live-service/v2/gwpub/class/info", $"{{\"id\":{classId}}}");
+            var rootData = await HttpRequest.Instance.GetRequest(WebAPI.Instance.roomHost + "/live-service/v2/gwpub/class/info", $"{{\"id\":{classId}}}");
             if (rootData == null)
             {
                 return null;
@@ -914,7 +914,7 @@ namespace Scripts.Hotfix
             {
                 _info["categoryId"] = categoryId;
             }
-            var _response = await HttpRequest.Instance.PostJsonRequest(WebAPI.Instance.roomHost + "live-service/v2/gwpub/course/unit-item-fetch", _info.ToJson());
+            var _response = await HttpRequest.Instance.PostJsonRequest(WebAPI.Instance.roomHost + "/live-service/v2/gwpub/course/unit-item-fetch", _info.ToJson());
             if (null == _response)
             {
                 return null;

@@ -371,7 +371,7 @@ namespace Scripts.Hotfix
             }
         }
 
-        private CourseData _courseData;
+        private CourseData _courseData = new CourseData();
 
         public async FSTask LoadAchievementConfig()
         {

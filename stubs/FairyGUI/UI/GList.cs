@@ -162,8 +162,41 @@ namespace FairyGUI
             int n = numChildren;
             for (int i = 0; i < n && i < numChildren; i++)
             {
-                itemRenderer(i, GetChildAt(i));
+                itemRenderer(i, ProvidedItemAt(i));
             }
+        }
+
+        /// <summary>
+        /// The item at <paramref name="index"/>; in a virtual list whose itemProvider now names
+        /// another resource for that index, the item is first swapped for one of that resource (as
+        /// a virtual list's refresh does).
+        /// </summary>
+        private GObject ProvidedItemAt(int index)
+        {
+            GObject item = GetChildAt(index);
+            if (!_virtual || itemProvider == null)
+            {
+                return item;
+            }
+
+            string url = UIPackage.NormalizeURL(itemProvider(index) ?? defaultItem);
+            if (url == null || url == item.poolURL)
+            {
+                return item;
+            }
+
+            _rendering++;
+            try
+            {
+                RemoveChildToPoolAt(index);
+                item = AddChildAt(GetFromPool(url), index);
+            }
+            finally
+            {
+                _rendering--;
+            }
+
+            return item;
         }
 
         public void RefreshVirtualList()

@@ -265,9 +265,22 @@ namespace VeryFS.Framework.Runtime.MVC
             if (popup != null)
             {
                 ViewComponent made = view;
-                popup.Window.Hidden += () => made.RemoveMediators();
+                popup.Window.Hidden += () => FairyGUI.Timers.inst.CallLater(param => RemoveMediatorsIfStillHidden(made));
             }
             return view;
+        }
+
+        /// <summary>
+        /// A popup's mediators go once it has hidden, at the next frame, unless it shows again by
+        /// then (a popup taken off the stage and straight back on, to bring it to the front, has
+        /// not hidden).
+        /// </summary>
+        private static void RemoveMediatorsIfStillHidden(ViewComponent view)
+        {
+            if (!view.Object.IsShowing)
+            {
+                view.RemoveMediators();
+            }
         }
 
         /// <summary>Hides a view, removes its mediators and frees it.</summary>

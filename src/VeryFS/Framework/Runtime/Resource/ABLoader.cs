@@ -1,13 +1,16 @@
 namespace VeryFS.Framework.Runtime
 {
     /// <summary>
-    /// The app's asset bundles: the checklist of every bundle the app has (<see cref="Manifest"/>;
-    /// null while the app runs without bundles) and checklists read from the bundles folder.
+    /// The app's asset bundles: the checklist of every bundle the app has (<see cref="Manifest"/>)
+    /// and checklists read from the bundles folder.
     /// </summary>
     public static class ABLoader
     {
-        /// <summary>The checklist of the app's bundles (null: the app runs without bundles).</summary>
-        public static ResourceManifest Manifest { get; set; }
+        /// <summary>
+        /// The checklist of the app's bundles: empty at start (no bundle ships with the app); the
+        /// checklists of downloaded course packages are merged in.
+        /// </summary>
+        public static ResourceManifest Manifest { get; set; } = new ResourceManifest();
 
         /// <summary>
         /// Reads the checklist <paramref name="relativePath"/> under the bundles folder (the

@@ -9,9 +9,9 @@ namespace VeryFS.Framework.Runtime
 {
     /// <summary>
     /// Loads one asset by path: a web address, a file URL or a resource path (found by
-    /// <see cref="ResourceModule"/>). The bytes are kept; text files (.txt, .json, .bytes, …)
-    /// also give a <see cref="TextAsset"/>, images a <see cref="Texture2D"/> and prefabs an empty
-    /// <see cref="GameObject"/> of their name.
+    /// <see cref="ResourceModule"/>, as a file or as a bundle of the bundles folder). The bytes are
+    /// kept; text files (.txt, .json, .bytes, …) also give a <see cref="TextAsset"/>, images a
+    /// <see cref="Texture2D"/> and prefabs an empty <see cref="GameObject"/> of their name.
     /// </summary>
     public class AssetLoader
     {
@@ -166,6 +166,12 @@ namespace VeryFS.Framework.Runtime
             if (file == null)
             {
                 ResourceModule.GetResourceFullPath(path, false, out file);
+            }
+            if (file == null)
+            {
+                // An asset of a bundle: a bundle here holds the one asset of its name, kept under
+                // the bundles folder (a course package's files, once downloaded).
+                ResourceModule.GetResourceFullPath(ResourceModule.BundlesPathRelative + path, false, out file);
             }
             return file != null && File.Exists(file) ? File.ReadAllBytes(file) : null;
         }

@@ -11,14 +11,18 @@ namespace VeryFS.Framework.Runtime
     /// </summary>
     public static class ResourceModule
     {
-        /// <summary>Where a resource was found.</summary>
+        /// <summary>
+        /// Where a resource was found: downloaded to this device (<see cref="Persistent"/>, which
+        /// the app's code also calls Local) or shipped with the app.
+        /// </summary>
         public enum ResourceLocation
         {
             None = 0,
-            Local,
             Persistent,
+            Local = Persistent,
             PersistentDataPath = Persistent,
             LocalPersistance = Persistent,
+            StreamingAssets,
         }
 
         /// <summary>The protocol prefix of local file URLs.</summary>
@@ -105,7 +109,7 @@ namespace VeryFS.Framework.Runtime
             if (File.Exists(local))
             {
                 fullPath = isWww ? FileProtocol + local : local;
-                return ResourceLocation.Local;
+                return ResourceLocation.StreamingAssets;
             }
             return ResourceLocation.None;
         }

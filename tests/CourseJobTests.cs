@@ -1,0 +1,197 @@
+using System;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+using Scripts.Hotfix;
+using VeryFS.Framework.Runtime;
+using Xunit;
+
+namespace Hotfix.Tests
+{
+    /// <summary>
+    /// The courses from the start: the lessons tab's catalogue (subjects, levels, units), a unit's
+    /// chapters, a chapter started with its package downloaded and handed to the course player,
+    /// and the update offered at start.
+    /// </summary>
+    public class CourseJobTests
+    {
+        private const string LessonsTab = "click HomepageView.Universal/root/tabCom/tabList/n1";
+        private const string UnitRows = "HomepageView.Universal/root/contentList/n1/listCom/common/NormalLesson/listCom";
+        private const string Chapters = "PopupLessonChapterView.Universal/PopupLessonChapterView/listCom/list";
+
+        [Fact]
+        public void TheLessonsTabListsTheLevelsAndUnitsOfTheAnswersAndALockedUnitOnlyHints()
+        {
+            using (var app = new AppRun("courses"))
+            {
+                app.Start();
+                app.SignIn();
+                app.Do(LessonsTab);
+
+                string tree = app.WaitFor("unitName [GTextField] \"Unit 5: Music Box\"");
+                Assert.Contains("levelName [GTextField] \"Scratch Basics L1\"", tree);
+                Assert.Contains("levelName [GTextField] \"Scratch Basics L2\"", tree);
+                Assert.Contains("teacherName [GTextField] \"Ms. Zhou\"", tree);
+                foreach (string unit in new[] { "Unit 1: Meet the Cat", "Unit 2: Make the Cat Dance", "Unit 3: A Maze Game", "Unit 4: Paint with Pen" })
+                {
+                    Assert.Contains("unitName [GTextField] \"" + unit + "\"", tree);
+                }
+                Assert.Contains("bigSubjects [GComboBox] \"Scratch\"", tree);
+                Assert.Contains(app.Requests, r => r.StartsWith("POST api.eduapp.example /einstein-logic/v5/courseList ") && r.Contains("\"subjectIds\":[17]") && r.Contains("\"courseCategoryIds\":[10]"));
+                Assert.Contains(app.Requests, r => r.StartsWith("GET api.eduapp.example /einstein-logic/v5/units?userId=10001&courseIds=101&"));
+
+                // Unit 3 is locked and has no open time: the code's own hint, and no unit is fetched.
+                app.Do("click " + UnitRows + "/#1/list/#2");
+                app.WaitFor("项目还未解锁,请耐心等待");
+                Assert.DoesNotContain(app.Requests, r => r.Contains("/unit-item-fetch"));
+            }
+        }
+
+        [Fact]
+        public void AChapterOfAUnitIsDownloadedUnpackedAndHandedToTheCoursePlayer()
+        {
+            using (var app = new AppRun("courses"))
+            {
+                foreach (int arrangementId in new[] { 501, 502, 503 })
+                {
+                    MakePackage(app.Data, arrangementId);
+                }
+                app.Start();
+                app.SignIn();
+                app.Do(LessonsTab);
+                app.WaitFor("unitName [GTextField] \"Unit 2: Make the Cat Dance\"");
+                app.Do("click " + UnitRows + "/#1/list/#1");
+
+                string chapters = app.WaitFor("name [GTextField] \"Make It Dance\"", 60);
+                Assert.Contains(app.Requests, r => r.StartsWith("POST room.eduapp.example /live-service/v2/gwpub/course/unit-item-fetch ") && r.Contains("\"unitId\":1002"));
+                Assert.Contains(app.Requests, r => r.StartsWith("GET api.eduapp.example /einstein-logic/v1/listProgress?") && r.Contains("unitIds=1002"));
+                Assert.Contains("name [GTextField] \"Warm-up: the Stage\"\n            stateTxt [GTextField] \"已完成\"", chapters.Replace("\r", ""));
+                Assert.Contains("name [GTextField] \"Make It Dance\"\n            stateTxt [GTextField] \"继续\"", chapters.Replace("\r", ""));
+
+                app.Do("click " + Chapters + "/#2");
+                app.WaitForRequest("GET cdn.example /course/502/morton.json");
+                WaitForOutput(app, "[CourseRequestTask]Finished, unitId=1002");
+                foreach (int arrangementId in new[] { 501, 502, 503 })
+                {
+                    Assert.Contains(app.Requests, r => r.StartsWith("GET cdn.example /course/" + arrangementId + "/checklist "));
+                    string kept = Path.Combine(app.RunData, "persistent", "Bundles", "Windows", "course", arrangementId.ToString(), "morton.json");
+                    Assert.Equal(File.ReadAllText(Path.Combine(app.Data, "course", arrangementId.ToString(), "morton.json")), File.ReadAllText(kept));
+                }
+                Assert.Contains("[AppTrack]-StartMortonCommand:mortonId:502,chapterId:10022", app.Output);
+                Assert.DoesNotContain("准备课包失败", app.Output);
+            }
+        }
+
+        [Fact]
+        public void AChapterWhosePackageIsNotThereShowsTheCodesErrorAndGoesBackHome()
+        {
+            using (var app = new AppRun("courses"))
+            {
+                app.Start();
+                app.SignIn();
+                app.Do(LessonsTab);
+                app.WaitFor("unitName [GTextField] \"Unit 2: Make the Cat Dance\"");
+                app.Do("click " + UnitRows + "/#1/list/#1");
+                app.WaitFor("name [GTextField] \"Make It Dance\"", 60);
+                app.Do("click " + Chapters + "/#2");
+
+                string tree = app.WaitFor("prompt [GTextField] \"准备课包失败\"", 60);
+                Assert.Contains("MsgBox.Common [MsgBoxWindow]", tree);
+                Assert.Contains(app.Requests, r => r.StartsWith("GET cdn.example /course/501/checklist "));
+                Assert.DoesNotContain(app.Requests, r => r.Contains("/morton.json"));
+
+                app.Do("click MsgBox.Common/MsgBox/okButton");
+                WaitForOutput(app, "[AppTrack]-[StartMortonCommand]:GoBack");
+                Assert.DoesNotContain("MsgBox.Common [MsgBoxWindow]", app.Tree());
+            }
+        }
+
+        [Fact]
+        public void ANewerVersionAtStartIsOfferedInTheUpdatePopup()
+        {
+            using (var app = new AppRun("update-offered"))
+            {
+                app.Start();
+                app.WaitFor("PopupProtocol.Common [PopupWindow]");
+                app.Do("click PopupProtocol.Common/PopupProtocol/agreeButton");
+                app.Do("type Login.Universal/loginInput/inputPhone 13800001111");
+                app.Do("click Login.Universal/loginInput/checkAgree");
+                app.Do("type Login.Universal/loginInput/inputVeryfyCode 123456");
+                app.Do("click Login.Universal/loginInput/btnLoginWithCode");
+
+                // The lobby waits for the answer: the home page opens only once the offer is closed.
+                string tree = app.WaitFor("PopupUpdate.Common [PopupWindow]", 60);
+                Assert.Contains("title [GTextField] \"发现新版本 99.1.0\"", tree);
+                Assert.DoesNotContain("HomepageView.Universal", tree);
+                Assert.Contains(app.Requests, r => r.StartsWith("GET morton.sample-edu.example /debug-tool/update"));
+
+                app.Do("click PopupUpdate.Common/PopupUpdate/closeButton");
+                tree = app.WaitFor("  HomepageView.Universal [", 60);
+                Assert.DoesNotContain("PopupUpdate.Common [PopupWindow]", tree);
+            }
+        }
+
+        [Fact]
+        public void AUnitWhosePackageIsKeptIsNotFetchedAgain()
+        {
+            TestApp.Register();
+            const int arrangementId = 9501;
+            string chapterUrl = "https://cdn.example/course/" + arrangementId + "/";
+            string folder = ResourceModule.PersistentDataPath + ResourceModule.BundlesPathRelative + "course/" + arrangementId + "/";
+            Directory.CreateDirectory(folder);
+            byte[] morton = Encoding.UTF8.GetBytes("{\"data\": {\"questions\": [], \"senses\": []}}");
+            File.WriteAllBytes(folder + "morton.json", morton);
+            File.WriteAllBytes(folder + "checklist", Checklist(arrangementId, morton));
+            File.WriteAllText(folder + "__id__", arrangementId.ToString());
+
+            var unit = new UnitItemMoton { unitId = 9500, detailInfo = new UnitItemDetailInfo() };
+            var part = new Part();
+            var chapter = new MortonUnitChapter { id = 95001, arrangementId = arrangementId, itemType = ChapterLearningType.LEARNING_LINK };
+            chapter.normalZipList.Add(new NormalZip { path = chapterUrl, type = ResourceModule.PlatformName });
+            part.chapters.Add(chapter);
+            unit.detailInfo.parts.Add(part);
+
+            try
+            {
+                var prepare = new CourseRequestTask(unit).Prepare(true).AsTask();
+                for (int i = 0; i < 30 && !prepare.IsCompleted; i++)
+                {
+                    UnityEngine.EngineLoop.Tick(1f / 30f);
+                }
+
+                Assert.True(prepare.IsCompleted);
+                Assert.Equal(CourseRequestTask.PrepareResult.NoDownload, prepare.Result);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        /// <summary>A chapter's package as the server serves it: its checklist and the file it lists.</summary>
+        private static void MakePackage(string data, int arrangementId)
+        {
+            string folder = Path.Combine(data, "course", arrangementId.ToString());
+            Directory.CreateDirectory(folder);
+            byte[] morton = Encoding.UTF8.GetBytes("{\"data\": {\"id\": " + arrangementId + ", \"questions\": [], \"senses\": []}}");
+            File.WriteAllBytes(Path.Combine(folder, "morton.json"), morton);
+            File.WriteAllBytes(Path.Combine(folder, "checklist"), Checklist(arrangementId, morton));
+        }
+
+        private static byte[] Checklist(int arrangementId, byte[] morton)
+        {
+            string hash = Convert.ToHexString(MD5.HashData(morton)).ToLowerInvariant();
+            return Encoding.UTF8.GetBytes("{\"bundles\": [{\"name\": \"course/" + arrangementId + "/morton.json\", \"hash\": \"" + hash + "\", \"size\": " + morton.Length + "}]}");
+        }
+
+        private static void WaitForOutput(AppRun app, string text)
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(60);
+            while (!app.Output.Contains(text) && DateTime.UtcNow < end)
+            {
+                System.Threading.Thread.Sleep(200);
+            }
+            Assert.Contains(text, app.Output);
+        }
+    }
+}
