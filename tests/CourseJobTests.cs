@@ -132,6 +132,33 @@ namespace Hotfix.Tests
         }
 
         [Fact]
+        public void OnTheOldHomePageTheStudyButtonOpensTheClassCentre()
+        {
+            using (var app = new AppRun("courses"))
+            {
+                // The launcher's A/B results for this user: the old home page (experiment 5).
+                bool[] batch = new bool[80];
+                batch[5] = true;
+                Directory.CreateDirectory(Path.Combine(app.RunData, "persistent"));
+                File.WriteAllText(Path.Combine(app.RunData, "persistent", "version-switcher.json"),
+                    "{\"abTestBatchGroup\": [" + string.Join(",", Array.ConvertAll(batch, b => b ? "true" : "false")) + "]}");
+                app.Start();
+                app.WaitFor("PopupProtocol.Common [PopupWindow]");
+                app.Do("click PopupProtocol.Common/PopupProtocol/agreeButton");
+                app.Do("type Login.Universal/loginInput/inputPhone 13800001111");
+                app.Do("click Login.Universal/loginInput/checkAgree");
+                app.Do("type Login.Universal/loginInput/inputVeryfyCode 123456");
+                app.Do("click Login.Universal/loginInput/btnLoginWithCode");
+                app.WaitFor("  Main.Main [GComponent]", 60);
+
+                app.Do("click Main.Main/btn_study");
+                string tree = app.WaitFor("  ClassCenter2.Main [GComponent]", 60);
+                Assert.Contains("unitList [GList]", tree);
+                Assert.Contains(app.Requests, r => r.StartsWith("GET api.eduapp.example /api/course/template/list/subject/17?"));
+            }
+        }
+
+        [Fact]
         public void AUnitWhosePackageIsKeptIsNotFetchedAgain()
         {
             TestApp.Register();

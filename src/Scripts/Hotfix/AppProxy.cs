@@ -1034,7 +1034,7 @@ namespace Scripts.Hotfix
         /// <summary>
         /// 日期 -> 课数
         /// </summary>
-        Dictionary<int, int> _futureLiveCounts;
+        Dictionary<int, int> _futureLiveCounts = new Dictionary<int, int>();
 
         int _todayFutureCount;
 
