@@ -1060,7 +1060,7 @@ namespace Scripts.Hotfix
         ///gc
         public string LiveRoomId = null;//直播群id
         public string LiveGroupId = null;//班级id
-        public LiveRoomUserConfig LiveUserConfig = null;
+        public LiveRoomUserConfig LiveUserConfig = new LiveRoomUserConfig();
         ///gc
         public string RtcAppKey = null;//rtc appkey
         public string RtcToken = null;//加密后的rtc
@@ -1136,7 +1136,7 @@ namespace Scripts.Hotfix
         private long userid;
         private static bool isChecking;
         private (string, string, string, string) _variables = ("", "", "", "");
-        private bool[] _abTestBatchResult;
+        private bool[] _abTestBatchResult = new bool[Enum.GetValues(typeof(EABTestBatchType)).Length];
         private Dictionary<string, string> _extraHeaders;
         private bool mIsInWhiteList;
         /// <summary>Wait between two QR-code login checks, in milliseconds.</summary>

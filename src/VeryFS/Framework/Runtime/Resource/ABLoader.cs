@@ -1,15 +1,13 @@
 namespace VeryFS.Framework.Runtime
 {
     /// <summary>
-    /// The app's asset bundles: the checklist of every bundle the app has (<see cref="Manifest"/>)
-    /// and checklists read from the bundles folder.
+    /// The app's asset bundles: the checklist of every bundle the app has (<see cref="Manifest"/>;
+    /// empty until downloaded checklists are merged into it) and checklists read from the bundles
+    /// folder.
     /// </summary>
     public static class ABLoader
     {
-        /// <summary>
-        /// The checklist of the app's bundles: empty at start (no bundle ships with the app); the
-        /// checklists of downloaded course packages are merged in.
-        /// </summary>
+        /// <summary>The checklist of the app's bundles (empty until downloaded checklists are merged into it).</summary>
         public static ResourceManifest Manifest { get; set; } = new ResourceManifest();
 
         /// <summary>
