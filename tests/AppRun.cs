@@ -21,6 +21,7 @@ namespace Hotfix.Tests
     {
         private static readonly string Root = FindRoot();
         private readonly StringBuilder output = new StringBuilder();
+        private readonly StringBuilder screen = new StringBuilder();
         private readonly StandInServer server;
         private Process host;
 
@@ -83,7 +84,7 @@ namespace Hotfix.Tests
             start.Environment["HOTFIX_DATA"] = RunData;
             start.Environment["HOTFIX_SERVER"] = server.Url;
             host = Process.Start(start);
-            host.OutputDataReceived += OnOutput;
+            host.OutputDataReceived += OnScreen;
             host.ErrorDataReceived += OnOutput;
             host.BeginOutputReadLine();
             host.BeginErrorReadLine();
@@ -113,19 +114,40 @@ namespace Hotfix.Tests
         /// <summary>The display tree now.</summary>
         public string Tree()
         {
-            int from = Output.Length;
-            host.StandardInput.WriteLine("tree");
-            string text = WaitForOutput("GRoot [GRoot]", 20, from);
-            // The tree is printed at once; it is whole when the output stops growing.
-            int length;
-            do
+            int from;
+            lock (output)
             {
-                length = Output.Length;
-                Thread.Sleep(200);
+                from = screen.Length;
             }
-            while (Output.Length != length);
-            text = Output.Substring(from);
-            return text.Substring(text.IndexOf("GRoot [GRoot]", StringComparison.Ordinal));
+            host.StandardInput.WriteLine("tree");
+            DateTime end = DateTime.UtcNow.AddSeconds(20);
+            int start = -1;
+            while (start < 0 && DateTime.UtcNow < end && !host.HasExited)
+            {
+                Thread.Sleep(100);
+                lock (output)
+                {
+                    start = screen.ToString().IndexOf("GRoot [GRoot]", from, StringComparison.Ordinal);
+                }
+            }
+            Assert.True(start >= 0, "the host printed no tree; log tail:\n" + Tail());
+            // The tree is printed at once, on the console's output: its lines are the indented ones
+            // after the root (log lines, which start with "[", may come between them).
+            Thread.Sleep(300);
+            string[] lines;
+            lock (output)
+            {
+                lines = screen.ToString().Substring(start).Split('\n');
+            }
+            var tree = new StringBuilder(lines[0].TrimEnd('\r')).Append('\n');
+            for (int i = 1; i < lines.Length && (lines[i].StartsWith("  ") || lines[i].StartsWith("[")); i++)
+            {
+                if (lines[i].StartsWith("  "))
+                {
+                    tree.Append(lines[i].TrimEnd('\r')).Append('\n');
+                }
+            }
+            return tree.ToString();
         }
 
         /// <summary>Asks for the tree until it holds <paramref name="text"/>; gives that tree.</summary>
@@ -223,6 +245,19 @@ namespace Hotfix.Tests
         {
             string all = Output;
             return all.Length > 6000 ? all.Substring(all.Length - 6000) : all;
+        }
+
+        /// <summary>The console's output (the trees and the log), kept apart from its errors too.</summary>
+        private void OnScreen(object sender, DataReceivedEventArgs e)
+        {
+            if (e.Data != null)
+            {
+                lock (output)
+                {
+                    screen.AppendLine(e.Data);
+                }
+            }
+            OnOutput(sender, e);
         }
 
         private void OnOutput(object sender, DataReceivedEventArgs e)

@@ -12,7 +12,8 @@ namespace Hotfix.Tests
             using (var app = new AppRun(null))
             {
                 app.Start();
-                string home = app.SignIn();
+                app.SignIn();
+                string home = app.WaitFor("level [GTextField] \"Scratch Basics L1\"");
 
                 Assert.Contains("userName [GTextField] \"Lin Xiaoyu\"", home);
                 Assert.Contains("userCoin [GTextField] \"120\"", home);
