@@ -371,7 +371,6 @@ namespace Scripts.Hotfix
             }
         }
 
-        // Empty until a course is loaded, as ClearCourseData leaves it after a logout.
         private CourseData _courseData = new CourseData();
 
         public async FSTask LoadAchievementConfig()
