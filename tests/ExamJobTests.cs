@@ -95,5 +95,36 @@ namespace Hotfix.Tests
                 Assert.DoesNotContain(app.Requests, r => r.Contains("/game/v1/homework/confirm"));
             }
         }
+
+        [Fact]
+        public void AnAssessmentPaperHandedInOffersItsReportInsteadOfTheScore()
+        {
+            using (var app = new AppRun("exams"))
+            {
+                // The first paper is a rigorous exam (an assessment) in this run.
+                string list = Path.Combine(app.Data, "einstein-logic", "v1", "examPaper", "list.json");
+                string papers = File.ReadAllText(list);
+                int type = papers.IndexOf("\"HOMEWORK\"");
+                File.WriteAllText(list, papers.Substring(0, type) + "\"RIGOROUS_EXAM\"" + papers.Substring(type + "\"HOMEWORK\"".Length));
+                OpenPaper(app);
+                app.Do("click ExamPaper.Exam/question_panel/content/ExamQuestionTemplete/#4");
+                app.Do("click ExamPaper.Exam/question_panel/btn_down");
+                app.WaitFor("txtStem [GTextField] \"Which block repeats forever?\"");
+                app.Do("click ExamPaper.Exam/question_panel/content/ExamQuestionTemplete/#3");
+
+                app.Do("click ExamPaper.Exam/btn_submit");
+                app.WaitFor("prompt [GTextField] \"确认交卷吗？\"");
+                app.Do("click MsgBox.Common/MsgBox/okButton");
+                string assess = app.WaitFor("PopupExamPaperAssessFinish.Exam [");
+                Assert.DoesNotContain("PopupExamPaperResult.Exam [", assess);
+                Assert.DoesNotContain("PopupExamPaperFinish.Exam [", assess);
+                string answers = app.WaitForRequest("\\\"questionList\\\":[{\\\"id\\\":5101");
+                Assert.Contains("\\\"businessType\\\":\\\"TEST_PAPER\\\"", answers);
+
+                app.Do("click PopupExamPaperAssessFinish.Exam/PopupExamPaperAssessFinish/cancelBtn");
+                string back = app.WaitFor("PaperList.Exam [");
+                Assert.DoesNotContain("ExamPaper.Exam [", back);
+            }
+        }
     }
 }
