@@ -6,7 +6,7 @@ namespace Hotfix.Tests
     /// <summary>
     /// The mistakes book from the start: opened from the lesson tab's statistics, it shows the
     /// mistakes still to fix as questions; one answered right again is sent to the server and
-    /// leaves none to fix.
+    /// leaves none to fix. On the old home page the book (Mistake.Morton) opens from its own button.
     /// </summary>
     public class MistakeJobTests
     {
@@ -56,6 +56,35 @@ namespace Hotfix.Tests
                 // The book moves on from the question, but the count of mistakes left is not lowered.
                 string after = app.WaitFor("isEmpty [GComponent]\n");
                 Assert.DoesNotContain("剩余0个", after);
+            }
+        }
+
+        [Fact]
+        public void OnTheOldHomePageTheMistakeBookOfALearnerWithoutExamsSaysSo()
+        {
+            using (var app = new AppRun("mistakes"))
+            {
+                // The launcher's A/B results for this user: the old home page (experiment 5).
+                bool[] batch = new bool[80];
+                batch[5] = true;
+                Directory.CreateDirectory(Path.Combine(app.RunData, "persistent"));
+                File.WriteAllText(Path.Combine(app.RunData, "persistent", "version-switcher.json"),
+                    "{\"abTestBatchGroup\": [" + string.Join(",", System.Array.ConvertAll(batch, b => b ? "true" : "false")) + "]}");
+                app.Start();
+                app.WaitFor("PopupProtocol.Common [PopupWindow]");
+                app.Do("click PopupProtocol.Common/PopupProtocol/agreeButton");
+                app.Do("type Login.Universal/loginInput/inputPhone 13800001111");
+                app.Do("click Login.Universal/loginInput/checkAgree");
+                app.Do("type Login.Universal/loginInput/inputVeryfyCode 123456");
+                app.Do("click Login.Universal/loginInput/btnLoginWithCode");
+                app.WaitFor("  Main.Main [GComponent]", 60);
+
+                app.Do("click Main.Main/btn_daigonggu");
+                string book = app.WaitFor("  Mistake.Morton [GComponent]");
+                Assert.Contains(app.Requests, r => r.StartsWith("POST morton.sample-edu.example /kids-app-api/v2/user.subjects.exam {\"userId\":10001}"));
+                // No exam subjects: the book says the learner has no lessons.
+                Assert.Contains("no_lesson [GComponent]", book);
+                Assert.DoesNotContain("no_lesson [GComponent] hidden", book);
             }
         }
     }
