@@ -11,7 +11,8 @@ namespace Hotfix.Tests
     /// <summary>
     /// The courses from the start: the lessons tab's catalogue (subjects, levels, units), a unit's
     /// chapters, a chapter started with its package downloaded and handed to the course player,
-    /// and the update offered at start.
+    /// the update offered at start, and the old home page's class centre (levels, units, a unit
+    /// downloaded into its chapters).
     /// </summary>
     public class CourseJobTests
     {
@@ -132,16 +133,25 @@ namespace Hotfix.Tests
         }
 
         [Fact]
-        public void OnTheOldHomePageTheStudyButtonOpensTheClassCentre()
+        public void OnTheOldHomePageTheClassCentreListsTheLevelsAndUnitsAndAUnitIsDownloadedIntoItsChapters()
         {
             using (var app = new AppRun("courses"))
             {
                 // The launcher's A/B results for this user: the old home page (experiment 5).
                 bool[] batch = new bool[80];
                 batch[5] = true;
-                Directory.CreateDirectory(Path.Combine(app.RunData, "persistent"));
-                File.WriteAllText(Path.Combine(app.RunData, "persistent", "version-switcher.json"),
+                string persistent = Path.Combine(app.RunData, "persistent");
+                Directory.CreateDirectory(Path.Combine(persistent, "config"));
+                File.WriteAllText(Path.Combine(persistent, "version-switcher.json"),
                     "{\"abTestBatchGroup\": [" + string.Join(",", Array.ConvertAll(batch, b => b ? "true" : "false")) + "]}");
+                // The app's own config table of subject 17's units (it comes with the resources):
+                // unit 1002 as the room server describes it.
+                string unit = File.ReadAllText(Path.Combine(app.Data, "live-service", "v2", "gwpub", "course", "unit-item-fetch.json"));
+                File.WriteAllText(Path.Combine(persistent, "config", "unit_detail_17.json"), "[" + LitJson.JsonMapper.ToObject(unit)["data"].ToJson() + "]");
+                foreach (int arrangementId in new[] { 501, 502, 503 })
+                {
+                    MakePackage(app.Data, arrangementId);
+                }
                 app.Start();
                 app.WaitFor("PopupProtocol.Common [PopupWindow]");
                 app.Do("click PopupProtocol.Common/PopupProtocol/agreeButton");
@@ -152,9 +162,36 @@ namespace Hotfix.Tests
                 app.WaitFor("  Main.Main [GComponent]", 60);
 
                 app.Do("click Main.Main/btn_study");
-                string tree = app.WaitFor("  ClassCenter2.Main [GComponent]", 60);
-                Assert.Contains("unitList [GList]", tree);
-                Assert.Contains(app.Requests, r => r.StartsWith("GET api.eduapp.example /api/course/template/list/subject/17?"));
+                string tree = app.WaitFor("lab_unitName [GTextField] \"Unit 3: A Maze for the Cat\"", 60);
+                Assert.Contains("title [GLabel] \"Scratch Basics\"", tree);
+                Assert.Contains("btn_changeLevel [GButton] \"Scratch Basics L1\"", tree);
+                Assert.Contains("lab_unitName [GTextField] \"Unit 1: Meet the Cat\"", tree);
+                Assert.Contains(app.Requests, r => r.StartsWith("POST morton.sample-edu.example /kids-app-api/v2/course.recommend.unit "));
+                Assert.Contains(app.Requests, r => r.StartsWith("GET api.eduapp.example /courseware/course/list-related-unit ") && r.Contains("\"levelId\":101"));
+
+                app.Do("click ClassCenter2.Main/btn_changeLevel");
+                tree = app.WaitFor("PopupSelectLevel.Main [PopupWindow]");
+                Assert.Contains("PopupSelectLevel_item [GButton] \"Scratch Games\"", tree);
+                Assert.Contains("PopupSelectLevel_item [GButton] \"Scratch Basics L3\"", tree);
+                app.Do("click PopupSelectLevel.Main/PopupSelectLevel/list_level/#1");
+                app.WaitFor("btn_changeLevel [GButton] \"Scratch Basics L2\"");
+
+                // Unit 3 is locked: the code's own hint, and nothing is fetched.
+                app.Do("click ClassCenter2.Main/unitList/2/body");
+                WaitForOutput(app, "OnUnitItemClick Unit 3: A Maze for the Cat unitId:1003");
+                WaitForOutput(app, "[Hint] ");
+                Assert.DoesNotContain("EnterMortonUnitCommand", app.Output);
+
+                app.Do("click ClassCenter2.Main/unitList/1/body");
+                tree = app.WaitFor("  UnitDetail.Main [GComponent]", 60);
+                Assert.Contains("title [GLabel] \"Unit 2: Make the Cat Dance\"", tree);
+                Assert.Contains("name [GTextField] \"Practice: a Dance Party\"", tree);
+                Assert.Contains("[AppTrack]-PopupDownloadMediator:OnRegister", app.Output);
+                foreach (int arrangementId in new[] { 501, 502, 503 })
+                {
+                    string kept = Path.Combine(persistent, "Bundles", "Windows", "course", arrangementId.ToString(), "morton.json");
+                    Assert.True(File.Exists(kept));
+                }
             }
         }
 

@@ -30,13 +30,12 @@ namespace Scripts.Hotfix
             body["schoolId"] = 0;
             body["subjectId"] = subjectId;
             body["templateId"] = templateId;
-            // Filters are added only when non-empty, so an empty list sends no filter key at all;
-            // a null JsonData here would throw on Count.
-            if (filterContentTypes.Count > 0)
+            // Filters are added only when given and non-empty, so no filter sends no filter key at all.
+            if (filterContentTypes != null && filterContentTypes.Count > 0)
             {
                 body["filterContentTypes"] = filterContentTypes;
             }
-            if (filterUnitShowTypes.Count > 0)
+            if (filterUnitShowTypes != null && filterUnitShowTypes.Count > 0)
             {
                 body["filterUnitShowTypes"] = filterUnitShowTypes;
             }
@@ -49,7 +48,7 @@ namespace Scripts.Hotfix
             int nLenght = Encoding.UTF8.GetBytes(json, 0, json.Length, upload, 0);
             Array.Resize(ref upload, nLenght);
             string url = strHost + "/courseware/course/list-level";
-            await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json");
+            CommonResultHandler((await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json")).response, url);
         }
 
         /// <summary>
@@ -66,7 +65,7 @@ namespace Scripts.Hotfix
             int nLenght = Encoding.UTF8.GetBytes(json, 0, json.Length, upload, 0);
             Array.Resize(ref upload, nLenght);
             string url = strHost + "/courseware/v5/course/list-unit";
-            await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json");
+            CommonResultHandler((await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json")).response, url);
         }
 
         public async FSTask RequestCourseUnitList(long userId, int subjectId, int templateId, int levelId, string[] pages,
@@ -87,7 +86,7 @@ namespace Scripts.Hotfix
                 body["unitContentTypes"] = JsonMapper.ToJson(unitContentTypes);
             byte[] upload = Encoding.UTF8.GetBytes(JsonMapper.ToJson(body));
             string url = strHost + "/courseware/course/list-related-unit";
-            await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json");
+            CommonResultHandler((await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json")).response, url);
         }
 
         /// <summary> 获取课程列表 </summary>
@@ -103,7 +102,7 @@ namespace Scripts.Hotfix
 
             byte[] upload = Encoding.UTF8.GetBytes(JsonMapper.ToJson(jsonData));
             string url = strHost + "/courseware/course/unit/show";
-            await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json");
+            CommonResultHandler((await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json")).response, url);
         }
 
         /// <summary> 获取课程列表 </summary>
@@ -118,7 +117,7 @@ namespace Scripts.Hotfix
 
             byte[] upload = Encoding.UTF8.GetBytes(JsonMapper.ToJson(jsonData));
             string url = strHost + "/courseware/course/unit/showSchool";
-            await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json");
+            CommonResultHandler((await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json")).response, url);
         }
         public async FSTask RequestRoomUnitDetailData(long userId, int subjectId, int catgoryId, int unitId)
         {
@@ -131,7 +130,7 @@ namespace Scripts.Hotfix
 
             byte[] upload = Encoding.UTF8.GetBytes(JsonMapper.ToJson(jsonData));
             string url = strHost + "/courseware/course/show-unit";
-            await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json");
+            CommonResultHandler((await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json")).response, url);
 
         }
         #endregion
@@ -540,7 +539,7 @@ namespace Scripts.Hotfix
 
             string url = strHost + "/homework/commit";
 
-            await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json");
+            CommonResultHandler((await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json")).response, url);
         }
 
         public async FSTask MortonListHomewrok(long userId, int subjectId, int unitId, int classId, int templateId, int homeworkId, int ccid, int questionId, int pageSize = 1)
@@ -562,7 +561,7 @@ namespace Scripts.Hotfix
             Array.Resize(ref upload, nLenght);
 
             string url = strHost + "/homework/list-more";
-            await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json");
+            CommonResultHandler((await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json")).response, url);
 
         }
 
@@ -580,7 +579,7 @@ namespace Scripts.Hotfix
             Array.Resize(ref upload, nLenght);
 
             string url = strHost + "/homework/comment-read";
-            await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json");
+            CommonResultHandler((await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json")).response, url);
         }
 
         public async FSTask RequestUnitLearningProgress(long userId, int subjectId, int classId, int templateId,
@@ -599,7 +598,7 @@ namespace Scripts.Hotfix
 
             byte[] upload = Encoding.UTF8.GetBytes(JsonMapper.ToJson(body));
             string url = strHost + "/learning-event/q/student/v3/learning-process";
-            await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json", method: "POST");
+            CommonResultHandler((await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json", method: "POST")).response, url);
         }
 
         private class AttributeForFetch{
@@ -627,7 +626,7 @@ namespace Scripts.Hotfix
 
             byte[] upload = Encoding.UTF8.GetBytes(JsonMapper.ToJson(jsonData));
             string url = strHost + "/teaching/video/read";
-            await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json");
+            CommonResultHandler((await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json")).response, url);
         }
 
         #endregion

@@ -262,6 +262,7 @@ namespace Scripts.Hotfix
 
 			Log.Debug($"json : {json}");
 			Log.Debug($"responseJson: {responseJson}");
+			CommonResultHandler(responseJson, url);
 		}
 		#endregion
 		//首页作品推荐
@@ -300,6 +301,7 @@ namespace Scripts.Hotfix
 				, MortonHttpOptions.Create(VTMHttpApplicationCode.KidsApp, "2.2.0"));
 			Log.Debug($"json : {json}");
 			Log.Debug($"responseJson: {responseJson}");
+			CommonResultHandler(responseJson, url);
 		}
 
 		public async FSTask RequestCalculusDraft(long userId, int subjectId, int templateId, int classId, int unitId, int chapterId,int sourceId)
