@@ -137,30 +137,13 @@ namespace Hotfix.Tests
         {
             using (var app = new AppRun("courses"))
             {
-                // The launcher's A/B results for this user: the old home page (experiment 5).
-                bool[] batch = new bool[80];
-                batch[5] = true;
-                string persistent = Path.Combine(app.RunData, "persistent");
-                Directory.CreateDirectory(Path.Combine(persistent, "config"));
-                File.WriteAllText(Path.Combine(persistent, "version-switcher.json"),
-                    "{\"abTestBatchGroup\": [" + string.Join(",", Array.ConvertAll(batch, b => b ? "true" : "false")) + "]}");
-                // The app's own config table of subject 17's units (it comes with the resources):
-                // unit 1002 as the room server describes it.
-                string unit = File.ReadAllText(Path.Combine(app.Data, "live-service", "v2", "gwpub", "course", "unit-item-fetch.json"));
-                File.WriteAllText(Path.Combine(persistent, "config", "unit_detail_17.json"), "[" + LitJson.JsonMapper.ToObject(unit)["data"].ToJson() + "]");
+                string persistent = OldHomePage(app);
                 foreach (int arrangementId in new[] { 501, 502, 503 })
                 {
                     MakePackage(app.Data, arrangementId);
                 }
                 app.Start();
-                app.WaitFor("PopupProtocol.Common [PopupWindow]");
-                app.Do("click PopupProtocol.Common/PopupProtocol/agreeButton");
-                app.Do("type Login.Universal/loginInput/inputPhone 13800001111");
-                app.Do("click Login.Universal/loginInput/checkAgree");
-                app.Do("type Login.Universal/loginInput/inputVeryfyCode 123456");
-                app.Do("click Login.Universal/loginInput/btnLoginWithCode");
-                app.WaitFor("  Main.Main [GComponent]", 60);
-
+                SignInToTheOldHomePage(app);
                 app.Do("click Main.Main/btn_study");
                 string tree = app.WaitFor("lab_unitName [GTextField] \"Unit 3: A Maze for the Cat\"", 60);
                 Assert.Contains("title [GLabel] \"Scratch Basics\"", tree);
@@ -178,8 +161,7 @@ namespace Hotfix.Tests
 
                 // Unit 3 is locked: the code's own hint, and nothing is fetched.
                 app.Do("click ClassCenter2.Main/unitList/2/body");
-                WaitForOutput(app, "OnUnitItemClick Unit 3: A Maze for the Cat unitId:1003");
-                WaitForOutput(app, "[Hint] ");
+                WaitForOutput(app, "OnUnitItemClick Unit 3: A Maze for the Cat unitId:1003\n[Log] [Hint] ");
                 Assert.DoesNotContain("EnterMortonUnitCommand", app.Output);
 
                 app.Do("click ClassCenter2.Main/unitList/1/body");
@@ -192,6 +174,26 @@ namespace Hotfix.Tests
                     string kept = Path.Combine(persistent, "Bundles", "Windows", "course", arrangementId.ToString(), "morton.json");
                     Assert.True(File.Exists(kept));
                 }
+            }
+        }
+
+        [Fact]
+        public void InTheClassCentreAUnitWhosePackagesAreNotThereShowsTheCodesNetworkError()
+        {
+            using (var app = new AppRun("courses"))
+            {
+                OldHomePage(app);
+                app.Start();
+                SignInToTheOldHomePage(app);
+                app.Do("click Main.Main/btn_study");
+                app.WaitFor("lab_unitName [GTextField] \"Unit 2: Make the Cat Dance\"", 60);
+
+                app.Do("click ClassCenter2.Main/unitList/1/body");
+                string tree = app.WaitFor("prompt [GTextField] \"网络出小差了", 60);
+                Assert.Contains("MsgBox.Common [MsgBoxWindow]", tree);
+                Assert.Contains(app.Requests, r => r.StartsWith("GET cdn.example /course/501/checklist "));
+                Assert.DoesNotContain("UnitDetail.Main", tree);
+                Assert.Contains("CreationMortonUnitDownloader error read 501.json", app.Output);
             }
         }
 
@@ -230,6 +232,35 @@ namespace Hotfix.Tests
             {
                 Directory.Delete(folder, true);
             }
+        }
+
+        /// <summary>
+        /// Makes the run data of a user for whom the launcher picks the old home page (A/B
+        /// experiment 5) and who holds the app's config table of subject 17's units (it comes with
+        /// the resources: unit 1002 as the room server describes it). Gives the persistent folder.
+        /// </summary>
+        private static string OldHomePage(AppRun app)
+        {
+            bool[] batch = new bool[80];
+            batch[5] = true;
+            string persistent = Path.Combine(app.RunData, "persistent");
+            Directory.CreateDirectory(Path.Combine(persistent, "config"));
+            File.WriteAllText(Path.Combine(persistent, "version-switcher.json"),
+                "{\"abTestBatchGroup\": [" + string.Join(",", Array.ConvertAll(batch, b => b ? "true" : "false")) + "]}");
+            string unit = File.ReadAllText(Path.Combine(app.Data, "live-service", "v2", "gwpub", "course", "unit-item-fetch.json"));
+            File.WriteAllText(Path.Combine(persistent, "config", "unit_detail_17.json"), "[" + LitJson.JsonMapper.ToObject(unit)["data"].ToJson() + "]");
+            return persistent;
+        }
+
+        private static void SignInToTheOldHomePage(AppRun app)
+        {
+            app.WaitFor("PopupProtocol.Common [PopupWindow]");
+            app.Do("click PopupProtocol.Common/PopupProtocol/agreeButton");
+            app.Do("type Login.Universal/loginInput/inputPhone 13800001111");
+            app.Do("click Login.Universal/loginInput/checkAgree");
+            app.Do("type Login.Universal/loginInput/inputVeryfyCode 123456");
+            app.Do("click Login.Universal/loginInput/btnLoginWithCode");
+            app.WaitFor("  Main.Main [GComponent]", 60);
         }
 
         /// <summary>A chapter's package as the server serves it: its checklist and the file it lists.</summary>
