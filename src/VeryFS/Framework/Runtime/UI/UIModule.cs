@@ -18,7 +18,6 @@ namespace VeryFS.Framework.Runtime
         /// <summary>The view name of the shared message box.</summary>
         public const string MsgBoxViewName = "MsgBox.Common";
 
-        private static int _modalWaitCount;
 
         /// <summary>Makes UI abilities such as progress popups.</summary>
         public static UIAbilityDisk Disk { get; } = new UIAbilityDisk();
@@ -271,28 +270,16 @@ namespace VeryFS.Framework.Runtime
 
         // ----- modal wait and hints -----
 
-        /// <summary>Shows FairyGUI's modal wait; each call needs its own <see cref="CloseModalWait"/>.</summary>
+        /// <summary>Shows FairyGUI's modal wait (once, however often it is asked for).</summary>
         public static void ShowModalWait()
         {
-            _modalWaitCount++;
-            if (_modalWaitCount == 1)
-            {
-                GRoot.inst.ShowModalWait();
-            }
+            GRoot.inst.ShowModalWait();
         }
 
-        /// <summary>Ends one <see cref="ShowModalWait"/>; the wait goes when all have ended.</summary>
+        /// <summary>Closes the modal wait.</summary>
         public static void CloseModalWait()
         {
-            if (_modalWaitCount == 0)
-            {
-                return;
-            }
-            _modalWaitCount--;
-            if (_modalWaitCount == 0)
-            {
-                GRoot.inst.CloseModalWait();
-            }
+            GRoot.inst.CloseModalWait();
         }
 
         /// <summary>Shows a short message as a hint; the kind changes nothing here.</summary>
