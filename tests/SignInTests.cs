@@ -57,8 +57,8 @@ namespace Hotfix.Tests
                 app.Do("click Login.Universal/loginInput/btnPasswordMode");
                 app.Do("type Login.Universal/loginInput/inputPassword secret12");
                 app.Do("click Login.Universal/loginInput/btnLoginWithPwd");
-                string home = app.WaitFor("  HomepageView.Universal [", 60);
-                Assert.Contains("userName [GTextField] \"Lin Xiaoyu\"", home);
+                string home = app.WaitFor("userName [GTextField] \"Lin Xiaoyu\"", 60);
+                Assert.Contains("  HomepageView.Universal [", home);
                 Assert.Contains(app.Requests, r => r.StartsWith("POST api.eduapp.example /login/v1/account/login ") && r.Contains("\"pwd\":\"secret12\""));
             }
         }
