@@ -20,7 +20,8 @@ namespace Hotfix.Tests
     /// block IDE's finish sends as CMD_SUBMIT_HOMEWORK): the project is uploaded, posted as the
     /// unit's published homework, the chapter's progress is posted and the chapter completes.
     /// The course is the one StartUnitCommand loads (its chapters are the server's answer in
-    /// tests/data/homework); the lesson list that opens it is not this job's.
+    /// tests/data/homework); the lesson list that opens it is not this job's. And the draft a live
+    /// class's teacher asks for (ViewDraftCommand), answered to the teacher over IM.
     /// </summary>
     public class HomeworkJobTests : IDisposable
     {
@@ -197,6 +198,29 @@ namespace Hotfix.Tests
             Assert.Contains(requests, r => r.StartsWith("POST") && r.Contains("/api/homeworks"));
             Assert.DoesNotContain(requests, r => r.Contains("/learning/progress"));
             Assert.Equal(0, course.SelectedUnit.completeChapter);
+        }
+
+        [Fact]
+        public void ATeacherAskingForTheDraftWithNoQuestionOpenIsAnsweredWithAnError()
+        {
+            // The live class's teacher command, as OnlineClass hands it on (its message id).
+            VeryFacade.Instance.RegisterCommand("view_draft", () => new ViewDraftCommand());
+            SynchronizationContext.SetSynchronizationContext(frames);
+
+            VeryFacade.Instance.SendNotification("view_draft", 4242L);
+            for (int i = 0; i < 300 && !Requests().Any(r => r.Contains("replyMessageId")); i++)
+            {
+                frames.Frame();
+                VeryFacade.Instance.Update();
+            }
+
+            string reply = Requests().Single(r => r.Contains("replyMessageId"));
+            Assert.Contains("\"type\":\"view_draft\"", reply);
+            Assert.Contains("\"replyMessageId\":4242", reply);
+            // To the class's teacher (the class info's counsellor).
+            Assert.Contains("\"receivers\":[\"teacher:7007\"]", reply);
+            Assert.Contains("\"errorCode\":1", reply);
+            Assert.DoesNotContain(Requests(), r => r.Contains("/appUploads/"));
         }
     }
 }

@@ -260,7 +260,7 @@ namespace Scripts.Hotfix
         /// <param name="targets"></param>
         /// <param name="msgBody"></param>
         /// <returns></returns>
-        public FSTask SendCmdMessage(
+        public async FSTask SendCmdMessage(
             string sender,
             string[] targets,
             JsonData msgBody)
@@ -268,8 +268,23 @@ namespace Scripts.Hotfix
             var logJsonData = new JsonData();
             
             var jsonData = new JsonData();
+            // A command message goes out as the other IM messages do (msgSend of the online class).
+            var url = IMHost + "/im-business/v1/msgSend";
+            jsonData["sender"] = sender;
+            JsonData targetUsers = new JsonData();
+            targetUsers.SetJsonType(JsonType.Array);
+            foreach (var target in targets)
+            {
+                targetUsers.Add(target);
+            }
+            jsonData["receivers"] = targetUsers;
+            jsonData["business"] = "online_class";
+            jsonData["appId"] = "im-business";
+            jsonData["msgBody"] = msgBody;
 
-            return default;
+            var result = await HttpRequest.Instance.SendRequest(url, jsonData, "POST", true, "application/json", false,
+                type: MsgBoxType.Loading);
+            CommonResultHandler(result, url, false);
         }
 
 
