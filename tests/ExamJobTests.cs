@@ -97,7 +97,7 @@ namespace Hotfix.Tests
         }
 
         [Fact]
-        public void AnAssessmentPaperHandedInOffersItsReportInsteadOfTheScore()
+        public void AnAssessmentPaperHandedInOffersItsReportAndAnalysisInsteadOfTheScore()
         {
             using (var app = new AppRun("exams"))
             {
@@ -121,9 +121,11 @@ namespace Hotfix.Tests
                 string answers = app.WaitForRequest("\\\"questionList\\\":[{\\\"id\\\":5101");
                 Assert.Contains("\\\"businessType\\\":\\\"TEST_PAPER\\\"", answers);
 
-                app.Do("click PopupExamPaperAssessFinish.Exam/PopupExamPaperAssessFinish/cancelBtn");
-                string back = app.WaitFor("PaperList.Exam [");
-                Assert.DoesNotContain("ExamPaper.Exam [", back);
+                // Its analysis opens the paper again with the right answers marked.
+                app.Do("click PopupExamPaperAssessFinish.Exam/PopupExamPaperAssessFinish/analysisBtn");
+                string analysis = app.WaitFor("index [GTextField] \"B 正确答案\"");
+                Assert.Contains("txtStem [GTextField] \"Which block moves the sprite 10 steps?\"", analysis);
+                Assert.Contains(app.Requests, r => r.Contains("/kids-app-api/v2/mixcase.course.work {\"userId\":10001,\"unitId\":[9101]"));
             }
         }
     }
