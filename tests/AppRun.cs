@@ -73,7 +73,7 @@ namespace Hotfix.Tests
             string configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
             string dll = Path.Combine(Root, "host", "bin", configuration, "net10.0", "Host.dll");
             Assert.True(File.Exists(dll), dll);
-            var start = new ProcessStartInfo("dotnet", "\"" + dll + "\"")
+            var start = new ProcessStartInfo("dotnet", "\"" + dll + "\"" + launchArguments)
             {
                 WorkingDirectory = Root,
                 RedirectStandardInput = true,
@@ -285,6 +285,18 @@ namespace Hotfix.Tests
             catch (IOException)
             {
             }
+        }
+
+        private string launchArguments = "";
+
+        /// <summary>
+        /// Starts the host as a launcher starts the app for a special mode (a course preview, ...):
+        /// with <c>-launchArgument</c> and the mode's JSON; waits for its first screen.
+        /// </summary>
+        public void Start(string launchArgument)
+        {
+            launchArguments = " -launchArgument \"" + launchArgument.Replace("\"", "\\\"") + "\"";
+            Start();
         }
     }
 }

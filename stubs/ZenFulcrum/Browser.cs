@@ -4,9 +4,18 @@
 // stand-in through LoopbackGuard) and, on a later frame, reports onLoad with {"status","url"}, or
 // onFetchError with {"error","url"} when the page is not there. Nothing is rendered and no script
 // runs: what a page would call, a test calls through the app's web view (EmbeddedBrowser), whose
-// registered functions and messages the code listens to.
+// registered functions and messages the code listens to. A test in another process plays the page
+// side through the folder that HOTFIX_BROWSER_PAGE names: each *.json file put there (taken in name
+// order, then deleted, by the first browser whose loaded page's URL holds its "page") is one thing the
+// page does:
+//   {"page": "ide.html", "answers": {"pageStatus": "loaded"}}  what the page answers from then on to
+//       a script (the script itself, or its function name: "GetCode" answers "GetCode(1)");
+//   {"page": "ide.html", "call": "window.SetOutput", "args": {...}}  the page calls a function
+//       that the app registered.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json.Linq;
 using System.Threading.Tasks;
 using Hetu.IDE;
 using UnityEngine;
@@ -21,6 +30,8 @@ namespace ZenFulcrum.EmbeddedBrowser
         public delegate void JSCallback(JSONNode args);
 
         private readonly Dictionary<string, JSCallback> functions = new Dictionary<string, JSCallback>();
+        private readonly Dictionary<string, string> answers = new Dictionary<string, string>();
+        private readonly List<KeyValuePair<string, Action<string>>> asked = new List<KeyValuePair<string, Action<string>>>();
         private string url = "";
 
         /// <summary>Raised when any browser component is made.</summary>
@@ -84,7 +95,7 @@ namespace ZenFulcrum.EmbeddedBrowser
             }));
         }
 
-        /// <summary>Lets pages call <paramref name="name"/>; the callback is kept (no page will call it).</summary>
+        /// <summary>Lets pages call <paramref name="name"/>; the callback is kept for the page side (see the top).</summary>
         public void RegisterFunction(string name, JSCallback callback)
         {
             functions[name] = callback;
@@ -99,6 +110,19 @@ namespace ZenFulcrum.EmbeddedBrowser
         /// <summary>Runs script in the page: there is no page, so nothing runs.</summary>
         public void EvalJS(string script, string scriptURL = "scripted command")
         {
+        }
+
+        /// <summary>
+        /// Runs script in the page; <paramref name="answer"/> gets what the page side answers to it,
+        /// once it answers (see the top).
+        /// </summary>
+        public void EvalJS(string script, Action<string> answer)
+        {
+            if (answer != null)
+            {
+                asked.Add(new KeyValuePair<string, Action<string>>(script ?? "", answer));
+                Answer();
+            }
         }
 
         /// <summary>Calls a page function: there is no page, so nothing runs.</summary>
@@ -118,6 +142,67 @@ namespace ZenFulcrum.EmbeddedBrowser
             if (h != null)
             {
                 h(this);
+            }
+        }
+
+        // Called by the engine each frame: takes what the page side did since.
+        private void Update()
+        {
+            string folder = Environment.GetEnvironmentVariable("HOTFIX_BROWSER_PAGE");
+            if (string.IsNullOrEmpty(folder) || !Directory.Exists(folder) || !IsLoaded)
+            {
+                return;
+            }
+            string[] files = Directory.GetFiles(folder, "*.json");
+            Array.Sort(files, StringComparer.Ordinal);
+            foreach (string file in files)
+            {
+                JObject action;
+                try
+                {
+                    action = JObject.Parse(File.ReadAllText(file));
+                }
+                catch (IOException)
+                {
+                    return;
+                }
+                string page = (string)action["page"];
+                if (string.IsNullOrEmpty(page) || url.IndexOf(page, StringComparison.Ordinal) < 0)
+                {
+                    continue;
+                }
+                File.Delete(file);
+                if (action["answers"] is JObject said)
+                {
+                    foreach (JProperty pair in said.Properties())
+                    {
+                        answers[pair.Name] = pair.Value.Type == JTokenType.String ? (string)pair.Value : pair.Value.ToString(Newtonsoft.Json.Formatting.None);
+                    }
+                    Answer();
+                }
+                JSCallback function;
+                string call = (string)action["call"];
+                if (call != null && functions.TryGetValue(call, out function))
+                {
+                    function(new JSONNode(action["args"]));
+                }
+            }
+        }
+
+        // Hands each script asked so far the page side's answer to it, if it has one.
+        private void Answer()
+        {
+            for (int i = 0; i < asked.Count; i++)
+            {
+                string script = asked[i].Key;
+                int bracket = script.IndexOf('(');
+                string result;
+                if (answers.TryGetValue(script, out result) || bracket > 0 && answers.TryGetValue(script.Substring(0, bracket), out result))
+                {
+                    Action<string> answer = asked[i].Value;
+                    asked.RemoveAt(i--);
+                    answer(result);
+                }
             }
         }
 

@@ -43,6 +43,7 @@ namespace Scripts.Hotfix
 				_pythonComminInfo = (PythonCommonInfo)args[0];
 				_isHomework = _pythonComminInfo.isHomework;
 				InitArgsData(args);
+				InitUIStyle();
 
 				// The server path is set three times in this method; every URL built below comes
 				// from PythonWebServer.GetHttpUrl(), which reads this value.

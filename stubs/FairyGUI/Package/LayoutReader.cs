@@ -21,7 +21,8 @@
 //   text: text, fontSize, color ("#rrggbb"), autoSize, singleLine, ubb; input: prompt, maxLength, password
 //   button: title, icon, mode (Common|Check|Radio), selected, controller + page (the page it selects)
 //   label: title, icon; loader/loader3d: url, fill, autoSize; graph: shape (rect|ellipse), color
-//   list: defaultItem ("ui://Pkg/Item"), layout, lineGap, columnGap, selectionMode, items (a count, or CHILDs)
+//   list: defaultItem ("ui://Pkg/Item"), layout, lineGap, columnGap, selectionMode, items (a count, or CHILDs),
+//         vtScrollBar (the vertical scroll bar's controllers and children, as a layout)
 //   combobox: items, values, dropdown (a CHILD: the popup, holding its "list"); progressbar/slider: min, max, value
 using System;
 using System.Collections.Generic;
@@ -506,6 +507,11 @@ namespace FairyGUI
             }
             else if (obj is GList list)
             {
+                if (j["vtScrollBar"] is JObject scrollBar)
+                {
+                    Construct(list.scrollPane.vtScrollBar, scrollBar, pkg);
+                }
+
                 list.defaultItem = Str(j, "defaultItem") ?? list.defaultItem;
                 list.layout = ParseEnum(Str(j, "layout"), list.layout);
                 list.lineGap = (int)Num(j, "lineGap", list.lineGap);

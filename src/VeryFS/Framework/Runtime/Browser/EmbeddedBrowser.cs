@@ -9,8 +9,9 @@ namespace VeryFS.Framework.Runtime
     /// <summary>
     /// A web view shown inside a FairyGUI object, over the embedded browser's component (its
     /// stand-in fetches the page but renders nothing and runs no script): scripts sent to the page
-    /// are only recorded, and the page side is played by whoever calls
-    /// <see cref="InvokeFunction"/> (a registered page function) or <see cref="PostMessage"/>.
+    /// are recorded and handed to the component, whose page side answers them; the page side is
+    /// played by whoever calls <see cref="InvokeFunction"/> (a registered page function) or
+    /// <see cref="PostMessage"/>, or through the component's page side.
     /// </summary>
     public class EmbeddedBrowser
     {
@@ -35,7 +36,8 @@ namespace VeryFS.Framework.Runtime
         /// </summary>
         public static EmbeddedBrowser Create(string url, GObject host, bool transparent = false, bool keepAlive = false, bool isNews = false, bool isVisible = true)
         {
-            EmbeddedBrowser browser = new EmbeddedBrowser(host, transparent);
+            // Desktop players show pages in the native browser component.
+            EmbeddedBrowser browser = UnityEngine.Application.isMobilePlatform ? new EmbeddedBrowser(host, transparent) : new PCEmbeddedBrowser(host, transparent);
             browser.KeepAlive = keepAlive;
             if (!isVisible)
             {
@@ -58,6 +60,12 @@ namespace VeryFS.Framework.Runtime
 
         /// <summary>Whether the view survives scene changes (<see cref="SetUnDestroyOnLoad"/>).</summary>
         public bool KeepAlive { get; private set; }
+
+        /// <summary>The browser component that shows the page (made by the first load).</summary>
+        protected Browser Page
+        {
+            get { return _page; }
+        }
 
         /// <summary>The page's address.</summary>
         public string Url { get; private set; }
@@ -113,6 +121,14 @@ namespace VeryFS.Framework.Runtime
                     OnPageLoaded?.Invoke();
                 };
                 _page.onFetchError += error => OnPageError?.Invoke();
+                foreach (string function in _functions.Keys)
+                {
+                    LetPageCall(function);
+                }
+                foreach (string function in _functionsEx.Keys)
+                {
+                    LetPageCall(function);
+                }
             }
             _page.LoadURL(url, force);
         }
@@ -159,10 +175,11 @@ namespace VeryFS.Framework.Runtime
         {
         }
 
-        /// <summary>Sends a script to the page. There is no engine to run it, so <paramref name="callback"/> is not called.</summary>
+        /// <summary>Sends a script to the page; <paramref name="callback"/> gets the page's answer, when it answers.</summary>
         public void EvaluateJavaScript(string script, Action<string> callback = null, bool log = true)
         {
             _scripts.Add(script);
+            _page?.EvalJS(script, callback);
         }
 
         /// <summary>As <see cref="EvaluateJavaScript"/>.</summary>
@@ -200,12 +217,20 @@ namespace VeryFS.Framework.Runtime
         public void RegisterFunction(string functionName, Browser.JSCallback callback)
         {
             _functions[functionName] = callback;
+            LetPageCall(functionName);
         }
 
         /// <summary>Lets the page call <paramref name="functionName"/> with JSON data.</summary>
         public void RegisterFunctionEx(string functionName, Action<JsonData> callback)
         {
             _functionsEx[functionName] = callback;
+            LetPageCall(functionName);
+        }
+
+        // The component's page may call the function: the call comes back through InvokeFunction.
+        private void LetPageCall(string functionName)
+        {
+            _page?.RegisterFunction(functionName, args => InvokeFunction(functionName, args));
         }
 
         /// <summary>The page calls a registered function; false if none is registered under the name.</summary>

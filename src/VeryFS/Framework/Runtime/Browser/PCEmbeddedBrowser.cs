@@ -3,7 +3,7 @@ using ZenFulcrum.EmbeddedBrowser;
 
 namespace VeryFS.Framework.Runtime
 {
-    /// <summary>The desktop web view: an <see cref="EmbeddedBrowser"/> over a native browser component (none here).</summary>
+    /// <summary>The desktop web view: an <see cref="EmbeddedBrowser"/> over the native browser component.</summary>
     public partial class PCEmbeddedBrowser : EmbeddedBrowser
     {
         public PCEmbeddedBrowser(GObject host, bool transparent = false)
@@ -11,7 +11,10 @@ namespace VeryFS.Framework.Runtime
         {
         }
 
-        /// <summary>The native browser component (null: there is no web engine).</summary>
-        public Browser NativeBrowser { get; set; }
+        /// <summary>The native browser component (null until a page is loaded).</summary>
+        public Browser NativeBrowser
+        {
+            get { return Page; }
+        }
     }
 }
