@@ -1,3 +1,7 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace Hotfix.Tests
@@ -33,6 +37,49 @@ namespace Hotfix.Tests
 
                 string ran = lesson.App.WaitFor("text [GRichTextField] \"hello\"");
                 Assert.Contains("outputList [GList]", ran);
+            }
+        }
+
+        [Fact]
+        public void ACppRunThroughTheCloudCompilerShowsItsCompileErrorOnTheUsersLine()
+        {
+            using (var lesson = new CodingLesson("coding-cpp"))
+            {
+                lesson.Answers("ide.html", "{\"pageStatus\":\"loaded\",\"GetEditorValue\":\"\"}");
+                lesson.Answers("TaskTargetWeb/index.html", "{\"window.PageStatus\":\"loaded\"}");
+                lesson.Preview(9002);
+
+                lesson.App.WaitFor("PopupCppNewCodeIDE.CppNewIDE [");
+                lesson.WaitForGone("PopupLoading.Common");
+
+                // The compile service is not up yet: the IDE keeps trying it. Right after a try has
+                // failed and settled, the user runs the code in the editor page; the service then
+                // answers the run it is sent with a compile error.
+                const string socket = "WS gateway.example /hyper-gateway/ws";
+                int tries = lesson.App.Requests.Count(r => r.StartsWith(socket));
+                DateTime end = DateTime.UtcNow.AddSeconds(30);
+                while (lesson.App.Requests.Count(r => r.StartsWith(socket)) == tries && DateTime.UtcNow < end)
+                {
+                    Thread.Sleep(100);
+                }
+                Thread.Sleep(4000);
+                lesson.Answers("ide.html", "{\"GetEditorValue\":\"#include <iostream>\\nusing namespace std;\\nint main() {\\n    int a = 1;\\n    cout << a + x << endl;\\n    return 0;\\n}\\n\"}");
+                lesson.Calls("ide.html", "window.RunCodeClick", "[]");
+                Thread.Sleep(300);
+                Directory.CreateDirectory(Path.Combine(lesson.App.Data, "hyper-gateway"));
+                File.WriteAllLines(Path.Combine(lesson.App.Data, "hyper-gateway", "ws.ws"), new[]
+                {
+                    "{\"type\":\"auth\",\"body\":{\"data\":{\"authed\":true,\"sessionId\":\"s1\"}}}",
+                    "{\"type\":\"message\",\"seqId\":1,\"msgId\":\"s:1\",\"body\":{\"data\":{\"event\":\"code_status_compile\",\"runErrCode\":7,"
+                        + "\"runErrMsg\":\"/tmp/cc/main.cpp:5:17: error: 'x' was not declared in this scope\"}}}",
+                });
+
+                string run = lesson.App.WaitFor("title [GRichTextField] \"[color=#FF4646]");
+                string shown = run.Split('\n').Select(l => l.Trim()).First(l => l.StartsWith("title [GRichTextField]") && l.Contains("was not declared"));
+                Assert.Equal("title [GRichTextField] \"[color=#FF4646]5:17: error: 'x' was not declared in this scope[/color]\"", shown);
+                string sent = lesson.App.WaitForRequest("WS> gateway.example /hyper-gateway/ws {\"type\":\"message\"");
+                Assert.Contains("\"event\":\"code_run\"", sent);
+                Assert.Contains("cout << a + x << endl;", sent);
             }
         }
     }

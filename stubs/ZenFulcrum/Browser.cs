@@ -186,6 +186,10 @@ namespace ZenFulcrum.EmbeddedBrowser
                 {
                     function(new JSONNode(action["args"]));
                 }
+                else if (call != null)
+                {
+                    Debug.LogWarning("[Browser] " + url + " calls " + call + ", which the app has not registered");
+                }
             }
         }
 

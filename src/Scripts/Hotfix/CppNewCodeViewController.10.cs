@@ -15,6 +15,9 @@ using ScratchIDE.Proxy;
 using System.IO.Compression;
 using Scripts.Application;
 using Scripts.Hotfix.Proxies;
+using VeryFS.Framework.App;
+using Dravilix.Morton3D.Runtime;
+using VerySheepEngine.Framework.Model;
 
 namespace Scripts.Hotfix
 {
@@ -736,216 +739,393 @@ namespace Scripts.Hotfix
             OnCreateCCDebug(_rootView);
         }
 
-        public override async void OnRegister(object[] args)
+        /// <summary>
+        /// 加载Code
+        /// </summary>
+        /// <param name="args">参数</param>
+        public override async void OnRegister(params object[] args)
         {
-            VeryFS.Framework.Runtime.MVC.VeryFacade.Instance.SendNotification(CppNewProxy.CppNewBeforeAppStart);
-            await _proxy.IsLoadMethodsFinishAsyncCancel();
-            IL2Log.LogOnline("【IDE】OnRegister 函数GetJsRegexFromWeb() start",TAG);
-
-            _cppCodeCommonInfo.showLoading(true,"ide_new");
-            _cppCodeCommonInfo.overLuaSerialize();
-            _cppCodeCommonInfo.GetJsBuiltIns();
-            _cppCodeCommonInfo.GetJsRegexFromWeb();
-            _cppCodeCommonInfo.GetCommonStr();
-            _cppCodeCommonInfo.GetCommonInt();
-            IL2Log.LogOnline("【IDE】OnRegister 函数OverLuaSerialize end",TAG);
-
-            string selecterType = _appProxy.SelectedUserTypeString;
-
-            //C++IDE使用的配置文件
-            _cppCodeCommonInfo.grammarJudgementUrl = CppCodeDefine.GetCppGrammarJudgementUrl(_cppCodeCommonInfo.info.Version) + CppCodeDefine.GetCppFileName(selecterType);
-            IL2Log.LogOnline(_cppCodeCommonInfo.grammarJudgementUrl,TAG);
-            bool connectWebSocket = false;
-            CppCodeType demandType = _cppCodeCommonInfo.judgeDemandInformation.getDemandType();
-            if (demandType == CppCodeType.MQTT)
+            try
             {
-                GetMqttConnectData(demandType);
-                connectWebSocket = !CppMqttBlockInformation.CheckMqttBlock(_cppCodeCommonInfo) &&
-                                   ProxyManager.CommDataProxy.IsCurrentCancerCourse();
-            }
+                _classViewCom.GetChild("imEntry").visible = false; //C++的消息队列入口 不开启消息队列入口
+                //监测新版ide中
+                UIUtil.isNewCppIDE = true;
+                // A fresh token per registration, so cancelling a previous lesson exit does not
+                // carry over.
+                exitClassTokenSource = new CancellationTokenSource();
+                // args[0] must be a CPPNewCommonInfo; any other type throws here and goes to the
+                // error prompt.
+                _cppCodeCommonInfo = (CPPNewCommonInfo)args[0];
+                _isHomework = _cppCodeCommonInfo.isHomework;
+                base.OnRegister(args);
+                CodeTimer.Start("CppNewCodeViewController Loading");
+                // These fields survive between lessons on the same controller, so each is reset
+                // before the new load starts.
+                createWebBroswrState = CreateWebBroswrState.None;
+                _isIdeRegisterReady = false;
+                scratchIdeIsReady = true;
+                _courseProxy.UseWebView = true;
+                InitExamButton();
+                SetIDEFocusCallback();
 
-            if (demandType == CppCodeType.SOCKET)
-            {
-                connectWebSocket = !CppMqttBlockInformation.CheckSocketBlock(_cppCodeCommonInfo) &&
-                                   ProxyManager.CommDataProxy.IsCurrentCancerCourse();
-            }
-
-
-
-            _codeCommonMediator = args[0] as CodeCommonMediator;
-
-            CommonWebIdeUtil.EventJsInitStart(CppNewConstDefine.WebCpp);
-            _codeCommonMediator?.OnRegister();
-            _cppNewCodeCommonTerminal = _codeCommonMediator as CppNewCodeCommonTerminal;
-            _courseProxy = VeryFacade.Instance.RetrieveProxy<CourseProxy>();
-            _cppCodeCommonInfo.CourseProxy = _courseProxy;
-            
-            _cppNewCodeCommonIDEData = new CppNewCodeCommonIDEData(this);
-            _cppNewCodeCommonIDEWebApply = new CppNewCodeCommonIDEWebApply(this);
-            CodeCommonMission = new CppNewCodeCommonMission(this, _rootView);
-            _cppNewCodeCommonWebControl = (CppNewCodeCommonWebControl) new CppNewCodeCommonWebControl(this).SetBaseDemand(demandType, connectWebSocket);
-            _cppNewCodeCommonHomeWork = new CppNewCodeCommonHomeWork(this);
-            _cppNewCodeCommonScratch = new CppNewCodeCommonScratch(this);
-            CppNewCodeCommonCCDebugData.GetInstance().Init(this, _rootView);
-
-            _commonQuickInput = CppNewCodeCommonQuickInput.NewQuickInput(this,_rootView,_ideWebviewCom,_codeCommonMediator);
-
-            _commonQuickInput.OnAppStateChange(_appProxy.Status);
-            some_fuzhuyunyingController = valueaxsizefuzhuyingwenzi.GetController("fuzhuyunying");
-            SelfLens = codeEditor.GetChild("SelfLens").asImage;
-            string newCppDraftCodeUrl = _cppCodeCommonInfo.draftUrl;
-            _isHomework = _cppCodeCommonInfo.isHomework;
-            _isSameDay = _cppCodeCommonInfo.isSameDay;
-            if (_cppCodeCommonInfo.editType == PythonEditType.OJ_FirstLoad && !string.IsNullOrEmpty(newCppDraftCodeUrl))
-            {
-                _cppCodeCommonInfo.editType = PythonEditType.OJ_TaskFirstLoad;
-            }
-
-            Logger.infoUploader.Track("u3d_debug_init", "gotoUnity", DateTime.Now.ToString("'Date:'yyyy-MM-dd-HH-mm-ss-fff"));
-            ReadCppStringFile("unity");
-            _logTaskTokenSource = new CancellationTokenSource();
-
-            WebAPI.Instance.TrackU3D(_appProxy.BuildTrackU3DData("u3d_debug_unitylog_start", _cppCodeCommonInfo.overMqttData.GetTestItemStatic(0).mqttServerCode, 0, true));
-
-            _appProxy.CommandForward(ScratchProxy.PreloadScratchIDE, false, true);
-            _appProxy.TrackSensorsEvent("u3d_class_editor_render_start", new JsonData());
-            _checkTokenSource = new CancellationTokenSource();
-
-            if (_cppCodeCommonInfo.isHomework && !NetworkModule.HasNetwork())
-            {
-                IL2Log.LogOnline("【IDE】 网络异常",TAG);
-
-                var ret = await UIModule.MsgBox("提示", "网络异常，请检查网络", MsgBoxType.OnlyOk,
-                    "cppNotHasScratchError");
-                _appProxy.CommandForward(_codeCommonMediator.FinalExitClass);
-                //如果作业还没进track，就重新进入Track，特定情况IDE加载失败才会走这个流程
-                if (!_appProxy.homeworkIsResumeFromUnity)
+                PythonWebServer.ServerPath = CppNewConstDefine.WebCodeType;
+                isShowKeyboard = false;
+                lastClickRunCodeTime = 0;
+                lastClockStopRunTime = 0;
+                runClickTimes = 0;
+                RunSuccessTimes = 0;
+                _runTimes = 0;
+                isOJCompileIng = false;
+                pcLockEnglishNotice = false;
+                _lastUploadSuccessTime = 0;
+                isNot404DraftUrl = false;
+                hasSetCursorDefault = false;
+                isReseting = false;
+                PrintCourseInfo();
+                _cppCodeCommonInfo.cppCodeRunInfo.Reset();
+                // The loading popup is shown unless one is already visible, or unless the
+                // no-loading mode is on outside a live course with preload complete; the
+                // no-loading mode still forces it when the IDE web page hit a null error and must
+                // reload.
+                if (!(PopupLoadingMediator.IsVisible == true || ( GlobalDefine.isRemoveLoading && !AppModule.IsInLiveCourse
+                  && (!GlobalDefine.isRemoveLoading || CommonWebIdeUtil.Instance.IsPreloadCompete))) || (GlobalDefine.isRemoveLoading && CommonWebIdeUtil.Instance.IsIdeWebNullErrorNeedReload))
                 {
-                    _courseProxy.CourseInfo.TryBeforeTrackClassEnd(out var isTrack);
-                    if (isTrack)
+                    if (_cppCodeCommonInfo.isFunnyC)
                     {
-                        _appProxy.Status = AppStatus.InClass;
-                        var track = _appProxy.editHomeworkContext.submitTryCount == 1 ? "print" : "single_ques";
-                        _courseProxy.LearningProxy.TrackClassEnter(track);
+                        VeryFacade.Instance.ShowWindowAsync("PopupCommonCodeLoading.Common", null, true);
+                    }
+                    else
+                    {
+                        VeryFacade.Instance.ShowWindowAsync("PopupLoading.Common", null, true);
+                    }
+                }
+                isFullWebLoaded = false;
+                popupCaches = new Dictionary<UIPopup, bool>();
+                // Popups shown during loading are recorded in popupCaches and handled after the
+                // full web load by CacheHandlePopupShow.
+                UIPopup.OnPopupShow += HandlePopupShow;
+
+                await AVGStage.Instance.WaitMobileFading();
+                // Low-memory iPhones drop the render resolution scale to 1.
+                if (DeviceInfo.LowMemoryDevice && UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer) Utils.SetResolution(1f);
+
+                isMobilePause = false;
+                _isHintShowing = false;
+                isDebugMode = false;
+                _lastSaveCodes = string.Empty;
+                skulptZipName = string.Empty;
+                userDraftCode = string.Empty;
+                _nextSceneId = -1;
+
+                // In no-loading mode the browser placeholder image is always attached; otherwise
+                // only when one exists.
+                if (GlobalDefine.isRemoveLoading)
+                {
+                    GImage loadingImg = codeEditor.GetChild("contentbgPC").asImage;
+                    CommonWebIdeUtil.Instance.AddToParent(loadingImg, CommonWebIdeUtil.newCppBroswerImg);
+                    loadingImg = null;
+                }
+                else
+                {
+                    if (CommonWebIdeUtil.newCppBroswerImg != null)
+                    {
+                        GImage loadingImg = codeEditor.GetChild("contentbgPC").asImage;
+                        CommonWebIdeUtil.Instance.AddToParent(loadingImg, CommonWebIdeUtil.newCppBroswerImg);
+                        loadingImg = null;
                     }
                 }
 
-                _appProxy.RefreshCurrentPage();
-                //透穿到题库
-                ideIsAlreadyTriger = false;
-                Facade.SendNotification("IDE_QUIT_FROM_ERR");
-                return;
-            }
 
-            _isOpenFullScreen = false;
-            _checkBGImageState = CheckBGImageState.Checking;
-            bgImage.asImage.visible = true;
-            switch (_courseProxy?.SelectCourse?.HardwareCode(_cppCodeCommonInfo.info.PlatformType))
-            {
-                case Const.HardwareType.dog111:
-                case Const.HardwareType.dog102:
-                    //以下二个值仅在狗编程中用到
-                    _cppCodeCommonInfo.IdeHardwareIsAvailable = ProxyManager.AppProxy.IsHardwareAvailable();
-                    this._cppCodeCommonInfo.IdeIsActiveHardware = ProxyManager.AppProxy.IsActive();
-                    break;
-            }
 
-            _cppCodeCommonInfo.RetriveIdeViewController(this);
-
-            if (_isHomework)
-            {
-                _appProxy.homeworkIsResumeFromUnity = false;
-            }
-			//加载和检查语法判定文件是否合法
-            if (_cppCodeCommonInfo.info.ManageDebug && _jsValueContent == null)
-            {
-                IL2Log.LogOnline("IDS----判定文件-判定文件-判定文件-判定文件-判定文件-判定文件-判定文件-判定文件-判定文件-",TAG);
-                _ideBrowser?.EvaluateJavaScript("window.VerifyValue()", (verifyRet) =>
+                // The result is not read; the call is repeated after InitWebIde below.
+                bool checkResult = await CommonWebIdeUtil.Instance.CheckIDELoadedStatus(this, _ideBrowser, CodeIDEServer, CppNewConstDefine.WebCodeType, CppNewConstDefine.CodeBundlePath, CodeCommonMission,
+                                                                                        TAG, nameof(GHTMLComponent.pageStatus), "ide.html");
+                if (!_cppCodeCommonInfo.isHomework) AddSkipProjectCompareDenominator();
+                if (_courseProxy.Player != null)
                 {
-                    IL2Log.LogOnline("window.VerifyValue()" + verifyRet,TAG);
-                },true);
-                await ConditionCheck(()=>_jsValueContent != null,5);
+                    _cppCodeCommonInfo.courseName = _courseProxy.Player.Course.CurrentNode.nodeName;
+                }
+                if (codeCommonController != null)
+                {
+                    if (codeCommonController is CppNewCommonController commonCtr)
+                    {
+                        commonCtr.SetTitleText(courseTitleTxt, _cppCodeCommonInfo.courseName);
+                    }
+                }
+                else
+                {
+                    courseTitleTxt.text = _cppCodeCommonInfo.courseName;
+                }
+                UpdateShareNodeStatus();
+                VeryFacade.Instance.SendNotification(EventNames.TECH_KEY_ENTER, null, null);
+
+                //延期作业且还在作答时间，置为可提交
+                if (_isHomework)
+                {
+                    // A homework already submitted gets commit button style 2; any other homework
+                    // gets the blue style.
+                    if (_courseProxy.Player != null && _questionTemplate is CodeQuestionTemplate template && template.HasAlreadySubmitHomework)
+                    {
+                        _cppNewCodeCommonTerminal.SetCommitBtnStyle(2);
+                    }
+                    else
+                    {
+                        _cppNewCodeCommonTerminal.SetCommitBtnStyle(QuestionCommitBtnCommon.QuestionCommitBtnType.Blue);
+                    }
+                }
+
+                //重置js解析answer的方法
+                AnswerBuider = BuildAnswer;
+                if (!_cppCodeCommonInfo.isTeacherMode)
+                {
+                    if (!string.IsNullOrEmpty(_cppCodeCommonInfo.grammarJudgementUrl) && !_cppCodeCommonInfo.grammarJudgementUrl.StartsWith("https:"))
+                    {
+                        _cppCodeCommonInfo.grammarJudgementUrl = "https:" + _cppCodeCommonInfo.grammarJudgementUrl;
+                    }
+                }
+
+                VeryFacade.Instance.SendNotificationImmediately(EventNames.UI_LOADING_TEXT, "初始化IDE...");
+                VeryFacade.Instance.SendNotificationImmediately(EventNames.UI_LOADING_PROGRESS, 20);
+
+                CodeTimer.Start("Cpp InitWebIde");
+                await FSTask.Delay(20);
+                bool isInitWebIde = await InitWebIde();
+                SetBrowserShowAlpha(false);
+                await FSTask.Delay(15);
+                // OJ exercises turn the floating run menu off; every other IDE type turns it on.
+                CallJsCode(_ideBrowser, "window.ToggleFloatMenuRunning", _cppCodeCommonInfo.ideType == PythonSoftIdeType.OJ ? "false" : "true");
+                _ideBrowser?.SetVisible(true);
+                await CommonWebIdeUtil.Instance.CheckIDELoadedStatus(this, _ideBrowser, CodeIDEServer, CppNewConstDefine.WebCodeType, CppNewConstDefine.CodeBundlePath, CodeCommonMission,
+                                                     TAG, nameof(GHTMLComponent.pageStatus), "ide.html");
+                // Returning here skips the catch block, so a failed browser init leaves the
+                // loading popup and registration state as they are and shows no error box.
+                if (!isInitWebIde)
+                {
+                    IL2Log.LogError("CPP  web  浏览器初始化失败", TAG);
+                    return;
+                }
+
+                if (GlobalDefine.isCppJsCCReplaceScratchJudging) //CC初始化，JS评测可选，仅接入CC
+                {
+                    InitJsCCExJudging();
+                }
+
+
+                if (!_cppCodeCommonInfo.isTeacherMode)
+                {
+                    VeryFacade.Instance.SendNotificationImmediately(EventNames.UI_LOADING_TEXT, "下载项目文件...");
+                    VeryFacade.Instance.SendNotificationImmediately(EventNames.UI_LOADING_PROGRESS, 60);
+                    CodeTimer.Start("Cpp InitDefaultCode");
+                    await InitDefaultCode();
+                    CodeTimer.Stop("Cpp InitDefaultCode");
+                }
+
+                // In no-loading mode outside a live course, the popup is hidden and the browser
+                // revealed once the starter code is in, before grading data loads.
+                if (GlobalDefine.isRemoveLoading && !AppModule.IsInLiveCourse && CommonWebIdeUtil.Instance.IsPreloadCompete && !CommonWebIdeUtil.Instance.IsIdeWebNullErrorNeedReload)
+                {
+                    Facade.SendNotification(EventNames.EVT_HIDE_POPUP_LOADING);
+                    _ideBrowser?.SetVisible(true);
+                    SetBrowserShowAlpha(true);
+                }
+
+                CodeTimer.Stop("Cpp InitWebIde");
+
+                if (!_cppCodeCommonInfo.isTeacherMode)
+                {
+                    VeryFacade.Instance.SendNotificationImmediately(EventNames.UI_LOADING_TEXT, "加载判题代码...");
+                    VeryFacade.Instance.SendNotificationImmediately(EventNames.UI_LOADING_PROGRESS, 40);
+                    CodeTimer.Start("Cpp InitProjectData");
+                    isSyntaxCheckReady = true;
+                    bool isSyntaxDataReady = false;
+                    if (GlobalDefine.isUseNewJsLogic)
+                    {
+                        isSyntaxDataReady = await ParseJSDataByServer();
+                    }
+                    else
+                    {
+                        isSyntaxDataReady = await InitProjectData();
+                    }
+                    CodeTimer.Stop("Cpp InitProjectData");
+                    // A false result is turned into an exception so the catch block shows the
+                    // re-enter prompt.
+                    if (!isSyntaxDataReady)
+                    {
+                        throw new TimeoutException("Cpp->浏览器获取JS语法判定文件失败->超时");
+                    }
+
+                    // The imitation content must be registered before the mission web content, and
+                    // the common info is set only if no earlier one exists.
+                    if (_cppCodeCommonInfo.IsCodeImitation)
+                        CodeCommonMission.RegisterImitationWebContent(CppNewConstDefine.WebCodeType);
+                    if (CodeCommonMission._codeComminInfo == null)
+                        CodeCommonMission._codeComminInfo = _cppCodeCommonInfo;
+                    await CodeCommonMission.RegisterMissionWebContent(CppNewConstDefine.WebCodeType);
+                }
+
+
+                if (_cppCodeCommonInfo.ptoSUseCCMode && _cppCodeCommonInfo.isEnableDebugMode)
+                {
+                    bool isInitDebug = await InitCCDebugMode();
+                    if (!isInitDebug)
+                    {
+                        throw new Exception("Cpp-> NewIDE 调试模式初始化失败！");
+                    }
+                }
+
+                //说明是支持H5视图-> 不支持的话就直接取消H5视图
+                if (_cppCodeCommonInfo.isSupportH5)
+                {
+                    //检测是否要弹框提示h5正在生成
+                    CodeTimer.Start("Cpp CheckWebH5");
+                    bool checkH5Success = await CheckWebH5();
+                    CodeTimer.Stop("Cpp CheckWebH5");
+                    //如果返回false，说明生成h5失败-> 直接结束加载
+                    if (!checkH5Success)
+                    {
+                        // A failed H5 check ends loading the same way, without the error prompt
+                        // and without reaching the hide-loading notification below.
+                        return;
+                    }
+                }
+                else
+                {
+                    _webH5ViewCom_View.visible = false;
+                }
+
+                Facade.SendNoLogNotification(nameof(EventNames.EVT_PYTHON_SOFT_IDE_WEB_LOADED));
+                if (_isEditHomework)
+                {
+                    _originCodes = await GetEditorString(-1);
+                }
+
+                if (!string.IsNullOrEmpty(_cppCodeCommonInfo.sb3Url) && !_cppCodeCommonInfo.isTeacherMode)
+                {
+                    // The fake debug sb3 URL skips the stage player but still shows the task stage
+                    // area.
+                    if (_cppCodeCommonInfo.sb3Url != CppCloudCompilationDef.ccDebugFakeSb3Url)
+                    {
+                        await FSTask.Delay(30);
+                        VeryFacade.Instance.SendNotificationImmediately(EventNames.UI_LOADING_TEXT, "加载舞台区...");
+                        VeryFacade.Instance.SendNotificationImmediately(EventNames.UI_LOADING_PROGRESS, 80);
+
+                        _cppCodeCommonInfo.sb3Url = WebAPI.AddHttpPrefix(_cppCodeCommonInfo.sb3Url); //添加http前缀
+                        LoadSB3Player(_cppCodeCommonInfo.sb3Url, false);
+                    }
+
+                    taskScratch.visible = true;
+                }
+                else
+                {
+                    taskScratch.visible = false;
+                }
+
+                Facade.SendNotification(EventNames.EVT_HIDE_POPUP_LOADING);
+                CodeTimer.Stop("CppNewCodeViewController Loading");
+
+                //应用当前的主题
+                HandleEvtUpdateSoftTheme(PlayerPrefs.GetInt("CppNewTheme", 0) == 1);
+
+                _appProxy.CodeIdeType = CodeIDEType.CPPNew;
+                _appProxy.Status = AppStatus.InIDE;
+                // Per-frame updates are hooked only after the IDE state is set, so OnUpdate never
+                // runs during loading.
+                AppModule.onUpdate += OnUpdate;
+
+                if (!GlobalDefine.isRemoveLoading)
+                {
+                    SetBrowserShowAlpha(false);
+                }
+                HandleBrowserState(false);
+                _ideBrowser?.SetAutoResize(false);
+                CodeCommonMission.missionContentWebBrowser?.SetAutoResize(false);
+                VeryFacade.Instance.SendNotificationImmediately(EventNames.CMD_SHOW_MISSION_WEB);
+                NotifyJsWebPort();
+                isFullWebLoaded = true;
+                await CacheHandlePopupShow();
+                _commonQuickInput?.InitOnRegister(_cppCodeCommonInfo.codeTemplates, PlayerPrefs.GetInt("CppNewTheme", 0) == 1, _cppCodeCommonInfo.lockEnglishInput, _cppCodeCommonInfo.UseQuickInputDefault);
+                UpdateOJKeyboardInput();
+
+                if (!_cppCodeCommonInfo.isTeacherMode)
+                {
+                    SetAssociateParam();
+                }
+
+                if (_cppCodeCommonInfo.ptoSUseCCMode)
+                {
+                    OnCCEnter();
+                }
+                else
+                {
+                    _cppNewCodeCommonTerminal.SetCommitBtnGray(false);
+                }
+
+                Facade.SendNotification(EventNames.EVT_PYTHON_IDE_LOAD_SUCCESS);
+                Facade.SendNotification(EventNames.EVT_IDE_LOAD_SUCCESS);
+                if (!_cppCodeCommonInfo.isTeacherMode && _courseProxy.CurQuestion?.template is CodeQuestionTemplate codeQuestionTemplate)
+                {
+                    codeQuestionTemplate.LoadFinish = true;
+                }
+                string currentProjectPath = ProjectPath + workspace;
+                // Hash of the workspace directory at load time, a baseline for later change
+                // checks.
+                _workspaceHash = FileSystemOperationUtils.GetDirectoryHashString(currentProjectPath);
+                _ideBrowser?.SetVisible(true);
+                SetBrowserShowAlpha(true);
+                SetIdeLocalInput();
+                // Polls CheckIdeIsReady for up to 180 seconds at one-second steps; the ready
+                // notification, the scene jump hook and OnIDEReady run only if it turns true in
+                // that window. The returned bool is not awaited, so registration continues without
+                // waiting.
+                ConditionCheck(() => CheckIdeIsReady(),
+                180, () =>
+                {
+                    VeryFacade.Instance.SendNotification(EventNames.CMD_IDE_READY);
+                    if (_courseProxy.CurQuestion?.template is CodeQuestionTemplate codeQuestion)
+                    {
+                        // Before jumping, the current examination is marked finished and end
+                        // events are forced for both it and the current scene, so reporting closes
+                        // out before the scene changes.
+                        _courseProxy.LearningProxy.offlineClassData.JumpToSceneAction = (sId) =>
+                        {
+                            _courseProxy.CurQuestion.examination.IsFinish = true;
+                            _courseProxy.Player.ForceReportEndEvent(_courseProxy.CurQuestion.examination);
+                            var scene = _courseProxy.Player.Course.GetScene(_courseProxy.Player.CurrentSceneId);
+                            _courseProxy.Player.ForceReportEndEvent(scene);
+
+                            Jump2Scene(sId);
+                        };
+                        codeQuestion.OnQuestionViewAppear();
+                    }
+
+                    OnIDEReady();
+                },
+                "OnRegister-ConditionCheck-CheckIdeIsReady");
+                // Set here, before the ready check above has passed, so it marks that the load
+                // sequence finished rather than that the IDE reported ready.
+                _isIdeRegisterReady = true;
             }
-
-            //加载和检查语法判定文件是否合法
-            IL2Log.LogOnline("IDS----语法判定文件-语法判定文件-语法判定文件-语法判定文件-语法判定文件-语法判定文件-语法判定文件-",TAG);
-            _ideBrowser?.EvaluateJavaScript("window.CheckIsReady()", (verifyRet) =>
+            catch (Exception e)
             {
-                IL2Log.LogOnline("window.CheckIsReady()" + verifyRet,TAG);
-                IsLoadMethodsFinish = true;
-            },true);
-            await ConditionCheck(()=>IsLoadMethodsFinish,5);
-            IL2Log.LogOnline("window.CheckIsReady()依赖异步接口结束",TAG);
+                // Any failure in the load sequence lands here, including the timeout thrown when
+                // grading data is not ready and the debug mode init failure.
+                Debug.LogError("CppNewCodeViewControllermessage" + e.Message + e.StackTrace);
+                SetBrowserShowAlpha(false);
+                //退出课程
+                if (_appProxy.Status != AppStatus.InIDE || e.Message == "IDE_LOAD_EXCEPTION")
+                {
+                    Facade.SendNotification(EventNames.IDE_QUIT_FROM_ERR);
+                    Debug.LogError("onregister IDE退出 完成 -- 非IDE状态，不弹提示框");
+                    return;
+                }
 
-            if (!string.IsNullOrEmpty(_cppCodeCommonInfo.courseICON))
-            {
-                courseIcon.url = _cppCodeCommonInfo.courseICON;
+                int result = await UIModule.MsgBox("提示", "加载数据出现错误，请重新进入课程", MsgBoxType.ConfirmOnly, "ideLoadErr", null);
+                if (result == 0)
+                {
+                    Facade.SendNotification(EventNames.IDE_QUIT_FROM_ERR);
+                    Debug.LogError(" onregister IDE退出 完成 ");
+                }
             }
-
-            if (_appProxy.Status == AppStatus.InIDE)
-            {
-                this._debug.UnityDebug(_cppCodeCommonInfo.chapterName);
-                this._debug.TryAddPythonDebug(_cppCodeCommonInfo.cppCodeCommonCourseInfo.SetCppNewCommonInfo(_cppCodeCommonInfo), _cppCodeCommonInfo.info.Version);
-                SetTemplate(_cppCodeCommonInfo.QueryTemplateText());
-            }
-            else if(_appProxy.Status == AppStatus.InClass)
-            {
-                IL2Log.LogOnline($"ReallyAddPythonDebug: CheckCoursePhase 2 error {_appProxy.Status == AppStatus.InIDE}|{_appProxy.Status == AppStatus.InClass}",TAG);
-            }
-
-            if (_isEditHomework)
-                LoadCaidai();
-
-            HeadBarSetpotState();
-
-#if UNITY_EDITOR
-            Debug.LogError("LogCodeTemplate==="+ _cppCodeCommonInfo.QueryTemplateText());
-#endif
-
-            //添加js加载失败检查判定 -- 5 秒未ready 就认为失败崩溃
-            {
-                IL2Log.LogOnline("【IDE】 崩溃检查判定打开！！",TAG);
-                CheckEditIsReady(_checkTokenSource.Token).Forget();
-            }
-
-            OssHelper.Oss_Test();
-
-            // 系统摄像头管理
-            if (_cppCodeCommonInfo.outlineTipVideoItemView.videoType == CppOutlineTipVideoItemView.VideoType.Camera)
-            {
-                AndroidCameraManager.Instance.StartCameraPreview((int)_cppCodeCommonInfo.outlineTipVideoItemView.Width, (int)_cppCodeCommonInfo.outlineTipVideoItemView.Height);
-            }
-            else if (_cppCodeCommonInfo.outlineTipVideoItemView.videoType == CppOutlineTipVideoItemView.VideoType.CameraView)
-            {
-                _cppCodeCommonInfo.outlineTipVideoItemView.texture = AndroidCameraManager.Instance.StartCameraPreview((int)_cppCodeCommonInfo.outlineTipVideoItemView.Width, (int)_cppCodeCommonInfo.outlineTipVideoItemView.Height);
-                AndroidCameraManager.Instance.StartCapture();
-            }
-            else
-            {
-                AndroidCameraManager.Instance.StopCaptureFrame();
-            }
-
-            IL2Log.LogOnline("IDE OnCreate函数结束 当前路径："+CommonWebIdeUtil.LastServerPath,TAG);
-
-            _classViewCom.visible = false;
-            VeryFacade.Instance.SendNotification(ConstDefine.NotificationOnUIChange);
-            await TimerModule.DelaySecond(0.5f);
-            ScratchExternalManager.Instance.SetBodyDebug((int)taskArea.width, (int)taskTitleBar.height*2);
-            ScratchExternalManager.Instance.SetGutterWidth(60);
-            _classViewCom.visible = true;
-
-            var AIDogProxy = ProxyManager.AIDogProxy;
-
-            _cppCodeCommonInfo.showLoading(false,"ide_new");
-            VeryFacade.Instance.SendNotification(EventConsts.UNSHOWHETAOCHENGGONG);
-
-            _cppCodeCommonInfo.RecordJointDebuggingUpload();
-            // 代码编辑进入成功日志上传
-            CmdTrackLogger.Track(ConstSensorsEvent.classrotom_py_screenLoad_h);
-            
-            ConnectAIDogHardware();
-
-            ResetSocketView();
         }
 
         private void SetIdeLocalInput()
@@ -965,22 +1145,35 @@ namespace Scripts.Hotfix
         }
         #region 条件检查运行
 
-        private async FSTask<bool> ConditionCheck(Func<bool> condition,float time=1,Action callBack=null,string funcName="")
+        /// <summary>
+        /// 等待条件达成，跳出本函数
+        /// </summary>
+        /// <param name="condition">表达式方法 </param>
+        /// <param name="time">设置多久没达成视为失败</param>
+        /// <param name="callBack">成功CallBack</param>
+        /// <param name="funcName">事件名字-用于debug打印检测</param>
+        /// <returns>是否成功</returns>
+        protected async FSTask<bool> ConditionCheck(Func<bool> condition, float time = 5f, Action callBack = null, string funcName = "")
         {
-            IL2Log.LogOnline($"CheckCurrentStatus IL GAME:{funcName} time={time}", TAG);
-            var index = 0;
-            while (!condition.Invoke())
+            //多少时长处理
+            float startTime = Time.realtimeSinceStartup;
+            // Elapsed time uses real time, so it is not slowed or paused by Time.timeScale. With
+            // time 0 or less the condition is never checked and false is returned.
+            float elapsed = 0f;
+            while (elapsed < time)
             {
-                if (index >= time)
+                bool temp = condition.Invoke();
+                if (temp)
                 {
                     callBack?.Invoke();
-                    return false;
+                    return true;
                 }
+                // The one-second delay means the condition may be seen up to a second late, and
+                // the last check can land slightly past the limit.
                 await FSTask.Delay(1000);
-                index++;
+                elapsed = Time.realtimeSinceStartup - startTime;
             }
-            IL2Log.LogOnline($"oper finash IL GAME:{funcName}",TAG);
-            return true;
+            return false;
         }
         #endregion
 

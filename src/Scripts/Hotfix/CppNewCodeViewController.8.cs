@@ -502,6 +502,10 @@ namespace Scripts.Hotfix
 
         private async FSTask<bool> InitWebIde()
         {
+            if (!await CreateWebBrowser())
+            {
+                return false;
+            }
             // The current editor text is written to disk before the project is fetched and the IDE
             // is launched.
             await SaveCodeToFile();

@@ -180,17 +180,17 @@ namespace Scripts.Hotfix
 
         private void On_Run_CodeClick(object sender, object args)
         {
-            Facade.SendNotification("EVT_CPP_NEW_RUN_CODE", _cppCodeCommonInfo);
+            Window_RunCodeClick();
         }
 
         private void OnButtonResetClick(object sender, object args)
         {
-            Facade.SendNotification("EVT_CPP_NEW_RESET_CODE", _cppCodeCommonInfo);
+            OnClickReset();
         }
 
         private void On_StopRun_CodeClick(object sender, object args)
         {
-            Facade.SendNotification("EVT_CPP_NEW_STOP_CODE", _cppCodeCommonInfo);
+            Window_StopRunCodeClick();
         }
 
         private void CheckWorkSpace(bool useBackup)
@@ -224,7 +224,7 @@ namespace Scripts.Hotfix
         {
             await FSTask.NextFrame();
             if (webViewCom == null) return null;
-            return EmbeddedBrowser.Create(webUrl, webViewCom);
+            return await CreateWebBrowserEx(webViewCom, webUrl, createWebBroswrState);
         }
 
         private bool Animating()

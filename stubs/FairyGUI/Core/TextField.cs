@@ -116,6 +116,11 @@ namespace FairyGUI
         public void EnableCharPositionSupport()
         {
             _charPositionSupport = true;
+            if (_charPositions.Count == 0)
+            {
+                // The text's lines and positions are there from now on, even before its first change.
+                Layout();
+            }
         }
 
         public void ApplyFormat()

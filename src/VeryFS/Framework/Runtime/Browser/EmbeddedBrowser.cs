@@ -115,6 +115,7 @@ namespace VeryFS.Framework.Runtime
             if (_page == null)
             {
                 _page = new UnityEngine.GameObject(name).AddComponent<Browser>();
+                OnPageMade(_page);
                 _page.onLoad += page =>
                 {
                     IsLoaded = true;
@@ -131,6 +132,11 @@ namespace VeryFS.Framework.Runtime
                 }
             }
             _page.LoadURL(url, force);
+        }
+
+        /// <summary>Called when the browser component that shows the pages is made.</summary>
+        protected virtual void OnPageMade(Browser page)
+        {
         }
 
         /// <summary>As <see cref="LoadURL"/>.</summary>
@@ -298,6 +304,14 @@ namespace VeryFS.Framework.Runtime
             {
                 Img.SetSize(width, height);
             }
+        }
+
+        /// <summary>Whether the page follows the size of the object it is shown in.</summary>
+        public bool AutoResize { get; private set; } = true;
+
+        public void SetAutoResize(bool autoResize)
+        {
+            AutoResize = autoResize;
         }
 
         /// <summary>Keeps the view alive across scene changes.</summary>

@@ -11,6 +11,12 @@ namespace VeryFS.Framework.Runtime
         {
         }
 
+        /// <summary>The native browser takes the FairyGUI pointer and key input of the view.</summary>
+        protected override void OnPageMade(Browser page)
+        {
+            page.gameObject.AddComponent<PointerFairyGUI>();
+        }
+
         /// <summary>The native browser component (null until a page is loaded).</summary>
         public Browser NativeBrowser
         {
