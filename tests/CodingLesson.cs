@@ -48,7 +48,7 @@ namespace Hotfix.Tests
         {
             string earlier = Path.Combine(Root, "tests", "data", job, "persistent");
             string persistent = Path.Combine(App.RunData, "persistent");
-            foreach (string file in Directory.GetFiles(earlier, "*", SearchOption.AllDirectories))
+            foreach (string file in Directory.Exists(earlier) ? Directory.GetFiles(earlier, "*", SearchOption.AllDirectories) : new string[0])
             {
                 string target = Path.Combine(persistent, Path.GetRelativePath(earlier, file));
                 Directory.CreateDirectory(Path.GetDirectoryName(target));

@@ -82,5 +82,37 @@ namespace Hotfix.Tests
                 Assert.Contains("cout << a + x << endl;", sent);
             }
         }
+
+        [Fact]
+        public void AFindTheErrorAnswerIsJudgedWrongOffTheErrorAndRightOnIt()
+        {
+            using (var lesson = new CodingLesson("coding-finderror"))
+            {
+                lesson.Preview(9003);
+                const string popup = "PopupFindError.FindError/PopupFindError/canvas/content/ContentContainer/scaler/root/";
+                string question = lesson.App.WaitFor("PopupFindError.FindError [");
+                Assert.Contains("inputText [GTextInput] hidden \"a = 1\\nb = 2\\nprint(a + c)\"", question);
+
+                // A tap on the line numbers is off the error: the question stays open.
+                lesson.App.Do("click " + popup + "FESourceCode/lineBg");
+                Thread.Sleep(1000);
+                Assert.Contains("[PopupFindError] 没点中错误区域哦", lesson.App.Output);
+                Assert.DoesNotContain("[PopupFindError] 找到了", lesson.App.Output);
+                Assert.Contains("PopupFindError.FindError [", lesson.App.Tree());
+
+                // A tap on the wrong variable finds the error: the question is done, right after one
+                // wrong try, and its screen closes.
+                lesson.App.Do("click " + popup + "FESourceCode/code/HotArea");
+                DateTime end = DateTime.UtcNow.AddSeconds(20);
+                while (!lesson.App.Output.Contains("[AppTrack]-PopupFindError:OnRemove") && DateTime.UtcNow < end)
+                {
+                    Thread.Sleep(200);
+                }
+                string output = lesson.App.Output;
+                Assert.Contains("[PopupFindError] 找到了 1 处错误！z1", output);
+                Assert.Contains("isRight=1,wrongCount=1", output);
+                Assert.True(output.IndexOf("找到了 1 处错误", StringComparison.Ordinal) < output.IndexOf("[AppTrack]-PopupFindError:OnRemove", StringComparison.Ordinal));
+            }
+        }
     }
 }

@@ -156,6 +156,8 @@ namespace FairyGUI
                 touchPosition = pt;
                 _input.x = pt.x;
                 _input.y = pt.y;
+                // The mouse is where it taps (the engine counts its y from the bottom).
+                Input.mousePosition = new Vector3(pt.x, Screen.height - pt.y, 0);
             }
         }
 

@@ -109,12 +109,12 @@ namespace Dravilix.Morton3D.Player
         }
 
         /// <summary>
-        /// The window opens only once, on the first tick after the background has finished. Later
-        /// ticks report whatever status the enter or leave callbacks set, starting from Suspended.
+        /// The window opens only once, on the first tick. Later ticks report whatever status the
+        /// enter or leave callbacks set, starting from Suspended.
         /// </summary>
         protected override BTNodeStatus OnExecute()
         {
-            if (_tmpstatus == BTNodeStatus.Running) //背景done了
+            if (_tmpstatus == BTNodeStatus.Ready)
             {
                 // Setting Suspended first keeps the popup from opening again on later ticks.
                 _tmpstatus = BTNodeStatus.Suspended;
