@@ -92,6 +92,8 @@ namespace Hotfix.Tests
                 const string popup = "PopupFindError.FindError/PopupFindError/canvas/content/ContentContainer/scaler/root/";
                 string question = lesson.App.WaitFor("PopupFindError.FindError [");
                 Assert.Contains("inputText [GTextInput] hidden \"a = 1\\nb = 2\\nprint(a + c)\"", question);
+                // The code editor shows it coloured.
+                Assert.Contains("txtHighlight [GRichTextField] \"a <font color=#687687>=</font> <font color=#0000FF>1</font>\\n", question);
 
                 // A tap on the line numbers is off the error: the question stays open.
                 lesson.App.Do("click " + popup + "FESourceCode/lineBg");
