@@ -105,15 +105,32 @@ namespace Hotfix.Tests
                 // A tap on the wrong variable finds the error: the question is done, right after one
                 // wrong try, and its screen closes.
                 lesson.App.Do("click " + popup + "FESourceCode/code/HotArea");
-                DateTime end = DateTime.UtcNow.AddSeconds(20);
-                while (!lesson.App.Output.Contains("[AppTrack]-PopupFindError:OnRemove") && DateTime.UtcNow < end)
-                {
-                    Thread.Sleep(200);
-                }
-                string output = lesson.App.Output;
+                string output = lesson.WaitForOutput("[AppTrack]-PopupFindError:OnRemove");
                 Assert.Contains("[PopupFindError] 找到了 1 处错误！z1", output);
                 Assert.Contains("isRight=1,wrongCount=1", output);
                 Assert.True(output.IndexOf("找到了 1 处错误", StringComparison.Ordinal) < output.IndexOf("[AppTrack]-PopupFindError:OnRemove", StringComparison.Ordinal));
+            }
+        }
+
+        [Fact]
+        public void AScratchQuestionOpensItsProjectInTheBlockIdeAndCompletes()
+        {
+            using (var lesson = new CodingLesson("coding-scratch"))
+            {
+                lesson.Preview(9004);
+
+                // The block IDE's scene opens the question's project; the IDE's window follows.
+                string ide = lesson.App.WaitFor("PopupScratch2DMorton.Morton [");
+                lesson.App.WaitForRequest("GET cdn.eduapp.example /scratch/801/project.sb3");
+                Assert.Contains("btnTask [GButton] \"Make the cat walk\"", ide);
+                lesson.WaitForGone("PopupLoading.Common");
+
+                // Done: the question finishes, its window closes and the checkpoint is left.
+                lesson.App.Do("click PopupScratch2DMorton.Morton/PopupScratch2DMorton/btnComplete");
+                string output = lesson.WaitForOutput("[AppTrack]-Examination:Exit CalculusKey cp1");
+                int finished = output.IndexOf("[AppTrack]-GamePlayTemplate:OnQuestionFinish scratch2DDravilix", StringComparison.Ordinal);
+                Assert.True(finished > 0);
+                Assert.True(output.IndexOf("[AppTrack]-PopupScratch2DMorton:OnRemove", finished, StringComparison.Ordinal) > 0);
             }
         }
     }

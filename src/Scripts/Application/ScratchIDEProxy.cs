@@ -84,6 +84,12 @@ namespace Scripts.Application
         private static byte[] _project;
         private static bool _running;
 
+        static ScratchIDEProxy()
+        {
+            // The IDE's scene opens the project handed over here whenever it is loaded.
+            ScratchIDEScene.Listen();
+        }
+
         public static int SubjectId { get; private set; } = -1;
         public static int UnitId { get; private set; } = -1;
         public static int ChapterId { get; private set; } = -1;
@@ -122,8 +128,8 @@ namespace Scripts.Application
         /// <summary>Times the learner pressed the start (green flag) button.</summary>
         public static int ClickStartCount { get; set; }
 
-        /// <summary>Set once the IDE has loaded its project.</summary>
-        public static bool IsIDELoadFinish { get; set; }
+        /// <summary>False while the IDE loads a project (none is loading at the start).</summary>
+        public static bool IsIDELoadFinish { get; set; } = true;
 
         /// <summary>A role (by asset MD5) to add to the stage when free creation opens, or empty.</summary>
         public static string FreeCreationWillAddRoleMD5 { get; set; } = string.Empty;
@@ -401,6 +407,13 @@ namespace Scripts.Application
         public static string GetHardwarePythonData()
         {
             return string.Empty;
+        }
+
+        /// <summary>The IDE opened this project (the bytes of its file).</summary>
+        public static void TakeProject(byte[] project)
+        {
+            _project = project;
+            Sb3Changed = false;
         }
 
         /// <summary>Keeps the project in the local file, so it survives leaving the IDE.</summary>

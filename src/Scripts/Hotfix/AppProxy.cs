@@ -1112,10 +1112,10 @@ namespace Scripts.Hotfix
         #endregion
 
         #region download texture
-        Dictionary<string, TextureAsset> textures;
-        Dictionary<string, byte[]> texturesBytes;
-        Dictionary<string, TextureAsset> bigTextures;
-        Dictionary<string, byte[]> bigTexturesBytes;
+        Dictionary<string, TextureAsset> textures = new Dictionary<string, TextureAsset>();
+        Dictionary<string, byte[]> texturesBytes = new Dictionary<string, byte[]>();
+        Dictionary<string, TextureAsset> bigTextures = new Dictionary<string, TextureAsset>();
+        Dictionary<string, byte[]> bigTexturesBytes = new Dictionary<string, byte[]>();
         #endregion download texture
 
         #region state that the pieces of this class read and write
