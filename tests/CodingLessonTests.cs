@@ -133,5 +133,28 @@ namespace Hotfix.Tests
                 Assert.True(output.IndexOf("[AppTrack]-PopupScratch2DMorton:OnRemove", finished, StringComparison.Ordinal) > 0);
             }
         }
+
+        [Fact]
+        public void AnSb3PreviewOpensItsProjectInTheBlockIde()
+        {
+            using (var app = new AppRun("coding-scratch"))
+            {
+                app.Start("{\"type\":\"PreviewSB3\",\"url\":\"https://cdn.eduapp.example/scratch/801/project.sb3\",\"mode\":1}");
+
+                app.WaitForRequest("GET cdn.eduapp.example /scratch/801/project.sb3");
+                DateTime end = DateTime.UtcNow.AddSeconds(20);
+                while (!app.Output.Contains("[AppTrack]-PopupLoadingMediator:OnRemove") && DateTime.UtcNow < end)
+                {
+                    Thread.Sleep(200);
+                }
+                // The IDE's loading screen shows while the project loads and goes once it is open.
+                string output = app.Output;
+                int scene = output.IndexOf("SceneManager.LoadScene: LoadingScene", StringComparison.Ordinal);
+                Assert.True(scene > 0);
+                Assert.True(output.IndexOf("[AppTrack]-PopupLoadingMediator:OnRegister", scene, StringComparison.Ordinal) > 0);
+                Assert.Contains("[AppTrack]-PopupLoadingMediator:OnRemove", output);
+                Assert.DoesNotContain("[ScratchIDE] cannot open the project", output);
+            }
+        }
     }
 }
