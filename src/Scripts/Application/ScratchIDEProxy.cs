@@ -1,8 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
+using System.Text;
 using ScratchIDE.Proxy;
 using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.SceneManagement;
+using VeryFS.Framework.Runtime;
 using VeryFS.Utilities.Async;
 
 namespace Scripts.Application
@@ -12,10 +17,82 @@ namespace Scripts.Application
     /// (course ids, project URL, mode, host, options, callbacks) and what they ask it later
     /// (project bytes, variables, errors, run state). The IDE page itself is not here, so this
     /// keeps what it is given and answers from that: the project is what was saved or loaded,
-    /// variables are what was set, and nothing runs on its own.
+    /// variables are what was set, and nothing runs on its own. The IDE is the scene
+    /// "LoadingScene": loaded after a project was handed over or for a preview, it opens that
+    /// project (the draft, else the project URL, else the preview's file or URL, else a new empty
+    /// project) and reports the load's start and end to the listener.
     /// </summary>
     public static class ScratchIDEProxy
     {
+        /// <summary>The scene the block IDE runs in.</summary>
+        private const string IDESceneName = "LoadingScene";
+
+        /// <summary>A new project: a stage with nothing on it (the project.json of an .sb3 file).</summary>
+        private const string NewProjectJson = "{\"targets\":[{\"isStage\":true,\"name\":\"Stage\",\"variables\":{},\"lists\":{},"
+            + "\"broadcasts\":{},\"blocks\":{},\"comments\":{},\"currentCostume\":0,\"costumes\":[],\"sounds\":[],\"volume\":100,"
+            + "\"layerOrder\":0}],\"monitors\":[],\"extensions\":[],\"meta\":{\"semver\":\"3.0.0\"}}";
+
+        /// <summary>Whether a project was handed over (InitializeIDEData) and not yet opened.</summary>
+        private static bool _projectGiven;
+
+        static ScratchIDEProxy()
+        {
+            SceneManager.sceneLoaded += (scene, mode) =>
+            {
+                if (scene.name == IDESceneName && (_projectGiven || PreviewSource() != null))
+                {
+                    _projectGiven = false;
+                    OpenProject();
+                }
+            };
+        }
+
+        /// <summary>The IDE opens the project it was given and tells the listener when it starts and ends.</summary>
+        private static async void OpenProject()
+        {
+            Callbacks.OnLoadProjectStart?.Invoke();
+            string url = !string.IsNullOrEmpty(DraftUrl) ? DraftUrl : !string.IsNullOrEmpty(ProjectUrl) ? ProjectUrl : PreviewSource();
+            byte[] data = null;
+            if (IDEGUI.Context.isOpenLocal && url == IDEGUI.Context.projectLocalPath)
+            {
+                data = File.Exists(url) ? File.ReadAllBytes(url) : null;
+            }
+            else if (!string.IsNullOrEmpty(url))
+            {
+                UnityWebRequest request = UnityWebRequest.Get(url);
+                await request.SendWebRequest();
+                if (request.result == UnityWebRequest.Result.Success)
+                {
+                    data = request.downloadHandler.data;
+                }
+            }
+            _project = data ?? NewProject();
+            Sb3Changed = false;
+            Callbacks.OnLoadProjectEnd?.Invoke();
+        }
+
+        /// <summary>What a preview (PreviewSB3Command) opens: its local file, else its chapter's URL; null if none.</summary>
+        private static string PreviewSource()
+        {
+            string source = IDEGUI.Context.isOpenLocal ? IDEGUI.Context.projectLocalPath : IDEGUI.Data.DataManager.Instance.Chapter?.chapterUrl;
+            return string.IsNullOrEmpty(source) ? null : source;
+        }
+
+        /// <summary>An .sb3 file holding only <see cref="NewProjectJson"/>.</summary>
+        private static byte[] NewProject()
+        {
+            var file = new MemoryStream();
+            using (var zip = new ZipArchive(file, ZipArchiveMode.Create, true))
+            {
+                using (Stream entry = zip.CreateEntry("project.json").Open())
+                {
+                    byte[] json = Encoding.UTF8.GetBytes(NewProjectJson);
+                    entry.Write(json, 0, json.Length);
+                }
+            }
+            return file.ToArray();
+        }
+
         /// <summary>Notification with the upload progress of a homework project.</summary>
         public const string EVT_HOMEWORK_UPLOAD_PROGRESS = "EVT_HOMEWORK_UPLOAD_PROGRESS";
 
@@ -84,12 +161,6 @@ namespace Scripts.Application
         private static byte[] _project;
         private static bool _running;
 
-        static ScratchIDEProxy()
-        {
-            // The IDE's scene opens the project handed over here whenever it is loaded.
-            ScratchIDEScene.Listen();
-        }
-
         public static int SubjectId { get; private set; } = -1;
         public static int UnitId { get; private set; } = -1;
         public static int ChapterId { get; private set; } = -1;
@@ -128,7 +199,10 @@ namespace Scripts.Application
         /// <summary>Times the learner pressed the start (green flag) button.</summary>
         public static int ClickStartCount { get; set; }
 
-        /// <summary>False while the IDE loads a project (none is loading at the start).</summary>
+        /// <summary>
+        /// False while the IDE loads a project (until it has loaded it); true when no load is under
+        /// way, as at the start.
+        /// </summary>
         public static bool IsIDELoadFinish { get; set; } = true;
 
         /// <summary>A role (by asset MD5) to add to the stage when free creation opens, or empty.</summary>
@@ -179,6 +253,7 @@ namespace Scripts.Application
             UserId = userId;
             IsPreview = isPreview;
             DraftUrl = draftUrl;
+            _projectGiven = true;
             IsIDELoadFinish = false;
             ClickStartCount = 0;
             Sb3Changed = false;
@@ -407,13 +482,6 @@ namespace Scripts.Application
         public static string GetHardwarePythonData()
         {
             return string.Empty;
-        }
-
-        /// <summary>The IDE opened this project (the bytes of its file).</summary>
-        public static void TakeProject(byte[] project)
-        {
-            _project = project;
-            Sb3Changed = false;
         }
 
         /// <summary>Keeps the project in the local file, so it survives leaving the IDE.</summary>

@@ -229,6 +229,7 @@ namespace Scripts.Hotfix
 			
 			Log.Debug($"json : {json}");
 			Log.Debug($"responseJson: {responseJson}");
+			CommonResultHandler(responseJson, url);
 		}
 
 		public async FSTask GetUnitLiveList(long userId, string nickName, string avatar, int subjectId, int courseCategoryId, int level, int templateId)
@@ -417,6 +418,7 @@ namespace Scripts.Hotfix
 			
 			Log.Debug($"json : {json}");
 			Log.Debug($"responseJson: {responseJson}");
+			CommonResultHandler(responseJson, url);
 		}
 
 
@@ -437,6 +439,7 @@ namespace Scripts.Hotfix
 			
 			Log.Debug($"json : {json}");
 			Log.Debug($"responseJson: {responseJson}");
+			CommonResultHandler(responseJson, url);
 		}
 
 		public async FSTask RequestFreeCreationMineList(long _userId, int _subjectId ,int category, int page, int pageSize = 32)
@@ -456,6 +459,7 @@ namespace Scripts.Hotfix
 			
 			Log.Debug($"json : {json}");
 			Log.Debug($"responseJson: {responseJson}");
+			CommonResultHandler(responseJson, url);
 		}
 
 		public async FSTask CommitFreeCreation(int _type,string _status,long _userId,string _url,
@@ -483,6 +487,7 @@ namespace Scripts.Hotfix
 			
 			Log.Debug($"json : {json}");
 			Log.Debug($"responseJson: {responseJson}");
+			CommonResultHandler(responseJson, url);
 		}
 
 		public async FSTask UpdateFreeCreation(int _id, bool _deleted = false)
@@ -518,7 +523,7 @@ namespace Scripts.Hotfix
 			{
 				var data = _json.ToJson();
 			
-				Log.Debug("回答直播SendLiveMsgByJson = " + JsonMapper.ToJson(data));
+				Log.Debug("回答直播SendLiveMsgByJson = " + data);
 
 				var url = MortonBackendHost + "/kids-app-api/v2/live.message";
 				var header = new Dictionary<string, string>()
@@ -561,7 +566,7 @@ namespace Scripts.Hotfix
 		{
 			var data = _json.ToJson();
 			
-			Log.Debug($"回答直播SendLiveMsgByJson = {JsonMapper.ToJson(data)}");
+			Log.Debug($"回答直播SendLiveMsgByJson = {data}");
 			
 			var url = $"{MortonBackendHost}/kids-app-api/v2/live.replay.heartbeat";
 			var header = new Dictionary<string, string>()
@@ -689,6 +694,7 @@ namespace Scripts.Hotfix
 			
 			Log.Debug($"json : {json}");
 			Log.Debug($"responseJson: {responseJson}");
+			CommonResultHandler(responseJson, url);
 		}
 
 		// 是否有练习错题权限

@@ -575,13 +575,15 @@ namespace Scripts.Hotfix
 
         /// <summary>
         /// GETs <paramref name="url"/> and copies the JSON answer into <paramref name="result"/>
-        /// (it stays as it is when no JSON came). An answer whose "code" is not 0 is logged, unless
+        /// (it stays as it is when no JSON came), and into errorCode and requestedData as every
+        /// request does. An answer whose "code" is not 0 is logged, unless
         /// <paramref name="ignoreDomainError"/> leaves it to the caller.
         /// </summary>
         private async FSTask ApiRequestGet(string url, JsonData result, Dictionary<string, string> extraHeader = null, bool ignoreDomainError = false)
         {
             string response = await VeryFS.Framework.App.HttpRequest.Instance.SendRequestWithHeaders(url, null, "GET", false,
                 VeryFS.Framework.App.HttpRequest.DefaultContentType, false, -1, extraHeader);
+            CommonResultHandler(response, url);
             FillApiResult(url, response, result, ignoreDomainError);
         }
 
@@ -602,6 +604,7 @@ namespace Scripts.Hotfix
                 response = await VeryFS.Framework.App.HttpRequest.Instance.SendRequestWithHeaders(url, body, "POST", false,
                     VeryFS.Framework.App.HttpRequest.DefaultContentType, false, -1, extraHeader);
             }
+            CommonResultHandler(response, url);
             FillApiResult(url, response, result, ignoreDomainError);
         }
 
@@ -1237,7 +1240,7 @@ namespace Scripts.Hotfix
         {
             // The extension must match exactly, including the leading dot and the same letter
             // case. ".PNG" or "png" is rejected before any network call.
-            string[] exts = { ".aac", ".gif", ".flv", ".mp3", ".mp4", ".wav", ".wmv", ".bmp", ".jpg", ".jpeg", ".png", ".zip", ".dll", ".obj", ".dae", ".unity3d", ".assetbundle", ".mp3", ".wav", ".mp4", ".avi"};
+            string[] exts = { ".aac", ".gif", ".flv", ".mp3", ".mp4", ".wav", ".wmv", ".bmp", ".jpg", ".jpeg", ".png", ".zip", ".dll", ".obj", ".dae", ".unity3d", ".assetbundle", ".mp3", ".wav", ".mp4", ".avi", ".sb3"};
             if (System.Array.IndexOf(exts, fileExt) < 0)
             {
                 failCallback?.Invoke("file type error");
@@ -1284,6 +1287,7 @@ namespace Scripts.Hotfix
             {
                 Dictionary<string, object> props = new Dictionary<string, object>();//需要传值到网关的headers作为更多信息
                 props["clientVersion"] = HttpRequest.Instance.GetCommonHeader("HT_CLIENT_VERSION");
+                props["startTime"] = TimeUtil.GetTimestampMillisecond();
                 //1. get token
                 if (step == 0
                     || (exptime > 0 && System.DateTime.UtcNow.ToUnixTime() > exptime - MultiCdnTokenMaintainer.TokenExpireTimeMS)

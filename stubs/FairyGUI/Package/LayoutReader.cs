@@ -22,8 +22,10 @@
 //   button: title, icon, mode (Common|Check|Radio), selected, controller + page (the page it selects)
 //   label: title, icon; loader/loader3d: url, fill, autoSize; graph: shape (rect|ellipse), color
 //   list: defaultItem ("ui://Pkg/Item"), layout, lineGap, columnGap, selectionMode, items (a count, or CHILDs),
-//         vtScrollBar (the vertical scroll bar's controllers and children, as a layout)
-//   combobox: items, values, dropdown (a CHILD: the popup, holding its "list"); progressbar/slider: min, max, value
+//         vtScrollBar (the vertical scroll bar's controllers and children, as a layout),
+//         footer ("ui://Pkg/Footer": the scroll pane's footer)
+//   combobox: items, values, dropdown ("ui://Pkg/Popup", or a CHILD: the component its list drops down in);
+//   progressbar/slider: min, max, value
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -487,9 +489,11 @@ namespace FairyGUI
                     combo.values = values.ToObject<string[]>();
                 }
 
-                if (j["dropdown"] is JObject dropdown && CreateChild(dropdown, pkg) is GComponent popup)
+                // The dropdown: a component URL, or the popup written inline (a CHILD holding its "list").
+                GObject dropdown = j["dropdown"] is JObject dj ? CreateChild(dj, pkg)
+                    : j["dropdown"] != null ? UIPackage.CreateObjectFromURL(Str(j, "dropdown")) : null;
+                if (dropdown is GComponent popup)
                 {
-                    popup.name = "dropdown";
                     combo.dropdown = popup;
                 }
             }
@@ -517,6 +521,10 @@ namespace FairyGUI
                 list.lineGap = (int)Num(j, "lineGap", list.lineGap);
                 list.columnGap = (int)Num(j, "columnGap", list.columnGap);
                 list.selectionMode = ParseEnum(Str(j, "selectionMode"), list.selectionMode);
+                if (Str(j, "footer") != null)
+                {
+                    list.scrollPane.footer = UIPackage.CreateObjectFromURL(Str(j, "footer")).asCom;
+                }
                 if (j["items"] is JArray items)
                 {
                     foreach (JObject ij in items)
