@@ -113,6 +113,39 @@ namespace Hotfix.Tests
         }
 
         [Fact]
+        public void AProgramReadingAnswerIsJudgedWrongThenRight()
+        {
+            using (var lesson = new CodingLesson("coding-reading"))
+            {
+                lesson.Preview(9005);
+                const string frame = "PopupProgramReading.Morton/PopupProgramReading/rightContainer/question/frame/";
+
+                // The question shows the program it downloads, highlighted, and its options.
+                lesson.App.WaitForRequest("GET cdn.eduapp.example /reading/901/main.cpp");
+                string question = lesson.App.WaitFor("txtHighlight [GRichTextField] \"<font color=#0000FF>#include</font>");
+                Assert.Contains("inputText [GTextInput] \"#include <iostream>\\nusing namespace std;", question);
+                Assert.Contains("title [GTextField] \"[color=#000000]What does it print?[/color]\"", question);
+                Assert.Contains("btn_2 [GButton] \"[color=#000000]4[/color]\"", question);
+
+                // The wrong option is judged wrong; the question stays open.
+                lesson.App.Do("click " + frame + "content/content/btn_2");
+                lesson.App.Do("click " + frame + "btnCommit");
+                lesson.WaitForOutput("\"question_id\":901,\"question_type\":\"READCODE\",\"content\":\"[{\\\"uuid\\\":\\\"o2\\\"");
+                Thread.Sleep(3000);
+                Assert.Contains("\"isCorrect\":false,\"quiztype\":\"choice\"", lesson.App.Output);
+                Assert.DoesNotContain("[AppTrack]-PopupProgramReading:OnRemove", lesson.App.Output);
+
+                // The right one is judged right after that one wrong try; the question is done and
+                // its screen closes.
+                lesson.App.Do("click " + frame + "content/content/btn_1");
+                lesson.App.Do("click " + frame + "btnCommit");
+                string output = lesson.WaitForOutput("[AppTrack]-PopupProgramReading:OnRemove");
+                Assert.Contains("\"isCorrect\":true,\"quiztype\":\"choice\"", output);
+                Assert.Contains("isRight=1,wrongCount=1", lesson.WaitForOutput("[AppTrack]-Examination:Exit CalculusKey cp1"));
+            }
+        }
+
+        [Fact]
         public void AScratchQuestionOpensItsProjectInTheBlockIdeAndCompletes()
         {
             using (var lesson = new CodingLesson("coding-scratch"))

@@ -34,7 +34,7 @@ namespace Scripts.Hotfix
             if ((_learningUnit != null || _courseProxy.IsDebug) && _courseProxy.CurQuestion != null)
             {
                 _questionId = _courseProxy.CurQuestion.id;
-                _appProxy.PromptDatas = new PromptData(_appProxy.UserId, _learningUnit.classId, _learningUnit.templateId, _learningUnit.unitId, _questionId);
+                _appProxy.PromptDatas = new PromptData(_appProxy.UserId, _learningUnit?.classId ?? 0, _learningUnit?.templateId ?? 0, _learningUnit?.unitId ?? 0, _questionId);
                 _appProxy.PromptDatas.Init();
                 if (_learningUnit != null)
                 {
