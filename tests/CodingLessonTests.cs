@@ -113,6 +113,30 @@ namespace Hotfix.Tests
         }
 
         [Fact]
+        public void AQuickAnswerCheckpointOpensItsFindTheErrorQuestionAndJudgesIt()
+        {
+            using (var lesson = new CodingLesson("coding-quickqa"))
+            {
+                lesson.Preview(9006);
+                const string code = "PopupQuickQA.FindError/PopupQuickQA/QuickQAView/canvas/content/ContentContainer/scaler/root/FESourceCode/";
+
+                // A quick-answer checkpoint opens its question in the quick-answer screen, timed.
+                string question = lesson.App.WaitFor("PopupQuickQA.FindError [");
+                question = lesson.App.WaitFor("inputText [GTextInput] hidden \"a = 1\\nb = 2\\nprint(a + c)\"");
+                Assert.Contains("timeText [GTextField]", question);
+
+                // A tap off the error is wrong; one on it is right, after one wrong try; the
+                // checkpoint is left and the screen closes.
+                lesson.App.Do("click " + code + "lineBg");
+                lesson.WaitForOutput("[QuickQAController] 没点中错误区域哦");
+                lesson.App.Do("click " + code + "code/HotArea");
+                string output = lesson.WaitForOutput("[AppTrack]-PopupQuickQA:OnRemove");
+                Assert.Contains("[QuickQAController] 找到了 1 处错误！z1", output);
+                Assert.Contains("isRight=1,wrongCount=1", output);
+            }
+        }
+
+        [Fact]
         public void AProgramReadingAnswerIsJudgedWrongThenRight()
         {
             using (var lesson = new CodingLesson("coding-reading"))

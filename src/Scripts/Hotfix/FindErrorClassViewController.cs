@@ -30,13 +30,12 @@ namespace Scripts.Hotfix
             _tipsView = ViewComponent.GetChild("promptTips").asCom;
             _promptTipsView = new PromptTipsView(_tipsView);
             
-            // In debug mode this branch runs even when question or _learningUnit is null, and both
-            // are dereferenced below.
+            // In debug mode this branch runs even when question or _learningUnit is null.
             if ((_learningUnit != null && question != null) || _courseProxy.IsDebug)
             {
-                _questionId = question.id;
+                _questionId = question?.id ?? 0;
                 
-                _appProxy.PromptDatas = new PromptData(_appProxy.UserId, _learningUnit.classId, _learningUnit.templateId, _learningUnit.unitId, _questionId);
+                _appProxy.PromptDatas = new PromptData(_appProxy.UserId, _learningUnit?.classId ?? 0, _learningUnit?.templateId ?? 0, _learningUnit?.unitId ?? 0, _questionId);
                 _appProxy.PromptDatas.Init(false);
                 
                 // Prompts for a known unit come from the project config request; otherwise prompt
