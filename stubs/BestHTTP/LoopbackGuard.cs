@@ -37,7 +37,7 @@ namespace Best.HTTP
             {
                 throw new InvalidOperationException("not connected: only loopback hosts are reachable in this build (" + uri.Host + ")");
             }
-            UriBuilder routed = new UriBuilder(new Uri(new Uri(server), uri.PathAndQuery));
+            UriBuilder routed = new UriBuilder(new Uri(server.TrimEnd('/') + uri.PathAndQuery));
             if (uri.Scheme == "ws" || uri.Scheme == "wss")
             {
                 routed.Scheme = "ws";
