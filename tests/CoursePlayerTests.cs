@@ -1,0 +1,128 @@
+using System.Linq;
+using Dravilix.Morton3D.Player;
+using FairyGUI;
+using LitJson;
+using Xunit;
+
+namespace Hotfix.Tests
+{
+    /// <summary>
+    /// The 3D course player: the recommended unit's course (its package laid in by the home page's
+    /// preheat) run from the home page to its questions, their answers and the unit's end; a video
+    /// lesson; the rules the answers and the reports rest on.
+    /// </summary>
+    public class CoursePlayerTests
+    {
+        private const string Start = "click HomepageView.Universal/root/contentList/n0/recommend/btnStart";
+        private const string Question = "PopupQuestion.Morton/PopupQuestion";
+        private const string Options = Question + "/canvas/content/ExamQuestionTemplete";
+
+        [Fact]
+        public void TheRecommendedUnitsCourseOfTwoCheckpointsRunsFromTheHomePageToItsFirstQuestion()
+        {
+            using (var app = new AppRun("player"))
+            {
+                app.Start();
+                app.SignIn();
+                app.WaitForRequest("GET cdn.example /course/601/morton.json");
+                app.Do(Start);
+
+                string tree = app.WaitFor("txtStem [GTextField] \"Which planet is nearest to the Sun?\"", 90);
+                Assert.Contains("  Stage.Morton [", tree);
+                Assert.Contains("EQOption_auto [GButton] \"Mercury\"", tree);
+                Assert.DoesNotContain("What is the Sun?", tree);
+                Assert.Contains(app.Requests, r => r.StartsWith("POST room.eduapp.example /live-service/v2/gwpub/course/unit-item-fetch ") && r.Contains("\"unitId\":501"));
+                Assert.Contains(app.Requests, r => r.Contains("{\"eventType\":\"begin\",\"sourceId\":101,\"sourceType\":\"calculBoard\""));
+                Assert.DoesNotContain(app.Requests, r => r.Contains("\"sourceId\":102,\"sourceType\":\"calculBoard\""));
+            }
+        }
+
+        [Fact]
+        public void AWrongAnswerShowsItsFeedbackARightOneGoesOnAndTheUnitsEndSubmitsItsResult()
+        {
+            using (var app = new AppRun("player"))
+            {
+                app.Start();
+                app.SignIn();
+                app.WaitForRequest("GET cdn.example /course/601/morton.json");
+                app.Do(Start);
+                app.WaitFor("txtStem [GTextField] \"Which planet is nearest to the Sun?\"", 90);
+
+                app.Do("click " + Options + "/#3");
+                app.Do("click " + Question + "/btnSubmit");
+                string feedback = app.WaitFor("PopupImageFeedback.Morton [");
+                Assert.Contains("text [GTextField] \"Look again: it is the smallest planet.\"", feedback);
+                app.Do("click PopupImageFeedback.Morton/PopupImageFeedback/btnOk");
+                string again = app.Tree();
+                Assert.DoesNotContain("PopupImageFeedback.Morton", again);
+                Assert.Contains("txtStem [GTextField] \"Which planet is nearest to the Sun?\"", again);
+
+                app.Do("click " + Options + "/#4");
+                app.Do("click " + Question + "/btnSubmit");
+                app.WaitFor("txtStem [GTextField] \"What is the Sun?\"");
+                app.Do("click " + Options + "/#3");
+                app.Do("click " + Question + "/btnSubmit");
+                app.WaitFor("  PopupUnitFinish.Morton [");
+
+                string[] firstAnswers = app.Requests.Where(r => r.Contains("{\"eventType\":\"end\",\"sourceId\":1001,\"sourceType\":\"question\"")).ToArray();
+                Assert.Contains(firstAnswers, r => r.Contains("\\\"answer\\\":[{\\\"type\\\":\\\"sequence\\\",\\\"data\\\":[\\\"1\\\"]") && r.Contains("\\\"isRight\\\":0"));
+                Assert.Contains(firstAnswers, r => r.Contains("\\\"answer\\\":[{\\\"type\\\":\\\"sequence\\\",\\\"data\\\":[\\\"2\\\"]") && r.Contains("\\\"isRight\\\":1"));
+                string chapterEnd = app.WaitForRequest("{\"eventType\":\"end\",\"sourceId\":701,\"sourceType\":\"chapter\"");
+                Assert.Contains("\\\"state\\\":1", chapterEnd);
+            }
+        }
+
+        [Fact(Skip = "the server stand-in answers a .mp4 as application/octet-stream; the player's header check wants video/mp4, so the lesson stops at the code's 'not a video' error")]
+        public void AVideoLessonOpensItsVideoFromTheServerAndGoesOnWhenItEnds()
+        {
+            using (var app = new AppRun("player-video"))
+            {
+                app.Start();
+                app.SignIn();
+                app.WaitForRequest("GET cdn.example /course/602/morton.json");
+                app.Do(Start);
+
+                string tree = app.WaitFor("urlPC [GTextField] \"https://cdn.example/video/welcome.mp4\"", 90);
+                Assert.Contains("  Stage.Morton [", tree);
+                app.WaitForRequest("GET cdn.example /video/welcome-SD.mp4");
+                app.WaitFor("  PopupUnitFinish.Morton [");
+                Assert.Contains(app.Requests, r => r.Contains("{\"eventType\":\"end\",\"sourceId\":100,\"sourceType\":\"video\""));
+                Assert.Contains(app.Requests, r => r.Contains("{\"eventType\":\"end\",\"sourceId\":703,\"sourceType\":\"chapter\""));
+            }
+        }
+
+        [Fact]
+        public void AChoiceOfTwoAnswersIsRightOnlyWithBothPicked()
+        {
+            TestApp.Register();
+            UIPackage.AddPackage("Morton");
+            var question = new Question(new Dravilix.Morton3D.Player.Config.JsonConfig(JsonMapper.ToObject(
+                "{\"questionId\":9,\"questionType\":\"CHOICE\",\"name\":\"Gas giants\",\"contexts\":[],\"pictures\":[],\"knowledge\":[],"
+                + "\"objectUrls\":[],\"questionFeedbacks\":[],\"answerFeedbackType\":\"ALL\",\"questionItem\":{\"displayNumber\":true,\"options\":["
+                + "{\"answer\":true,\"content\":\"Jupiter\",\"coordinate\":{\"x\":0,\"y\":0},\"scaleValue\":100},"
+                + "{\"answer\":false,\"content\":\"Mars\",\"coordinate\":{\"x\":0,\"y\":0},\"scaleValue\":100},"
+                + "{\"answer\":true,\"content\":\"Saturn\",\"coordinate\":{\"x\":0,\"y\":0},\"scaleValue\":100}]}}")));
+            var content = question.template.CreateExamQuestionContent(new GComponent(), question, EQuestionContentMode.Question);
+            content.Render();
+            GButton[] options = content.QuestionContent.GetChildren().OfType<GButton>().Where(b => b.name == "EQOption_auto").ToArray();
+            Assert.Equal(3, options.Length);
+
+            options[0].FireClick(false);
+            content.OnAnswer(EventBuilder.EventType.None);
+            Assert.Equal(0, question.IsRight);
+
+            options[2].FireClick(false);
+            content.OnAnswer(EventBuilder.EventType.None);
+            Assert.Equal(1, question.IsRight);
+            Assert.False(question.IsFirstRight);
+        }
+
+        [Fact]
+        public void AChaptersEndAndPauseAreReportedAsEnds()
+        {
+            Assert.Equal("end", EventBuilder.EventType2String(EventBuilder.EventType.ChapterEnd));
+            Assert.Equal("end", EventBuilder.EventType2String(EventBuilder.EventType.ChapterPause));
+            Assert.Equal("unknown", EventBuilder.EventType2String(EventBuilder.EventType.UpdateDraft));
+        }
+    }
+}
