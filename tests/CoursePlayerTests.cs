@@ -72,6 +72,34 @@ namespace Hotfix.Tests
             }
         }
 
+        [Fact]
+        public void AWrongAnswerWithAVideoFeedbackPlaysTheVideoToItsEndBeforeTheQuestionComesBack()
+        {
+            using (var app = new AppRun("player"))
+            {
+                app.Start();
+                app.SignIn();
+                app.WaitForRequest("GET cdn.example /course/601/morton.json");
+                app.Do(Start);
+                app.WaitFor("txtStem [GTextField] \"Which planet is nearest to the Sun?\"", 90);
+                app.Do("click " + Options + "/#4");
+                app.Do("click " + Question + "/btnSubmit");
+                app.WaitFor("txtStem [GTextField] \"What is the Sun?\"");
+
+                app.Do("click " + Options + "/#4");
+                app.Do("click " + Question + "/btnSubmit");
+                app.WaitFor("  PopupVideoFeedback.Morton [");
+                app.WaitForRequest("GET cdn.example /video/sun.mp4");
+                app.WaitFor("labTime [GTextField] \"00:03/00:03\"");
+                app.Do("click PopupVideoFeedback.Morton/PopupVideoFeedback/btnOk");
+
+                string tree = app.Tree();
+                Assert.DoesNotContain("PopupVideoFeedback.Morton", tree);
+                Assert.Contains("txtStem [GTextField] \"What is the Sun?\"", tree);
+                Assert.DoesNotContain("PopupUnitFinish.Morton", tree);
+            }
+        }
+
         [Fact(Skip = "the server stand-in answers a .mp4 as application/octet-stream; the player's header check wants video/mp4, so the lesson stops at the code's 'not a video' error")]
         public void AVideoLessonOpensItsVideoFromTheServerAndGoesOnWhenItEnds()
         {
