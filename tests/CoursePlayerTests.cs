@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading;
 using Dravilix.Morton3D.Player;
 using FairyGUI;
 using LitJson;
@@ -100,8 +101,8 @@ namespace Hotfix.Tests
             }
         }
 
-        [Fact(Skip = "the server stand-in answers a .mp4 as application/octet-stream; the player's header check wants video/mp4, so the lesson stops at the code's 'not a video' error")]
-        public void AVideoLessonOpensItsVideoFromTheServerAndGoesOnWhenItEnds()
+        [Fact]
+        public void AVideoLessonOpensItsVideoAndEndsAsTheCodeHandlesAVideoItCannotPlay()
         {
             using (var app = new AppRun("player-video"))
             {
@@ -110,13 +111,43 @@ namespace Hotfix.Tests
                 app.WaitForRequest("GET cdn.example /course/602/morton.json");
                 app.Do(Start);
 
-                string tree = app.WaitFor("urlPC [GTextField] \"https://cdn.example/video/welcome.mp4\"", 90);
+                // The player checks the source's headers at the quality it starts with (SD), on each
+                // of its lines; the stand-in answers a .mp4 as application/octet-stream, so the
+                // code's "not a video" path shows its error page and message box.
+                string tree = app.WaitFor("txtError [GTextField] \"视频加载失败,请检查网络", 90);
                 Assert.Contains("  Stage.Morton [", tree);
-                app.WaitForRequest("GET cdn.example /video/welcome-SD.mp4");
-                app.WaitFor("  PopupUnitFinish.Morton [");
-                Assert.Contains(app.Requests, r => r.Contains("{\"eventType\":\"end\",\"sourceId\":100,\"sourceType\":\"video\""));
-                Assert.Contains(app.Requests, r => r.Contains("{\"eventType\":\"end\",\"sourceId\":703,\"sourceType\":\"chapter\""));
+                Assert.Contains("      VideoPlayer [GComponent]", tree);
+                int checks = app.Requests.Count(r => r.StartsWith("HEAD cdn.example /video/welcome-SD.mp4"));
+                Assert.True(checks >= 3);
+                Assert.Contains(app.Requests, r => r.Contains("{\"eventType\":\"begin\",\"sourceId\":100,\"sourceType\":\"video\""));
+                Assert.DoesNotContain(app.Requests, r => r.Contains("\"sourceId\":100,\"sourceType\":\"video\"") && r.Contains("\"eventType\":\"end\""));
+
+                app.Do("click MsgBox.Common/MsgBox/okButton");
+                app.Do("click Stage.Morton/default/VideoPlayer/error/btnRetry");
+                for (int i = 0; i < 100 && app.Requests.Count(r => r.StartsWith("HEAD cdn.example /video/welcome-SD.mp4")) <= checks; i++)
+                {
+                    Thread.Sleep(300);
+                }
+                Assert.True(app.Requests.Count(r => r.StartsWith("HEAD cdn.example /video/welcome-SD.mp4")) > checks);
+                app.WaitFor("txtError [GTextField] \"视频加载失败,请检查网络", 60);
             }
+        }
+
+        [Fact]
+        public void AVideosQualityPicksItsOwnFileAndALocalVideoHasNoQualities()
+        {
+            var quality = new VideoQualityManage();
+            quality.SetVideoUrl("//cdn.example/video/welcome.mp4", 1);
+            Assert.Equal("https://cdn.example/video/welcome-SD.mp4", quality.getVideoUrl());
+            Assert.False(quality.ChangeVideoQuality(1));
+            Assert.True(quality.ChangeVideoQuality(2));
+            Assert.Equal("https://cdn.example/video/welcome-HD.mp4", quality.getVideoUrl());
+            Assert.True(quality.ChangeVideoQuality(0));
+            Assert.Equal("https://cdn.example/video/welcome.mp4", quality.getVideoUrl());
+
+            quality.SetVideoUrl("file:///course/602/welcome.mp4", 1);
+            Assert.False(quality.ChangeVideoQuality(2));
+            Assert.Equal("file:///course/602/welcome.mp4", quality.getVideoUrl());
         }
 
         [Fact]
