@@ -130,6 +130,10 @@ namespace Hotfix.Tests
                 }
                 Assert.True(app.Requests.Count(r => r.StartsWith("HEAD cdn.example /video/welcome-SD.mp4")) > checks);
                 app.WaitFor("txtError [GTextField] \"视频加载失败,请检查网络", 60);
+
+                app.Do("click MsgBox.Common/MsgBox/okButton");
+                app.Do("click Stage.Morton/default/VideoPlayer/controlBar/qualityList/HD");
+                app.WaitForRequest("HEAD cdn.example /video/welcome-HD.mp4");
             }
         }
 
