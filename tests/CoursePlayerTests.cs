@@ -102,6 +102,36 @@ namespace Hotfix.Tests
         }
 
         [Fact]
+        public void ATypedBlankIsJudgedByItsAnswersAndARightOneGoesOnToADragQuestion()
+        {
+            using (var app = new AppRun("player-questions"))
+            {
+                app.Start();
+                app.SignIn();
+                app.WaitForRequest("GET cdn.example /course/601/morton.json");
+                app.Do(Start);
+                string tree = app.WaitFor("txtStem [GTextField] \"Which planet is nearest to the Sun? Type its name.\"", 90);
+                Assert.Contains("QTextInput [GLabel]", tree);
+
+                app.Do("type " + Options + "/QTextInput/title Venus");
+                app.Do("click " + Question + "/btnSubmit");
+                string feedback = app.WaitFor("PopupImageFeedback.Morton [");
+                Assert.Contains("text [GTextField] \"Look again: it is the smallest planet.\"", feedback);
+                app.Do("click PopupImageFeedback.Morton/PopupImageFeedback/btnOk");
+
+                app.Do("type " + Options + "/QTextInput/title mercury");
+                app.Do("click " + Question + "/btnSubmit");
+                string drag = app.WaitFor("txtStem [GTextField] \"Drag the Moon onto the Earth's orbit.\"");
+                Assert.Equal(3, drag.Split('\n').Count(l => l.Contains("DragObjectContainer [GComponent]")));
+
+                string[] answers = app.Requests.Where(r => r.Contains("{\"eventType\":\"end\",\"sourceId\":1001,\"sourceType\":\"question\"")).ToArray();
+                Assert.Contains(answers, r => r.Contains("\\\"answer\\\":[{\\\"type\\\":\\\"input\\\",\\\"data\\\":[\\\"Venus\\\"]") && r.Contains("\\\"isRight\\\":0"));
+                Assert.Contains(answers, r => r.Contains("\\\"answer\\\":[{\\\"type\\\":\\\"input\\\",\\\"data\\\":[\\\"mercury\\\"]") && r.Contains("\\\"isRight\\\":1"));
+                app.WaitForRequest("{\"eventType\":\"begin\",\"sourceId\":1002,\"sourceType\":\"question\"");
+            }
+        }
+
+        [Fact]
         public void AVideoLessonOpensItsVideoAndEndsAsTheCodeHandlesAVideoItCannotPlay()
         {
             using (var app = new AppRun("player-video"))
@@ -178,6 +208,40 @@ namespace Hotfix.Tests
             content.OnAnswer(EventBuilder.EventType.None);
             Assert.Equal(1, question.IsRight);
             Assert.False(question.IsFirstRight);
+        }
+
+        [Fact]
+        public void ADragAnswerIsRightOnlyWithTheAreasOwnObjectInIt()
+        {
+            TestApp.Register();
+            UIPackage.AddPackage("Morton");
+            var question = new Question(new Dravilix.Morton3D.Player.Config.JsonConfig(JsonMapper.ToObject(
+                "{\"questionId\":8,\"questionType\":\"DRAG\",\"name\":\"Our moon\",\"contexts\":[],\"pictures\":[],\"knowledge\":[],"
+                + "\"objectUrls\":[],\"questionFeedbacks\":[],\"answerFeedbackType\":\"ALL\",\"questionItem\":{\"displayNumber\":false,"
+                + "\"hotAreas\":[{\"dragType\":\"SINGLE\",\"isSwitch\":false,\"objectIds\":[1],\"isOrder\":false,\"coordinate\":{\"x\":600,\"y\":200},"
+                + "\"displayBoxWeight\":200,\"displayBoxHeight\":200,\"adsorptionAreas\":[{\"id\":\"orbit\",\"coordinate\":{\"x\":650,\"y\":250},\"width\":100,\"height\":100,\"webPicUrl\":\"\"}]}],"
+                + "\"drags\":[{\"webInitialDragUrl\":\"https://cdn.example/moon.png\",\"maximum\":1,\"isSwitch\":false,\"coordinate\":{\"x\":100,\"y\":200},\"scaleValue\":100},"
+                + "{\"webInitialDragUrl\":\"https://cdn.example/sun.png\",\"maximum\":1,\"isSwitch\":false,\"coordinate\":{\"x\":300,\"y\":200},\"scaleValue\":100}]}}")));
+
+            var empty = question.template.CreateExamQuestionContent(new GComponent(), question, EQuestionContentMode.Question);
+            empty.Render();
+            Assert.False(empty.IsAnswerReady);
+            empty.OnAnswer(EventBuilder.EventType.None);
+            Assert.Equal(0, question.IsRight);
+
+            // A content shows the question's last answer: the second object (the Sun) in the area.
+            question.CommitAnswer(new DragQuestionAnswer(false, new System.Collections.Generic.List<int[]> { new[] { 2 } }, null, 1));
+            var sun = question.template.CreateExamQuestionContent(new GComponent(), question, EQuestionContentMode.Question);
+            sun.Render();
+            sun.OnAnswer(EventBuilder.EventType.None);
+            Assert.Equal(0, question.IsRight);
+
+            question.CommitAnswer(new DragQuestionAnswer(false, new System.Collections.Generic.List<int[]> { new[] { 1 } }, null, 1));
+            var moon = question.template.CreateExamQuestionContent(new GComponent(), question, EQuestionContentMode.Question);
+            moon.Render();
+            moon.OnAnswer(EventBuilder.EventType.None);
+            Assert.Equal(1, question.IsRight);
+            Assert.Equal(new[] { 1 }, ((DragQuestionAnswer)question.LastAnswer).Answer[0]);
         }
 
         [Fact]
