@@ -70,6 +70,11 @@ namespace Hotfix.Tests
                 Assert.Contains(firstAnswers, r => r.Contains("\\\"answer\\\":[{\\\"type\\\":\\\"sequence\\\",\\\"data\\\":[\\\"2\\\"]") && r.Contains("\\\"isRight\\\":1"));
                 string chapterEnd = app.WaitForRequest("{\"eventType\":\"end\",\"sourceId\":701,\"sourceType\":\"chapter\"");
                 Assert.Contains("\\\"state\\\":1", chapterEnd);
+
+                app.Do("click PopupUnitFinish.Morton/PopupUnitFinish/content/btnBack");
+                string home = app.WaitFor("  HomepageView.Universal [");
+                Assert.DoesNotContain("PopupUnitFinish.Morton", home);
+                Assert.DoesNotContain("Stage.Morton", home);
             }
         }
 
