@@ -107,7 +107,7 @@ namespace Hotfix.Tests
         }
 
         [Fact]
-        public void ATypedBlankIsJudgedByItsAnswersAndARightOneGoesOnToADragQuestion()
+        public void ADialogueLeadsToATypedBlankJudgedByItsAnswersAndARightOneGoesOnToADragQuestion()
         {
             using (var app = new AppRun("player-questions"))
             {
@@ -115,7 +115,14 @@ namespace Hotfix.Tests
                 app.SignIn();
                 app.WaitForRequest("GET cdn.example /course/601/morton.json");
                 app.Do(Start);
-                string tree = app.WaitFor("txtStem [GTextField] \"Which planet is nearest to the Sun? Type its name.\"", 90);
+                string line = app.WaitFor("txtContent [GRichTextField] \"Welcome to the star map!\"", 90);
+                Assert.Contains("txtWho [GTextField] \"Guide\"", line);
+                Assert.DoesNotContain("PopupQuestion.Morton", line);
+                app.Do("click Stage.Morton/dialogue/default/btnReturn");
+                app.WaitFor("txtContent [GRichTextField] \"Let us begin with the planets.\"");
+                app.Do("click Stage.Morton/dialogue/default/btnReturn");
+                app.WaitForRequest("{\"eventType\":\"end\",\"sourceId\":103,\"sourceType\":\"dialog\"");
+                string tree = app.WaitFor("txtStem [GTextField] \"Which planet is nearest to the Sun? Type its name.\"");
                 Assert.Contains("QTextInput [GLabel]", tree);
 
                 app.Do("type " + Options + "/QTextInput/title Venus");
