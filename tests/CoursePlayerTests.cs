@@ -107,7 +107,7 @@ namespace Hotfix.Tests
         }
 
         [Fact]
-        public void ADialogueLeadsToATypedBlankJudgedByItsAnswersAndARightOneGoesOnToADragQuestion()
+        public void ADialogueAndATitleLeadToATypedBlankJudgedByItsAnswersAndARightOneGoesOnToADragQuestion()
         {
             using (var app = new AppRun("player-questions"))
             {
@@ -124,6 +124,7 @@ namespace Hotfix.Tests
                 app.WaitForRequest("{\"eventType\":\"end\",\"sourceId\":103,\"sourceType\":\"dialog\"");
                 string tree = app.WaitFor("txtStem [GTextField] \"Which planet is nearest to the Sun? Type its name.\"");
                 Assert.Contains("QTextInput [GLabel]", tree);
+                Assert.Contains("[GTextField] \"The planets\"", tree);
 
                 app.Do("type " + Options + "/QTextInput/title Venus");
                 app.Do("click " + Question + "/btnSubmit");
@@ -135,6 +136,7 @@ namespace Hotfix.Tests
                 app.Do("click " + Question + "/btnSubmit");
                 string drag = app.WaitFor("txtStem [GTextField] \"Drag the Moon onto the Earth's orbit.\"");
                 Assert.Equal(3, drag.Split('\n').Count(l => l.Contains("DragObjectContainer [GComponent]")));
+                Assert.DoesNotContain("\"The planets\"", drag);
 
                 string[] answers = app.Requests.Where(r => r.Contains("{\"eventType\":\"end\",\"sourceId\":1001,\"sourceType\":\"question\"")).ToArray();
                 Assert.Contains(answers, r => r.Contains("\\\"answer\\\":[{\\\"type\\\":\\\"input\\\",\\\"data\\\":[\\\"Venus\\\"]") && r.Contains("\\\"isRight\\\":0"));
