@@ -9,8 +9,9 @@ namespace VeryFS.Framework.Runtime
     /// <summary>
     /// A web view shown inside a FairyGUI object, over the embedded browser's component (its
     /// stand-in fetches the page but renders nothing and runs no script): scripts sent to the page
-    /// are only recorded, and the page side is played by whoever calls
-    /// <see cref="InvokeFunction"/> (a registered page function) or <see cref="PostMessage"/>.
+    /// are recorded and handed to the component, whose page side answers them; the page side is
+    /// played by whoever calls <see cref="InvokeFunction"/> (a registered page function) or
+    /// <see cref="PostMessage"/>, or through the component's page side.
     /// </summary>
     public class EmbeddedBrowser
     {
@@ -35,7 +36,8 @@ namespace VeryFS.Framework.Runtime
         /// </summary>
         public static EmbeddedBrowser Create(string url, GObject host, bool transparent = false, bool keepAlive = false, bool isNews = false, bool isVisible = true)
         {
-            EmbeddedBrowser browser = new EmbeddedBrowser(host, transparent);
+            // Desktop players show pages in the native browser component.
+            EmbeddedBrowser browser = UnityEngine.Application.isMobilePlatform ? new EmbeddedBrowser(host, transparent) : new PCEmbeddedBrowser(host, transparent);
             browser.KeepAlive = keepAlive;
             if (!isVisible)
             {
@@ -58,6 +60,12 @@ namespace VeryFS.Framework.Runtime
 
         /// <summary>Whether the view survives scene changes (<see cref="SetUnDestroyOnLoad"/>).</summary>
         public bool KeepAlive { get; private set; }
+
+        /// <summary>The browser component that shows the page (made by the first load).</summary>
+        protected Browser Page
+        {
+            get { return _page; }
+        }
 
         /// <summary>The page's address.</summary>
         public string Url { get; private set; }
@@ -107,14 +115,28 @@ namespace VeryFS.Framework.Runtime
             if (_page == null)
             {
                 _page = new UnityEngine.GameObject(name).AddComponent<Browser>();
+                OnPageMade(_page);
                 _page.onLoad += page =>
                 {
                     IsLoaded = true;
                     OnPageLoaded?.Invoke();
                 };
                 _page.onFetchError += error => OnPageError?.Invoke();
+                foreach (string function in _functions.Keys)
+                {
+                    LetPageCall(function);
+                }
+                foreach (string function in _functionsEx.Keys)
+                {
+                    LetPageCall(function);
+                }
             }
             _page.LoadURL(url, force);
+        }
+
+        /// <summary>Called when the browser component that shows the pages is made.</summary>
+        protected virtual void OnPageMade(Browser page)
+        {
         }
 
         /// <summary>As <see cref="LoadURL"/>.</summary>
@@ -159,10 +181,11 @@ namespace VeryFS.Framework.Runtime
         {
         }
 
-        /// <summary>Sends a script to the page. There is no engine to run it, so <paramref name="callback"/> is not called.</summary>
+        /// <summary>Sends a script to the page; <paramref name="callback"/> gets the page's answer, when it answers.</summary>
         public void EvaluateJavaScript(string script, Action<string> callback = null, bool log = true)
         {
             _scripts.Add(script);
+            _page?.EvalJS(script, callback);
         }
 
         /// <summary>As <see cref="EvaluateJavaScript"/>.</summary>
@@ -200,12 +223,20 @@ namespace VeryFS.Framework.Runtime
         public void RegisterFunction(string functionName, Browser.JSCallback callback)
         {
             _functions[functionName] = callback;
+            LetPageCall(functionName);
         }
 
         /// <summary>Lets the page call <paramref name="functionName"/> with JSON data.</summary>
         public void RegisterFunctionEx(string functionName, Action<JsonData> callback)
         {
             _functionsEx[functionName] = callback;
+            LetPageCall(functionName);
+        }
+
+        // The component's page may call the function: the call comes back through InvokeFunction.
+        private void LetPageCall(string functionName)
+        {
+            _page?.RegisterFunction(functionName, args => InvokeFunction(functionName, args));
         }
 
         /// <summary>The page calls a registered function; false if none is registered under the name.</summary>
@@ -273,6 +304,14 @@ namespace VeryFS.Framework.Runtime
             {
                 Img.SetSize(width, height);
             }
+        }
+
+        /// <summary>Whether the page follows the size of the object it is shown in.</summary>
+        public bool AutoResize { get; private set; } = true;
+
+        public void SetAutoResize(bool autoResize)
+        {
+            AutoResize = autoResize;
         }
 
         /// <summary>Keeps the view alive across scene changes.</summary>

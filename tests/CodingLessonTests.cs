@@ -1,0 +1,217 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+namespace Hotfix.Tests
+{
+    /// <summary>
+    /// The coding lessons from the start: a course previewed as a teacher's preview link opens it,
+    /// its question opening the lesson's IDE, whose web page plays its part through the browser
+    /// stand-in's page side.
+    /// </summary>
+    public class CodingLessonTests
+    {
+        [Fact]
+        public void APythonQuestionOpensItsIdeAndARunShowsWhatTheProgramPrinted()
+        {
+            using (var lesson = new CodingLesson("coding-python"))
+            {
+                lesson.Serve("project", "python/501/project.zip");
+                lesson.Answers("turtle.html", "{\"pageStatus\":\"loaded\"}");
+                lesson.Answers("ide.html", "{\"pageStatus\":\"loaded\"}");
+                lesson.Answers("TaskTargetWeb/index.html", "{\"window.PageStatus\":\"loaded\"}");
+                lesson.Preview(9001);
+
+                lesson.App.WaitFor("PopupPythonSoftIDE.PythonIDE [");
+                lesson.App.WaitForRequest("GET cdn.eduapp.example /python/501/project.zip");
+                string ide = lesson.WaitForGone("PopupLoading.Common");
+                Assert.Contains("courseName [GTextField] \"Lesson\"", ide);
+
+                // The user's code is what the editor page holds; the page runs it and prints.
+                lesson.Answers("ide.html", "{\"GetEditorValue\":\"print(\\\"hello\\\")\"}");
+                lesson.App.Do("click PopupPythonSoftIDE.PythonIDE/PopupPythonSoftIDE/btn_run");
+                lesson.Calls("ide.html", "window.SetOutput", "[\"hello\"]");
+                lesson.Calls("ide.html", "window.ExcuteFinish", "[]");
+
+                string ran = lesson.App.WaitFor("text [GRichTextField] \"hello\"");
+                Assert.Contains("outputList [GList]", ran);
+            }
+        }
+
+        [Fact]
+        public void ACppRunThroughTheCloudCompilerShowsItsCompileErrorOnTheUsersLine()
+        {
+            using (var lesson = new CodingLesson("coding-cpp"))
+            {
+                lesson.Answers("ide.html", "{\"pageStatus\":\"loaded\",\"GetEditorValue\":\"\"}");
+                lesson.Answers("TaskTargetWeb/index.html", "{\"window.PageStatus\":\"loaded\"}");
+                lesson.Preview(9002);
+
+                lesson.App.WaitFor("PopupCppNewCodeIDE.CppNewIDE [");
+                lesson.WaitForGone("PopupLoading.Common");
+
+                // The compile service is not up yet: the IDE keeps trying it. Right after a try has
+                // failed and settled, the user runs the code in the editor page; the service then
+                // answers the run it is sent with a compile error.
+                const string socket = "WS gateway.example /hyper-gateway/ws";
+                int tries = lesson.App.Requests.Count(r => r.StartsWith(socket));
+                DateTime end = DateTime.UtcNow.AddSeconds(30);
+                while (lesson.App.Requests.Count(r => r.StartsWith(socket)) == tries && DateTime.UtcNow < end)
+                {
+                    Thread.Sleep(100);
+                }
+                Thread.Sleep(4000);
+                lesson.Answers("ide.html", "{\"GetEditorValue\":\"#include <iostream>\\nusing namespace std;\\nint main() {\\n    int a = 1;\\n    cout << a + x << endl;\\n    return 0;\\n}\\n\"}");
+                lesson.Calls("ide.html", "window.RunCodeClick", "[]");
+                Thread.Sleep(300);
+                Directory.CreateDirectory(Path.Combine(lesson.App.Data, "hyper-gateway"));
+                File.WriteAllLines(Path.Combine(lesson.App.Data, "hyper-gateway", "ws.ws"), new[]
+                {
+                    "{\"type\":\"auth\",\"body\":{\"data\":{\"authed\":true,\"sessionId\":\"s1\"}}}",
+                    "{\"type\":\"message\",\"seqId\":1,\"msgId\":\"s:1\",\"body\":{\"data\":{\"event\":\"code_status_compile\",\"runErrCode\":7,"
+                        + "\"runErrMsg\":\"/tmp/cc/main.cpp:5:17: error: 'x' was not declared in this scope\"}}}",
+                });
+
+                string run = lesson.App.WaitFor("title [GRichTextField] \"[color=#FF4646]");
+                string shown = run.Split('\n').Select(l => l.Trim()).First(l => l.StartsWith("title [GRichTextField]") && l.Contains("was not declared"));
+                Assert.Equal("title [GRichTextField] \"[color=#FF4646]5:17: error: 'x' was not declared in this scope[/color]\"", shown);
+                string sent = lesson.App.WaitForRequest("WS> gateway.example /hyper-gateway/ws {\"type\":\"message\"");
+                Assert.Contains("\"event\":\"code_run\"", sent);
+                Assert.Contains("cout << a + x << endl;", sent);
+            }
+        }
+
+        [Fact]
+        public void AFindTheErrorAnswerIsJudgedWrongOffTheErrorAndRightOnIt()
+        {
+            using (var lesson = new CodingLesson("coding-finderror"))
+            {
+                lesson.Preview(9003);
+                const string popup = "PopupFindError.FindError/PopupFindError/canvas/content/ContentContainer/scaler/root/";
+                string question = lesson.App.WaitFor("PopupFindError.FindError [");
+                Assert.Contains("inputText [GTextInput] hidden \"a = 1\\nb = 2\\nprint(a + c)\"", question);
+                // The code editor shows it coloured.
+                Assert.Contains("txtHighlight [GRichTextField] \"a <font color=#687687>=</font> <font color=#0000FF>1</font>\\n", question);
+
+                // A tap on the line numbers is off the error: the question stays open.
+                lesson.App.Do("click " + popup + "FESourceCode/lineBg");
+                Thread.Sleep(1000);
+                Assert.Contains("[PopupFindError] 没点中错误区域哦", lesson.App.Output);
+                Assert.DoesNotContain("[PopupFindError] 找到了", lesson.App.Output);
+                Assert.Contains("PopupFindError.FindError [", lesson.App.Tree());
+
+                // A tap on the wrong variable finds the error: the question is done, right after one
+                // wrong try, and its screen closes.
+                lesson.App.Do("click " + popup + "FESourceCode/code/HotArea");
+                string output = lesson.WaitForOutput("[AppTrack]-PopupFindError:OnRemove");
+                Assert.Contains("[PopupFindError] 找到了 1 处错误！z1", output);
+                Assert.Contains("isRight=1,wrongCount=1", output);
+                Assert.True(output.IndexOf("找到了 1 处错误", StringComparison.Ordinal) < output.IndexOf("[AppTrack]-PopupFindError:OnRemove", StringComparison.Ordinal));
+            }
+        }
+
+        [Fact]
+        public void AQuickAnswerCheckpointOpensItsFindTheErrorQuestionAndJudgesIt()
+        {
+            using (var lesson = new CodingLesson("coding-quickqa"))
+            {
+                lesson.Preview(9006);
+                const string code = "PopupQuickQA.FindError/PopupQuickQA/QuickQAView/canvas/content/ContentContainer/scaler/root/FESourceCode/";
+
+                // A quick-answer checkpoint opens its question in the quick-answer screen, timed.
+                string question = lesson.App.WaitFor("PopupQuickQA.FindError [");
+                question = lesson.App.WaitFor("inputText [GTextInput] hidden \"a = 1\\nb = 2\\nprint(a + c)\"");
+                Assert.Contains("timeText [GTextField]", question);
+
+                // A tap off the error is wrong; one on it is right, after one wrong try; the
+                // checkpoint is left and the screen closes.
+                lesson.App.Do("click " + code + "lineBg");
+                lesson.WaitForOutput("[QuickQAController] 没点中错误区域哦");
+                lesson.App.Do("click " + code + "code/HotArea");
+                string output = lesson.WaitForOutput("[AppTrack]-PopupQuickQA:OnRemove");
+                Assert.Contains("[QuickQAController] 找到了 1 处错误！z1", output);
+                Assert.Contains("isRight=1,wrongCount=1", output);
+            }
+        }
+
+        [Fact]
+        public void AProgramReadingAnswerIsJudgedWrongThenRight()
+        {
+            using (var lesson = new CodingLesson("coding-reading"))
+            {
+                lesson.Preview(9005);
+                const string frame = "PopupProgramReading.Morton/PopupProgramReading/rightContainer/question/frame/";
+
+                // The question shows the program it downloads, highlighted, and its options.
+                lesson.App.WaitForRequest("GET cdn.eduapp.example /reading/901/main.cpp");
+                string question = lesson.App.WaitFor("txtHighlight [GRichTextField] \"<font color=#0000FF>#include</font>");
+                Assert.Contains("inputText [GTextInput] \"#include <iostream>\\nusing namespace std;", question);
+                Assert.Contains("title [GTextField] \"[color=#000000]What does it print?[/color]\"", question);
+                Assert.Contains("btn_2 [GButton] \"[color=#000000]4[/color]\"", question);
+
+                // The wrong option is judged wrong; the question stays open.
+                lesson.App.Do("click " + frame + "content/content/btn_2");
+                lesson.App.Do("click " + frame + "btnCommit");
+                lesson.WaitForOutput("\"question_id\":901,\"question_type\":\"READCODE\",\"content\":\"[{\\\"uuid\\\":\\\"o2\\\"");
+                Thread.Sleep(3000);
+                Assert.Contains("\"isCorrect\":false,\"quiztype\":\"choice\"", lesson.App.Output);
+                Assert.DoesNotContain("[AppTrack]-PopupProgramReading:OnRemove", lesson.App.Output);
+
+                // The right one is judged right after that one wrong try; the question is done and
+                // its screen closes.
+                lesson.App.Do("click " + frame + "content/content/btn_1");
+                lesson.App.Do("click " + frame + "btnCommit");
+                string output = lesson.WaitForOutput("[AppTrack]-PopupProgramReading:OnRemove");
+                Assert.Contains("\"isCorrect\":true,\"quiztype\":\"choice\"", output);
+                Assert.Contains("isRight=1,wrongCount=1", lesson.WaitForOutput("[AppTrack]-Examination:Exit CalculusKey cp1"));
+            }
+        }
+
+        [Fact]
+        public void AScratchQuestionOpensItsProjectInTheBlockIdeAndCompletes()
+        {
+            using (var lesson = new CodingLesson("coding-scratch"))
+            {
+                lesson.Preview(9004);
+
+                // The block IDE's scene opens the question's project; the IDE's window follows.
+                string ide = lesson.App.WaitFor("PopupScratch2DMorton.Morton [");
+                lesson.App.WaitForRequest("GET cdn.eduapp.example /scratch/801/project.sb3");
+                Assert.Contains("btnTask [GButton] \"Make the cat walk\"", ide);
+                lesson.WaitForGone("PopupLoading.Common");
+
+                // Done: the question finishes, its window closes and the checkpoint is left.
+                lesson.App.Do("click PopupScratch2DMorton.Morton/PopupScratch2DMorton/btnComplete");
+                string output = lesson.WaitForOutput("[AppTrack]-Examination:Exit CalculusKey cp1");
+                int finished = output.IndexOf("[AppTrack]-GamePlayTemplate:OnQuestionFinish scratch2DDravilix", StringComparison.Ordinal);
+                Assert.True(finished > 0);
+                Assert.True(output.IndexOf("[AppTrack]-PopupScratch2DMorton:OnRemove", finished, StringComparison.Ordinal) > 0);
+            }
+        }
+
+        [Fact]
+        public void AnSb3PreviewOpensItsProjectInTheBlockIde()
+        {
+            using (var app = new AppRun("coding-scratch"))
+            {
+                app.Start("{\"type\":\"PreviewSB3\",\"url\":\"https://cdn.eduapp.example/scratch/801/project.sb3\",\"mode\":1}");
+
+                app.WaitForRequest("GET cdn.eduapp.example /scratch/801/project.sb3");
+                DateTime end = DateTime.UtcNow.AddSeconds(20);
+                while (!app.Output.Contains("[AppTrack]-PopupLoadingMediator:OnRemove") && DateTime.UtcNow < end)
+                {
+                    Thread.Sleep(200);
+                }
+                // The IDE's loading screen shows while the project loads and goes once it is open.
+                string output = app.Output;
+                int scene = output.IndexOf("SceneManager.LoadScene: LoadingScene", StringComparison.Ordinal);
+                Assert.True(scene > 0);
+                Assert.True(output.IndexOf("[AppTrack]-PopupLoadingMediator:OnRegister", scene, StringComparison.Ordinal) > 0);
+                Assert.Contains("[AppTrack]-PopupLoadingMediator:OnRemove", output);
+                Assert.DoesNotContain("[ScratchIDE] cannot open the project", output);
+            }
+        }
+    }
+}
