@@ -70,7 +70,7 @@ namespace Host
             }
             if (!string.IsNullOrEmpty(obj.text))
             {
-                text.Append(" \"").Append(obj.text.Replace("\n", "\\n")).Append('"');
+                text.Append(" \"").Append(obj.text.Replace("\r", "\\r").Replace("\n", "\\n")).Append('"');
             }
             text.Append('\n');
             if (obj is GComponent component)
@@ -114,7 +114,15 @@ namespace Host
                 Console.WriteLine("no such object: " + path);
                 return;
             }
-            action(target);
+            try
+            {
+                action(target);
+            }
+            catch (Exception e)
+            {
+                // As in the engine, an exception thrown by an input handler is logged and the frame goes on.
+                UnityEngine.Debug.LogException(e);
+            }
         }
 
         /// <summary>

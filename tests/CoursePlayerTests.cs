@@ -146,7 +146,7 @@ namespace Hotfix.Tests
         }
 
         [Fact]
-        public void AVideoLessonOpensItsVideoAndEndsAsTheCodeHandlesAVideoItCannotPlay()
+        public void AVideoLessonPlaysItsVideoFromTheServerAndGoesOnWhenItEnds()
         {
             using (var app = new AppRun("player-video"))
             {
@@ -155,29 +155,15 @@ namespace Hotfix.Tests
                 app.WaitForRequest("GET cdn.example /course/602/morton.json");
                 app.Do(Start);
 
-                // The player checks the source's headers at the quality it starts with (SD), on each
-                // of its lines; the stand-in answers a .mp4 as application/octet-stream, so the
-                // code's "not a video" path shows its error page and message box.
-                string tree = app.WaitFor("txtError [GTextField] \"视频加载失败,请检查网络", 90);
+                // The player checks the source's headers at the quality it starts with (SD) and plays it.
+                string tree = app.WaitFor("      VideoPlayer [GComponent]", 90);
                 Assert.Contains("  Stage.Morton [", tree);
-                Assert.Contains("      VideoPlayer [GComponent]", tree);
-                int checks = app.Requests.Count(r => r.StartsWith("HEAD cdn.example /video/welcome-SD.mp4"));
-                Assert.True(checks >= 3);
+                app.WaitForRequest("HEAD cdn.example /video/welcome-SD.mp4");
                 Assert.Contains(app.Requests, r => r.Contains("{\"eventType\":\"begin\",\"sourceId\":100,\"sourceType\":\"video\""));
-                Assert.DoesNotContain(app.Requests, r => r.Contains("\"sourceId\":100,\"sourceType\":\"video\"") && r.Contains("\"eventType\":\"end\""));
-
-                app.Do("click MsgBox.Common/MsgBox/okButton");
-                app.Do("click Stage.Morton/default/VideoPlayer/error/btnRetry");
-                for (int i = 0; i < 100 && app.Requests.Count(r => r.StartsWith("HEAD cdn.example /video/welcome-SD.mp4")) <= checks; i++)
-                {
-                    Thread.Sleep(300);
-                }
-                Assert.True(app.Requests.Count(r => r.StartsWith("HEAD cdn.example /video/welcome-SD.mp4")) > checks);
-                app.WaitFor("txtError [GTextField] \"视频加载失败,请检查网络", 60);
-
-                app.Do("click MsgBox.Common/MsgBox/okButton");
-                app.Do("click Stage.Morton/default/VideoPlayer/controlBar/qualityList/HD");
-                app.WaitForRequest("HEAD cdn.example /video/welcome-HD.mp4");
+                app.WaitFor("  PopupUnitFinish.Morton [", 90);
+                Assert.Contains(app.Requests, r => r.Contains("{\"eventType\":\"end\",\"sourceId\":100,\"sourceType\":\"video\""));
+                Assert.Contains(app.Requests, r => r.Contains("{\"eventType\":\"end\",\"sourceId\":703,\"sourceType\":\"chapter\""));
+                Assert.DoesNotContain(app.Requests, r => r.Contains("welcome-HD.mp4"));
             }
         }
 

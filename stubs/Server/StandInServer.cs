@@ -97,7 +97,7 @@ namespace Server
                 else
                 {
                     byte[] answer = File.ReadAllBytes(file);
-                    response.ContentType = file.EndsWith(".json", StringComparison.OrdinalIgnoreCase) ? "application/json" : "application/octet-stream";
+                    response.ContentType = ContentType(file);
                     response.ContentLength64 = answer.Length;
                     if (request.HttpMethod != "HEAD")
                     {
@@ -147,6 +147,20 @@ namespace Server
                     Log("WS>", host, path, message.ToArray());
                     message.SetLength(0);
                 }
+            }
+        }
+
+        /// <summary>The content type of a served file, by its extension.</summary>
+        private static string ContentType(string file)
+        {
+            switch (Path.GetExtension(file).ToLowerInvariant())
+            {
+                case ".json": return "application/json";
+                case ".mp4": return "video/mp4";
+                case ".png": return "image/png";
+                case ".jpg": case ".jpeg": return "image/jpeg";
+                case ".html": return "text/html";
+                default: return "application/octet-stream";
             }
         }
 
