@@ -100,6 +100,7 @@ namespace Scripts.Hotfix
                 Debug.Log($"[Live Course]  learningData - [ subjectId: {learningData.subjectId}, templateId: {learningData.templateId}, levelId: {learningData.levelId}, unitId: {learningData.unitId} ].");
 
                 var courseProxy = (Facade.RetrieveProxy("CourseProxy") as CourseProxy);
+                await PrepareMortonCourse(learningData);
                 await LiveCourseFillLiveCourseUnitData(learningData);
                 // The fill step can end with the course not initialised or with the user already
                 // gone; both are checked after the await so no download starts for a lesson that

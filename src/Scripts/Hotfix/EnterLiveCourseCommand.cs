@@ -66,7 +66,7 @@ namespace Scripts.Hotfix
                     unitId = courseInfo.Item5
                 };
 
-                // The room and group ids are stored before InitMortonLiveCourse runs, so they are
+                // The room and group ids are stored before LiveCourseInit runs, so they are
                 // in place when initialization starts.
                 appProxy.LiveRoomId = liveInfo.liveId;
                 appProxy.LiveGroupId = liveInfo.group;
@@ -74,7 +74,7 @@ namespace Scripts.Hotfix
                 progress = 5;
                 Facade.SendNotificationImmediately("EVT_UI_MULTI_MAIN_UI_LOADING_TEXT", "初始化莫顿课...");
                 Facade.SendNotificationImmediately("EVT_UI_MULTI_MAIN_LOADING_PROGRESS", progress);
-                appProxy.InitMortonLiveCourse(learningData, true);
+                appProxy.LiveCourseInit(learningData, true);
 
                 await VeryFS.Utilities.Async.FSTask.Delay(500);
 

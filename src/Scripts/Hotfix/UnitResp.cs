@@ -31,44 +31,16 @@ namespace Scripts.Hotfix
         }
 
         /// <summary>
-        /// Sends the request; completes with the unit, or null when no answer came, the answer
-        /// carries an error code or holds no valid unit.
+        /// Sends the request through AppProxy.ReqUnitData, the app's own request of a live room's
+        /// unit: it puts the answer's template, level and unit into the course data, where the
+        /// live course looks the unit up (GetLiveCourseLearningUnitData). Completes with the unit,
+        /// or null when no answer came or it holds no valid unit. The extra headers are not sent
+        /// (that request takes none).
         /// </summary>
         public async FSTask<UnitItemMoton> SendReqAsync()
         {
-            JsonData body = new JsonData();
-            body["subjectId"] = _subjectId;
-            body["templateId"] = _templateId;
-            body["levelId"] = _levelId;
-            body["unitId"] = _unitId;
-            byte[] upload = Encoding.UTF8.GetBytes(JsonMapper.ToJson(body));
-            string url = WebAPI.Instance.strHost + "/courseware/course/unit/showSchool";
-            var data = await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json", extraHeader: _header);
-            if (string.IsNullOrEmpty(data.response))
-                return null;
-            try
-            {
-                JsonData reply = JsonMapper.ToObject(data.response);
-                if (reply.ContainsKey("code") && (int)reply["code"] != 0)
-                {
-                    Debug.LogErrorFormat("[UnitResp] errorCode {0}", (int)reply["code"]);
-                    return null;
-                }
-                if (!reply.ContainsKey("data") || reply["data"] == null || !reply["data"].ContainsKey("unitInfo"))
-                    return null;
-                var unit = new UnitItemMoton();
-                if (!unit.TryParse(reply["data"]["unitInfo"]))
-                    return null;
-                unit.subjectId = _subjectId;
-                unit.templateId = _templateId;
-                unit.levelId = _levelId;
-                return unit;
-            }
-            catch (Exception e)
-            {
-                Debug.LogErrorFormat("[UnitResp] exception {0}", e.Message);
-                return null;
-            }
+            var appProxy = VeryFS.Framework.Runtime.MVC.VeryFacade.Instance.RetrieveProxy("AppProxy") as AppProxy;
+            return await appProxy.ReqUnitData(_subjectId, _templateId, _levelId, _unitId);
         }
     }
 }

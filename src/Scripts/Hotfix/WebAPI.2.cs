@@ -103,7 +103,8 @@ namespace Scripts.Hotfix
 
             byte[] upload = Encoding.UTF8.GetBytes(JsonMapper.ToJson(jsonData));
             string url = strHost + "/courseware/course/unit/show";
-            await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json");
+            var ret = await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json");
+            CommonResultHandler(ret.response, url);
         }
 
         /// <summary> 获取课程列表 </summary>
@@ -118,7 +119,8 @@ namespace Scripts.Hotfix
 
             byte[] upload = Encoding.UTF8.GetBytes(JsonMapper.ToJson(jsonData));
             string url = strHost + "/courseware/course/unit/showSchool";
-            await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json");
+            var ret = await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json");
+            CommonResultHandler(ret.response, url);
         }
         public async FSTask RequestRoomUnitDetailData(long userId, int subjectId, int catgoryId, int unitId)
         {
