@@ -66,7 +66,7 @@ namespace Scripts.Hotfix
             m_Pos2 = detail.position;
 
             m_AppProxy = VeryFacade.Instance.RetrieveProxy("AppProxy") as AppProxy;
-            m_Data = LivePlayerManager.Instance.GetLiveData<LiveDataQuestion>(Common.MsgType.Msg_Vote);
+            m_Data = LivePlayerManager.Instance.GetLiveData<LiveDataQuestion>(Common.MsgType.Msg_Vote, true);
 
             // If the vote is already running on entry, the start is sent here directly, in case
             // the live status was not received.

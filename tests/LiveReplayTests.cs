@@ -1,0 +1,36 @@
+using System;
+using Xunit;
+
+namespace Hotfix.Tests
+{
+    /// <summary>
+    /// Live replay from the start: a finished class of the live list is replayed, and the
+    /// recorded messages of its record show as the replay clock passes them.
+    /// </summary>
+    public class LiveReplayTests
+    {
+        [Fact]
+        public void AFinishedClassIsReplayedAndItsRecordedChatLinesShowInOrder()
+        {
+            using (var app = new AppRun("replay"))
+            {
+                app.Start();
+                app.SignIn();
+                app.Do("click HomepageView.Universal/root/contentList/#0/toolbar/btnLive/icon");
+                app.WaitFor("PopupOpenedLiveView.Universal [");
+                app.Do("click PopupOpenedLiveView.Universal/PopupOpenedLiveView/btnClose");
+                app.Do("click LiveClassList.Universal/classList/#0/btnReplay");
+                app.WaitFor("  LiveRoomPrepare.Main [");
+                app.Do("click LiveRoomPrepare.Main/btn_enter");
+
+                string replay = app.WaitFor("msg [GRichTextField] \"First, find the brightest star.\"", 90);
+                Assert.Contains("  LiveReplaySmallClassPC.Main [", replay);
+                int first = replay.IndexOf("msg [GRichTextField] \"Welcome back! Today we draw the star map.\"", StringComparison.Ordinal);
+                int second = replay.IndexOf("msg [GRichTextField] \"First, find the brightest star.\"", StringComparison.Ordinal);
+                Assert.InRange(first, 0, second - 1);
+                app.WaitForRequest("/live/replay/rc3104d.json");
+                app.WaitForRequest("/courseware/course/unit/showSchool");
+            }
+        }
+    }
+}
