@@ -288,7 +288,7 @@ namespace Scripts.Hotfix
             var jsonData = new JsonData();
 
 
-            return default;
+            return GetTeacherIdentity(userId, teacherId, subjectId, imStatus);
         }
 
         /// <summary>
