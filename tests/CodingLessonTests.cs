@@ -201,18 +201,19 @@ namespace Hotfix.Tests
                 lesson.WaitForGone("PopupLoading.Common");
 
                 // Save: with the upload token the project goes to the bucket's root folder under a
-                // fresh name, which the stand-in has no file for; the code then tries its second
-                // bucket, and with both refused the save reports its failure and the notice closes.
+                // fresh name; the bucket keeps it, so the save reports its success (the second
+                // bucket is never tried) and the notice closes.
                 lesson.App.Do("click PopupScratch2DMorton.Morton/PopupScratch2DMorton/btnSave");
                 lesson.App.WaitForRequest("GET api.eduapp.example /api/oss?userId=0&bucketName=sb2-assets");
                 Assert.Contains(".sb3 <264 bytes>", lesson.App.WaitForRequest("PUT sb2-assets.oss-accelerate.aliyuncs.com //"));
-                lesson.App.WaitForRequest("PUT sb2-your_app_id.cos.ap-beijing.myqcloud.com //");
                 string output = lesson.WaitForOutput("[AppTrack]-PopupUploadResultMediator:OnRemove");
                 int shown = output.IndexOf("[AppTrack]-PopupUploadMediator:OnRegister", StringComparison.Ordinal);
                 int result = output.IndexOf("[AppTrack]-PopupUploadResultMediator:OnRegister", StringComparison.Ordinal);
                 Assert.True(shown > 0 && result > shown);
                 Assert.True(output.IndexOf("[AppTrack]-PopupUploadMediator:OnRemove", result, StringComparison.Ordinal) > 0);
                 Assert.DoesNotContain("[Exception]", output.Substring(shown));
+                Assert.DoesNotContain(lesson.App.Requests, r => r.StartsWith("PUT sb2-your_app_id"));
+                Assert.Single(Directory.GetFiles(lesson.App.Data, "*.sb3"));
             }
         }
 

@@ -90,7 +90,14 @@ namespace Server
                 Log(request.HttpMethod, host, request.Url.PathAndQuery, body);
                 string file = Find(path, ".json");
                 HttpListenerResponse response = context.Response;
-                if (file == null)
+                string upload = Path.GetFullPath(Path.Combine(data, path.TrimStart('/')));
+                if (file == null && request.HttpMethod == "PUT" && Path.HasExtension(path) && upload.StartsWith(data, StringComparison.Ordinal))
+                {
+                    // A storage upload (a named object): kept at its path, as a bucket keeps it.
+                    Directory.CreateDirectory(Path.GetDirectoryName(upload));
+                    File.WriteAllBytes(upload, body);
+                }
+                else if (file == null)
                 {
                     response.StatusCode = 404;
                 }
