@@ -23,7 +23,7 @@
 //   label: title, icon; loader/loader3d: url, fill, autoSize; graph: shape (rect|ellipse), color
 //   list: defaultItem ("ui://Pkg/Item"), layout, lineGap, columnGap, selectionMode, items (a count, or CHILDs),
 //         footer ("ui://Pkg/Footer": the scroll pane's footer)
-//   combobox: items, values, dropdown ("ui://Pkg/Popup": the component its list drops down in);
+//   combobox: items, values, dropdown ("ui://Pkg/Popup", or a CHILD: the component its list drops down in);
 //   progressbar/slider: min, max, value
 using System;
 using System.Collections.Generic;
@@ -488,9 +488,12 @@ namespace FairyGUI
                     combo.values = values.ToObject<string[]>();
                 }
 
-                if (j["dropdown"] != null && UIPackage.CreateObjectFromURL(Str(j, "dropdown")) is GComponent dropdown)
+                // The dropdown: a component URL, or the popup written inline (a CHILD holding its "list").
+                GObject dropdown = j["dropdown"] is JObject dj ? CreateChild(dj, pkg)
+                    : j["dropdown"] != null ? UIPackage.CreateObjectFromURL(Str(j, "dropdown")) : null;
+                if (dropdown is GComponent popup)
                 {
-                    combo.dropdown = dropdown;
+                    combo.dropdown = popup;
                 }
             }
             else if (obj is GProgressBar bar)
