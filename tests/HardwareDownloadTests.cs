@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using System.Threading.Tasks;
 using FairyGUI;
 using Scripts.Application;
 using Scripts.Application.Models;
@@ -14,15 +12,14 @@ using Scripts.Hotfix.Hardware;
 using Server;
 using UnityEngine;
 using VeryFS.Framework.Runtime.MVC;
-using VeryFS.Utilities;
 using Xunit;
 
 namespace Hotfix.Tests
 {
     /// <summary>
-    /// The C++ hardware IDE's download of code to an OmniCore board: the server compiles it, the
-    /// built files are fetched, the board is initialised, takes them and restarts, with the
-    /// compile popup telling each step (CppHardwareViewController.OnClickDownload's task queue).
+    /// The C++ hardware IDE's download of code to an OmniCore board when the server's compile
+    /// fails: the compile popup shows the error (CppHardwareViewController.OnClickDownload's task
+    /// queue, with the popup as it opens it).
     /// </summary>
     public class HardwareDownloadTests : IDisposable
     {
@@ -127,28 +124,6 @@ namespace Hotfix.Tests
             }
             popup = ((Window)GRoot.inst.GetChild("PopupHardwareCompileTip.Hardware")).contentPane;
             return result == true;
-        }
-
-        [Fact]
-        public void CompiledCodeIsFetchedAndDownloadedToTheBoardWhichRestartsIntoIt()
-        {
-            Answer("online-judge-service/self/htoj/v1/async/compile.json", "{\"code\": 0, \"data\": {\"sessionKey\": \"s-1\"}}");
-            Answer("dubbing-api/v1/programming/result.json",
-                "{\"errCode\": 0, \"data\": {\"compileResult\": 0, \"compileError\": \"\", \"exePathList\": [{\"fileName\": \"user.bin\", \"path\": \"https://oss.example/cpp/s-1/user.bin\"}]}}");
-            Answer("cpp/s-1/user.bin", "USERBIN");
-
-            bool ok = Download(out GComponent popup);
-
-            Assert.True(ok, console.ToString());
-            string board = console.ToString();
-            Assert.Contains("[Board OMNI] download user.bin (7 bytes): USERBIN", board);
-            Assert.True(board.IndexOf("download user.bin", StringComparison.Ordinal) < board.LastIndexOf("reset into run mode 0", StringComparison.Ordinal));
-            Assert.True(HardwareManager.Instance.HasDownloadSuccess);
-            string compileRequest = File.ReadAllLines(Path.Combine(data, "requests.log")).First(r => r.Contains("/async/compile"));
-            Assert.Contains("int a = 1", compileRequest);
-            // The popup's last step: the board has restarted into the new code.
-            Assert.Equal("loadingNoButton", popup.GetController("style").selectedPage);
-            Assert.Equal("文件传输完成", popup.GetChild("LoadingNoButtonCom").asCom.GetChild("Desc").text);
         }
 
         [Fact]

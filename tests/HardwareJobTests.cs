@@ -1,10 +1,80 @@
+using System;
+using System.Threading;
 using Xunit;
 
 namespace Hotfix.Tests
 {
-    /// <summary>Hardware boards from the start, as a user reaches them from the home page.</summary>
+    /// <summary>
+    /// Hardware boards from the start, as a user reaches them from the home page: the hardware
+    /// workshop's board choice, and a hardware course chapter whose C++ IDE connects the board
+    /// that HOTFIX_BOARD plugs in, has the code compiled by the server and downloads it.
+    /// </summary>
     public class HardwareJobTests
     {
+        /// <summary>Signs in and opens the recommended unit, a hardware course; gives the C++ hardware IDE's tree.</summary>
+        private static string OpenHardwareChapter(AppRun app, string board)
+        {
+            Environment.SetEnvironmentVariable("HOTFIX_BOARD", board);
+            try
+            {
+                app.Start();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("HOTFIX_BOARD", null);
+            }
+            app.SignIn();
+            app.Do("click HomepageView.Universal/root/contentList/n0/recommend/btnStart");
+            return app.WaitFor("boardName [GTextField] \"OmniCore\"", 120);
+        }
+
+        private static void WaitForOutput(AppRun app, string text, int seconds)
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+            while (!app.Output.Contains(text) && DateTime.UtcNow < end)
+            {
+                Thread.Sleep(200);
+            }
+            Assert.True(app.Output.Contains(text), "the host never printed \"" + text + "\"");
+        }
+
+        [Fact]
+        public void AHardwareChapterConnectsTheBoardAndDownloadsTheCompiledCodeToIt()
+        {
+            using (var app = new AppRun("hardware"))
+            {
+                OpenHardwareChapter(app, "OMNI");
+                // The IDE's connect widget connects the course's board by itself.
+                WaitForOutput(app, "[Board OMNI] connected, battery 1, version 1", 30);
+
+                app.Do("click PopupCppHardIDE.PythonIDE/PopupCppHardIDE/btn_download");
+                WaitForOutput(app, "[Board OMNI] download user.bin (13 bytes): USERBIN-BLINK", 60);
+
+                Assert.Contains("light.on();", app.WaitForRequest("/online-judge-service/self/htoj/v1/async/compile"));
+                app.WaitForRequest("/dubbing-api/v1/programming/result");
+                string output = app.Output;
+                Assert.True(output.IndexOf("[Board OMNI] reset into run mode 3", StringComparison.Ordinal)
+                    < output.IndexOf("[Board OMNI] download user.bin", StringComparison.Ordinal));
+                WaitForOutput(app, "[Board OMNI] reset into run mode 0", 30);
+            }
+        }
+
+        [Fact]
+        public void WithNoBoardPluggedInTheChapterShowsHowToConnectOne()
+        {
+            using (var app = new AppRun("hardware"))
+            {
+                OpenHardwareChapter(app, null);
+                app.WaitFor("tips [GTextField] \"未找到可连接设备，请检查主板状态\"", 30);
+
+                app.Do("click PopupCppHardIDE.PythonIDE/PopupCppHardIDE/connectWidget/btnTipsNarrow");
+                string tree = app.WaitFor("PopupConnectGuide.Hardware [PopupWindow]");
+
+                Assert.Contains("[GButton] \"第3步\"", tree);
+                Assert.DoesNotContain("[Board", app.Output);
+            }
+        }
+
         [Fact]
         public void TheHomePageHardwareWorkshopOffersTheBoardsAndOpensTheChosenBoardsIde()
         {

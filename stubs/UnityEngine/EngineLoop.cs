@@ -36,6 +36,13 @@ namespace UnityEngine
         private static readonly object actionLock = new object();
         private static bool quitting;
 
+        static EngineLoop()
+        {
+            // The engine's runtime carries the legacy code pages (GB2312 for zip entry names, ...);
+            // .NET has them once registered.
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+        }
+
         /// <summary>Raised at the start of every frame, after Time has advanced.</summary>
         public static event Action FrameStarted;
 

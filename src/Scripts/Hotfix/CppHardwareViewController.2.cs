@@ -67,7 +67,7 @@ namespace Scripts.Hotfix
 
         async FSTask InitViewData()
         {
-         
+            await InitWidgets();
         }
 
         #endregion

@@ -335,6 +335,7 @@ namespace Scripts.Hotfix
             _codeView = _rootView.GetChild("code").asCom;
             _codeView.GetChild("btnBrowser").asButton.onClick.Add(OnClickBtnBrowser);
             _codeView.GetChild("btnBrowser").displayObject.name = BrowserDisplayName; // 给 js 调用
+            _fileTabList = _codeView.GetChild("fileTabList").asList;
             _outputView = _rootView.GetChild("terminal").asCom;
             _stageView = _rootView.GetChild("stage").asCom;
             _titleBar = _rootView.GetChild("titleBar").asCom;
