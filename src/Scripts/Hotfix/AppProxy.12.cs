@@ -274,7 +274,7 @@ namespace Scripts.Hotfix
             _param["role"] = 2;
             _param["classModule"] = 0;
 
-            var _url = $"{WebAPI.Instance.roomHost}live-service/v2/gw/courseware/reward-gift?tag=collect";
+            var _url = $"{WebAPI.Instance.roomHost}/live-service/v2/gw/courseware/reward-gift?tag=collect";
             System.Threading.CancellationTokenSource cts = new System.Threading.CancellationTokenSource();
             System.Threading.CancellationTokenSource socketCancellationTokenSource = new System.Threading.CancellationTokenSource();
             var request = HttpRequest.Instance.PostJsonRequestToUniTask(_url, _param.ToJson());

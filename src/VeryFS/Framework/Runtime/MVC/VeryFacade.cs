@@ -271,9 +271,22 @@ namespace VeryFS.Framework.Runtime.MVC
             if (popup != null)
             {
                 ViewComponent made = view;
-                popup.Window.Hidden += () => made.RemoveMediators();
+                popup.Window.Hidden += () => FairyGUI.Timers.inst.CallLater(param => RemoveMediatorsIfStillHidden(made));
             }
             return view;
+        }
+
+        /// <summary>
+        /// A popup's mediators go once it has hidden, at the next frame, unless it shows again by
+        /// then (a popup taken off the stage and straight back on, to bring it to the front, has
+        /// not hidden).
+        /// </summary>
+        private static void RemoveMediatorsIfStillHidden(ViewComponent view)
+        {
+            if (!view.Object.IsShowing)
+            {
+                view.RemoveMediators();
+            }
         }
 
         /// <summary>Hides a view, removes its mediators and frees it.</summary>
@@ -387,10 +400,11 @@ namespace VeryFS.Framework.Runtime.MVC
         /// removed, the new one is shown with its mediators registered with
         /// <paramref name="args"/>, then (after NavigateUICommand's transition, if any) the old one
         /// is hidden. If the screen is on the navigation stack already, the stack goes back to it.
+        /// With no arguments the mediators get null, as a window shown without them does.
         /// </summary>
         public async FSTask NavigateView(string viewName, params object[] args)
         {
-            await ShowScreenAsync(viewName, args, false);
+            await ShowScreenAsync(viewName, args is { Length: 0 } ? null : args, false);
         }
 
         /// <summary>
@@ -399,7 +413,7 @@ namespace VeryFS.Framework.Runtime.MVC
         /// </summary>
         public async FSTask NavigateViewImmediately(string viewName, params object[] args)
         {
-            await ShowScreenAsync(viewName, args, false, true);
+            await ShowScreenAsync(viewName, args is { Length: 0 } ? null : args, false, true);
         }
 
         /// <summary>
