@@ -1,0 +1,165 @@
+using System;
+using System.IO;
+using System.Threading;
+using Xunit;
+
+namespace Hotfix.Tests
+{
+    /// <summary>
+    /// The new C++ hardware IDE from the start: a hardware course chapter whose C++ question names
+    /// its board opens PopupCppNewHardwareCodeIDE.CppNewIDE, whose page (the browser stand-in's page
+    /// side) runs the code in real time on the board, or asks the app through the AI dog's JS bridge
+    /// to show the dog.
+    /// </summary>
+    public class CppHardwareIdeJobTests
+    {
+        private static readonly string Root = FindRoot();
+
+        private static string FindRoot()
+        {
+            string root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "Hotfix.sln")))
+            {
+                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
+            }
+            return root;
+        }
+
+        /// <summary>Copies every file of <paramref name="from"/> into <paramref name="to"/>, keeping their paths.</summary>
+        private static void CopyInto(string from, string to)
+        {
+            foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+            {
+                string target = Path.Combine(to, Path.GetRelativePath(from, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target, true);
+            }
+        }
+
+        /// <summary>Puts one thing the page does into the page side's folder.</summary>
+        private static void Page(string folder, int step, string action)
+        {
+            string file = Path.Combine(folder, step.ToString("D4") + ".json");
+            File.WriteAllText(file + ".part", action);
+            File.Move(file + ".part", file);
+        }
+
+        /// <summary>
+        /// Starts the app with the board <paramref name="board"/> plugged in (null: none), signs in
+        /// and opens the hardware unit's chapter, whose question is that of tests/data/&lt;chapter&gt;;
+        /// the IDE's web code is what an earlier session left in the persistent folder (from
+        /// tests/data/aidog). The page answers that it has loaded and that its editor holds
+        /// <paramref name="code"/>. Gives the tree once the connect widget shows.
+        /// </summary>
+        private static string OpenChapter(AppRun app, string page, string chapter, string board, string code, string widget)
+        {
+            string dog = Path.Combine(Root, "tests", "data", "aidog");
+            CopyInto(Path.Combine(dog, "hardware"), Path.Combine(app.Data, "hardware"));
+            CopyInto(Path.Combine(Root, "tests", "data", chapter), app.Data);
+            CopyInto(Path.Combine(dog, "persistent"), Path.Combine(app.RunData, "persistent"));
+            Page(page, 1, "{\"page\":\"ide.html\",\"answers\":{\"pageStatus\":\"loaded\",\"GetEditorValue\":\"" + code + "\"}}");
+            Page(page, 2, "{\"page\":\"TaskTargetWeb/index.html\",\"answers\":{\"window.PageStatus\":\"loaded\"}}");
+
+            Environment.SetEnvironmentVariable("HOTFIX_BROWSER_PAGE", page);
+            Environment.SetEnvironmentVariable("HOTFIX_BOARD", board);
+            try
+            {
+                app.Start();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("HOTFIX_BROWSER_PAGE", null);
+                Environment.SetEnvironmentVariable("HOTFIX_BOARD", null);
+            }
+            app.SignIn();
+            app.Do("click HomepageView.Universal/root/contentList/n0/recommend/btnStart");
+            app.WaitFor("PopupCppNewHardwareCodeIDE.CppNewIDE [", 120);
+            string ide = app.WaitFor(widget, 60);
+            WaitForOutput(app, "EmbeddedBrowser loaded True", 30);
+            return ide;
+        }
+
+        private static void WaitForOutput(AppRun app, string text, int seconds)
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+            while (!app.Output.Contains(text) && DateTime.UtcNow < end)
+            {
+                Thread.Sleep(200);
+            }
+            Assert.True(app.Output.Contains(text), "the host never printed \"" + text + "\"");
+        }
+
+        private static string NewPageSide()
+        {
+            string page = Path.Combine(Path.GetTempPath(), "hotfix-page-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(page);
+            return page;
+        }
+
+        private static void Remove(string page)
+        {
+            try
+            {
+                Directory.Delete(page, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+
+        [Fact]
+        public void ARealTimeRunPutsTheBoardInRealTimeAndTakesThePagesRegisterWrites()
+        {
+            string page = NewPageSide();
+            try
+            {
+                using (var app = new AppRun("hardware"))
+                {
+                    // The IDE's connect widget connects the chapter's board by itself.
+                    OpenChapter(app, page, "hardware-realtime", "controlBoardGenie", "light.on();", "name [GTextField] \"");
+                    WaitForOutput(app, "[Board controlBoardGenie] connected, battery 1, version 1", 30);
+
+                    // The pupil runs the code: it passes the server's word check, and the board goes
+                    // into real time, where the page drives it by writing its registers.
+                    Page(page, 3, "{\"page\":\"ide.html\",\"call\":\"window.RunCodeClick\",\"args\":[]}");
+                    WaitForOutput(app, "[Board controlBoardGenie] real time: on", 30);
+                    Assert.Contains("\"code\":\"bGlnaHQub24oKTs=\"", app.WaitForRequest("/api/scratch/hardware/code/sensitive"));
+                    Page(page, 4, "{\"page\":\"ide.html\",\"call\":\"window.WriteHardwareRegister\",\"args\":[3,[1,0]]}");
+                    WaitForOutput(app, "[Board controlBoardGenie] register 3: 01-00", 30);
+
+                    Assert.DoesNotContain("[Board controlBoardGenie] download", app.Output);
+                }
+            }
+            finally
+            {
+                Remove(page);
+            }
+        }
+
+        [Fact]
+        public void ThePageShowsTheDogAndItsRunningPanelOpens()
+        {
+            string page = NewPageSide();
+            try
+            {
+                using (var app = new AppRun("hardware"))
+                {
+                    // The dog connects only through the wireless adapter, which is not plugged in.
+                    string ide = OpenChapter(app, page, "aidog", "aidog", "", "Desc [GTextField] \"请先连接无线适配器\"");
+                    Assert.Contains("name [GTextField] \"小布主控板\"", ide);
+                    Assert.DoesNotContain("PopupDogRunning.AIDog", ide);
+
+                    Page(page, 3, "{\"page\":\"ide.html\",\"call\":\"window.WalnutDogShow\",\"args\":[\"开心\"]}");
+
+                    string shown = app.WaitFor("PopupDogRunning.AIDog [PopupWindow]");
+                    Assert.Contains("PopupCppNewHardwareCodeIDE.CppNewIDE [", shown);
+                    Assert.Contains("chenmo--- 1 call window.Show with asjson [\"开心\"], show 开心", app.Output);
+                }
+            }
+            finally
+            {
+                Remove(page);
+            }
+        }
+    }
+}
