@@ -128,6 +128,36 @@ namespace Hotfix.Tests
                     WaitForOutput(app, "[Board controlBoardGenie] register 3: 01-00", 30);
 
                     Assert.DoesNotContain("[Board controlBoardGenie] download", app.Output);
+
+                    // The page's simulation button stops the run and opens the virtual car.
+                    Page(page, 5, "{\"page\":\"ide.html\",\"call\":\"MiniCarVirtualRun\",\"args\":[]}");
+                    string car = app.WaitFor("PopupVirtualCarUI.CppNewIDE [PopupWindow]");
+                    Assert.Contains("PopupVirtualCarUI_control_pad_listItem [GButton] \"1\"", car);
+                }
+            }
+            finally
+            {
+                Remove(page);
+            }
+        }
+
+        [Fact]
+        public void CodeTheServerFindsASensitiveWordInIsNotRunOnTheBoard()
+        {
+            string page = NewPageSide();
+            try
+            {
+                using (var app = new AppRun("hardware"))
+                {
+                    OpenChapter(app, page, "hardware-realtime", "controlBoardGenie", "light.on();", "name [GTextField] \"");
+                    File.WriteAllText(Path.Combine(app.Data, "api", "scratch", "hardware", "code", "sensitive.json"), "{\"info\": {\"status\": 1}}");
+                    WaitForOutput(app, "[Board controlBoardGenie] connected", 30);
+
+                    Page(page, 3, "{\"page\":\"ide.html\",\"call\":\"window.RunCodeClick\",\"args\":[]}");
+
+                    string tree = app.WaitFor("PopupHardwareMsgBoxCommon.Hardware [PopupWindow]");
+                    Assert.Contains("prompt [GTextField] \"代码中存在敏感词，请检查\"", tree);
+                    Assert.DoesNotContain("[Board controlBoardGenie] real time", app.Output);
                 }
             }
             finally
