@@ -45,13 +45,14 @@ namespace Hotfix.Tests
         }
 
         /// <summary>
-        /// Starts the app with the board <paramref name="board"/> plugged in (null: none), signs in
+        /// Starts the app with the board <paramref name="board"/> plugged in (null: none), and the
+        /// hub <paramref name="hub"/> (the wireless adapter; null: none), signs in
         /// and opens the hardware unit's chapter, whose question is that of tests/data/&lt;chapter&gt;;
         /// the IDE's web code is what an earlier session left in the persistent folder (from
         /// tests/data/aidog). The page answers that it has loaded and that its editor holds
         /// <paramref name="code"/>. Gives the tree once the connect widget shows.
         /// </summary>
-        private static string OpenChapter(AppRun app, string page, string chapter, string board, string code, string widget)
+        private static string OpenChapter(AppRun app, string page, string chapter, string board, string code, string widget, string hub = null)
         {
             string dog = Path.Combine(Root, "tests", "data", "aidog");
             CopyInto(Path.Combine(dog, "hardware"), Path.Combine(app.Data, "hardware"));
@@ -62,6 +63,7 @@ namespace Hotfix.Tests
 
             Environment.SetEnvironmentVariable("HOTFIX_BROWSER_PAGE", page);
             Environment.SetEnvironmentVariable("HOTFIX_BOARD", board);
+            Environment.SetEnvironmentVariable("HOTFIX_BOARD_HUB", hub);
             try
             {
                 app.Start();
@@ -70,6 +72,7 @@ namespace Hotfix.Tests
             {
                 Environment.SetEnvironmentVariable("HOTFIX_BROWSER_PAGE", null);
                 Environment.SetEnvironmentVariable("HOTFIX_BOARD", null);
+                Environment.SetEnvironmentVariable("HOTFIX_BOARD_HUB", null);
             }
             app.SignIn();
             app.Do("click HomepageView.Universal/root/contentList/n0/recommend/btnStart");
@@ -167,16 +170,16 @@ namespace Hotfix.Tests
         }
 
         [Fact]
-        public void ThePageShowsTheDogAndItsRunningPanelOpens()
+        public void TheDogConnectsThroughItsAdapterAndThePageShowsIt()
         {
             string page = NewPageSide();
             try
             {
                 using (var app = new AppRun("hardware"))
                 {
-                    // The dog connects only through the wireless adapter, which is not plugged in.
-                    string ide = OpenChapter(app, page, "aidog", "aidog", "", "Desc [GTextField] \"请先连接无线适配器\"");
+                    string ide = OpenChapter(app, page, "aidog", "aidog", "", "hubIcon [GButton]\n", "DraviLixBleHub");
                     Assert.Contains("name [GTextField] \"小布主控板\"", ide);
+                    WaitForOutput(app, "[Board aidog] connected, battery 1, version 1", 30);
                     Assert.DoesNotContain("PopupDogRunning.AIDog", ide);
 
                     Page(page, 3, "{\"page\":\"ide.html\",\"call\":\"window.WalnutDogShow\",\"args\":[\"开心\"]}");
@@ -184,6 +187,32 @@ namespace Hotfix.Tests
                     string shown = app.WaitFor("PopupDogRunning.AIDog [PopupWindow]");
                     Assert.Contains("PopupCppNewHardwareCodeIDE.CppNewIDE [", shown);
                     Assert.Contains("chenmo--- 1 call window.Show with asjson [\"开心\"], show 开心", app.Output);
+
+                    // The adapter's icon tells about the adapter.
+                    app.Do("click PopupCppNewHardwareCodeIDE.CppNewIDE/PopupCppNewHardwareCodeIDE/hardwareWidget/status/hubIcon");
+                    app.WaitFor("PopupHubPrompt.Hardware [PopupWindow]");
+                }
+            }
+            finally
+            {
+                Remove(page);
+            }
+        }
+
+        [Fact]
+        public void WithoutItsAdapterTheDogIsNotLookedForAndTheWidgetAsksForTheAdapter()
+        {
+            string page = NewPageSide();
+            try
+            {
+                using (var app = new AppRun("hardware"))
+                {
+                    string ide = OpenChapter(app, page, "aidog", "aidog", "", "Desc [GTextField] \"请先连接无线适配器\"");
+                    Assert.Contains("hubIcon [GButton] hidden", ide);
+
+                    app.Do("click PopupCppNewHardwareCodeIDE.CppNewIDE/PopupCppNewHardwareCodeIDE/hardwareWidget/status/tryBtn");
+                    app.WaitFor("PopupConnectGuide.Hardware [PopupWindow]");
+                    Assert.DoesNotContain("[Board aidog]", app.Output);
                 }
             }
             finally

@@ -3,7 +3,8 @@
 // is the one the setting HOTFIX_BOARD names (one of the app's registered board names); its battery
 // level is HOTFIX_BOARD_BATTERY (1 good, 2 middle, 3 low; 1 by default) and its firmware version
 // HOTFIX_BOARD_VERSION (1 by default). Without HOTFIX_BOARD no board is plugged in and a search
-// finds nothing. An open port takes every command, register write and download and writes it to
+// finds nothing. HOTFIX_BOARD_HUB names a plugged-in hub (a registered hub name: the wireless
+// adapter that hub-only boards, such as the AI dog, link through); without it no hub is there. An open port takes every command, register write and download and writes it to
 // the console; it answers each read with the board's idle state: no input changed, no output, and
 // the run mode the board was last reset into (0 after power-on, running nothing).
 using System;
@@ -56,6 +57,24 @@ namespace BoardLink
                     port.IsOpen = true;
                     Debug.Log("[Board " + plugged + "] connected, battery " + port.Battery + ", version " + port.Version);
                     return port;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>The plugged-in hub among the given names, or null when none of them is plugged in.</summary>
+        public static string FindHub(IEnumerable<string> names)
+        {
+            string plugged = Environment.GetEnvironmentVariable("HOTFIX_BOARD_HUB");
+            if (string.IsNullOrEmpty(plugged) || names == null)
+            {
+                return null;
+            }
+            foreach (string name in names)
+            {
+                if (name == plugged)
+                {
+                    return plugged;
                 }
             }
             return null;

@@ -89,7 +89,8 @@ namespace Scripts.Application
         /// <summary>The link tried first: Bluetooth through the app on phones, the serial port elsewhere.</summary>
         public string DefaultConnectType => IsMobile ? "HTBluetooth" : "Serial";
         public bool IsUseCable => ConnectType == "Serial";
-        public bool HasHub { get; private set; }
+        /// <summary>Whether a registered hub (the wireless adapter that hub-only boards link through) is plugged in.</summary>
+        public bool HasHub => BoardPort.FindHub(_hubBoards.Keys) != null;
         /// <summary>Battery level: 0 unknown, then as the boards report it (1 good, 2 middle, 3 low).</summary>
         public int Electricity { get; private set; }
         public int LastErrorCode { get; private set; }
@@ -338,7 +339,6 @@ namespace Scripts.Application
             _link = null;
             _port = null;
             ControlBoard = null;
-            HasHub = false;
             Electricity = 0;
             ConnectType = string.Empty;
             HardwareStatus = HardwareStatusEnum.None;
