@@ -84,6 +84,28 @@ namespace Hotfix.Tests
         }
 
         [Fact]
+        public void ACppOJRunSendsTheEditorsCodeToTheJudgeAndShowsWhatItPrinted()
+        {
+            using (var lesson = new CodingLesson("coding-cpp-oj"))
+            {
+                const string code = "#include <iostream>\\nint main() { int a, b; std::cin >> a >> b; std::cout << a + b; }\\n";
+                lesson.Answers("ide.html", "{\"pageStatus\":\"loaded\",\"GetEditorValue\":\"" + code + "\"}");
+                lesson.Answers("TaskTargetWeb/index.html", "{\"window.PageStatus\":\"loaded\"}");
+                lesson.Preview(9002);
+
+                lesson.App.WaitFor("PopupCppNewCodeIDE.CppNewIDE [");
+                lesson.WaitForGone("PopupLoading.Common");
+                lesson.App.Do("click PopupCppNewCodeIDE.CppNewIDE/PopupCppNewCodeIDE/Code-Area/CodeTerminal/ojRunCode");
+
+                string sent = lesson.App.WaitForRequest("POST api.eduapp.example /online-judge-service/self/oj/v1/async/runCode ");
+                Assert.Contains("\"code\":\"" + code + "\"", sent);
+                lesson.App.WaitForRequest("GET api.eduapp.example /online-judge-service/self/oj/v1/async/runCodeResult?sessionKey=k1");
+                // The judge answers the session's poll with what the program printed.
+                lesson.App.WaitFor("title [GRichTextField] \"7\\n\"");
+            }
+        }
+
+        [Fact]
         public void AFindTheErrorAnswerIsJudgedWrongOffTheErrorAndRightOnIt()
         {
             using (var lesson = new CodingLesson("coding-finderror"))

@@ -12,13 +12,12 @@ namespace Scripts.Hotfix
     {
         private readonly List<string> _lastOutput = new List<string>();
 
-        /// <summary>Called for each output line with whether it came from a run (not only a check).</summary>
-        public event Action<string, bool> OnOutputLine;
+        /// <summary>Called with the output lines of one event and whether they came from a run (not only a check).</summary>
+        public event Action<string[], bool> OnOutput;
 
         /// <summary>
         /// Handles one output event: every item of <paramref name="outputMessages"/> (an array)
-        /// becomes a line, kept and passed to
-        /// <see cref="OnOutputLine"/>.
+        /// becomes a line; the lines are kept and passed to <see cref="OnOutput"/>.
         /// </summary>
         public void DoSingleTimeOutputEvent(JsonData outputMessages, bool isRun)
         {
@@ -32,8 +31,8 @@ namespace Scripts.Hotfix
                 JsonData item = outputMessages[i];
                 string line = item == null ? string.Empty : (item.IsString ? (string)item : item.ToJson());
                 _lastOutput.Add(line);
-                OnOutputLine?.Invoke(line, isRun);
             }
+            OnOutput?.Invoke(_lastOutput.ToArray(), isRun);
         }
     }
 }

@@ -2945,6 +2945,7 @@ namespace Scripts.Hotfix
         protected virtual void OnRegister_OJ()
         {
             AppModule.onUpdate += this.OnUpdate;
+            cppNewCommonInfo.cppCodeTestRunOutputDeal.OnOutput += OnOJRunOutput;
 
             if (_codeComminInfo.ideType == PythonSoftIdeType.OJ)
             {
@@ -3069,6 +3070,7 @@ namespace Scripts.Hotfix
             fullWidthDispearCount = 0;
             StopRunOJScratch();
             AppModule.onUpdate -= this.OnUpdate;
+            cppNewCommonInfo.cppCodeTestRunOutputDeal.OnOutput -= OnOJRunOutput;
 
             if (_ojCompileSpineLoader != null)
             {
@@ -3232,6 +3234,15 @@ namespace Scripts.Hotfix
             commitStyleGrayController.selectedIndex = b ? 1 : 0;
         }
 
+
+        /// <summary>Shows the output lines of a judged run (not of a check) in the terminal.</summary>
+        private void OnOJRunOutput(string[] lines, bool isRun)
+        {
+            if (isRun)
+            {
+                PrintDataToTerminal(lines);
+            }
+        }
 
         private void SetTerminalOjCompileData(CPPNewErrorInfo cppNewErrorInfo)
         {

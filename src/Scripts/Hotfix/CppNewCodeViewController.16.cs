@@ -1,59 +1,29 @@
-using Scripts.NativeCommon;
-using ExpressionEvaluator;
 using Google.FlatBuffers;
 using Dravilix.Morton3D.Player.CppNew;
-using Dravilix.Morton3D.PLayer.Hetu;
-using Dravilix.OfflineDownload.API;
-using Dravilix.OtherSystem.RSA;
 using Hetu.IDE;
-using Hetu.IDE.ResourceManager;
-using Hetu.IDE.Scratch.Data;
-using Hetu.IDE.Scratch.Message;
-using IFramework.Flow;
 using LitJson;
 using Mediapipe;
 using Mediapipe.Unity;
-using NUnit.Framework;
-using Org.BouncyCastle.Crypto.Parameters;
-using OssPlugin;
-using Proyecto26;
 using Scripts.Application;
-using Scripts.BlockLyHelper;
 using Scripts.Brush;
-using Scripts.CreativeCode;
-using Scripts.FlatCode.IDE.FlatBuffers;
-using Scripts.FlatCode.IDE.Python;
-using Scripts.Framework.Component;
-using Scripts.Framework.Game.Implement;
-using Scripts.Framework.MVC.Implement;
 using Scripts.Hotfix;
-using Scripts.NativeCommon;
-using Scripts.ScratchIDE;
-using Scripts.ScratchIDE.Proxy;
+using ScratchIDE.Proxy;
 using SensorsAnalyticsSDK;
 using System;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
-using TapticFeedback;
-using Tx.Runtime;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using UnityEngine.UIElements;
 using VeryFS;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
-using VeryFS.Framework.Runtime.Const;
+using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities;
 using VeryFS.Utilities.Async;
-using Vision.Component;
-using Vision.Editor;
-using Vision.FlatData;
-using zqhetu;
-using zqhetu.png;
 using ZXing;
 using File = System.IO.File;
 using Task = System.Threading.Tasks.Task;
@@ -325,7 +295,7 @@ namespace Scripts.Hotfix
                 }
                 // The message box opens before the submit request so the learner sees progress
                 // while grading runs.
-                VeryFacade.Instance.ShowWindowAsync(ViewName.POPUP_CPP_NEW_IDE_MSG_BOX);
+                VeryFacade.Instance.ShowWindowAsync(HotViewName.PopupCppNewIDEMsgBox);
                 //首先我要获取下SessionKey 
                 var result = await webAPI.SubmitOJCode(_appProxy.UserId.ToString(), _appProxy.UserInfo?.nickname, _cppCodeCommonInfo.ojProblemId, editorCode, _cppCodeCommonInfo.IsNewOJJudge ? "7" : "C++",true,false,CppOJScense.CPP_OJ_LOCAL_JUDGE,_cppCodeCommonInfo.IsNewOJJudge,!_cppCodeCommonInfo.isFreeCreation);
 

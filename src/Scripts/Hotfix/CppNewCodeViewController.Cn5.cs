@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
-using System.Threading.Tasks;
 using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix
@@ -18,17 +17,8 @@ namespace Scripts.Hotfix
         private readonly CodeSyntaxProxy syntaxProxy = new CodeSyntaxProxy();
         private CodeLearningRepo _repoValue;
         private CodeRunState _curState = CodeRunState.None;
-        /// <summary>Id of the latest judge run, tracked with its events.</summary>
-        private string codeRuningUuid = string.Empty;
 
         private CodeLearningRepo _repo => _repoValue ??= new CodeLearningRepo(_appProxy);
-
-        /// <summary>Whether the latest run succeeded.</summary>
-        public bool IsRunSucess
-        {
-            get => isRunScuess;
-            set => isRunScuess = value;
-        }
 
         /// <summary>Whether the current question is an IDE mission.</summary>
         public bool ideMission => _repo.LearningModel.learningControlInfo.ideMission;
@@ -38,64 +28,10 @@ namespace Scripts.Hotfix
             _isRunning = running;
         }
 
-        /// <summary>Marks the IDE as running against the judge.</summary>
-        private void EnterOJTestMode()
-        {
-            _cppCodeCommonInfo.isOJRuning = true;
-        }
-
-        /// <summary>Counts the run (run-count statistics).</summary>
-        private void TalkingDataReport()
-        {
-            _courseProxy.LearningProxy.TrackClassCppRunCode(_isHomework);
-        }
-
         /// <summary>The code the learner can edit, as last read from the editor.</summary>
         public string GetEditableCode()
         {
             return CodeFromMemory ?? _lastSaveCodes ?? string.Empty;
-        }
-
-        /// <summary>
-        /// The code to send to the judge: (the code with the configured main-function check put
-        /// after it, the learner's code as cached, the lines put before the learner's code, the
-        /// check code). The first is null when there is no code.
-        /// </summary>
-        private (string resultCode, string cacheCode, int insertLines, string checkCode) GetJSRunCode()
-        {
-            string code = GetEditableCode();
-            if (string.IsNullOrEmpty(code))
-            {
-                return (null, null, 0, null);
-            }
-            string checkCode = _repo.AppProxy?.IDEConfigModel.SMALLA_RAMMA_IDE_CHECK_MAIN_FUNCTION_CODE;
-            string resultCode = string.IsNullOrEmpty(checkCode) ? code : code + "\n" + checkCode;
-            return (resultCode, code, 0, checkCode);
-        }
-
-        /// <summary>Leaves the debug state before a plain run.</summary>
-        private void CCDebugResetState()
-        {
-            _curState = CodeRunState.None;
-            IsJSEngineError = false;
-        }
-
-        /// <summary>Starts a debug run of the current code.</summary>
-        private FSTask CcStartDebug()
-        {
-            SendCCWsDebugRunCode(GetEditableCode());
-            return FSTask.CompletedTask;
-        }
-
-        /// <summary>Shows the judge's answer of a finished run in the terminal.</summary>
-        private void CordovaToUnity(Task<string> result)
-        {
-            string text = result?.Result;
-            if (!string.IsNullOrEmpty(text))
-            {
-                _commonQuickInput.CodeTerminal.PrintDataToTerminal(new[] { text });
-            }
-            isRunScuess = true;
         }
 
         /// <summary>

@@ -81,6 +81,30 @@ namespace Scripts.Hotfix
             return GetAndHandle($"{strHost}/einstein-logic/v1/oj/code?appId=u3d");
         }
 
+        /// <summary>The C++ IDE's name for <see cref="PostRunCodeNew"/>: sends the code to be run against the problem; returns the session key.</summary>
+        public FSTask<string> RunCppOJCodeSessionKey(string userId, string userName, int problemId, string code, string language, string userStdin, bool noWait, bool showRetry = true, int timeOut = -1, bool isNewOJJudge = false, bool isClassCenter = false)
+        {
+            return PostRunCodeNew(userId, userName, problemId, code, language, userStdin, noWait, showRetry, timeOut, isNewOJJudge, isClassCenter);
+        }
+
+        /// <summary>The C++ IDE's name for <see cref="GetRunCodeResultEx"/>: asks for the result of the run with that session key.</summary>
+        public FSTask RunCppOJCode(string sessionKey, bool noWait, bool showRetry = true, int timeOut = -1, bool isNewOJJudge = false)
+        {
+            return GetRunCodeResultEx(sessionKey, noWait, showRetry, timeOut, isNewOJJudge);
+        }
+
+        /// <summary>The C++ IDE's name for <see cref="PostSubmissionNew"/>: submits the code to be judged; returns the session key.</summary>
+        public FSTask<string> SubmitOJCode(string userId, string userName, int problemId, string code, string language, bool noWait, bool showRetry = true, int timeOut = -1, bool isNewOJJudge = false, bool isClassCenter = false)
+        {
+            return PostSubmissionNew(userId, userName, problemId, code, language, noWait, showRetry, timeOut, isNewOJJudge, isClassCenter);
+        }
+
+        /// <summary>The C++ IDE's name for <see cref="GetJudgementResultEx"/>: asks for the judgement of the submission with that session key.</summary>
+        public FSTask CheckOJSubmit(string sessionKey, bool noWait, bool showRetry = true, int timeOut = -1, bool isNewOJJudge = false)
+        {
+            return GetJudgementResultEx(sessionKey, noWait, showRetry, timeOut, isNewOJJudge);
+        }
+
         /// <summary>The staff account logged in with the current token (data.userId).</summary>
         public FSTask GetTeacherLogin()
         {
