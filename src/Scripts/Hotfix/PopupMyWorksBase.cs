@@ -583,7 +583,7 @@ namespace Scripts.Hotfix
                     courseCategoryId = unitData.categoryId;
                 }
                 latestInfo = await _appProxy.GetLatestHomework(subjectId, courseCategoryId);
-                LessonLevel levelData = await _appProxy.GetCourseLevelV5(_appProxy.UserId, latestInfo.subjectId, latestInfo.courseId);
+                LessonLevel levelData = await _appProxy.GetCourseUnitsV5(_appProxy.UserId, latestInfo.subjectId, latestInfo.courseId);
                 _appProxy.SetLearningSubjectId(subjectId);
                 _appProxy.SetLearningTemplateId(latestInfo.templateId);
                 _appProxy.SetLearningLevelId(latestInfo.courseId);
@@ -634,7 +634,7 @@ namespace Scripts.Hotfix
                 }
                 SubjectData recommendData = await _appProxy.GetRecommendedSubjectData(selectSubject, latestInfo.templateId
                     , latestInfo.courseId);
-                LessonLevel levelData = await _appProxy.GetCourseLevelV5(_appProxy.UserId, latestInfo.subjectId, latestInfo.courseId);
+                LessonLevel levelData = await _appProxy.GetCourseUnitsV5(_appProxy.UserId, latestInfo.subjectId, latestInfo.courseId);
 
                 if (recommendData != null)
                 {

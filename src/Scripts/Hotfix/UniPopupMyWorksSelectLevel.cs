@@ -349,7 +349,7 @@ namespace Scripts.Hotfix {
             UniversalEventTrack.TrackMyWorkLevelSelectLevelClick(template.subjectId, template.ccid, template.templateId, item.level.level);
             // If this lookup returns null, the later steps are skipped, but the change
             // notification is still sent and the popup still closes.
-            var lessonLevel = await appProxy.GetCourseLevelV5(appProxy.UserId, template.subjectId, item.level.id);
+            var lessonLevel = await appProxy.GetCourseUnitsV5(appProxy.UserId, template.subjectId, item.level.id);
             if (lessonLevel != null) {
                 appProxy.AddLessonLevel(lessonLevel.id, lessonLevel);
                 // The first subject id that has a define is used.

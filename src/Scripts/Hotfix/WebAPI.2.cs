@@ -66,7 +66,8 @@ namespace Scripts.Hotfix
             int nLenght = Encoding.UTF8.GetBytes(json, 0, json.Length, upload, 0);
             Array.Resize(ref upload, nLenght);
             string url = strHost + "/courseware/v5/course/list-unit";
-            await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json");
+            var requestData = await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json");
+            CommonResultHandler(requestData.response, url);
         }
 
         public async FSTask RequestCourseUnitList(long userId, int subjectId, int templateId, int levelId, string[] pages,

@@ -825,6 +825,7 @@ namespace Scripts.Hotfix
 			
 			Log.Debug($"json : {json}");
 			Log.Debug($"responseJson: {responseJson}");
+			CommonResultHandler(responseJson, url);
 		}
 
 		public async FSTask GetCourseWorkByClassId(int userId,int courseId,int subjectId,int courseCategoryId)
@@ -891,6 +892,7 @@ namespace Scripts.Hotfix
 			
 			Log.Debug($"json : { json}");
 			Log.Debug($"responseJson:  { responseJson}");
+			CommonResultHandler(responseJson, url);
 		}
 
 		public async FSTask CheckFileExsit(string[] filenames)
