@@ -34,5 +34,27 @@ namespace Hotfix.Tests
                 app.WaitForRequest("GET cdn.example /works/5001/dance.sb3");
             }
         }
+
+        [Fact]
+        public void AUnitsHomeworkCardOpensTheWorksPopupWithTheTeachersRemark()
+        {
+            using (var app = new AppRun("myworks"))
+            {
+                app.Start();
+                app.SignIn();
+                app.Do("click HomepageView.Universal/root/tabCom/tabList/n1");
+                app.WaitFor("unitName [GTextField] \"Unit 2\"");
+                app.Do("click HomepageView.Universal/root/contentList/n1/listCom/common/NormalLesson/listCom/#1/list/#1");
+                app.WaitFor("  PopupLessonChapterView.Universal [", 60);
+                app.Do("click PopupLessonChapterView.Universal/PopupLessonChapterView/homework");
+
+                string body = app.WaitForRequest("/kids-app-api/v2/mixcase.course.work");
+                Assert.Contains("\"unitId\":[1002]", body);
+                app.WaitForRequest("GET cdn.example /works/5002/dance.sb3");
+                string popup = app.WaitFor("msg [GRichTextField] \"Great dance moves! Try adding music next time.\"");
+                Assert.Contains("  PopupMyWorks.Universal [PopupWindow]", popup);
+                Assert.Equal(2, popup.Split("MyWorksWorkItem [").Length - 1);
+            }
+        }
     }
 }

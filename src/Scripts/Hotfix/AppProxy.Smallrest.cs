@@ -39,7 +39,7 @@ namespace Scripts.Hotfix
             try
             {
                 var works = await GetMyWorksNoForClass(unitId, classId, categoryId, subjectId);
-                await Facade.ShowWindowAsync(HotViewName.PopupMyWorks, new object[] { works, unitInfo, targetHomeworkId }, true);
+                await Facade.ShowWindowAsync(HotViewNameEx.PopupMyWorks, new object[] { works, unitInfo, targetHomeworkId }, true);
             }
             catch (Exception e)
             {
@@ -56,7 +56,7 @@ namespace Scripts.Hotfix
             try
             {
                 var works = await GetMyWorksNoForClass(unitId, classId, categoryId, subjectId);
-                await Facade.ShowWindowAsync(HotViewName.PopupMyWorks, new object[] { works, unitInfo, targetHomeworkId }, true);
+                await Facade.ShowWindowAsync(HotViewNameEx.PopupMyWorks, new object[] { works, unitInfo, targetHomeworkId }, true);
             }
             catch (Exception e)
             {
