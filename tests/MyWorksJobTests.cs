@@ -1,15 +1,19 @@
+using System;
+using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace Hotfix.Tests
 {
     /// <summary>
     /// My works from the lesson tab's statistics: the works page lists the units of the latest
-    /// homework's level and the works of the committed unit, and plays the one clicked.
+    /// homework's level and the works of the committed unit, plays the one clicked, and reloads
+    /// the works of a level picked in its level picker; a unit's homework card opens them in a popup.
     /// </summary>
     public class MyWorksJobTests
     {
         [Fact]
-        public void TheLessonTabsWorksListsTheUnitsWorksAndPlaysTheOneClicked()
+        public void TheLessonTabsWorksListsTheUnitsWorksPlaysTheOneClickedAndReloadsThePickedLevel()
         {
             using (var app = new AppRun("myworks"))
             {
@@ -32,6 +36,16 @@ namespace Hotfix.Tests
 
                 app.Do("click MyWorks.Universal/mywork_content/analyze_list/#1");
                 app.WaitForRequest("GET cdn.example /works/5001/dance.sb3");
+
+                // The level picker lists the templates' levels of the answer; picking one reloads its works.
+                app.Do("click MyWorks.Universal/btn_changeLevel");
+                string picker = app.WaitFor("levelItem [GButton] \"Scratch Basics L2\"");
+                Assert.Contains("templateItem [GButton] \"Scratch Basics\"", picker);
+                int worksQueries = app.Requests.Length;
+                app.Do("click PopupMyWorksSelectLevel.Universal/PopupMyWorksSelectLevel/templateLevelList/#1");
+                WaitForRequestAfter(app, worksQueries, "/courseware/v5/course/list-unit {\"userId\":10001,\"levelId\":101}");
+                Assert.Contains("subjectId=17&unitIds=1001,1002,1003",
+                    WaitForRequestAfter(app, worksQueries, "/api/v2/homework/subject"));
             }
         }
 
@@ -55,6 +69,24 @@ namespace Hotfix.Tests
                 Assert.Contains("  PopupMyWorks.Universal [PopupWindow]", popup);
                 Assert.Equal(2, popup.Split("MyWorksWorkItem [").Length - 1);
             }
+        }
+
+        /// <summary>The first request after the first <paramref name="skip"/> ones that contains <paramref name="text"/>.</summary>
+        private static string WaitForRequestAfter(AppRun app, int skip, string text)
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(30);
+            do
+            {
+                string line = app.Requests.Skip(skip).FirstOrDefault(r => r.Contains(text));
+                if (line != null)
+                {
+                    return line;
+                }
+                Thread.Sleep(200);
+            }
+            while (DateTime.UtcNow < end);
+            Assert.Fail("no request \"" + text + "\" after the first " + skip);
+            return null;
         }
     }
 }

@@ -30,13 +30,12 @@ namespace Scripts.Hotfix
             body["schoolId"] = 0;
             body["subjectId"] = subjectId;
             body["templateId"] = templateId;
-            // Filters are added only when non-empty, so an empty list sends no filter key at all;
-            // a null JsonData here would throw on Count.
-            if (filterContentTypes.Count > 0)
+            // Filters are added only when given and non-empty; otherwise no filter key is sent.
+            if (filterContentTypes != null && filterContentTypes.Count > 0)
             {
                 body["filterContentTypes"] = filterContentTypes;
             }
-            if (filterUnitShowTypes.Count > 0)
+            if (filterUnitShowTypes != null && filterUnitShowTypes.Count > 0)
             {
                 body["filterUnitShowTypes"] = filterUnitShowTypes;
             }
@@ -49,7 +48,8 @@ namespace Scripts.Hotfix
             int nLenght = Encoding.UTF8.GetBytes(json, 0, json.Length, upload, 0);
             Array.Resize(ref upload, nLenght);
             string url = strHost + "/courseware/course/list-level";
-            await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json");
+            var requestData = await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json");
+            CommonResultHandler(requestData.response, url);
         }
 
         /// <summary>
@@ -88,7 +88,8 @@ namespace Scripts.Hotfix
                 body["unitContentTypes"] = JsonMapper.ToJson(unitContentTypes);
             byte[] upload = Encoding.UTF8.GetBytes(JsonMapper.ToJson(body));
             string url = strHost + "/courseware/course/list-related-unit";
-            await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json");
+            var requestData = await HttpRequest.Instance.AsyncRequest(url, upload: upload, contentType: "application/json");
+            CommonResultHandler(requestData.response, url);
         }
 
         /// <summary> 获取课程列表 </summary>
