@@ -18,9 +18,9 @@ namespace Scripts.Application
     /// (project bytes, variables, errors, run state). The IDE page itself is not here, so this
     /// keeps what it is given and answers from that: the project is what was saved or loaded,
     /// variables are what was set, and nothing runs on its own. The IDE is the scene
-    /// "LoadingScene": loaded after a project was handed over, it opens that project (the draft,
-    /// else the project URL, else a new empty project) and reports the load's start and end to
-    /// the listener.
+    /// "LoadingScene": loaded after a project was handed over or for a preview, it opens that
+    /// project (the draft, else the project URL, else the preview's file or URL, else a new empty
+    /// project) and reports the load's start and end to the listener.
     /// </summary>
     public static class ScratchIDEProxy
     {
@@ -39,7 +39,7 @@ namespace Scripts.Application
         {
             SceneManager.sceneLoaded += (scene, mode) =>
             {
-                if (scene.name == IDESceneName && _projectGiven)
+                if (scene.name == IDESceneName && (_projectGiven || PreviewSource() != null))
                 {
                     _projectGiven = false;
                     OpenProject();
@@ -51,9 +51,13 @@ namespace Scripts.Application
         private static async void OpenProject()
         {
             Callbacks.OnLoadProjectStart?.Invoke();
-            string url = !string.IsNullOrEmpty(DraftUrl) ? DraftUrl : ProjectUrl;
+            string url = !string.IsNullOrEmpty(DraftUrl) ? DraftUrl : !string.IsNullOrEmpty(ProjectUrl) ? ProjectUrl : PreviewSource();
             byte[] data = null;
-            if (!string.IsNullOrEmpty(url))
+            if (IDEGUI.Context.isOpenLocal && url == IDEGUI.Context.projectLocalPath)
+            {
+                data = File.Exists(url) ? File.ReadAllBytes(url) : null;
+            }
+            else if (!string.IsNullOrEmpty(url))
             {
                 UnityWebRequest request = UnityWebRequest.Get(url);
                 await request.SendWebRequest();
@@ -65,6 +69,13 @@ namespace Scripts.Application
             _project = data ?? NewProject();
             Sb3Changed = false;
             Callbacks.OnLoadProjectEnd?.Invoke();
+        }
+
+        /// <summary>What a preview (PreviewSB3Command) opens: its local file, else its chapter's URL; null if none.</summary>
+        private static string PreviewSource()
+        {
+            string source = IDEGUI.Context.isOpenLocal ? IDEGUI.Context.projectLocalPath : IDEGUI.Data.DataManager.Instance.Chapter?.chapterUrl;
+            return string.IsNullOrEmpty(source) ? null : source;
         }
 
         /// <summary>An .sb3 file holding only <see cref="NewProjectJson"/>.</summary>

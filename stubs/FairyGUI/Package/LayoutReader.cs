@@ -22,6 +22,7 @@
 //   button: title, icon, mode (Common|Check|Radio), selected, controller + page (the page it selects)
 //   label: title, icon; loader/loader3d: url, fill, autoSize; graph: shape (rect|ellipse), color
 //   list: defaultItem ("ui://Pkg/Item"), layout, lineGap, columnGap, selectionMode, items (a count, or CHILDs),
+//         vtScrollBar (the vertical scroll bar's controllers and children, as a layout),
 //         footer ("ui://Pkg/Footer": the scroll pane's footer)
 //   combobox: items, values, dropdown ("ui://Pkg/Popup", or a CHILD: the component its list drops down in);
 //   progressbar/slider: min, max, value
@@ -510,6 +511,11 @@ namespace FairyGUI
             }
             else if (obj is GList list)
             {
+                if (j["vtScrollBar"] is JObject scrollBar)
+                {
+                    Construct(list.scrollPane.vtScrollBar, scrollBar, pkg);
+                }
+
                 list.defaultItem = Str(j, "defaultItem") ?? list.defaultItem;
                 list.layout = ParseEnum(Str(j, "layout"), list.layout);
                 list.lineGap = (int)Num(j, "lineGap", list.lineGap);
