@@ -68,6 +68,12 @@ namespace Hotfix.Tests
                 string popup = app.WaitFor("msg [GRichTextField] \"Great dance moves! Try adding music next time.\"");
                 Assert.Contains("  PopupMyWorks.Universal [PopupWindow]", popup);
                 Assert.Equal(2, popup.Split("MyWorksWorkItem [").Length - 1);
+
+                // The teacher's picture remark opens in the image viewer from its downloaded file.
+                app.WaitForRequest("GET cdn.example /works/remarks/star.png");
+                app.Do("click PopupMyWorks.Universal/PopupMyWorks/mywork_content/remark_com/List/#1/btn_get_more_image");
+                string viewer = app.WaitFor("  PopupViewImageView.Common [PopupWindow]");
+                Assert.Contains("loader [CustomGLoader]", viewer);
             }
         }
 
