@@ -1,0 +1,38 @@
+using Scripts.Hotfix;
+using Xunit;
+
+namespace Hotfix.Tests
+{
+    /// <summary>
+    /// The creative space from the old home page (the experiment that keeps it): its categories'
+    /// extended lessons of the answers, the one still open first and the locked one after it.
+    /// </summary>
+    public class CreativeSpaceJobTests
+    {
+        [Fact]
+        public void TheOldHomePagesCreativeSpaceListsTheCategorysLessons()
+        {
+            using (var app = new AppRun("creativespace"))
+            {
+                QuestJobTests.SwitchOn(app, AppProxy.EABTestBatchType.UseOldHomePage);
+                app.Start();
+                // Signed in as AppRun.SignIn does; the old home page comes instead of HomepageView.
+                app.WaitFor("PopupProtocol.Common [PopupWindow]");
+                app.Do("click PopupProtocol.Common/PopupProtocol/agreeButton");
+                app.Do("type Login.Universal/loginInput/inputPhone 13800001111");
+                app.Do("click Login.Universal/loginInput/checkAgree");
+                app.Do("click Login.Universal/loginInput/btnSMS");
+                app.Do("type Login.Universal/loginInput/inputVeryfyCode 123456");
+                app.Do("click Login.Universal/loginInput/btnLoginWithCode");
+                app.WaitFor("  Main.Main [", 60);
+                app.Do("click Main.Main/btn_creativeSpace");
+
+                string lessons = app.WaitFor("title [GTextField] \"Space Race\"");
+                Assert.Contains("  CreativeSpace.Main [", lessons);
+                Assert.True(lessons.IndexOf("\"Flappy Cat\"") < lessons.IndexOf("\"Space Race\""));
+                Assert.Contains("combox [GComboBox] hidden \"Game studio\"", lessons);
+                app.WaitForRequest("/einstein-logic/v1/extendedLessons?userId=10001&categoryId=31");
+            }
+        }
+    }
+}
