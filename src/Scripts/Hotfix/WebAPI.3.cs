@@ -828,6 +828,7 @@ namespace Scripts.Hotfix
 			
 			Log.Debug($"json : {json}");
 			Log.Debug($"responseJson: {responseJson}");
+			CommonResultHandler(responseJson, url);
 		}
 
 		public async FSTask GetCourseWorkByClassId(int userId,int courseId,int subjectId,int courseCategoryId)
@@ -894,6 +895,7 @@ namespace Scripts.Hotfix
 			
 			Log.Debug($"json : { json}");
 			Log.Debug($"responseJson:  { responseJson}");
+			CommonResultHandler(responseJson, url);
 		}
 
 		public async FSTask CheckFileExsit(string[] filenames)

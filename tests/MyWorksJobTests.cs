@@ -1,0 +1,98 @@
+using System;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+namespace Hotfix.Tests
+{
+    /// <summary>
+    /// My works from the lesson tab's statistics: the works page lists the units of the latest
+    /// homework's level and the works of the committed unit, plays the one clicked, and reloads
+    /// the works of a level picked in its level picker; a unit's homework card opens them in a popup.
+    /// </summary>
+    public class MyWorksJobTests
+    {
+        [Fact]
+        public void TheLessonTabsWorksListsTheUnitsWorksPlaysTheOneClickedAndReloadsThePickedLevel()
+        {
+            using (var app = new AppRun("myworks"))
+            {
+                app.Start();
+                app.SignIn();
+                app.Do("click HomepageView.Universal/root/tabCom/tabList/n1");
+                app.WaitFor("statistics [GComponent]");
+                app.Do("click HomepageView.Universal/root/contentList/n1/statistics/homework");
+
+                // The newest work of the only unit with a commit is opened in the player first.
+                app.WaitForRequest("GET cdn.example /works/5002/dance.sb3");
+                string works = app.WaitFor("time [GTextField] \"");
+                Assert.Contains("  MyWorks.Universal [", works);
+                Assert.Contains("btn_changeLevel [GButton] \"Scratch-L1\"", works);
+                Assert.Contains("MyWorksUnitItem [GButton] \"Unit 1\"", works);
+                Assert.Contains("MyWorksUnitItem [GButton] \"Unit 3\"", works);
+                Assert.Equal(2, works.Split("MyWorksWorkItem [").Length - 1);
+                string query = app.WaitForRequest("/api/v2/homework/subject");
+                Assert.Contains("subjectId=17&unitIds=1001,1002,1003", query);
+
+                app.Do("click MyWorks.Universal/mywork_content/analyze_list/#1");
+                app.WaitForRequest("GET cdn.example /works/5001/dance.sb3");
+
+                // The level picker lists the templates' levels of the answer; picking one reloads its works.
+                app.Do("click MyWorks.Universal/btn_changeLevel");
+                string picker = app.WaitFor("levelItem [GButton] \"Scratch Basics L2\"");
+                Assert.Contains("templateItem [GButton] \"Scratch Basics\"", picker);
+                int worksQueries = app.Requests.Length;
+                app.Do("click PopupMyWorksSelectLevel.Universal/PopupMyWorksSelectLevel/templateLevelList/#1");
+                WaitForRequestAfter(app, worksQueries, "/courseware/v5/course/list-unit {\"userId\":10001,\"levelId\":101}");
+                Assert.Contains("subjectId=17&unitIds=1001,1002,1003",
+                    WaitForRequestAfter(app, worksQueries, "/api/v2/homework/subject"));
+            }
+        }
+
+        [Fact]
+        public void AUnitsHomeworkCardOpensTheWorksPopupWithTheTeachersRemark()
+        {
+            using (var app = new AppRun("myworks"))
+            {
+                app.Start();
+                app.SignIn();
+                app.Do("click HomepageView.Universal/root/tabCom/tabList/n1");
+                app.WaitFor("unitName [GTextField] \"Unit 2\"");
+                app.Do("click HomepageView.Universal/root/contentList/n1/listCom/common/NormalLesson/listCom/#1/list/#1");
+                app.WaitFor("  PopupLessonChapterView.Universal [", 60);
+                app.Do("click PopupLessonChapterView.Universal/PopupLessonChapterView/homework");
+
+                string body = app.WaitForRequest("/kids-app-api/v2/mixcase.course.work");
+                Assert.Contains("\"unitId\":[1002]", body);
+                app.WaitForRequest("GET cdn.example /works/5002/dance.sb3");
+                string popup = app.WaitFor("msg [GRichTextField] \"Great dance moves! Try adding music next time.\"");
+                Assert.Contains("  PopupMyWorks.Universal [PopupWindow]", popup);
+                Assert.Equal(2, popup.Split("MyWorksWorkItem [").Length - 1);
+
+                // The teacher's picture remark opens in the image viewer from its downloaded file.
+                app.WaitForRequest("GET cdn.example /works/remarks/star.png");
+                app.Do("click PopupMyWorks.Universal/PopupMyWorks/mywork_content/remark_com/List/#1/btn_get_more_image");
+                string viewer = app.WaitFor("  PopupViewImageView.Common [PopupWindow]");
+                Assert.Contains("loader [CustomGLoader]", viewer);
+            }
+        }
+
+        /// <summary>The first request after the first <paramref name="skip"/> ones that contains <paramref name="text"/>.</summary>
+        private static string WaitForRequestAfter(AppRun app, int skip, string text)
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(30);
+            do
+            {
+                string line = app.Requests.Skip(skip).FirstOrDefault(r => r.Contains(text));
+                if (line != null)
+                {
+                    return line;
+                }
+                Thread.Sleep(200);
+            }
+            while (DateTime.UtcNow < end);
+            Assert.Fail("no request \"" + text + "\" after the first " + skip);
+            return null;
+        }
+    }
+}
