@@ -174,6 +174,7 @@ namespace Hotfix.Tests
         [Fact]
         public void AnEmptyProjectIsNotHandedIn()
         {
+            File.Delete(localProject);
             ScratchIDEProxy.IDEReload(false);
             ScratchIDEProxy.IsIDELoadFinish = true;
             VeryFacade.Instance.RegisterCommand("CMD_SUBMIT_HOMEWORK", () => new SubmitHomeworkCommand());

@@ -1,3 +1,4 @@
+using System.Threading;
 using Xunit;
 
 namespace Hotfix.Tests
@@ -32,6 +33,11 @@ namespace Hotfix.Tests
 
                 app.Do("click UserProfile.Universal/btnNavBack");
                 string home = app.WaitFor("userName [GTextField] \"Xiaoyu\"");
+                for (int i = 0; i < 50 && home.Contains("UserProfile.Universal"); i++)
+                {
+                    Thread.Sleep(200);
+                    home = app.Tree();
+                }
                 Assert.DoesNotContain("UserProfile.Universal", home);
             }
         }
