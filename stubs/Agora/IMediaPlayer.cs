@@ -16,8 +16,6 @@ namespace Agora.Rtc
 
         int Resume();
 
-        int Stop();
-
         int Seek(long newPos);
 
         int AdjustPlayoutVolume(int volume);

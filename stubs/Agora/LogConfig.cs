@@ -4,7 +4,5 @@ namespace Agora.Rtc
     /// <summary>Log settings of the engine (kept, unused).</summary>
     public class LogConfig
     {
-        public string filePath = "";
-        public uint fileSizeInKB = 1024;
     }
 }

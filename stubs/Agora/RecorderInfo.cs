@@ -4,8 +4,5 @@ namespace Agora.Rtc
     /// <summary>Progress of a recording.</summary>
     public class RecorderInfo
     {
-        public string fileName = "";
-        public uint durationMs;
-        public uint fileSize;
     }
 }

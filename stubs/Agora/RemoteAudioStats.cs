@@ -6,8 +6,6 @@ namespace Agora.Rtc
     {
         public uint uid;
         public int quality;
-        public int receivedBitrate;
         public int totalFrozenTime;
-        public int frozenRate;
     }
 }

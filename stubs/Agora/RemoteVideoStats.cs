@@ -7,8 +7,6 @@ namespace Agora.Rtc
         public uint uid;
         public int width;
         public int height;
-        public int receivedBitrate;
         public int totalFrozenTime;
-        public int frozenRate;
     }
 }

@@ -5,8 +5,6 @@ namespace Agora.Rtc
     public class VideoEncoderConfiguration
     {
         public VideoDimensions dimensions = new VideoDimensions();
-        public int frameRate = 15;
-        public int bitrate;
         public VIDEO_MIRROR_MODE_TYPE mirrorMode = VIDEO_MIRROR_MODE_TYPE.VIDEO_MIRROR_MODE_DISABLED;
     }
 }

@@ -25,12 +25,6 @@ namespace Best.HTTP
         /// <summary>The status text.</summary>
         public string Message { get; private set; }
 
-        /// <summary>True for a 2xx status.</summary>
-        public bool IsSuccess
-        {
-            get { return StatusCode >= 200 && StatusCode < 300; }
-        }
-
         /// <summary>The response headers.</summary>
         public Dictionary<string, List<string>> Headers { get; private set; }
 

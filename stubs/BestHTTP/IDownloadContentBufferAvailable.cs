@@ -5,6 +5,5 @@ namespace Best.HTTP.Response
     /// <summary>Receives word that a download stream can take more data.</summary>
     public interface IDownloadContentBufferAvailable
     {
-        void BufferAvailable(DownloadContentStream stream);
     }
 }

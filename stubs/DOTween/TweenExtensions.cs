@@ -15,26 +15,6 @@ namespace DG.Tweening
             return t;
         }
 
-        /// <summary>Pauses the tween.</summary>
-        public static T Pause<T>(this T t) where T : Tween
-        {
-            if (t != null && t.active)
-            {
-                t.isPlaying = false;
-            }
-            return t;
-        }
-
-        /// <summary>Jumps to the end of the tween, firing its completion (and killing it if auto-kill).</summary>
-        public static void Complete(this Tween t)
-        {
-            if (t == null || !t.active || t.isComplete || t.loops < 0)
-            {
-                return;
-            }
-            t.SetTotalTime(t.FullDuration, true);
-        }
-
         /// <summary>Kills the tween; with <paramref name="complete"/> it first jumps to its end.</summary>
         public static void Kill(this Tween t, bool complete = false)
         {
@@ -48,12 +28,6 @@ namespace DG.Tweening
         public static bool IsPlaying(this Tween t)
         {
             return t != null && t.active && t.isPlaying && !t.isComplete;
-        }
-
-        /// <summary>True until the tween is killed.</summary>
-        public static bool IsActive(this Tween t)
-        {
-            return t != null && t.active;
         }
     }
 }

@@ -17,17 +17,6 @@ namespace DG.Tweening
             return t;
         }
 
-        /// <summary>Sets the easing curve and its overshoot (Back) or amplitude (Elastic).</summary>
-        public static T SetEase<T>(this T t, Ease ease, float overshoot) where T : Tween
-        {
-            if (t != null)
-            {
-                t.easeType = ease;
-                t.easeOvershootOrAmplitude = overshoot;
-            }
-            return t;
-        }
-
         /// <summary>Sets how many times the tween plays (-1: for ever) and how it repeats.</summary>
         public static T SetLoops<T>(this T t, int loops, LoopType loopType = LoopType.Restart) where T : Tween
         {
@@ -49,36 +38,6 @@ namespace DG.Tweening
             return t;
         }
 
-        /// <summary>Sets the target, for DOTween.Kill(target).</summary>
-        public static T SetTarget<T>(this T t, object target) where T : Tween
-        {
-            if (t != null)
-            {
-                t.target = target;
-            }
-            return t;
-        }
-
-        /// <summary>Sets the id, for DOTween.Kill(id).</summary>
-        public static T SetId<T>(this T t, object id) where T : Tween
-        {
-            if (t != null)
-            {
-                t.id = id;
-            }
-            return t;
-        }
-
-        /// <summary>Whether the tween is killed when it completes (true by default).</summary>
-        public static T SetAutoKill<T>(this T t, bool autoKillOnCompletion = true) where T : Tween
-        {
-            if (t != null)
-            {
-                t.autoKill = autoKillOnCompletion;
-            }
-            return t;
-        }
-
         /// <summary>Sets the callback fired when the tween starts.</summary>
         public static T OnStart<T>(this T t, TweenCallback action) where T : Tween
         {
@@ -89,42 +48,12 @@ namespace DG.Tweening
             return t;
         }
 
-        /// <summary>Sets the callback fired on every update.</summary>
-        public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween
-        {
-            if (t != null)
-            {
-                t.onUpdate = action;
-            }
-            return t;
-        }
-
         /// <summary>Sets the callback fired on completion.</summary>
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween
         {
             if (t != null)
             {
                 t.onComplete = action;
-            }
-            return t;
-        }
-
-        /// <summary>Sets the callback fired when the tween is killed.</summary>
-        public static T OnKill<T>(this T t, TweenCallback action) where T : Tween
-        {
-            if (t != null)
-            {
-                t.onKill = action;
-            }
-            return t;
-        }
-
-        /// <summary>Runs the tween from its end value back to the current value.</summary>
-        public static T From<T>(this T t) where T : Tweener
-        {
-            if (t != null)
-            {
-                t.MakeFrom(true);
             }
             return t;
         }

@@ -17,12 +17,5 @@ namespace IDEGUI
             mAssets[id ?? string.Empty] = asset;
             return asset;
         }
-
-        /// <summary>The asset kept as <paramref name="id"/>, or null.</summary>
-        public Asset Get(string id)
-        {
-            Asset asset;
-            return id != null && mAssets.TryGetValue(id, out asset) ? asset : null;
-        }
     }
 }

@@ -8,12 +8,6 @@ namespace IDEGUI
         /// <summary>Whether the runner is frozen (scripts hold still).</summary>
         public bool isFrozen { get; private set; }
 
-        /// <summary>Freezes the running scripts.</summary>
-        public void Freeze()
-        {
-            isFrozen = true;
-        }
-
         /// <summary>Lets frozen scripts go on.</summary>
         public void Unfreeze()
         {

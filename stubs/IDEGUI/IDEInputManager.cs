@@ -22,11 +22,5 @@ namespace IDEGUI
                 touchKeysDown.Remove(key);
             }
         }
-
-        /// <summary>Whether a touch key is held down.</summary>
-        public bool IsTouchKeyDown(KeyCode key)
-        {
-            return touchKeysDown.Contains(key);
-        }
     }
 }

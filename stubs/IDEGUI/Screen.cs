@@ -15,9 +15,6 @@ namespace IDEGUI
         public static float width => sSize?.x ?? UnityEngine.Screen.width;
         public static float height => sSize?.y ?? UnityEngine.Screen.height;
 
-        /// <summary>Whether the IDE is in a sub-window.</summary>
-        public static bool IsSubWindow => sSize.HasValue;
-
         /// <summary>Lays the IDE out in a sub-window of <paramref name="size"/> at <paramref name="pos"/> (screen pixels).</summary>
         public static void InitSubWindow(Vector2 size, Vector2 pos)
         {

@@ -57,12 +57,6 @@ namespace org.matheval
             return v;
         }
 
-        /// <summary>Evaluates and converts the result to <typeparamref name="T"/>.</summary>
-        public T Eval<T>()
-        {
-            return (T)Convert.ChangeType(Eval(), typeof(T), CultureInfo.InvariantCulture);
-        }
-
         private enum Kind
         {
             Number,

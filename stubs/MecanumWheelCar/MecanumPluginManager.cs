@@ -70,20 +70,8 @@ namespace MecanumWheelCar
         /// <summary>Whether code is running.</summary>
         public bool IsRunning { get; private set; }
 
-        /// <summary>The keys of the pad held down now.</summary>
-        public IEnumerable<string> PressedKeys
-        {
-            get { return _pressedKeys; }
-        }
-
         /// <summary>The last message of the C++ runtime.</summary>
         public string LastCppMessage { get; private set; }
-
-        /// <summary>The C++ runtime's messages (the car's commands) of the current run, in order.</summary>
-        public IList<string> CppMessages
-        {
-            get { return _cppMessages; }
-        }
 
         /// <summary>Sets the scene configuration of the question (JSON).</summary>
         public static void SetSceneConfig(string config)

@@ -94,22 +94,6 @@ namespace SensorsAnalytics
             }
         }
 
-        /// <summary>Adds properties to every later event.</summary>
-        public static void RegisterSuperProperties(Dictionary<string, object> properties)
-        {
-            if (properties == null)
-            {
-                return;
-            }
-            lock (gate)
-            {
-                foreach (KeyValuePair<string, object> p in properties)
-                {
-                    superProperties[p.Key] = p.Value;
-                }
-            }
-        }
-
         /// <summary>Forgets every recorded event (for tests).</summary>
         public static void ClearRecordedEvents()
         {

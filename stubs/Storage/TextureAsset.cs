@@ -29,9 +29,6 @@ namespace Storage
         /// <summary>The part of the texture that is drawn.</summary>
         public Rect rect { get; }
 
-        public int width => texture != null ? texture.width : 0;
-        public int height => texture != null ? texture.height : 0;
-
         /// <summary>Frees the texture.</summary>
         public void Dispose()
         {

@@ -5,6 +5,5 @@ namespace trtc
     /// <summary>Processes local video frames before they are sent.</summary>
     public interface ITRTCVideoFrameCallback
     {
-        int onProcessVideoFrame(TRTCVideoFrame srcFrame, TRTCVideoFrame dstFrame);
     }
 }

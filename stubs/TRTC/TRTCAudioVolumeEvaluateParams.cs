@@ -6,7 +6,5 @@ namespace trtc
     {
         public uint interval;
         public bool enableVadDetection;
-        public bool enablePitchCalculation;
-        public bool enableSpectrumCalculation;
     }
 }

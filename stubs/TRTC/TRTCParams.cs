@@ -10,6 +10,5 @@ namespace trtc
         public uint roomId;
         public string strRoomId;
         public TRTCRoleType role;
-        public string privateMapKey;
     }
 }

@@ -6,7 +6,5 @@ namespace trtc
     {
         public bool success;
         public string errMsg = "";
-        public string ip = "";
-        public TRTCQuality quality;
     }
 }

@@ -4,10 +4,5 @@ namespace trtc
     /// <summary>Call statistics.</summary>
     public class TRTCStatistics
     {
-        public uint upLoss;
-        public uint downLoss;
-        public uint rtt;
-        public ulong sentBytes;
-        public ulong receivedBytes;
     }
 }

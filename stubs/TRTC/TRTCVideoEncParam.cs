@@ -8,7 +8,5 @@ namespace trtc
         public TRTCVideoResolutionMode resMode;
         public uint videoFps;
         public uint videoBitrate;
-        public uint minVideoBitrate;
-        public bool enableAdjustRes;
     }
 }

@@ -5,13 +5,8 @@ namespace trtc
     public class TRTCVideoFrame
     {
         public TRTCVideoPixelFormat videoFormat;
-        public TRTCVideoBufferType bufferType;
-        public byte[] data;
-        public int textureId;
-        public uint length;
         public uint width;
         public uint height;
-        public ulong timestamp;
         public int rotation;
     }
 }

@@ -6,6 +6,5 @@ namespace trtc
     {
         public string devicePID = "";
         public string deviceName = "";
-        public string deviceProperties = "";
     }
 }

@@ -51,41 +51,6 @@ namespace Cysharp.Threading.Tasks
             return new YieldAwaitable(timing);
         }
 
-        /// <summary>Completes on the first frame on which <paramref name="predicate"/> is true.</summary>
-        public static UniTask WaitUntil(Func<bool> predicate, PlayerLoopTiming timing = PlayerLoopTiming.Update, CancellationToken cancellationToken = default(CancellationToken))
-        {
-            if (predicate())
-            {
-                return CompletedTask;
-            }
-            TaskCompletionSource<bool> tcs = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-            PlayerLoopHelper.AddAction(timing, () =>
-            {
-                if (cancellationToken.IsCancellationRequested)
-                {
-                    tcs.TrySetCanceled(cancellationToken);
-                    return false;
-                }
-                bool done;
-                try
-                {
-                    done = predicate();
-                }
-                catch (Exception e)
-                {
-                    tcs.TrySetException(e);
-                    return false;
-                }
-                if (done)
-                {
-                    tcs.TrySetResult(true);
-                    return false;
-                }
-                return true;
-            });
-            return new UniTask(tcs.Task);
-        }
-
         /// <summary>Resumes on a thread-pool thread.</summary>
         public static SwitchToThreadPoolAwaitable SwitchToThreadPool()
         {

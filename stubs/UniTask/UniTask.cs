@@ -20,22 +20,10 @@ namespace Cysharp.Threading.Tasks
             this.task = task;
         }
 
-        /// <summary>The state of the task.</summary>
-        public UniTaskStatus Status
-        {
-            get { return StatusOf(task); }
-        }
-
         /// <summary>The awaiter (a null task counts as completed).</summary>
         public Awaiter GetAwaiter()
         {
             return new Awaiter(task ?? Task.CompletedTask);
-        }
-
-        /// <summary>This task as a System.Threading.Tasks.Task.</summary>
-        public Task AsTask()
-        {
-            return task ?? Task.CompletedTask;
         }
 
         /// <summary>Lets the task run on without awaiting it; a failure is written to the console.</summary>
@@ -47,29 +35,6 @@ namespace Cysharp.Threading.Tasks
                 t.ContinueWith(x => Console.Error.WriteLine("[UniTask] forgotten task failed: " + x.Exception),
                     TaskContinuationOptions.OnlyOnFaulted);
             }
-        }
-
-        /// <summary>A task that completes when this one does, or is cancelled by <paramref name="token"/>.</summary>
-        public UniTask AttachExternalCancellation(CancellationToken token)
-        {
-            return new UniTask(AsTask().WaitAsync(token));
-        }
-
-        internal static UniTaskStatus StatusOf(Task t)
-        {
-            if (t == null || t.Status == TaskStatus.RanToCompletion)
-            {
-                return UniTaskStatus.Succeeded;
-            }
-            if (t.IsCanceled)
-            {
-                return UniTaskStatus.Canceled;
-            }
-            if (t.IsFaulted)
-            {
-                return UniTaskStatus.Faulted;
-            }
-            return UniTaskStatus.Pending;
         }
 
         /// <summary>Waits for the task to end.</summary>

@@ -25,12 +25,6 @@ namespace Cysharp.Threading.Tasks
             task = Task.FromResult(result);
         }
 
-        /// <summary>The state of the task.</summary>
-        public UniTaskStatus Status
-        {
-            get { return UniTask.StatusOf(task); }
-        }
-
         /// <summary>The awaiter (a null task completes with the default value).</summary>
         public Awaiter GetAwaiter()
         {

@@ -27,32 +27,12 @@ namespace UnityEngine
             throw NotAvailable();
         }
 
-        public void CallStatic(string methodName, params object[] args)
-        {
-            throw NotAvailable();
-        }
-
         public ReturnType CallStatic<ReturnType>(string methodName, params object[] args)
         {
             throw NotAvailable();
         }
 
-        public FieldType Get<FieldType>(string fieldName)
-        {
-            throw NotAvailable();
-        }
-
-        public void Set<FieldType>(string fieldName, FieldType val)
-        {
-            throw NotAvailable();
-        }
-
         public FieldType GetStatic<FieldType>(string fieldName)
-        {
-            throw NotAvailable();
-        }
-
-        public void SetStatic<FieldType>(string fieldName, FieldType val)
         {
             throw NotAvailable();
         }

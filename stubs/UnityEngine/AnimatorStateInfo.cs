@@ -22,15 +22,5 @@ namespace UnityEngine
         {
             get { return 1f; }
         }
-
-        public int shortNameHash
-        {
-            get { return Animator.StringToHash(name); }
-        }
-
-        public bool IsName(string name)
-        {
-            return this.name == name;
-        }
     }
 }

@@ -16,20 +16,13 @@ namespace UnityEngine
         /// <summary>Raised when the application is about to quit.</summary>
         public static event Action quitting;
 
-        /// <summary>Raised when the application gains (true) or loses (false) focus.</summary>
-        public static event Action<bool> focusChanged;
-
         /// <summary>Raised for every message written through Debug.</summary>
         public static event LogCallback logMessageReceived;
 
         /// <summary>Raised for every message written through Debug (any thread).</summary>
         public static event LogCallback logMessageReceivedThreaded;
 
-        public static event LowMemoryCallback lowMemory;
-
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
-
-        public delegate void LowMemoryCallback();
 
         /// <summary>
         /// The folder all app folders live under: $HOTFIX_DATA, or ./data beside the working directory.
@@ -96,11 +89,6 @@ namespace UnityEngine
             get { return Folder("cache"); }
         }
 
-        public static string consoleLogPath
-        {
-            get { return Folder("logs") + "/Player.log"; }
-        }
-
         /// <summary>
         /// The player platform: WindowsPlayer (the desktop player the code knows best), or the
         /// RuntimePlatform named by $HOTFIX_PLATFORM.
@@ -128,11 +116,6 @@ namespace UnityEngine
             }
         }
 
-        public static bool isConsolePlatform
-        {
-            get { return false; }
-        }
-
         public static bool isEditor
         {
             get { return false; }
@@ -143,30 +126,16 @@ namespace UnityEngine
             get { return true; }
         }
 
-        public static bool isBatchMode
-        {
-            get { return false; }
-        }
-
         public static bool isFocused
         {
             get { return focused; }
         }
 
-        public static bool runInBackground { get; set; } = true;
-
         public static int targetFrameRate { get; set; } = -1;
-
-        public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
 
         public static string productName
         {
             get { return Setting("HOTFIX_PRODUCT_NAME", "Hotfix"); }
-        }
-
-        public static string companyName
-        {
-            get { return Setting("HOTFIX_COMPANY_NAME", "Example"); }
         }
 
         public static string identifier
@@ -193,11 +162,6 @@ namespace UnityEngine
         public static NetworkReachability internetReachability
         {
             get { return NetworkReachability.ReachableViaLocalAreaNetwork; }
-        }
-
-        public static string absoluteURL
-        {
-            get { return string.Empty; }
         }
 
         private static string Setting(string name, string fallback)
@@ -237,25 +201,6 @@ namespace UnityEngine
         internal static void RaiseQuitting()
         {
             Action handler = quitting;
-            if (handler != null)
-            {
-                handler();
-            }
-        }
-
-        internal static void SetFocused(bool focus)
-        {
-            focused = focus;
-            Action<bool> handler = focusChanged;
-            if (handler != null)
-            {
-                handler(focus);
-            }
-        }
-
-        internal static void RaiseLowMemory()
-        {
-            LowMemoryCallback handler = lowMemory;
             if (handler != null)
             {
                 handler();

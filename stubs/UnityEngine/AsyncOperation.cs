@@ -20,8 +20,6 @@ namespace UnityEngine
             get { return finished ? 1f : 0f; }
         }
 
-        public int priority { get; set; }
-
         public bool allowSceneActivation { get; set; } = true;
 
         /// <summary>Raised on the frame loop when the operation is done (at once if it already is).</summary>

@@ -24,26 +24,6 @@ namespace UnityEngine
             get { return frequency > 0 ? (float)samples / frequency : 0f; }
         }
 
-        public AudioDataLoadState loadState
-        {
-            get { return AudioDataLoadState.Loaded; }
-        }
-
-        public AudioClipLoadType loadType
-        {
-            get { return AudioClipLoadType.DecompressOnLoad; }
-        }
-
-        public bool preloadAudioData
-        {
-            get { return true; }
-        }
-
-        public bool ambisonic
-        {
-            get { return false; }
-        }
-
         public delegate void PCMReaderCallback(float[] data);
 
         public delegate void PCMSetPositionCallback(int position);
@@ -51,11 +31,6 @@ namespace UnityEngine
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
             return Create(name, lengthSamples, channels, frequency, stream, null, null);
-        }
-
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream, PCMReaderCallback pcmreadercallback)
-        {
-            return Create(name, lengthSamples, channels, frequency, stream, pcmreadercallback, null);
         }
 
         /// <summary>Makes a silent clip of the given size; a reader callback fills it at once.</summary>
@@ -117,27 +92,5 @@ namespace UnityEngine
         {
             return true;
         }
-
-        public bool UnloadAudioData()
-        {
-            return true;
-        }
-    }
-
-    /// <summary>Whether a clip's data is loaded.</summary>
-    public enum AudioDataLoadState
-    {
-        Unloaded = 0,
-        Loading = 1,
-        Loaded = 2,
-        Failed = 3
-    }
-
-    /// <summary>How a clip's data is kept.</summary>
-    public enum AudioClipLoadType
-    {
-        DecompressOnLoad = 0,
-        CompressedInMemory = 1,
-        Streaming = 2
     }
 }

@@ -5,18 +5,6 @@ namespace UnityEngine
     public static class AudioSettings
     {
         public static AudioSpeakerMode speakerMode { get; set; } = AudioSpeakerMode.Stereo;
-
-        public static AudioSpeakerMode driverCapabilities
-        {
-            get { return AudioSpeakerMode.Stereo; }
-        }
-
-        public static int outputSampleRate { get; set; } = 48000;
-
-        public static double dspTime
-        {
-            get { return Time.realtimeSinceStartupAsDouble; }
-        }
     }
 
     /// <summary>Speaker layouts.</summary>

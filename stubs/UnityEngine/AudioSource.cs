@@ -25,12 +25,6 @@ namespace UnityEngine
 
         public float spatialBlend { get; set; }
 
-        public int priority { get; set; } = 128;
-
-        public bool ignoreListenerPause { get; set; }
-
-        public bool ignoreListenerVolume { get; set; }
-
         private float Elapsed
         {
             get { return (Time.realtimeSinceStartup - startedAt) * (pitch <= 0f ? 1f : pitch); }
@@ -58,12 +52,6 @@ namespace UnityEngine
                 startOffset = value;
                 startedAt = Time.realtimeSinceStartup;
             }
-        }
-
-        public int timeSamples
-        {
-            get { return clip != null ? (int)(time * clip.frequency) : 0; }
-            set { time = clip != null && clip.frequency > 0 ? (float)value / clip.frequency : 0f; }
         }
 
         public bool isPlaying
@@ -95,25 +83,6 @@ namespace UnityEngine
             startedAt = Time.realtimeSinceStartup;
         }
 
-        public void Play(ulong delay)
-        {
-            Play();
-        }
-
-        public void PlayDelayed(float delay)
-        {
-            Play();
-            startedAt += delay;
-        }
-
-        public void PlayOneShot(AudioClip oneShot)
-        {
-        }
-
-        public void PlayOneShot(AudioClip oneShot, float volumeScale)
-        {
-        }
-
         public void Stop()
         {
             playing = false;
@@ -138,30 +107,5 @@ namespace UnityEngine
                 startedAt = Time.realtimeSinceStartup;
             }
         }
-
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position)
-        {
-        }
-
-        public void GetOutputData(float[] samples, int channel)
-        {
-            System.Array.Clear(samples, 0, samples.Length);
-        }
-
-        public void GetSpectrumData(float[] samples, int channel, FFTWindow window)
-        {
-            System.Array.Clear(samples, 0, samples.Length);
-        }
-    }
-
-    /// <summary>Windows for spectrum analysis.</summary>
-    public enum FFTWindow
-    {
-        Rectangular = 0,
-        Triangle = 1,
-        Hamming = 2,
-        Hanning = 3,
-        Blackman = 4,
-        BlackmanHarris = 5
     }
 }

@@ -31,19 +31,9 @@ namespace UnityEngine
             }
         }
 
-        public static Camera current
-        {
-            get { return main; }
-        }
-
         public static Camera[] allCameras
         {
             get { return cameras.FindAll(c => c.isActiveAndEnabled).ToArray(); }
-        }
-
-        public static int allCamerasCount
-        {
-            get { return allCameras.Length; }
         }
 
         public bool orthographic { get; set; }
@@ -59,10 +49,6 @@ namespace UnityEngine
         public float depth { get; set; }
 
         public int cullingMask { get; set; } = -1;
-
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-
-        public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
 
         public RenderTexture targetTexture { get; set; }
 
@@ -147,11 +133,6 @@ namespace UnityEngine
             return ViewportToScreenPoint(WorldToViewportPoint(position));
         }
 
-        public Vector3 ScreenToWorldPoint(Vector3 position)
-        {
-            return ViewportToWorldPoint(ScreenToViewportPoint(position));
-        }
-
         public Vector3 ViewportToScreenPoint(Vector3 position)
         {
             Rect r = pixelRect;
@@ -172,17 +153,8 @@ namespace UnityEngine
             return new Ray(near, far - near);
         }
 
-        public Ray ViewportPointToRay(Vector3 pos)
-        {
-            return ScreenPointToRay(ViewportToScreenPoint(pos));
-        }
-
         /// <summary>Nothing is drawn: a target texture keeps its pixels.</summary>
         public void Render()
-        {
-        }
-
-        public void ResetAspect()
         {
         }
 
@@ -197,15 +169,5 @@ namespace UnityEngine
         {
             cameras.Remove(this);
         }
-    }
-
-    /// <summary>What a camera clears before drawing.</summary>
-    public enum CameraClearFlags
-    {
-        Skybox = 1,
-        Color = 2,
-        SolidColor = 2,
-        Depth = 3,
-        Nothing = 4
     }
 }

@@ -7,8 +7,6 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
 
-        public bool isTrigger { get; set; }
-
         /// <summary>World-space box of the shape.</summary>
         public virtual Bounds bounds
         {

@@ -85,12 +85,5 @@ namespace UnityEngine
             Color32 c = color;
             return c.r.ToString("X2") + c.g.ToString("X2") + c.b.ToString("X2");
         }
-
-        /// <summary>"RRGGBBAA" (upper-case hex, no '#').</summary>
-        public static string ToHtmlStringRGBA(Color color)
-        {
-            Color32 c = color;
-            return c.r.ToString("X2") + c.g.ToString("X2") + c.b.ToString("X2") + c.a.ToString("X2");
-        }
     }
 }

@@ -40,12 +40,6 @@ namespace UnityEngine
             }
         }
 
-        public string tag
-        {
-            get { return owner.tag; }
-            set { owner.tag = value; }
-        }
-
         public bool CompareTag(string tag)
         {
             return owner.CompareTag(tag);
@@ -54,21 +48,6 @@ namespace UnityEngine
         public T GetComponent<T>()
         {
             return owner.GetComponent<T>();
-        }
-
-        public Component GetComponent(Type type)
-        {
-            return owner.GetComponent(type);
-        }
-
-        public Component GetComponent(string type)
-        {
-            return owner.GetComponent(type);
-        }
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            return owner.TryGetComponent(out component);
         }
 
         public T[] GetComponents<T>()
@@ -86,11 +65,6 @@ namespace UnityEngine
             return owner.GetComponentInChildren<T>(includeInactive);
         }
 
-        public T[] GetComponentsInChildren<T>()
-        {
-            return owner.GetComponentsInChildren<T>();
-        }
-
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             return owner.GetComponentsInChildren<T>(includeInactive);
@@ -99,11 +73,6 @@ namespace UnityEngine
         public T GetComponentInParent<T>()
         {
             return owner.GetComponentInParent<T>();
-        }
-
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            owner.SendMessage(methodName, value, options);
         }
 
         internal override void OnDestroyedInternal()

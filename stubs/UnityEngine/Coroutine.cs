@@ -11,7 +11,6 @@ namespace UnityEngine
         internal readonly MonoBehaviour Owner;
         internal readonly IEnumerator Routine;
         internal readonly Stack<IEnumerator> Stack = new Stack<IEnumerator>();
-        internal string MethodName;
         internal bool Done;
 
         /// <summary>What the coroutine waits for now (null: the next frame).</summary>

@@ -4,9 +4,6 @@ namespace UnityEngine
     /// <summary>The mouse cursor.</summary>
     public static class Cursor
     {
-        public static bool visible { get; set; } = true;
-
-        public static CursorLockMode lockState { get; set; }
 
         internal static Texture2D Image { get; private set; }
 
@@ -24,13 +21,5 @@ namespace UnityEngine
     {
         Auto = 0,
         ForceSoftware = 1
-    }
-
-    /// <summary>Whether the cursor is locked.</summary>
-    public enum CursorLockMode
-    {
-        None = 0,
-        Locked = 1,
-        Confined = 2
     }
 }

@@ -9,12 +9,6 @@ namespace UnityEngine
     {
         private static readonly object writeLock = new object();
 
-
-        public static bool isDebugBuild
-        {
-            get { return false; }
-        }
-
         /// <summary>Raised for every message written (the host may show or collect them).</summary>
         public static event Action<string, string, LogType> MessageLogged;
 
@@ -63,17 +57,11 @@ namespace UnityEngine
         }
 
         public static void Log(object message) { Write(LogType.Log, Text(message), null); }
-        public static void Log(object message, Object context) { Log(message); }
         public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args), null); }
-        public static void LogFormat(Object context, string format, params object[] args) { LogFormat(format, args); }
         public static void LogWarning(object message) { Write(LogType.Warning, Text(message), null); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args), null); }
-        public static void LogWarningFormat(Object context, string format, params object[] args) { LogWarningFormat(format, args); }
         public static void LogError(object message) { Write(LogType.Error, Text(message), null); }
-        public static void LogError(object message, Object context) { LogError(message); }
         public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args), null); }
-        public static void LogErrorFormat(Object context, string format, params object[] args) { LogErrorFormat(format, args); }
 
         public static void LogException(Exception exception)
         {
@@ -92,42 +80,6 @@ namespace UnityEngine
             {
                 Write(LogType.Assert, "Assertion failed", null);
             }
-        }
-
-        public static void Assert(bool condition, object message)
-        {
-            if (!condition)
-            {
-                Write(LogType.Assert, Text(message), null);
-            }
-        }
-
-        public static void Assert(bool condition, string message)
-        {
-            if (!condition)
-            {
-                Write(LogType.Assert, message, null);
-            }
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end)
-        {
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end, Color color)
-        {
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color)
-        {
-        }
-
-        public static void Break()
-        {
         }
     }
 

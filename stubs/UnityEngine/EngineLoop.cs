@@ -52,12 +52,6 @@ namespace UnityEngine
         /// <summary>True once Application.Quit was called; the host should stop running frames.</summary>
         public static bool QuitRequested { get; private set; }
 
-        /// <summary>The frame number being run (same as Time.frameCount).</summary>
-        public static int Frame
-        {
-            get { return Time.frameCount; }
-        }
-
         /// <summary>Queues an action to run at the start of the next frame (thread-safe).</summary>
         public static void Post(Action action)
         {
@@ -131,25 +125,6 @@ namespace UnityEngine
                 b.Call(b.Methods.OnApplicationQuit);
             }
             Application.RaiseQuitting();
-        }
-
-        /// <summary>Tells every behaviour that the application lost or got focus.</summary>
-        public static void SetFocus(bool focus)
-        {
-            Application.SetFocused(focus);
-            foreach (MonoBehaviour b in behaviours.ToArray())
-            {
-                b.Call(b.Methods.OnApplicationFocus, focus);
-            }
-        }
-
-        /// <summary>Tells every behaviour that the application was paused or resumed.</summary>
-        public static void SetPaused(bool paused)
-        {
-            foreach (MonoBehaviour b in behaviours.ToArray())
-            {
-                b.Call(b.Methods.OnApplicationPause, paused);
-            }
         }
 
         /// <summary>The exit code given to Application.Quit.</summary>
@@ -408,26 +383,9 @@ namespace UnityEngine
             }
         }
 
-        internal static void AddInvoke(MonoBehaviour owner, string name, System.Reflection.MethodInfo method, float delay, float repeatRate)
-        {
-            invokes.Add(new InvokeEntry
-            {
-                Owner = owner,
-                Name = name,
-                Method = method,
-                AtTime = Time.time + delay,
-                RepeatRate = repeatRate
-            });
-        }
-
         internal static void CancelInvokes(MonoBehaviour owner, string name)
         {
             invokes.RemoveAll(i => i.Owner == (object)owner && (name == null || i.Name == name));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string name)
-        {
-            return invokes.Exists(i => i.Owner == (object)owner && (name == null || i.Name == name));
         }
 
         private static void RunInvokes()

@@ -27,9 +27,5 @@ namespace UnityEngine
         public static void Flush()
         {
         }
-
-        public static void IssuePluginEvent(System.IntPtr callback, int eventID)
-        {
-        }
     }
 }

@@ -5,11 +5,5 @@ namespace UnityEngine
     public static class GUI
     {
         public static GUISkin skin { get; set; } = new GUISkin();
-
-        public static Color color { get; set; } = Color.white;
-
-        public static bool enabled { get; set; } = true;
-
-        public static int depth { get; set; }
     }
 }

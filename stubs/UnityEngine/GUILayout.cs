@@ -13,35 +13,12 @@ namespace UnityEngine
         {
         }
 
-        public static bool Button(string text, params GUILayoutOption[] options)
-        {
-            return false;
-        }
-
         public static void BeginVertical(params GUILayoutOption[] options)
         {
         }
 
         public static void EndVertical()
         {
-        }
-
-        public static void BeginHorizontal(params GUILayoutOption[] options)
-        {
-        }
-
-        public static void EndHorizontal()
-        {
-        }
-
-        public static GUILayoutOption Width(float width)
-        {
-            return new GUILayoutOption();
-        }
-
-        public static GUILayoutOption Height(float height)
-        {
-            return new GUILayoutOption();
         }
     }
 }

@@ -5,13 +5,5 @@ namespace UnityEngine
     public sealed class GUISkin : Object
     {
         public GUIStyle label { get; set; } = new GUIStyle();
-
-        public GUIStyle button { get; set; } = new GUIStyle();
-
-        public GUIStyle box { get; set; } = new GUIStyle();
-
-        public GUIStyle textField { get; set; } = new GUIStyle();
-
-        public Font font { get; set; }
     }
 }

@@ -24,8 +24,6 @@ namespace UnityEngine
 
         public GUIStyleState hover { get; set; } = new GUIStyleState();
 
-        public GUIStyleState active { get; set; } = new GUIStyleState();
-
         public int fontSize { get; set; }
 
         public FontStyle fontStyle { get; set; }
@@ -35,7 +33,5 @@ namespace UnityEngine
         public bool wordWrap { get; set; }
 
         public bool richText { get; set; } = true;
-
-        public Font font { get; set; }
     }
 }

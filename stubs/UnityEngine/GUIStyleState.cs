@@ -5,7 +5,5 @@ namespace UnityEngine
     public class GUIStyleState
     {
         public Color textColor { get; set; } = Color.black;
-
-        public Texture2D background { get; set; }
     }
 }

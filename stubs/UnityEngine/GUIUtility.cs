@@ -12,9 +12,5 @@ namespace UnityEngine
             get { return clipboard; }
             set { clipboard = value ?? string.Empty; }
         }
-
-        public static int hotControl { get; set; }
-
-        public static int keyboardControl { get; set; }
     }
 }

@@ -87,16 +87,9 @@ namespace UnityEngine
 
         public string tag { get; set; } = "Untagged";
 
-        public bool isStatic { get; set; }
-
         public Scene scene
         {
             get { return SceneManager.GetActiveScene(); }
-        }
-
-        public bool activeSelf
-        {
-            get { return activeSelfFlag; }
         }
 
         public bool activeInHierarchy
@@ -110,12 +103,6 @@ namespace UnityEngine
                 Transform parent = ownTransform.parent;
                 return parent == null || parent.gameObject.activeInHierarchy;
             }
-        }
-
-        public bool active
-        {
-            get { return activeSelf; }
-            set { SetActive(value); }
         }
 
         public bool CompareTag(string tag)
@@ -226,24 +213,6 @@ namespace UnityEngine
             return null;
         }
 
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in components)
-            {
-                if (!c.destroyed && c.GetType().Name == type)
-                {
-                    return c;
-                }
-            }
-            return null;
-        }
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
         public T[] GetComponents<T>()
         {
             List<T> found = new List<T>();
@@ -252,19 +221,6 @@ namespace UnityEngine
                 if (!c.destroyed && c is T)
                 {
                     found.Add((T)(object)c);
-                }
-            }
-            return found.ToArray();
-        }
-
-        public Component[] GetComponents(Type type)
-        {
-            List<Component> found = new List<Component>();
-            foreach (Component c in components)
-            {
-                if (!c.destroyed && type.IsInstanceOfType(c))
-                {
-                    found.Add(c);
                 }
             }
             return found.ToArray();
@@ -279,18 +235,6 @@ namespace UnityEngine
         {
             T[] all = GetComponentsInChildren<T>(includeInactive);
             return all.Length > 0 ? all[0] : default(T);
-        }
-
-        public Component GetComponentInChildren(Type type)
-        {
-            foreach (Component c in GetComponentsInChildren<Component>(false))
-            {
-                if (type.IsInstanceOfType(c))
-                {
-                    return c;
-                }
-            }
-            return null;
         }
 
         public T[] GetComponentsInChildren<T>()
@@ -333,19 +277,6 @@ namespace UnityEngine
             return default(T);
         }
 
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (Component c in components.ToArray())
-            {
-                System.Reflection.MethodInfo m = c.GetType().GetMethod(methodName,
-                    System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-                if (m != null)
-                {
-                    m.Invoke(c, m.GetParameters().Length == 0 ? null : new object[] { value });
-                }
-            }
-        }
-
         /// <summary>Finds an active object by name, or by a path "a/b/c" from a root.</summary>
         public static GameObject Find(string name)
         {
@@ -383,23 +314,6 @@ namespace UnityEngine
                 }
             }
             return null;
-        }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            foreach (GameObject go in AllObjects())
-            {
-                if (go.tag == tag && go.activeInHierarchy)
-                {
-                    return go;
-                }
-            }
-            return null;
-        }
-
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            return FindWithTag(tag);
         }
 
         internal override void OnDestroyedInternal()
@@ -458,12 +372,5 @@ namespace UnityEngine
             }
             return copy;
         }
-    }
-
-    /// <summary>Options for GameObject.SendMessage.</summary>
-    public enum SendMessageOptions
-    {
-        RequireReceiver = 0,
-        DontRequireReceiver = 1
     }
 }

@@ -10,11 +10,6 @@ namespace UnityEngine
             Blit(source, dest, Vector2.one, Vector2.zero);
         }
 
-        public static void Blit(Texture source, RenderTexture dest, Material mat)
-        {
-            Blit(source, dest);
-        }
-
         public static void Blit(Texture source, RenderTexture dest, Vector2 scale, Vector2 offset)
         {
             RenderTexture target = dest ?? RenderTexture.active;
@@ -54,16 +49,6 @@ namespace UnityEngine
             }
             WebCamTexture cam = t as WebCamTexture;
             return cam != null ? cam.GetPixels32() : null;
-        }
-
-        public static void CopyTexture(Texture src, Texture dst)
-        {
-            Color32[] from = PixelsOf(src);
-            Color32[] to = PixelsOf(dst);
-            if (from != null && to != null && src.width == dst.width && src.height == dst.height && !(dst is WebCamTexture))
-            {
-                System.Array.Copy(from, to, System.Math.Min(from.Length, to.Length));
-            }
         }
     }
 }

@@ -16,26 +16,11 @@ namespace UnityEngine
 
         public static Vector2 mouseScrollDelta { get; set; }
 
-        public static bool mousePresent
-        {
-            get { return true; }
-        }
-
         public static bool multiTouchEnabled { get; set; } = true;
-
-        public static bool touchSupported
-        {
-            get { return false; }
-        }
 
         public static int touchCount
         {
             get { return 0; }
-        }
-
-        public static Touch[] touches
-        {
-            get { return new Touch[0]; }
         }
 
         public static IMECompositionMode imeCompositionMode { get; set; } = IMECompositionMode.Auto;
@@ -47,19 +32,9 @@ namespace UnityEngine
 
         public static Vector2 compositionCursorPos { get; set; }
 
-        public static string inputString
-        {
-            get { return string.Empty; }
-        }
-
         public static DeviceOrientation deviceOrientation
         {
             get { return DeviceOrientation.Unknown; }
-        }
-
-        public static Vector3 acceleration
-        {
-            get { return Vector3.zero; }
         }
 
         public static LocationService location { get; } = new LocationService();
@@ -84,33 +59,9 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Host hook: presses or releases a key (or a mouse button as KeyCode.Mouse0..6).</summary>
-        public static void SetKey(KeyCode key, bool down)
-        {
-            if (down && held.Add(key))
-            {
-                downFrame[key] = Time.frameCount + 1;
-            }
-            else if (!down && held.Remove(key))
-            {
-                upFrame[key] = Time.frameCount + 1;
-            }
-        }
-
-        /// <summary>Host hook: presses or releases a mouse button (0 left, 1 right, 2 middle).</summary>
-        public static void SetMouseButton(int button, bool down)
-        {
-            SetKey(KeyCode.Mouse0 + button, down);
-        }
-
         public static bool GetKey(KeyCode key)
         {
             return held.Contains(key);
-        }
-
-        public static bool GetKey(string name)
-        {
-            return false;
         }
 
         public static bool GetKeyDown(KeyCode key)
@@ -119,20 +70,10 @@ namespace UnityEngine
             return downFrame.TryGetValue(key, out f) && f == Time.frameCount;
         }
 
-        public static bool GetKeyDown(string name)
-        {
-            return false;
-        }
-
         public static bool GetKeyUp(KeyCode key)
         {
             int f;
             return upFrame.TryGetValue(key, out f) && f == Time.frameCount;
-        }
-
-        public static bool GetKeyUp(string name)
-        {
-            return false;
         }
 
         public static bool GetMouseButton(int button)
@@ -153,26 +94,6 @@ namespace UnityEngine
         public static float GetAxis(string axisName)
         {
             return axisName == "Mouse ScrollWheel" ? mouseScrollDelta.y : 0f;
-        }
-
-        public static float GetAxisRaw(string axisName)
-        {
-            return GetAxis(axisName);
-        }
-
-        public static bool GetButton(string buttonName)
-        {
-            return false;
-        }
-
-        public static bool GetButtonDown(string buttonName)
-        {
-            return false;
-        }
-
-        public static Touch GetTouch(int index)
-        {
-            throw new UnityException("Index out of bounds.");
         }
     }
 }

@@ -383,11 +383,6 @@ namespace UnityEngine
                 this.pos = pos;
             }
 
-            public int Position
-            {
-                get { return pos; }
-            }
-
             public int Bit()
             {
                 if (count == 0)

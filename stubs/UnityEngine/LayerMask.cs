@@ -38,11 +38,6 @@ namespace UnityEngine
             return m;
         }
 
-        public static string LayerToName(int layer)
-        {
-            return layer >= 0 && layer < 32 ? names[layer] ?? string.Empty : string.Empty;
-        }
-
         /// <summary>The layer of that name (a project layer gets the next free number).</summary>
         public static int NameToLayer(string layerName)
         {

@@ -10,11 +10,6 @@ namespace UnityEngine
             get { return false; }
         }
 
-        public LocationServiceStatus status
-        {
-            get { return LocationServiceStatus.Stopped; }
-        }
-
         public void Start()
         {
         }
@@ -22,14 +17,5 @@ namespace UnityEngine
         public void Stop()
         {
         }
-    }
-
-    /// <summary>State of the location service.</summary>
-    public enum LocationServiceStatus
-    {
-        Stopped = 0,
-        Initializing = 1,
-        Running = 2,
-        Failed = 3
     }
 }

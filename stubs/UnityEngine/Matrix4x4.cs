@@ -13,11 +13,6 @@ namespace UnityEngine
         public float m02, m12, m22, m32;
         public float m03, m13, m23, m33;
 
-        public static Matrix4x4 zero
-        {
-            get { return new Matrix4x4(); }
-        }
-
         public static Matrix4x4 identity
         {
             get
@@ -89,146 +84,12 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Translation, then rotation, then scale applied to a point (T * R * S).</summary>
-        public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
-        {
-            Vector3 x = q * new Vector3(s.x, 0f, 0f);
-            Vector3 y = q * new Vector3(0f, s.y, 0f);
-            Vector3 z = q * new Vector3(0f, 0f, s.z);
-            Matrix4x4 m = identity;
-            m.m00 = x.x; m.m10 = x.y; m.m20 = x.z;
-            m.m01 = y.x; m.m11 = y.y; m.m21 = y.z;
-            m.m02 = z.x; m.m12 = z.y; m.m22 = z.z;
-            m.m03 = pos.x; m.m13 = pos.y; m.m23 = pos.z;
-            return m;
-        }
-
-        public static Matrix4x4 Translate(Vector3 v)
-        {
-            return TRS(v, Quaternion.identity, Vector3.one);
-        }
-
-        public static Matrix4x4 Rotate(Quaternion q)
-        {
-            return TRS(Vector3.zero, q, Vector3.one);
-        }
-
-        public static Matrix4x4 Scale(Vector3 v)
-        {
-            return TRS(Vector3.zero, Quaternion.identity, v);
-        }
-
-        public Vector3 MultiplyPoint(Vector3 p)
-        {
-            float x = m00 * p.x + m01 * p.y + m02 * p.z + m03;
-            float y = m10 * p.x + m11 * p.y + m12 * p.z + m13;
-            float z = m20 * p.x + m21 * p.y + m22 * p.z + m23;
-            float w = m30 * p.x + m31 * p.y + m32 * p.z + m33;
-            w = w == 0f ? 1f : 1f / w;
-            return new Vector3(x * w, y * w, z * w);
-        }
-
         public Vector3 MultiplyPoint3x4(Vector3 p)
         {
             return new Vector3(
                 m00 * p.x + m01 * p.y + m02 * p.z + m03,
                 m10 * p.x + m11 * p.y + m12 * p.z + m13,
                 m20 * p.x + m21 * p.y + m22 * p.z + m23);
-        }
-
-        public Vector3 MultiplyVector(Vector3 v)
-        {
-            return new Vector3(
-                m00 * v.x + m01 * v.y + m02 * v.z,
-                m10 * v.x + m11 * v.y + m12 * v.z,
-                m20 * v.x + m21 * v.y + m22 * v.z);
-        }
-
-        public Matrix4x4 transpose
-        {
-            get
-            {
-                Matrix4x4 t = new Matrix4x4();
-                for (int r = 0; r < 4; r++)
-                {
-                    for (int c = 0; c < 4; c++)
-                    {
-                        t[r, c] = this[c, r];
-                    }
-                }
-                return t;
-            }
-        }
-
-        /// <summary>The inverse (Gauss-Jordan); zero if the matrix is singular.</summary>
-        public Matrix4x4 inverse
-        {
-            get
-            {
-                float[,] a = new float[4, 8];
-                for (int r = 0; r < 4; r++)
-                {
-                    for (int c = 0; c < 4; c++)
-                    {
-                        a[r, c] = this[r, c];
-                    }
-                    a[r, r + 4] = 1f;
-                }
-                for (int col = 0; col < 4; col++)
-                {
-                    int pivot = col;
-                    for (int r = col + 1; r < 4; r++)
-                    {
-                        if (Math.Abs(a[r, col]) > Math.Abs(a[pivot, col]))
-                        {
-                            pivot = r;
-                        }
-                    }
-                    if (Math.Abs(a[pivot, col]) < 1e-12f)
-                    {
-                        return zero;
-                    }
-                    if (pivot != col)
-                    {
-                        for (int c = 0; c < 8; c++)
-                        {
-                            float tmp = a[col, c];
-                            a[col, c] = a[pivot, c];
-                            a[pivot, c] = tmp;
-                        }
-                    }
-                    float div = a[col, col];
-                    for (int c = 0; c < 8; c++)
-                    {
-                        a[col, c] /= div;
-                    }
-                    for (int r = 0; r < 4; r++)
-                    {
-                        if (r == col)
-                        {
-                            continue;
-                        }
-                        float f = a[r, col];
-                        if (f == 0f)
-                        {
-                            continue;
-                        }
-                        for (int c = 0; c < 8; c++)
-                        {
-                            a[r, c] -= f * a[col, c];
-                        }
-                    }
-                }
-                Matrix4x4 inv = new Matrix4x4();
-                for (int r = 0; r < 4; r++)
-                {
-                    for (int c = 0; c < 4; c++)
-                    {
-                        inv[r, c] = a[r, c + 4];
-                    }
-                }
-                return inv;
-            }
         }
 
         public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)

@@ -21,46 +21,10 @@ namespace UnityEngine
             return copy;
         }
 
-        public Vector3[] vertices
-        {
-            get { return (Vector3[])vertexArray.Clone(); }
-            set { vertexArray = value == null ? new Vector3[0] : (Vector3[])value.Clone(); }
-        }
-
-        public Vector3[] normals
-        {
-            get { return (Vector3[])normalArray.Clone(); }
-            set { normalArray = value == null ? new Vector3[0] : (Vector3[])value.Clone(); }
-        }
-
         public Vector2[] uv
         {
             get { return (Vector2[])uvArray.Clone(); }
             set { uvArray = value == null ? new Vector2[0] : (Vector2[])value.Clone(); }
-        }
-
-        public Color[] colors
-        {
-            get { return (Color[])colorArray.Clone(); }
-            set { colorArray = value == null ? new Color[0] : (Color[])value.Clone(); }
-        }
-
-        /// <summary>The triangles of all submeshes together.</summary>
-        public int[] triangles
-        {
-            get
-            {
-                List<int> all = new List<int>();
-                foreach (int[] s in subMeshes)
-                {
-                    all.AddRange(s);
-                }
-                return all.ToArray();
-            }
-            set
-            {
-                subMeshes = new List<int[]> { value == null ? new int[0] : (int[])value.Clone() };
-            }
         }
 
         public int vertexCount
@@ -101,17 +65,6 @@ namespace UnityEngine
             }
         }
 
-        public int[] GetTriangles(int submesh)
-        {
-            return (int[])subMeshes[submesh].Clone();
-        }
-
-        public void SetTriangles(int[] triangles, int submesh)
-        {
-            subMeshCount = Math.Max(subMeshCount, submesh + 1);
-            subMeshes[submesh] = (int[])triangles.Clone();
-        }
-
         public void Clear()
         {
             vertexArray = new Vector3[0];
@@ -119,14 +72,6 @@ namespace UnityEngine
             uvArray = new Vector2[0];
             colorArray = new Color[0];
             subMeshes = new List<int[]> { new int[0] };
-        }
-
-        public void RecalculateBounds()
-        {
-        }
-
-        public void RecalculateNormals()
-        {
         }
 
         /// <summary>

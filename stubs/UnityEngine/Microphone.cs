@@ -51,12 +51,6 @@ namespace UnityEngine
             return (int)(Recorded() % samples);
         }
 
-        public static void GetDeviceCaps(string deviceName, out int minFreq, out int maxFreq)
-        {
-            minFreq = 0;
-            maxFreq = 0;
-        }
-
         private static long Recorded()
         {
             return (long)((Time.unscaledTime - startTime) * sampleRate);

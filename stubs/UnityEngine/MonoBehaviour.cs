@@ -15,8 +15,6 @@ namespace UnityEngine
         private bool started;
         private bool registered;
 
-        public bool useGUILayout { get; set; } = true;
-
         internal MessageMethods Methods
         {
             get { return GetMethods(GetType()); }
@@ -137,90 +135,14 @@ namespace UnityEngine
             return EngineLoop.StartCoroutine(this, routine);
         }
 
-        public Coroutine StartCoroutine(string methodName)
-        {
-            return StartCoroutine(methodName, null);
-        }
-
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            MethodInfo m = MessageMethods.Find(GetType(), methodName);
-            if (m == null)
-            {
-                Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
-                return null;
-            }
-            IEnumerator routine = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new object[] { value });
-            Coroutine c = StartCoroutine(routine);
-            if (c != null)
-            {
-                c.MethodName = methodName;
-            }
-            return c;
-        }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null)
-            {
-                EngineLoop.StopCoroutine(routine);
-            }
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            EngineLoop.StopCoroutines(this, c => c.Routine == routine);
-        }
-
-        public void StopCoroutine(string methodName)
-        {
-            EngineLoop.StopCoroutines(this, c => c.MethodName == methodName);
-        }
-
         public void StopAllCoroutines()
         {
             EngineLoop.StopCoroutines(this, c => true);
         }
 
-        public void Invoke(string methodName, float time)
-        {
-            InvokeRepeating(methodName, time, -1f);
-        }
-
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-        {
-            MethodInfo m = MessageMethods.Find(GetType(), methodName);
-            if (m == null)
-            {
-                Debug.LogError("Trying to Invoke method: " + GetType().Name + "." + methodName + " couldn't be called.");
-                return;
-            }
-            EngineLoop.AddInvoke(this, methodName, m, time, repeatRate);
-        }
-
         public void CancelInvoke()
         {
             EngineLoop.CancelInvokes(this, null);
-        }
-
-        public void CancelInvoke(string methodName)
-        {
-            EngineLoop.CancelInvokes(this, methodName);
-        }
-
-        public bool IsInvoking()
-        {
-            return EngineLoop.IsInvoking(this, null);
-        }
-
-        public bool IsInvoking(string methodName)
-        {
-            return EngineLoop.IsInvoking(this, methodName);
-        }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
         }
 
         /// <summary>The message methods a script type declares, found once by name.</summary>

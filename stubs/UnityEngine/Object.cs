@@ -24,8 +24,6 @@ namespace UnityEngine
             set { objectName = value; }
         }
 
-        public HideFlags hideFlags { get; set; }
-
         public int GetInstanceID()
         {
             return instanceId;
@@ -122,11 +120,6 @@ namespace UnityEngine
             }
         }
 
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
-        {
-            DestroyImmediate(obj);
-        }
-
         public static void DontDestroyOnLoad(Object target)
         {
         }
@@ -135,46 +128,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original) where T : Object
         {
             return (T)Instantiate((Object)original);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            return Instantiate(original, parent, false);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            T copy = Instantiate(original);
-            Transform t = TransformOf(copy);
-            if (t != null)
-            {
-                t.SetParent(parent, worldPositionStays);
-            }
-            return copy;
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            T copy = Instantiate(original);
-            Transform t = TransformOf(copy);
-            if (t != null)
-            {
-                t.position = position;
-                t.rotation = rotation;
-            }
-            return copy;
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            T copy = Instantiate(original, parent, false);
-            Transform t = TransformOf(copy);
-            if (t != null)
-            {
-                t.position = position;
-                t.rotation = rotation;
-            }
-            return copy;
         }
 
         public static Object Instantiate(Object original)
@@ -199,11 +152,6 @@ namespace UnityEngine
             return clone;
         }
 
-        public static Object Instantiate(Object original, Transform parent)
-        {
-            return Instantiate<Object>(original, parent, false);
-        }
-
         /// <summary>Shallow copy with a fresh identity.</summary>
         internal virtual Object CloneObject()
         {
@@ -214,25 +162,9 @@ namespace UnityEngine
             return copy;
         }
 
-        private static Transform TransformOf(Object o)
-        {
-            GameObject go = o as GameObject;
-            if (go != null)
-            {
-                return go.transform;
-            }
-            Component c = o as Component;
-            return c != null ? c.transform : null;
-        }
-
         public static T FindObjectOfType<T>() where T : Object
         {
             return (T)FindObjectOfType(typeof(T));
-        }
-
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object
-        {
-            return (T)FindObjectOfType(typeof(T), includeInactive);
         }
 
         public static Object FindObjectOfType(Type type)
@@ -282,20 +214,5 @@ namespace UnityEngine
             }
             return found.ToArray();
         }
-    }
-
-    /// <summary>Bit mask that controls object destruction, saving and visibility.</summary>
-    [Flags]
-    public enum HideFlags
-    {
-        None = 0,
-        HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSaveInEditor = 4,
-        NotEditable = 8,
-        DontSaveInBuild = 16,
-        DontUnloadUnusedAsset = 32,
-        DontSave = 52,
-        HideAndDontSave = 61
     }
 }

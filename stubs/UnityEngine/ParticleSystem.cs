@@ -12,34 +12,14 @@ namespace UnityEngine
             get { return playing && gameObject.activeInHierarchy; }
         }
 
-        public bool isStopped
-        {
-            get { return !playing; }
-        }
-
-        public int particleCount
-        {
-            get { return 0; }
-        }
-
         public void Play()
         {
             playing = true;
         }
 
-        public void Play(bool withChildren)
-        {
-            Play();
-        }
-
         public void Stop()
         {
             playing = false;
-        }
-
-        public void Stop(bool withChildren)
-        {
-            Stop();
         }
 
         public void Pause()
@@ -48,10 +28,6 @@ namespace UnityEngine
         }
 
         public void Clear()
-        {
-        }
-
-        public void Simulate(float t)
         {
         }
     }

@@ -6,24 +6,10 @@ namespace UnityEngine
     public static class Physics
     {
         public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
-
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
-
-        public static bool Raycast(Ray ray)
-        {
-            RaycastHit hit;
-            return Raycast(ray, out hit, float.PositiveInfinity, DefaultRaycastLayers);
-        }
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo)
         {
             return Raycast(ray, out hitInfo, float.PositiveInfinity, DefaultRaycastLayers);
-        }
-
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
-        {
-            return Raycast(ray, out hitInfo, maxDistance, DefaultRaycastLayers);
         }
 
         /// <summary>The nearest collider box the ray meets, among objects in the layer mask.</summary>
@@ -48,11 +34,6 @@ namespace UnityEngine
                 }
             }
             return found;
-        }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance)
-        {
-            return Raycast(new Ray(origin, direction), out hitInfo, maxDistance, DefaultRaycastLayers);
         }
     }
 }

@@ -9,11 +9,6 @@ namespace UnityEngine
     {
         private static System.Random rng = new System.Random();
 
-        public static void InitState(int seed)
-        {
-            rng = new System.Random(seed);
-        }
-
         /// <summary>A float in [0, 1].</summary>
         public static float value
         {
@@ -40,48 +35,6 @@ namespace UnityEngine
         public static float RandomRange(float min, float max)
         {
             return Range(min, max);
-        }
-
-        [Obsolete("Use Random.Range instead")]
-        public static int RandomRange(int min, int max)
-        {
-            return Range(min, max);
-        }
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                float angle = value * Mathf.PI * 2f;
-                float r = Mathf.Sqrt(value);
-                return new Vector2(Mathf.Cos(angle) * r, Mathf.Sin(angle) * r);
-            }
-        }
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                float z = Range(-1f, 1f);
-                float angle = value * Mathf.PI * 2f;
-                float r = Mathf.Sqrt(1f - z * z);
-                return new Vector3(Mathf.Cos(angle) * r, Mathf.Sin(angle) * r, z);
-            }
-        }
-
-        public static Vector3 insideUnitSphere
-        {
-            get { return onUnitSphere * Mathf.Pow(value, 1f / 3f); }
-        }
-
-        public static Quaternion rotation
-        {
-            get { return Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f)); }
-        }
-
-        public static Color ColorHSV()
-        {
-            return Color.HSVToRGB(value, value, value);
         }
     }
 }

@@ -16,10 +16,5 @@ namespace UnityEngine
         {
             get { return collider != null ? collider.transform : null; }
         }
-
-        public Rigidbody rigidbody
-        {
-            get { return collider != null ? collider.GetComponent<Rigidbody>() : null; }
-        }
     }
 }

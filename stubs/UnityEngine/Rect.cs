@@ -59,18 +59,6 @@ namespace UnityEngine
             set { m_XMin = value.x - m_Width / 2f; m_YMin = value.y - m_Height / 2f; }
         }
 
-        public Vector2 min
-        {
-            get { return new Vector2(xMin, yMin); }
-            set { xMin = value.x; yMin = value.y; }
-        }
-
-        public Vector2 max
-        {
-            get { return new Vector2(xMax, yMax); }
-            set { xMax = value.x; yMax = value.y; }
-        }
-
         public float xMin
         {
             get { return m_XMin; }
@@ -95,69 +83,14 @@ namespace UnityEngine
             set { m_Height = value - m_YMin; }
         }
 
-        public void Set(float x, float y, float width, float height)
-        {
-            m_XMin = x;
-            m_YMin = y;
-            m_Width = width;
-            m_Height = height;
-        }
-
         public bool Contains(Vector2 point)
         {
             return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
         }
 
-        public bool Contains(Vector3 point)
-        {
-            return Contains(new Vector2(point.x, point.y));
-        }
-
-        private static Rect OrderMinMax(Rect rect)
-        {
-            if (rect.xMin > rect.xMax)
-            {
-                float t = rect.xMin;
-                rect.xMin = rect.xMax;
-                rect.xMax = t;
-            }
-            if (rect.yMin > rect.yMax)
-            {
-                float t = rect.yMin;
-                rect.yMin = rect.yMax;
-                rect.yMax = t;
-            }
-            return rect;
-        }
-
         public bool Overlaps(Rect other)
         {
             return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
-        }
-
-        public bool Overlaps(Rect other, bool allowInverse)
-        {
-            Rect self = this;
-            if (allowInverse)
-            {
-                self = OrderMinMax(self);
-                other = OrderMinMax(other);
-            }
-            return self.Overlaps(other);
-        }
-
-        public static Vector2 NormalizedToPoint(Rect rectangle, Vector2 normalizedRectCoordinates)
-        {
-            return new Vector2(
-                Mathf.LerpUnclamped(rectangle.x, rectangle.xMax, normalizedRectCoordinates.x),
-                Mathf.LerpUnclamped(rectangle.y, rectangle.yMax, normalizedRectCoordinates.y));
-        }
-
-        public static Vector2 PointToNormalized(Rect rectangle, Vector2 point)
-        {
-            return new Vector2(
-                Mathf.InverseLerp(rectangle.x, rectangle.xMax, point.x),
-                Mathf.InverseLerp(rectangle.y, rectangle.yMax, point.y));
         }
 
         public static bool operator ==(Rect a, Rect b)

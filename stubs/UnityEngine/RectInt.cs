@@ -24,23 +24,6 @@ namespace UnityEngine
         public int y { get { return m_YMin; } set { m_YMin = value; } }
         public int width { get { return m_Width; } set { m_Width = value; } }
         public int height { get { return m_Height; } set { m_Height = value; } }
-        public int xMin { get { return Math.Min(m_XMin, m_XMin + m_Width); } }
-        public int yMin { get { return Math.Min(m_YMin, m_YMin + m_Height); } }
-        public int xMax { get { return Math.Max(m_XMin, m_XMin + m_Width); } }
-        public int yMax { get { return Math.Max(m_YMin, m_YMin + m_Height); } }
-        public Vector2Int position { get { return new Vector2Int(m_XMin, m_YMin); } }
-        public Vector2Int size { get { return new Vector2Int(m_Width, m_Height); } }
-        public Vector2 center { get { return new Vector2(x + m_Width / 2f, y + m_Height / 2f); } }
-
-        public bool Contains(Vector2Int position)
-        {
-            return position.x >= xMin && position.y >= yMin && position.x < xMax && position.y < yMax;
-        }
-
-        public bool Overlaps(RectInt other)
-        {
-            return other.xMin < xMax && other.xMax > xMin && other.yMin < yMax && other.yMax > yMin;
-        }
 
         public bool Equals(RectInt other)
         {

@@ -104,40 +104,5 @@ namespace UnityEngine
                 anchoredPosition = anchoredPositionValue + Vector2.Scale(offset, pivotValue);
             }
         }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            Vector2 ps = ParentSize;
-            int i = (int)axis;
-            Vector2 sd = sizeDeltaValue;
-            sd[i] = size - ps[i] * (anchorMaxValue[i] - anchorMinValue[i]);
-            sizeDelta = sd;
-        }
-
-        /// <summary>Fills the array with the four world corners (clockwise from bottom-left).</summary>
-        public void GetWorldCorners(Vector3[] fourCornersArray)
-        {
-            GetLocalCorners(fourCornersArray);
-            for (int i = 0; i < 4; i++)
-            {
-                fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
-            }
-        }
-
-        public void GetLocalCorners(Vector3[] fourCornersArray)
-        {
-            Rect r = rect;
-            fourCornersArray[0] = new Vector3(r.xMin, r.yMin, 0f);
-            fourCornersArray[1] = new Vector3(r.xMin, r.yMax, 0f);
-            fourCornersArray[2] = new Vector3(r.xMax, r.yMax, 0f);
-            fourCornersArray[3] = new Vector3(r.xMax, r.yMin, 0f);
-        }
-
-        /// <summary>The two axes of a rectangle.</summary>
-        public enum Axis
-        {
-            Horizontal = 0,
-            Vertical = 1
-        }
     }
 }

@@ -40,35 +40,14 @@ namespace UnityEngine
 
         public RenderTextureFormat format { get; set; }
 
-        public int antiAliasing { get; set; } = 1;
-
         public bool useMipMap { get; set; }
-
-        public bool autoGenerateMips { get; set; }
-
-        public bool enableRandomWrite { get; set; }
 
         /// <summary>Row-major pixels, bottom row first.</summary>
         internal Color32[] Pixels;
 
-        public bool IsCreated()
-        {
-            return created;
-        }
-
-        public bool Create()
-        {
-            created = true;
-            return true;
-        }
-
         public void Release()
         {
             created = false;
-        }
-
-        public void DiscardContents()
-        {
         }
 
         public static RenderTexture GetTemporary(int width, int height)
@@ -93,11 +72,6 @@ namespace UnityEngine
                 }
             }
             return new RenderTexture(width, height, depthBuffer, format);
-        }
-
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite)
-        {
-            return GetTemporary(width, height, depthBuffer, format);
         }
 
         public static void ReleaseTemporary(RenderTexture temp)

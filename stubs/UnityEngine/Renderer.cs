@@ -14,15 +14,6 @@ namespace UnityEngine
             set { enabledFlag = value; }
         }
 
-        public bool isVisible
-        {
-            get { return enabledFlag && gameObject.activeInHierarchy; }
-        }
-
-        public int sortingOrder { get; set; }
-
-        public string sortingLayerName { get; set; } = "Default";
-
         public Material sharedMaterial
         {
             get { return materialList.Length > 0 ? materialList[0] : null; }

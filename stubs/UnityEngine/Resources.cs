@@ -38,11 +38,6 @@ namespace UnityEngine
             return (T)Load(path, typeof(T));
         }
 
-        public static Object Load(string path)
-        {
-            return Load(path, typeof(Object));
-        }
-
         public static Object Load(string path, Type systemTypeInstance)
         {
             if (string.IsNullOrEmpty(path))
@@ -78,46 +73,6 @@ namespace UnityEngine
                 }
             }
             return null;
-        }
-
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            List<T> found = new List<T>();
-            string dir = RootPath + "/" + path;
-            if (Directory.Exists(dir))
-            {
-                foreach (string file in Directory.GetFiles(dir))
-                {
-                    string rel = path.TrimEnd('/') + "/" + Path.GetFileNameWithoutExtension(file);
-                    T asset = Load<T>(rel.TrimStart('/'));
-                    if (asset != null)
-                    {
-                        found.Add(asset);
-                    }
-                }
-            }
-            return found.ToArray();
-        }
-
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object
-        {
-            return LoadAsync(path, typeof(T));
-        }
-
-        public static ResourceRequest LoadAsync(string path)
-        {
-            return LoadAsync(path, typeof(Object));
-        }
-
-        public static ResourceRequest LoadAsync(string path, Type type)
-        {
-            ResourceRequest request = new ResourceRequest();
-            request.Complete(Load(path, type));
-            return request;
-        }
-
-        public static void UnloadAsset(Object assetToUnload)
-        {
         }
 
         /// <summary>Nothing is cached, so there is nothing to unload; done at once.</summary>

@@ -49,19 +49,9 @@ namespace UnityEngine
 
         public static bool fullScreen { get; set; }
 
-        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
-
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
 
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-
-        public static bool autorotateToPortrait { get; set; }
-
-        public static bool autorotateToPortraitUpsideDown { get; set; }
-
-        public static bool autorotateToLandscapeLeft { get; set; } = true;
-
-        public static bool autorotateToLandscapeRight { get; set; } = true;
 
         public static Rect safeArea
         {
@@ -71,26 +61,6 @@ namespace UnityEngine
         public static Resolution currentResolution
         {
             get { return new Resolution { width = width, height = height, refreshRate = 60 }; }
-        }
-
-        public static Resolution[] resolutions
-        {
-            get { return new[] { currentResolution }; }
-        }
-
-        /// <summary>Changes the window size.</summary>
-        public static void SetResolution(int width, int height, bool fullscreen)
-        {
-            EnsureSize();
-            widthValue = width;
-            heightValue = height;
-            fullScreen = fullscreen;
-        }
-
-        public static void SetResolution(int width, int height, FullScreenMode fullscreenMode)
-        {
-            SetResolution(width, height, fullscreenMode != FullScreenMode.Windowed);
-            fullScreenMode = fullscreenMode;
         }
     }
 
@@ -103,14 +73,5 @@ namespace UnityEngine
         Landscape = 3,
         LandscapeRight = 4,
         AutoRotation = 5
-    }
-
-    /// <summary>Window modes.</summary>
-    public enum FullScreenMode
-    {
-        ExclusiveFullScreen = 0,
-        FullScreenWindow = 1,
-        MaximizedWindow = 2,
-        Windowed = 3
     }
 }

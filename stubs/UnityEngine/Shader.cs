@@ -7,7 +7,6 @@ namespace UnityEngine
     public sealed class Shader : Object
     {
         private static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
-        private static readonly Dictionary<string, int> propertyIds = new Dictionary<string, int>();
 
         private Shader(string name)
         {
@@ -28,42 +27,6 @@ namespace UnityEngine
                 shaders[name] = s;
             }
             return s;
-        }
-
-        public static int PropertyToID(string name)
-        {
-            int id;
-            if (!propertyIds.TryGetValue(name, out id))
-            {
-                id = propertyIds.Count + 1;
-                propertyIds[name] = id;
-            }
-            return id;
-        }
-
-        internal static string NameOfProperty(int id)
-        {
-            foreach (KeyValuePair<string, int> pair in propertyIds)
-            {
-                if (pair.Value == id)
-                {
-                    return pair.Key;
-                }
-            }
-            return "#" + id;
-        }
-
-        public static void SetGlobalFloat(string name, float value)
-        {
-        }
-
-        public static void SetGlobalColor(string name, Color value)
-        {
-        }
-
-        public bool isSupported
-        {
-            get { return true; }
         }
     }
 }

@@ -8,10 +8,6 @@ namespace UnityEngine
 
         public Transform[] bones { get; set; } = new Transform[0];
 
-        public Transform rootBone { get; set; }
-
-        public bool updateWhenOffscreen { get; set; }
-
         internal override Mesh DrawnMesh
         {
             get { return sharedMesh; }

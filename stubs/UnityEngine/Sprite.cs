@@ -24,16 +24,6 @@ namespace UnityEngine
 
         public Vector4 border { get; private set; }
 
-        public Bounds bounds
-        {
-            get
-            {
-                Vector2 size = rect.size / pixelsPerUnit;
-                Vector2 center = (rect.size * 0.5f - pivot) / pixelsPerUnit;
-                return new Bounds(new Vector3(center.x, center.y, 0f), new Vector3(size.x, size.y, 0f));
-            }
-        }
-
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
             return Create(texture, rect, pivot, 100f);
@@ -42,16 +32,6 @@ namespace UnityEngine
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
             return Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight, Vector4.zero);
-        }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude)
-        {
-            return Create(texture, rect, pivot, pixelsPerUnit, extrude, SpriteMeshType.Tight, Vector4.zero);
-        }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType)
-        {
-            return Create(texture, rect, pivot, pixelsPerUnit, extrude, meshType, Vector4.zero);
         }
 
         /// <summary>Makes a sprite; <paramref name="pivot"/> is normalised (0..1) within the rect.</summary>

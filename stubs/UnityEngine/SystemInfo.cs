@@ -12,28 +12,11 @@ namespace UnityEngine
     /// <summary>Hardware and operating system information.</summary>
     public static class SystemInfo
     {
-        public const string unsupportedIdentifier = "n/a";
         private static string uniqueId;
 
         public static string operatingSystem
         {
             get { return Environment.OSVersion.VersionString; }
-        }
-
-        public static OperatingSystemFamily operatingSystemFamily
-        {
-            get
-            {
-                if (OperatingSystem.IsWindows())
-                {
-                    return OperatingSystemFamily.Windows;
-                }
-                if (OperatingSystem.IsMacOS())
-                {
-                    return OperatingSystemFamily.MacOSX;
-                }
-                return OperatingSystemFamily.Linux;
-            }
         }
 
         public static int processorCount
@@ -44,11 +27,6 @@ namespace UnityEngine
         public static string processorType
         {
             get { return System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture.ToString(); }
-        }
-
-        public static int processorFrequency
-        {
-            get { return 0; }
         }
 
         /// <summary>Physical memory in megabytes.</summary>
@@ -158,16 +136,6 @@ namespace UnityEngine
             get { return false; }
         }
 
-        public static bool supportsGyroscope
-        {
-            get { return false; }
-        }
-
-        public static bool supportsAccelerometer
-        {
-            get { return false; }
-        }
-
         /// <summary>A desktop has no battery: level -1 and status Unknown.</summary>
         public static float batteryLevel
         {
@@ -180,11 +148,6 @@ namespace UnityEngine
         }
 
         public static bool SupportsRenderTextureFormat(RenderTextureFormat format)
-        {
-            return true;
-        }
-
-        public static bool SupportsTextureFormat(TextureFormat format)
         {
             return true;
         }
@@ -207,14 +170,5 @@ namespace UnityEngine
         Discharging = 2,
         NotCharging = 3,
         Full = 4
-    }
-
-    /// <summary>Operating system families.</summary>
-    public enum OperatingSystemFamily
-    {
-        Other = 0,
-        MacOSX = 1,
-        Windows = 2,
-        Linux = 3
     }
 }

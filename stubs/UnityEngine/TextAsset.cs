@@ -36,11 +36,6 @@ namespace UnityEngine
             get { return data; }
         }
 
-        public long dataSize
-        {
-            get { return data.Length; }
-        }
-
         public override string ToString()
         {
             return text;

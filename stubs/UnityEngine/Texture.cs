@@ -26,10 +26,6 @@ namespace UnityEngine
 
         public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
 
-        public int anisoLevel { get; set; } = 1;
-
-        public float mipMapBias { get; set; }
-
         public virtual int mipmapCount
         {
             get { return 1; }
@@ -38,16 +34,6 @@ namespace UnityEngine
         public virtual bool isReadable
         {
             get { return true; }
-        }
-
-        public Vector2 texelSize
-        {
-            get { return new Vector2(width > 0 ? 1f / width : 0f, height > 0 ? 1f / height : 0f); }
-        }
-
-        public IntPtr GetNativeTexturePtr()
-        {
-            return new IntPtr(GetInstanceID());
         }
     }
 

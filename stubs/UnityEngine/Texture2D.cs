@@ -50,11 +50,6 @@ namespace UnityEngine
             get { return Filled(new Color32(128, 128, 128, 255)); }
         }
 
-        public static Texture2D redTexture
-        {
-            get { return Filled(new Color32(255, 0, 0, 255)); }
-        }
-
         private static Texture2D Filled(Color32 c)
         {
             Texture2D t = new Texture2D(4, 4);
@@ -182,14 +177,6 @@ namespace UnityEngine
             Array.Copy(colors, pixels, pixels.Length);
         }
 
-        public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors)
-        {
-            for (int j = 0; j < blockHeight; j++)
-            {
-                Array.Copy(colors, j * blockWidth, pixels, (y + j) * width + x, blockWidth);
-            }
-        }
-
         /// <summary>Nothing to upload: the pixels already are the texture.</summary>
         public void Apply()
         {
@@ -207,18 +194,6 @@ namespace UnityEngine
         {
         }
 
-        public bool Resize(int width, int height)
-        {
-            return Reinitialize(width, height);
-        }
-
-        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap)
-        {
-            textureFormat = format;
-            mipChain = hasMipMap;
-            return Reinitialize(width, height);
-        }
-
         public bool Reinitialize(int width, int height)
         {
             this.width = width;
@@ -227,19 +202,9 @@ namespace UnityEngine
             return true;
         }
 
-        public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap)
-        {
-            return Resize(width, height, format, hasMipMap);
-        }
-
         public Rect[] PackTextures(Texture2D[] textures, int padding)
         {
             return PackTextures(textures, padding, 2048, false);
-        }
-
-        public Rect[] PackTextures(Texture2D[] textures, int padding, int maximumAtlasSize)
-        {
-            return PackTextures(textures, padding, maximumAtlasSize, false);
         }
 
         /// <summary>

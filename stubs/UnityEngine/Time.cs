@@ -13,11 +13,6 @@ namespace UnityEngine
         /// <summary>Scaled seconds since the start, as of the beginning of this frame.</summary>
         public static float time { get; private set; }
 
-        public static double timeAsDouble
-        {
-            get { return time; }
-        }
-
         /// <summary>Scaled seconds the last frame took.</summary>
         public static float deltaTime { get; private set; }
 
@@ -25,33 +20,12 @@ namespace UnityEngine
 
         public static float unscaledDeltaTime { get; private set; }
 
-        public static float smoothDeltaTime
-        {
-            get { return deltaTime; }
-        }
-
-        public static float timeSinceLevelLoad
-        {
-            get { return time; }
-        }
-
         public static float fixedDeltaTime { get; set; } = 0.02f;
-
-        public static float fixedTime
-        {
-            get { return time; }
-        }
 
         public static float maximumDeltaTime { get; set; } = 1f / 3f;
 
         /// <summary>Frames run so far.</summary>
         public static int frameCount { get; private set; }
-
-        public static float timeScale
-        {
-            get { return scale; }
-            set { scale = value < 0f ? 0f : value; }
-        }
 
         /// <summary>Real seconds since the program started.</summary>
         public static float realtimeSinceStartup

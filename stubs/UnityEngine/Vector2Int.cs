@@ -20,27 +20,6 @@ namespace UnityEngine
         public int y { get { return m_Y; } set { m_Y = value; } }
 
         public static Vector2Int zero { get { return new Vector2Int(0, 0); } }
-        public static Vector2Int one { get { return new Vector2Int(1, 1); } }
-        public static Vector2Int up { get { return new Vector2Int(0, 1); } }
-        public static Vector2Int down { get { return new Vector2Int(0, -1); } }
-        public static Vector2Int left { get { return new Vector2Int(-1, 0); } }
-        public static Vector2Int right { get { return new Vector2Int(1, 0); } }
-
-        public float magnitude { get { return (float)Math.Sqrt(x * x + y * y); } }
-        public int sqrMagnitude { get { return x * x + y * y; } }
-
-        public void Set(int newX, int newY)
-        {
-            x = newX;
-            y = newY;
-        }
-
-        public static float Distance(Vector2Int a, Vector2Int b) { return (a - b).magnitude; }
-        public static Vector2Int Min(Vector2Int a, Vector2Int b) { return new Vector2Int(Math.Min(a.x, b.x), Math.Min(a.y, b.y)); }
-        public static Vector2Int Max(Vector2Int a, Vector2Int b) { return new Vector2Int(Math.Max(a.x, b.x), Math.Max(a.y, b.y)); }
-        public static Vector2Int RoundToInt(Vector2 v) { return new Vector2Int(Mathf.RoundToInt(v.x), Mathf.RoundToInt(v.y)); }
-        public static Vector2Int FloorToInt(Vector2 v) { return new Vector2Int(Mathf.FloorToInt(v.x), Mathf.FloorToInt(v.y)); }
-        public static Vector2Int CeilToInt(Vector2 v) { return new Vector2Int(Mathf.CeilToInt(v.x), Mathf.CeilToInt(v.y)); }
 
         public static implicit operator Vector2(Vector2Int v) { return new Vector2(v.x, v.y); }
         public static explicit operator Vector3Int(Vector2Int v) { return new Vector3Int(v.x, v.y, 0); }

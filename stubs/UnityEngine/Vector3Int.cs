@@ -22,11 +22,6 @@ namespace UnityEngine
         public int y { get { return m_Y; } set { m_Y = value; } }
         public int z { get { return m_Z; } set { m_Z = value; } }
 
-        public static Vector3Int zero { get { return new Vector3Int(0, 0, 0); } }
-        public static Vector3Int one { get { return new Vector3Int(1, 1, 1); } }
-
-        public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
-
         public static implicit operator Vector3(Vector3Int v) { return new Vector3(v.x, v.y, v.z); }
         public static Vector3Int operator +(Vector3Int a, Vector3Int b) { return new Vector3Int(a.x + b.x, a.y + b.y, a.z + b.z); }
         public static Vector3Int operator -(Vector3Int a, Vector3Int b) { return new Vector3Int(a.x - b.x, a.y - b.y, a.z - b.z); }

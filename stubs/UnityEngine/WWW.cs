@@ -24,11 +24,6 @@ namespace UnityEngine
             get { return request.isDone; }
         }
 
-        public float progress
-        {
-            get { return request.downloadProgress; }
-        }
-
         public string error
         {
             get { return request.isDone ? request.error : null; }
@@ -44,29 +39,9 @@ namespace UnityEngine
             get { return request.isDone && request.downloadHandler != null ? request.downloadHandler.text : string.Empty; }
         }
 
-        public Texture2D texture
-        {
-            get
-            {
-                Texture2D t = new Texture2D(2, 2);
-                t.LoadImage(bytes);
-                return t;
-            }
-        }
-
         public override bool keepWaiting
         {
             get { return !request.isDone; }
-        }
-
-        public static string EscapeURL(string s)
-        {
-            return UnityWebRequest.EscapeURL(s);
-        }
-
-        public static string UnEscapeURL(string s)
-        {
-            return UnityWebRequest.UnEscapeURL(s);
         }
 
         public void Dispose()

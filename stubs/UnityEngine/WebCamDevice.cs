@@ -9,8 +9,6 @@ namespace UnityEngine
         public bool isFrontFacing { get; internal set; }
 
         public WebCamKind kind { get; internal set; }
-
-        public bool isAutoFocusPointSupported { get; internal set; }
     }
 
     /// <summary>Kinds of camera.</summary>

@@ -78,8 +78,6 @@ namespace UnityEngine
             get { return false; }
         }
 
-        public Vector2? autoFocusPoint { get; set; }
-
         /// <summary>Starts the camera: the texture takes the picture's size and pixels.</summary>
         public void Play()
         {
@@ -134,11 +132,6 @@ namespace UnityEngine
                 result[i] = pixels[i];
             }
             return result;
-        }
-
-        public Color GetPixel(int x, int y)
-        {
-            return pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
         }
     }
 }

@@ -65,12 +65,6 @@ namespace ZenFulcrum.EmbeddedBrowser
         /// <summary>The page size in pixels.</summary>
         public Vector2 Size { get; private set; } = new Vector2(512, 512);
 
-        /// <summary>Sets the page size in pixels.</summary>
-        public void Resize(int width, int height)
-        {
-            Size = new Vector2(width, height);
-        }
-
         /// <summary>Starts loading <paramref name="address"/>; onLoad or onFetchError follows on a later frame.</summary>
         public void LoadURL(string address, bool force)
         {
@@ -99,12 +93,6 @@ namespace ZenFulcrum.EmbeddedBrowser
         public void RegisterFunction(string name, JSCallback callback)
         {
             functions[name] = callback;
-        }
-
-        /// <summary>Whether a function of that name is registered.</summary>
-        public bool HasFunction(string name)
-        {
-            return functions.ContainsKey(name);
         }
 
         /// <summary>Runs script in the page: there is no page, so nothing runs.</summary>

@@ -26,11 +26,6 @@ namespace Hetu.IDE
             /// <summary>The index of the texture shown.</summary>
             public int Current { get; private set; }
 
-            public void AddTexture(string textureName)
-            {
-                mTextures.Add(textureName);
-            }
-
             public List<string> GetTextureNames()
             {
                 return new List<string>(mTextures);
@@ -61,19 +56,6 @@ namespace Hetu.IDE
         private readonly Dictionary<Object, List<ObjectAds>> mAds = new Dictionary<Object, List<ObjectAds>>();
 
         public static IngameAdsManager Instance => Singleton<IngameAdsManager>.Instance;
-
-        /// <summary>Adds an ad container to <paramref name="obj"/>.</summary>
-        public ObjectAds AddObjectAds(Object obj, string containerName)
-        {
-            if (!mAds.TryGetValue(obj, out var list))
-            {
-                list = new List<ObjectAds>();
-                mAds[obj] = list;
-            }
-            var ads = new ObjectAds(containerName);
-            list.Add(ads);
-            return ads;
-        }
 
         /// <summary>Whether <paramref name="obj"/> carries any ad container.</summary>
         public bool ExistObjectAds(Object obj)

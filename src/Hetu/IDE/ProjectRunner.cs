@@ -56,9 +56,6 @@ namespace Hetu.IDE
         /// <summary>Called when a run ends: (the error that ended it or null, its context).</summary>
         public Action<Exception, CreationContext> OnProjectEndRun;
 
-        /// <summary>What ran, in order: "start NAME", "stop NAME", "goto A->B", "solution CMD #i".</summary>
-        public IReadOnlyList<string> History => mHistory;
-
         /// <summary>Stops any running project, then starts <paramref name="project"/>: initializes its scene and plays it.</summary>
         public FSTask StartProjectAsync(Project project)
         {
@@ -91,21 +88,6 @@ namespace Hetu.IDE
                 throw;
             }
             return FSTask.CompletedTask;
-        }
-
-        /// <summary>Moves from the running project to <paramref name="to"/>.</summary>
-        public FSTask GotoProjectAsync(Project to)
-        {
-            mHistory.Add("goto " + (Project?.name ?? string.Empty) + "->" + (to?.name ?? string.Empty));
-            OnPrepareGoto?.Invoke(Project, to);
-            return StartProjectAsync(to);
-        }
-
-        /// <summary>Reports the running project's result to OnProjectResult.</summary>
-        public void ReportResult(bool result)
-        {
-            mHistory.Add("result " + result);
-            OnProjectResult?.Invoke(result);
         }
 
         /// <summary>Stops the running project (if any).</summary>

@@ -17,11 +17,5 @@ namespace Scripts.Application
                 EnabledDomains.Add(domain);
             }
         }
-
-        /// <summary>Whether URLs on the domain are signed.</summary>
-        public static bool IsEnableDomain(string domain)
-        {
-            return domain != null && EnabledDomains.Contains(domain);
-        }
     }
 }

@@ -10,12 +10,8 @@ namespace Scripts.Application
     {
         public static string s_APIServerURL => GlobalSettings.HttpGatewayUrl;
 
-        /// <summary>Server of the homework-correction API.</summary>
-        public static string s_ZYAPIServerURL = "http://127.0.0.1:8080";
-
         public static string s_AppId = string.Empty;
         public static string s_AppKey = string.Empty;
-        public static string s_clientId = string.Empty;
 
         /// <summary>Version of the signed API, sent in the "version" header.</summary>
         public static int s_API_GlobalVersion = 1;

@@ -8,9 +8,6 @@ namespace Scripts.Application
     {
         public IHardwareConnect Connect { get; protected set; }
 
-        /// <summary>True while the hub's link is open (or closed only for a moment on purpose).</summary>
-        public bool Connected => Connect != null && (Connect.Opened || Connect.FakeDisconnect);
-
         public HardwareHub(IHardwareConnect connect)
         {
             Connect = connect;

@@ -210,11 +210,6 @@ namespace Scripts.Application
             return videos.TryGetValue(IsMobile ? "Mobile" : "PC", out var list) ? list : new string[0];
         }
 
-        public bool IsPythonable()
-        {
-            return IsMicropython && HardwareStatus == HardwareStatusEnum.Connected;
-        }
-
         // ---- connecting ----
 
         /// <summary>

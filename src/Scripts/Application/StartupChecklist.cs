@@ -13,15 +13,6 @@ namespace Scripts.Application
     {
         private static readonly List<Func<FSTask>> Items = new List<Func<FSTask>>();
 
-        /// <summary>Adds a check to run at start-up.</summary>
-        public static void Add(Func<FSTask> check)
-        {
-            if (check != null)
-            {
-                Items.Add(check);
-            }
-        }
-
         /// <summary>Runs every check, one after the other.</summary>
         public static async FSTask Check()
         {

@@ -52,12 +52,6 @@ namespace Scripts.Brush
         /// <summary>The selected item, if any.</summary>
         public OperateBase SelectedOperate { get; private set; }
 
-        /// <summary>The items on the board, oldest first.</summary>
-        public IReadOnlyList<OperateBase> Operates
-        {
-            get { return _operates; }
-        }
-
         /// <summary>Shows cursor <paramref name="cursorId"/> (-2: the system cursor) unless cursor changes are banned.</summary>
         public void SetCursor(int cursorId)
         {

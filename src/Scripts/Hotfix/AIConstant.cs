@@ -4,7 +4,6 @@ namespace Scripts.Hotfix
     public static class AIConstant
     {
         public const string No = "no";
-        public const string Yes = "yes";
         public const string PressEnter = "press_enter";
     }
 }

@@ -10,11 +10,5 @@ namespace Scripts.Hotfix
         {
             return _current;
         }
-
-        /// <summary>Makes <paramref name="info"/> the AI plugin in use.</summary>
-        public void SetAIItemInfo(AIItemInfo info)
-        {
-            _current = info;
-        }
     }
 }

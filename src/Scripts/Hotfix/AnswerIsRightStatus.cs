@@ -5,6 +5,5 @@ namespace Scripts.Hotfix
     {
         public const int Error = 0;
         public const int Right = 1;
-        public const int NotJudged = 2;
     }
 }

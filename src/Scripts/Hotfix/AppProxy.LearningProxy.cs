@@ -54,13 +54,6 @@ namespace Scripts.Hotfix
             return _morton3DClassInfo;
         }
 
-        /// <summary>Sets the 3D-course class being learnt and its current arrangement.</summary>
-        public void SetMorton3DClassInfo(MortonClassInfo classInfo, CourseArrangementResult arrangement)
-        {
-            _morton3DClassInfo = classInfo;
-            _curArrangement = arrangement;
-        }
-
         /// <summary>The current arrangement of the class (never null; its data is null when none is set).</summary>
         public CourseArrangementResult GetCurArrangement()
         {
@@ -74,13 +67,6 @@ namespace Scripts.Hotfix
         public (int, long) GetPreRestoreNodeIdAndChapterId()
         {
             return (_preRestoreNodeId, _preRestoreChapterId);
-        }
-
-        /// <summary>Sets the node and chapter to restore the course at (-1: none).</summary>
-        public void SetPreRestoreNodeIdAndChapterId(int nodeId, long chapterId)
-        {
-            _preRestoreNodeId = nodeId;
-            _preRestoreChapterId = chapterId;
         }
 
         /// <summary>
@@ -113,7 +99,6 @@ namespace Scripts.Hotfix
             }
             return time;
         }
-    
 
         private readonly SdkState _sdkState = new SdkState();
 
@@ -148,7 +133,6 @@ namespace Scripts.Hotfix
                 return unit != null ? unit.subjectId : 0;
             }
         }
-    
 
         /// <summary>The notification sent with the server's answer to a committed homework (quest) answer.</summary>
         public const string QuestResultEvent = "EVENT_QUEST_RESULT";

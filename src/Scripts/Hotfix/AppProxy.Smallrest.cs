@@ -16,9 +16,6 @@ namespace Scripts.Hotfix
         /// <summary>Lines logged for the group live room (RTC set-up and joins), oldest first.</summary>
         private readonly List<LogInfoInMsg> groupLiveRoomLogs = new List<LogInfoInMsg>();
 
-        /// <summary>The group live room's log lines so far.</summary>
-        public IReadOnlyList<LogInfoInMsg> GroupLiveRoomLogs => groupLiveRoomLogs;
-
         /// <summary>Adds a line to the group live room's log and writes it to the console.</summary>
         public void AddGroupLiveRoomLog(LogInfoInMsg logInfo)
         {

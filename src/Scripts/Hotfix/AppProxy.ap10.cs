@@ -25,19 +25,6 @@ namespace Scripts.Hotfix
             public long UserId;
         }
 
-        /// <summary>The day the live-class calendar looks at.</summary>
-        public class LiveCursor
-        {
-            /// <summary>The day as yyyy-MM-dd.</summary>
-            public string day;
-        }
-
-        /// <summary>The live-class calendar cursor: the calendar always shows today here.</summary>
-        public LiveCursor GetCursor()
-        {
-            return new LiveCursor { day = DateTime.Now.ToString("yyyy-MM-dd") };
-        }
-
         /// <summary>Counts one more future class of <paramref name="type"/>.</summary>
         public void AddFutureLive(eLiveType type, LiveClassInfo info)
         {
@@ -284,28 +271,6 @@ namespace Scripts.Hotfix
         public static class Event
         {
             private static readonly Dictionary<string, List<Action<object>>> listeners = new Dictionary<string, List<Action<object>>>();
-
-            /// <summary>Calls <paramref name="listener"/> each time <paramref name="name"/> is fired.</summary>
-            public static void Subscribe(string name, Action<object> listener)
-            {
-                List<Action<object>> list;
-                if (!listeners.TryGetValue(name, out list))
-                {
-                    list = new List<Action<object>>();
-                    listeners[name] = list;
-                }
-                list.Add(listener);
-            }
-
-            /// <summary>Stops calling <paramref name="listener"/> for <paramref name="name"/>.</summary>
-            public static void Unsubscribe(string name, Action<object> listener)
-            {
-                List<Action<object>> list;
-                if (listeners.TryGetValue(name, out list))
-                {
-                    list.Remove(listener);
-                }
-            }
 
             /// <summary>Hands <paramref name="arg"/> to every listener of <paramref name="name"/>.</summary>
             public static void FireOut(string name, object arg = null)

@@ -116,12 +116,6 @@ namespace Scripts.Hotfix
             popup?.SetProgress(downloadProgress, fileCount, totalFileCount, extractRate, isExtracting);
         }
 
-        /// <summary>Logs a unit download's progress (when no popup shows it).</summary>
-        public void OnDownloadCourseProgress(float downloadProgress, int fileCount, int totalFileCount, float extractRate, bool isExtracting)
-        {
-            Debug.Log($"[LiveRoom] download {fileCount}/{totalFileCount} ({downloadProgress:P0}){(isExtracting ? $", extracting {extractRate:P0}" : "")}");
-        }
-
         #endregion
 
         #region live questions

@@ -5,7 +5,6 @@ using UnityEngine;
 using Dravilix.Morton3D.Runtime;
 using Hetu.Block;
 using Hetu.Block.Instructions;
-using SimpleJSON;
 
 namespace Scripts.Hotfix
 {

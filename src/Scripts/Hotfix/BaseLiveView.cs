@@ -10,20 +10,5 @@ namespace Scripts.Hotfix
 
         /// <summary>True while the view shows a show (director) panel.</summary>
         public bool IsShowExist { get; protected set; }
-
-        /// <summary>Makes this view the open one.</summary>
-        protected void MarkOpen()
-        {
-            Instance = this;
-        }
-
-        /// <summary>Clears <see cref="Instance"/> if it is this view.</summary>
-        protected void MarkClosed()
-        {
-            if (Instance == this)
-            {
-                Instance = null;
-            }
-        }
     }
 }

@@ -3,7 +3,6 @@ namespace Scripts.Hotfix
     /// <summary>How many learning events of one kind a unit has.</summary>
     public class ClassAnalyticsLearningEventCount
     {
-        public string eventType;
         public int count;
     }
 }

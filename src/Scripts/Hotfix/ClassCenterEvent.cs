@@ -3,11 +3,6 @@ namespace Scripts.Hotfix
     /// <summary>Names of the class-center events fired through <see cref="AppProxy.Event"/>.</summary>
     public static class ClassCenterEvent
     {
-        /// <summary>The current course is the user's own course (argument: <see cref="CustomState"/>).</summary>
-        public const string FireCurSelfCourseState = "ClassCenterEvent.FireCurSelfCourseState";
-
-        /// <summary>The current course is an experience class (argument: <see cref="ExpState"/>).</summary>
-        public const string FireCurExpCourse = "ClassCenterEvent.FireCurExpCourse";
 
         /// <summary>The live classes going on now, from the homepage reply (argument: List of LiveClassInfo).</summary>
         public const string FireActiveLiveClasses = "ClassCenterEvent.FireActiveLiveClasses";

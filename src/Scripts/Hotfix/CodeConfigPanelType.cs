@@ -7,7 +7,6 @@ namespace Scripts.Hotfix
     /// </summary>
     public static class CodeConfigPanelType
     {
-        public const int Lesson = 0;
         public const int CreateWork = 1;
     }
 }

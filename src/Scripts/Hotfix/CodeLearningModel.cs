@@ -9,7 +9,6 @@ namespace Scripts.Hotfix
     /// </summary>
     public class CodeLearningModel
     {
-        public CodeProgressView progressViewBase;
         public LearningControlInfo learningControlInfo = new LearningControlInfo();
         public QuestionObjectiveProxy questionObjectiveProxy = new QuestionObjectiveProxy();
         public CodeRunResult codeRunResultCache;

@@ -4,13 +4,6 @@ namespace Scripts.Hotfix
     public class CodeRunHandler
     {
         public bool InProgress { get; private set; }
-        public bool IsOJRun { get; private set; }
-
-        public void BeforeCodeRun(bool isOJRun)
-        {
-            IsOJRun = isOJRun;
-            InProgress = true;
-        }
 
         public void StopProgress()
         {

@@ -22,11 +22,6 @@ namespace Scripts.Hotfix
 
         private int _errorCount;
 
-        public int BreakPointOrRunCode;
-
-        /// <summary>The code of each file by name, as the error parser reads it.</summary>
-        public Dictionary<string, string> codesSyntaxFileCache = new Dictionary<string, string>();
-
         public CodeSyntaxResult PraseSyntax(string code)
         {
             if (code == null)

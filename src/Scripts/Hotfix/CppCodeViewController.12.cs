@@ -7,7 +7,6 @@ using FairyGUI;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Player.CPP;
 using Newtonsoft.Json;
-using SimpleJSON;
 using UnityEngine.Networking;
 using Spine.Unity;
 using VeryFS.Framework.App;

@@ -18,7 +18,6 @@ using Dravilix.Morton3D;
 using Dravilix.Morton3D.Player;
 using Scripts.Hotfix.Proxies;
 using Dravilix.Morton3D.Runtime;
-using SimpleJSON;
 using Object = System.Object;
 using Scripts.Hotfix;
 using FairyGUI.Utils;

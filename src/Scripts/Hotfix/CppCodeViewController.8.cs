@@ -17,7 +17,6 @@ using Newtonsoft.Json.Linq;
 using VeryFS.Creation.Runtime;
 using System.IO;
 using ZXing.QrCode;
-using static UnityEngine.UI.GridLayoutGroup;
 using Scripts;
 using Scripts.Hotfix.Proxies;
 using System.IO.Compression;

@@ -34,9 +34,6 @@ namespace Scripts.Hotfix
         /// <summary>The sprites and sounds the stage made while a program ran.</summary>
         private StageAvatarModel _stageAvatarModel = new StageAvatarModel();
 
-        /// <summary>The homework unit this IDE was opened for (its serial number text).</summary>
-        private CourseUnitInfo _curCourseUnit = new CourseUnitInfo();
-
         /// <summary>Whether the question was passed.</summary>
         private bool isPassed;
 

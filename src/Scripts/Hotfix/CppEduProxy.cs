@@ -12,16 +12,6 @@ namespace Scripts.Hotfix
 
         private readonly Dictionary<string, CompileError> _compileErrors = new Dictionary<string, CompileError>();
 
-        /// <summary>Registers (or replaces) the tip of the compile error <paramref name="code"/>.</summary>
-        public void SetCompileError(string code, string tips)
-        {
-            if (code == null)
-            {
-                return;
-            }
-            _compileErrors[code] = new CompileError { Code = code, Tips = tips ?? string.Empty };
-        }
-
         /// <summary>
         /// The compile error of <paramref name="code"/>; one with empty tips when none is registered.
         /// </summary>

@@ -10,10 +10,7 @@ using VeryFS.Framework.Runtime;
 using HT.Assets;
 using HT.Blocks;
 #endif
-using static SimpleJSON.JSONNode;
 using VeryFS.Framework.App;
-using SimpleJSON;
-using static UnityEngine.UI.ScrollRect;
 using MessagePack;
 
 namespace Scripts.Hotfix

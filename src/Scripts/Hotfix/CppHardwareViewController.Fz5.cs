@@ -62,13 +62,6 @@ namespace Scripts.Hotfix
         /// <summary>Whether the course is in its challenge part (the IDE shows the "challenge" page).</summary>
         private bool _isCourseChallenged;
 
-        /// <summary>Hands <paramref name="code"/> to the page's block editor (SetCodeToBlock).</summary>
-        private FSTask CppCallJsSetCodeToBlock(string code)
-        {
-            CallJsFunction("SetCodeToBlock", code);
-            return FSTask.CompletedTask;
-        }
-
         /// <summary>Puts <paramref name="content"/> into the page's code editor (SetPythonString).</summary>
         private void CppCallJsSetPythonString(string content)
         {

@@ -4,7 +4,6 @@ using static Dravilix.Morton3D.Player.EventBuilder;
 using Newtonsoft.Json;
 using Scripts.Application;
 using SFB;
-using SimpleJSON;
 using System;
 using System.IO;
 using System.IO.Compression;

@@ -20,9 +20,6 @@ namespace Scripts.Hotfix
 
         private CodeLearningRepo _repo => _repoValue ??= new CodeLearningRepo(_appProxy);
 
-        /// <summary>Whether the current question is an IDE mission.</summary>
-        public bool ideMission => _repo.LearningModel.learningControlInfo.ideMission;
-
         private void SetRunning(bool running)
         {
             _isRunning = running;

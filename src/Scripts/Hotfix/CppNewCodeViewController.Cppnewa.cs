@@ -303,21 +303,6 @@ namespace Scripts.Hotfix
             await base.FinishQuestion(FinishType.Normal);
         }
 
-        private void BeginWaitingForSave()
-        {
-            ShowWaitText("Saving");
-        }
-
-        private void EndWaitingForSave()
-        {
-            HideWaitText("Saving");
-        }
-
-        private void SaveSuccessAlert()
-        {
-            ShowToast("Saved");
-        }
-
         private void ShowOrHidePythonCheckTrial(bool isShow)
         {
             Facade.SendNotification("EVT_PYTHON_CHECK_TRIAL_VISIBLE", isShow);

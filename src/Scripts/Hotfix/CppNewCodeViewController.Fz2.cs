@@ -12,8 +12,6 @@ namespace Scripts.Hotfix
     /// </summary>
     public partial class CppNewCodeViewController
     {
-        /// <summary>Set once the web editor answers window.CheckIsReady(): its methods are loaded.</summary>
-        private bool IsLoadMethodsFinish;
 
         /// <summary>Shows or hides the custom keyboard of the quick input.</summary>
         private void ShowDiyKeyboard(bool show)

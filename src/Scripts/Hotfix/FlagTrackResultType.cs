@@ -7,6 +7,5 @@ namespace Scripts.Hotfix
     public static class FlagTrackResultType
     {
         public const int SUCCEED = 0;
-        public const int FAILED = -1;
     }
 }

@@ -4,7 +4,6 @@ using Question = Dravilix.Morton3D.Player.Question;
 using Dravilix.Morton3D.Player;
 using Dravilix.Morton3D.Runtime;
 using UnityEngine;
-using SimpleJSON;
 using UnityEngine.SceneManagement;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;

@@ -16,13 +16,6 @@ namespace Scripts.Hotfix
             dropdownOptions[boardName ?? string.Empty] = new List<string>(options);
         }
 
-        /// <summary>The options of <paramref name="boardName"/>, or null when none are cached.</summary>
-        public static List<string> GetDropdownOptions(string boardName)
-        {
-            List<string> options;
-            return dropdownOptions.TryGetValue(boardName ?? string.Empty, out options) ? options : null;
-        }
-
         /// <summary>Forgets the options of every board.</summary>
         public static void ClearAllDropdownCache()
         {

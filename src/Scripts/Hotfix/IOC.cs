@@ -10,11 +10,6 @@ namespace Scripts.Hotfix
     {
         private static readonly Dictionary<Type, object> Services = new Dictionary<Type, object>();
 
-        public static void Register<T>(T service) where T : class
-        {
-            Services[typeof(T)] = service;
-        }
-
         /// <summary>The registered service; throws when none is registered.</summary>
         public static T Resolve<T>() where T : class
         {

@@ -19,10 +19,5 @@ namespace Scripts.Hotfix
             }
             return (T)service;
         }
-
-        public void Set<T>(T service) where T : class
-        {
-            _services[typeof(T)] = service;
-        }
     }
 }

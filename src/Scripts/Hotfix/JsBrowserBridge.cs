@@ -25,11 +25,5 @@ namespace Scripts.Hotfix
 
         /// <summary>Raised with the page's JSON description of its iframe elements.</summary>
         public event Action<string> IframeDomInfo;
-
-        /// <summary>Passes a page's iframe description on to the listeners.</summary>
-        public void OnIframeDomInfo(string domInfo)
-        {
-            IframeDomInfo?.Invoke(domInfo);
-        }
     }
 }

@@ -5,8 +5,5 @@ namespace Scripts.Hotfix
     {
         public int subjectId;
         public int courseCategoryId;
-
-        /// <summary>The last study time, as a Unix time in ms.</summary>
-        public long latestTime;
     }
 }

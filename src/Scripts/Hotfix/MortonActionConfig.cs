@@ -11,17 +11,6 @@ namespace Scripts.Hotfix
     {
         private readonly Dictionary<string, List<Action>> _stops = new Dictionary<string, List<Action>>();
 
-        /// <summary>Files an action's stop callback under a keyword.</summary>
-        public void Add(string keyword, Action stop)
-        {
-            if (!_stops.TryGetValue(keyword, out var list))
-            {
-                list = new List<Action>();
-                _stops[keyword] = list;
-            }
-            list.Add(stop);
-        }
-
         /// <summary>Stops and forgets every action filed under the keyword.</summary>
         public void StopByKeyword(string keyword)
         {

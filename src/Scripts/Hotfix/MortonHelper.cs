@@ -37,12 +37,6 @@ namespace Scripts.Hotfix
                 LastError = message ?? string.Empty;
             }
 
-            /// <summary>Keeps <paramref name="data"/> under <paramref name="name"/>.</summary>
-            public void SetDateMorton(string name, byte[] data)
-            {
-                _data[name] = data;
-            }
-
             /// <summary>The data kept under <paramref name="name"/>, or null.</summary>
             public byte[] CurrentDateMorton(string name)
             {

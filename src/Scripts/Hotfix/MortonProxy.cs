@@ -28,12 +28,6 @@ namespace Scripts.Hotfix
 
         private readonly HashSet<string> _parties = new HashSet<string>();
 
-        /// <summary>Registers a party (id within a group) with the player.</summary>
-        public void Regist(string id, string group)
-        {
-            _parties.Add(group + "/" + id);
-        }
-
         /// <summary>Takes a party off the player.</summary>
         public void UnRegist(string id, string group)
         {

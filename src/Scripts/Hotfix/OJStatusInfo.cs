@@ -8,8 +8,6 @@ namespace Scripts.Hotfix
     {
         public const int AcStatusCode = 3;
         public const string AcStatusDescription = "Accepted";
-
-        public const int WaStatusCode = 4;
         public const string WaStatusDescription = "Wrong Answer";
 
         public const int CeStatusCode = 6;

@@ -6,7 +6,6 @@ using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Framework.Utility;
 using UnityEngine;
 using VeryFS.Utilities;
-using static UnityEngine.EventSystems.EventTrigger;
 
 namespace Scripts.Hotfix
 {

@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Linq;
 using PureMVC.Interfaces;
-using SimpleJSON;
 using System;
 using UnityEngine;
 using UnityEngine.Networking;

@@ -3,8 +3,6 @@ namespace Scripts.Hotfix
     /// <summary>The upload popup of the IDEs ("PopupUpload.Morton"): how a submit uploads.</summary>
     public class PopupUploadCtl
     {
-        /// <summary>The popup's view name.</summary>
-        public const string ViewName = "PopupUpload.Morton";
 
         /// <summary>
         /// How a submit uploads: waiting with the popup shown, or in the background while the

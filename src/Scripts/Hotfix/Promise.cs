@@ -10,11 +10,6 @@ namespace Scripts.Hotfix
 
         public FSTask<T> Task => _source.Task;
 
-        public void Resolve(T value)
-        {
-            _source.TrySetResult(value);
-        }
-
         public void Reject(Exception error)
         {
             _source.TrySetException(error);

@@ -14,7 +14,6 @@ using VeryFS.Utilities.Async;
 using Dravilix.Morton3D.Player;
 using UnityEngine.Events;
 using VeryFS.Framework.App;
-using Image = UnityEngine.UI.Image;
 using VeryFS.Creation.Common;
 using Button = FairyGUI.GButton;
 using Exception = System.Exception;

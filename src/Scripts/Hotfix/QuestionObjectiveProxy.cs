@@ -9,7 +9,6 @@ namespace Scripts.Hotfix
     /// </summary>
     public class QuestionObjectiveProxy
     {
-        public List<IQuestionAnswer> Answers { get; } = new List<IQuestionAnswer>();
         public List<IQuestionAnswer> TrackedAnswers { get; } = new List<IQuestionAnswer>();
 
         public IQuestionAnswer AnswerBuilder(string projectUrl, string code, int actionType, int softType, int isRight,
@@ -34,11 +33,6 @@ namespace Scripts.Hotfix
         public void AddTrackInfo(IQuestionAnswer answer)
         {
             TrackedAnswers.Add(answer);
-        }
-
-        public void AddAnswer(IQuestionAnswer answer)
-        {
-            Answers.Add(answer);
         }
     }
 }

@@ -8,15 +8,6 @@ namespace Scripts.Hotfix
     {
         private static readonly Dictionary<int, ReviewWork> works = new Dictionary<int, ReviewWork>();
 
-        /// <summary>Keeps <paramref name="work"/> under its project id.</summary>
-        public static void SetMyWork(ReviewWork work)
-        {
-            if (work != null)
-            {
-                works[work.projectId] = work;
-            }
-        }
-
         /// <summary>
         /// The work of the project, or null when it is not known; with <paramref name="useCache"/>
         /// false a kept copy is dropped first, so only a fresh one is handed out.

@@ -14,12 +14,6 @@ namespace Scripts.Hotfix
         private readonly Dictionary<(int groupId, int unitId), ReviewUnitDetailInfo> details =
             new Dictionary<(int groupId, int unitId), ReviewUnitDetailInfo>();
 
-        /// <summary>Keeps <paramref name="info"/> as the detail of the unit in the group.</summary>
-        public void SetUnitDetailInfo(int groupId, int unitId, ReviewUnitDetailInfo info)
-        {
-            details[(groupId, unitId)] = info;
-        }
-
         /// <summary>The detail of the unit in the review group, or null when none is known.</summary>
         public FSTask<ReviewUnitDetailInfo> GetUnitDetailInfo(int groupId, int unitId)
         {

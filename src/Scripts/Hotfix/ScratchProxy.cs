@@ -5,8 +5,5 @@ namespace Scripts.Hotfix
     {
         /// <summary>Sent once an IDE has loaded its draft (also when loading failed).</summary>
         public const string EvtIdeDraftLoaded = "EvtIdeDraftLoaded";
-
-        /// <summary>Asks for the Scratch IDE to be loaded ahead, while another IDE starts.</summary>
-        public const string PreloadScratchIDE = "PreloadScratchIDE";
     }
 }

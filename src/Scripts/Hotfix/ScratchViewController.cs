@@ -16,7 +16,6 @@ using UnityEngine.Networking;
 using VeryFS.Framework.App;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Utility;
-using static UnityEngine.UI.Image;
 using Dravilix.Morton3D.Player.Config;
 using Question = Dravilix.Morton3D.Player.Question;
 using VeryFS.Utilities;

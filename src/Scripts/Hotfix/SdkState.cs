@@ -12,11 +12,5 @@ namespace Scripts.Hotfix
         {
             return _ready;
         }
-
-        /// <summary>Marks the SDK ready (after it started) or not (while it starts again).</summary>
-        public void SetReady(bool ready)
-        {
-            _ready = ready;
-        }
     }
 }

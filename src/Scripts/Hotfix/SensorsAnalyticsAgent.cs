@@ -10,9 +10,6 @@ namespace Scripts.Hotfix
     {
         private static Dictionary<int, VIPEntryItem> _vipEntryConfigs = new Dictionary<int, VIPEntryItem>();
 
-        /// <summary>The VIP entries last received, keyed by module id.</summary>
-        public static IReadOnlyDictionary<int, VIPEntryItem> VIPEntryConfigs => _vipEntryConfigs;
-
         /// <summary>Replaces the VIP entries with those just received (null clears them).</summary>
         public static void SetVIPEntryConfigs(Dictionary<int, VIPEntryItem> configs)
         {

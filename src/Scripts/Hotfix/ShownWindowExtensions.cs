@@ -8,16 +8,6 @@ namespace Scripts.Hotfix
     /// </summary>
     public static class ShownWindowExtensions
     {
-        /// <summary>
-        /// Opens the popup <paramref name="viewName"/> of package <paramref name="packageName"/>
-        /// (the view "viewName.packageName") with <paramref name="arg"/>, not modal, and gives
-        /// its handle at once.
-        /// </summary>
-        public static ShownWindow ShowOnlyWindowAsync(this VeryFacade facade, string viewName, string packageName, object arg)
-        {
-            string fullName = string.IsNullOrEmpty(packageName) ? viewName : viewName + "." + packageName;
-            return ShowOnlyWindowAsync(facade, fullName, arg);
-        }
 
         /// <summary>
         /// Opens the popup <paramref name="viewName"/> with <paramref name="arg"/>, not modal,

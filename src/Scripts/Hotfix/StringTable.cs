@@ -19,10 +19,5 @@ namespace Scripts.Hotfix
         {
             get { return _texts.TryGetValue(table + "/" + key, out string text) ? text : key.Str(); }
         }
-
-        public void Set(string table, string key, string text)
-        {
-            _texts[table + "/" + key] = text;
-        }
     }
 }

@@ -7,10 +7,6 @@ namespace Scripts.Hotfix
     /// </summary>
     public static class UIConst
     {
-        /// <summary>
-        /// The prompt popup; its package is given beside it (the view is "PopupPromptWindow.&lt;package&gt;").
-        /// </summary>
-        public const string PopupPromptWindow = "PopupPromptWindow";
 
         /// <summary>The popup shown when a question is completed.</summary>
         public const string PopupComplete = HotViewName.PopupQuestionComplete;

@@ -7,11 +7,6 @@ namespace Scripts.Hotfix
     /// <summary>Small helpers of the code IDEs: texts by key and commit kinds by name.</summary>
     public static class Util
     {
-        /// <summary>The text of <paramref name="key"/> in the current language (the key when it has none).</summary>
-        public static string stg(string key)
-        {
-            return key.Str();
-        }
 
         /// <summary>
         /// The commit kind named <paramref name="name"/> (e.g. "Save"), or None when no kind has

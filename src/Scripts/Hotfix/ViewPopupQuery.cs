@@ -7,16 +7,6 @@ namespace Scripts.Hotfix
     {
         private static readonly Dictionary<string, object> _controllers = new Dictionary<string, object>();
 
-        public static void Register(string viewName, object controller)
-        {
-            _controllers[viewName] = controller;
-        }
-
-        public static void Unregister(string viewName)
-        {
-            _controllers.Remove(viewName);
-        }
-
         /// <summary>The popup's controller; a blank one when the popup is not open.</summary>
         public static T QuerySingle<T>(string viewName) where T : class, new()
         {

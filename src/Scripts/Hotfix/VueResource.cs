@@ -22,12 +22,6 @@ namespace Scripts.Hotfix
         private readonly Dictionary<string, Action<string>> _setters = new Dictionary<string, Action<string>>();
         private readonly Dictionary<string, string> _lastValues = new Dictionary<string, string>();
 
-        /// <summary>The values handed to the page by the last <see cref="Update"/>.</summary>
-        public IReadOnlyDictionary<string, string> LastValues
-        {
-            get { return _lastValues; }
-        }
-
         /// <summary>
         /// Runs <paramref name="bind"/>, which binds the variables (with <see cref="SetDataVar"/>);
         /// <paramref name="order"/> is the binding's order among others (unused: bindings run at once).

@@ -12,10 +12,6 @@ namespace Scripts.Hotfix
 
         public static string UrlDecode(string value) => System.Net.WebUtility.UrlDecode(value);
 
-        public static string HtmlEncode(string value) => System.Net.WebUtility.HtmlEncode(value);
-
-        public static string HtmlDecode(string value) => System.Net.WebUtility.HtmlDecode(value);
-
         /// <summary>The bytes at a URL; null when the request failed.</summary>
         public static FSTask<byte[]> RequestHttpByte(string url)
         {

@@ -19,29 +19,10 @@ namespace Scripts.Hotfix
         /// <summary>The text of the loaded project's YAML file, or null.</summary>
         public static string ProjectText { get; private set; }
 
-        /// <summary>Whether a project file is at <paramref name="filePath"/>.</summary>
-        public static bool isProjExist(string filePath)
-        {
-            return !string.IsNullOrEmpty(filePath) && File.Exists(filePath);
-        }
-
         /// <summary>Loads the project in <paramref name="projectDir"/>; its files are its own folder's.</summary>
         public static void Load(string projectDir)
         {
             LoadFrom(projectDir, projectDir);
-        }
-
-        /// <summary>
-        /// Loads the project file in <paramref name="projectDir"/> while its files are taken from
-        /// <paramref name="filesDir"/> (a question package the draft was made on).
-        /// </summary>
-        public static async FSTask LoadProjectInDiffPath(string projectDir, string filesDir)
-        {
-            string filePath = Path.Combine(projectDir ?? string.Empty, CppConstDefine.FileName);
-            string text = File.Exists(filePath) ? await File.ReadAllTextAsync(filePath) : null;
-            ProjectDir = projectDir;
-            FilesDir = filesDir;
-            ProjectText = text;
         }
 
         private static void LoadFrom(string projectDir, string filesDir)

@@ -24,9 +24,6 @@ namespace VeryFS.Utilities
         private static readonly Queue<string> Lines = new Queue<string>();
         private static bool _collecting;
 
-        /// <summary>Sends info events (to the console and the app's event tracking).</summary>
-        public static ILogger infoUploader { get; } = new TrackInfoUploader();
-
         /// <summary>The game log collected so far, oldest line first.</summary>
         public static string GetGameLog()
         {
@@ -69,19 +66,6 @@ namespace VeryFS.Utilities
                 while (Lines.Count > MaxLines)
                 {
                     Lines.Dequeue();
-                }
-            }
-        }
-
-        private sealed class TrackInfoUploader : ILogger
-        {
-            public void Track(string eventName, string key, string value)
-            {
-                Debug.Log("[Track] " + eventName + " " + key + "=" + value);
-                var appProxy = VeryFacade.Instance.RetrieveProxy(AppProxy.NAME) as AppProxy;
-                if (appProxy != null)
-                {
-                    WebAPI.Instance.TrackU3D(appProxy.BuildTrackU3DData(eventName, new JsonData { [key ?? string.Empty] = value }));
                 }
             }
         }

@@ -45,11 +45,5 @@ namespace VeryFS.Utilities
             }
             return (T)Activator.CreateInstance(typeof(T), true);
         }
-
-        /// <summary>Another name of <see cref="Instance"/>.</summary>
-        public static T Inst
-        {
-            get { return Instance; }
-        }
     }
 }

@@ -18,18 +18,7 @@ namespace BestHTTP
 
         public string Message { get; private set; }
 
-        public bool IsSuccess
-        {
-            get { return StatusCode >= 200 && StatusCode < 300; }
-        }
-
         /// <summary>The body.</summary>
         public byte[] Data { get; private set; }
-
-        /// <summary>The body as UTF-8 text.</summary>
-        public string DataAsText
-        {
-            get { return Encoding.UTF8.GetString(Data); }
-        }
     }
 }

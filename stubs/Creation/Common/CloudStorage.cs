@@ -13,9 +13,6 @@ namespace VeryFS.Creation.Common
 
         public static CloudStorage Instance => sInstance ?? (sInstance = new CloudStorage());
 
-        /// <summary>How many files are cached.</summary>
-        public int Count => mFiles.Count;
-
         /// <summary>The cached file for <paramref name="url"/>, made when there is none.</summary>
         public T GetOrCreate<T>(string url, string version = "")
             where T : CloudFile, new()

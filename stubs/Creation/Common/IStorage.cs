@@ -7,10 +7,5 @@ namespace VeryFS.Creation.Common
     /// <summary>A stored file: where it comes from and how loading went.</summary>
     public interface IStorage
     {
-        /// <summary>Where the file comes from.</summary>
-        string Url { get; }
-
-        /// <summary>How the last load went.</summary>
-        StorageState state { get; }
     }
 }

@@ -36,9 +36,6 @@ namespace VeryFS.Creation.Runtime
         /// <summary>Whether the playing project is paused.</summary>
         public bool IsPaused { get; private set; }
 
-        /// <summary>How many frames ran since Play.</summary>
-        public int Frame => mFrame;
-
         /// <summary>Starts playing the project's object tree.</summary>
         public void Play()
         {
@@ -113,19 +110,6 @@ namespace VeryFS.Creation.Runtime
                 mMessages.Add(msg);
             }
             return msg;
-        }
-
-        /// <summary>The messages of type T sent and not dropped yet.</summary>
-        public IEnumerable<T> GetMessages<T>()
-            where T : Message
-        {
-            foreach (var m in mMessages)
-            {
-                if (m is T t)
-                {
-                    yield return t;
-                }
-            }
         }
 
         /// <summary>

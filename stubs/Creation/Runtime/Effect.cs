@@ -13,11 +13,6 @@ namespace VeryFS.Creation.Runtime
         /// <summary>Whether the effect plays.</summary>
         public bool IsEffectPlaying { get; private set; }
 
-        public void PlayEffect()
-        {
-            IsEffectPlaying = true;
-        }
-
         public void StopEffect()
         {
             IsEffectPlaying = false;

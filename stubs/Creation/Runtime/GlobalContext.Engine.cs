@@ -12,21 +12,10 @@ namespace VeryFS.Creation.Runtime
         /// <summary>The root of the project's 2D stage.</summary>
         public CreationUIRoot ui = new CreationUIRoot();
 
-        /// <summary>Keys pressed through on-screen buttons since the last TakeVirtualKeyCodes.</summary>
-        public IReadOnlyList<KeyCode> VirtualKeyCodes => mVirtualKeys;
-
         /// <summary>Presses <paramref name="keyCode"/> as if on the keyboard (for "when key pressed" scripts).</summary>
         public void AddVirtualKeyCode(KeyCode keyCode)
         {
             mVirtualKeys.Add(keyCode);
-        }
-
-        /// <summary>The keys pressed since the last call, which are then forgotten.</summary>
-        public KeyCode[] TakeVirtualKeyCodes()
-        {
-            var keys = mVirtualKeys.ToArray();
-            mVirtualKeys.Clear();
-            return keys;
         }
     }
 }

@@ -20,9 +20,6 @@ namespace VeryFS.Creation.Runtime
         /// <summary>Whether the project is playing.</summary>
         public bool IsRunning { get; internal set; }
 
-        /// <summary>How many camera targets were pushed and not popped.</summary>
-        public int CameraTargetDepth => mCameraTargets;
-
         /// <summary>The component of type T; made the first time it is asked for.</summary>
         public T GetComponent<T>()
             where T : class, new()
@@ -33,13 +30,6 @@ namespace VeryFS.Creation.Runtime
                 mComponents[typeof(T)] = c;
             }
             return (T)c;
-        }
-
-        /// <summary>Sets the component of type T.</summary>
-        public void SetComponent<T>(T component)
-            where T : class
-        {
-            mComponents[typeof(T)] = component;
         }
 
         /// <summary>Makes the stage camera the render target until PopupCameraTarget.</summary>

@@ -79,22 +79,10 @@ namespace VeryFS.Creation.Runtime
             return mChildren[index];
         }
 
-        /// <summary>The registered properties, in order.</summary>
-        public IReadOnlyList<Property> Properties => mProperties;
-
         /// <summary>Adds <paramref name="child"/> as the last child.</summary>
         public void AddChild(Object child)
         {
             child.Parent = this;
-        }
-
-        /// <summary>Removes <paramref name="child"/> from the children.</summary>
-        public void RemoveChild(Object child)
-        {
-            if (child != null && child.mParent == this)
-            {
-                child.Parent = null;
-            }
         }
 
         /// <summary>Registers a property of this object in a panel group.</summary>
@@ -144,17 +132,6 @@ namespace VeryFS.Creation.Runtime
             mCustomProperties.TryGetValue(name ?? string.Empty, out var p);
             return p;
         }
-
-        /// <summary>Adds or replaces a custom property.</summary>
-        public void SetCustomProperty(Property property)
-        {
-            property.owner = this;
-            property.group = PropertyGroup.Custom;
-            mCustomProperties[property.Name] = property;
-        }
-
-        /// <summary>The custom properties.</summary>
-        public IEnumerable<Property> CustomProperties => mCustomProperties.Values;
 
         /// <summary>Visits this object and all below it, depth first, that are a <typeparamref name="T"/>.</summary>
         public void Traverse<T>(Action<T> visitor)

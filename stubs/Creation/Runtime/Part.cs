@@ -27,6 +27,5 @@ namespace VeryFS.Creation.Runtime
         public Vector3 EulerAngles { get => mEulerAngles.Value; set => mEulerAngles.Value.Assign(value); }
         public float Scale { get => mScale.Value; set => mScale.Value.Assign(value); }
         public float Transparency { get => mTransparency.Value; set => mTransparency.Value.Assign(value); }
-        public bool Visible { get => mVisible.Value; set => mVisible.Value.Assign(value); }
     }
 }

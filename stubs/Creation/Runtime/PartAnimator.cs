@@ -11,11 +11,6 @@ namespace VeryFS.Creation.Runtime
         /// <summary>The speed ratio (1 = normal).</summary>
         public float Speed { get; private set; } = 1f;
 
-        public void Play(string state)
-        {
-            CurrentState = state;
-        }
-
         public void Stop()
         {
             CurrentState = null;

@@ -37,11 +37,5 @@ namespace VeryFS.Creation.Runtime
             IsModified = true;
             owner?.NotifyPropertyChanged(this);
         }
-
-        /// <summary>Clears the changed mark.</summary>
-        public void ClearModified()
-        {
-            IsModified = false;
-        }
     }
 }

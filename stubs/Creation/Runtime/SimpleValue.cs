@@ -28,18 +28,6 @@ namespace VeryFS.Creation.Runtime
             mValue = value;
         }
 
-        /// <summary>Sets a number.</summary>
-        public void Set(float value)
-        {
-            mValue = value;
-        }
-
-        /// <summary>Sets a whole number.</summary>
-        public void Set(int value)
-        {
-            mValue = value;
-        }
-
         /// <summary>Sets a flag.</summary>
         public void SetBool(bool value)
         {
@@ -93,24 +81,6 @@ namespace VeryFS.Creation.Runtime
 
         /// <summary>The value as a whole number (rounded; 0 when it is not a number).</summary>
         public int AsInt => (int)Math.Round(AsFloat);
-
-        /// <summary>The value as a flag: true, "true", or a number other than 0.</summary>
-        public bool AsBool
-        {
-            get
-            {
-                if (mValue is bool b)
-                {
-                    return b;
-                }
-                var s = AsString;
-                if (string.Equals(s, "true", StringComparison.OrdinalIgnoreCase))
-                {
-                    return true;
-                }
-                return AsFloat != 0f;
-            }
-        }
 
         public override string ToString()
         {

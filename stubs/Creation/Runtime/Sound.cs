@@ -12,7 +12,5 @@ namespace VeryFS.Creation.Runtime
         {
             RegisterProperty(PropertyGroup.General, mAssetId);
         }
-
-        public int AssetId { get => mAssetId.Value; set => mAssetId.Value.Assign(value); }
     }
 }

@@ -10,10 +10,5 @@ namespace FairyGUI
         public static void Capture(DisplayObject target, RenderTexture texture, float contentHeight, Vector2 offset)
         {
         }
-
-        public static RenderTexture CreateRenderTexture(int width, int height, bool stencilSupport)
-        {
-            return new RenderTexture(width, height, stencilSupport ? 24 : 0);
-        }
     }
 }

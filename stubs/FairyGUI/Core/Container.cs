@@ -92,10 +92,5 @@ namespace FairyGUI
             int j = _loose.IndexOf(child);
             return j == -1 ? -1 : (owner != null ? owner.numChildren : 0) + j;
         }
-
-        public bool Contains(DisplayObject child)
-        {
-            return GetChildIndex(child) != -1;
-        }
     }
 }

@@ -19,18 +19,11 @@ namespace FairyGUI
         public EventCallback0 onUpdate;
 
         public EventListener onClick { get { return GetListener("onClick"); } }
-        public EventListener onRightClick { get { return GetListener("onRightClick"); } }
         public EventListener onTouchBegin { get { return GetListener("onTouchBegin"); } }
         public EventListener onTouchMove { get { return GetListener("onTouchMove"); } }
         public EventListener onTouchEnd { get { return GetListener("onTouchEnd"); } }
-        public EventListener onRollOver { get { return GetListener("onRollOver"); } }
-        public EventListener onRollOut { get { return GetListener("onRollOut"); } }
         public EventListener onMouseWheel { get { return GetListener("onMouseWheel"); } }
-        public EventListener onAddedToStage { get { return GetListener("onAddedToStage"); } }
-        public EventListener onRemovedFromStage { get { return GetListener("onRemovedFromStage"); } }
-        public EventListener onKeyDown { get { return GetListener("onKeyDown"); } }
         public EventListener onFocusIn { get { return GetListener("onFocusIn"); } }
-        public EventListener onFocusOut { get { return GetListener("onFocusOut"); } }
 
         internal override EventDispatcher listenerHost
         {
@@ -182,11 +175,6 @@ namespace FairyGUI
         public Vector2 GlobalToLocal(Vector2 point)
         {
             return gOwner != null ? gOwner.GlobalToLocal(point) : point;
-        }
-
-        public Vector2 LocalToGlobal(Vector2 point)
-        {
-            return gOwner != null ? gOwner.LocalToGlobal(point) : point;
         }
 
         /// <summary>The data of the nearest owner (this node's or a parent's) that is a T, or null.</summary>

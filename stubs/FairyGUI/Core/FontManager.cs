@@ -9,21 +9,6 @@ namespace FairyGUI
         /// <summary>The registered fonts by name.</summary>
         public static Dictionary<string, BaseFont> sFontFactory = new Dictionary<string, BaseFont>();
 
-        public static void RegisterFont(BaseFont font)
-        {
-            sFontFactory[font.name] = font;
-        }
-
-        public static void RegisterFont(BaseFont font, string alias)
-        {
-            sFontFactory[alias ?? font.name] = font;
-        }
-
-        public static void UnregisterFont(BaseFont font)
-        {
-            sFontFactory.Remove(font.name);
-        }
-
         /// <summary>The font of this name (registered on first use).</summary>
         public static BaseFont GetFont(string name)
         {

@@ -22,9 +22,5 @@ namespace FairyGUI
         {
             wrapTarget = target;
         }
-
-        public void CacheRenderers()
-        {
-        }
     }
 }

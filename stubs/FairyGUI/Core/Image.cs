@@ -7,11 +7,7 @@ namespace FairyGUI
     public class Image : DisplayObject
     {
         public NTexture texture;
-        public Color color = Color.white;
-        public FillMethod fillMethod;
-        public float fillAmount = 1;
         public Rect? scale9Grid;
-        public bool scaleByTile;
 
         public Vector2 scale = Vector2.one;
 

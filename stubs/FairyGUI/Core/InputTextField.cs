@@ -23,15 +23,9 @@ namespace FairyGUI
         public bool keepCaretAtLast;
         public bool supportCaretOnNotEditable;
         public string promptText;
-        public int border;
         public int corner;
         public Color borderColor;
-        public Color backgroundColor;
         public bool mouseWheelEnabled = true;
-        public static int caretSize = 1;
-
-        public EventListener onChanged { get { return GetListener("onChanged"); } }
-        public EventListener onSubmit { get { return GetListener("onSubmit"); } }
 
         /// <summary>Only characters matching this pattern may be typed (null: any).</summary>
         public string restrict;
@@ -105,12 +99,6 @@ namespace FairyGUI
             text = t;
             caretPosition = begin + (value ?? string.Empty).Length;
             DispatchOnChanged();
-        }
-
-        public void ReplaceText(string value)
-        {
-            SetSelection(0, -1);
-            ReplaceSelection(value);
         }
 
         private void DispatchOnChanged()

@@ -8,9 +8,5 @@ namespace FairyGUI
         public GPath path = new GPath();
         public float lineWidth = 2;
         public bool roundEdge;
-        public float fillStart;
-        public float fillEnd = 1;
-        public float pointDensity = 0.1f;
-        public float repeatFill;
     }
 }

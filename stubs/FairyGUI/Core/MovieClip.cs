@@ -6,30 +6,5 @@ namespace FairyGUI
     {
         public bool playing = true;
         public int frame;
-        public float timeScale = 1;
-        public float interval;
-        public bool swing;
-
-        public EventListener onPlayEnd { get { return GetListener("onPlayEnd"); } }
-
-        public void SetPlaySettings()
-        {
-            SetPlaySettings(0, -1, 0, -1);
-        }
-
-        public void SetPlaySettings(int start, int end, int times, int endAt)
-        {
-            frame = start;
-            playing = true;
-        }
-
-        public void Rewind()
-        {
-            frame = 0;
-        }
-
-        public void Advance(float time)
-        {
-        }
     }
 }

@@ -6,10 +6,6 @@ namespace FairyGUI
     /// <summary>The mesh and material of a display node (nothing is drawn).</summary>
     public class NGraphics
     {
-        public NTexture texture;
-        public Color color = Color.white;
-        public BlendMode blendMode;
-        public bool dontClip;
 
         /// <summary>The mesh factory of the node.</summary>
         public IMeshFactory meshFactory;

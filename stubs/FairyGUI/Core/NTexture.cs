@@ -8,7 +8,6 @@ namespace FairyGUI
     /// <summary>A texture as the UI uses it.</summary>
     public class NTexture
     {
-        private static NTexture _empty;
 
         public Texture nativeTexture { get; private set; }
         public Texture alphaTexture;
@@ -16,10 +15,6 @@ namespace FairyGUI
         public Rect uvRect;
         public bool rotated;
         public int refCount;
-        public float lastActive;
-
-        /// <summary>Raised when the texture is reloaded.</summary>
-        public event Action<NTexture> onRelease;
 
         public NTexture(Texture texture)
         {
@@ -61,19 +56,6 @@ namespace FairyGUI
             this.rotated = rotated;
         }
 
-        public static NTexture Empty
-        {
-            get
-            {
-                if (_empty == null)
-                {
-                    _empty = new NTexture((Texture)null);
-                }
-
-                return _empty;
-            }
-        }
-
         public int width
         {
             get { return nativeTexture != null ? nativeTexture.width : 0; }
@@ -82,21 +64,6 @@ namespace FairyGUI
         public int height
         {
             get { return nativeTexture != null ? nativeTexture.height : 0; }
-        }
-
-        public Vector2 originalSize
-        {
-            get { return new Vector2(width, height); }
-        }
-
-        public NTexture root
-        {
-            get { return this; }
-        }
-
-        public bool disposed
-        {
-            get { return nativeTexture == null; }
         }
 
         /// <summary>Puts another native texture in.</summary>
@@ -114,19 +81,6 @@ namespace FairyGUI
         public void ReleaseRef()
         {
             refCount--;
-        }
-
-        public void Unload()
-        {
-            Unload(false);
-        }
-
-        public void Unload(bool destroyResources)
-        {
-            if (onRelease != null)
-            {
-                onRelease(this);
-            }
         }
 
         public void Dispose()

@@ -93,16 +93,6 @@ namespace FairyGUI
             }
         }
 
-        public List<HtmlElement> htmlElements
-        {
-            get { return _elements; }
-        }
-
-        public int htmlElementCount
-        {
-            get { return _elements.Count; }
-        }
-
         public HtmlElement GetHtmlElement(string name)
         {
             foreach (HtmlElement e in _elements)
@@ -127,20 +117,6 @@ namespace FairyGUI
             }
 
             return _marker;
-        }
-
-        public HtmlElement GetHtmlElementAt(int index)
-        {
-            return _elements[index];
-        }
-
-        public void ShowHtmlObject(int index, bool show)
-        {
-            HtmlElement e = _elements[index];
-            if (e.htmlObject != null && e.htmlObject.displayObject != null)
-            {
-                e.htmlObject.displayObject.visible = show;
-            }
         }
 
         private void CreateObjects()

@@ -12,12 +12,6 @@ namespace FairyGUI
         public Color color = Color.white;
         public Color lineColor;
         public float lineSize;
-        public List<Vector2> points;
-
-        public bool isEmpty
-        {
-            get { return kind.Length == 0; }
-        }
 
         public void DrawRect(float lineSize, Color lineColor, Color fillColor)
         {
@@ -32,17 +26,6 @@ namespace FairyGUI
         public void DrawEllipse(Color fillColor)
         {
             Set("ellipse", 0, Color.white, fillColor);
-        }
-
-        public void DrawPolygon(IList<Vector2> points, Color fillColor)
-        {
-            DrawPolygon(points, fillColor, 0, Color.white);
-        }
-
-        public void DrawPolygon(IList<Vector2> points, Color fillColor, float lineSize, Color lineColor)
-        {
-            Set("polygon", lineSize, lineColor, fillColor);
-            this.points = new List<Vector2>(points);
         }
 
         public void Clear()

@@ -14,9 +14,6 @@ namespace FairyGUI
         private readonly InputEvent _input = new InputEvent();
 
         public static float devicePixelRatio = 1;
-        public static bool touchScreen;
-        public static bool keyboardInput = true;
-        public static bool isTouchOnUI;
         public static bool dynamicChangeTouchType;
 
         /// <summary>Called at the start of each tick, before timers and tweens.</summary>
@@ -167,15 +164,7 @@ namespace FairyGUI
             _input.clickCount = 0;
         }
 
-        public void AddTouchMonitor(int touchId, EventDispatcher target)
-        {
-        }
-
         public void RemoveTouchMonitor(EventDispatcher target)
-        {
-        }
-
-        public void CancelClick(int touchId)
         {
         }
 

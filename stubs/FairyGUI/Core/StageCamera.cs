@@ -8,21 +8,10 @@ namespace FairyGUI
     public class StageCamera : MonoBehaviour
     {
         private static Camera _main;
-
-        public static int screenSizeVer = 1;
-        public static bool isMain;
-        public static float DefaultCameraSize = 5;
         public static float DefaultUnitsPerPixel = 0.02f;
-
-        public bool constantSize = true;
 
         /// <summary>World units per UI pixel.</summary>
         public float unitsPerPixel = DefaultUnitsPerPixel;
-
-        public Camera cachedCamera
-        {
-            get { return GetComponent<Camera>(); }
-        }
 
         /// <summary>The UI camera (made with its StageCamera on first use).</summary>
         public static Camera main
@@ -44,14 +33,6 @@ namespace FairyGUI
         public static void CheckMainCamera()
         {
             Camera c = main;
-        }
-
-        public static void CheckCaptureCamera()
-        {
-        }
-
-        public void ApplyModifiedProperties()
-        {
         }
     }
 }

@@ -31,7 +31,6 @@ namespace FairyGUI
             public int charIndex;
             public short lineIndex;
             public float offsetX;
-            public short vertCount;
             public float width;
             public short imgIndex;
         }
@@ -47,9 +46,6 @@ namespace FairyGUI
         public bool singleLine;
         public bool wordWrap;
         public int maxWidth;
-        public float stroke;
-        public Color strokeColor;
-        public Vector2 shadowOffset;
         public AutoSizeType autoSize;
         public bool html;
         public float startOffset;
@@ -70,16 +66,6 @@ namespace FairyGUI
             {
                 _text = value ?? string.Empty;
                 Layout();
-            }
-        }
-
-        public string htmlText
-        {
-            get { return _text; }
-            set
-            {
-                html = true;
-                text = value;
             }
         }
 

@@ -16,7 +16,6 @@ namespace FairyGUI
         public bool italic;
         public bool strikethrough;
         public AlignType align;
-        public Color32[] gradientColor;
         public float outline;
         public Color outlineColor;
         public Vector2 shadowOffset;
@@ -26,14 +25,6 @@ namespace FairyGUI
         /// <summary>Highlighted with a marker of markerColor.</summary>
         public bool marker;
         public Color markerColor;
-
-        public void SetColor(uint value)
-        {
-            uint rr = (value >> 16) & 0x0000ff;
-            uint gg = (value >> 8) & 0x0000ff;
-            uint bb = value & 0x0000ff;
-            color = new Color(rr / 255f, gg / 255f, bb / 255f, 1);
-        }
 
         public bool EqualStyle(TextFormat aFormat)
         {

@@ -83,21 +83,6 @@ namespace FairyGUI
             Add(0.001f, 1, callback, callbackParam);
         }
 
-        public void AddUpdate(TimerCallback callback)
-        {
-            Add(0, 0, callback);
-        }
-
-        public void AddUpdate(TimerCallback callback, object callbackParam)
-        {
-            Add(0, 0, callback, callbackParam);
-        }
-
-        public bool Exists(TimerCallback callback)
-        {
-            return Find(callback) != null;
-        }
-
         public void Remove(TimerCallback callback)
         {
             Entry e = Find(callback);

@@ -23,11 +23,6 @@ namespace FairyGUI
         /// <summary>The touch, mouse or key input behind the event.</summary>
         public InputEvent inputEvent { get; internal set; }
 
-        public bool isDefaultPrevented
-        {
-            get { return _defaultPrevented; }
-        }
-
         public void StopPropagation()
         {
             _stopsPropagation = true;

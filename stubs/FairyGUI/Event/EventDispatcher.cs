@@ -60,26 +60,6 @@ namespace FairyGUI
             return GetListener(type);
         }
 
-        public void AddEventListener(string strType, EventCallback1 callback)
-        {
-            GetListener(strType).Add(callback);
-        }
-
-        public void AddEventListener(string strType, EventCallback0 callback)
-        {
-            GetListener(strType).Add(callback);
-        }
-
-        public void RemoveEventListener(string strType, EventCallback1 callback)
-        {
-            GetListener(strType).Remove(callback);
-        }
-
-        public void RemoveEventListener(string strType, EventCallback0 callback)
-        {
-            GetListener(strType).Remove(callback);
-        }
-
         public void RemoveEventListeners()
         {
             EventDispatcher host = listenerHost;
@@ -96,23 +76,6 @@ namespace FairyGUI
                     l.Clear();
                 }
             }
-        }
-
-        public void RemoveEventListeners(string strType)
-        {
-            GetListener(strType).Clear();
-        }
-
-        public bool hasEventListeners(string strType)
-        {
-            EventDispatcher host = listenerHost;
-            if (host != this)
-            {
-                return host.hasEventListeners(strType);
-            }
-
-            EventListener listener;
-            return _listeners != null && _listeners.TryGetValue(strType, out listener) && listener.HasAny;
         }
 
         public bool DispatchEvent(string strType)
@@ -133,17 +96,6 @@ namespace FairyGUI
             return context._defaultPrevented;
         }
 
-        public bool DispatchEvent(EventContext context)
-        {
-            if (context.initiator == null)
-            {
-                context.initiator = this;
-            }
-
-            Fire(context);
-            return context._defaultPrevented;
-        }
-
         public bool BubbleEvent(string strType, object data)
         {
             EventContext context = NewContext(strType, data, this);
@@ -155,22 +107,6 @@ namespace FairyGUI
             }
 
             return context._defaultPrevented;
-        }
-
-        public bool BroadcastEvent(string strType, object data)
-        {
-            EventContext context = NewContext(strType, data, this);
-            Broadcast(this, context);
-            return context._defaultPrevented;
-        }
-
-        private static void Broadcast(EventDispatcher node, EventContext context)
-        {
-            node.Fire(context);
-            foreach (EventDispatcher child in new List<EventDispatcher>(node.broadcastChildren))
-            {
-                Broadcast(child, context);
-            }
         }
 
         private static EventContext NewContext(string type, object data, object initiator)

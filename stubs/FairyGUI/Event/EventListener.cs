@@ -41,16 +41,6 @@ namespace FairyGUI
             AddDelegate(_callbacks, callback);
         }
 
-        public void AddCapture(EventCallback1 callback)
-        {
-            AddDelegate(_captures, callback);
-        }
-
-        public void RemoveCapture(EventCallback1 callback)
-        {
-            _captures.Remove(callback);
-        }
-
         public void Remove(EventCallback1 callback)
         {
             _callbacks.Remove(callback);
@@ -111,28 +101,12 @@ namespace FairyGUI
             return owner.BubbleEvent(type, data);
         }
 
-        /// <summary>Fires the handlers here and on every descendant.</summary>
-        public bool BroadcastCall()
-        {
-            return BroadcastCall(null);
-        }
-
-        public bool BroadcastCall(object data)
-        {
-            return owner.BroadcastEvent(type, data);
-        }
-
         internal void AddInternal(EventCallback1 callback)
         {
             if (!_internal.Contains(callback))
             {
                 _internal.Add(callback);
             }
-        }
-
-        internal bool HasAny
-        {
-            get { return _callbacks.Count > 0 || _captures.Count > 0 || _internal.Count > 0; }
         }
 
         internal void Invoke(EventContext context)

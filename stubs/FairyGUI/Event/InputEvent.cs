@@ -9,7 +9,6 @@ namespace FairyGUI
         public float x;
         public float y;
         public KeyCode keyCode;
-        public char character;
         public float mouseWheelDelta;
         public int touchId = -1;
         public int button;
@@ -23,16 +22,6 @@ namespace FairyGUI
         public bool isDoubleClick
         {
             get { return clickCount > 1; }
-        }
-
-        public bool ctrl;
-        public bool shift;
-        public bool alt;
-        public bool command;
-
-        public bool ctrlOrCmd
-        {
-            get { return ctrl || command; }
         }
     }
 }

@@ -24,12 +24,6 @@ namespace FairyGUI
 
         public DisplayObject target { get; set; }
 
-        /// <summary>The colour matrix (row-major, 4 rows of 5).</summary>
-        public float[] matrix
-        {
-            get { return _matrix; }
-        }
-
         public void Reset()
         {
             System.Array.Copy(Identity, _matrix, 20);
@@ -47,21 +41,6 @@ namespace FairyGUI
             float s = value + 1;
             float o = 128f / 255 * (1 - s);
             Concat(new float[] { s, 0, 0, 0, o, 0, s, 0, 0, o, 0, 0, s, 0, o, 0, 0, 0, 1, 0 });
-        }
-
-        /// <summary>Changes the saturation (-1..1).</summary>
-        public void AdjustSaturation(float value)
-        {
-            float s = value + 1;
-            float i = 1 - s;
-            float r = i * 0.299f;
-            float g = i * 0.587f;
-            float b = i * 0.114f;
-            Concat(new float[] { r + s, g, b, 0, 0, r, g + s, b, 0, 0, r, g, b + s, 0, 0, 0, 0, 0, 1, 0 });
-        }
-
-        public void AdjustHue(float value)
-        {
         }
 
         /// <summary>Tints towards a colour.</summary>

@@ -15,7 +15,6 @@ namespace FairyGUI
         public int width;
         public int height;
         public string file;
-        public bool exported = true;
         public NTexture texture;
         public UIObjectFactory.GComponentCreator extensionCreator;
 

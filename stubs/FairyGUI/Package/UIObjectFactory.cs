@@ -32,11 +32,6 @@ namespace FairyGUI
             _packageItemExtensions[UIPackage.NormalizeURL(url)] = creator;
         }
 
-        public static void SetPackageItemExtension(string url, Type type)
-        {
-            SetPackageItemExtension(url, () => (GComponent)Activator.CreateInstance(type));
-        }
-
         public static void SetLoaderExtension(GLoaderCreator creator)
         {
             _loaderCreator = creator;
@@ -57,12 +52,6 @@ namespace FairyGUI
         {
             GComponentCreator c;
             return url != null && _packageItemExtensions.TryGetValue(url, out c) ? c : null;
-        }
-
-        /// <summary>Makes an object of a package item (its extension class when one is registered).</summary>
-        public static GObject NewObject(PackageItem pi)
-        {
-            return NewObject(pi, null);
         }
 
         public static GObject NewObject(PackageItem pi, Type userClass)

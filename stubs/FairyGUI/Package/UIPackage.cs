@@ -15,10 +15,6 @@ namespace FairyGUI
     {
         public delegate object LoadResource(string name, string extension, Type type, out DestroyMethod destroyMethod);
 
-        public delegate void LoadResourceAsync(string name, string extension, Type type, PackageItem item);
-
-        public delegate void CreateObjectCallback(GObject result);
-
         public const string URL_PREFIX = "ui://";
 
         private static readonly Dictionary<string, UIPackage> _packageInstById = new Dictionary<string, UIPackage>();
@@ -31,8 +27,6 @@ namespace FairyGUI
 
         /// <summary>Whether removing a package also unloads its bundle.</summary>
         public static bool unloadBundleByFGUI = true;
-
-        public static string branch;
 
         private UIPackage(string name, string assetPath)
         {
@@ -47,14 +41,6 @@ namespace FairyGUI
         public string name { get; private set; }
 
         public string assetPath { get; private set; }
-
-        public string customId;
-
-        /// <summary>The folder of the package's layout files, or null when there is none.</summary>
-        internal string folder
-        {
-            get { return LayoutReader.PackageFolder(name); }
-        }
 
         /// <summary>Adds the package at a path (its last part is its name); a package is added once.</summary>
         public static UIPackage AddPackage(string assetPath)
@@ -86,16 +72,6 @@ namespace FairyGUI
             return pkg;
         }
 
-        public static UIPackage AddPackage(string assetPath, LoadResourceAsync loadFunc)
-        {
-            return AddPackage(assetPath, (LoadResource)null);
-        }
-
-        public static UIPackage AddPackage(byte[] descData, string assetNamePrefix, LoadResource loadFunc)
-        {
-            return AddPackage(assetNamePrefix, loadFunc);
-        }
-
         /// <summary>Removes a package by id or name (an error if it was not added).</summary>
         public static void RemovePackage(string packageIdOrName)
         {
@@ -110,29 +86,11 @@ namespace FairyGUI
             _packageList.Remove(pkg);
         }
 
-        public static void RemoveAllPackages()
-        {
-            _packageInstById.Clear();
-            _packageInstByName.Clear();
-            _packageList.Clear();
-        }
-
-        public static UIPackage GetById(string id)
-        {
-            UIPackage pkg;
-            return _packageInstById.TryGetValue(id, out pkg) ? pkg : null;
-        }
-
         /// <summary>The added package of this name, or null.</summary>
         public static UIPackage GetByName(string name)
         {
             UIPackage pkg;
             return name != null && _packageInstByName.TryGetValue(name, out pkg) ? pkg : null;
-        }
-
-        public static List<UIPackage> GetPackages()
-        {
-            return new List<UIPackage>(_packageList);
         }
 
         /// <summary>The added package, or one read from its folder without being added.</summary>
@@ -171,16 +129,6 @@ namespace FairyGUI
             return Find(pkgName).CreateObject(resName);
         }
 
-        public static GObject CreateObject(string pkgName, string resName, Type userClass)
-        {
-            return Find(pkgName).CreateObject(resName, userClass);
-        }
-
-        public static void CreateObjectAsync(string pkgName, string resName, CreateObjectCallback callback)
-        {
-            callback(CreateObject(pkgName, resName));
-        }
-
         /// <summary>Makes an object from a "ui://Package/Name" url; null for an invalid url.</summary>
         public static GObject CreateObjectFromURL(string url)
         {
@@ -197,11 +145,6 @@ namespace FairyGUI
             }
 
             return pi.owner.CreateObject(pi, userClass);
-        }
-
-        public static void CreateObjectFromURL(string url, CreateObjectCallback callback)
-        {
-            callback(CreateObjectFromURL(url));
         }
 
         public GObject CreateObject(string resName)
@@ -280,20 +223,9 @@ namespace FairyGUI
             return pi != null ? pi.Load() : null;
         }
 
-        public static object GetItemAssetByURL(string url)
-        {
-            PackageItem pi = GetItemByURL(url);
-            return pi != null ? pi.Load() : null;
-        }
-
         public List<PackageItem> GetItems()
         {
             return new List<PackageItem>(_items);
-        }
-
-        public PackageItem GetItem(string itemId)
-        {
-            return GetItemByName(itemId);
         }
 
         /// <summary>The item of this name that the package folder has, or null.</summary>
@@ -319,24 +251,6 @@ namespace FairyGUI
             pi.type = PackageItemType.Component;
             pi.objectType = LayoutReader.GuessType(resName);
             return pi;
-        }
-
-        public object GetItemAsset(string resName)
-        {
-            PackageItem pi = GetItemByName(resName);
-            return pi != null ? pi.Load() : null;
-        }
-
-        public void LoadAllAssets()
-        {
-        }
-
-        public void UnloadAssets()
-        {
-        }
-
-        public void ReloadAssets()
-        {
         }
 
         /// <summary>Reads the items: one component per layout file, plus those package.json lists.</summary>

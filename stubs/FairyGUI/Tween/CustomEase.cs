@@ -14,32 +14,5 @@ namespace FairyGUI
         {
             _path.Create(pathPoints);
         }
-
-        /// <summary>The curve's y at x = time (0..1).</summary>
-        public float Evaluate(float time)
-        {
-            List<Vector3> s = _path.samples;
-            if (s.Count == 0)
-            {
-                return time;
-            }
-
-            if (time <= s[0].x)
-            {
-                return s[0].y;
-            }
-
-            for (int i = 1; i < s.Count; i++)
-            {
-                if (s[i].x >= time)
-                {
-                    float dx = s[i].x - s[i - 1].x;
-                    float f = dx > 0 ? (time - s[i - 1].x) / dx : 0;
-                    return s[i - 1].y + (s[i].y - s[i - 1].y) * f;
-                }
-            }
-
-            return s[s.Count - 1].y;
-        }
     }
 }

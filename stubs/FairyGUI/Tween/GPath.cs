@@ -14,19 +14,9 @@ namespace FairyGUI
 
         public float length { get; private set; }
 
-        public int segmentCount
-        {
-            get { return _points.Count > 0 ? _points.Count - 1 : 0; }
-        }
-
         public void Create(GPathPoint pt1, GPathPoint pt2)
         {
             Create(new[] { pt1, pt2 });
-        }
-
-        public void Create(GPathPoint pt1, GPathPoint pt2, GPathPoint pt3)
-        {
-            Create(new[] { pt1, pt2, pt3 });
         }
 
         /// <summary>Makes the path from its points and samples it.</summary>
@@ -77,39 +67,6 @@ namespace FairyGUI
                 default:
                     return a.pos + (b.pos - a.pos) * t;
             }
-        }
-
-        /// <summary>The point at a fraction (0..1) of the length.</summary>
-        public Vector3 GetPointAt(float t)
-        {
-            if (_samples.Count == 0)
-            {
-                return Vector3.zero;
-            }
-
-            if (_samples.Count == 1 || length <= 0)
-            {
-                return _samples[0];
-            }
-
-            float d = Mathf.Clamp01(t) * length;
-            for (int i = 1; i < _samples.Count; i++)
-            {
-                if (_lengths[i] >= d)
-                {
-                    float seg = _lengths[i] - _lengths[i - 1];
-                    float f = seg > 0 ? (d - _lengths[i - 1]) / seg : 0;
-                    return _samples[i - 1] + (_samples[i] - _samples[i - 1]) * f;
-                }
-            }
-
-            return _samples[_samples.Count - 1];
-        }
-
-        /// <summary>The sampled points (for a mesh or a curve lookup).</summary>
-        internal List<Vector3> samples
-        {
-            get { return _samples; }
         }
 
         public void Clear()

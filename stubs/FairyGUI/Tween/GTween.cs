@@ -39,15 +39,6 @@ namespace FairyGUI
             return t;
         }
 
-        public static GTweener To(Color startValue, Color endValue, float duration)
-        {
-            GTweener t = Make(4, duration);
-            t.startValue.color = startValue;
-            t.endValue.color = endValue;
-            t.value.color = startValue;
-            return t;
-        }
-
         public static GTweener ToDouble(double startValue, double endValue, float duration)
         {
             GTweener t = Make(1, duration);
@@ -62,15 +53,6 @@ namespace FairyGUI
         {
             GTweener t = Make(0, 0);
             t.SetDelay(delay);
-            return t;
-        }
-
-        public static GTweener Shake(Vector3 startValue, float amplitude, float duration)
-        {
-            GTweener t = Make(3, duration);
-            t.startValue.vec3 = startValue;
-            t.endValue.vec3 = startValue;
-            t.value.vec3 = startValue;
             return t;
         }
 
@@ -89,11 +71,6 @@ namespace FairyGUI
             Kill(target, TweenPropType.None, false);
         }
 
-        public static void Kill(object target, bool complete)
-        {
-            Kill(target, TweenPropType.None, complete);
-        }
-
         public static void Kill(object target, TweenPropType propType, bool complete)
         {
             if (target == null)
@@ -108,11 +85,6 @@ namespace FairyGUI
                     t.Kill(complete);
                 }
             }
-        }
-
-        public static GTweener GetTween(object target)
-        {
-            return GetTween(target, TweenPropType.None);
         }
 
         public static GTweener GetTween(object target, TweenPropType propType)
@@ -131,11 +103,6 @@ namespace FairyGUI
             }
 
             return null;
-        }
-
-        public static void Clean()
-        {
-            _active.Clear();
         }
 
         /// <summary>Moves every running tween on by dt seconds (called by Stage.inst.Tick).</summary>

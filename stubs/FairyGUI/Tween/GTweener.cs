@@ -30,7 +30,6 @@ namespace FairyGUI
 
         public object target { get; private set; }
         public TweenPropType propType { get; private set; }
-        public object userData { get; private set; }
         public TweenValue startValue { get; private set; }
         public TweenValue endValue { get; private set; }
         public TweenValue value { get; private set; }
@@ -52,11 +51,6 @@ namespace FairyGUI
 
         public bool completed { get; private set; }
 
-        public bool allCompleted
-        {
-            get { return completed; }
-        }
-
         internal void Init(int valueSize)
         {
             _valueSize = valueSize;
@@ -74,52 +68,16 @@ namespace FairyGUI
             return this;
         }
 
-        public GTweener SetBreakpoint(float value)
-        {
-            return this;
-        }
-
         public GTweener SetEase(EaseType value)
         {
             easeType = value;
             return this;
         }
 
-        public GTweener SetEasePeriod(float value)
-        {
-            return this;
-        }
-
-        public GTweener SetEaseOvershootOrAmplitude(float value)
-        {
-            return this;
-        }
-
-        public GTweener SetRepeat(int times)
-        {
-            return SetRepeat(times, false);
-        }
-
         public GTweener SetRepeat(int times, bool yoyo)
         {
             repeat = times;
             _yoyo = yoyo;
-            return this;
-        }
-
-        public GTweener SetTimeScale(float value)
-        {
-            _timeScale = value;
-            return this;
-        }
-
-        public GTweener SetIgnoreEngineTimeScale(bool value)
-        {
-            return this;
-        }
-
-        public GTweener SetSnapping(bool value)
-        {
             return this;
         }
 
@@ -135,24 +93,6 @@ namespace FairyGUI
             return this;
         }
 
-        public GTweener SetUserData(object value)
-        {
-            userData = value;
-            return this;
-        }
-
-        public GTweener OnUpdate(GTweenCallback callback)
-        {
-            _onUpdate = callback;
-            return this;
-        }
-
-        public GTweener OnStart(GTweenCallback callback)
-        {
-            _onStart = callback;
-            return this;
-        }
-
         public GTweener OnComplete(GTweenCallback callback)
         {
             _onComplete = callback;
@@ -163,37 +103,6 @@ namespace FairyGUI
         {
             _onUpdate1 = callback;
             return this;
-        }
-
-        public GTweener OnStart(GTweenCallback1 callback)
-        {
-            _onStart1 = callback;
-            return this;
-        }
-
-        public GTweener OnComplete(GTweenCallback1 callback)
-        {
-            _onComplete1 = callback;
-            return this;
-        }
-
-        public GTweener SetListener(ITweenListener value)
-        {
-            _listener = value;
-            return this;
-        }
-
-        public GTweener SetPaused(bool paused)
-        {
-            this.paused = paused;
-            return this;
-        }
-
-        /// <summary>Jumps to a time (delay excluded).</summary>
-        public void Seek(float time)
-        {
-            elapsedTime = time;
-            Apply();
         }
 
         public void Kill()

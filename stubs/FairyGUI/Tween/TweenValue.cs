@@ -33,18 +33,6 @@ namespace FairyGUI
             }
         }
 
-        public Color color
-        {
-            get { return new Color(x, y, z, w); }
-            set
-            {
-                x = value.r;
-                y = value.g;
-                z = value.b;
-                w = value.a;
-            }
-        }
-
         public float this[int index]
         {
             get
@@ -67,12 +55,6 @@ namespace FairyGUI
                     default: w = value; break;
                 }
             }
-        }
-
-        public void SetZero()
-        {
-            x = y = z = w = 0;
-            d = 0;
         }
 
         internal void CopyFrom(TweenValue v)

@@ -16,7 +16,6 @@ namespace FairyGUI
         private int _previousIndex = -1;
 
         public string name;
-        public bool autoRadioGroupDepth;
         public bool changing { get; private set; }
 
         public GComponent parent { get; internal set; }
@@ -120,11 +119,6 @@ namespace FairyGUI
             get { return _previousIndex == -1 || _previousIndex >= _pageNames.Count ? null : _pageNames[_previousIndex]; }
         }
 
-        public string previousPageId
-        {
-            get { return _previousIndex == -1 || _previousIndex >= _pageIds.Count ? null : _pageIds[_previousIndex]; }
-        }
-
         public string GetPageName(int index)
         {
             return _pageNames[index];
@@ -139,12 +133,6 @@ namespace FairyGUI
         {
             int i = _pageNames.IndexOf(aName);
             return i != -1 ? _pageIds[i] : null;
-        }
-
-        public string GetPageNameById(string aId)
-        {
-            int i = _pageIds.IndexOf(aId);
-            return i != -1 ? _pageNames[i] : null;
         }
 
         public bool HasPage(string aName)
@@ -193,20 +181,6 @@ namespace FairyGUI
             if (_selectedIndex >= _pageIds.Count)
             {
                 selectedIndex = _selectedIndex - 1;
-            }
-            else
-            {
-                Apply();
-            }
-        }
-
-        public void ClearPages()
-        {
-            _pageIds.Clear();
-            _pageNames.Clear();
-            if (_selectedIndex != -1)
-            {
-                selectedIndex = -1;
             }
             else
             {

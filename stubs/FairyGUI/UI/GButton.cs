@@ -14,16 +14,10 @@ namespace FairyGUI
 
         public const string UP = "up";
         public const string DOWN = "down";
-        public const string OVER = "over";
-        public const string SELECTED_OVER = "selectedOver";
-        public const string DISABLED = "disabled";
-        public const string SELECTED_DISABLED = "selectedDisabled";
 
         public ButtonMode mode;
         public string relatedPageId;
         public bool changeStateOnClick = true;
-        public NAudioClip sound;
-        public float soundVolumeScale = 1;
         public GObject linkedPopup;
         public string selectedTitle;
         public string selectedIcon;

@@ -11,12 +11,10 @@ namespace FairyGUI
     {
         private readonly List<string> _items = new List<string>();
         private readonly List<string> _values = new List<string>();
-        private string[] _icons;
         private int _selectedIndex = -1;
         private string _title = string.Empty;
 
         public int visibleItemCount = 10;
-        public PopupDirection popupDirection;
         public GComponent dropdown;
         public Controller selectionController;
 
@@ -88,12 +86,6 @@ namespace FairyGUI
             }
         }
 
-        public string[] icons
-        {
-            get { return _icons; }
-            set { _icons = value; }
-        }
-
         /// <summary>The chosen index; setting it shows that item (without onChanged).</summary>
         public int selectedIndex
         {
@@ -149,47 +141,8 @@ namespace FairyGUI
             set { title = value; }
         }
 
-        public Color titleColor
-        {
-            get
-            {
-                GTextField tf = GetChild("title") as GTextField;
-                return tf != null ? tf.color : Color.black;
-            }
-            set
-            {
-                GTextField tf = GetChild("title") as GTextField;
-                if (tf != null)
-                {
-                    tf.color = value;
-                }
-            }
-        }
-
-        public int titleFontSize
-        {
-            get
-            {
-                GTextField tf = GetChild("title") as GTextField;
-                return tf != null ? tf.textFormat.size : 0;
-            }
-            set
-            {
-                GTextField tf = GetChild("title") as GTextField;
-                if (tf != null)
-                {
-                    tf.textFormat.size = value;
-                }
-            }
-        }
-
         public void UpdateDropdownList()
         {
-        }
-
-        public GTextField GetTextField()
-        {
-            return GetChild("title") as GTextField;
         }
     }
 }

@@ -17,8 +17,6 @@ namespace FairyGUI
         public bool opaque = true;
         public bool tabStopChildren;
         public Margin margin;
-        public ChildrenRenderOrder childrenRenderOrder;
-        public int apexIndex;
         public bool fairyBatching;
         public DisplayObject mask;
         public bool reversedMask;
@@ -270,19 +268,6 @@ namespace FairyGUI
             return null;
         }
 
-        public GObject GetChildById(string id)
-        {
-            foreach (GObject child in _children)
-            {
-                if (child.id == id)
-                {
-                    return child;
-                }
-            }
-
-            return null;
-        }
-
         public GObject[] GetChildren()
         {
             return _children.ToArray();
@@ -331,18 +316,6 @@ namespace FairyGUI
             return _children.IndexOf(child);
         }
 
-        public void SwapChildren(GObject child1, GObject child2)
-        {
-            SwapChildrenAt(_children.IndexOf(child1), _children.IndexOf(child2));
-        }
-
-        public void SwapChildrenAt(int index1, int index2)
-        {
-            GObject a = _children[index1];
-            _children[index1] = _children[index2];
-            _children[index2] = a;
-        }
-
         public bool IsAncestorOf(GObject obj)
         {
             GObject p = obj != null ? obj.parent : null;
@@ -359,10 +332,6 @@ namespace FairyGUI
             return false;
         }
 
-        public void ChildSortingOrderChanged(GObject child, int oldValue, int newValue)
-        {
-        }
-
         public List<Controller> Controllers
         {
             get { return _controllers; }
@@ -372,11 +341,6 @@ namespace FairyGUI
         {
             _controllers.Add(controller);
             controller.parent = this;
-        }
-
-        public Controller GetControllerAt(int index)
-        {
-            return _controllers[index];
         }
 
         /// <summary>The controller with this name, or null.</summary>
@@ -543,10 +507,6 @@ namespace FairyGUI
         }
 
         public void InvalidateBatchingState(bool childChanged)
-        {
-        }
-
-        public void SetChildrenLayer(int layer)
         {
         }
 

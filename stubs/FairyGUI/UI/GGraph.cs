@@ -41,18 +41,6 @@ namespace FairyGUI
             shape.DrawEllipse(fillColor);
         }
 
-        public void DrawPolygon(float aWidth, float aHeight, System.Collections.Generic.IList<Vector2> points, Color fillColor)
-        {
-            SetSize(aWidth, aHeight);
-            shape.DrawPolygon(points, fillColor);
-        }
-
-        public void DrawPolygon(float aWidth, float aHeight, System.Collections.Generic.IList<Vector2> points, Color fillColor, float lineSize, Color lineColor)
-        {
-            SetSize(aWidth, aHeight);
-            shape.DrawPolygon(points, fillColor, lineSize, lineColor);
-        }
-
         /// <summary>Puts a native display node (e.g. a GoWrapper) in place of the shape.</summary>
         public void SetNativeObject(DisplayObject obj)
         {

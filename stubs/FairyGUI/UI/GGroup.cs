@@ -7,13 +7,7 @@ namespace FairyGUI
     /// <summary>A group of sibling objects.</summary>
     public class GGroup : GObject
     {
-        public GroupLayoutType layout;
-        public int lineGap;
         public int columnGap;
-        public bool excludeInvisibles;
-        public bool autoSizeDisabled;
-        public int mainGridIndex = -1;
-        public int mainGridMinSize = 50;
 
         /// <summary>Moves the members along with the group.</summary>
         internal void MoveChildren(float dx, float dy)

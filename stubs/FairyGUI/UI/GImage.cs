@@ -7,13 +7,7 @@ namespace FairyGUI
     public class GImage : GObject
     {
         public Color color = Color.white;
-        public FlipType flip;
-        public FillMethod fillMethod;
-        public int fillOrigin;
-        public bool fillClockwise = true;
         public float fillAmount = 1;
         public NTexture texture;
-        public Material material;
-        public string shader;
     }
 }

@@ -50,23 +50,6 @@ namespace FairyGUI
             }
         }
 
-        public bool editable
-        {
-            get
-            {
-                GTextInput input = GetChild("title") as GTextInput;
-                return input != null && input.editable;
-            }
-            set
-            {
-                GTextInput input = GetChild("title") as GTextInput;
-                if (input != null)
-                {
-                    input.editable = value;
-                }
-            }
-        }
-
         public Color titleColor
         {
             get

@@ -33,8 +33,6 @@ namespace FairyGUI
         public bool foldInvisibleItems;
         public bool autoResizeItem = true;
         public bool scrollItemToViewOnClick = true;
-        public AlignType align;
-        public VertAlignType verticalAlign;
         public Controller selectionController;
 
         /// <summary>When true the list leaves its items where they are.</summary>
@@ -61,17 +59,11 @@ namespace FairyGUI
         public int columnCount;
 
         public EventListener onClickItem { get { return GetListener("onClickItem"); } }
-        public EventListener onRightClickItem { get { return GetListener("onRightClickItem"); } }
 
         public GList()
         {
             _clickItem = OnClickItem;
             _rightClickItem = OnRightClickItem;
-        }
-
-        public GObjectPool itemPool
-        {
-            get { return _pool; }
         }
 
         public ListLayoutType layout
@@ -102,11 +94,6 @@ namespace FairyGUI
                 _columnGap = value;
                 Arrange();
             }
-        }
-
-        public bool isVirtual
-        {
-            get { return _virtual; }
         }
 
         public void SetVirtual()
@@ -401,42 +388,9 @@ namespace FairyGUI
             _selected.Clear();
         }
 
-        public void SelectAll()
-        {
-            for (int i = 0; i < numChildren; i++)
-            {
-                GObject obj = GetChildAt(i);
-                if (!_selected.Contains(obj))
-                {
-                    _selected.Add(obj);
-                }
-
-                SetItemSelected(obj, true);
-            }
-        }
-
         public void SelectNone()
         {
             ClearSelection();
-        }
-
-        public void SelectReverse()
-        {
-            for (int i = 0; i < numChildren; i++)
-            {
-                GObject obj = GetChildAt(i);
-                bool sel = !_selected.Contains(obj);
-                if (sel)
-                {
-                    _selected.Add(obj);
-                }
-                else
-                {
-                    _selected.Remove(obj);
-                }
-
-                SetItemSelected(obj, sel);
-            }
         }
 
         private static void SetItemSelected(GObject obj, bool value)

@@ -15,16 +15,8 @@ namespace FairyGUI
         public FillType fill;
         public bool shrinkOnly;
         public bool autoSize;
-        public bool playing = true;
-        public int frame;
-        public float timeScale = 1;
         public Color color = Color.white;
-        public FillMethod fillMethod;
-        public int fillOrigin;
-        public bool fillClockwise = true;
         public float fillAmount = 1;
-        public bool showErrorSign;
-        public bool useResize;
 
         public GLoader()
         {

@@ -8,19 +8,9 @@ namespace FairyGUI
     public class GLoader3D : GObject
     {
         private string _url;
-
-        public AlignType align;
-        public VertAlignType verticalAlign;
-        public FillType fill;
-        public bool shrinkOnly;
         public bool autoSize;
         public bool playing = true;
         public int frame;
-        public float timeScale = 1;
-        public bool loop;
-        public string animationName;
-        public string skinName;
-        public Color color = Color.white;
 
         public string url
         {
@@ -37,8 +27,6 @@ namespace FairyGUI
         /// <summary>The wrapped engine object, or null.</summary>
         public GameObject wrapTarget { get; private set; }
 
-        public NTexture texture;
-
         /// <summary>Wraps an engine object (with its size in the UI).</summary>
         public void SetWrapTarget(GameObject gameObject, bool cloneMaterial, int width, int height)
         {
@@ -47,10 +35,6 @@ namespace FairyGUI
             {
                 SetSize(width, height);
             }
-        }
-
-        public void Advance(float time)
-        {
         }
 
         public override void Dispose()

@@ -13,8 +13,6 @@ namespace FairyGUI
             displayObject = _content;
         }
 
-        public EventListener onPlayEnd { get { return _content.onPlayEnd; } }
-
         public bool playing
         {
             get { return _content.playing; }
@@ -25,28 +23,6 @@ namespace FairyGUI
         {
             get { return _content.frame; }
             set { _content.frame = value; }
-        }
-
-        public float timeScale
-        {
-            get { return _content.timeScale; }
-            set { _content.timeScale = value; }
-        }
-
-        public UnityEngine.Color color
-        {
-            get { return _content.color; }
-            set { _content.color = value; }
-        }
-
-        public void Rewind()
-        {
-            _content.Rewind();
-        }
-
-        public void SetPlaySettings(int start, int end, int times, int endAt)
-        {
-            _content.SetPlaySettings(start, end, times, endAt);
         }
     }
 }

@@ -68,10 +68,7 @@ namespace FairyGUI
         public bool draggable;
         public Rect? dragBounds;
         public bool focusable;
-        public bool tabStop;
-        public string tooltips;
         public string cursor;
-        public BlendMode blendMode;
         public IFilter filter;
         public int sortingOrder;
 
@@ -91,10 +88,8 @@ namespace FairyGUI
         public EventListener onDragStart { get { return GetListener("onDragStart"); } }
         public EventListener onDragMove { get { return GetListener("onDragMove"); } }
         public EventListener onDragEnd { get { return GetListener("onDragEnd"); } }
-        public EventListener onGearStop { get { return GetListener("onGearStop"); } }
         public EventListener onFocusIn { get { return GetListener("onFocusIn"); } }
         public EventListener onFocusOut { get { return GetListener("onFocusOut"); } }
-        public EventListener onMouseWheel { get { return GetListener("onMouseWheel"); } }
         public EventListener onBeforeSizeChanged { get { return GetListener("onBeforeSizeChanged"); } }
 
         /// <summary>The component a window or popup is anchored to (null: GRoot).</summary>
@@ -102,12 +97,6 @@ namespace FairyGUI
 
         /// <summary>The tree node shown by this object when it is a cell of a GTree.</summary>
         public GTreeNode treeNode { get; internal set; }
-
-        /// <summary>The engine object of the display node.</summary>
-        public GameObject gameObject
-        {
-            get { return displayObject.gameObject; }
-        }
 
         public float xMin
         {
@@ -320,8 +309,6 @@ namespace FairyGUI
             _scaleY = hv;
         }
 
-        public Vector2 skew;
-
         public Vector2 pivot
         {
             get { return new Vector2(_pivotX, _pivotY); }
@@ -524,11 +511,6 @@ namespace FairyGUI
             }
         }
 
-        public bool inContainer
-        {
-            get { return parent != null; }
-        }
-
         public GRoot root
         {
             get { return GRoot.inst; }
@@ -544,22 +526,7 @@ namespace FairyGUI
             Stage.inst.SetFocus(displayObject);
         }
 
-        public void RequestFocus(bool byKey)
-        {
-            RequestFocus();
-        }
-
-        public bool dragging
-        {
-            get { return _dragging == this; }
-        }
-
         private static GObject _dragging;
-
-        public void StartDrag()
-        {
-            StartDrag(-1);
-        }
 
         public void StartDrag(int touchId)
         {
@@ -646,10 +613,6 @@ namespace FairyGUI
             RemoveEventListeners();
         }
 
-        public void InvalidateBatchingState()
-        {
-        }
-
         /// <summary>The point of this object's space in GRoot's (stage) space.</summary>
         public Vector2 LocalToGlobal(Vector2 pt)
         {
@@ -709,11 +672,6 @@ namespace FairyGUI
             return GlobalToLocal(pt);
         }
 
-        public Vector2 WorldToLocal(Vector3 pt)
-        {
-            return GlobalToLocal(new Vector2(pt.x, pt.y));
-        }
-
         /// <summary>The point of this object's space in the target's space (GRoot when null).</summary>
         public Vector2 TransformPoint(Vector2 pt, GObject targetSpace)
         {
@@ -766,11 +724,6 @@ namespace FairyGUI
         public GTweener TweenScale(Vector2 endValue, float duration)
         {
             return GTween.To(scale, endValue, duration).SetTarget(this, TweenPropType.Scale);
-        }
-
-        public GTweener TweenScaleX(float endValue, float duration)
-        {
-            return GTween.To(_scaleX, endValue, duration).SetTarget(this, TweenPropType.ScaleX);
         }
 
         public GTweener TweenScaleY(float endValue, float duration)

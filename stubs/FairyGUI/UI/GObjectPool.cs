@@ -17,20 +17,6 @@ namespace FairyGUI
         {
         }
 
-        public int count
-        {
-            get
-            {
-                int n = 0;
-                foreach (Queue<GObject> q in _pool.Values)
-                {
-                    n += q.Count;
-                }
-
-                return n;
-            }
-        }
-
         /// <summary>A pooled object of this url, or a new one.</summary>
         public GObject GetObject(string url)
         {

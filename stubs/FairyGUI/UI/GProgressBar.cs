@@ -13,7 +13,6 @@ namespace FairyGUI
         private float _barMaxWidth = -1;
 
         public ProgressTitleType titleType;
-        public bool reverse;
 
         public double min
         {

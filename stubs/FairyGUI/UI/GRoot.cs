@@ -17,8 +17,6 @@ namespace FairyGUI
         /// <summary>The factor from the design size to the screen size.</summary>
         public static float contentScaleFactor = 1;
 
-        public static int contentScaleLevel;
-
         public static GRoot inst
         {
             get
@@ -61,22 +59,6 @@ namespace FairyGUI
                     HidePopup(popup);
                 }
             }
-        }
-
-        /// <summary>Sets the design size; the root takes the design size (nothing is scaled).</summary>
-        public void SetContentScaleFactor(int designResolutionX, int designResolutionY)
-        {
-            SetContentScaleFactor(designResolutionX, designResolutionY, UIContentScaler.ScreenMatchMode.MatchWidthOrHeight);
-        }
-
-        public void SetContentScaleFactor(int designResolutionX, int designResolutionY, UIContentScaler.ScreenMatchMode screenMatchMode)
-        {
-            SetSize(designResolutionX, designResolutionY);
-        }
-
-        public void SetContentScaleFactor(float constantScaleFactor)
-        {
-            contentScaleFactor = constantScaleFactor;
         }
 
         /// <summary>The object under the last touch, or null.</summary>
@@ -142,11 +124,6 @@ namespace FairyGUI
             AdjustModalLayer();
         }
 
-        public void HideWindow(Window win)
-        {
-            win.Hide();
-        }
-
         public void HideWindowImmediately(Window win)
         {
             HideWindowImmediately(win, false);
@@ -185,19 +162,6 @@ namespace FairyGUI
             }
 
             AdjustModalLayer();
-        }
-
-        public Window GetTopWindow()
-        {
-            for (int i = numChildren - 1; i >= 0; i--)
-            {
-                if (GetChildAt(i) is Window w)
-                {
-                    return w;
-                }
-            }
-
-            return null;
         }
 
         /// <summary>Whether a modal window is up in <paramref name="root"/> (its modal layer is shown there).</summary>
@@ -243,28 +207,6 @@ namespace FairyGUI
             if (_modalWaitPane != null && _modalWaitPane.parent == this)
             {
                 SetChildIndex(_modalWaitPane, numChildren - 1);
-            }
-        }
-
-        public void CloseAllExceptModals()
-        {
-            foreach (GObject g in GetChildren())
-            {
-                if (g is Window w && !w.modal)
-                {
-                    HideWindowImmediately(w);
-                }
-            }
-        }
-
-        public void CloseAllWindows()
-        {
-            foreach (GObject g in GetChildren())
-            {
-                if (g is Window w)
-                {
-                    HideWindowImmediately(w);
-                }
             }
         }
 
@@ -344,11 +286,6 @@ namespace FairyGUI
             return new Vector2(pos.x, pos.y + target.height);
         }
 
-        public void TogglePopup(GObject popup)
-        {
-            TogglePopup(popup, null, PopupDirection.Auto);
-        }
-
         public void TogglePopup(GObject popup, GObject target)
         {
             TogglePopup(popup, target, PopupDirection.Auto);
@@ -394,23 +331,10 @@ namespace FairyGUI
             }
         }
 
-        public bool hasAnyPopup
-        {
-            get { return _popupStack.Count > 0; }
-        }
-
         /// <summary>Makes an empty object of a class (not added).</summary>
         public T CreateObject<T>() where T : GObject, new()
         {
             return new T();
-        }
-
-        public void ShowTooltips(string msg)
-        {
-        }
-
-        public void HideTooltips()
-        {
         }
 
         public void ShowKeyboard(int keyboardType, bool multiline)
@@ -419,24 +343,6 @@ namespace FairyGUI
 
         /// <summary>Ends an IME composition (there is none here).</summary>
         public void CompleteComposition()
-        {
-        }
-
-        public void EnableSound()
-        {
-        }
-
-        public void DisableSound()
-        {
-        }
-
-        public float soundVolume = 1;
-
-        public void PlayOneShotSound(AudioClip clip)
-        {
-        }
-
-        public void PlayOneShotSound(AudioClip clip, float volumeScale)
         {
         }
     }

@@ -5,10 +5,5 @@ namespace FairyGUI
     public class GScrollBar : GComponent
     {
         public bool gripDragging { get; internal set; }
-
-        public float minSize
-        {
-            get { return 0; }
-        }
     }
 }

@@ -10,15 +10,9 @@ namespace FairyGUI
         private double _min;
         private double _max = 100;
         private double _value = 50;
-
-        public ProgressTitleType titleType;
-        public bool reverse;
         public bool wholeNumbers;
-        public bool changeOnClick = true;
-        public bool canDrag = true;
 
         public EventListener onChanged { get { return GetListener("onChanged"); } }
-        public EventListener onGripTouchEnd { get { return GetListener("onGripTouchEnd"); } }
 
         public double min
         {

@@ -12,7 +12,6 @@ namespace FairyGUI
         protected TextField _textField;
         protected string _text = string.Empty;
         protected bool _ubbEnabled;
-        protected bool _updatingSize;
         private Dictionary<string, string> _templateVars;
 
         public GTextField()
@@ -159,24 +158,6 @@ namespace FairyGUI
             set { _textField.singleLine = value; }
         }
 
-        public float stroke
-        {
-            get { return _textField.stroke; }
-            set { _textField.stroke = value; }
-        }
-
-        public Color strokeColor
-        {
-            get { return _textField.strokeColor; }
-            set { _textField.strokeColor = value; }
-        }
-
-        public Vector2 shadowOffset
-        {
-            get { return _textField.shadowOffset; }
-            set { _textField.shadowOffset = value; }
-        }
-
         public bool UBBEnabled
         {
             get { return _ubbEnabled; }
@@ -208,11 +189,6 @@ namespace FairyGUI
         {
             get { return _textField.maxWidth; }
             set { _textField.maxWidth = value; }
-        }
-
-        public bool HasCharacter(char ch)
-        {
-            return true;
         }
     }
 }

@@ -54,12 +54,6 @@ namespace FairyGUI
             set { inputTextField.maxLength = value; }
         }
 
-        public string restrict
-        {
-            get { return inputTextField.restrict; }
-            set { inputTextField.restrict = value; }
-        }
-
         public bool displayAsPassword
         {
             get { return inputTextField.displayAsPassword; }
@@ -102,12 +96,6 @@ namespace FairyGUI
             set { inputTextField.emojies = value; }
         }
 
-        public int border
-        {
-            get { return inputTextField.border; }
-            set { inputTextField.border = value; }
-        }
-
         public int corner
         {
             get { return inputTextField.corner; }
@@ -118,12 +106,6 @@ namespace FairyGUI
         {
             get { return inputTextField.borderColor; }
             set { inputTextField.borderColor = value; }
-        }
-
-        public UnityEngine.Color backgroundColor
-        {
-            get { return inputTextField.backgroundColor; }
-            set { inputTextField.backgroundColor = value; }
         }
 
         public bool mouseWheelEnabled

@@ -32,29 +32,6 @@ namespace FairyGUI
             return i == -1 ? null : (GetChildAt(i).data as GTreeNode);
         }
 
-        public List<GTreeNode> GetSelectedNodes()
-        {
-            return GetSelectedNodes(null);
-        }
-
-        public List<GTreeNode> GetSelectedNodes(List<GTreeNode> result)
-        {
-            if (result == null)
-            {
-                result = new List<GTreeNode>();
-            }
-
-            foreach (int i in GetSelection())
-            {
-                if (GetChildAt(i).data is GTreeNode node)
-                {
-                    result.Add(node);
-                }
-            }
-
-            return result;
-        }
-
         public void SelectNode(GTreeNode node)
         {
             SelectNode(node, false);
@@ -70,52 +47,6 @@ namespace FairyGUI
             if (node.cell != null && node.cell.parent == this)
             {
                 AddSelection(GetChildIndex(node.cell), scrollItToView);
-            }
-        }
-
-        public void UnselectNode(GTreeNode node)
-        {
-            if (node.cell != null && node.cell.parent == this)
-            {
-                RemoveSelection(GetChildIndex(node.cell));
-            }
-        }
-
-        public void ExpandAll()
-        {
-            ExpandAll(rootNode);
-        }
-
-        public void ExpandAll(GTreeNode folderNode)
-        {
-            folderNode.expanded = true;
-            foreach (GTreeNode c in new List<GTreeNode>(folderNode.Children))
-            {
-                if (c.isFolder)
-                {
-                    ExpandAll(c);
-                }
-            }
-        }
-
-        public void CollapseAll()
-        {
-            CollapseAll(rootNode);
-        }
-
-        public void CollapseAll(GTreeNode folderNode)
-        {
-            if (folderNode != rootNode)
-            {
-                folderNode.expanded = false;
-            }
-
-            foreach (GTreeNode c in new List<GTreeNode>(folderNode.Children))
-            {
-                if (c.isFolder)
-                {
-                    CollapseAll(c);
-                }
             }
         }
 

@@ -83,18 +83,6 @@ namespace FairyGUI
             }
         }
 
-        public string icon
-        {
-            get { return cell != null ? cell.icon : null; }
-            set
-            {
-                if (cell != null)
-                {
-                    cell.icon = value;
-                }
-            }
-        }
-
         public int numChildren
         {
             get { return _children != null ? _children.Count : 0; }
@@ -189,28 +177,6 @@ namespace FairyGUI
             return _children != null ? _children.IndexOf(child) : -1;
         }
 
-        public GTreeNode GetPrevSibling()
-        {
-            if (parent == null)
-            {
-                return null;
-            }
-
-            int i = parent._children.IndexOf(this);
-            return i <= 0 ? null : parent._children[i - 1];
-        }
-
-        public GTreeNode GetNextSibling()
-        {
-            if (parent == null)
-            {
-                return null;
-            }
-
-            int i = parent._children.IndexOf(this);
-            return i < 0 || i >= parent._children.Count - 1 ? null : parent._children[i + 1];
-        }
-
         public void SetChildIndex(GTreeNode child, int index)
         {
             int old = _children.IndexOf(child);
@@ -221,22 +187,6 @@ namespace FairyGUI
 
             _children.RemoveAt(old);
             _children.Insert(System.Math.Min(index, _children.Count), child);
-            if (tree != null)
-            {
-                tree.Rebuild();
-            }
-        }
-
-        public void SwapChildren(GTreeNode child1, GTreeNode child2)
-        {
-            SwapChildrenAt(_children.IndexOf(child1), _children.IndexOf(child2));
-        }
-
-        public void SwapChildrenAt(int index1, int index2)
-        {
-            GTreeNode a = _children[index1];
-            _children[index1] = _children[index2];
-            _children[index2] = a;
             if (tree != null)
             {
                 tree.Rebuild();

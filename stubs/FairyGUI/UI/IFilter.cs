@@ -3,7 +3,6 @@ namespace FairyGUI
 {
     public interface IFilter
     {
-        DisplayObject target { get; set; }
 
         void Dispose();
 

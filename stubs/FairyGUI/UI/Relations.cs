@@ -22,11 +22,6 @@ namespace FairyGUI
             _owner = owner;
         }
 
-        public bool isEmpty
-        {
-            get { return _items.Count == 0; }
-        }
-
         public void Add(GObject target, RelationType relationType)
         {
             Add(target, relationType, false);
@@ -75,12 +70,6 @@ namespace FairyGUI
             }
 
             return false;
-        }
-
-        public void ClearFor(GObject target)
-        {
-            _items.RemoveAll(it => it.target == target);
-            target.RemoveRelationDependent(_owner);
         }
 
         public void ClearAll()

@@ -10,7 +10,6 @@ namespace FairyGUI
     {
         public static float TWEEN_TIME_GO = 0.5f;
         public static float TWEEN_TIME_DEFAULT = 0.3f;
-        public static float PULL_RATIO = 0.5f;
 
         private float _xPos;
         private float _yPos;
@@ -20,12 +19,8 @@ namespace FairyGUI
         public bool bouncebackEffect = true;
         public bool mouseWheelEnabled = true;
         public bool snapToItem;
-        public bool pageMode;
-        public bool inertiaDisabled;
         public float decelerationRate = 0.967f;
         public float scrollStep = 25;
-        public Controller pageController;
-        public ScrollType scrollType = ScrollType.Vertical;
 
         public ScrollPane(GComponent owner)
         {
@@ -175,28 +170,6 @@ namespace FairyGUI
 
         public Vector2 touchDragMoveVector;
 
-        public int currentPageX
-        {
-            get { return viewWidth > 0 ? (int)(_xPos / viewWidth) : 0; }
-            set { SetCurrentPageX(value, false); }
-        }
-
-        public int currentPageY
-        {
-            get { return viewHeight > 0 ? (int)(_yPos / viewHeight) : 0; }
-            set { SetCurrentPageY(value, false); }
-        }
-
-        public void SetCurrentPageX(int value, bool ani)
-        {
-            SetPosX(value * viewWidth, ani);
-        }
-
-        public void SetCurrentPageY(int value, bool ani)
-        {
-            SetPosY(value * viewHeight, ani);
-        }
-
         public void ScrollTop()
         {
             ScrollTop(false);
@@ -217,19 +190,9 @@ namespace FairyGUI
             SetPercY(1, ani);
         }
 
-        public void ScrollLeft()
-        {
-            ScrollLeft(1, false);
-        }
-
         public void ScrollLeft(float ratio, bool ani)
         {
             SetPosX(_xPos - scrollStep * ratio, ani);
-        }
-
-        public void ScrollRight()
-        {
-            ScrollRight(1, false);
         }
 
         public void ScrollRight(float ratio, bool ani)
@@ -255,11 +218,6 @@ namespace FairyGUI
         public void ScrollDown(float ratio, bool ani)
         {
             SetPosY(_yPos + scrollStep * ratio, ani);
-        }
-
-        public void ScrollToView(GObject obj)
-        {
-            ScrollToView(obj, false, false);
         }
 
         public void ScrollToView(GObject obj, bool ani)
@@ -307,14 +265,6 @@ namespace FairyGUI
                 && obj.x + obj.width >= _xPos && obj.x <= _xPos + viewWidth;
         }
 
-        public void CancelDragging()
-        {
-            if (_draggingPane == this)
-            {
-                _draggingPane = null;
-            }
-        }
-
         public void UpdateScrollBarVisible()
         {
         }
@@ -324,10 +274,6 @@ namespace FairyGUI
         }
 
         public void LockFooter(int size)
-        {
-        }
-
-        public void SetContentSize(float aWidth, float aHeight)
         {
         }
 

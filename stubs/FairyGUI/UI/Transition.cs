@@ -24,8 +24,6 @@ namespace FairyGUI
 
         public string name;
         public bool invalidateBatchingEveryFrame;
-        public bool ignoreEngineTimeScale;
-        public float timeScale = 1;
 
         public Transition(GComponent owner)
         {
@@ -89,11 +87,6 @@ namespace FairyGUI
         public void PlayReverse(PlayCompleteCallback onComplete)
         {
             Play(1, 0, 0, -1, onComplete, true);
-        }
-
-        public void PlayReverse(int times, float delay, PlayCompleteCallback onComplete)
-        {
-            Play(times, delay, 0, -1, onComplete, true);
         }
 
         private void Play(int times, float delay, float startTime, float endTime, PlayCompleteCallback onComplete, bool reverse)
@@ -215,16 +208,6 @@ namespace FairyGUI
 
         public void SetTarget(string label, GObject newTarget)
         {
-        }
-
-        public void SetDuration(string label, float value)
-        {
-        }
-
-        public float GetLabelTime(string label)
-        {
-            float t;
-            return _labels.TryGetValue(label, out t) ? t : float.NaN;
         }
 
         internal void OnOwnerAddedToStage()

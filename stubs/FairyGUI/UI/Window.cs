@@ -11,7 +11,6 @@ namespace FairyGUI
         private GComponent _contentPane;
         private GObject _closeButton;
         private bool _inited;
-        private GObject _modalWaitPane;
 
         public bool bringToFontOnClick = true;
         public GObject dragArea;
@@ -94,19 +93,9 @@ namespace FairyGUI
             get { return parent != null; }
         }
 
-        public bool isTop
-        {
-            get { return parent != null && parent.GetChildIndex(this) == parent.numChildren - 1; }
-        }
-
         public void Show()
         {
             GRoot.inst.ShowWindow(this);
-        }
-
-        public void ShowOn(GRoot r)
-        {
-            r.ShowWindow(this);
         }
 
         /// <summary>Hides the window (through its hide animation, if any).</summary>
@@ -124,55 +113,10 @@ namespace FairyGUI
             r.HideWindowImmediately(this);
         }
 
-        public void CenterOn(GRoot r, bool restraint)
-        {
-            SetXY((int)((r.width - width) / 2), (int)((r.height - height) / 2));
-        }
-
-        public void ToggleStatus()
-        {
-            if (isTop)
-            {
-                Hide();
-            }
-            else
-            {
-                Show();
-            }
-        }
-
         public void BringToFront()
         {
             GRoot r = parent as GRoot ?? GRoot.inst;
             r.BringToFront(this);
-        }
-
-        public void ShowModalWait()
-        {
-            if (_modalWaitPane == null)
-            {
-                _modalWaitPane = new GComponent();
-                _modalWaitPane.name = "ModalWait";
-            }
-
-            _modalWaitPane.SetSize(width, height);
-            AddChild(_modalWaitPane);
-        }
-
-        public bool CloseModalWait()
-        {
-            if (_modalWaitPane == null || _modalWaitPane.parent == null)
-            {
-                return false;
-            }
-
-            RemoveChild(_modalWaitPane);
-            return true;
-        }
-
-        public bool modalWaiting
-        {
-            get { return _modalWaitPane != null && _modalWaitPane.parent != null; }
         }
 
         /// <summary>Calls OnInit once (on first show).</summary>

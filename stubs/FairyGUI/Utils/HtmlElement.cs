@@ -18,7 +18,6 @@ namespace FairyGUI.Utils
         public int charIndex;
         public IHtmlObject htmlObject;
         public int status;
-        public float space;
         public Vector2 position;
 
         /// <summary>The width left on the line where the element starts.</summary>
@@ -76,11 +75,6 @@ namespace FairyGUI.Utils
             return v != null ? v.ToString() : defValue;
         }
 
-        public int GetInt(string attrName)
-        {
-            return GetInt(attrName, 0);
-        }
-
         public int GetInt(string attrName, int defValue)
         {
             string s = GetString(attrName);
@@ -98,23 +92,6 @@ namespace FairyGUI.Utils
             return int.TryParse(s, out v) ? v : defValue;
         }
 
-        public float GetFloat(string attrName)
-        {
-            return GetFloat(attrName, 0);
-        }
-
-        public float GetFloat(string attrName, float defValue)
-        {
-            string s = GetString(attrName);
-            float v;
-            return !string.IsNullOrEmpty(s) && float.TryParse(s, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out v) ? v : defValue;
-        }
-
-        public bool GetBool(string attrName)
-        {
-            return GetBool(attrName, false);
-        }
-
         public bool GetBool(string attrName, bool defValue)
         {
             object v = Get(attrName);
@@ -125,12 +102,6 @@ namespace FairyGUI.Utils
 
             string s = v != null ? v.ToString() : null;
             return string.IsNullOrEmpty(s) ? defValue : s == "true" || s == "1";
-        }
-
-        public Color GetColor(string attrName, Color defValue)
-        {
-            string s = GetString(attrName);
-            return string.IsNullOrEmpty(s) ? defValue : ToolSet.ConvertFromHtmlColor(s);
         }
 
         /// <summary>Takes the attributes of the tag the XMLIterator stands on.</summary>
@@ -166,21 +137,6 @@ namespace FairyGUI.Utils
             }
 
             return ret;
-        }
-
-        public static void ReturnElement(HtmlElement element)
-        {
-            element.Reset();
-        }
-
-        public static void ReturnElements(List<HtmlElement> elements)
-        {
-            foreach (HtmlElement e in elements)
-            {
-                ReturnElement(e);
-            }
-
-            elements.Clear();
         }
     }
 }

@@ -4,9 +4,6 @@ namespace FairyGUI.Utils
     /// <summary>Shows an input element.</summary>
     public class HtmlInput : IHtmlObject
     {
-        public static int defaultBorderSize = 2;
-        public static UnityEngine.Color defaultBorderColor = ToolSet.ColorFromRGB(0xA9A9A9);
-        public static UnityEngine.Color defaultBackgroundColor = UnityEngine.Color.clear;
 
         private RichTextField _owner;
         private HtmlElement _element;

@@ -13,8 +13,6 @@ namespace FairyGUI.Utils
 
         public bool linkUnderline;
         public Color linkColor;
-        public Color linkBgColor;
-        public Color linkHoverBgColor;
         public bool ignoreWhiteSpace;
 
         /// <summary>Keep the text as written (no white-space folding).</summary>

@@ -40,16 +40,6 @@ namespace FairyGUI.Utils
             return Convert.ToByte(s.Substring(start, 2), 16);
         }
 
-        public static Color ColorFromRGB(int value)
-        {
-            return new Color(((value >> 16) & 0xFF) / 255f, ((value >> 8) & 0xFF) / 255f, (value & 0xFF) / 255f, 1);
-        }
-
-        public static Color ColorFromRGBA(uint value)
-        {
-            return new Color(((value >> 16) & 0xFF) / 255f, ((value >> 8) & 0xFF) / 255f, (value & 0xFF) / 255f, ((value >> 24) & 0xFF) / 255f);
-        }
-
         /// <summary>The smallest rectangle holding both (an empty one counts as nothing).</summary>
         public static Rect Union(ref Rect rect1, ref Rect rect2)
         {

@@ -8,13 +8,9 @@ namespace FairyGUI.Utils
     public class UBBParser
     {
         public static UBBParser inst = new UBBParser();
-
-        public int defaultTagHandler;
         public int smallFontSize = 12;
         public int normalFontSize = 14;
         public int largeFontSize = 16;
-        public int defaultImgWidth;
-        public int defaultImgHeight;
 
         /// <summary>The HTML of a UBB text; unknown tags stay as they are.</summary>
         public string Parse(string text)

@@ -23,12 +23,6 @@ namespace FairyGUI.Utils
         private static bool _lowerCaseName;
         private static readonly Dictionary<string, string> _attributes = new Dictionary<string, string>(StringComparer.Ordinal);
 
-        /// <summary>Starts reading a source.</summary>
-        public static void Begin(string source)
-        {
-            Begin(source, false);
-        }
-
         public static void Begin(string source, bool lowerCaseName)
         {
             _source = source ?? string.Empty;
@@ -207,12 +201,6 @@ namespace FairyGUI.Utils
             return trim ? s.Trim() : s;
         }
 
-        /// <summary>The text between the last tag and the current one, entities decoded.</summary>
-        public static string GetText()
-        {
-            return GetText(false);
-        }
-
         public static string GetText(bool trim)
         {
             if (_lastTagEnd == _tagPos)
@@ -240,80 +228,11 @@ namespace FairyGUI.Utils
             return trim ? s.Trim() : s;
         }
 
-        public static bool HasAttribute(string attrName)
-        {
-            ParseAttributes();
-            return _attributes.ContainsKey(attrName);
-        }
-
         public static string GetAttribute(string attrName)
         {
             ParseAttributes();
             string value;
             return _attributes.TryGetValue(attrName, out value) ? value : null;
-        }
-
-        public static string GetAttribute(string attrName, string defValue)
-        {
-            return GetAttribute(attrName) ?? defValue;
-        }
-
-        public static int GetAttributeInt(string attrName)
-        {
-            return GetAttributeInt(attrName, 0);
-        }
-
-        public static int GetAttributeInt(string attrName, int defValue)
-        {
-            int v;
-            string s = GetAttribute(attrName);
-            return s != null && int.TryParse(s.EndsWith("%") ? s.Substring(0, s.Length - 1) : s, out v) ? v : defValue;
-        }
-
-        public static float GetAttributeFloat(string attrName)
-        {
-            return GetAttributeFloat(attrName, 0);
-        }
-
-        public static float GetAttributeFloat(string attrName, float defValue)
-        {
-            float v;
-            string s = GetAttribute(attrName);
-            return s != null && float.TryParse(s, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out v) ? v : defValue;
-        }
-
-        public static bool GetAttributeBool(string attrName)
-        {
-            return GetAttributeBool(attrName, false);
-        }
-
-        public static bool GetAttributeBool(string attrName, bool defValue)
-        {
-            string s = GetAttribute(attrName);
-            return s == null ? defValue : s == "true" || s == "1";
-        }
-
-        public static UnityEngine.Color GetAttributeColor(string attrName, UnityEngine.Color defValue)
-        {
-            string s = GetAttribute(attrName);
-            return string.IsNullOrEmpty(s) ? defValue : ToolSet.ConvertFromHtmlColor(s);
-        }
-
-        /// <summary>Copies the attributes of the current tag into a table.</summary>
-        public static Dictionary<string, string> GetAttributes(Dictionary<string, string> result)
-        {
-            if (result == null)
-            {
-                result = new Dictionary<string, string>();
-            }
-
-            ParseAttributes();
-            foreach (KeyValuePair<string, string> kv in _attributes)
-            {
-                result[kv.Key] = kv.Value;
-            }
-
-            return result;
         }
 
         public static Hashtable GetAttributes(Hashtable result)

@@ -78,13 +78,6 @@ namespace FairyGUI.Utils
             return sb.ToString();
         }
 
-        public static void EncodeString(StringBuilder sb, int start, bool isAttribute)
-        {
-            string s = sb.ToString(start, sb.Length - start);
-            sb.Length = start;
-            sb.Append(EncodeString(s, isAttribute));
-        }
-
         public static string EncodeString(string str)
         {
             return EncodeString(str, false);

@@ -28,9 +28,6 @@ namespace Hetu.Block
         /// <summary>The category (module) of the define, set when registered.</summary>
         public string Category { get; internal set; }
 
-        /// <summary>The object types the blocks act on; empty means any.</summary>
-        public IList<Type> LimitTypes => mLimitTypes;
-
         /// <summary>Makes a new block of this kind.</summary>
         public virtual Block Create()
         {

@@ -17,9 +17,6 @@ namespace Hetu.Block
             this.moduleId = moduleId;
         }
 
-        /// <summary>The collected definitions.</summary>
-        public IReadOnlyList<BlockDefine> Defines => mDefines;
-
         /// <summary>Adds a definition (null is ignored).</summary>
         public void AddDefine(BlockDefine define)
         {

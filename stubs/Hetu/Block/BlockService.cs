@@ -31,18 +31,5 @@ namespace Hetu.Block
             mDefines[define.Name] = define;
             mOrdered.Add(define);
         }
-
-        /// <summary>The definition named <paramref name="name"/>, or null.</summary>
-        public BlockDefine GetDefine(string name)
-        {
-            mDefines.TryGetValue(name ?? string.Empty, out var define);
-            return define;
-        }
-
-        /// <summary>Makes a block of the definition named <paramref name="name"/>, or returns null.</summary>
-        public Block CreateBlock(string name)
-        {
-            return GetDefine(name)?.Create();
-        }
     }
 }

@@ -16,12 +16,6 @@ namespace Hetu.Block
             mValue.Set(value);
         }
 
-        /// <summary>Sets the typed-in text.</summary>
-        public void SetValue(string value)
-        {
-            mValue.Set(value);
-        }
-
         public override SimpleValue ReturnValue(IInstructionStack stack)
         {
             return mValue;

@@ -11,13 +11,6 @@ namespace Hetu.IDE
         private static readonly Dictionary<int, string> sUrls = new Dictionary<int, string>();
         private static readonly Dictionary<int, string[]> sDependencies = new Dictionary<int, string[]>();
 
-        /// <summary>Registers asset <paramref name="id"/>: its URL and the URLs it needs first.</summary>
-        public static void Register(int id, string url, params string[] dependencies)
-        {
-            sUrls[id] = url;
-            sDependencies[id] = dependencies ?? Array.Empty<string>();
-        }
-
         /// <summary>The URL of asset <paramref name="id"/> ("" when unknown).</summary>
         public static string GetUrl(int id)
         {

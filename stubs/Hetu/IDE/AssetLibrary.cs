@@ -23,13 +23,6 @@ namespace Hetu.IDE
             }
         }
 
-        /// <summary>The known resource file with <paramref name="hash"/>, or null.</summary>
-        public static ResourceNode GetResource(string hash)
-        {
-            sResources.TryGetValue(hash ?? string.Empty, out var node);
-            return node;
-        }
-
         /// <summary>The name of the scene's root object in a scene file: the file name without folder and extension.</summary>
         public static string GetSceneName(string sceneUrl)
         {
@@ -46,9 +39,6 @@ namespace Hetu.IDE
             var dot = name.IndexOf('.');
             return dot > 0 ? name.Substring(0, dot) : name;
         }
-
-        /// <summary>All materials.</summary>
-        public IReadOnlyList<MaterialAsset> Assets => mAssets;
 
         /// <summary>Adds a material (one of the same kind and name is replaced).</summary>
         public void AddAsset(MaterialAsset asset)

@@ -33,30 +33,6 @@ namespace Hetu.IDE
             md5 = ComputeMD5(text);
         }
 
-        /// <summary>The text as UTF-8 bytes.</summary>
-        public byte[] GetBytes()
-        {
-            return Encoding.UTF8.GetBytes(text);
-        }
-
-        /// <summary>Writes the text to <paramref name="path"/>.</summary>
-        public void Save(string path)
-        {
-            var dir = Path.GetDirectoryName(path);
-            if (!string.IsNullOrEmpty(dir))
-            {
-                Directory.CreateDirectory(dir);
-            }
-            File.WriteAllText(path, text, Encoding.UTF8);
-            fileName = Path.GetFileName(path);
-        }
-
-        /// <summary>Reads a file written by <see cref="Save"/>.</summary>
-        public static CreativeProjectFile Load(string path)
-        {
-            return FromText(File.ReadAllText(path, Encoding.UTF8), Path.GetFileName(path));
-        }
-
         private static string ComputeMD5(string text)
         {
             using (var md5 = MD5.Create())

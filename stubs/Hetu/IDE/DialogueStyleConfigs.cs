@@ -17,15 +17,5 @@ namespace Hetu.IDE
                 mStyles[config.name] = config;
             }
         }
-
-        /// <summary>The style named <paramref name="name"/>, or null.</summary>
-        public DialogueStyleConfig GetStyle(string name)
-        {
-            mStyles.TryGetValue(name ?? string.Empty, out var config);
-            return config;
-        }
-
-        /// <summary>All styles.</summary>
-        public IEnumerable<DialogueStyleConfig> Styles => mStyles.Values;
     }
 }

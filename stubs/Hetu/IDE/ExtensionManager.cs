@@ -42,12 +42,6 @@ namespace Hetu.IDE
             return sExtensions;
         }
 
-        /// <summary>The extension named <paramref name="name"/>, or null.</summary>
-        public static HetuExtension GetHetuExtension(string name)
-        {
-            return sExtensions.Find(e => e.Name == name);
-        }
-
         /// <summary>Loads every registered extension not loaded yet and registers its blocks with the IDE's block service.</summary>
         public static void LoadExtension()
         {
@@ -69,18 +63,6 @@ namespace Hetu.IDE
                 foreach (var helper in extension.ProjectHelpers)
                 {
                     yield return helper;
-                }
-            }
-        }
-
-        /// <summary>The sprite APIs of every loaded extension.</summary>
-        public static IEnumerable<SpriteAPI> GetSpriteAPIs()
-        {
-            foreach (var extension in sExtensions)
-            {
-                foreach (var api in extension.SpriteAPIs)
-                {
-                    yield return api;
                 }
             }
         }

@@ -35,13 +35,7 @@ namespace Hetu.IDE
 
         /// <summary>Whether Load has run.</summary>
         public bool IsLoaded { get; private set; }
-
-        public IReadOnlyList<Type> Types => mTypes;
-        public IReadOnlyList<ObjectDefine> ObjectDefines => _objectDefines;
-        public IReadOnlyList<SpriteAPI> SpriteAPIs => _spriteAPIs;
         public IReadOnlyList<ProjectHelper> ProjectHelpers => _projectHelpers;
-        public IReadOnlyList<BlockModuleCreator> BlockModuleCreators => _blockModuleCreators;
-        public IReadOnlyList<BlockDefineCollection> BlockDefineCollections => _blockDefineCollections;
 
         /// <summary>Puts a class into the extension (before Load).</summary>
         public void AddType(Type type)

@@ -11,9 +11,6 @@ namespace Hetu.IDE
         /// <summary>The IDE's block service (null before Initialize).</summary>
         public static BlockService BlockService { get; private set; }
 
-        /// <summary>Whether Initialize has run.</summary>
-        public static bool IsInitialized => BlockService != null;
-
         /// <summary>Makes the block service (once) and registers the blocks of the extensions loaded so far.</summary>
         public static Task Initialize()
         {

@@ -27,23 +27,11 @@ namespace Hetu.IDE
             return !string.IsNullOrEmpty(hash) && hash.IndexOfAny(Path.GetInvalidFileNameChars()) < 0 && File.Exists(Path.Combine(Root, hash));
         }
 
-        /// <summary>The size of the kept file, or -1.</summary>
-        public static long SizeOf(string hash)
-        {
-            return Has(hash) ? new FileInfo(PathOf(hash)).Length : -1;
-        }
-
         /// <summary>Keeps <paramref name="bytes"/> as the file with <paramref name="hash"/>.</summary>
         public static void Put(string hash, byte[] bytes)
         {
             Directory.CreateDirectory(Root);
             File.WriteAllBytes(PathOf(hash), bytes ?? new byte[0]);
-        }
-
-        /// <summary>The kept file's bytes, or null.</summary>
-        public static byte[] Get(string hash)
-        {
-            return Has(hash) ? File.ReadAllBytes(PathOf(hash)) : null;
         }
     }
 }

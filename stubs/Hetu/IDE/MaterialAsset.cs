@@ -28,9 +28,6 @@ namespace Hetu.IDE
         /// <summary>The material's kind.</summary>
         public MaterialType Type => config != null ? config.Type : MaterialType.Unknown;
 
-        /// <summary>The text key of the material's kind.</summary>
-        public string TypeName => typeName;
-
         /// <summary>The icon URL.</summary>
         public virtual string Icon => config?.Icon;
 

@@ -7,6 +7,5 @@ namespace Hetu.IDE
     {
         public string name;
         public int assetID;
-        public MaterialType type;
     }
 }

@@ -35,12 +35,6 @@ namespace Hetu.IDE
             return new Vector3(mathBook.x, mathBook.z, mathBook.y);
         }
 
-        /// <summary>A world point (y up) to a math-book 3D point (z up).</summary>
-        public static Vector3 ToMathBook(Vector3 world)
-        {
-            return new Vector3(world.x, world.z, world.y);
-        }
-
         /// <summary>The learner's direction (90 = right) to the stage's rotation (0 = right).</summary>
         public static float SpritePitch2Runtime(float direction)
         {

@@ -6,7 +6,6 @@ namespace Hetu.IDE
     public class ProjectManifest
     {
         public string uuid = System.Guid.NewGuid().ToString("N");
-        public string name = string.Empty;
 
         public ProjectManifest Clone()
         {

@@ -17,11 +17,5 @@ namespace Hetu.IDE
         {
             sShownRoots[sceneName ?? string.Empty] = show;
         }
-
-        /// <summary>Whether the root objects of <paramref name="sceneName"/> are shown.</summary>
-        public static bool AreRootObjectsShown(string sceneName)
-        {
-            return sShownRoots.TryGetValue(sceneName ?? string.Empty, out var shown) && shown;
-        }
     }
 }

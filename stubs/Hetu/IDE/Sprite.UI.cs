@@ -8,17 +8,6 @@ namespace Hetu.IDE
 {
     public partial class Sprite
     {
-        /// <summary>The menu's "copy coordinates": puts the position on the copy board.</summary>
-        public void CopyCoordinate(EventContext context)
-        {
-            CopyCoordinateToPasteBoard(context);
-        }
-
-        /// <summary>The menu's "paste coordinates": takes the position from the copy board.</summary>
-        public void PasteCoordinateFromBoard(EventContext context)
-        {
-            PasteCoordinate(context);
-        }
 
         protected virtual void CopyCoordinateToPasteBoard(EventContext context)
         {

@@ -36,9 +36,6 @@ namespace Hetu.IDE
         /// <summary>The extra (type-specific) properties shown in the panel.</summary>
         public Property[] ExtendProperties { get; protected set; }
 
-        /// <summary>The built-in rows of the property panel.</summary>
-        public PropertyDefine[] Properties => properties;
-
         /// <summary>The object this sprite shows.</summary>
         public Object GetObject()
         {
@@ -126,21 +123,9 @@ namespace Hetu.IDE
             return Enum.TryParse(category, out MaterialType type) ? type : MaterialType.Unknown;
         }
 
-        /// <summary>Adds a chosen material to the sprite; true when handled.</summary>
-        public bool AddAsset(Project project, MaterialInfo material, MaterialAsset asset, HashSet<string> updateCategories)
-        {
-            return HandleAddAsset(project, material, asset, updateCategories);
-        }
-
         protected virtual bool HandleAddAsset(Project project, MaterialInfo material, MaterialAsset asset, HashSet<string> updateCategories)
         {
             return false;
-        }
-
-        /// <summary>A copy of the sprite with a copy of its object.</summary>
-        public Sprite Clone()
-        {
-            return CloneImpl();
         }
 
         protected virtual Sprite CloneImpl()

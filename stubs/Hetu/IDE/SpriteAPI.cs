@@ -24,23 +24,6 @@ namespace Hetu.IDE
             return true;
         }
 
-        /// <summary>Whether every filter lets <paramref name="template"/> through for <paramref name="sprite"/>.</summary>
-        public static bool PassesFilters(Sprite sprite, Hetu.Block.Block template)
-        {
-            if (BlockTemplatesFilter == null)
-            {
-                return true;
-            }
-            foreach (Func<Sprite, Hetu.Block.Block, bool> f in BlockTemplatesFilter.GetInvocationList())
-            {
-                if (!f(sprite, template))
-                {
-                    return false;
-                }
-            }
-            return true;
-        }
-
         /// <summary>
         /// The block templates of <paramref name="category"/> for the stack's target: one block of
         /// each registered define of the category that is a target block of this API and may act

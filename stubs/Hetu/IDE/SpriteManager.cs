@@ -42,12 +42,5 @@ namespace Hetu.IDE
             }
             return null;
         }
-
-        /// <summary>Makes the sprites of every object of the project that has one.</summary>
-        public void Rebuild()
-        {
-            mSprites.Clear();
-            mProject.scene?.Traverse<Object>(o => FindSpriteFromObject(o));
-        }
     }
 }

@@ -8,10 +8,6 @@ namespace Hetu.IDE
     /// <summary>The blocks of one sprite. Nothing is drawn; UpdateUI counts refreshes.</summary>
     public class SpriteScript
     {
-        private readonly List<Hetu.Block.Block> mBlocks = new List<Hetu.Block.Block>();
-
-        /// <summary>The blocks of the script, in order.</summary>
-        public IList<Hetu.Block.Block> Blocks => mBlocks;
 
         /// <summary>How many times the script view was refreshed.</summary>
         public int UpdateCount { get; private set; }

@@ -16,13 +16,6 @@ namespace IDEGUI.Data
         private readonly Dictionary<RoleType, List<RoleInfo>> mRoles = new Dictionary<RoleType, List<RoleInfo>>();
         private readonly Dictionary<RoleType, List<string>> mTags = new Dictionary<RoleType, List<string>>();
 
-        /// <summary>Sets the role library materials of <paramref name="type"/> and its tags.</summary>
-        public void SetMaterials(RoleType type, IEnumerable<RoleInfo> infos, IEnumerable<string> tags)
-        {
-            mRoles[type] = new List<RoleInfo>(infos ?? new RoleInfo[0]);
-            mTags[type] = new List<string>(tags ?? new string[0]);
-        }
-
         /// <summary>The role library materials of <paramref name="type"/> (none until set).</summary>
         public Task<RoleInfos> GetMaterialsByType(RoleType type)
         {

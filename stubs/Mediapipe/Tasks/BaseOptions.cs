@@ -21,11 +21,6 @@ namespace Mediapipe.Tasks.Core
 
         private readonly Delegate delegateCase_;
 
-        public Delegate delegateCase
-        {
-            get { return delegateCase_; }
-        }
-
         public readonly string modelAssetPath;
 
         public readonly byte[] modelAssetBuffer;

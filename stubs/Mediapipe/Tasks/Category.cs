@@ -8,6 +8,5 @@ namespace Mediapipe.Tasks.Components.Containers
         public int index;
         public float score;
         public string categoryName;
-        public string displayName;
     }
 }

@@ -8,7 +8,5 @@ namespace Mediapipe.Tasks.Components.Containers
     public struct Classifications
     {
         public List<Category> categories;
-        public int headIndex;
-        public string headName;
     }
 }

@@ -5,8 +5,6 @@ namespace PureMVC.Interfaces
     {
         string ProxyName { get; }
 
-        object Data { get; set; }
-
         void OnRegister();
 
         void OnRemove();

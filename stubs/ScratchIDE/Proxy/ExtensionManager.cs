@@ -36,12 +36,6 @@ namespace ScratchIDE.Proxy
             new HardwareExtension("common"),
         };
 
-        /// <summary>Marks the catalog loaded.</summary>
-        public static void LoadExtension()
-        {
-            ExtensionStatus = ExtensionLoadStatus.SUCCESS;
-        }
-
         /// <summary>Whether the module named <paramref name="name"/> is added.</summary>
         public static bool IsModuleAdded(string name)
         {
@@ -78,12 +72,6 @@ namespace ScratchIDE.Proxy
                     item.added = sAdded.Contains(item.name);
                 }
             }
-        }
-
-        /// <summary>Sets how <paramref name="boardName"/>'s modules connect (see ExtensionConnectMode).</summary>
-        public static void SetExtensionMode(string boardName, int mode)
-        {
-            sBoardModes[boardName ?? string.Empty] = mode;
         }
 
         /// <summary>How <paramref name="boardName"/>'s modules connect (see ExtensionConnectMode).</summary>

@@ -91,12 +91,6 @@ namespace ScratchIDE.Proxy
         /// <summary>Raised when the learner confirms or cancels a purchase offered by the IDE.</summary>
         public static event Action<bool> PurchaseConfirmed;
 
-        /// <summary>Switches the code/blocks tab.</summary>
-        public static void ToggleTab(bool isCodeRadioSelected)
-        {
-            OnToggleTab?.Invoke(isCodeRadioSelected);
-        }
-
         /// <summary>Chooses a block module (extension) by name.</summary>
         public static void OnModuleSelect(string moduleName)
         {

@@ -9,10 +9,5 @@ namespace UnityEngine.Device
         {
             get { return UnityEngine.Application.persistentDataPath; }
         }
-
-        public static RuntimePlatform platform
-        {
-            get { return UnityEngine.Application.platform; }
-        }
     }
 }

@@ -38,22 +38,6 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public GameObject currentSelectedGameObject { get; private set; }
-
-        public bool sendNavigationEvents { get; set; } = true;
-
-        public int pixelDragThreshold { get; set; } = 10;
-
-        public void SetSelectedGameObject(GameObject selected)
-        {
-            currentSelectedGameObject = selected;
-        }
-
-        public bool IsPointerOverGameObject()
-        {
-            return false;
-        }
-
         protected virtual void OnEnable()
         {
             current = this;

@@ -4,14 +4,5 @@ namespace UnityEngine.EventSystems
     /// <summary>Base class of UI components.</summary>
     public abstract class UIBehaviour : MonoBehaviour
     {
-        public virtual bool IsActive()
-        {
-            return isActiveAndEnabled;
-        }
-
-        public bool IsDestroyed()
-        {
-            return this == null;
-        }
     }
 }

@@ -5,35 +5,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Events
 {
-    /// <summary>An event without arguments.</summary>
-    [Serializable]
-    public class UnityEvent
-    {
-        private readonly List<UnityAction> listeners = new List<UnityAction>();
-
-        public void AddListener(UnityAction call)
-        {
-            listeners.Add(call);
-        }
-
-        public void RemoveListener(UnityAction call)
-        {
-            listeners.Remove(call);
-        }
-
-        public void RemoveAllListeners()
-        {
-            listeners.Clear();
-        }
-
-        public void Invoke()
-        {
-            foreach (UnityAction a in listeners.ToArray())
-            {
-                a();
-            }
-        }
-    }
 
     /// <summary>An event with one argument.</summary>
     [Serializable]
@@ -41,56 +12,11 @@ namespace UnityEngine.Events
     {
         private readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
 
-        public void AddListener(UnityAction<T0> call)
-        {
-            listeners.Add(call);
-        }
-
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            listeners.Remove(call);
-        }
-
-        public void RemoveAllListeners()
-        {
-            listeners.Clear();
-        }
-
         public void Invoke(T0 arg0)
         {
             foreach (UnityAction<T0> a in listeners.ToArray())
             {
                 a(arg0);
-            }
-        }
-    }
-
-    /// <summary>An event with two arguments.</summary>
-    [Serializable]
-    public class UnityEvent<T0, T1>
-    {
-        private readonly List<UnityAction<T0, T1>> listeners = new List<UnityAction<T0, T1>>();
-
-        public void AddListener(UnityAction<T0, T1> call)
-        {
-            listeners.Add(call);
-        }
-
-        public void RemoveListener(UnityAction<T0, T1> call)
-        {
-            listeners.Remove(call);
-        }
-
-        public void RemoveAllListeners()
-        {
-            listeners.Clear();
-        }
-
-        public void Invoke(T0 arg0, T1 arg1)
-        {
-            foreach (UnityAction<T0, T1> a in listeners.ToArray())
-            {
-                a(arg0, arg1);
             }
         }
     }
@@ -109,11 +35,6 @@ namespace UnityEngine.Events
         public void RemoveListener(UnityAction<T0, T1, T2> call)
         {
             listeners.Remove(call);
-        }
-
-        public void RemoveAllListeners()
-        {
-            listeners.Clear();
         }
 
         public void Invoke(T0 arg0, T1 arg1, T2 arg2)

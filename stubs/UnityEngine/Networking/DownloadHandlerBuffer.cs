@@ -19,10 +19,5 @@ namespace UnityEngine.Networking
             buffer.Write(data, 0, dataLength);
             return true;
         }
-
-        public static string GetContent(UnityWebRequest www)
-        {
-            return www.downloadHandler != null ? www.downloadHandler.text : null;
-        }
     }
 }

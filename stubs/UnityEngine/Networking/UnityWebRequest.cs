@@ -24,8 +24,6 @@ namespace UnityEngine.Networking
         public const string kHttpVerbHEAD = "HEAD";
         public const string kHttpVerbPOST = "POST";
         public const string kHttpVerbPUT = "PUT";
-        public const string kHttpVerbCREATE = "CREATE";
-        public const string kHttpVerbDELETE = "DELETE";
 
         private static readonly HttpRequestOptionsKey<UnityWebRequest> OwnerKey = new HttpRequestOptionsKey<UnityWebRequest>("UnityWebRequest");
         private static HttpClient client;
@@ -93,12 +91,6 @@ namespace UnityEngine.Networking
 
         public string url { get; set; }
 
-        public Uri uri
-        {
-            get { return new Uri(url); }
-            set { url = value.ToString(); }
-        }
-
         public string method { get; set; }
 
         public DownloadHandler downloadHandler { get; set; }
@@ -110,22 +102,11 @@ namespace UnityEngine.Networking
         /// <summary>Seconds before the request is aborted (0: no limit).</summary>
         public int timeout { get; set; }
 
-        public int redirectLimit { get; set; } = 32;
-
-        public bool useHttpContinue { get; set; } = true;
-
-        public bool chunkedTransfer { get; set; }
-
         public bool disposeDownloadHandlerOnDispose { get; set; } = true;
 
         public bool disposeUploadHandlerOnDispose { get; set; } = true;
 
         public bool disposeCertificateHandlerOnDispose { get; set; } = true;
-
-        public bool isModifiable
-        {
-            get { return operation == null; }
-        }
 
         public long responseCode { get; private set; }
 
@@ -199,12 +180,6 @@ namespace UnityEngine.Networking
             requestHeaders[name] = value;
         }
 
-        public string GetRequestHeader(string name)
-        {
-            string v;
-            return requestHeaders.TryGetValue(name, out v) ? v : null;
-        }
-
         public string GetResponseHeader(string name)
         {
             string v;
@@ -233,12 +208,6 @@ namespace UnityEngine.Networking
             Task.Run(() => TransferAsync(cancel.Token));
             operation.Begin();
             return operation;
-        }
-
-        [Obsolete("Use SendWebRequest")]
-        public UnityWebRequestAsyncOperation Send()
-        {
-            return SendWebRequest();
         }
 
         public void Abort()
@@ -561,24 +530,9 @@ namespace UnityEngine.Networking
             return new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
         }
 
-        public static UnityWebRequest Get(Uri uri)
-        {
-            return Get(uri.ToString());
-        }
-
         public static UnityWebRequest Head(string uri)
         {
             return new UnityWebRequest(uri, kHttpVerbHEAD);
-        }
-
-        public static UnityWebRequest Head(Uri uri)
-        {
-            return Head(uri.ToString());
-        }
-
-        public static UnityWebRequest Delete(string uri)
-        {
-            return new UnityWebRequest(uri, kHttpVerbDELETE);
         }
 
         public static UnityWebRequest Put(string uri, byte[] bodyData)
@@ -587,37 +541,9 @@ namespace UnityEngine.Networking
             return new UnityWebRequest(uri, kHttpVerbPUT, new DownloadHandlerBuffer(), upload);
         }
 
-        public static UnityWebRequest Put(string uri, string bodyData)
-        {
-            return Put(uri, Encoding.UTF8.GetBytes(bodyData ?? string.Empty));
-        }
-
-        /// <summary>POSTs the string as a URL-encoded form body.</summary>
-        public static UnityWebRequest Post(string uri, string postData)
-        {
-            byte[] bytes = string.IsNullOrEmpty(postData) ? null : Encoding.UTF8.GetBytes(EscapeURL(postData));
-            UploadHandlerRaw upload = new UploadHandlerRaw(bytes) { contentType = "application/x-www-form-urlencoded" };
-            return new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), upload);
-        }
-
         public static UnityWebRequest Post(string uri, string postData, string contentType)
         {
             UploadHandlerRaw upload = new UploadHandlerRaw(Encoding.UTF8.GetBytes(postData ?? string.Empty)) { contentType = contentType };
-            return new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), upload);
-        }
-
-        public static UnityWebRequest Post(string uri, Dictionary<string, string> formFields)
-        {
-            StringBuilder sb = new StringBuilder();
-            foreach (KeyValuePair<string, string> pair in formFields)
-            {
-                if (sb.Length > 0)
-                {
-                    sb.Append('&');
-                }
-                sb.Append(EscapeURL(pair.Key)).Append('=').Append(EscapeURL(pair.Value));
-            }
-            UploadHandlerRaw upload = new UploadHandlerRaw(Encoding.UTF8.GetBytes(sb.ToString())) { contentType = "application/x-www-form-urlencoded" };
             return new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), upload);
         }
 

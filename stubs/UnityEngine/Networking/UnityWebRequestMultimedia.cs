@@ -9,10 +9,5 @@ namespace UnityEngine.Networking
         {
             return new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerAudioClip(uri, audioType), null);
         }
-
-        public static UnityWebRequest GetAudioClip(System.Uri uri, AudioType audioType)
-        {
-            return GetAudioClip(uri.ToString(), audioType);
-        }
     }
 }

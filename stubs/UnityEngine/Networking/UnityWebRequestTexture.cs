@@ -14,10 +14,5 @@ namespace UnityEngine.Networking
         {
             return new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerTexture(!nonReadable), null);
         }
-
-        public static UnityWebRequest GetTexture(System.Uri uri)
-        {
-            return GetTexture(uri.ToString());
-        }
     }
 }

@@ -8,7 +8,6 @@ namespace UnityEngine.Profiling
     /// <summary>Memory and sampling information.</summary>
     public static class Profiler
     {
-        public static bool enabled { get; set; }
 
         /// <summary>Bytes of managed memory in use.</summary>
         public static long GetMonoUsedSizeLong()
@@ -38,19 +37,6 @@ namespace UnityEngine.Profiling
             {
                 return p.PrivateMemorySize64;
             }
-        }
-
-        public static long GetTotalUnusedReservedMemoryLong()
-        {
-            return Math.Max(0L, GetTotalReservedMemoryLong() - GetTotalAllocatedMemoryLong());
-        }
-
-        public static void BeginSample(string name)
-        {
-        }
-
-        public static void EndSample()
-        {
         }
     }
 }

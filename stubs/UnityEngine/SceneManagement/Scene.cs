@@ -25,11 +25,6 @@ namespace UnityEngine.SceneManagement
             get { return SceneManager.NameOf(handleValue); }
         }
 
-        public string path
-        {
-            get { return name.Length == 0 ? string.Empty : "Assets/Scenes/" + name + ".unity"; }
-        }
-
         public bool isLoaded
         {
             get { return SceneManager.IsLoaded(handleValue); }
@@ -38,16 +33,6 @@ namespace UnityEngine.SceneManagement
         public bool IsValid()
         {
             return handleValue != 0;
-        }
-
-        public int buildIndex
-        {
-            get { return -1; }
-        }
-
-        public int rootCount
-        {
-            get { return GetRootGameObjects().Length; }
         }
 
         /// <summary>The root objects: the stand-in keeps one scene tree, so these are all roots.</summary>

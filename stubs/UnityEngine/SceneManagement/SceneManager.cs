@@ -44,11 +44,6 @@ namespace UnityEngine.SceneManagement
             return loaded.ContainsKey(handle);
         }
 
-        public static int sceneCount
-        {
-            get { return loaded.Count; }
-        }
-
         public static Scene GetActiveScene()
         {
             return new Scene(activeHandle);
@@ -68,19 +63,6 @@ namespace UnityEngine.SceneManagement
                 handler(old, scene);
             }
             return true;
-        }
-
-        public static Scene GetSceneAt(int index)
-        {
-            int i = 0;
-            foreach (int h in loaded.Keys)
-            {
-                if (i++ == index)
-                {
-                    return new Scene(h);
-                }
-            }
-            return new Scene(0);
         }
 
         private static string BaseName(string nameOrPath)
@@ -126,11 +108,6 @@ namespace UnityEngine.SceneManagement
             LoadNow(sceneName, mode);
         }
 
-        public static Scene LoadScene(string sceneName, LoadSceneParameters parameters)
-        {
-            return LoadNow(sceneName, parameters.loadSceneMode);
-        }
-
         private static Scene LoadNow(string sceneName, LoadSceneMode mode)
         {
             Debug.Log("SceneManager.LoadScene: " + sceneName + " (" + mode + ")");
@@ -153,11 +130,6 @@ namespace UnityEngine.SceneManagement
                 handler(scene, mode);
             }
             return scene;
-        }
-
-        public static AsyncOperation LoadSceneAsync(string sceneName)
-        {
-            return LoadSceneAsync(sceneName, LoadSceneMode.Single);
         }
 
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)

@@ -34,8 +34,6 @@ namespace UnityEngine.UI
 
         public float scaleFactor { get; set; } = 1f;
 
-        public float referencePixelsPerUnit { get; set; } = 100f;
-
         /// <summary>Applies the scale factor to the canvas each frame.</summary>
         protected virtual void Update()
         {

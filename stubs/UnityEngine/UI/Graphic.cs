@@ -12,8 +12,6 @@ namespace UnityEngine.UI
 
         public virtual bool raycastTarget { get; set; } = true;
 
-        public virtual Material material { get; set; }
-
         public virtual Texture mainTexture
         {
             get { return null; }
@@ -24,42 +22,8 @@ namespace UnityEngine.UI
             get { return gameObject.AddComponent<RectTransform>() as RectTransform; }
         }
 
-        public Canvas canvas
-        {
-            get { return gameObject.GetComponentInParent<Canvas>(); }
-        }
-
-        public int depth
-        {
-            get { return transform.GetSiblingIndex(); }
-        }
-
-        public virtual void SetAllDirty()
-        {
-        }
-
-        public virtual void SetVerticesDirty()
-        {
-        }
-
-        public virtual void SetMaterialDirty()
-        {
-        }
-
         public virtual void SetNativeSize()
         {
-        }
-
-        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
-        {
-            color = targetColor;
-        }
-
-        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
-        {
-            Color c = color;
-            c.a = alpha;
-            color = c;
         }
     }
 }

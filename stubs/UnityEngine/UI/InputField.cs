@@ -14,14 +14,7 @@ namespace UnityEngine.UI
         {
         }
 
-        /// <summary>Raised with the text when editing ends.</summary>
-        public class SubmitEvent : UnityEvent<string>
-        {
-        }
-
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-
-        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
 
         public string text
         {
@@ -49,30 +42,5 @@ namespace UnityEngine.UI
         public int characterLimit { get; set; }
 
         public Text textComponent { get; set; }
-
-        public Graphic placeholder { get; set; }
-
-        public bool readOnly { get; set; }
-
-        public bool isFocused { get; private set; }
-
-        public void ActivateInputField()
-        {
-            isFocused = true;
-        }
-
-        public void DeactivateInputField()
-        {
-            if (isFocused)
-            {
-                isFocused = false;
-                onEndEdit.Invoke(value);
-            }
-        }
-
-        public void SetTextWithoutNotify(string input)
-        {
-            value = input ?? string.Empty;
-        }
     }
 }

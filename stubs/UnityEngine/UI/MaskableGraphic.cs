@@ -4,6 +4,5 @@ namespace UnityEngine.UI
     /// <summary>A graphic that can be masked.</summary>
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable { get; set; } = true;
     }
 }

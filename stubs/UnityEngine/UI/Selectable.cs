@@ -7,14 +7,5 @@ namespace UnityEngine.UI
     /// <summary>Base class of interactive UI controls.</summary>
     public class Selectable : UIBehaviour
     {
-        public bool interactable { get; set; } = true;
-
-        public Graphic targetGraphic { get; set; }
-
-        public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
-
-        public virtual void Select()
-        {
-        }
     }
 }

@@ -17,24 +17,10 @@ namespace UnityEngine.UI
 
         public int fontSize { get; set; } = 14;
 
-        public FontStyle fontStyle { get; set; }
-
         public TextAnchor alignment { get; set; } = TextAnchor.UpperLeft;
-
-        public bool supportRichText { get; set; } = true;
-
-        public bool resizeTextForBestFit { get; set; }
-
-        public int resizeTextMinSize { get; set; } = 10;
-
-        public int resizeTextMaxSize { get; set; } = 40;
-
-        public float lineSpacing { get; set; } = 1f;
 
         public HorizontalWrapMode horizontalOverflow { get; set; }
 
         public VerticalWrapMode verticalOverflow { get; set; }
-
-        public bool alignByGeometry { get; set; }
     }
 }

@@ -5,11 +5,8 @@ namespace UnityEngine.Video
     /// <summary>A video asset.</summary>
     public sealed class VideoClip : Object
     {
-        public string originalPath { get; set; }
 
         public double length { get; set; }
-
-        public ulong frameCount { get; set; }
 
         public double frameRate { get; set; }
 

@@ -22,8 +22,6 @@ namespace UnityEngine.Video
 
         public delegate void FrameReadyEventHandler(VideoPlayer source, long frameIdx);
 
-        public delegate void TimeEventHandler(VideoPlayer source, double seconds);
-
         public event EventHandler prepareCompleted;
 
         public event EventHandler loopPointReached;
@@ -32,13 +30,9 @@ namespace UnityEngine.Video
 
         public event EventHandler seekCompleted;
 
-        public event EventHandler frameDropped;
-
         public event ErrorEventHandler errorReceived;
 
         public event FrameReadyEventHandler frameReady;
-
-        public event TimeEventHandler clockResyncOccurred;
 
         public VideoSource source { get; set; }
 
@@ -50,11 +44,7 @@ namespace UnityEngine.Video
 
         public RenderTexture targetTexture { get; set; }
 
-        public Camera targetCamera { get; set; }
-
         public VideoAspectRatio aspectRatio { get; set; } = VideoAspectRatio.FitHorizontally;
-
-        public VideoAudioOutputMode audioOutputMode { get; set; } = VideoAudioOutputMode.Direct;
 
         public bool playOnAwake { get; set; } = true;
 
@@ -110,11 +100,6 @@ namespace UnityEngine.Video
             get { return source == VideoSource.VideoClip && clip != null ? clip.length : 0.0; }
         }
 
-        public ulong frameCount
-        {
-            get { return (ulong)(length * frameRate); }
-        }
-
         public float frameRate
         {
             get { return source == VideoSource.VideoClip && clip != null ? (float)clip.frameRate : 0f; }
@@ -143,14 +128,6 @@ namespace UnityEngine.Video
             {
                 volumes[trackIndex] = Mathf.Clamp01(volume);
             }
-        }
-
-        public void SetDirectAudioMute(ushort trackIndex, bool mute)
-        {
-        }
-
-        public void SetTargetAudioSource(ushort trackIndex, AudioSource source)
-        {
         }
 
         private void Raise(EventHandler handler)
@@ -215,11 +192,6 @@ namespace UnityEngine.Video
             playTime = 0.0;
             prepared = false;
             Unhook();
-        }
-
-        public void StepForward()
-        {
-            playTime += frameRate > 0 ? 1.0 / frameRate : 0.0;
         }
 
         private void Unhook()
@@ -296,14 +268,5 @@ namespace UnityEngine.Video
         FitInside = 3,
         FitOutside = 4,
         Stretch = 5
-    }
-
-    /// <summary>Where a VideoPlayer's sound goes.</summary>
-    public enum VideoAudioOutputMode
-    {
-        None = 0,
-        AudioSource = 1,
-        Direct = 2,
-        APIOnly = 3
     }
 }

@@ -7,7 +7,5 @@ namespace Scripts.Hotfix
     /// </summary>
     public class AbTestVariable
     {
-        /// <summary>The quest home page experiment.</summary>
-        public BoolVariable EnableQuestHomepage = new BoolVariable();
     }
 }

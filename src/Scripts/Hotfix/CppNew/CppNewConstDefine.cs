@@ -9,8 +9,6 @@ namespace Scripts.Hotfix
     {
         /// <summary>Type of the IDE's web code served by the local web server.</summary>
         public const string WebCodeType = "CppNewWeb";
-        /// <summary>Name of the IDE in the web code's start events.</summary>
-        public const string WebCpp = "cppNew";
         public const string CodeSuffix = ".cpp";
         /// <summary>Bundle file of the IDE's web code.</summary>
         public const string CodeBundlePath = "json/cppnewwebcode.bytes";

@@ -22,12 +22,6 @@ namespace Scripts.Hotfix
             return code;
         }
 
-        /// <summary>Sets the text of the code page <paramref name="page"/>.</summary>
-        public void SetTextCodeContent(int page, string text)
-        {
-            _textPages[page] = text;
-        }
-
         /// <summary>The text of the code page <paramref name="page"/> (empty when unset).</summary>
         public string GetTextCodeContent(int page)
         {

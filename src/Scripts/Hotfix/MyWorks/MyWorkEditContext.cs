@@ -12,9 +12,6 @@ namespace Scripts.Hotfix
         /// <summary>The id of the work to select when the works page opens again.</summary>
         public int targetHomeworkId;
 
-        /// <summary>How many times the edited work has been submitted (1 on the first).</summary>
-        public int submitTryCount;
-
         /// <summary>The works view the edit was started from.</summary>
         public MyWorkMasterType masterType;
 

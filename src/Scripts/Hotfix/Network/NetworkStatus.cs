@@ -38,20 +38,5 @@ namespace Scripts.Hotfix
                 _retries.Add(retry);
             }
         }
-
-        /// <summary>Runs the kept retries once, if the network is up.</summary>
-        public void RunRetries()
-        {
-            if (NetworkAvail32 == 0)
-            {
-                return;
-            }
-            var retries = _retries.ToArray();
-            _retries.Clear();
-            foreach (var retry in retries)
-            {
-                retry();
-            }
-        }
     }
 }

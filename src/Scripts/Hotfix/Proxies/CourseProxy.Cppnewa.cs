@@ -24,9 +24,6 @@ namespace Scripts.Hotfix.Proxies
         /// <summary>The cached positions of the pages visited.</summary>
         public NavigationCache NavigationCache { get; } = new NavigationCache();
 
-        /// <summary>The tutorial that runs over the lesson; null when none runs.</summary>
-        public object TutorialManager { get; set; }
-
         /// <summary>The learning proxy of a model popup, when one is open.</summary>
         public ModelPupupLearningProxy ModelPupupLearningProxy { get; } = new ModelPupupLearningProxy();
 
@@ -49,11 +46,6 @@ namespace Scripts.Hotfix.Proxies
         public static CourseType CurrentCourseType()
         {
             return _currentCourseType;
-        }
-
-        public static void SetCurrentCourseType(CourseType courseType)
-        {
-            _currentCourseType = courseType;
         }
 
         /// <summary>Whether the H5 pages are served by the app on this machine.</summary>
@@ -124,11 +116,6 @@ namespace Scripts.Hotfix.Proxies
         {
             VeryFS.Framework.Runtime.MVC.VeryFacade.Instance.SendNotification(EVENT_POINT_RECOMMEND);
             return FSTask.CompletedTask;
-        }
-
-        public bool NetworkConnected()
-        {
-            return NetworkInterface.GetIsNetworkAvailable();
         }
 
         public void NoviceCourseForceGoHome(int courseId, int unitId)

@@ -74,14 +74,6 @@ namespace Scripts.Hotfix.Proxies
             }
         }
 
-        /// <summary>Tracks that the class was entered (again) from the code IDE, with the track it enters.</summary>
-        public void TrackClassEnter(string track)
-        {
-            Dictionary<string, object> properties = AppProxyHandle.BuildCommonTrackProperties();
-            properties["track"] = track;
-            SensorsDataAPI.Track("learning_class_enter", properties);
-        }
-
         /// <summary>
         /// Keeps <paramref name="asset"/> as the snapshot of the current question (the one it
         /// replaces is disposed); nothing is kept without a current question.
@@ -100,14 +92,6 @@ namespace Scripts.Hotfix.Proxies
             }
             _questionSnapshots[questionId] = asset;
         }
-
-        /// <summary>The snapshot kept for a question, null when there is none.</summary>
-        public TextureAsset GetQuestionSnapshot(int questionId)
-        {
-            TextureAsset asset;
-            return _questionSnapshots.TryGetValue(questionId, out asset) ? asset : null;
-        }
-    
 
         /// <summary>The shared click sound of buttons.</summary>
         private const string ButtonClickSound = "audio/button_click.mp3";

@@ -12,7 +12,6 @@ namespace VeryFS.Framework.App
         public const string CMD_CHAPTER_DOWNLOAD_FAILD = "CMD_CHAPTER_DOWNLOAD_FAILD";
         public const string CMD_CHAPTER_DOWNLOAD_PROGRESS = "CMD_CHAPTER_DOWNLOAD_PROGRESS";
         public const string CMD_CHAPTER_DOWNLOAD_RETRY = "CMD_CHAPTER_DOWNLOAD_RETRY";
-        public const string CMD_CHAPTER_NEWDOWNLOAD_INFO = "CMD_CHAPTER_NEWDOWNLOAD_INFO";
         public const string CMD_LOCK_SCREEN = "CMD_LOCK_SCREEN";
         public const string EVENT_CHANGE_SCENE = "EVENT_CHANGE_SCENE";
         public const string EVENT_MORTONG_SHUT_DOWN = "EVENT_MORTONG_SHUT_DOWN";
@@ -21,6 +20,5 @@ namespace VeryFS.Framework.App
         public const string EVT_EYE_CARE_END = "EVT_EYE_CARE_END";
         public const string EVT_HIDE_CLOUD_POPUP_VIEW = "EVT_HIDE_CLOUD_POPUP_VIEW";
         public const string EVT_HIDE_EYE_CARE_VIEW = "EVT_HIDE_EYE_CARE_VIEW";
-        public const string MistakeShowNetError = "MistakeShowNetError";
     }
 }

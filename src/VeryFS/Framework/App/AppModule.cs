@@ -33,12 +33,6 @@ namespace VeryFS.Framework.App
             _behaviour = holder.AddComponent<AppModuleBehaviour>();
         }
 
-        /// <summary>The behaviour the engine drives the app's frame through (null before <see cref="Initialize"/>).</summary>
-        public static MonoBehaviour Behaviour
-        {
-            get { return _behaviour; }
-        }
-
         /// <summary>Called once a frame, after queued notifications are delivered.</summary>
         public static event Action onUpdate;
 

@@ -43,12 +43,6 @@ namespace VeryFS.Framework.App
         /// <summary>How many bytes of the file are on disk now.</summary>
         public long CurrLength { get; private set; }
 
-        /// <summary>The path the body is written to.</summary>
-        public string SavePath
-        {
-            get { return savePath; }
-        }
-
         protected override void ReceiveContentLengthHeader(ulong length)
         {
             contentLength = CurrLength + (long)length;

@@ -32,9 +32,6 @@ namespace VeryFS.Framework.App
         /// <summary>Whether bodies of the registered APIs are written by Json.NET rather than LitJson.</summary>
         public static bool EnableJsonConverter { get; set; }
 
-        /// <summary>The host the app's requests go to.</summary>
-        public string strHost { get; set; } = string.Empty;
-
         /// <summary>How long a request may take before the modal wait shows, in ms.</summary>
         public long showModalWaitTimeMs { get; set; } = 1000;
 

@@ -270,16 +270,6 @@ namespace VeryFS.Framework.App
             json[key] = value;
         }
 
-        public static void AddTrim(this JsonData json, string key, long value)
-        {
-            if (value == 0L)
-            {
-                return;
-            }
-            json.SetJsonType(JsonType.Object);
-            json[key] = value;
-        }
-
         /// <summary>
         /// The members as <typeparamref name="T"/>: an object's fields as
         /// <c>KeyValuePair&lt;string, JsonData&gt;</c> (or its values as JsonData), an array's
@@ -447,12 +437,6 @@ namespace VeryFS.Framework.App
                 json[key] = other[key];
             }
             return json;
-        }
-
-        /// <summary>Turns the data into the given string value.</summary>
-        public static void SetString(this JsonData json, string value)
-        {
-            ((IJsonWrapper)json).SetString(value);
         }
 
         private static bool TryLong(JsonData value, out long number)

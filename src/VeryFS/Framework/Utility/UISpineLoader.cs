@@ -46,12 +46,6 @@ namespace VeryFS.Framework.Utility
         /// <summary>The animation's skeleton.</summary>
         public Spine.Unity.SkeletonAnimation SkeletonAnimation { get; private set; }
 
-        /// <summary>The component of type <typeparamref name="T"/> on the animation's game object.</summary>
-        public T GetComponent<T>() where T : Component
-        {
-            return GameObject != null ? GameObject.GetComponent<T>() : null;
-        }
-
         /// <summary>
         /// Loads the animation <paramref name="prefabPath"/> into <paramref name="loader"/>;
         /// <paramref name="onLoaded"/> gets its game object on the next frame (unless disposed

@@ -93,12 +93,6 @@ namespace VeryFS.Framework.Utility
             return string.IsNullOrEmpty(text) ? null : JsonMapper.ToObject(text);
         }
 
-        /// <summary>Keeps JSON text under <paramref name="key"/>.</summary>
-        public void SetJson(string key, string json)
-        {
-            SetString(key, json);
-        }
-
         /// <summary>Keeps a JSON value under <paramref name="key"/>.</summary>
         public void SetJson(string key, JsonData json)
         {

@@ -171,23 +171,12 @@ namespace VeryFS.Utilities.Async
             return task;
         }
 
-        /// <summary>Completes when every task has completed; fails with the first failure.</summary>
-        public static FSTask WhenAll(IEnumerable<FSTask> tasks)
-        {
-            return WhenAllCore(new List<FSTask>(tasks));
-        }
-
         public static FSTask WhenAll(params FSTask[] tasks)
         {
             return WhenAllCore(new List<FSTask>(tasks));
         }
 
         public static FSTask<T[]> WhenAll<T>(IEnumerable<FSTask<T>> tasks)
-        {
-            return WhenAllCore(new List<FSTask<T>>(tasks));
-        }
-
-        public static FSTask<T[]> WhenAll<T>(params FSTask<T>[] tasks)
         {
             return WhenAllCore(new List<FSTask<T>>(tasks));
         }

@@ -102,26 +102,6 @@ namespace VeryFS.Utilities.Async
             TrySetResult();
         }
 
-        /// <summary>Fails a pending task; later calls do nothing.</summary>
-        public void SetException(Exception exception)
-        {
-            TrySetException(exception);
-        }
-
-        public static FSTask FromException(Exception exception)
-        {
-            var task = new FSTask();
-            task.TrySetException(exception);
-            return task;
-        }
-
-        public static FSTask<T> FromException<T>(Exception exception)
-        {
-            var task = new FSTask<T>();
-            task.TrySetException(exception);
-            return task;
-        }
-
         public static FSTask<T> FromResult<T>(T result)
         {
             var task = new FSTask<T>();
@@ -195,13 +175,6 @@ namespace VeryFS.Utilities.Async
                 }
             });
             return source.Task;
-        }
-
-        /// <summary>The task itself: its continuations always come back on the context that was
-        /// current at the await (the main thread), whatever the flag says.</summary>
-        public FSTask ConfigureAwait(bool continueOnCapturedContext)
-        {
-            return this;
         }
 
         public Awaiter GetAwaiter()

@@ -21,20 +21,5 @@ namespace VeryFS.Utilities.Async
         {
             return _task.TrySetResult();
         }
-
-        public void SetException(Exception exception)
-        {
-            _task.TrySetException(exception);
-        }
-
-        public bool TrySetException(Exception exception)
-        {
-            return _task.TrySetException(exception);
-        }
-
-        public bool TrySetCanceled()
-        {
-            return _task.TrySetCanceled();
-        }
     }
 }

@@ -23,19 +23,9 @@ namespace VeryFS.Utilities.Async
             return _task.TrySetResult(result);
         }
 
-        public void SetException(Exception exception)
-        {
-            _task.TrySetException(exception);
-        }
-
         public bool TrySetException(Exception exception)
         {
             return _task.TrySetException(exception);
-        }
-
-        public bool TrySetCanceled()
-        {
-            return _task.TrySetCanceled();
         }
     }
 }

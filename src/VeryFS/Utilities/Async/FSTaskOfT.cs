@@ -63,28 +63,6 @@ namespace VeryFS.Utilities.Async
             return Complete(1, null, () => _result = result);
         }
 
-        /// <summary>Runs the action with the result after this task completes successfully.</summary>
-        public FSTask ContinueWith(Action<T> continuation)
-        {
-            return ContinueWithCore(this, continuation);
-        }
-
-        /// <summary>Runs the asynchronous continuation with the result and completes when it does.</summary>
-        public FSTask ContinueWith(Func<T, FSTask> continuation)
-        {
-            return ContinueWithCore(this, continuation);
-        }
-
-        private static async FSTask ContinueWithCore(FSTask<T> task, Action<T> continuation)
-        {
-            continuation(await task);
-        }
-
-        private static async FSTask ContinueWithCore(FSTask<T> task, Func<T, FSTask> continuation)
-        {
-            await continuation(await task);
-        }
-
         /// <summary>The same work as a System.Threading.Tasks.Task.</summary>
         public new Task<T> AsTask()
         {

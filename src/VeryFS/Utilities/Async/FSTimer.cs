@@ -25,12 +25,6 @@ namespace VeryFS.Utilities.Async
         /// <summary>Whether the timer was cancelled before it fired.</summary>
         public bool canceled { get; private set; }
 
-        /// <summary>Whether the callback has run (fired or cancelled).</summary>
-        public bool finished
-        {
-            get { return _finished; }
-        }
-
         /// <summary>Starts a timer whose callback gets whether it was cancelled.</summary>
         public static FSTimer Create(int milliseconds, Action<bool> callback)
         {

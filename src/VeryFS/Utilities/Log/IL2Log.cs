@@ -24,11 +24,6 @@ public static class IL2Log
         Logger.Info(Line(message, tag));
     }
 
-    public static void LogWarning(string message, string tag = null)
-    {
-        Logger.Warn(Line(message, tag));
-    }
-
     /// <summary>A warning that heads a report (written as a warning).</summary>
     public static void LogWaringTitle(string message, string tag = null)
     {

@@ -24,13 +24,6 @@ namespace VeryFS.Utilities.Log
             set { _level = value; }
         }
 
-        /// <summary>Sets the lowest level written and marks the log system as set up.</summary>
-        public static void Initialize(LogLevel level)
-        {
-            _level = level;
-            IsInitialized = true;
-        }
-
         /// <summary>Writes <paramref name="message"/> as an error of the app's default logger.</summary>
         public static void LogError(string message)
         {

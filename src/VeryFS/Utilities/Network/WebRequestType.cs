@@ -5,7 +5,5 @@ namespace VeryFS.Utilities.Network
     {
         public const string GET = "GET";
         public const string POST = "POST";
-        public const string PUT = "PUT";
-        public const string DELETE = "DELETE";
     }
 }

@@ -20,12 +20,5 @@ namespace VeryFS.Creation.Editor.Painter
         {
             Color = color;
         }
-
-        /// <summary>The user picks <paramref name="color"/>: it is shown and the listeners are told.</summary>
-        public void PickColor(Color color)
-        {
-            Color = color;
-            RaiseValueChanged();
-        }
     }
 }

@@ -18,11 +18,5 @@ namespace VeryFS.Creation.Editor.Painter
         {
             return mPicked.Task;
         }
-
-        /// <summary>Takes <paramref name="color"/> as the touched pixel's colour and ends the eyedropper.</summary>
-        public void Suck(Color color)
-        {
-            mPicked.TrySetResult(color);
-        }
     }
 }

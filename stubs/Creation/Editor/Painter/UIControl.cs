@@ -24,17 +24,5 @@ namespace VeryFS.Creation.Editor.Painter
         {
             mValueChanged += handler;
         }
-
-        /// <summary>Stops calling <paramref name="handler"/>.</summary>
-        public void UnregisterValueChanged(Action<UIControl> handler)
-        {
-            mValueChanged -= handler;
-        }
-
-        /// <summary>Tells the listeners that the value changed.</summary>
-        protected void RaiseValueChanged()
-        {
-            mValueChanged?.Invoke(this);
-        }
     }
 }

@@ -14,12 +14,6 @@ namespace Hetu.Block.Instructions
             mWithNone = withNone;
         }
 
-        /// <summary>The block that holds the list.</summary>
-        public Block Block => mBlock;
-
-        /// <summary>Whether the list offers "no bone" as well.</summary>
-        public bool WithNone => mWithNone;
-
         public override string[] GetItems(IInstructionStack stack)
         {
             return System.Array.Empty<string>();

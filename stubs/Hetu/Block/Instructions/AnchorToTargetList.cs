@@ -18,12 +18,6 @@ namespace Hetu.Block.Instructions
             mSeperate = seperate;
         }
 
-        /// <summary>The block that holds the list.</summary>
-        public Block Block => mBlock;
-
-        /// <summary>Whether separated objects are listed too.</summary>
-        public bool Seperate => mSeperate;
-
         public override string[] GetItems(IInstructionStack stack)
         {
             var names = new List<string>();

@@ -18,9 +18,6 @@ namespace Hetu.Block.Instructions
             mWithEffects = withEffects;
         }
 
-        /// <summary>Whether the effects under the object are listed as well.</summary>
-        public bool WithEffects => mWithEffects;
-
         public override string[] GetItems(IInstructionStack stack)
         {
             var names = new List<string>();

@@ -24,12 +24,5 @@ namespace Hetu.Block.Instructions
             this.keys = keys ?? Array.Empty<string>();
             this.values = values ?? this.keys;
         }
-
-        /// <summary>The value shown as <paramref name="key"/>, or null.</summary>
-        public string GetValue(string key)
-        {
-            int i = Array.IndexOf(keys ?? Array.Empty<string>(), key);
-            return i >= 0 && values != null && i < values.Length ? values[i] : null;
-        }
     }
 }

@@ -24,9 +24,6 @@ namespace Hetu.Block.Instructions
             mItems = items ?? Array.Empty<string>();
         }
 
-        /// <summary>The fixed entries given when made.</summary>
-        public string[] Items => mItems;
-
         /// <summary>The entries to show for <paramref name="stack"/>.</summary>
         public virtual string[] GetItems(IInstructionStack stack)
         {

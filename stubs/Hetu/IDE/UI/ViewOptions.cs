@@ -5,8 +5,6 @@ namespace Hetu.IDE.UI
     /// <summary>The layer options the IDE's windows ask for (ViewAttribute's layer).</summary>
     public static class ViewOptions
     {
-        /// <summary>The default layer.</summary>
-        public const int DEFAULT = 0;
 
         /// <summary>The core layer, stacking views (each hides the one below).</summary>
         public const int CORELAYER_VIEWSTACK = 1;

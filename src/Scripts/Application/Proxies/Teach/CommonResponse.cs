@@ -4,6 +4,5 @@ namespace Scripts.Application.Proxies.Teach
     public class CommonResponse
     {
         public int code;
-        public string message;
     }
 }

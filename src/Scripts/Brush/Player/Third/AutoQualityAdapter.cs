@@ -14,12 +14,6 @@ namespace Scripts.Brush.Player.Third
         /// <summary>The mode this adapter fits the quality to.</summary>
         public string Mode { get; }
 
-        /// <summary>The adapters in force, oldest first.</summary>
-        public static IReadOnlyList<AutoQualityAdapter> Active => active;
-
-        /// <summary>The mode now in force, or null when no adapter is.</summary>
-        public static string CurrentMode => active.Count > 0 ? active[active.Count - 1].Mode : null;
-
         private AutoQualityAdapter(string mode)
         {
             Mode = mode;

@@ -53,11 +53,6 @@ namespace VeryFS.Framework.Runtime
             return Wait(instruction).GetAwaiter();
         }
 
-        public static FSTask.Awaiter GetAwaiter(this CustomYieldInstruction instruction)
-        {
-            return Wait(instruction).GetAwaiter();
-        }
-
         public static FSTask.Awaiter GetAwaiter(this AsyncOperation operation)
         {
             return Wait(operation).GetAwaiter();

@@ -20,15 +20,5 @@ namespace VeryFS.Framework.Runtime
 
         /// <summary>The page's parser, whose functions the IDE calls once each.</summary>
         public BrowserScriptParser parser { get; }
-
-        /// <summary>Sends the script file <paramref name="script"/> (UTF-8) to the page.</summary>
-        public void Execute(byte[] script)
-        {
-            if (script == null)
-            {
-                return;
-            }
-            _browser.ExecuteJs(Encoding.UTF8.GetString(script));
-        }
     }
 }

@@ -8,7 +8,5 @@ namespace VeryFS.Framework.Runtime
     /// </summary>
     public class EffectPool
     {
-        /// <summary>Idle effects by effect name (the hot-update cleanup reads and empties it).</summary>
-        private readonly Dictionary<string, Queue<EffectGo>> mPoolDic = new Dictionary<string, Queue<EffectGo>>();
     }
 }

@@ -15,12 +15,6 @@ namespace VeryFS.Framework.Runtime.MVC
 
         private static readonly List<string> MainViews = new List<string>();
 
-        /// <summary>The screens shown in the main window, oldest first.</summary>
-        public static IReadOnlyList<string> Views
-        {
-            get { return MainViews; }
-        }
-
         public override void Execute(INotification notification)
         {
             string viewName = notification.Type;

@@ -19,11 +19,5 @@ namespace VeryFS.Framework.Runtime.MVC
         {
             VeryFacade.Instance.SendNotification(notificationName, body, type);
         }
-
-        /// <summary>Delivers a notification at once.</summary>
-        public void SendNotificationImmediately(string notificationName, object body = null, string type = null)
-        {
-            VeryFacade.Instance.SendNotificationImmediately(notificationName, body, type);
-        }
     }
 }

@@ -201,12 +201,6 @@ namespace VeryFS.Framework.Runtime.MVC
             return viewName != null && _views.TryGetValue(viewName, out view) ? view : null;
         }
 
-        /// <summary>The view that holds <paramref name="mediator"/>, or null.</summary>
-        public ViewComponent GetView(VeryMediator mediator)
-        {
-            return mediator != null ? GetView(mediator.ViewName) : null;
-        }
-
         /// <summary>The view made for <paramref name="viewName"/>, or null if none was made yet.</summary>
         public ViewComponent RetrieveView(string viewName)
         {

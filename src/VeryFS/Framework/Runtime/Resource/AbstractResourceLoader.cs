@@ -32,12 +32,6 @@ namespace VeryFS.Framework.Runtime
         /// <summary>Why the load failed (null if it worked).</summary>
         public string error { get; protected set; }
 
-        /// <summary>How many holders have it.</summary>
-        public int RefCount
-        {
-            get { return _refCount; }
-        }
-
         /// <summary>The cached loaders of one loader type, by url.</summary>
         public static Dictionary<string, AbstractResourceLoader> GetTypeDict(Type type)
         {

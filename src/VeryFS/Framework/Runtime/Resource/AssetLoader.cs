@@ -86,12 +86,6 @@ namespace VeryFS.Framework.Runtime
             return _done.Task;
         }
 
-        /// <summary>As <see cref="WaitForCompletion"/>.</summary>
-        public FSTask<UnityEngine.Object> Task
-        {
-            get { return _done.Task; }
-        }
-
         /// <summary>Lets go of the bytes and the asset.</summary>
         public virtual void Release()
         {

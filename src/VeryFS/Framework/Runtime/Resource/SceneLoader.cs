@@ -26,12 +26,6 @@ namespace VeryFS.Framework.Runtime
             sceneName = name;
         }
 
-        /// <summary>Starts loading the scene; <paramref name="callback"/> gets whether it loaded.</summary>
-        public static SceneLoader StartLoad(string path, Action<bool> callback = null)
-        {
-            return StartLoad(path, callback, null);
-        }
-
         /// <summary>
         /// Starts loading the scene in the given mode; <paramref name="onProgress"/> gets the
         /// progress (0 to 1) once a frame while it loads, <paramref name="callback"/> whether it

@@ -63,12 +63,6 @@ namespace VeryFS.Framework.Runtime
         /// <summary>The view object this window belongs to.</summary>
         public UIPopup Popup { get; internal set; }
 
-        /// <summary>The view name, "Resource.Package".</summary>
-        public string ViewName
-        {
-            get { return Popup != null ? Popup.ViewName : name; }
-        }
-
         /// <summary>Ends a show animation: the popup counts as shown from here.</summary>
         public Action CallOnShown
         {

@@ -18,7 +18,6 @@ namespace VeryFS.Framework.Runtime
         /// <summary>The view name of the shared message box.</summary>
         public const string MsgBoxViewName = "MsgBox.Common";
 
-
         /// <summary>Makes UI abilities such as progress popups.</summary>
         public static UIAbilityDisk Disk { get; } = new UIAbilityDisk();
 
@@ -132,12 +131,6 @@ namespace VeryFS.Framework.Runtime
             }
             component.name = viewName;
             return new UIObject(viewName, component);
-        }
-
-        /// <summary>As <see cref="CreateViewObject"/>, for callers that await it.</summary>
-        public static FSTask<UIObject> CreateViewObjectAsync(string viewName)
-        {
-            return FSTask.FromResult(CreateViewObject(viewName));
         }
 
         /// <summary>The view object of <paramref name="viewName"/>, made if needed.</summary>

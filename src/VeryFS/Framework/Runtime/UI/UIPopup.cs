@@ -25,19 +25,9 @@ namespace VeryFS.Framework.Runtime
         /// <summary>Marks that the popup was already shown once (set by its callers).</summary>
         public bool wasShowPopup;
 
-        public GComponent contentPane
-        {
-            get { return Window.contentPane; }
-        }
-
         public override bool IsShowing
         {
             get { return Window.isShowing; }
-        }
-
-        public GObject GetChild(string name)
-        {
-            return Window.contentPane != null ? Window.contentPane.GetChild(name) : null;
         }
 
         /// <summary>Shows the window centred on the stage, on top of the others.</summary>

@@ -28,11 +28,5 @@ namespace VeryFS.Framework.Runtime
                 return _instance;
             }
         }
-
-        /// <summary>Whether the instance exists (without making it).</summary>
-        public static bool HasInstance
-        {
-            get { return _instance != null; }
-        }
     }
 }

@@ -1,8 +1,0 @@
-namespace Scripts.Hotfix
-{
-    /// <summary>The learner actions the run log records.</summary>
-    public enum MogoLogContent
-    {
-        ActionRun,
-    }
-}
