@@ -1,0 +1,1 @@
+{"Version": "1", "conversationType": 2, "msgType": 5, "msgText": "{\"type\": \"text\", \"data\": {\"text\": \"Hello everyone, turn on your cameras please.\"}}", "from": "90002", "nickName": "Mr. Qian", "avatar": "", "to": "rc3102b", "time": 1767232900000, "role": 1, "im": 0, "group": "gr3102", "msgId": "q-chat-1", "expand": "{\"version\": 1}"}
