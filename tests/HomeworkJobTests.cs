@@ -90,7 +90,10 @@ namespace Hotfix.Tests
             VeryFacade.Instance.RemoveProxy(Scratch2DProxy.Name);
             ScratchIDEProxy.IDEReload(false);
             ScratchIDEProxy.IsIDELoadFinish = true;
-            File.Delete(localProject);
+            if (File.Exists(localProject))
+            {
+                File.Delete(localProject);
+            }
             SynchronizationContext.SetSynchronizationContext(context);
             GlobalSettings.HttpGatewayUrl = gateway;
             Environment.SetEnvironmentVariable("HOTFIX_SERVER", null);
@@ -174,7 +177,10 @@ namespace Hotfix.Tests
         [Fact]
         public void AnEmptyProjectIsNotHandedIn()
         {
-            File.Delete(localProject);
+            if (File.Exists(localProject))
+            {
+                File.Delete(localProject);
+            }
             ScratchIDEProxy.IDEReload(false);
             ScratchIDEProxy.IsIDELoadFinish = true;
             VeryFacade.Instance.RegisterCommand("CMD_SUBMIT_HOMEWORK", () => new SubmitHomeworkCommand());
