@@ -41,6 +41,30 @@ namespace Hotfix.Tests
         }
 
         [Fact]
+        public void APythonRunThatEndsInAnErrorShowsItInTheIdesErrorBox()
+        {
+            using (var lesson = new CodingLesson("coding-python"))
+            {
+                lesson.Serve("project", "python/501/project.zip");
+                lesson.Answers("turtle.html", "{\"pageStatus\":\"loaded\"}");
+                lesson.Answers("ide.html", "{\"pageStatus\":\"loaded\"}");
+                lesson.Answers("TaskTargetWeb/index.html", "{\"window.PageStatus\":\"loaded\"}");
+                lesson.Preview(9001);
+
+                lesson.App.WaitFor("PopupPythonSoftIDE.PythonIDE [");
+                lesson.WaitForGone("PopupLoading.Common");
+                lesson.Answers("ide.html", "{\"GetEditorValue\":\"print(c)\"}");
+                lesson.App.Do("click PopupPythonSoftIDE.PythonIDE/PopupPythonSoftIDE/btn_run");
+                lesson.Calls("ide.html", "window.SetError", "[\"NameError: name 'c' is not defined on line 1\"]");
+
+                // The error box, not the judge's boxes, shows what the page reported.
+                string box = lesson.App.WaitFor("context [GRichTextField] \"报错信息：NameError: name 'c' is not defined on line 1\"");
+                Assert.Contains("PopupSoftPythonMsgBox.PythonIDE [", box);
+                Assert.Contains("ojErrorBox [GComponent] hidden", box);
+            }
+        }
+
+        [Fact]
         public void ACppRunThroughTheCloudCompilerShowsItsCompileErrorOnTheUsersLine()
         {
             using (var lesson = new CodingLesson("coding-cpp"))
@@ -131,6 +155,20 @@ namespace Hotfix.Tests
                 Assert.Contains("[PopupFindError] 找到了 1 处错误！z1", output);
                 Assert.Contains("isRight=1,wrongCount=1", output);
                 Assert.True(output.IndexOf("找到了 1 处错误", StringComparison.Ordinal) < output.IndexOf("[AppTrack]-PopupFindError:OnRemove", StringComparison.Ordinal));
+            }
+        }
+
+        [Fact]
+        public void AFindTheErrorQuestionsStageButtonListsTheLessonsScenes()
+        {
+            using (var lesson = new CodingLesson("coding-finderror"))
+            {
+                lesson.Preview(9003);
+                lesson.App.WaitFor("PopupFindError.FindError [");
+
+                lesson.App.Do("click PopupFindError.FindError/PopupFindError/topbar/btnChooseStage");
+                string menu = lesson.App.WaitFor("PopupScratchJumpScene.Main [");
+                Assert.Contains("itemName [GTextField] \"Lesson\"", menu);
             }
         }
 
