@@ -90,8 +90,8 @@ namespace Server
                 Log(request.HttpMethod, host, request.Url.PathAndQuery, body);
                 string file = Find(path, ".json");
                 HttpListenerResponse response = context.Response;
-                string upload = Path.GetFullPath(Path.Combine(data, path.TrimStart('/')));
-                if (file == null && request.HttpMethod == "PUT" && Path.HasExtension(path) && upload.StartsWith(data, StringComparison.Ordinal))
+                string upload = file == null && request.HttpMethod == "PUT" && Path.HasExtension(path) ? Local(path) : null;
+                if (upload != null)
                 {
                     // A storage upload (a named object): kept at its path, as a bucket keeps it.
                     Directory.CreateDirectory(Path.GetDirectoryName(upload));
@@ -171,11 +171,18 @@ namespace Server
             }
         }
 
+        /// <summary>The file of <paramref name="path"/> under the data folder; null outside it.</summary>
+        private string Local(string path)
+        {
+            string local = Path.GetFullPath(Path.Combine(data, path.TrimStart('/')));
+            return local.StartsWith(data, StringComparison.Ordinal) ? local : null;
+        }
+
         /// <summary>The file that answers <paramref name="path"/>: of that name, else with <paramref name="extension"/> added; null if neither.</summary>
         private string Find(string path, string extension)
         {
-            string local = Path.GetFullPath(Path.Combine(data, path.TrimStart('/')));
-            if (!local.StartsWith(data, StringComparison.Ordinal))
+            string local = Local(path);
+            if (local == null)
             {
                 return null;
             }
