@@ -178,7 +178,7 @@ namespace Hotfix.Tests
                 using (var app = new AppRun("hardware"))
                 {
                     string ide = OpenChapter(app, page, "aidog", "aidog", "", "hubIcon [GButton]\n", "DraviLixBleHub");
-                    Assert.Contains("name [GTextField] \"小布主控板\"", ide);
+                    ide = app.WaitFor("name [GTextField] \"小布主控板\"");
                     WaitForOutput(app, "[Board aidog] connected, battery 1, version 1", 30);
                     Assert.DoesNotContain("PopupDogRunning.AIDog", ide);
 
