@@ -1,3 +1,4 @@
+using Scripts.Hotfix;
 using Xunit;
 
 namespace Hotfix.Tests
@@ -35,6 +36,44 @@ namespace Hotfix.Tests
                 string finish = app.WaitFor("  PopupFreeCreationFinish.Morton [");
                 Assert.Contains("qrcode [CustomGLoader]", finish);
                 Assert.Contains("二维码=https://m.example/works/57", app.Output);
+            }
+        }
+
+        /// <summary>
+        /// The old home page's free creation (its experiment switched on): the chosen kind's samples
+        /// and, on the mine tab, the user's works of the answers; a work clicked opens in the block IDE.
+        /// </summary>
+        [Fact]
+        public void TheOldHomePagesFreeCreationListsSamplesAndWorksAndOpensAWork()
+        {
+            using (var app = new AppRun("freecreation"))
+            {
+                QuestJobTests.SwitchOn(app, AppProxy.EABTestBatchType.UseOldHomePage);
+                app.Start();
+                app.WaitFor("PopupProtocol.Common [PopupWindow]");
+                app.Do("click PopupProtocol.Common/PopupProtocol/agreeButton");
+                app.Do("type Login.Universal/loginInput/inputPhone 13800001111");
+                app.Do("click Login.Universal/loginInput/checkAgree");
+                app.Do("click Login.Universal/loginInput/btnSMS");
+                app.Do("type Login.Universal/loginInput/inputVeryfyCode 123456");
+                app.Do("click Login.Universal/loginInput/btnLoginWithCode");
+                app.WaitFor("  Main.Main [", 60);
+                app.Do("click Main.Main/btn_free_creation");
+
+                string samples = app.WaitFor("title [GTextField] \"Little piano\"");
+                Assert.Contains("  FreeCreation.Main [", samples);
+                Assert.Contains("title [GTextField] \"Maze runner\"", samples);
+                Assert.Contains("{\"type\":0,\"subjectId\":1,\"page\":1,\"pageSize\":32,\"category\":0}",
+                    app.WaitForRequest("/kids-app-api/v2/free.creation.others.v3"));
+
+                app.Do("click FreeCreation.Main/mine_tab");
+                app.WaitFor("title [GTextField] \"Cat dance\"");
+                Assert.Contains("\"userId\":10001,\"subjectId\":1", app.WaitForRequest("/kids-app-api/v2/free.creation.mine.list"));
+
+                app.Do("click FreeCreation.Main/mine_list/#0/click");
+                string ide = app.WaitFor("  PopupScratch2DMorton.Morton [");
+                Assert.Contains("inputTitle [GTextInput] \"Cat dance\"", ide);
+                app.WaitForRequest("GET works.example /10001/cat.sb3");
             }
         }
     }

@@ -319,7 +319,7 @@ namespace Scripts.Hotfix
             m_mine_list.scrollPane.ScrollTop();
 
             HomepageCreationModel.Type creationType = getTypeByIndex(m_combobox.selectedIndex);
-            if (_freeCreationProxy.CurCreationModel?.type != creationType)
+            if (_freeCreationProxy.CurCreationModel != null && _freeCreationProxy.CurCreationModel.type != creationType)
                 return;
 
             Debug.LogFormat("onTabChange m_tab.selectedIndex {0} m_combobox.selectedIndex {1}", m_tab.selectedIndex, m_combobox.selectedIndex);
