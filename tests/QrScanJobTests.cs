@@ -48,5 +48,43 @@ namespace Hotfix.Tests
                 }
             }
         }
+
+        /// <summary>
+        /// A WeChat sign-in whose account has no phone number: the WeChat page sends its code, the
+        /// app is told to bind a phone and shows the bind QR code of the answer, then asks whether
+        /// it was scanned.
+        /// </summary>
+        [Fact]
+        public void AWeChatSignInWithNoPhoneShowsTheBindQrCode()
+        {
+            string page = Path.Combine(Path.GetTempPath(), "hotfix-page-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(page);
+            File.WriteAllText(Path.Combine(page, "01.json"),
+                "{\"page\": \"wechatv2/index.html\", \"call\": \"window.NotifyCode\", \"args\": [\"wxcode-1\"]}");
+            Environment.SetEnvironmentVariable("HOTFIX_BROWSER_PAGE", page);
+            try
+            {
+                using (var app = new AppRun("wechatbind"))
+                {
+                    app.Start();
+                    app.WaitFor("PopupProtocol.Common [PopupWindow]");
+                    app.Do("click PopupProtocol.Common/PopupProtocol/agreeButton");
+                    app.Do("click Login.Universal/loginInput/checkAgree");
+                    app.Do("click Login.Universal/loginInput/btnWechat");
+
+                    Assert.Contains("\"code\":\"wxcode-1\"", app.WaitForRequest("/login/v1/account/oauth/wechat"));
+                    string popup = app.WaitFor("  PopupQRCode.Universal [PopupWindow]");
+                    Assert.Contains("prompt [GTextField] \"BindPhone\"", popup);
+                    Assert.DoesNotContain("HomepageView.Universal", popup);
+                    Assert.Contains("qrUrl = https://open.wechat.example/bind?ticket=t-42", app.Output);
+                    app.WaitForRequest("/api/v1/user/bind/wx?eventbus_id=bind-42");
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("HOTFIX_BROWSER_PAGE", null);
+                Directory.Delete(page, true);
+            }
+        }
     }
 }
