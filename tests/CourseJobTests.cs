@@ -239,7 +239,7 @@ namespace Hotfix.Tests
         /// experiment 5) and who holds the app's config table of subject 17's units (it comes with
         /// the resources: unit 1002 as the room server describes it). Gives the persistent folder.
         /// </summary>
-        private static string OldHomePage(AppRun app)
+        internal static string OldHomePage(AppRun app)
         {
             bool[] batch = new bool[80];
             batch[5] = true;
@@ -252,7 +252,7 @@ namespace Hotfix.Tests
             return persistent;
         }
 
-        private static void SignInToTheOldHomePage(AppRun app)
+        internal static void SignInToTheOldHomePage(AppRun app)
         {
             app.WaitFor("PopupProtocol.Common [PopupWindow]");
             app.Do("click PopupProtocol.Common/PopupProtocol/agreeButton");
@@ -264,7 +264,7 @@ namespace Hotfix.Tests
         }
 
         /// <summary>A chapter's package as the server serves it: its checklist and the file it lists.</summary>
-        private static void MakePackage(string data, int arrangementId)
+        internal static void MakePackage(string data, int arrangementId)
         {
             string folder = Path.Combine(data, "course", arrangementId.ToString());
             Directory.CreateDirectory(folder);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using FairyGUI;
@@ -122,6 +123,60 @@ namespace Hotfix.Tests
             mediator.Browser.InvokeFunction("window.ExitGame", JSONNode.Parse("[]"));
             Frames(5);
             Assert.True(shown.IsCompleted);
+        }
+
+        /// <summary>
+        /// The learning report of a finished unit (old home page, class centre) loads its page from
+        /// the server; the page's share call (window.generateQR, its text URL-safe Base64) shows
+        /// that text as a QR code in PopupQRCode.Common.
+        /// </summary>
+        [Fact]
+        public void TheLearningReportPagesShareCallShowsItsQrCode()
+        {
+            string page = Path.Combine(Path.GetTempPath(), "hotfix-page-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(page);
+            File.WriteAllText(Path.Combine(page, "01.json"), "{\"page\": \"learning-report\", \"call\": \"window.generateQR\", \"args\": [\""
+                + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("https://m.example/report/1001")).TrimEnd('=').Replace('+', '-').Replace('/', '_') + "\"]}");
+            Environment.SetEnvironmentVariable("HOTFIX_BROWSER_PAGE", page);
+            try
+            {
+                using (var app = new AppRun("courses"))
+                {
+                    // The first unit, finished, with its report chapter after its lessons.
+                    string fetch = Path.Combine(app.Data, "live-service", "v2", "gwpub", "course", "unit-item-fetch.json");
+                    LitJson.JsonData unit = LitJson.JsonMapper.ToObject(File.ReadAllText(fetch));
+                    unit["data"]["id"] = 1001;
+                    unit["data"]["finishFlag"] = true;
+                    unit["data"]["parts"][0]["chapters"].Add(LitJson.JsonMapper.ToObject(
+                        "{\"id\": 10014, \"name\": \"Learning report\", \"itemType\": \"LEARNING_REPORT\", \"arrangementId\": 0}"));
+                    File.WriteAllText(fetch, unit.ToJson());
+                    File.WriteAllText(Path.Combine(app.Data, "learning-report"), "<html><body>report</body></html>");
+                    CourseJobTests.OldHomePage(app);
+                    foreach (int arrangementId in new[] { 501, 502, 503 })
+                    {
+                        CourseJobTests.MakePackage(app.Data, arrangementId);
+                    }
+                    app.Start();
+                    CourseJobTests.SignInToTheOldHomePage(app);
+                    app.Do("click Main.Main/btn_study");
+                    app.WaitFor("lab_unitName [GTextField] \"Unit 1: Meet the Cat\"", 60);
+                    app.Do("click ClassCenter2.Main/unitList/0/body");
+                    app.WaitFor("name [GTextField] \"Learning report\"", 60);
+                    app.Do("click UnitDetail.Main/chapterList/#3");
+
+                    string report = app.WaitForRequest("/learning-report?");
+                    Assert.Contains("/learning-report?templateId=1&userId=10001&flag=0&courseId=17&classId=0&mode=1&unitId=1001&t=", report);
+                    string popup = app.WaitFor("  PopupQRCode.Common [PopupWindow]");
+                    Assert.Contains("  PopupWebView.Common [PopupWindow]", popup);
+                    Assert.Contains("qrcode [CustomGLoader]", popup);
+                    Assert.Contains("qrUrl = https://m.example/report/1001", app.Output);
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("HOTFIX_BROWSER_PAGE", null);
+                Directory.Delete(page, true);
+            }
         }
     }
 }

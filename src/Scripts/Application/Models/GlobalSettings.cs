@@ -21,8 +21,8 @@ namespace Scripts.Application.Models
         public static string Cookies = string.Empty;
 
         public static string AdCampaignUrl = "http://127.0.0.1:8080/ad-campaign";
-        public static string LearningReportUrl = "http://127.0.0.1:8080/learning-report";
-        public static string T1LearningReportUrl = "http://127.0.0.1:8080/t1/learning-report";
+        public static string LearningReportUrl = "http://127.0.0.1:8080/learning-report?templateId={0}&userId={1}&flag={2}&courseId={3}&classId={4}&mode={5}&unitId={6}";
+        public static string T1LearningReportUrl = "http://127.0.0.1:8080/t1/learning-report?templateId={0}&userId={1}&flag={2}&courseId={3}&classId={4}&mode={5}&unitId={6}";
         public static string UserProtocolUrl = "http://127.0.0.1:8080/protocol/user";
         public static string PrivacyUrl = "http://127.0.0.1:8080/protocol/privacy";
         public static string ChildrenPrivacyUrl = "http://127.0.0.1:8080/protocol/children-privacy";
