@@ -178,5 +178,32 @@ namespace Hotfix.Tests
                 Directory.Delete(page, true);
             }
         }
+
+        /// <summary>
+        /// A Scratch question whose item names an H5 tips page shows the tips button in the block
+        /// IDE at once; the button opens the page from the server in PopupWebViewBare.Common, and the
+        /// page's close call (window.CloseIframe) closes it.
+        /// </summary>
+        [Fact]
+        public void AQuestionsTipsButtonOpensItsPageInTheBareWebViewAndThePageClosesIt()
+        {
+            using (var lesson = new CodingLesson("scratch-h5"))
+            {
+                lesson.Preview(9004);
+                lesson.App.WaitFor("JinNangJump [GComponent]");
+                lesson.WaitForGone("PopupLoading.Common");
+                lesson.App.Do("click PopupScratch2DMorton.Morton/PopupScratch2DMorton/JinNangJump");
+
+                string page = lesson.App.WaitForRequest("GET h5.example /tips/801?");
+                Assert.Contains("&nodeId=2&", page);
+                string tree = lesson.App.WaitFor("  PopupWebViewBare.Common [PopupWindow]");
+                Assert.Contains("webview [GImage]", tree);
+                lesson.WaitForOutput("[PopupWebViewBareMediator] Browser 就绪 url=https://h5.example/tips/801?");
+
+                lesson.Calls("tips/801", "window.CloseIframe", "[]");
+                lesson.WaitForGone("PopupWebViewBare.Common [");
+                Assert.Contains("[PopupWebViewBare] window.CloseIframe triggered", lesson.App.Output);
+            }
+        }
     }
 }
