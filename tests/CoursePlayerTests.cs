@@ -35,6 +35,12 @@ namespace Hotfix.Tests
                 Assert.Contains(app.Requests, r => r.StartsWith("POST room.eduapp.example /live-service/v2/gwpub/course/unit-item-fetch ") && r.Contains("\"unitId\":501"));
                 Assert.Contains(app.Requests, r => r.Contains("{\"eventType\":\"begin\",\"sourceId\":101,\"sourceType\":\"calculBoard\""));
                 Assert.DoesNotContain(app.Requests, r => r.Contains("\"sourceId\":102,\"sourceType\":\"calculBoard\""));
+
+                // The stage's tip button shows the question's own tips.
+                app.Do("click Stage.Morton/gui/questionButtons/btnAILearn/btnAI");
+                app.Do("click Stage.Morton/gui/questionButtons/btnAILearn/btnTip");
+                string tip = app.WaitFor("PopupAuxiliaryTip.Morton [");
+                Assert.Contains("progress [GTextField] \"1/1\"", tip);
             }
         }
 
@@ -60,7 +66,8 @@ namespace Hotfix.Tests
 
                 app.Do("click " + Options + "/#4");
                 app.Do("click " + Question + "/btnSubmit");
-                app.WaitFor("txtStem [GTextField] \"What is the Sun?\"");
+                string second = app.WaitFor("txtStem [GTextField] \"What is the Sun?\"");
+                Assert.Contains("btnAILearn [GButton] hidden", second);
                 app.Do("click " + Options + "/#3");
                 app.Do("click " + Question + "/btnSubmit");
                 app.WaitFor("  PopupUnitFinish.Morton [");

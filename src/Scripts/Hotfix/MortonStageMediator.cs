@@ -541,6 +541,7 @@ namespace Scripts.Hotfix
                     HandleChangeScene((int) notification.Body);
                     break;
                 case "EVENT_ENTER_QUESTION":
+                    questionCommonButtons.OnShow();
                     break;
                 case "EVENT_LEAVE_QUESTION":
                     break;
