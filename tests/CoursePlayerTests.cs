@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Dravilix.Morton3D.Player;
@@ -10,7 +12,7 @@ namespace Hotfix.Tests
     /// <summary>
     /// The 3D course player: the recommended unit's course (its package laid in by the home page's
     /// preheat) run from the home page to its questions, their answers and the unit's end; a video
-    /// lesson; the rules the answers and the reports rest on.
+    /// lesson; a custom photo question; the rules the answers and the reports rest on.
     /// </summary>
     public class CoursePlayerTests
     {
@@ -149,6 +151,35 @@ namespace Hotfix.Tests
                 Assert.Contains(answers, r => r.Contains("\\\"answer\\\":[{\\\"type\\\":\\\"input\\\",\\\"data\\\":[\\\"Venus\\\"]") && r.Contains("\\\"isRight\\\":0"));
                 Assert.Contains(answers, r => r.Contains("\\\"answer\\\":[{\\\"type\\\":\\\"input\\\",\\\"data\\\":[\\\"mercury\\\"]") && r.Contains("\\\"isRight\\\":1"));
                 app.WaitForRequest("{\"eventType\":\"begin\",\"sourceId\":1002,\"sourceType\":\"question\"");
+            }
+        }
+
+        [Fact]
+        public void ACustomPhotoQuestionUploadsThePickedPhotoAndCommitsItForReview()
+        {
+            using (var app = new AppRun("player-custom"))
+            {
+                Environment.SetEnvironmentVariable("HOTFIX_OPEN_FILE", Path.Combine(app.Data, "sky.png"));
+                try
+                {
+                    app.Start();
+                    app.SignIn();
+                    app.WaitForRequest("GET cdn.example /course/601/morton.json");
+                    app.Do(Start);
+                    app.WaitFor("  PopupTakePhoto.Morton [", 90);
+
+                    app.Do("click PopupTakePhoto.Morton/PopupTakePhoto/btnBrowse");
+                    app.Do("click PopupTakePhoto.Morton/PopupTakePhoto/btnSubmit");
+                    Assert.Contains(" <70 bytes>", app.WaitForRequest("PUT works.oss.example /appUploads/10001/"));
+                    string end = app.WaitForRequest("{\"eventType\":\"end\",\"sourceId\":1001,\"sourceType\":\"question\"");
+                    Assert.Contains("\\\"answer\\\":[{\\\"type\\\":\\\"takePhoto\\\",\\\"data\\\":[\\\"https://works.example/appUploads/10001/\\\"]", end);
+                    Assert.Contains("\\\"isRight\\\":2", end);
+                    app.WaitFor("  PopupUnitFinish.Morton [");
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("HOTFIX_OPEN_FILE", null);
+                }
             }
         }
 
