@@ -108,11 +108,11 @@ namespace Hotfix.Tests
         }
 
         [Fact]
-        public void ACppOJRunSendsTheEditorsCodeToTheJudgeAndShowsWhatItPrinted()
+        public void ACppOJRunSendsTheEditorsCodeToTheJudgeAndShowsItsVerdict()
         {
             using (var lesson = new CodingLesson("coding-cpp-oj"))
             {
-                const string code = "#include <iostream>\\nint main() { int a, b; std::cin >> a >> b; std::cout << a + b; }\\n";
+                const string code = "#include <iostream>\\nint main() { int a, b; std::cin >> a >> b; std::cout << a - b; }\\n";
                 lesson.Answers("ide.html", "{\"pageStatus\":\"loaded\",\"GetEditorValue\":\"" + code + "\"}");
                 lesson.Answers("TaskTargetWeb/index.html", "{\"window.PageStatus\":\"loaded\"}");
                 lesson.Preview(9002);
@@ -124,8 +124,16 @@ namespace Hotfix.Tests
                 string sent = lesson.App.WaitForRequest("POST api.eduapp.example /online-judge-service/self/oj/v1/async/runCode ");
                 Assert.Contains("\"code\":\"" + code + "\"", sent);
                 lesson.App.WaitForRequest("GET api.eduapp.example /online-judge-service/self/oj/v1/async/runCodeResult?sessionKey=k1");
-                // The judge answers the session's poll with what the program printed.
-                lesson.App.WaitFor("title [GRichTextField] \"7\\n\"");
+                // The judge answers the session's poll: a wrong answer; the terminal shows its verdict.
+                lesson.App.WaitFor("title [GTextField] \"答案错误\"");
+
+                // Run again: this time the judge answers a compile error on the user's line.
+                File.WriteAllText(Path.Combine(lesson.App.Data, "online-judge-service", "self", "oj", "v1", "async", "runCodeResult.json"),
+                    "{\"code\":0,\"msg\":\"success\",\"data\":{\"result\":7,\"runResult\":7,"
+                    + "\"errorMsg\":\"main.cpp: In function 'int main()':\\nmain.cpp:2:52: error: 'c' was not declared in this scope\"}}");
+                lesson.App.Do("click PopupCppNewCodeIDE.CppNewIDE/PopupCppNewCodeIDE/Code-Area/CodeTerminal/ojRunCode");
+                lesson.App.WaitFor("title [GTextField] \"编译错误\"");
+                lesson.App.WaitFor("[color=#FF4646]main.cpp: In function 'int main()':\\nmain.cpp:2:52: error: 'c' was not declared in this scope[/color]\"");
             }
         }
 

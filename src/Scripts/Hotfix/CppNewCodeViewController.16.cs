@@ -174,6 +174,7 @@ namespace Scripts.Hotfix
                         {
                             var judgeInfo = webAPI.requestedData["data"];
                             await ParseOJLocalResult(judgeInfo,!isJsToOJMode,true,0,isJsToOJMode,"");
+                            await PresentOJResult(judgeInfo,!isJsToOJMode,true,0,isJsToOJMode,"");
                             // Free-creation runs are not reported to course analytics.
                             if(!_cppCodeCommonInfo.isFreeCreation){
                                 _courseProxy.LearningProxy.TrackClassRunCodeFinish(_isHomework, "", true,
@@ -340,6 +341,7 @@ namespace Scripts.Hotfix
                         {
                             var judgeInfo = webAPI.requestedData["data"];
                             await ParseOJLocalResult(judgeInfo,false,false);
+                            await PresentOJResult(judgeInfo,false,false,0,false,"");
                             submissionComplete?.Invoke(true);
                             IL2Log.LogOnline($"OJ-CC-ojProblemId-{_cppCodeCommonInfo.ojProblemId}-sessionKey-{sessionKey}-{_cppCodeCommonInfo.IsNewOJJudge}");
                             return null;

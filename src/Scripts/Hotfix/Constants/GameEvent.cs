@@ -7,7 +7,7 @@ namespace Scripts.Hotfix
     /// </summary>
     public static class GameEvent
     {
-        public const string CPP_OJ_JUDGE_COMPLETE = "CPP_OJ_JUDGE_COMPLETE";
+        public const string CPP_OJ_JUDGE_COMPLETE = HotEvents.EVT_CPP_OJ_JUDGE_COMPLETE;
         public const string EVENT_LIVE_REPLAY_LOADING = HotEvents.EVENT_LIVE_REPLAY_LOADING;
         public const string EVENT_LIVE_REPLAY_REINIT = HotEvents.EVENT_LIVE_REPLAY_REINIT;
         public const string EVENT_LIVE_REPLAY_VIDEO_LOAD_COMPLETE = HotEvents.EVENT_LIVE_REPLAY_VIDEO_LOAD_COMPLETE;
