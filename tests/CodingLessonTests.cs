@@ -108,7 +108,7 @@ namespace Hotfix.Tests
         }
 
         [Fact]
-        public void ACppOJRunSendsTheEditorsCodeToTheJudgeAndShowsItsVerdict()
+        public void ACppOJRunAndSubmitSendTheEditorsCodeToTheJudgeAndShowItsVerdict()
         {
             using (var lesson = new CodingLesson("coding-cpp-oj"))
             {
@@ -134,6 +134,14 @@ namespace Hotfix.Tests
                 lesson.App.Do("click PopupCppNewCodeIDE.CppNewIDE/PopupCppNewCodeIDE/Code-Area/CodeTerminal/ojRunCode");
                 lesson.App.WaitFor("title [GTextField] \"编译错误\"");
                 lesson.App.WaitFor("[color=#FF4646]main.cpp: In function 'int main()':\\nmain.cpp:2:52: error: 'c' was not declared in this scope[/color]\"");
+
+                // Submitted, the code is judged on the problem's cases: the result box lists them.
+                lesson.App.Do("click PopupCppNewCodeIDE.CppNewIDE/PopupCppNewCodeIDE/Code-Area/CodeTitleBar/CommitBtn");
+                lesson.App.WaitForRequest("GET api.eduapp.example /online-judge-service/self/oj/v1/async/judgeResult?sessionKey=s1");
+                string box = lesson.App.WaitFor("state [GTextField] \"Wrong Answer\"");
+                Assert.Contains("PopupCppNewIDEMsgBox.CppNewIDE [", box);
+                Assert.Contains("passResult [GTextField] \"[color=#EA2144]未通过[/color]\"", box);
+                Assert.Contains("state [GTextField] \"Accepted\"", box);
             }
         }
 

@@ -60,10 +60,10 @@ namespace Scripts.Hotfix
             return string.Empty;
         }
 
-        /// <summary>Judges the current OJ code: runs the submit with the terminal's output.</summary>
-        private void OnumpOJCodeOperation()
+        /// <summary>Judges the current OJ code: submits it to the judge (OnOJCompleteClicked).</summary>
+        private async void OnumpOJCodeOperation()
         {
-            CallJsCode("OJSubmit", CppNewCodeCommonTerminal?.rawText ?? string.Empty);
+            await OnOJCompleteClicked();
         }
     }
 }

@@ -117,6 +117,7 @@ namespace FairyGUI
 
                 JObject layout = JObject.Parse(File.ReadAllText(file));
                 PackageItem pi = NewItem(pkg, itemName, PackageItemType.Component);
+                pi.id = Str(layout, "id") ?? itemName;
                 pi.file = file;
                 pi.layout = layout;
                 pi.objectType = ParseObjectType(Str(layout, "type"), ObjectType.Component);
@@ -149,6 +150,14 @@ namespace FairyGUI
             }
 
             return items;
+        }
+
+        /// <summary>The package's id that its package.json names ("id"), or null.</summary>
+        internal static string PackageId(UIPackage pkg)
+        {
+            string dir = PackageFolder(pkg.name);
+            string desc = dir != null ? Path.Combine(dir, "package.json") : null;
+            return desc != null && File.Exists(desc) ? Str(JObject.Parse(File.ReadAllText(desc)), "id") : null;
         }
 
         private static PackageItem NewItem(UIPackage pkg, string itemName, PackageItemType type)

@@ -31,9 +31,9 @@ namespace FairyGUI
         private UIPackage(string name, string assetPath)
         {
             this.name = name;
-            id = name;
             this.assetPath = assetPath;
             ReadItems();
+            id = LayoutReader.PackageId(this) ?? name;
         }
 
         public string id { get; private set; }
@@ -182,13 +182,16 @@ namespace FairyGUI
             return URL_PREFIX + pkgName + "/" + resName;
         }
 
-        /// <summary>The item of a "ui://Package/Name" url (made for a name without a file), or null.</summary>
+        /// <summary>
+        /// The item of a "ui://Package/Name" url (made for a name without a file), or of a
+        /// "ui://&lt;package id&gt;&lt;item id&gt;" url (an added package's id, 8 characters), or null.
+        /// </summary>
         public static PackageItem GetItemByURL(string url)
         {
             string[] parts = SplitURL(url);
             if (parts == null)
             {
-                return null;
+                return ItemOfIds(url);
             }
 
             return Find(parts[0]).GetItemOrComponent(parts[1]);
@@ -196,7 +199,20 @@ namespace FairyGUI
 
         public static string NormalizeURL(string url)
         {
-            return SplitURL(url) != null ? url : null;
+            return SplitURL(url) != null || ItemOfIds(url) != null ? url : null;
+        }
+
+        private static PackageItem ItemOfIds(string url)
+        {
+            UIPackage pkg;
+            if (url == null || !url.StartsWith(URL_PREFIX) || url.Length <= URL_PREFIX.Length + 8
+                || !_packageInstById.TryGetValue(url.Substring(URL_PREFIX.Length, 8), out pkg))
+            {
+                return null;
+            }
+
+            string itemId = url.Substring(URL_PREFIX.Length + 8);
+            return pkg._items.Find(pi => pi.id == itemId);
         }
 
         private static string[] SplitURL(string url)
