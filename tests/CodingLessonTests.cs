@@ -146,6 +146,41 @@ namespace Hotfix.Tests
         }
 
         [Fact]
+        public void AHardwarePythonQuestionOpensThePythonIdeWithItsIdePackage()
+        {
+            using (var lesson = new CodingLesson("coding-python-hardware"))
+            {
+                lesson.Serve("ide", "python/release/win7/1.8/project.zip");
+                lesson.Preview(9003);
+
+                // The IDE fetches its offline package and unpacks it into the persistent folder.
+                lesson.App.WaitFor("PopupPythonIDE.PythonIDE [");
+                lesson.App.WaitForRequest("GET res.example /python/release/win7/1.8/project.zip");
+                string unpacked = Path.Combine(lesson.App.RunData, "persistent", "python", "python_ide", "project.json");
+                DateTime end = DateTime.UtcNow.AddSeconds(20);
+                while (!File.Exists(unpacked) && DateTime.UtcNow < end)
+                {
+                    Thread.Sleep(200);
+                }
+                Assert.True(File.Exists(unpacked));
+            }
+        }
+
+        [Fact]
+        public void AClassicCppQuestionOpensTheCppCodeIde()
+        {
+            using (var lesson = new CodingLesson("coding-cpp-classic"))
+            {
+                lesson.Answers("ide.html", "{\"pageStatus\":\"loaded\"}");
+                lesson.Preview(9005);
+
+                string ide = lesson.App.WaitFor("courseName [GTextField] \"Lesson\"");
+                Assert.Contains("PopupCppCodeIDE.PythonIDE [", ide);
+                Assert.Contains("InputSample [GComboBox] \"一键输入样例\"", ide);
+            }
+        }
+
+        [Fact]
         public void AFindTheErrorAnswerIsJudgedWrongOffTheErrorAndRightOnIt()
         {
             using (var lesson = new CodingLesson("coding-finderror"))

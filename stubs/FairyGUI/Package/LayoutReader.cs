@@ -24,6 +24,7 @@
 //   list: defaultItem ("ui://Pkg/Item"), layout, lineGap, columnGap, selectionMode, items (a count, or CHILDs),
 //         vtScrollBar (the vertical scroll bar's controllers and children, as a layout),
 //         footer ("ui://Pkg/Footer": the scroll pane's footer)
+//   component (a list, a label...): vtScrollBar (its scroll pane's vertical scroll bar, as a layout)
 //   combobox: items, values, dropdown ("ui://Pkg/Popup", or a CHILD: the component its list drops down in);
 //   progressbar/slider: min, max, value
 using System;
@@ -390,6 +391,11 @@ namespace FairyGUI
         /// <summary>Sets the properties of the object's class that the layout gives.</summary>
         private static void ApplyTypeProps(GObject obj, JObject j, GComponent parent, UIPackage pkg)
         {
+            if (obj is GComponent scrolled && j["vtScrollBar"] is JObject paneBar)
+            {
+                Construct(scrolled.scrollPane.vtScrollBar, paneBar, pkg);
+            }
+
             if (obj is GTextField tf)
             {
                 if (j["fontSize"] != null)
@@ -520,11 +526,6 @@ namespace FairyGUI
             }
             else if (obj is GList list)
             {
-                if (j["vtScrollBar"] is JObject scrollBar)
-                {
-                    Construct(list.scrollPane.vtScrollBar, scrollBar, pkg);
-                }
-
                 list.defaultItem = Str(j, "defaultItem") ?? list.defaultItem;
                 list.layout = ParseEnum(Str(j, "layout"), list.layout);
                 list.lineGap = (int)Num(j, "lineGap", list.lineGap);
