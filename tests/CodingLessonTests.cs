@@ -177,6 +177,14 @@ namespace Hotfix.Tests
                 string ide = lesson.App.WaitFor("courseName [GTextField] \"Lesson\"");
                 Assert.Contains("PopupCppCodeIDE.PythonIDE [", ide);
                 Assert.Contains("InputSample [GComboBox] \"一键输入样例\"", ide);
+
+                // A run sends the user's code to the judge once the IDE page is up.
+                lesson.WaitForOutput("[CodeTimer]--[End] Cpp old InitProjectData");
+                Thread.Sleep(5000);
+                lesson.Answers("ide.html", "{\"GetEditorValue\":\"int main(){return 0;}\"}");
+                lesson.App.Do("click PopupCppCodeIDE.PythonIDE/PopupCppCodeIDE/btn_run");
+                string run = lesson.App.WaitForRequest("POST api.eduapp.example /online-judge-service/self/oj/v1/codeAndConfig");
+                Assert.Contains("\"code\":\"int main(){return 0;}\"", run);
             }
         }
 

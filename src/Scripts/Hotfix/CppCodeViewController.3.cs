@@ -611,6 +611,7 @@ namespace Scripts.Hotfix
                 {
                     _output_area_input.SetSelectedPage("input");
                     PrintToTerminal("编译中...",false);
+                    this.code = code;
                     await RunOJCode(x =>
                     {
                         // When the OJ run finishes it goes through StopRun(false), so no "stop"
