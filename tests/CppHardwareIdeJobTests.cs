@@ -13,7 +13,7 @@ namespace Hotfix.Tests
     /// </summary>
     public class CppHardwareIdeJobTests
     {
-        private static readonly string Root = FindRoot();
+        internal static readonly string Root = FindRoot();
 
         private static string FindRoot()
         {
@@ -26,7 +26,7 @@ namespace Hotfix.Tests
         }
 
         /// <summary>Copies every file of <paramref name="from"/> into <paramref name="to"/>, keeping their paths.</summary>
-        private static void CopyInto(string from, string to)
+        internal static void CopyInto(string from, string to)
         {
             foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
             {
@@ -37,7 +37,7 @@ namespace Hotfix.Tests
         }
 
         /// <summary>Puts one thing the page does into the page side's folder.</summary>
-        private static void Page(string folder, int step, string action)
+        internal static void Page(string folder, int step, string action)
         {
             string file = Path.Combine(folder, step.ToString("D4") + ".json");
             File.WriteAllText(file + ".part", action);
@@ -52,7 +52,7 @@ namespace Hotfix.Tests
         /// tests/data/aidog). The page answers that it has loaded and that its editor holds
         /// <paramref name="code"/>. Gives the tree once the connect widget shows.
         /// </summary>
-        private static string OpenChapter(AppRun app, string page, string chapter, string board, string code, string widget, string hub = null)
+        internal static string OpenChapter(AppRun app, string page, string chapter, string board, string code, string widget, string hub = null)
         {
             string dog = Path.Combine(Root, "tests", "data", "aidog");
             CopyInto(Path.Combine(dog, "hardware"), Path.Combine(app.Data, "hardware"));
@@ -82,7 +82,7 @@ namespace Hotfix.Tests
             return ide;
         }
 
-        private static void WaitForOutput(AppRun app, string text, int seconds)
+        internal static void WaitForOutput(AppRun app, string text, int seconds)
         {
             DateTime end = DateTime.UtcNow.AddSeconds(seconds);
             while (!app.Output.Contains(text) && DateTime.UtcNow < end)
@@ -92,14 +92,14 @@ namespace Hotfix.Tests
             Assert.True(app.Output.Contains(text), "the host never printed \"" + text + "\"");
         }
 
-        private static string NewPageSide()
+        internal static string NewPageSide()
         {
             string page = Path.Combine(Path.GetTempPath(), "hotfix-page-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(page);
             return page;
         }
 
-        private static void Remove(string page)
+        internal static void Remove(string page)
         {
             try
             {

@@ -16,9 +16,10 @@ using Xunit;
 namespace Hotfix.Tests
 {
     /// <summary>
-    /// Voice recording as a lesson's web page asks for it: the microphone (silence) records for the
-    /// time the frames take, and the clip is posted as WAV to the recognition address the page names
-    /// (the server stand-in, answering from tests/data/voice).
+    /// Voice recording: as a lesson's web page asks for it (the microphone, silence, records for the
+    /// time the frames take, and the clip is posted as WAV to the recognition address the page names,
+    /// the server stand-in answering from tests/data/voice), and from the start as the course
+    /// player's speaking question records, plays back and uploads a clip (tests/data/speaking).
     /// </summary>
     public class VoiceJobTests
     {
@@ -96,6 +97,39 @@ namespace Hotfix.Tests
                 Assert.InRange(bytes, 44 + 2 * 16000 * 2 - 4000, 44 + 2 * 16000 * 2 + 4000);
             }
             File.Delete(log);
+        }
+
+        [Fact]
+        public void ASpeakingQuestionRecordsAClipPlaysItBackAndUploadsItWithTheAnswer()
+        {
+            const string Audio = "PopupSpeaking.Morton/PopupSpeaking/audio";
+            using (var app = new AppRun("player-questions"))
+            {
+                CppHardwareIdeJobTests.CopyInto(Path.Combine(Root(), "tests", "data", "speaking"), app.Data);
+                app.Start();
+                app.SignIn();
+                app.Do("click HomepageView.Universal/root/contentList/n0/recommend/btnStart");
+                app.WaitFor("txtStem [GRichTextField] \"Say hello to the robot.\"", 90);
+
+                app.Do("click " + Audio + "/btnRecord/btnRecord");
+                CppHardwareIdeJobTests.WaitForOutput(app, "[Recording] StartRecording 0 5500 STREAM_TYPE_AUDIO", 30);
+                Thread.Sleep(2000);
+                app.Do("click " + Audio + "/btnRecord/comEndRecord");
+                // The clip is loaded for playing back.
+                CppHardwareIdeJobTests.WaitForOutput(app, "GetAudioClip Success file://", 30);
+                string stopped = app.Output.Split('\n').First(l => l.StartsWith("[Log] [Recording] StopRecording "));
+                float seconds = float.Parse(stopped.Substring(stopped.LastIndexOf(' ') + 1), System.Globalization.CultureInfo.InvariantCulture);
+                Assert.InRange(seconds, 2f, 5.5f);
+                app.Do("click " + Audio + "/btnPlay");
+
+                // Submitted: the clip (16 kHz 16-bit silence after the WAV header) is put in storage
+                // and the answer names it.
+                app.Do("click " + Audio + "/btnSubmit");
+                string put = app.WaitForRequest("PUT works.oss.example /appUploads/10001/ <");
+                int bytes = int.Parse(put.Substring(put.LastIndexOf('<') + 1).Split(' ')[0]);
+                Assert.InRange(bytes, 44 + (int)(seconds * 16000) * 2 - 3200, 44 + (int)(seconds * 16000) * 2 + 3200);
+                app.WaitForRequest("\\\"audio\\\":{\\\"url\\\":\\\"https://works.example/appUploads/10001/\\\"");
+            }
         }
     }
 }

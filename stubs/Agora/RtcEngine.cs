@@ -1,10 +1,13 @@
 // Stand-in for the Agora RTC SDK's Agora.Rtc.RtcEngine (the SDK and its servers are not here): the
-// engine keeps its local settings and answers at once; there is no camera and no microphone, so
-// device lists are empty and media players and recorders report failure. Joining a channel joins
+// engine keeps its local settings and answers at once; there is no camera, so the video device list
+// is empty and media players and recorders report failure; its one recording device is the
+// engine's microphone (UnityEngine.Microphone), whose audio recording writes a WAV file of silence
+// as long as the recording ran (16 kHz, 16-bit, mono). Joining a channel joins
 // the room of the RTC service stand-in (stubs/RtcService): the join succeeds and the users the
 // service lists for it are reported joined, sending no media; with no service the connection is
 // reported lost. Events are posted to the creating thread's SynchronizationContext when it has one.
 using System;
+using System.IO;
 using System.Threading;
 
 namespace Agora.Rtc
@@ -19,6 +22,8 @@ namespace Agora.Rtc
         private readonly SynchronizationContext context = SynchronizationContext.Current;
         private IRtcEngineEventHandler handler;
         private int nextPlayerId = 1;
+        private string audioRecordingPath;
+        private float audioRecordingStart;
 
         /// <summary>The settings given to Initialize, or null.</summary>
         public RtcEngineContext Context { get; private set; }
@@ -286,14 +291,47 @@ namespace Agora.Rtc
             return Ready();
         }
 
-        /// <summary>There is no microphone: recording is refused.</summary>
+        /// <summary>Starts recording the microphone (silence) into <paramref name="filePath"/>, written when it stops.</summary>
         public int StartAudioRecording(string filePath, AUDIO_RECORDING_QUALITY_TYPE quality)
         {
-            return ErrNotSupported;
+            if (Context == null)
+            {
+                return ErrNotInitialized;
+            }
+            if (string.IsNullOrEmpty(filePath))
+            {
+                return ErrInvalidArgument;
+            }
+            audioRecordingPath = filePath;
+            audioRecordingStart = UnityEngine.Time.realtimeSinceStartup;
+            return 0;
         }
 
+        /// <summary>Ends the recording: its file gets the silence of the time it ran.</summary>
         public int StopAudioRecording()
         {
+            if (audioRecordingPath != null)
+            {
+                const int rate = 16000;
+                int samples = (int)((UnityEngine.Time.realtimeSinceStartup - audioRecordingStart) * rate);
+                using (var writer = new BinaryWriter(File.Create(audioRecordingPath)))
+                {
+                    writer.Write(System.Text.Encoding.ASCII.GetBytes("RIFF"));
+                    writer.Write(36 + samples * 2);
+                    writer.Write(System.Text.Encoding.ASCII.GetBytes("WAVEfmt "));
+                    writer.Write(16);
+                    writer.Write((short)1);
+                    writer.Write((short)1);
+                    writer.Write(rate);
+                    writer.Write(rate * 2);
+                    writer.Write((short)2);
+                    writer.Write((short)16);
+                    writer.Write(System.Text.Encoding.ASCII.GetBytes("data"));
+                    writer.Write(samples * 2);
+                    writer.Write(new byte[samples * 2]);
+                }
+                audioRecordingPath = null;
+            }
             return Ready();
         }
 
@@ -345,7 +383,7 @@ namespace Agora.Rtc
 
         public DeviceInfo[] EnumerateRecordingDevices()
         {
-            return new DeviceInfo[0];
+            return Array.ConvertAll(UnityEngine.Microphone.devices, d => new DeviceInfo { deviceId = d, deviceName = d });
         }
 
         public DeviceInfo[] EnumerateVideoDevices()
@@ -362,9 +400,9 @@ namespace Agora.Rtc
 
         public int GetRecordingDefaultDevice(ref string deviceId, ref string deviceName)
         {
-            deviceId = "";
-            deviceName = "";
-            return ErrNotSupported;
+            deviceId = UnityEngine.Microphone.devices[0];
+            deviceName = deviceId;
+            return Ready();
         }
 
         public int SetPlaybackDevice(string deviceId)
@@ -374,7 +412,7 @@ namespace Agora.Rtc
 
         public int SetRecordingDevice(string deviceId)
         {
-            return ErrNotSupported;
+            return Array.IndexOf(UnityEngine.Microphone.devices, deviceId) < 0 ? ErrInvalidArgument : Ready();
         }
 
         public int SetDevice(string deviceIdUTF8)

@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace Hotfix.Tests
+{
+    /// <summary>
+    /// Face roll-in from the start: the AI dog's C++ chapter asks for the pupil's face, and the
+    /// server has none (tests/data/faceinput). The camera sees a picture with no face in it, which
+    /// is uploaded and which the server's face capture refuses.
+    /// </summary>
+    public class FaceRollInJobTests
+    {
+        private const string Popup = "PopupFaceRollIn.FaceRollIn/PopupFaceRollIn";
+
+        [Fact]
+        public void ARunAsksForTheFaceFirstAndAPictureWithNoFaceIsUploadedAndRefused()
+        {
+            string page = CppHardwareIdeJobTests.NewPageSide();
+            Environment.SetEnvironmentVariable("HOTFIX_CAMERA_PICTURE",
+                Path.Combine(CppHardwareIdeJobTests.Root, "tests", "data", "qr", "run-to-hardware.png"));
+            try
+            {
+                using (var app = new AppRun("hardware"))
+                {
+                    CppHardwareIdeJobTests.OpenChapter(app, page, "faceinput", "aidog", "", "hubIcon [GButton]\n", "DraviLixBleHub");
+                    app.WaitForRequest("/dubbing-api/v1/user/user/isBindingAvatar?userId=10001");
+                    CppHardwareIdeJobTests.WaitForOutput(app, "[Board aidog] connected", 30);
+
+                    // With no face on record, a run asks for it first and does not go ahead.
+                    CppHardwareIdeJobTests.Page(page, 3, "{\"page\":\"ide.html\",\"call\":\"window.RunCodeClick\",\"args\":[]}");
+                    app.WaitFor("prompt [GTextField] \"需要先进行人脸录入，智能硬件才能\\n识别到你哦~\"");
+                    app.Do("click MsgBoxStyle6.Common/MsgBox/okButton");
+                    app.WaitFor("  PopupFaceRollIn.FaceRollIn [");
+
+                    // Starting asks for the agreement; once agreed the camera starts.
+                    app.Do("click " + Popup + "/tip/btnStart");
+                    app.WaitFor("《人脸信息授权处理协议》");
+                    app.Do("click MsgBoxStyle6.Common/MsgBox/okButton");
+                    CppHardwareIdeJobTests.WaitForOutput(app, "摄像头启动成功", 30);
+                    Assert.Contains("      tip [GComponent] hidden", app.Tree());
+
+                    app.Do("click " + Popup + "/rollin/btnShot");
+                    app.Do("click " + Popup + "/rollin/btnConfirm");
+                    app.WaitForRequest("PUT uploads.example /face/10001.jpg");
+                    CppHardwareIdeJobTests.WaitForOutput(app, "人脸图片非法", 30);
+
+                    // The capture is asked once more before the refusal is taken.
+                    Assert.Equal(2, app.Requests.Count(r => r.Contains(" /api/scratch/user/ai_face/capture ")));
+                    Assert.Contains("  PopupFaceRollIn.FaceRollIn [", app.Tree());
+                    Assert.DoesNotContain("[Board aidog] real time", app.Output);
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("HOTFIX_CAMERA_PICTURE", null);
+                CppHardwareIdeJobTests.Remove(page);
+            }
+        }
+    }
+}
