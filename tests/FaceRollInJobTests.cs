@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace Hotfix.Tests
@@ -8,7 +9,8 @@ namespace Hotfix.Tests
     /// <summary>
     /// Face roll-in from the start: the AI dog's C++ chapter asks for the pupil's face, and the
     /// server has none (tests/data/faceinput). The camera sees a picture with no face in it, which
-    /// is uploaded and which the server's face capture refuses.
+    /// is uploaded and which the server's face capture refuses. The same IDE's page asks for the
+    /// phone trial, whose QR popup waits for the code's conversion.
     /// </summary>
     public class FaceRollInJobTests
     {
@@ -58,5 +60,39 @@ namespace Hotfix.Tests
                 CppHardwareIdeJobTests.Remove(page);
             }
         }
-    }
+            [Fact]
+        public void APhoneTrialWaitsOnItsQrPopupAndAConversionErrorShowsTheConvertersMessage()
+        {
+            string page = CppHardwareIdeJobTests.NewPageSide();
+            try
+            {
+                using (var app = new AppRun("hardware"))
+                {
+                    CppHardwareIdeJobTests.OpenChapter(app, page, "faceinput", "aidog", "bark();", "hubIcon [GButton]\n", "DraviLixBleHub");
+                    CppHardwareIdeJobTests.WaitForOutput(app, "[Board aidog] connected", 30);
+
+                    // The page's phone-trial button: the QR popup waits while the board is let go.
+                    CppHardwareIdeJobTests.Page(page, 3, "{\"page\":\"ide.html\",\"answers\":{\"CppToPython\":\"ok\"}}");
+                    CppHardwareIdeJobTests.Page(page, 4, "{\"page\":\"ide.html\",\"call\":\"window.MobileScan\",\"args\":[]}");
+                    app.WaitFor("  PopupScanToExp.FaceRollIn [");
+                    CppHardwareIdeJobTests.WaitForOutput(app, "[Board aidog] closed", 30);
+                    app.WaitForRequest("/api/scratch/hardware/code/sensitive {\"code\":\"YmFyaygpOw==\"}");
+
+                    // The page cannot convert the code: its message is shown and the popup closes (the
+                    // five texts bind to UIUtil.MsgBox's (view, prompt, ok, cancel, type) form).
+                    CppHardwareIdeJobTests.WaitForOutput(app, "CppToPython:YmFyaygpOw==", 30);
+                    Thread.Sleep(500);
+                    CppHardwareIdeJobTests.Page(page, 5, "{\"page\":\"ide.html\",\"call\":\"window.SetConvertError\",\"args\":[\"bGluZSAxOiB1bmtub3duIGJhcmsoKQ==\"]}");
+                    string tree = app.WaitFor("okButton [GButton] \"1\\nline 1: unknown bark()\"");
+                    Assert.Contains("MsgBoxStyle3.Common [MsgBoxWindow]", tree);
+                    Assert.Contains("prompt [GTextField] \"报错信息\"", tree);
+                    Assert.DoesNotContain("PopupScanToExp.FaceRollIn", tree);
+                }
+            }
+            finally
+            {
+                CppHardwareIdeJobTests.Remove(page);
+            }
+        }
+}
 }

@@ -908,6 +908,8 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
         browser.RegisterFunction("window.StopRunClick",
             new Browser.JSCallback((args) => { On_StopRun_CodeClick(null, null); }));
 
+        browser.RegisterFunction("window.MobileScan", new Browser.JSCallback(OnMobileScanClickCallback));
+
         browser.RegisterFunction("window.TrackEvent", new Browser.JSCallback((args) =>
         {
             string str = args.AsJSON;
