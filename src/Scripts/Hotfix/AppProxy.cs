@@ -1025,7 +1025,7 @@ namespace Scripts.Hotfix
 
         #region output tab
         VeryFS.Framework.Utility.UserCacheUtil _hardwareCache;
-        public List<IHardwareOnlineInfo> HardwareOnlineInfos;
+        public List<IHardwareOnlineInfo> HardwareOnlineInfos = new List<IHardwareOnlineInfo>();
         const string HARDWARE_WIFI_FILENAME = "ht_main.py";
         #endregion
 

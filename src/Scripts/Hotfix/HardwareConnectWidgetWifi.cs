@@ -209,10 +209,10 @@ namespace Scripts.Hotfix
                         _courseProxy?.LearningProxy?.ReportHardwareInfoWifi("clickDownload", _ideMode,  _currentOnlineInfo);
                         _courseProxy?.LearningProxy?.TrackHardwareDownloadResultEvent(_matchBoard, "", true, (int)(TimeUtil.GetTimestampMillisecond()-_lastDownloadStartTime), "local");
                         VeryFacade.Instance.SendNotification("NOTIFY_HARDWARE_DOWNLOAD_SUCCESS",
-                            new HardwareManager.DownloadTips()
+                            new object[] { new HardwareManager.DownloadTips()
                             {
                                 ProcessText = "文件传输中...", SuccessTitle = "下载成功", SuccessPrompt = "代码下载成功！", FailTitle = "下载失败", FailPrompt = "文件下载失败"
-                            }, "wifi");
+                            }, "wifi" });
                         _onDownloadFinish?.Invoke(true);
                     }
                     else
@@ -229,10 +229,10 @@ namespace Scripts.Hotfix
                             _btnTipsDownload.GetController("type").SetSelectedIndex(1);
                             _courseProxy?.LearningProxy?.TrackHardwareDownloadResultEvent(_matchBoard, "", false, (int)(TimeUtil.GetTimestampMillisecond()-_lastDownloadStartTime), "local");
                             VeryFacade.Instance.SendNotification("NOTIFY_HARDWARE_DOWNLOAD_FAIL",
-                                new HardwareManager.DownloadTips()
+                                new object[] { new HardwareManager.DownloadTips()
                                     {ProcessText = "文件传输中...", SuccessTitle = "下载成功", SuccessPrompt = "代码下载成功！", 
                                         FailTitle = result < 0 ? "更新代码服务异常，请重试" : HardwareManager.Instance.GetBoardShowName(_matchBoard) + "下载代码失败，\n请检查"+HardwareManager.Instance.GetBoardShowName(_matchBoard)+"网络连接后重试" , 
-                                        FailPrompt = result < 0 ? "更新代码服务异常，请重试" : HardwareManager.Instance.GetBoardShowName(_matchBoard) + "下载代码失败，\n请检查"+HardwareManager.Instance.GetBoardShowName(_matchBoard)+"网络连接后重试"}, "wifi");
+                                        FailPrompt = result < 0 ? "更新代码服务异常，请重试" : HardwareManager.Instance.GetBoardShowName(_matchBoard) + "下载代码失败，\n请检查"+HardwareManager.Instance.GetBoardShowName(_matchBoard)+"网络连接后重试"}, "wifi" });
                             _onDownloadFinish?.Invoke(false);
                         }
                         Debug.LogFormat("mingyu--- hardware widget wifi has tips download width {0}", _btnTipsDownload.width);
@@ -408,10 +408,10 @@ namespace Scripts.Hotfix
                     _isDownloading = false;
                     _courseProxy?.LearningProxy?.TrackHardwareDownloadResultEvent(_matchBoard, "", false, (int)(TimeUtil.GetTimestampMillisecond()-_lastDownloadStartTime), "local");
                     VeryFacade.Instance.SendNotification("NOTIFY_HARDWARE_DOWNLOAD_FAIL",
-                        new HardwareManager.DownloadTips()
+                        new object[] { new HardwareManager.DownloadTips()
                             {ProcessText = "文件传输中...", SuccessTitle = "下载成功", SuccessPrompt = "代码下载成功！", 
                                 FailTitle = "同步代码失败，请检查学生端网络后重试", 
-                                FailPrompt = "同步代码失败，请检查学生端网络后重试"}, "wifi");
+                                FailPrompt = "同步代码失败，请检查学生端网络后重试"}, "wifi" });
                 }
             }
         }

@@ -417,6 +417,9 @@ namespace Scripts.Hotfix
                 _appProxy.Status = AppStatus.InIDE;
                 // The update hook is added on each successful pass through here.
                 AppModule.onUpdate += OnUpdate;
+                // The frame update (the hardware widget's poll, the download-mode checks) as well;
+                // ScratchViewController.OnRemove takes it off again.
+                AppModule.onUpdate += Update;
 
                 if (_pythonComminInfo.ideType == PythonSoftIdeType.Normal)
                 {

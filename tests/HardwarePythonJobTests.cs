@@ -1,0 +1,170 @@
+using System;
+using System.IO;
+using System.Threading;
+using Xunit;
+
+namespace Hotfix.Tests
+{
+    /// <summary>
+    /// The Python hardware IDE from the start: a hardware course chapter whose Python question names
+    /// the Wi-Fi board (DRAVILIX_AI, tests/data/hardware-python) opens PopupPythonSoftIDE.PythonIDE
+    /// with the Wi-Fi connect widget. The board is reached through the app's servers: the device
+    /// registry says it is bound and online, a download is sent to the server and its status asked
+    /// for; the question's scene config offers the virtual run, which opens the virtual board and
+    /// starts the course host of the question's module.
+    /// </summary>
+    public class HardwarePythonJobTests
+    {
+        private const string Ide = "PopupPythonSoftIDE.PythonIDE/PopupPythonSoftIDE";
+        private static readonly string Root = FindRoot();
+
+        private static string FindRoot()
+        {
+            string root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "Hotfix.sln")))
+            {
+                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
+            }
+            return root;
+        }
+
+        private static void CopyInto(string from, string to)
+        {
+            foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+            {
+                string target = Path.Combine(to, Path.GetRelativePath(from, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target, true);
+            }
+        }
+
+        private static void Page(string folder, int step, string action)
+        {
+            string file = Path.Combine(folder, step.ToString("D4") + ".json");
+            File.WriteAllText(file + ".part", action);
+            File.Move(file + ".part", file);
+        }
+
+        private static void WaitForOutput(AppRun app, string text, int seconds)
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+            while (!app.Output.Contains(text) && DateTime.UtcNow < end)
+            {
+                Thread.Sleep(200);
+            }
+            Assert.True(app.Output.Contains(text), "the host never printed \"" + text + "\"");
+        }
+
+        /// <summary>
+        /// Signs in and opens the recommended unit's chapter with the Python question of
+        /// tests/data/hardware-python; the IDE's web code is what an earlier session left (from
+        /// tests/data/coding-python), the virtual-run experiment is on for the user (the launcher's
+        /// A/B results), and the editor page holds <c>screen.write("hi")</c>. Gives the tree once
+        /// the widget shows the board.
+        /// </summary>
+        private static string OpenChapter(AppRun app, string page)
+        {
+            CopyInto(Path.Combine(Root, "tests", "data", "hardware-python"), app.Data);
+            string persistent = Path.Combine(app.RunData, "persistent");
+            CopyInto(Path.Combine(Root, "tests", "data", "coding-python", "persistent"), persistent);
+            bool[] batch = new bool[40];
+            batch[21] = true;
+            File.WriteAllText(Path.Combine(persistent, "version-switcher.json"),
+                "{\"abTestBatchGroup\": [" + string.Join(",", Array.ConvertAll(batch, b => b ? "true" : "false")) + "]}");
+            Page(page, 1, "{\"page\":\"turtle.html\",\"answers\":{\"pageStatus\":\"loaded\"}}");
+            Page(page, 2, "{\"page\":\"ide.html\",\"answers\":{\"pageStatus\":\"loaded\",\"GetEditorValue\":\"screen.write(\\\"hi\\\")\"}}");
+            Page(page, 3, "{\"page\":\"TaskTargetWeb/index.html\",\"answers\":{\"window.PageStatus\":\"loaded\"}}");
+
+            Environment.SetEnvironmentVariable("HOTFIX_BROWSER_PAGE", page);
+            try
+            {
+                app.Start();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("HOTFIX_BROWSER_PAGE", null);
+            }
+            app.SignIn();
+            app.Do("click HomepageView.Universal/root/contentList/n0/recommend/btnStart");
+            app.WaitFor("PopupPythonSoftIDE.PythonIDE [", 120);
+            return app.WaitFor("boardName [GTextField] \"核桃人工智能控制器\"", 60);
+        }
+
+        private static string NewPageSide()
+        {
+            string page = Path.Combine(Path.GetTempPath(), "hotfix-page-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(page);
+            return page;
+        }
+
+        private static void Remove(string page)
+        {
+            try
+            {
+                Directory.Delete(page, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+
+        [Fact]
+        public void TheWifiBoardTakesTheCodeThroughTheServerAndTheDownloadPopupShowsItsProgressUntilDone()
+        {
+            string page = NewPageSide();
+            try
+            {
+                using (var app = new AppRun("hardware"))
+                {
+                    OpenChapter(app, page);
+                    // The widget polls the device registry: the board is bound and online.
+                    WaitForOutput(app, "-> device= mac=0C:8B:95:00:12:01 role= online=True", 30);
+
+                    // A click within 3 s of the last run or download click (or the IDE's making) is
+                    // taken as a repeat and dropped.
+                    Thread.Sleep(3500);
+                    app.Do("click " + Ide + "/btn_download");
+                    string shown = app.WaitFor("PopupNewHardwareAction.Hardware [PopupWindow]");
+                    Assert.Contains("Desc [GTextField] \"正在同步最新代码...\"", shown);
+                    string sent = app.WaitForRequest("/api/scratch/hardware/code/download ");
+                    Assert.Contains("\"macAddress\":\"0C:8B:95:00:12:01\"", sent);
+                    Assert.Contains("\"code\":\"" + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("screen.write(\"hi\")\n")) + "\"", sent);
+
+                    // The next poll asks for the download's status; done, the popup closes by itself.
+                    app.WaitForRequest("/api/scratch/hardware/code/download/status {\"codeId\":1}");
+                    WaitForOutput(app, "popup view hide=>PopupNewHardwareAction.Hardware", 30);
+                    Assert.DoesNotContain("PopupNewHardwareAction.Hardware [", app.Tree());
+                }
+            }
+            finally
+            {
+                Remove(page);
+            }
+        }
+
+        [Fact]
+        public void TheVirtualRunOpensTheVirtualBoardAndItsCourseHostLoadsTheModulesScene()
+        {
+            string page = NewPageSide();
+            try
+            {
+                using (var app = new AppRun("hardware"))
+                {
+                    OpenChapter(app, page);
+                    app.WaitForRequest("GET config.example /configure/hardware/privilio_scene_config.json");
+                    WaitForOutput(app, "[VirtualHardware] RefreshVirtualBtn: visible=True", 30);
+
+                    app.Do("click " + Ide + "/titleBar/btn_virtual");
+                    string shown = app.WaitFor("PopupVirtualHardware.VirtualHardware [PopupWindow]");
+                    Assert.Contains("control_pad [GComponent]", shown);
+                    // The question's config names the L1 module: its course scene is loaded.
+                    WaitForOutput(app, "[PriviLio] LoadScene: runtime start, url=hardwareplugin/privilio_python_l1", 30);
+                }
+            }
+            finally
+            {
+                Remove(page);
+            }
+        }
+    }
+}
