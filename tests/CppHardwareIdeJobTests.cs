@@ -200,6 +200,29 @@ namespace Hotfix.Tests
         }
 
         [Fact]
+        public void WithNoBoardPluggedInABoardWithoutAGuideVideoTellsWhatToCheckInAMessageBox()
+        {
+            string page = NewPageSide();
+            try
+            {
+                using (var app = new AppRun("hardware"))
+                {
+                    // The real-time chapter's board (controlBoardGenie) has no connect-guide video.
+                    OpenChapter(app, page, "hardware-realtime", null, "", "Desc [GTextField] \"未找到可连接设备\"");
+
+                    app.Do("click PopupCppNewHardwareCodeIDE.CppNewIDE/PopupCppNewHardwareCodeIDE/hardwareWidget/status/tryBtn");
+                    string box = app.WaitFor("PopupHardwareMsgBoxWidth.Hardware [PopupWindow]");
+                    Assert.Contains("title [GTextField] \"设备连接失败提示\"", box);
+                    Assert.DoesNotContain("PopupConnectGuide.Hardware", box);
+                }
+            }
+            finally
+            {
+                Remove(page);
+            }
+        }
+
+        [Fact]
         public void WithoutItsAdapterTheDogIsNotLookedForAndTheWidgetAsksForTheAdapter()
         {
             string page = NewPageSide();
