@@ -75,6 +75,8 @@ namespace Hotfix.Tests
                 Environment.SetEnvironmentVariable("HOTFIX_BOARD_HUB", null);
             }
             app.SignIn();
+            // The home page fetches the recommended unit's course first; a click before it is lost.
+            app.WaitForRequest("GET cdn.example /course/601/morton.json");
             app.Do("click HomepageView.Universal/root/contentList/n0/recommend/btnStart");
             app.WaitFor("PopupCppNewHardwareCodeIDE.CppNewIDE [", 120);
             string ide = app.WaitFor(widget, 60);

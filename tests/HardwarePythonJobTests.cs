@@ -85,6 +85,8 @@ namespace Hotfix.Tests
                 Environment.SetEnvironmentVariable("HOTFIX_BROWSER_PAGE", null);
             }
             app.SignIn();
+            // The home page fetches the recommended unit's course first; a click before it is lost.
+            app.WaitForRequest("GET cdn.example /course/601/morton.json");
             app.Do("click HomepageView.Universal/root/contentList/n0/recommend/btnStart");
             app.WaitFor("PopupPythonSoftIDE.PythonIDE [", 120);
             return app.WaitFor("boardName [GTextField] \"核桃人工智能控制器\"", 60);
