@@ -75,6 +75,8 @@ namespace Hotfix.Tests
                 Environment.SetEnvironmentVariable("HOTFIX_BOARD_HUB", null);
             }
             app.SignIn();
+            // The home page fetches the recommended unit's course first; a click before it is lost.
+            app.WaitForRequest("GET cdn.example /course/601/morton.json");
             app.Do("click HomepageView.Universal/root/contentList/n0/recommend/btnStart");
             app.WaitFor("PopupCppNewHardwareCodeIDE.CppNewIDE [", 120);
             string ide = app.WaitFor(widget, 60);
@@ -191,6 +193,29 @@ namespace Hotfix.Tests
                     // The adapter's icon tells about the adapter.
                     app.Do("click PopupCppNewHardwareCodeIDE.CppNewIDE/PopupCppNewHardwareCodeIDE/hardwareWidget/status/hubIcon");
                     app.WaitFor("PopupHubPrompt.Hardware [PopupWindow]");
+                }
+            }
+            finally
+            {
+                Remove(page);
+            }
+        }
+
+        [Fact]
+        public void WithNoBoardPluggedInABoardWithoutAGuideVideoTellsWhatToCheckInAMessageBox()
+        {
+            string page = NewPageSide();
+            try
+            {
+                using (var app = new AppRun("hardware"))
+                {
+                    // The real-time chapter's board (controlBoardGenie) has no connect-guide video.
+                    OpenChapter(app, page, "hardware-realtime", null, "", "Desc [GTextField] \"未找到可连接设备\"");
+
+                    app.Do("click PopupCppNewHardwareCodeIDE.CppNewIDE/PopupCppNewHardwareCodeIDE/hardwareWidget/status/tryBtn");
+                    string box = app.WaitFor("PopupHardwareMsgBoxWidth.Hardware [PopupWindow]");
+                    Assert.Contains("title [GTextField] \"设备连接失败提示\"", box);
+                    Assert.DoesNotContain("PopupConnectGuide.Hardware", box);
                 }
             }
             finally
