@@ -80,5 +80,43 @@ namespace Hotfix.Tests
                 Assert.DoesNotContain("LiveRoomSpecial.Main", list);
             }
         }
+
+        [Fact]
+        public void ASmallClassShowsItsTeacherAndChatLineTheUsersHandUpIsSentAndLeavingReturnsHome()
+        {
+            using (var app = new AppRun("live-smallclass"))
+            {
+                app.Start();
+                app.SignIn();
+                app.Do("click HomepageView.Universal/root/contentList/#0/toolbar/btnLive/icon");
+                app.WaitFor("PopupOpenedLiveView.Universal [");
+                app.Do("click PopupOpenedLiveView.Universal/PopupOpenedLiveView/btnClose");
+                app.Do("click LiveClassList.Universal/classList/#1/btnEnterLive");
+                app.WaitFor("  LiveRoomPrepare.Main [");
+                WaitForOutput(app, "LivePlayerTencentSpecial Init Success");
+
+                // The teacher's socket sends a chat line, then starts a hand-up: the hand-up panel opens.
+                app.Do("click LiveRoomPrepare.Main/btn_enter");
+                string room = app.WaitFor("    handUpInfo [GComponent]\n", 60);
+                Assert.Contains("  LiveRoomSmallClass.Main [", room);
+                Assert.Contains("name [GTextField] \"Mr. Qian\"", room);
+                Assert.Contains("msg [GRichTextField] \"Hello everyone, turn on your cameras please.\"", room);
+
+                app.Do("click LiveRoomSmallClass.Main/handUpInfo/handUpBtn");
+                WaitForOutput(app, "\"msgType\":33");
+                Assert.Contains("{\\\"id\\\":\\\"h3102\\\",\\\"name\\\":\\\"handUp\\\",\\\"status\\\":\\\"partake\\\",\\\"handUpUserStatus\\\":{\\\"num\\\":1}}", app.Output);
+
+                // A live exit of a small class goes to the dashboard (ExitLiveCourseCommand.NavBack).
+                app.Do("click LiveRoomSmallClass.Main/btnLeaveLive");
+                WaitForOutput(app, "OnBackView, from=LiveRoomSmallClass.Main,to=HomepageView.Universal");
+                DateTime end = DateTime.UtcNow.AddSeconds(30);
+                while (app.Tree().Contains("LiveRoomSmallClass.Main"))
+                {
+                    Assert.True(DateTime.UtcNow < end, "the small class room never closed");
+                    Thread.Sleep(300);
+                }
+                Assert.Contains("  HomepageView.Universal [", app.Tree());
+            }
+        }
     }
 }

@@ -1,6 +1,8 @@
 // Stand-in for Unity's UnityEngine.Resources (the engine is not here): loads assets from files under
 // Application.dataPath/Resources: text and binary files as TextAsset, .png/.jpg as Texture2D
-// (or Sprite), audio-less; an asset that is not there loads as null, as in the engine.
+// (or Sprite), audio-less; an asset that is not there loads as null, as in the engine. The app's
+// prefabs (its art) are not here: a GameObject loads as a blank object of the path's name, kept out
+// of the scene under an inactive holder, so only its instances are found by name.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,6 +14,7 @@ namespace UnityEngine
     {
         private static readonly string[] ImageExtensions = { ".png", ".jpg", ".jpeg" };
         private static readonly string[] TextExtensions = { ".txt", ".json", ".bytes", ".xml", ".csv", ".html", ".htm", ".yaml", ".md", "" };
+        private static GameObject prefabs;
 
         /// <summary>The folder assets load from.</summary>
         public static string RootPath
@@ -45,6 +48,17 @@ namespace UnityEngine
                 return null;
             }
             Type t = systemTypeInstance;
+            if (t == typeof(GameObject))
+            {
+                if (prefabs == null)
+                {
+                    prefabs = new GameObject("Resources");
+                    prefabs.SetActive(false);
+                }
+                GameObject prefab = new GameObject(Path.GetFileName(path));
+                prefab.transform.SetParent(prefabs.transform, false);
+                return prefab;
+            }
             if (t.IsAssignableFrom(typeof(Texture2D)) || t == typeof(Sprite))
             {
                 string file = FindFile(path, ImageExtensions);

@@ -339,7 +339,7 @@ namespace Scripts.Hotfix
 
         private void RefreshAuthorizeStatus()
         {
-            LiveDataRoomConfig liveDataRoomConfigTemp = LivePlayerManager.Instance.GetLiveData<LiveDataRoomConfig>(Common.MsgType.ConfigSyncData);
+            LiveDataRoomConfig liveDataRoomConfigTemp = LivePlayerManager.Instance.GetLiveData<LiveDataRoomConfig>(Common.MsgType.ConfigSyncData, true);
 
             // The board is visible to everyone while some user is authorized. The local stroke
             // layer and the "self" page are shown only to the authorized user.

@@ -1441,7 +1441,7 @@ namespace Scripts.Hotfix
         private void _refreshStudentPraise(GComponent _com, LiveStudentData _data)
         {
             if (_data == null) return;
-            var chatData = LivePlayerManager.Instance.GetLiveData<LiveDataChat>(MsgType.MSG_TYPE_CHAT);
+            var chatData = LivePlayerManager.Instance.GetLiveData<LiveDataChat>(MsgType.MSG_TYPE_CHAT, true);
             PraiseInfo info = chatData.Chat.GetUserPraiseInfo(_data.UserId);
 
             // Tiles without a praise child are left alone; the praise lookup above still runs
