@@ -118,5 +118,31 @@ namespace Hotfix.Tests
                 Assert.Contains("  HomepageView.Universal [", app.Tree());
             }
         }
+
+        [Fact]
+        public void ABigClassNamedByItsClientTagOpensThePCBigClassRoomAndLeavingReturnsHome()
+        {
+            using (var app = new AppRun("live-smallclass"))
+            {
+                app.Start();
+                app.SignIn();
+                app.Do("click HomepageView.Universal/root/contentList/#0/toolbar/btnLive/icon");
+                app.WaitFor("PopupOpenedLiveView.Universal [");
+                app.Do("click PopupOpenedLiveView.Universal/PopupOpenedLiveView/btnClose");
+                app.Do("click LiveClassList.Universal/classList/#3/btnEnterLive");
+                app.WaitFor("  LiveRoomPrepare.Main [");
+                WaitForOutput(app, "LivePlayerTencentBigClass Init Success");
+
+                // The answer's clientTag (Morton material, big-class view) picks the big class, PC
+                // on a 16:9 screen.
+                app.Do("click LiveRoomPrepare.Main/btn_enter");
+                app.WaitFor("  LiveRoomBigClassPC.Main [", 60);
+                string room = app.WaitFor("name [GTextField] \"Ms. Sun\"");
+                Assert.Contains("title [GTextField] \"Big class: the star map\"", room);
+
+                app.Do("click LiveRoomBigClassPC.Main/root/btnLeaveLive");
+                WaitForOutput(app, "OnBackView, from=LiveRoomBigClassPC.Main,to=HomepageView.Universal", 60);
+            }
+        }
     }
 }

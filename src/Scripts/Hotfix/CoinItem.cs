@@ -31,7 +31,7 @@ namespace Scripts.Hotfix
         public override void Refresh(params object[] Datas)
         {
             base.Refresh(Datas);
-            LiveDataGiveGift bonusData = LivePlayerManager.Instance.GetLiveData<LiveDataGiveGift>(MsgType.Give_gift);
+            LiveDataGiveGift bonusData = LivePlayerManager.Instance.GetLiveData<LiveDataGiveGift>(MsgType.Give_gift, true);
             coinLabel.text = (bonusData.LiveCoin).ToString();
         }
     }

@@ -1503,7 +1503,7 @@ namespace Scripts.Hotfix
             GObject handUpIcon = _com.GetChild("handUpIcon");
             if (handUpIcon != null)
             {
-                var engagementData = LivePlayerManager.Instance.GetLiveData<LiveDataEngagement>(MsgType.Netease_Im_ClassEngagement);
+                var engagementData = LivePlayerManager.Instance.GetLiveData<LiveDataEngagement>(MsgType.Netease_Im_ClassEngagement, true);
                 LiveHandUpData quickHandUpData = engagementData.QuickHandUpData;
                 handUpIcon.visible = (quickHandUpData.IsInHandUp && quickHandUpData.GetHandUpTimes(_data.UserId) > 0);
             }

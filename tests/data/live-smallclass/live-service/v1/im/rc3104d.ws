@@ -1,0 +1,1 @@
+{"Version": "1", "conversationType": 2, "msgType": 5, "msgText": "{\"type\": \"text\", \"data\": {\"text\": \"Welcome to the big class, everyone!\"}}", "from": "90003", "nickName": "Ms. Sun", "avatar": "", "to": "rc3104d", "time": 1767240100000, "role": 1, "im": 0, "group": "gr3104", "msgId": "rc3104d-chat-1", "expand": "{\"version\": 1}"}

@@ -1,0 +1,1 @@
+{"Version": "1", "conversationType": 2, "msgType": 5, "msgText": "{\"type\": \"text\", \"data\": {\"text\": \"Let's review the star map together.\"}}", "from": "90004", "nickName": "Mr. Li", "avatar": "", "to": "rc3105e", "time": 1767240100000, "role": 1, "im": 0, "group": "gr3105", "msgId": "rc3105e-chat-1", "expand": "{\"version\": 1}"}
