@@ -144,5 +144,30 @@ namespace Hotfix.Tests
                 WaitForOutput(app, "OnBackView, from=LiveRoomBigClassPC.Main,to=HomepageView.Universal", 60);
             }
         }
+
+        [Fact]
+        public void TheDeviceCheckOfAMachineWithNoLiveDevicesReportsTheSpeakerMicrophoneAndCameraProblems()
+        {
+            using (var app = new AppRun(null))
+            {
+                app.Start();
+                app.SignIn();
+                app.Do("click HomepageView.Universal/root/tabCom/tabList/#3");
+                app.Do("click HomepageView.Universal/root/contentList/n3/btnSettings/icon");
+                app.WaitFor("  PopupSettings.Main [");
+                app.Do("click PopupSettings.Main/PopupSettings/btn_deviceCheck");
+                app.WaitFor("  PopupDeviceCheckSetting.Main [");
+
+                // The speaker page's device button lists the devices the RTC engine reports.
+                app.Do("click PopupDeviceCheckSetting.Main/PopupDeviceCheckSetting/audio/audioDevice");
+                app.WaitFor("  PopupLiveRoomDevice.Main [");
+
+                app.Do("click PopupDeviceCheckSetting.Main/PopupDeviceCheckSetting/tab3");
+                string summary = app.WaitFor("title [GTextField] \"本次检测共发现以下3个问题\"");
+                Assert.Contains("title [GTextField] \"扬声器检测异常\"", summary);
+                Assert.Contains("title [GTextField] \"麦克风检测异常\"", summary);
+                Assert.Contains("title [GTextField] \"摄像头检测异常\"", summary);
+            }
+        }
     }
 }
