@@ -32,5 +32,36 @@ namespace Hotfix.Tests
                 app.WaitForRequest("/courseware/course/unit/showSchool");
             }
         }
+
+        [Fact]
+        public void OnANarrowScreenTheReplayOpensItsPadRoomWithTheRecordedChatLinesInItsChatPopup()
+        {
+            // EnterLiveCourseCommand picks the Pad room for a screen of 14:9 or narrower (an iPad's
+            // 4:3); the host's screen size is the setting the app is started with.
+            Environment.SetEnvironmentVariable("HOTFIX_SCREEN", "2048x1536");
+            try
+            {
+                using (var app = new AppRun("replay"))
+                {
+                    app.Start();
+                    app.SignIn();
+                    app.Do("click HomepageView.Universal/root/contentList/#0/toolbar/btnLive/icon");
+                    app.WaitFor("PopupOpenedLiveView.Universal [");
+                    app.Do("click PopupOpenedLiveView.Universal/PopupOpenedLiveView/btnClose");
+                    app.Do("click LiveClassList.Universal/classList/#0/btnReplay");
+                    app.WaitFor("  LiveRoomPrepare.Main [");
+                    app.Do("click LiveRoomPrepare.Main/btn_enter");
+
+                    string replay = app.WaitFor("msg [GRichTextField] \"First, find the brightest star.\"", 90);
+                    Assert.Contains("  LiveReplaySmallClassPad.Main [", replay);
+                    Assert.DoesNotContain("LiveReplaySmallClassPC.Main", replay);
+                    Assert.Contains("  PopupLiveChat.Main [", replay);
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("HOTFIX_SCREEN", null);
+            }
+        }
     }
 }
