@@ -146,7 +146,7 @@ namespace Hotfix.Tests
         }
 
         [Fact]
-        public void TheDeviceCheckOfAMachineWithNoLiveDevicesReportsTheSpeakerMicrophoneAndCameraProblems()
+        public void TheDeviceCheckReportsTheMissingSpeakerAndCameraAndNotTheEnginesMicrophone()
         {
             using (var app = new AppRun(null))
             {
@@ -163,10 +163,12 @@ namespace Hotfix.Tests
                 app.WaitFor("  PopupLiveRoomDevice.Main [");
 
                 app.Do("click PopupDeviceCheckSetting.Main/PopupDeviceCheckSetting/tab3");
-                string summary = app.WaitFor("title [GTextField] \"本次检测共发现以下3个问题\"");
+                // The RTC engine lists no speaker and no camera; its one recording device is the
+                // engine's microphone.
+                string summary = app.WaitFor("title [GTextField] \"本次检测共发现以下2个问题\"");
                 Assert.Contains("title [GTextField] \"扬声器检测异常\"", summary);
-                Assert.Contains("title [GTextField] \"麦克风检测异常\"", summary);
                 Assert.Contains("title [GTextField] \"摄像头检测异常\"", summary);
+                Assert.DoesNotContain("麦克风检测异常", summary);
             }
         }
     }
