@@ -80,5 +80,96 @@ namespace Hotfix.Tests
                 Assert.DoesNotContain("LiveRoomSpecial.Main", list);
             }
         }
+
+        [Fact]
+        public void ASmallClassShowsItsTeacherAndChatLineTheUsersHandUpIsSentAndLeavingReturnsHome()
+        {
+            using (var app = new AppRun("live-smallclass"))
+            {
+                app.Start();
+                app.SignIn();
+                app.Do("click HomepageView.Universal/root/contentList/#0/toolbar/btnLive/icon");
+                app.WaitFor("PopupOpenedLiveView.Universal [");
+                app.Do("click PopupOpenedLiveView.Universal/PopupOpenedLiveView/btnClose");
+                app.Do("click LiveClassList.Universal/classList/#1/btnEnterLive");
+                app.WaitFor("  LiveRoomPrepare.Main [");
+                WaitForOutput(app, "LivePlayerTencentSpecial Init Success");
+
+                // The teacher's socket sends a chat line, then starts a hand-up: the hand-up panel opens.
+                app.Do("click LiveRoomPrepare.Main/btn_enter");
+                string room = app.WaitFor("    handUpInfo [GComponent]\n", 60);
+                Assert.Contains("  LiveRoomSmallClass.Main [", room);
+                Assert.Contains("name [GTextField] \"Mr. Qian\"", room);
+                Assert.Contains("msg [GRichTextField] \"Hello everyone, turn on your cameras please.\"", room);
+
+                app.Do("click LiveRoomSmallClass.Main/handUpInfo/handUpBtn");
+                WaitForOutput(app, "\"msgType\":33");
+                Assert.Contains("{\\\"id\\\":\\\"h3102\\\",\\\"name\\\":\\\"handUp\\\",\\\"status\\\":\\\"partake\\\",\\\"handUpUserStatus\\\":{\\\"num\\\":1}}", app.Output);
+
+                // A live exit of a small class goes to the dashboard (ExitLiveCourseCommand.NavBack).
+                app.Do("click LiveRoomSmallClass.Main/btnLeaveLive");
+                WaitForOutput(app, "OnBackView, from=LiveRoomSmallClass.Main,to=HomepageView.Universal");
+                DateTime end = DateTime.UtcNow.AddSeconds(30);
+                while (app.Tree().Contains("LiveRoomSmallClass.Main"))
+                {
+                    Assert.True(DateTime.UtcNow < end, "the small class room never closed");
+                    Thread.Sleep(300);
+                }
+                Assert.Contains("  HomepageView.Universal [", app.Tree());
+            }
+        }
+
+        [Fact]
+        public void ABigClassNamedByItsClientTagOpensThePCBigClassRoomAndLeavingReturnsHome()
+        {
+            using (var app = new AppRun("live-smallclass"))
+            {
+                app.Start();
+                app.SignIn();
+                app.Do("click HomepageView.Universal/root/contentList/#0/toolbar/btnLive/icon");
+                app.WaitFor("PopupOpenedLiveView.Universal [");
+                app.Do("click PopupOpenedLiveView.Universal/PopupOpenedLiveView/btnClose");
+                app.Do("click LiveClassList.Universal/classList/#3/btnEnterLive");
+                app.WaitFor("  LiveRoomPrepare.Main [");
+                WaitForOutput(app, "LivePlayerTencentBigClass Init Success");
+
+                // The answer's clientTag (Morton material, big-class view) picks the big class, PC
+                // on a 16:9 screen.
+                app.Do("click LiveRoomPrepare.Main/btn_enter");
+                app.WaitFor("  LiveRoomBigClassPC.Main [", 60);
+                string room = app.WaitFor("name [GTextField] \"Ms. Sun\"");
+                Assert.Contains("title [GTextField] \"Big class: the star map\"", room);
+
+                app.Do("click LiveRoomBigClassPC.Main/root/btnLeaveLive");
+                WaitForOutput(app, "OnBackView, from=LiveRoomBigClassPC.Main,to=HomepageView.Universal", 60);
+            }
+        }
+
+        [Fact]
+        public void TheDeviceCheckReportsTheMissingSpeakerAndCameraAndNotTheEnginesMicrophone()
+        {
+            using (var app = new AppRun(null))
+            {
+                app.Start();
+                app.SignIn();
+                app.Do("click HomepageView.Universal/root/tabCom/tabList/#3");
+                app.Do("click HomepageView.Universal/root/contentList/n3/btnSettings/icon");
+                app.WaitFor("  PopupSettings.Main [");
+                app.Do("click PopupSettings.Main/PopupSettings/btn_deviceCheck");
+                app.WaitFor("  PopupDeviceCheckSetting.Main [");
+
+                // The speaker page's device button lists the devices the RTC engine reports.
+                app.Do("click PopupDeviceCheckSetting.Main/PopupDeviceCheckSetting/audio/audioDevice");
+                app.WaitFor("  PopupLiveRoomDevice.Main [");
+
+                app.Do("click PopupDeviceCheckSetting.Main/PopupDeviceCheckSetting/tab3");
+                // The RTC engine lists no speaker and no camera; its one recording device is the
+                // engine's microphone.
+                string summary = app.WaitFor("title [GTextField] \"本次检测共发现以下2个问题\"");
+                Assert.Contains("title [GTextField] \"扬声器检测异常\"", summary);
+                Assert.Contains("title [GTextField] \"摄像头检测异常\"", summary);
+                Assert.DoesNotContain("麦克风检测异常", summary);
+            }
+        }
     }
 }
