@@ -270,6 +270,19 @@ namespace Hotfix.Tests
                 Assert.Contains("title [GTextField] \"[color=#000000]What does it print?[/color]\"", question);
                 Assert.Contains("btn_2 [GButton] \"[color=#000000]4[/color]\"", question);
 
+                // Its replay button opens the question's playback video, fetched from the server in
+                // the stored quality (SD) with the player's quality list; the video plays to its
+                // end (HOTFIX_VIDEO_SECONDS), when the popup shows its own replay button.
+                lesson.App.Do("click PopupProgramReading.Morton/PopupProgramReading/leftContainer/topBar/btnReplay");
+                string video = lesson.App.WaitFor("PopupVideo.Morton [");
+                lesson.App.WaitForRequest("GET cdn.eduapp.example /reading/901/replay-SD.mp4");
+                Assert.Contains("urlPC [GTextField] \"https://cdn.eduapp.example/reading/901/replay.mp4\"", video);
+                Assert.Contains("qualityList [GComponent]\n              OD [GButton]\n              SD [GButton]\n              HD [GButton]", video);
+                Assert.Contains("btnQuality [GButton] \"SD\"", video);
+                Assert.Contains("\n        btnReplay [GButton] hidden\n", video);
+                lesson.App.WaitFor("\n        btnReplay [GButton]\n");
+                lesson.App.Do("click PopupVideo.Morton/PopupVideo/video/closeButton");
+
                 // The wrong option is judged wrong; the question stays open.
                 lesson.App.Do("click " + frame + "content/content/btn_2");
                 lesson.App.Do("click " + frame + "btnCommit");
