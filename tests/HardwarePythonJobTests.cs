@@ -16,44 +16,6 @@ namespace Hotfix.Tests
     public class HardwarePythonJobTests
     {
         private const string Ide = "PopupPythonSoftIDE.PythonIDE/PopupPythonSoftIDE";
-        private static readonly string Root = FindRoot();
-
-        private static string FindRoot()
-        {
-            string root = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "Hotfix.sln")))
-            {
-                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-            }
-            return root;
-        }
-
-        private static void CopyInto(string from, string to)
-        {
-            foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-            {
-                string target = Path.Combine(to, Path.GetRelativePath(from, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target, true);
-            }
-        }
-
-        private static void Page(string folder, int step, string action)
-        {
-            string file = Path.Combine(folder, step.ToString("D4") + ".json");
-            File.WriteAllText(file + ".part", action);
-            File.Move(file + ".part", file);
-        }
-
-        private static void WaitForOutput(AppRun app, string text, int seconds)
-        {
-            DateTime end = DateTime.UtcNow.AddSeconds(seconds);
-            while (!app.Output.Contains(text) && DateTime.UtcNow < end)
-            {
-                Thread.Sleep(200);
-            }
-            Assert.True(app.Output.Contains(text), "the host never printed \"" + text + "\"");
-        }
 
         /// <summary>
         /// Signs in and opens the recommended unit's chapter with the Python question of
@@ -64,16 +26,16 @@ namespace Hotfix.Tests
         /// </summary>
         private static string OpenChapter(AppRun app, string page)
         {
-            CopyInto(Path.Combine(Root, "tests", "data", "hardware-python"), app.Data);
+            CppHardwareIdeJobTests.CopyInto(Path.Combine(CppHardwareIdeJobTests.Root, "tests", "data", "hardware-python"), app.Data);
             string persistent = Path.Combine(app.RunData, "persistent");
-            CopyInto(Path.Combine(Root, "tests", "data", "coding-python", "persistent"), persistent);
+            CppHardwareIdeJobTests.CopyInto(Path.Combine(CppHardwareIdeJobTests.Root, "tests", "data", "coding-python", "persistent"), persistent);
             bool[] batch = new bool[40];
             batch[21] = true;
             File.WriteAllText(Path.Combine(persistent, "version-switcher.json"),
                 "{\"abTestBatchGroup\": [" + string.Join(",", Array.ConvertAll(batch, b => b ? "true" : "false")) + "]}");
-            Page(page, 1, "{\"page\":\"turtle.html\",\"answers\":{\"pageStatus\":\"loaded\"}}");
-            Page(page, 2, "{\"page\":\"ide.html\",\"answers\":{\"pageStatus\":\"loaded\",\"GetEditorValue\":\"screen.write(\\\"hi\\\")\"}}");
-            Page(page, 3, "{\"page\":\"TaskTargetWeb/index.html\",\"answers\":{\"window.PageStatus\":\"loaded\"}}");
+            CppHardwareIdeJobTests.Page(page, 1, "{\"page\":\"turtle.html\",\"answers\":{\"pageStatus\":\"loaded\"}}");
+            CppHardwareIdeJobTests.Page(page, 2, "{\"page\":\"ide.html\",\"answers\":{\"pageStatus\":\"loaded\",\"GetEditorValue\":\"screen.write(\\\"hi\\\")\"}}");
+            CppHardwareIdeJobTests.Page(page, 3, "{\"page\":\"TaskTargetWeb/index.html\",\"answers\":{\"window.PageStatus\":\"loaded\"}}");
 
             Environment.SetEnvironmentVariable("HOTFIX_BROWSER_PAGE", page);
             try
@@ -92,35 +54,17 @@ namespace Hotfix.Tests
             return app.WaitFor("boardName [GTextField] \"核桃人工智能控制器\"", 60);
         }
 
-        private static string NewPageSide()
-        {
-            string page = Path.Combine(Path.GetTempPath(), "hotfix-page-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(page);
-            return page;
-        }
-
-        private static void Remove(string page)
-        {
-            try
-            {
-                Directory.Delete(page, true);
-            }
-            catch (IOException)
-            {
-            }
-        }
-
         [Fact]
         public void TheWifiBoardTakesTheCodeThroughTheServerAndTheDownloadPopupShowsItsProgressUntilDone()
         {
-            string page = NewPageSide();
+            string page = CppHardwareIdeJobTests.NewPageSide();
             try
             {
                 using (var app = new AppRun("hardware"))
                 {
                     OpenChapter(app, page);
                     // The widget polls the device registry: the board is bound and online.
-                    WaitForOutput(app, "-> device= mac=0C:8B:95:00:12:01 role= online=True", 30);
+                    CppHardwareIdeJobTests.WaitForOutput(app, "-> device= mac=0C:8B:95:00:12:01 role= online=True", 30);
 
                     // A click within 3 s of the last run or download click (or the IDE's making) is
                     // taken as a repeat and dropped.
@@ -134,38 +78,38 @@ namespace Hotfix.Tests
 
                     // The next poll asks for the download's status; done, the popup closes by itself.
                     app.WaitForRequest("/api/scratch/hardware/code/download/status {\"codeId\":1}");
-                    WaitForOutput(app, "popup view hide=>PopupNewHardwareAction.Hardware", 30);
+                    CppHardwareIdeJobTests.WaitForOutput(app, "popup view hide=>PopupNewHardwareAction.Hardware", 30);
                     Assert.DoesNotContain("PopupNewHardwareAction.Hardware [", app.Tree());
                 }
             }
             finally
             {
-                Remove(page);
+                CppHardwareIdeJobTests.Remove(page);
             }
         }
 
         [Fact]
         public void TheVirtualRunOpensTheVirtualBoardAndItsCourseHostLoadsTheModulesScene()
         {
-            string page = NewPageSide();
+            string page = CppHardwareIdeJobTests.NewPageSide();
             try
             {
                 using (var app = new AppRun("hardware"))
                 {
                     OpenChapter(app, page);
                     app.WaitForRequest("GET config.example /configure/hardware/privilio_scene_config.json");
-                    WaitForOutput(app, "[VirtualHardware] RefreshVirtualBtn: visible=True", 30);
+                    CppHardwareIdeJobTests.WaitForOutput(app, "[VirtualHardware] RefreshVirtualBtn: visible=True", 30);
 
                     app.Do("click " + Ide + "/titleBar/btn_virtual");
                     string shown = app.WaitFor("PopupVirtualHardware.VirtualHardware [PopupWindow]");
                     Assert.Contains("control_pad [GComponent]", shown);
                     // The question's config names the L1 module: its course scene is loaded.
-                    WaitForOutput(app, "[PriviLio] LoadScene: runtime start, url=hardwareplugin/privilio_python_l1", 30);
+                    CppHardwareIdeJobTests.WaitForOutput(app, "[PriviLio] LoadScene: runtime start, url=hardwareplugin/privilio_python_l1", 30);
                 }
             }
             finally
             {
-                Remove(page);
+                CppHardwareIdeJobTests.Remove(page);
             }
         }
     }
