@@ -146,6 +146,42 @@ namespace Hotfix.Tests
         }
 
         [Fact]
+        public void AnAdaptiveSmallClassTeachersQuizOpensItsUnitsQuestionTheAnswerIsSentAndTheRoomComesBack()
+        {
+            using (var app = new AppRun("live-smallclass"))
+            {
+                app.Start();
+                app.SignIn();
+                app.Do("click HomepageView.Universal/root/contentList/#0/toolbar/btnLive/icon");
+                app.WaitFor("PopupOpenedLiveView.Universal [");
+                app.Do("click PopupOpenedLiveView.Universal/PopupOpenedLiveView/btnClose");
+                app.Do("click LiveClassList.Universal/classList/#4/btnEnterLive");
+                app.WaitFor("  LiveRoomPrepare.Main [");
+                WaitForOutput(app, "LivePlayerTencentSpecial Init Success");
+
+                // The teacher's socket starts a quiz on node 3 of the class's unit: the quiz window
+                // plays its start and the node's question opens in the course player.
+                app.Do("click LiveRoomPrepare.Main/btn_enter");
+                app.WaitFor("name [GTextField] \"Mr. Li\"", 60);
+                WaitForOutput(app, "[Live Course] [Quiz Window] play start quiz anim.");
+                string question = app.WaitFor("txtStem [GTextField] \"Which planet is nearest to the Sun?\"", 90);
+                Assert.Contains("  Stage.Morton [", question);
+
+                app.Do("click PopupQuestion.Morton/PopupQuestion/canvas/content/ExamQuestionTemplete/#4");
+                app.Do("click PopupQuestion.Morton/PopupQuestion/btnSubmit");
+                string answer = app.WaitForRequest("{\"eventType\":\"end\",\"sourceId\":1001,\"sourceType\":\"question\"");
+                Assert.Contains("\\\"answer\\\":[{\\\"type\\\":\\\"sequence\\\",\\\"data\\\":[\\\"2\\\"]", answer);
+                Assert.Contains("\\\"liveRoomId\\\":\\\"rc3105e\\\"", answer);
+                Assert.Contains("\\\"liveNodeType\\\":\\\"singleNode\\\"", answer);
+                Assert.Contains("\"questionStage\":1", answer);
+
+                // The quiz scene's end commits the quiz and the room, kept beside the course, shows again.
+                WaitForOutput(app, "Commit stop quiz 3");
+                app.WaitFor("  LiveRoomAdaptSmallClass.Main [GComponent]\n");
+            }
+        }
+
+        [Fact]
         public void TheDeviceCheckReportsTheMissingSpeakerAndCameraAndNotTheEnginesMicrophone()
         {
             using (var app = new AppRun(null))

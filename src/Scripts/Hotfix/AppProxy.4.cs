@@ -411,19 +411,19 @@ namespace Scripts.Hotfix
         /// <summary>
         /// 所有课包知识节点字典
         /// </summary>
-        public Dictionary<int, LiveCourseNode> liveCourseAllNodesDic { get; private set; }
+        public Dictionary<int, LiveCourseNode> liveCourseAllNodesDic { get; private set; } = new Dictionary<int, LiveCourseNode>();
         /// <summary>
         /// 课包主线知识节点列表
         /// </summary>
-        public List<LiveCourseNode> liveCourseKeyPathNodes { get; private set; }
+        public List<LiveCourseNode> liveCourseKeyPathNodes { get; private set; } = new List<LiveCourseNode>();
         /// <summary>
         /// 课包题目节点列表
         /// </summary>
-        public List<LiveCourseNode> liveCourseAllQuizNodes { get; private set; }
+        public List<LiveCourseNode> liveCourseAllQuizNodes { get; private set; } = new List<LiveCourseNode>();
         /// <summary>
         /// 课包重要词节点列表
         /// </summary>
-        public List<LiveCourseNode> liveCourseAllKeyNodes { get; private set; }
+        public List<LiveCourseNode> liveCourseAllKeyNodes { get; private set; } = new List<LiveCourseNode>();
 
         /// <summary>
         /// 是否是直播内回归课上课过程中
@@ -645,10 +645,10 @@ namespace Scripts.Hotfix
             }
 
             this.liveCourseDataVersion = "";
-            this.liveCourseAllNodesDic = null;
-            this.liveCourseKeyPathNodes = null;
-            this.liveCourseAllQuizNodes = null;
-            this.liveCourseAllKeyNodes = null;
+            this.liveCourseAllNodesDic = new Dictionary<int, LiveCourseNode>();
+            this.liveCourseKeyPathNodes = new List<LiveCourseNode>();
+            this.liveCourseAllQuizNodes = new List<LiveCourseNode>();
+            this.liveCourseAllKeyNodes = new List<LiveCourseNode>();
 
             countDown = false;
             _hasEntered = false;

@@ -713,8 +713,15 @@ namespace Scripts.Hotfix.Proxies
         private int _courseId;
         private long _courseBeginTimestamp;
         private float _courseBeginTimeActivity;
-        private static readonly string sceneSourceType;
-        private static readonly Dictionary<string, bool> uploadLiveMortonCourseQuizSourceTypes;
+        private static readonly string sceneSourceType = "scene";
+        /// <summary>
+        /// The learning events that carry a live quiz's fields: those of the scene and of the parts
+        /// that make a node a live quiz (AppProxy.LiveCourseNodeIsQuizNode) and of its questions.
+        /// </summary>
+        private static readonly Dictionary<string, bool> uploadLiveMortonCourseQuizSourceTypes = new Dictionary<string, bool>
+        {
+            { sceneSourceType, true }, { "calculBoard", true }, { "question", true }, { "H5", true }, { "choiceQuestion", true }, { "liveWindow", true },
+        };
         private int _chapterId;
         private UserOrderGrade _userOrderGrade;
         private int _courseCompleted;

@@ -24,6 +24,11 @@ namespace VeryFS.Framework.Runtime.MVC
         private readonly Queue<INotification> _pending = new Queue<INotification>();
         private readonly Dictionary<string, ViewComponent> _views = new Dictionary<string, ViewComponent>();
         private ViewComponent _currentView;
+        /// <summary>
+        /// In the two-window mode, the sub-window's screen that stays beside a course stage opened
+        /// at once in the main window (the live room during a quiz).
+        /// </summary>
+        private ViewComponent _besideView;
         private readonly Dictionary<Type, ICommand> _controllers = new Dictionary<Type, ICommand>();
 
         /// <summary>
@@ -300,6 +305,10 @@ namespace VeryFS.Framework.Runtime.MVC
             {
                 _currentView = null;
             }
+            if (ReferenceEquals(_besideView, view))
+            {
+                _besideView = null;
+            }
             view.Object.Dispose();
         }
 
@@ -403,7 +412,8 @@ namespace VeryFS.Framework.Runtime.MVC
 
         /// <summary>
         /// As <see cref="NavigateView"/>, but the old screen is hidden at once, without
-        /// NavigateUICommand's transition.
+        /// NavigateUICommand's transition; in the two-window mode a screen of the other window
+        /// stays beside the new one until the next change of screen.
         /// </summary>
         public async FSTask NavigateViewImmediately(string viewName, params object[] args)
         {
@@ -438,6 +448,20 @@ namespace VeryFS.Framework.Runtime.MVC
                 NavigateUICommand.Push(viewName, args);
             }
             ViewComponent from = _currentView;
+            if (immediately && from != null && UIModule.IsSubWindowMode
+                && UIModule.GetAnchorParent(from.Name) != UIModule.GetAnchorParent(viewName))
+            {
+                // The stage opens in the main window; the sub-window keeps its screen.
+                _besideView = from;
+                from = null;
+            }
+            else if (!immediately && _besideView != null && !ReferenceEquals(_besideView, view))
+            {
+                // The next screen change (leaving the live class) takes the screen beside away too.
+                _besideView.RemoveMediators();
+                _besideView.Object.Hide();
+                _besideView = null;
+            }
             _currentView = view;
             if (from != null && !ReferenceEquals(from, view))
             {
