@@ -1,0 +1,182 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Scripts.Hotfix;
+using ScratchIDE.Proxy;
+using Server;
+using Xunit;
+
+namespace Hotfix.Tests
+{
+    /// <summary>
+    /// Hand gestures as the block IDE's gesture blocks use them: the app hands the IDE its
+    /// AiGestureProxy (IDEProxy.AiGesture); the IDE loads the model and turns recognition on, and
+    /// the camera's frames go to the gesture service's socket (the server stand-in), whose answers
+    /// come back to the IDE as the gesture it reads.
+    /// </summary>
+    public class HandGestureJobTests : IDisposable
+    {
+        private const string Socket = "hand-detect/ws/recognize_gesture_stream.ws";
+        private const string FrameSent = "WS> gestureflow.example /hand-detect/ws/recognize_gesture_stream <";
+        private const string Closed = "[HandGestureWs] 连接关闭";
+
+        private readonly string data = Path.Combine(Path.GetTempPath(), "hotfix-gesture-" + Guid.NewGuid().ToString("N"));
+        private readonly StandInServer server;
+        private readonly SynchronizationContext context = SynchronizationContext.Current;
+        private readonly FrameContext frames = new FrameContext();
+        private readonly StringWriter errors = new StringWriter();
+        private readonly TextWriter errorsBefore = Console.Error;
+
+        public HandGestureJobTests()
+        {
+            CppHardwareIdeJobTests.CopyInto(Path.Combine(CppHardwareIdeJobTests.Root, "tests", "data", "gesture"), data);
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            server = new StandInServer(data, port, Path.Combine(data, "requests.log"));
+            server.Start();
+            Environment.SetEnvironmentVariable("HOTFIX_SERVER", server.Url);
+            Environment.SetEnvironmentVariable("HOTFIX_CAMERA_PICTURE",
+                Path.Combine(CppHardwareIdeJobTests.Root, "tests", "data", "qr", "run-to-hardware.png"));
+            SynchronizationContext.SetSynchronizationContext(frames);
+            Console.SetError(TextWriter.Synchronized(errors));
+            TestApp.Register().DoAccessLogin(10001, "token-10001", false);
+        }
+
+        public void Dispose()
+        {
+            SynchronizationContext.SetSynchronizationContext(context);
+            Console.SetError(errorsBefore);
+            Environment.SetEnvironmentVariable("HOTFIX_CAMERA_PICTURE", null);
+            Environment.SetEnvironmentVariable("HOTFIX_SERVER", null);
+            server.Dispose();
+            try
+            {
+                Directory.Delete(data, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+
+        private string[] Requests
+        {
+            get
+            {
+                string log = Path.Combine(data, "requests.log");
+                return File.Exists(log) ? File.ReadAllLines(log) : new string[0];
+            }
+        }
+
+        /// <summary>
+        /// Runs one frame (a tenth of a second of the app's time) in no less than 20 ms, so that
+        /// the socket's connect and reply timeouts, counted in the app's time, leave the server
+        /// stand-in time to answer on a busy machine.
+        /// </summary>
+        private void Frame()
+        {
+            frames.Frame();
+            Thread.Sleep(20);
+        }
+
+        /// <summary>Runs frames until <paramref name="task"/> is done; gives its result.</summary>
+        private T Run<T>(VeryFS.Utilities.Async.FSTask<T> task)
+        {
+            var t = task.AsTask();
+            for (int i = 0; i < 300 && !t.IsCompleted; i++)
+            {
+                Frame();
+            }
+            Assert.True(t.IsCompleted);
+            return t.Result;
+        }
+
+        /// <summary>Runs frames until <paramref name="done"/> holds or 300 frames have passed.</summary>
+        private void FramesUntil(Func<bool> done)
+        {
+            for (int i = 0; i < 300 && !done(); i++)
+            {
+                Frame();
+            }
+        }
+
+        [Fact]
+        public void TheCamerasFramesGoToTheGestureSocketItsGestureReachesTheIdeAndAFrameWithNoHandClearsIt()
+        {
+            var hands = new List<AiGestureHandData>();
+            // What the block IDE is handed as IDEProxy.AiGesture (Scratch2DMortonQuestionTemplate).
+            AiGestureProxy ide = AiGestureProxy.Instance;
+            try
+            {
+                // The camera sees the picture; its frame goes to the socket, which answers a thumb up.
+                Assert.True(Run(ide.LoadModelAsync()));
+                Assert.True(Run(ide.EnableGestureRecognitionAsync(hand => hands.Add(hand))));
+                FramesUntil(() => hands.Count > 0 && SentOnLastSocket());
+                Assert.Contains(Requests, r => r.StartsWith("WS gestureflow.example /hand-detect/ws/recognize_gesture_stream?token=token-10001 "));
+                Assert.True(SentOnLastSocket());
+                Assert.Equal("点赞", Assert.Single(hands).GestureName);
+                Assert.Equal("点赞", ide.GetRecognitionResult());
+                Assert.True(ide.HasHand("right"));
+                Assert.Equal(-4.8f, ide.GetKeypointX("index_tip"), 3);
+
+                // Run again with the camera blank: the socket answers that it sees no hand. (The old
+                // socket's close is awaited first: told after the new connect, it is taken for the
+                // new socket's.)
+                ide.DisableGestureRecognition();
+                Settle(1);
+                Environment.SetEnvironmentVariable("HOTFIX_CAMERA_PICTURE", null);
+                File.WriteAllText(Path.Combine(data, Socket), "{\"code\":0,\"data\":{\"num_hands_detected\":0,\"hands\":[]}}\n");
+                Assert.True(Run(ide.EnableGestureRecognitionAsync(hand => hands.Add(hand))));
+                FramesUntil(() => ide.GetRecognitionResult() != "点赞" && SentOnLastSocket());
+
+                Assert.True(SentOnLastSocket());
+                Assert.Equal("无可识别手势", ide.GetRecognitionResult());
+                Assert.False(ide.IsGesture("点赞"));
+                Assert.False(ide.HasHand("right"));
+                Assert.Single(hands);
+            }
+            finally
+            {
+                ide.ReleaseModel();
+                Settle(2);
+            }
+        }
+
+        /// <summary>Whether the server has had a frame on the last socket opened.</summary>
+        private bool SentOnLastSocket()
+        {
+            string[] requests = Requests;
+            int opened = Array.FindLastIndex(requests, r => r.StartsWith("WS gestureflow.example "));
+            return requests.Skip(opened + 1).Any(r => r.StartsWith(FrameSent));
+        }
+
+        /// <summary>
+        /// Runs frames until the socket has told of <paramref name="closes"/> closes in all and its
+        /// connect and reply timeouts (async void, counted by the test's context) have run out.
+        /// </summary>
+        private void Settle(int closes)
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(10);
+            for (int i = 0; i < 60 || (Closes() < closes && DateTime.UtcNow < end); i++)
+            {
+                Frame();
+            }
+        }
+
+        private int Closes()
+        {
+            string text = errors.ToString();
+            int count = 0;
+            for (int at = text.IndexOf(Closed, StringComparison.Ordinal); at >= 0; at = text.IndexOf(Closed, at + 1, StringComparison.Ordinal))
+            {
+                count++;
+            }
+            return count;
+        }
+    }
+}
