@@ -13,10 +13,12 @@ using Xunit;
 namespace Hotfix.Tests
 {
     /// <summary>
-    /// Hand gestures as the block IDE's gesture blocks use them: the app hands the IDE its
-    /// AiGestureProxy (IDEProxy.AiGesture); the IDE loads the model and turns recognition on, and
-    /// the camera's frames go to the gesture service's socket (the server stand-in), whose answers
-    /// come back to the IDE as the gesture it reads.
+    /// Hand gestures, the camera seeing tests/data/qr/run-to-hardware.png (a host that a test
+    /// starts sees it too). The block IDE's gesture blocks use the AiGestureProxy the app hands
+    /// them (IDEProxy.AiGesture): the IDE loads the model and turns recognition on, and the
+    /// camera's frames go to the gesture service's socket (here the server stand-in in this
+    /// process), whose answers come back to the IDE as the gesture it reads. The block IDE is not
+    /// here, so that test makes the IDE's calls itself, in this process.
     /// </summary>
     public class HandGestureJobTests : IDisposable
     {
@@ -144,6 +146,44 @@ namespace Hotfix.Tests
             {
                 ide.ReleaseModel();
                 Settle(2);
+            }
+        }
+
+        /// <summary>
+        /// From the start: the AI dog's C++ chapter, whose IDE page asks the app (window.Gesture,
+        /// the dog's own recognition) to wait for a thumb up; the camera's frame goes to the
+        /// recognition service, whose answer is told to the page, and with no hand in the answers
+        /// the wait runs out and the page is told so.
+        /// </summary>
+        [Fact]
+        public void TheDogsPageWaitsForAGestureWhichTheCamerasFrameShowsOrForNoneUntilItsTimeRunsOut()
+        {
+            string page = CppHardwareIdeJobTests.NewPageSide();
+            try
+            {
+                using (var app = new AppRun("hardware"))
+                {
+                    CppHardwareIdeJobTests.CopyInto(Path.Combine(CppHardwareIdeJobTests.Root, "tests", "data", "gesture"), app.Data);
+                    CppHardwareIdeJobTests.OpenChapter(app, page, "aidog", "aidog", "", "hubIcon [GButton]\n", "DraviLixBleHub");
+
+                    CppHardwareIdeJobTests.WaitForOutput(app, "[Board aidog] connected", 30);
+                    CppHardwareIdeJobTests.Page(page, 3, "{\"page\":\"ide.html\",\"call\":\"window.Gesture\",\"args\":[5,\"[\\\"点赞\\\"]\"]}");
+                    CppHardwareIdeJobTests.WaitForOutput(app, "chenmo--- call window.Gesture end code 0, res 点赞", 30);
+                    Assert.Contains("{\"img\":\"/9j/", app.WaitForRequest("POST pyapi.eduapp.example /third-proxy-service/v1/ai/gesture?userId=10001"));
+                    Assert.Contains("PopupDogRunning.AIDog [PopupWindow]", app.Tree());
+
+                    // The service sees no hand from now on.
+                    Func<int> asked = () => app.Requests.Count(r => r.StartsWith("POST pyapi.eduapp.example /third-proxy-service/v1/ai/gesture?"));
+                    int before = asked();
+                    File.WriteAllText(Path.Combine(app.Data, "third-proxy-service", "v1", "ai", "gesture.json"), "{\"code\":0,\"data\":{\"result\":[]}}");
+                    CppHardwareIdeJobTests.Page(page, 4, "{\"page\":\"ide.html\",\"call\":\"window.Gesture\",\"args\":[2,\"[\\\"点赞\\\"]\"]}");
+                    CppHardwareIdeJobTests.WaitForOutput(app, "chenmo--- call window.Gesture end code 2, res timeout", 30);
+                    Assert.True(asked() > before);
+                }
+            }
+            finally
+            {
+                CppHardwareIdeJobTests.Remove(page);
             }
         }
 
