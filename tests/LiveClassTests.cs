@@ -134,11 +134,15 @@ namespace Hotfix.Tests
                 WaitForOutput(app, "LivePlayerTencentBigClass Init Success");
 
                 // The answer's clientTag (Morton material, big-class view) picks the big class, PC
-                // on a 16:9 screen.
+                // on a 16:9 screen. Its ENTER goes over the live socket; only the echo of it joins
+                // the room, whose IM socket then brings the teacher's chat line.
                 app.Do("click LiveRoomPrepare.Main/btn_enter");
                 app.WaitFor("  LiveRoomBigClassPC.Main [", 60);
-                string room = app.WaitFor("name [GTextField] \"Ms. Sun\"");
+                string room = app.WaitFor("msg [GRichTextField] \"Welcome to the big class, everyone!\"", 60);
+                Assert.Contains("name [GTextField] \"Ms. Sun\"", room);
                 Assert.Contains("title [GTextField] \"Big class: the star map\"", room);
+                Assert.Contains(app.Requests, r => r.StartsWith("WS> room.school.example /live-service/v1/message {\"type\":1,") && r.Contains("ENTER"));
+                app.WaitForRequest("/rtc/rc3104d");
 
                 app.Do("click LiveRoomBigClassPC.Main/root/btnLeaveLive");
                 WaitForOutput(app, "OnBackView, from=LiveRoomBigClassPC.Main,to=HomepageView.Universal", 60);

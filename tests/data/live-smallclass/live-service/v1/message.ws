@@ -1,0 +1,1 @@
+{"Version": "1", "conversationType": 2, "msgType": 6, "msgText": "", "from": "10001", "nickName": "Lin Xiaoyu", "avatar": "", "to": "rc3104d", "time": 1767240050000, "role": 2, "im": 0, "group": "gr3104", "msgId": "enter-10001", "expand": "{\"status\": \"ENTER\", \"version\": 1}"}
