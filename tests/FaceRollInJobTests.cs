@@ -94,5 +94,48 @@ namespace Hotfix.Tests
                 CppHardwareIdeJobTests.Remove(page);
             }
         }
+
+        /// <summary>
+        /// The phone trial whose code converts: the converted work is uploaded, posted to the
+        /// server as a trial work, and the QR popup shows the code of the answer's url.
+        /// </summary>
+        [Fact]
+        public void APhoneTrialUploadsTheWorkAndShowsTheQrOfTheServersUrl()
+        {
+            string page = CppHardwareIdeJobTests.NewPageSide();
+            try
+            {
+                using (var app = new AppRun("hardware"))
+                {
+                    CppHardwareIdeJobTests.OpenChapter(app, page, "faceinput", "aidog", "bark();", "hubIcon [GButton]\n", "DraviLixBleHub");
+                    CppHardwareIdeJobTests.WaitForOutput(app, "[Board aidog] connected", 30);
+
+                    CppHardwareIdeJobTests.Page(page, 3, "{\"page\":\"ide.html\",\"answers\":{\"CppToPython\":\"ok\"}}");
+                    CppHardwareIdeJobTests.Page(page, 4, "{\"page\":\"ide.html\",\"call\":\"window.MobileScan\",\"args\":[]}");
+                    app.WaitFor("  PopupScanToExp.FaceRollIn [");
+                    CppHardwareIdeJobTests.WaitForOutput(app, "CppToPython:YmFyaygpOw==", 30);
+                    Thread.Sleep(500);
+                    // The page's Python for bark(); ("bark()\n").
+                    CppHardwareIdeJobTests.Page(page, 5, "{\"page\":\"ide.html\",\"call\":\"window.SetConvertResult\",\"args\":[\"YmFyaygpCg==\"]}");
+
+                    string upload = app.WaitForRequest(".py?sign=");
+                    Assert.Contains("bark()", upload);
+                    string work = app.WaitForRequest("/dubbing-api/v1/user/userScratch/add ");
+                    Assert.StartsWith("POST ", work);
+                    Assert.Contains("/dubbing-api/v1/user/userScratch/add {\"userId\":10001,\"workURL\":\"https://sb2-tx.ossfiles.example//", work);
+                    Assert.Contains("\"controlPanelName\":\"aidog\"", work);
+                    CppHardwareIdeJobTests.WaitForOutput(app, "PopupScanToExpMediator FillQrCode url:https://m.example/dog/try?workId=7001&workURL=https://sb2-tx.ossfiles.example//", 30);
+                    Assert.Contains(".py&needMic=False&needCamera=False&needFaceInput=True&boardName=aidog", app.Output);
+                    string tree = app.Tree();
+                    Assert.DoesNotContain("PopupScanToExpMediator.FillQrCode", app.Output);
+                    Assert.Contains("  PopupScanToExp.FaceRollIn [PopupWindow]\n    PopupScanToExp [GComponent]\n      btnClose [GButton]\n      code [CustomGLoader]", tree);
+                    Assert.DoesNotContain("MsgBoxStyle3.Common", tree);
+                }
+            }
+            finally
+            {
+                CppHardwareIdeJobTests.Remove(page);
+            }
+        }
 }
 }

@@ -567,7 +567,7 @@ namespace Scripts.Hotfix
         {
             JsonData param = new JsonData();
             // The user id in an experience-class body is cleared before it is forwarded.
-            if (body[I18N.I18N.string_list.UserID.ToString()] != null)
+            if (body.Read(I18N.I18N.string_list.UserID.ToString()) != null)
             {
                 Log.Info("清空体验课userId");
                 body[I18N.I18N.string_list.UserID.ToString()] = "";
@@ -575,7 +575,7 @@ namespace Scripts.Hotfix
 
             // A class hour of 0 is raised to 1 while keeping the original JSON type: int, double
             // or string.
-            if (body[I18N.I18N.string_list.ClassHour.ToString()] != null && body[I18N.I18N.string_list.ClassHour.ToString()].ToJson() == "0")
+            if (body.Read(I18N.I18N.string_list.ClassHour.ToString()) != null && body[I18N.I18N.string_list.ClassHour.ToString()].ToJson() == "0")
             {
                 if (body[I18N.I18N.string_list.ClassHour.ToString()].IsInt)
                 {
@@ -601,10 +601,10 @@ namespace Scripts.Hotfix
 
             // 追加发送给 gateway 的字段
             param["body"] = body;
-            // No request is made here. The parameters are handed to whoever listens for this
-            // event.
+            // The parameters are handed to whoever listens for this event; the work itself is
+            // posted by UploadWork, whose answer carries the QR url.
             Event.FireOut(ExpEvent.FireGetWorkUrl, param);
-            await FSTask.CompletedTask;
+            await UploadWork(uuId, body, needMic, needCamera, needFaceInput, boardName);
         }
 
         #region CheckUploadLog
