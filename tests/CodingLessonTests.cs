@@ -41,6 +41,36 @@ namespace Hotfix.Tests
         }
 
         [Fact]
+        public void ASkulptPythonQuestionListsItsProjectInTheFileTreeAndOpensAnImageInTheImageView()
+        {
+            using (var lesson = new CodingLesson("coding-python-skulpt"))
+            {
+                // No earlier session left the IDE's pages: the IDE fetches its package (and the
+                // task page's) from the server; the project is a zip of files.
+                lesson.Serve("project", "python/502/project.zip");
+                lesson.Serve("ide", "u3d/test/python/dist.zip");
+                lesson.Serve("target", "u3d/test/target/dist.zip");
+                lesson.Answers("ide.html", "{\"pageStatus\":\"loaded\"}");
+                lesson.Answers("webview.html", "{\"pageStatus\":\"loaded\"}");
+                lesson.Answers("TaskTargetWeb/index.html", "{\"window.PageStatus\":\"loaded\"}");
+                lesson.Preview(9001);
+
+                lesson.App.WaitForRequest("GET static.example /u3d/test/python/dist.zip", 60);
+                lesson.App.WaitFor("PopupFileSystemTree.PythonIDE [", 90);
+                lesson.App.Do("click PopupFileSystemTree.PythonIDE/PopupFileSystemTree/btnExpand");
+                string tree = lesson.App.WaitFor("PopupFileSystemTreeItem [GButton] \"cat.png\"");
+                string[] items = tree.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("PopupFileSystemTreeItem [GButton]")).ToArray();
+                Assert.Equal(2, items.Length);
+                Assert.Contains("PopupFileSystemTreeItem [GButton] \"main.py\"", items);
+
+                int image = Array.IndexOf(items, "PopupFileSystemTreeItem [GButton] \"cat.png\"");
+                lesson.App.Do("click PopupFileSystemTree.PythonIDE/PopupFileSystemTree/directoryTree/tree/#" + image);
+                string view = lesson.App.WaitFor("PopupFileSystemImageView.PythonIDE [");
+                Assert.Contains("title [GTextField] \"cat\"", view);
+            }
+        }
+
+        [Fact]
         public void APythonRunThatEndsInAnErrorShowsItInTheIdesErrorBox()
         {
             using (var lesson = new CodingLesson("coding-python"))
