@@ -6,7 +6,7 @@ namespace Hotfix.Tests
 {
     /// <summary>
     /// IM from the start, from the IM entry of a live replay: the AI teacher's answer arrives over
-    /// the IM WebSocket of the server stand-in, and the user's message is sent.
+    /// the IM WebSocket of the server stand-in, and the user's message and a screenshot are sent.
     /// </summary>
     public class IMJobTests
     {
@@ -28,7 +28,7 @@ namespace Hotfix.Tests
         }
 
         [Fact]
-        public void TheAITeachersAnswerArrivesOverTheIMSocketAndTheUsersMessageIsSent()
+        public void TheAITeachersAnswerArrivesOverTheIMSocketAndTheUsersMessageAndAScreenshotAreSent()
         {
             using (var app = new AppRun("replay"))
             {
@@ -55,6 +55,16 @@ namespace Hotfix.Tests
                 Assert.StartsWith("POST im.school.example /im-business/v1/sensitive/msgSend {\"sender\":\"student:10001\",\"receivers\":[\"teacher:90001\"]", sent);
                 string im = app.WaitFor("msg [GRichTextField] \"Which star is the brightest?\"");
                 Assert.Contains("chatRightText [GButton]", im);
+
+                // A screenshot: the send-image popup opens with the capture, the picture is put to
+                // the storage stand-in and its URL sent as an image message, shown on the user's side.
+                app.Do("click PopupIMView.PCIM/PopupIMView/IMView/msgView/TextUI/BtnScreenshot");
+                app.WaitFor("PopupSendImageView.PCIM [");
+                app.Do("click PopupSendImageView.PCIM/PopupSendImageView/btnSend");
+                Assert.EndsWith(" bytes>", app.WaitForRequest("PUT works.oss.example /appUploads/10001/"));
+                string image = app.WaitForRequest("\"msgBody\":{\"contentType\":\"IMG\",\"imgMsg\":{\"url\":\"https://works.example/appUploads/10001/\"}");
+                Assert.StartsWith("POST im.school.example /im-business/v1/msgSend {\"sender\":\"student:10001\",\"receivers\":[\"teacher:90001\"]", image);
+                Assert.DoesNotContain("PopupSendImageView.PCIM [", app.WaitFor("chatRightImage [GButton]"));
             }
         }
     }

@@ -1,14 +1,16 @@
 using System;
 using System.Text;
+using System.Threading;
 using LitJson;
 using Scripts.Hotfix;
+using VeryFS.Framework.Runtime.MVC;
 using Xunit;
 
 namespace Hotfix.Tests
 {
     /// <summary>
     /// IM with the teacher and the AI helper: a message from the cloud becomes the message that
-    /// the chat view draws.
+    /// the chat view draws, and the teacher's recall marks the message recalled.
     /// </summary>
     public class IMMessageTests
     {
@@ -49,6 +51,39 @@ namespace Hotfix.Tests
             im.RemoveAIWaitMessage(id);
 
             Assert.Null(im.CreateRCMessage("{\"content\":{}}"));
+        }
+
+        [Fact]
+        public void TheTeachersRecallCommandMarksTheMessageItNamesRecalled()
+        {
+            AppProxy app = TestApp.Register();
+            if (!VeryFacade.Instance.HasCommand("recall"))
+            {
+                HotEvents.RegisterCommands();
+            }
+            IMHelper im = IMHelper.Instance;
+            string id = (DateTime.UtcNow.Ticks % 1000000000L).ToString();
+            IMMessage said = im.CreateRCMessage(RongCloudMessage(id, "teacher_7", "{\"contentType\":\"TXT\",\"txtMsg\":{\"txt\":\"oops\"}}"));
+            im.AddMsg(said);
+
+            // The teacher's recall arrives as a CMD naming the message; the class's IM hands it on
+            // as the "recall" notification, which MsgRecallCommand handles (an async void that then
+            // tells the other ends: run outside xunit's context, which would wait for it).
+            IMMessage recall = im.CreateRCMessage(RongCloudMessage("c" + id, "teacher_7", "{\"contentType\":\"CMD\",\"cmdMsg\":{\"type\":\"recall\",\"msgId\":\"" + id + "\"}}"));
+            SynchronizationContext context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
+            try
+            {
+                new OnlineClass(app).HandleIMMessage(recall);
+                VeryFacade.Instance.Update();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+            }
+
+            Assert.Equal((int)IMContentRecallStatus.Recall, said.recallStatus);
+            im.RemoveMsgById(id);
         }
     }
 }

@@ -351,6 +351,15 @@ namespace VeryFS.Framework.Runtime.MVC
         }
 
         /// <summary>
+        /// As <see cref="ShowWindowAsync(string, object, bool)"/> for an engine object (a texture):
+        /// without it, the engine object's conversion to bool would pick the modal-flag overload.
+        /// </summary>
+        public FSTask<int> ShowWindowAsync<T>(string viewName, T arg, bool modal = true) where T : UnityEngine.Object
+        {
+            return ShowWindowAsync(viewName, new object[] { arg }, modal);
+        }
+
+        /// <summary>
         /// As <see cref="ShowWindowAsync(string, object[], bool)"/> (modal) with two or more
         /// arguments, which the popup's mediators get in order as args[0], args[1], ...
         /// </summary>
