@@ -49,6 +49,8 @@ namespace Hotfix.Tests
 
                 app.Do("click LiveReplaySmallClassPC.Main/imEntry");
                 app.WaitFor("PopupIMView.PCIM [");
+                // Whether the class's teacher is online is asked of the IM service.
+                Assert.Contains("\"user\":\"student:10001\",\"users\":[\"teacher:90001\"]", app.WaitForRequest("/im-business/v1/getBusiOnlineStatus "));
                 app.Do("type PopupIMView.PCIM/PopupIMView/IMView/msgView/TextUI/Input Which star is the brightest?");
                 app.Do("click PopupIMView.PCIM/PopupIMView/IMView/msgView/TextUI/BtnSend");
                 string sent = app.WaitForRequest("\"txtMsg\":{\"txt\":\"Which star is the brightest?\"}");

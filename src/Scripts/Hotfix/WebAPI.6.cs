@@ -178,7 +178,7 @@ namespace Scripts.Hotfix
             
             var jsonData = new JsonData();
 
-            return default;
+            return SendGetBusiOnlineStatus(user, targetUsers, myStatusInfos);
         }
         // 忘记 获取提示词
         public FSTask RequestProjectPromptConfig(
