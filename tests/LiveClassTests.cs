@@ -82,7 +82,7 @@ namespace Hotfix.Tests
         }
 
         [Fact]
-        public void ASmallClassShowsItsTeacherAndChatLineTheUsersHandUpIsSentAndLeavingReturnsHome()
+        public void ASmallClassShowsItsTeacherAndChatLineTheUsersHandUpAndVoteAreSentAndLeavingReturnsHome()
         {
             using (var app = new AppRun("live-smallclass"))
             {
@@ -105,6 +105,17 @@ namespace Hotfix.Tests
                 app.Do("click LiveRoomSmallClass.Main/handUpInfo/handUpBtn");
                 WaitForOutput(app, "\"msgType\":33");
                 Assert.Contains("{\\\"id\\\":\\\"h3102\\\",\\\"name\\\":\\\"handUp\\\",\\\"status\\\":\\\"partake\\\",\\\"handUpUserStatus\\\":{\\\"num\\\":1}}", app.Output);
+
+                // Then the teacher starts a single-choice vote: the vote panel shows its options, the
+                // user picks B and the choice goes over the live socket.
+                string panel = app.WaitFor("    votePanel [GComponent]\n      info [GComponent]\n");
+                Assert.Contains("VoteOptionButton [GButton] \"C\"", panel);
+                app.Do("click LiveRoomSmallClass.Main/votePanel/info/list/#1");
+                app.Do("click LiveRoomSmallClass.Main/votePanel/info/voteBtn");
+                string vote = app.WaitForRequest("commitVote");
+                Assert.StartsWith("WS> room.school.example /live-service/v1/message ", vote);
+                Assert.Contains("\\\"msgType\\\":16,", vote);
+                Assert.Contains("{\\\\\\\"status\\\\\\\":\\\\\\\"commitVote\\\\\\\",\\\\\\\"voteId\\\\\\\":\\\\\\\"v3102\\\\\\\",\\\\\\\"answers\\\\\\\":[\\\\\\\"B\\\\\\\"]}", vote);
 
                 // A live exit of a small class goes to the dashboard (ExitLiveCourseCommand.NavBack).
                 app.Do("click LiveRoomSmallClass.Main/btnLeaveLive");

@@ -19,7 +19,7 @@
 //   common: visible, touchable, grayed, alpha, data, group (a group child's name),
 //           gear { "controller": "c1", "pages": ["0", "down"] } (visible only on those pages)
 //   text: text, fontSize, color ("#rrggbb"), autoSize, singleLine, ubb; input: prompt, maxLength, password
-//   button: title, icon, mode (Common|Check|Radio), selected, controller + page (the page it selects)
+//   button: title, icon, mode (Common|Check|Radio), selected, changeStateOnClick, controller + page (the page it selects)
 //   label: title, icon; loader/loader3d: url, fill, autoSize; graph: shape (rect|ellipse), color
 //   list: defaultItem ("ui://Pkg/Item"), layout, lineGap, columnGap, selectionMode, items (a count, or CHILDs),
 //         vtScrollBar (the vertical scroll bar's controllers and children, as a layout),
@@ -470,6 +470,7 @@ namespace FairyGUI
                 }
 
                 button.selected = Bool(j, "selected", button.selected);
+                button.changeStateOnClick = Bool(j, "changeStateOnClick", button.changeStateOnClick);
                 string ctrl = Str(j, "controller");
                 if (ctrl != null && parent != null)
                 {
