@@ -98,5 +98,41 @@ namespace Hotfix.Tests
             Assert.Equal(new[] { "a", "b" }, chat.Contents.ConvertAll(c => c.text));
             manager.ClearLiveData();
         }
+
+        [Fact]
+        public void AVoteKeepsTheUsersCommittedAnswerAndTheTeachersCappedCountsAndRatesAPartlyRightPick()
+        {
+            LivePlayerManager manager = EnterRoom(App(), new LiveClassInfo { liveId = "room-vote" });
+            string run = Guid.NewGuid().ToString("N");
+            JsonData Vote(string id, string expand)
+            {
+                var json = new JsonData();
+                json["msgType"] = (int)Common.MsgType.Msg_Vote;
+                json["msgId"] = id + run;
+                json["role"] = 1;
+                json["expand"] = expand;
+                return json;
+            }
+
+            manager.OnReceivedLiveMsg(Vote("start", "{\"status\":\"startVote\",\"voteId\":\"v1\",\"questionType\":\"multi_choice\",\"options\":[\"A\",\"B\",\"C\",\"D\"],\"answers\":[\"A\",\"C\"]}"));
+            LiveVoteData vote = manager.GetLiveData<LiveDataQuestion>(Common.MsgType.Msg_Vote).VoteData;
+            Assert.True(vote.IsInVote);
+            Assert.Equal(LiveVoteData.VoteType.MultiChoice, vote.Type);
+            Assert.Equal(new[] { 0, 1, 2, 3 }, vote.Options);
+
+            // The server's echo of the user's commit: A right, B wrong, C missed. In a live class
+            // the own pick counts only within the server's commit total, none yet.
+            manager.OnReceivedLiveMsg(Vote("commit", "{\"status\":\"commitVote\",\"voteId\":\"v1\",\"answers\":[\"A\",\"B\"]}"));
+            Assert.True(vote.SelfIsCommit);
+            Assert.Equal(2, vote.GetAnswerResult());
+            Assert.Equal(0, vote.OptionCommitNumDic[0]);
+
+            // The teacher's stop carries the counts; one above the commit total is capped.
+            manager.OnReceivedLiveMsg(Vote("stop", "{\"status\":\"stopVote\",\"voteId\":\"v1\",\"result\":{\"openNum\":3,\"commitNum\":2,\"optionNums\":{\"A\":2,\"B\":3,\"C\":0,\"D\":0},\"correctNum\":1}}"));
+            Assert.Equal(LiveVoteData.VoteStatus.Finish, vote.Status);
+            Assert.Equal(2, vote.OptionCommitNumDic[0]);
+            Assert.Equal(2, vote.OptionCommitNumDic[1]);
+            manager.ClearLiveData();
+        }
     }
 }
