@@ -302,7 +302,8 @@ namespace Hotfix.Tests
             }
         }
 
-        private static int FreePort()
+        /// <summary>A free port of this machine for a server stand-in.</summary>
+        internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

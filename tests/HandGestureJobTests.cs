@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Scripts.Hotfix;
 using ScratchIDE.Proxy;
@@ -36,11 +34,7 @@ namespace Hotfix.Tests
         public HandGestureJobTests()
         {
             CppHardwareIdeJobTests.CopyInto(Path.Combine(CppHardwareIdeJobTests.Root, "tests", "data", "gesture"), data);
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            server = new StandInServer(data, port, Path.Combine(data, "requests.log"));
+            server = new StandInServer(data, AppRun.FreePort(), Path.Combine(data, "requests.log"));
             server.Start();
             Environment.SetEnvironmentVariable("HOTFIX_SERVER", server.Url);
             Environment.SetEnvironmentVariable("HOTFIX_CAMERA_PICTURE",

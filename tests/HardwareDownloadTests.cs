@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using FairyGUI;
 using Scripts.Application;
@@ -36,11 +34,7 @@ namespace Hotfix.Tests
         public HardwareDownloadTests()
         {
             Directory.CreateDirectory(data);
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            server = new StandInServer(data, port, Path.Combine(data, "requests.log"));
+            server = new StandInServer(data, AppRun.FreePort(), Path.Combine(data, "requests.log"));
             server.Start();
             Environment.SetEnvironmentVariable("HOTFIX_SERVER", server.Url);
             // As the host points the app's gateway at the server stand-in.

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using LitJson;
 using PureMVC.Interfaces;
@@ -55,11 +53,7 @@ namespace Hotfix.Tests
         public HomeworkJobTests()
         {
             CopyDir(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "data", "homework"), data);
-            var listenerSocket = new TcpListener(IPAddress.Loopback, 0);
-            listenerSocket.Start();
-            int port = ((IPEndPoint)listenerSocket.LocalEndpoint).Port;
-            listenerSocket.Stop();
-            server = new StandInServer(data, port, Path.Combine(data, "requests.log"));
+            server = new StandInServer(data, AppRun.FreePort(), Path.Combine(data, "requests.log"));
             server.Start();
             Environment.SetEnvironmentVariable("HOTFIX_SERVER", server.Url);
             // As the host points the app's gateway at the server stand-in.

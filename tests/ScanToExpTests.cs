@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using FairyGUI;
 using LitJson;
@@ -32,11 +30,7 @@ namespace Hotfix.Tests
         public ScanToExpTests()
         {
             Directory.CreateDirectory(Path.Combine(data, "dubbing-api", "v1", "user", "userScratch"));
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            server = new StandInServer(data, port, Path.Combine(data, "requests.log"));
+            server = new StandInServer(data, AppRun.FreePort(), Path.Combine(data, "requests.log"));
             server.Start();
             Environment.SetEnvironmentVariable("HOTFIX_SERVER", server.Url);
             // As the host points the app's gateway at the server stand-in.

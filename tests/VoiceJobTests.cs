@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using FairyGUI;
@@ -33,15 +31,6 @@ namespace Hotfix.Tests
             return root;
         }
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         private static string Result(EmbeddedBrowser browser, string name)
         {
             string script = browser.EvaluatedScripts.LastOrDefault(s => s.Contains("\"" + name + "\""));
@@ -57,7 +46,7 @@ namespace Hotfix.Tests
         public void AClipIsRecordedForTheTimeAskedAndPostedAsWavToTheRecognitionAddress()
         {
             string log = Path.GetTempFileName();
-            using (var server = new StandInServer(Path.Combine(Root(), "tests", "data", "voice"), FreePort(), log))
+            using (var server = new StandInServer(Path.Combine(Root(), "tests", "data", "voice"), AppRun.FreePort(), log))
             {
                 server.Start();
                 TestApp.Register();
