@@ -21,6 +21,20 @@ namespace Hotfix.Tests
             }
         }
 
+        /// <summary>
+        /// From the home page's live button to the prepare screen of the list's class
+        /// <paramref name="item"/>, once its room's RTC <paramref name="player"/> has started.
+        /// </summary>
+        private static void EnterPrepare(AppRun app, int item, string player)
+        {
+            app.Do("click HomepageView.Universal/root/contentList/#0/toolbar/btnLive/icon");
+            app.WaitFor("PopupOpenedLiveView.Universal [");
+            app.Do("click PopupOpenedLiveView.Universal/PopupOpenedLiveView/btnClose");
+            app.Do("click LiveClassList.Universal/classList/#" + item + "/btnEnterLive");
+            app.WaitFor("  LiveRoomPrepare.Main [");
+            WaitForOutput(app, player + " Init Success");
+        }
+
         [Fact]
         public void AClassOfTheListIsEnteredTheTeachersChatLineAndQuizArriveAndTheAnswerIsSent()
         {
@@ -57,12 +71,7 @@ namespace Hotfix.Tests
             {
                 app.Start();
                 app.SignIn();
-                app.Do("click HomepageView.Universal/root/contentList/#0/toolbar/btnLive/icon");
-                app.WaitFor("PopupOpenedLiveView.Universal [");
-                app.Do("click PopupOpenedLiveView.Universal/PopupOpenedLiveView/btnClose");
-                app.Do("click LiveClassList.Universal/classList/#1/btnEnterLive");
-                app.WaitFor("  LiveRoomPrepare.Main [");
-                WaitForOutput(app, "LivePlayerTencentSpecial Init Success");
+                EnterPrepare(app, 1, "LivePlayerTencentSpecial");
 
                 app.Do("click LiveRoomPrepare.Main/btn_enter");
                 string room = app.WaitFor("msg [GRichTextField] \"Hello everyone, turn on your cameras please.\"", 60);
@@ -88,12 +97,7 @@ namespace Hotfix.Tests
             {
                 app.Start();
                 app.SignIn();
-                app.Do("click HomepageView.Universal/root/contentList/#0/toolbar/btnLive/icon");
-                app.WaitFor("PopupOpenedLiveView.Universal [");
-                app.Do("click PopupOpenedLiveView.Universal/PopupOpenedLiveView/btnClose");
-                app.Do("click LiveClassList.Universal/classList/#1/btnEnterLive");
-                app.WaitFor("  LiveRoomPrepare.Main [");
-                WaitForOutput(app, "LivePlayerTencentSpecial Init Success");
+                EnterPrepare(app, 1, "LivePlayerTencentSpecial");
 
                 // The teacher's socket sends a chat line, then starts a hand-up: the hand-up panel opens.
                 app.Do("click LiveRoomPrepare.Main/btn_enter");
@@ -137,12 +141,7 @@ namespace Hotfix.Tests
             {
                 app.Start();
                 app.SignIn();
-                app.Do("click HomepageView.Universal/root/contentList/#0/toolbar/btnLive/icon");
-                app.WaitFor("PopupOpenedLiveView.Universal [");
-                app.Do("click PopupOpenedLiveView.Universal/PopupOpenedLiveView/btnClose");
-                app.Do("click LiveClassList.Universal/classList/#3/btnEnterLive");
-                app.WaitFor("  LiveRoomPrepare.Main [");
-                WaitForOutput(app, "LivePlayerTencentBigClass Init Success");
+                EnterPrepare(app, 3, "LivePlayerTencentBigClass");
 
                 // The answer's clientTag (Morton material, big-class view) picks the big class, PC
                 // on a 16:9 screen. Its ENTER goes over the live socket; only the echo of it joins
@@ -167,12 +166,7 @@ namespace Hotfix.Tests
             {
                 app.Start();
                 app.SignIn();
-                app.Do("click HomepageView.Universal/root/contentList/#0/toolbar/btnLive/icon");
-                app.WaitFor("PopupOpenedLiveView.Universal [");
-                app.Do("click PopupOpenedLiveView.Universal/PopupOpenedLiveView/btnClose");
-                app.Do("click LiveClassList.Universal/classList/#4/btnEnterLive");
-                app.WaitFor("  LiveRoomPrepare.Main [");
-                WaitForOutput(app, "LivePlayerTencentSpecial Init Success");
+                EnterPrepare(app, 4, "LivePlayerTencentSpecial");
 
                 // The teacher's socket starts a quiz on node 3 of the class's unit: the quiz window
                 // plays its start and the node's question opens in the course player.
