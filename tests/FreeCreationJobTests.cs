@@ -50,14 +50,7 @@ namespace Hotfix.Tests
             {
                 QuestJobTests.SwitchOn(app, AppProxy.EABTestBatchType.UseOldHomePage);
                 app.Start();
-                app.WaitFor("PopupProtocol.Common [PopupWindow]");
-                app.Do("click PopupProtocol.Common/PopupProtocol/agreeButton");
-                app.Do("type Login.Universal/loginInput/inputPhone 13800001111");
-                app.Do("click Login.Universal/loginInput/checkAgree");
-                app.Do("click Login.Universal/loginInput/btnSMS");
-                app.Do("type Login.Universal/loginInput/inputVeryfyCode 123456");
-                app.Do("click Login.Universal/loginInput/btnLoginWithCode");
-                app.WaitFor("  Main.Main [", 60);
+                CourseJobTests.SignInToTheOldHomePage(app);
                 app.Do("click Main.Main/btn_free_creation");
 
                 string samples = app.WaitFor("title [GTextField] \"Little piano\"");

@@ -57,9 +57,8 @@ namespace Hotfix.Tests
         [Fact]
         public void AWeChatSignInWithNoPhoneShowsTheBindQrCode()
         {
-            string page = Path.Combine(Path.GetTempPath(), "hotfix-page-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(page);
-            File.WriteAllText(Path.Combine(page, "01.json"),
+            string page = CppHardwareIdeJobTests.NewPageSide();
+            CppHardwareIdeJobTests.Page(page, 1,
                 "{\"page\": \"wechatv2/index.html\", \"call\": \"window.NotifyCode\", \"args\": [\"wxcode-1\"]}");
             Environment.SetEnvironmentVariable("HOTFIX_BROWSER_PAGE", page);
             try
@@ -83,7 +82,7 @@ namespace Hotfix.Tests
             finally
             {
                 Environment.SetEnvironmentVariable("HOTFIX_BROWSER_PAGE", null);
-                Directory.Delete(page, true);
+                CppHardwareIdeJobTests.Remove(page);
             }
         }
     }

@@ -133,9 +133,8 @@ namespace Hotfix.Tests
         [Fact]
         public void TheLearningReportPagesShareCallShowsItsQrCode()
         {
-            string page = Path.Combine(Path.GetTempPath(), "hotfix-page-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(page);
-            File.WriteAllText(Path.Combine(page, "01.json"), "{\"page\": \"learning-report\", \"call\": \"window.generateQR\", \"args\": [\""
+            string page = CppHardwareIdeJobTests.NewPageSide();
+            CppHardwareIdeJobTests.Page(page, 1, "{\"page\": \"learning-report\", \"call\": \"window.generateQR\", \"args\": [\""
                 + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("https://m.example/report/1001")).TrimEnd('=').Replace('+', '-').Replace('/', '_') + "\"]}");
             Environment.SetEnvironmentVariable("HOTFIX_BROWSER_PAGE", page);
             try
@@ -175,7 +174,7 @@ namespace Hotfix.Tests
             finally
             {
                 Environment.SetEnvironmentVariable("HOTFIX_BROWSER_PAGE", null);
-                Directory.Delete(page, true);
+                CppHardwareIdeJobTests.Remove(page);
             }
         }
 
