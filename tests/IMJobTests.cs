@@ -6,7 +6,8 @@ namespace Hotfix.Tests
 {
     /// <summary>
     /// IM from the start, from the IM entry of a live replay: the AI teacher's answer arrives over
-    /// the IM WebSocket of the server stand-in, and the user's message and a screenshot are sent.
+    /// the IM WebSocket of the server stand-in, and the user's message and a screenshot are sent;
+    /// in a course, the class teacher's message and its recall come through the web IM page.
     /// </summary>
     public class IMJobTests
     {
@@ -67,6 +68,34 @@ namespace Hotfix.Tests
                 string image = app.WaitForRequest("\"msgBody\":{\"contentType\":\"IMG\",\"imgMsg\":{\"url\":\"https://works.example/appUploads/10001/\"}");
                 Assert.StartsWith("POST im.school.example /im-business/v1/msgSend {\"sender\":\"student:10001\",\"receivers\":[\"teacher:90001\"]", image);
                 Assert.DoesNotContain("PopupSendImageView.PCIM [", app.WaitFor("chatRightImage [GButton]"));
+            }
+        }
+
+        [Fact]
+        public void InACourseTheTeachersMessageAndItsRecallComeThroughTheWebIMPageAndTheChatShowsItTakenBack()
+        {
+            using (var app = new AppRun("player-questions"))
+            {
+                LayOver(app, "im-course");
+                app.Start();
+                app.SignIn();
+                app.WaitForRequest("GET cdn.example /course/601/morton.json");
+                app.Do("click HomepageView.Universal/root/contentList/n0/recommend/btnStart");
+                app.WaitFor("txtContent [GRichTextField] \"Welcome to the star map!\"", 90);
+
+                // The page's IM client connects with the user's token; the class teacher's message
+                // comes in, then the teacher's recall of it, which the app answers.
+                app.WaitForRequest(" /rcim/rc-10001", 60);
+                Assert.StartsWith("GET im.school.example /im-business/v1/msgReply {\"sender\":\"student:10001\",\"targets\":[],\"replyMsgId\":7001}", app.WaitForRequest("/im-business/v1/msgReply "));
+
+                app.Do("click Stage.Morton/dialogue/default/btnReturn");
+                app.WaitFor("txtContent [GRichTextField] \"Let us begin with the planets.\"");
+                app.Do("click Stage.Morton/dialogue/default/btnReturn");
+                app.WaitFor("txtStem [GTextField] \"Which planet is nearest to the Sun? Type its name.\"");
+                app.Do("click PopupQuestion.Morton/PopupQuestion/classView/imEntry");
+                string chat = app.WaitFor("chatLeftRecall [GButton]");
+                Assert.Contains("msg [GRichTextField] \"Ms. Zhou    撤回了一条消息\"", chat);
+                Assert.DoesNotContain("Try the drag question next!", chat);
             }
         }
     }

@@ -104,7 +104,7 @@ namespace Hotfix.Tests
                 string room = app.WaitFor("    handUpInfo [GComponent]\n", 60);
                 Assert.Contains("  LiveRoomSmallClass.Main [", room);
                 Assert.Contains("name [GTextField] \"Mr. Qian\"", room);
-                Assert.Contains("msg [GRichTextField] \"Hello everyone, turn on your cameras please.\"", room);
+                app.WaitFor("msg [GRichTextField] \"Hello everyone, turn on your cameras please.\"");
 
                 app.Do("click LiveRoomSmallClass.Main/handUpInfo/handUpBtn");
                 WaitForOutput(app, "\"msgType\":33");

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using Best.WebSockets;
 using UnityEngine;
 using VeryFS.Framework.Runtime;
 using ZenFulcrum.EmbeddedBrowser;
@@ -11,12 +13,14 @@ namespace VeryFS.Framework.App
     /// new one. There is no web engine here: calls are kept as the page's script
     /// (<see cref="Page"/>), and the page's answers come only through the functions registered
     /// with <see cref="RegisterFunction"/>, played by whoever calls
-    /// <see cref="EmbeddedBrowser.InvokeFunction"/> on <see cref="Page"/>.
+    /// <see cref="EmbeddedBrowser.InvokeFunction"/> on <see cref="Page"/>, and by the stand-in of
+    /// the page's IM service (<see cref="ConnectRCIM"/>).
     /// </summary>
     public class JSWebAPI : MonoBehaviour
     {
         private static JSWebAPI _instance;
         private EmbeddedBrowser _page;
+        private WebSocket _service;
 
         /// <summary>The page (made on first use, and again after it was destroyed).</summary>
         public static JSWebAPI Instance
@@ -58,13 +62,39 @@ namespace VeryFS.Framework.App
         }
 
         /// <summary>
-        /// Connects the IM client with the user's token. Its IM service is not here: the page
-        /// reports the connection failed (rcConnectStatus "CONNECT_FAILED").
+        /// Connects the IM client with the user's token. Its IM service is not here: the page's
+        /// client opens the socket /rcim/&lt;token&gt; of the server stand-in (HOTFIX_SERVER) and reports
+        /// rcConnectStatus "CONNECTED" once it is open, "CONNECT_FAILED" when there is no such
+        /// socket or no server; each line the service sends is one message, handed to the page's
+        /// unityOnMessageReceived as a list of one.
         /// </summary>
         public void ConnectRCIM(string token)
         {
             CallFunction("connectRCIM", token);
-            Page.InvokeFunction("rcConnectStatus", JSONNode.Parse("[\"CONNECT_FAILED\"]"));
+            _service?.Close();
+            string server = Environment.GetEnvironmentVariable("HOTFIX_SERVER");
+            if (string.IsNullOrEmpty(server))
+            {
+                Page.InvokeFunction("rcConnectStatus", JSONNode.Parse("[\"CONNECT_FAILED\"]"));
+                return;
+            }
+            WebSocket service = new WebSocket(new Uri(new Uri(server.Replace("http", "ws")), "/rcim/" + Uri.EscapeDataString(token)));
+            bool opened = false;
+            service.OnOpen = socket =>
+            {
+                opened = true;
+                Page.InvokeFunction("rcConnectStatus", JSONNode.Parse("[\"CONNECTED\"]"));
+            };
+            service.OnMessage = (socket, message) => Page.InvokeFunction("unityOnMessageReceived", JSONNode.Parse("[{\"messages\": [" + message + "]}]"));
+            service.OnClosed = (socket, code, reason) =>
+            {
+                if (_service == socket)
+                {
+                    Page.InvokeFunction("rcConnectStatus", JSONNode.Parse(opened ? "[\"DISCONNECT\"]" : "[\"CONNECT_FAILED\"]"));
+                }
+            };
+            _service = service;
+            service.Open();
         }
 
         /// <summary>Joins a chat room.</summary>
@@ -81,6 +111,8 @@ namespace VeryFS.Framework.App
 
         private void OnDestroy()
         {
+            _service?.Close();
+            _service = null;
             if (_page != null)
             {
                 _page.Dispose();

@@ -1,0 +1,2 @@
+{"messageType":"RC:TxtMsg","receivedStatus":1,"content":{"content":"{\"msgId\":\"7001\",\"sender\":\"dGVhY2hlcjo5MDAwMQ==\",\"msgBody\":\"eyJjb250ZW50VHlwZSI6IlRYVCIsInR4dE1zZyI6eyJ0eHQiOiJUcnkgdGhlIGRyYWcgcXVlc3Rpb24gbmV4dCEifX0=\"}"}}
+{"messageType":"RC:TxtMsg","receivedStatus":1,"content":{"content":"{\"msgId\":\"7002\",\"sender\":\"dGVhY2hlcjo5MDAwMQ==\",\"msgBody\":\"eyJjb250ZW50VHlwZSI6IkNNRCIsImNtZE1zZyI6eyJ0eXBlIjoicmVjYWxsIiwibXNnSWQiOiI3MDAxIn19\"}"}}
