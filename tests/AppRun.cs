@@ -19,7 +19,8 @@ namespace Hotfix.Tests
     /// </summary>
     internal sealed class AppRun : IDisposable
     {
-        private static readonly string Root = FindRoot();
+        /// <summary>The repository's root (the folder of Hotfix.sln).</summary>
+        internal static readonly string Root = FindRoot();
         private readonly StringBuilder output = new StringBuilder();
         private readonly StringBuilder screen = new StringBuilder();
         private readonly StandInServer server;
@@ -288,7 +289,8 @@ namespace Hotfix.Tests
             return path;
         }
 
-        private static void Copy(string from, string to)
+        /// <summary>Copies every file of <paramref name="from"/> (when it is there) into <paramref name="to"/>, keeping their paths.</summary>
+        internal static void Copy(string from, string to)
         {
             if (!Directory.Exists(from))
             {

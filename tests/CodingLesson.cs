@@ -14,7 +14,6 @@ namespace Hotfix.Tests
     /// </summary>
     internal sealed class CodingLesson : IDisposable
     {
-        private static readonly string Root = FindRoot();
         private readonly string job;
         private int step;
 
@@ -37,7 +36,7 @@ namespace Hotfix.Tests
         {
             string target = Path.Combine(App.Data, servedPath);
             Directory.CreateDirectory(Path.GetDirectoryName(target));
-            ZipFile.CreateFromDirectory(Path.Combine(Root, "tests", "data", job, folder), target);
+            ZipFile.CreateFromDirectory(Path.Combine(AppRun.Root, "tests", "data", job, folder), target);
         }
 
         /// <summary>
@@ -46,14 +45,7 @@ namespace Hotfix.Tests
         /// </summary>
         public void Preview(int courseId)
         {
-            string earlier = Path.Combine(Root, "tests", "data", job, "persistent");
-            string persistent = Path.Combine(App.RunData, "persistent");
-            foreach (string file in Directory.Exists(earlier) ? Directory.GetFiles(earlier, "*", SearchOption.AllDirectories) : new string[0])
-            {
-                string target = Path.Combine(persistent, Path.GetRelativePath(earlier, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target, true);
-            }
+            AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", job, "persistent"), Path.Combine(App.RunData, "persistent"));
             Serve("course", "preview/" + courseId + ".zip");
             App.Start("{\"type\":\"PrewMorton\",\"data\":{\"objectType\":\"Question\",\"objectId\":" + courseId
                 + ",\"zipUrl\":\"https://cdn.eduapp.example/preview/" + courseId + ".zip\"}}");
@@ -116,16 +108,6 @@ namespace Hotfix.Tests
             string file = Path.Combine(PageSide, step.ToString("D4") + ".json");
             File.WriteAllText(file + ".part", action);
             File.Move(file + ".part", file);
-        }
-
-        private static string FindRoot()
-        {
-            string root = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "Hotfix.sln")))
-            {
-                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-            }
-            return root;
         }
     }
 }

@@ -13,29 +13,6 @@ namespace Hotfix.Tests
     /// </summary>
     public class CppHardwareIdeJobTests
     {
-        internal static readonly string Root = FindRoot();
-
-        private static string FindRoot()
-        {
-            string root = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "Hotfix.sln")))
-            {
-                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-            }
-            return root;
-        }
-
-        /// <summary>Copies every file of <paramref name="from"/> into <paramref name="to"/>, keeping their paths.</summary>
-        internal static void CopyInto(string from, string to)
-        {
-            foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-            {
-                string target = Path.Combine(to, Path.GetRelativePath(from, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target, true);
-            }
-        }
-
         /// <summary>Puts one thing the page does into the page side's folder.</summary>
         internal static void Page(string folder, int step, string action)
         {
@@ -54,10 +31,10 @@ namespace Hotfix.Tests
         /// </summary>
         internal static string OpenChapter(AppRun app, string page, string chapter, string board, string code, string widget, string hub = null)
         {
-            string dog = Path.Combine(Root, "tests", "data", "aidog");
-            CopyInto(Path.Combine(dog, "hardware"), Path.Combine(app.Data, "hardware"));
-            CopyInto(Path.Combine(Root, "tests", "data", chapter), app.Data);
-            CopyInto(Path.Combine(dog, "persistent"), Path.Combine(app.RunData, "persistent"));
+            string dog = Path.Combine(AppRun.Root, "tests", "data", "aidog");
+            AppRun.Copy(Path.Combine(dog, "hardware"), Path.Combine(app.Data, "hardware"));
+            AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", chapter), app.Data);
+            AppRun.Copy(Path.Combine(dog, "persistent"), Path.Combine(app.RunData, "persistent"));
             Page(page, 1, "{\"page\":\"ide.html\",\"answers\":{\"pageStatus\":\"loaded\",\"GetEditorValue\":\"" + code + "\"}}");
             Page(page, 2, "{\"page\":\"TaskTargetWeb/index.html\",\"answers\":{\"window.PageStatus\":\"loaded\"}}");
 

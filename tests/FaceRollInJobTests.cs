@@ -21,7 +21,7 @@ namespace Hotfix.Tests
         {
             string page = CppHardwareIdeJobTests.NewPageSide();
             Environment.SetEnvironmentVariable("HOTFIX_CAMERA_PICTURE",
-                Path.Combine(CppHardwareIdeJobTests.Root, "tests", "data", "qr", "run-to-hardware.png"));
+                Path.Combine(AppRun.Root, "tests", "data", "qr", "run-to-hardware.png"));
             try
             {
                 using (var app = new AppRun("hardware"))

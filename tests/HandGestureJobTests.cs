@@ -33,12 +33,12 @@ namespace Hotfix.Tests
 
         public HandGestureJobTests()
         {
-            CppHardwareIdeJobTests.CopyInto(Path.Combine(CppHardwareIdeJobTests.Root, "tests", "data", "gesture"), data);
+            AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "gesture"), data);
             server = new StandInServer(data, AppRun.FreePort(), Path.Combine(data, "requests.log"));
             server.Start();
             Environment.SetEnvironmentVariable("HOTFIX_SERVER", server.Url);
             Environment.SetEnvironmentVariable("HOTFIX_CAMERA_PICTURE",
-                Path.Combine(CppHardwareIdeJobTests.Root, "tests", "data", "qr", "run-to-hardware.png"));
+                Path.Combine(AppRun.Root, "tests", "data", "qr", "run-to-hardware.png"));
             SynchronizationContext.SetSynchronizationContext(frames);
             Console.SetError(TextWriter.Synchronized(errors));
             TestApp.Register().DoAccessLogin(10001, "token-10001", false);
@@ -157,7 +157,7 @@ namespace Hotfix.Tests
             {
                 using (var app = new AppRun("hardware"))
                 {
-                    CppHardwareIdeJobTests.CopyInto(Path.Combine(CppHardwareIdeJobTests.Root, "tests", "data", "gesture"), app.Data);
+                    AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "gesture"), app.Data);
                     CppHardwareIdeJobTests.OpenChapter(app, page, "aidog", "aidog", "", "hubIcon [GButton]\n", "DraviLixBleHub");
 
                     CppHardwareIdeJobTests.WaitForOutput(app, "[Board aidog] connected", 30);

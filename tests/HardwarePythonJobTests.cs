@@ -26,9 +26,9 @@ namespace Hotfix.Tests
         /// </summary>
         private static string OpenChapter(AppRun app, string page)
         {
-            CppHardwareIdeJobTests.CopyInto(Path.Combine(CppHardwareIdeJobTests.Root, "tests", "data", "hardware-python"), app.Data);
+            AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "hardware-python"), app.Data);
             string persistent = Path.Combine(app.RunData, "persistent");
-            CppHardwareIdeJobTests.CopyInto(Path.Combine(CppHardwareIdeJobTests.Root, "tests", "data", "coding-python", "persistent"), persistent);
+            AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "coding-python", "persistent"), persistent);
             bool[] batch = new bool[40];
             batch[21] = true;
             File.WriteAllText(Path.Combine(persistent, "version-switcher.json"),

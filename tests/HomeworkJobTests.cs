@@ -52,7 +52,7 @@ namespace Hotfix.Tests
 
         public HomeworkJobTests()
         {
-            CopyDir(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "data", "homework"), data);
+            AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "homework"), data);
             server = new StandInServer(data, AppRun.FreePort(), Path.Combine(data, "requests.log"));
             server.Start();
             Environment.SetEnvironmentVariable("HOTFIX_SERVER", server.Url);
@@ -98,16 +98,6 @@ namespace Hotfix.Tests
             }
             catch (IOException)
             {
-            }
-        }
-
-        private static void CopyDir(string from, string to)
-        {
-            foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-            {
-                string target = Path.Combine(to, Path.GetRelativePath(from, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
             }
         }
 

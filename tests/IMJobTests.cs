@@ -11,29 +11,12 @@ namespace Hotfix.Tests
     /// </summary>
     public class IMJobTests
     {
-        /// <summary>Lays tests/data/&lt;job&gt; over the served data (the IM answers over the replay's).</summary>
-        private static void LayOver(AppRun app, string job)
-        {
-            string root = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "Hotfix.sln")))
-            {
-                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-            }
-            string from = Path.Combine(root, "tests", "data", job);
-            foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-            {
-                string target = Path.Combine(app.Data, Path.GetRelativePath(from, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target, true);
-            }
-        }
-
         [Fact]
         public void TheAITeachersAnswerArrivesOverTheIMSocketAndTheUsersMessageAndAScreenshotAreSent()
         {
             using (var app = new AppRun("replay"))
             {
-                LayOver(app, "im");
+                AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "im"), app.Data);
                 app.Start();
                 app.SignIn();
                 app.Do("click HomepageView.Universal/root/contentList/#0/toolbar/btnLive/icon");
@@ -76,7 +59,7 @@ namespace Hotfix.Tests
         {
             using (var app = new AppRun("player-questions"))
             {
-                LayOver(app, "im-course");
+                AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "im-course"), app.Data);
                 app.Start();
                 app.SignIn();
                 app.WaitForRequest("GET cdn.example /course/601/morton.json");

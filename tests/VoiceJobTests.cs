@@ -21,16 +21,6 @@ namespace Hotfix.Tests
     /// </summary>
     public class VoiceJobTests
     {
-        private static string Root()
-        {
-            string root = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "Hotfix.sln")))
-            {
-                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-            }
-            return root;
-        }
-
         private static string Result(EmbeddedBrowser browser, string name)
         {
             string script = browser.EvaluatedScripts.LastOrDefault(s => s.Contains("\"" + name + "\""));
@@ -46,7 +36,7 @@ namespace Hotfix.Tests
         public void AClipIsRecordedForTheTimeAskedAndPostedAsWavToTheRecognitionAddress()
         {
             string log = Path.GetTempFileName();
-            using (var server = new StandInServer(Path.Combine(Root(), "tests", "data", "voice"), AppRun.FreePort(), log))
+            using (var server = new StandInServer(Path.Combine(AppRun.Root, "tests", "data", "voice"), AppRun.FreePort(), log))
             {
                 server.Start();
                 TestApp.Register();
@@ -94,7 +84,7 @@ namespace Hotfix.Tests
             const string Audio = "PopupSpeaking.Morton/PopupSpeaking/audio";
             using (var app = new AppRun("player-questions"))
             {
-                CppHardwareIdeJobTests.CopyInto(Path.Combine(Root(), "tests", "data", "speaking"), app.Data);
+                AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "speaking"), app.Data);
                 app.Start();
                 app.SignIn();
                 app.Do("click HomepageView.Universal/root/contentList/n0/recommend/btnStart");
