@@ -5,8 +5,9 @@ namespace Hotfix.Tests
 {
     /// <summary>
     /// The mistakes book from the start: opened from the lesson tab's statistics, it shows the
-    /// mistakes still to fix as questions; one answered right again is sent to the server and
-    /// leaves none to fix. On the old home page the book (Mistake.Morton) opens from its own button.
+    /// mistakes still to fix as questions and counts them from the mistake statistics; each one
+    /// answered right again is sent to the server and lowers the count, and the last ends the book.
+    /// On the old home page the book (Mistake.Morton) opens from its own button.
     /// </summary>
     public class MistakeJobTests
     {
@@ -22,8 +23,9 @@ namespace Hotfix.Tests
                 app.Do("click HomepageView.Universal/root/contentList/n1/statistics/mistake");
                 string book = app.WaitFor("txtStem [GTextField] \"Which block moves the sprite 10 steps?\"");
                 Assert.Contains("EQOption_auto [GButton] \"move 10 steps\"", book);
-                // The fixed mistake of the list is not shown to be fixed again.
+                // The fixed mistake of the list is not shown to be fixed again; two are left.
                 Assert.DoesNotContain("Which block repeats forever?", book);
+                Assert.Contains("left_txt [GTextField] \"剩余2个\"", book);
 
                 app.Do("click Mistakes.Universal/content/ExamQuestionTemplete/#4");
                 app.Do("click Mistakes.Universal/btn_commit");
@@ -32,6 +34,14 @@ namespace Hotfix.Tests
                 Assert.Contains("\"updatedIsRight\":1", mark);
                 Assert.Contains("\\\"data\\\":[\\\"2\\\"]", mark);
 
+                // One right answer leaves one, and the book moves on to the other unfixed mistake.
+                string next = app.WaitFor("txtStem [GTextField] \"Which block turns the sprite?\"");
+                Assert.Contains("left_txt [GTextField] \"剩余1个\"", next);
+                Assert.Contains("isEmpty [GComponent] hidden", next);
+
+                app.Do("click Mistakes.Universal/content/ExamQuestionTemplete/#3");
+                app.Do("click Mistakes.Universal/btn_commit");
+                Assert.Contains("\"updatedIsRight\":1", app.WaitForRequest("\"id\":6003"));
                 string after = app.WaitFor("left_txt [GTextField] \"剩余0个\"");
                 Assert.Contains("isEmpty [GComponent]\n", after.Replace("\r", ""));
             }
@@ -53,9 +63,9 @@ namespace Hotfix.Tests
                 app.Do("click Mistakes.Universal/content/ExamQuestionTemplete/#4");
                 app.Do("click Mistakes.Universal/btn_commit");
                 app.WaitForRequest("/kids-app-api/v2/student.wrongset.question.mark");
-                // The book moves on from the question, but the count of mistakes left is not lowered.
-                string after = app.WaitFor("isEmpty [GComponent]\n");
-                Assert.DoesNotContain("剩余0个", after);
+                // The book moves on to the next mistake, but the count of mistakes left is not lowered.
+                string after = app.WaitFor("txtStem [GTextField] \"Which block turns the sprite?\"");
+                Assert.Contains("left_txt [GTextField] \"剩余2个\"", after);
             }
         }
 

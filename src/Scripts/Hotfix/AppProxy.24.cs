@@ -13,6 +13,7 @@ using Dravilix.Morton3D.Player.Config;
 using Question = Dravilix.Morton3D.Player.Question;
 using Dravilix.Morton3D.Player;
 using Scripts.Application;
+using Scripts.Application.Models;
 using LitJson;
 
 namespace Scripts.Hotfix
@@ -20,12 +21,52 @@ namespace Scripts.Hotfix
     public partial class AppProxy : VeryProxy, IAppProxyClassCenterHandle
     {
         /// <summary>
+        /// 获取错题本题目数量
         /// 获取错题本，每级单元的错题的数量 
         /// </summary>
         public async FSTask GetMistakeCount(int[] subjectIds, int[] courseCategoryIds)
         {
             try
             {
+                JsonData _params = new JsonData();
+                _params.SetJsonType(JsonType.Array);
+                foreach (int subjectId in subjectIds)
+                {
+                    _params.Add(subjectId);
+                }
+                var pump = new NetworkPayload
+                {
+                    url = WebAPI.VASQK_HOST + "API30/api/stu/mistake/statistics",
+                    body = _params.ToJson(),
+                    isJson = true,
+                    jsonType = JsonApiType.None,
+                    headers = HttpRequest.Instance.GetCommonHeaders(),
+                };
+                // Only the first category id is used, so an empty array throws here before any
+                // request is made and is reported as a network error below.
+                pump.AddQuery("ccid", courseCategoryIds[0]);
+                pump.AddQuery("userID", UserId);
+                var req = CustomPostRequest.Post(pump);
+                await req.SendAsync();
+                JsonData requestedData = JsonMapper.ToObject(req.downloadHandler.text);
+                HotLog.Info("statistics :" + requestedData.ToJson());
+                // The counters are zeroed only after the response arrives, so the old totals remain
+                // visible while the request is in flight. They are summed in their fields and the
+                // view is told once: a zeroed pair midway would read as every mistake fixed.
+                _curCorrectMistakeCount = 0;
+                _curAllUnCorrectMistakeCount = 0;
+                if (requestedData.Read("code" , -1) == 200 &&
+                    requestedData.ContainsKey("errcode") && (int)requestedData["errcode"] == 0 &&
+                    requestedData.ContainsKey("data") && requestedData["data"] != null)
+                {
+                    JsonData data = requestedData["data"];
+                    foreach (JsonData item in data.ToIEnumerable<JsonData>())
+                    {
+                        _curAllUnCorrectMistakeCount += (int)item.Read("unfixMistakeTotal", 0);
+                        _curCorrectMistakeCount += (int)item.Read("fixedMistakeTotal", 0);
+                    }
+                }
+                if (num_change != null) num_change();
                 WebAPI api = WebAPI.Instance;
                 var gameInit = (AppProxy)Facade.RetrieveProxy(AppProxy.Name);
                 try
