@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Xunit;
@@ -8,7 +9,8 @@ namespace Hotfix.Tests
     /// <summary>
     /// My works from the lesson tab's statistics: the works page lists the units of the latest
     /// homework's level and the works of the committed unit, plays the one clicked, and reloads
-    /// the works of a level picked in its level picker; a unit's homework card opens them in a popup.
+    /// the works of a level picked in its level picker; a unit's homework card opens them in a popup;
+    /// a work edited opens in the block IDE with its question and is submitted again.
     /// </summary>
     public class MyWorksJobTests
     {
@@ -74,6 +76,43 @@ namespace Hotfix.Tests
                 app.Do("click PopupMyWorks.Universal/PopupMyWorks/mywork_content/remark_com/List/#1/btn_get_more_image");
                 string viewer = app.WaitFor("  PopupViewImageView.Common [PopupWindow]");
                 Assert.Contains("loader [CustomGLoader]", viewer);
+            }
+        }
+
+        [Fact]
+        public void AnEditedWorkOpensInTheBlockIdeWithItsProjectAndQuestionAndIsSubmitted()
+        {
+            using (var app = new AppRun("myworks"))
+            {
+                // What the learner makes of the work in the block IDE.
+                string edited = Path.Combine(app.Data, "edited.sb3");
+                Environment.SetEnvironmentVariable("HOTFIX_SB3_EDIT", edited);
+                try
+                {
+                    app.Start();
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("HOTFIX_SB3_EDIT", null);
+                }
+                app.SignIn();
+                app.Do("click HomepageView.Universal/root/tabCom/tabList/n1");
+                app.WaitFor("statistics [GComponent]");
+                app.Do("click HomepageView.Universal/root/contentList/n1/statistics/homework");
+                app.WaitFor("time [GTextField] \"");
+
+                int opened = app.Requests.Length;
+                app.Do("click MyWorks.Universal/mywork_content/sb3window/btn_edithomework");
+                string ide = app.WaitFor("  PopupScratch2DMorton.Morton [", 60);
+                Assert.Contains("  EditHomework.Morton [", ide);
+                Assert.Contains("btnTask [GButton] \"Make the cat dance\"", ide);
+                WaitForRequestAfter(app, opened, "/dubbing-api/v1/curriculum/question/list");
+                WaitForRequestAfter(app, opened, "GET cdn.example /works/5002/dance.sb3");
+
+                // The changed project is uploaded and the works page comes back.
+                app.Do("click PopupScratch2DMorton.Morton/PopupScratch2DMorton/btnHomeworkSubmit");
+                Assert.EndsWith(" <" + new FileInfo(edited).Length + " bytes>", WaitForRequestAfter(app, opened, "PUT "));
+                Assert.DoesNotContain("EditHomework.Morton", app.WaitFor("  MyWorks.Universal [", 60));
             }
         }
 

@@ -20,7 +20,8 @@ namespace Scripts.Application
     /// variables are what was set, and nothing runs on its own. The IDE is the scene
     /// "LoadingScene": loaded after a project was handed over or for a preview, it opens that
     /// project (the draft, else the project URL, else the preview's file or URL, else a new empty
-    /// project) and reports the load's start and end to the listener.
+    /// project) and reports the load's start and end to the listener. The learner's work on it is
+    /// the project file that HOTFIX_SB3_EDIT names, if any: the IDE then holds that, changed.
     /// </summary>
     public static class ScratchIDEProxy
     {
@@ -69,6 +70,14 @@ namespace Scripts.Application
             _project = data ?? NewProject();
             Sb3Changed = false;
             Callbacks.OnLoadProjectEnd?.Invoke();
+            // The learner's work in the IDE: HOTFIX_SB3_EDIT names the project file it turns the
+            // opened project into (unset: the learner changes nothing).
+            string edited = Environment.GetEnvironmentVariable("HOTFIX_SB3_EDIT");
+            if (!string.IsNullOrEmpty(edited) && File.Exists(edited))
+            {
+                _project = File.ReadAllBytes(edited);
+                Sb3Changed = true;
+            }
         }
 
         /// <summary>What a preview (PreviewSB3Command) opens: its local file, else its chapter's URL; null if none.</summary>
@@ -396,7 +405,7 @@ namespace Scripts.Application
             }
         }
 
-        /// <summary>False: the project changes only in the IDE, and it has not changed here.</summary>
+        /// <summary>Whether the learner changed the project since it was opened or last saved locally.</summary>
         public static async FSTask<bool> IsBlocksChanged()
         {
             return Sb3Changed;
