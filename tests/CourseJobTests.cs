@@ -169,6 +169,7 @@ namespace Hotfix.Tests
                 Assert.Contains("title [GLabel] \"Unit 2: Make the Cat Dance\"", tree);
                 Assert.Contains("name [GTextField] \"Practice: a Dance Party\"", tree);
                 Assert.Contains("[AppTrack]-PopupDownloadMediator:OnRegister", app.Output);
+                Assert.Contains("[PopupDownloadMediator] download end navbacktask complete", app.Output);
                 foreach (int arrangementId in new[] { 501, 502, 503 })
                 {
                     string kept = Path.Combine(persistent, "Bundles", "Windows", "course", arrangementId.ToString(), "morton.json");

@@ -48,8 +48,7 @@ namespace Scripts.Hotfix
 
         /// <summary>
         /// Kept as a field so HandleDownloadEnd can log whether the exit dialog is still open when
-        /// the download finishes. That method reads IsCompleted without a null check, so it expects
-        /// the back button to have been pressed during the download.
+        /// the download finishes; null when the back button was not pressed during the download.
         /// </summary>
         FSTask<int> _navBackTask;
         
@@ -275,7 +274,7 @@ namespace Scripts.Hotfix
 
             // Hide(true) waits 100 ms before closing.
             Hide(true);
-            Debug.LogFormat("[{0}] download end navbacktask complete {1}", MediatorName, _navBackTask.IsCompleted);
+            Debug.LogFormat("[{0}] download end navbacktask complete {1}", MediatorName, _navBackTask?.IsCompleted);
             // Any exit dialog still open is closed, so it cannot outlive the finished download.
             UIMsgBox.WindowInstance?.Hide();
             // The flag is set last, after the close is already scheduled.
