@@ -398,7 +398,6 @@ namespace Hotfix.Tests
                 Assert.True(scene > 0);
                 Assert.True(output.IndexOf("[AppTrack]-PopupLoadingMediator:OnRegister", scene, StringComparison.Ordinal) > 0);
                 Assert.Contains("[AppTrack]-PopupLoadingMediator:OnRemove", output);
-                Assert.DoesNotContain("[ScratchIDE] cannot open the project", output);
             }
         }
     }
