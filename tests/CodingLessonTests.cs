@@ -354,6 +354,23 @@ namespace Hotfix.Tests
         }
 
         [Fact]
+        public void AScratchQuestionWhoseProjectIsNotThereQuitsTheIdeFromTheError()
+        {
+            using (var lesson = new CodingLesson("coding-scratch"))
+            {
+                File.Delete(Path.Combine(lesson.App.Data, "scratch", "801", "project.sb3"));
+                lesson.Preview(9004);
+
+                // The IDE reports the error instead of opening an empty project: the course stage
+                // quits the IDE and the course for the main scene; the IDE's window never opens.
+                lesson.App.WaitForRequest("GET cdn.eduapp.example /scratch/801/project.sb3");
+                string output = lesson.WaitForOutput("[AppTrack]-CourseProxy:Shutdown finish=False");
+                Assert.Contains("SceneManager.LoadScene: LoadingScene (Single)\n[Log] SceneManager.LoadScene: main (Single)", output.Replace("\r", ""));
+                Assert.DoesNotContain("PopupScratch2DMorton", output);
+            }
+        }
+
+        [Fact]
         public void AScratchQuestionsSaveUploadsItsProjectAndReportsTheOutcome()
         {
             using (var lesson = new CodingLesson("coding-scratch"))

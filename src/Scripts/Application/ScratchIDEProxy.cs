@@ -8,6 +8,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using VeryFS.Framework.Runtime;
+using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 
 namespace Scripts.Application
@@ -20,7 +21,8 @@ namespace Scripts.Application
     /// variables are what was set, and nothing runs on its own. The IDE is the scene
     /// "LoadingScene": loaded after a project was handed over or for a preview, it opens that
     /// project (the draft, else the project URL, else the preview's file or URL, else a new empty
-    /// project) and reports the load's start and end to the listener.
+    /// project) and reports the load's start and end to the listener; a project that is not there
+    /// is reported as IDE_PROJECT_DATA_GET_FAIL, then IDE_QUIT_FROM_ERR.
     /// </summary>
     public static class ScratchIDEProxy
     {
@@ -65,6 +67,14 @@ namespace Scripts.Application
                 {
                     data = request.downloadHandler.data;
                 }
+            }
+            if (data == null && !string.IsNullOrEmpty(url))
+            {
+                // The project is not there: the IDE reports that it could not get its data and
+                // quits from the error (the course stage and homework screens handle both).
+                VeryFacade.Instance.SendNotification("IDE_PROJECT_DATA_GET_FAIL", url);
+                VeryFacade.Instance.SendNotification("IDE_QUIT_FROM_ERR");
+                return;
             }
             _project = data ?? NewProject();
             Sb3Changed = false;
