@@ -122,12 +122,11 @@ namespace VeryFS.Framework.Runtime
             {
                 Debug.LogException(e);
             }
-            UnityEngine.Object result = asset;
             if (AutoRelease)
             {
-                Release();
+                bytes = null;
             }
-            _done.TrySetResult(result);
+            _done.TrySetResult(asset);
         }
 
         /// <summary>Called when loading has ended, before the callback.</summary>
