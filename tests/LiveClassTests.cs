@@ -108,6 +108,8 @@ namespace Hotfix.Tests
 
                 app.Do("click LiveRoomSmallClass.Main/handUpInfo/handUpBtn");
                 WaitForOutput(app, "\"msgType\":33");
+                // The hand-up stage's empty seats take the preset players.
+                Assert.DoesNotContain("at Scripts.Hotfix.HandUpScene", app.Output);
                 Assert.Contains("{\\\"id\\\":\\\"h3102\\\",\\\"name\\\":\\\"handUp\\\",\\\"status\\\":\\\"partake\\\",\\\"handUpUserStatus\\\":{\\\"num\\\":1}}", app.Output);
 
                 // Then the teacher starts a single-choice vote: the vote panel shows its options, the
