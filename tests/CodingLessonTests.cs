@@ -215,6 +215,12 @@ namespace Hotfix.Tests
                 lesson.App.Do("click PopupCppCodeIDE.PythonIDE/PopupCppCodeIDE/btn_run");
                 string run = lesson.App.WaitForRequest("POST api.eduapp.example /online-judge-service/self/oj/v1/codeAndConfig");
                 Assert.Contains("\"code\":\"int main(){return 0;}\"", run);
+
+                // Done: the question's finish shows the gold popup (no coins in a preview), which closes itself.
+                lesson.App.Do("click PopupCppCodeIDE.PythonIDE/PopupCppCodeIDE/titleBar/btn_homework");
+                string gold = lesson.App.WaitFor("  PopupGoldReward.QuestionGold [");
+                Assert.Contains("questionGold [GComponent]", gold);
+                lesson.WaitForOutput("[AppTrack]-PopupGoldRewardMediator:OnRemove");
             }
         }
 
