@@ -3,8 +3,9 @@ using Xunit;
 namespace Hotfix.Tests
 {
     /// <summary>
-    /// The avatar screen from the start: the shop's parts that the equipment table holds, one
-    /// tried on and bought with coins (tests/data/avatar-shop).
+    /// The avatar screen from the start, for a returning user (the first-visit record answered):
+    /// the shop's parts that the equipment table holds, one tried on and bought with coins
+    /// (tests/data/avatar-shop).
     /// </summary>
     public class AvatarJobTests
     {
