@@ -11,14 +11,16 @@ namespace Hotfix.Tests
 {
     /// <summary>
     /// The 3D course player: the recommended unit's course (its package laid in by the home page's
-    /// preheat) run from the home page to its questions, their answers and the unit's end; a video
-    /// lesson; a custom photo question; the rules the answers and the reports rest on.
+    /// preheat) run from the home page to its questions, their answers and the unit's end; its
+    /// scene menu; a video lesson; a custom photo question; the rules the answers and the reports
+    /// rest on.
     /// </summary>
     public class CoursePlayerTests
     {
         private const string Start = "click HomepageView.Universal/root/contentList/n0/recommend/btnStart";
         private const string Question = "PopupQuestion.Morton/PopupQuestion";
         private const string Options = Question + "/canvas/content/ExamQuestionTemplete";
+        private const string Scenes = "PopupScratchJumpScene.Main/PopupScratchJumpScene/sceneJumpers/SceneList/";
 
         [Fact]
         public void TheRecommendedUnitsCourseOfTwoCheckpointsRunsFromTheHomePageToItsFirstQuestion()
@@ -43,6 +45,39 @@ namespace Hotfix.Tests
                 app.Do("click Stage.Morton/gui/questionButtons/btnAILearn/btnTip");
                 string tip = app.WaitFor("PopupAuxiliaryTip.Morton [");
                 Assert.Contains("progress [GTextField] \"1/1\"", tip);
+            }
+        }
+
+        [Fact]
+        public void TheSceneMenuListsBothScenesOfTheCourseAndJumpsToTheOneClicked()
+        {
+            using (var app = new AppRun("player"))
+            {
+                // A course of two scenes, both unlocked (tests/data/player-scenes): the player
+                // resumes on the second.
+                AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "player-scenes"), app.Data);
+                app.Start();
+                app.SignIn();
+                app.WaitForRequest("GET cdn.example /course/601/morton.json");
+                app.Do(Start);
+                app.WaitFor("txtStem [GTextField] \"What is the Sun?\"", 90);
+
+                // The menu's second item is made from the first one's resourceURL.
+                app.Do("click Stage.Morton/gui/btnMenu");
+                string menu = app.WaitFor("itemName [GTextField] \"The Sun\"");
+                Assert.Contains("itemName [GTextField] \"The star map\"", menu);
+                app.Do("click " + Scenes + "#0");
+                string first = app.WaitFor("txtStem [GTextField] \"Which planet is nearest to the Sun?\"");
+                Assert.DoesNotContain("PopupScratchJumpScene.Main", first);
+                app.WaitForRequest("{\"eventType\":\"begin\",\"sourceId\":2,\"sourceType\":\"scene\"");
+
+                // From the first scene, a click on the second item jumps back there.
+                app.Do("click Stage.Morton/gui/btnMenu");
+                string again = app.WaitFor("  PopupScratchJumpScene.Main [");
+                Assert.Contains("itemName [GTextField] \"The star map\"", again);
+                Assert.Contains("itemName [GTextField] \"The Sun\"", again);
+                app.Do("click " + Scenes + "#1");
+                app.WaitFor("txtStem [GTextField] \"What is the Sun?\"");
             }
         }
 

@@ -479,9 +479,22 @@ namespace FairyGUI
             set { }
         }
 
+        /// <summary>
+        /// The URL that makes this object's item again: "ui://" + package id + item id, or
+        /// "ui://Package/Name" where the package names no id of its own (package.json).
+        /// </summary>
         public string resourceURL
         {
-            get { return packageItem != null ? "ui://" + packageItem.owner.id + packageItem.id : null; }
+            get
+            {
+                if (packageItem == null)
+                {
+                    return null;
+                }
+
+                UIPackage pkg = packageItem.owner;
+                return pkg.id != pkg.name ? "ui://" + pkg.id + packageItem.id : UIPackage.GetItemURL(pkg.name, packageItem.name);
+            }
         }
 
         public string gameObjectName
