@@ -4,13 +4,13 @@ using Xunit;
 namespace Hotfix.Tests
 {
     /// <summary>
-    /// Live replay from the start: a finished class of the live list is replayed, and the
-    /// recorded messages of its record show as the replay clock passes them.
+    /// Live replay from the start: a finished class of the live list is replayed, the recorded
+    /// messages of its record show as the replay clock passes them, and leaving cleans the room up.
     /// </summary>
     public class LiveReplayTests
     {
         [Fact]
-        public void AFinishedClassIsReplayedAndItsRecordedChatLinesShowInOrder()
+        public void AFinishedClassIsReplayedItsRecordedChatLinesShowInOrderAndLeavingCleansTheRoomUp()
         {
             using (var app = new AppRun("replay"))
             {
@@ -30,6 +30,13 @@ namespace Hotfix.Tests
                 Assert.InRange(first, 0, second - 1);
                 app.WaitForRequest("/live/replay/rc3104d.json");
                 app.WaitForRequest("/courseware/course/unit/showSchool");
+
+                // Leaving at the replay's end runs the room's clean-up and goes back to the list.
+                app.WaitFor("labTime [GTextField] \"00:03/00:03\"");
+                app.Do("click LiveReplaySmallClassPC.Main/replayEnd/btnEndLearn");
+                string list = app.WaitFor("  LiveClassList.Universal [");
+                Assert.DoesNotContain("LiveReplaySmallClassPC.Main", list);
+                Assert.Contains("[SensorsData] coding_live_watch_replay_end", app.Output);
             }
         }
 
