@@ -2,10 +2,17 @@
 // none of them is here. It knows none of their logic: an HTTP request is answered with the file at
 // its path under the data folder (<path>, else <path>.json; 404 and an empty body when neither
 // exists; query and host play no part), and a WebSocket at a path is sent the lines of
-// <path>.ws, one message a line. Every request and every message received is written, one line,
-// to the console and to the requests log. It listens on 127.0.0.1 only.
+// <path>.ws, one message a line, each when its line says: a plain line at once, "after <s> <message>"
+// <s> seconds after the line before, "on <text> <message>" once the app next sends a request or a
+// socket message holding <text> (the two may follow one another: "on <text> after <s> <message>"),
+// "every <s> <message>" every <s> seconds from then on, beside the lines after it. Every request
+// and every message received is written, one line, to the console and to the requests log. It
+// listens on 127.0.0.1 only.
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.WebSockets;
 using System.Text;
@@ -24,6 +31,9 @@ namespace Server
         private readonly string logFile;
         private readonly HttpListener listener = new HttpListener();
         private readonly object logLock = new object();
+
+        /// <summary>Each line logged, for the socket lines that wait for what the app sends.</summary>
+        private event Action<string> Logged;
 
         public StandInServer(string dataFolder, int port, string logFile)
         {
@@ -131,13 +141,9 @@ namespace Server
                 return;
             }
             WebSocket socket = (await context.AcceptWebSocketAsync(null)).WebSocket;
-            foreach (string line in File.ReadAllLines(file))
-            {
-                if (line.Length > 0)
-                {
-                    await socket.SendAsync(Encoding.UTF8.GetBytes(line), WebSocketMessageType.Text, true, CancellationToken.None);
-                }
-            }
+            SemaphoreSlim sending = new SemaphoreSlim(1);
+            CancellationTokenSource closed = new CancellationTokenSource();
+            _ = Play(socket, File.ReadAllLines(file), sending, closed.Token);
             byte[] buffer = new byte[64 * 1024];
             MemoryStream message = new MemoryStream();
             while (socket.State == WebSocketState.Open)
@@ -145,6 +151,8 @@ namespace Server
                 WebSocketReceiveResult received = await socket.ReceiveAsync(buffer, CancellationToken.None);
                 if (received.MessageType == WebSocketMessageType.Close)
                 {
+                    closed.Cancel();
+                    await sending.WaitAsync();
                     await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
                     break;
                 }
@@ -154,6 +162,77 @@ namespace Server
                     Log("WS>", host, path, message.ToArray());
                     message.SetLength(0);
                 }
+            }
+        }
+
+        /// <summary>Sends the lines of a .ws file, each when its line says (see the top of this file), until the socket closes.</summary>
+        private async Task Play(WebSocket socket, IEnumerable<string> lines, SemaphoreSlim sending, CancellationToken closed)
+        {
+            try
+            {
+                foreach (string line in lines)
+                {
+                    string message = line;
+                    string[] words = message.Split(' ', 3);
+                    while (words.Length == 3 && (words[0] == "after" || words[0] == "on"))
+                    {
+                        if (words[0] == "after")
+                        {
+                            await Task.Delay(TimeSpan.FromSeconds(double.Parse(words[1], CultureInfo.InvariantCulture)), closed);
+                        }
+                        else
+                        {
+                            await Next(words[1], closed);
+                        }
+                        message = words[2];
+                        words = message.Split(' ', 3);
+                    }
+                    if (words.Length == 3 && words[0] == "every")
+                    {
+                        _ = Play(socket, Enumerable.Repeat("after " + words[1] + " " + words[2], int.MaxValue), sending, closed);
+                    }
+                    else if (message.Length > 0)
+                    {
+                        await sending.WaitAsync(closed);
+                        try
+                        {
+                            await socket.SendAsync(Encoding.UTF8.GetBytes(message), WebSocketMessageType.Text, true, CancellationToken.None);
+                        }
+                        finally
+                        {
+                            sending.Release();
+                        }
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                // The socket closed or broke: the rest of its lines is not sent.
+            }
+        }
+
+        /// <summary>Ends when the server next logs a line (a request or a socket message from the app) holding <paramref name="text"/>.</summary>
+        private async Task Next(string text, CancellationToken closed)
+        {
+            TaskCompletionSource<bool> seen = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            Action<string> look = line =>
+            {
+                if (line.Contains(text, StringComparison.Ordinal))
+                {
+                    seen.TrySetResult(true);
+                }
+            };
+            Logged += look;
+            try
+            {
+                using (closed.Register(() => seen.TrySetCanceled()))
+                {
+                    await seen.Task;
+                }
+            }
+            finally
+            {
+                Logged -= look;
             }
         }
 
@@ -202,6 +281,7 @@ namespace Server
                 Console.WriteLine(line);
                 File.AppendAllText(logFile, line + Environment.NewLine);
             }
+            Logged?.Invoke(line);
         }
     }
 }
