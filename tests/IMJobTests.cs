@@ -5,8 +5,9 @@ using Xunit;
 namespace Hotfix.Tests
 {
     /// <summary>
-    /// IM from the start, from the IM entry of a live replay: the AI teacher's answer arrives over
-    /// the IM WebSocket of the server stand-in, and the user's message and a screenshot are sent;
+    /// IM from the start, from the IM entry of a live replay: the user's question is sent and the AI
+    /// teacher's answer follows it (listed by the web IM page, streamed over the IM WebSocket of the
+    /// server stand-in), and a screenshot is sent;
     /// in a course, the class teacher's message and its recall come through the web IM page.
     /// </summary>
     public class IMJobTests
@@ -26,21 +27,25 @@ namespace Hotfix.Tests
                 app.WaitFor("  LiveRoomPrepare.Main [");
                 app.Do("click LiveRoomPrepare.Main/btn_enter");
 
-                // The teacher of the class is the AI helper: its answer streams in over the socket
-                // and the IM entry counts it unread.
+                // The teacher of the class is the AI helper, whose socket opens with the room.
                 app.WaitForRequest("WS im.school.example /im-business/v1/ws", 90);
-                app.WaitFor("count [GTextField] \"1\"", 30);
 
                 app.Do("click LiveReplaySmallClassPC.Main/imEntry");
                 app.WaitFor("PopupIMView.PCIM [");
                 // Whether the class's teacher is online is asked of the IM service.
                 Assert.Contains("\"user\":\"student:10001\",\"users\":[\"teacher:90001\"]", app.WaitForRequest("/im-business/v1/getBusiOnlineStatus "));
+                // The web IM page connects with the user's token before the user asks.
+                app.WaitForRequest(" /rcim/rc-10001", 60);
                 app.Do("type PopupIMView.PCIM/PopupIMView/IMView/msgView/TextUI/Input Which star is the brightest?");
                 app.Do("click PopupIMView.PCIM/PopupIMView/IMView/msgView/TextUI/BtnSend");
                 string sent = app.WaitForRequest("\"txtMsg\":{\"txt\":\"Which star is the brightest?\"}");
                 Assert.StartsWith("POST im.school.example /im-business/v1/sensitive/msgSend {\"sender\":\"student:10001\",\"receivers\":[\"teacher:90001\"]", sent);
                 string im = app.WaitFor("msg [GRichTextField] \"Which star is the brightest?\"");
                 Assert.Contains("chatRightText [GButton]", im);
+                // The AI teacher's answer follows the question: the page lists it below, and its
+                // text streams in over the socket.
+                string answered = app.WaitFor("msg [GRichTextField] \"Hi! The brightest star in the night sky is Sirius.\"");
+                Assert.True(answered.IndexOf("Which star is the brightest?") < answered.IndexOf("Sirius."), answered);
 
                 // A screenshot: the send-image popup opens with the capture, the picture is put to
                 // the storage stand-in and its URL sent as an image message, shown on the user's side.

@@ -61,6 +61,10 @@ namespace Hotfix.Tests
                 app.Do("click LiveRoom.Main/LiveChatOverlay/question/okButton");
                 WaitForOutput(app, "\"msgType\":40");
                 Assert.Contains("\"expand\":\"{\\\"status\\\":\\\"commit\\\",\\\"answers\\\":[\\\"repeat 4\\\"],\\\"id\\\":7,\\\"role\\\":1}\"", app.Output);
+
+                // The teacher's heartbeat keeps the room past the 38 s it waits for a message before
+                // its network-error page: the teacher's line sent 42 s after the others still shows.
+                app.WaitFor("msg [GRichTextField] \"Still with me? Now the cat dances twice.\"", 60);
             }
         }
 
