@@ -426,7 +426,7 @@ namespace Scripts.Hotfix
             logJsonData["userId"] = userId;
             logJsonData["unitId"] = unitId;
             
-            return default;
+            return RetrievalRuleFiredRecord(userId, unitId);
         }
 
         
@@ -447,7 +447,7 @@ namespace Scripts.Hotfix
             logJsonData["userId"] = userId;
             logJsonData["unitId"] = unitId;
             
-            return default;
+            return RetrievalRuleNodeVars(userId, unitId);
         }
         
         
@@ -465,7 +465,7 @@ namespace Scripts.Hotfix
             logJsonData["userId"] = userId;
             logJsonData["unitId"] = unitId;
             
-            return default;
+            return RetrievalRuleLinkUnitStatus(userId, unitId);
         }
         
         
