@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using LitJson;
@@ -8,23 +7,42 @@ using Xunit;
 namespace Hotfix.Tests
 {
     /// <summary>
-    /// Rules: the strategy of a unit (tests/data/rules, as the chapters answer's strategy file gives
-    /// it) read into rules, and each judged on the variables it reads when one changes.
+    /// Rules: entering a unit from the home page fetches its strategy file (the chapters answer's
+    /// strategyData.publishedUrl.configUrl, tests/data/rules laid over the player's unit), and the
+    /// stage judges the rules of the node it enters; a strategy read into rules, each judged on the
+    /// variables it reads when one changes.
     /// </summary>
     public class RuleJobTests
     {
         private readonly List<string> fired = new List<string>();
         private readonly List<string> actions = new List<string>();
 
+        [Fact]
+        public void EnteringAUnitFetchesItsStrategyAndTheStageFiresTheRuleOfItsNodeThatHolds()
+        {
+            using (var app = new AppRun("player"))
+            {
+                AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "rules"), app.Data);
+                app.Start();
+                app.SignIn();
+                app.WaitForRequest("GET cdn.example /course/601/morton.json");
+                app.Do("click HomepageView.Universal/root/contentList/n0/recommend/btnStart");
+
+                // The scene's first second (scene.stayDuration 1 <= 30) opens the rule's page.
+                app.WaitFor("  PopupWebViewBare.Common [", 90);
+                Assert.Contains(app.Requests, r => r.StartsWith("GET api.eduapp.example /einstein-logic/v3/chapters?") && r.Contains("&unitId=501&") && r.Contains("getStrategy=true"));
+                Assert.Contains(app.Requests, r => r.StartsWith("GET cdn.example /strategy/501.json"));
+                app.WaitForRequest("GET cdn.example /hint/star-map.html?userId=10001&");
+                Assert.Contains("[RuleProxy] 规则触发: hint-in-the-first-half-minute", app.Output);
+                Assert.DoesNotContain("[RuleProxy] 规则触发: hint-after-the-scene-ends", app.Output);
+                Assert.DoesNotContain(app.Requests, r => r.Contains("/hint/too-late.html"));
+            }
+        }
+
         private RuleService Load()
         {
-            string root = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "Hotfix.sln")))
-            {
-                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-            }
             var config = new RuleConfig();
-            config.FromJson(JsonMapper.ToObject(File.ReadAllText(Path.Combine(root, "tests", "data", "rules", "strategy.json"))));
+            config.FromJson(JsonMapper.ToObject(File.ReadAllText(Path.Combine(AppRun.Root, "tests", "data", "rules", "strategy.json"))));
             var service = new RuleService();
             service.OnRuleFired = id => fired.Add(id);
             service.OnActionExecuted = (id, type, parameters) => actions.Add(type + " " + string.Join(",", parameters.Values));

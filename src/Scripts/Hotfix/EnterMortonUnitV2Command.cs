@@ -86,6 +86,9 @@ namespace Scripts.Hotfix
                     return;
                 }
 
+                // The chapters request with getStrategy=true: it fetches the unit's strategy file
+                // and leaves it in PendingStrategyJson for the stage's RuleProxy.
+                await appProxy.GetNewUnitItemByLeanEngine(unitCfg.subjectId, unitCfg.templateId, unitCfg.levelId, unitCfg.unitId, unitCfg.categoryId);
                 sw.Stop();
                 HotLog.LogTrack("[MessageCost]", "/einstein-logic/v3/chapters", sw.ElapsedMilliseconds.ToString());
 
