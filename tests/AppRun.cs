@@ -222,7 +222,7 @@ namespace Hotfix.Tests
             }
         }
 
-        private string WaitForOutput(string text, int seconds, int from = 0)
+        public string WaitForOutput(string text, int seconds = 30, int from = 0)
         {
             DateTime end = DateTime.UtcNow.AddSeconds(seconds);
             while (DateTime.UtcNow < end)

@@ -17,7 +17,7 @@ namespace Hotfix.Tests
             {
                 app.Start();
                 app.SignIn();
-                CppHardwareIdeJobTests.WaitForOutput(app, "[Player3d] HomepagePlayerShopTask InitAvatar done", 60);
+                app.WaitForOutput("[Player3d] HomepagePlayerShopTask InitAvatar done", 60);
                 app.Do("click HomepageView.Universal/root/contentList/n0/userProfile/player_shop");
                 app.WaitFor("  PlayerCustomUI.3DPlayer [", 60);
 

@@ -80,13 +80,7 @@ namespace Hotfix.Tests
         /// <summary>Waits until the host has printed <paramref name="text"/>; gives all it printed.</summary>
         public string WaitForOutput(string text, int seconds = 30)
         {
-            DateTime end = DateTime.UtcNow.AddSeconds(seconds);
-            while (!App.Output.Contains(text) && DateTime.UtcNow < end)
-            {
-                Thread.Sleep(200);
-            }
-            Xunit.Assert.Contains(text, App.Output);
-            return App.Output;
+            return App.WaitForOutput(text, seconds);
         }
 
         public void Dispose()

@@ -71,7 +71,7 @@ namespace Hotfix.Tests
 
                 app.Do("click " + Chapters + "/#2");
                 app.WaitForRequest("GET cdn.example /course/502/morton.json");
-                WaitForOutput(app, "[CourseRequestTask]Finished, unitId=1002");
+                app.WaitForOutput("[CourseRequestTask]Finished, unitId=1002", 60);
                 foreach (int arrangementId in new[] { 501, 502, 503 })
                 {
                     Assert.Contains(app.Requests, r => r.StartsWith("GET cdn.example /course/" + arrangementId + "/checklist "));
@@ -102,7 +102,7 @@ namespace Hotfix.Tests
                 Assert.DoesNotContain(app.Requests, r => r.Contains("/morton.json"));
 
                 app.Do("click MsgBox.Common/MsgBox/okButton");
-                WaitForOutput(app, "[AppTrack]-[StartMortonCommand]:GoBack");
+                app.WaitForOutput("[AppTrack]-[StartMortonCommand]:GoBack", 60);
                 Assert.DoesNotContain("MsgBox.Common [MsgBoxWindow]", app.Tree());
             }
         }
@@ -161,7 +161,7 @@ namespace Hotfix.Tests
 
                 // Unit 3 is locked: the code's own hint, and nothing is fetched.
                 app.Do("click ClassCenter2.Main/unitList/2/body");
-                WaitForOutput(app, "OnUnitItemClick Unit 3: A Maze for the Cat unitId:1003\n[Log] [Hint] ");
+                app.WaitForOutput("OnUnitItemClick Unit 3: A Maze for the Cat unitId:1003\n[Log] [Hint] ", 60);
                 Assert.DoesNotContain("EnterMortonUnitCommand", app.Output);
 
                 app.Do("click ClassCenter2.Main/unitList/1/body");
@@ -280,14 +280,5 @@ namespace Hotfix.Tests
             return Encoding.UTF8.GetBytes("{\"bundles\": [{\"name\": \"course/" + arrangementId + "/morton.json\", \"hash\": \"" + hash + "\", \"size\": " + morton.Length + "}]}");
         }
 
-        private static void WaitForOutput(AppRun app, string text)
-        {
-            DateTime end = DateTime.UtcNow.AddSeconds(60);
-            while (!app.Output.Contains(text) && DateTime.UtcNow < end)
-            {
-                System.Threading.Thread.Sleep(200);
-            }
-            Assert.Contains(text, app.Output);
-        }
     }
 }

@@ -57,18 +57,8 @@ namespace Hotfix.Tests
             app.Do("click HomepageView.Universal/root/contentList/n0/recommend/btnStart");
             app.WaitFor("PopupCppNewHardwareCodeIDE.CppNewIDE [", 120);
             string ide = app.WaitFor(widget, 60);
-            WaitForOutput(app, "EmbeddedBrowser loaded True", 30);
+            app.WaitForOutput("EmbeddedBrowser loaded True", 30);
             return ide;
-        }
-
-        internal static void WaitForOutput(AppRun app, string text, int seconds)
-        {
-            DateTime end = DateTime.UtcNow.AddSeconds(seconds);
-            while (!app.Output.Contains(text) && DateTime.UtcNow < end)
-            {
-                Thread.Sleep(200);
-            }
-            Assert.True(app.Output.Contains(text), "the host never printed \"" + text + "\"");
         }
 
         internal static string NewPageSide()
@@ -99,15 +89,15 @@ namespace Hotfix.Tests
                 {
                     // The IDE's connect widget connects the chapter's board by itself.
                     OpenChapter(app, page, "hardware-realtime", "controlBoardGenie", "light.on();", "name [GTextField] \"");
-                    WaitForOutput(app, "[Board controlBoardGenie] connected, battery 1, version 1", 30);
+                    app.WaitForOutput("[Board controlBoardGenie] connected, battery 1, version 1", 30);
 
                     // The pupil runs the code: it passes the server's word check, and the board goes
                     // into real time, where the page drives it by writing its registers.
                     Page(page, 3, "{\"page\":\"ide.html\",\"call\":\"window.RunCodeClick\",\"args\":[]}");
-                    WaitForOutput(app, "[Board controlBoardGenie] real time: on", 30);
+                    app.WaitForOutput("[Board controlBoardGenie] real time: on", 30);
                     Assert.Contains("\"code\":\"bGlnaHQub24oKTs=\"", app.WaitForRequest("/api/scratch/hardware/code/sensitive"));
                     Page(page, 4, "{\"page\":\"ide.html\",\"call\":\"window.WriteHardwareRegister\",\"args\":[3,[1,0]]}");
-                    WaitForOutput(app, "[Board controlBoardGenie] register 3: 01-00", 30);
+                    app.WaitForOutput("[Board controlBoardGenie] register 3: 01-00", 30);
 
                     Assert.DoesNotContain("[Board controlBoardGenie] download", app.Output);
 
@@ -133,7 +123,7 @@ namespace Hotfix.Tests
                 {
                     OpenChapter(app, page, "hardware-realtime", "controlBoardGenie", "light.on();", "name [GTextField] \"");
                     File.WriteAllText(Path.Combine(app.Data, "api", "scratch", "hardware", "code", "sensitive.json"), "{\"info\": {\"status\": 1}}");
-                    WaitForOutput(app, "[Board controlBoardGenie] connected", 30);
+                    app.WaitForOutput("[Board controlBoardGenie] connected", 30);
 
                     Page(page, 3, "{\"page\":\"ide.html\",\"call\":\"window.RunCodeClick\",\"args\":[]}");
 
@@ -158,7 +148,7 @@ namespace Hotfix.Tests
                 {
                     string ide = OpenChapter(app, page, "aidog", "aidog", "", "hubIcon [GButton]\n", "DraviLixBleHub");
                     ide = app.WaitFor("name [GTextField] \"小布主控板\"");
-                    WaitForOutput(app, "[Board aidog] connected, battery 1, version 1", 30);
+                    app.WaitForOutput("[Board aidog] connected, battery 1, version 1", 30);
                     Assert.DoesNotContain("PopupDogRunning.AIDog", ide);
 
                     Page(page, 3, "{\"page\":\"ide.html\",\"call\":\"window.WalnutDogShow\",\"args\":[\"开心\"]}");

@@ -28,7 +28,7 @@ namespace Hotfix.Tests
                 {
                     CppHardwareIdeJobTests.OpenChapter(app, page, "faceinput", "aidog", "", "hubIcon [GButton]\n", "DraviLixBleHub");
                     app.WaitForRequest("/dubbing-api/v1/user/user/isBindingAvatar?userId=10001");
-                    CppHardwareIdeJobTests.WaitForOutput(app, "[Board aidog] connected", 30);
+                    app.WaitForOutput("[Board aidog] connected", 30);
 
                     // With no face on record, a run asks for it first and does not go ahead.
                     CppHardwareIdeJobTests.Page(page, 3, "{\"page\":\"ide.html\",\"call\":\"window.RunCodeClick\",\"args\":[]}");
@@ -40,13 +40,13 @@ namespace Hotfix.Tests
                     app.Do("click " + Popup + "/tip/btnStart");
                     app.WaitFor("《人脸信息授权处理协议》");
                     app.Do("click MsgBoxStyle6.Common/MsgBox/okButton");
-                    CppHardwareIdeJobTests.WaitForOutput(app, "摄像头启动成功", 30);
+                    app.WaitForOutput("摄像头启动成功", 30);
                     Assert.Contains("      tip [GComponent] hidden", app.Tree());
 
                     app.Do("click " + Popup + "/rollin/btnShot");
                     app.Do("click " + Popup + "/rollin/btnConfirm");
                     app.WaitForRequest("PUT uploads.example /face/10001.jpg");
-                    CppHardwareIdeJobTests.WaitForOutput(app, "人脸图片非法", 30);
+                    app.WaitForOutput("人脸图片非法", 30);
 
                     // The capture is asked once more before the refusal is taken.
                     Assert.Equal(2, app.Requests.Count(r => r.Contains(" /api/scratch/user/ai_face/capture ")));
@@ -69,18 +69,18 @@ namespace Hotfix.Tests
                 using (var app = new AppRun("hardware"))
                 {
                     CppHardwareIdeJobTests.OpenChapter(app, page, "faceinput", "aidog", "bark();", "hubIcon [GButton]\n", "DraviLixBleHub");
-                    CppHardwareIdeJobTests.WaitForOutput(app, "[Board aidog] connected", 30);
+                    app.WaitForOutput("[Board aidog] connected", 30);
 
                     // The page's phone-trial button: the QR popup waits while the board is let go.
                     CppHardwareIdeJobTests.Page(page, 3, "{\"page\":\"ide.html\",\"answers\":{\"CppToPython\":\"ok\"}}");
                     CppHardwareIdeJobTests.Page(page, 4, "{\"page\":\"ide.html\",\"call\":\"window.MobileScan\",\"args\":[]}");
                     app.WaitFor("  PopupScanToExp.FaceRollIn [");
-                    CppHardwareIdeJobTests.WaitForOutput(app, "[Board aidog] closed", 30);
+                    app.WaitForOutput("[Board aidog] closed", 30);
                     app.WaitForRequest("/api/scratch/hardware/code/sensitive {\"code\":\"YmFyaygpOw==\"}");
 
                     // The page cannot convert the code: its message is shown and the popup closes (the
                     // five texts bind to UIUtil.MsgBox's (view, prompt, ok, cancel, type) form).
-                    CppHardwareIdeJobTests.WaitForOutput(app, "CppToPython:YmFyaygpOw==", 30);
+                    app.WaitForOutput("CppToPython:YmFyaygpOw==", 30);
                     Thread.Sleep(500);
                     CppHardwareIdeJobTests.Page(page, 5, "{\"page\":\"ide.html\",\"call\":\"window.SetConvertError\",\"args\":[\"bGluZSAxOiB1bmtub3duIGJhcmsoKQ==\"]}");
                     string tree = app.WaitFor("okButton [GButton] \"1\\nline 1: unknown bark()\"");
@@ -108,12 +108,12 @@ namespace Hotfix.Tests
                 using (var app = new AppRun("hardware"))
                 {
                     CppHardwareIdeJobTests.OpenChapter(app, page, "faceinput", "aidog", "bark();", "hubIcon [GButton]\n", "DraviLixBleHub");
-                    CppHardwareIdeJobTests.WaitForOutput(app, "[Board aidog] connected", 30);
+                    app.WaitForOutput("[Board aidog] connected", 30);
 
                     CppHardwareIdeJobTests.Page(page, 3, "{\"page\":\"ide.html\",\"answers\":{\"CppToPython\":\"ok\"}}");
                     CppHardwareIdeJobTests.Page(page, 4, "{\"page\":\"ide.html\",\"call\":\"window.MobileScan\",\"args\":[]}");
                     app.WaitFor("  PopupScanToExp.FaceRollIn [");
-                    CppHardwareIdeJobTests.WaitForOutput(app, "CppToPython:YmFyaygpOw==", 30);
+                    app.WaitForOutput("CppToPython:YmFyaygpOw==", 30);
                     Thread.Sleep(500);
                     // The page's Python for bark(); ("bark()\n").
                     CppHardwareIdeJobTests.Page(page, 5, "{\"page\":\"ide.html\",\"call\":\"window.SetConvertResult\",\"args\":[\"YmFyaygpCg==\"]}");
@@ -124,7 +124,7 @@ namespace Hotfix.Tests
                     Assert.StartsWith("POST ", work);
                     Assert.Contains("/dubbing-api/v1/user/userScratch/add {\"userId\":10001,\"workURL\":\"https://sb2-tx.ossfiles.example//", work);
                     Assert.Contains("\"controlPanelName\":\"aidog\"", work);
-                    CppHardwareIdeJobTests.WaitForOutput(app, "PopupScanToExpMediator FillQrCode url:https://m.example/dog/try?workId=7001&workURL=https://sb2-tx.ossfiles.example//", 30);
+                    app.WaitForOutput("PopupScanToExpMediator FillQrCode url:https://m.example/dog/try?workId=7001&workURL=https://sb2-tx.ossfiles.example//", 30);
                     Assert.Contains(".py&needMic=False&needCamera=False&needFaceInput=True&boardName=aidog", app.Output);
                     string tree = app.Tree();
                     Assert.DoesNotContain("PopupScanToExpMediator.FillQrCode", app.Output);

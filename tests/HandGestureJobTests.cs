@@ -160,9 +160,9 @@ namespace Hotfix.Tests
                     AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "gesture"), app.Data);
                     CppHardwareIdeJobTests.OpenChapter(app, page, "aidog", "aidog", "", "hubIcon [GButton]\n", "DraviLixBleHub");
 
-                    CppHardwareIdeJobTests.WaitForOutput(app, "[Board aidog] connected", 30);
+                    app.WaitForOutput("[Board aidog] connected", 30);
                     CppHardwareIdeJobTests.Page(page, 3, "{\"page\":\"ide.html\",\"call\":\"window.Gesture\",\"args\":[5,\"[\\\"点赞\\\"]\"]}");
-                    CppHardwareIdeJobTests.WaitForOutput(app, "chenmo--- call window.Gesture end code 0, res 点赞", 30);
+                    app.WaitForOutput("chenmo--- call window.Gesture end code 0, res 点赞", 30);
                     Assert.Contains("{\"img\":\"/9j/", app.WaitForRequest("POST pyapi.eduapp.example /third-proxy-service/v1/ai/gesture?userId=10001"));
                     Assert.Contains("PopupDogRunning.AIDog [PopupWindow]", app.Tree());
 
@@ -171,7 +171,7 @@ namespace Hotfix.Tests
                     int before = asked();
                     File.WriteAllText(Path.Combine(app.Data, "third-proxy-service", "v1", "ai", "gesture.json"), "{\"code\":0,\"data\":{\"result\":[]}}");
                     CppHardwareIdeJobTests.Page(page, 4, "{\"page\":\"ide.html\",\"call\":\"window.Gesture\",\"args\":[2,\"[\\\"点赞\\\"]\"]}");
-                    CppHardwareIdeJobTests.WaitForOutput(app, "chenmo--- call window.Gesture end code 2, res timeout", 30);
+                    app.WaitForOutput("chenmo--- call window.Gesture end code 2, res timeout", 30);
                     Assert.True(asked() > before);
                 }
             }

@@ -30,16 +30,6 @@ namespace Hotfix.Tests
             return app.WaitFor("boardName [GTextField] \"OmniCore\"", 120);
         }
 
-        private static void WaitForOutput(AppRun app, string text, int seconds)
-        {
-            DateTime end = DateTime.UtcNow.AddSeconds(seconds);
-            while (!app.Output.Contains(text) && DateTime.UtcNow < end)
-            {
-                Thread.Sleep(200);
-            }
-            Assert.True(app.Output.Contains(text), "the host never printed \"" + text + "\"");
-        }
-
         [Fact]
         public void AHardwareChapterConnectsTheBoardAndDownloadsTheCompiledCodeToIt()
         {
@@ -47,17 +37,17 @@ namespace Hotfix.Tests
             {
                 OpenHardwareChapter(app, "OMNI");
                 // The IDE's connect widget connects the course's board by itself.
-                WaitForOutput(app, "[Board OMNI] connected, battery 1, version 1", 30);
+                app.WaitForOutput("[Board OMNI] connected, battery 1, version 1", 30);
 
                 app.Do("click PopupCppHardIDE.PythonIDE/PopupCppHardIDE/btn_download");
-                WaitForOutput(app, "[Board OMNI] download user.bin (13 bytes): USERBIN-BLINK", 60);
+                app.WaitForOutput("[Board OMNI] download user.bin (13 bytes): USERBIN-BLINK", 60);
 
                 Assert.Contains("light.on();", app.WaitForRequest("/online-judge-service/self/htoj/v1/async/compile"));
                 app.WaitForRequest("/dubbing-api/v1/programming/result");
                 string output = app.Output;
                 Assert.True(output.IndexOf("[Board OMNI] reset into run mode 3", StringComparison.Ordinal)
                     < output.IndexOf("[Board OMNI] download user.bin", StringComparison.Ordinal));
-                WaitForOutput(app, "[Board OMNI] reset into run mode 0", 30);
+                app.WaitForOutput("[Board OMNI] reset into run mode 0", 30);
             }
         }
 

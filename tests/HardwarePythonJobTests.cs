@@ -64,7 +64,7 @@ namespace Hotfix.Tests
                 {
                     OpenChapter(app, page);
                     // The widget polls the device registry: the board is bound and online.
-                    CppHardwareIdeJobTests.WaitForOutput(app, "-> device= mac=0C:8B:95:00:12:01 role= online=True", 30);
+                    app.WaitForOutput("-> device= mac=0C:8B:95:00:12:01 role= online=True", 30);
 
                     // A click within 3 s of the last run or download click (or the IDE's making) is
                     // taken as a repeat and dropped.
@@ -78,7 +78,7 @@ namespace Hotfix.Tests
 
                     // The next poll asks for the download's status; done, the popup closes by itself.
                     app.WaitForRequest("/api/scratch/hardware/code/download/status {\"codeId\":1}");
-                    CppHardwareIdeJobTests.WaitForOutput(app, "popup view hide=>PopupNewHardwareAction.Hardware", 30);
+                    app.WaitForOutput("popup view hide=>PopupNewHardwareAction.Hardware", 30);
                     Assert.DoesNotContain("PopupNewHardwareAction.Hardware [", app.Tree());
                 }
             }
@@ -98,13 +98,13 @@ namespace Hotfix.Tests
                 {
                     OpenChapter(app, page);
                     app.WaitForRequest("GET config.example /configure/hardware/privilio_scene_config.json");
-                    CppHardwareIdeJobTests.WaitForOutput(app, "[VirtualHardware] RefreshVirtualBtn: visible=True", 30);
+                    app.WaitForOutput("[VirtualHardware] RefreshVirtualBtn: visible=True", 30);
 
                     app.Do("click " + Ide + "/titleBar/btn_virtual");
                     string shown = app.WaitFor("PopupVirtualHardware.VirtualHardware [PopupWindow]");
                     Assert.Contains("control_pad [GComponent]", shown);
                     // The question's config names the L1 module: its course scene is loaded.
-                    CppHardwareIdeJobTests.WaitForOutput(app, "[PriviLio] LoadScene: runtime start, url=hardwareplugin/privilio_python_l1", 30);
+                    app.WaitForOutput("[PriviLio] LoadScene: runtime start, url=hardwareplugin/privilio_python_l1", 30);
                 }
             }
             finally

@@ -11,16 +11,6 @@ namespace Hotfix.Tests
     /// </summary>
     public class LiveClassTests
     {
-        private static void WaitForOutput(AppRun app, string text, int seconds = 30)
-        {
-            DateTime end = DateTime.UtcNow.AddSeconds(seconds);
-            while (!app.Output.Contains(text))
-            {
-                Assert.True(DateTime.UtcNow < end, "the app never printed \"" + text + "\"");
-                Thread.Sleep(200);
-            }
-        }
-
         /// <summary>
         /// From the home page's live button to the prepare screen of the list's class
         /// <paramref name="item"/>, once its room's RTC <paramref name="player"/> has started.
@@ -32,7 +22,7 @@ namespace Hotfix.Tests
             app.Do("click PopupOpenedLiveView.Universal/PopupOpenedLiveView/btnClose");
             app.Do("click LiveClassList.Universal/classList/#" + item + "/btnEnterLive");
             app.WaitFor("  LiveRoomPrepare.Main [");
-            WaitForOutput(app, player + " Init Success");
+            app.WaitForOutput(player + " Init Success");
         }
 
         [Fact]
@@ -59,7 +49,7 @@ namespace Hotfix.Tests
 
                 app.Do("click LiveRoom.Main/LiveChatOverlay/question/listQuestion/#0");
                 app.Do("click LiveRoom.Main/LiveChatOverlay/question/okButton");
-                WaitForOutput(app, "\"msgType\":40");
+                app.WaitForOutput("\"msgType\":40");
                 Assert.Contains("\"expand\":\"{\\\"status\\\":\\\"commit\\\",\\\"answers\\\":[\\\"repeat 4\\\"],\\\"id\\\":7,\\\"role\\\":1}\"", app.Output);
 
                 // The teacher's heartbeat keeps the room past the 38 s it waits for a message before
@@ -80,13 +70,13 @@ namespace Hotfix.Tests
                 app.Do("click LiveRoomPrepare.Main/btn_enter");
                 string room = app.WaitFor("msg [GRichTextField] \"Hello everyone, turn on your cameras please.\"", 60);
                 Assert.Contains("  LiveRoomSpecial.Main [", room);
-                WaitForOutput(app, "Remote user joined 1090002");
+                app.WaitForOutput("Remote user joined 1090002");
 
                 app.Do("click LiveRoomSpecial.Main/btnChat");
                 app.WaitFor("PopupLiveChat.Main [");
                 app.Do("type PopupLiveChat.Main/PopupLiveChat/chat/chatInput Hi teacher, my camera is on!");
                 app.Do("click PopupLiveChat.Main/PopupLiveChat/chat/btnSend");
-                WaitForOutput(app, "\\\"text\\\":\\\"Hi teacher, my camera is on!\\\"");
+                app.WaitForOutput("\\\"text\\\":\\\"Hi teacher, my camera is on!\\\"");
 
                 app.Do("click LiveRoomSpecial.Main/btnLeaveLive");
                 string list = app.WaitFor("  LiveClassList.Universal [");
@@ -111,7 +101,7 @@ namespace Hotfix.Tests
                 app.WaitFor("msg [GRichTextField] \"Hello everyone, turn on your cameras please.\"");
 
                 app.Do("click LiveRoomSmallClass.Main/handUpInfo/handUpBtn");
-                WaitForOutput(app, "\"msgType\":33");
+                app.WaitForOutput("\"msgType\":33");
                 // The hand-up stage's empty seats take the preset players.
                 Assert.DoesNotContain("at Scripts.Hotfix.HandUpScene", app.Output);
                 Assert.Contains("{\\\"id\\\":\\\"h3102\\\",\\\"name\\\":\\\"handUp\\\",\\\"status\\\":\\\"partake\\\",\\\"handUpUserStatus\\\":{\\\"num\\\":1}}", app.Output);
@@ -129,7 +119,7 @@ namespace Hotfix.Tests
 
                 // A live exit of a small class goes to the dashboard (ExitLiveCourseCommand.NavBack).
                 app.Do("click LiveRoomSmallClass.Main/btnLeaveLive");
-                WaitForOutput(app, "OnBackView, from=LiveRoomSmallClass.Main,to=HomepageView.Universal");
+                app.WaitForOutput("OnBackView, from=LiveRoomSmallClass.Main,to=HomepageView.Universal");
                 DateTime end = DateTime.UtcNow.AddSeconds(30);
                 while (app.Tree().Contains("LiveRoomSmallClass.Main"))
                 {
@@ -161,7 +151,7 @@ namespace Hotfix.Tests
                 app.WaitForRequest("/rtc/rc3104d");
 
                 app.Do("click LiveRoomBigClassPC.Main/root/btnLeaveLive");
-                WaitForOutput(app, "OnBackView, from=LiveRoomBigClassPC.Main,to=HomepageView.Universal", 60);
+                app.WaitForOutput("OnBackView, from=LiveRoomBigClassPC.Main,to=HomepageView.Universal", 60);
             }
         }
 
@@ -178,7 +168,7 @@ namespace Hotfix.Tests
                 // plays its start and the node's question opens in the course player.
                 app.Do("click LiveRoomPrepare.Main/btn_enter");
                 app.WaitFor("name [GTextField] \"Mr. Li\"", 60);
-                WaitForOutput(app, "[Live Course] [Quiz Window] play start quiz anim.");
+                app.WaitForOutput("[Live Course] [Quiz Window] play start quiz anim.");
                 string question = app.WaitFor("txtStem [GTextField] \"Which planet is nearest to the Sun?\"", 90);
                 Assert.Contains("  Stage.Morton [", question);
 
@@ -191,7 +181,7 @@ namespace Hotfix.Tests
                 Assert.Contains("\"questionStage\":1", answer);
 
                 // The quiz scene's end commits the quiz and the room, kept beside the course, shows again.
-                WaitForOutput(app, "Commit stop quiz 3");
+                app.WaitForOutput("Commit stop quiz 3");
                 app.WaitFor("  LiveRoomAdaptSmallClass.Main [GComponent]\n");
             }
         }

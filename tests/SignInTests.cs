@@ -24,8 +24,8 @@ namespace Hotfix.Tests
                 Assert.Contains(app.Requests, r => r.StartsWith("GET api.eduapp.example /einstein-logic/v1/users/10001"));
 
                 // The home page's avatar is dressed from the equipment table and its first outfit sent.
-                CppHardwareIdeJobTests.WaitForOutput(app, "[Player3d] HomepagePlayerShopTask InitAvatar done", 60);
-                CppHardwareIdeJobTests.WaitForOutput(app, "[Player3D] OnEquipDone", 30);
+                app.WaitForOutput("[Player3d] HomepagePlayerShopTask InitAvatar done", 60);
+                app.WaitForOutput("[Player3D] OnEquipDone", 30);
                 Assert.DoesNotContain("[Error] [Player3D]", app.Output);
                 Assert.Contains(app.Requests, r => r.StartsWith("POST api.eduapp.example /mall-service/v1/avatar/init ") && r.Contains("{\"partId\":14,\"itemId\":1056,"));
 

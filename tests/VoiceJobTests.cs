@@ -91,11 +91,11 @@ namespace Hotfix.Tests
                 app.WaitFor("txtStem [GRichTextField] \"Say hello to the robot.\"", 90);
 
                 app.Do("click " + Audio + "/btnRecord/btnRecord");
-                CppHardwareIdeJobTests.WaitForOutput(app, "[Recording] StartRecording 0 5500 STREAM_TYPE_AUDIO", 30);
+                app.WaitForOutput("[Recording] StartRecording 0 5500 STREAM_TYPE_AUDIO", 30);
                 Thread.Sleep(2000);
                 app.Do("click " + Audio + "/btnRecord/comEndRecord");
                 // The clip is loaded for playing back.
-                CppHardwareIdeJobTests.WaitForOutput(app, "GetAudioClip Success file://", 30);
+                app.WaitForOutput("GetAudioClip Success file://", 30);
                 string stopped = app.Output.Split('\n').First(l => l.StartsWith("[Log] [Recording] StopRecording "));
                 float seconds = float.Parse(stopped.Substring(stopped.LastIndexOf(' ') + 1), System.Globalization.CultureInfo.InvariantCulture);
                 Assert.InRange(seconds, 2f, 5.5f);
