@@ -21,7 +21,7 @@ namespace Hotfix.Tests
         private const string Chapters = "PopupLessonChapterView.Universal/PopupLessonChapterView/listCom/list";
 
         [Fact]
-        public void TheLessonsTabListsTheLevelsAndUnitsOfTheAnswersAndALockedUnitOnlyHints()
+        public void TheLessonsTabListsTheLevelsAndUnitsOfTheAnswersALockedUnitOnlyHintsAndAUnitOfAClassOpens()
         {
             using (var app = new AppRun("courses"))
             {
@@ -45,6 +45,12 @@ namespace Hotfix.Tests
                 app.Do("click " + UnitRows + "/#1/list/#2");
                 app.WaitFor("项目还未解锁,请耐心等待");
                 Assert.DoesNotContain(app.Requests, r => r.Contains("/unit-item-fetch"));
+
+                // Unit 1 is of class 3301: its chapters open once the class's link-mic mark is read.
+                app.Do("click " + UnitRows + "/#1/list/#0");
+                app.WaitFor("  PopupLessonChapterView.Universal [", 60);
+                Assert.Contains(app.Requests, r => r.StartsWith("GET im.school.example /onlineclass-teacher-side/v1/gwpub/linkTag?classId=3301&userId=10001 "));
+                Assert.Contains("FetchLinkTagAsync classId=3301 unitSequence=1 key=lesson1LinkMic linkTag=2", app.Output);
             }
         }
 

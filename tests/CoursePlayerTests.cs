@@ -45,6 +45,12 @@ namespace Hotfix.Tests
                 app.Do("click Stage.Morton/gui/questionButtons/btnAILearn/btnTip");
                 string tip = app.WaitFor("PopupAuxiliaryTip.Morton [");
                 Assert.Contains("progress [GTextField] \"1/1\"", tip);
+
+                // The question's hints from the server: the one it names closed (9002, listed first) never fires.
+                app.WaitForOutput("\"context_tipNum\":9001");
+                Assert.DoesNotContain("\"context_tipNum\":9002", app.Output);
+                Assert.Contains(app.Requests, r => r.StartsWith("GET crm.eduapp.example /crm-teaching-preparation/v1/prompt/api/project/1001/closedMortonPrompt?userId=10001&classId=0&unitId=501 "));
+                Assert.Contains(app.Requests, r => r.StartsWith("GET api.eduapp.example /einstein-logic/v1/projectPrompt/project/1001?userId=10001&classId=0&unitId=501 "));
             }
         }
 

@@ -188,7 +188,7 @@ namespace Scripts.Hotfix
 
             var jsonData = new JsonData();
 
-            return default;
+            return GetProjectPrompt(userId, classId, projectId, unitId);
         }
         
         /// <summary>
@@ -623,7 +623,7 @@ namespace Scripts.Hotfix
 
             var jsonData = new JsonData();
 
-            return default;
+            return TriggerCompleted(userId, classId, unitId, questionId);
         }
 
 
@@ -700,7 +700,7 @@ namespace Scripts.Hotfix
 
             var jsonData = new JsonData();
 
-            return default;
+            return TriggerLinkTag(classId, userId);
         }
 
         public FSTask RequestClassMasterVideo(int classId)
