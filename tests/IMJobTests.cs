@@ -7,7 +7,7 @@ namespace Hotfix.Tests
     /// <summary>
     /// IM from the start, from the IM entry of a live replay: the user's question is sent and the AI
     /// teacher's answer follows it (listed by the web IM page, streamed over the IM WebSocket of the
-    /// server stand-in), and a screenshot is sent;
+    /// server stand-in), a next question goes out and its waiting answer is drawn, and a screenshot is sent;
     /// in a course, the class teacher's message and its recall come through the web IM page.
     /// </summary>
     public class IMJobTests
@@ -46,6 +46,12 @@ namespace Hotfix.Tests
                 // text streams in over the socket.
                 string answered = app.WaitFor("msg [GRichTextField] \"Hi! The brightest star in the night sky is Sirius.\"");
                 Assert.True(answered.IndexOf("Which star is the brightest?") < answered.IndexOf("Sirius."), answered);
+                // A next question goes out, and its answer, listed but not streamed, is drawn waiting.
+                app.Do("type PopupIMView.PCIM/PopupIMView/IMView/msgView/TextUI/Input And the nearest?");
+                app.Do("click PopupIMView.PCIM/PopupIMView/IMView/msgView/TextUI/BtnSend");
+                app.WaitForRequest("\"txtMsg\":{\"txt\":\"And the nearest?\"}");
+                Assert.Contains("chatLeftAIAnalysis [GComponent]", app.WaitFor("retryBtn [GButton] hidden"));
+                Assert.DoesNotContain("RenderAIAnswerWaitMsg", app.Output);
 
                 // A screenshot: the send-image popup opens with the capture, the picture is put to
                 // the storage stand-in and its URL sent as an image message, shown on the user's side.

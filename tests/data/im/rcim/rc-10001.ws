@@ -1,1 +1,2 @@
 on "txtMsg" {"messageType":"RC:TxtMsg","receivedStatus":1,"content":{"content":"{\"msgId\":\"ai-501-1\",\"msgTime\":4102444800,\"sender\":\"dGVhY2hlcjo5MDAwMQ==\",\"msgBody\":\"eyJjb250ZW50VHlwZSI6IlRYVCIsInR4dE1zZyI6eyJ0eHQiOiIifSwiZmxvd1N0YXR1cyI6MX0=\"}"}}
+on "txtMsg" {"messageType":"RC:TxtMsg","receivedStatus":1,"content":{"content":"{\"msgId\":\"ai-501-2\",\"msgTime\":4102444800,\"sender\":\"dGVhY2hlcjo5MDAwMQ==\",\"msgBody\":\"eyJjb250ZW50VHlwZSI6IlRYVCIsInR4dE1zZyI6eyJ0eHQiOiIifSwiZmxvd1N0YXR1cyI6MX0=\"}"}}
