@@ -23,10 +23,11 @@ namespace Hotfix.Tests
                 Assert.Contains(app.Requests, r => r.StartsWith("POST api.eduapp.example /login/v2/account/oauth/verifyCode ") && r.Contains("\"verifyCode\":\"123456\""));
                 Assert.Contains(app.Requests, r => r.StartsWith("GET api.eduapp.example /einstein-logic/v1/users/10001"));
 
-                // The home page's avatar is dressed from the equipment table and its first outfit sent.
+                // The home page's avatar is dressed from the equipment table and, the summary telling of a new user, its first outfit sent.
                 app.WaitForOutput("[Player3d] HomepagePlayerShopTask InitAvatar done", 60);
                 app.WaitForOutput("[Player3D] OnEquipDone", 30);
                 Assert.DoesNotContain("[Error] [Player3D]", app.Output);
+                Assert.DoesNotContain("/v1/log/timer failed", app.Output);
                 Assert.Contains(app.Requests, r => r.StartsWith("POST api.eduapp.example /mall-service/v1/avatar/init ") && r.Contains("{\"partId\":14,\"itemId\":1056,"));
 
                 app.Quit();
@@ -38,7 +39,7 @@ namespace Hotfix.Tests
         }
 
         [Fact]
-        public void TheLoginScreensChecksAndAnErrorAnswerKeepItOpenAndPasswordSignInGoesOn()
+        public void TheLoginScreensChecksAndAnErrorAnswerKeepItOpenAndPasswordSignInGoesOnForAReturningUser()
         {
             using (var app = new AppRun("signin-refused"))
             {
@@ -66,6 +67,10 @@ namespace Hotfix.Tests
                 string home = app.WaitFor("userName [GTextField] \"Lin Xiaoyu\"", 60);
                 Assert.Contains("  HomepageView.Universal [", home);
                 Assert.Contains(app.Requests, r => r.StartsWith("POST api.eduapp.example /login/v1/account/login ") && r.Contains("\"pwd\":\"secret12\""));
+
+                // A returning user's summary (isInit): no first outfit goes out.
+                app.WaitForOutput("[Player3d] HomepagePlayerShopTask InitAvatar done", 60);
+                Assert.DoesNotContain(app.Requests, r => r.Contains("/mall-service/v1/avatar/init "));
             }
         }
     }
