@@ -1,11 +1,13 @@
+using System.IO;
+using System.Threading;
 using Xunit;
 
 namespace Hotfix.Tests
 {
     /// <summary>
-    /// The avatar screen from the start, for a returning user (the first-visit record answered):
-    /// the shop's parts that the equipment table holds, one tried on and bought with coins
-    /// (tests/data/avatar-shop).
+    /// The avatar screen from the start, for a returning user (the first-visit record and the avatar
+    /// summary answered): the shop's parts that the equipment table holds, one tried on and bought
+    /// with coins, then back to the home page (tests/data/avatar-shop).
     /// </summary>
     public class AvatarJobTests
     {
@@ -38,6 +40,13 @@ namespace Hotfix.Tests
                 string bought = app.WaitFor("txt [GTextField] \"90\"");
                 Assert.DoesNotContain("PopupShopBuy.3DPlayer", bought);
                 Assert.DoesNotContain("[Error] [Player3D]", app.Output);
+
+                // Back home (the stage's default backdrop shown again), the server's new balance shows.
+                File.WriteAllText(Path.Combine(app.Data, "bill-service", "v1", "billAccount.json"), "{\"errcode\": 0, \"data\": {\"num\": 90}}");
+                app.Do("click " + Custom + "btn_back");
+                app.WaitFor("userCoin [GTextField] \"90\"");
+                Thread.Sleep(1000); // the avatar screen slides off (0.3 s: UniversalInitialization.OnBackView)
+                Assert.DoesNotContain("PlayerCustomUI.3DPlayer", app.Tree());
             }
         }
     }
