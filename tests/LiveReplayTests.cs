@@ -41,11 +41,13 @@ namespace Hotfix.Tests
         }
 
         [Fact]
-        public void OnANarrowScreenTheReplayOpensItsPadRoomWithTheRecordedChatLinesInItsChatPopup()
+        public void OnANarrowScreenTheReplayOpensItsPadRoomWithTheRecordedChatLinesInItsChatPopupAndIsLeftMidway()
         {
             // EnterLiveCourseCommand picks the Pad room for a screen of 14:9 or narrower (an iPad's
-            // 4:3); the host's screen size is the setting the app is started with.
+            // 4:3); the host's screen size is the setting the app is started with. The replay
+            // lasts as long as its video (60 s here).
             Environment.SetEnvironmentVariable("HOTFIX_SCREEN", "2048x1536");
+            Environment.SetEnvironmentVariable("HOTFIX_VIDEO_SECONDS", "60");
             try
             {
                 using (var app = new AppRun("replay"))
@@ -63,11 +65,19 @@ namespace Hotfix.Tests
                     Assert.Contains("  LiveReplaySmallClassPad.Main [", replay);
                     Assert.DoesNotContain("LiveReplaySmallClassPC.Main", replay);
                     Assert.Contains("  PopupLiveChat.Main [", replay);
+
+                    // The back button asks 继续 / 离开 (its cancel answer); 离开 leaves for the list, tracked.
+                    app.Do("click LiveReplaySmallClassPad.Main/btnBack");
+                    Assert.Contains("cancelButton [GButton] \"离开\"\n", app.WaitFor("  MsgBoxStyle8.MultiWindowMain ["));
+                    app.Do("click MsgBoxStyle8.MultiWindowMain/MsgBox/cancelButton");
+                    Assert.DoesNotContain("LiveReplaySmallClassPad.Main", app.WaitFor("  LiveClassList.Universal ["));
+                    Assert.Contains("[SensorsData] hfjxxx_click {\"an_name\":\"end_xx\"", app.Output);
                 }
             }
             finally
             {
                 Environment.SetEnvironmentVariable("HOTFIX_SCREEN", null);
+                Environment.SetEnvironmentVariable("HOTFIX_VIDEO_SECONDS", null);
             }
         }
     }

@@ -32,8 +32,8 @@ namespace VeryFS.Framework.Runtime
         public Action<MsgBoxWindow> HookPopupShowDelegate;
 
         /// <summary>
-        /// Sets the texts; <paramref name="specialType"/> "okOnly", "okCancel" or
-        /// "okCancelClose" chooses the buttons shown.
+        /// Sets the texts; a <paramref name="cancel"/> text, or <paramref name="specialType"/>
+        /// "okCancel" or "okCancelClose", shows the cancel button ("okCancelClose" the close button too).
         /// </summary>
         public void SetContent(string title, string prompt, string ok, string cancel, string specialType)
         {
@@ -47,7 +47,7 @@ namespace VeryFS.Framework.Runtime
             SetText(cancelButton, string.IsNullOrEmpty(cancel) ? "取消" : cancel);
             if (cancelButton != null)
             {
-                cancelButton.visible = specialType == "okCancel" || specialType == "okCancelClose";
+                cancelButton.visible = !string.IsNullOrEmpty(cancel) || specialType == "okCancel" || specialType == "okCancelClose";
             }
             if (closeButton != null)
             {
