@@ -33,6 +33,10 @@ namespace Hotfix.Tests
                 Assert.Contains("MyWorksUnitItem [GButton] \"Unit 1\"", works);
                 Assert.Contains("MyWorksUnitItem [GButton] \"Unit 3\"", works);
                 Assert.Equal(2, works.Split("MyWorksWorkItem [").Length - 1);
+                // Each work shows its own stars; the newest one, shown first, its teacher's remark.
+                Assert.Contains("stars [GTextField] \"3星作品\"", works);
+                Assert.Contains("stars [GTextField] \"5星作品\"", works);
+                Assert.Contains("msg [GRichTextField] \"Great dance moves! Try adding music next time.\"", works);
                 string query = app.WaitForRequest("/api/v2/homework/subject");
                 Assert.Contains("subjectId=17&unitIds=1001,1002,1003", query);
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using LitJson;
 using UnityEngine;
 using VeryFS.Framework.App;
+using VeryFS.Framework.Runtime.MVC;
 using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix
@@ -58,7 +59,8 @@ namespace Scripts.Hotfix
 
         /// <summary>
         /// The learner's works of a subject, unit by unit for the given units (null when the
-        /// request fails). Each work carries its unit, question, commit and build times.
+        /// request fails). Each work is read as AppProxy.SetData reads a work (its score, correction
+        /// status, remarks and the rest that the works screens show), with its unit and build time.
         /// </summary>
         public async FSTask<List<UnitHomeworks>> GetSubjectHomeworkV2(int subjectId, List<UnitItemMoton> unitsData)
         {
@@ -88,6 +90,7 @@ namespace Scripts.Hotfix
                     return null;
                 }
                 var result = new List<UnitHomeworks>();
+                var appProxy = (AppProxy)VeryFacade.Instance.RetrieveProxy("AppProxy");
                 JsonData units = requestedData.Read("data");
                 if (units == null || !units.IsArray)
                 {
@@ -102,16 +105,11 @@ namespace Scripts.Hotfix
                         entry.homeworkIds = new List<MyWorkShowData>();
                         foreach (JsonData work in works)
                         {
-                            entry.homeworkIds.Add(new MyWorkShowData
-                            {
-                                id = work.ReadInt("id"),
-                                subjectId = subjectId,
-                                unitId = entry.unitId,
-                                questionId = work.ReadInt("questionId"),
-                                url = work.ReadString("url", ""),
-                                commitTime = work.ReadLong("commitTime"),
-                                homeworkBuildTime = work.ReadLong("homeworkBuildTime"),
-                            });
+                            MyWorkShowData data = await appProxy.SetData(work);
+                            data.subjectId = subjectId;
+                            data.unitId = entry.unitId;
+                            data.homeworkBuildTime = work.ReadLong("homeworkBuildTime");
+                            entry.homeworkIds.Add(data);
                         }
                     }
                     result.Add(entry);
