@@ -469,6 +469,7 @@ namespace Scripts.Hotfix
                 byte[] blocklyData = null;
                 string blocklyJson = null;
                 string editableJson = null;
+                VeryFacade.Instance.GetProxy<PythonEditeProxy>().EditeData = System.Text.Encoding.UTF8.GetBytes(await GetEditorString());
                 editeData = await VeryFacade.Instance.GetProxy<PythonEditeProxy>().GetEditeDataBinary();
 
                 // The archive holds a single entry, CodeFile, containing the raw edited bytes.
