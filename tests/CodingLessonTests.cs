@@ -117,7 +117,8 @@ namespace Hotfix.Tests
                     Thread.Sleep(100);
                 }
                 Thread.Sleep(4000);
-                lesson.Answers("ide.html", "{\"GetEditorValue\":\"#include <iostream>\\nusing namespace std;\\nint main() {\\n    int a = 1;\\n    cout << a + x << endl;\\n    return 0;\\n}\\n\"}");
+                const string code = "#include <iostream>\\nusing namespace std;\\nint main() {\\n    int a = 1;\\n    cout << a + x << endl;\\n    return 0;\\n}\\n";
+                lesson.Answers("ide.html", "{\"GetEditorValue\":\"" + code + "\"}");
                 lesson.Calls("ide.html", "window.RunCodeClick", "[]");
                 Thread.Sleep(300);
                 Directory.CreateDirectory(Path.Combine(lesson.App.Data, "hyper-gateway"));
@@ -134,6 +135,8 @@ namespace Hotfix.Tests
                 string sent = lesson.App.WaitForRequest("WS> gateway.example /hyper-gateway/ws {\"type\":\"message\"");
                 Assert.Contains("\"event\":\"code_run\"", sent);
                 Assert.Contains("cout << a + x << endl;", sent);
+                // The run saves first: the uploaded .cpp is the editor's code, the text a draft is read back as.
+                Assert.EndsWith(" " + code, lesson.App.WaitForRequest("/appUploads/"));
             }
         }
 

@@ -288,15 +288,15 @@ namespace Scripts.Hotfix
         }
 
         /// <summary>
-        /// Uploads a student's project archive (the zipped files) under destDir with the given
-        /// name and extension, for the signed-in user. Returns the uploaded URL, or an empty
-        /// string when the upload fails. The loose parts (edited data, blocks, picture, json)
-        /// travel inside the archive; they are not uploaded on their own here.
+        /// Uploads a student's project under destDir with the given name and extension, for the
+        /// signed-in user: the archive (the zipped files) as a ".zip", else the edited data itself
+        /// (a ".cpp" is read back as its text). Returns the uploaded URL, or an empty string when
+        /// the upload fails. The other parts (blocks, picture, json) are not uploaded here.
         /// </summary>
         public static async FSTask<string> UploadStudentProject(string destDir, string fileName, string fileExt,
             byte[] editeData, byte[] blocklyData, byte[] webpBytes, byte[] archive, string blocklyJson, string editableJson)
         {
-            byte[] data = archive ?? editeData;
+            byte[] data = fileExt == ".zip" ? archive : editeData;
             if (data == null || data.Length == 0) return "";
             long userId = (VeryFacade.Instance.RetrieveProxy("AppProxy") as AppProxy).UserId;
             string url = await OssAPI.Instance.UploadToOss(userId, data, fileExt, null, null, destDir, fileName);
