@@ -7,10 +7,10 @@ using Xunit;
 namespace Hotfix.Tests
 {
     /// <summary>
-    /// Rules: entering a unit from the home page fetches its strategy file (the chapters answer's
-    /// strategyData.publishedUrl.configUrl, tests/data/rules laid over the player's unit), and the
-    /// stage judges the rules of the node it enters; a strategy read into rules, each judged on the
-    /// variables it reads when one changes.
+    /// Rules: entering a unit from the home page or a weekly quest fetches its strategy file (the
+    /// chapters answer's strategyData.publishedUrl.configUrl, tests/data/rules laid over the
+    /// player's unit), and the stage judges the rules of the node it enters; a strategy read into
+    /// rules, each judged on the variables it reads when one changes.
     /// </summary>
     public class RuleJobTests
     {
@@ -34,8 +34,32 @@ namespace Hotfix.Tests
                 Assert.Contains(app.Requests, r => r.StartsWith("GET cdn.example /strategy/501.json"));
                 app.WaitForRequest("GET cdn.example /hint/star-map.html?userId=10001&");
                 Assert.Contains("[RuleProxy] 规则触发: hint-in-the-first-half-minute", app.Output);
+                // Its im.text rule asks the IM service to send the teacher's message.
+                Assert.Contains("\"action\":\"im.text\",\"nodeId\":2,\"strategyUuid\":\"cheer-by-im\",\"params\":{\"content\":\"Find the brightest star!\"}",
+                    app.WaitForRequest("POST im.school.example /im-business/v1/gwpub/strategy/trigger"));
                 Assert.DoesNotContain("[RuleProxy] 规则触发: hint-after-the-scene-ends", app.Output);
                 Assert.DoesNotContain(app.Requests, r => r.Contains("/hint/too-late.html"));
+            }
+        }
+
+        [Fact]
+        public void AWeeklyQuestsUnitFetchesItsStrategyToo()
+        {
+            using (var app = new AppRun("player"))
+            {
+                AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "rules"), app.Data);
+                QuestJobTests.SwitchOn(app, AppProxy.EABTestBatchType.EnableQuestHomepage);
+                app.Start();
+                app.SignIn();
+                app.WaitFor("cnt [GTextField] \"+20\"");
+                app.Do("click HomepageView.Universal/root/contentList/ContentHomepageQuest/course/normal/container/#2/HomepageBigCardItem/btnGoto");
+
+                // The quest's unit (its chapter the quest's own, 12) asks the chapters route for its
+                // strategy, whose rules its stage then fires.
+                app.WaitFor("  PopupWebViewBare.Common [", 90);
+                Assert.Contains(app.Requests, r => r.StartsWith("GET api.eduapp.example /einstein-logic/v3/chapters?") && r.Contains("getStrategy=true"));
+                Assert.Contains(app.Requests, r => r.StartsWith("GET cdn.example /strategy/501.json"));
+                Assert.Contains("[AppTrack]-LessonProxy:EnterChapter id:12-", app.Output);
             }
         }
 

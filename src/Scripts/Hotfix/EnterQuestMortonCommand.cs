@@ -82,6 +82,7 @@ namespace Scripts.Hotfix
                     return;
                 }
 
+                await appProxy.GetNewUnitItemByLeanEngine(unitCfg.subjectId, unitCfg.templateId, unitCfg.levelId, unitCfg.unitId, unitCfg.categoryId);
                 stampWatch.Stop();
                 HotLog.LogTrack("[MessageCost]", "/einstein-logic/v3/chapters", stampWatch.ElapsedMilliseconds.ToString());
 

@@ -654,7 +654,7 @@ namespace Scripts.Hotfix
             logJsonData["action"] = action;
             logJsonData["nodeId"] = nodeId;
 
-            return default;
+            return StrategyTrigger(userId, teacherId, classId, unitId, action, extraParams, nodeId, strategyUuid);
         }
 
                         
@@ -681,7 +681,7 @@ namespace Scripts.Hotfix
             logJsonData["liveId"] = liveId;
             logJsonData["questionStage"] = questionStage;
             
-            return default;
+            return StrategyReportTrigger(uuid, userId, nodeId, unitId, liveId, questionStage);
         }
         
         
