@@ -496,7 +496,7 @@ namespace Scripts.Hotfix
             var jsonData = new JsonData();
 
 
-            return default;
+            return PostGetRtcToken(_user, _channel, _appName);
         }
 
 
