@@ -524,7 +524,7 @@ namespace Scripts.Hotfix
             var logJsonData = new JsonData();
 
 
-            return default;
+            return IMGetTeachingAssistantInfo(userId, teacherId, subjectId, templateId, levelSequence, unitSequnce, unitId, chapterIds);
         }
 
 
@@ -553,7 +553,7 @@ namespace Scripts.Hotfix
         {
             var jsonData = new JsonData();
 
-            return default;
+            return TriggerNotify(body);
         }
 
         /// <summary>
