@@ -496,7 +496,7 @@ namespace Scripts.Hotfix
             var jsonData = new JsonData();
 
 
-            return default;
+            return PostGetRtcToken(_user, _channel, _appName);
         }
 
 
@@ -524,7 +524,7 @@ namespace Scripts.Hotfix
             var logJsonData = new JsonData();
 
 
-            return default;
+            return IMGetTeachingAssistantInfo(userId, teacherId, subjectId, templateId, levelSequence, unitSequnce, unitId, chapterIds);
         }
 
 
@@ -553,7 +553,7 @@ namespace Scripts.Hotfix
         {
             var jsonData = new JsonData();
 
-            return default;
+            return TriggerNotify(body);
         }
 
         /// <summary>
@@ -654,7 +654,7 @@ namespace Scripts.Hotfix
             logJsonData["action"] = action;
             logJsonData["nodeId"] = nodeId;
 
-            return default;
+            return StrategyTrigger(userId, teacherId, classId, unitId, action, extraParams, nodeId, strategyUuid);
         }
 
                         
@@ -681,7 +681,7 @@ namespace Scripts.Hotfix
             logJsonData["liveId"] = liveId;
             logJsonData["questionStage"] = questionStage;
             
-            return default;
+            return StrategyReportTrigger(uuid, userId, nodeId, unitId, liveId, questionStage);
         }
         
         
