@@ -8,7 +8,8 @@ namespace Hotfix.Tests
     /// IM from the start, from the IM entry of a live replay: the user's question is sent and the AI
     /// teacher's answer follows it (listed by the web IM page, streamed over the IM WebSocket of the
     /// server stand-in), a next question goes out and its waiting answer is drawn, and a screenshot is sent;
-    /// in a course, the class teacher's message and its recall come through the web IM page.
+    /// in a course, the class teacher's message and its recall come through the web IM page, and the
+    /// teacher's audio call, once answered, gets its RTC token and joins the call's channel.
     /// </summary>
     public class IMJobTests
     {
@@ -90,6 +91,36 @@ namespace Hotfix.Tests
                 string chat = app.WaitFor("chatLeftRecall [GButton]");
                 Assert.Contains("msg [GRichTextField] \"Ms. Zhou    撤回了一条消息\"", chat);
                 Assert.DoesNotContain("Try the drag question next!", chat);
+            }
+        }
+
+        [Fact]
+        public void InACourseTheTeachersAudioCallIsAnsweredGetsItsRtcTokenAndJoinsTheChannel()
+        {
+            using (var app = new AppRun("player-questions"))
+            {
+                AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "im-course"), app.Data);
+                AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "im-call"), app.Data);
+                app.Start();
+                app.SignIn();
+                app.WaitForRequest("GET cdn.example /course/601/morton.json");
+                app.Do("click HomepageView.Universal/root/contentList/n0/recommend/btnStart");
+
+                // The class teacher's view_communicate (audio) comes through the page's IM client
+                // and rings: the call panel with the teacher's name, the calling panel hidden.
+                string ringing = app.WaitFor("  ConnectMicphone.Morton [", 90);
+                Assert.Contains("name [GTextField] \"Ms. Zhou\"", ringing);
+                Assert.Contains("calling [GComponent] hidden", ringing);
+
+                app.Do("click ConnectMicphone.Morton/call/agree");
+                Assert.StartsWith("POST im.school.example /im-business/v1/rtc/token {\"appName\":\"onlineclass\",\"userId\":10001,\"channel\":\"call-10001\"}",
+                    app.WaitForRequest("/im-business/v1/rtc/token "));
+                // The answer's appId and token join the call's channel; the calling panel shows.
+                app.WaitForOutput("OnJoinChannelSuccess 10001");
+                Assert.Contains("_app_id:star-rtc-app", app.Output);
+                Assert.Contains("JoinLiveRoom call-10001 10001", app.Output);
+                string calling = app.WaitFor("    calling [GComponent]\n");
+                Assert.Contains("    call [GComponent] hidden", calling);
             }
         }
     }
