@@ -42,6 +42,8 @@ namespace Hotfix.Tests
 
                 app.Do("click MyWorks.Universal/mywork_content/analyze_list/#1");
                 app.WaitForRequest("GET cdn.example /works/5001/dance.sb3");
+                // That work has no remark: it shows the default remark's text.
+                app.WaitFor("msg [GRichTextField] \"老师还没有点评这个作品哦\"");
 
                 // The level picker lists the templates' levels of the answer; picking one reloads its works.
                 app.Do("click MyWorks.Universal/btn_changeLevel");

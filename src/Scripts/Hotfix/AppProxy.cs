@@ -1262,9 +1262,9 @@ namespace Scripts.Hotfix
         // --- homework and my works ---
         public MyWorkEditContext editHomeworkContext;
         public bool homeworkIsResumeFromUnity;
-        /// <summary>Content of the remark put on a work that has none (a marker, never shown).</summary>
-        public readonly string DefaultOpusRemarkData = "__default_remark__";
-        /// <summary>What is shown in place of that marker ("no remarks yet").</summary>
+        /// <summary>The text of the remark put on a work that has none, shown as it is on My Works.</summary>
+        public readonly string DefaultOpusRemarkData = "老师还没有点评这个作品哦";
+        /// <summary>What a question's remark shows in place of that text ("no remarks yet").</summary>
         public readonly string DefaultRemarkData = "暂无评语";
         private string currentMyWorkUrl;
         private string teacherAvatar;
