@@ -64,7 +64,7 @@ namespace Host
         {
             text.Append(' ', depth * 2).Append(string.IsNullOrEmpty(obj.name) ? "(unnamed)" : obj.name)
                 .Append(" [").Append(obj.GetType().Name).Append(']');
-            if (!obj.visible)
+            if (!obj.visible || !obj.gearVisible)
             {
                 text.Append(" hidden");
             }

@@ -8,6 +8,8 @@
 //   "type": "Component" | "Button" | "Label" | "ComboBox" | "ProgressBar" | "Slider" | "ScrollBar" | "List" | "Tree",
 //   "width": 400, "height": 300,
 //   "controllers": [ { "name": "c1", "pages": ["up", "down"], "selected": 0 } ],
+//     (a controller's "actions": [ { "child": "panel", "controller": "c1" } ]: that child's controller
+//     takes this one's page index on every change, FairyGUI's change-page action to page "~1")
 //   "transitions": [ "t0", { "name": "t1", "duration": 0.5, "autoPlay": true, "times": 1, "labels": { "end": 0.5 } } ],
 //   "children": [ CHILD, ... ],
 //   ...and the properties of its type, as for a child (title, icon, mode, items, values, min, max, value, ...)
@@ -17,7 +19,8 @@
 //           button | label | combobox | progressbar | slider | scrollbar | list | tree
 //   "src": "Other" (a component of this package, built from Other.json; "pkg": "Pkg" for another package)
 //   common: visible, touchable, grayed, alpha, data, group (a group child's name),
-//           gear { "controller": "c1", "pages": ["0", "down"] } (visible only on those pages)
+//           gear { "controller": "c1", "pages": ["0", "down"] } (visible only on those pages, whatever
+//           its own visible flag says)
 //   text: text, fontSize, color ("#rrggbb"), autoSize, singleLine, ubb; input: prompt, maxLength, password
 //   button: title, icon, mode (Common|Check|Radio), selected, changeStateOnClick, controller + page (the page it selects)
 //   label: title, icon; loader/loader3d: url, fill, autoSize; graph: shape (rect|ellipse), color
@@ -240,6 +243,14 @@ namespace FairyGUI
                         foreach (JToken p in pages)
                         {
                             c.AddPage((string)p);
+                        }
+                    }
+
+                    if (cj["actions"] is JArray actions)
+                    {
+                        foreach (JObject aj in actions)
+                        {
+                            c.pageActions.Add(new KeyValuePair<string, string>(Str(aj, "child"), Str(aj, "controller")));
                         }
                     }
 

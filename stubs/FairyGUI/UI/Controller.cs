@@ -20,6 +20,12 @@ namespace FairyGUI
 
         public GComponent parent { get; internal set; }
 
+        /// <summary>
+        /// Controllers of the parent's children that take this one's page index on every change
+        /// (FairyGUI's change-page action with target page "~1"): the child's name and its controller's.
+        /// </summary>
+        internal readonly List<KeyValuePair<string, string>> pageActions = new List<KeyValuePair<string, string>>();
+
         public EventListener onChanged { get { return GetListener("onChanged"); } }
 
         public int pageCount
@@ -193,6 +199,14 @@ namespace FairyGUI
             if (parent != null)
             {
                 parent.ApplyController(this);
+                foreach (KeyValuePair<string, string> action in pageActions)
+                {
+                    Controller cc = (parent.GetChild(action.Key) as GComponent)?.GetController(action.Value);
+                    if (cc != null && cc != this && !cc.changing && _selectedIndex < cc.pageCount)
+                    {
+                        cc.selectedIndex = _selectedIndex;
+                    }
+                }
             }
         }
     }

@@ -24,6 +24,7 @@ namespace FairyGUI
         private float _alpha = 1;
         private float _rotation;
         private bool _visible = true;
+        private bool _gearVisible = true;
         private bool _touchable = true;
         private bool _grayed;
         private GGroup _group;
@@ -382,10 +383,16 @@ namespace FairyGUI
             }
         }
 
-        /// <summary>Visible by its own flag and its group's.</summary>
+        /// <summary>Visible by its own flag, its display gear and its group's.</summary>
         public bool internalVisible
         {
-            get { return _visible && (_group == null || _group.internalVisible); }
+            get { return _visible && _gearVisible && (_group == null || _group.internalVisible); }
+        }
+
+        /// <summary>False while its display gear hides it (its controller is on another page), whatever its own flag says.</summary>
+        public bool gearVisible
+        {
+            get { return _gearVisible; }
         }
 
         public bool touchable
@@ -759,12 +766,19 @@ namespace FairyGUI
             return GTween.To(_rotation, endValue, duration).SetTarget(this, TweenPropType.Rotation);
         }
 
-        /// <summary>Applies a page change of one of the parent's controllers (display gear).</summary>
+        /// <summary>
+        /// Applies a page change of one of the parent's controllers (display gear). As in FairyGUI, the
+        /// gear shows or hides the object apart from its own visible flag: setting one leaves the other.
+        /// </summary>
         internal virtual void HandleControllerChanged(Controller c)
         {
             if (gearDisplay != null && gearDisplay.controller == c)
             {
-                visible = gearDisplay.Matches(c);
+                _gearVisible = gearDisplay.Matches(c);
+                if (parent != null)
+                {
+                    parent.SetBoundsChangedFlag();
+                }
             }
         }
 
