@@ -31,8 +31,13 @@ namespace Hotfix.Tests
                 app.WaitForRequest("/live/replay/rc3104d.json");
                 app.WaitForRequest("/courseware/course/unit/showSchool");
 
-                // Leaving at the replay's end runs the room's clean-up and goes back to the list.
+                // At the end the end panel shows ("end" page 1) with the buttons of its state: a unit
+                // with no AI chapter to enter next gets state 2, 去学习 and 结束学习.
                 app.WaitFor("labTime [GTextField] \"00:03/00:03\"");
+                string end = app.WaitFor("    replayEnd [GComponent]\n");
+                Assert.Contains("      btnGoLearn [GButton]\n      btnEndLearn [GButton]\n      btnReplay [GButton] hidden\n      btnKeepLearn [GButton] hidden\n", end);
+
+                // Leaving at the replay's end runs the room's clean-up and goes back to the list.
                 app.Do("click LiveReplaySmallClassPC.Main/replayEnd/btnEndLearn");
                 string list = app.WaitFor("  LiveClassList.Universal [");
                 Assert.DoesNotContain("LiveReplaySmallClassPC.Main", list);
@@ -65,6 +70,8 @@ namespace Hotfix.Tests
                     Assert.Contains("  LiveReplaySmallClassPad.Main [", replay);
                     Assert.DoesNotContain("LiveReplaySmallClassPC.Main", replay);
                     Assert.Contains("  PopupLiveChat.Main [", replay);
+                    // Mid-replay the end panel is hidden: its "end" controller shows it only at the end.
+                    Assert.Contains("    replayEnd [GComponent] hidden\n", replay);
 
                     // The back button asks 继续 / 离开 (its cancel answer); 离开 leaves for the list, tracked.
                     app.Do("click LiveReplaySmallClassPad.Main/btnBack");
