@@ -89,10 +89,23 @@ namespace Scripts.Hotfix
 
         /// <summary>
         /// Leaves the IDE. Depending on the mode and exit action, it may save and upload the code,
-        /// commit the answer, show the upload popups and finish the question.
+        /// commit the answer, show the upload popups and finish the question. Exit and NextTask
+        /// (the complete button, the homework box's commitHomework) only finish the question.
         /// </summary>
-        public async FSTask quitIDE(ScratchExitAction backAction, bool isSkip = false)
+        public override async FSTask QuitIDE(ScratchExitAction backAction, bool isSkip = false, bool retry = false)
         {
+            if (backAction == ScratchExitAction.Exit || backAction == ScratchExitAction.NextTask)
+            {
+                HideToolTip();
+                FinishQuestion(backAction == ScratchExitAction.Exit ? FinishType.Normal : FinishType.NextTask).Forget();
+                return;
+            }
+            // While the code runs the learner is asked first; a confirm re-enters with the same
+            // action.
+            if (CheckConfirmClose(() => QuitIDE(backAction, isSkip, retry)))
+                return;
+
+            HideToolTip();
             Debug.LogOnline("QuitIDE", TAG);
             OnCCDebugSyncBreakPoints();
             StopCommitBtnAnim();

@@ -23,9 +23,6 @@ namespace Scripts.Hotfix
         /// <summary>The string table of the loading texts.</summary>
         private const string StringPiano = "StringPiano";
 
-        /// <summary>The navigation cache key of the code edit page.</summary>
-        private const string scratchEditPage = "scratchEditPage";
-
         // The stage's worker component, whose child holds the layer container.
         private GComponent _Worker;
         private GObject glcTurtle;
@@ -65,9 +62,6 @@ namespace Scripts.Hotfix
 
         /// <summary>The IDE's shared services.</summary>
         protected IdeWorld World => IdeWorld.Instance;
-
-        /// <summary>Whether a live IM class is on.</summary>
-        protected bool IsImLive { get; set; }
 
         /// <summary>Whether the lesson is a course-and-knowledge module.</summary>
         protected bool IsCaKModule { get; set; }

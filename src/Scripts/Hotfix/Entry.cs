@@ -53,7 +53,6 @@ namespace Scripts.Hotfix
             VeryFacade.Instance.RegisterProxy(new Proxies.HomeWorkProxy());
             VeryFacade.Instance.RegisterProxy(new Proxies.QuestionExcellentFinish());
             VeryFacade.Instance.RegisterProxy(new Proxies.StageProxy());
-            VeryFacade.Instance.RegisterProxy(new SelecteLearningProxy());
             VeryFacade.Instance.RegisterProxy(new ScratchIDESettingProxy());
             VeryFacade.Instance.RegisterProxy(new ReviewProxy());
             VeryFacade.Instance.RegisterProxy(new PythonSoftProxy());

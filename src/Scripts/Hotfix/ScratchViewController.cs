@@ -2884,7 +2884,6 @@ namespace Scripts.Hotfix
             FinishOJQuesetion,
             BackFromViewHomework,
             // Exit actions of the other IDE view controllers.
-            Normal,
             None,
             Exit,
             NextTask,

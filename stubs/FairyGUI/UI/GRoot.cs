@@ -340,10 +340,5 @@ namespace FairyGUI
         public void ShowKeyboard(int keyboardType, bool multiline)
         {
         }
-
-        /// <summary>Ends an IME composition (there is none here).</summary>
-        public void CompleteComposition()
-        {
-        }
     }
 }

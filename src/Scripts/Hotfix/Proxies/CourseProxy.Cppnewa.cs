@@ -8,8 +8,6 @@ namespace Scripts.Hotfix.Proxies
     public partial class CourseProxy
     {
         public const string EVENT_NAVIGATION = "EVENT_NAVIGATION";
-        public const string EVENT_REFRESH_WINDOW = "EVENT_REFRESH_WINDOW";
-        public const string EVENT_POINT_RECOMMEND = "EVENT_POINT_RECOMMEND";
         public const string EVENT_NOVICE_FORCE_GO_HOME = "EVENT_NOVICE_FORCE_GO_HOME";
         public const string EVENT_CHECK_SERVER = "EVENT_CHECK_SERVER";
 
@@ -18,26 +16,8 @@ namespace Scripts.Hotfix.Proxies
         /// <summary>The URLs of the course's web pages.</summary>
         public UrlStorage _UrlStorage { get; } = new UrlStorage();
 
-        /// <summary>The course unit being learnt.</summary>
-        public CourseUnitRo _courseUnitRo { get; } = new CourseUnitRo();
-
-        /// <summary>The cached positions of the pages visited.</summary>
-        public NavigationCache NavigationCache { get; } = new NavigationCache();
-
         /// <summary>The learning proxy of a model popup, when one is open.</summary>
         public ModelPupupLearningProxy ModelPupupLearningProxy { get; } = new ModelPupupLearningProxy();
-
-        /// <summary>The index of the scene to go to next.</summary>
-        public int NextScene { get; private set; } = -1;
-
-        /// <summary>The index of the question to go to next.</summary>
-        public int NextQuestion { get; private set; } = -1;
-
-        /// <summary>How many scenes and questions per scene the course has (0: not known).</summary>
-        public int SceneCount { get; set; }
-        public int QuestionCount { get; set; }
-        public int CurSceneIndex { get; private set; }
-        public int CurQuestionIndex { get; private set; }
 
         /// <summary>The version of the IDE's JS code on the server (empty until told).</summary>
         public string JsVersion { get; set; } = string.Empty;
@@ -71,50 +51,6 @@ namespace Scripts.Hotfix.Proxies
         public FSTask NewNavigation(string page, int id)
         {
             SendNotification(EVENT_NAVIGATION, new object[] { page, id });
-            return FSTask.CompletedTask;
-        }
-
-        /// <summary>Picks the next scene; false when the course has no more.</summary>
-        public bool GotoNextScene()
-        {
-            if (CurSceneIndex + 1 >= SceneCount) return false;
-            NextScene = CurSceneIndex + 1;
-            NextQuestion = 0;
-            return true;
-        }
-
-        /// <summary>Picks the next question of the scene; false when the scene has no more.</summary>
-        public bool GotoNextQuestion()
-        {
-            if (CurQuestionIndex + 1 >= QuestionCount) return false;
-            NextScene = CurSceneIndex;
-            NextQuestion = CurQuestionIndex + 1;
-            return true;
-        }
-
-        public FSTask Navigation(int scene, int question)
-        {
-            CurSceneIndex = scene;
-            CurQuestionIndex = question;
-            SendNotification(EVENT_NAVIGATION, new object[] { scene, question });
-            return FSTask.CompletedTask;
-        }
-
-        /// <summary>Where the lesson goes when it is finished.</summary>
-        public JumpTarget FinishReturnJump()
-        {
-            return JumpTarget.BackScene;
-        }
-
-        public FSTask RefreshWindow()
-        {
-            SendNotification(EVENT_REFRESH_WINDOW);
-            return FSTask.CompletedTask;
-        }
-
-        public static FSTask GetPointRecommend()
-        {
-            VeryFS.Framework.Runtime.MVC.VeryFacade.Instance.SendNotification(EVENT_POINT_RECOMMEND);
             return FSTask.CompletedTask;
         }
 

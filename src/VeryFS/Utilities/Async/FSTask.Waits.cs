@@ -181,31 +181,6 @@ namespace VeryFS.Utilities.Async
             return WhenAllCore(new List<FSTask<T>>(tasks));
         }
 
-        /// <summary>Completes when the first of the tasks completes, with its index; fails if that
-        /// one failed.</summary>
-        public static FSTask<int> WhenAny(params FSTask[] tasks)
-        {
-            var result = new FSTask<int>();
-            for (int i = 0; i < tasks.Length; i++)
-            {
-                int index = i;
-                FSTask task = tasks[i] ?? CompletedInstance;
-                task.OnCompleted(() =>
-                {
-                    if (task.IsFaulted || task.IsCanceled)
-                    {
-                        task.MarkObserved();
-                        result.TrySetException(task.Exception ?? new OperationCanceledException());
-                    }
-                    else
-                    {
-                        result.TrySetResult(index);
-                    }
-                });
-            }
-            return result;
-        }
-
         private static async FSTask WhenAllCore(List<FSTask> tasks)
         {
             foreach (var task in tasks)
