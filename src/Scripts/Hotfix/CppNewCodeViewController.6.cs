@@ -1409,7 +1409,7 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
 
         var bytes = await GameResourceHotFix.GetResourceBytes(ur, isUseCache, overriderCache);
 
-        await FSTask.Create();
+        await FSTask.CompletedTask;
 
         callBack?.Invoke((byte[]) bytes);
 
