@@ -239,7 +239,7 @@ namespace Scripts.Hotfix
             {
                 // 获取用户草稿
                 CodeTimer.Start("Cpp GetProjectDraft");
-                await GetProjectDraft();
+                await LoadDraftCode();
                 if (!string.IsNullOrEmpty(userDraftCode))
                 {
                     // Only a non-empty draft counts as last saved code, so the server default is
