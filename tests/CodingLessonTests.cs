@@ -179,6 +179,49 @@ namespace Hotfix.Tests
         }
 
         [Fact]
+        public void ACppOJQuestionOfACourseResetsToItsProjectsCodeAndOncePassedGoesOnToTheNextQuestion()
+        {
+            using (var lesson = new CodingLesson("player"))
+            {
+                // The home page's course, whose first scene now holds a C++ OJ question and then a
+                // choice question (tests/data/coding-cpp-course, the judge passing it), with the
+                // judge's other answers and the IDE's pages of tests/data/coding-cpp-oj.
+                AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "coding-cpp-oj"), lesson.App.Data);
+                AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "coding-cpp-course"), lesson.App.Data);
+                AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "coding-cpp-oj", "persistent"), Path.Combine(lesson.App.RunData, "persistent"));
+                const string code = "#include <iostream>\\nint main() { int a, b; std::cin >> a >> b; std::cout << a + b; }\\n";
+                lesson.Answers("ide.html", "{\"pageStatus\":\"loaded\",\"GetEditableData\":\"\",\"BackfillStudentCode\":\"\",\"GetEditorValue\":\"" + code + "\"}");
+                lesson.Answers("TaskTargetWeb/index.html", "{\"window.PageStatus\":\"loaded\"}");
+                lesson.App.Start();
+                lesson.App.SignIn();
+                lesson.App.WaitForRequest("GET cdn.example /course/601/morton.json");
+                lesson.App.Do("click HomepageView.Universal/root/contentList/n0/recommend/btnStart");
+                lesson.App.WaitFor("PopupCppNewCodeIDE.CppNewIDE [", 90);
+                lesson.WaitForGone("PopupLoading.Common");
+
+                // Reset, outside a share node: the editor gets the project file's code as it arrives.
+                lesson.Calls("ide.html", "window.ResetClick", "[]");
+                lesson.App.WaitFor("prompt [GTextField] \"要恢复到预置代码吗？\"");
+                lesson.App.Do("click MsgBox.Common/MsgBox/okButton");
+                string preset = Convert.ToBase64String(File.ReadAllBytes(Path.Combine(lesson.App.Data, "cpp", "1003", "main.cpp")));
+                lesson.WaitForOutput("BackfillStudentCode-----IDE-----" + preset, 5);
+
+                // Run, then submit: the judge passes it, and the box's next leaves for the scene's next question.
+                lesson.App.Do("click PopupCppNewCodeIDE.CppNewIDE/PopupCppNewCodeIDE/Code-Area/CodeTerminal/ojRunCode");
+                // The run judges the reference answer, then the learner's code; the submit waits for both.
+                const string ran = "OJ-RunAnswer-";
+                int first = lesson.App.WaitForOutput(ran).IndexOf(ran, StringComparison.Ordinal);
+                lesson.App.WaitForOutput(ran, 30, first + ran.Length);
+                lesson.App.Do("click PopupCppNewCodeIDE.CppNewIDE/PopupCppNewCodeIDE/Code-Area/CodeTitleBar/CommitBtn");
+                lesson.App.WaitFor("passState [GTextField] \"通过\"");
+                string next = lesson.App.WaitFor("txtStem [GTextField] \"Which planet is nearest to the Sun?\"");
+                Assert.DoesNotContain("PopupCppNewCodeIDE.CppNewIDE [", next);
+                Assert.Contains(lesson.App.Requests, r => r.Contains("{\"eventType\":\"end\",\"sourceId\":1003,\"sourceType\":\"question\"") && r.Contains("\\\"isRight\\\":1"));
+                lesson.App.WaitForRequest("{\"eventType\":\"begin\",\"sourceId\":1001,\"sourceType\":\"question\"");
+            }
+        }
+
+        [Fact]
         public void AHardwarePythonQuestionOpensThePythonIdeWithItsIdePackage()
         {
             using (var lesson = new CodingLesson("coding-python-hardware"))

@@ -1,0 +1,5 @@
+#include <iostream>
+int main() {
+    // read a and b, print their sum
+    return 0;
+}
