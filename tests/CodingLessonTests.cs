@@ -186,14 +186,7 @@ namespace Hotfix.Tests
                 // The home page's course, whose first scene now holds a C++ OJ question and then a
                 // choice question (tests/data/coding-cpp-course, the judge passing it), with the
                 // judge's other answers and the IDE's pages of tests/data/coding-cpp-oj.
-                AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "coding-cpp-oj"), lesson.App.Data);
-                AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "coding-cpp-course"), lesson.App.Data);
-                AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "coding-cpp-oj", "persistent"), Path.Combine(lesson.App.RunData, "persistent"));
-                const string code = "#include <iostream>\\nint main() { int a, b; std::cin >> a >> b; std::cout << a + b; }\\n";
-                lesson.Answers("ide.html", "{\"pageStatus\":\"loaded\",\"GetEditableData\":\"\",\"BackfillStudentCode\":\"\",\"GetEditorValue\":\"" + code + "\"}");
-                lesson.Answers("TaskTargetWeb/index.html", "{\"window.PageStatus\":\"loaded\"}");
-                lesson.App.Start();
-                lesson.App.SignIn();
+                StartWithTheCppIde(lesson, PassingCode, "coding-cpp-course");
                 lesson.App.WaitForRequest("GET cdn.example /course/601/morton.json");
                 lesson.App.Do("click HomepageView.Universal/root/contentList/n0/recommend/btnStart");
                 lesson.App.WaitFor("PopupCppNewCodeIDE.CppNewIDE [", 90);
@@ -207,17 +200,60 @@ namespace Hotfix.Tests
                 lesson.WaitForOutput("BackfillStudentCode-----IDE-----" + preset, 5);
 
                 // Run, then submit: the judge passes it, and the box's next leaves for the scene's next question.
-                lesson.App.Do("click PopupCppNewCodeIDE.CppNewIDE/PopupCppNewCodeIDE/Code-Area/CodeTerminal/ojRunCode");
-                // The run judges the reference answer, then the learner's code; the submit waits for both.
-                const string ran = "OJ-RunAnswer-";
-                int first = lesson.App.WaitForOutput(ran).IndexOf(ran, StringComparison.Ordinal);
-                lesson.App.WaitForOutput(ran, 30, first + ran.Length);
-                lesson.App.Do("click PopupCppNewCodeIDE.CppNewIDE/PopupCppNewCodeIDE/Code-Area/CodeTitleBar/CommitBtn");
-                lesson.App.WaitFor("passState [GTextField] \"通过\"");
+                RunAndSubmitAPass(lesson);
                 string next = lesson.App.WaitFor("txtStem [GTextField] \"Which planet is nearest to the Sun?\"");
                 Assert.DoesNotContain("PopupCppNewCodeIDE.CppNewIDE [", next);
                 Assert.Contains(lesson.App.Requests, r => r.Contains("{\"eventType\":\"end\",\"sourceId\":1003,\"sourceType\":\"question\"") && r.Contains("\\\"isRight\\\":1"));
                 lesson.App.WaitForRequest("{\"eventType\":\"begin\",\"sourceId\":1001,\"sourceType\":\"question\"");
+            }
+        }
+
+        [Fact]
+        public void ACppQuestionOfACourseOpensWithTheCodeItsDraftSaved()
+        {
+            using (var lesson = new CodingLesson("player"))
+            {
+                // The home page's course, whose first scene now holds a C++ question with a draft
+                // naming the code the learner saved (tests/data/coding-cpp-draft), with the IDE's
+                // pages of tests/data/coding-cpp-oj.
+                StartWithTheCppIde(lesson, "", "coding-cpp-draft");
+                lesson.App.WaitForRequest("GET cdn.example /course/601/morton.json");
+                lesson.App.Do("click HomepageView.Universal/root/contentList/n0/recommend/btnStart");
+                lesson.App.WaitFor("PopupCppNewCodeIDE.CppNewIDE [", 90);
+
+                // The saved file is read back and put in the editor.
+                lesson.App.WaitForRequest("GET sb2-tx.ossfiles.example /u3dProgramMortonWindows/appUploads/draft-5e1f.cpp");
+                string saved = Convert.ToBase64String(File.ReadAllBytes(Path.Combine(lesson.App.Data, "u3dProgramMortonWindows", "appUploads", "draft-5e1f.cpp")));
+                lesson.WaitForOutput("BackfillStudentCode-----IDE-----" + saved);
+            }
+        }
+
+        [Fact]
+        public void ACppHomeworkEditedFromMyWorksIsHandedInOncePassedAndTheWorksPageComesBack()
+        {
+            using (var lesson = new CodingLesson("myworks"))
+            {
+                // My works with a C++ work whose question is an OJ question (tests/data/coding-cpp-homework),
+                // the judge passing it (tests/data/coding-cpp-course), its other answers and the IDE's pages
+                // of tests/data/coding-cpp-oj.
+                StartWithTheCppIde(lesson, PassingCode, "coding-cpp-course", "coding-cpp-homework");
+                lesson.App.Do("click HomepageView.Universal/root/tabCom/tabList/n1");
+                lesson.App.WaitFor("statistics [GComponent]");
+                lesson.App.Do("click HomepageView.Universal/root/contentList/n1/statistics/homework");
+                lesson.App.WaitFor("time [GTextField] \"");
+                lesson.App.Do("click MyWorks.Universal/mywork_content/sb3window/btn_edithomework");
+                lesson.App.WaitFor("PopupCppNewCodeIDE.CppNewIDE [", 90);
+                lesson.WaitForGone("PopupLoading.Common");
+
+                // Run, then submit: once passed, the box goes on and hands the homework in with its screen capture.
+                RunAndSubmitAPass(lesson);
+                Assert.StartsWith("PUT ", lesson.App.WaitForRequest(".jpg?"));
+                lesson.App.WaitForRequest("/learning-business-gateway/homework/v1/paper/answer?userId=10001&subjectId=17");
+
+                // The IDE's success box closes the IDE and the works page comes back.
+                lesson.App.WaitFor("      msgbox [GComponent]\n        prompt [GTextField]");
+                lesson.App.Do("click PopupCppNewCodeIDE.CppNewIDE/PopupCppNewCodeIDE/msgbox/btnMiddle");
+                Assert.DoesNotContain("PopupCppNewCodeIDE.CppNewIDE [", lesson.App.WaitFor("  MyWorks.Universal [", 60));
             }
         }
 
@@ -468,6 +504,40 @@ namespace Hotfix.Tests
                 Assert.True(output.IndexOf("[AppTrack]-PopupLoadingMediator:OnRegister", scene, StringComparison.Ordinal) > 0);
                 Assert.Contains("[AppTrack]-PopupLoadingMediator:OnRemove", output);
             }
+        }
+
+        /// <summary>The learner's code that the judge of tests/data/coding-cpp-course passes (as the editor page gives it).</summary>
+        private const string PassingCode = "#include <iostream>\\nint main() { int a, b; std::cin >> a >> b; std::cout << a + b; }\\n";
+
+        /// <summary>
+        /// Lays the judge's answers and the IDE's pages (tests/data/coding-cpp-oj), then the data of
+        /// <paramref name="jobs"/>, over the lesson's; the editor page holds <paramref name="code"/>.
+        /// Starts the app and signs in.
+        /// </summary>
+        private static void StartWithTheCppIde(CodingLesson lesson, string code, params string[] jobs)
+        {
+            AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "coding-cpp-oj"), lesson.App.Data);
+            foreach (string job in jobs)
+            {
+                AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", job), lesson.App.Data);
+            }
+            AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "coding-cpp-oj", "persistent"), Path.Combine(lesson.App.RunData, "persistent"));
+            lesson.Answers("ide.html", "{\"pageStatus\":\"loaded\",\"GetEditableData\":\"\",\"BackfillStudentCode\":\"\",\"GetEditorValue\":\"" + code + "\"}");
+            lesson.Answers("TaskTargetWeb/index.html", "{\"window.PageStatus\":\"loaded\"}");
+            lesson.App.Start();
+            lesson.App.SignIn();
+        }
+
+        /// <summary>Runs the OJ question's code, then submits it; the judge's box shows it passed.</summary>
+        private static void RunAndSubmitAPass(CodingLesson lesson)
+        {
+            lesson.App.Do("click PopupCppNewCodeIDE.CppNewIDE/PopupCppNewCodeIDE/Code-Area/CodeTerminal/ojRunCode");
+            // The run judges the reference answer, then the learner's code; the submit waits for both.
+            const string ran = "OJ-RunAnswer-";
+            int first = lesson.App.WaitForOutput(ran).IndexOf(ran, StringComparison.Ordinal);
+            lesson.App.WaitForOutput(ran, 30, first + ran.Length);
+            lesson.App.Do("click PopupCppNewCodeIDE.CppNewIDE/PopupCppNewCodeIDE/Code-Area/CodeTitleBar/CommitBtn");
+            lesson.App.WaitFor("passState [GTextField] \"通过\"");
         }
     }
 }

@@ -1084,6 +1084,8 @@ namespace Scripts.Hotfix {
             
             Log($"CppNewCode  {path}");
             officialProxy.PostShareOfficial(ref disableComponents, ref disableCanvasGroup);
+            // The uploads after a capture send _lastCapture as the capture picture.
+            await OnClickCaptureScreen();
 
         }
     }

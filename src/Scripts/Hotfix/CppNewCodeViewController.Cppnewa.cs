@@ -328,5 +328,11 @@ namespace Scripts.Hotfix
         {
             return World.Get<StringTable>()[table, key];
         }
+
+        /// <summary>The C++ IDE loads its project, the learner's draft and the starting code with InitProject.</summary>
+        protected override FSTask LoadProjectCode(byte[] bytesData)
+        {
+            return InitProject(bytesData);
+        }
     }
 }

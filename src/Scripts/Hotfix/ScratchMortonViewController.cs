@@ -28,10 +28,19 @@ namespace Scripts.Hotfix
         private const string TAG = "ScratchMortonViewController";
 
         /// <summary>
-        /// Loads the stage's starting code. A plain Scratch stage starts from an empty project, so
-        /// there is nothing to load; the code IDEs that build on it load their own.
+        /// Loads the stage's starting code through <see cref="LoadProjectCode"/>.
         /// </summary>
         public FSTask InitDefaultCode(byte[] bytesData = null)
+        {
+            return LoadProjectCode(bytesData);
+        }
+
+        /// <summary>
+        /// Loads the project, the learner's draft and the starting code into the editor. A plain
+        /// Scratch stage starts from an empty project, so there is nothing to load; the code IDEs
+        /// that build on it load their own.
+        /// </summary>
+        protected virtual FSTask LoadProjectCode(byte[] bytesData)
         {
             return FSTask.CompletedTask;
         }

@@ -1,0 +1,3 @@
+#include <iostream>
+// saved on Monday
+int main() { int a, b; std::cin >> a >> b; std::cout << a + b << std::endl; }
