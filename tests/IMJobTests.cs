@@ -123,5 +123,32 @@ namespace Hotfix.Tests
                 Assert.Contains("    call [GComponent] hidden", calling);
             }
         }
+
+        [Fact]
+        public void InACourseTheTeachersVideoCallShowsItsCameraListOnlyOnceAskedFor()
+        {
+            using (var app = new AppRun("player-questions"))
+            {
+                AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "im-course"), app.Data);
+                AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "im-call"), app.Data);
+                AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "im-call-video"), app.Data);
+                app.Start();
+                app.SignIn();
+                app.WaitForRequest("GET cdn.example /course/601/morton.json");
+                app.Do("click HomepageView.Universal/root/contentList/n0/recommend/btnStart");
+
+                // The teacher's video call rings, then is answered: the camera list stays closed.
+                Assert.Contains("    device [GComponent] hidden", app.WaitFor("  ConnectVideo.Morton [", 90));
+                app.Do("click ConnectVideo.Morton/call/btn_agree");
+                app.WaitForOutput("OnJoinChannelSuccess 10001");
+                Assert.Contains("    device [GComponent] hidden", app.WaitFor("    calling [GComponent]\n"));
+
+                // Its change button opens the list of the cameras; a click beside it closes it.
+                app.Do("click ConnectVideo.Morton/calling/btnChange");
+                Assert.Contains("    device [GComponent]\n      btn0 [GButton] \"Camera\"", app.WaitFor("btn0 [GButton] \"Camera\""));
+                app.Do("click ConnectVideo.Morton/bgClick");
+                app.WaitFor("    device [GComponent] hidden");
+            }
+        }
     }
 }

@@ -187,7 +187,7 @@ namespace Hotfix.Tests
         }
 
         [Fact]
-        public void TheDeviceCheckReportsTheMissingSpeakerAndCameraAndNotTheEnginesMicrophone()
+        public void TheDeviceCheckReportsTheMissingSpeakerAndNotTheEnginesMicrophoneOrCamera()
         {
             using (var app = new AppRun(null))
             {
@@ -204,11 +204,11 @@ namespace Hotfix.Tests
                 app.WaitFor("  PopupLiveRoomDevice.Main [");
 
                 app.Do("click PopupDeviceCheckSetting.Main/PopupDeviceCheckSetting/tab3");
-                // The RTC engine lists no speaker and no camera; its one recording device is the
-                // engine's microphone.
-                string summary = app.WaitFor("title [GTextField] \"本次检测共发现以下2个问题\"");
+                // The RTC engine lists no speaker; its one recording device is the engine's
+                // microphone, its one camera the engine's.
+                string summary = app.WaitFor("title [GTextField] \"本次检测共发现以下1个问题\"");
                 Assert.Contains("title [GTextField] \"扬声器检测异常\"", summary);
-                Assert.Contains("title [GTextField] \"摄像头检测异常\"", summary);
+                Assert.DoesNotContain("摄像头检测异常", summary);
                 Assert.DoesNotContain("麦克风检测异常", summary);
             }
         }

@@ -1,6 +1,6 @@
 // Stand-in for the Agora RTC SDK's Agora.Rtc.RtcEngine (the SDK and its servers are not here): the
-// engine keeps its local settings and answers at once; there is no camera, so the video device list
-// is empty and media players and recorders report failure; its one recording device is the
+// engine keeps its local settings and answers at once; its one video device is the engine's camera
+// (UnityEngine.WebCamTexture), media players and recorders report failure; its one recording device is the
 // engine's microphone (UnityEngine.Microphone), whose audio recording writes a WAV file of silence
 // as long as the recording ran (16 kHz, 16-bit, mono). Joining a channel joins
 // the room of the RTC service stand-in (stubs/RtcService): the join succeeds and the users the
@@ -388,7 +388,7 @@ namespace Agora.Rtc
 
         public DeviceInfo[] EnumerateVideoDevices()
         {
-            return new DeviceInfo[0];
+            return Array.ConvertAll(UnityEngine.WebCamTexture.devices, d => new DeviceInfo { deviceId = d.name, deviceName = d.name });
         }
 
         public int GetPlaybackDefaultDevice(ref string deviceId, ref string deviceName)

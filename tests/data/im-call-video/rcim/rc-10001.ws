@@ -1,0 +1,1 @@
+{"messageType":"RC:TxtMsg","receivedStatus":1,"content":{"content":"{\"msgId\":\"7149\",\"sender\":\"dGVhY2hlcjo5MDAwMQ==\",\"msgBody\":\"eyJjb250ZW50VHlwZSI6IkNNRCIsImNtZE1zZyI6eyJ0eXBlIjoidmlld19jb21tdW5pY2F0ZSIsImNoYW5uZWwiOiJjYWxsLXY0OSIsIm1lZGlhVHlwZSI6InZpZGVvIn19\"}"}}
