@@ -71,11 +71,7 @@ namespace Hotfix.Tests
         {
             using (var app = new AppRun("player-questions"))
             {
-                AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "im-course"), app.Data);
-                app.Start();
-                app.SignIn();
-                app.WaitForRequest("GET cdn.example /course/601/morton.json");
-                app.Do("click HomepageView.Universal/root/contentList/n0/recommend/btnStart");
+                StartTheCourse(app, "im-course");
                 app.WaitFor("txtContent [GRichTextField] \"Welcome to the star map!\"", 90);
 
                 // The page's IM client connects with the user's token; the class teacher's message
@@ -99,12 +95,7 @@ namespace Hotfix.Tests
         {
             using (var app = new AppRun("player-questions"))
             {
-                AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "im-course"), app.Data);
-                AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "im-call"), app.Data);
-                app.Start();
-                app.SignIn();
-                app.WaitForRequest("GET cdn.example /course/601/morton.json");
-                app.Do("click HomepageView.Universal/root/contentList/n0/recommend/btnStart");
+                StartTheCourse(app, "im-course", "im-call");
 
                 // The class teacher's view_communicate (audio) comes through the page's IM client
                 // and rings: the call panel with the teacher's name, the calling panel hidden.
@@ -129,13 +120,7 @@ namespace Hotfix.Tests
         {
             using (var app = new AppRun("player-questions"))
             {
-                AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "im-course"), app.Data);
-                AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "im-call"), app.Data);
-                AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "im-call-video"), app.Data);
-                app.Start();
-                app.SignIn();
-                app.WaitForRequest("GET cdn.example /course/601/morton.json");
-                app.Do("click HomepageView.Universal/root/contentList/n0/recommend/btnStart");
+                StartTheCourse(app, "im-course", "im-call", "im-call-video");
 
                 // The teacher's video call rings, then is answered: the camera list stays closed.
                 Assert.Contains("    device [GComponent] hidden", app.WaitFor("  ConnectVideo.Morton [", 90));
@@ -149,6 +134,22 @@ namespace Hotfix.Tests
                 app.Do("click ConnectVideo.Morton/bgClick");
                 app.WaitFor("    device [GComponent] hidden");
             }
+        }
+
+        /// <summary>
+        /// Lays the data of <paramref name="jobs"/> over the app's, starts it, signs in and starts
+        /// the home page's course.
+        /// </summary>
+        private static void StartTheCourse(AppRun app, params string[] jobs)
+        {
+            foreach (string job in jobs)
+            {
+                AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", job), app.Data);
+            }
+            app.Start();
+            app.SignIn();
+            app.WaitForRequest("GET cdn.example /course/601/morton.json");
+            app.Do("click HomepageView.Universal/root/contentList/n0/recommend/btnStart");
         }
     }
 }
