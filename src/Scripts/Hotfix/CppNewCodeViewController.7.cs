@@ -1083,9 +1083,10 @@ namespace Scripts.Hotfix {
             await FSTask.Yield();
             
             Log($"CppNewCode  {path}");
-            officialProxy.PostShareOfficial(ref disableComponents, ref disableCanvasGroup);
-            // The uploads after a capture send _lastCapture as the capture picture.
+            // The uploads after a capture send _lastCapture as the capture picture, taken, like the
+            // file, while the components are hidden.
             await OnClickCaptureScreen();
+            officialProxy.PostShareOfficial(ref disableComponents, ref disableCanvasGroup);
 
         }
     }
