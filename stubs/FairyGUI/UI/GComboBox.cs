@@ -1,5 +1,6 @@
-// Stand-in for FairyGUI's GComboBox (the UI library is not here): a choice of items with values;
-// choosing (selectedIndex set by the host, then onChanged.Call()) shows the item as title.
+// Stand-in for FairyGUI's GComboBox (the UI library is not here): a choice of items with values.
+// A click opens its drop-down on the root, its list holding one item per choice; a click on an
+// item there chooses it (selectedIndex, then onChanged) and closes the drop-down.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -14,19 +15,66 @@ namespace FairyGUI
         private int _selectedIndex = -1;
         private string _title = string.Empty;
 
+        private GComponent _dropdown;
+        private GList _list;
+
         public int visibleItemCount = 10;
-        public GComponent dropdown;
         public Controller selectionController;
 
         public EventListener onChanged { get { return GetListener("onChanged"); } }
 
         public GComboBox()
         {
-            dropdown = new GComponent();
-            dropdown.name = "dropdown";
+            GComponent popup = new GComponent();
+            popup.name = "dropdown";
             GList list = new GList();
             list.name = "list";
-            dropdown.AddChild(list);
+            popup.AddChild(list);
+            dropdown = popup;
+            onClick.AddInternal(ShowDropdown);
+        }
+
+        /// <summary>The component its list drops down in; the combo's choice is a handler on that list's onClickItem.</summary>
+        public GComponent dropdown
+        {
+            get { return _dropdown; }
+            set
+            {
+                _dropdown = value;
+                _list = value != null ? value.GetChild("list") as GList : null;
+                if (_list != null)
+                {
+                    _list.onClickItem.Add(OnClickItem);
+                }
+            }
+        }
+
+        /// <summary>Fills the drop-down's list with the items and shows it on the root.</summary>
+        private void ShowDropdown(EventContext context)
+        {
+            if (_dropdown == null)
+            {
+                return;
+            }
+
+            if (_list != null)
+            {
+                _list.RemoveChildrenToPool();
+                foreach (string item in _items)
+                {
+                    _list.AddItemFromPool().text = item;
+                }
+            }
+
+            GRoot.inst.ShowPopup(_dropdown, this);
+        }
+
+        /// <summary>Chooses the clicked item: selectedIndex, then onChanged; the drop-down closes.</summary>
+        private void OnClickItem(EventContext context)
+        {
+            selectedIndex = _list.GetChildIndex((GObject)context.data);
+            onChanged.Call();
+            GRoot.inst.HidePopup(_dropdown);
         }
 
         /// <summary>The item texts (the list behind items).</summary>
