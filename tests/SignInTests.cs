@@ -39,6 +39,33 @@ namespace Hotfix.Tests
         }
 
         [Fact]
+        public void ATenDigitNumberIsRefusedWithPlus86AndSentWithAnotherAreaCodeChosen()
+        {
+            using (var app = new AppRun(null))
+            {
+                app.Start();
+                app.WaitFor("AreaCode [GComboBox] \"+86\"");
+                app.Do("click PopupProtocol.Common/PopupProtocol/agreeButton");
+                app.Do("type Login.Universal/loginInput/inputPhone 1369876543");
+                app.Do("click Login.Universal/loginInput/checkAgree");
+                app.Do("click Login.Universal/loginInput/btnSMS");
+                app.WaitForOutput("[Hint] InputPhoneNumber");
+                Assert.DoesNotContain(app.Requests, r => r.Contains("/verifyCode/send "));
+
+                app.Do("click Login.Universal/loginInput/AreaCode");
+                app.Do("click Login_areaCodeDropdown/list/#0");
+                app.WaitFor("AreaCode [GComboBox] \"+1\"");
+                app.Do("click Login.Universal/loginInput/btnSMS");
+                Assert.Contains("\"phoneNumber\":\"1369876543\"", app.WaitForRequest("/login/v3/account/oauth/verifyCode/send "));
+                app.Do("type Login.Universal/loginInput/inputVeryfyCode 123456");
+                app.Do("click Login.Universal/loginInput/btnLoginWithCode");
+                string login = app.WaitForRequest("/login/v2/account/oauth/verifyCode ");
+                Assert.Contains("\"phoneNumber\":\"1369876543\"", login);
+                Assert.Contains("\"countryCode\":\"1\"", login);
+            }
+        }
+
+        [Fact]
         public void TheLoginScreensChecksAndAnErrorAnswerKeepItOpenAndPasswordSignInGoesOnForAReturningUser()
         {
             using (var app = new AppRun("signin-refused"))
@@ -57,7 +84,7 @@ namespace Hotfix.Tests
                 string tree = app.WaitFor("The code is wrong or has expired");
                 Assert.Contains("  Login.Universal [", tree);
                 Assert.DoesNotContain("HomepageView.Universal", tree);
-                Assert.Contains("[Hint] invalidphone", app.Output);
+                Assert.Contains("[Hint] InputPhoneNumber", app.Output);
                 Assert.Contains("[Hint] InputVerifyCodeHint", app.Output);
                 Assert.Single(app.Requests, r => r.Contains("/login/v2/account/oauth/verifyCode "));
 

@@ -15,8 +15,11 @@ namespace Scripts.Hotfix
     /// </summary>
     public partial class WebAPI
     {
-        /// <summary>The HTTP status of the last login call (0 when no answer came).</summary>
-        public int statusCode;
+        /// <summary>
+        /// The HTTP status of WebAPI's last answer (0 when no answer came); 200 before the first,
+        /// as errorCode is 0 then.
+        /// </summary>
+        public int statusCode = 200;
 
         /// <summary>The server environment of the current host choice (see IsTesting).</summary>
         public ServerEnvironment Environment
@@ -125,14 +128,13 @@ namespace Scripts.Hotfix
         }
 
         /// <summary>
-        /// Posts a JSON body and keeps the answer: statusCode, requestedData, and errorCode and
-        /// errorMsg from either casing of the error keys (-1 and the reason when none came).
+        /// Posts a JSON body and keeps the answer: requestedData, and errorCode and errorMsg from
+        /// either casing of the error keys (-1 and the reason when none came).
         /// </summary>
         private async FSTask SendLoginCallAsync(string url, JsonData body, Dictionary<string, string> extraHeader)
         {
             errorCode = -1;
             errorMsg = "";
-            statusCode = 0;
             List<KeyValuePair<string, string>> headers = null;
             if (extraHeader != null)
             {
@@ -144,7 +146,6 @@ namespace Scripts.Hotfix
                 errorMsg = "no answer";
                 return;
             }
-            statusCode = response.StatusCode;
             try
             {
                 requestedData = JsonMapper.ToObject(response.DataAsText);

@@ -329,10 +329,11 @@ namespace Scripts.Hotfix
         /// <summary>
         /// Samples about 10% of requests, because Random.Range(0, 1.0f) &lt;= 0.1 roughly one time
         /// in ten. context_rateValue sends that rate with the event so totals can be scaled back
-        /// up.
+        /// up. Every answer's HTTP status is kept in statusCode first (0 when none came).
         /// </summary>
         public static void WebApiSendSensorData(VeryFS.Framework.App.HttpRequest.RequestData requestData)
         {
+            Instance.statusCode = (int)requestData.request.responseCode;
             float limitTime = 0.1f;
             if (UnityEngine.Random.Range(0, 1.0f) <= limitTime)
             {
