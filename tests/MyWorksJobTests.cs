@@ -9,8 +9,9 @@ namespace Hotfix.Tests
     /// <summary>
     /// My works from the lesson tab's statistics: the works page lists the units of the latest
     /// homework's level and the works of the committed unit, plays the one clicked, and reloads
-    /// the works of a level picked in its level picker; a unit's homework card opens them in a popup;
-    /// a work edited opens in the block IDE with its question and is submitted again.
+    /// the works of a level picked in its level picker; a unit's works of two questions are chosen by
+    /// question in its combo; a unit's homework card opens them in a popup; a work edited opens in
+    /// the block IDE with its question and is submitted again.
     /// </summary>
     public class MyWorksJobTests
     {
@@ -54,6 +55,39 @@ namespace Hotfix.Tests
                 WaitForRequestAfter(app, worksQueries, "/courseware/v5/course/list-unit {\"userId\":10001,\"levelId\":101}");
                 Assert.Contains("subjectId=17&unitIds=1001,1002,1003",
                     WaitForRequestAfter(app, worksQueries, "/api/v2/homework/subject"));
+            }
+        }
+
+        [Fact]
+        public void AUnitsWorksOfTwoQuestionsAreChosenByQuestionFromTheWorksCombo()
+        {
+            using (var app = new AppRun("myworks"))
+            {
+                // Unit 2's two works answer two questions of its homework.
+                AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "myworks-questions"), app.Data);
+                app.Start();
+                app.SignIn();
+                app.Do("click HomepageView.Universal/root/tabCom/tabList/n1");
+                app.WaitFor("statistics [GComponent]");
+                app.Do("click HomepageView.Universal/root/contentList/n1/statistics/homework");
+
+                // The first question's work is listed and played.
+                app.WaitForRequest("GET cdn.example /works/5002/dance.sb3");
+                string works = app.WaitFor("stars [GTextField] \"5星作品\"");
+                Assert.Contains("myworksCombo [GComboBox] \"作品1\"", works);
+                Assert.Equal(1, works.Split("MyWorksWorkItem [").Length - 1);
+
+                app.Do("click MyWorks.Universal/mywork_content/myworksCombo");
+                string choices = app.WaitFor("  dropdown [");
+                Assert.Contains("[GButton] \"作品1\"", choices);
+                Assert.Contains("[GButton] \"作品2\"", choices);
+                app.Do("click dropdown/list/#1");
+
+                app.WaitForRequest("GET cdn.example /works/5001/dance.sb3");
+                string second = app.WaitFor("stars [GTextField] \"3星作品\"");
+                Assert.Contains("myworksCombo [GComboBox] \"作品2\"", second);
+                Assert.Equal(1, second.Split("MyWorksWorkItem [").Length - 1);
+                Assert.DoesNotContain("  dropdown [", second);
             }
         }
 
