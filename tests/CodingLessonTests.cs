@@ -229,31 +229,32 @@ namespace Hotfix.Tests
         }
 
         [Fact]
-        public void ACppHomeworkEditedFromMyWorksIsHandedInOncePassedAndTheWorksPageComesBack()
+        public void ACppOJQuestionMarkedByTheTeacherIsHandedInOncePassedAndGoesOnToTheNextQuestion()
         {
-            using (var lesson = new CodingLesson("myworks"))
+            using (var lesson = new CodingLesson("player"))
             {
-                // My works with a C++ work whose question is an OJ question (tests/data/coding-cpp-homework),
-                // the judge passing it (tests/data/coding-cpp-course), its other answers and the IDE's pages
-                // of tests/data/coding-cpp-oj.
+                // The course of tests/data/coding-cpp-course, its C++ OJ question marked by the teacher
+                // (correctType MANUAL, tests/data/coding-cpp-homework).
                 StartWithTheCppIde(lesson, PassingCode, "coding-cpp-course", "coding-cpp-homework");
-                lesson.App.Do("click HomepageView.Universal/root/tabCom/tabList/n1");
-                lesson.App.WaitFor("statistics [GComponent]");
-                lesson.App.Do("click HomepageView.Universal/root/contentList/n1/statistics/homework");
-                lesson.App.WaitFor("time [GTextField] \"");
-                lesson.App.Do("click MyWorks.Universal/mywork_content/sb3window/btn_edithomework");
+                lesson.App.WaitForRequest("GET cdn.example /course/601/morton.json");
+                lesson.App.Do("click HomepageView.Universal/root/contentList/n0/recommend/btnStart");
                 lesson.App.WaitFor("PopupCppNewCodeIDE.CppNewIDE [", 90);
                 lesson.WaitForGone("PopupLoading.Common");
 
-                // Run, then submit: once passed, the box goes on and hands the homework in with its screen capture.
+                // Run, then submit: once passed, the box's next hands it in, the capture and the code
+                // uploaded and named by the learning event as homework.
                 RunAndSubmitAPass(lesson);
-                Assert.StartsWith("PUT ", lesson.App.WaitForRequest(".jpg?"));
-                lesson.App.WaitForRequest("/learning-business-gateway/homework/v1/paper/answer?userId=10001&subjectId=17");
+                lesson.App.Do("click PopupCppNewIDEMsgBox.CppNewIDE/PopupCppNewIDEMsgBox/ojCommit/BottomBtnGroup/nextLevel");
+                string handedIn = lesson.App.WaitForRequest(".jpg\\\",");
+                Assert.Contains("\\\"isHomework\\\":1", handedIn);
+                string[] uploads = lesson.App.Requests.Where(r => r.StartsWith("PUT ") && r.Contains(" //")).Select(r => r.Split(" //")[1].Split('?')[0]).ToArray();
+                Assert.Equal(new[] { ".jpg", ".cpp" }, uploads.Select(Path.GetExtension));
+                Assert.All(uploads, upload => Assert.Contains("//" + upload, handedIn));
 
-                // The IDE's success box closes the IDE and the works page comes back.
-                lesson.App.WaitFor("      msgbox [GComponent]\n        prompt [GTextField]");
-                lesson.App.Do("click PopupCppNewCodeIDE.CppNewIDE/PopupCppNewCodeIDE/msgbox/btnMiddle");
-                Assert.DoesNotContain("PopupCppNewCodeIDE.CppNewIDE [", lesson.App.WaitFor("  MyWorks.Universal [", 60));
+                // The success box counts down and goes on to the scene's next question.
+                lesson.App.WaitForRequest("{\"eventType\":\"begin\",\"sourceId\":1001,\"sourceType\":\"question\"");
+                string next = lesson.App.WaitFor("txtStem [GTextField] \"Which planet is nearest to the Sun?\"");
+                Assert.DoesNotContain("PopupCppNewCodeIDE.CppNewIDE [", next);
             }
         }
 

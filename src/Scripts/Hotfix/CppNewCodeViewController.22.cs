@@ -292,8 +292,8 @@ namespace Scripts.Hotfix
                 UnityEngine.Debug.LogErrorFormat("alex--- call learning proxy upload file has e {0}", e.Message);
             }
 
-            // FinishQuestion reports success and re-enables closing before committing. If the URL
-            // is empty, nothing is committed and the question is not finished.
+            // FinishQuestion reports success and re-enables closing before committing; the success
+            // box's countdown finishes the question. If the URL is empty, nothing is committed.
             if (backAction == ScratchExitAction.FinishQuestion && !isSkip)
             {
                 _closing = false;

@@ -23,7 +23,7 @@ namespace Scripts.Hotfix
                    || errorType.IndexOf("Dog_Func", StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
-        /// <summary>Closes the reward box once its countdown has run out.</summary>
+        /// <summary>Closes the reward box once its countdown has run out and finishes the question as a pass.</summary>
         private void OnClickCorrect(EventContext context)
         {
             if (msgbox == null || !msgbox.visible)
@@ -33,6 +33,7 @@ namespace Scripts.Hotfix
             msgbox.visible = false;
             DestroySpine();
             Facade.SendNotification("EVT_POPUP_MSGBOX_CLOSE");
+            FinishQuestion(FinishType.FinishType_Pass);
         }
     }
 }
