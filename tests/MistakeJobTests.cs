@@ -7,6 +7,7 @@ namespace Hotfix.Tests
     /// The mistakes book from the start: opened from the lesson tab's statistics, it shows the
     /// mistakes still to fix as questions and counts them from the mistake statistics; each one
     /// answered right again is sent to the server and lowers the count, and the last ends the book.
+    /// A course chosen from its drop-down has its mistakes asked for.
     /// On the old home page the book (Mistake.Morton) opens from its own button.
     /// </summary>
     public class MistakeJobTests
@@ -44,6 +45,30 @@ namespace Hotfix.Tests
                 Assert.Contains("\"updatedIsRight\":1", app.WaitForRequest("\"id\":6003"));
                 string after = app.WaitFor("left_txt [GTextField] \"剩余0个\"");
                 Assert.Contains("isEmpty [GComponent]\n", after.Replace("\r", ""));
+            }
+        }
+
+        [Fact]
+        public void ACourseChosenFromTheDropDownHasItsMistakesAskedFor()
+        {
+            using (var app = new AppRun("mistakes"))
+            {
+                app.Start();
+                app.SignIn();
+                app.Do("click HomepageView.Universal/root/tabCom/tabList/n1");
+                app.WaitFor("statistics [GComponent]");
+                app.Do("click HomepageView.Universal/root/contentList/n1/statistics/mistake");
+                app.WaitFor("course_combox [GComboBox] \"Python-Main course\"");
+                Assert.DoesNotContain(app.Requests, r => r.Contains("subject_id=17"));
+
+                // The drop-down lists each course under its subject: Python, its main course, Scratch, its main course.
+                app.Do("click Mistakes.Universal/course_combox");
+                app.WaitFor("170010 [GButton] \"Main course\"");
+                app.Do("click MistakeComboxPopup/list/#3");
+                Assert.Contains("{\"unit_state\":\"unCorrect\"}", app.WaitForRequest("/API30/api/stu/mistake/list?ccid=0&userID=10001&subject_id=17"));
+                app.WaitForRequest("/v3/hetu/readquest/catalogues/for/mistakes?ccId=10&subjectId=17");
+                string book = app.WaitFor("course_combox [GComboBox] \"Scratch-Main course\"");
+                Assert.DoesNotContain("MistakeComboxPopup", book);
             }
         }
 

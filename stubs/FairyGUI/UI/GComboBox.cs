@@ -1,6 +1,8 @@
 // Stand-in for FairyGUI's GComboBox (the UI library is not here): a choice of items with values.
-// A click opens its drop-down on the root, its list holding one item per choice; a click on an
-// item there chooses it (selectedIndex, then onChanged) and closes the drop-down.
+// A touch on it fills its drop-down's list, if its items changed since, with one item per choice
+// (named by its value, titled by its text); the click then opens the drop-down on the root (its
+// "button" controller "down" while it is open). A click on an item there closes the drop-down and
+// chooses it (selectedIndex, then onChanged).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -17,6 +19,7 @@ namespace FairyGUI
 
         private GComponent _dropdown;
         private GList _list;
+        private bool _itemsUpdated = true;
 
         public int visibleItemCount = 10;
         public Controller selectionController;
@@ -31,6 +34,7 @@ namespace FairyGUI
             list.name = "list";
             popup.AddChild(list);
             dropdown = popup;
+            onTouchBegin.AddInternal(OnTouchBeginInternal);
             onClick.AddInternal(ShowDropdown);
         }
 
@@ -46,10 +50,21 @@ namespace FairyGUI
                 {
                     _list.onClickItem.Add(OnClickItem);
                 }
+
+                if (value != null)
+                {
+                    value.onRemovedFromStage.AddInternal(OnDropdownClosed);
+                }
             }
         }
 
-        /// <summary>Fills the drop-down's list with the items and shows it on the root.</summary>
+        /// <summary>As FairyGUI opens it on touch begin, the list is filled before the touch's other handlers run.</summary>
+        private void OnTouchBeginInternal(EventContext context)
+        {
+            UpdateDropdownList();
+        }
+
+        /// <summary>Shows the drop-down on the root.</summary>
         private void ShowDropdown(EventContext context)
         {
             if (_dropdown == null)
@@ -57,24 +72,31 @@ namespace FairyGUI
                 return;
             }
 
-            if (_list != null)
-            {
-                _list.RemoveChildrenToPool();
-                foreach (string item in _items)
-                {
-                    _list.AddItemFromPool().text = item;
-                }
-            }
-
+            UpdateDropdownList();
             GRoot.inst.ShowPopup(_dropdown, this);
+            SetState(GButton.DOWN);
         }
 
-        /// <summary>Chooses the clicked item: selectedIndex, then onChanged; the drop-down closes.</summary>
+        /// <summary>Chooses the clicked item: the drop-down closes, then selectedIndex, then onChanged.</summary>
         private void OnClickItem(EventContext context)
         {
+            GRoot.inst.HidePopup(_dropdown);
             selectedIndex = _list.GetChildIndex((GObject)context.data);
             onChanged.Call();
-            GRoot.inst.HidePopup(_dropdown);
+        }
+
+        private void OnDropdownClosed(EventContext context)
+        {
+            SetState(GButton.UP);
+        }
+
+        private void SetState(string page)
+        {
+            Controller c = GetController("button");
+            if (c != null && c.HasPage(page))
+            {
+                c.selectedPage = page;
+            }
         }
 
         /// <summary>The item texts (the list behind items).</summary>
@@ -100,6 +122,7 @@ namespace FairyGUI
                     _items.AddRange(value);
                 }
 
+                _itemsUpdated = true;
                 if (_items.Count > 0)
                 {
                     if (_selectedIndex >= _items.Count)
@@ -189,8 +212,22 @@ namespace FairyGUI
             set { title = value; }
         }
 
+        /// <summary>Fills the drop-down's list, if the items changed since: an item per choice, named by its value, titled by its text.</summary>
         public void UpdateDropdownList()
         {
+            if (_list == null || !_itemsUpdated)
+            {
+                return;
+            }
+
+            _itemsUpdated = false;
+            _list.RemoveChildrenToPool();
+            for (int i = 0; i < _items.Count; i++)
+            {
+                GObject item = _list.AddItemFromPool();
+                item.text = _items[i];
+                item.name = i < _values.Count ? _values[i] : string.Empty;
+            }
         }
     }
 }
