@@ -17,11 +17,7 @@ namespace Hotfix.Tests
         {
             using (var app = new AppRun("mistakes"))
             {
-                app.Start();
-                app.SignIn();
-                app.Do("click HomepageView.Universal/root/tabCom/tabList/n1");
-                app.WaitFor("statistics [GComponent]");
-                app.Do("click HomepageView.Universal/root/contentList/n1/statistics/mistake");
+                OpenTheMistakeBook(app);
                 string book = app.WaitFor("txtStem [GTextField] \"Which block moves the sprite 10 steps?\"");
                 Assert.Contains("EQOption_auto [GButton] \"move 10 steps\"", book);
                 // The fixed mistake of the list is not shown to be fixed again; two are left.
@@ -53,11 +49,7 @@ namespace Hotfix.Tests
         {
             using (var app = new AppRun("mistakes"))
             {
-                app.Start();
-                app.SignIn();
-                app.Do("click HomepageView.Universal/root/tabCom/tabList/n1");
-                app.WaitFor("statistics [GComponent]");
-                app.Do("click HomepageView.Universal/root/contentList/n1/statistics/mistake");
+                OpenTheMistakeBook(app);
                 app.WaitFor("course_combox [GComboBox] \"Python-Main course\"");
                 Assert.DoesNotContain(app.Requests, r => r.Contains("subject_id=17"));
 
@@ -78,11 +70,7 @@ namespace Hotfix.Tests
             using (var app = new AppRun("mistakes"))
             {
                 File.WriteAllText(Path.Combine(app.Data, "kids-app-api", "v2", "student.wrongset.question.mark.json"), "{\"errcode\": 5001, \"errmsg\": \"busy\"}");
-                app.Start();
-                app.SignIn();
-                app.Do("click HomepageView.Universal/root/tabCom/tabList/n1");
-                app.WaitFor("statistics [GComponent]");
-                app.Do("click HomepageView.Universal/root/contentList/n1/statistics/mistake");
+                OpenTheMistakeBook(app);
                 app.WaitFor("txtStem [GTextField] \"Which block moves the sprite 10 steps?\"");
 
                 app.Do("click Mistakes.Universal/content/ExamQuestionTemplete/#4");
@@ -121,6 +109,16 @@ namespace Hotfix.Tests
                 Assert.Contains("no_lesson [GComponent]", book);
                 Assert.DoesNotContain("no_lesson [GComponent] hidden", book);
             }
+        }
+
+        /// <summary>Starts the app, signs in and opens the lesson tab's mistake book.</summary>
+        private static void OpenTheMistakeBook(AppRun app)
+        {
+            app.Start();
+            app.SignIn();
+            app.Do("click HomepageView.Universal/root/tabCom/tabList/n1");
+            app.WaitFor("statistics [GComponent]");
+            app.Do("click HomepageView.Universal/root/contentList/n1/statistics/mistake");
         }
     }
 }

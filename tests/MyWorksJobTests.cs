@@ -21,10 +21,7 @@ namespace Hotfix.Tests
             using (var app = new AppRun("myworks"))
             {
                 app.Start();
-                app.SignIn();
-                app.Do("click HomepageView.Universal/root/tabCom/tabList/n1");
-                app.WaitFor("statistics [GComponent]");
-                app.Do("click HomepageView.Universal/root/contentList/n1/statistics/homework");
+                OpenTheWorks(app);
 
                 // The newest work of the only unit with a commit is opened in the player first.
                 app.WaitForRequest("GET cdn.example /works/5002/dance.sb3");
@@ -66,10 +63,7 @@ namespace Hotfix.Tests
                 // Unit 2's two works answer two questions of its homework.
                 AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "myworks-questions"), app.Data);
                 app.Start();
-                app.SignIn();
-                app.Do("click HomepageView.Universal/root/tabCom/tabList/n1");
-                app.WaitFor("statistics [GComponent]");
-                app.Do("click HomepageView.Universal/root/contentList/n1/statistics/homework");
+                OpenTheWorks(app);
 
                 // The first question's work is listed and played.
                 app.WaitForRequest("GET cdn.example /works/5002/dance.sb3");
@@ -135,10 +129,7 @@ namespace Hotfix.Tests
                 {
                     Environment.SetEnvironmentVariable("HOTFIX_SB3_EDIT", null);
                 }
-                app.SignIn();
-                app.Do("click HomepageView.Universal/root/tabCom/tabList/n1");
-                app.WaitFor("statistics [GComponent]");
-                app.Do("click HomepageView.Universal/root/contentList/n1/statistics/homework");
+                OpenTheWorks(app);
                 app.WaitFor("time [GTextField] \"");
 
                 int opened = app.Requests.Length;
@@ -172,6 +163,15 @@ namespace Hotfix.Tests
             while (DateTime.UtcNow < end);
             Assert.Fail("no request \"" + text + "\" after the first " + skip);
             return null;
+        }
+
+        /// <summary>Signs in and opens the works from the lesson tab's statistics.</summary>
+        private static void OpenTheWorks(AppRun app)
+        {
+            app.SignIn();
+            app.Do("click HomepageView.Universal/root/tabCom/tabList/n1");
+            app.WaitFor("statistics [GComponent]");
+            app.Do("click HomepageView.Universal/root/contentList/n1/statistics/homework");
         }
     }
 }
