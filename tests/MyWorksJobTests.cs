@@ -137,7 +137,7 @@ namespace Hotfix.Tests
                 string ide = app.WaitFor("  PopupScratch2DMorton.Morton [", 60);
                 Assert.Contains("  EditHomework.Morton [", ide);
                 Assert.Contains("btnTask [GButton] \"Make the cat dance\"", ide);
-                WaitForRequestAfter(app, opened, "/dubbing-api/v1/curriculum/question/list");
+                WaitForRequestAfter(app, opened, "/learning-business-gateway/common/unit/v2/question/listByQuestionIds?questionIds=7002");
                 WaitForRequestAfter(app, opened, "GET cdn.example /works/5002/dance.sb3");
 
                 // The changed project is uploaded and the works page comes back.

@@ -11,6 +11,17 @@ namespace Scripts.Hotfix
 {
     public partial class WebAPI
     {
+        public async FSTask GetQuestionList(long questionId)
+        {
+            // Time.time is in seconds, so the elapsed value is multiplied by 1000 to report
+            // milliseconds; it is reported only after the result has been handled.
+            float recordTime = Time.time;
+            string url = $"{strHost}/learning-business-gateway/common/unit/v2/question/listByQuestionIds?questionIds={questionId}";
+            string func = await HttpRequest.Instance.SendRequest(url, string.Empty, "POST");
+            CommonResultHandler(func, url);
+
+            RecordDelay?.Invoke((int)((Time.time - recordTime) * 1000));
+        }
 
         public async FSTask GetDraftList(int chapterId, int classId, int subjectId, int templateId, int tenantId, int unitId, long userId)
         {

@@ -54,53 +54,6 @@ namespace Scripts.Hotfix {
             return;
         }
 
-        //9.8.2.2.2.2.	题目列表
-        public async FSTask GetQuestionList(long questionId) {
-            var userSnapshot = DalvoniaAPI.Inst.GetUserSnapshot();
-            string classId = userSnapshot.classId.ToString();             //班级Id
-            string subjectId = userSnapshot.subjectId.ToString();         //学科Id
-            string unitId = userSnapshot.unitId.ToString();               //单元Id
-            string curriculumId = userSnapshot.curriculumId.ToString();   //题目Id
-            // An empty unitType is still added, so the query always carries the key, with an empty
-            // value.
-            string unitType = "";                                         //单元类型(选填)
-            // The curriculum type is fixed to LIVECOURSE for this request.
-            string curriculumType = "LIVECOURSE";                         //题目类型
-            string url_base = GlobalSetting.s_APIServerURL;
-            string uri = "/dubbing-api/v1/curriculum/question/list";
-            Dictionary<string, string> param = new Dictionary<string, string>();
-            param.Add("classId", classId);
-            param.Add("subjectId", subjectId);
-            param.Add("unitId", unitId);
-            param.Add("curriculumId", curriculumId);
-            param.Add("unitType", unitType);
-            param.Add("curriculumType", curriculumType);
-
-            string requestBase = url_base + uri;
-            string url = DalvoniaAPI.Inst.HttpRequestWithParam(requestBase, param);
-            JsonData json = new JsonData();
-            await ApiRequestGet(url, json);
-
-
-
-
-
-
-            if (json != null) {
-                int code = 0;
-                string message = string.Empty;
-                if (json.ContainsKey("code")) {
-                    code = (int)(json["code"]);
-                }
-                if ((json.ContainsKey("msg")) && (json["msg"].IsString)) {
-                    message = ((string)json["msg"]);
-                    if (message.Length > 0) {
-                        Debug.Log("[DalvoniaAPI] Request url :" + url + " code :" + code + "message :" + message);
-                    }
-                }
-            }
-        }
-
         //获取Cocos模板数据
         public async FSTask<JsonData> GetCodeByToken(string token) {
             string url_base = GlobalSetting.s_APIServerURL;
