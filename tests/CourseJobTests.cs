@@ -9,16 +9,17 @@ using Xunit;
 namespace Hotfix.Tests
 {
     /// <summary>
-    /// The courses from the start: the lessons tab's catalogue (subjects, levels, units), a unit's
-    /// chapters, a chapter started with its package downloaded and handed to the course player,
-    /// the update offered at start, and the old home page's class centre (levels, units, a unit
-    /// downloaded into its chapters).
+    /// The courses from the start: the lessons tab's catalogue (subjects, levels, units), an
+    /// activity category's lessons, a unit's chapters, a chapter started with its package
+    /// downloaded and handed to the course player, the update offered at start, and the old home
+    /// page's class centre (levels, units, a unit downloaded into its chapters).
     /// </summary>
     public class CourseJobTests
     {
         private const string LessonsTab = "click HomepageView.Universal/root/tabCom/tabList/n1";
         private const string UnitRows = "HomepageView.Universal/root/contentList/n1/listCom/common/NormalLesson/listCom";
         private const string Chapters = "PopupLessonChapterView.Universal/PopupLessonChapterView/listCom/list";
+        private const string ActivityCards = "HomepageView.Universal/root/contentList/n1/listCom/activity/ActivityClass/list";
 
         [Fact]
         public void TheLessonsTabListsTheLevelsAndUnitsOfTheAnswersALockedUnitOnlyHintsAndAUnitOfAClassOpens()
@@ -51,6 +52,34 @@ namespace Hotfix.Tests
                 app.WaitFor("  PopupLessonChapterView.Universal [", 60);
                 Assert.Contains(app.Requests, r => r.StartsWith("GET im.school.example /onlineclass-teacher-side/v1/gwpub/linkTag?classId=3301&userId=10001 "));
                 Assert.Contains("FetchLinkTagAsync classId=3301 unitSequence=1 key=lesson1LinkMic linkTag=2", app.Output);
+            }
+        }
+
+        [Fact]
+        public void TheActivitiesTabShowsItsLessonsALockedOneOnlyHintsAndAnUnlockedOneIsAttendedAndEntered()
+        {
+            using (var app = new AppRun("courses"))
+            {
+                app.Start();
+                app.SignIn();
+                app.Do(LessonsTab);
+                app.WaitFor("HomepageView_ccDatasItem [GButton] \"Game jams\"");
+                app.Do("click HomepageView.Universal/root/contentList/n1/subjects/ccDataCom/ccDatas/#1");
+
+                string tree = app.WaitFor("class_name [GTextField] \"Reindeer Rescue\"");
+                Assert.Contains("class_name [GTextField] \"Snowman Maker\"", tree);
+                Assert.Contains("txt_lock [GTextField] \"完成L1-4后30分钟解锁\"", tree);
+                Assert.Contains(app.Requests, r => r.StartsWith("GET api.eduapp.example /einstein-logic/v5/extended/lessons?userId=10001&categoryId=41&subjectId=17&categoryType=3&"));
+
+                app.Do("click " + ActivityCards + "/#1/body");
+                app.WaitFor("项目暂未解锁，请耐心等待");
+                Assert.DoesNotContain(app.Requests, r => r.Contains("/userExtendedLesson"));
+
+                // The unlocked one is attended, then its chapters open under its name.
+                app.Do("click " + ActivityCards + "/#0/body");
+                app.WaitFor("      name [GTextField] \"Snowman Maker\"", 60);
+                Assert.Contains(app.Requests, r => r.StartsWith("POST api.eduapp.example /einstein-logic/v1/userExtendedLesson?userId=10001&categoryId=41&extendedLessonId=901 "));
+                Assert.Contains(app.Requests, r => r.StartsWith("POST room.eduapp.example /live-service/v2/gwpub/course/unit-item-fetch ") && r.Contains("\"unitId\":3001"));
             }
         }
 
