@@ -168,6 +168,12 @@ namespace Hotfix.Tests
                 lesson.App.WaitFor("title [GTextField] \"编译错误\"");
                 lesson.App.WaitFor("[color=#FF4646]main.cpp: In function 'int main()':\\nmain.cpp:2:52: error: 'c' was not declared in this scope[/color]\"");
 
+                // The question shows errors in explain mode: the error's explain button asks for its
+                // explanation, and the terminal shows the server's.
+                lesson.App.Do("click PopupCppNewCodeIDE.CppNewIDE/PopupCppNewCodeIDE/Code-Area/CodeTerminal/TranslateExplainBtn");
+                lesson.App.WaitForRequest("POST pyapi.eduapp.example /third-proxy-service/v1/uauth/cpp/error/explain ");
+                lesson.App.WaitFor("title [GRichTextField] \"Line 2 uses c, which was never declared: declare it before you use it.\\n\"");
+
                 // Submitted, the code is judged on the problem's cases: the result box lists them.
                 lesson.App.Do("click PopupCppNewCodeIDE.CppNewIDE/PopupCppNewCodeIDE/Code-Area/CodeTitleBar/CommitBtn");
                 lesson.App.WaitForRequest("GET api.eduapp.example /online-judge-service/self/oj/v1/async/judgeResult?sessionKey=s1");

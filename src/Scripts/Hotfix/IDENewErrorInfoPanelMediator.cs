@@ -5,7 +5,10 @@ namespace Scripts.Hotfix
     /// </summary>
     public partial class IDENewErrorInfoPanelMediator
     {
-        /// <summary>Show the panel; body is the <see cref="CPPNewErrorInfo"/> to show.</summary>
-        public const string ShowNewErrorPanel = "IDENewErrorInfoPanelMediator.ShowNewErrorPanel";
+        /// <summary>
+        /// An error's explanation is ready; body is the <see cref="CPPNewErrorInfo"/> holding it.
+        /// The C++ terminal prints it (<see cref="HotEvents.EVT_CPP_ERROR_EXPLAIN"/>).
+        /// </summary>
+        public const string ShowNewErrorPanel = HotEvents.EVT_CPP_ERROR_EXPLAIN;
     }
 }
