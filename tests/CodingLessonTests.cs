@@ -146,7 +146,7 @@ namespace Hotfix.Tests
             using (var lesson = new CodingLesson("coding-cpp-oj"))
             {
                 const string code = "#include <iostream>\\nint main() { int a, b; std::cin >> a >> b; std::cout << a - b; }\\n";
-                lesson.Answers("ide.html", "{\"pageStatus\":\"loaded\",\"GetEditorValue\":\"" + code + "\"}");
+                lesson.Answers("ide.html", "{\"pageStatus\":\"loaded\",\"GetEditorValue\":\"" + code + "\",\"GetEditableData\":\"{}\"}");
                 lesson.Answers("TaskTargetWeb/index.html", "{\"window.PageStatus\":\"loaded\"}");
                 lesson.Preview(9002);
 
@@ -173,6 +173,12 @@ namespace Hotfix.Tests
                 lesson.App.Do("click PopupCppNewCodeIDE.CppNewIDE/PopupCppNewCodeIDE/Code-Area/CodeTerminal/TranslateExplainBtn");
                 lesson.App.WaitForRequest("POST pyapi.eduapp.example /third-proxy-service/v1/uauth/cpp/error/explain ");
                 lesson.App.WaitFor("title [GRichTextField] \"Line 2 uses c, which was never declared: declare it before you use it.\\n\"");
+                // With no explanation to be had, the failure head shows over the error's own text.
+                File.Delete(Path.Combine(lesson.App.Data, "third-proxy-service", "v1", "uauth", "cpp", "error", "explain.json"));
+                lesson.App.Do("click PopupCppNewCodeIDE.CppNewIDE/PopupCppNewCodeIDE/Code-Area/CodeTerminal/TranslateExplainBtn");
+                string failed = lesson.App.WaitFor("错误解释获取失败，请检查网络后重试", 60);
+                Assert.Contains("title [GRichTextField] \"main.cpp: In function 'int main()':\\nmain.cpp:2:52: error: 'c' was not declared in this scope\\n\"", failed);
+                Assert.DoesNotContain("Line 2 uses c", failed);
 
                 // Submitted, the code is judged on the problem's cases: the result box lists them.
                 lesson.App.Do("click PopupCppNewCodeIDE.CppNewIDE/PopupCppNewCodeIDE/Code-Area/CodeTitleBar/CommitBtn");

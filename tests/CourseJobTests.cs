@@ -69,6 +69,7 @@ namespace Hotfix.Tests
                 string tree = app.WaitFor("class_name [GTextField] \"Reindeer Rescue\"");
                 Assert.Contains("class_name [GTextField] \"Snowman Maker\"", tree);
                 Assert.Contains("txt_lock [GTextField] \"完成L1-4后30分钟解锁\"", tree);
+                Assert.Matches("class_name \\[GTextField\\] \"Snowman Maker\"\n *txt_lock \\[GTextField\\] hidden\n", tree.Replace("\r", ""));
                 Assert.Contains(app.Requests, r => r.StartsWith("GET api.eduapp.example /einstein-logic/v5/extended/lessons?userId=10001&categoryId=41&subjectId=17&categoryType=3&"));
 
                 app.Do("click " + ActivityCards + "/#1/body");

@@ -45,12 +45,17 @@ namespace Scripts.Hotfix
 
         /// <summary>
         /// Local explanation of a C++ error when the translate service fails: the error's own text
-        /// as info, no advice. Null when there is no text.
+        /// as info, no advice. The cloud compile's text is ErrorContent; an OJ run's is its parse's
+        /// Info, else its message. Null when there is no text.
         /// </summary>
         private FSTask<CppErrorExplain> GetParserResultByCPPErrorType(CPPNewErrorInfo errorInfo)
         {
             CppErrorExplain explain = null;
             string text = errorInfo == null ? null : errorInfo.ErrorContent;
+            if (string.IsNullOrEmpty(text) && errorInfo != null)
+            {
+                text = string.IsNullOrEmpty(errorInfo.ojParserErrorResult?.Info) ? errorInfo.errorInfo : errorInfo.ojParserErrorResult.Info;
+            }
             if (!string.IsNullOrEmpty(text))
             {
                 explain = new CppErrorExplain { Info = text, Adv = string.Empty };
