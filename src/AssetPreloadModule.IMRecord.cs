@@ -136,6 +136,7 @@ public class IMRecorder
 
         if (Microphone.devices.Length < 1)
         {
+            AudioModule.PauseMixer(false);
             OnError?.Invoke(ErrorCode_HAVE_NO_DEVICE);
         }
         else
@@ -151,6 +152,7 @@ public class IMRecorder
             recordAudio.clip = Microphone.Start(null, true, 68, frequency);
             if (!Microphone.IsRecording(null))
             {
+                AudioModule.PauseMixer(false);
                 OnError?.Invoke(ErrorCode_INIT_FAIL);
             }
             else
