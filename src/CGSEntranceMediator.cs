@@ -31,6 +31,7 @@ public class CGSEntranceMediator : VeryMediator
     private AppProxy _appProxy;
     private GComponent _btnSelectMap;
     private Scratch2DProxy mainProxy;
+    private bool _markerScrolled;
     public override void OnCreate()
     {
         HotLog.Info("OnCreate "+this.MediatorName);
@@ -70,6 +71,7 @@ public class CGSEntranceMediator : VeryMediator
         mainProxy = Facade.RetrieveProxy(nameof(Scratch2DProxy)) as Scratch2DProxy;
         _cgsData = mainProxy.GetCGSData();
         CGSData.IsReloadProject = false;
+        _markerScrolled = false;
         // The score widget is filled later, when ON_CACULATE_BOARD_SUM_SCORE arrives with the
         // ranking result.
         _appProxy.RequestRankingList(_appProxy.UserId, _cgsData.GetLearningSubjectId(), 1, "calculateBoardSum", 0, 1, -1, -1);
@@ -170,11 +172,13 @@ public class CGSEntranceMediator : VeryMediator
             if (itemState == LevelItemState.ZeroStar || isAllFinished && _cgsData.IsLastUnit(_cgsData.LearningLevelId, itemData.unitId))
             {
                 PlaceXiaoDraviLix(item2);
-                if (level.PosX > 1500)
+                if (!_markerScrolled && level.PosX > 1500)
                 {
-                    // Levels beyond x 1500 scroll the page so the marker is in view, e.g. PosX
-                    // 1800 scrolls to 300.
-                    _pageList.scrollPane.posX = level.PosX - 1500;
+                    // Levels beyond x 1500 scroll the list once so the marker is in view, e.g. PosX
+                    // 1800 scrolls to 300 past the page's start.
+                    _markerScrolled = true;
+                    _pageList.ScrollToView(index, false, true);
+                    _pageList.scrollPane.posX += level.PosX - 1500;
                 }
             }
         }
