@@ -129,6 +129,30 @@ namespace Hotfix.Tests
         }
 
         [Fact]
+        public void ACheckpointWhoseQuestionLeadsBackToItsStartAsksItOnceAndGoesOn()
+        {
+            using (var app = new AppRun("player"))
+            {
+                // The first checkpoint's question has an edge back to the checkpoint's start.
+                string path = Path.Combine(app.Data, "course", "601", "morton.json");
+                string course = File.ReadAllText(path);
+                int edges = course.IndexOf("\"edges\": [", course.IndexOf("\"checkpointKey\": \"cp-planets\"")) + "\"edges\": [".Length;
+                File.WriteAllText(path, course.Insert(edges, "{\"source\": 2, \"target\": 1, \"label\": \"\"},"));
+                string checklist = Path.Combine(app.Data, "course", "601", "checklist");
+                File.WriteAllText(checklist, File.ReadAllText(checklist).Replace("\"size\": 5503", "\"size\": " + new FileInfo(path).Length));
+
+                app.Start();
+                app.SignIn();
+                app.WaitForRequest("GET cdn.example /course/601/morton.json");
+                app.Do(Start);
+                app.WaitFor("txtStem [GTextField] \"Which planet is nearest to the Sun?\"", 90);
+                app.Do("click " + Options + "/#4");
+                app.Do("click " + Question + "/btnSubmit");
+                app.WaitFor("txtStem [GTextField] \"What is the Sun?\"");
+            }
+        }
+
+        [Fact]
         public void AWrongAnswerWithAVideoFeedbackPlaysTheVideoToItsEndBeforeTheQuestionComesBack()
         {
             using (var app = new AppRun("player"))

@@ -38,18 +38,28 @@ namespace Dravilix.Morton3D.Player
             }
 
             /// <summary>
-            /// Depth-first walk from this node along its outgoing edges. A node reached by two
-            /// paths is visited once per path, and a cycle in the graph never ends the recursion.
+            /// Depth-first walk from this node along its outgoing edges. Each reachable node is
+            /// visited once, even if reached by several paths or through a cycle.
             /// </summary>
             public void Traverse(TraverseNodeDelegate callback, object arg)
             {
+                Traverse(callback, arg, new HashSet<Node>());
+            }
+
+            private void Traverse(TraverseNodeDelegate callback, object arg, HashSet<Node> visited)
+            {
+                if (!visited.Add(this))
+                {
+                    return;
+                }
+
                 callback(this, arg);
 
                 // edges is null until the second parse pass runs, so Traverse must not be called
                 // before CheckpointNodes finishes construction.
                 foreach (var edge in edges)
                 {
-                    edge.targetNode.Traverse(callback, arg);
+                    edge.targetNode.Traverse(callback, arg, visited);
                 }
             }
         }
