@@ -245,6 +245,7 @@ namespace Dravilix.Morton3D.Player
             // The list is cleared because OnRender can run again; otherwise answer indices would
             // pile up.
             _answerIndex.Clear();
+            _options.Clear();
             ChoiceQuestionAnswer choiceAns = null;
             if (question.LastAnswer != null)
             {

@@ -18,6 +18,7 @@ namespace Dravilix.Morton3D.Player
             // The answer keys are cleared; every status then stays 0 unless something else fills
             // _answerIndex.
             _answerIndex.Clear();
+            _options.Clear();
             ChoiceQuestionAnswer lastAnswer = null;
             if (question.LastAnswer != null) lastAnswer = question.LastAnswer as ChoiceQuestionAnswer;
             var template = question.template as SurveyQuestionTemplate;
