@@ -116,6 +116,7 @@ namespace Dravilix.Morton3D.Player
                 if (_options[i].selected)
                 {
                     selectedIndex.Add(i);
+                    wrongIndex.Add(_answerIndex.Contains(i) ? 1 : 0);
                     if (_answerIndex.Contains(i))
                     {
                         _options[i].GetController("answer").SetSelectedIndex(2);
