@@ -92,14 +92,17 @@ namespace Dravilix.Morton3D.Player.Config
                   tmpstatus = BTNodeStatus.Running;
                   var stage = Dravilix.Morton3D.Runtime.AVGStage.Instance;
                   var ele = stage.GetElement(obj.uniqueName) as Dravilix.Morton3D.Runtime.TextElement;
-                  // With no text element the status stays Running, because only the tween callback
-                  // moves it on.
+                  // With no text element there is nothing to move, so the step reports Success at once.
                   if (null != ele)
                   {
                       ele.go.TweenMove(pos, duration).OnComplete(() =>
                       {
                           tmpstatus = BTNodeStatus.Success;
                       }).SetEase(EaseType.Linear);
+                  }
+                  else
+                  {
+                      tmpstatus = BTNodeStatus.Success;
                   }
               }
               return tmpstatus;
