@@ -1274,7 +1274,7 @@ public class Course
                        + ", chapter total="+chapterTotalInfo.value +",chapter right="+chapterRightInfo2.value);
 
         // 需要将 下一节点的 whole路径清理 才能更正设置
-        var nodeVarPrefix = $"var_out_Arrangement_{id}_Node_{node.id}";
+        var nodeVarPrefix = $"var_out_Arrangement_{id}_Node_{node.id}_";
         // The values are copied to a list first because _varMap is changed inside the loop.
         var allExistedVars = _varMap.Select(x => x.Value).ToList();
         // Re-entering a node clears its earlier output variables, in memory and in the saved
