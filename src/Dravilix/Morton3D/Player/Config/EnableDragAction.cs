@@ -82,13 +82,14 @@ namespace Dravilix.Morton3D.Player.Config
             GUIElement go = stage.GetElement(obj.uniqueName, true) as GUIElement;
             bool haveone = false;
             int d = -1;
-            // The loop does not stop at the first match. Every spot within range moves the object
-            // and fires onDragEnd, so the last matching spot wins dragIndex.
+            Vector2 releasePos = go.go.position;
+            // The loop stops at the first match. That spot moves the object, fires onDragEnd
+            // and sets dragIndex.
             foreach (var p in dragPositions)
             {
                 d++;
                 Vector2 realPos = go.ToRealPosition(p.poxition);
-                var distance = Vector2.Distance(realPos, go.go.position);
+                var distance = Vector2.Distance(realPos, releasePos);
                 // The test is strict: the object must be closer than the distance, so a distance
                 // of 0 never snaps.
                 if (distance < p.distance)
@@ -97,6 +98,7 @@ namespace Dravilix.Morton3D.Player.Config
                     haveone = true;
                     dragIndex = d;
                     mPlayer.EventDispatcher.DispatchEvent($"onDragEnd_{obj.uniqueName}_{id}",this, obj.uniqueName);
+                    break;
                 }
             }
 
