@@ -182,12 +182,12 @@ namespace Dravilix.Morton3D.Player.Config
         public override string ToString() { return m_Raw.ToJson(); }
 
         /// <summary>
-        /// Unlike the other readers there is no isNull check here, so a key holding null fails when
-        /// Count is read.
+        /// Like the other array readers, a key holding null gives an empty array.
         /// </summary>
         public int[] ReadIntArray(string key)
         {
             SafetyCheck(key);
+            if(isNull(key)) return Array.Empty<int>();
                 IJsonWrapper arr = Access(key);
 
                 int[] ret = new int[arr.Count];
