@@ -227,6 +227,10 @@ namespace Dravilix.Morton3D.Player.Config
         /// </summary>
         public string GetOriginResourcePath()
         {
+            if (type == "spine")
+            {
+                return S_ResourcePath + type + "/" + relativePath + "/" + relativePath + ".prefab";
+            }
             var path = S_ResourcePath + type + "/" + relativePath + suffix;
             
             //音频和二进制数据都转成了字节码
@@ -267,6 +271,7 @@ namespace Dravilix.Morton3D.Player.Config
             // Refs are keyed by resolved path, so instances with different URLs that resolve to
             // the same path share one count.
             var resPath = this.GetResourcePath();
+            if (resPath == null) return;
             if (!S_OnlineResRefDict.ContainsKey(resPath))
             {
                 list = new List<OnlineRes>();
@@ -283,14 +288,23 @@ namespace Dravilix.Morton3D.Player.Config
             }
         }
 
+        private string FindRefPath()
+        {
+            foreach (var kvp in S_OnlineResRefDict)
+            {
+                if (kvp.Value.Contains(this)) return kvp.Key;
+            }
+            return null;
+        }
+
         public void ReleaseRef()
         {
             if (this.type != TypeAudio) return;
             if (!AVGStage.EnableDynamicLoadSound) return;
             
-            var resPath = this.GetResourcePath();
+            var resPath = this.FindRefPath();
 
-            if (S_OnlineResRefDict.TryGetValue(resPath, out var list))
+            if (resPath != null && S_OnlineResRefDict.TryGetValue(resPath, out var list))
             {
                 list.Remove(this);
                 // The sound is unloaded only when the last instance referring to the path releases
