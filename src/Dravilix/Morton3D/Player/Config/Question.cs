@@ -748,6 +748,7 @@ namespace Dravilix.Morton3D.Player.Config
         public void SetQuestionResDirName(string name)
         {
             if (audioUrl != null) audioUrl.questionDirName = name;
+            if (video != null && video.videoRes != null) video.videoRes.questionDirName = name;
             if (images != null)
             {
                 foreach (var image in images)
