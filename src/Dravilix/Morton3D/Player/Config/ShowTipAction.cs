@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using FairyGUI;
 using UnityEngine;
 using VeryFS.BehaviorTree.Runtime;
@@ -37,6 +38,9 @@ namespace Dravilix.Morton3D.Player.Config
 
         private SceneObject _targetObject;
 
+        // Tip elements that already carry a click tracking tree.
+        private static readonly ConditionalWeakTable<GUIElement, object> TrackedTips = new ConditionalWeakTable<GUIElement, object>();
+
         public ShowTipAction(SceneObject obj, TipType tipType, TipPos pos) : base(obj.uniqueName)
         {
             _targetObject = obj;
@@ -64,10 +68,11 @@ namespace Dravilix.Morton3D.Player.Config
             // unless HideTipAction has cleared it by then.
             _targetObject.tipShow = true;
             //tip点击事件跟踪
-            if (_targetObject.type == "Npc" || _targetObject.type == "Spine")
+            object tracked;
+            if ((_targetObject.type == "Npc" || _targetObject.type == "Spine") && !TrackedTips.TryGetValue(tip, out tracked))
             {
-                // A new tracking tree is added to onClick on every fresh execution, so showing the
-                // same tip again adds another handler.
+                // The tracking tree is added to onClick only once per tip element.
+                TrackedTips.Add(tip, tip);
                 BehaviorTreeBuilder builder = new BehaviorTreeBuilder(_targetObject.uniqueName + "_TrackOnClick");
                 builder.Do("TrackNpcClick",delegate
                 {
