@@ -40,7 +40,7 @@ namespace Dravilix.Morton3D.Player.Config
                 var actionType = i.ReadString("actionType");
                 return actionType switch
                 {
-                    "Appear" => new ChoiceQuestionAppearAction(this, i),
+                    "Appear" => (ObjectAction)new ChoiceQuestionAppearAction(this, i),
                     "Disappear" => new ChoiceQuestionDisappearAction(this, i),
                     "Select" => new ChoiceQuestionSelectAction(this, i),
                     "UnSelect" => new ChoiceQuestionUnSelectAction(this, i),
@@ -183,7 +183,11 @@ namespace Dravilix.Morton3D.Player.Config
                 var btBuilder = new BehaviorTreeBuilder(this.uniqueName + "_" + eventType);
                 cmd.BuildActionNode(player, this, scene, btBuilder);
                 var btree = btBuilder.Build();
-                player.EventDispatcher.AddEventListener("onComplete_" + this.uniqueName, btree);
+                foreach (var action in actions)
+                {
+                    if (action is ChoiceQuestionAppearAction || action is ChoiceQuestionDisappearAction)
+                        player.EventDispatcher.AddEventListener($"onComplete_{this.uniqueName}_{action.id}", btree);
+                }
 
             }
             else
