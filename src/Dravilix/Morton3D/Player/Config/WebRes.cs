@@ -17,7 +17,7 @@ namespace Dravilix.Morton3D.Player.Config
         {
             // Strips the quotes that config.ToString leaves around a JSON string value.
             curl = curl.Replace("\"", "");
-            if (!curl.Contains("https:"))
+            if (!curl.Contains("https:") && !curl.Contains("http:"))
             {
                 url = "https:" + curl;
             }
