@@ -833,7 +833,7 @@ namespace Dravilix.Morton3D.Player.CppNew
                     if (answerArray["data"].IsArray && answerArray["data"].Count > 0)
                     {
                         string camelCanStudentUrl = (string)answerArray["data"][0];
-                        if (!string.IsNullOrEmpty(camelCanStudentUrl) && !camelCanStudentUrl.StartsWith("https:"))
+                        if (!string.IsNullOrEmpty(camelCanStudentUrl) && !camelCanStudentUrl.StartsWith("https:") && !camelCanStudentUrl.StartsWith("http"))
                         {
                             string preffix = "https:";
                             if (!camelCanStudentUrl.StartsWith("//"))
