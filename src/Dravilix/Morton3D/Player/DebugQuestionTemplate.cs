@@ -827,7 +827,7 @@ namespace Dravilix.Morton3D.Player
         {
             // When there is no valid answer, draft requests are repeated until one succeeds before
             // the course node is finished. This retries without limit.
-            if (!mAnswer.IsValidAnswer())
+            if (mAnswer == null || !mAnswer.IsValidAnswer())
             {
                 bool ret = false;
                 while (!ret)
