@@ -340,7 +340,7 @@ namespace Dravilix.Morton3D.Player
             if (creater.createdObjects.Count > 0)
             {
                 var objData = creater.createdObjects[0];
-                if (house.baseData.isSwitch)
+                if (house.baseData.isSwitch && house.baseData.picUrl != null)
                 {
                     house.houseView.asCom.GetChild("icon").asLoader.url = house.baseData.picUrl.GetResourcePath();
                 }
