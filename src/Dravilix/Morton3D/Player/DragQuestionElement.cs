@@ -137,7 +137,7 @@ namespace Dravilix.Morton3D.Player
                 mViewBody.SetScale(x, y);
             }
 
-            public Spine.TrackEntry CurrentTrackEntry => mSkeletonAnim.state.GetCurrent(0);
+            public Spine.TrackEntry CurrentTrackEntry => mSkeletonAnim != null ? mSkeletonAnim.state.GetCurrent(0) : null;
 
             public bool IsPlaying => mLoader.isSuccess && CurrentTrackEntry != null && !CurrentTrackEntry.IsComplete;
 
@@ -323,7 +323,7 @@ namespace Dravilix.Morton3D.Player
                         {
                             // Ordered areas compare slot i with correct id i, so correctIds must
                             // have at least as many entries as there are occupied slots.
-                            if (points[i].dragObject != null) applyPointFeedback(points[i], points[i].dragObject.id == correctIds[i]);
+                            if (points[i].dragObject != null) applyPointFeedback(points[i], i < correctIds.Length && points[i].dragObject.id == correctIds[i]);
                         }
                     } else {
                         for (int i = 0; i < points.Length; i++) {
@@ -417,6 +417,7 @@ namespace Dravilix.Morton3D.Player
                     }
 
                     if (equalCount != b.Length) return false;
+                    if (!a.OrderBy(x => x).SequenceEqual(b.OrderBy(x => x))) return false;
                     return true;
                 }
 
@@ -723,7 +724,7 @@ namespace Dravilix.Morton3D.Player
                 }
                 // The tfIcon child is moved to index 0 first so it survives removal of every other
                 // child, which clears the old picture or animation.
-                objView.asCom.RemoveChildren(1,objView.asCom.numChildren-1, true);
+                objView.asCom.RemoveChildren(tfIcon != null ? 1 : 0,objView.asCom.numChildren-1, true);
                 if (url.type != "spine")
                 {
                     GLoader loader = UIObjectFactory.NewObject(ObjectType.Loader).asLoader;
