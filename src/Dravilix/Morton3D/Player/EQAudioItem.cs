@@ -31,6 +31,7 @@ namespace Dravilix.Morton3D.Player
         {
             // Any earlier sound is stopped first so that one item never plays two sounds at once.
             this.StopSelf();
+            this.isCancel = false;
 
             // In mistake-review mode the sound goes through AudioUtil and is recorded with
             // MortonMistakeUtil after playing.
@@ -58,14 +59,18 @@ namespace Dravilix.Morton3D.Player
                 this.sound = await AudioUtil.PlaySound(this.url);
 
                 // Stop() may have been called while loading, when sound was still null, so it only
-                // set isCancel. The late sound is stopped here. isCancel is never reset
-                // afterwards.
+                // set isCancel. The late sound is stopped here. isCancel is reset at the start
+                // of each Play.
                 if (this.isCancel && this.sound != null)
                 {
                     this.sound.Stop();
                     this.sound = null;
                 }
                 this.isReady = true;
+                if (isPaused && this.sound != null)
+                {
+                    this.sound.Paused = true;
+                }
 
                 MortonMistakeUtil.AddSounds(this.url);
             }
@@ -75,18 +80,23 @@ namespace Dravilix.Morton3D.Player
                 this.isReady = false;
                 await AudioModule.LoadSound(this.url);
                 this.sound = AudioModule.PlaySound(this.url, AudioChannel.Sound);
+                if (this.isCancel && this.sound != null)
+                {
+                    this.sound.Stop();
+                    this.sound = null;
+                }
                 this.isReady = true;
                 // A pause set during loading could not reach the sound, because sound was null
                 // then, so it is applied here once the sound exists.
-                if (isPaused)
+                if (isPaused && this.sound != null)
                 {
                     this.sound.Paused = true;
                 }
             }
 
-            // The playing animation and state index 2 are shown only when not paused. Index 0 is
-            // the idle state.
-            if (!isPaused)
+            // The playing animation and state index 2 are shown only when not paused or stopped.
+            // Index 0 is the idle state.
+            if (!isPaused && !isCancel)
             {
                 this.button.GetTransition("play").Play(-1, 0, null);
 
