@@ -38,7 +38,7 @@ namespace Dravilix.Morton3D.Player
             {
                 pos = new Vector2(config.Read("coordinate").ReadInt("x"), config.Read("coordinate").ReadInt("y"));
                 fontSize = config.ReadInt("fontSize", 0);
-                ColorUtility.TryParseHtmlString(config.ReadString("rgb"), out textColor);
+                if (ColorUtility.TryParseHtmlString(config.ReadString("rgb"), out Color parsedColor)) textColor = parsedColor;
 
                 answerType = config.ReadString("answerType", ANSWER_TYPE_OPTION);
                 styleType = (InputBoxStyleType)config.ReadInt("styleType", 2);
