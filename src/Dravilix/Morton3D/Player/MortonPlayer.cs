@@ -375,6 +375,7 @@ namespace Dravilix.Morton3D.Player
 
             AppModule.onUpdate -= Update;
             AppModule.onLateUpdate -= LateUpdate;
+            _started = false;
 
 
             _videoPlayerStreaming?.Dispose();
@@ -883,8 +884,14 @@ namespace Dravilix.Morton3D.Player
             _isShutdown = false;
             _shutdownIsFinish = finish;
             _needShutdown = true;
-            // Polls every 100 ms until Update has run the shutdown. If Update is no longer
-            // subscribed or _started is false, Update returns early and this loop never ends.
+            // When Update does not run the shutdown (_started is false), it is run here directly.
+            if (!_started)
+            {
+                Shutdown(finish);
+                _needShutdown = false;
+                _isShutdown = true;
+            }
+            // Otherwise polls every 100 ms until Update has run the shutdown.
             while (_isShutdown == false)
             {
                 await FSTask.Delay(100);
