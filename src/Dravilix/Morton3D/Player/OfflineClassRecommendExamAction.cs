@@ -109,6 +109,12 @@ namespace Dravilix.Morton3D.Player
                        // data appears under the key.
                        courseProxy.LearningProxy.RequestExamDistributeData(appProxy.UserId, _classId, _unitId, _chapterId, nodeId, calculusKey);
                     }
+                    else if (distributeData.questionDistributeType == eQuestionDistributeType.None &&
+                        courseProxy.LearningProxy.ChapterLearningProcess.IsCourseNodeCompleted(courseProxy.LearningProxy.CurrentNodeId))
+                    {
+                        distributeData.questionDistributeType = eQuestionDistributeType.Auto;
+                        AutoDistribute();
+                    }
                     else if (distributeData.questionIds.Count > 0)
                     {
                         RequestQuestionsConfig(distributeData);
@@ -227,6 +233,7 @@ namespace Dravilix.Morton3D.Player
                 // errorCount is passed on to every question tree.
                 int errorCount = exam.attributes.GetIntValue("errorCount");
                 HotLog.LogTrack(TAG, "build question Tree, questions:" + string.Join(',', exam.questions.Select(x => x.id).ToArray()));
+                bool recommendReported = false;
                 foreach (var question in exam.questions)
                 {
                     question.examination = exam;
@@ -253,12 +260,12 @@ namespace Dravilix.Morton3D.Player
                             return BTNodeStatus.Running;
                         }));
                     }
-                    // This check and the report below run once per question, so a manual,
-                    // unfinished node sends the request as many times as there are questions.
+                    // This check runs once per question, but a manual, unfinished node sends
+                    // the request below only once.
                     bool isUnitComplete = courseProxy.LearningProxy.ChapterLearningProcess.IsCourseNodeCompleted(courseProxy.LearningProxy.CurrentNodeId);
                     OneExamDistribute distributeData = GetDistributeData();
                     //手动推荐整节课未答完进入客观题则上报接口
-                    if(distributeData.questionDistributeType == eQuestionDistributeType.Manual && isUnitComplete == false)
+                    if(!recommendReported && distributeData.questionDistributeType == eQuestionDistributeType.Manual && isUnitComplete == false)
                     {
                         UnitItemMoton _learningUnit = learningUnit;
                         var navIds = new WebAPI.RecommendExamQuestionParams
@@ -302,6 +309,7 @@ namespace Dravilix.Morton3D.Player
 
                         WebAPI webAPI = WebAPI.Instance;
                             webAPI.RequestRecommendExamQuestions(navIds);
+                        recommendReported = true;
                         
                     }
                     
