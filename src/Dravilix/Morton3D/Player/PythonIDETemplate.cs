@@ -99,8 +99,8 @@ namespace Dravilix.Morton3D.Player
                         type = iconfigs[i].ReadInt("type"),
                         sampleType = iconfigs[i].ReadInt("sampleType")
                     };
-                    // Only the output Source list is appended to here; inputs are kept only in
-                    // samplesSources.
+                    // Both the input and output Source lists are appended to here.
+                    CodeCommonInfo.inputSampleTextSource.Add(inputSample);
                     CodeCommonInfo.outputSampleTextSource.Add(outputSample);
                     // Sample labels count from 1, so the first sample shows as "输入样例1".
                     commonInfo.inputSampleText.Add("[size=28]<b>输入样例" + (i + 1).ToString() + "：</b>[/size]\n[size=24]" + inputSample + "[/size]");
