@@ -86,6 +86,10 @@ namespace Dravilix.Morton3D.Player
             // commonInfo is recreated on every call, so values from an earlier configuration do
             // not carry over.
             commonInfo = new PythonCommonInfo();
+            if (CommonConfig != null)
+            {
+                commonInfo.questionId = CommonConfig.questionId;
+            }
             if (config != null && config.Has("questionItem"))
             {
                 var questionItemConfig = config.Read("questionItem");
@@ -265,7 +269,7 @@ namespace Dravilix.Morton3D.Player
             
             var appProxy = VeryFacade.Instance.RetrieveProxy(AppProxy.Name) as AppProxy;
             // This registers the question id as a PythonSoft IDE question. The id is read from
-            // commonInfo, which nothing in this method sets, so it keeps its default value.
+            // commonInfo, which takes it from the question config above.
             appProxy?.AddTypeToDic(commonInfo.questionId, CodeIDEType.PythonSoft);
         }
 
