@@ -29,7 +29,7 @@ namespace Dravilix.Morton3D.Player
             // cannot make a condition true before the real answer is bound.
             if (scriptContent.Contains("_Option_") || scriptContent.Contains("_Blank_") || 
             // 向后兼容
-            scriptContent.Contains("_answerPatternPattern"))
+            scriptContent.Contains("_answerPatternPattern") || scriptContent.Contains("_answerPattern"))
             {
                 string transformedScript = TransformConditionExpression(scriptContent);
                 Debug.Log("[QuestionFeedbackTrigger]Transform " + scriptContent + " to " + transformedScript);
@@ -183,7 +183,7 @@ namespace Dravilix.Morton3D.Player
             // 2. 匹配 Pattern 类型: var_out_386_answerPattern_xxx == 'some_string' 或 var_out_386_answerPattern_fill_xxx != 10
             // 这里的 (var_out_\d+_[^,\s\(\)]*?_answerPattern[^,\s\(\)]*?) 匹配 'var_out_' 后面到 '_answerPattern' 结束的整个变量名
             // *? 表示非贪婪匹配，以兼容变量名中可能存在的 _answerPattern 部分
-            string patternPatternExpression = @"(var_out_\d+_[^,\s\(\)]*?_answerPattern[^,\s\(\)]*?)\s*(==|!=)\s*('[^']*'|true|false|\d+)";
+            string patternPatternExpression = @"(var_out_\d+_(?:[^,\s\(\)]*?_)?answerPattern[^,\s\(\)]*?)\s*(==|!=)\s*('[^']*'|true|false|\d+)";
 
             result = Regex.Replace(result, patternPatternExpression, match =>
             {
