@@ -1682,7 +1682,7 @@ namespace Scripts.Hotfix
                                         var elementData = new MixElementMultiTypeText(EImgTxtElementType.Txt, tempIndex++, contantStrs[k], EMultiTxtElementType.BackgroundColorText);
                                         ColorUtility.TryParseHtmlString(colorValue ?? colorStr, out elementData.txtBgColor);
                                         elementData.fontSize = 24;
-                                        elementData.fontColor = fColor ?? strToColorStr[colorStr];
+                                        elementData.fontColor = fColor ?? (strToColorStr.TryGetValue(colorStr, out var presetFColor) ? presetFColor : null);
                                         elements.Add(elementData);
                                     }
                                 }

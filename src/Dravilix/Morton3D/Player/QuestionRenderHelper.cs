@@ -103,17 +103,18 @@ namespace Dravilix.Morton3D.Player
                     if (element.infoType == EImgTxtElementType.Audio)
                     {
                         isTxtAndCodeTypeOnly = false;
+                        // The first audio stays in place and later audio elements are removed,
+                        // just as the first video stays in place and later videos are removed.
                         if (firstAudio == null)
                             firstAudio = element;
-                        // Every audio element is removed here, the first one included. The first
-                        // is kept only in firstAudio, so the control is initialised with no audio
-                        // entries, while the first video stays in place and later videos are
-                        // removed.
-                        sourceMixElements.RemoveAt(i);
-                        // Step back after RemoveAt so the element that shifted into slot i is
-                        // still checked. Without this, two adjacent audio entries would leave the
-                        // second one in the list.
-                        i--;
+                        else
+                        {
+                            sourceMixElements.RemoveAt(i);
+                            // Step back after RemoveAt so the element that shifted into slot i is
+                            // still checked. Without this, two adjacent audio entries would leave the
+                            // second one in the list.
+                            i--;
+                        }
                     }
                     else if (element.infoType == EImgTxtElementType.Video)
                     {
@@ -482,7 +483,7 @@ namespace Dravilix.Morton3D.Player
                                         // mapping below.
                                         ColorUtility.TryParseHtmlString(_bColor != null ? _bColor : _color, out t.txtBgColor);
                                         t.fontSize = 24;
-                                        t.fontColor = _fColor != null ? _fColor : strToColorStr[colorStr];
+                                        t.fontColor = _fColor != null ? _fColor : (strToColorStr.TryGetValue(colorStr, out var presetFColor) ? presetFColor : null);
                                         elements.Add(t);
                                     }
                                 }
