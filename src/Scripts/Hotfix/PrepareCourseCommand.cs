@@ -977,11 +977,10 @@ namespace Scripts.Hotfix
                                         // Entries whose top folder is not the question id have
                                         // that first segment replaced by the id, e.g. "pack/a.png"
                                         // for question 42 becomes "42/a.png". An entry with no '/'
-                                        // gets IndexOf -1, and Substring(-1) throws, which ends
-                                        // the whole download as a failure.
+                                        // is put under the id, e.g. "a.png" becomes "42/a.png".
                                         if (!fullName.StartsWith($"{question.id}")) {
                                             int idx = fullName.IndexOf('/');
-                                            fullName = $"{question.id}" + fullName.Substring(idx);
+                                            fullName = $"{question.id}" + (idx >= 0 ? fullName.Substring(idx) : "/" + fullName);
                                         }
                                         // Entry paths are resolved to absolute form before the
                                         // prefix check, so "../" segments inside an entry name are

@@ -475,7 +475,7 @@ namespace Dravilix.Morton3D.Player
                                             // 找到第一个/的位置
                                             int firstSlashIndex = entryName.IndexOf('/');
                                             // 截取从第一个/开始到最后的子字符串
-                                            var secondPart = entryName.Substring(firstSlashIndex);
+                                            var secondPart = firstSlashIndex >= 0 ? entryName.Substring(firstSlashIndex) : "/" + entryName;
                                             // 拼接question.id和子字符串
                                             entryName = $"{question.id}" + secondPart;
                                         }
