@@ -413,7 +413,7 @@ namespace Dravilix.Morton3D.Player
             JsonData gameData = new JsonData();
             var appProxy = VeryFacade.Instance.RetrieveProxy("AppProxy") as AppProxy;
             // mStrQuestionItem is null when the config has no questionItem.
-            gameData["config"] = JsonMapper.ToObject(mStrQuestionItem);
+            gameData["config"] = JsonMapper.ToObject(mStrQuestionItem ?? "{}");
             JsonData data = new JsonData()
             {
                 ["retryTimes"] = mGameState.retryTimes
