@@ -100,8 +100,10 @@ namespace Dravilix.Morton3D.Player
             }
             catch(Exception e) 
             {
-                // On an exception, isDone stays false and success stays false.
+                // On an exception, isDone becomes true and success stays false.
                 HotLog.Debug(TAG + "Start cache error=" + e);
+                isDone = true;
+                success = false;
             }
             _request = null;
         }
