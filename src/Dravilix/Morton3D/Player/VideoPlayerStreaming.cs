@@ -520,6 +520,7 @@ namespace Dravilix.Morton3D.Player
             }
             _triggers.Clear();
             _activeTrigger = null;
+            _cacheStopped = false;
 
             for (int i = 0; i < _inprogressTriggers.Count; i++)
             {
@@ -528,7 +529,10 @@ namespace Dravilix.Morton3D.Player
             _inprogressTriggers.Clear();
             
             // If TryCacheNextVideo has never run, _fromSource is null.
-            RestartFromSceneObject(_fromSource);
+            if (_fromSource != null)
+            {
+                RestartFromSceneObject(_fromSource);
+            }
         }
 
         void HandleVideoQualityChanged()
