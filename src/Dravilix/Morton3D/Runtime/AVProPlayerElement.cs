@@ -340,6 +340,7 @@ namespace Dravilix.Morton3D.Runtime
             var total = TimeSpan.FromSeconds(totalLen);
             var current = TimeSpan.FromSeconds(currentLen);
             mProgress.value = currentLen / totalLen * 100;
+            if(mTxtProgress == null) return;
 
             // Use mm:ss for videos under an hour, e.g. 75 s of 240 s shows 01:15/04:00, and
             // hh:mm:ss otherwise.
