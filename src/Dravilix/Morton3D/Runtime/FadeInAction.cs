@@ -13,6 +13,7 @@ namespace Dravilix.Morton3D.Runtime
     {
         protected float _delay;   
         protected IActionObject _waitTarget;
+        private IActionObject _initialWaitTarget;
         protected float _waitTime;
         protected float _configWaitTime;
 
@@ -22,6 +23,7 @@ namespace Dravilix.Morton3D.Runtime
             _duration = duration;
             _delay = delay;
             _waitTarget = target;
+            _initialWaitTarget = target;
         }
 
         /// <summary>
@@ -108,12 +110,13 @@ namespace Dravilix.Morton3D.Runtime
         }
 
         /// <summary>
-        /// Clears the wait state so the next run measures its timeout from zero.
+        /// Clears the wait state so the next run measures its timeout from zero. The wait target
+        /// goes back to the one given to the constructor.
         /// </summary>
         protected override void OnReset()
         {
             _waitTime = 0;
-            _waitTarget = null;
+            _waitTarget = _initialWaitTarget;
             base.OnReset();
         }
     }
