@@ -10,6 +10,7 @@ namespace Dravilix.Morton3D.Runtime
     {
         private string url;
         private GLoader loader;
+        private bool loaded;
         /// <summary>
         /// With autoFitWidth the loader is sized to the sub-window's aspect ratio at design scale,
         /// so the image fills it and may be cropped at the centre.
@@ -64,6 +65,7 @@ namespace Dravilix.Morton3D.Runtime
 
         protected override void LoadImpl()
         {
+            loaded = true;
             loader.url = url;
         }
 
@@ -71,6 +73,7 @@ namespace Dravilix.Morton3D.Runtime
         {
             // Clearing the url releases the displayed texture; the stored url is kept, so a later
             // LoadImpl restores it.
+            loaded = false;
             loader.url = string.Empty;
         }
 
@@ -80,7 +83,9 @@ namespace Dravilix.Morton3D.Runtime
         /// <param name="url"></param>
         public void SetUrl(string url)
         {
-            loader.url = url;
+            this.url = url;
+            if (enableLoadUnload == false || loaded)
+                loader.url = url;
         }
     }
 }
