@@ -29,10 +29,14 @@ namespace Dravilix.Morton3D.Runtime
         /// </summary>
         private float mWaitFirstFrameTime;
         /// <summary>
-        /// This field is static, so once any instance falls back, every instance in the process
-        /// uses the Unity player from then on. No code here ever sets it back to false.
+        /// Set once any instance falls back. Instances created after that start on the Unity
+        /// player. No code here ever sets it back to false.
         /// </summary>
-        private static bool mIsFallback2MediaPlayer = false;
+        private static bool mAnyFallback2MediaPlayer = false;
+        /// <summary>
+        /// Per-instance choice of player, seeded from the shared flag when the instance is created.
+        /// </summary>
+        private bool mIsFallback2MediaPlayer = mAnyFallback2MediaPlayer;
         private bool mIsTextureReady;
         
         private enum eFallbackReasons
@@ -51,7 +55,7 @@ namespace Dravilix.Morton3D.Runtime
         private UnityAction<MediaPlayer, MediaPlayerEvent.EventType, ErrorCode> videoEventListener;
 
         /// <summary>
-        /// The static fallback flag decides which player receives every playback call.
+        /// This instance's fallback flag decides which player receives every playback call.
         /// </summary>
         private IPlayable activePlayable
         {
@@ -108,7 +112,7 @@ namespace Dravilix.Morton3D.Runtime
             };
             mMediaPlayer.Events.AddListener(videoEventListener);
             
-            // Shows only the player chosen by the static flag. An instance created after a
+            // Shows only the player chosen by the instance flag. An instance created after a
             // fallback therefore starts on the Unity player.
             InitPlayer();
         }
@@ -238,7 +242,7 @@ namespace Dravilix.Morton3D.Runtime
 
         private void Fallback2MediaPlayer(eFallbackReasons reason)
         {
-            // Guards against a second switch, because the flag is shared by all instances.
+            // Guards against a second switch of this instance.
             if (mIsFallback2MediaPlayer)
             {
                 return;
@@ -249,17 +253,18 @@ namespace Dravilix.Morton3D.Runtime
                          $" {reason}, systemInfo: {systemInfo}";
             Debug.LogError(msg);
             // The key and loop setting are read from the AVPro player before the flag flips, so
-            // the same video restarts on the Unity player. The loop value is read after the flip,
-            // from the Unity player, which may not hold the AVPro player's setting.
+            // the same video restarts on the Unity player.
             string curKey = activePlayable.CurrentKey;
+            bool curLoop = activePlayable.IsLoop;
             mWaitFirstFrameTime = 0f;
             activePlayable.Stop();
             // The flag must change after Stop, so that activePlayable still refers to the AVPro
             // player when it is stopped.
             mIsFallback2MediaPlayer = true;
+            mAnyFallback2MediaPlayer = true;
             mAVProPlayerElement.SetVisible(!mIsFallback2MediaPlayer);
             mVideoPlayerElement.SetVisible(mIsFallback2MediaPlayer);
-            activePlayable.Play(curKey, activePlayable.IsLoop);
+            activePlayable.Play(curKey, curLoop);
         }
 
         /// <summary>
