@@ -21,6 +21,7 @@ namespace Dravilix.Morton3D.Runtime
         /// ticket id to check timeout of request
         /// </summary>
         private int sessionId;
+        private int loadVersion;
         private bool loaded = false;
         private string defaultAnim = "";
         private bool defaultLoop = false;
@@ -84,6 +85,7 @@ namespace Dravilix.Morton3D.Runtime
 
         protected override void UnloadImpl()
         {
+            loadVersion++;
             mLoader?.Release();
             mLoader = null;
             if (null != mSkeletonAnim)
@@ -95,14 +97,17 @@ namespace Dravilix.Morton3D.Runtime
 
         async void CreateObjectAsync(string url)
         {
+            int version = 0;
             try
             {
                 // Unload first, so a reload releases the previous loader and skeleton before
                 // starting a new one.
                 Unload();
+                version = ++loadVersion;
 
                 mLoader = AssetLoader.StartLoad(url);
                 var prefab = await mLoader.WaitForCompletion() as GameObject;
+                if (version != loadVersion) return;
                 GameObject inst = prefab != null ? GameObject.Instantiate(prefab) : null;
                 if (inst == null)
                 {
@@ -149,7 +154,7 @@ namespace Dravilix.Morton3D.Runtime
             }
             catch (ResourceLoaderException e)
             {
-                e.loader.Release();
+                if (version == loadVersion) e.loader.Release();
                 if(e.loader==mLoader)
                 {
                     mLoader = null;
@@ -158,8 +163,11 @@ namespace Dravilix.Morton3D.Runtime
             }
             catch (Exception e)
             {
-                mLoader?.Release();
-                mLoader = null;
+                if (version == loadVersion)
+                {
+                    mLoader?.Release();
+                    mLoader = null;
+                }
                 Debug.LogError("SpineElement: " + e.Message + " , " + url);
             }
         }
@@ -269,7 +277,7 @@ namespace Dravilix.Morton3D.Runtime
             }
         }
 
-        public float Speed { get; set; }
+        public float Speed { get; set; } = 1f;
 
         public int TicketId => sessionId;
 
