@@ -220,6 +220,7 @@ namespace Dravilix.Morton3D.Runtime
             }
             else
             {
+                _duration = duration;
                 _circleGraph.size = Vector2.zero;
                 DestroyTexture();
                 _isCompleted = true;
@@ -249,6 +250,7 @@ namespace Dravilix.Morton3D.Runtime
             }
             else
             {
+                _duration = duration;
                 _circleGraph.size = _graph.size * 1.5f;
                 _isCompleted = true;
                 completed?.Invoke();
