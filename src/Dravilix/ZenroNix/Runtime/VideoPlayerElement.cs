@@ -232,6 +232,8 @@ namespace Dravilix.Morton3D.Runtime
             var cts = TimeSpan.FromSeconds(currentLen);
             // totalLen must be above 0, otherwise the slider value is not a number.
             mProgress.value = (currentLen / totalLen) * 100;
+            if (mTxtProgress == null)
+                return;
             if (ts.Hours == 0)
             {
                 mTxtProgress.text = $"{cts.Minutes:D2}:{cts.Seconds:D2}/{ts.Minutes:D2}:{ts.Seconds:D2}";
