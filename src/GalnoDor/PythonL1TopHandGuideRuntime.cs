@@ -361,12 +361,21 @@ namespace GalnoDor
 
             Vector3 screenPoint = cam.WorldToScreenPoint(_anchor.position);
             // A z of zero or less means the anchor is behind the camera, where the projected x and
-            // y are not usable, so the hand is made invisible instead of moved. The running fade
-            // sets alpha again on its next frame.
+            // y are not usable, so the hand image is disabled instead of moved. Its alpha is kept,
+            // and the image is enabled again once the anchor is back in front.
             if (screenPoint.z <= 0f)
             {
-                SetAlpha(0f);
+                if (_handImage != null)
+                {
+                    _handImage.enabled = false;
+                }
+
                 return;
+            }
+
+            if (_handImage != null)
+            {
+                _handImage.enabled = true;
             }
 
             // The canvas is centre-anchored, so screen pixels become canvas units by subtracting
