@@ -382,21 +382,26 @@ namespace HardwarePlugin.Boards.PriviLio
             }
 
             var waitStart = Time.realtimeSinceStartup;
+            var startedClip = _recordClip;
             // Microphone.Start can return before any samples arrive. This waits up to 3 s for the
             // write position to move, and gives up early if the generation changes.
             while (generation == _recordGeneration && Microphone.GetPosition(_recordDevice) <= 0 && Time.realtimeSinceStartup - waitStart < 3f)
             {
                 await new WaitForUpdate().AsTask();
             }
-            // A stop or a newer start arrived during the wait. The device is ended here because
-            // _isRecording was never set, so FinalizeRecording would not run for this attempt.
+            // A stop or a newer start arrived during the wait. The device is ended here only while
+            // the shared state still belongs to this attempt, because _isRecording was never set,
+            // so FinalizeRecording would not run for this attempt.
             if (generation != _recordGeneration)
             {
-                if (!string.IsNullOrEmpty(_recordDevice))
+                if (ReferenceEquals(_recordClip, startedClip))
                 {
-                    Microphone.End(_recordDevice);
+                    if (!string.IsNullOrEmpty(_recordDevice))
+                    {
+                        Microphone.End(_recordDevice);
+                    }
+                    CleanupRecordState();
                 }
-                CleanupRecordState();
                 return -1;
             }
             if (Microphone.GetPosition(_recordDevice) <= 0)
