@@ -249,6 +249,7 @@ namespace HardwarePlugin.Boards.PriviLio
             // Bumping the look generation makes any detection still in flight from an earlier look
             // session discard its result.
             _lookGeneration++;
+            _lookRequestInFlight = false;
             // A zero sample time lets the very next frame update take a sample without waiting a
             // full interval.
             _nextLookSampleTime = 0f;
@@ -633,9 +634,12 @@ namespace HardwarePlugin.Boards.PriviLio
             SpeakerAnchor = FindAnchor("Speaker");
             CameraPivotAnchor = FindAnchor("CameraPivot");
 
-            // The screen runtime is created even when the Screen anchor is missing (null). The
-            // camera runtime is replaced here, so a camera created lazily before Bind is dropped
-            // without being hidden.
+            // The screen runtime is created even when the Screen anchor is missing (null). Any
+            // previous runtimes, including a camera created lazily before Bind, are disposed
+            // before being replaced.
+            Audio?.Dispose();
+            Camera?.Dispose();
+            Screen?.Dispose();
             Screen = new PriviLioScreenRuntime(ScreenAnchor);
             Camera = new PriviLioCameraRuntime();
             Audio = new PriviLioAudioRuntime(_sceneHost.CoroutineHost, Config.UserId, Config.Subject, _hostBridge);
