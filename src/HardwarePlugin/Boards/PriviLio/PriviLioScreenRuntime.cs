@@ -304,7 +304,7 @@ namespace HardwarePlugin.Boards.PriviLio
                 }
             }
 
-            if (_gifUntilDone)
+            if (_gifUntilDone || force)
             {
                 _gifCompleted = true;
                 return;
