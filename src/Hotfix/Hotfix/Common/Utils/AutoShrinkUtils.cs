@@ -59,7 +59,7 @@ namespace Hotfix.Hotfix.Common.Utils
             float need = GetSingleLineTextWidth(field);
 
             // 有右侧留白就加上（小偏好一点缓冲）
-            if (need + rightPadding > maxWidth + 0.1f)
+            if (maxWidth > 0 && need + rightPadding > maxWidth + 0.1f)
             {
                 // 触发截断：锁最大宽、开启省略模式 -> 引擎自动加“..."
                 try { tf.autoSize = AutoSizeType.Ellipsis; } catch { }
