@@ -729,10 +729,11 @@ namespace InGameCodeEditor
 
             var beginLineData = this.lineDatas[beginLine];
             var endLineData = this.lineDatas[lastLine];
-            // LineData.line is one-based, so subtracting one turns it into a visual line index for
-            // GetLinesShape.
-            var beginIndex = beginLineData.line - 1;
-            var lastIndex = endLineData.line - 1;
+            // The visual line indices for GetLinesShape come from the character positions, since
+            // word wrap can make a logical line span several visual lines.
+            var beginIndex = this.activeTextField.charPositions[beginLineData.charIndex].lineIndex;
+            var lastIndex = this.activeTextField.charPositions[Math.Max(endLineData.charIndex,
+                endLineData.charIndex + endLineData.charCount - 1)].lineIndex;
 
             var rectList = new List<Rect>();
             for (var i = beginIndex; i <= lastIndex; ++i)
