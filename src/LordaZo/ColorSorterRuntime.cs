@@ -433,7 +433,7 @@ namespace LordaZo
             if (landDir.sqrMagnitude < 1e-4f)
             {
                 block.gameObject.SetActive(false);
-                FinishBlockOff();
+                FinishBlockOff(ColorBlockState.Landed);
                 return;
             }
             landDir = landDir.normalized;
