@@ -171,6 +171,7 @@ public class MicrophoneRecorder
 
         if (Microphone.devices.Length < 1)
         {
+            AudioModule.PauseMixer(false);
             HandleError(MicrophoneRecorder.ErrorCode_HAVE_NO_DEVICE);
             return MicrophoneRecorder.ErrorCode_HAVE_NO_DEVICE;
         }
@@ -181,6 +182,7 @@ public class MicrophoneRecorder
         Debug.Log(TAG + $"Microphone.IsRecording={Microphone.IsRecording(null)}, channels:{recordAudio.clip.channels}");
         if (!Microphone.IsRecording(null))
         {
+            AudioModule.PauseMixer(false);
             HandleError(MicrophoneRecorder.ErrorCode_INIT_FAIL);
             return MicrophoneRecorder.ErrorCode_INIT_FAIL;
         }
@@ -260,7 +262,9 @@ public class MicrophoneRecorder
     public void InterruptRecording()
     {
         Debug.Log($"[MicrophoneRecorder]InterruptRecording");
+        isRecording = false;
         Microphone.End(null);
+        AudioModule.PauseMixer(false);
     }
 
     /*单声道*/
