@@ -77,6 +77,7 @@ public class PreviewMortonCommand : VeryCommand
                             // An aborted request carries no usable data, so this turns the abort
                             // into the exception path with its own message.
                             if (networkNotReachable) { throw new Exception("NetworkReachability.NotReachable"); }
+                            if (!string.IsNullOrEmpty(request.error)) { throw new Exception(request.error); }
 
                             var bytes = request.downloadHandler.data;
                             //文件长度=0下载资源失败
@@ -164,9 +165,10 @@ public class PreviewMortonCommand : VeryCommand
         }
         catch (Exception e)
         {
-            // Failures are only logged, so the caller continues and starts the course even if
-            // extraction stopped partway.
+            // Failures are logged and passed on, so the caller does not start the course with
+            // a partial extraction.
             Debug.LogError("unzip error : " + e.Message);
+            throw;
         }
 
     }
