@@ -1422,9 +1422,11 @@ namespace Scripts.Hotfix
                     catch (Exception e)
                     {
                         Debug.LogError($"{TAG}SSE聊天测试 异常: {e.Message}\n{e.StackTrace}");
-                        // A rethrow here escapes an async lambda, not StartAIChat's try block. The
-                        // callback is then never invoked with "stopped".
-                        throw;
+                        // The error is reported here, since a rethrow would escape an async lambda,
+                        // not StartAIChat's try block.
+                        EnableMicrophone(false, null);
+                        callback?.Invoke(1, e.Message);
+                        return;
                     }
                 }
                 
@@ -2005,11 +2007,18 @@ namespace Scripts.Hotfix
                     dataCallback?.Invoke(pcmData);
                 },"tts");
 
-            // This loop has no popup or running check. A TTS session that never finishes or errors
-            // keeps it polling forever.
-            while (!ttsGenerationComplete)
+            // The loop exits early if TTS was stopped externally. The callback then fires with
+            // code 4 only.
+            while (!ttsGenerationComplete && PuppyBotAPI.Instance.IsTTSRunning())
             {
                 await FSTask.Delay(100);
+            }
+
+            if (!ttsGenerationComplete)
+            {
+                callback?.Invoke(4, "被停止");
+                _courseProxy.LearningProxy?.TrackHardwareAiTTSPlay(false, text, tone, false, 1);
+                return;
             }
             Debug.LogFormat("tracer--- {1}, step next when {0}", ttsGenerationComplete, tempTtsCount);
             
@@ -2084,7 +2093,7 @@ namespace Scripts.Hotfix
                 },"tts");
 
             // The loop exits early if TTS was stopped externally, for example by StopTTSPCM. The
-            // callback then fires with code 4, and may fire again below with the final result.
+            // callback then fires with code 4 only.
             while (!ttsGenerationComplete && PuppyBotAPI.Instance.IsTTSRunning())
             {
                 await FSTask.Delay(100);
@@ -2094,6 +2103,7 @@ namespace Scripts.Hotfix
             {
                 callback?.Invoke(4, "被停止");
                 _courseProxy.LearningProxy?.TrackHardwareAiTTSPlay(false, text, tone, false, 1);
+                return;
             }
             
             Debug.LogFormat("tracer--- {1}, step next when {0}", ttsGenerationComplete, tempTtsCount);
