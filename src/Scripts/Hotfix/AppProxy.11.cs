@@ -67,8 +67,9 @@ namespace Scripts.Hotfix
                 if (!Directory.Exists(unzipPath))
                 {
                     // The zip is present but was never extracted, or the folder was removed.
-                    // Extract it again without downloading.
-                    _unZipStickerFile(File.ReadAllBytes(zipPath), Path.GetFileNameWithoutExtension(tmpFileName), LivePlayerManager.Instance.StudentRtcType);
+                    // The download resumes it if it is short, then extracts it.
+                    _downloadStickerZip(LivePlayerManager.Instance.StudentRtcType);
+                    return false;
                 }
                 else
                 {
@@ -76,7 +77,8 @@ namespace Scripts.Hotfix
                     {
                         return true;
                     }
-                    _unZipStickerFile(File.ReadAllBytes(zipPath), Path.GetFileNameWithoutExtension(tmpFileName), LivePlayerManager.Instance.StudentRtcType);
+                    _downloadStickerZip(LivePlayerManager.Instance.StudentRtcType);
+                    return false;
                 }
             }
             return true;
@@ -141,9 +143,8 @@ namespace Scripts.Hotfix
                 }
 
                 DownloadHandler downloadHandler = null;
-                // The loop body always ends with an unzip. A failed pass still unzips whatever
-                // partial file exists and then retries, so a persistent network error keeps
-                // looping and showing the hint.
+                // The loop body ends with an unzip once the file is complete. A failed pass shows
+                // the hint and stops, leaving the partial file to be resumed by a later call.
                 while (!success)
                 {
                     float progress = 0;
@@ -210,6 +211,8 @@ namespace Scripts.Hotfix
                     {
                         if (isInLiveCourse)
                             VeryFacade.Instance.ShowHint("下载视频特效失败，请检查网络！", true);
+                        isLoadingStickerZip = false;
+                        break;
                     }
                     Debug.LogFormat("downloadStickerZip 下载完成{0}", save_path);
                     // The flag is cleared before unzipping, so a new CheckStickerZip during
@@ -602,7 +605,10 @@ namespace Scripts.Hotfix
                     if (isInQuizStatus && GetLiveCourseNode(currentQuizNodeId) != null)
                     {
                         InEnterVideoGroup = true;
-                        _bigClassSmallGroupForReplay();
+                        _waitLiveCourseNode(_info, () =>
+                        {
+                            _bigClassSmallGroupForReplay();
+                        });
                     }
                     else
                     {
@@ -845,6 +851,8 @@ namespace Scripts.Hotfix
                 {
                     // Only the first window shows the student's own camera during replay. All the
                     // others are hidden.
+                    if (window.gLoader == null)
+                        continue;
                     if (count == 0)
                     {
                         if (data.Video == null)
