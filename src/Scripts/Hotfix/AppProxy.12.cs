@@ -549,7 +549,7 @@ namespace Scripts.Hotfix
                     return;
                 }
 
-                await _requestUnitUnlockInfoSuccess(jsonObject, jsonData["dayStart"], jsonData["classId"]);
+                await _requestUnitUnlockInfoSuccess(jsonObject, TimeKeyWord < 0 ? "" : jsonData["dayStart"], jsonData["classId"]);
             }
             else
             {
