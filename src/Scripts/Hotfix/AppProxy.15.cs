@@ -180,6 +180,8 @@ namespace Scripts.Hotfix
                         t.subjectId = subject.SubjectId;
                     }
                 }
+                else
+                    needRecommendCourse = true;
 
                 // This still runs when the template list was empty, so LearningTemplateId can be
                 // set while LearningSubjectId keeps its default.
