@@ -258,7 +258,7 @@ namespace Scripts.Hotfix
                                 if(scoreData["score"] != null && scoreData["score"].IsDouble)cgsItemData.score = (int)(double)scoreData["score"];
                                 if(scoreData["stars"] != null && scoreData["stars"].IsString)cgsItemData.starType = (string)scoreData["stars"];
                                 if(scoreData["minCostSec"] != null && scoreData["minCostSec"].IsInt)cgsItemData.minTimeCost = (int)scoreData["minCostSec"];
-                                if(scoreData["minCodeBlockCount"] != null && scoreData["minCodeBlockCount"].IsInt)cgsItemData.minTimeCost = (int)scoreData["minCodeBlockCount"];
+                                if(scoreData["minCodeBlockCount"] != null && scoreData["minCodeBlockCount"].IsInt)cgsItemData.minBlockNum = (int)scoreData["minCodeBlockCount"];
                                 result.Add(cgsItemData);
                             }
                         }
