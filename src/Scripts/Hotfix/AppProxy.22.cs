@@ -406,9 +406,9 @@ namespace Scripts.Hotfix
             if (api.errorCode == (int)NetworkRequestError.NRE_NoError)
             {
                 data = api.requestedData["data"];
-                // LitJson keeps a small number as int. Unboxing it straight to long would throw,
-                // so it is read as int first and then widened.
-                teacherId = (long)(int)data["userId"];
+                // LitJson keeps a small number as int and a larger one as long, so the stored
+                // type is checked and an int is read as int first and then widened.
+                teacherId = data["userId"].IsLong ? (long)data["userId"] : (long)(int)data["userId"];
             }
             return staffUserId == teacherId;
         }
