@@ -47,10 +47,9 @@ namespace Scripts.Hotfix
                 LitJson.JsonData dataObj = webAPI.requestedData["data"];
                 if (dataObj.ContainsKey("userId") && dataObj.ContainsKey("token"))
                 {
-                    // The response is only checked for "userId" and "token" keys; the id handed to
-                    // DoAccessLogin is always DefaultTeacherModeUserId, not the value in the
-                    // response.
-                    long staffUserIdFromResp = DefaultTeacherModeUserId;
+                    // The response is checked for "userId" and "token" keys; the id handed to
+                    // DoAccessLogin is the userId value in the response.
+                    long staffUserIdFromResp = long.Parse(((object)dataObj["userId"]).ToString());
                     string staffToken = ((object)dataObj["token"]).ToString();
                     DoAccessLogin(staffUserIdFromResp, staffToken, true);
                     return true;
