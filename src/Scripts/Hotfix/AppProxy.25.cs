@@ -503,11 +503,11 @@ namespace Scripts.Hotfix
                         // Sites are keyed by the subject id as a string. Each element is copied
                         // into "sub" by index, next to its "id" key.
                         var courseCatagories = siteData[subjectIds[i].ToString()];
-                        sub["id"] = subjectIds[i];
                         for (int j = 0; j < courseCatagories.Count; j++)
                         {
-                            sub[j] = courseCatagories[j];
+                            sub[j.ToString()] = courseCatagories[j];
                         }
+                        sub["id"] = subjectIds[i];
                         sites.Add(sub);
                     }
                     else
@@ -544,12 +544,12 @@ namespace Scripts.Hotfix
                     if (webAPI.errorCode == 0)
                     {
                         var siteData = webAPI.requestedData["data"];
-                        sub["id"] = 21;
                         // Subject 21 always gets exactly one element, holding the requested
                         // category and the template's sites.
-                        sub[0] = new JsonData();
-                        sub[0]["courseCategoryId"] = ccIds[i];
-                        sub[0]["sites"] = siteData["sites"];
+                        sub["0"] = new JsonData();
+                        sub["0"]["courseCategoryId"] = ccIds[i];
+                        sub["0"]["sites"] = siteData["sites"];
+                        sub["id"] = 21;
                         sites.Add(sub);
                     }
                     else
