@@ -256,6 +256,10 @@ namespace Scripts.Hotfix
             }
         }
 
+        // Set once a reply has been read in full, so a ClassInfo left by a failed reply is not
+        // served from the cache.
+        private bool _classInfoComplete;
+
         // 拉取班级信息
         public async FSTask<ClassInfo> GetClassInfo(int classId, bool reRequest = false)
         {
@@ -263,7 +267,7 @@ namespace Scripts.Hotfix
             {
                 // Callers get the cached value unless reRequest is true. The cache ignores
                 // classId, so asking for another class still returns the first one loaded.
-                if (!reRequest && _classInfo != null)
+                if (!reRequest && _classInfo != null && _classInfoComplete)
                 {
                     return _classInfo;
                 }
@@ -272,8 +276,9 @@ namespace Scripts.Hotfix
                 await webAPI.RequestClassInfo(classId);
                 // A new empty ClassInfo replaces the cache before the reply is checked. If the
                 // reply then fails, the cache holds this blank object or a half-filled one, and
-                // later calls without reRequest return it.
+                // later calls request it again.
                 _classInfo = new ClassInfo();
+                _classInfoComplete = false;
                 if (webAPI.errorCode == 0)
                 {
                     var dataVal = webAPI.requestedData["data"];
@@ -281,8 +286,8 @@ namespace Scripts.Hotfix
                     {
                         JsonData classInfoData = dataVal["classInfo"];
                         // The casts throw if a field is missing or has a different JSON type. The
-                        // catch then logs it and returns null, but the cache keeps the partly
-                        // filled object.
+                        // catch then logs it and returns null, and the partly filled object is
+                        // not served from the cache.
                         _classInfo.classId = (int)classInfoData["classId"];
                         _classInfo.className = (string)classInfoData["className"];
                         _classInfo.teacherId = (int)classInfoData["counselorId"];
@@ -302,6 +307,7 @@ namespace Scripts.Hotfix
                         webAPI.errorCode,
                         webAPI.errorMsg));
                 }
+                _classInfoComplete = true;
                 return _classInfo;
             }
             catch (Exception exception)
