@@ -265,7 +265,7 @@ namespace Scripts.Hotfix
             
             await api.SendIMAIStartMessage(learningInfo, 
             $"{GlobalSettings.IMReveiverPrefix}:{UserId}", new string[] { $"teacher:{classInfo.teacherId}" }, 
-            sessionId, isThisQuestion, message.clientMsgId);
+            sessionId, isThisQuestion, message?.clientMsgId);
 
             SensorsEventHelper.PushResult("app_learning_assist_IM_wordsSend_click", api.errorCode);
             if (api.errorCode == 0)
@@ -273,7 +273,7 @@ namespace Scripts.Hotfix
                 // The assistant session is marked active only when the server accepted the start
                 // request.
                 IMHelper.Instance.curIMAISession.SetActive(true);
-                Debug.LogFormat("Send Msg AIStart:{0} {1}", message.messageType, message.msgId);
+                Debug.LogFormat("Send Msg AIStart:{0} {1}", message?.messageType, message?.msgId);
             }
             else throw new System.Exception($"errorCode:{api.errorCode}, errorMsg:{api.errorMsg}");
             // The triggering message is removed and an update is broadcast on both success and
