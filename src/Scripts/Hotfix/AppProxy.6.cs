@@ -706,8 +706,8 @@ namespace Scripts.Hotfix {
 
             // 重建单元数据
             bool error = false;
-            // requestCount is the number of units; tempRequestCount rises for each unit whose
-            // rebuild fails or that needs no update.
+            // requestCount is the number of units; tempRequestCount rises once for each unit,
+            // and once more for a unit whose rebuild fails.
             var requestCount = learningData.units.Count;
             var tempRequestCount = 0;
             for (int i = 0; i < learningData.units.Count; i++) {
@@ -720,6 +720,7 @@ namespace Scripts.Hotfix {
                     tempRequestCount++;
                     continue;
                 }
+                tempRequestCount++;
             }
             // Polls every 50 ms until the counter reaches the unit count.
             while (!error) {
