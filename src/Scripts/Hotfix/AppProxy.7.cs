@@ -486,7 +486,12 @@ namespace Scripts.Hotfix
                 if (!isVerifyCode)
                 {
                     if (api.IsRequestCanceled)
+                    {
+                        UIModule.CloseModalWait();
+                        SendNotification(EVENT_LOGIN_RESULT, false, "");
+                        onLoginResult(false);
                         return;
+                    }
                     if (api.errorCode != 0)
                     {
                         if (api.errorCode == -2)
