@@ -285,7 +285,7 @@ public class AudioPlayerControl
         _audioUrl = url;
         AudioClip audioClip = await WebRequestUtil.GetAudioClip(url, AudioType.MPEG);
         //请求完成后，如果url已经变化了，直接丢弃
-        if (url != _audioUrl)
+        if (url != _audioUrl || _disposed)
         {
             UnityEngine.Object.Destroy(audioClip);
             return;
