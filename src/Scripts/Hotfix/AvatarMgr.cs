@@ -82,7 +82,10 @@ namespace Scripts.Hotfix
             {
                 // The message box is made before loading, so ShowMsg can be used even if stage
                 // loading fails.
-                this.InitMsgBox();
+                if (this.msgBoxCom == null)
+                {
+                    this.InitMsgBox();
+                }
                 try
                 {
                     playerStageGo = await this.LoadStageRes(stagePath);
@@ -102,13 +105,13 @@ namespace Scripts.Hotfix
                     playerShadow = playerStageGo.transform.FindRecursive("shadows").gameObject;
 
                     Log.Info("[Player3D] stage loaded");
+                    AppModule.onUpdate += this.Update;
+                    this.isInit = true;
                 }
                 catch (Exception ex)
                 {
                     Debug.LogError(ex);
                 }
-                AppModule.onUpdate += this.Update;
-                this.isInit = true;
             }
         }
 
@@ -129,6 +132,7 @@ namespace Scripts.Hotfix
                 // Assumes Init ran, since msgBoxCom is set on the first step of Init.
                 this.msgBoxCom.RemoveFromStage();
                 this.msgBoxCom.Dispose();
+                this.msgBoxCom = null;
 
 
                 this.playerModel = null;
