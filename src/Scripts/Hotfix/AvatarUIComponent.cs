@@ -68,6 +68,8 @@ namespace Scripts.Hotfix
 		private UnityEngine.Camera camera;
 		private Action btnCallBack;
 		private Tweener itemFloatTweener;
+		private Tweener itemScaleTweener;
+		private bool disposed;
 		private float itemLoaderOriginY;
 		private string cachedMsg;
 		private AnimEnum lastAnim;
@@ -113,10 +115,11 @@ namespace Scripts.Hotfix
 		{
 			// hide until avatar is loaded
 			viewComponent.visible = false;
-			while (!AvatarMgr.Instance.IsInit)
+			while (!AvatarMgr.Instance.IsInit && !disposed)
 			{
 				await FSTask.Delay(100);
 			}
+			if (disposed) return;
 			viewComponent.visible = true;
 
 			var playerCameraGo = UnityEngine.GameObject.Find("camera_mainpage");
@@ -269,8 +272,9 @@ namespace Scripts.Hotfix
 
 		public void ShowItem(ItemEnum item)
 		{
-			// Kills only the float loop; a still-pending scale-in tween is not tracked here.
+			// Kills the float loop and any still-pending scale-in tween.
 			itemFloatTweener?.Kill();
+			itemScaleTweener?.Kill();
 			itemLoader.visible = true;
 			itemLoader.url = GetItemURL(item);
 			// The resting Y is stored so the float loop and HideItem return to it.
@@ -278,7 +282,7 @@ namespace Scripts.Hotfix
 			itemLoader.SetScale(0, 0);
 			// After a 1 s delay the item grows from zero to full size in 0.3 s, then starts
 			// floating.
-			DOTween.To(() => itemLoader.scaleX, (v) => itemLoader.SetScale(v, v), 1f, 0.3f)
+			itemScaleTweener = DOTween.To(() => itemLoader.scaleX, (v) => itemLoader.SetScale(v, v), 1f, 0.3f)
 				.SetEase(Ease.OutBack)
 				.OnComplete(StartFloating)
 				.SetDelay(1f);
@@ -294,6 +298,8 @@ namespace Scripts.Hotfix
 
 		public void HideItem()
 		{
+			itemScaleTweener?.Kill();
+			itemScaleTweener = null;
 			itemFloatTweener?.Kill();
 			itemFloatTweener = null;
 			itemLoader.visible = false;
@@ -401,7 +407,10 @@ namespace Scripts.Hotfix
 		/// </summary>
 		public void Dispose()
 		{
+			disposed = true;
 			StopCurrentAudio();
+			itemScaleTweener?.Kill();
+			itemScaleTweener = null;
 			itemFloatTweener?.Kill();
 			itemFloatTweener = null;
 			AppModule.onLateUpdate -= OnLateUpdate;
