@@ -109,6 +109,8 @@ namespace Scripts.Hotfix
             // The new instance is created before the GRoot check, so when the root is missing it
             // is never added to the stage.
             _bubbleInstance = UIPackage.CreateObject("Morton", "BlankTip").asCom;
+            AppModule.onUpdate -= Update;
+            AppModule.onUpdate += Update;
             
             GRoot root = GRoot.inst;
             if (root == null) return;
@@ -168,6 +170,8 @@ namespace Scripts.Hotfix
             float actualRootHeight = rootHeight != 0 ? rootHeight : root.height;
             
             BubblePosition actualPosition;
+            AppModule.onUpdate -= Update;
+            AppModule.onUpdate += Update;
             // For a rect target the side is chosen first, and the anchor edge is then taken from
             // that side.
             Vector2 adjustedPosition = CalculateBubblePosition(targetRect, position, _bubbleInstance, actualRootWidth, actualRootHeight, out actualPosition);
