@@ -91,6 +91,18 @@ namespace Scripts.Hotfix
             catch (System.Exception e)
             {
                 UnityEngine.Debug.LogError("ChannelSensitiveWordTestTask ExecTask:" + e.Message);
+                LitJson.JsonData notification2 = new LitJson.JsonData();
+                notification2["style"] = (short)LiteTransferStyle.TransferError;
+                notification2["desc"] = "报错信息:代码敏感词检测失败";
+                notification2["title"] = "错误提示";
+                notification2["tip"] = "";
+                VeryFacade.Instance.SendNotificationImmediately("EVT_ONLINE_COMPILE_STYLE", notification2);
+                this.outObject = false;
+                this.errMsg = "代码敏感词检测失败";
+                this.errCode = 0;
+                this.isError = true;
+                await base.ExecTask();
+                return false;
             }
             this.outObject = !hasSensitiveWord;
 
