@@ -183,8 +183,8 @@ namespace Scripts.Hotfix{
         }
         
         /// <summary>
-        /// Alpha is put back because live courses and EVENT_IM_HIDE_POPUPVIEW set it to 0 on a
-        /// button that outlives this controller.
+        /// Alpha and touchability are put back because live courses and EVENT_IM_HIDE_POPUPVIEW
+        /// hide them on a button that outlives this controller.
         /// </summary>
         public override void OnRemove()
         {
@@ -192,6 +192,7 @@ namespace Scripts.Hotfix{
             if (_btnIm != null)
             {
                 _btnIm.alpha = 1;
+                _btnIm.touchable = true;
             }
             
             Reset();
