@@ -44,8 +44,8 @@ namespace Scripts.Hotfix
         private static int _retryCount = 0;
         private static float _retryTimer = 0;
         /// <summary>
-        /// This gate allows only one batch in flight. Only the end of OnSending sets it back to
-        /// Idle.
+        /// This gate allows only one batch in flight. Only OnSending sets it back to Idle, when it
+        /// finishes or finds reporting refused.
         /// </summary>
         private static State _state = State.Idle;
         private static string _batchJson;
@@ -105,11 +105,11 @@ namespace Scripts.Hotfix
         // 发送当前批次
         private static async void OnSending(string batchJson)
         {
-            // This leaves the state at Sending and returns, so later calls dequeue nothing. Only a
-            // finished OnSending sets Idle again.
+            // This sets the state back to Idle and returns, so the dequeued batch is dropped and
+            // later calls can send again once refusal is cleared.
             if (isRefuse)
             {
-                _state = State.Sending;
+                _state = State.Idle;
                 IL2Log.LogOnline("[Action Reporter] 请求被拒绝，不发起请求");
                 return;
             }
@@ -355,6 +355,7 @@ namespace Scripts.Hotfix
                     if (string.Equals(_lastActionJsonData, data, StringComparison.Ordinal)) return;
                     _lastActionJsonData = data;
                     if (_courseProxy == null || _courseProxy.CurQuestion == null) return;
+                    if (_actionJsonData == null) _actionJsonData = new JsonData();
 
                     // The data is segments joined by "__", each "<length>_len_<base64 action>". A
                     // segment without the marker is skipped. "5_len_<b64>" adds 5 to
