@@ -255,22 +255,23 @@ namespace Scripts.Hotfix
                     var config = _codeCommonRegConfig;
                     if (config.frontCode != null)
                     {
+                        List<string> frontCode = config.frontCode.FindAll(l => !String.IsNullOrWhiteSpace(l));
                         //第一行预制代码检查
-                        if (tempList.Count < config.frontCode.Count)
+                        if (tempList.Count < frontCode.Count)
                         {
                             return "注意规则：不要修改预设代码哦\n点击【重做】按钮，可以恢复预设代码\n" + IL2CppUtility.RemoveSingleAndMulComment(config.frontCodeStr);
                         }
-                        for (int i = 0; i < config.frontCode.Count; i++)
+                        for (int i = 0; i < frontCode.Count; i++)
                         {
                             // 这种情况是在用户复制了多行时 把设置预置代码的行数覆盖了
-                            if (!string.Equals(tempList[i], config.frontCode[i]))
+                            if (!string.Equals(tempList[i], frontCode[i]))
                             {
                                 // 如果尾部有空白符号才会进
-                                if (IL2CppUtility.TrimContentCompare(tempList[i], config.frontCode[i]))
+                                if (IL2CppUtility.TrimContentCompare(tempList[i], frontCode[i]))
                                 {
                                     // 利用原始的范围去替换 去掉 尾部的空白符号 看内容是否一致 是否有问题
-                                    if (!string.IsNullOrEmpty(config.frontCode[i]))
-                                        tempList[i] = tempList[i].Replace(config.frontCode[i].TrimStart().TrimEnd(), "");
+                                    if (!string.IsNullOrEmpty(frontCode[i]))
+                                        tempList[i] = tempList[i].Replace(frontCode[i].TrimStart().TrimEnd(), "");
 
                                 }
                                 else
@@ -281,8 +282,8 @@ namespace Scripts.Hotfix
                             else
                             {
                                 //这种情况需要用预置代码去掉当前的——1.是为了判断用户有没有修改了预置代码
-                                if (!string.IsNullOrEmpty(config.frontCode[i]))
-                                    tempList[i] = tempList[i].Replace(config.frontCode[i].TrimStart().TrimEnd(), "");
+                                if (!string.IsNullOrEmpty(frontCode[i]))
+                                    tempList[i] = tempList[i].Replace(frontCode[i].TrimStart().TrimEnd(), "");
                             }
                         }
                     }

@@ -281,21 +281,22 @@ namespace Scripts.Hotfix
                     int codeCount = 0;
                     if (con.frontCode != null)
                     {
+                        List<string> frontCodeLines = con.frontCode.Where(l => !string.IsNullOrWhiteSpace(l)).Select(l => l.TrimEnd()).ToList();
                         // If there are fewer non-blank lines than preset leading lines, the preset
                         // must have been deleted. The student is told to restore it with the redo
                         // button.
-                        if (处理后的代码集合.Count < con.frontCode.Count)
+                        if (处理后的代码集合.Count < frontCodeLines.Count)
                         {
                             return "注意规则：不要修改预设代码哦\n点击【重做】按钮，可以恢复预设代码\n" + con.frontCodeStr;
                         }
                         else
                         {
-                            for (int i = 0; i < con.frontCode.Count; i++)
+                            for (int i = 0; i < frontCodeLines.Count; i++)
                             {
                                 // The comparison is ordinal and exact, line by line from the top.
                                 // For example, a preset of 2 lines must equal lines 0 and 1 after
                                 // trimming.
-                                if (!string.Equals(处理后的代码集合[i], con.frontCode[i]))
+                                if (!string.Equals(处理后的代码集合[i], frontCodeLines[i]))
                                 {
                                     return "注意规则：不要修改预设代码哦\n点击【重做】按钮，可以恢复预设代码\n" + con.frontCodeStr;
                                 }
@@ -305,7 +306,7 @@ namespace Scripts.Hotfix
                                     // the indexes used by the trailing check still line up. The
                                     // pattern rules then see only an empty line where the preset
                                     // was.
-                                    处理后的代码集合[i] = 处理后的代码集合[i].Replace(con.frontCode[i], "");
+                                    处理后的代码集合[i] = 处理后的代码集合[i].Replace(frontCodeLines[i], "");
                                 }
                             }
                         }

@@ -220,23 +220,24 @@ namespace Scripts.Hotfix
                     CPPRegConfig regConfig = this._codeCommonRegConfig;
                     if (regConfig.frontCode != null)
                     {
+                        List<string> frontCode = regConfig.frontCode.FindAll(l => !string.IsNullOrWhiteSpace(l));
                         // Fewer lines than the preset head means preset code was removed, and the
                         // student is shown the preset code without its comments.
-                        if (standardCode.Count < regConfig.frontCode.Count)
+                        if (standardCode.Count < frontCode.Count)
                         {
                             return "注意规则：不要修改预设代码哦\n点击【重做】按钮，可以恢复预设代码\n" + regConfig.frontCodeStr.RemoveSingleAndMulComment();
                         }
-                        for (int index = 0; index < regConfig.frontCode.Count; index++)
+                        for (int index = 0; index < frontCode.Count; index++)
                         {
-                            if (!string.Equals(standardCode[index], regConfig.frontCode[index]))
+                            if (!string.Equals(standardCode[index], frontCode[index]))
                             {
                                 // A line that differs only in leading or trailing spaces still
                                 // counts as the preset. The preset text is then cut out so only
                                 // student text is left.
-                                if (standardCode[index].TrimStart().TrimEnd() == regConfig.frontCode[index].TrimStart().TrimEnd()) 
+                                if (standardCode[index].TrimStart().TrimEnd() == frontCode[index].TrimStart().TrimEnd()) 
                                 {
-                                    if(!string.IsNullOrEmpty(regConfig.frontCode[index]))
-                                        standardCode[index] = standardCode[index].Replace(regConfig.frontCode[index].TrimStart().TrimEnd(), "");
+                                    if(!string.IsNullOrEmpty(frontCode[index]))
+                                        standardCode[index] = standardCode[index].Replace(frontCode[index].TrimStart().TrimEnd(), "");
                                 }
                                 else
                                 {
@@ -247,8 +248,8 @@ namespace Scripts.Hotfix
                             }
                             else
                             {
-                                if (!string.IsNullOrEmpty(regConfig.frontCode[index]))
-                                    standardCode[index] = standardCode[index].Replace(regConfig.frontCode[index].TrimStart().TrimEnd(), "");
+                                if (!string.IsNullOrEmpty(frontCode[index]))
+                                    standardCode[index] = standardCode[index].Replace(frontCode[index].TrimStart().TrimEnd(), "");
                             }
                         }
                     }

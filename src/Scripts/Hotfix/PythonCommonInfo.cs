@@ -42,21 +42,22 @@ namespace Scripts.Hotfix
                     var conf = _pythonSoftRegConfig;
                     if (conf.frontCode != null)
                     {
+                        List<string> frontCodeLines = conf.frontCode.Where(l => !string.IsNullOrWhiteSpace(l)).Select(l => l.TrimEnd()).ToList();
                         // Too few lines to hold the preset head counts as editing the preset, and
                         // the message shows the expected preset text.
-                        if (_newCodes.Count < conf.frontCode.Count)
+                        if (_newCodes.Count < frontCodeLines.Count)
                         {
                             return "注意规则：不要修改预设代码哦" + "\n" + "点击【重做】按钮，可以恢复预设代码" + "\n" + conf.frontCodeStr;
                         }
-                        for (int i = 0; i < conf.frontCode.Count; ++i)
+                        for (int i = 0; i < frontCodeLines.Count; ++i)
                         {
-                            if (!string.Equals(_newCodes[i], conf.frontCode[i]))
+                            if (!string.Equals(_newCodes[i], frontCodeLines[i]))
                             {
                                 return "注意规则：不要修改预设代码哦" + "\n" + "点击【重做】按钮，可以恢复预设代码" + "\n" + conf.frontCodeStr;
                             }
                             // A matched preset line becomes empty and is left out of the joined
                             // code, so the rules below see only the student's lines.
-                            _newCodes[i] = _newCodes[i].Replace(conf.frontCode[i], "");
+                            _newCodes[i] = _newCodes[i].Replace(frontCodeLines[i], "");
                         }
                     }
 
