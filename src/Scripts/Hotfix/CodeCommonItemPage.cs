@@ -403,7 +403,7 @@ namespace Scripts.Hotfix
                     {
                         // The body is a fraction of the view width. For example, 0.05 × 1000 puts
                         // the list at x = 50.
-                        codeItemList.x = float.Parse(widthStr) * _codeView.width;
+                        codeItemList.x = float.Parse(widthStr, System.Globalization.CultureInfo.InvariantCulture) * _codeView.width;
                         Debug.Log($"EVT_PYTHON_GUTTER_WIDTH: {codeItemList.x}width {widthStr}widthStr  {_codeView.width}codeViewWidth");
                     }
                     float itemSpace = 80;
