@@ -1115,7 +1115,7 @@ namespace Scripts.Hotfix
                 int imgIndex;
                 int.TryParse(jArray[0].ToString(), out imgIndex);
                 imgIndex = imgIndex - 1 < 0 ? 0 : imgIndex;
-                imgIndex = imgIndex > imgElementUrls.Count ? imgElementUrls.Count - 1 : imgIndex;
+                imgIndex = imgIndex >= imgElementUrls.Count ? imgElementUrls.Count - 1 : imgIndex;
                 if (imgElementUrls.Count == 0)
                 {
                     IL2Log.LogError("预览图片数量为null");
@@ -1183,7 +1183,9 @@ namespace Scripts.Hotfix
                         int imgIndex;
                         int.TryParse(param1, out imgIndex);
                         imgIndex = imgIndex - 1 < 0 ? 0 : imgIndex;
-                        imgIndex = imgIndex > imgElementUrls.Count ? imgElementUrls.Count - 1 : imgIndex;
+                        imgIndex = imgIndex >= imgElementUrls.Count ? imgElementUrls.Count - 1 : imgIndex;
+                        if (imgElementUrls.Count == 0)
+                            return;
                         var imgUrl = imgElementUrls[imgIndex];
                         if (isWebCaptureIng)
                             return;
@@ -1264,7 +1266,7 @@ namespace Scripts.Hotfix
                 {
                     for (var i = 1; i < arr.Length; i++)
                     {
-                        msg += arr[i] + "=";
+                        msg += (i > 1 ? "=" : "") + arr[i];
                     }
                     postArgs[arr[0]] = msg;
                 }

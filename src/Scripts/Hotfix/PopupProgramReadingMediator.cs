@@ -1525,13 +1525,13 @@ namespace Scripts.Hotfix
 
                     string keyStr = "";
                     // A value that itself contains '=' (such as padded Base64) is split into
-                    // several parts; they are rejoined with a trailing '=' after each, so "a=b=c"
-                    // stores "b=c=" under "a".
+                    // several parts; they are rejoined with '=' between them, so "a=b=c" stores
+                    // "b=c" under "a".
                     if (keyValues.Length > 2)
                     {
                         for (int i = 1; i < keyValues.Length; i++)
                         {
-                            keyStr = keyStr + keyValues[i] + "=";
+                            keyStr = keyStr + (i > 1 ? "=" : "") + keyValues[i];
                         }
 
                         // dictParms is a field and keeps keys from earlier posts, so a post that
