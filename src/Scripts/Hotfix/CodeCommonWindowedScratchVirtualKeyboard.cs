@@ -198,7 +198,9 @@ namespace Scripts.Hotfix
             _codeComminInfo = (CodeCommonInfo)args[0];
             if (_codeComminInfo.virtualKey)
             {
-                HideKeyboard();
+                gKeyboard_dir.visible = true;
+                gKeyboard_space.visible = true;
+                _ = ShowKeyboard();
             }
             else
             {
