@@ -349,6 +349,22 @@ namespace Hotfix.Tests
         }
 
         [Fact]
+        public void AFindTheErrorQuestionShowingAnswersAtOnceKeepsTheWholeCodeWhenAnErrorIsCorrected()
+        {
+            using (var lesson = new CodingLesson("coding-finderror-immediate"))
+            {
+                lesson.Preview(9003);
+                const string popup = "PopupFindError.FindError/PopupFindError/canvas/content/ContentContainer/scaler/root/";
+                lesson.App.WaitFor("inputText [GTextInput] hidden \"a = 1\\nb = 2\\nprint(a + c)\"");
+
+                // The wrong variable is found and shown corrected at once, the other error still to
+                // find; the code is rebuilt around it up to its last character.
+                lesson.App.Do("click " + popup + "FESourceCode/code/HotArea");
+                lesson.App.WaitFor("inputText [GTextInput] hidden \"a = 1\\nb = 2\\nprint(a + b)\"");
+            }
+        }
+
+        [Fact]
         public void AFindTheErrorQuestionsStageButtonListsTheLessonsScenes()
         {
             using (var lesson = new CodingLesson("coding-finderror"))

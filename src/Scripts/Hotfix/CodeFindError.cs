@@ -306,7 +306,7 @@ namespace Scripts.Hotfix
                     }
                     listCoordinates.Add(item);
                 }
-                maxColumn = Mathf.Max(10, maxColumn);
+                maxColumn = Mathf.Max(10, maxColumn + 2);
                 // The comparator never returns 0, so equal keys still get an order. The pieces
                 // below assume this ascending text order.
                 listCoordinates.Sort((x, y) => (x.startRow * maxColumn + x.startCol) < (y.startRow * maxColumn + y.startCol) ? -1 : 1);
@@ -379,8 +379,8 @@ namespace Scripts.Hotfix
                     }
                 }
 
-                // The trailing piece leaves out the last character of the parsed text.
-                int length2 = codeText.Length - start - 1;
+                // The trailing piece keeps the rest of the parsed text.
+                int length2 = codeText.Length - start;
                 if (length2 > 0)
                 {
                     code.AddSeperateCode(new SeperateCode()
