@@ -30,9 +30,9 @@ namespace Scripts.Hotfix
             // Detection results go through HandleDetectResult, which updates the progress strip
             // before forwarding them to OnResult.
             _questionFindError.OnResult = HandleDetectResult;
-            // OnComplete is copied here, so it must be assigned before this constructor runs.
-            // Setting it later does not reach the question.
-            _questionFindError.OnComplete = OnComplete;
+            // OnComplete is read when the question completes, so it may be assigned after this
+            // constructor runs.
+            _questionFindError.OnComplete = () => OnComplete?.Invoke();
         }
 
         /* ===== 核心方法 ===== */

@@ -50,7 +50,7 @@ namespace Scripts.Hotfix
 
             _questionFindError.OnResult = HandleDetectResult;
 
-            _questionFindError.OnComplete = OnComplete;
+            _questionFindError.OnComplete = () => OnComplete?.Invoke();
 
         }
 
