@@ -110,10 +110,11 @@ namespace Scripts.Hotfix
                 if (stemConfig.Has("descriptionRichText"))
                 {
                     IConfig[] descriptionRichText = stemConfig.ReadArray("descriptionRichText");
+                    bool audioFound = false;
                     foreach (var item in descriptionRichText)
                     {
-                        // Later HTML items overwrite earlier ones. Items after the first AUDIO
-                        // entry with a URL are never read because of the break.
+                        // Later HTML items overwrite earlier ones. Only the first AUDIO
+                        // entry with a URL is used.
                         string type = item.ReadString("type", string.Empty);
                         if (type == "AUDIO")
                         {
@@ -122,11 +123,11 @@ namespace Scripts.Hotfix
                             // second parse.
                             JsonData jsonData = LitJson.JsonMapper.ToObject(content);
                             string markAudioUrl = jsonData.ReadString("url", string.Empty);
-                            if (!string.IsNullOrEmpty(markAudioUrl))
+                            if (!audioFound && !string.IsNullOrEmpty(markAudioUrl))
                             {
                                 markAudio = new OnlineRes(markAudioUrl);
                                 autoPlay = jsonData.ReadBool("autoPlay", false);
-                                break; // We've found a valid audio URL, no need to continue the loop.
+                                audioFound = true; // We've found a valid audio URL; later AUDIO entries are ignored.
                             }
                         }
                         else if (type == "HTML")
