@@ -161,7 +161,9 @@ namespace Scripts.Hotfix {
             // A module that is not in the list gives -1 here.
             int index = modules.IndexOf(module);
             RenderCreationList();
-            mListCreation.ScrollToView(index, true, true);
+            if (index >= 0) {
+                mListCreation.ScrollToView(index, true, true);
+            }
         }
 
         public void EnterFreeCreation(ModuleData module) {
