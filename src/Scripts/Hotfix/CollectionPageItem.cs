@@ -70,8 +70,8 @@ namespace Scripts.Hotfix
 
         /// <summary>
         /// Resolves which role matches the current product, then loads every frame texture of that
-        /// role into mCacheTextures. Load order decides frame order, so frames are appended as they
-        /// arrive rather than by index.
+        /// role into mCacheTextures. Frames are kept in index order, whatever order they
+        /// arrive in.
         /// </summary>
         private async void CacheTextures()
         {
@@ -107,15 +107,25 @@ namespace Scripts.Hotfix
 
             if (found)
             {
+                var frames = new NTexture[roleInfo.Md5Length];
                 for (var i = 0; i < roleInfo.Md5Length; i++)
                 {
+                    var index = i;
                     RequestImageAsync(roleInfo.Md5(i), token, (md5, texture) =>
                     {
                         // Textures cached from an earlier role can still reach this callback, so
                         // frames are kept only if their md5 belongs to the role matched now.
                         if (IsBelongThisProduct(md5))
                         {
-                            mCacheTextures.Add(new NTexture(texture));
+                            frames[index] = new NTexture(texture);
+                            mCacheTextures.Clear();
+                            foreach (var frame in frames)
+                            {
+                                if (frame != null)
+                                {
+                                    mCacheTextures.Add(frame);
+                                }
+                            }
                         }
                     });
                 }
