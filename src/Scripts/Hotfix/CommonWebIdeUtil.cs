@@ -900,7 +900,7 @@ namespace Scripts.Hotfix
                     IL2Log.LogOnline(" GetDataFromServer url is null", TAG);
                     return null;
                 }
-                // The loop repeats only while no data has been obtained.
+                // The loop ends after one pass, returning the data or null when none was obtained.
                 while (true)
                 {
                     byte[] localFileData = null;
@@ -933,6 +933,7 @@ namespace Scripts.Hotfix
                     if (localFileData == null)
                     {
                         IL2Log.LogError($" GetDataFromServer IDE退出 {ur}", TAG);
+                        return null;
                     }
                     else
                     {
