@@ -1105,7 +1105,12 @@ namespace Scripts.Hotfix
                 videoInfo.splitInfos[splitIndex].finished = true;
                 splitController[splitIndex].selectedIndex = 1;
             }
-            catch { }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+                videoInfo.splitInfos[splitIndex].finished = true;
+                splitController[splitIndex].selectedIndex = 1;
+            }
 
             // Playback always resumes and isExaming is cleared, whether or not the quiz was shown.
             videoPlayer.Play();
