@@ -519,9 +519,9 @@ namespace Scripts.Hotfix
                         webResponse = await WebRequestTaskQueue.Instance.DownloadAsync(checksum, this, null, DOWNLOAD_COURSE_TIMEOUT);
                     }
 
-                    // Only errorCode 1 ends Prepare with Failed. The response bytes are read for
-                    // any other code.
-                    if(webResponse.errorCode == 1)
+                    // Any nonzero errorCode ends Prepare with Failed. The response bytes are read
+                    // only on success.
+                    if(webResponse.errorCode != 0)
                     {
                         HotLog.Debug($"[CourseRequestTask] download {checksum} failed");
                         return PrepareResult.Failed;
