@@ -238,7 +238,7 @@ namespace Scripts.Hotfix
         public static bool IsGbdDebugInfoValid(JsonData json)
         {
             // A hit breakpoint with a line always counts as valid, whatever the command was.
-            if (json != null && json.ContainsKey("currentBreakPoint") && json["currentBreakPoint"].ContainsKey("pointLine"))
+            if (json != null && json.ContainsKey("currentBreakPoint") && json["currentBreakPoint"] != null && json["currentBreakPoint"].ContainsKey("pointLine"))
             {
                 return true;
             }
