@@ -850,7 +850,11 @@ namespace Scripts.Hotfix
                     global::IL2CppUtility.WriteFileToUnity(jsBytes, Path.Combine("BundleResources", CodeBundlePath));
                 }
 
-                global::IL2CppUtility.UnZipProject(jsBytes, destPath);
+                if (!global::IL2CppUtility.UnZipProject(jsBytes, destPath))
+                {
+                    Debug.LogError("DownloadJsCode unzip failed");
+                    return;
+                }
 
                 try
                 {

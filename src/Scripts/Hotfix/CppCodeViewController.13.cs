@@ -73,6 +73,7 @@ namespace Scripts.Hotfix
                     UnityEngine.Object.Destroy(_lastCapture);
                 }
                 _lastCapture = null;
+                _captureScreening = false;
             }
         }
 
@@ -288,7 +289,11 @@ namespace Scripts.Hotfix
                 global::IL2CppUtility.WriteFileToUnity(codeData, Path.Combine("BundleResources", CppConstDefine.CodeBundlePath));
             }
 
-            global::IL2CppUtility.UnZipProject(codeData, jsFilePath, false);
+            if (!global::IL2CppUtility.UnZipProject(codeData, jsFilePath, false))
+            {
+                Debug.LogError("DownloadJsCode unzip failed");
+                return;
+            }
             try
             {
                 File.WriteAllText(localTimeFilePath, timeStr);

@@ -169,7 +169,11 @@ namespace Scripts.Hotfix
                 webByte = await GetDataFromServer(seraPyZipUrl);
                 IL2CppUtility.WriteFileToUnity(webByte, Path.Combine("BundleResources", CppConstDefine.CodeBundlePath));
             }
-            IL2CppUtility.UnZipProject(webByte, webCodeDir, false);
+            if (!IL2CppUtility.UnZipProject(webByte, webCodeDir, false))
+            {
+                Debug.LogError("DownloadJsCode unzip failed");
+                return;
+            }
             try
             {
                 System.IO.File.WriteAllText(jsTimePath, timeStr);

@@ -1465,7 +1465,11 @@ namespace Scripts.Hotfix
                 }
                 // The timestamp file is written only after unzip, so an interrupted extract leaves
                 // no stamp and is retried next time.
-                PythonSoftUtil.UnZipProject(zip,jsCodeFullPath, false);
+                if (!PythonSoftUtil.UnZipProject(zip,jsCodeFullPath, false))
+                {
+                    Debug.LogError("DownloadJsCode unzip failed");
+                    return;
+                }
                 try
                 {
                     File.WriteAllText(localTimesFilePath, timeStr);

@@ -405,10 +405,11 @@ namespace Scripts.Hotfix
                     zipData = await GetDataFromServer(url);
                 }
 
-                // The result of UnZipProject is not checked, so the stamp below is written even if
-                // extraction failed. That stops the next check from downloading again until the
-                // server stamp grows.
-                global::IL2CppUtility.UnZipProject(zipData, localTargetPath);
+                if (!global::IL2CppUtility.UnZipProject(zipData, localTargetPath))
+                {
+                    // Returning 0 here skips the stamp write, so the next check tries again.
+                    return 0;
+                }
 
                 // The stamp file is written after extraction, because extraction wipes the
                 // destination folder and would delete a stamp written earlier.
