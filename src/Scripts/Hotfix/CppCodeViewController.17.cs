@@ -104,6 +104,7 @@ namespace Scripts.Hotfix
             }
             
             var commitEventType = EventType.SnapShot;
+            bool saveFailed = false;
             try
             {
                 if (!string.IsNullOrWhiteSpace(eventTypeStr))
@@ -158,6 +159,7 @@ namespace Scripts.Hotfix
                 if (String.IsNullOrEmpty(uploadUrl))
                 {
                     //上传失败;
+                    saveFailed = true;
                     try
                     {
                         if (!_courseProxy.IsDebug && _courseProxy.CurQuestion != null)
@@ -174,17 +176,18 @@ namespace Scripts.Hotfix
                     }
 
                     // Only a save with a popup shows the failure result and returns early. A
-                    // silent failure falls through to the shared ending below and reports Saved.
+                    // silent failure reports Failed and falls through to the shared ending below.
                     if (showWait)
                     {
                         _uploadFailCount++;
                         Facade.SendNotification(EVT.EVENT_UPLOAD_END);
                         await Facade.ShowWindowAsync(Dravilix.Morton3D.WindowName.PopupUploadResultView, 1, "");
                         UIUtil.EndCaptureWebView(WEBVIEW_UPLOAD_CONTEXT);
-                        SendLiveCourseSavingStatus(LiveCourseIDESaveStatus.Saved);
+                        SendLiveCourseSavingStatus(LiveCourseIDESaveStatus.Failed);
                         TryFillLastSavedDraftUrl();
                         return;
                     }
+                    SendLiveCourseSavingStatus(LiveCourseIDESaveStatus.Failed);
                 }
                 else
                 {
@@ -220,6 +223,8 @@ namespace Scripts.Hotfix
                         (int) LiveClassErrorType.SaveException, e.ToString(), true);
                 }
 
+                saveFailed = true;
+
                 SendLiveCourseSavingStatus(LiveCourseIDESaveStatus.Failed);
             }
             //结果展示;
@@ -230,7 +235,12 @@ namespace Scripts.Hotfix
                 _uploadFailCount = 0;
                 Facade.SendNotification(EVT.EVENT_UPLOAD_END);
 
-                if (showSaveSuccess)
+                if (saveFailed)
+                {
+                    await Facade.ShowWindowAsync(WindowName.PopupUploadResultView, 1, "");
+                    UIUtil.EndCaptureWebView(WEBVIEW_UPLOAD_CONTEXT);
+                }
+                else if (showSaveSuccess)
                 {
                     await Facade.ShowWindowAsync(WindowName.PopupUploadResultView, 0);
                     UIUtil.EndCaptureWebView(WEBVIEW_UPLOAD_CONTEXT);
@@ -240,8 +250,9 @@ namespace Scripts.Hotfix
 
             _saving = false;
             CourseProxy.Stop_SW();
-            SendLiveCourseSavingStatus(LiveCourseIDESaveStatus.Saved);
-            if (_cppCodeCommonInfo.isFreeCreation)
+            if (!saveFailed)
+                SendLiveCourseSavingStatus(LiveCourseIDESaveStatus.Saved);
+            if (_cppCodeCommonInfo.isFreeCreation && !saveFailed)
             {
                 // In free-creation mode, the workspace hash and the baseline code are recorded, so
                 // later change detection compares against what was just saved.

@@ -198,9 +198,8 @@ namespace Scripts.Hotfix
                         Debug.LogErrorFormat("SaveAsync track error {0}", recordException.Message);
                     }
                                    
-                    // With showWait the failure popup returns here, so the shared success path
-                    // below, which resets _uploadFailCount, never runs. Without showWait execution
-                    // falls through and the status still ends as Saved.
+                    // A failed upload returns here, so the shared success path below, which
+                    // resets _uploadFailCount and the workspace hash, never runs.
                     if (showWait)
                     {
                         _uploadFailCount++;
@@ -208,10 +207,12 @@ namespace Scripts.Hotfix
                         await this.Facade.ShowWindowAsync("PopupUploadResult.Morton",
                             new System.Object[] {1, ""});
                         UIUtil.EndCaptureWebView();
-                        SendLiveCourseSavingStatus(LiveCourseIDESaveStatus.Saved);
+                        SendLiveCourseSavingStatus(LiveCourseIDESaveStatus.Failed);
                         TryFillLastSavedDraftUrl();
                         return;
                     } 
+                    SendLiveCourseSavingStatus(LiveCourseIDESaveStatus.Failed);
+                    return;
                 }
                 else
                 {
@@ -245,6 +246,19 @@ namespace Scripts.Hotfix
                         _courseProxy.CurQuestion.template.name, 2007, e.ToString());
                 }
                 SendLiveCourseSavingStatus(LiveCourseIDESaveStatus.Failed);
+                _saving = false;
+                CourseProxy.Stop_SW();
+                if (showWait)
+                {
+                    _uploadFailCount++;
+                    this.Facade.SendNotification("EVENT_UPLOAD_END");
+                    await this.Facade.ShowWindowAsync("PopupUploadResult.Morton",
+                        new System.Object[] {1, ""});
+                    UIUtil.EndCaptureWebView();
+                }
+
+                TryFillLastSavedDraftUrl();
+                return;
             }
 
             if (showWait)
@@ -259,14 +273,11 @@ namespace Scripts.Hotfix
                 }
             }
             
-            // _saving is cleared again here because the exception path skips the reset inside the
-            // try.
             _saving = false;
             CourseProxy.Stop_SW();
             SendLiveCourseSavingStatus(LiveCourseIDESaveStatus.Saved);
             
-            // The workspace hash is recomputed after every save that gets this far, including
-            // failed uploads.
+            // The workspace hash is recomputed after every save that gets this far.
             var soSwPath = ProjectPath + workspace;
             _workspaceHash = FileSystemOperationUtils.GetDirectoryHashString(soSwPath);
         }
