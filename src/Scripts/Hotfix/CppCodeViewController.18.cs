@@ -330,6 +330,8 @@ namespace Scripts.Hotfix
                             {
                                 studentCodeRetract = _cppCodeCommonInfo.codeCommonRegConfig.frontRearCode[2];
                             }
+
+                            return true;
                         }
                     }
                 }
