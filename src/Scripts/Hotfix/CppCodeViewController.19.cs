@@ -326,7 +326,7 @@ namespace Scripts.Hotfix
 						{
 							// 标记ok
 							pei.ojCompileRunState = OJCompileRunState.compileSuccess;
-							asb.SetIsRight((int)QuestionAnswerStatus.RIGHT);
+							asb.SetIsRight(isRun ? (int)QuestionAnswerStatus.INVALID : (int)QuestionAnswerStatus.RIGHT);
 							asb.SetErrorInfo("");
 							asb.SetRunErrorType(EventBuilder.RunCodeErrorType.None);
 
