@@ -295,7 +295,17 @@ namespace Scripts.Hotfix
             ClearConsole();
             var projectData = await GetDataFromServer(projectUrl,null,true);
             if(projectData == null)
+            {
+                CourseProxy.Stop_SW();
+                UIModule.CloseModalWait();
+                if (isByLive)
+                {
+                    Facade.SendNotification(isReset ? 
+                        "EVT_LIVE_COURSE_STOP_PREVIEW_FINISH" : 
+                        "EVT_LIVE_COURSE_START_PREVIEW_FINISH");
+                }
                 return;
+            }
 	        if (_cppCodeCommonInfo.ideType == PythonSoftIdeType.Skulpt)
             {
                 openCodePages.Clear();
