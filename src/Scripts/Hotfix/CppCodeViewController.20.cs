@@ -75,6 +75,7 @@ namespace Scripts.Hotfix
 
                 OssHelper.LastOssURL = "";
 
+                runComplete?.Invoke(false);
                 return null;
             }
             else
