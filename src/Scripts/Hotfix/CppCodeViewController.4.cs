@@ -442,12 +442,12 @@ namespace Scripts.Hotfix
                     _workspaceHash = string.Empty;
                 }
                 
-                // The condition is polled with time 180, so each retry waits 180 * 1000 = 180000
+                // The condition is polled with the default time, so each retry waits 1000
                 // ms; the callback runs once, only after CheckIdeIsReady(false) first returns
                 // true, and this call is not awaited, so _isIdeRegisterReady is set before the
                 // callback runs.
                 ConditionCheck(() =>
-                    (CheckIdeIsReady(false)), 180, () =>
+                    (CheckIdeIsReady(false)), callBack: () =>
                 {
                     if (_courseProxy.CurQuestion?.template is CodeQuestionTemplate temp)
                     {
