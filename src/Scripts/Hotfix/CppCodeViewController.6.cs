@@ -71,9 +71,11 @@ namespace Scripts.Hotfix
                     }
 
                     UpdateOJKeyboardInput();
-                    // This reads _commonQuickInput without the null check used a few lines up, so
-                    // it assumes the quick input exists by this point.
-                    StageView?.SetUseDiyKeyboard(_commonQuickInput.useDiyKeyboard);
+                    // The stage keyboard mode is only updated once the quick input exists.
+                    if (_commonQuickInput != null)
+                    {
+                        StageView?.SetUseDiyKeyboard(_commonQuickInput.useDiyKeyboard);
+                    }
                     break;
 
                 case "EVT_PYTHON_SOFT_MESSAGE_BOX_HIDE":
@@ -282,8 +284,8 @@ namespace Scripts.Hotfix
             foreach (string s in arrKeyVal)
             {
                 // Splitting on every '=' breaks a value that itself holds '=' into pieces; the
-                // loop below glues them back. Example: "a=b=c" yields "b=c=", with a trailing '='
-                // because one is appended after each piece, the last included.
+                // loop below glues them back. Example: "a=b=c" yields "b=c", with '=' put back
+                // between the pieces.
                 string[] keyVal = s.Split('=');
                 // A pair without '=' has no value and is skipped. When a key repeats, the later
                 // pair wins because the dictionary is indexed, not added to.
@@ -293,7 +295,7 @@ namespace Scripts.Hotfix
                 {
                     for (int i = 1; i < keyVal.Length; i++)
                     {
-                        value += (keyVal[i] + "=");
+                        value += (i > 1 ? "=" : "") + keyVal[i];
                     }
 
                     dicEventData[keyVal[0]] = value;
