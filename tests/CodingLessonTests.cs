@@ -320,6 +320,34 @@ namespace Hotfix.Tests
         }
 
         [Fact]
+        public void AClassicCppRunEndsOnTheJudgesAnswerSoASecondRunIsSentToo()
+        {
+            using (var lesson = new CodingLesson("coding-cpp-classic"))
+            {
+                lesson.Answers("ide.html", "{\"pageStatus\":\"loaded\"}");
+                lesson.Preview(9005);
+                lesson.App.WaitFor("courseName [GTextField] \"Lesson\"");
+                lesson.WaitForOutput("[CodeTimer]--[End] Cpp old InitProjectData");
+                Thread.Sleep(5000);
+                lesson.Answers("ide.html", "{\"GetEditorValue\":\"int main(){return 0;}\"}");
+
+                const string run = "POST api.eduapp.example /online-judge-service/self/oj/v1/codeAndConfig";
+                lesson.App.Do("click PopupCppCodeIDE.PythonIDE/PopupCppCodeIDE/btn_run");
+                lesson.App.WaitForRequest(run);
+
+                // The judge has answered, so the run is over: the next click runs the code again.
+                Thread.Sleep(4000);
+                lesson.App.Do("click PopupCppCodeIDE.PythonIDE/PopupCppCodeIDE/btn_run");
+                DateTime end = DateTime.UtcNow.AddSeconds(30);
+                while (lesson.App.Requests.Count(r => r.Contains(run)) < 2 && DateTime.UtcNow < end)
+                {
+                    Thread.Sleep(200);
+                }
+                Assert.Equal(2, lesson.App.Requests.Count(r => r.Contains(run)));
+            }
+        }
+
+        [Fact]
         public void AFindTheErrorAnswerIsJudgedWrongOffTheErrorAndRightOnIt()
         {
             using (var lesson = new CodingLesson("coding-finderror"))

@@ -466,12 +466,13 @@ namespace Scripts.Hotfix
                                 : OJStatusInfo.WaStatusDescription;
                         }
 
-                        // No cases at all is read as a compile error; any case count, even one
-                        // with every case failed, marks the whole run accepted here.
-                        parsedResultObject.ojStatus = resultCaseCount == 0 ? OJStatusInfo.CeStatusCode : OJStatusInfo.AcStatusCode;
+                        // No cases at all is read as a compile error; the run is accepted only
+                        // when every case passed, otherwise it is a wrong answer (4).
+                        var allCasesPassed = parsedResultObject.resultCases.All(c => c.result == 0);
+                        parsedResultObject.ojStatus = resultCaseCount == 0 ? OJStatusInfo.CeStatusCode : (allCasesPassed ? OJStatusInfo.AcStatusCode : 4);
                         parsedResultObject.statusDescription = resultCaseCount == 0
                             ? OJStatusInfo.CeStatusDescription
-                            : OJStatusInfo.AcStatusDescription;
+                            : (allCasesPassed ? OJStatusInfo.AcStatusDescription : OJStatusInfo.WaStatusDescription);
                         parsedResultObject.errInfo = csError;
                         parsedResultObject.status = parsedResultObject.ojStatus;
 
@@ -629,7 +630,6 @@ namespace Scripts.Hotfix
                         {
                             CloseOJRunningProgree();
                             runResultString = json["result"].ToJsonString();
-                            await ParseOJLocalResult(json, true, false, lineCount, isJsToOJMode);
                             if (jsErrorInfo != null || cppExJudging.isJsCppExJudging)
                             {
                                 if (json["passCaseCount"] != null)
@@ -724,6 +724,7 @@ namespace Scripts.Hotfix
                                 IsLimitCommitJudged = true;
                                 OJRunningFinishedMainFunction(runComplete, str);
                             };
+                            await ParseOJLocalResult(json, true, false, lineCount, isJsToOJMode);
                         }
                         else
                         {
