@@ -585,6 +585,7 @@ namespace Scripts.Hotfix
                             context = cppCommonInfo.frontCodePattern + "<br>" + contextCache;
 
                         context = context.Trim('\r', '\n');
+                        bytesData = Encoding.UTF8.GetBytes(context);
 
                         ret = true;
                         restorer = null;
@@ -1672,7 +1673,7 @@ namespace Scripts.Hotfix
             var customCodes = _customCodeDict;
             var customPath = _customCodeFilePath;
 
-            if (customCodes.Count != 0)
+            if (customCodes.Count != 0 && customCodes.ContainsKey(_courseProxy.CurQuestion.id))
             {
                 // Only the current question's custom code and file path are compared.
                 if (studentCodeRetract.Equals(customCodes[_courseProxy.CurQuestion.id][1]) && IsScratchFileName(customPath[_courseProxy.CurQuestion.id]))
