@@ -420,7 +420,7 @@ namespace Scripts.Hotfix
 
                 // Peek of -1 means nothing is buffered right now; any partial line is flushed as
                 // its own row instead of waiting for its newline.
-                if (_pythonProcess.StandardOutput.Peek() == -1)
+                if (_pythonProcess == null || _pythonProcess.StandardOutput.Peek() == -1)
                 {
                     if (_outputSB.Length > 0)
                     {
@@ -475,8 +475,12 @@ namespace Scripts.Hotfix
                     isError = true,
                     txt = errorMsg.TrimEnd()
                 };
-                // Error text goes above the live input row, as regular output does.
-                _runOutputInfo.Insert(_runOutputInfo.Count - 1, info);
+                // Error text goes above the live input row while running, as regular output does,
+                // and is appended at the end once the input row has been removed.
+                if (_isRunning && _runOutputInfo.Count > 0)
+                    _runOutputInfo.Insert(_runOutputInfo.Count - 1, info);
+                else
+                    _runOutputInfo.Add(info);
                 if (_pythonProcess == null && !_isRunning)
                 {
                     _terminalOutputList.numItems = _runOutputInfo.Count;
@@ -582,6 +586,8 @@ namespace Scripts.Hotfix
         /// </summary>
         private string AssembleCodes(string codes)
         {
+            preLineCount = 0;
+            rearLineCount = 0;
             if (_prefabCode != null)
             {
                 if (_prefabCode.indent > 0)
