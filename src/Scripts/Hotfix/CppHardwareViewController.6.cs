@@ -91,6 +91,8 @@ namespace Scripts.Hotfix
                 //拉最新的版本信息文件
                 var JsCodeTimestampTxtUrl = CppConstDefine.JsCodeTimestampTxt + "?timestamp=" + Time.realtimeSinceStartup;
                 localPyTimeBytes = await GetDataFromServer(JsCodeTimestampTxtUrl);
+                if (localPyTimeBytes == null)
+                    return;
                 timeStr = Encoding.UTF8.GetString(localPyTimeBytes);
             }
             try
