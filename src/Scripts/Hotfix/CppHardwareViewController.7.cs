@@ -436,9 +436,9 @@ namespace Scripts.Hotfix
                     while (!flag)
                         await FSTask.Delay(50);
 
-                    // The "G" format gives the enum member name, which must match the radio
-                    // controller's page name.
-                    _fontSizeRadioCtl.SetSelectedPage(fntSize.ToString("G"));
+                    // The "G" format gives the enum member name, which lowercased must match the
+                    // radio controller's page name.
+                    _fontSizeRadioCtl.SetSelectedPage(fntSize.ToString("G").ToLowerInvariant());
 
                 }
             }
