@@ -142,7 +142,7 @@ namespace Scripts.Hotfix
             // saved.
             if (content != _openingFileContent)
             {
-                var removedContent = RemoveChineseChars(content);
+                var removedContent = _openingFile.EndsWith(CppConstDefine.CodeSuffix) ? RemoveChineseChars(content) : content;
                 // The editor is given the stripped text too, so the screen, the file and
                 // _openingFileContent stay the same.
                 if (removedContent != content)
@@ -206,6 +206,7 @@ namespace Scripts.Hotfix
             else
             {
                 Dravilix.Morton3D.Player.EventBuilder.EventType commitEventType = Dravilix.Morton3D.Player.EventBuilder.EventType.SnapShot;
+                var uploaded = false;
                 try
                 {
                     if (!string.IsNullOrWhiteSpace(eventTypeStr))
@@ -273,6 +274,7 @@ namespace Scripts.Hotfix
                             .SetCommitEventType(commitEventType);
                         
                         TryCommitCurrentQuestionAnswer(param, true);
+                        uploaded = true;
                     }
                 }
                 catch (Exception e)
@@ -282,9 +284,16 @@ namespace Scripts.Hotfix
                         _courseProxy.LearningProxy.TrackError(_courseProxy.CurQuestion.id, _courseProxy.CurQuestion.template.name, (int) Scripts.Hotfix.EErrorType.EET_UploadException, e.ToString());
                     }
                     Debug.LogErrorFormat("jdoe-- save async has e with {0} \nwith stack {1}", e.Message, e.StackTrace);
+                    if (showWait)
+                    {
+                        _uploadFailCount++;
+                        Facade.SendNotification("EVENT_UPLOAD_END");
+                        await Facade.ShowWindowAsync("PopupUploadResult.Morton", new object[] { 1, "" });
+                        UIUtil.EndCaptureWebView(3);
+                    }
                 }
 
-                if (showWait)
+                if (showWait && uploaded)
                 {
                     _uploadFailCount = 0;
                     Facade.SendNotification("EVENT_UPLOAD_END");
