@@ -372,6 +372,7 @@ namespace Scripts.Hotfix
                 createWebBroswrState = CreateWebBroswrState.Mission;
                 missionContentWebBrowser = await CreateWebIdeCom(missionContentWebImg, url, createWebBroswrState);
                 createWebBroswrState = CreateWebBroswrState.None;
+                if (missionContentWebBrowser == null) return false;
                 missionContentWebBrowser.name = "任务目标";
                 missionContentWebBrowser.IsClose = false;
             }
@@ -394,6 +395,7 @@ namespace Scripts.Hotfix
                     createWebBroswrState = CreateWebBroswrState.Mission;
                     missionContentWebBrowser = await CreateWebIdeCom(missionContentWebImg, url, createWebBroswrState);
                     createWebBroswrState = CreateWebBroswrState.None;
+                    if (missionContentWebBrowser == null) return false;
                     missionContentWebBrowser.name = "任务目标";
                     missionContentWebBrowser.IsClose = false;
 

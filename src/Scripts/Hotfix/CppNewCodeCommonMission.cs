@@ -160,6 +160,7 @@ namespace Scripts.Hotfix
                 createWebBroswrState = CreateWebBroswrState.Mission;
                 missionContentWebBrowser = await CreateWebIdeCom(missionContentWebImg, indexUrl, createWebBroswrState);
                 createWebBroswrState = CreateWebBroswrState.None;
+                if (missionContentWebBrowser == null) return false;
                 missionContentWebBrowser.name = "任务目标";
                 missionContentWebBrowser.IsClose = false;
                 InitBrowserEx(missionContentWebBrowser);
@@ -195,6 +196,7 @@ namespace Scripts.Hotfix
                     createWebBroswrState = CreateWebBroswrState.Mission;
                     missionContentWebBrowser = await CreateWebIdeCom(missionContentWebImg, indexUrl, createWebBroswrState);
                     createWebBroswrState = CreateWebBroswrState.None;
+                    if (missionContentWebBrowser == null) return false;
                     missionContentWebBrowser.name = "任务目标";
                     missionContentWebBrowser.IsClose = false;
                     InitBrowserEx(missionContentWebBrowser);
@@ -778,9 +780,9 @@ namespace Scripts.Hotfix
                 }
 
                 // After 500 polls the user gets a message box. Button 0 hides the browser, sends
-                // IDE_QUIT_FROM_ERR and returns null, so callers that dereference the result will
-                // throw. Any other button reloads the original URL and restarts the count from
-                // zero, so this loop can run indefinitely.
+                // IDE_QUIT_FROM_ERR and returns null, so callers must check the result. Any other
+                // button reloads the original URL and restarts the count from zero, so this loop
+                // can run indefinitely.
                 if (loopCount > 500)
                 {
                     int ret = await UIModule.MsgBox("加载任务目标失败", webUrl, default(MsgBoxType), "ideLoadErr");
@@ -1298,6 +1300,7 @@ namespace Scripts.Hotfix
                         indexUrl,
                         createWebBroswrState);
                     createWebBroswrState = CreateWebBroswrState.None;
+                    if (imitationContentWebBrowser == null) return false;
                     imitationContentWebBrowser.name = "CodeImitation";
                     imitationContentWebBrowser.IsClose = false;
                     InitBrowserEx_Imitation(imitationContentWebBrowser);
@@ -1326,6 +1329,7 @@ namespace Scripts.Hotfix
                         createWebBroswrState = CreateWebBroswrState.Imitation;
                         imitationContentWebBrowser = await CreateWebIdeCom(imitationContentWebImg, indexUrl, createWebBroswrState);
                         createWebBroswrState = CreateWebBroswrState.None;
+                        if (imitationContentWebBrowser == null) return false;
                         imitationContentWebBrowser.name = "CodeImitation";
                         imitationContentWebBrowser.IsClose = false;
                         InitBrowserEx_Imitation(imitationContentWebBrowser);
