@@ -1999,7 +1999,7 @@ namespace Scripts.Hotfix
                 else if (currentScratchViewState == ScratchViewState.Max)
                 {
                     var missionWebHeight = this.cppNewCodeViewController.taskArea.size.y - this.cppNewCodeViewController.taskTitleBar.size.y - scratchH - taskScratchBottomOffset - cppNewCodeViewController.GoldTaskMissionHeightOffset;
-                    missionWebH = this.cppNewCodeViewController.taskMissionWebView.size.y;
+                    missionWebH = missionWebHeight;
                     this.cppNewCodeViewController.taskScratch.size = new Vector2(GetTargetScratchWidth, scratchH);
                     var scaleFactory = scratchH / taskScratchFoldMaxHeight;
                     this.scratchContent.SetScale(scaleFactory, scaleFactory);
