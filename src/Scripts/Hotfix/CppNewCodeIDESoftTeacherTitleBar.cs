@@ -80,8 +80,8 @@ namespace Scripts.Hotfix
                 isMobileController.selectedIndex = UnityEngine.Application.isMobilePlatform ? 1 : 0;
             }
 
-            IMHelper.Instance.OnlineClassInstance.EnterClass();
             IMHelper.Instance.OnlineClassInstance.ExitClass();
+            IMHelper.Instance.OnlineClassInstance.EnterClass();
 
             base.OnRegister(args);
             // The theme flag is true only when the stored "CppNewTheme" value is 1; a missing key
