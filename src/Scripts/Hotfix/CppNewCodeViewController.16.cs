@@ -215,7 +215,7 @@ namespace Scripts.Hotfix
                         VeryFacade.Instance.SendNotification(GameEvent.CPP_OJ_JUDGE_COMPLETE);
                         UnityEngine.Debug.LogException(e);
                         IL2Log.LogOnline($"OJ-RunCode-ojProblemId-{_cppCodeCommonInfo.ojProblemId}-sessionKey-{sessionKey}-IsNewOJJudge-{_cppCodeCommonInfo.IsNewOJJudge}");
-                        break;
+                        return null;
                     }
                 }
                 // Reached when all attempts are used up or isOJRuning was cleared. The run is
@@ -358,7 +358,7 @@ namespace Scripts.Hotfix
                         _cppCodeCommonInfo.isOJRuning = false;
                         VeryFacade.Instance.SendNotification(GameEvent.CPP_OJ_JUDGE_COMPLETE);
                         IL2Log.LogError($"CheckOJSubmit->{e.Message}",TAG);
-                        break;
+                        return null;
                     }
                 }
                 // Reached when the poll limit is used up or the running flag was cleared.
