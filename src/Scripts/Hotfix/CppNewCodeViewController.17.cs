@@ -42,22 +42,26 @@ namespace Scripts.Hotfix
                 IsJSEngineError = false;
                 return;
             }
+            if (_ideBrowser == null)
+            {
+                return;
+            }
             // This is set before the asynchronous JS query so the OJ check counts as in progress
             // while the editor answers. The finally block below always clears it.
             isOJCompileIng = true;
             _ideBrowser?.EvaluateJavaScript("window.GetCPPErrorType()", async (errorInfo) =>
             {
                 IL2Log.LogOnline($"window.GetCPPErrorType(){errorInfo}", TAG);
-                // The raw message is the first element of the JSON array. It is rechecked against
-                // a pattern for two digit groups joined by a colon, for example "12:5".
-                var errorMsg = await CheckSystemError(jsonData[0].ToString(), new string[] { "(\\d+):(\\d+)" }, true);
-                tempErrorMsg = errorMsg;
-                // If the recheck yields nothing, the raw engine message is shown instead, so the
-                // terminal never receives an empty string.
-                tempErrorMsg = string.IsNullOrEmpty(tempErrorMsg) ? jsonData[0].ToString() : tempErrorMsg;
-                IL2Log.LogOnline($"window.GetCPPErrorType()-tempErrorMsg={tempErrorMsg}", TAG);
                 try
                 {
+                    // The raw message is the first element of the JSON array. It is rechecked against
+                    // a pattern for two digit groups joined by a colon, for example "12:5".
+                    var errorMsg = await CheckSystemError(jsonData[0].ToString(), new string[] { "(\\d+):(\\d+)" }, true);
+                    tempErrorMsg = errorMsg;
+                    // If the recheck yields nothing, the raw engine message is shown instead, so the
+                    // terminal never receives an empty string.
+                    tempErrorMsg = string.IsNullOrEmpty(tempErrorMsg) ? jsonData[0].ToString() : tempErrorMsg;
+                    IL2Log.LogOnline($"window.GetCPPErrorType()-tempErrorMsg={tempErrorMsg}", TAG);
                     isOJCompileIng = true;
                     string studentCode = curRunStudentCodeStr;
                     var lineBreakCount = 0;
