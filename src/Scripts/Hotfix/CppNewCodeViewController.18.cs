@@ -60,13 +60,12 @@ namespace Scripts.Hotfix
                 path = Path.Combine(CppNewConstDefine.CppNewCachePath ,CppNewConstDefine.CppNewEvalJSRunFile);
 
                
-                // isNeedConvert is passed in as false, so unless EvalSource changes it, the
-                // content is cleared below.
+                // isNeedConvert is passed in as false and is only read again for the report below.
                 string content = Interpreter.Instance.EvalSource(_cppCodeCommonInfo.kernal, data, isNeedConvert, isJsToOJMode);
 
-                if (!isNeedConvert)
+                if (content == null)
                 {
-                    // When no conversion is needed, an empty file is still written, so the
+                    // When no content is returned, an empty file is still written, so the
                     // callback always receives an existing path.
                     content = "";
                 }
