@@ -96,7 +96,7 @@ namespace Scripts.Hotfix
                 }
             }
 
-            if (_cppCodeCommonInfo.ideType == PythonSoftIdeType.Skulpt && _cppCodeCommonInfo.draftUrl.EndsWith(".zip"))
+            if (_cppCodeCommonInfo.ideType == PythonSoftIdeType.Skulpt && _cppCodeCommonInfo.draftUrl != null && _cppCodeCommonInfo.draftUrl.EndsWith(".zip"))
             {
                 var isSucess = await UnzipFileToDir(draftdata, _cppCodeCommonInfo.draftUrl);
 
@@ -238,7 +238,11 @@ namespace Scripts.Hotfix
                 IL2CppUtility.WriteFileToUnity(data, Path.Combine("BundleResources", CppNewConstDefine.CodeBundlePath));
             }
 
-            IL2CppUtility.UnZipProject(data, path, false);
+            if (!IL2CppUtility.UnZipProject(data, path, false))
+            {
+                Debug.LogError("DownloadJsCode unzip failed");
+                return;
+            }
             try
             {
                 File.WriteAllText(localTimeStampPath, timeStr);
