@@ -294,7 +294,8 @@ namespace Scripts.Hotfix
 
             // FinishQuestion reports success and re-enables closing before committing; the success
             // box's countdown finishes the question. If the URL is empty, nothing is committed.
-            if (backAction == ScratchExitAction.FinishQuestion && !isSkip)
+            if (backAction == ScratchExitAction.FinishQuestion && !isSkip &&
+                (!string.IsNullOrEmpty(edit_url) || !needUpload || _courseProxy.IsDebug))
             {
                 _closing = false;
                 _saving = false;
