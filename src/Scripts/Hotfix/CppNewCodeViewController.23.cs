@@ -225,18 +225,19 @@ namespace Scripts.Hotfix
                     }
 
                     // Only a save with the wait window counts the failure and shows the failure
-                    // result (mode 1), then returns early. A silent failure falls through to the
-                    // success tail below.
+                    // result (mode 1). Either way the live course is told the save failed.
                     if (showWait)
                     {
                         _uploadFailCount++;
                         Facade.SendNotification("EVENT_UPLOAD_END");
                         await Facade.ShowWindowAsync("PopupUploadResult.Morton", 1, "");
                         UIUtil.EndCaptureWebView(WEBVIEW_UPLOAD_CONTEXT);
-                        SendLiveCourseSavingStatus(LiveCourseIDESaveStatus.Saved);
+                        SendLiveCourseSavingStatus(LiveCourseIDESaveStatus.Failed);
                         TryFillLastSavedDraftUrl();
                         return;
                     }
+                    SendLiveCourseSavingStatus(LiveCourseIDESaveStatus.Failed);
+                    return;
                 }
                 else
                 {
@@ -272,12 +273,24 @@ namespace Scripts.Hotfix
                 }
 
                 SendLiveCourseSavingStatus(LiveCourseIDESaveStatus.Failed);
+                _saving = false;
+                CourseProxy.Stop_SW();
+                if (showWait)
+                {
+                    _uploadFailCount++;
+                    Facade.SendNotification("EVENT_UPLOAD_END");
+                    await Facade.ShowWindowAsync("PopupUploadResult.Morton", 1, "");
+                    UIUtil.EndCaptureWebView(WEBVIEW_UPLOAD_CONTEXT);
+                }
+
+                TryFillLastSavedDraftUrl();
+                return;
             }
 
             if (showWait)
             {
-                // This tail runs after any exception as well, so the Failed status sent in the
-                // catch is followed by Saved, and the result window shows mode 0.
+                // This tail runs only when no exception was thrown, and the result window
+                // shows mode 0.
                 _uploadFailCount = 0;
                 Facade.SendNotification("EVENT_UPLOAD_END");
                 await Facade.ShowWindowAsync("PopupUploadResult.Morton", 0);
