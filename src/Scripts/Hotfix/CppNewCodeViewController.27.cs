@@ -216,10 +216,10 @@ namespace Scripts.Hotfix
             }
             finally
             {
-                // Visibility follows isOpen even when attaching threw, so the window can be
-                // visible with the stage still docked elsewhere.
-                windowedStage.visible = isOpen;
-                gWindowedContentCom.visible = isOpen;
+                // Visibility follows isOpen while running, even when attaching threw, so the window
+                // can be visible with the stage still docked elsewhere.
+                windowedStage.visible = isOpen && _isRunning;
+                gWindowedContentCom.visible = isOpen && _isRunning;
             }
         }
 
@@ -411,6 +411,7 @@ namespace Scripts.Hotfix
             _cppCodeCommonInfo.isSupportH5 = IL2CppUtility
                 .IsContaintsTargetStr(IL2CppUtility.GetEncodingBOMStr(json), "walnut_webview.createIframe(");
 
+            bool isModalWaitShown = false;
             try
             {
                 //2. webView逻辑
@@ -421,6 +422,7 @@ namespace Scripts.Hotfix
                     // the caller passes no path.
                     _cppCodeCommonInfo.grammarJudgementUrl = filePath;
                     UIModule.ShowModalWait();
+                    isModalWaitShown = true;
                 }
 
                 if (GlobalDefine.IsUseNewLoading)
@@ -444,6 +446,10 @@ namespace Scripts.Hotfix
                     CodeTimer.Stop("Cpp InitGrammarConfig");
                     if (!bRet)
                     {
+                        if (isModalWaitShown)
+                        {
+                            UIModule.CloseModalWait();
+                        }
                         return false;
                     }
 
@@ -493,6 +499,10 @@ namespace Scripts.Hotfix
                 Exception exception = e;
                 Debug.LogErrorFormat("CppCodeView->InitProjectData->Exception  {0}",
                     exception);
+                if (isModalWaitShown)
+                {
+                    UIModule.CloseModalWait();
+                }
             }
 
             // Reached only after an exception, which is logged and reported as false.
