@@ -752,17 +752,16 @@ namespace Scripts.Hotfix
             string cacheJsData = default;
             if (_cppCodeCommonInfo.useFrontendCacheResult)
             {
-                // With the frontend cache on and no OJ data yet, this waits up to 2.5 s for
-                // cacheJsData. Nothing inside the wait assigns it, so the wait relies on the
-                // condition becoming true some other way.
+                // With the frontend cache on and no OJ data yet, this waits for allOJData to be
+                // filled and returns it once it arrives.
                 if (string.IsNullOrEmpty(allOJData) && _cppCodeCommonInfo.isLoadingWithLocalCache)
                 {
-                    System.Func<bool> verifyCondition = () => !string.IsNullOrEmpty(cacheJsData);
+                    System.Func<bool> verifyCondition = () => !string.IsNullOrEmpty(allOJData);
                     var isSkip = await TimeOutCheck(verifyCondition, 2.5f, 60, string.Format("10 GetGrammarJsonData {0}", _cppCodeCommonInfo.isLoadingWithLocalCache));
 
                     if (isSkip)
                     {
-                        return cacheJsData;
+                        return allOJData;
                     }
                 }
                 else
