@@ -288,6 +288,7 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
             _flashAreas = new System.Collections.Generic.Dictionary<string, FlashArea>();
             _flashAreas.Add("", null);
             _flashAreas.Add("TURTLE", new FlashMaterial());
+            _flashAreas.Add("SPRITE_SET", new FlashMaterial());
         }
 
         _flashAreas[""]       = null;
@@ -324,7 +325,7 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
 
         turtleController.SpriteMap.unitPx = cellW;
 
-        for (int x = minX; x < maxX; x++)
+        for (int x = minX / cellW; x < maxX / cellW && x < posColorCounts.GetLength(0); x++)
             for (int y = 0; y < posColorCounts.GetLength(1); y++)
                 posColorCounts[x, y] = 1;
 
@@ -719,7 +720,7 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
                     cppCodeMessageType = CppCodeMessageType.CCOutput;
                 }
 
-                var isSysError = CodeCommonErrorInfo.IsSystemError();
+                var isSysError = CodeCommonErrorInfo != null && CodeCommonErrorInfo.IsSystemError();
                 CombineErrorToTerminalAndErrorBox(cppCodeMessageType, finalValue, false, isSysError);
             }
             else
@@ -753,7 +754,7 @@ public partial class CppNewCodeViewController : ScratchMortonViewController, ICo
             var res = LitJson.JsonMapper.ToObject(str);
             bool autoSave = true;
             if (res != null && res.Count>0) {
-                autoSave = res[0].ToString() == "true";
+                autoSave = string.Equals(res[0].ToString(), "true", StringComparison.OrdinalIgnoreCase);
             }
             // 有可能代码处理完回调先于runCode，再重置下状态 
             if (_commonInfo.isRunning)
