@@ -131,6 +131,7 @@ namespace Scripts.Hotfix
         private string curOpenFileName;
         public float ideCreateWebScaleWidth;
         private CppNewCodeCommonTerminal _cppNewCodeCommonTerminal;
+        private bool _isRetryingSnapshotAnswer;
         public CancellationTokenSource exitClassTokenSource;
 
         protected void TryCommitCurrentQuestionAnswer(AnswerBuildParam.Builder builder, bool consumeBuilder = true,
@@ -538,7 +539,9 @@ namespace Scripts.Hotfix
                 {
                     NullValueHandling = NullValueHandling.Ignore
                 });
+#if UNITY_EDITOR
                 GUIUtility.systemCopyBuffer = jsonStr;
+#endif
                 Log($"cpp_360 json is" + jsonStr, true);
                 string cppJsonString = "";
 
@@ -622,10 +625,18 @@ namespace Scripts.Hotfix
 
                 builder.CommitForcely(AnswerSaveType.UserSaved);
 
-                if (saveTaskId == _preStartSaveCodeTaskId)
+                if (saveTaskId == _preStartSaveCodeTaskId && !_isRetryingSnapshotAnswer)
                 {
                     Log($"提交执行错误答案, codes:{_lastSaveCodes}");
-                    await ForcePrepareSnapshotAnswer();
+                    _isRetryingSnapshotAnswer = true;
+                    try
+                    {
+                        await ForcePrepareSnapshotAnswer();
+                    }
+                    finally
+                    {
+                        _isRetryingSnapshotAnswer = false;
+                    }
                 }
                 else
                 {
