@@ -430,10 +430,16 @@ namespace Scripts.Hotfix {
                             b64 = b64.Substring(0, secondSindex);
                         }
 
-                        // Unlike the block above, this decode has no try/catch. Malformed base64
-                        // throws out of OnMicroPythonError.
-                        byte[] textAsBytes = Convert.FromBase64String(b64.Replace("\r", "").Replace("\n", "").Trim());
-                        string errorBase64Text = Encoding.UTF8.GetString(textAsBytes);
+                        // As in the block above, malformed base64 is logged and its raw text is
+                        // shown instead.
+                        string errorBase64Text;
+                        try {
+                            byte[] textAsBytes = Convert.FromBase64String(b64.Replace("\r", "").Replace("\n", "").Trim());
+                            errorBase64Text = Encoding.UTF8.GetString(textAsBytes);
+                        } catch (Exception e) {
+                            Debug.LogError(e.Message);
+                            errorBase64Text = b64;
+                        }
                         Debug.LogFormat("xiaoming--- error base64 {0} decode to {1}", b64, errorBase64Text);
                         outputInfo = new OutputInfo();
                         outputInfo.isError = true;

@@ -932,10 +932,15 @@ if rev_len != 1:
                         if (endIndex > 0) {
                             strError = strError.Substring(0, endIndex);
                         }
-                        // This decode has no try/catch of its own, so a malformed payload throws
-                        // out of this handler.
-                        byte[] bytes = Convert.FromBase64String(strError.Replace("\r", "").Replace("\n", "").Trim());
-                        string error = Encoding.UTF8.GetString(bytes);
+                        // A malformed payload is logged and its raw text is shown instead.
+                        string error;
+                        try {
+                            byte[] bytes = Convert.FromBase64String(strError.Replace("\r", "").Replace("\n", "").Trim());
+                            error = Encoding.UTF8.GetString(bytes);
+                        } catch (Exception e) {
+                            Debug.LogError(e.Message);
+                            error = strError;
+                        }
                         UnityEngine.Debug.LogFormat("hwlog--- error base64 {0} decode to {1}", strError, error);
                         m = new OutputInfo();
                         m.isError = true;

@@ -84,10 +84,16 @@ namespace Scripts.Hotfix
                             processedMessage = processedMessage.Substring(0, endIdx);
                         }
                         // Whitespace and line breaks are removed first because the board output
-                        // may wrap the encoded block; Convert.FromBase64String throws
-                        // FormatException on malformed input and nothing here catches it.
-                        var base64Bytes = Convert.FromBase64String(processedMessage.Replace("\r","").Replace("\n","").Replace(" ","").Trim());
-                        processedMessage = Encoding.UTF8.GetString(base64Bytes);
+                        // may wrap the encoded block. A malformed block is logged and kept raw.
+                        try
+                        {
+                            var base64Bytes = Convert.FromBase64String(processedMessage.Replace("\r","").Replace("\n","").Replace(" ","").Trim());
+                            processedMessage = Encoding.UTF8.GetString(base64Bytes);
+                        }
+                        catch (Exception e)
+                        {
+                            Debug.LogError(e.Message);
+                        }
                     }
 
                     // This also matches text decoded from the "HT" block above, so a nested
@@ -104,8 +110,17 @@ namespace Scripts.Hotfix
                         {
                             base64Msg = base64Msg.Substring(0, endIdx);
                         }
-                        var base64Bytes = Convert.FromBase64String(base64Msg.Replace("\r","").Replace("\n","").Trim());
-                        string plainMsg = Encoding.UTF8.GetString(base64Bytes);
+                        string plainMsg;
+                        try
+                        {
+                            var base64Bytes = Convert.FromBase64String(base64Msg.Replace("\r","").Replace("\n","").Trim());
+                            plainMsg = Encoding.UTF8.GetString(base64Bytes);
+                        }
+                        catch (Exception e)
+                        {
+                            Debug.LogError(e.Message);
+                            plainMsg = base64Msg;
+                        }
                         Debug.LogFormat("trace--- error base64 {0} decode to {1}",base64Msg,plainMsg);
                         message = "错误：" + plainMsg + "\n";
 

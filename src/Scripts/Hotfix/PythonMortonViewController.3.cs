@@ -622,13 +622,20 @@ namespace Scripts.Hotfix
                         }
 
                         // Line breaks and spaces are removed because the serial output wraps the
-                        // Base64 text.
-                        byte[] resultBytes = Convert.FromBase64String(
-                            msg.Replace("\r", "")
-                               .Replace("\n", "")
-                               .Replace(" ", "")
-                               .Trim());
-                        msg = Encoding.UTF8.GetString(resultBytes);
+                        // Base64 text. A malformed block is logged and kept raw.
+                        try
+                        {
+                            byte[] resultBytes = Convert.FromBase64String(
+                                msg.Replace("\r", "")
+                                   .Replace("\n", "")
+                                   .Replace(" ", "")
+                                   .Trim());
+                            msg = Encoding.UTF8.GetString(resultBytes);
+                        }
+                        catch (Exception e)
+                        {
+                            Debug.LogError(e.Message);
+                        }
                     }
 
                     if (msg.Contains("Base64Exception"))
@@ -643,11 +650,20 @@ namespace Scripts.Hotfix
                             errorMsg = errorMsg.Substring(0, index2);
                         }
 
-                        byte[] resultBytes = Convert.FromBase64String(
-                            errorMsg.Replace("\r", "")
-                                    .Replace("\n", "")
-                                    .Trim());
-                        string result = Encoding.UTF8.GetString(resultBytes);
+                        string result;
+                        try
+                        {
+                            byte[] resultBytes = Convert.FromBase64String(
+                                errorMsg.Replace("\r", "")
+                                        .Replace("\n", "")
+                                        .Trim());
+                            result = Encoding.UTF8.GetString(resultBytes);
+                        }
+                        catch (Exception e)
+                        {
+                            Debug.LogError(e.Message);
+                            result = errorMsg;
+                        }
                         Debug.LogFormat("devlog--- error base64 {0} decode to {1}", errorMsg, result);
                         errorMsg = result;
                         outputInfo = new OutputInfo();
