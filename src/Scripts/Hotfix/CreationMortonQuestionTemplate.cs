@@ -286,6 +286,7 @@ namespace Scripts.Hotfix
                 // The snapshot holds clones of the projects as they were just before play, so
                 // GetDraft can save pre-run state while the live projects are changed by running.
                 // Story mode takes no snapshot.
+                snapshotContext?.Dispose();
                 snapshotContext = new CreativeProjectRunContext(context);
                 for (var i = 0; i < context.projectDatas.Count; i++)
                 {
@@ -296,6 +297,7 @@ namespace Scripts.Hotfix
 
         public void OnProjectBeforeStop()
         {
+            snapshotContext?.Dispose();
             snapshotContext = null;
         }
 
@@ -681,6 +683,7 @@ namespace Scripts.Hotfix
             catch (Exception e)
             {
                 HotLog.Debug($"{TAG}Reload error={e}");
+                VeryFacade.Instance.SendNotification("EVT_HIDE_POPUP_LOADING");
             }
             finally
             {
