@@ -25,6 +25,9 @@ namespace Scripts.Hotfix
         // 解决方案URL
         private string _solutionUrl;
 
+        // Set while a delete-and-refetch reload is in progress, so it happens at most once per load.
+        private bool _refetchingSolution;
+
         public CreationMortonSolutionDownloader(string solutionUrl)
         {
             _solutionUrl = solutionUrl;
@@ -210,14 +213,21 @@ namespace Scripts.Hotfix
                 }
 
                 // 如果目前加载的解决方案无法加载，则进行刷新解决方案
-                if (File.Exists(cloud.localUrl))
+                if (!_refetchingSolution && File.Exists(cloud.localUrl))
                 {
                     File.Delete(cloud.localUrl);
                     CloudStorage.Instance.Release();
 
-                    // The recursion stops once the local file is gone, because File.Exists then
-                    // fails and the result is returned.
-                    return await LoadSolution(context, retry);
+                    // The solution is refetched only once; a second failure returns the result.
+                    _refetchingSolution = true;
+                    try
+                    {
+                        return await LoadSolution(context, retry);
+                    }
+                    finally
+                    {
+                        _refetchingSolution = false;
+                    }
                 }
                 return result;
             }
