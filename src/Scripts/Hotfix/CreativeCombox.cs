@@ -165,8 +165,8 @@ namespace Scripts.Hotfix
         private void RefreshTitle()
         {
             // The title changes only once a second-level value is held. A value of exactly 100,
-            // meaning subject 1 at index 0, fails this check because it is not greater than 100.
-            if (currentValue > HighFactor)
+            // meaning subject 1 at index 0, counts as a second-level value.
+            if (currentValue >= HighFactor)
             {
                 var (subjectId, level2Index) = GetSubjectId_Level2Index(currentValue);
                 List<string> list = mSubCategories[subjectId];
@@ -183,10 +183,10 @@ namespace Scripts.Hotfix
 
             // Only a second-level pick closes the popup. Clicking a subject keeps the popup open
             // so it can expand or collapse.
-            if (dropdown.parent is GRoot && v > HighFactor)
+            if (dropdown.parent is GRoot && v >= HighFactor)
                 ((GRoot)dropdown.parent).HidePopup(dropdown);
 
-            if (v > HighFactor)
+            if (v >= HighFactor)
             { // 二级items被选中
                 currentValue = v; //1级items的Value乘以100加2级Index即为 2级items当前索引
                 var pair = GetSubjectId_Level2Index(v);
@@ -250,7 +250,7 @@ namespace Scripts.Hotfix
                 GTextField dotPlace = item.asCom.GetChild("dot_align").asTextField;
                 Controller cc = item.asCom.GetController("category");
                 global::System.Int32 v = int.Parse(mCombox.values[i]);
-                cc.selectedIndex = v > HighFactor ? 1 : 0;
+                cc.selectedIndex = v >= HighFactor ? 1 : 0;
                 Single w = item.asCom.GetChild("title").width;
                 dotPlace.maxWidth = Mathf.CeilToInt(w);
                 dotPlace.text = mCombox.items[i];
