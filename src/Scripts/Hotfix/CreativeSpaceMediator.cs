@@ -363,7 +363,8 @@ namespace Scripts.Hotfix {
             // item for another lesson by then. checkLoader starts hidden and is shown only when
             // the lesson is at 100% and has homework.
             RequestHomework(lesson.unitId, lesson.classId, 2, mCurrentSubjectId, hasHomework => {
-                checkLoader.visible = lesson.completePercent == 100 && hasHomework;
+                checkLoader.visible = lesson.completePercent == 100 && hasHomework
+                    && !(mIsFilterPythonSoft && lesson.subjectId == 19 && lesson.unit.unitContentType != "HARDWARE_PROJECT");
             });
             checkLoader.onClick.Set(() => {
                 // This guards against a second open while one is still in progress. The flag
