@@ -164,7 +164,7 @@ namespace Scripts.Hotfix
             foreach (var blackEmojiPair in BlacklistEmojis)
             {
                 int index = 0;
-                while ((index = text.IndexOf(blackEmojiPair.Value, index)) != -1)
+                while ((index = text.IndexOf(blackEmojiPair.Value, index, StringComparison.Ordinal)) != -1)
                 {
                     found.Add((blackEmojiPair.Value, index));
                     // The search resumes after the match, so matches of one emoji never overlap.
