@@ -289,12 +289,13 @@ namespace Scripts.Hotfix
             catch (VeryFS.Framework.App.HttpRequestException e)
             {
                 HotLog.Error(e.ToString());
-                // Only HTTP error code 100 leaves the room. Other HTTP errors are logged, and the
-                // user stays where the failure happened with no message.
-                if (e.errorCode == 100)
+                // HTTP error code 100 leaves the room directly. Other HTTP errors show a message
+                // first, then leave the room as well.
+                if (e.errorCode != 100)
                 {
-                    ExceptionExit();
+                    await UIModule.MsgBox(I18NEx.Str("Error"), e.Message);
                 }
+                ExceptionExit();
             }
             catch (Exception e) //全局异常捕获
             {
