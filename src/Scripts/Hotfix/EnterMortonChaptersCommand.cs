@@ -140,7 +140,7 @@ namespace Scripts.Hotfix
                     return;
                 }
 
-                var defaultPreviewChapter = AutoEnterChapter;
+                MortonUnitChapter defaultPreviewChapter = null;
 
                 int unlockedChapterCount = 0;
                 bool hasRecommended = false;
