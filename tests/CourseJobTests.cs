@@ -235,6 +235,34 @@ namespace Hotfix.Tests
         }
 
         [Fact]
+        public void InTheClassCentreAUnitWithAPackageOfNoArrangementShowsTheErrorAndCanBeOpenedAgain()
+        {
+            using (var app = new AppRun("courses"))
+            {
+                string fetch = Path.Combine(app.Data, "live-service", "v2", "gwpub", "course", "unit-item-fetch.json");
+                File.WriteAllText(fetch, File.ReadAllText(fetch).Replace("\"arrangementId\": 503", "\"arrangementId\": 0"));
+                OldHomePage(app);
+                app.Start();
+                SignInToTheOldHomePage(app);
+                app.Do("click Main.Main/btn_study");
+                app.WaitFor("lab_unitName [GTextField] \"Unit 2: Make the Cat Dance\"", 60);
+
+                app.Do("click ClassCenter2.Main/unitList/1/body");
+                string tree = app.WaitFor("UnitId:1002 arrangementId:0\"", 60);
+                Assert.Contains("MsgBox.Common [MsgBoxWindow]", tree);
+                Assert.DoesNotContain("UnitDetail.Main", tree);
+                app.Do("click MsgBox.Common/MsgBox/okButton");
+
+                // The unit is not left loading: a second click enters it again and meets the same error.
+                int from = app.Output.Length;
+                app.Do("click ClassCenter2.Main/unitList/1/body");
+                app.WaitForOutput("download Count=3,platformName=Windows", 60, from);
+                app.WaitFor("UnitId:1002 arrangementId:0\"", 60);
+                Assert.DoesNotContain("repeat enter morton unit", app.Output);
+            }
+        }
+
+        [Fact]
         public void AUnitWhosePackageIsKeptIsNotFetchedAgain()
         {
             TestApp.Register();

@@ -19,6 +19,7 @@ namespace Scripts.Hotfix
     public class EnterMortonUnitCommand : VeryCommand
     {
         const string TAG = "EnterMortonUnitCommand";
+        AppStatus enterOldStatus;
         public override void Execute(INotification notification)
         {
             ExecuteAsync(notification);
@@ -40,6 +41,7 @@ namespace Scripts.Hotfix
                 return;
             }
             AppStatus oldStatus = appProxy.Status;
+            enterOldStatus = oldStatus;
             appProxy.Status = AppStatus.LOADING;
 
             UIModule.ShowModalWait();
@@ -70,10 +72,11 @@ namespace Scripts.Hotfix
             {
                 unitItemDetailInfo = await appProxy.GetUnitItemDetailInfo(unitCfg.subjectId, unitCfg.templateId,
                     unitCfg.levelId, unitCfg.unitId, unitCfg.categoryId);
-                // A cancelled request returns without closing the modal wait shown above.
+                // A cancelled request closes the modal wait shown above and returns.
                 if (WebAPI.Instance.IsRequestCanceled)
                 {
                     appProxy.Status = oldStatus;
+                    UIModule.CloseModalWait();
                     return;
                 }
             }
@@ -217,11 +220,13 @@ namespace Scripts.Hotfix
                     {
                         ChapterUrlData cdata = ChapterUrlData.Creat(downloadUrls[i].arrangementId, downloadUrls[i].url);
                         appProxy.unitUrlData.Add(cdata);
-                        // This return leaves the status at LOADING and the modal wait open.
+                        // This return restores the status and closes the modal wait.
                         if (cdata.arrangementID <= 0 || string.IsNullOrEmpty(cdata.chapterUrl))
                         {
                             // 测试服其他模板课包还没上传
                             await UIModule.MsgBox(I18NEx.Str("Error"), $"{I18NEx.Str("CourseBundleError")},UnitId:{unitInfo.id} arrangementId:{cdata.arrangementID}");
+                            appProxy.Status = enterOldStatus;
+                            UIModule.CloseModalWait();
                             return;
                         }
                     }
@@ -288,9 +293,11 @@ namespace Scripts.Hotfix
                                     UnityEngine.Debug.LogError($"DoPreviewMorton skip entry outside target folder: {entry.FullName}");
                                     continue;
                                 }
-                                // Directory entries end with a separator, so File.Create on them
-                                // throws and the retry dialog is shown.
+                                // Directory entries end with a separator, so only their folder
+                                // is created.
                                 System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(filePath));
+                                if (string.IsNullOrEmpty(entry.Name))
+                                    continue;
                                 using (var entryStream = entry.Open())
                                 using (var fileOut = System.IO.File.Create(filePath))
                                     await entryStream.CopyToAsync(fileOut);
