@@ -57,7 +57,8 @@ namespace Scripts.Hotfix
 		{
 			// Markers may be added before or after loading. Duplicate names or times are kept, and
 			// each fires separately.
-			_eventMarkers.Add(new EventMarker { name = markerName, time = positionMs, callback = callback });
+			lock (_eventMarkers)
+				_eventMarkers.Add(new EventMarker { name = markerName, time = positionMs, callback = callback });
 		}
 
 		public void Play()
@@ -138,6 +139,7 @@ namespace Scripts.Hotfix
 					if (!_soundInstance.Paused && _soundInstance.IsPlaying)
 					{
 						uint pos = _soundInstance.GetPositionMS();
+						lock (_eventMarkers)
 						foreach (var marker in _eventMarkers)
 						{
 							// Markers are checked against the current position, so any marker
