@@ -450,7 +450,7 @@ namespace Scripts.Hotfix
                     {
                         // 每一列是3
                         int columnIndex = Mathf.CeilToInt(allQustionInOrder.IndexOf(question)/3);
-                        int columnCount = Mathf.CeilToInt(allQustionInOrder.Count / 3);
+                        int columnCount = Mathf.CeilToInt(allQustionInOrder.Count / 3f);
                         float percentY = (float)columnIndex / columnCount;
                         listQuestionView.scrollPane.SetPercY(percentY, true);
                         stop = true;
