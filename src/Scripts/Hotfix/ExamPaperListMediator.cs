@@ -685,9 +685,9 @@ namespace Scripts.Hotfix
 						break;
 				}
 
-				// Tag matching uses Equals on examPaperTypeTag. A paper with a null tag would
-				// throw here under any tag other than ALL_TAG.
-				if (isValid && (mCurrenTag == ALL_TAG || paperData.unitInfo.examPaperTypeTag.Equals(mCurrenTag)))
+				// Tag matching uses string.Equals on examPaperTypeTag. A paper with a null tag
+				// matches only ALL_TAG.
+				if (isValid && (mCurrenTag == ALL_TAG || string.Equals(paperData.unitInfo.examPaperTypeTag, mCurrenTag)))
 				{
 					mFilteredPaperList.Add(paperData);
 				}
