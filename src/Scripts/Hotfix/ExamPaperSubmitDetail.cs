@@ -56,6 +56,7 @@ namespace Scripts.Hotfix
         Action<int> mClickQuestionCallback;
         Action onRetryRequest;
         List<ExamPaperQuestionListItem> listItemData = new List<ExamPaperQuestionListItem>();
+        Dictionary<GObject, ExamPaperQuestionListItem> mItemByObj = new Dictionary<GObject, ExamPaperQuestionListItem>();
         GButton mAgainBtn;
         GLoader3D mEffectLoader;
 
@@ -134,8 +135,8 @@ namespace Scripts.Hotfix
 
         void RefreshList()
         {
-            // Section wrappers are rebuilt from scratch for each result so stale sections are not
-            // reused.
+            // The rendered-section list is rebuilt from scratch for each result so stale sections
+            // are not measured.
             listItemData.Clear();
             listData = data.GetQuestionList(out names);
             mList1.numItems = listData.Count;
@@ -145,6 +146,12 @@ namespace Scripts.Hotfix
 
         async UniTask SizeToFit()
         {
+            mList1.SetSize(mList1.width, MaxListHeight);
+
+            // Waits a few frames so the virtual list can lay out items before heights are summed
+            // and content height is compared.
+            await UniTask.DelayFrame(5,PlayerLoopTiming.Update);
+
             int h = 0;
             foreach (var item in listItemData)
             {
@@ -156,10 +163,6 @@ namespace Scripts.Hotfix
             h = Mathf.Min(Mathf.Max(h, MinListHeight), MaxListHeight);
 
             mList1.SetSize(mList1.width, h);
-
-            // Waits a few frames so the virtual list can lay out items before content height is
-            // compared.
-            await UniTask.DelayFrame(5,PlayerLoopTiming.Update);
 
             // Bounce is disabled when all content fits, so a short list does not spring when
             // dragged.
@@ -175,14 +178,19 @@ namespace Scripts.Hotfix
 
          void RenderListItem(int index, GObject obj)
         {
-            if (index >= listItemData.Count)
+            if (!mItemByObj.TryGetValue(obj, out var item))
             {
-                listItemData.Add(new ExamPaperQuestionListItem(obj, (id) =>
+                item = new ExamPaperQuestionListItem(obj, (id) =>
                 {
                     mClickQuestionCallback?.Invoke(id);
-                }));
+                });
+                mItemByObj.Add(obj, item);
             }
-            listItemData[index].SetData(listData[index], names[index]);
+            if (!listItemData.Contains(item))
+            {
+                listItemData.Add(item);
+            }
+            item.SetData(listData[index], names[index]);
         }
     }
 }
