@@ -210,7 +210,7 @@ namespace Scripts.Hotfix
             
             var result = new ExaminationQuestionResults();
             if (jsonData.ContainsKey("SourceId")) result.SourceId = (int)jsonData["SourceId"];
-            if (jsonData.ContainsKey("businessKey")) result.businessKey = (string)jsonData["businessKey"];
+            if (jsonData.ContainsKey("businessKey") && jsonData["businessKey"] != null) result.businessKey = (string)jsonData["businessKey"];
             if (jsonData.ContainsKey("NodeId")) result.NodeId = (int)jsonData["NodeId"];
             if (jsonData.ContainsKey("IsSubmitted")) result.IsSubmitted = (bool)jsonData["IsSubmitted"];
             
@@ -711,7 +711,7 @@ namespace Scripts.Hotfix
             CalculBoardGold goldRecord = new CalculBoardGold();
             
             if (jsonData.ContainsKey("CalcId")) goldRecord.CalcId = (int)jsonData["CalcId"];
-            if (jsonData.ContainsKey("BusinessKey")) goldRecord.BusinessKey = (string)jsonData["BusinessKey"];
+            if (jsonData.ContainsKey("BusinessKey") && jsonData["BusinessKey"] != null) goldRecord.BusinessKey = (string)jsonData["BusinessKey"];
             if (jsonData.ContainsKey("NodeId")) goldRecord.NodeId = (int)jsonData["NodeId"];
             if (jsonData.ContainsKey("GoldAmount")) goldRecord.GoldAmount = (int)jsonData["GoldAmount"];
             // The direct cast needs the stored value to come back as a long; a small timestamp
