@@ -41,6 +41,7 @@ namespace Scripts.Hotfix {
         private int mCurrentLevel2Index;
         private bool mIsOpeningHomework;
         private bool mIsFilterPythonSoft = false;
+        private int mLessonRequestVersion;
 
         /// <summary>
         /// After the download popup closes, the status is restored to this view following a short
@@ -201,6 +202,7 @@ namespace Scripts.Hotfix {
         }
 
         private async void RefreshItemPage(int subjectId, int level2Index) {
+            int requestVersion = ++mLessonRequestVersion;
             currentCategoryList = new List<CategoryData>();
             foreach (CategoryData data in mAllCategories) {
                 if(data.subjectId == subjectId) {
@@ -216,6 +218,9 @@ namespace Scripts.Hotfix {
             if (currentCategoryList.Count > 0) {
                 mCurrentCategoryId = currentCategoryList[level2Index].id;
                 string response = await WebAPI.Instance.GetExtendedLessons(mAppProxy.UserId, mCurrentCategoryId);
+                if (requestVersion != mLessonRequestVersion) {
+                    return;
+                }
                 // This indexes "data" without checking for it, unlike the category request.
                 JsonData lessonJsonData = JsonMapper.ToObject(response)["data"];
                 extendedLesson = new LessonData[lessonJsonData.Count];

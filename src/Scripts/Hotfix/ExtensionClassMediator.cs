@@ -341,13 +341,19 @@ namespace Scripts.Hotfix
                 hasCategoryItems.Add(mCombox.items[0]);
                 hasCategoryValues.Add(mCombox.values[0]);
             }
+            string selectedValue = this.mCombox.value;
             this.mCombox.items = hasCategoryItems.ToArray();
             this.mCombox.values = hasCategoryValues.ToArray();
+            if (hasCategoryValues.Contains(selectedValue))
+            {
+                this.mCombox.value = selectedValue;
+            }
 
             
         }
 
         private List<CategoryData> currentCategoryList;
+        private int mLessonRequestVersion;
         private void RefreshCategoryPage()
         {
             // mCombox.value must be an integer string, because int.Parse throws otherwise.
@@ -374,6 +380,7 @@ namespace Scripts.Hotfix
         /// </summary>
         private async void GetDefaultRadioIndex()
         {
+            int requestVersion = ++mLessonRequestVersion;
             if (currentCategoryList.Count > 0)
             {
                 int defaultRadioIndex = 0;
@@ -381,6 +388,10 @@ namespace Scripts.Hotfix
                 for (int index = 0; index < currentCategoryList.Count; index++)
                 {
                     string content = await WebAPI.Instance.GetExtendedLessons(mAppProxy.UserId, currentCategoryList[index].id);
+                    if (requestVersion != mLessonRequestVersion)
+                    {
+                        return;
+                    }
                     JsonData lessonJsonData = JsonMapper.ToObject(content)["data"];
                     extendedLesson = new LessonData[lessonJsonData.Count];
                     for (int i = 0; i < lessonJsonData.Count; i++)
@@ -419,11 +430,16 @@ namespace Scripts.Hotfix
 
         private async void RefreshItemPage()
         {
+            int requestVersion = ++mLessonRequestVersion;
             // The index is checked against the category list because selectedIndex can still refer
             // to an earlier, longer list.
             if (currentCategoryList.Count > 0 && mListRadio.selectedIndex < currentCategoryList.Count )
             {
                 string content = await WebAPI.Instance.GetExtendedLessons(mAppProxy.UserId, currentCategoryList[this.mListRadio.selectedIndex].id);
+                if (requestVersion != mLessonRequestVersion)
+                {
+                    return;
+                }
                 JsonData lessonJsonData = JsonMapper.ToObject(content)["data"];
                 extendedLesson = new LessonData[lessonJsonData.Count];
                 for (int i = 0; i < lessonJsonData.Count; i++)
@@ -630,7 +646,8 @@ namespace Scripts.Hotfix
             // callback then shows it only for lessons at exactly 100% that have homework.
             checkLoader.visible = false;
             this.RequestHomework(lessonData.unitId, lessonData.classId, 2, mCurrentSubjectId, (bool hasHomework) => {
-                checkLoader.visible = lessonData.completePercent == 100 & hasHomework;
+                checkLoader.visible = lessonData.completePercent == 100 & hasHomework
+                    && !(this.mIsFilterPythonSoft && lessonData.subjectId == 19 && lessonData.unit.unitContentType != "HARDWARE_PROJECT");
             });
             checkLoader.onClick.Set(() =>
             {
