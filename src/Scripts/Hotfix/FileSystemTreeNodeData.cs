@@ -34,7 +34,7 @@ namespace Scripts.Hotfix
 
         public bool isFolder { get; private set; }
 
-        public string nameWithoutExtension => Path.GetExtension(info.FullName);
+        public string nameWithoutExtension => Path.GetFileNameWithoutExtension(info.FullName);
 
         public FileInfo fileInfo => info as FileInfo;
 
