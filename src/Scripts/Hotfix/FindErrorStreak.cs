@@ -181,6 +181,8 @@ namespace Scripts.Hotfix
 
 
 
+            GTween.Kill(streakAnimation);
+
             streakAnimation.visible = true;
 
             streakAnimation.alpha = 1f;
