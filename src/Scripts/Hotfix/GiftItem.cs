@@ -51,7 +51,7 @@ namespace Scripts.Hotfix
             shake.Stop();
             StopTimer();
             // The view is hidden, and UpdateInfo decides again each time. Note that UpdateInfo
-            // also sets it hidden unconditionally.
+            // shows it whenever a gift is pending.
             m_CurGiftInfo = m_Chat.Chat.GetCurGiftInfo();
             SetVisible(false, false);
             UpdateInfo();
@@ -82,7 +82,7 @@ namespace Scripts.Hotfix
             // The count badge shows only when more than one gift is waiting.
             showCount.selectedIndex = temCount > 1 ? 1 : 0;
             countTxt.text = $"x{temCount}";
-            SetVisible(false, false);
+            SetVisible(true, false);
             var time = m_CurGiftInfo.Indate();
             timeTxt.text = $"{time}s后失效";
             // In the last 10 seconds the shake loops; the playing check keeps each tick from
