@@ -86,7 +86,8 @@ namespace Scripts.Hotfix
 
             var transition = View.GetTransition("addLight");
             // Each finished transition advances the index and recurses, so items play strictly in
-            // order; the index is never reset, so a second call shows nothing.
+            // order; the index is reset only when new data is set, so a second call without new
+            // data shows nothing.
             transition.Play(() =>
             {
                 _curHighLightIndex++;
@@ -135,6 +136,7 @@ namespace Scripts.Hotfix
         public void SetHightLightData(List<HighLightItemData> hliDatas)
         {
             _highLightItemDatas = hliDatas;
+            _curHighLightIndex = 0;
         }
     }
 }
