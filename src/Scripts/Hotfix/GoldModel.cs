@@ -1623,13 +1623,9 @@ namespace Scripts.Hotfix
         {
             try
             {
-                // 序列化字典为 JSON
-                var json = SerializeExaminationResultsMapToJson();
-                string jsonString = json.ToJson();
-
-                // This writes only the examination results, as a bare array, under the same file
-                // name that SaveExamCache uses for its two-key object.
-                userGoldCache.Save(examFileName, jsonString);
+                // The examination results are written through SaveExamCache, so the shared file
+                // keeps its two-key object with the gold records.
+                SaveExamCache();
 
                 UnityEngine.Debug.Log("[SaveChapterExaminationResultsToFile] Data saved successfully.");
             }
@@ -1649,8 +1645,13 @@ namespace Scripts.Hotfix
                     // 反序列化 JSON 为字典
                     LitJson.JsonData jsonData = LitJson.JsonMapper.ToObject(jsonString);
                     chapterExminationResult.Clear();
+                    if (jsonData.IsObject && jsonData.ContainsKey("ChapterExaminationResults"))
+                    {
+                        jsonData = jsonData["ChapterExaminationResults"];
+                    }
 
-                    // This expects the file root to be an array of chapter results.
+                    // This expects an array of chapter results, either at the root or under
+                    // the "ChapterExaminationResults" key.
                     for (int i = 0; i < jsonData.Count; ++i)
                     {
                         var chapterJson = jsonData[i];
