@@ -23,6 +23,8 @@ namespace Scripts.Hotfix
         private UISpineLoader _caidaiSpine;
         private ISoundInstance _xingXingBlingBling;
         private int _coinNum;
+        private bool _disposed;
+        private bool _receiving;
 
         /// <summary>
         /// Countdown start in seconds; shown values run 5 down to 0, then the claim fires once when
@@ -60,16 +62,18 @@ namespace Scripts.Hotfix
             _guangBanSpine = null;
             _caidaiSpine?.Dispose();
             _caidaiSpine = null;
-            _xingXingBlingBling.Stop();
+            _disposed = true;
+            _xingXingBlingBling?.Stop();
         }
 
         private async void OnClickReceive()
         {
             Transition openTransition = _viewCom.GetTransition("open");
-            // Ignores clicks while the open transition plays, so a manual click and the countdown
-            // cannot start it twice.
-            if (openTransition.playing)
+            // Ignores clicks once a claim has started or while the open transition plays, so a manual
+            // click and the countdown cannot start it twice.
+            if (_receiving || openTransition.playing)
                 return;
+            _receiving = true;
             UniversalEventTrack.TrackCheckingInClick(_coinNum);
             await AudioUtil.PlaySound("audio/goldReward/开礼盒.mp3");
             Vector3 curPos = _viewCom.GetChild("liBaoIcon").position;
@@ -125,6 +129,8 @@ namespace Scripts.Hotfix
             // The sparkle sound loops until Dispose stops it.
             _xingXingBlingBling = await AudioUtil.PlaySound("audio/goldReward/礼物星星音效.mp3");
             _xingXingBlingBling.Loop = true;
+            if (_disposed)
+                _xingXingBlingBling.Stop();
         }
 
         private void UpdateOneSecond()
