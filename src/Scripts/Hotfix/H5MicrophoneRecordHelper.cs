@@ -246,7 +246,7 @@ namespace Scripts.Hotfix
             Debug.Log($"{TAG} StartRecordIFrame: liveCourse={proxy.isInLiveCourse},audioWork={proxy.SelfStudentData?.AudioWork}");
             if(proxy.isInLiveCourse)
             {
-                bool audioWork=proxy.SelfStudentData.AudioWork;
+                bool audioWork=proxy.SelfStudentData?.AudioWork ?? false;
                 if(!audioWork)
                 {
                     //音频功能未开启
