@@ -115,9 +115,23 @@ namespace Scripts.Hotfix
             if (!opened)
             {
                 HotLog.Warn($"{TAG}连接超时/失败 (url={wsBase}{WS_PATH})");
-                // TryClose only closes a socket that reports IsOpen. A socket that never opened is
-                // left to its own callbacks.
+                // The socket is detached from this client first, so a late OnOpen cannot mark the
+                // client connected; if it opens anyway it closes itself. Its close still reaches
+                // OnWsClosed (and so the reconnect) while no newer socket has replaced it.
+                var stale = _ws;
+                if (stale != null)
+                {
+                    stale.OnOpen = (ws) => ws.Close(WebSocketStatusCodes.NormalClosure, "connect timeout");
+                    stale.OnMessage = null;
+                    stale.OnClosed = (ws, code, reason) => { if (ws == _ws) OnWsClosed(code, reason); };
+                }
                 TryClose(WebSocketStatusCodes.NormalClosure, "connect timeout");
+                try
+                {
+                    // A socket that is still connecting is closed as well.
+                    if (stale != null && !stale.IsOpen) stale.Close(WebSocketStatusCodes.NormalClosure, "connect timeout");
+                }
+                catch (Exception ex) { HotLog.Warn($"{TAG}关闭异常: {ex.Message}"); }
                 _connected = false;
             }
             return opened;
