@@ -106,9 +106,9 @@ namespace Scripts.Hotfix
 
         public async FSTask Show()
         {
-            if (!Inited)
+            while (!Inited)
             {
-                // A single fixed wait; if loading takes longer, m_Root is still null below.
+                // Waits in fixed steps until loading has finished.
                 await FSTask.Delay(5000);
             }
             m_Root.gameObject.SetActive(true);
