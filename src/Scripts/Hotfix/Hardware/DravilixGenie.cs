@@ -172,10 +172,10 @@ namespace Scripts.Hotfix.Hardware
                             RealtimeStatus["0208"] = "无";
                         }
                     }
-                    else if (prefix.Contains("1d"))
+                    else if (prefix.Contains("1d") && periKeys.Length >= 4)
                     {
                         // These aliases assume the colour peripheral sent at least three fields.
-                        // With fewer, the indexer throws on the missing key.
+                        // With fewer, no aliases are written.
                         RealtimeStatus[prefix + "R"] = RealtimeStatus[prefix + "01"];
                         RealtimeStatus[prefix + "G"] = RealtimeStatus[prefix + "02"];
                         RealtimeStatus[prefix + "B"] = RealtimeStatus[prefix + "03"];
