@@ -526,6 +526,7 @@ namespace Scripts.Hotfix.Hardware
         private async void WaitMotor1Step(Action<string> callback)
         {
             var tempCmdIndex = _motorCmdIndex;
+            _motorCmdFilter = 0;
             callback?.Invoke("");
             var waitStart = Time.realtimeSinceStartup;
             await FSTask.When(() =>
