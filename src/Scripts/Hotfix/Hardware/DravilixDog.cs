@@ -474,7 +474,7 @@ namespace Scripts.Hotfix.Hardware
                     if (Int32.TryParse(param[0] as string, out var emotion))
                     {
                         SetEmotionAndWait(emotion, param[1] as Action<string>, param[2] as Action<string>,
-                            param[3] as Func<bool>);
+                            param.Length > 3 ? param[3] as Func<bool> : null);
                     }
                     else
                     {

@@ -619,7 +619,7 @@ namespace Scripts.Hotfix.Hardware
                             // param[3] is an optional stop check. When the emotion number does not
                             // parse, both callbacks are called at once, start first, so the block
                             // does not hang.
-                            SetEmotionAndWait(emotion, param[1] as Action<string>, param[2] as Action<string>, param[3] as Func<bool>);
+                            SetEmotionAndWait(emotion, param[1] as Action<string>, param[2] as Action<string>, param.Length > 3 ? param[3] as Func<bool> : null);
                         }
                         else
                         {
@@ -887,6 +887,7 @@ namespace Scripts.Hotfix.Hardware
             // The wait ends when a newer command sets the filter to 3, or after 1 second of real
             // time.
             var tempCmdIndex = _motorCmdIndex;
+            _motorCmdFilter = 0;
             callback?.Invoke("");
             var waitStart = Time.realtimeSinceStartup;
             await FSTask.When(() => (_motorCmdIndex != tempCmdIndex
