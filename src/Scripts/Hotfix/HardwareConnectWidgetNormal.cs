@@ -180,7 +180,7 @@ namespace Scripts.Hotfix
             _boardInfo = _connectWidget.GetChild("boardInfo").asCom;
             _boardInfoOnly = _connectWidget.GetChild("boardInfo2").asCom;
             _connectionChanged = connectionChanged;
-            _hasExtension = hasExtension || ExtensionManager.GetExtensionMode(_matchBoard) == 1;
+            _hasExtension = hasExtension || ExtensionManager.GetExtensionMode(matchBoard) == 1;
             _downloadMode = downloadMode;
 
             _matchBoard = matchBoard;
