@@ -379,6 +379,7 @@ namespace Scripts.Hotfix
             {
                 VeryFacade.Instance.SendNotificationImmediately("NOTIFY_HARDWARE_ACTION", "NOTIFY_HARDWARE_START_DOWNLOAD", "正在同步最新代码...", 30);
                 _isDownloading = true;
+                _codeId = 0;
                 _lastDownloadStartTime = TimeUtil.GetTimestampMillisecond();
                 // _isDownloading is set before the await so the polling loop and repeat clicks see
                 // the job at once. The callback's stage 1 moves the progress notice to 60 and
