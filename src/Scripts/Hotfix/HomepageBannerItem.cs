@@ -282,9 +282,9 @@ namespace Scripts.Hotfix
                                         Facade.ShowHint("获取Code失败，无法打开");
                                     return;
                                 }
-                                // This appends with "?" unconditionally, unlike the in-app webview
-                                // branch below, which checks for an existing query.
-                                UnityEngine.Application.OpenURL(banner.content + "?code=" + code + "&userId=" + appProxy.UserId.ToString());
+                                // Like the in-app webview branch below, this checks for an
+                                // existing query before appending.
+                                UnityEngine.Application.OpenURL(banner.content + (banner.content.Contains("?") ? "&" : "?") + "code=" + code + "&userId=" + appProxy.UserId.ToString());
                             }
                             else
                             {
