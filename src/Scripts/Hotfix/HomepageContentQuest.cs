@@ -424,7 +424,9 @@ namespace Scripts.Hotfix {
 
         void OnUpdate() {
             TickAvatarTips();
+#if UNITY_EDITOR
             TestUIStates();
+#endif
         }
 
         public override bool CheckTutorials() {
@@ -489,8 +491,9 @@ namespace Scripts.Hotfix {
         }
 
         /// <summary>
-        /// Debug key handler run every frame: J cycles the recommend model through states by
-        /// counter modulo 5 (value 2 changes nothing), K toggles the next week unlock time.
+        /// Debug key handler run every frame in the editor only: J cycles the recommend model
+        /// through states by counter modulo 5 (value 2 changes nothing), K toggles the next week
+        /// unlock time.
         /// </summary>
         void TestUIStates() {
             if (Input.GetKeyDown(KeyCode.J)) {
