@@ -19,6 +19,7 @@ namespace Scripts.Hotfix
         private HomepageUnlockOrFinishedTips _tips;
         private FairyGUI.GObject _finishedObject;
         private bool _playTransition;
+        private string _pendingPage;
 
         public HomepageCourseModule(FairyGUI.GComponent root) : base(root)
         {
@@ -79,8 +80,13 @@ namespace Scripts.Hotfix
 
             HotLog.Debug($"{TAG}from page {_stateCtrl.selectedPage} to target page {targetPage}");
 
+            _pendingPage = targetPage;
             // The celebration is skipped when there is still course work to show.
-            if (targetPage != "course" && appProxy.QuestManager.IsQuestFinishedFlagSet(QuestBigType.WeeklyStudy))
+            if (targetPage != "course" && _playTransition)
+            {
+                HotLog.Debug($"{TAG}celebration running, pending page {targetPage}");
+            }
+            else if (targetPage != "course" && appProxy.QuestManager.IsQuestFinishedFlagSet(QuestBigType.WeeklyStudy))
             {
                 HotLog.Debug($"{TAG}intermediate page allQuestFinished");
                 _stateCtrl.selectedPage = "allQuestFinished";
@@ -95,17 +101,17 @@ namespace Scripts.Hotfix
                     tips = string.Empty
                 });
                 
-                // async void: a second SetContent during the delay can change the page first. Only
-                // the first continuation that finds _playTransition true applies its target.
+                // async void: a second SetContent during the delay updates _pendingPage or ends the
+                // celebration; the continuation applies the latest target only while _playTransition is true.
                 await FSTask.Delay(7000);
                 
                 if (_playTransition)
                 {
                     _playTransition = false;
-                    _stateCtrl.selectedPage = targetPage;
+                    _stateCtrl.selectedPage = _pendingPage;
                     
                     //只有离线任务页面加载头像
-                    if (targetPage == "missedCourse")
+                    if (_pendingPage == "missedCourse")
                     {
                         // Activated here because the avatar tip for the missed page was sent while
                         // the celebration covered it.
@@ -115,6 +121,7 @@ namespace Scripts.Hotfix
             }
             else
             {
+                _playTransition = false;
                 _stateCtrl.selectedPage = targetPage;
             }
             
