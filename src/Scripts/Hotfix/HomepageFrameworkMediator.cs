@@ -392,6 +392,7 @@ namespace Scripts.Hotfix
 						// Live pop-up timing is reset after 500 ms on every tab switch, unless a
 						// chapter is being auto-entered.
 						await FSTask.Delay(500);
+						if (isRemoved) return;
 						liveProxy.model.ClearLivePopupTime();
 						CheckLive();
 					}
