@@ -100,7 +100,13 @@ namespace Scripts.Hotfix
                 return;
             }
 
-            var child = _missedCourseList.GetChildAt(firstChildInView);
+            var childIndex = _missedCourseList.ItemIndexToChildIndex(firstChildInView);
+            if (childIndex < 0 || childIndex >= _missedCourseList.numChildren)
+            {
+                return;
+            }
+
+            var child = _missedCourseList.GetChildAt(childIndex);
             var item = child.data as HomepageAttendClassRewardButton;
             item?.Update();
             TrackVisibleMissedCourseShow();
