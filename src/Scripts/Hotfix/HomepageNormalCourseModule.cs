@@ -194,7 +194,7 @@ namespace Scripts.Hotfix
                 if (cardItem1 != null)
                 {
                     var point = cardItem1.UI.xy + cardItem1.UI.size;
-                    var localPoint = cardItem1.UI.LocalToGlobal(cardItem1.UI.xy);
+                    var localPoint = cardItem1.UI.LocalToGlobal(Vector2.zero);
                     var globalPoint = root.GlobalToLocal(localPoint);
                     var flip = false;
                     // When the big card sits in the right half of the root, the tip is flipped and
