@@ -27,8 +27,8 @@ namespace Scripts.Hotfix
             classId = json.ReadInt("classId");
             subjectId = json.ReadInt("subjectId");
             unitId = json.ReadInt("unitId");
-            // courseTime is a long field but is read with ReadInt here.
-            courseTime = json.ReadInt("courseTime");
+            // courseTime is a long field and is read with ReadLong here.
+            courseTime = json.ReadLong("courseTime");
             // The JSON key is "courseCategoryId", not "categoryId".
             categoryId = json.ReadInt("courseCategoryId");
             unitSeq = json.ReadInt("unitSeq");
