@@ -201,7 +201,7 @@ namespace Scripts.Hotfix
                 liveWidget.visible = unit.isLive;
                 if (unit.isLive)
                 {
-                    var live = liveData.liveInfo;
+                    var live = liveData?.liveInfo;
                     UpdateLivingTime();
                 }
 
@@ -458,6 +458,10 @@ namespace Scripts.Hotfix
         {
             var proxy = Facade.RetrieveProxy("LessonProxy") as LessonProxy;
             var model = proxy.model.Get<LessonRelatedLiveModel>();
+            if (model == null)
+            {
+                return;
+            }
             
             var userInfo = recommend.unitData.unitUser;
 
