@@ -71,7 +71,8 @@ namespace Scripts.Hotfix
                     {
                         if (json["meta"].ContainsKey("length"))
                         {
-                            length = (double)json["meta"]["length"];
+                            JsonData len = json["meta"]["length"];
+                            length = len.IsDouble ? (double)len : len.IsLong ? (long)len : (int)len;
                         }
                     }
                 }
