@@ -104,7 +104,10 @@ namespace Scripts.Hotfix
         this._root.height = this._sampleList.height;
       }
       else
+      {
         this._type = HtmlDiv.Type.None;
+        this._root.height = 0.0f;
+      }
     }
 
     public void Dispose()
