@@ -117,12 +117,16 @@ namespace Scripts.Hotfix
       {
         if (_poolManager == null)
         {
+          if (obj is HtmlImageEx)
+            obj.Release();
           obj.Dispose();
         }
         else
         {
           if (obj.displayObject != null && obj.displayObject.isDisposed)
           {
+            if (obj is HtmlImageEx)
+              obj.Release();
             obj.Dispose();
           }
           else
