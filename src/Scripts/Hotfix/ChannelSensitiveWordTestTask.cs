@@ -74,35 +74,14 @@ namespace Scripts.Hotfix
                     else
                     {
                         UnityEngine.Debug.LogError("ChannelSensitiveWordTestTask ExecTask WebAPI Error:" + WebAPI.Instance.errorCode);
-                        LitJson.JsonData notification1 = new LitJson.JsonData();
-                        notification1["style"] = (short)LiteTransferStyle.TransferError;
-                        notification1["desc"] = $"报错信息:代码敏感词检测失败[{WebAPI.Instance.errorCode}]";
-                        notification1["title"] = "错误提示";
-                        notification1["tip"] = "";
-                        VeryFacade.Instance.SendNotificationImmediately("EVT_ONLINE_COMPILE_STYLE", notification1);
-                        this.errMsg = $"代码敏感词检测失败[{WebAPI.Instance.errorCode}]";
-                        this.errCode = 0;
-                        this.isError = true;
-                        await base.ExecTask();
-                        return false;
+                        return await FailAsync($"代码敏感词检测失败[{WebAPI.Instance.errorCode}]");
                     }
                 }
             }
             catch (System.Exception e)
             {
                 UnityEngine.Debug.LogError("ChannelSensitiveWordTestTask ExecTask:" + e.Message);
-                LitJson.JsonData notification2 = new LitJson.JsonData();
-                notification2["style"] = (short)LiteTransferStyle.TransferError;
-                notification2["desc"] = "报错信息:代码敏感词检测失败";
-                notification2["title"] = "错误提示";
-                notification2["tip"] = "";
-                VeryFacade.Instance.SendNotificationImmediately("EVT_ONLINE_COMPILE_STYLE", notification2);
-                this.outObject = false;
-                this.errMsg = "代码敏感词检测失败";
-                this.errCode = 0;
-                this.isError = true;
-                await base.ExecTask();
-                return false;
+                return await FailAsync("代码敏感词检测失败");
             }
             this.outObject = !hasSensitiveWord;
 
@@ -128,6 +107,25 @@ namespace Scripts.Hotfix
             {
                 return await base.ExecTask();
             }
+        }
+
+        /// <summary>
+        /// Ends the check as failed: the error is shown on the compile panel and outObject stays
+        /// false.
+        /// </summary>
+        private async FSTask<bool> FailAsync(string message)
+        {
+            LitJson.JsonData notification = new LitJson.JsonData();
+            notification["style"] = (short)LiteTransferStyle.TransferError;
+            notification["desc"] = "报错信息:" + message;
+            notification["title"] = "错误提示";
+            notification["tip"] = "";
+            VeryFacade.Instance.SendNotificationImmediately("EVT_ONLINE_COMPILE_STYLE", notification);
+            this.errMsg = message;
+            this.errCode = 0;
+            this.isError = true;
+            await base.ExecTask();
+            return false;
         }
     }
 }

@@ -232,9 +232,7 @@ namespace Scripts.Hotfix
                         Facade.SendNotification("EVENT_UPLOAD_END");
                         await Facade.ShowWindowAsync("PopupUploadResult.Morton", 1, "");
                         UIUtil.EndCaptureWebView(WEBVIEW_UPLOAD_CONTEXT);
-                        SendLiveCourseSavingStatus(LiveCourseIDESaveStatus.Failed);
                         TryFillLastSavedDraftUrl();
-                        return;
                     }
                     SendLiveCourseSavingStatus(LiveCourseIDESaveStatus.Failed);
                     return;

@@ -207,9 +207,7 @@ namespace Scripts.Hotfix
                         await this.Facade.ShowWindowAsync("PopupUploadResult.Morton",
                             new System.Object[] {1, ""});
                         UIUtil.EndCaptureWebView();
-                        SendLiveCourseSavingStatus(LiveCourseIDESaveStatus.Failed);
                         TryFillLastSavedDraftUrl();
-                        return;
                     } 
                     SendLiveCourseSavingStatus(LiveCourseIDESaveStatus.Failed);
                     return;

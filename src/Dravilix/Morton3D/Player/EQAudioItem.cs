@@ -57,21 +57,6 @@ namespace Dravilix.Morton3D.Player
                     await FSTask.Delay(200);
                 }
                 this.sound = await AudioUtil.PlaySound(this.url);
-
-                // Stop() may have been called while loading, when sound was still null, so it only
-                // set isCancel. The late sound is stopped here. isCancel is reset at the start
-                // of each Play.
-                if (this.isCancel && this.sound != null)
-                {
-                    this.sound.Stop();
-                    this.sound = null;
-                }
-                this.isReady = true;
-                if (isPaused && this.sound != null)
-                {
-                    this.sound.Paused = true;
-                }
-
                 MortonMistakeUtil.AddSounds(this.url);
             }
             else
@@ -80,18 +65,22 @@ namespace Dravilix.Morton3D.Player
                 this.isReady = false;
                 await AudioModule.LoadSound(this.url);
                 this.sound = AudioModule.PlaySound(this.url, AudioChannel.Sound);
-                if (this.isCancel && this.sound != null)
-                {
-                    this.sound.Stop();
-                    this.sound = null;
-                }
-                this.isReady = true;
-                // A pause set during loading could not reach the sound, because sound was null
-                // then, so it is applied here once the sound exists.
-                if (isPaused && this.sound != null)
-                {
-                    this.sound.Paused = true;
-                }
+            }
+
+            // Stop() may have been called while loading, when sound was still null, so it only
+            // set isCancel. The late sound is stopped here. isCancel is reset at the start of
+            // each Play.
+            if (this.isCancel && this.sound != null)
+            {
+                this.sound.Stop();
+                this.sound = null;
+            }
+            this.isReady = true;
+            // A pause set during loading could not reach the sound, because sound was null then,
+            // so it is applied here once the sound exists.
+            if (isPaused && this.sound != null)
+            {
+                this.sound.Paused = true;
             }
 
             // The playing animation and state index 2 are shown only when not paused or stopped.

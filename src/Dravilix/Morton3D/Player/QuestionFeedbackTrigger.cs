@@ -29,7 +29,7 @@ namespace Dravilix.Morton3D.Player
             // cannot make a condition true before the real answer is bound.
             if (scriptContent.Contains("_Option_") || scriptContent.Contains("_Blank_") || 
             // 向后兼容
-            scriptContent.Contains("_answerPatternPattern") || scriptContent.Contains("_answerPattern"))
+            scriptContent.Contains("_answerPattern"))
             {
                 string transformedScript = TransformConditionExpression(scriptContent);
                 Debug.Log("[QuestionFeedbackTrigger]Transform " + scriptContent + " to " + transformedScript);
