@@ -80,17 +80,18 @@ namespace Scripts.Hotfix
                 case "div":
                     if (XMLIterator.tagType == XMLTagType.Start)
                     {
-                        // The skip counter rises on every div start, even one that is rejected, so
-                        // the matching end tag must always decrement it to keep text from staying
-                        // suppressed.
-                        ++_skipText;
+                        // The skip counter rises only on a sample div start, and the matching end
+                        // tag decrements it to keep text from staying suppressed.
                         var ele = HtmlElement.GetElement(HtmlElementType.Div);
                         ele.FetchAttributes();
                         var type = ele.GetString("data-w-e-type");
                         // Only divs typed as "sample" become elements; any other div is reported
                         // as unhandled.
-                        if (type == "sample")
+                        bool isSample = type == "sample";
+                        _divSampleStack.Push(isSample);
+                        if (isSample)
                         {
+                            ++_skipText;
                             _elements.Add(ele);
                         }
                         else
@@ -100,7 +101,10 @@ namespace Scripts.Hotfix
                     }
                     else if (XMLIterator.tagType == XMLTagType.End)
                     {
-                        --_skipText;
+                        if (_divSampleStack.Count > 0 && _divSampleStack.Pop())
+                            --_skipText;
+                        else
+                            success = false;
                     }
                     break;
 
@@ -380,6 +384,11 @@ namespace Scripts.Hotfix
                                 {
                                     rowObj = new JsonData();
                                     rowObj.SetJsonType(JsonType.Array);
+                                    if (bodyObj == null)
+                                    {
+                                        bodyObj = new JsonData();
+                                        partsObj.Add(bodyObj);
+                                    }
                                     bodyObj.Add(rowObj);
                                 }
                                 else if (XMLIterator.tagName == "th" || XMLIterator.tagName == "td")
@@ -452,6 +461,7 @@ namespace Scripts.Hotfix
 
         public override void Parse(string aSource, TextFormat defaultFormat, List<HtmlElement> elements, HtmlParseOptions parseOptions)
         {
+            _divSampleStack.Clear();
             base.Parse(aSource, defaultFormat, elements, parseOptions);
 
             // Removes one trailing element that is only a newline, usually from the last paragraph
@@ -499,6 +509,7 @@ namespace Scripts.Hotfix
         /// </summary>
         private int _parseContextStackTop;
         private Stack<HtmlElement> _elementStack = new Stack<HtmlElement>();
+        private readonly Stack<bool> _divSampleStack = new Stack<bool>();
         private HtmlParseContext _parseContext = new HtmlParseContext();
         private readonly List<HtmlParseContext> _parseContextStack = new List<HtmlParseContext>();
 
