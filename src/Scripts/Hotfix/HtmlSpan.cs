@@ -177,12 +177,12 @@ namespace Scripts.Hotfix
             text = Regex.Replace(text, @"(?<=\\[^=]+)=", " =");
 
             // 兼容处理
-            text = text.Replace("\\bigg", string.Empty);
+            text = Regex.Replace(text, @"\\bigg[lrm]?(?![a-zA-Z])", string.Empty);
             // These sizing and over/under commands are removed outright, leaving their arguments
             // in place.
-            text = text.Replace("\\big", string.Empty);
-            text = text.Replace("\\Bigg", string.Empty);
-            text = text.Replace("\\Big", string.Empty);
+            text = Regex.Replace(text, @"\\big[lrm]?(?![a-zA-Z])", string.Empty);
+            text = Regex.Replace(text, @"\\Bigg[lrm]?(?![a-zA-Z])", string.Empty);
+            text = Regex.Replace(text, @"\\Big[lrm]?(?![a-zA-Z])", string.Empty);
             text = text.Replace("\\overleftarrow", string.Empty);
             text = text.Replace("\\overrightarrow", string.Empty);
             text = text.Replace("\\overbrace", string.Empty);
@@ -205,9 +205,9 @@ namespace Scripts.Hotfix
         private VertAlignType _vertAlign;
         private int _fontSize;
 
-        public int fontSize { get => _fontSize; set => _fontSize = value; }
+        public int fontSize { get => _fontSize; set { _fontSize = value; _mathPainter.FontSize = value; } }
 
-        public Color texColor { get => _texColor; set => _texColor = value; }
+        public Color texColor { get => _texColor; set { _texColor = value; _mathPainter.TextColor = SkiaUnityExtensions.ToSKColor(value); } }
         public Color backgroundColor { get => _backgroundColor; set => _backgroundColor = value; }
         public AlignType alignment { get => _horzAlign; set => _horzAlign = value; }
         public VertAlignType valignment { get => _vertAlign; set => _vertAlign = value; }
