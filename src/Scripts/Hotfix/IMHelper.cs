@@ -200,8 +200,11 @@ namespace Scripts.Hotfix
                     _onlineClass = new OnlineClass(_appProxy);
                 }
                 IsClosed = false;
-                // OnUpdate and OnUpdateAI are attached on each first init; Destroy detaches both,
-                // so Init after Destroy does not double-subscribe.
+                // OnUpdate and OnUpdateAI are detached before they are attached, so neither a
+                // repeated Init in a live course (which never sets _initialized) nor Init after
+                // Destroy double-subscribes.
+                VeryFS.Framework.App.AppModule.onUpdate -= OnUpdate;
+                VeryFS.Framework.App.AppModule.onUpdate -= OnUpdateAI;
                 VeryFS.Framework.App.AppModule.onUpdate += OnUpdate;
                 VeryFS.Framework.App.AppModule.onUpdate += OnUpdateAI;
                 _imData.Init();
@@ -352,6 +355,7 @@ namespace Scripts.Hotfix
                     break;
                 }
                 retryCount++;
+                _token = string.Empty;
                 int instanceId = JSWebAPI.Instance.GetInstanceID();
                 // If the embedded page object was recreated, the old handler registrations and
                 // RCIM init belong to the dead instance. RCIM is set up again and given 2 seconds
@@ -365,9 +369,9 @@ namespace Scripts.Hotfix
                 }
             } while (retryCount < 5 && _initialized);
 
-            // This is only reached when no token was ever obtained. A connect that times out with
-            // a valid token leaves the last status from the JS callback.
-            if (string.IsNullOrEmpty(_token))
+            // This is only reached when the last attempt obtained no token. A connect that times
+            // out with a valid token leaves the last status from the JS callback.
+            if (_connectionStatus == ConnectionStatus.RequetingToken)
             {
                 ConnectStatus = ConnectionStatus.TokenFailed;
             }
