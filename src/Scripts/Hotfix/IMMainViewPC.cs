@@ -586,10 +586,10 @@ namespace Scripts.Hotfix
                     VeryFacade.Instance.SendNotification("EVT_IM_GUIDE_COMPLETE");
                     break;
             }
-            // Only steps strictly between ClickImEntry and ClickIMClose are announced here;
-            // ClickImEntry is handled by the delayed GuideShowIMView, and ClickIMClose ends the
+            // Only steps after ShowImView up to ClickIMClose are announced here; ShowImView is
+            // announced by the delayed GuideShowIMView, and completing ClickIMClose ends the
             // tutorial.
-            if (nextStep.stepType > GeneGuideStep.GeneGuideStepType.ClickImEntry && nextStep.stepType < GeneGuideStep.GeneGuideStepType.ClickIMClose)
+            if (nextStep.stepType > GeneGuideStep.GeneGuideStepType.ShowImView && nextStep.stepType <= GeneGuideStep.GeneGuideStepType.ClickIMClose)
             {
                 VeryFacade.Instance.SendNotification("EVT_GENE_GUIDE_NEXT_STEP", nextStep);
             }
