@@ -125,6 +125,7 @@ namespace Scripts.Hotfix
 
         public void SetLocalImages(string[] paths, string current)
         {
+            localImgsDatas.Clear();
             images = paths;
             currentIndex = System.Array.IndexOf(paths, current);
             // isLocalUrl is set before SetImagePrivate so the file branch is used; Cleanup resets
