@@ -333,8 +333,6 @@ namespace Scripts.Hotfix
         {
             if (_resetHeight)
             {
-                // Elements is never cleared here, so items from an earlier Init are still included
-                // in this maximum.
                 float maxY = 0;
                 foreach (var ele in Elements)
                 {
@@ -408,6 +406,9 @@ namespace Scripts.Hotfix
             // Removes and disposes every child of View, including children not built by this
             // class.
             View.RemoveChildren(0, -1, true);
+            Elements.Clear();
+            _audioCtls.Clear();
+            _videoCtls.Clear();
         }
 
         void AudioPlayCallback(string audioUrl)
