@@ -455,7 +455,7 @@ namespace Scripts.Hotfix
 
         /// <summary>
         /// Sets the flag first so image downloads still in flight stop touching the view. Removes
-        /// and disposes every child; Elements and the controller lists are left as they are.
+        /// and disposes every child; Elements and the controller lists are emptied.
         /// </summary>
         public void Dispose()
         {
@@ -472,6 +472,10 @@ namespace Scripts.Hotfix
             }
 
             View.RemoveChildren(0, -1, true);
+            Elements.Clear();
+            _audioCtls.Clear();
+            _videoCtls.Clear();
+            _taskVideoCtls.Clear();
         }
 
         void AudioPlayCallback(string audioUrl)
