@@ -63,6 +63,7 @@ namespace Scripts.Hotfix
         private float comboxItemTextHeight;
 
         private static List<TweenActivityItem> mTweenList = new List<TweenActivityItem>();
+        private static Dictionary<GComponent, TweenActivityItem> mTweenByCom = new Dictionary<GComponent, TweenActivityItem>();
 
         public override string MediatorName { get => "LessonActivityProjectMediator"; }
 
@@ -430,8 +431,8 @@ namespace Scripts.Hotfix
         }
 
         /// <summary>
-        /// Static, so it can be called for any card component; each call adds one hover tween to
-        /// the static list until DisposeTween runs.
+        /// Static, so it can be called for any card component; each card component gets at most one
+        /// hover tween in the static list until DisposeTween runs.
         /// </summary>
         public static void RenderItem(LessonLevelUnitData levelData, GComponent component)
         {
@@ -450,8 +451,12 @@ namespace Scripts.Hotfix
             // Set replaces the previous lesson's click when a pooled item is reused.
             root.onClick.Set(() => { OnClickItem(levelData); });
 
-            TweenActivityItem tweenActivityItem = new TweenActivityItem(root);
-            mTweenList.Add(tweenActivityItem);
+            if (!mTweenByCom.ContainsKey(root))
+            {
+                TweenActivityItem tweenActivityItem = new TweenActivityItem(root);
+                mTweenList.Add(tweenActivityItem);
+                mTweenByCom[root] = tweenActivityItem;
+            }
 
             LearnProgressItem mProgressCom = new LearnProgressItem(mProgress);
 
@@ -525,8 +530,8 @@ namespace Scripts.Hotfix
             property["sessionId"] = mAppProxy.SessionId;
             property["subjects"] = mCurrentSubjectId.ToString();
             property["extraLessonCategoryId"] = mCurrentCategoryId;
-            // Throws when the combo box has no items, because selectedIndex is then -1.
-            property["categoryName"] = mCombox.items[mCombox.selectedIndex];
+            // Empty when the combo box has no items, because selectedIndex is then -1.
+            property["categoryName"] = mCombox.selectedIndex >= 0 ? mCombox.items[mCombox.selectedIndex] : "";
             return property;
         }
         private static void OnClickItem(LessonLevelUnitData unitData)
@@ -616,6 +621,7 @@ namespace Scripts.Hotfix
                 item.Dispose();
             }
             mTweenList.Clear();
+            mTweenByCom.Clear();
         }
     }
     public class TweenHoverManager
