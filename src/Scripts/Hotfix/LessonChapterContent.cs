@@ -49,6 +49,8 @@ namespace Scripts.Hotfix
 
 		private string GetListItemResource(int index)
 		{
+			if (index >= _itemsData.Count)
+				return "ui://Universal/LessonChapterItem";
 			var itemData = _itemsData[index];
 			if (itemData.itemType == ItemType.LIVE)
 				return "ui://Universal/HomepageLiveBar";
@@ -67,7 +69,7 @@ namespace Scripts.Hotfix
 			{
 				this._homeworkCom.visible = false;
 				// Two placeholder rows while loading or after failure; OnFillItem only fills real
-				// data on Success, so these rows never read _itemsData.
+				// data on Success, and rows beyond _itemsData use the default chapter template.
 				this.chapterList.numItems = 2;
 			}
 		}
