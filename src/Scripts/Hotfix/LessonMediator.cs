@@ -209,13 +209,12 @@ namespace Scripts.Hotfix
                 var changeDesc = homeProxy.model.Get<HomepageChangeDescData>();
                 // With no subjects and the one-to-one flag on, the lead-to-one page wins over the
                 // plain no-course page.
-                if (changeDesc != null && changeDesc.leadToOne && subjects.Length == 0)
+                if (changeDesc != null && changeDesc.leadToOne && (subjects == null || subjects.Length == 0))
                 {
                     controller.SetSelectedPage("leadToOne");
                 }
                 else {
-                    // A null subjects array is treated as no course here, but the check above
-                    // reads its Length first.
+                    // A null subjects array is treated as no course here.
                     controller.SetSelectedPage(subjects == null || subjects.Length == 0 ? "true" : "false");
                 }
        
