@@ -542,7 +542,8 @@ namespace Scripts.Hotfix
 
                 if (chapterData.refBusinessType == RefBusinessType.OJ)
                 {
-                    var success = await EnterOJ(21, refBusiness.refOpenType, refBusiness.url);
+                    // Python units open the Python judge; any other subject keeps the C++ one.
+                    var success = await EnterOJ(subjectId == 19 ? 19 : 21, refBusiness.refOpenType, refBusiness.url);
                     return success;
                 }
                 if (chapterData.refBusinessType == RefBusinessType.TYPING_GAME)
@@ -552,7 +553,7 @@ namespace Scripts.Hotfix
                 }
                 if (chapterData.refBusinessType == RefBusinessType.OJ_MATCH)
                 {
-                    var success = await EnterOJMatch(21, refBusiness.refOpenType, refBusiness.url);
+                    var success = await EnterOJMatch(subjectId == 19 ? 19 : 21, refBusiness.refOpenType, refBusiness.url);
                     return success;
                 }
 
