@@ -61,7 +61,7 @@ namespace Scripts.Hotfix
             this.categoryType = JsonDataExtension.ReadInt(json, "categoryType", 0);
 
             // When "directionList" is absent, directionList stays null and GetCCID,
-            // GetCCDirectionIndex, GetDirection and GetDirectionFromCCId would then fail.
+            // GetCCDirectionIndex and GetDirectionFromCCId would then fail.
             if (json.ContainsKey("directionList"))
             {
                 var directionListJsonDatas = json["directionList"];
@@ -190,7 +190,7 @@ namespace Scripts.Hotfix
         /// </summary>
         public SubjectCDDataDirection GetDirection(int index)
         {
-            if (index >= 0 && this.directionList.Length > index)
+            if (index >= 0 && this.directionList != null && this.directionList.Length > index)
             {
                 return this.directionList[index];
             }
@@ -331,8 +331,8 @@ namespace Scripts.Hotfix
         }
 
         /// <summary>
-        /// Compares name, subjectIds in order, group count, and each group's ccIds by position; the
-        /// loop runs over the other object's ccIds length, so a longer array on that side throws.
+        /// Compares name, subjectIds in order, group count, and each group's ccIds by length and
+        /// position.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -361,6 +361,10 @@ namespace Scripts.Hotfix
                 }
                 for (int i = 0; i < ccDatas.Length; i++)
                 {
+                    if (this.ccDatas[i].ccIds.Length != objA.ccDatas[i].ccIds.Length)
+                    {
+                        return false;
+                    }
                     for (int j = 0; j < objA.ccDatas[i].ccIds.Length; j++)
                     {
                         if (this.ccDatas[i].ccIds[j] != objA.ccDatas[i].ccIds[j])
