@@ -42,7 +42,7 @@ namespace Scripts.Hotfix
 		{
 			// unitSequence, classId, unitId and courseId are not needed for a course to count as
 			// valid.
-			return subject > 0 && templateId > 0 && courseCategoryId > 0 && courseLevel > 0;
+			return subject > 0 && templateId > 0 && courseCategoryId >= 0 && courseLevel > 0;
 		}
 		public void FromJson(JsonData json) {
 			subject = json.ReadInt("subject", 0);
