@@ -378,11 +378,15 @@ namespace Scripts.Hotfix
                 {
                     UIModule.ShowModalWait();
                     // The tab is captured before the await. If the user switches tabs meanwhile,
-                    // the result is not rendered, though its items have already been added to
-                    // currentClassList.
+                    // the result is neither added to currentClassList nor rendered.
                     var tempCurrentType = currentType;
                     currentClassList ??= new List<LiveClassInfo>();
                     var liveDatas = await mProxy.RequestLiveClassesByType(tempCurrentType, LiveClassPageInfo);
+                    if (tempCurrentType != currentType)
+                    {
+                        UIModule.CloseModalWait();
+                        return true;
+                    }
                     if (liveDatas != null)
                     {
                         // Skips entries whose liveId is already in the list, so an overlapping
