@@ -456,12 +456,8 @@ namespace Scripts.Hotfix
                 // out; both call OnQuizEndSubmitFinish.
                 waitSubmitAnswerOnQuizEnd = true;
 
-                // With no capture, the flag stays set until an upload-end notification or a room
-                // leave clears it.
-                if (imageData != null)
-                {
-                    StartUploadIDEImg(imageData, quizNodeId);
-                }
+                // A failed capture still uploads the answer, only without the screenshot.
+                StartUploadIDEImg(imageData, quizNodeId);
             }
             else
             {
