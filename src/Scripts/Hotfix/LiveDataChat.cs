@@ -162,6 +162,7 @@ namespace Scripts.Hotfix
         public override void Clear()
         {
             Version = "0";
+            _chatHeartbeatVersion = -1;
             this.Chat.Clear();
             base.Clear();
         }
