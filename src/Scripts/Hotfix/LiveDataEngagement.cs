@@ -58,9 +58,8 @@ namespace Scripts.Hotfix
 
         private void UpdateDataByHeartbeat(Msg msg, JsonData expand)
         {
-            // Only the first matching counter in "times" is applied: if both hand-up and quick
-            // hand-up are present, the quick count is skipped. A sticker count is recognised but
-            // has no effect.
+            // The hand-up and quick hand-up counters in "times" are each applied when present.
+            // A sticker count is recognised but has no effect.
             if (expand.ContainsKey("times"))
             {
                 var times = expand["times"];
@@ -68,7 +67,7 @@ namespace Scripts.Hotfix
                 {
                     HandUpData.UpdateHandUpTimesByHeartbeat(times.ReadInt(HandUp, 0));
                 }
-                else if (times.ContainsKey(QuickHandUp))
+                if (times.ContainsKey(QuickHandUp))
                 {
                     QuickHandUpData.UpdateHandUpTimesByHeartbeat(times.ReadInt(QuickHandUp, 0));
                 }
