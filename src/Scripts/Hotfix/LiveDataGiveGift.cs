@@ -202,7 +202,7 @@ namespace Scripts.Hotfix
                             if (_praiseAll)
                             {
                                 Debug.LogFormat("收到{0}个学生的金币", coinList != null && coinList.IsArray ? (object)coinList.Count : "null");
-                                for (int i = 0; i < coinList.Count; i++)
+                                for (int i = 0; coinList != null && i < coinList.Count; i++)
                                 {
                                     JsonData coinItem = coinList[i];
                                     string userId = coinItem.ReadString("userId");
