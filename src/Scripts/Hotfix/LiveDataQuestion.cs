@@ -12,14 +12,15 @@ namespace Scripts.Hotfix  {
         public LiveVoteData VoteData { get; private set; }//投票数据
         
         /// <summary>
-        /// Only this constructor creates VoteData; the versioned one leaves it null, and
-        /// UpdateLiveData would then fail.
+        /// Both constructors create VoteData, which UpdateLiveData relies on.
         /// </summary>
         public LiveDataQuestion() {
             VoteData = new LiveVoteData();
         }
 
-        public LiveDataQuestion(string _version) : base(_version) {}
+        public LiveDataQuestion(string _version) : base(_version) {
+            VoteData = new LiveVoteData();
+        }
 
         public override void UpdateLiveData(Common.Msg _msg, LitJson.JsonData _expand) {
             if (_expand == null) return;
