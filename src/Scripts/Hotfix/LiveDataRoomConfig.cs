@@ -23,7 +23,7 @@ namespace Scripts.Hotfix  {
 
 		public override void UpdateLiveData(Common.Msg _msg, LitJson.JsonData _expand)
 		{
-			UnityEngine.Debug.LogFormat("LiveDataRoomConfig {0} {1}", _msg, _expand.ToJson());
+			UnityEngine.Debug.LogFormat("LiveDataRoomConfig {0} {1}", _msg, _expand != null ? _expand.ToJson() : "null");
 		 	if (_msg.MsgType == Common.MsgType.Heartbeat)
 			{
 				// Head-first video layout is reapplied only when the heartbeat "version" changes.
