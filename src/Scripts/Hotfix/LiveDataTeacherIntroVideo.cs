@@ -54,6 +54,7 @@ namespace Scripts.Hotfix
             {
                 parentContainer.RemoveChild(container, true);
                 container = null;
+                parentContainer = null;
             }
         }
 
