@@ -152,9 +152,9 @@ namespace Scripts.Hotfix
 
                      if (!existLocal)
                      {
-                        // Tested on the request URL, while the decoder choice above tests src; a
-                        // non-GIF is re-encoded as JPG before caching.
-                        if (url.EndsWith(".gif"))
+                        // Tested on src like the decoder choice above; a non-GIF is re-encoded as
+                        // JPG before caching.
+                        if (src.EndsWith("gif"))
                         {
                            File.WriteAllBytes(localFileName, datas);
                         }
@@ -223,9 +223,12 @@ namespace Scripts.Hotfix
          }
 
          stream.Reset(false, true);
-         this.NextFrame();
+         if (null != this.texture)
+         {
+            this.NextFrame();
 
-         this.onUpdateTexture?.Invoke(this.texture);
+            this.onUpdateTexture?.Invoke(this.texture);
+         }
       }
 
       /// <summary>
