@@ -309,11 +309,11 @@ namespace Scripts.Hotfix
                 }
                 else
                 {
-                    // Decoding that resumes after network recovery or congestion counts as the
+                    // Decoding that resumes after network recovery or a remote unmute counts as the
                     // camera being on again, because a starting event may not be sent for it.
                     if(state == REMOTE_VIDEO_STATE.REMOTE_VIDEO_STATE_STARTING
                        || (state == REMOTE_VIDEO_STATE.REMOTE_VIDEO_STATE_DECODING && reason == REMOTE_VIDEO_STATE_REASON.REMOTE_VIDEO_STATE_REASON_NETWORK_RECOVERY)
-                       || (state == REMOTE_VIDEO_STATE.REMOTE_VIDEO_STATE_DECODING && reason == REMOTE_VIDEO_STATE_REASON.REMOTE_VIDEO_STATE_REASON_NETWORK_CONGESTION))
+                       || (state == REMOTE_VIDEO_STATE.REMOTE_VIDEO_STATE_DECODING && reason == REMOTE_VIDEO_STATE_REASON.REMOTE_VIDEO_STATE_REASON_REMOTE_UNMUTED))
                     {
                         VeryFacade.Instance.SendNotification("EVENT_LIVE_ROOM_CAMERA", true);
                     }else if(state == REMOTE_VIDEO_STATE.REMOTE_VIDEO_STATE_STOPPED)
