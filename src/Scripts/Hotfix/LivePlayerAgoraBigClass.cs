@@ -681,12 +681,13 @@ namespace Scripts.Hotfix
             {
                 if (connection.channelId.StartsWith("rc"))
                 {
-                    // Besides a fresh start, decoding that resumes after network recovery or
-                    // congestion also rebinds the view. Without this, video that has come back
-                    // would stay hidden.
+                    // Besides a fresh start, decoding that resumes after network recovery,
+                    // congestion or a remote unmute also rebinds the view. Without this, video that
+                    // has come back would stay hidden.
                     if (state == REMOTE_VIDEO_STATE.REMOTE_VIDEO_STATE_STARTING
                         || (state == REMOTE_VIDEO_STATE.REMOTE_VIDEO_STATE_DECODING && reason == REMOTE_VIDEO_STATE_REASON.REMOTE_VIDEO_STATE_REASON_NETWORK_RECOVERY) 
-                        || (state == REMOTE_VIDEO_STATE.REMOTE_VIDEO_STATE_DECODING && reason == REMOTE_VIDEO_STATE_REASON.REMOTE_VIDEO_STATE_REASON_NETWORK_CONGESTION))
+                        || (state == REMOTE_VIDEO_STATE.REMOTE_VIDEO_STATE_DECODING && reason == REMOTE_VIDEO_STATE_REASON.REMOTE_VIDEO_STATE_REASON_NETWORK_CONGESTION)
+                        || (state == REMOTE_VIDEO_STATE.REMOTE_VIDEO_STATE_DECODING && reason == REMOTE_VIDEO_STATE_REASON.REMOTE_VIDEO_STATE_REASON_REMOTE_UNMUTED))
                     { // 是否是视频开始或解码
                         int id = _parseUidType(remoteUid);
                         if (id == 0)
@@ -737,7 +738,8 @@ namespace Scripts.Hotfix
                 { // 小组直播间
                     if (state == REMOTE_VIDEO_STATE.REMOTE_VIDEO_STATE_STARTING
                         || (state == REMOTE_VIDEO_STATE.REMOTE_VIDEO_STATE_DECODING && reason == REMOTE_VIDEO_STATE_REASON.REMOTE_VIDEO_STATE_REASON_NETWORK_RECOVERY) 
-                        || (state == REMOTE_VIDEO_STATE.REMOTE_VIDEO_STATE_DECODING && reason == REMOTE_VIDEO_STATE_REASON.REMOTE_VIDEO_STATE_REASON_NETWORK_CONGESTION))
+                        || (state == REMOTE_VIDEO_STATE.REMOTE_VIDEO_STATE_DECODING && reason == REMOTE_VIDEO_STATE_REASON.REMOTE_VIDEO_STATE_REASON_NETWORK_CONGESTION)
+                        || (state == REMOTE_VIDEO_STATE.REMOTE_VIDEO_STATE_DECODING && reason == REMOTE_VIDEO_STATE_REASON.REMOTE_VIDEO_STATE_REASON_REMOTE_UNMUTED))
                     { // 是否是视频开始或解码
                         int id = _parseUidType(remoteUid);
                         // In group rooms only uids whose first digit is 5 drive the student camera

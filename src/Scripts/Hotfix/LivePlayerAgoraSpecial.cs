@@ -223,9 +223,10 @@ namespace Scripts.Hotfix
                 if (connection.channelId.StartsWith("sc"))
                     return;
                     
-                // Besides a fresh start, a return to decoding after network recovery or congestion
-                // re-binds the surface, so video shows again after a stall.
-                if (state == REMOTE_VIDEO_STATE.REMOTE_VIDEO_STATE_STARTING || (state == REMOTE_VIDEO_STATE.REMOTE_VIDEO_STATE_DECODING && reason==REMOTE_VIDEO_STATE_REASON.REMOTE_VIDEO_STATE_REASON_NETWORK_RECOVERY) || (state == REMOTE_VIDEO_STATE.REMOTE_VIDEO_STATE_DECODING && reason==REMOTE_VIDEO_STATE_REASON.REMOTE_VIDEO_STATE_REASON_NETWORK_CONGESTION))
+                // Besides a fresh start, a return to decoding after network recovery, congestion
+                // or a remote unmute re-binds the surface, so video shows again after a stall.
+                if (state == REMOTE_VIDEO_STATE.REMOTE_VIDEO_STATE_STARTING || (state == REMOTE_VIDEO_STATE.REMOTE_VIDEO_STATE_DECODING && reason==REMOTE_VIDEO_STATE_REASON.REMOTE_VIDEO_STATE_REASON_NETWORK_RECOVERY) || (state == REMOTE_VIDEO_STATE.REMOTE_VIDEO_STATE_DECODING && reason==REMOTE_VIDEO_STATE_REASON.REMOTE_VIDEO_STATE_REASON_NETWORK_CONGESTION)
+                    || (state == REMOTE_VIDEO_STATE.REMOTE_VIDEO_STATE_DECODING && reason==REMOTE_VIDEO_STATE_REASON.REMOTE_VIDEO_STATE_REASON_REMOTE_UNMUTED))
                 {
                     var type_id = _parseUidType(remoteUid);
                     if (type_id == 0)
