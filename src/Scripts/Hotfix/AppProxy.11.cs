@@ -397,7 +397,10 @@ namespace Scripts.Hotfix
                 LiveCourseNode curNode = isInQuizStatus ? GetLiveCourseNode(currentQuizNodeId) : null;
                 string groupid = _json.ReadString("groupId", "");
                 // The group channel name is "gc_" followed by the server group id. For example,
-                // group 12 becomes "gc_12".
+                // group 12 becomes "gc_12". The one group connection is renamed in place, so a
+                // new group's channel is joined only after the old one is left.
+                if (LivePlayerManager.Instance.GroupLiveRoomRc.channelId != "gc_" + groupid)
+                    LivePlayerManager.Instance.CurLivePlayer?.LeaveLiveRoomGroup(LivePlayerManager.Instance.GroupLiveRoomRc);
                 LivePlayerManager.Instance.GroupLiveRoomRc.channelId = "gc_" + groupid;
                 JsonData _data = _json["groupInfo"];
                 JsonData slots = _data["slots"];
