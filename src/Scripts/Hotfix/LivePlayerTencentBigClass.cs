@@ -141,6 +141,7 @@ namespace Scripts.Hotfix
             // SelfUid is taken from the manager's student data, not from result, so it is set even
             // when entering failed.
             SelfUid = LivePlayerManager.Instance.SelfStudentData.Uid;
+            if (result < 0) return;
             LivePlayerManager.Instance.OnJoinChannelSuccess();
         }
 
@@ -256,9 +257,9 @@ namespace Scripts.Hotfix
                         // Scales volume from 0-100 to 0-255, e.g. 40 becomes 102.
                         MVC.VeryFacade.Instance.SendNotification(LivePlayerManager.EVENT_LIVE_ROOM_LOCAL_MIC_VOLUME, (int)(userVolumes[i].volume * 2.55));
 
-                        // Speaking time counts only while total volume is at least 51 and the
+                        // Speaking time counts only while the local volume is at least 51 and the
                         // student is neither muted nor locked.
-                        if (totalVolume >= 51 && !LivePlayerManager.Instance.SelfStudentData.AudioMute && !LivePlayerManager.Instance.SelfStudentData.AudioLock)
+                        if (userVolumes[i].volume >= 51 && !LivePlayerManager.Instance.SelfStudentData.AudioMute && !LivePlayerManager.Instance.SelfStudentData.AudioLock)
                         {
                             // 本地采集时，发送过来的就是整数,线下测试有时候总和超过了100，这里做下切换
                             if (LivePlayerManager.Instance.LiveReport != null)

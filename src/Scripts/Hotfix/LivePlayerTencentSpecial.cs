@@ -328,9 +328,9 @@ namespace Scripts.Hotfix
                     if (string.IsNullOrEmpty(userVolumes[i].userId)) {
                         MVC.VeryFacade.Instance.SendNotification(LivePlayerManager.EVENT_LIVE_ROOM_LOCAL_MIC_VOLUME, (int)(userVolumes[i].volume * 2.55));
 
-                        // Same speaking-time rule as the big class: at least 51 total volume, not
+                        // Same speaking-time rule as the big class: at least 51 local volume, not
                         // muted or locked, 0.8 s per 800 ms callback.
-                        if (totalVolume >= 51 && !LivePlayerManager.Instance.SelfStudentData.AudioMute && !LivePlayerManager.Instance.SelfStudentData.AudioLock)
+                        if (userVolumes[i].volume >= 51 && !LivePlayerManager.Instance.SelfStudentData.AudioMute && !LivePlayerManager.Instance.SelfStudentData.AudioLock)
                         {
                             // 本地采集时，发送过来的就是整数,线下测试有时候总和超过了100，这里做下切换
                             if (LivePlayerManager.Instance.LiveReport != null)
