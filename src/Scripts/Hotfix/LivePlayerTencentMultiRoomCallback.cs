@@ -50,9 +50,9 @@ namespace Scripts.Hotfix
         public virtual void onEnterRoom(int result)
         {
             UnityEngine.Debug.LogFormat("LivePlayerTencentMultiRoomCallback OnJoinChannelSuccess {0} {1}", new object[] { m_channel_type, result});
-            // Entering a room reports success or failure through the sign of result, but this
-            // branch runs for either, so OnStudentJoinedGroup also fires on a negative result.
-            if (m_channel_type == "gc")
+            // Entering a room reports success or failure through the sign of result, and this
+            // branch runs only for success, so OnStudentJoinedGroup does not fire on a negative result.
+            if (m_channel_type == "gc" && result >= 0)
             {
                  // Reports the connection's own channel id and local uid rather than anything from
                  // the SDK, because the callback itself carries no room id.
