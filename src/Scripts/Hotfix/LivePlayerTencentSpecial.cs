@@ -161,6 +161,7 @@ namespace Scripts.Hotfix
         public override void onEnterRoom(int result)
         {
             UnityEngine.Debug.LogFormat("OnJoinChannelSuccess {0}" , result);
+            if (result < 0) return;
 
             SelfUid = LivePlayerManager.Instance.SelfStudentData.Uid;
             // The student reports itself as joined with the class live id, using the manager's uid
