@@ -904,12 +904,12 @@ namespace Scripts.Hotfix {
                         // When it fires, the recorded result is taken from the end message so
                         // totals show immediately.
                         if(data.StartEvent== data) {
-                            if (_pos <= data.EndEvent.Offset)
+                            if (data.EndEvent == null || _pos <= data.EndEvent.Offset)
                             {
                                 data.IsTrigger = true;
                                 _onTriggerEvent(data.All, _pos, data.Offset);
 
-                                if (d.VoteData.Status == LiveVoteData.VoteStatus.Start) {
+                                if (data.EndEvent != null && d.VoteData.Status == LiveVoteData.VoteStatus.Start) {
                                     var result = JsonMapper.ToObject((string)data.EndEvent.All["expand"]);
                                     if (result.ContainsKey("result")) {
                                         d.VoteData.UpdateAnswerDetail(result["result"], false);
