@@ -119,8 +119,8 @@ namespace Scripts.Hotfix
 				}
 				case LiveReplayMediaPlayerState.Stop:
 				{
-					// Video is not null-checked here, unlike the load case.
-					Video.SetEnable(false);
+					// Video may be null here after UnInit or when no loader was set.
+					Video?.SetEnable(false);
 					break;
 				}
 				case LiveReplayMediaPlayerState.PlayComplete:
