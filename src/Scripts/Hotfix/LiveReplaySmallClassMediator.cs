@@ -891,6 +891,7 @@ namespace Scripts.Hotfix
                 case "EVT_IM_RECORD_END":
                     if (!m_pause_by_audio)
                         return;
+                    m_pause_by_audio = false;
                     // Resumes only if the replay is still paused and no quiz is running; a learner
                     // who pressed play meanwhile is left alone.
                     if (m_btn_ctrl.selected || LiveReplayManager.Instance.MortonStatus)
@@ -1431,7 +1432,10 @@ namespace Scripts.Hotfix
 
                 m_proxy.GetHistoryIMMessage(1, 15, "", 0, 0);
                 {
-                    await m_proxy.RefreshIMIdentity(m_proxy.UserId, classInfo.teacherId, m_proxy.CurLiveClassInfo.courseInfo.subject, "start");
+                    if (m_proxy.CurLiveClassInfo.courseInfo != null)
+                        await m_proxy.RefreshIMIdentity(m_proxy.UserId, classInfo.teacherId, m_proxy.CurLiveClassInfo.courseInfo.subject, "start");
+                    else
+                        await m_proxy.RefreshIMIdentity(m_proxy.UserId, classInfo.teacherId, m_proxy.CourseData.LearningSubjectId, "start");
                 }
                 _imEntryWidget.SetTeacherAvatar(classInfo.teacherAvatarUrl);
                 _imEntryWidget.SetTeacherName(classInfo.teacherNickName);
