@@ -178,15 +178,14 @@ namespace Scripts.Hotfix
                             }
                         }
                 
-                        // Hides tiles no longer in the show data, but only the self tile is
-                        // checked; other stale tiles stay visible.
+                        // Hides tiles no longer in the show data.
                         for (int i = 0; i < m_com_students.Count; i++)
                         {
                             GComponent com = m_com_students[i];
                             if(!com.visible || com.data == null)
                                 continue;
                             LiveStudentData studentData = com.data as LiveStudentData;
-                            if(studentData != m_self_data)
+                            if(studentData == null)
                                 continue;
                             if (!dic.ContainsKey(studentData.UserId))
                                 _hideStudentCom(com);
