@@ -98,6 +98,9 @@ namespace Scripts.Hotfix
                     m_ctrl_move.selectedIndex = 1;
                     UpdateEmojiNodesVisible();
                     root.GetChild("teacher").asCom.draggable = true;
+                    VeryFacade.Instance.SendNotification(NotEvents.EVENT_LIVE_ROOM_VIDEO_MASK_UPDATE);
+                    VeryFacade.Instance.SendNotification(NotEvents.EVENT_LIVE_ROOM_VIDEO_MP4_UPDATE);
+                    VeryFacade.Instance.SendNotification(NotEvents.EVENT_LIVE_ROOM_VIDEO_MULTI_ACTIVE_UPDATE);
                 });
             }
             base.OnRegister(args);
