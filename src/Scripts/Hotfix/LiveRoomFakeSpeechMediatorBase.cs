@@ -20,6 +20,7 @@ namespace Scripts.Hotfix
         private float m_speek_time;
         private bool m_is_speeker;
         private float m_last_update_time;
+        private bool m_is_closing;
 
         public override string MediatorName => "LiveRoomFakeSpeechMediatorBase";
 
@@ -46,6 +47,10 @@ namespace Scripts.Hotfix
 
         public override void OnRemove()
         {
+            AppModule.onUpdate -= _onUpdate;
+            if (m_root.visible && !m_is_closing && !(ViewComponent.gameObjectName != null && ViewComponent.gameObjectName.Contains("LiveReplay"))
+                && !m_is_speeker && LivePlayerManager.Instance.SelfStudentData.AudioWork && LivePlayerManager.Instance.StudentRtcType == eStudentRtcType.eStudentRtcType_Agora)
+                LivePlayerManager.Instance.StopRecordingDeviceTest();
             m_root.visible = false;
         }
 
@@ -64,7 +69,7 @@ namespace Scripts.Hotfix
                     {
                         // An open request while the panel is showing is ignored, so neither
                         // m_speek_time nor the update subscription is reset or doubled.
-                        if (m_root.visible)
+                        if (m_root.visible && !m_is_closing)
                             return;
                         // Replay views have no live microphone, so they animate randomly from the
                         // per-frame update instead of volume notifications.
@@ -75,6 +80,8 @@ namespace Scripts.Hotfix
                         }
                         else
                         {
+                            m_is_closing = false;
+                            GTween.Kill(m_root, TweenPropType.Alpha, false);
                             m_root.visible = true;
                             m_root.alpha = 0;
                             m_root.TweenFade(1, 0.6f);
@@ -102,8 +109,10 @@ namespace Scripts.Hotfix
                         else
                         {
                             m_root.alpha = 1;
+                            m_is_closing = true;
                             m_root.TweenFade(0, 0.6f).OnComplete(() =>
                             {
+                                m_is_closing = false;
                                 m_root.visible = false;
                             });
                             _trackLog(m_speek_time);
