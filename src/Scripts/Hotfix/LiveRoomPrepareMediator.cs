@@ -28,6 +28,7 @@ namespace Scripts.Hotfix
         private RtcVideoSurface m_video;
         private LiveStudentData m_self_data;
         private int m_toast_count = 0;
+        private int m_register_seq = 0;
         private float m_enter_time;
         private FSTimer m_toast_timer;
         public override string MediatorName { get { return "LiveRoomPrepareMediator"; } }
@@ -329,7 +330,10 @@ namespace Scripts.Hotfix
             // back.
             if (m_live_info.status != eLiveStatus.Finish)
             {
+                int register_seq = m_register_seq;
                 string errorInfo = await mProxy.RequestLiveRoomUserConfig(m_live_info.liveId, m_live_info.group);
+                if (register_seq != m_register_seq)
+                    return;
                 // Set before checking the error so the flag reflects that the request has
                 // completed, whether or not it failed.
                 m_is_request_end = true;
@@ -498,6 +502,7 @@ namespace Scripts.Hotfix
             // next time this view opens.
             m_enter_time = 0;
             m_is_request_end = false;
+            m_register_seq++;
             // The surface is disabled before Destroy and then nulled; the LOCAL_VIDEO_STATE
             // handler checks for null and recreates it.
             if (m_video != null)
@@ -595,15 +600,21 @@ namespace Scripts.Hotfix
         {
             m_text_toast.text = _tips;
             m_toast_tips.visible = true;
-            // The previous timer is cancelled without lowering the count; the check count > 0 in
-            // the new callback, followed by the reset to 0, keeps the toast from getting stuck
-            // visible.
-            this.m_toast_timer?.Cancel();
+            // The previous timer is cancelled and its share of the count removed, so only the
+            // newest timer lowers the count to 0 and hides the toast.
+            if (this.m_toast_timer != null)
+            {
+                this.m_toast_timer.Cancel();
+                this.m_toast_count--;
+            }
             this.m_toast_count++;
             this.m_toast_timer = null;
-            m_toast_timer = FSTimer.Create(2000, _ =>
+            m_toast_timer = FSTimer.Create(2000, canceled =>
             {
+                // Cancel runs the callback at once; that timer's share is removed above.
+                if (canceled) return;
                 this.m_toast_count--;
+                this.m_toast_timer = null;
                 if (this.m_toast_count > 0) return;
                 this.m_toast_tips.visible = false;
                 this.m_toast_count = 0;
