@@ -1463,8 +1463,9 @@ namespace Scripts.Hotfix
         }
 
         /// <summary>
-        /// Each toast restarts a 2-second timer and adds one to a counter. The cancelled timer's
-        /// callback is assumed not to run; the counter is clamped at 0 so it hides the toast.
+        /// Each toast restarts a 2-second timer and adds one to a counter. Cancel runs the old
+        /// timer's callback at once, which returns; the counter is reset so the newest timer hides
+        /// the toast.
         /// </summary>
         private void _showToastTips(string _tips)
         {
@@ -1473,11 +1474,13 @@ namespace Scripts.Hotfix
             if (m_toast_timer != null)
             {
                 m_toast_timer.Cancel();
+                m_toast_count = 0;
             }
             m_toast_count++;
             m_toast_timer = null;
-            m_toast_timer = FSTimer.Create(2000, (_)=>
+            m_toast_timer = FSTimer.Create(2000, (canceled)=>
             {
+                if (canceled) return;
                 m_toast_count--;
                 if (m_toast_count <= 0)
                 {
