@@ -1577,11 +1577,14 @@ namespace Scripts.Hotfix
             if (m_toast_timer != null)
             {
                 m_toast_timer.Cancel();
+                m_toast_count--;
             }
             m_toast_count++;
             m_toast_timer = null; // 每次显示 toast 都开一个新的计时器
             m_toast_timer = FSTimer.Create(2000, (t) =>
             {
+                // Cancel runs the callback at once (t true); that timer's share is removed above.
+                if (t) return;
                 m_toast_count--;
                 if (m_toast_count <= 0) { 
                     m_toast_tips.visible = false;
