@@ -226,7 +226,7 @@ namespace Scripts.Hotfix
 
                 // If the payload has a user status, this pupil has already claimed and the won
                 // effect is applied right away. Without one, the pupil is only offered the draw.
-                if (_data.ContainsKey("stickerBoxUserStatus"))
+                if (_data.ContainsKey("stickerBoxUserStatus") && _data["stickerBoxUserStatus"] != null)
                 {
                     JsonData stickerBoxUserStatus = _data["stickerBoxUserStatus"];
                     if (stickerBoxUserStatus != null)
