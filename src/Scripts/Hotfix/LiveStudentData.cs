@@ -69,6 +69,7 @@ namespace Scripts.Hotfix
 			// For the local user, mute and work flags come from the local device, so only identity
 			// and lock fields are read.
 			if (_self) return;
+			if(_json.ContainsKey("audioMute")) AudioMute = _json.ReadInt("audioMute", 0) == 1;
 			if(_json.ContainsKey("videoMute")) VideoMute = _json.ReadInt("videoMute", 0) == 1;
 			if(_json.ContainsKey("audioWork")) AudioWork = _json.ReadInt("audioWork", 0) == 1;
 			if(_json.ContainsKey("videoWork")) VideoWork = _json.ReadInt("videoWork", 0) == 1;
