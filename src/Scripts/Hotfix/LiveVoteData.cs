@@ -256,7 +256,7 @@ namespace Scripts.Hotfix
             // answer) to "null".
             sensorTrackProps["correct_or_not"] =
                 result == 0 ? "true" :
-                    result < 2 ? "false" :
+                    result < 3 ? "false" :
                         "null";
             sensorTrackProps["end_type"] = "time_out";
             SensorsDataAPI.Track("coding_live_toupiao_end", sensorTrackProps);
@@ -312,7 +312,7 @@ namespace Scripts.Hotfix
             //correct_or_not： true,false,null
             sensorTrackProps["correct_or_not"] =
                 result == 0 ? "true" :
-                    result < 2 ? "false" :
+                    result < 3 ? "false" :
                         "null";
             sensorTrackProps["end_type"] = "complete";
             SensorsDataAPI.Track("coding_live_toupiao_end", sensorTrackProps);
