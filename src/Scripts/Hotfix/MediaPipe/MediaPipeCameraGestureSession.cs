@@ -129,6 +129,11 @@ namespace Scripts.Hotfix.MediaPipe
             }
 
             _stopped = false;
+            if (_gestureLandmarkRenderer == null && _cameraPreviewLoader != null)
+            {
+                _gestureLandmarkRenderer = new MediaPipeHandLandmarkFguiRenderer(_cameraPreviewLoader);
+            }
+
             _gestureRecognitionFailed = false;
             _gestureRecognizeCallCount = 0;
             _gestureRecognizeResultCount = 0;
