@@ -57,7 +57,7 @@ namespace Scripts.Hotfix.MediaPipe
             // Hidden until Render has placed every landmark once, so stale zero positions are
             // never shown.
             _overlay.visible = false;
-            _overlay.SetPivot(0.5f, 0.5f, true);
+            _overlay.SetPivot(_previewLoader.pivotX, _previewLoader.pivotY, _previewLoader.pivotAsAnchor);
 
             CreateBoneGraphs();
             // Landmarks are added after bones so the dots draw on top of the lines.
