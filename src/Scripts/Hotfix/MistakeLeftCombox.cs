@@ -93,6 +93,8 @@ namespace Scripts.Hotfix
                     itemData.id = configInfo.levelId;
                     itemData.name = configInfo.levelName;
                     itemData.itemType = ItemType.Parent;
+                    itemData.templateId = configInfo.templateId;
+                    itemData.levelSequence = configInfo.levelSequence;
                     mComboxItemDatas.Add(itemData);
                     if (configInfo.mistakeUnitInfos != null)
                     {
@@ -123,6 +125,8 @@ namespace Scripts.Hotfix
                             }
 
                             itemDataChild.itemType = ItemType.Child;
+                            itemDataChild.templateId = configInfo.templateId;
+                            itemDataChild.levelSequence = configInfo.levelSequence;
                             mComboxItemDatas.Add(itemDataChild);
                         }
                     }
@@ -133,6 +137,8 @@ namespace Scripts.Hotfix
                     itemData.id = configInfo.levelId;
                     itemData.name = configInfo.levelName;
                     itemData.itemType = ItemType.Parent;
+                    itemData.templateId = configInfo.templateId;
+                    itemData.levelSequence = configInfo.levelSequence;
                     // 在这判断子items是否有被选中的，有的话父titile做选中
                     if (configInfo.mistakeUnitInfos != null)
                     {
@@ -162,7 +168,7 @@ namespace Scripts.Hotfix
             selectedIndex = mList.GetChildIndex(obj);
             ItemData itemData = mComboxItemDatas[selectedIndex];
             currentItemData = itemData;
-            // Child rows are built without templateId or levelSequence, so their defaults of 0 are
+            // Child rows carry the templateId and levelSequence of their level, and those are
             // what gets reported here.
             if (itemData.itemType == ItemType.Child)
             {
