@@ -176,7 +176,15 @@ namespace Scripts.Hotfix
                 }
 
                 _runtimeAdapter = spec.Adapter;
-                await _runtimeAdapter.InitializeAsync(spec.Context);
+                try
+                {
+                    await _runtimeAdapter.InitializeAsync(spec.Context);
+                }
+                catch
+                {
+                    ReleaseRuntime();
+                    throw;
+                }
 
                 // Keep mount node explicit and fixed inside mediator's own view tree.
                 _runtimeMount = new GImage
@@ -189,13 +197,14 @@ namespace Scripts.Hotfix
                 };
                 _view.AddChild(_runtimeMount);
                 // The mount is added to the view tree, then there is a short wait before attaching
-                // the runtime to it. Attach failure leaves the adapter assigned, so later calls
-                // skip setup and report ready.
+                // the runtime to it. Attach failure releases the adapter and mount, so later calls
+                // build the runtime again.
                 await FSTask.Delay(100);
                 var ok = await _runtimeAdapter.AttachAsync(_runtimeMount);
                 if (!ok)
                 {
                     Debug.LogError("MobileConnectHardwareMediator EnsureRuntimeAsync: CreateViewAsync failed");
+                    ReleaseRuntime();
                     return;
                 }
 
@@ -203,14 +212,23 @@ namespace Scripts.Hotfix
                 _runtimeAdapter.Hide();
             }
 
-            // Also reached on repeat calls once the adapter exists, even if an earlier attach
-            // failed.
+            // Also reached on repeat calls once the adapter exists.
             IsRuntimeReady = true;
             Debug.Log("MobileConnectHardwareMediator EnsureRuntimeAsync end");
         }
 
         #endregion
         
+        private void ReleaseRuntime()
+        {
+            var adapter = _runtimeAdapter;
+            _runtimeAdapter = null;
+            if (_runtimeMount != null && _runtimeMount.parent != null)
+                _runtimeMount.RemoveFromParent();
+            _runtimeMount = null;
+            adapter?.Dispose();
+        }
+
         /// <summary>
         /// Returns null on any failure instead of throwing, so callers must null-check.
         /// </summary>
