@@ -526,6 +526,7 @@ namespace Scripts.Hotfix
         void InitUnknownItem(GObject obj, List<CourseNode> unlockedNodes, List<CourseNode> lockedNodes, bool preIsNow)
         {
             var com = obj.asCom;
+            obj.onClick.Clear();
             var ctrlItem = com.GetController("state");
             ctrlItem.SetSelectedPage("unknown");
             UnityEngine.Debug.Log("locked count=" + lockedNodes.Count + ",unlocked=" + unlockedNodes.Count);
