@@ -959,7 +959,12 @@ namespace Scripts.Hotfix
                 // chosen for this role.
                 if (AppModule.IsInLiveCourse && UIModule.IsSubWindowMode)
                 {
-                    capturedTex = MortonMultiWindowUtils.GetMortonScreenCaptureTexture(capturedTex, mProxy.isStudent);
+                    Texture2D fullTex = capturedTex;
+                    capturedTex = MortonMultiWindowUtils.GetMortonScreenCaptureTexture(fullTex, mProxy.isStudent);
+                    if (fullTex != null && fullTex != capturedTex)
+                    {
+                        UnityEngine.Object.Destroy(fullTex);
+                    }
                 } 
             }
             catch (Exception e)
@@ -976,7 +981,9 @@ namespace Scripts.Hotfix
 
             if (capturedTex != null)
             {
-                UploadGeneSnapshot(capturedTex.EncodeToJPG());
+                byte[] jpgBytes = capturedTex.EncodeToJPG();
+                UnityEngine.Object.Destroy(capturedTex);
+                UploadGeneSnapshot(jpgBytes);
             }
         }
 
