@@ -420,6 +420,7 @@ namespace Scripts.Hotfix
                             UnityEngine.Debug.LogError($"RequestAgent error: url={currentUrl}, err={req.result} diposed={isDispose}, tryCount={triedCount}, maxTryCount={maxTryCount}");
                         }
 
+                        UnityWebRequest failedReq = req;
                         if (autoSwitch && triedCount < maxTryCount && !isDispose) {
                             string failMsg = isTimeOut ? "request timeout" : req.result.ToString();
                             Track(false, failMsg);
@@ -433,7 +434,7 @@ namespace Scripts.Hotfix
                             Track(false, "use up try count");
                             OnDownload?.Invoke(false, null);
                         }
-                        req.Dispose();
+                        failedReq.Dispose();
                     }
                     // Disposing only sets the flag so LoopRequest drops the agent. The request
                     // object is kept, so cached agents can still hand it to later callbacks.
