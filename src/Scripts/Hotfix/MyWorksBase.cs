@@ -93,8 +93,8 @@ namespace Scripts.Hotfix
             {
                 var waitCorrectedCommitTime = 0L;
 
-                // With a target homework the combo index is the position in dictionary order,
-                // taken before the sort and before the five-entry cap.
+                // With a target homework this position in dictionary order is replaced after the
+                // sort by the position of the entry that holds the target.
                 if (targetHomeworkId > 0)
                 {
                     foreach (var data in item.Value)
@@ -141,8 +141,15 @@ namespace Scripts.Hotfix
                 var myworkData = myworks[i];
                 myworkData.name = String.Format("作品{0}", i + 1);
                 // Strictly greater, so the earliest entry wins a tie and entry 0 is chosen when
-                // all times are 0; this overrides any target-homework index.
-                if (myworkData.waitCorrectedCommitTime > waitTime)
+                // all times are 0; with a target homework the entry holding it is chosen instead.
+                if (targetHomeworkId > 0)
+                {
+                    if (myworkData.works != null && myworkData.works.Any(x => x.id == targetHomeworkId))
+                    {
+                        comboBoxSelectedIndex = i;
+                    }
+                }
+                else if (myworkData.waitCorrectedCommitTime > waitTime)
                 {
                     comboBoxSelectedIndex = i;
                     waitTime = myworkData.waitCorrectedCommitTime;
