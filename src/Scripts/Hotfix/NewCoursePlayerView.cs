@@ -172,6 +172,8 @@ namespace Scripts.Hotfix
 
         private float startTime;
 
+        private bool isQualityReload = false;
+
         /// <summary>
         /// Seconds left before the control bar hides again. -1 means no countdown is running.
         /// </summary>
@@ -734,6 +736,7 @@ namespace Scripts.Hotfix
                 // Clearing isPrepared makes the next frame in which the player is playing run the
                 // load tracking and the seek back again.
                 isPrepared = false;
+                isQualityReload = true;
                 isPlaying = true;
                 mPlayer.Prepare();
                 btnPlay.visible = !isPlaying;
@@ -1138,7 +1141,8 @@ namespace Scripts.Hotfix
             }
 
             // The first frame where the player is actually playing counts as "prepared". The
-            // length is captured, the load wait is tracked, and the watch timer restarts.
+            // length is captured, the load wait is tracked, and the watch timer restarts unless
+            // the stream was reloaded by a quality change.
             if (!isPrepared && mPlayer.IsPlaying)
             {
                 isPrepared = true;
@@ -1146,7 +1150,8 @@ namespace Scripts.Hotfix
                 var jsonData = mainProxy.FillVideoCommonParam(videoInfo, (int)mPlayer.length, (int)mPlayer.time);
                 jsonData["waiting_duration"] = (int)((Time.realtimeSinceStartup - startTime) * 1000);
                 mainProxy.TrackLearningContent("video_load", jsonData);
-                startTime = Time.realtimeSinceStartup;
+                if (!isQualityReload) startTime = Time.realtimeSinceStartup;
+                isQualityReload = false;
                 jsonData = mainProxy.FillVideoCommonParam(videoInfo, (int)mPlayer.length, (int)mPlayer.time);
                 jsonData["diy_type"] = "auto";
                 mainProxy.TrackLearningContent("video_play", jsonData);
@@ -1380,6 +1385,7 @@ namespace Scripts.Hotfix
             isSeeking = false;
             isVideoProgressHover = false;
             isPrepared = false;
+            isQualityReload = false;
             captureKeyDown = true;
             ViewComponent.RequestFocus();
             startTime = Time.realtimeSinceStartup;
