@@ -173,14 +173,18 @@ namespace Scripts.Hotfix
                 }
             }
 
+            if (now.Count == 0)
+            {
+                animEndCallback?.Invoke();
+            }
+
             for (int i = 0; i < now.Count; i++)
             {
                 var go = now[i];
                 // Digits below the middle slide up to 0; those at the top slide out to -height.
                 var toPosY = go.y > go.height / 2 ? 0 : -go.height;
                 var tw = go.TweenMoveY(toPosY, 0.15f).SetDelay(0.1f * i);
-                // Only the last tween reports completion; with no changed digit the callback never
-                // fires.
+                // Only the last tween reports completion.
                 if (i == now.Count - 1)
                 {
                     tw.OnComplete(() =>
