@@ -24,9 +24,10 @@ namespace Scripts.Hotfix
             jsonData["tips"] = tips;
 
 
-            // Only Add gives this node an array type, so when samples is null or empty it stays
-            // untyped rather than becoming an array.
+            // The node is typed as an array up front, so when samples is null or empty it is still
+            // written as an empty array.
             JsonData sampleData = new JsonData();
+            sampleData.SetJsonType(JsonType.Array);
             if (samples != null)
             {
                 foreach (var item in samples)
