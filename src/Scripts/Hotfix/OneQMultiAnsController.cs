@@ -67,7 +67,7 @@ namespace Scripts.Hotfix
 
         /// <summary>
         /// Rebuilds the question list from the course proxy. If CurExamQuestions is null or empty,
-        /// CurQuestion is null and the calls below throw.
+        /// CurQuestion is null and no current question is set.
         /// </summary>
         public void InitBasicData() 
         {
@@ -93,10 +93,13 @@ namespace Scripts.Hotfix
                     questions.Add(info);
                 }
             }
-            SetTemplateData();
+            if (CurQuestion != null)
+            {
+                SetTemplateData();
 
-            mCourseProxy.SetCurQuestion(CurQuestion.question);
-            mCourseProxy.CurExamQuestionId = CurQuestion.question.id;
+                mCourseProxy.SetCurQuestion(CurQuestion.question);
+                mCourseProxy.CurExamQuestionId = CurQuestion.question.id;
+            }
         }
 
 
