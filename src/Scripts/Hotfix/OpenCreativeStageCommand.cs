@@ -287,10 +287,13 @@ namespace Scripts.Hotfix
                 proxy.UseEmptyCreativeAssetLibrary();
             }
             // 初始化素材库
-            foreach (var key in projectContext.solution.library)
+            if (projectContext.solution.library != null)
             {
-                AssetLibrary.InitResource(key);
-                items.Add(key);
+                foreach (var key in projectContext.solution.library)
+                {
+                    AssetLibrary.InitResource(key);
+                    items.Add(key);
+                }
             }
             // 加载存储文件
             List<ResourceNode> walk = new List<ResourceNode>();
