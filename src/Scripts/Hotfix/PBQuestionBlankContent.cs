@@ -226,7 +226,7 @@ namespace Scripts.Hotfix
                     {
                         ["content"] = input,
                         ["uuid"] = opt.uuid,
-                        ["isRight"] = isRight ? 1 : 0,
+                        ["isRight"] = blankRight ? 1 : 0,
                     };
                 }
 
@@ -444,6 +444,7 @@ namespace Scripts.Hotfix
                                 for (int end_i = textLength; end_i >= start_i; end_i--)
                                 {
                                     var clipText = clip.Text.Substring(start_i, (end_i - start_i));
+                                    clipText = clipText.Replace("<", "&lt;").Replace(">", "&gt;").Replace("[", "&#91;").Replace("]", "&#93;");
                                     lineText = finalText + bold + color + clipText + colorEnd + boldEnd;
                                     richText.text = lineText;
                                     float offset = richText.x + richText.textWidth;
@@ -467,6 +468,8 @@ namespace Scripts.Hotfix
                                     paraY += inputH;
                                     finalText = string.Empty;
                                     richText.SetXY(paraX, paraY);
+                                    richText.AddRelation(_anchor, RelationType.Top_Top);
+                                    richText.AddRelation(_anchor, RelationType.Left_Left);
                                 }
                             }
 
