@@ -196,11 +196,11 @@ namespace Scripts.Hotfix
                 var btn = _optionButtons[i];
                 var textfield = btn.GetChild("title").asTextField;
                 var iconLoader = btn.GetChild("icon").asLoader;
-                if(btn.height > btnHeight)
+                float textBtnHeight = textfield.y + textfield.textHeight + 20;
+                if(textBtnHeight > btnHeight)
                 {
-                    // Text height plus 20 px padding; the comparison uses the button's current
-                    // height, so the value can drop on a later pass.
-                    btnHeight = textfield.y + textfield.textHeight + 20;
+                    // Text height plus 20 px padding; the largest over all buttons is kept.
+                    btnHeight = textBtnHeight;
                 }
                 if(iconLoader.sourceHeight > btnHeight)
                 {
