@@ -75,8 +75,7 @@ namespace Scripts.Hotfix
 
 
 		/// <summary>
-		/// Before init, or with null args, onComplete is not stored and the previous stored
-		/// callback fires instead.
+		/// Before init, or with null args, onComplete is stored and fired at once.
 		/// </summary>
 		public void Execute(string cmd, string[] args, Action onComplete)
 		{
@@ -99,6 +98,7 @@ namespace Scripts.Hotfix
 			}
 			else
 			{
+				onCompleteExternal = onComplete;
 				OnExecuteComplete();
 				LogInternal(string.Format("Execute isModelInitialized={0}",isModelInitialized), error:true);
 			}
@@ -153,13 +153,13 @@ namespace Scripts.Hotfix
 		/// </summary>
 		public void Destroy()
 		{
-			animationSequence.OnDestroy();
+			animationSequence?.OnDestroy();
 			animationSequence = null;
 
 
 			playerModel.Destroy(true);
             playerModel = null;
-			ttsAgent.Dispose();
+			ttsAgent?.Dispose();
 			_instance = null;
 		}
 
