@@ -663,6 +663,7 @@ namespace Scripts.Hotfix
                 catch (Exception e)
                 {
                     Debug.LogError(e);
+                    ClearCache();
                 }
 
                 isLoadingEquip = false;
