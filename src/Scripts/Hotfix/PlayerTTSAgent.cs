@@ -60,6 +60,7 @@ namespace Scripts.Hotfix
             // Switching accent aborts any running stream and forces Stopped, so the next Speak
             // starts with the new voice.
             PuppyBotAPI.Instance.StopTTS();
+            _stepCts?.Cancel();
             currentAccent = accent;
             ttsState = TTSState.Stopped;
         }
@@ -94,6 +95,7 @@ namespace Scripts.Hotfix
                     ttsState = TTSState.Stopped;
                     isAudioPlaying = false;
                     PuppyBotAPI.Instance.StopTTS();
+                    _stepCts?.Cancel();
 
                     onAudioComplete?.Invoke(false);
                 },
