@@ -153,18 +153,18 @@ namespace Scripts.Hotfix
                 var attribute = attributes.Length > 0 ? attributes[0] as CreationObjectExtensionAttribute : null;
                 if (attribute != null)
                 {
-                    // The is-check runs first, so a CreationServiceExtensionAttribute subclass
-                    // would take this branch and lose its service name.
-                    if (attribute is CreationObjectExtensionAttribute objAttribute)
+                    // The service check runs first, so a CreationServiceExtensionAttribute subclass
+                    // keeps its service name.
+                    if (attribute is CreationServiceExtensionAttribute serviceExtensionAttribute)
+                    {
+                        var define = new ObjectDefine(type, new CreationServiceAttribute(serviceExtensionAttribute.name, serviceExtensionAttribute.isContainer, serviceExtensionAttribute.hideInEditor), (define, id) => Activator.CreateInstance(type, define, id) as VeryFS.Creation.Runtime.Object);
+                        this._objectDefines.Add(define);
+                    }
+                    else if (attribute is CreationObjectExtensionAttribute objAttribute)
                     {
                         // The factory passes (define, id) to the type's constructor; a type
                         // without that constructor fails only when an instance is created.
                         var define = new ObjectDefine(type, new CreationObjectAttribute(objAttribute.isContainer, objAttribute.hideInEditor), (define, id) => Activator.CreateInstance(type, define, id) as VeryFS.Creation.Runtime.Object);
-                        this._objectDefines.Add(define);
-                    }
-                    else if (attribute is CreationServiceExtensionAttribute serviceExtensionAttribute)
-                    {
-                        var define = new ObjectDefine(type, new CreationServiceAttribute(serviceExtensionAttribute.name, serviceExtensionAttribute.isContainer, serviceExtensionAttribute.hideInEditor), (define, id) => Activator.CreateInstance(type, define, id) as VeryFS.Creation.Runtime.Object);
                         this._objectDefines.Add(define);
                     }
                 }
