@@ -63,6 +63,7 @@ namespace Scripts.Hotfix
         {
             base.OnRegister(args);
 
+            _multiBodyId = 0;
             if (args != null && args.Length > 0) {
                 // Optional LitJson object with "multiBodyId" and "title"; without a title the
                 // existing title text stays.
