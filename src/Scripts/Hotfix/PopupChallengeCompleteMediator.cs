@@ -62,6 +62,7 @@ namespace Scripts.Hotfix
                 // These fields keep values from an earlier showing, so the title is reset each
                 // time. The homework flag is only overwritten when the args carry it.
                 _titleText = string.Empty;
+                _popupArgs = null;
                 _coinNumWidget.visible = false;
                 _lessonProxy = Facade.RetrieveProxy("LessonProxy") as LessonProxy;
                 GoldRewardDataItem goldReward = null;
