@@ -114,6 +114,7 @@ namespace Scripts.Hotfix
             var scratchProxy = Facade.RetrieveProxy("Scratch2DProxy") as Scratch2DProxy;
             _cgsData = scratchProxy.GetCGSData();
             _rankingListData.allUserScoreDatas.Clear();
+            _rankingList.numItems = 0;
             _rankingListData.myScoreData?.Reset();
             // Subscribed on every register and removed in OnRemove; both must stay paired or
             // Update runs twice.
@@ -228,7 +229,9 @@ namespace Scripts.Hotfix
                     {
                         var rankingData = (RankingListData)notification.Body;
                         AddData(rankingData);
-                        // rankingData is used here without a null check, unlike in AddData.
+                        // rankingData may be null, as AddData also allows.
+                        if (rankingData == null)
+                            break;
                         SetHistoryData(rankingData.myScoreData);
                         RenderMyselfRank(rankingData.myScoreData);
                         break;
