@@ -101,7 +101,7 @@ namespace Scripts.Hotfix
 
         public override void OnRemove()
         {
-            // Removing the handler is harmless even if it was never added; only modes 0 and 3
+            // Removing the handler is harmless even if it was never added; only modes 0, 2 and 3
             // subscribe.
             AppModule.onLateUpdate -= OnUpdate;
             updateFlag = false;
@@ -168,6 +168,9 @@ namespace Scripts.Hotfix
         //解锁弹窗-直接解锁
         private void InitMode3()
         {
+            AppModule.onLateUpdate += OnUpdate;
+            countDownTime = 3.0f;
+            updateFlag = true;
             mode.SetSelectedIndex(2);
         }
 
