@@ -121,7 +121,7 @@ namespace Scripts.Hotfix
 
         /// <summary>
         /// Plays the closing animation and hides the window when that animation completes. If the
-        /// spine is not loaded yet, the exception is logged and the window stays open.
+        /// spine is not loaded yet, the exception is logged and the window is hidden at once.
         /// </summary>
         public void Hide()
         {
@@ -134,6 +134,7 @@ namespace Scripts.Hotfix
             catch (System.Exception e)
             {
                 UnityEngine.Debug.LogErrorFormat(MediatorName + " Hide(), {0}", e.ToString());
+                Window.Hide();
             }
         }
 
