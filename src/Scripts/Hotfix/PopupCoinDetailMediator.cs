@@ -132,23 +132,30 @@ namespace Scripts.Hotfix
         {
             currentSelectIndex = radioGroup.selectedIndex;
             mBillPageList.Clear();
+            RefreshList();
+            requestVersion++;
+            isRequestingData = false;
             RequestData(1);
             mList.scrollPane.ScrollTop();
         }
 
         bool hasGetAllData = false;
         bool isRequestingData = false;
+        int requestVersion = 0;
 
         async void RequestData(int page)
         {
             // Only one request runs at a time. Scroll events during a load are ignored rather than
-            // queued.
+            // queued. A tab switch abandons the running load.
             if (isRequestingData)
                 return;
 
             isRequestingData = true;
             mLoading.visible = true;
+            int version = requestVersion;
             await WebAPI.Instance.GetAccountBillList(mAppProxy.UserId, page, ITEM_COUNT_PER_PAGE, (int)currentTabType);
+            if (version != requestVersion)
+                return;
             if (WebAPI.Instance.errorCode == 0)
             {
                 if (WebAPI.Instance.requestedData.ContainsKey("data"))
