@@ -589,7 +589,12 @@ namespace Scripts.Hotfix
                         await FSTask.Delay(100);
                         refreshed = true;
                     }
-                    var obj = mList.GetChildAt(index);
+                    var childIndex = mList.ItemIndexToChildIndex(index);
+                    if (childIndex < 0 || childIndex >= mList.numChildren)
+                    {
+                        continue;
+                    }
+                    var obj = mList.GetChildAt(childIndex);
                     // Centre of the cell in view coordinates: e.g. x 400, posX 300, width 120
                     // gives 160, visible when viewWidth is at least 160.
                     var objPos = obj.x - mList.scrollPane.posX + obj.width / 2;
