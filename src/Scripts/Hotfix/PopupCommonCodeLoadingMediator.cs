@@ -430,9 +430,10 @@ namespace Scripts.Hotfix
             }
             else if (name.Equals("EVENT_UPDATE_CHAPTERDOWNLOAD"))
             {
-                // Only re-reads the total size; this requires a download task to have been passed
-                // to OnRegister.
-                _progressBar.max = _requestTask.totalBytes;
+                // Only re-reads the total size, and only when a download task was passed to
+                // OnRegister.
+                if (_requestTask != null)
+                    _progressBar.max = _requestTask.totalBytes;
             }
         }
         private void CheckDownload(object[] args)
