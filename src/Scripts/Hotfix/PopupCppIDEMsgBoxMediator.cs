@@ -220,7 +220,7 @@ namespace Scripts.Hotfix
             // The pass screen closes on its own after 3 seconds and finishes the question without
             // waiting for the player to click.
             await FSTask.Delay(3000);
-            OnClickBtnNextImmediately();
+            if (window.isShowing) OnClickBtnNextImmediately();
         }
 
         protected void OnClickBtnNextImmediately()
@@ -448,9 +448,9 @@ namespace Scripts.Hotfix
                 else
                 {
                     boxTypeController.SetSelectedIndex(0);
-                    // Awaited, so the tracking and notifications below run only after the 3-second
-                    // pass screen has closed.
-                    await SetSuccessBox(pei);
+                    // Not awaited, so the tracking and notifications below run while the 3-second
+                    // pass screen is showing.
+                    SetSuccessBox(pei);
                 }
                 // A pass never offers speech.
                 isNeedShowTts = false;
