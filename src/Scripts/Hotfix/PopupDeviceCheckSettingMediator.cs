@@ -411,7 +411,10 @@ namespace Scripts.Hotfix
                 // The await yields, so by the time the sound exists the pupil may have left the
                 // tab or closed the popup (OnRemove nulls m_spine). In both cases the new sound is
                 // stopped at once.
-                m_sound = await AudioUtil.PlaySound("audio/daojishi10s.mp3");
+                var sound = await AudioUtil.PlaySound("audio/daojishi10s.mp3");
+                if (m_sound != null)
+                    m_sound.Stop();
+                m_sound = sound;
                 m_sound.Loop = true;
                 if (m_spine == null || m_ctrl_tab.selectedIndex != 0)
                 {
