@@ -154,8 +154,12 @@ namespace Scripts.Hotfix
 
         void OnClickNewDir()
         {
-            // Assumes the node is a folder; on a file node the cast gives null and FullName
-            // throws.
+            // On a file node the menu just closes, as the other new-item handlers do.
+            if (_treeNode.isFolder == false)
+            {
+                Hide();
+                return;
+            }
             DirectoryInfo dirInfo = _treeNode.data as DirectoryInfo;
             var path = dirInfo.FullName + "/新建文件夹";
             // Same numbering as GetNewFileName: the bare name first, then " 1", " 2" and so on.
