@@ -273,6 +273,8 @@ namespace Scripts.Hotfix
 				{
 					foreach (var o in objs)
 					{
+						if (_resizeBrowsers.Exists(b => b.obj == o))
+							continue;
 						var size = new BrowserSize(o, o.width, o.height);
 						_resizeBrowsers.Add(size);
 					}
