@@ -274,6 +274,7 @@ namespace Scripts.Hotfix
                     questionOptions.itemRenderer = (index, item) =>
                     {
                         var option = options[index];
+                        item.data = option;
                         // Each item's width is shared equally across the columns, minus the 20
                         // used as columnGap.
                         item.width = questionOptions.width / question.columns - 20;
@@ -289,6 +290,7 @@ namespace Scripts.Hotfix
 
                             WebAPI.Instance.LoadImage(option.picUrl, (Texture2D uTexture) =>
                             {
+                                if (item.data != option) return;
                                 if (uTexture != null)
                                 {
                                     pic.texture = new NTexture(uTexture);
@@ -472,6 +474,7 @@ namespace Scripts.Hotfix
         private void OnClickSubmit()
         {
             TrySaveAnswer();
+            if (examInfo == null || selIndex < 0 || selIndex >= questionNum) return;
             var examQuestion = examInfo.questions[selIndex];
             if (examQuestion.userAnswer == null || examQuestion.userAnswer.Length == 0)
             {
