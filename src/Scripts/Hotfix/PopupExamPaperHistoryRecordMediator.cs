@@ -50,6 +50,8 @@ namespace Scripts.Hotfix
         /// </summary>
         private bool isEnterShow = false;
 
+        private int mDetailRequestSerial = 0;
+
         public override void OnCreate()
         {
             mAppProxy = Facade.RetrieveProxy("AppProxy") as AppProxy;
@@ -146,7 +148,12 @@ namespace Scripts.Hotfix
             var requestAPI = new System.Action(async () =>
             {
                 mSubmitRecordDetail.SetLoadingState(ExamPaperSubmitDetail.DetailLoadingState.Loading);
+                var requestSerial = ++mDetailRequestSerial;
                 var detailInfo = await mAppProxy.GetExamPaperAnswerInfo(id);
+                if (requestSerial != mDetailRequestSerial)
+                {
+                    return;
+                }
                 if (detailInfo == null)
                 {
                     SendNotification("CMD_LOADING_COMMON_FAIL");
