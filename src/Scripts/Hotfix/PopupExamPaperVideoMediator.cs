@@ -166,7 +166,7 @@ namespace Scripts.Hotfix
             });
             // Guard with a null check: the showMenu controller is optional, and the top bar only
             // reacts to it when it exists.
-            var controlBar = player.asCom.GetChild("controlBar").asCom;    //当为移动端的时候才存在这个玩意
+            var controlBar = player.asCom.GetChild("controlBar")?.asCom;    //当为移动端的时候才存在这个玩意
             if (controlBar != null)
             {
                 _showMenuCtrl = controlBar.asCom.GetController("showMenu");
