@@ -70,7 +70,7 @@ namespace Scripts.Hotfix
         private bool _autoNext = false;
 
         /// <summary>
-        /// True once End has started. Update, the close button and the cutscene callback all stop
+        /// True once End has started or the popup is removed. Update, the close button and the cutscene callback all stop
         /// acting after that.
         /// </summary>
         private bool _end = false;
@@ -174,6 +174,7 @@ namespace Scripts.Hotfix
             base.OnRemove();
             // The unsubscribe is harmless even if the countdown already removed Update.
             AppModule.onUpdate -= Update;
+            _end = true;
             _cutsceneSpine?.Dispose();
             _cutsceneSpine = null;
             _kickballSpine?.Dispose();
