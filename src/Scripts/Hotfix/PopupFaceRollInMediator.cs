@@ -220,7 +220,8 @@ namespace Scripts.Hotfix
         {
             if (_rollInPanelStateCtrl.selectedPage == "rollin")
             {
-                _stateCtrl.selectedPage = "tip";
+                if (_stateCtrl != null)
+                    _stateCtrl.selectedPage = "tip";
             }
             else if (_rollInPanelStateCtrl.selectedPage == "confirm" || _rollInPanelStateCtrl.selectedPage == "recording")
             {
@@ -330,14 +331,14 @@ namespace Scripts.Hotfix
             _cameraCount = -1;
             UpdateOneSecond();
             TimeUtil.AddUpdate(1000, UpdateOneSecond);
-            _cameraCombox.onChanged.Add(OnCameraComboChanged);
+            _cameraCombox?.onChanged.Add(OnCameraComboChanged);
             _protocolCheckBox.selected = false;
         }
 
         protected virtual void TipPanelOnRemove()
         {
             TimeUtil.RemoveUpdate(1000, UpdateOneSecond);
-            _cameraCombox.onChanged.Remove(OnCameraComboChanged);
+            _cameraCombox?.onChanged.Remove(OnCameraComboChanged);
         }
 
         private void OnClickProtocolCheckBox()
