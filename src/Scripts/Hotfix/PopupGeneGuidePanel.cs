@@ -237,13 +237,13 @@ namespace Scripts.Hotfix
                 // 1. 初始化状态
                 _canClick = false;
                 audioInstance?.Stop();
-                // The token source is created only after this delay, so a CancelStep during these
-                // 200 ms has nothing to cancel and this run keeps going alongside the next one.
-                await FSTask.Delay(200);
-
+                // The token source is created before this delay, so a CancelStep during these
+                // 200 ms stops this run before it draws anything or starts a timeout.
                 // 2. 创建取消令牌
                 _stepCts = new CancellationTokenSource();
                 var token = _stepCts.Token;
+                await FSTask.Delay(200);
+                token.ThrowIfCancellationRequested();
 
                 // 3. 绘制高亮框
                 _holeFrame.SetXY(step.showPos.x, step.showPos.y);
