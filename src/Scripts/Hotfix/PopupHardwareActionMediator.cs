@@ -302,6 +302,7 @@ namespace Scripts.Hotfix
                     switch (notificationName)
                     {
                         case "NOTIFY_HARDWARE_START_CONNECT":
+                            _autoClose = false;
                             _connectBoxMode.SetSelectedIndex(1);
                             _connectTips.text = boardShowName;
                             _connectProcessBar.value = 0;
@@ -324,6 +325,7 @@ namespace Scripts.Hotfix
                             CountDown(2);
                             break;
                         case "NOTIFY_HARDWARE_CONNECT_FAIL":
+                            _autoClose = false;
                             var failMessage = infos[1] as string;
                             _connectBoxMode.SetSelectedIndex(2);
                             _connectTips.text = failMessage;

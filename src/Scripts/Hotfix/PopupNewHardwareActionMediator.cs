@@ -341,6 +341,7 @@ namespace Scripts.Hotfix
                         switch (notification.Name)
                         {
                             case "NOTIFY_HARDWARE_START_CONNECT":
+                                _autoClose = false;
                                 _connectBoxMode.SetSelectedIndex(1);
                                 mConnectingPanelItem.SetName(boardShowName);
                                 mConnectingPanelItem.SetProgress(0);
@@ -362,6 +363,7 @@ namespace Scripts.Hotfix
                                 CountDown(2);
                                 break;
                             case "NOTIFY_HARDWARE_CONNECT_FAIL":
+                                _autoClose = false;
                                 // CONNECT_FAIL expects the message text at [1] and, optionally, a
                                 // BlockStep at [2]. A non-BlockStep value there counts as None.
                                 string text = objs3[1] as string;
