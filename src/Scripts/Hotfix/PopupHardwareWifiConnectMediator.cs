@@ -194,6 +194,7 @@ namespace Scripts.Hotfix
             Window.onAddedToStage.Remove(OnAddedToStage);
             HardwareManager.Instance.StopConnect = true;
             _handleIndex++;
+            _connectGuidePanelItem.Release();
         }
 
         /// <summary>
@@ -897,15 +898,22 @@ namespace Scripts.Hotfix
 
             void OnClickBtn(int btn)
             {
-                // Leaving the guide stops per-frame updates and disposes the player so no video
-                // keeps running behind the popup.
+                Release();
+                onBtnClick?.Invoke(btn);
+            }
+
+            /// <summary>
+            /// Leaving the guide or closing the popup stops per-frame updates and disposes the
+            /// player so no video keeps running behind the popup.
+            /// </summary>
+            public void Release()
+            {
                 AppModule.onUpdate -= OnUpdate;
                 if (videoPlayer != null)
                 {
                     videoPlayer.Dispose();
                     videoPlayer = null;
                 }
-                onBtnClick?.Invoke(btn);
             }
 
             public void SetVideos(string[] videos)
@@ -926,17 +934,18 @@ namespace Scripts.Hotfix
                         videoPlayer = VideoPlayerType.GetPlayer(mVideo, true, VideoPlayers.Default);
                         mVideo.fill = FillType.ScaleFree;
                         Debug.Log("PlayerType4:");
+                        videoPlayer.OnPlayPrepared += () =>
+                        {
+                            mVideo.visible = true;
+                            mvideoRect.visible = false;
+                            videoPlayer.Play();
+                        };
                     }
-                    // Each call adds another update handler and another prepared handler to the
-                    // same player; only OnClickBtn removes the update handler.
+                    // The update handler is hooked at most once and the prepared handler is added
+                    // once per player; Release removes the update handler.
+                    AppModule.onUpdate -= OnUpdate;
                     AppModule.onUpdate += OnUpdate;
                     currentStep = 0;
-                    videoPlayer.OnPlayPrepared += () =>
-                    {
-                        mVideo.visible = true;
-                        mvideoRect.visible = false;
-                        videoPlayer.Play();
-                    };
                     mStepList.numItems = mVideoList.Length;
                     ActiveStep(currentStep);
                 }
