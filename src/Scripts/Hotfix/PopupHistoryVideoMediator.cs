@@ -154,7 +154,7 @@ namespace Scripts.Hotfix
                 HideVideo();
             });
 
-            var controlBar = videoComp.asCom.GetChild("controlBar").asCom;
+            var controlBar = videoComp.asCom.GetChild("controlBar");
             // The control bar is optional; without it _showMenuCtrl stays null and
             // UpdateTopBarState treats the menu as closed.
             if (controlBar != null)
@@ -263,6 +263,7 @@ namespace Scripts.Hotfix
             _videoPlayer.Play(video.videoRes.GetURL(), false);
             // Every new video starts in the small view state.
             _minMaxBtn.selected = false;
+            _stateCtrl.selectedIndex = 0;
             var dt = new Dictionary<string, object>
             {
                 { "videoUrl", _videoPlayer.mPlayer.url },
