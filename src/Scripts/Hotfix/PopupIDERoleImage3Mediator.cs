@@ -173,6 +173,7 @@ namespace Scripts.Hotfix
         private void OnPlayOver(EventContext context)
         {
             ClickPlayAudio(context);
+            isSoundPlayClick = false;
         }
 
         private void OnPlayOut(EventContext context)
@@ -698,10 +699,10 @@ namespace Scripts.Hotfix
                             originTextureAsset, originBytes, curPanelType == RoleType.BACKGROUND);
                         uiContext.targetManager.AddCostumeToCurrentTarget(data);
                         uiContext.uiManager.RolesEditorPanel.UpdateList(RoleEditorPanelView.ItemType.Backgrounds);
+                        break;
                     }
 
-                    // This runs even when the cache hit above has already added the costume, so a
-                    // cached pick can be added twice.
+                    // This runs only when the cache above had no full-size image.
                     SetLoadImage(fileName, imageUrl, (textureInfo, originBytes) =>
                     {
                         CostumeData data = FlatBuffersTranslater.TranslateToCostumeData(curRoleInfo, textureInfo,
