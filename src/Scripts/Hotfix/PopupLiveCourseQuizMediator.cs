@@ -169,6 +169,12 @@ namespace Scripts.Hotfix
                 Debug.Log($"[Live Course] [Quiz Window] play start quiz anim.");
                 // Page 1 shows the start animation. When the "start" transition completes, Dispose
                 // returns the controller to page 0.
+                if (quizStartTrans == null)
+                {
+                    Debug.Log("[Live Course] [Quiz Window] no start quiz anim, skip.");
+                    Dispose();
+                    return;
+                }
                 stateCtrl.selectedIndex = 1;
                 quizStartTrans.Play(new PlayCompleteCallback(() =>
                 {
