@@ -69,7 +69,7 @@ namespace Scripts.Hotfix
         {
             // With no valid follow-up course there is nothing to suggest, so the replay just
             // closes without the prompt.
-            if(_liveInfo.courseInfo == null || !_liveInfo.courseInfo.IsValid())
+            if(_liveInfo == null || _liveInfo.courseInfo == null || !_liveInfo.courseInfo.IsValid())
             {
                 Facade.NavigateBack();
                 return;
