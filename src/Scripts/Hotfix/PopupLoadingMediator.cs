@@ -175,10 +175,10 @@ namespace Scripts.Hotfix
                     {
                         _progressBar.value = data.progress;
                     }
-                    if (data.tip != null)
+                    if (data.tip != null && _tips != null)
                     {
-                        // Unlike UI_LOADING_TIPS this does not check _tips, so a prefab without a
-                        // tips child fails here when a tip is sent.
+                        // Like UI_LOADING_TIPS this checks _tips, so a prefab without a tips child
+                        // skips the tip.
                         _tips.text = data.tip;
                     }
                     if (data.title != null)
