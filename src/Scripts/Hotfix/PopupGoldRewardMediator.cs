@@ -217,6 +217,7 @@ namespace Scripts.Hotfix
 
         void OnAddedToStage()
         {
+            UIPopup.OnPopupShow -= HandlePopupShow;
             UIPopup.OnPopupShow += HandlePopupShow;
         }
 

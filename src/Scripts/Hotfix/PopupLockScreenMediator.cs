@@ -73,7 +73,8 @@ namespace Scripts.Hotfix
         private void OnAddedToStage()
         {
             // Subscribed when the window is added to the stage rather than at register time.
-            // Repeated shows without a remove subscribe again.
+            // Repeated shows without a remove keep a single subscription.
+            UIPopup.OnPopupShow -= HandlePopupShow;
             UIPopup.OnPopupShow += HandlePopupShow;
         }
 
