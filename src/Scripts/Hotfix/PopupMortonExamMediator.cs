@@ -194,7 +194,7 @@ namespace Scripts.Hotfix
             _layOutType = LayOutType.Default;
             // The layout of the whole popup is taken from the first question's common config only;
             // later questions are shown with that same layout.
-            QuestionTemplate tempFirstQuestion = (mCourseProxy.CurExamQuestions[0]?.template) as QuestionTemplate;
+            QuestionTemplate tempFirstQuestion = (mCourseProxy.CurExamQuestions?[0]?.template) as QuestionTemplate;
             Dravilix.Morton3D.Player.Config.Question commonConfigFirstQuestion = tempFirstQuestion?.commonConfig;
             if (commonConfigFirstQuestion != null)
             {
@@ -206,6 +206,7 @@ namespace Scripts.Hotfix
             // title bar for the chosen layout.
             RegisterUIListeners(_layOutType);
             SetLayOutType(_layOutType);
+            InitLiveCourse();
             _boxProgressBar.GetController("bubble").SetSelectedPage("none");
             HotLog.LogTrack(MediatorName, $"是否有宝箱数据：{args != null && args.Length > 0}");
             _nextBtnThemeCtrl.SetSelectedPage("normal");
@@ -243,7 +244,7 @@ namespace Scripts.Hotfix
             // are removed again in OnRemove under the same mediator name.
             PopupLockNodeMediator.AddClickAreas(MediatorName, new List<GObject> { _btnBack, _btnMenu });
 
-            mCourseProxy.CurExamQuestions[0]?.template?.OnQuestionViewAppear();
+            mCourseProxy.CurExamQuestions?[0]?.template?.OnQuestionViewAppear();
             if ( mCourseProxy.CurExamQuestions != null ) {
                 for (int i = 0,size=mCourseProxy.CurExamQuestions.Length; i < size; i++)
                 {
