@@ -336,6 +336,7 @@ namespace Scripts.Hotfix
                 PopupLockNodeMediator.AddClickAreas(MediatorName, new List<GObject>()
                     { _btnBack, _btnMenu });
             }
+            InitLiveCourse();
         }
 
         private void RemoveUIListeners()
@@ -1049,7 +1050,7 @@ namespace Scripts.Hotfix
             if (question != null)
             {
                 BehaviorInfo behaviourInfo = new BehaviorInfo();
-                // First try means no wrong submission has been counted yet for this popup.
+                // First try means no wrong submission has been counted yet for this question.
                 behaviourInfo.isFirstTry = _wrongTimes < 1 ? 1 : 0;
 
                 question.behaviorInfo = behaviourInfo;
@@ -1231,6 +1232,7 @@ namespace Scripts.Hotfix
                 await FSTask.Delay(400);
                 LayOutType oldLayOutType = CurQuestion.template.commonConfig.layOutType;
                 mOneQMultiAnsController.NextQuestion();
+                _wrongTimes = 0;
                 LayOutType newLayOutType = CurQuestion.template.commonConfig.layOutType;
                 // Button listeners and click areas depend on the layout, so they are rebuilt only
                 // when it changes between questions.
