@@ -218,8 +218,8 @@ public class PopupMortonWaitingMediator : VeryMediator
     }
 
     /// <summary>
-    /// async void: after the optional delay it reads _handler again, so Leave throws if Close
-    /// cleared the handler during the wait.
+    /// async void: after the optional delay it leaves only if the same handler is still set, so a
+    /// Close during the wait ends it quietly.
     /// </summary>
     private async void ShowSubmitSuccess ( )
     {
@@ -233,7 +233,10 @@ public class PopupMortonWaitingMediator : VeryMediator
         _msgbox . GetChild ( "prompt" ) . asTextField . align = AlignType . Center ;
 
         // A SuccessDelay of zero or less leaves and hides at once without awaiting.
-        if ( _handler . SuccessDelay > 0 ) await FSTask . Delay ( _handler . SuccessDelay ) ;
+        IPopupMortonWaitingHandler handler = _handler ;
+        if ( handler . SuccessDelay > 0 ) await FSTask . Delay ( handler . SuccessDelay ) ;
+
+        if ( _handler != handler ) return ;
 
         _handler . Leave ( IPopupMortonWaitingHandler . LeaveStatus . Success ) ;
         Window . Hide ( ) ;
