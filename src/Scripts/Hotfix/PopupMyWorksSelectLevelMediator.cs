@@ -141,6 +141,8 @@ namespace Scripts.Hotfix
             _subjectList.numItems = SubjectsDefine.Subjects.Count;
             // 从全局AppProxy中读取课程信息
             CourseLevel learnigLevel = _appProxy.GetLearningLevel();
+            if (learnigLevel == null)
+            { return; }
 
             _currentSubjectId = learnigLevel.subjectId;
             // Opens on the subject and template the learner is currently studying.
