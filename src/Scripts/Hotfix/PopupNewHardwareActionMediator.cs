@@ -1244,21 +1244,22 @@ namespace Scripts.Hotfix
                         videoPlayer = VideoPlayerType.GetPlayer(mVideo, true, VideoPlayers.Default);
                         mVideo.fill = FillType.ScaleFree;
                         Debug.Log("PlayerType4:");
+                        // The video stays hidden behind videoRect until it is prepared, then it is
+                        // shown and played.
+                        videoPlayer.OnPlayPrepared += () =>
+                        {
+                            mVideo.visible = true;
+                            mvideoRect.visible = false;
+                            videoPlayer.Play();
+                        };
                     }
 
                     // The player is advanced from AppModule.onUpdate. The close and OK buttons
                     // remove this handler.
+                    AppModule.onUpdate -= OnUpdate;
                     AppModule.onUpdate += OnUpdate;
 
                     currentStep = 0;
-                    // The video stays hidden behind videoRect until it is prepared, then it is
-                    // shown and played.
-                    videoPlayer.OnPlayPrepared += () =>
-                    {
-                        mVideo.visible = true;
-                        mvideoRect.visible = false;
-                        videoPlayer.Play();
-                    };
                     mStepList.numItems = mVideoList.Length;
                     ActiveStep(currentStep);
                 }
