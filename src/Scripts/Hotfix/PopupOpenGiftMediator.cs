@@ -145,6 +145,8 @@ namespace Scripts.Hotfix
             base.OnRemove();
             StopTimer0();
             StopTimer3();
+            TimerSystem.Instance.ClearAll(this);
+            GiftInfo = null;
             UIUtil.EndCaptureWebView(this);
         }
 
@@ -303,9 +305,9 @@ namespace Scripts.Hotfix
 
         private void PlayZoomAnim()
         {
-            // Needs the GiftItem passed in when the popup opened; the popup shrinks toward that
-            // item's position in content-pane space.
-            var worldPos = m_GiftItem.Component.TransformPoint(Vector2.zero, m_Window.contentPane);
+            // Uses the GiftItem passed in when the popup opened, if any; the popup shrinks toward that
+            // item's position in content-pane space, or in place without one.
+            var worldPos = m_GiftItem != null ? m_GiftItem.Component.TransformPoint(Vector2.zero, m_Window.contentPane) : content.xy;
             // Touch stays off during the 0.8-second tween so that a repeated click cannot start
             // another claim.
             m_Window.contentPane.touchable = false;
