@@ -252,6 +252,7 @@ namespace Scripts.Hotfix
             {
                 Log.Error($"[PlayerCamera] CircleCrop error: {e}");
             }
+            await UniTask.SwitchToMainThread();
             // Runs on failure too; dst may then be null or only partly filled, and the capture is
             // always destroyed.
             avatarTex = dst;
