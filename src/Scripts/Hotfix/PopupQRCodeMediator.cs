@@ -81,11 +81,12 @@ namespace Scripts.Hotfix
                 {
                     string wechatKey = args[2].ToString();
 
-                    // A user who already has a phone number gets the window hidden, yet the bind
-                    // style, polling and timer below still start.
+                    // A user who already has a phone number gets the window hidden, and the bind
+                    // style, polling and timer below do not start.
                     if (!string.IsNullOrEmpty(proxy?.LoginInfo?.user?.phoneNumber))
                     {
                         HideWindow();
+                        return;
                     }
 
                     SetStyle(STYLEBANDING);
@@ -184,6 +185,8 @@ namespace Scripts.Hotfix
         private void SetStyle(int index = STYLECOMMOM)
         {
             curStyle = index;
+            if (styleCtrl != null)
+                styleCtrl.selectedIndex = index;
         }
     }
 }
