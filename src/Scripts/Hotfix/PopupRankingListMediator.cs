@@ -50,6 +50,7 @@ namespace Scripts.Hotfix
 
             // The list is cleared when the popup reopens, so earlier pages are not added twice.
             _rankingListData.allUserScoreDatas.Clear();
+            _rankingList.numItems = 0;
             _rankingListWidget.ResetFooter();
             // The first page starts at offset 0; later pages use the number of items already
             // loaded as their offset.
@@ -150,8 +151,11 @@ namespace Scripts.Hotfix
                 case "ON_CACULATE_BOARD_SUM_SCORE":
                     var rankingListData = (RankingListData)notification.Body;
                     AddData(rankingListData);
-                    // This is not protected by AddData's null check, so a null body throws here.
-                    RenderMyselfRank(rankingListData.myScoreData);
+                    // AddData's null check does not cover this call, so the body is checked here too.
+                    if (rankingListData != null)
+                    {
+                        RenderMyselfRank(rankingListData.myScoreData);
+                    }
                     break;
             }
         }
