@@ -210,8 +210,8 @@ namespace Scripts.Hotfix
 
 
             index = -1;
-            // If templateId is not given or not found, index stays -1 and the indexing on line 356
-            // would fail. Callers pass an id that exists in the list.
+            // If templateId is not given or not found, index stays -1 and no template or level is
+            // shown.
             if (templateId > 0)
             {
                 for (int i = 0; i < templates.Count; i++)
@@ -226,6 +226,11 @@ namespace Scripts.Hotfix
 
             // 右侧课组列表
             _templateList.selectedIndex = index;
+            if (index < 0)
+            {
+                _currentTemplateId = -1;
+                return;
+            }
             CourseTemplate template = subject.CourseTemplateList[index];
             _currentTemplateId = template.templateId;
             UpdateLevelList(template.courseLevelList);

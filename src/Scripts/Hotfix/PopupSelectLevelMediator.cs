@@ -121,8 +121,10 @@ namespace Scripts.Hotfix {
 
             // Opens on the subject and template the learner is currently on.
             CourseLevel courseLevel = _appProxy.GetLearningLevel();
-            _currentSubjectId = courseLevel.subjectId;
-            UpdateContent(courseLevel.subjectId, courseLevel.templateId);
+            if (courseLevel != null) {
+                _currentSubjectId = courseLevel.subjectId;
+                UpdateContent(courseLevel.subjectId, courseLevel.templateId);
+            }
         }
 
         public override void OnRemove() {
@@ -190,6 +192,11 @@ namespace Scripts.Hotfix {
                     }
                 }
                 _templateList.selectedIndex = templelateIndex;
+            }
+
+            if (templelateIndex < 0) {
+                _currentTemplateId = -1;
+                return;
             }
 
             // 当前课程模板数据
