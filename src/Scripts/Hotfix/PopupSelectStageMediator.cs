@@ -27,6 +27,7 @@ namespace Scripts.Hotfix {
         private GButton _btnGo;
         private CourseTemplate _selectTemplate;
         private GObject _defaultCourseImg;
+        private bool _registered;
 
         #region Mediator functions
 
@@ -34,8 +35,8 @@ namespace Scripts.Hotfix {
         public override async void OnCreate() {
             _appProxy = Facade.RetrieveProxy("AppProxy") as AppProxy;
 
-            // The template list is loaded with await in OnCreate; OnRegister and the item renderer
-            // both read _templateConfigList.
+            // The template list is loaded with await in OnCreate; ShowTabs and the item renderer
+            // both read _templateConfigList, and the tabs are shown once it is loaded and registered.
             _templateConfigList = await _appProxy.GetCourseTemplateList(_appProxy.GetLearningSubjectId());
 
             var popup = ViewComponent.GetChildAt(0).asCom;
@@ -49,6 +50,8 @@ namespace Scripts.Hotfix {
             _btnGo = popup.GetChild("btnGo").asButton;
             _btnGo.onClick.Add(OnClickBtnGo);
             _defaultCourseImg = popup.GetChild("defaultInfoImg");
+            if (_registered)
+                ShowTabs();
 
         }
 
@@ -62,6 +65,12 @@ namespace Scripts.Hotfix {
         }
 
         public override void OnRegister(object[] args) {
+            _registered = true;
+            if (_tabList != null)
+                ShowTabs();
+        }
+
+        private void ShowTabs() {
             _tabList.numItems = _templateConfigList.Count;
 
             _tabList.onClickItem.Add((context) => {
