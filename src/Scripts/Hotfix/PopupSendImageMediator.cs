@@ -105,6 +105,7 @@ namespace Scripts.Hotfix
         /// </summary>
         public async void Send(Texture2D screenTexture)
         {
+            bool blocked = false;
             try
             {
                 string dir = UnityEngine.Application.persistentDataPath + ScreenshotDir;
@@ -160,8 +161,9 @@ namespace Scripts.Hotfix
                 // The message is added to the chat before upload so it appears immediately.
                 IMHelper.Instance.AddMsg(new[] { newMsg }, false);
                 // 0 asks listeners to block input while uploading; 1 below releases it. An
-                // exception before the release skips it, since the catch only logs.
+                // exception before the release makes the catch send it instead.
                 SendNotification("EVT_IM_SEND_SCREEN_CAPTURE", 0); // 阻挡
+                blocked = true;
 
                 bool result = await _appProxy.SendImageMessage(newMsg);
 
@@ -178,6 +180,10 @@ namespace Scripts.Hotfix
             catch (System.Exception e)
             {
                 Debug.LogErrorFormat("[{0}] exception : {1}", MediatorName, e);
+                if (blocked)
+                {
+                    SendNotification("EVT_IM_SEND_SCREEN_CAPTURE", 1); // 解除阻挡
+                }
             }
         }
     }
