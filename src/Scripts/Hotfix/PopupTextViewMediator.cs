@@ -30,6 +30,8 @@ namespace Scripts.Hotfix
         private bool isCanPlay = false;
         private bool enableTts;
         private bool isNeedStop = false;
+        private int speechRequestId = 0;
+        private bool isPlayLoopRunning = false;
 
         private GButton btn_error_voice;
         private GImage flag_ai_text;
@@ -73,6 +75,8 @@ namespace Scripts.Hotfix
             var learningProxy = courseProxy.LearningProxy;
             // Clearing first means a repeat request never appends to URLs from an earlier result.
             audioUrls.Clear();
+            var requestId = ++speechRequestId;
+            isWaitingSpeechReturn = true;
 
             await ins.PythonErrorText2Speech(taskContent,
                 appProxy.UserId.ToString(), //用户Id
@@ -81,6 +85,9 @@ namespace Scripts.Hotfix
                 appProxy.CourseData.LearningTemplateId,
                 templateCodeContentPieces);
 
+            if (requestId != speechRequestId)
+                return;
+            isWaitingSpeechReturn = false;
             if (ins.errorCode == 0)
             {
                 var data = ins.requestedData["data"];
@@ -119,6 +126,8 @@ namespace Scripts.Hotfix
                         {
                             //step2 获取语音结果接口
                             await ins.CheckText2SpeechSubmit(appProxy.UserId.ToString(), taskId);
+                            if (requestId != speechRequestId)
+                                return;
 
                             if (ins.errorCode == 0)
                             {
@@ -159,12 +168,16 @@ namespace Scripts.Hotfix
 
 
                             timeOut++;
+                            if (timeOut >= 20 && requestId == speechRequestId)
+                                isWaitingSpeechReturn = false;
                         }
                         catch (Exception exc)
                         {
-                            // Any exception during polling ends it for good. isWaitingSpeechReturn
-                            // stays true, so later taps only show the "not ready" hint.
+                            // Any exception during polling ends it; the waiting flag is cleared,
+                            // so a later tap requests the voice again.
                             Debug.LogException(exc);
+                            if (requestId == speechRequestId)
+                                isWaitingSpeechReturn = false;
                             break;
                         }
                     }
@@ -212,14 +225,17 @@ namespace Scripts.Hotfix
                 WaitText2Speech();
                 return;
             }
+            if (_audioPlayer == null)
+                _audioPlayer = IMHelper.Instance.OnlineClassInstance.AudioPlayer;
             btn_error_voice.GetTransition("play").Stop();
-            if (_audioPlayer.IsPlaying)
+            if (_audioPlayer.IsPlaying || isPlayLoopRunning)
             {
                 _audioPlayer.Stop();
                 isNeedStop = true;
                 return;
             }
             isNeedStop = false;
+            isPlayLoopRunning = true;
             this.TrackPlayEvent(isAuto, true);
             // Plays the URLs one at a time. While a clip is still playing, i-- retries the same
             // index every 100 ms until it ends.
@@ -230,9 +246,11 @@ namespace Scripts.Hotfix
                 if (!_audioPlayer.IsPlaying)
                 {
                     string url = audioUrls[i];
-                    // The download is awaited, so a stop or close that happens during it is only
-                    // noticed on the next loop check.
+                    // The download is awaited, so a stop or close that happens during it is
+                    // checked again once it completes.
                     var audioClip = await WebRequestUtil.GetAudioClip(url, UnityEngine.AudioType.MPEG, false, null, true);
+                    if (!isCanPlay || isNeedStop)
+                        break;
                     btn_error_voice.GetTransition("play").Play(-1, 0f, null);
                     _audioPlayer.Play(url, audioClip);
                 }
@@ -249,6 +267,7 @@ namespace Scripts.Hotfix
                 await FSTask.Delay((int)(100));
             }
             btn_error_voice.GetTransition("play").Stop();
+            isPlayLoopRunning = false;
         }
         #endregion
 
@@ -321,7 +340,7 @@ namespace Scripts.Hotfix
                 code.type = errorInfoType;
                 code.content = errorInfo;
                 contentPieces.Add(code);
-                // The audio player is assigned only on this path. The voice button is visible only
+                // The audio player is assigned here, or on first playback if still unset. The voice button is visible only
                 // when TTS is enabled.
                 _audioPlayer = IMHelper.Instance.OnlineClassInstance.AudioPlayer;
                 this.WaitText2Speech();
@@ -369,6 +388,7 @@ namespace Scripts.Hotfix
             #region TTS 清除状态
             //停止轮询
             isWaitingSpeechReturn = false;
+            speechRequestId++;
             //播放播状态置为 false
             isCanPlay = false;
             //停止语音播放
