@@ -93,13 +93,13 @@ namespace Scripts.Hotfix
                 }
                 if (param.ContainsKey("width"))
                 {
-                    // LitJson holds numbers as double, so the cast through double is needed; an
-                    // integer value in the JSON would fail this cast.
-                    width = (float)(double)(double)param["width"];
+                    // LitJson holds whole numbers as int or long and others as double, so the
+                    // value is read according to its stored type.
+                    width = ToFloat(param["width"]);
                 }
                 if (param.ContainsKey("height"))
                 {
-                    height = (float)(double)(double)param["height"];
+                    height = ToFloat(param["height"]);
                 }
             }
 
@@ -107,6 +107,15 @@ namespace Scripts.Hotfix
             isInited = false;
             ShowWeb(url,width,height);
             Debug.Log("OnRegister");
+        }
+
+        private static float ToFloat(JsonData value)
+        {
+            if (value.IsInt)
+                return (int)value;
+            if (value.IsLong)
+                return (long)value;
+            return (float)(double)value;
         }
 
         public override void OnRemove()
@@ -192,7 +201,7 @@ namespace Scripts.Hotfix
                     {
                         // Resolution is raised first, and the browser is created 500 ms later;
                         // until then mBrowser is null, so the registrations below are skipped for
-                        // this first open.
+                        // this first open and are made in the timer callback instead.
                         Utils.SetResolution(1f);
                         VeryFS.Utilities.Async.FSTimer.Create(500, (_b) =>
                         {
@@ -201,6 +210,14 @@ namespace Scripts.Hotfix
                                 if (mBrowser == null)
                                 {
                                     InitBrower(url);
+                                    mBrowser.RegisterFunction("Verify_Res", (args) =>
+                                    {
+                                        mproxy.HandleRes(args.AsJSON);
+                                    });
+                                    mBrowser.RegisterFunction("InitCallBack", (args) =>
+                                    {
+                                        isInited = true;
+                                    });
                                 }
                                 else
                                 {
