@@ -504,9 +504,9 @@ namespace Scripts.Hotfix
                     progressText.text = "";
                     videoProgressLabel.text = "";
                     videoProgressCursorLabel.text = "";
-                    // These handlers go on the pooled player here and are not removed in OnRemove.
+                    // These handlers go on the pooled player here and are removed in OnRemove.
                     videoPlayer.loopPointReached += OnVideoFinish;
-                    videoPlayer.seekCompleted += delegate { isSeeking = false; };
+                    videoPlayer.seekCompleted += OnSeekCompleted;
                     videoPlayer.Play();
                     btnPlay.visible = false;
                     // Applies the restored slider volume, because a pooled player may carry
@@ -535,7 +535,18 @@ namespace Scripts.Hotfix
 
             AppModule.onLateUpdate -= OnUpdate;
             // Returns the player to VideoPlayerManager, pairing with GetVideoPlayer in OnRegister.
-            VideoPlayerManager.ReleaseVideoPlayer(videoPlayer);
+            if(videoPlayer != null)
+            {
+                videoPlayer.loopPointReached -= OnVideoFinish;
+                videoPlayer.seekCompleted -= OnSeekCompleted;
+                VideoPlayerManager.ReleaseVideoPlayer(videoPlayer);
+                videoPlayer = null;
+            }
+        }
+
+        private void OnSeekCompleted(VideoPlayer source)
+        {
+            isSeeking = false;
         }
 
         /// <summary>
@@ -569,7 +580,7 @@ namespace Scripts.Hotfix
             // The first frame where the player reports playing counts as prepared. The length
             // becomes known here, and a stored position from a route switch, quality switch or
             // seek after the end is restored.
-            if(!isPrepared && videoPlayer.isPlaying)
+            if(!isPrepared && videoPlayer != null && videoPlayer.isPlaying)
             {
                 isPrepared = true;
                 totalLen = videoPlayer.length;
