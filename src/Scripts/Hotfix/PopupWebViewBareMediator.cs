@@ -180,7 +180,7 @@ namespace Scripts.Hotfix
 
         /// <summary>
         /// Not awaited by OnRegister; if the popup closes during the load wait, Browser becomes
-        /// null and the next IsLoaded check throws.
+        /// null and the method returns without further work.
         /// </summary>
         private async VeryFS.Utilities.Async.FSTask InitBrowserAsync(string url)
         {
@@ -217,11 +217,13 @@ namespace Scripts.Hotfix
             // 等待页面加载完，最多 10 秒
             int waited = 0;
             // Polls every 100 ms for at most 100 rounds, which is about 10 seconds.
-            while (!Browser.IsLoaded && waited < 10000)
+            while (Browser != null && !Browser.IsLoaded && waited < 10000)
             {
                 await VeryFS.Utilities.Async.FSTask.Delay(100);
                 waited += 100;
             }
+
+            if (Browser == null) return;
 
             if (!Browser.IsLoaded)
             {
