@@ -120,13 +120,12 @@ namespace Scripts.Hotfix
                 }
                 if (json.ContainsKey("width"))
                 {
-                    // JSON numbers arrive as double and are cast through double first; an integer
-                    // literal such as 600 would make this cast throw.
-                    width = (float)(double)json["width"];
+                    // JSON numbers arrive as double, int or long, so the cast follows the stored type.
+                    width = json["width"].IsDouble ? (float)(double)json["width"] : json["width"].IsInt ? (float)(int)json["width"] : (float)(long)json["width"];
                 }
                 if (json.ContainsKey("height"))
                 {
-                    height = (float)(double)json["height"];
+                    height = json["height"].IsDouble ? (float)(double)json["height"] : json["height"].IsInt ? (float)(int)json["height"] : (float)(long)json["height"];
                 }
                 ModifyModel = json.ReadBool("ModifyModel");
                 if (json.ContainsKey("pauseEyeProtect"))
@@ -416,6 +415,9 @@ window.u3dTypingGame = local_u3dTypingGame;
             // stays null and this check throws.
             await FSTask.When(() => //等待加载完毕
             {
+                // With a URL, the browser may still be waiting for the delayed creation above
+                // while the pop-up shows.
+                if (mBrowser == null && !String.IsNullOrEmpty(url) && window.isShowing) return false;
                 return mBrowser.IsLoaded;
             });
             // The end-of-frame wait lets the web texture be created before its filter mode is set.
