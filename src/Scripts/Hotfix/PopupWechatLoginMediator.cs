@@ -91,13 +91,12 @@ namespace Scripts.Hotfix
                         title = (string) data["title"];
                     }
                     if(data.ContainsKey("width")) {
-                        // LitJson keeps numbers with a fraction as double, so the value is unboxed
-                        // as double before narrowing; an integer value in the JSON throws here and
-                        // is caught below, leaving the root size in place.
-                        wdit = (float) (double)(double) data["width"];
+                        // LitJson keeps numbers with a fraction as double and whole numbers as int,
+                        // so the value is unboxed by its own type before narrowing.
+                        wdit = data["width"].IsInt ? (int) data["width"] : (float) (double)(double) data["width"];
                     }
                     if(data.ContainsKey("height")) {
-                        hedit = (float) (double)(double) data["height"];
+                        hedit = data["height"].IsInt ? (int) data["height"] : (float) (double)(double) data["height"];
                     }
                 }
                 if (mTitle != null)
@@ -196,7 +195,7 @@ namespace Scripts.Hotfix
             
             mBrowser.RegisterFunction("window.Close", args =>
             {
-                window.Hide();
+                Close();
             });
         }
         
