@@ -319,9 +319,9 @@ namespace Scripts.Hotfix
                      "\" controls=\"true\">"+"<source src=\""+info.ReadString("url",string.Empty)+"\" type=\"video/mp4\"/>"+ "</video></p>";                            
                      break;
                 case ContentType.RICHTEXT:
-                     // Rich text content is already HTML, and it is appended a second time after
-                     // the leading paragraph that wraps it.
-                     html+=description;
+                     // Rich text content is already HTML, so it replaces the leading paragraph
+                     // that wraps it.
+                     html=description;
                      break;
                 default:
                      // Ensures a non-empty result when there is neither content nor media.
