@@ -173,6 +173,7 @@ namespace Scripts.Hotfix
             if (doShowVideoAddEffect && index == tips.Count - 1)
             {
                 item.asCom.scale = Vector2.zero;
+                videoButtonShowSequence = DOTween.Sequence();
                 videoButtonShowSequence.Append(DOTween.To(
                         (float v) =>
                         {
