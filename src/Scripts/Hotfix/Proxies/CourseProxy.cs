@@ -360,7 +360,7 @@ namespace Scripts.Hotfix.Proxies
                 // of a mid-unit exit is left to the outer reward window.
                 goldProxy.model.SaveLearningEventCache();
                 // 仅在最后一个章节退出时补发，中途退出的补发逻辑放在外层权益展示弹窗
-                bool isLastChapterOfUnit = finish && detailInfo.NeedShowUnitFinish(_learningProxy.ChapterId);
+                bool isLastChapterOfUnit = finish && detailInfo != null && detailInfo.NeedShowUnitFinish(_learningProxy.ChapterId);
                 if (isLastChapterOfUnit)
                 {
                     // 进教室Unit只发一次
@@ -1492,12 +1492,17 @@ namespace Scripts.Hotfix.Proxies
                     // Any other answer loops back and redoes every checklist request from the
                     // start. totalSize is not reset here, so sizes added by chapters handled
                     // before the failure are added again on the next pass.
+                    if (appProxy.unitUrlData.downloadCanceled) return;
                     continue;
                 }
             }
 
             UIModule.CloseModalWait();
-            if (_appProxy.unitUrlData.downloadCanceled) return;
+            if (_appProxy.unitUrlData.downloadCanceled)
+            {
+                _downloading = false;
+                return;
+            }
             if (totalSize > 0)
             {
                 unitCfg.detailInfo.downloadBytes = totalSize;
