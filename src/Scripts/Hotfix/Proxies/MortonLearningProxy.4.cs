@@ -324,13 +324,13 @@ namespace Scripts.Hotfix.Proxies
             if (!AppProxyHandle.isInLiveCourse || string.IsNullOrWhiteSpace(AppProxyHandle.LiveRoomId))
                 return;
 
-            // CurLiveClassInfo is dereferenced here, before the null check a few lines below.
-            eventData["tenantId"] = _appProxy.CurLiveClassInfo.liveTenantId;
-            eventData["eventData"]["liveRoomId"] = _appProxy.CurLiveClassInfo.liveId;
+            // CurLiveClassInfo is read only after the null check below.
             if (!string.IsNullOrEmpty(_appProxy.LiveGroupId))
                 eventData["eventData"]["liveGroupId"] = _appProxy.LiveGroupId;
             if (_appProxy.CurLiveClassInfo != null)
             {
+                eventData["tenantId"] = _appProxy.CurLiveClassInfo.liveTenantId;
+                eventData["eventData"]["liveRoomId"] = _appProxy.CurLiveClassInfo.liveId;
                 eventData["eventData"]["liveStatus"] = _appProxy.CurLiveClassInfo.IsRecord ? "replay" : "live";
                 eventData["eventData"]["btype"] = (int)_appProxy.CurLiveClassInfo.btype;
                 eventData["eventData"]["liveType"] = _appProxy.CurLiveClassInfo.liveType;
@@ -455,8 +455,13 @@ namespace Scripts.Hotfix.Proxies
                     Log.Warning("[MortonHomework] wait Sdk state ready for FetchPaperRequest!");
                     await FSTask.Delay(1000);
                 }
-                // GetLearningUnit() is dereferenced without a null check here.
-                string url = await LessonProxy.GetPaperURL(new long[] { 1 }, homeworkId, AppProxyHandle.GetLearningUnit().subjectId);
+                // Without a current learning unit there is no subject, so null is returned.
+                UnitItemMoton unit = AppProxyHandle.GetLearningUnit();
+                if (unit == null)
+                {
+                    return null;
+                }
+                string url = await LessonProxy.GetPaperURL(new long[] { 1 }, homeworkId, unit.subjectId);
                 Log.Info("[MortonHomework]Layout URL:" + url);
                 int retryCount = 0;
                 do
