@@ -270,7 +270,7 @@ namespace Scripts.Hotfix.Proxies
             {
                 ChapterStartTime = TimeUtil.GetActiveTimeSecond();
             }
-            courseLoadTime = CourseProxy.Wather.Elapsed.Seconds;
+            courseLoadTime = (int)CourseProxy.Wather.Elapsed.TotalSeconds;
             HotLog.Debug("[MortonBranch]Chapter start with load time=" + CourseProxy.Wather.Elapsed.Seconds + " at time=" + Time.realtimeSinceStartup);
 
             // The load time is added to both the unit and the chapter duration so loading counts

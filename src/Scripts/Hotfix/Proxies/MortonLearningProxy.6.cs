@@ -107,7 +107,7 @@ namespace Scripts.Hotfix.Proxies
                     return integerValue.value;
                 }
             }
-            int loadingTime = coursProxy.Wather.Elapsed.Seconds;
+            int loadingTime = (int)coursProxy.Wather.Elapsed.TotalSeconds;
             Debug.Log($"coursProxy.Wather .time{coursProxy.Wather.Elapsed.Seconds}");
             Debug.Log($"CalculateUnitLoadTime() Wather.Reset()");
             // The stopwatch is reset after it is read, so each call adds only the loading time
@@ -919,7 +919,7 @@ namespace Scripts.Hotfix.Proxies
                 
                 calculRes = await JavaScriptUtil.CalculServerCalcu(webRequestCalcuVariables, reqeustId);
                 
-                Debug.Log($"runserver response {course.packId}, {course.groupId}, {course.courseId}, res:{calculRes.ToJson()}");
+                Debug.Log($"runserver response {course.packId}, {course.groupId}, {course.courseId}, res:{calculRes?.ToJson()}");
             }
         }
 
