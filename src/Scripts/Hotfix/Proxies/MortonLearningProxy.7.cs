@@ -372,7 +372,7 @@ namespace Scripts.Hotfix.Proxies
                         _appProxy.RequestLivesSendScore(false);
                         SensorsDataAPI.Track("ev_sys_morton_learning_report_error", eventProperties);
                     }
-                    UserQuestLearningEventCacheUtil.PushCacheData(new List<string> { jsonData.GetJsonString() });
+                    UserQuestLearningEventCacheUtil.PushCacheData(new List<string> { needSendData[i] });
                 }
             }
             _sendingQuestLearningEvent = false;
@@ -701,7 +701,7 @@ namespace Scripts.Hotfix.Proxies
                     }, moduleId: module));
                 }
             }
-            if(eventCountDictionary.Count == 0) return;
+            if(!modules.Any()) return;
             var successResponse = await WebAPI.Instance.BatchRequestAsync(def, (count, total) => { });
             foreach(var item in successResponse.Response)
             {
