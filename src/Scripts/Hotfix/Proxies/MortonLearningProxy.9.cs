@@ -327,10 +327,12 @@ namespace Scripts.Hotfix.Proxies
 			var currentUnitCourseSummary = await proxy.GetCourseSummary(unitId, appProxy.QuestManager.QuestCourseId, userId.ToInt32(), CourseProxy.DefaultCurrentUnitApplicationId);
 			var currentUnitLearningInfo = await proxy.GetUnitLearningInformation(unitId, appProxy.QuestManager.QuestCourseId, CourseProxy.DefaultCurrentUnitApplicationId);
 		    if (currentUnitLearningInfo != null)
+		    {
 			    PopVariables.CreateOrUpdateServerVariables(currentUnitLearningInfo.metadata.ToJson());
-			// currentUnitLearningInfo is used here without the null check applied just above.
-			proxy.PlayerState.SetValue<int>(QuestVariables.HasWatchedTutorialOfLevel.FullName, currentUnitLearningInfo.HasWatchedTutorialOfLevel);
-			proxy.PlayerState.SetValue<int>(QuestVariables.JigsawResult.FullName, currentUnitLearningInfo.JigsawResult);
+			    // currentUnitLearningInfo is used here under the same null check.
+			    proxy.PlayerState.SetValue<int>(QuestVariables.HasWatchedTutorialOfLevel.FullName, currentUnitLearningInfo.HasWatchedTutorialOfLevel);
+			    proxy.PlayerState.SetValue<int>(QuestVariables.JigsawResult.FullName, currentUnitLearningInfo.JigsawResult);
+		    }
 			if(currentUnitCourseSummary != null) 
 				OtherUnitVarDef.CreateOrUpdateCourseSummary(unitId, currentUnitCourseSummary);
 			if(currentUnitCourseSummary != null)
