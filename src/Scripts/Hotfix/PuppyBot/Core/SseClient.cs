@@ -269,8 +269,8 @@ namespace Scripts.Hotfix.PuppyBot.Core
             // Set before any callback so a second finish notification from timeout or error paths
             // is ignored.
             _finishedHandled = true; // OnFinished 为请求生命周期唯一入口
-            if (req.Exception != null || resp == null)
-                OnError?.Invoke(req.Exception?.Message ?? "SSE connection closed");
+            if (req.Exception != null || resp == null || resp.StatusCode < 200 || resp.StatusCode >= 300)
+                OnError?.Invoke(req.Exception?.Message ?? (resp != null ? "SSE HTTP status " + resp.StatusCode : "SSE connection closed"));
             else
                 OnComplete?.Invoke();
 
@@ -360,8 +360,9 @@ namespace Scripts.Hotfix.PuppyBot.Core
 
         public void Stop()
         {
-            // Stop before start or after a finish is ignored; the actual cleanup happens in
-            // OnFinished once the abort completes.
+            // A pending reconnect is cancelled; otherwise stop before start or after a finish is
+            // ignored; the actual cleanup happens in OnFinished once the abort completes.
+            CancelReconnectTimer();
             if (_disposed || _request == null) return;
             _stopping = true;
             _request.Abort();
