@@ -135,9 +135,9 @@ namespace Scripts.Hotfix.PuppyBot.Services
                     {
                         case "TranscriptionStarted":
                             _isBegin = true;
-                            // Audio appended before the server confirmed the start is resent here
-                            // so the opening of the utterance is not lost; those chunks were also
-                            // sent once already when appended.
+                            // Audio appended before the server confirmed the start is sent here
+                            // so the opening of the utterance is not lost; those chunks were only
+                            // cached when appended.
                             foreach (var item in _cacheAudioList)
                                 ws.SendBinary(item);
                             break;
@@ -174,13 +174,15 @@ namespace Scripts.Hotfix.PuppyBot.Services
         }
 
         /// <summary>
-        /// Must be called after Start; before that ws is null and SendBinary would throw.
+        /// Must be called after Start; audio appended while ws is null is ignored.
         /// </summary>
         public void AppendAudio(byte[] audio)
         {
+            if (ws == null) return;
             if (!_isBegin)
             {
                 _cacheAudioList.Add(audio);
+                return;
             }
             ws.SendBinary(audio);
         }
@@ -197,6 +199,7 @@ namespace Scripts.Hotfix.PuppyBot.Services
 
         void SendStop()
         {
+            if (ws == null) return;
             var stopInfo = new JsonData
             {
                 ["header"] = new JsonData
