@@ -214,8 +214,8 @@ namespace Scripts.Hotfix.PuppyBot.Services
                             break;
                         case "task-finished":
                             _fin?.Invoke();
-                            // The session closes itself when finished or failed. A later Append or
-                            // Finish call then reaches a null ws.
+                            // The session closes itself when finished or failed. A later Append is
+                            // then dropped; a later Finish call reaches a null ws.
                             Dispose();
                             break;
                         // Error text passed to _err starts with "1 : " to mark a generic failure.
@@ -259,7 +259,7 @@ namespace Scripts.Hotfix.PuppyBot.Services
             };
 
             UnityEngine.Debug.Log("ali tts send" + continueDic.ToJson());
-            ws.SendMsg(continueDic, true, true);
+            ws?.SendMsg(continueDic, true, true);
         }
 
         protected virtual void OnWsDisconnected(WebSocketStatusCodes code, string reason)
