@@ -78,10 +78,9 @@ namespace Scripts.Hotfix.PuppyBot.Services
             catch (Exception e)
             {
                 Debug.LogError("[PuppyBotAPI] VisionSession capture 异常: " + e.Message);
-                // Dispose clears _err before the next line runs, so this error callback never
-                // reaches the caller.
-                Dispose();
+                // The error is reported before Dispose clears _err.
                 _err?.Invoke("3 : capture error");
+                Dispose();
                 return string.Empty;
             }
         }
@@ -108,6 +107,7 @@ namespace Scripts.Hotfix.PuppyBot.Services
                 // overlapping captures from later frames.
                 _lastTickTimeMs = now;
                 string capture = await Cap();
+                if (_canceled) return;
                 // An empty capture is reported but the session keeps polling; only a thrown
                 // capture ends it.
                 if (string.IsNullOrEmpty(capture))
@@ -161,7 +161,7 @@ namespace Scripts.Hotfix.PuppyBot.Services
 
         async void FaceActionLoop(string capture, Action<string> found)
         {
-            // After disposal _captureList is null, so a capture finishing late would throw here.
+            // After disposal _captureList is null; Tick returns before calling this once canceled.
             _captureList.Add(capture);
             if (_captureList.Count < MIN_FACE_ACITON_CAPTURE_COUNT) return;
             List<string> imgLisg = new List<string>(_captureList);
