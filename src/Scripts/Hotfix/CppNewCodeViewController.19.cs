@@ -64,6 +64,7 @@ namespace Scripts.Hotfix
                 }
 
                 _lastCapture = null;
+                _captureScreening = false;
             }
         }
 

@@ -124,8 +124,8 @@ namespace Scripts.Hotfix
         {
             try
             {
-                // Guards against overlapping captures; the flag is cleared on the success path
-                // only, so after an exception no further capture starts.
+                // Guards against overlapping captures; the flag is cleared on both the success
+                // and the failure path.
                 if (_captureScreening)
                 {
                     return;
@@ -181,6 +181,7 @@ namespace Scripts.Hotfix
                 }
 
                 _lastCapture = null;
+                _captureScreening = false;
             }
         }
 
@@ -305,9 +306,9 @@ namespace Scripts.Hotfix
 
             if (data != null)
             {
-                // Only non-Skulpt IDEs treat a ".zip" draft URL as an archive; for Skulpt, the
+                // Only Skulpt IDEs treat a ".zip" draft URL as an archive; for other IDEs, the
                 // same bytes are read as UTF-8 source text.
-                if (_pythonComminInfo.ideType != PythonSoftIdeType.Skulpt && _pythonComminInfo.draftUrl.EndsWith(".zip"))
+                if (_pythonComminInfo.ideType == PythonSoftIdeType.Skulpt && _pythonComminInfo.draftUrl.EndsWith(".zip"))
                 {
                     // The raw archive bytes are kept before unpacking, so they stay available even
                     // when the unzip fails.
