@@ -201,9 +201,11 @@ namespace Scripts.Hotfix {
                             UnityEngine.Debug.LogErrorFormat("alex--- call learning proxy upload file has e {0}", exception.Message);
                         }
 
-                        // An explicit finish always resets the closing flags and shows the success
-                        // result. With no URL it returns before any answer is committed.
-                        if (backAction == ScratchExitAction.FinishQuestion && !isSkip)
+                        // An explicit finish resets the closing flags and shows the success result,
+                        // unless its upload failed, which the failure branch below handles. With no
+                        // URL it returns before any answer is committed.
+                        if (backAction == ScratchExitAction.FinishQuestion && !isSkip
+                            && !(string.IsNullOrEmpty(url) && needSaveFile && !_courseProxy.IsDebug))
                         {
                             _closing = false;
                             _saving = false;
