@@ -344,6 +344,12 @@ namespace Scripts.Hotfix
             // Removes the progress handler so late callbacks do not post check progress once the
             // transfer has started.
             task2.onProgress = null;
+            if (task2.isError)
+            {
+                PrintToTerminal(task2.errMsg, true);
+                CheckStatus(1);
+                return;
+            }
             var code = await WareManager.frostyUtils.ToPython();
             if (code == null)
             {
@@ -368,6 +374,12 @@ namespace Scripts.Hotfix
             };
             LZ4ChannelTaskPool.QueueTask(task3);
             await WaitLZ4ChannelTask(task3);
+            if (task3.isError)
+            {
+                PrintToTerminal(task3.errMsg, true);
+                CheckStatus(1);
+                return;
+            }
             CheckStatus(110);
             OnlineReqCompile(sendData);
         }
