@@ -75,8 +75,8 @@ namespace Scripts.Hotfix
         private string GetUserGender()
         {
             var gender = _appProxy.UserInfo?.childGender;
-            // Throws when user info or childGender is null, since .Value is read unconditionally.
-            return ((int)gender.Value).ToString();
+            // An empty string is returned when user info or childGender is null.
+            return gender.HasValue ? ((int)gender.Value).ToString() : string.Empty;
         }
         public bool _isHintShowing { get; set; } = false;
         public int tutorialIndex { get; set; } = 0; // 当前教程的序号
