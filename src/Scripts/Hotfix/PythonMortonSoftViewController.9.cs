@@ -72,12 +72,12 @@ namespace Scripts.Hotfix
             {
                 while (true)
                 {
-                    // result is reset to null on every pass and the cache check does not assign
-                    // it, so each retry always goes to the download.
+                    // result is reset to null on every pass and is filled from the local cache
+                    // when allowed; otherwise the download below runs.
                     byte[] result = null;
                     if (useLocalCache)
                     {
-                        CheckLocalFIle(ur);
+                        result = CheckLocalFIle(ur);
                     }
                     
                     if (result == null)
@@ -234,13 +234,16 @@ namespace Scripts.Hotfix
 
             string ret = "";
             bool flag = false;
-            _ideBrowser?.EvaluateJavaScript("GetEditableData()",(codes) =>
+            if (_ideBrowser == null)
+            {
+                return ret;
+            }
+            _ideBrowser.EvaluateJavaScript("GetEditableData()",(codes) =>
             {
                 ret = codes;
                 flag = true;
             });
-            // This waits with no timeout; if the browser is null the callback never runs and the
-            // loop does not end.
+            // This waits with no timeout until the browser callback runs.
             while (!flag)
             {
                 await FSTask.Delay(30);
