@@ -856,6 +856,7 @@ namespace Scripts.Hotfix
             byte[] projectData = await GetDataFromServer(projectUrl, null, true);
             if (projectData == null)
             {
+                CourseProxy.Stop_SW(false);
                 UIModule.CloseModalWait();
                 return;
             }

@@ -84,9 +84,14 @@ namespace Scripts.Hotfix
             CourseProxy.Start_SW();
             ClearConsole();
             byte[] projectData = await GetDataFromServer(projectUrl, false, false);
-            // On a failed download the function returns early, so the modal wait stays open and no
-            // finish notification is sent.
-            if (projectData == null) return;
+            // On a failed download the modal wait is closed and a live preview is told it failed.
+            if (projectData == null)
+            {
+                CourseProxy.Stop_SW();
+                UIModule.CloseModalWait();
+                if (isByLive) Facade.SendNotification("EVT_LIVE_COURSE_START_PREVIEW_STATUS", false);
+                return;
+            }
 
             if (_pythonComminInfo.ideType == PythonSoftIdeType.Skulpt)
             {
