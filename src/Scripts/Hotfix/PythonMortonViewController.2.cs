@@ -297,10 +297,10 @@ namespace Scripts.Hotfix
                             {
                                 continue;
                             }
-                            // Here fileInfo.code is written as text encoded in UTF-16, while the
-                            // first file is opened by base64-decoding that same field. Both
-                            // readings have to stay in step with the draft format.
-                            var codes = Encoding.Unicode.GetBytes(fileInfo.code);
+                            // Here fileInfo.code is base64-decoded before it is written, the same
+                            // way the first file is opened from that field. Both readings have to
+                            // stay in step with the draft format.
+                            var codes = Convert.FromBase64String(fileInfo.code);
                             FileModule.WriteAllBytes(filepath, codes);
                             
                         }
@@ -323,7 +323,7 @@ namespace Scripts.Hotfix
                     {
                         var missionConfigModel = JsonMapper.ToObject<MissionConfigModel>(await sr1.ReadToEndAsync());
                         var missionContent = missionConfigModel.mission;
-                        var missionPath = GetCacheDirectoryPath() + "/missionDraft";
+                        var missionPath = GetCacheDirectoryPath() + "/mission";
                         if (Directory.Exists(missionPath))
                         {
                             Directory.Delete(missionPath, true);
@@ -1127,6 +1127,8 @@ namespace Scripts.Hotfix
             }
             _saving = true;
             string codes = "";
+            try
+            {
 
             // A ".py1" file is edited as JSON, and its sibling ".py" is built from that JSON by
             // FromJson. Every same-named ".py", ".py1" and ".json" file is uploaded, and ".py" is
@@ -1159,7 +1161,7 @@ namespace Scripts.Hotfix
                             
                             // This read throws if the ".py.snap" file is absent, which happens
                             // when no snapshot pass (fileName == null) has run for this file. The
-                            // exception propagates out of SaveAsync with _saving still true.
+                            // exception propagates out of SaveAsync.
                             var result = System.IO.File.ReadAllText(dir + "/" + fileNameWithoutExt + ".py.snap");
                             if (codes == result)
                             {
@@ -1357,9 +1359,14 @@ namespace Scripts.Hotfix
             }
             else
             {
-                // Only ".py" and ".py1" files can be uploaded. With any other extension _saving
-                // stays true, and later saves return early.
+                // Only ".py" and ".py1" files can be uploaded.
                 throw new Exception("unkown file extension");
+            }
+            }
+            catch
+            {
+                _saving = false;
+                throw;
             }
             
             // With progress shown, _saving is cleared only when the progress animation's callback
