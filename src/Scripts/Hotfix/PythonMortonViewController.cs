@@ -551,10 +551,13 @@ namespace Scripts.Hotfix
                 VeryFacade.Instance.SendNotificationImmediately("UI_LOADING_PROGRESS", 30);
 
                 bool ret = await InitProjectData();
-                // Without a project.json the load stops here; the loading popup is not hidden and
+                // Without a project.json the load stops here; the loading popup is hidden and
                 // the load time is not reported.
                 if (!ret)
+                {
+                    Facade.SendNotification("EVT_HIDE_POPUP_LOADING");
                     return;
+                }
 
                 OnProjectLoaded();
 
