@@ -1243,6 +1243,7 @@ namespace Scripts.Hotfix
                         ctx.WatchedPercent = Convert.ToSingle(watchedPercent);
                     break;
 
+                case "course_completed":
                 case "notify_completed":
                     if (extra.TryGetValue("is_completed", out object value))
                     {
