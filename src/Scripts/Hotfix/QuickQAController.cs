@@ -809,6 +809,10 @@ namespace Scripts.Hotfix
             showNextController.SetSelectedPage("false");
             ResetProgressBar();
             Timers.inst.Remove(OnTimerUpdate);
+            if (cdSound != null) {
+                if (cdSound.IsPlaying) cdSound.Stop();
+                cdSound = null;
+            }
             if (questionItem.leftTime >= 0) {
                 qTimeText.text = questionItem.leftTime.ToString();
                 
@@ -1535,7 +1539,7 @@ namespace Scripts.Hotfix
                 questionContent.Update();
             }
 
-            if (CurQuestion != null && CurQuestion.question.backgroundRes != null)
+            if (CurQuestion != null && CurQuestion.question.backgroundRes != null && questionBgLoader != null)
             {
                 if (backgroundSize.x != questionBgLoader.sourceWidth || backgroundSize.y != questionBgLoader.sourceHeight)
                 {
