@@ -59,8 +59,8 @@ public class RankingListWidget
 
     private void OnFooterSizeChanged()
     {
-        // States 1 and 2 are kept as they are; only the idle state follows the footer height.
-        if (_footerController.selectedIndex is 1 or 2)
+        // State 2 is kept as it is; states 0 and 1 follow the footer height.
+        if (_footerController.selectedIndex == 2)
             return;
 
         if (_footer.height > _footer.sourceHeight)
