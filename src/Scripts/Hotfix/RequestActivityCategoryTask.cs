@@ -29,6 +29,7 @@ namespace Scripts.Hotfix
 
         protected override async FSTask OnStart()
         {
+            bool modalShown = false;
             try
             {
                 LessonProxy lessonProxy = Facade.RetrieveProxy("LessonProxy") as LessonProxy;
@@ -36,9 +37,11 @@ namespace Scripts.Hotfix
 
                 string requestUrl = string.Format(string.Format("/einstein-logic/v2/activityLessonCategories?userId={0}&subjectIds={1}", appProxy.UserId, string.Join(",", subjectIds)));
                 UIModule.ShowModalWait();
+                modalShown = true;
                 // Input stays blocked by the modal wait until the reply arrives.
                 ViewRequestResponse data = await ViewTaskQueue.Instance.RequestAsync(requestUrl, "");
                 UIModule.CloseModalWait();
+                modalShown = false;
                 // The stored model is replaced only on a zero error code with non-null data.
                 // Otherwise the task fails and the previous model stays.
                 if (data.errorCode == 0 && data.data != null)
@@ -57,8 +60,13 @@ namespace Scripts.Hotfix
             }
             catch (System.Exception e)
             {
-                // An exception is only logged; Finished and Failed are not called on this path.
+                // An exception is logged (the queue then fails the task) and the modal wait is
+                // closed if still open.
                 Error($"{e}");
+                if (modalShown)
+                {
+                    UIModule.CloseModalWait();
+                }
             }
         }
     }
