@@ -61,8 +61,10 @@ namespace Scripts.Hotfix
             }
             catch (System.Exception e)
             {
-                // An exception is only logged; Finished and Failed are not called on this path.
+                // An exception is logged (the queue then fails the task) and the modal wait is
+                // closed.
                 Error($"{e}");
+                UIModule.CloseModalWait();
             }
         }
     }
