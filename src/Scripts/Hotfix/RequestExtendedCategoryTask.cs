@@ -55,9 +55,10 @@ namespace Scripts.Hotfix
             }
             catch (System.Exception e)
             {
-                // An exception is only logged here; Finished and Failed are not called on this
-                // path.
+                // An exception is logged here (the queue then fails the task) and the modal wait
+                // is closed.
                 Error($"{e}");
+                UIModule.CloseModalWait();
             }
         }
     }
