@@ -66,8 +66,8 @@ namespace Scripts.Hotfix
                 else
                 {
                     // Channels whose id starts with "gc" are served by the current Tencent
-                    // player's group engine; if that engine is null nothing is started but the
-                    // render is still enabled below.
+                    // player's group engine; if that engine is null nothing is started and the
+                    // render stays off so a later enable tries again.
                     if(m_channel_id.StartsWith("gc") 
                        && LivePlayerManager.Instance.CurLivePlayer != null 
                        && LivePlayerManager.Instance.CurLivePlayer is LivePlayerTencentBase)
@@ -77,6 +77,12 @@ namespace Scripts.Hotfix
                         {
                             player.RtcEngineGroup.startRemoteView(Uid.ToString(), m_type, null);
                             Video.SetRenderStreamInfo(Uid.ToString(), m_type, player.RtcEngineGroup);
+                        }
+                        else
+                        {
+                            Video.SetEnable(false);
+                            Enable = false;
+                            return;
                         }
                     }
                     else
