@@ -69,7 +69,7 @@ namespace Scripts.Hotfix
             // The condition is reset to null before parsing, so a reused instance never keeps a
             // condition from an earlier load.
             condition = null;
-            if (json.ContainsKey("condition"))
+            if (json.ContainsKey("condition") && json["condition"] != null)
             {
                 condition = new ConditionNode();
                 condition.FromJson(json["condition"]);
