@@ -762,6 +762,8 @@ namespace Scripts.Hotfix
             // Clears all variable values and subscriptions on lesson exit, so a later unit starts
             // without values from this one.
             EventManager.Reset();
+            // 整课连麦状态订阅随 Reset 一并清掉，这里重新订阅，供后续 unit 持久化 played
+            EventManager.Subscribe("link.unitStatus", OnLinkUnitStatusChanged);
             IsNodeActivated = false;
             // State is cleared right away, because until the next unit's data arrives the old
             // fired ids and history would still feed rule evaluation.
