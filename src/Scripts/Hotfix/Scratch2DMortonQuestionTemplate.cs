@@ -809,6 +809,7 @@ namespace Scripts.Hotfix
                         // Run results are tracked and counted only for runs opened by RunStart.
                         // The flag is cleared afterwards, so a repeated result event for the same
                         // run is not reported twice.
+                        bool runResultCounted = waitRunningResult;
                         if (waitRunningResult)
                         {
                             if (string.IsNullOrEmpty(OssHelper.LastOssURL))
@@ -838,7 +839,8 @@ namespace Scripts.Hotfix
 
                         if (notification == ScratchIDEProxy.IDEEvent.RunFailed)
                         {
-                            _currentErrorCount++;
+                            if (!runResultCounted)
+                                _currentErrorCount++;
 
 
                             // Hint feedback is only re-initialised while failures are still below
