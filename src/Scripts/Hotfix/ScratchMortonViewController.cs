@@ -511,10 +511,20 @@ namespace Scripts.Hotfix
 
                 UnityEngine.Debug.LogErrorFormat("devon-- save async has e with {0} \nwith stack {1}", e.Message,
                     e.StackTrace);
+
+                if (showWait)
+                {
+                    Scripts.Hotfix.Proxies.CourseProxy.Stop_SW(false);
+                    _saving = false;
+                    _uploadFailCount++;
+                    Facade.SendNotification("EVENT_UPLOAD_END");
+                    Facade.ShowWindowAsync("PopupUploadResult.Morton", new object[] { 1, "" });
+                    return;
+                }
             }
 
-            // This success popup also runs after the catch block, so a visible save that threw an
-            // exception still shows result 0.
+            // A visible save that threw an exception shows result 1 in the catch block and
+            // returns, so this success popup is not reached in that case.
             if (showWait)
             {
                 _uploadFailCount = 0;
