@@ -124,7 +124,14 @@ namespace Scripts.Hotfix {
 			}
 			_saving = true;
 			if(showWait)ShowWait("正在保存\n请稍候...");
-			var saveSuccessed = await SaveDraftAsync();
+			bool saveSuccessed;
+			try {
+				saveSuccessed = await SaveDraftAsync();
+			}
+			catch (Exception e) {
+				HotLog.Error("SaveDraft exception " + e);
+				saveSuccessed = false;
+			}
 			if (showWait)
 			{
 				if (saveSuccessed)ShowNotify("保存成功");
