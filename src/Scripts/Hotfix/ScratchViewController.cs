@@ -1314,6 +1314,9 @@ namespace Scripts.Hotfix
         /// </summary>
         protected async FSTask CaptureScreen()
         {
+            Vector3 windowPos = Vector3.zero;
+            GGraph modalLayer = null;
+            Vector3 modalLayerPos = Vector3.zero;
             try
             {
                 if (_captureScreening || (!_appProxy.isInLiveCourse && !ScratchIDEProxy.GetIDEMode.Contains("Hardware")))
@@ -1322,9 +1325,9 @@ namespace Scripts.Hotfix
                     return;
 
                 _captureScreening = true;
-                Vector3 windowPos = Window.position;
-                GGraph modalLayer = GRoot.inst.GetModleLayer(Window.contentPane);
-                Vector3 modalLayerPos = modalLayer.position;
+                windowPos = Window.position;
+                modalLayer = GRoot.inst.GetModleLayer(Window.contentPane);
+                modalLayerPos = modalLayer.position;
                 Vector3 hiddenPos = new Vector3(100000, 100000, 100000);
                 Window.position = hiddenPos;
                 modalLayer.position = hiddenPos;
@@ -1357,6 +1360,12 @@ namespace Scripts.Hotfix
             }
             catch (Exception e)
             {
+                if (modalLayer != null)
+                {
+                    Window.position = windowPos;
+                    modalLayer.position = modalLayerPos;
+                }
+                _captureScreening = false;
                 _courseProxy.LearningProxy.TrackError(_courseProxy.CurQuestion.id, _courseProxy.CurQuestion.template.name,
                     2005, e.ToString(), true);
                 Debug.LogErrorFormat("OnClickCaptureScreen exception : {0}", e.ToString());
@@ -1849,10 +1858,11 @@ namespace Scripts.Hotfix
             if (parentGuide.visible) return;
             if (_courseProxy == null || _courseProxy.CurQuestion == null) return;
             List<MixElement> taskInfo = (_courseProxy?.CurQuestion?.template as Scratch2DMortonQuestionTemplate)?.taskInfo;
+            if (taskInfo == null) return;
             bool onlyAudio = true;
             MixElement audioElement = null;
-            // taskInfo is null when the question is not a Scratch2D template; iterating it then
-            // throws.
+            // taskInfo is null when the question is not a Scratch2D template; the popup then does
+            // nothing.
             foreach (MixElement ele in taskInfo)
             {
                 if (ele.infoType != EImgTxtElementType.Audio)
