@@ -78,7 +78,7 @@ namespace Scripts.Hotfix.Services.Runtime.Python
                 return false;
             }
             if(_browser != null){
-                // A browser exists but the mount was cleared by Detach. A new browser is built on
+                // A browser exists but the mount was cleared by Detach or a failed load. A new browser is built on
                 // the new mount and the page is reloaded.
                 if(_mount == null){
                     _mount = mount;
@@ -91,6 +91,7 @@ namespace Scripts.Hotfix.Services.Runtime.Python
                     var ideInit = await LoadIdeAsync(true);
                     if(!ideInit.Success){
                         E("[PythonRuntimeAdapter] Reattach (desktop) LoadIdeAsync failed");
+                        _mount = null;
                         return false;
                     }
                     // Registration is reset so that the bridge binds to the newly created browser.
@@ -117,6 +118,11 @@ namespace Scripts.Hotfix.Services.Runtime.Python
             var init = await LoadIdeAsync(true);
             if(!init.Success){
                 E("[PythonRuntimeAdapter] CreateViewAsync: LoadIdeAsync failed");
+                try{
+                    _browser?.Hide();
+                }catch(Exception){}
+                _browser = null;
+                _mount = null;
                 return false;
             }
             // The position is captured after the page loads, so an Offscreen Hide/Show cycle
@@ -336,7 +342,7 @@ namespace Scripts.Hotfix.Services.Runtime.Python
             _isRunning = false;
             L("[PythonRuntimeAdapter] CallJsCode Kill");
             CallJsCode(_browser,"Kill","");
-            _bridge.StopRun();
+            _bridge?.StopRun();
             
             // Audio is reset only on iOS.
             if(UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer){
