@@ -55,7 +55,11 @@ namespace Scripts.Hotfix
                         if (item.name.StartsWith(_prefix))
                         {
                             //将name组装为xxx.uipackage
-                            skins.Add(item.name.Replace(_prefix, ""), $"{item.name}.{p.name}");
+                            var key = item.name.Replace(_prefix, "");
+                            if (!skins.ContainsKey(key))
+                            {
+                                skins.Add(key, $"{item.name}.{p.name}");
+                            }
                         }
                     }
                 }
