@@ -122,8 +122,12 @@ namespace Scripts.Hotfix
         /// </summary>
         void UpdateState()
         {
-            // Assumes buttonController is non-null; a button without a "button" controller never
-            // subscribes, yet the load callback still calls this.
+            // A button without a "button" controller never subscribes, yet the load callback still
+            // calls this, so there is no page to apply without one.
+            if (buttonController == null)
+            {
+                return;
+            }
             switch (buttonController.selectedPage)
             {
                 case "down":
