@@ -263,11 +263,12 @@ namespace Scripts.Hotfix
                 ideContext.blockRunner.Unfreeze();
                 ideContext.blockRunner.StopAll(null);
             }
+            var wasScratchPlayer = isScratchPlayer;
             Dispose();
             var newPlayer = new StageViewIDEPlayer(true);
             // The flag is copied before Init, while the new player object already exists, so it
             // survives the rebuild.
-            newPlayer.isScratchPlayer = isScratchPlayer;
+            newPlayer.isScratchPlayer = wasScratchPlayer;
             newPlayer.Init(new IDEPlayerInitContext { url = _url });
             return newPlayer;
         }
