@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using Xunit;
 
 namespace Hotfix.Tests
@@ -133,6 +134,30 @@ namespace Hotfix.Tests
                 Assert.Contains("    device [GComponent]\n      btn0 [GButton] \"Camera\"", app.WaitFor("btn0 [GButton] \"Camera\""));
                 app.Do("click ConnectVideo.Morton/bgClick");
                 app.WaitFor("    device [GComponent] hidden");
+            }
+        }
+
+        [Fact]
+        public void InACourseTheIMGuideShowsTheChatStepOnceAndGoesOnToTheCloseButton()
+        {
+            using (var app = new AppRun("player-questions"))
+            {
+                // A rule of the course's first node starts the IM guide (tests/data/im-guide).
+                StartTheCourse(app, "im-course", "rules", "im-guide");
+                app.WaitForOutput("[Guide] NextStep name=ClickImEntry", 90);
+                app.Do("click Stage.Morton/classView/imEntry");
+                app.WaitForOutput("[Guide] NextStep name=ClickFaceIntry");
+                app.Do("click PopupIMView.PCIM/PopupIMView/IMView/msgView/TextUI/BtnEmoji");
+                app.WaitForOutput("[Guide] NextStep name=ClickFace ");
+                Thread.Sleep(1000);
+                // The chat's step comes once, from the opened chat view.
+                Assert.Equal(2, app.Output.Split("[Guide] NextStep name=ShowImView ").Length);
+
+                // Once the send view's step ends (the panel's own complete control, step 21), the
+                // close button's step follows.
+                app.Do("type PopupGeneGuidePanel.Common/PopupGeneGuidePanel/debug_input 21");
+                app.Do("click PopupGeneGuidePanel.Common/PopupGeneGuidePanel/debug_complete");
+                app.WaitForOutput("[Guide] NextStep name=ClickIMClose ");
             }
         }
 
