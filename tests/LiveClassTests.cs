@@ -67,6 +67,11 @@ namespace Hotfix.Tests
                 app.SignIn();
                 EnterPrepare(app, 1, "LivePlayerTencentSpecial");
 
+                // The camera's toast, then at once the missing speaker's: the second one shows.
+                app.Do("click LiveRoomPrepare.Main/btnCamera/bg");
+                app.Do("click LiveRoomPrepare.Main/btnSound/bg");
+                app.WaitFor("toastTips [GComponent]\n      title [GTextField] \"没有找到扬声器设备！\"");
+
                 app.Do("click LiveRoomPrepare.Main/btn_enter");
                 string room = app.WaitFor("msg [GRichTextField] \"Hello everyone, turn on your cameras please.\"", 60);
                 Assert.Contains("  LiveRoomSpecial.Main [", room);
