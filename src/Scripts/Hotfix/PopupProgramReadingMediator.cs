@@ -417,8 +417,8 @@ namespace Scripts.Hotfix
             OnLeftContainerRemove();
             OnRightContainerRemove();
 
-            // The one-question-multi-answer alpha reset runs after base removal; it needs
-            // TaskTarget, which is only built with the native stem.
+            // The one-question-multi-answer alpha reset runs after base removal; its TaskTarget
+            // part applies only when the native stem built one.
             base.OnRemove();
             OnOneQMultiAnsRemove();
         }
@@ -2089,7 +2089,8 @@ window.U3DTrackEvent = function(jsonstring) {
         /// </summary>
         public void OnOneQMultiAnsRemove()
         {
-            TaskTarget.root.alpha = 1;
+            if (TaskTarget != null)
+                TaskTarget.root.alpha = 1;
             mCodeComponent.alpha = 1;
         }
         #endregion
@@ -2748,7 +2749,7 @@ window.U3DTrackEvent = function(jsonstring) {
                                             union.height += anchor.BottomArrow.height;
                                             break;
                                         }
-                                    union.width = Mathf.Min(mCodeEditor.Code.width, union.width - union.x);
+                                    union.width = Mathf.Min(mCodeEditor.Code.width, union.width);
                                 }
                             }
                         }
