@@ -176,6 +176,9 @@ namespace Hotfix.Tests
                 app.WaitForOutput("[Live Course] [Quiz Window] play start quiz anim.");
                 string question = app.WaitFor("txtStem [GTextField] \"Which planet is nearest to the Sun?\"", 90);
                 Assert.Contains("  Stage.Morton [", question);
+                // A live course's question hides its exit, and its chapter menu from a student.
+                Assert.Contains("btnBack [GButton] hidden", question);
+                Assert.Contains("btnChooseStage [GButton] hidden", question);
 
                 app.Do("click PopupQuestion.Morton/PopupQuestion/canvas/content/ExamQuestionTemplete/#4");
                 app.Do("click PopupQuestion.Morton/PopupQuestion/btnSubmit");
