@@ -255,6 +255,10 @@ namespace Scripts.Hotfix
                     UIUtil.EndCaptureWebView();
                 }
 
+                // Nothing was uploaded: the prebuilt URL and saved codes are cleared, as for an
+                // empty URL, so the next save is not skipped as unchanged.
+                _lastSaveCodes = "";
+                OssHelper.LastOssURL = "";
                 TryFillLastSavedDraftUrl();
                 return;
             }
