@@ -71,6 +71,30 @@ namespace Hotfix.Tests
         }
 
         [Fact]
+        public void ASkulptPythonQuestionOpensWithTheFilesOfItsDraftZip()
+        {
+            using (var lesson = new CodingLesson("coding-python-skulpt"))
+            {
+                // The learner's draft of the question (tests/data/coding-python-skulpt-draft) names a
+                // zip of the workspace, which holds dance.py.
+                AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "coding-python-skulpt-draft"), lesson.App.Data);
+                lesson.Serve("draft", "appUploads/draft-7c2a.zip");
+                lesson.Serve("project", "python/502/project.zip");
+                lesson.Serve("ide", "u3d/test/python/dist.zip");
+                lesson.Serve("target", "u3d/test/target/dist.zip");
+                lesson.Answers("ide.html", "{\"pageStatus\":\"loaded\"}");
+                lesson.Answers("webview.html", "{\"pageStatus\":\"loaded\"}");
+                lesson.Answers("TaskTargetWeb/index.html", "{\"window.PageStatus\":\"loaded\"}");
+                lesson.Preview(9001);
+
+                lesson.App.WaitFor("PopupFileSystemTree.PythonIDE [", 90);
+                lesson.App.WaitForRequest("GET cdn.eduapp.example /appUploads/draft-7c2a.zip");
+                lesson.App.Do("click PopupFileSystemTree.PythonIDE/PopupFileSystemTree/btnExpand");
+                lesson.App.WaitFor("PopupFileSystemTreeItem [GButton] \"dance.py\"");
+            }
+        }
+
+        [Fact]
         public void APythonRunThatEndsInAnErrorShowsItInTheIdesErrorBox()
         {
             using (var lesson = new CodingLesson("coding-python"))
