@@ -326,7 +326,11 @@ namespace Scripts.Hotfix
 
                 // Extraction wipes localTargetPath first, so the stamp must be written after this
                 // call, never before.
-                global::IL2CppUtility.UnZipProject(zipData, localTargetPath);
+                if (!global::IL2CppUtility.UnZipProject(zipData, localTargetPath))
+                {
+                    // Returning 0 here skips the stamp write, so the next check tries again.
+                    return 0;
+                }
 
                 System.IO.File.WriteAllText(timeFilePath, timeStr);
 
