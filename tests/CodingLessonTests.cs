@@ -316,6 +316,20 @@ namespace Hotfix.Tests
         }
 
         [Fact]
+        public void AHardwarePythonQuestionWhoseIdePackageIsNotThereTakesItsLoadingScreenDown()
+        {
+            using (var lesson = new CodingLesson("coding-python-hardware"))
+            {
+                lesson.Preview(9003);
+
+                // No package, no project: the IDE stops loading and its loading screen goes.
+                lesson.App.WaitFor("PopupPythonIDE.PythonIDE [");
+                lesson.App.WaitForRequest("GET res.example /python/release/win7/1.8/project.zip");
+                lesson.WaitForGone("PopupLoading.Common", 30);
+            }
+        }
+
+        [Fact]
         public void AClassicCppQuestionOpensTheCppCodeIde()
         {
             using (var lesson = new CodingLesson("coding-cpp-classic"))
