@@ -228,10 +228,7 @@ namespace Scripts.Hotfix
                     // result (mode 1). Either way the live course is told the save failed.
                     if (showWait)
                     {
-                        _uploadFailCount++;
-                        Facade.SendNotification("EVENT_UPLOAD_END");
-                        await Facade.ShowWindowAsync("PopupUploadResult.Morton", 1, "");
-                        UIUtil.EndCaptureWebView(WEBVIEW_UPLOAD_CONTEXT);
+                        await ShowUploadFailedAsync();
                         TryFillLastSavedDraftUrl();
                     }
                     SendLiveCourseSavingStatus(LiveCourseIDESaveStatus.Failed);
@@ -275,10 +272,7 @@ namespace Scripts.Hotfix
                 CourseProxy.Stop_SW();
                 if (showWait)
                 {
-                    _uploadFailCount++;
-                    Facade.SendNotification("EVENT_UPLOAD_END");
-                    await Facade.ShowWindowAsync("PopupUploadResult.Morton", 1, "");
-                    UIUtil.EndCaptureWebView(WEBVIEW_UPLOAD_CONTEXT);
+                    await ShowUploadFailedAsync();
                 }
 
                 TryFillLastSavedDraftUrl();
@@ -298,6 +292,18 @@ namespace Scripts.Hotfix
             _saving = false;
             CourseProxy.Stop_SW();
             SendLiveCourseSavingStatus(LiveCourseIDESaveStatus.Saved);
+        }
+
+        /// <summary>
+        /// A save the user waited on that failed: counts the failure, ends the upload wait and
+        /// shows the failure result (mode 1).
+        /// </summary>
+        private async FSTask ShowUploadFailedAsync()
+        {
+            _uploadFailCount++;
+            Facade.SendNotification("EVENT_UPLOAD_END");
+            await Facade.ShowWindowAsync("PopupUploadResult.Morton", 1, "");
+            UIUtil.EndCaptureWebView(WEBVIEW_UPLOAD_CONTEXT);
         }
     }
 }

@@ -202,11 +202,7 @@ namespace Scripts.Hotfix
                     // resets _uploadFailCount and the workspace hash, never runs.
                     if (showWait)
                     {
-                        _uploadFailCount++;
-                        this.Facade.SendNotification("EVENT_UPLOAD_END");
-                        await this.Facade.ShowWindowAsync("PopupUploadResult.Morton",
-                            new System.Object[] {1, ""});
-                        UIUtil.EndCaptureWebView();
+                        await ShowUploadFailedAsync();
                         TryFillLastSavedDraftUrl();
                     } 
                     SendLiveCourseSavingStatus(LiveCourseIDESaveStatus.Failed);
@@ -248,11 +244,7 @@ namespace Scripts.Hotfix
                 CourseProxy.Stop_SW();
                 if (showWait)
                 {
-                    _uploadFailCount++;
-                    this.Facade.SendNotification("EVENT_UPLOAD_END");
-                    await this.Facade.ShowWindowAsync("PopupUploadResult.Morton",
-                        new System.Object[] {1, ""});
-                    UIUtil.EndCaptureWebView();
+                    await ShowUploadFailedAsync();
                 }
 
                 // Nothing was uploaded: the prebuilt URL and saved codes are cleared, as for an
@@ -282,6 +274,19 @@ namespace Scripts.Hotfix
             // The workspace hash is recomputed after every save that gets this far.
             var soSwPath = ProjectPath + workspace;
             _workspaceHash = FileSystemOperationUtils.GetDirectoryHashString(soSwPath);
+        }
+
+        /// <summary>
+        /// A save the user waited on that failed: counts the failure, ends the upload wait and
+        /// shows the failure result (mode 1).
+        /// </summary>
+        private async FSTask ShowUploadFailedAsync()
+        {
+            _uploadFailCount++;
+            this.Facade.SendNotification("EVENT_UPLOAD_END");
+            await this.Facade.ShowWindowAsync("PopupUploadResult.Morton",
+                new System.Object[] {1, ""});
+            UIUtil.EndCaptureWebView();
         }
 
         private async FSTask RunCheckResult()
