@@ -48,11 +48,18 @@ namespace Scripts.Hotfix
         public override void OnRemove()
         {
             AppModule.onUpdate -= _onUpdate;
-            if (m_root.visible && !m_is_closing && !(ViewComponent.gameObjectName != null && ViewComponent.gameObjectName.Contains("LiveReplay"))
-                && !m_is_speeker && LivePlayerManager.Instance.SelfStudentData.AudioWork && LivePlayerManager.Instance.StudentRtcType == eStudentRtcType.eStudentRtcType_Agora)
+            if (m_root.visible && !m_is_closing && !IsReplayView && RunsDeviceTest)
                 LivePlayerManager.Instance.StopRecordingDeviceTest();
             m_root.visible = false;
         }
+
+        /// <summary>Replay views have no live microphone.</summary>
+        private bool IsReplayView => ViewComponent.gameObjectName != null && ViewComponent.gameObjectName.Contains("LiveReplay");
+
+        /// <summary>
+        /// The device test only runs for audience members with working audio on Agora.
+        /// </summary>
+        private bool RunsDeviceTest => !m_is_speeker && LivePlayerManager.Instance.SelfStudentData.AudioWork && LivePlayerManager.Instance.StudentRtcType == eStudentRtcType.eStudentRtcType_Agora;
 
         public override string[] ListNotificationInterests()
         {
@@ -73,7 +80,7 @@ namespace Scripts.Hotfix
                             return;
                         // Replay views have no live microphone, so they animate randomly from the
                         // per-frame update instead of volume notifications.
-                        if (ViewComponent.gameObjectName != null && ViewComponent.gameObjectName.Contains("LiveReplay"))
+                        if (IsReplayView)
                         {
                             m_root.visible = true;
                             AppModule.onUpdate += _onUpdate;
@@ -87,10 +94,9 @@ namespace Scripts.Hotfix
                             m_root.TweenFade(1, 0.6f);
                             m_is_speeker = !LivePlayerManager.Instance.BigClassAudience;
                             m_speek_time = 0;
-                            // The device test only runs for audience members with working audio on
-                            // Agora. The close branch checks the same condition, so every start is
-                            // paired with a stop.
-                            if (!m_is_speeker && LivePlayerManager.Instance.SelfStudentData.AudioWork && LivePlayerManager.Instance.StudentRtcType == eStudentRtcType.eStudentRtcType_Agora)
+                            // The close branch and OnRemove check the same condition, so every
+                            // start is paired with a stop.
+                            if (RunsDeviceTest)
                                 LivePlayerManager.Instance.StartRecordingDeviceTest();
                             _setVolume(0);
                         }  
@@ -101,7 +107,7 @@ namespace Scripts.Hotfix
                         // close sends no second analytics event and does not unsubscribe twice.
                         if (!m_root.visible)
                             return;
-                        if (ViewComponent.gameObjectName != null && ViewComponent.gameObjectName.Contains("LiveReplay"))
+                        if (IsReplayView)
                         {
                             m_root.visible = false;
                             AppModule.onUpdate -= _onUpdate;
@@ -116,7 +122,7 @@ namespace Scripts.Hotfix
                                 m_root.visible = false;
                             });
                             _trackLog(m_speek_time);
-                            if (!m_is_speeker && LivePlayerManager.Instance.SelfStudentData.AudioWork && LivePlayerManager.Instance.StudentRtcType == eStudentRtcType.eStudentRtcType_Agora)
+                            if (RunsDeviceTest)
                                 LivePlayerManager.Instance.StopRecordingDeviceTest();
                         }                        
                     }     
