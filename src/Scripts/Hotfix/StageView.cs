@@ -468,14 +468,17 @@ namespace Scripts.Hotfix
 						_playerRoot = UnityEngine.Object.Instantiate (AvatarMgr.Instance.Stage);
 						_player3DModel = _playerRoot.transform.Find ("SpawnPos")
 						    .GetComponentInChildren<SkinnedMeshRenderer> ()?.gameObject;
+						var baseTransform = null != _player3DModel
+							? _player3DModel.transform
+							: _playerRoot.transform.Find ("SpawnPos");
 						_playerRoot.transform.Find ("ground")?.gameObject.SetActive (false);
 
 						var camera = _playerRoot.transform.Find ("PlayerCamera").GetComponent<Camera> ();
-						var pos = _player3DModel.transform.position +
-						          _player3DModel.transform.forward * 10;
+						var pos = baseTransform.position +
+						          baseTransform.forward * 10;
 						_camera = camera;
 						_camera.transform.position = new Vector3 (pos.x, 0.8f, pos.z);
-						_camera.transform.forward = -_player3DModel.transform.forward;
+						_camera.transform.forward = -baseTransform.forward;
 						_camera.rect = new Rect (0, 0, 1, 1);
 						UnityEngine.Object.Destroy (_camera.GetComponent<AudioListener> ());
 
@@ -831,6 +834,10 @@ namespace Scripts.Hotfix
 
                         CheckAllInitialized();
                     }
+                }
+                else
+                {
+                    error = $"load scene {SceneName} failed";
                 }
             }, (progress) => { HotLog.Debug($"{TAG}Load scene progress=>{progress}"); }, LoadSceneMode.Additive);
         }
