@@ -58,6 +58,7 @@ namespace Scripts.Hotfix
             #endregion
             AppProxy appProxy = (AppProxy)Facade.RetrieveProxy("AppProxy");
             GGraph blackGraph = null;
+            bool repeatEnter = false;
             // Body must be a CommandParam. The cast sits outside the try, so a wrong type is not
             // handled by the error dialogs below.
             CommandParam cmdParam = (CommandParam)notification.Body;
@@ -67,7 +68,7 @@ namespace Scripts.Hotfix
                 var goldProxy = Facade.RetrieveProxy("GoldProxy") as GoldProxy;
                 var proxy = (Hotfix.Proxies.CourseProxy)Facade.RetrieveProxy("CourseProxy");
                 // An optional hook is awaited behind a modal wait before anything else. The
-                // finally block clears it, so one hook serves one start attempt only.
+                // finally block of a start that is not a repeat clears it.
                 if (proxy.OnStartMorton != null)
                 {
                     UIModule.ShowModalWait();
@@ -78,6 +79,7 @@ namespace Scripts.Hotfix
                 if ((lessonProxy.model.isEnteringMorton || proxy.IsInMorton) && !appProxy.isInLiveCourse)
                 {
                     HotLog.LogTrack(TAG, "repeat enter morton");
+                    repeatEnter = true;
                     return;
                 }
 
@@ -283,7 +285,7 @@ namespace Scripts.Hotfix
                 {
                     // Auto entry skips the loading UI. A full-screen black graph at sorting order
                     // 2000 hides the scene setup. It is disposed only after the player reports
-                    // Started, or in the resource-error handler.
+                    // Started, or in the error handlers.
                     blackGraph = UIObjectFactory.NewObject(ObjectType.Graph).asGraph;
                     blackGraph.DrawRect(100, 100, 0, Color.black, Color.black);
                     blackGraph.sortingOrder = 2000;
@@ -646,6 +648,7 @@ namespace Scripts.Hotfix
             catch (ApplicationException e)
             {
                 HotLog.Debug(e.Message);
+                blackGraph?.Dispose();
                 await UIModule.MsgBox(I18NEx.Str("Error"), e.Message);
                 appProxy.QuestManager.TerminateWeeklyStudyQuest();
 
@@ -665,6 +668,7 @@ namespace Scripts.Hotfix
             catch (HttpRequestException e)
             {
                 HotLog.Error(e.ToString());
+                blackGraph?.Dispose();
 
                 // Only error code 100 ends the lesson. Any other HTTP error is logged and nothing
                 // more; the loading screen is not left by this handler.
@@ -685,6 +689,7 @@ namespace Scripts.Hotfix
             catch (Exception e)
             {
                 HotLog.Error($"StartMortonCommand exception:  {e}");
+                blackGraph?.Dispose();
                 bool isPreview = AppModule.LaunchArgument is PrewMortonArgument;
                 // Preview launches show the full exception text; other launches show a generic
                 // message.
@@ -706,11 +711,14 @@ namespace Scripts.Hotfix
             }
             finally
             {
-                UIModule.CloseModalWait();
-                LessonProxy lessonProxy = Facade.RetrieveProxy("LessonProxy") as LessonProxy;
-                lessonProxy.model.isEnteringMorton = false;
-                var proxy = (Hotfix.Proxies.CourseProxy)Facade.RetrieveProxy("CourseProxy");
-                proxy.OnStartMorton = null;
+                if (!repeatEnter)
+                {
+                    UIModule.CloseModalWait();
+                    LessonProxy lessonProxy = Facade.RetrieveProxy("LessonProxy") as LessonProxy;
+                    lessonProxy.model.isEnteringMorton = false;
+                    var proxy = (Hotfix.Proxies.CourseProxy)Facade.RetrieveProxy("CourseProxy");
+                    proxy.OnStartMorton = null;
+                }
             }
         }
 
