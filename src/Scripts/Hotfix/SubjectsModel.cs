@@ -53,18 +53,18 @@ namespace Scripts.Hotfix
 
             try
             {
-                // The new array is assigned before parsing, so an exception below leaves a partly
-                // filled or unsorted array in place.
-                subjects = new LessonSubject[json.Count];
-                for (int i = 0; i < subjects.Length; i++)
+                // The new array is assigned only after parsing and sorting succeed, so an exception
+                // below leaves the previous subjects in place.
+                var parsed = new LessonSubject[json.Count];
+                for (int i = 0; i < parsed.Length; i++)
                 {
-                    subjects[i] = new LessonSubject();
-                    subjects[i].FromJson(json[i]);
+                    parsed[i] = new LessonSubject();
+                    parsed[i].FromJson(json[i]);
                 }
                 // Subjects whose first id is not in sortInfos compare as smaller, so they come
                 // before every listed subject. Two unlisted subjects compare equal, and Array.Sort
                 // is not stable, so their order is not guaranteed.
-                Array.Sort(subjects, delegate(LessonSubject x, LessonSubject y)
+                Array.Sort(parsed, delegate(LessonSubject x, LessonSubject y)
                 {
                     // Reads subjectIds[0], so a subject with no ids throws here. The exception is
                     // logged by the catch below.
@@ -78,6 +78,7 @@ namespace Scripts.Hotfix
                         return 1;
                     return xIndex.order.CompareTo(yIndex.order);
                 });
+                subjects = parsed;
             }
             catch (Exception e)
             {
