@@ -41,6 +41,7 @@ namespace Scripts.Hotfix
         /// Camera state to return to when leaving photo mode, saved on entering it.
         /// </summary>
         private PlayerCamera.CameraSate avatarPageCameraState = PlayerCamera.CameraSate.FullBody;
+        private int currentPageIndex = 0;
         private List<ProductData> dataList = new List<ProductData>();
         private const string SoundName = "audio/shoot_photo.mp3";
         private static readonly string backgroundPath = "model/player/background";
@@ -90,6 +91,7 @@ namespace Scripts.Hotfix
         {
             base.OnRegister(args);
             mRadioPage.selectedIndex = 0;
+            currentPageIndex = 0;
             btnChangeView.selected = false;
             btnHideUI.selected = false;
 
@@ -140,6 +142,8 @@ namespace Scripts.Hotfix
         public void OnRadioPageChanged()
         {
             int index = mRadioPage.selectedIndex;
+            bool wasPhotoPage = currentPageIndex == 1;
+            currentPageIndex = index;
             //0是换装 1是拍照
             btnSave.visible = index == 0;
             if (index == 1)
@@ -151,7 +155,8 @@ namespace Scripts.Hotfix
                 // Clears the selection so the same backdrop can be picked again after returning.
                 backgroundList.selectedIndex = -1;
                 // Saved before moving the camera, otherwise the Greet state would be restored.
-                avatarPageCameraState = AvatarMgr.Instance.Camera.CurrentCameraState;
+                if (!wasPhotoPage)
+                    avatarPageCameraState = AvatarMgr.Instance.Camera.CurrentCameraState;
                 AvatarMgr.Instance.Camera.TransitTo(PlayerCamera.CameraSate.Greet, false);
             }
             else
