@@ -101,7 +101,8 @@ namespace Scripts.Hotfix
 
         /// <summary>
         /// Returns the one shared Tex, so a later call overwrites the pixels of an earlier result.
-        /// Tex keeps the size of the first capture, even if the screen size changes later.
+        /// Tex keeps the size of the first capture, even if the screen size changes later, unless an
+        /// earlier capture was compressed, in which case a new Tex of the current size is made.
         /// </summary>
         public static Texture2D ScreenCapture(bool _compress = true)
         {
@@ -109,7 +110,7 @@ namespace Scripts.Hotfix
             System.GC.Collect();
             int width = Screen.width;
             int height = Screen.height;
-            if (Tex == null)
+            if (Tex == null || Tex.format != TextureFormat.RGB24)
                 Tex = new Texture2D(width, height, TextureFormat.RGB24, false);
 
             Tex.ReadPixels(new Rect(0, 0, width, height), 0, 0, false);
