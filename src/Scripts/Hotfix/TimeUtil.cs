@@ -293,7 +293,7 @@ namespace Scripts.Hotfix
                 if (val.timer >= key)
                 {
                     val.timer -= key;
-                    foreach (var action in val.OnEventList) action?.Invoke();
+                    foreach (var action in val.OnEventList.ToArray()) action?.Invoke();
                 }
             }
         }
