@@ -128,9 +128,8 @@ namespace Scripts.Hotfix
                         continue;
                     // Catches up after long frames: with an interval of 0.5 and 1.3s accumulated,
                     // there are 2 calls with counts runtimes+1 and +2, and 0.3 carries over. A
-                    // timeInterval of 0 or less never passes the check above, so the division is
-                    // not reached.
-                    int cur_runtimes = (int)(evt.curTime / evt.timeInterval);
+                    // timeInterval of 0 or less fires once per update.
+                    int cur_runtimes = evt.timeInterval > 0 ? (int)(evt.curTime / evt.timeInterval) : 1;
                     if (evt.loopTimes != -1)
                     {
                         // Keeps a finite loop from firing more times than it has left.
@@ -154,16 +153,21 @@ namespace Scripts.Hotfix
                 }
             }
 
-            // Recycling runs before the callbacks, so inside its last callback the timer's id is
-            // already free and may be reused by a new timer.
+            // Finished timers leave the map before the callbacks, so inside its last callback the
+            // timer's id is already free and may be reused by a new timer. They return to the
+            // pool only after all callbacks have run.
             for (int i = 0; i < needRecycleEvts.Count; i++)
             {
-                Recycle(needRecycleEvts[i]);
+                runningEventMap.Remove(needRecycleEvts[i].id);
             }
             for (int i = 0; i < needDoCallbackEvts.Count; i++)
             {
                 needDoCallbackEvts[i].callback?.Invoke();
                 needDoCallbackEvts[i].callback1?.Invoke(needDoCallbackEvtParams[i]);
+            }
+            for (int i = 0; i < needRecycleEvts.Count; i++)
+            {
+                stack.Push(needRecycleEvts[i]);
             }
             
         }
@@ -287,8 +291,8 @@ namespace Scripts.Hotfix
         }
 
         /// <summary>
-        /// Moves to the next free id. When an id is still in use the counter goes back to 1 and
-        /// searches upward from there.
+        /// Moves to the next free id. When an id is still in use the counter keeps searching
+        /// upward, going back to 1 at the top of the range.
         /// </summary>
         private void AllocateEventId()
         {
@@ -305,7 +309,6 @@ namespace Scripts.Hotfix
                 {
                     break;
                 }
-                runningCount = 0;
                 runningCount++;
             }
         }
