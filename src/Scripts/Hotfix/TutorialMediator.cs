@@ -109,6 +109,7 @@ namespace Scripts.Hotfix
         public override void OnRemove()
         {
             ReleaseZoomRT();
+            RestoreTargetTouchable();
             anchorList.Clear();
 
             Stage.inst.onUpdate -= HandleUpdate;
