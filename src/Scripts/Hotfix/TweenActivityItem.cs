@@ -69,7 +69,9 @@ namespace Scripts.Hotfix
                 component.parent?.onRollOver.Remove(OnRollOver);
                 component.parent?.onRollOut.Remove(OnRollOut);
                 component.parent?.onClick.Remove(OnClick);
-                // Puts the card back at rest because Dispose does not kill a running tween.
+                tweener?.Kill();
+                tweener = null;
+                // Puts the card back at rest after stopping any running tween.
                 component.position = new Vector2(component.position.x, originalPosY);
             }
         }
