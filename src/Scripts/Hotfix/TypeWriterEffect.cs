@@ -20,6 +20,7 @@ namespace Scripts.Hotfix
         private float _speedVariation;
         private bool _isTyping;
         private bool _cancelRequested;
+        private int _typingVersion;
         private System.Random _random;
         
         public bool IsTyping => _isTyping;
@@ -52,6 +53,7 @@ namespace Scripts.Hotfix
             _textField.text = "";
             _isTyping = true;
             _cancelRequested = false;
+            int version = ++_typingVersion;
             
             try
             {
@@ -63,7 +65,8 @@ namespace Scripts.Hotfix
             }
             finally
             {
-                _isTyping = false;
+                if (version == _typingVersion)
+                    _isTyping = false;
             }
         }
         
@@ -87,6 +90,7 @@ namespace Scripts.Hotfix
 
         private async void AsyncTypeText()
         {
+            int version = ++_typingVersion;
             try
             {
                 await TypeTextAsync();
@@ -97,7 +101,8 @@ namespace Scripts.Hotfix
             }
             finally
             {
-                _isTyping = false;
+                if (version == _typingVersion)
+                    _isTyping = false;
             }
         }
         
@@ -118,9 +123,11 @@ namespace Scripts.Hotfix
         public void SkipTyping()
         {
             StopTyping();
-            // The shown text is replaced, but _currentText and _currentIndex stay where they were,
-            // so a later AppendText continues from that earlier point.
+            // The shown text is replaced and _currentText and _currentIndex move to its end,
+            // so a later AppendText continues from there.
             _textField.text = _fullText;
+            _currentText = _fullText;
+            _currentIndex = _fullText.Length;
         }
         
         /// <summary>
@@ -145,11 +152,12 @@ namespace Scripts.Hotfix
         
         private async Task TypeTextAsync()
         {
+            int version = _typingVersion;
             // Each pass checks cancellation first, so the text shown after a stop always ends on a
             // step boundary.
             while (_currentIndex < _fullText.Length)
             {
-                if (_cancelRequested)
+                if (_cancelRequested || version != _typingVersion)
                 {
                     throw new OperationCanceledException();
                 }
