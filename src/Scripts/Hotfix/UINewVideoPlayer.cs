@@ -711,6 +711,10 @@ namespace Scripts.Hotfix
                     OnErrorReceived("request headers failed", false, result.processError);
                     return;
                 }
+                if (mPlayer == null)
+                {
+                    return;
+                }
                 mPlayer.Prepare();
                 var courseProxy = VeryFacade.Instance.RetrieveProxy("CourseProxy") as CourseProxy;
                 if (courseProxy != null && courseProxy.LearningProxy != null)
@@ -1790,6 +1794,10 @@ namespace Scripts.Hotfix
                     return;
                 }
 
+                if (mPlayer == null)
+                {
+                    return;
+                }
                 mPlayer.Prepare();
             }
         }
@@ -2103,6 +2111,7 @@ namespace Scripts.Hotfix
                 // The target is clamped to the length, and then a blocked forward seek falls back
                 // to fromFastforward.
                 targetTimeInSeconds = Mathf.Clamp(targetTimeInSeconds, 0f, length);
+                fromFastforward = (float)mPlayer.time;
 
                 // 3. 快进获取禁止检查
                 if (TryBanFastForward(targetTimeInSeconds))
