@@ -5,9 +5,15 @@ using UnityEngine;
 
 namespace DG.Tweening
 {
-    /// <summary>Tween shortcuts on Transform.</summary>
+    /// <summary>Tween shortcuts on Transform, and DOKill on any component.</summary>
     public static class ShortcutExtensions
     {
+        /// <summary>Kills every tween whose target is <paramref name="target"/>; returns how many.</summary>
+        public static int DOKill(this Component target, bool complete = false)
+        {
+            return DOTween.Kill(target, complete);
+        }
+
         /// <summary>Tweens the transform's local X position to <paramref name="endValue"/>.</summary>
         public static TweenerCore<float> DOLocalMoveX(this Transform target, float endValue, float duration, bool snapping = false)
         {

@@ -38,6 +38,16 @@ namespace DG.Tweening
             return t;
         }
 
+        /// <summary>Sets the target that DOTween.Kill(target) and DOKill find the tween by.</summary>
+        public static T SetTarget<T>(this T t, object target) where T : Tween
+        {
+            if (t != null)
+            {
+                t.target = target;
+            }
+            return t;
+        }
+
         /// <summary>Sets the callback fired when the tween starts.</summary>
         public static T OnStart<T>(this T t, TweenCallback action) where T : Tween
         {

@@ -147,6 +147,9 @@ namespace Scripts.Hotfix
                 case MsgBoxType.OkCancelClose:
                     specialType = "okCancelClose";
                     break;
+                case MsgBoxType.OkCancelResult2:
+                    specialType = "okCancelResult2";
+                    break;
             }
             view.data = data;
             view.SetContent(title, prompt, ok, cancel, specialType);
@@ -428,7 +431,7 @@ namespace Scripts.Hotfix
                         break;
                     }
                 }
-                if (!isHole)
+                if (!isHole && IsCellInside(cell, area))
                     result.Add(cell);
             }
 
@@ -692,6 +695,7 @@ namespace Scripts.Hotfix
                 }
                 title.text = content;
                 titleCopy.text = content;
+                title.displayObject.gameObject.transform.DOKill();
                 // Text narrower than the container is centred instead of scrolled.
                 if (title.width < scrollText.width)
                 {
@@ -706,6 +710,7 @@ namespace Scripts.Hotfix
                     // speed seconds. Example: a 300-wide caption at a speed of 100 takes 3 seconds
                     // to leave.
                     Sequence sequence = DOTween.Sequence();
+                    sequence.SetTarget(title.displayObject.gameObject.transform);
                     sequence.Append(title.displayObject.gameObject.transform.DOLocalMoveX(-title.width, title.width / speed).From(0).SetEase(Ease.Linear)).
                         Append(title.displayObject.gameObject.transform.DOLocalMoveX(0, scrollText.width / speed).From(scrollText.width).SetEase(Ease.Linear)).
                         Play().SetLoops(-1);
