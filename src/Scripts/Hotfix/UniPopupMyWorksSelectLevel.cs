@@ -94,15 +94,16 @@ namespace Scripts.Hotfix {
             templateLevelList.touchable = true;
             var subjectsModel = lessonProxy.model.Get<SubjectsModel>();
             subjects = subjectsModel?.SubjectsWithNormalCourse();
-            // With no subjects model nothing is built or requested, and the list stays empty.
-            if (subjects != null) {
-                currentSubject = currentSubject != null ? currentSubject : subjects[0];
+            // With no subjects model or no subjects nothing is built or requested, and the list
+            // stays empty.
+            if (subjects != null && subjects.Count > 0) {
+                currentSubject = currentSubject != null && subjects.Contains(currentSubject) ? currentSubject : subjects[0];
                 // Remembered so the combo only jumps to the learner's current course category
                 // while the opening subject is shown.
                 originSubject = currentSubject;
                 subjectList.numItems = subjects.Count;
-                // If the argument is not in the list, IndexOf returns -1, and later code indexes
-                // subjects with selectedIndex.
+                // An argument that is not in the list was replaced by the first subject above, so
+                // later code can index subjects with selectedIndex.
                 subjectList.selectedIndex = subjects.IndexOf(currentSubject);
                 UpdateCCCombo();
                 UpdateTypeState();
