@@ -314,6 +314,7 @@ namespace Scripts.Hotfix
             // If the stored day no longer exists in the new month (for example 31 after switching
             // to April), the last day of the month is used.
             currentDayIndex = (-1 == currentDayIndex ? days.Count - 1 : currentDayIndex);
+            tempUserInfo.currentDay = days[currentDayIndex];
             int idx = currentDayIndex; // see method OnFillDayItem
             dayList.ScrollToView(currentDayIndex, anim, true);
             SetListSelected(dayList, idx);
@@ -328,6 +329,7 @@ namespace Scripts.Hotfix
                 return;
             SetListSelected(yearList, index); // see method OnFillYearItem
             tempUserInfo.currentYear = years[index];            
+            UpdateDayList(false);
         }
 
         private void UpdateCurrentMonth()
