@@ -104,6 +104,7 @@ namespace Scripts.Hotfix
         {
             if (videoPlayer != null)
             {
+                videoPlayer.source = VideoSource.VideoClip;
                 videoPlayer.clip = videoClip;
             }
         }
@@ -208,7 +209,7 @@ namespace Scripts.Hotfix
         {
             // Retries every frame because the video's width and height stay zero until it is
             // prepared.
-            if (null == targetTexture)
+            if (null == targetTexture && videoPlayer != null)
             {
                 InitRenderTexture();
             }
@@ -221,9 +222,15 @@ namespace Scripts.Hotfix
             if (videoPlayer != null)
             {
                 // The component is handed back to the manager rather than destroyed; renderTexture
-                // is not released here.
+                // is released below.
                 VideoPlayerManager.ReleaseVideoPlayer(videoPlayer);
                 videoPlayer = null;
+            }
+            if (null != renderTexture)
+            {
+                renderTexture.Release();
+                GameObject.Destroy(renderTexture);
+                renderTexture = null;
             }
         }
 
