@@ -141,8 +141,16 @@ namespace Scripts.Hotfix
                         if (_type == Type.Request)
                         {
                             // Only request-type calls are parsed as JSON; a body that is not valid
-                            // JSON makes LitJson throw here, before Finished runs.
-                            webResponse.data = JsonMapper.ToObject(_request.downloadHandler.text);
+                            // JSON is reported as an error and the call still finishes.
+                            try
+                            {
+                                webResponse.data = JsonMapper.ToObject(_request.downloadHandler.text);
+                            }
+                            catch (JsonException e)
+                            {
+                                response.errorCode = 1;
+                                response.errorMessage = $"parse error={e.Message}, url={_url}";
+                            }
                         }
                         else
                         {
