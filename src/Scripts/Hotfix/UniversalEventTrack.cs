@@ -868,7 +868,7 @@ namespace Scripts.Hotfix
             // cardStatus is lowercased before comparison, so "Locked" and "LOCKED" both match.
             if (unitData.unitUser.cardStatus.ToLower() == "locked")
             {
-                status = "locked ";
+                status = "locked";
             }
             else if (unitData.IsFinished)
             {
