@@ -29,9 +29,11 @@ namespace Scripts.Hotfix {
                 cdn = json.ReadString("cdn", "");
                 cdn = "https://" + cdn;
                 bucketName = json.ReadString("bkt", "");
-                JsonData domainList = json["domains"];
-                foreach (var domainValue in domainList) {
-                    domains.Add(domainValue.ToString());
+                JsonData domainList = json.Read("domains");
+                if (domainList != null) {
+                    foreach (var domainValue in domainList) {
+                        domains.Add(domainValue.ToString());
+                    }
                 }
                 tmpSecretId = json.ReadString("tmpSId", "");
                 tmpSecretKey = json.ReadString("tmpSK", "");
