@@ -120,9 +120,8 @@ namespace Scripts.Hotfix
         {
             try
             {
-                // Cast to int, so an id outside the int range fails this cast and parsing stops
-                // here.
-                if (json.ContainsKey("id")) id = (int)json["id"];
+                // Read as long, so ids outside the int range are kept whole.
+                if (json.ContainsKey("id")) id = json.ReadLong("id", id);
                 if (json.ContainsKey("sessionId")) sessionId = (string)json["sessionId"];
                 if (json.ContainsKey("sessionKey")) sessionKey = (string)json["sessionKey"];
                 if (json.ContainsKey("pcOpenId")) pcOpenId = (string)json["pcOpenId"];
@@ -145,10 +144,10 @@ namespace Scripts.Hotfix
                 if (json.ContainsKey("childGender"))
                     childGender = (UserGender)((int)json["childGender"]);
                 if (json.ContainsKey("age")) age = (int)json["age"];
-                // Unlike payTime, a null subTime is skipped; a null payTime throws on ToString.
+                // A null subTime or payTime is skipped.
                 if (json.ContainsKey("subTime") && json["subTime"] != null)
                     subTime = json["subTime"].ToString();
-                if (json.ContainsKey("payTime"))
+                if (json.ContainsKey("payTime") && json["payTime"] != null)
                     payTime = json["payTime"].ToString();
                 // Falls back to 0 when ctime is absent.
                 ctime = json.ReadLong("ctime", 0);
