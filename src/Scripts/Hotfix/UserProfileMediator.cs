@@ -117,6 +117,8 @@ namespace Scripts.Hotfix
             // none is visible. The button is disabled until the save result arrives.
             saveBtn.onClick.Add(() =>
             {
+                nickname.text = nickname.text.TrimEnd().TrimStart();
+                realname.text = realname.text.TrimEnd().TrimStart();
                 CheckInfo();
                 bool flag = true;
                 for (int i = 0; i < tipsList.Count; i++)
@@ -191,8 +193,6 @@ namespace Scripts.Hotfix
 
         private void CheckInfo()
         {
-            nickname.text = nickname.text.TrimEnd().TrimStart();
-            realname.text = realname.text.TrimEnd().TrimStart();
             nullNickName.visible = string.IsNullOrEmpty(nickname.text);
             nullRealName.visible = string.IsNullOrEmpty(realname.text);
             // Index 2 counts as no gender chosen, and is flagged only off mobile.
@@ -263,7 +263,7 @@ namespace Scripts.Hotfix
                     nowBirthday.Day > DateTime.Now.Day)
                     day.title = DateTime.Now.Day.ToString() + "日";
                 else
-                    day.title = nowBirthday.Day.ToString() + "日";
+                    day.title = Math.Min(nowBirthday.Day, days.Count).ToString() + "日";
             }
         }
 
