@@ -49,7 +49,7 @@ namespace Scripts.Hotfix
         public float time
         {
             get => _videoPlayer != null ? _videoPlayer.time : 0f;
-            set { if (_videoPlayer != null) _videoPlayer.time = value; }
+            set { if (_videoPlayer != null) { _videoPlayer.time = value; _pauseTime = -1; } }
         }
 
         public float length => _videoPlayer != null ? _videoPlayer.length : 0f;
