@@ -22,10 +22,22 @@ namespace Scripts.Hotfix
                 .Replace("{GroupID}",   ctx.groupId   ?? string.Empty);
         }
 
-        /// <summary>URL专用：按普通模板解析</summary>
+        /// <summary>URL专用：替换值经过 URL 编码</summary>
         public static string ResolveUrl(string url, ActionContext ctx)
         {
-            return Resolve(url, ctx);
+            if (string.IsNullOrEmpty(url)) return url;
+
+            return url
+                .Replace("{nickname}",  EscapeValue(ctx.nickname))
+                .Replace("{昵称}",       EscapeValue(ctx.nickname))
+                .Replace("{UserID}",    EscapeValue(ctx.userId))
+                .Replace("{ClassID}",   EscapeValue(ctx.classId))
+                .Replace("{GroupID}",   EscapeValue(ctx.groupId));
+        }
+
+        private static string EscapeValue(string value)
+        {
+            return System.Uri.EscapeDataString(value ?? string.Empty);
         }
     }
 }
