@@ -34,6 +34,7 @@ namespace Scripts.Hotfix
         protected int _lastFrameTime2;
         protected int _lagTime;
         protected bool _autoPause;
+        private IVideoPlayer _volumeScaledPlayer;
 
         public Action OnComplete;
 
@@ -463,9 +464,12 @@ namespace Scripts.Hotfix
         {
             this._isPlaying = true;
             this._videoPlayer.Play();
-            // Scales the player's current volume by VolumeScaleFactory each time playback starts
-            // here.
-            this._videoPlayer.volume = this._videoPlayer.volume * VolumeScaleFactory;
+            // Scales the player's volume by VolumeScaleFactory once per player instance.
+            if (this._volumeScaledPlayer != this._videoPlayer)
+            {
+                this._videoPlayer.volume = this._videoPlayer.volume * VolumeScaleFactory;
+                this._volumeScaledPlayer = this._videoPlayer;
+            }
             this._loadingCtl.SetSelectedPage("false");
             this._btnPlay.selected = true;
             this._hideControllerTime = _settingsHideTime;
@@ -567,8 +571,11 @@ namespace Scripts.Hotfix
             this._btnPlay.selected = true;
             this._bigPlayController.SetSelectedPage("false");
             this._videoPlayer?.Play();
-            if (this._videoPlayer != null)
+            if (this._videoPlayer != null && this._volumeScaledPlayer != this._videoPlayer)
+            {
                 this._videoPlayer.volume = this._videoPlayer.volume * VolumeScaleFactory;
+                this._volumeScaledPlayer = this._videoPlayer;
+            }
             Current = this;
         }
 
@@ -612,6 +619,7 @@ namespace Scripts.Hotfix
         /// </summary>
         public void PlayUrl(string url)
         {
+            _url = url;
             _videoPlayer.url = url;
             _videoPlayer.Prepare();
         }
