@@ -47,9 +47,9 @@ namespace Scripts.Hotfix
                 } 
             }
 
-            if (startTime > 0)
+            if (startTime > 0 && _appProxy != null)
             {
-                // Assumes _appProxy is present whenever ChangeUrl started the timer.
+                // Only measured while _appProxy is present; otherwise the timer is kept.
                 var attributes = _appProxy.BuildCommonTrackProperties(true);
                 var duration = TimeUtil.GetTimestampMillisecond() - startTime;
                 attributes["detail_value"] = duration;
