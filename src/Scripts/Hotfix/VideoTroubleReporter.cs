@@ -324,7 +324,7 @@ namespace Scripts.Hotfix
                         ["fps"] = renderFpsDetector.fps,
                         ["url"] = !string.IsNullOrEmpty(url) ? url : string.Empty,
                         ["unitID"] = _appProxy.GetLearningUnitId(),
-                        ["chapterID"] = _courseProxy.CurChapterId,
+                        ["chapterID"] = _courseProxy != null ? (JsonData) _courseProxy.CurChapterId : null,
                         ["nodeID"] = _courseProxy?.LearningProxy?.CurrentNodeId is int nodeId ? (JsonData) nodeId : null,
                         ["scene"] = scene
 
