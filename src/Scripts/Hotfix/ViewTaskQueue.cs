@@ -72,7 +72,7 @@ namespace Scripts.Hotfix
             // finally block.
             task.Finished();
             // Any non-zero code, including -1 for no reply, counts as unreachable.
-            if (response.errorCode != 0)
+            if (response == null || response.errorCode != 0)
             {
                 HotLog.Info("[ViewRequestTask]Retry failed, internet can not be reached!");
                 VeryFacade.Instance.SendNotification("EVENT_NETWORK_ERROR");
@@ -90,7 +90,7 @@ namespace Scripts.Hotfix
             task = Add(task) as HeadAsyncViewTask;
             var response = await task.HeadAsync(url, timeout);
             // On -1 the task is left unfinished here; HeadAsync has already finished it itself.
-            if (response.errorCode != -1)
+            if (response != null && response.errorCode != -1)
             {
                 task.Finished();
             }
