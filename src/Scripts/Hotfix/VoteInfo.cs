@@ -95,9 +95,8 @@ namespace Scripts.Hotfix
         {
             if (m_Data.VoteData.Type == LiveVoteData.VoteType.MultiChoice)
             {
-                // This indexes m_OptionBtns by option id, so it relies on ids matching list
-                // positions starting at 0.
-                m_OptionBtns[id].SetSelect(!m_OptionBtns[id].IsSelected());
+                var clicked = m_OptionBtns.Find(o => o.Id == id);
+                clicked.SetSelect(!clicked.IsSelected());
             }
             else
             {
@@ -107,7 +106,7 @@ namespace Scripts.Hotfix
                 {
                     if (m_OptionBtns[i].Id == id)
                     {
-                        m_OptionBtns[i].SetSelect(!m_OptionBtns[id].IsSelected());
+                        m_OptionBtns[i].SetSelect(!m_OptionBtns[i].IsSelected());
                     }
                     else
                     {
