@@ -45,7 +45,7 @@ namespace Scripts.Hotfix
             sessionKey = null;
             // The wait state and the timeout countdown start only after a successful send;
             // otherwise the message is held until the socket re-authenticates.
-            if (wsClient.SendMsg(msg))
+            if (wsClient.SendMsg(msg, false))
             {
                 CustomLogCC("预编译", msg.ToJson());
                 CCSetIDEWebRunStatus(true);

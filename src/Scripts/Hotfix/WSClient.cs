@@ -253,8 +253,8 @@ namespace Scripts.Hotfix
                 // 防止 Close 触发 OnDisconnected -> TryReconnect -> 递归 Close
                 wasConnected = false;
                 webSocket.Close(WebSocketStatusCodes.NormalClosure, msg);
-                // DisposeWS also empties both queues, so closing drops any messages still cached
-                // for resend as well as unread received ones.
+                // DisposeWS also empties the received queue, so closing drops unread received
+                // messages. Messages cached for resend are kept.
                 DisposeWS();
             }
         }
@@ -467,7 +467,7 @@ namespace Scripts.Hotfix
         private void DisposeWS()
         {
             webSocket = null;
-            ClearMsg();
+            receivedMsgCache.Clear();
         }
         #endregion
     }
