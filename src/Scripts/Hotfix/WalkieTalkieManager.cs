@@ -22,6 +22,7 @@ namespace Scripts.Hotfix
         private bool _isLoading;
         private bool _hadSentPlay;
         private float _intervalTimer;
+        private int _playToken;
 
         public float PlayInterval { get; set; } = 1f;
 
@@ -104,6 +105,7 @@ namespace Scripts.Hotfix
 
         private async void PlayInternal(string url)
         {
+            var token = ++_playToken;
             try
             {
                 _isLoading = true;
@@ -111,11 +113,17 @@ namespace Scripts.Hotfix
                 // ".WAV", is decoded as MPEG.
                 var audioType = url.EndsWith(".wav") ? AudioType.WAV : AudioType.MPEG;
                 var clip = await WebRequestUtil.GetAudioClip(url, audioType);
+                if (token != _playToken)
+                {
+                    if (clip != null) UnityEngine.Object.Destroy(clip);
+                    return;
+                }
                 _isLoading = false;
 
-                // A null clip or a manager destroyed during the download ends here without
-                // touching playback state or the queue.
-                if (clip == null || _isDead) { _isLoading = false; return; }
+                // A manager destroyed during the download ends here without touching playback
+                // state or the queue; a null clip ends like a failed download.
+                if (_isDead) { _isLoading = false; return; }
+                if (clip == null) { EndFailedClip(); return; }
 
                 _audioClip = clip;
                 IsPlaying = true;
@@ -138,11 +146,12 @@ namespace Scripts.Hotfix
             catch (Exception e)
             {
                 Debug.LogErrorFormat("{0} PlayInternal exception: {1} url={2}", TAG, e, url);
+                if (token != _playToken) return;
                 _isLoading = false;
                 IsPlaying = false;
                 CurrentUrl = null;
                 // A failed download moves straight to the next queued clip with no pause.
-                TryPlayNext();
+                EndFailedClip();
             }
         }
 
@@ -183,6 +192,25 @@ namespace Scripts.Hotfix
                 var url = _playQueue.Dequeue();
                 PlayInternal(url);
             }
+        }
+
+        private void EndFailedClip()
+        {
+            IsPlaying = false;
+            CurrentUrl = null;
+            if (_playQueue.Count > 0)
+            {
+                TryPlayNext();
+                return;
+            }
+            if (_hadSentPlay)
+            {
+                _hadSentPlay = false;
+                HotLog.Debug($"[WalkieTalkieManager] [Native Interphone] SetInterphoneStatus OFF");
+                NativeViewController.Instance.SetInterphoneStatus(false);
+                VeryFacade.Instance.SendNotificationImmediately("EVT_WALKIETALKIE_STOP");
+            }
+            RestoreVolume();
         }
 
         public void Update()
@@ -227,6 +255,7 @@ namespace Scripts.Hotfix
             // Clearing the flag first lets the next Play start at once, even if a download is
             // still in flight.
             _isLoading = false;
+            _playToken++;
             StopCurrent();
         }
 
