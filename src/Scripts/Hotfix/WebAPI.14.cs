@@ -136,6 +136,8 @@ namespace Scripts.Hotfix
 			var host = (IsTesting ? (UseT0 ? "https://room.testing.learning-platform.example" : "https://room.testing1.learning-platform.example") : "https://room.learning-platform.example");
 			var url = host + "/live-service/v1/message";
 			var sJson = await HttpRequest.Instance.SendRequest(url, _protobuf, "POST", false, "application/json");
+			if (sJson == null)
+				return;
 			// The reply body is parsed as a protobuf Common.Msg from its UTF-8 bytes, so a reply
 			// that is not a serialized message fails here, before the handler or the delay record.
 			var msg = Common.Msg.Parser.ParseFrom(System.Text.Encoding.UTF8.GetBytes(sJson));
