@@ -125,7 +125,7 @@ namespace Scripts.Hotfix
             string url = ServerTcpUrl + "/pangu3d-file-api/v1/upload?filename=" + fileName + ".sb3.tmp";
             float time1 = UnityEngine.Time.time;
             // The bytes are JSON-encoded by LitJson before sending rather than passed raw.
-            string result = await HttpRequest.Instance.SendRequest(url, JsonMapper.ToJson(data), "GET", false, "application/octet-stream", true);
+            string result = await HttpRequest.Instance.SendRequest(url, JsonMapper.ToJson(data), "PUT", false, "application/octet-stream", true);
             string data1 = result;
             result = null;
             CommonResultHandler(data1, url, false);
