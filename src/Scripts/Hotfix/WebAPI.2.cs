@@ -263,7 +263,7 @@ namespace Scripts.Hotfix
 
         public void MortonSendQuestLearningEvent(JsonData data)
         {
-            string url = strHost + "learning-event/gwpub/task/log/report";
+            string url = strHost + "/learning-event/gwpub/task/log/report";
             float startTime = Time.time;
             HttpRequest.Instance.PostRequest(url, (HttpRequest.RequestData res) =>
             {
