@@ -78,9 +78,9 @@ namespace Scripts.Hotfix
         {
             try
             {
-                // audioUrl is inserted without encoding, so any "&" or "?" inside it would split
-                // or corrupt the query.
-                var url = $"https://nls-gateway-cn-shanghai.aliyuncs.com/stream/v1/FlashRecognizer?{token}&format={format}&sample_rate=16000&audio_address={audioUrl}&special_word_filter=%7B%22system_reserved_filter%22%3Atrue%7D";
+                // audioUrl is escaped as data, so any "&" or "?" inside it stays part of the
+                // audio_address value.
+                var url = $"https://nls-gateway-cn-shanghai.aliyuncs.com/stream/v1/FlashRecognizer?{token}&format={format}&sample_rate=16000&audio_address={Uri.EscapeDataString(audioUrl)}&special_word_filter=%7B%22system_reserved_filter%22%3Atrue%7D";
                 var result = await HttpRequest.Instance.SendRequest(url, (string)null, WebRequestType.POST, false, "application/text");
                 if (string.IsNullOrEmpty(result)) return null;
 
