@@ -14,8 +14,8 @@ namespace Scripts.Hotfix
     {
         /// <summary>
         /// Uploads lesson progress under one key and waits, a frame at a time, until the request
-        /// callback fires. The result is true whenever the callback runs, because the response is
-        /// never inspected here.
+        /// callback fires. The result is true only when the request succeeds and the server
+        /// answers with errCode 0.
         /// </summary>
         public async FSTask<bool> PostUnitLearningInfo(long userId, int subjectId, int classId, int templateId, int unitId, string info, string versionKey, string module = null)
         {
@@ -68,12 +68,29 @@ namespace Scripts.Hotfix
 
             bool isCompleted = false;
             bool isSuccess = false;
-            // The callback ignores the request's outcome, so a failed upload still reports success
-            // to the caller.
+            // The callback checks the request's outcome, so a failed upload reports failure to the
+            // caller.
             var reqData = HttpRequest.Instance.PostRequest(strURL, (HttpRequest.RequestData data) =>
             {
                 isCompleted = true;
-                isSuccess = true;
+                try
+                {
+                    if (data.IsError)
+                    {
+                        Debug.LogWarning("[AppProxy]PostUnitLearningInfo error: " + data.request.error);
+                    }
+                    else
+                    {
+                        var json = LitJson.JsonMapper.ToObject(data.response);
+                        var errCode = json["errCode"].IsString ? int.Parse((string)json["errCode"]) : (int)json["errCode"];
+                        isSuccess = errCode == 0;
+                        if (!isSuccess) Debug.LogWarning($"[AppProxy]PostUnitLearningInfo errCode={errCode}");
+                    }
+                }
+                catch (Exception e)
+                {
+                    Debug.LogError($"[AppProxy]PostUnitLearningInfo exception: {e}");
+                }
             }, data);
             if (reqData != null)
             {
