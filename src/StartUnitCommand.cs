@@ -73,9 +73,10 @@ public class StartUnitCommand : VeryCommand
             if (api.errorCode != 0)
             {
                 HotLog.Error(api.errorMsg);
-                // Unlike the progress failure, this path stays on the loading view after the
+                // Like the progress failure, this path leaves the loading view after the
                 // message box.
                 await UIModule.MsgBox(I18NEx.Str("Error"), I18NEx.Str("GetChapterDataError"), MsgBoxType.OK);
+                Facade.NavigateBack();
                 return;
             }
             Facade.SendNotificationImmediately("UI_LOADING_PROGRESS", 20);
