@@ -177,9 +177,13 @@ public class TextSplitter
             if (charsInLine == 0)
             {
                 // When even one character does not fit, a new line is started. A character wider
-                // than maxWidth returns 0 again and loops forever.
-                _currentLineRemainingWidth = maxWidth;
-                continue;
+                // than maxWidth is placed alone on a fresh line.
+                if (_currentLineRemainingWidth < maxWidth)
+                {
+                    _currentLineRemainingWidth = maxWidth;
+                    continue;
+                }
+                charsInLine = 1;
             }
             
             string segment = text.Substring(startIndex, charsInLine);
