@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -98,6 +99,21 @@ namespace Hotfix.Tests
                 // A returning user's summary (isInit): no first outfit goes out.
                 app.WaitForOutput("[Player3d] HomepagePlayerShopTask InitAvatar done", 60);
                 Assert.DoesNotContain(app.Requests, r => r.Contains("/mall-service/v1/avatar/init "));
+            }
+        }
+
+        [Fact]
+        public void AnAnswerThatIsNotJsonFailsItsOwnRequestAndTheHomePageStillLoads()
+        {
+            using (var app = new AppRun(null))
+            {
+                // The banner answer is an HTML page (a 200 that is not JSON).
+                File.WriteAllText(Path.Combine(app.Data, "einstein-logic", "v3", "banner.json"), "<html><body>Service unavailable</body></html>");
+                app.Start();
+                app.SignIn();
+                string home = app.WaitFor("name [GTextField] \"Unit 3: Animate a Sprite\"", 60);
+                Assert.Contains("userCoin [GTextField] \"120\"", home);
+                Assert.Contains(app.Requests, r => r.StartsWith("GET api.eduapp.example /einstein-logic/v3/banner"));
             }
         }
     }
