@@ -116,5 +116,22 @@ namespace Hotfix.Tests
                 Assert.Contains(app.Requests, r => r.StartsWith("GET api.eduapp.example /einstein-logic/v3/banner"));
             }
         }
+
+        [Fact]
+        public void AUserWithALongIdAndNoPayTimeIsReadWhole()
+        {
+            using (var app = new AppRun(null))
+            {
+                // An id past the int range and the null pay time of a user who has not paid.
+                string user = "\"id\": 3000000001, \"payTime\": null, \"nickname\": \"Lin Xiaoyu\", \"childNickname\": \"Lin Xiaoyu\", \"phoneNumber\": \"13800001111\", \"childGender\": 0, \"gender\": 0, \"age\": 8, \"avatar\": \"\", \"childAvatar\": \"\"";
+                File.WriteAllText(Path.Combine(app.Data, "login", "v2", "account", "oauth", "verifyCode.json"), "{\"errcode\": 0, \"data\": {\"token\": \"tok-10001\", \"user\": {" + user + "}}}");
+                File.WriteAllText(Path.Combine(app.Data, "einstein-logic", "v1", "users", "3000000001.json"), "{\"errcode\": 0, \"data\": {" + user + "}}");
+                app.Start();
+                app.SignIn();
+                Assert.Contains(app.Requests, r => r.StartsWith("GET api.eduapp.example /einstein-logic/v1/users/3000000001"));
+                string home = app.WaitFor("userName [GTextField] \"Lin Xiaoyu\"", 60);
+                Assert.DoesNotContain("UserProfile.Universal", home);
+            }
+        }
     }
 }
