@@ -10,7 +10,8 @@ namespace Hotfix.Tests
     /// teacher's answer follows it (listed by the web IM page, streamed over the IM WebSocket of the
     /// server stand-in), a next question goes out and its waiting answer is drawn, and a screenshot is sent;
     /// in a course, the class teacher's message and its recall come through the web IM page, and the
-    /// teacher's audio call, once answered, gets its RTC token and joins the call's channel.
+    /// teacher's audio call, once answered, gets its RTC token and joins the call's channel, and
+    /// rings after a radio clip that fails to download.
     /// </summary>
     public class IMJobTests
     {
@@ -113,6 +114,25 @@ namespace Hotfix.Tests
                 Assert.Contains("JoinLiveRoom call-10001 10001", app.Output);
                 string calling = app.WaitFor("    calling [GComponent]\n");
                 Assert.Contains("    call [GComponent] hidden", calling);
+            }
+        }
+
+        [Fact]
+        public void InACourseTheTeachersCallAfterARadioClipThatFailsToDownloadStillRings()
+        {
+            using (var app = new AppRun("player-questions"))
+            {
+                // The teacher's radio clip plays, the next one queued behind it is not there; then
+                // the teacher calls (tests/data/im-radio).
+                StartTheCourse(app, "im-course", "im-call", "im-radio");
+                app.WaitForRequest("GET cdn.example /radio/again.mp3", 90);
+
+                // The radio's run ends with the failed clip: the status goes off again and the call
+                // is not hung up as if a clip still played.
+                app.WaitFor("  ConnectMicphone.Morton [", 30);
+                Assert.Contains("SetInterphoneStatus ON", app.Output);
+                Assert.Contains("SetInterphoneStatus OFF", app.Output);
+                Assert.DoesNotContain("WalkieTalkie Playing hang up", app.Output);
             }
         }
 
