@@ -148,8 +148,6 @@ namespace Scripts.Hotfix
                 Debug.LogErrorFormat("{0} PlayInternal exception: {1} url={2}", TAG, e, url);
                 if (token != _playToken) return;
                 _isLoading = false;
-                IsPlaying = false;
-                CurrentUrl = null;
                 // A failed download moves straight to the next queued clip with no pause.
                 EndFailedClip();
             }
@@ -177,10 +175,7 @@ namespace Scripts.Hotfix
             else
             {
                 IsPlaying = false;
-                _hadSentPlay = false;
-                HotLog.Debug($"[WalkieTalkieManager] [Native Interphone] SetInterphoneStatus OFF");
-                NativeViewController.Instance.SetInterphoneStatus(false);
-                VeryFacade.Instance.SendNotificationImmediately("EVT_WALKIETALKIE_STOP");
+                SendInterphoneOff();
                 RestoreVolume();
             }
         }
@@ -205,12 +200,17 @@ namespace Scripts.Hotfix
             }
             if (_hadSentPlay)
             {
-                _hadSentPlay = false;
-                HotLog.Debug($"[WalkieTalkieManager] [Native Interphone] SetInterphoneStatus OFF");
-                NativeViewController.Instance.SetInterphoneStatus(false);
-                VeryFacade.Instance.SendNotificationImmediately("EVT_WALKIETALKIE_STOP");
+                SendInterphoneOff();
             }
             RestoreVolume();
+        }
+
+        private void SendInterphoneOff()
+        {
+            _hadSentPlay = false;
+            HotLog.Debug($"[WalkieTalkieManager] [Native Interphone] SetInterphoneStatus OFF");
+            NativeViewController.Instance.SetInterphoneStatus(false);
+            VeryFacade.Instance.SendNotificationImmediately("EVT_WALKIETALKIE_STOP");
         }
 
         public void Update()
