@@ -464,12 +464,7 @@ namespace Scripts.Hotfix
         {
             this._isPlaying = true;
             this._videoPlayer.Play();
-            // Scales the player's volume by VolumeScaleFactory once per player instance.
-            if (this._volumeScaledPlayer != this._videoPlayer)
-            {
-                this._videoPlayer.volume = this._videoPlayer.volume * VolumeScaleFactory;
-                this._volumeScaledPlayer = this._videoPlayer;
-            }
+            ScaleVolumeOnce();
             this._loadingCtl.SetSelectedPage("false");
             this._btnPlay.selected = true;
             this._hideControllerTime = _settingsHideTime;
@@ -571,12 +566,20 @@ namespace Scripts.Hotfix
             this._btnPlay.selected = true;
             this._bigPlayController.SetSelectedPage("false");
             this._videoPlayer?.Play();
+            ScaleVolumeOnce();
+            Current = this;
+        }
+
+        /// <summary>
+        /// Scales the player's volume by VolumeScaleFactory once per player instance.
+        /// </summary>
+        private void ScaleVolumeOnce()
+        {
             if (this._videoPlayer != null && this._volumeScaledPlayer != this._videoPlayer)
             {
                 this._videoPlayer.volume = this._videoPlayer.volume * VolumeScaleFactory;
                 this._volumeScaledPlayer = this._videoPlayer;
             }
-            Current = this;
         }
 
         protected virtual void OnClickRetry()
