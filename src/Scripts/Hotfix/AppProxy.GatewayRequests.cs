@@ -9,7 +9,7 @@ using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix
 {
-    /// <summary>Members that AppProxy.10.cs uses (request plumbing, hardware, live classes, events).</summary>
+    /// <summary>Members that AppProxy.HardwareAndUploads.cs uses (request plumbing, hardware, live classes, events).</summary>
     public partial class AppProxy
     {
         /// <summary>The app's log-upload state (upload address, screenshot source, pending writes).</summary>

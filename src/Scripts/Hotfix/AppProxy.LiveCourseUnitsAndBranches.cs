@@ -9,7 +9,7 @@ using VeryFS.Framework.Runtime;
 
 namespace Scripts.Hotfix
 {
-    /// <summary>Members of AppProxy that its pieces 6 and 7 use.</summary>
+    /// <summary>Members of AppProxy that AppProxy.LiveCourseRebuild.cs and AppProxy.Login.cs use.</summary>
     public partial class AppProxy
     {
         /// <summary>PlayerPrefs key of the area code of the last verify-code login (LoginMediator reads it).</summary>

@@ -6,7 +6,7 @@ using VeryFS.Utilities.Async;
 namespace Scripts.Hotfix
 {
     /// <summary>
-    /// Members that AppProxy's pieces 2, 3 and 8 use and no other piece declares.
+    /// Members that AppProxy.CourseData.cs, AppProxy.AbTestsAndExams.cs and AppProxy.AccountAndMistakes.cs use and no other piece declares.
     /// </summary>
     public partial class AppProxy : VeryProxy, IAppProxyClassCenterHandle
     {

@@ -7,7 +7,7 @@ using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix
 {
-    /// <summary>Members that AppProxy.10.cs uses.</summary>
+    /// <summary>Members that AppProxy.HardwareAndUploads.cs uses.</summary>
     public partial class AppProxy
     {
         /// <summary>Sends the class-center API requests.</summary>

@@ -27,7 +27,7 @@ namespace Scripts.Hotfix
                 json["cmdMsg"]["type"] = message.type;
                 if (!string.IsNullOrEmpty(message.url))
                 {
-                    json["cmdMsg"]["url"] = message.url;//WXH-12071:respond command should bring url
+                    json["cmdMsg"]["url"] = message.url;//respond command should bring url
                 }
                 json["cmdMsg"]["replyMessageId"] = message.messageId;
                 if (!string.IsNullOrEmpty(message.jsonUrl))
@@ -42,7 +42,7 @@ namespace Scripts.Hotfix
                 }
                 else
                 {
-                    json["cmdMsg"]["errorCode"] = 0;//WXH-12071:respond command should bring correct errorCode
+                    json["cmdMsg"]["errorCode"] = 0;//respond command should bring correct errorCode
                 }
                 if (!string.IsNullOrEmpty(message.extraType))
                 {
