@@ -8,7 +8,7 @@ using VeryFS.Utilities.Async;
 namespace Scripts.Hotfix
 {
     /// <summary>
-    /// The IM calls in the form that the app's IM piece (AppProxy.9) makes them: each answers
+    /// The IM calls in the form that AppProxy's IM piece makes them: each answers
     /// whether the service took it (errorCode 0) and leaves errorCode, errorMsg and
     /// requestedData as the other calls do. Routes not seen elsewhere in the code are marked.
     /// </summary>
