@@ -9,7 +9,8 @@ using VeryFS.Framework.Runtime;
 namespace Scripts.Hotfix
 {
     /// <summary>
-    /// The members that pieces 6 and 8 of the C++ IDE controller use and no other piece declares:
+    /// The members that CppNewCodeViewController.BrowserBindingsAndErrors.cs and
+    /// CppNewCodeViewController.ProjectFilesAndWebIde.cs use and no other piece declares:
     /// the turtle stage, the wait text, the save and exit helpers.
     /// </summary>
     public partial class CppNewCodeViewController
