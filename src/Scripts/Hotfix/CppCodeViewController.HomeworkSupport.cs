@@ -7,8 +7,8 @@ using VeryFS.Utilities.Async;
 namespace Scripts.Hotfix
 {
     /// <summary>
-    /// Members of the C++ code controller that CppCodeViewController.8 calls and no other piece
-    /// declares.
+    /// Members of the C++ code controller that CppCodeViewController.ProjectDataAndSubmit.cs calls
+    /// and no other piece declares.
     /// </summary>
     public partial class CppCodeViewController
     {

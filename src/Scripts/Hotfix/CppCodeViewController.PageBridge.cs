@@ -13,9 +13,10 @@ using EventType = Dravilix.Morton3D.Player.EventBuilder.EventType;
 namespace Scripts.Hotfix
 {
     /// <summary>
-    /// The members that pieces 2 and 5 of the C++ IDE controller call and no other piece holds:
-    /// the page bridge (stage variables, alerts, requests to the page), the project files (library
-    /// and user projects), and the quit box.
+    /// The members that CppCodeViewController.BrowserFunctions.cs and
+    /// CppCodeViewController.DraftAndSave.cs call and no other piece holds: the page bridge (stage
+    /// variables, alerts, requests to the page), the project files (library and user projects),
+    /// and the quit box.
     /// </summary>
     public partial class CppCodeViewController
     {

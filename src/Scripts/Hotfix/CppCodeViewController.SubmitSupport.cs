@@ -8,8 +8,8 @@ using VeryFS.Utilities.Async;
 namespace Scripts.Hotfix
 {
     /// <summary>
-    /// Members of the C++ IDE screen that its submit, verify and report code (piece 8) calls but
-    /// that no piece declares.
+    /// Members of the C++ IDE screen that its submit, verify and report code
+    /// (CppCodeViewController.ProjectDataAndSubmit.cs) calls but that no piece declares.
     /// </summary>
     public partial class CppCodeViewController
     {

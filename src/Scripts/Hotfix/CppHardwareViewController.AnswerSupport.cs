@@ -7,8 +7,9 @@ using VeryFS.Utilities.Async;
 namespace Scripts.Hotfix
 {
     /// <summary>
-    /// What the hardware IDE's answer building (piece 5) reads besides the rest: the last
-    /// compile result, the connection flag, the snapshot upload and the per-quest settings.
+    /// What the hardware IDE's answer building (CppHardwareViewController.AnswerBuilding.cs) reads
+    /// besides the rest: the last compile result, the connection flag, the snapshot upload and
+    /// the per-quest settings.
     /// </summary>
     public partial class CppHardwareViewController
     {
