@@ -4,7 +4,7 @@ using VeryFS.Utilities.Async;
 
 namespace Scripts.Hotfix.Proxies
 {
-    /// <summary>The course navigation and hosting members that the C++ IDE's pieces call.</summary>
+    /// <summary>The course navigation and hosting members that the C++ IDE calls.</summary>
     public partial class CourseProxy
     {
         public const string EVENT_NAVIGATION = "EVENT_NAVIGATION";
