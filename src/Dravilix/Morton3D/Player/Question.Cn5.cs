@@ -1,6 +1,0 @@
-namespace Dravilix.Morton3D.Player
-{
-    public partial class Question
-    {
-    }
-}

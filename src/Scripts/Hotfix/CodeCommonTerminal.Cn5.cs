@@ -1,6 +1,0 @@
-namespace Scripts.Hotfix
-{
-    public abstract partial class CodeCommonTerminal
-    {
-    }
-}

@@ -1,6 +1,0 @@
-namespace Scripts.Hotfix
-{
-    public partial class CppNewCodeCommonQuickInput
-    {
-    }
-}

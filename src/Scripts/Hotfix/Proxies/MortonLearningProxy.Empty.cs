@@ -1,6 +1,0 @@
-namespace Scripts.Hotfix.Proxies
-{
-    public partial class MortonLearningProxy
-    {
-    }
-}
