@@ -82,7 +82,7 @@ namespace Scripts.Hotfix
             return curHashString != _workspaceHash;
         }
 
-        async void Go3(string jsonData, string errorInfo)
+        async void JsErrorOJCode(string jsonData, string errorInfo)
         {
             IL2Log.LogOnline("window.GetCPPErrorType()" + errorInfo, TAG);
             string tempErrorMsg = null;

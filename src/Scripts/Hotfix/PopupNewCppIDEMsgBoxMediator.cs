@@ -1578,7 +1578,7 @@ namespace Scripts.Hotfix
         {
         }
 
-        private void ffs(EventContext context)
+        private void OnClickSampleResultItem(EventContext context)
         {
             if (curErrorInfo != null)
             {

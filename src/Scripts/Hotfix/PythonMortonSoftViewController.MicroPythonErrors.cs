@@ -548,7 +548,7 @@ namespace Scripts.Hotfix
             SetEnableInput();
         }
 
-        void gkr(string txt)
+        void AirTestSetText(string txt)
         {
             if(!_pythonQuickInput.useDiyKeyboard)SetEditorString(txt);
         }
@@ -557,7 +557,7 @@ namespace Scripts.Hotfix
         /// xPath is Base64-encoded and quoted so that quotes in it cannot break the JavaScript call
         /// string.
         /// </summary>
-        async Task<string> gks(string xPath,string browserName,int iframe)
+        async Task<string> AirTestGetDomInfo(string xPath,string browserName,int iframe)
         {
             // 因为airtest会使用" ，这里需要编码，之后gui控件Decode
             xPath = Base64Decoder.Base64Encode(xPath);
@@ -631,7 +631,7 @@ namespace Scripts.Hotfix
             return Base64Decoder.Decode(domInfo);
         }
 
-        async Task<string> gkt()
+        async Task<string> AirTestGetCode()
         {
             string directoryPath = ProjectPath + workspace;
             // Files are keyed by file name only, so files with the same name in different
@@ -645,15 +645,15 @@ namespace Scripts.Hotfix
             return codesJson.ToJson();
         }
 
-        bool glf()
+        bool IsQuickInputShown()
         {
             return this._pythonQuickInput?.IsShown ?? false;
         }
-        bool gli()
+        bool IsIdeReady()
         {
             return CheckIdeIsReady(false);
         }
-        void glj()
+        void OnIdeReady()
         {
             var template = (_courseProxy.CurQuestion?.template as CodeQuestionTemplate);
             if (template != null)
@@ -664,11 +664,11 @@ namespace Scripts.Hotfix
             VeryFacade.Instance.SendNotification("CMD_IDE_READY");
         }
 
-        public bool gln()
+        public bool IsJsFileLoaded()
         {
             return _jsFileStatus;
         }
-        public bool glo()
+        public bool HasJsValue()
         {
             return _jsValueContent != null;
         }
@@ -691,20 +691,20 @@ namespace Scripts.Hotfix
             }
         }
 
-        void glq(int v)
+        void SendDownloadProgress(int progress)
         {
             var data = new JsonData();
-            data["progress"] = v;
+            data["progress"] = progress;
             data["desc"] = "硬件正在初始化...";
             // The cable and wireless paths show different expected initialisation times.
             data["tip"] = Singleton<HardwareManager>.Instance.IsUseCable ? "说明：下载过程硬件会初始化，预计需要10秒,出现重连是正常现象。" : "说明：下载过程硬件会初始化，预计需要5秒，完成前请勿操作硬件。";
             Facade.SendNotificationImmediately("EVT_ONLINE_COMPILE_PROGRESS", data);
         }
 
-        async void glr(bool r,object o)
+        async void OnDownloadFinished(bool isSuccess,object o)
         {
 
-            if(r)
+            if(isSuccess)
             {
                 Debug.Log("[PythonMortonSoftViewController]文件传输完成");
 

@@ -84,10 +84,10 @@ namespace Dravilix.Morton3D.Player {
                 // The option is resized again whenever the loader's size changes, so a
                 // late-loading image still sets the scaled size.
                 iconLoader.onSizeChanged.Set(() =>{
-                    ett(gObject, iconLoader.size.x * scale, iconLoader.size.y * scale);
+                    ResizeObject(gObject, iconLoader.size.x * scale, iconLoader.size.y * scale);
                 });
                 
-                ett(gObject, iconLoader.size.x * scale, iconLoader.size.y * scale);
+                ResizeObject(gObject, iconLoader.size.x * scale, iconLoader.size.y * scale);
                 
             }
             if (!string.IsNullOrEmpty(optionDefine.text)) {
@@ -637,7 +637,7 @@ namespace Dravilix.Morton3D.Player {
         /// <summary>
         /// Sets the object's width and height to the given values.
         /// </summary>
-        internal static void ett(GObject gObj,float width, float height) {
+        internal static void ResizeObject(GObject gObj,float width, float height) {
             gObj.width = width;
             gObj.height = height;
         }
