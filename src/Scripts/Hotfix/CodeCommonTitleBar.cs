@@ -14,7 +14,7 @@ namespace Scripts.Hotfix
     /// </summary>
     public partial class CodeCommonTitleBar : ScratchMortonViewController,ICodeIdeViewController
     {
-        protected GComponent fak;
+        protected GComponent _rootView;
         protected GComponent _titleBar;
         private GTextField _courseName;
         private Controller _connectStateCtl;
@@ -60,8 +60,8 @@ namespace Scripts.Hotfix
         public override void OnCreate()
         {
             _appProxy = Facade.RetrieveProxy("AppProxy") as AppProxy;
-            fak = (ViewComponent as PopupWindow).contentPane;
-            _titleBar = fak.GetChild("titleBar").asCom;
+            _rootView = (ViewComponent as PopupWindow).contentPane;
+            _titleBar = _rootView.GetChild("titleBar").asCom;
             _courseName = _titleBar.GetChild("courseName").asTextField;
             //提示按钮
             _btnShowTip = _titleBar.GetChild("btn_tip").asButton;
