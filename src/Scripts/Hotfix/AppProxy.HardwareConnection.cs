@@ -4,7 +4,7 @@ using ScratchIDE.Proxy;
 
 namespace Scripts.Hotfix
 {
-    /// <summary>What the C++ IDE's registration asks of the app: the user type, forwarded commands, hardware state.</summary>
+    /// <summary>The hardware board's connection state, as the C++ IDE's registration asks it.</summary>
     public partial class AppProxy
     {
 

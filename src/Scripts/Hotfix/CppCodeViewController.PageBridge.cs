@@ -15,8 +15,7 @@ namespace Scripts.Hotfix
     /// <summary>
     /// The members that CppCodeViewController.BrowserFunctions.cs and
     /// CppCodeViewController.DraftAndSave.cs call and no other piece holds: the page bridge (stage
-    /// variables, alerts, requests to the page), the project files (library and user projects),
-    /// and the quit box.
+    /// variables, alerts, requests to the page) and the project files (library and user projects).
     /// </summary>
     public partial class CppCodeViewController
     {

@@ -14,7 +14,7 @@ namespace Scripts.Hotfix
     public partial class CppHardwareViewController
     {
         /// <summary>
-        /// The free-creation kinds this piece compares against the proxy's current one: None, and
+        /// The free-creation kinds that the answer building compares against the proxy's current one: None, and
         /// the creation opened from the IDE (this IDE's hardware Python creation; a guess).
         /// </summary>
         private static class CurFreeCreation

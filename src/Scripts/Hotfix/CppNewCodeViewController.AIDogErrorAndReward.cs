@@ -8,7 +8,7 @@ using VeryFS.Framework.Runtime.MVC;
 namespace Scripts.Hotfix
 {
 
-    /// <summary>The start-up parts of the C++ IDE that its registration builds (see OnRegister).</summary>
+    /// <summary>The AI dog's function errors and the reward box of a correct answer.</summary>
     public partial class CppNewCodeViewController
     {
 

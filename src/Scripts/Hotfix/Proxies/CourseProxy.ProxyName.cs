@@ -1,6 +1,6 @@
 namespace Scripts.Hotfix.Proxies
 {
-    /// <summary>The selected course and its class-track state, as the C++ IDE reads them.</summary>
+    /// <summary>The name the course proxy is registered and retrieved by.</summary>
     public partial class CourseProxy
     {
 
