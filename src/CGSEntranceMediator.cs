@@ -104,15 +104,14 @@ public class CGSEntranceMediator : VeryMediator
         return item;
     }
     
-    private void ReturnToPool(FairyGUI.GObject obj)
+    private void ReturnToPool(FairyGUI.GObject item)
     {
-        _pool.ReturnObject(obj);
+        _pool.ReturnObject(item);
     }
     
     public FairyGUI.GObject CreateItemFromPool(string url)
     {
-        var obj = GetFromPool(url);
-        return obj;
+        return GetFromPool(url);
     }
 
     private void RenderPageItem(int index, FairyGUI.GObject item)
@@ -131,10 +130,10 @@ public class CGSEntranceMediator : VeryMediator
         var childs = itemRoot.asCom.GetChildren();
         // Cubes from a previous render of this recycled page are returned to the pool before new
         // ones are placed.
-        foreach (var obj in childs)
+        foreach (var child in childs)
         {
-            obj.RemoveFromParent();
-            ReturnToPool(obj);
+            child.RemoveFromParent();
+            ReturnToPool(child);
         }
 
         var isAllFinished = _cgsData.IsAllFinished(_cgsData.LearningLevelId);
@@ -145,10 +144,10 @@ public class CGSEntranceMediator : VeryMediator
             if (level.PageId != index + 1)
                 continue;
             var itemCube = CreateItemFromPool(LevelItemUrl);
-            var item2 = itemCube.asCom;
-            itemRoot.asCom.AddChild(item2);
-            item2.SetPosition(level.PosX, level.PosY, 0);
-            item2.GetChild("labOrder").text = level.ID.ToString();
+            var levelItem = itemCube.asCom;
+            itemRoot.asCom.AddChild(levelItem);
+            levelItem.SetPosition(level.PosX, level.PosY, 0);
+            levelItem.GetChild("labOrder").text = level.ID.ToString();
             var itemData = _cgsData.GetItemDataByIndex(_cgsData.LearningLevelId, level.ID - 1);
             if (itemData == null)
             {
@@ -161,7 +160,7 @@ public class CGSEntranceMediator : VeryMediator
             {
                 itemState = itemData.GetState();
             }
-            this.SetLevelItemState(item2, level, itemState);
+            this.SetLevelItemState(levelItem, level, itemState);
             var littleBtnCube = itemCube.asButton;
             littleBtnCube.onClick.Set(() => 
             {
@@ -171,7 +170,7 @@ public class CGSEntranceMediator : VeryMediator
             // finished; if several match, the last one rendered wins.
             if (itemState == LevelItemState.ZeroStar || isAllFinished && _cgsData.IsLastUnit(_cgsData.LearningLevelId, itemData.unitId))
             {
-                PlaceXiaoDraviLix(item2);
+                PlaceXiaoDraviLix(levelItem);
                 if (!_markerScrolled && level.PosX > 1500)
                 {
                     // Levels beyond x 1500 scroll the list once so the marker is in view, e.g. PosX

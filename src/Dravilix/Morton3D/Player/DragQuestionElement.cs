@@ -1047,9 +1047,9 @@ namespace Dravilix.Morton3D.Player
             var data = creater.CreateObject();
             if (data != null)
             {
-                var dragObjView2 = CreateDragObjectView(data);
-                data.objView = dragObjView2;
-                dragObjView2.data = data;
+                var dragObjView = CreateDragObjectView(data);
+                data.objView = dragObjView;
+                dragObjView.data = data;
             }
         }
 
@@ -1116,16 +1116,16 @@ namespace Dravilix.Morton3D.Player
                 boxImage.pivotAsAnchor = true;
                 boxImage.position = new Vector2(hotArea.displayBoxWidth / 2.0f, hotArea.displayBoxHeight / 2.0f);   
             } else {
-                var text = UIObjectFactory.NewObject(ObjectType.Graph).asGraph;
-                text.SetSize(hotArea.displayBoxWidth, hotArea.displayBoxHeight);
-                text.shape.DrawRect(0, Color.white, Color.gray);
+                var boxGraph = UIObjectFactory.NewObject(ObjectType.Graph).asGraph;
+                boxGraph.SetSize(hotArea.displayBoxWidth, hotArea.displayBoxHeight);
+                boxGraph.shape.DrawRect(0, Color.white, Color.gray);
                 // The plain box is kept fully transparent; it only gives the house an area to
                 // receive drops.
-                text.alpha = 0;
-                text.pivot = Vector2.one * 0.5f;
-                text.pivotAsAnchor = true;
-                text.position = new Vector2(hotArea.displayBoxWidth / 2.0f, hotArea.displayBoxHeight / 2.0f);
-                house.AddChild(text);
+                boxGraph.alpha = 0;
+                boxGraph.pivot = Vector2.one * 0.5f;
+                boxGraph.pivotAsAnchor = true;
+                boxGraph.position = new Vector2(hotArea.displayBoxWidth / 2.0f, hotArea.displayBoxHeight / 2.0f);
+                house.AddChild(boxGraph);
             }
             return house;
         }

@@ -1411,8 +1411,8 @@ public class Course
     /// <param name="config"></param>
     private void InitShareNodes(IConfig config)
     {
-        var array = new List<Scene>();
-        array.AddRange(scenes);
+        var sceneList = new List<Scene>();
+        sceneList.AddRange(scenes);
         for (int i = 0; i < nodes.Length; i++)
         {
             var node = nodes[i];
@@ -1423,14 +1423,14 @@ public class Course
                 {
                     // A share node's scene replaces any scene already listed under the same id,
                     // otherwise it is appended, so each scene id appears once in the result.
-                    var index = array.FindIndex(x => x.id == node.sceneId);
+                    var index = sceneList.FindIndex(x => x.id == node.sceneId);
                     if (-1 != index)
                     {
-                        array[index] = targetNodeScene;  
+                        sceneList[index] = targetNodeScene;  
                     }
                     else
                     {
-                        array.Add(targetNodeScene);
+                        sceneList.Add(targetNodeScene);
                     }
                     node.CreateShareNodeEvents();
                 }
@@ -1438,7 +1438,7 @@ public class Course
           
         }
 
-        scenes = array.ToArray();
+        scenes = sceneList.ToArray();
     }
     
     /// <summary>
