@@ -53,13 +53,13 @@ namespace Dravilix.Morton3D.Player
                             // so a question never ends on error count alone.
                             pr.maxErrorCount = int.MaxValue;
                             pr.calculusName = q.name;
-                            var obj = _player.Course.currentScene.FindObject(_exam.SourceId);
-                            if (obj != null)
+                            var sourceObject = _player.Course.currentScene.FindObject(_exam.SourceId);
+                            if (sourceObject != null)
                             {
                                 // With a source object the label becomes its name plus a 1-based
                                 // index in full-width brackets, e.g. question 0 of "Loop" gives
                                 // "Loop（1）".
-                                pr.calculusName = obj.name + "（" + (i + 1)+ "）";
+                                pr.calculusName = sourceObject.name + "（" + (i + 1)+ "）";
                             }
                         }
                     }

@@ -39,10 +39,10 @@ namespace Dravilix.Morton3D.Player
                     // Inside an examination the limit comes from its "errorCount" attribute and
                     // the label from its source object's name.
                     template.maxErrorCount = exam.attributes.GetIntValue("errorCount");
-                    var obj = _player.Course.currentScene.FindObject(exam.SourceId);
-                    if(obj != null)
+                    var sourceObject = _player.Course.currentScene.FindObject(exam.SourceId);
+                    if(sourceObject != null)
                     {
-                        template.calculusName = obj.name;
+                        template.calculusName = sourceObject.name;
                     }
                 }
 

@@ -103,14 +103,14 @@ namespace Dravilix.Morton3D.Player
                         // 3 items gives 300. Integer division drops the fraction, so repeated
                         // steps can stop a few pixels short of the end; the else branch then
                         // clamps to contentWidth.
-                        int document = (int)analysisList.scrollPane.contentWidth / analysisList.numItems;
+                        int stepWidth = (int)analysisList.scrollPane.contentWidth / analysisList.numItems;
 
-                        float num2 = analysisList.scrollPane.posX;
+                        float posX = analysisList.scrollPane.posX;
                         // Moving past contentWidth is clamped to contentWidth rather than
                         // wrapping, so pressing next at the end leaves the position where it is.
-                        if (num2 + document <= analysisList.scrollPane.contentWidth)
+                        if (posX + stepWidth <= analysisList.scrollPane.contentWidth)
                         {
-                            analysisList.scrollPane.posX = num2 + document;
+                            analysisList.scrollPane.posX = posX + stepWidth;
                         }
                         else
                         {
@@ -126,14 +126,14 @@ namespace Dravilix.Morton3D.Player
                     {
                         if (analysisList.numItems == 0)
                             return;
-                        int document = (int)analysisList.scrollPane.contentWidth / analysisList.numItems;
-                        float num2 = analysisList.scrollPane.posX;
+                        int stepWidth = (int)analysisList.scrollPane.contentWidth / analysisList.numItems;
+                        float posX = analysisList.scrollPane.posX;
                         // The test is strictly greater than zero, so a step that would land
                         // exactly on 0 also takes the clamp branch; the result is the same
                         // position either way.
-                        if (num2 - document > 0)
+                        if (posX - stepWidth > 0)
                         {
-                            analysisList.scrollPane.posX = num2 - document;
+                            analysisList.scrollPane.posX = posX - stepWidth;
                         }
                         else
                         {
@@ -686,10 +686,10 @@ namespace Dravilix.Morton3D.Player
             GObject firstItem = null;
             for (int i = 0; i < data.Count; i++)
             {
-                var obj = list.AddItemFromPool();
+                var item = list.AddItemFromPool();
                 var itemData = data[i];
-                obj.data = itemData;
-                var cObj = (GComponent)obj;
+                item.data = itemData;
+                var cObj = (GComponent)item;
                 cObj.GetController("stateController").selectedIndex =
                     itemData.homeworkCorrectStatus == 0 ? 0 : 1;
                 // commitTime is in Unix milliseconds, and the displayed value uses local time.
@@ -698,7 +698,7 @@ namespace Dravilix.Morton3D.Player
                 cObj.GetChild("time").text = time;
                 if (i == 0)
                 {
-                    firstItem = obj;
+                    firstItem = item;
                 }
             }
 

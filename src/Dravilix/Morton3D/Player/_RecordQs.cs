@@ -362,10 +362,10 @@ namespace Dravilix.Morton3D.Player
                 var js = answerJson["answer"];
                 if (js.IsArray && js.Count > 0)
                 {
-                    var item2 = js[0];
-                    if (item2["type"].ToString() == "record" && item2.ContainsKey("data"))
+                    var firstAnswer = js[0];
+                    if (firstAnswer["type"].ToString() == "record" && firstAnswer.ContainsKey("data"))
                     {
-                        answer.FromJson(item2["data"][0]);
+                        answer.FromJson(firstAnswer["data"][0]);
                     }
                     if (answerJson.ContainsKey("beginTime"))
                     {
@@ -628,13 +628,13 @@ namespace Dravilix.Morton3D.Player
                                             {
                                                 this.answer.CostSec = (long)answerListItem["costSec"];
                                             }
-                                            var item2 = js[0];
-                                            if (item2["type"].ToString() == "record" && item2.ContainsKey("data"))
+                                            var firstAnswer = js[0];
+                                            if (firstAnswer["type"].ToString() == "record" && firstAnswer.ContainsKey("data"))
                                             {
                                                 // The draft is committed again as UpdateDraft so the
                                                 // synced state matches the restored answer; break
                                                 // stops at the first matching question.
-                                                this.answer.FromJson(item2["data"][0]);
+                                                this.answer.FromJson(firstAnswer["data"][0]);
 
                                                 // 触发deltaSync更新，确保一致
                                                 CommitAnswer(this.answer, EventBuilder.EventType.UpdateDraft);

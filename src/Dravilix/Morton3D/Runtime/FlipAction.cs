@@ -19,13 +19,13 @@ namespace Dravilix.Morton3D.Runtime
         protected override BTNodeStatus OnExecute()
         {
             var stage = AVGStage.Instance;
-            var obj = stage.GetElement(_elementName) as GUIElement;
-            if (obj == null)
+            var element = stage.GetElement(_elementName) as GUIElement;
+            if (element == null)
             {
                 return BTNodeStatus.Succeeded;
             }
 
-            obj.Flip = _flip;
+            element.Flip = _flip;
             return BTNodeStatus.Succeeded;
         }
 

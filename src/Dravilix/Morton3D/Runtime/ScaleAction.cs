@@ -19,8 +19,8 @@ namespace Dravilix.Morton3D.Runtime
         protected override BTNodeStatus OnExecute()
         {
             var stage = AVGStage.Instance;
-            var obj = stage.GetElement(_elementName) as GUIElement;
-            if (obj == null)
+            var element = stage.GetElement(_elementName) as GUIElement;
+            if (element == null)
             {
                 return BTNodeStatus.Succeeded;
             }
@@ -32,7 +32,7 @@ namespace Dravilix.Morton3D.Runtime
                 if (_tmpstatus == BTNodeStatus.Ready)
                 {
                     _tmpstatus = BTNodeStatus.Running;
-                    _tweener = obj.go.TweenScale(new UnityEngine.Vector2(_scale, _scale), _duration).SetEase(FairyGUI.EaseType.Linear).OnComplete(() =>
+                    _tweener = element.go.TweenScale(new UnityEngine.Vector2(_scale, _scale), _duration).SetEase(FairyGUI.EaseType.Linear).OnComplete(() =>
                     {
                         _tmpstatus = BTNodeStatus.Succeeded;
                     });
@@ -41,7 +41,7 @@ namespace Dravilix.Morton3D.Runtime
                 return _tmpstatus;
             }
 
-            obj.SetScale(_scale);
+            element.SetScale(_scale);
             return BTNodeStatus.Succeeded;
         }
 
