@@ -23,11 +23,11 @@ namespace Scripts.Hotfix
 
         public override Hetu.Block.Instructions.DropListItem GetDropListItem(Hetu.Block.IInstructionStack stack)
         {
-            var obj = stack.Target;
+            var target = stack.Target;
 
             List<string> list = new List<string>();
             
-            var addsList = IngameAdsManager.Instance.GetObjectAdsList(obj);
+            var addsList = IngameAdsManager.Instance.GetObjectAdsList(target);
             foreach (var skin in addsList)
             {
                 list.Add(skin.Name);

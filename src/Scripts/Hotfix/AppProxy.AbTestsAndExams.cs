@@ -937,13 +937,13 @@ namespace Scripts.Hotfix
         /// </summary>
         public bool IsExamPaper()
         {
-            bool flag = false;
+            bool isExamPaper = false;
             if (GetLearningUnit() != null && (GetLearningUnit().unitType == UnitTypeDefine.ExamPaper || GetLearningUnit().unitType == UnitTypeDefine.Assessment))
             {
-                flag = true;
+                isExamPaper = true;
             }
 
-            return flag;
+            return isExamPaper;
         }
 
         /// <summary>

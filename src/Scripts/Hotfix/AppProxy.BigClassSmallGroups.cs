@@ -488,19 +488,19 @@ namespace Scripts.Hotfix
                     }
                 }
                 var userIds = _data["userIds"];
-                bool flag = false;
+                bool isSelfInGroup = false;
                 for (int i = 0; i < userIds.Count; i++)
                 {
                     long uid = ((long)userIds[i]);
                     if (uid == UserId)
                     {
-                        flag = true;
+                        isSelfInGroup = true;
                     }
                 }
                 // Only when this user is in the group with at least one other member does the
                 // player re-check joining the group channel. A single-member group stays in the
                 // main room.
-                if (flag && userIds.Count > 1)
+                if (isSelfInGroup && userIds.Count > 1)
                 {
                     LivePlayerManager.Instance.CheckIsJoinOrLeaveGroup();
                 }
@@ -795,10 +795,10 @@ namespace Scripts.Hotfix
                 {
                     // Tencent surfaces are marked Changed before toggling, which the plain
                     // SetEnable path does not do.
-                    if (data.Video is RtcTencentVideoSurface tmp)
+                    if (data.Video is RtcTencentVideoSurface tencentSurface)
                     {
-                        (data.Video as RtcTencentVideoSurface).Changed = true;
-                        (data.Video as RtcTencentVideoSurface).SetEnable(_enable);
+                        tencentSurface.Changed = true;
+                        tencentSurface.SetEnable(_enable);
                     }
                     else
                         data.Video.SetEnable(_enable);
@@ -878,9 +878,9 @@ namespace Scripts.Hotfix
         }
         public void TrackSelfVideoUpType(string _type)
         {
-            var tmp = BuildLiveTrackProperties();
-            tmp["type_on_stage"] = _type;
-            SensorsAnalytics.SensorsDataAPI.Track("st_video_on_stage", tmp);
+            var properties = BuildLiveTrackProperties();
+            properties["type_on_stage"] = _type;
+            SensorsAnalytics.SensorsDataAPI.Track("st_video_on_stage", properties);
         }
     }
 }

@@ -92,8 +92,8 @@ namespace Scripts.Hotfix
         {
             if (CheckIsLiveHardwareEncode)
             {
-                var flag = PlayerPrefs.GetInt("LiveHardwareEncode", 1); //设置测试后台默认开启
-                if (flag == 1)
+                var hardwareEncodeSetting = PlayerPrefs.GetInt("LiveHardwareEncode", 1); //设置测试后台默认开启
+                if (hardwareEncodeSetting == 1)
                 {
                     Debug.Log("开启直播硬件解码");
                 }
@@ -101,7 +101,7 @@ namespace Scripts.Hotfix
                 {
                     Debug.Log("关闭直播硬件解码");
                 }
-                return flag == 1;
+                return hardwareEncodeSetting == 1;
             }
             else
             {
