@@ -257,12 +257,12 @@ namespace Scripts.Hotfix
 
                         if (data != null && data.Count > 0)
                         {
-                            var list = new List<int>();
+                            var itemIds = new List<int>();
                             var dic = new Dictionary<ModelType, int>();
 
                             foreach (var key in data.Keys)
                             {
-                                list.Add(data[key].ReadInt("itemId", 0));
+                                itemIds.Add(data[key].ReadInt("itemId", 0));
                             }
 
                             // Makeup items are added to the same item list. Their colours are
@@ -280,12 +280,12 @@ namespace Scripts.Hotfix
                                     var eData = EquipData.GetData(itemID);
                                     var colorId = colorData.ReadInt("colorId", 0);
 
-                                    list.Add(itemID);
+                                    itemIds.Add(itemID);
                                     dic.Add(eData.Type, colorId);
                                 }
                             }
 
-                            m_3DModel.Initialize(list, dic);
+                            m_3DModel.Initialize(itemIds, dic);
                         }
                         else
                         {
@@ -339,9 +339,9 @@ namespace Scripts.Hotfix
         private async FSTask LoadDefault2DModel()
         {
             var path = "model/handup/prefab/" + m_CfgData.Icon + ".prefab";
-            await LoadPrefab(path, (obj) =>
+            await LoadPrefab(path, (instance) =>
             {
-                m_2DModel = obj.transform;
+                m_2DModel = instance.transform;
                 m_2DModel.SetParent(Parent);
                 m_2DModel.Reset();
             });
@@ -472,8 +472,8 @@ namespace Scripts.Hotfix
             if (asset.isSuccess)
             {
                 var prefab = asset.asset as GameObject;
-                var obj = GameObject.Instantiate(prefab);                
-                OnLoad?.Invoke(obj);
+                var instance = GameObject.Instantiate(prefab);                
+                OnLoad?.Invoke(instance);
             }
             else
             {

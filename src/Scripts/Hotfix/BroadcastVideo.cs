@@ -154,9 +154,9 @@ public class BroadcastVideo
 
     public void OnCreate()
     {
-        var obj = UIPackage.CreateObjectFromURL("ui://Main/PopupBroadcastVideo");
-        GRoot.inst.AddChild(obj);
-        ViewComponent = obj.asCom;
+        var view = UIPackage.CreateObjectFromURL("ui://Main/PopupBroadcastVideo");
+        GRoot.inst.AddChild(view);
+        ViewComponent = view.asCom;
         ViewComponent.MakeFullScreen();
 
         _appProxy = VeryFacade.Instance.RetrieveProxy("AppProxy") as AppProxy;

@@ -228,13 +228,13 @@ namespace Scripts.Hotfix
 
                     String[] lines = IL2CppUtility.SplitCodes(codes);
                     List<string> tempList = new List<string>();
-                    foreach (var str in lines)
+                    foreach (var line in lines)
                     {
                         // Whitespace-only lines are dropped here, so line indexes below count only
                         // non-blank lines and preset lines are compared by position in that list.
-                        if (!String.IsNullOrWhiteSpace(str))
+                        if (!String.IsNullOrWhiteSpace(line))
                         {
-                            tempList.Add(str.TrimEnd());
+                            tempList.Add(line.TrimEnd());
                         }
                     }
                     // Lines were already trimmed at the end and blank ones skipped, so this loop
@@ -296,16 +296,16 @@ namespace Scripts.Hotfix
                         }
                         // Rear preset lines are matched against the last lines, e.g. 10 lines with
                         // 2 rear lines compares indexes 8 and 9.
-                        int num = tempList.Count - config.rearCode.Count;
+                        int rearStart = tempList.Count - config.rearCode.Count;
                         for (int i = 0; i < config.rearCode.Count; i++)
                         {
                             // 这种情况是在用户复制了多行时 把设置预置代码的行数覆盖了
-                            if (!string.Equals(tempList[num + i], config.rearCode[i]))
+                            if (!string.Equals(tempList[rearStart + i], config.rearCode[i]))
                             {
                                 // 如果尾部有空白符号才会进
-                                if (IL2CppUtility.TrimContentCompare(tempList[num + i], config.rearCode[i]))
+                                if (IL2CppUtility.TrimContentCompare(tempList[rearStart + i], config.rearCode[i]))
                                 {
-                                    tempList[num + i] = tempList[num + i].Replace(config.rearCode[i].TrimStart().TrimEnd(), "");
+                                    tempList[rearStart + i] = tempList[rearStart + i].Replace(config.rearCode[i].TrimStart().TrimEnd(), "");
                                 }
                                 else
                                 {
@@ -315,7 +315,7 @@ namespace Scripts.Hotfix
                             else
                             {
                                 if (!string.IsNullOrEmpty(config.rearCode[i]))
-                                    tempList[num + i] = tempList[num + i].Replace(config.rearCode[i].TrimStart().TrimEnd(), "");
+                                    tempList[rearStart + i] = tempList[rearStart + i].Replace(config.rearCode[i].TrimStart().TrimEnd(), "");
                             }
 
                         }
@@ -574,11 +574,11 @@ namespace Scripts.Hotfix
 
                     String[] lines = IL2CppUtility.SplitCodes(codes);
                     List<string> tempList = new List<string>();
-                    foreach (var str in lines)
+                    foreach (var line in lines)
                     {
-                        if (!String.IsNullOrWhiteSpace(str))
+                        if (!String.IsNullOrWhiteSpace(line))
                         {
-                            tempList.Add(str.TrimEnd());
+                            tempList.Add(line.TrimEnd());
                         }
                     }
 
@@ -599,21 +599,21 @@ namespace Scripts.Hotfix
 
                     if (config.rearCode != null)
                     {
-                        int num = tempList.Count - config.rearCode.Count;
+                        int rearStart = tempList.Count - config.rearCode.Count;
                         for (int i = 0; i < config.rearCode.Count; ++i)
                         {
                             // With fewer lines than rear preset lines the index goes negative, so
                             // those leading preset lines are skipped.
-                            if (num + i < 0)
+                            if (rearStart + i < 0)
                             {
                                 continue;
                             }
 
                             string targetReadCode = config.rearCode[i].TrimStart().TrimEnd();
-                            if (tempList[num + i].TrimStart().TrimEnd() == targetReadCode)
+                            if (tempList[rearStart + i].TrimStart().TrimEnd() == targetReadCode)
                             {
                                 if (!string.IsNullOrWhiteSpace(targetReadCode))
-                                    tempList[num + i] = tempList[num + i].Replace(targetReadCode, "");
+                                    tempList[rearStart + i] = tempList[rearStart + i].Replace(targetReadCode, "");
                             }
                         }
                     }
