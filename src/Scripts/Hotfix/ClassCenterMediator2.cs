@@ -452,8 +452,7 @@ namespace Scripts.Hotfix
                     if (unitData.beginTime > 0)
                     {
                         DateTime time = TimeUtil.TimeStampMillisecondsToDateTime(unitData.beginTime);
-                        string str = time.ToString((string)"UnlockDateTip1".Str());
-                        Facade.ShowHint(str);
+                        Facade.ShowHint(time.ToString((string)"UnlockDateTip1".Str()));
                     }
                     else
                     {
@@ -1077,10 +1076,10 @@ namespace Scripts.Hotfix
 
         #region 家长指引
 
-        private void ShowParentGuide(bool flag)
+        private void ShowParentGuide(bool show)
         {
-            _parentGuideCtl.SetSelectedPage(flag ? "true" : "false");
-            if (flag)
+            _parentGuideCtl.SetSelectedPage(show ? "true" : "false");
+            if (show)
             {
                 _parentGuideTransition.Play(-1, 0.5f);
             }
@@ -1174,21 +1173,21 @@ namespace Scripts.Hotfix
                     bool bShowPrepareLessonTip = false;
 
                     var item_prepareLessonTip = item.asCom.GetChild("prepareLessonTip").asCom;
-                    var stateCtrl2 = item_prepareLessonTip.GetController("state");
+                    var prepareTipStateCtrl = item_prepareLessonTip.GetController("state");
                     if (extendedLesson.cardStatus == LessonData.STATUS_NEW)
                     {
                         //有新卡片, 还没学过, 解锁状态下
-                        stateCtrl2.SetSelectedPage("notlearned");
+                        prepareTipStateCtrl.SetSelectedPage("notlearned");
                         bShowPrepareLessonTip = true;
                     }
                     else if (extendedLesson.cardStatus == LessonData.STATUS_LEARNING)
                     {
-                        stateCtrl2.SetSelectedPage("learning");
+                        prepareTipStateCtrl.SetSelectedPage("learning");
                         bShowPrepareLessonTip = true;
                     }
                     else if (extendedLesson.cardStatus == LessonData.STATUS_DONE || extendedLesson.finishTime > 0)
                     {
-                        stateCtrl2.SetSelectedPage(unitData.locked ? "finishlocked" : "finishunlocked");
+                        prepareTipStateCtrl.SetSelectedPage(unitData.locked ? "finishlocked" : "finishunlocked");
                         bShowPrepareLessonTip = true;
                     }
 

@@ -163,8 +163,8 @@ namespace Scripts.Hotfix
 
         protected void clickOpenItem(EventContext context)
         {
-            GObject obj = (GObject)context.data;
-            int index = mOpenList.GetChildIndex(obj);
+            GObject item = (GObject)context.data;
+            int index = mOpenList.GetChildIndex(item);
             string name = openDrop.items[index];
             string valueS = openDrop.values[index].ToString();
 
@@ -566,8 +566,8 @@ namespace Scripts.Hotfix
 
         protected void clickSaveItem(EventContext context)
         {
-            GObject obj = (GObject)context.data;
-            int index = mSaveList.GetChildIndex(obj);
+            GObject item = (GObject)context.data;
+            int index = mSaveList.GetChildIndex(item);
             Debug.LogError("点击了保存---" + index);
             string name = saveDrop.items[index];
             string valueS = saveDrop.values[index].ToString();
@@ -690,8 +690,8 @@ namespace Scripts.Hotfix
                     if (data == null)
                     {
                         Debug.Log(" GetDataFromServer IDE退出 " + ur);
-                        int num = await UIModule.MsgBox("网络异常...", "请检查网络正常后重试", MsgBoxType.TryOrQuit, "ideLoadErr");
-                        if (num == 0)
+                        int choice = await UIModule.MsgBox("网络异常...", "请检查网络正常后重试", MsgBoxType.TryOrQuit, "ideLoadErr");
+                        if (choice == 0)
                         {
                             VeryFacade.Instance.SendNotification("IDE_QUIT_FROM_ERR");
                             Debug.Log(" 下载工程包失败 IDE退出");

@@ -143,16 +143,16 @@ namespace Scripts.Hotfix
         /// </summary>
         private bool IsBelongThisProduct(string md5)
         {
-            var flag = false;
+            var belongs = false;
             for (var i = 0; i < roleInfo.Md5Length; i++)
             {
                 if (roleInfo.Md5(i).Equals(md5))
                 {
-                    flag = true;
+                    belongs = true;
                 }
             }
 
-            return flag;
+            return belongs;
         }
 
         /// <summary>
