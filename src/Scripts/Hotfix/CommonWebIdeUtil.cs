@@ -262,7 +262,7 @@ namespace Scripts.Hotfix
             IL2Log.LogOnline($"GetEmbeddedBrowserByUrl webUrl={webName}");
             if (_webBrowsers.ContainsKey(webName))
             {
-                var b = _webBrowsers[webName];
+                var browser = _webBrowsers[webName];
 
                 PythonWebServer.ServerPath = webName;
 
@@ -274,7 +274,7 @@ namespace Scripts.Hotfix
 
                 var url = $"{PythonWebServer.GetHttpUrl()}" + "ide.html";
 
-                if (b is PCEmbeddedBrowser cb)
+                if (browser is PCEmbeddedBrowser cb)
                 {
                     if (cb.NativeBrowser != null)
                     {
@@ -410,11 +410,10 @@ namespace Scripts.Hotfix
 
                     if (appProxy.Status == AppStatus.InIDE)
                     {
-                        var flag = 0;
-                        flag = await UIModule.MsgBox("加载IDE失败", webUrl, MsgBoxType.ConfirmCancel, "ideLoadErr");
+                        var choice = await UIModule.MsgBox("加载IDE失败", webUrl, MsgBoxType.ConfirmCancel, "ideLoadErr");
                         // A non-zero result from the message box means retry, and zero means leave
                         // the IDE. Leaving returns the browser that has not loaded.
-                        if (flag != 0)
+                        if (choice != 0)
                         {
                             //重试IDE创建
                             await FSTask.Delay(300);
@@ -539,11 +538,11 @@ namespace Scripts.Hotfix
         /// <summary>
         /// 强制刷新URL
         /// </summary>
-        /// <param name="b"></param>
+        /// <param name="browser"></param>
         /// <param name="url"></param>
-        private async FSTask ReloadURL(EmbeddedBrowser b, string url)
+        private async FSTask ReloadURL(EmbeddedBrowser browser, string url)
         {
-            if (b != null)
+            if (browser != null)
             {
                 IL2Log.LogOnlineTag($"Reload-{PythonWebServer.ServerPath}-");
                 // ServerPath is reset from the active controller's type, so the served files match
@@ -568,9 +567,9 @@ namespace Scripts.Hotfix
                 // The ticks value makes every reload URL unique, so the browser cannot serve a
                 // cached page. Example: ide.html?t=638400000000000000.
                 url = url + "?t=" + DateTime.Now.Ticks.ToString();
-                b.SetVisible(true);
+                browser.SetVisible(true);
                 IL2Log.LogOnlineTag($"Reload-{PythonWebServer.ServerPath}-{url}");
-                b.LoadURL(url, true);
+                browser.LoadURL(url, true);
 
                 // The controllers rebind only after this pause, to give the load time to start.
                 await FSTask.Delay(300);//链接服务器超时时间
@@ -581,17 +580,17 @@ namespace Scripts.Hotfix
                     if (_iCodeIdeViewController is CppNewCodeViewController)
                     {
                         CppNewCodeViewController c = (CppNewCodeViewController)_iCodeIdeViewController;//C++-新IDE
-                        c.InitBrowserEx(b);
+                        c.InitBrowserEx(browser);
                     }
                     else if (_iCodeIdeViewController is CppCodeViewController)
                     {
                         CppCodeViewController c = (CppCodeViewController)_iCodeIdeViewController;//C++-旧IDE
-                        c.InitBrowserEx(b);
+                        c.InitBrowserEx(browser);
                     }
                     else if (_iCodeIdeViewController is PythonMortonSoftViewController)
                     {
                         PythonMortonSoftViewController c = (PythonMortonSoftViewController)_iCodeIdeViewController;//python-编程空间
-                        c.InitBrowserEx(b);
+                        c.InitBrowserEx(browser);
                     }
                 }
             }
@@ -618,7 +617,6 @@ namespace Scripts.Hotfix
             string webBundlePath, CodeCommonMission codeCommonMission, string logTag,
             string jsStateStr = "pageStatus", string htmlContentStr = "ide.html")
         {
-            var flag = false;
             var xHandle = new IdeLoadedHandle
             {
                 loaded = false,
@@ -796,9 +794,7 @@ namespace Scripts.Hotfix
                 }
             }
 
-            flag = xHandle.isTimeOut;
-
-            return flag;
+            return xHandle.isTimeOut;
         }
 
         /// <summary>
