@@ -27,18 +27,18 @@ namespace Scripts.Hotfix
     {
         async FSTask<byte[]> GetEditorContentBytesAsync()
         {
-            string text = "";
+            string content = "";
             // With the Skulpt IDE and no open file the editor is not read and the result is an
             // empty byte array. An empty editor string also yields an empty array, never null.
             if (!string.IsNullOrEmpty(curOpenFileName) || _cppCodeCommonInfo.ideType != PythonSoftIdeType.Skulpt)
             {
-                string text2 = await GetEditorString();
-                if (!string.IsNullOrEmpty(text2))
+                string editorString = await GetEditorString();
+                if (!string.IsNullOrEmpty(editorString))
                 {
-                    text = text2;
+                    content = editorString;
                 }
             }
-            return Encoding.UTF8.GetBytes(text);
+            return Encoding.UTF8.GetBytes(content);
         }
 
         async FSTask InitStageViewAsync(string sb3Url, bool unloadLast)
@@ -110,7 +110,7 @@ namespace Scripts.Hotfix
 
         private void OnJsWebErrorLog(JSONNode args)
         {
-            this.HandleJsWebErrorLog(((object)(LitJson.JsonData)LitJson.JsonMapper.ToObject(args.AsJSON)[0]).ToString());
+            this.HandleJsWebErrorLog(LitJson.JsonMapper.ToObject(args.AsJSON)[0].ToString());
         }
 
         private void OnScratchRunEnd(ZenFulcrum.EmbeddedBrowser.JSONNode args)
@@ -160,7 +160,7 @@ namespace Scripts.Hotfix
             JsonData jsonData = LitJson.JsonMapper.ToObject(args.AsJSON);
             // The prompt text is read but not used; only the waiting state and input request
             // matter here.
-            string str = ((object)jsonData[0]).ToString();
+            string prompt = jsonData[0].ToString();
 
             isWaitingInput = true;
             WaitInput();
@@ -170,24 +170,23 @@ namespace Scripts.Hotfix
         {
             global::IL2Log.LogOnline("window.SetOutput", TAG);
             JsonData jsonData = LitJson.JsonMapper.ToObject(args.AsJSON);
-            string str = ((object)jsonData[0]).ToString();
+            string output = jsonData[0].ToString();
             // Output beginning with the result prefix is a verdict, not program text, so it is
             // routed to OnResult and not printed. The returned task is not awaited.
-            if (str.StartsWith("::edu_result"))
+            if (output.StartsWith("::edu_result"))
             {
-                OnResult(str);
+                OnResult(output);
                 return;
             }
-            PrintToTerminal(str,false);
+            PrintToTerminal(output,false);
         }
 
         private void OnSetGutterWidth(ZenFulcrum.EmbeddedBrowser.JSONNode args)
         {
             IL2Log.LogOnline("window.SetGutterWidth", null);
-            string jsonData = args.AsJSON;
-           LitJson.JsonData jsonData2 = LitJson.JsonMapper.ToObject(jsonData);
-            string widthz = jsonData2[0].ToString();
-            Facade.SendNotification("EVT_PYTHON_GUTTER_WIDTH", widthz, null);
+           LitJson.JsonData jsonData = LitJson.JsonMapper.ToObject(args.AsJSON);
+            string width = jsonData[0].ToString();
+            Facade.SendNotification("EVT_PYTHON_GUTTER_WIDTH", width, null);
         }
 
         private void OnSetError(ZenFulcrum.EmbeddedBrowser.JSONNode args)
@@ -206,8 +205,7 @@ namespace Scripts.Hotfix
             // on GetCPPErrorType returns early. Every early exit below clears it, and
             // OnExcuteFinish skips ExcutePythonFinish while it is set.
             this.isOJCompileIng = true;
-            string jsonData = args.AsJSON;
-            JsonData jsonData2 = LitJson.JsonMapper.ToObject(jsonData);
+            JsonData jsonData = LitJson.JsonMapper.ToObject(args.AsJSON);
             string tempErrorMsg = string.Empty;
             // In a fake run compile errors are not shown; the lock is released here because
             // nothing further will release it.
@@ -231,29 +229,29 @@ namespace Scripts.Hotfix
                 {
                     global::IL2Log.LogOnline($"window.SetError语法错误", TAG);
                     this.PrintToTerminal("语法错误：", false);
-                    if (((IDictionary<string, JsonData>)jsonData2).TryGetValue("value", out JsonData data))
+                    if (((IDictionary<string, JsonData>)jsonData).TryGetValue("value", out JsonData data))
                         tempErrorMsg = data.ToString();
-                    if (((IDictionary<string, JsonData>)jsonData2).TryGetValue("alert_display_start", out data))
+                    if (((IDictionary<string, JsonData>)jsonData).TryGetValue("alert_display_start", out data))
                         this.PrintToTerminal(data.ToString());
-                    if (((IDictionary<string, JsonData>)jsonData2).TryGetValue("token_value", out data))
+                    if (((IDictionary<string, JsonData>)jsonData).TryGetValue("token_value", out data))
                         this.PrintToTerminal(data.ToString());
                     this.isRunError = true;
                     this.StopRun(false);
                     string ecode = "error.python.cpp.syntax";
                     // The error code from the page is appended to the tracking key, for example a
                     // code of 12 gives error.python.cpp.syntax12.
-                    if (((IDictionary<string, JsonData>)jsonData2).TryGetValue("Error_code", out JsonData data2))
-                        ecode += data2.ToString();
+                    if (((IDictionary<string, JsonData>)jsonData).TryGetValue("Error_code", out JsonData errorCode))
+                        ecode += errorCode.ToString();
                     // Elapsed time is truncated to whole seconds since the last run started.
                     this._courseProxy.LearningProxy.TrackRunErrorCode(this._isHomework, ecode, (int)((double)Time.realtimeSinceStartup - (double)this.LastRunStartTime), this.CreationMode, false, this.cppCommonInfo.isUseBlockMode);
                     this.ShowErrorUI();
-                    if (jsonData2.IsObject)
+                    if (jsonData.IsObject)
                     {
-                        JsonData errorTipsData;
-                        jsonData2.TryGetValue("err_line_start", out errorTipsData);
-                        JsonData errorTipsData2;
-                        jsonData2.TryGetValue("err_line_end", out errorTipsData2);
-                        if (errorTipsData != null && errorTipsData2 != null)
+                        JsonData errorLineStart;
+                        jsonData.TryGetValue("err_line_start", out errorLineStart);
+                        JsonData errorLineEnd;
+                        jsonData.TryGetValue("err_line_end", out errorLineEnd);
+                        if (errorLineStart != null && errorLineEnd != null)
                         {
                             // A failure in the tip or highlighting is logged and swallowed so the
                             // error text and finish steps below still run.
@@ -263,7 +261,7 @@ namespace Scripts.Hotfix
                                 // The editor reports a zero-based start line, while highlighting
                                 // takes a one-based line, so a start of 4 highlights line 5. Both
                                 // start and end must be present, but only the start is used.
-                                int line = (int)errorTipsData + 1;
+                                int line = (int)errorLineStart + 1;
                                 HighLightLine(line, Color.red); // Color.red
                                 H5Highlight(line);
                             }
@@ -273,9 +271,9 @@ namespace Scripts.Hotfix
                                 global::IL2Log.LogExcept(e.Message, TAG);
                             }
                         }
-                        if (jsonData2.TryGetValue("Error_code", out JsonData data3))
+                        if (jsonData.TryGetValue("Error_code", out JsonData compileErrorCode))
                         {
-                            CompileError compileError = CppEduProxy.Instance.GetCompileError(data3.ToString());
+                            CompileError compileError = CppEduProxy.Instance.GetCompileError(compileErrorCode.ToString());
                             if (!string.IsNullOrEmpty(compileError.Tips))
                                 this.CombineErrorToTerminalAndErrorBox(compileError.Tips, true, false, null, true);
                         }
@@ -322,18 +320,16 @@ namespace Scripts.Hotfix
         private void OnListDir(JSONNode args)
         {
             global::IL2Log.LogOnline("window.ListDir", (string)null);
-            string jsonData = args.AsJSON;
-            JsonData jsonData2 = LitJson.JsonMapper.ToObject(jsonData);
-            string str = jsonData2[0].ToString();
-            ListDir(str);
+            JsonData jsonData = LitJson.JsonMapper.ToObject(args.AsJSON);
+            string dir = jsonData[0].ToString();
+            ListDir(dir);
         }
 
         private void OnSetWebH5Snapshot(ZenFulcrum.EmbeddedBrowser.JSONNode args)
         {
-            string jsonData = args.AsJSON;
-            JsonData jsonData2 = LitJson.JsonMapper.ToObject(jsonData);
-            string str = ((object)jsonData2[0]).ToString();
-            this.SetWebH5Snapshot(str);
+            JsonData jsonData = LitJson.JsonMapper.ToObject(args.AsJSON);
+            string url = jsonData[0].ToString();
+            this.SetWebH5Snapshot(url);
         }
 
         private async void OnCloseDirectly(ZenFulcrum.EmbeddedBrowser.JSONNode args)
@@ -434,13 +430,12 @@ namespace Scripts.Hotfix
         private void OnAlertContent(JSONNode args)
         {
             global::IL2Log.LogOnline("window.AlertContent", TAG);
-            string jsonData = args.AsJSON;
-            JsonData jsonData2 = LitJson.JsonMapper.ToObject(jsonData);
+            JsonData jsonData = LitJson.JsonMapper.ToObject(args.AsJSON);
             // The first element is shown only when present, but the run is finished and the page
             // code killed either way.
-            if (jsonData2 != null && jsonData2[0] != null)
+            if (jsonData != null && jsonData[0] != null)
             {
-                this.CombineErrorToTerminalAndErrorBox(((object)jsonData2[0]).ToString());
+                this.CombineErrorToTerminalAndErrorBox(jsonData[0].ToString());
             }
             ExcutePythonFinish();
             CallJsCode("Kill", "", true);
@@ -448,17 +443,14 @@ namespace Scripts.Hotfix
 
         private void OnSetJsValue(JSONNode args)
         {
-            string jsonData = args.AsJSON;
-            JsonData jsonData2 = LitJson.JsonMapper.ToObject(jsonData);
-            string str = ((object)jsonData2[0]).ToString();
-            this._jsValueContent = str;
+            JsonData jsonData = LitJson.JsonMapper.ToObject(args.AsJSON);
+            this._jsValueContent = jsonData[0].ToString();
         }
 
         private void OnUpdateCursorPos(JSONNode args)
         {
-            string jsonData = args.AsJSON;
-            JsonData jsonData2 = LitJson.JsonMapper.ToObject(jsonData);
-            string contentJson = ((object)jsonData2[0]).ToString();
+            JsonData jsonData = LitJson.JsonMapper.ToObject(args.AsJSON);
+            string contentJson = jsonData[0].ToString();
             UpdateEditorCursorPos(contentJson);
         }
 
@@ -467,18 +459,18 @@ namespace Scripts.Hotfix
             string s = args.AsJSON;
             global::IL2Log.LogOnline("window.OnCppEvent args=" + s, TAG);
             JsonData jsonData = LitJson.JsonMapper.ToObject(s);
-            string str = ((object)jsonData[0]).ToString();
+            string eventName = jsonData[0].ToString();
             // The second argument is optional and becomes empty when absent; the first is
             // required.
-            string p2 = jsonData.Count > 1 ? ((object)jsonData[1]).ToString() : string.Empty;
-            CheckSpecialMagic(str, p2, "code.param");
+            string p2 = jsonData.Count > 1 ? jsonData[1].ToString() : string.Empty;
+            CheckSpecialMagic(eventName, p2, "code.param");
         }
 
         private void OnSendMessageToU3d(JSONNode args)
         {
             JsonData jsonData = LitJson.JsonMapper.ToObject(args.AsJSON);
-            string eventName = ((object)jsonData[0]).ToString();
-            string p2 = jsonData.Count > 1 ? ((object)jsonData[1]).ToString() : string.Empty;
+            string eventName = jsonData[0].ToString();
+            string p2 = jsonData.Count > 1 ? jsonData[1].ToString() : string.Empty;
             global::IL2Log.LogOnline("window.SendMessageToU3d event=" + eventName + " param=" + p2, TAG);
             CheckSpecialMagic(eventName, p2, "h5.param");
         }
