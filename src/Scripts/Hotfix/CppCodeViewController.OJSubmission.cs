@@ -30,7 +30,7 @@ namespace Scripts.Hotfix
             ClearConsole();
             var api = WebAPI.Instance;
             string editorString = await GetEditorString();
-            var jsonData = editorString;
+            var code = editorString;
             var template = _courseProxy.CurQuestion?.template;
             if (template is CPPQuestionTemplate cppTemplate)
             {
@@ -39,14 +39,14 @@ namespace Scripts.Hotfix
                     // Punctuation is replaced before the code is written back to the editor and
                     // before the grammar check, so the student sees, checks and submits the same
                     // text.
-                    jsonData =  IL2CppUtility.ReplaceChineseSymbolCpp(jsonData);
+                    code =  IL2CppUtility.ReplaceChineseSymbolCpp(code);
 
                 }
             }
-            await SetEditorString(jsonData);
+            await SetEditorString(code);
             // A non-null result means the grammar check found errors: the code is still saved but
             // never sent to the judge.
-            var paramListStr = ExtractGeneSetParam(_cppCodeCommonInfo.CheckRegBeforePlay(jsonData));
+            var paramListStr = ExtractGeneSetParam(_cppCodeCommonInfo.CheckRegBeforePlay(code));
             if (paramListStr != null)
             {
                 // Exam papers and free-creation work are not saved from here.
@@ -65,7 +65,7 @@ namespace Scripts.Hotfix
             // The new judge takes the language id "7" and the old one takes "C++"; the same flag
             // also sets the polling limits below.
             string result = await api.PostSubmissionNew(_appProxy.UserId.ToString(),
-                _appProxy.UserInfo?.nickname, _cppCodeCommonInfo.ojProblemId, jsonData,
+                _appProxy.UserInfo?.nickname, _cppCodeCommonInfo.ojProblemId, code,
                 _cppCodeCommonInfo.IsNewOJJudge ? "7" : "C++",
                 false, true, 20, _cppCodeCommonInfo.IsNewOJJudge,!_cppCodeCommonInfo.isFreeCreation);
             // The raw response is kept as the session key unless the response data carries an
@@ -126,7 +126,7 @@ namespace Scripts.Hotfix
         /// <summary>
         /// 初始化
         /// </summary>
-        public async FSTask SetMobileEditorValue(string str)
+        public async FSTask SetMobileEditorValue(string code)
         {
             try
             {
@@ -134,15 +134,14 @@ namespace Scripts.Hotfix
                 {
                     return;
                 }
-                if (string.IsNullOrEmpty(str))
+                if (string.IsNullOrEmpty(code))
                 {
-                    str = "";
+                    code = "";
                 }
-                var json = str;
 
                 // The code is Base64-encoded so quotes and newlines cannot break the JavaScript
                 // string literal built below.
-                str = Base64Decoder.Base64Encode(str);
+                code = Base64Decoder.Base64Encode(code);
                 
                 bool finish = false;
                 int times = 0;
@@ -152,8 +151,8 @@ namespace Scripts.Hotfix
                 // draft is written, when the draft uses the input cursor.
                 if (_cppCodeCommonInfo.inputCursorEnableInDraft && !this.hasSetCursorDefault && !string.IsNullOrEmpty(this.defaultCodeFromServer))
                 {
-                    var str2 = Base64Decoder.Base64Encode(this.defaultCodeFromServer);
-                    _ideBrowser?.EvaluateJavaScript($"SetOriginalValue(\"{str2}\")", data =>
+                    var encodedDefaultCode = Base64Decoder.Base64Encode(this.defaultCodeFromServer);
+                    _ideBrowser?.EvaluateJavaScript($"SetOriginalValue(\"{encodedDefaultCode}\")", data =>
                     {
                         finish = true;
                         hasSetCursorDefault = true;
@@ -173,7 +172,7 @@ namespace Scripts.Hotfix
                 // isSetCoding stays true until the browser confirms the write; if the wait times
                 // out it stays true.
                 isSetCoding = true;
-                _ideBrowser?.EvaluateJavaScript($"{js}(\"{str}\")", data =>
+                _ideBrowser?.EvaluateJavaScript($"{js}(\"{code}\")", data =>
                 {
                     finish = true;
                     isSetCoding = false;
@@ -198,11 +197,11 @@ namespace Scripts.Hotfix
         /// </summary>
         public async FSTask<bool> WaitUtilOrTimeOut(Func<bool> condition, float time, Action callBack = null)
         {
-            float flag = 0;
+            float elapsed = 0;
             float offsetTime = 0.3f;
             // Elapsed time is counted as 0.3 s per 300 ms wait, so condition cost and timer drift
             // are not included; a time of 1 s gives 4 checks.
-            while (flag < time && !exitClassTokenSource.Token.IsCancellationRequested)
+            while (elapsed < time && !exitClassTokenSource.Token.IsCancellationRequested)
             {
                 if (condition.Invoke())
                 {
@@ -210,7 +209,7 @@ namespace Scripts.Hotfix
                     return false;
                 }
                 await FSTask.Delay(300);
-                flag += offsetTime;
+                elapsed += offsetTime;
             }
             var statusMsg = "方法执行超时->是否主动取消-{0}-";
             IL2Log.LogError(string.Format(statusMsg, exitClassTokenSource?.Token.IsCancellationRequested) + condition.Method.Name, TAG);

@@ -307,17 +307,17 @@ namespace Scripts.Hotfix
         public async FSTask<string> GetCodeStr()
         {
             string ret = "";
-            bool flag = false;
+            bool received = false;
 
             _ideBrowser?.EvaluateJavaScript("GetEditableData()", (codes) => {
                 // Your JS code is evaluated and the result (as JSON) comes back here.
                 ret = codes;
-                flag = true;
+                received = true;
             });
 
             // The flag set by the callback ends the wait; if the timeout runs out first the empty
             // string is returned.
-            await TimeOutCheck(() => flag, 30f, 10);
+            await TimeOutCheck(() => received, 30f, 10);
 
             return ret;
         }
@@ -329,7 +329,7 @@ namespace Scripts.Hotfix
         private async FSTask<string> GetCodeStr1(long timeOut)
         {
             string ret = "";
-            bool flag = false;
+            bool received = false;
             // Skulpt mode with no open file returns a single space without asking the editor.
             if (_cppCodeCommonInfo.ideType == PythonSoftIdeType.Skulpt && string.IsNullOrEmpty(curOpenFileName))
             {
@@ -340,10 +340,10 @@ namespace Scripts.Hotfix
             {
                 // Your JS code is evaluated and the result comes back here.
                 ret = txt;
-                flag = true;
+                received = true;
             });
 
-            await TimeOutCheck(() => flag, 30f, 10);
+            await TimeOutCheck(() => received, 30f, 10);
 
             // An empty or missing result becomes a single space, so callers never receive an empty
             // string.
