@@ -696,8 +696,8 @@ namespace Scripts.Hotfix
 
             skulptZipName = zipName;
 
-            var b = fileName.IndexOf("/");
-            var file = ProjectPath + zipName + '/' + fileName.Substring(b + 1);
+            var slashIndex = fileName.IndexOf("/");
+            var file = ProjectPath + zipName + '/' + fileName.Substring(slashIndex + 1);
             var success = PythonSoftUtil.CreateFolder(workspacePath);
             if (success) File.WriteAllText(file, editorString);
             AddCodeToMemByName(fileName, editorString);

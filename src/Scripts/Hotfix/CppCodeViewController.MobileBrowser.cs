@@ -482,7 +482,7 @@ namespace Scripts.Hotfix
                 string[] split = s.Split(':');
                 string colNum =  split.Length > 1 ? split[1] : null;
 
-                bool flag = false;
+                bool headLineAdded = false;
                 for(int j = 0; j < errorRet.Count;j++){
                     var errorInfo = errorRet[j];
                     var lineItem = new LineItem();
@@ -496,10 +496,10 @@ namespace Scripts.Hotfix
                     }
                     // The flag lets only one prefixed line into a group, so a second prefixed line
                     // with the same number also starts a new group.
-                    if (!flag && lineItem.LineNumber != null && lineItem.LineNumber == lineNum)
+                    if (!headLineAdded && lineItem.LineNumber != null && lineItem.LineNumber == lineNum)
                     {
                         list.Add(lineItem.LineData);
-                        flag = true;
+                        headLineAdded = true;
                     }
                     else if (lineItem.LineNumber == null)
                     {

@@ -157,8 +157,8 @@ namespace Scripts.Hotfix
                 var cur = EventManager.Get("stage.duration");
                 // A value that is not a number resets the counter to 0 instead of throwing; "7"
                 // becomes "8".
-                var val = int.TryParse(cur, out var c) ? c + 1 : 0;
-                EventManager.FireEvent("stage.duration", val.ToString());
+                var duration = int.TryParse(cur, out var c) ? c + 1 : 0;
+                EventManager.FireEvent("stage.duration", duration.ToString());
             }
         }
 
@@ -174,8 +174,8 @@ namespace Scripts.Hotfix
                 // moving after that.
                 if (!isWaitingInput) break;
                 var cur = EventManager.Get("code.duration");
-                var val = int.TryParse(cur, out var c) ? c + 1 : 0;
-                EventManager.FireEvent("code.duration", val.ToString());
+                var duration = int.TryParse(cur, out var c) ? c + 1 : 0;
+                EventManager.FireEvent("code.duration", duration.ToString());
             }
         }
 
@@ -201,8 +201,8 @@ namespace Scripts.Hotfix
                 var cur = EventManager.Get(RuleVarType.H5_DURATION);
                 // Same step rule as the other tickers: a non-numeric value restarts at 0,
                 // otherwise it grows by one.
-                var val = int.TryParse(cur, out var c) ? c + 1 : 0;
-                EventManager.FireEvent(RuleVarType.H5_DURATION, val.ToString());
+                var duration = int.TryParse(cur, out var c) ? c + 1 : 0;
+                EventManager.FireEvent(RuleVarType.H5_DURATION, duration.ToString());
             }
         }
 
@@ -607,10 +607,10 @@ namespace Scripts.Hotfix
                 if (cppCommonInfo.codes != null)
                 {
                     // "isNew" tells the editor whether the saved data was empty.
-                    var flag = bytesData.Length == 0;
+                    var isNew = bytesData.Length == 0;
                     CallJsCode("InitCode", new Dictionary<string, object> {
                         { "codeType", 2},
-                        { "isNew", flag},
+                        { "isNew", isNew},
                         { "userId", _appProxy.UserId.ToString()},
                         { "printTestResult", "F" },
                         {"totalLine", _cppCodeCommonInfo.maxSolutionCodeRow },
@@ -896,8 +896,8 @@ namespace Scripts.Hotfix
                             // content, the score is forced to 0.
                             if (hiddenContent != null && hiddenContent.Count == 1)
                             {
-                                bool flag = ((JObject)hiddenContent[0]).Value<string>("type") == RuntimePlayerConst.Line;
-                                if (flag && studentCodeRetract.Contains((hiddenContent[0]["content"] as JArray)[0].ToString()))
+                                bool isLine = ((JObject)hiddenContent[0]).Value<string>("type") == RuntimePlayerConst.Line;
+                                if (isLine && studentCodeRetract.Contains((hiddenContent[0]["content"] as JArray)[0].ToString()))
                                     question.Score = 0;
                             }
 
@@ -1562,7 +1562,7 @@ namespace Scripts.Hotfix
                         }
                         else
                         {
-                            var num = 0;
+                            var frontLineCount = 0;
                             string[] strCodeRet = null;
 
                             if (!string.IsNullOrEmpty(frontCode))
@@ -1571,15 +1571,15 @@ namespace Scripts.Hotfix
                                 // The front code's line count is subtracted; a trailing newline
                                 // adds no line. For "a\nb\n" the split gives 3 parts, counted as
                                 // 2, so error line 5 becomes 3.
-                                num = strCodeRet.Length;
+                                frontLineCount = strCodeRet.Length;
                             }
 
                             if (strCodeRet != null)
                             {
-                                if (string.IsNullOrEmpty(strCodeRet[strCodeRet.Length - 1])) num--;
+                                if (string.IsNullOrEmpty(strCodeRet[strCodeRet.Length - 1])) frontLineCount--;
                             }
 
-                            realLineNumber = value - num;
+                            realLineNumber = value - frontLineCount;
                             
                             string codePattern = "(\\d+):(\\d+)";
                             // Every "line:column" pair in the message gets the same corrected
