@@ -155,7 +155,7 @@ namespace Scripts.Hotfix
             ScratchIDEProxy.RegisterListener(
                 () => { VeryFS.Framework.Runtime.MVC.VeryFacade.Instance.SendNotification("EVT_IDE_ENTERED", null, null); },
                 null, null, null,
-                (item1, item2) =>{ courseProxy?.TrackReportEvent(item1, item2); },
+                (actionType, customParam) =>{ courseProxy?.TrackReportEvent(actionType, customParam); },
                 () =>{ return -1; },
                 null, null, null, null, null, null);
 
@@ -192,8 +192,7 @@ namespace Scripts.Hotfix
 
         private void SetVariableValue(string variableName, string value)
         {
-            bool flag = ScratchIDEProxy.SetVarialbleValue(variableName, value);
-            if (!flag)
+            if (!ScratchIDEProxy.SetVarialbleValue(variableName, value))
             {
                 Debug.LogError("PopupPythonIDE SetVariableValue failed");
             }

@@ -312,17 +312,16 @@ namespace Scripts.Hotfix
         /// <summary>
         /// Pushes code into the web editor. Exceptions are logged and not rethrown.
         /// </summary>
-        public async FSTask SetEditorString(string str)
+        public async FSTask SetEditorString(string code)
         {
             try
             {
                 if (_ideBrowser != null)
                 {
-                    HotLog.LogTrack(TAG, "SetEditorString codes is : " + str);
-                    string codeText = str;
+                    HotLog.LogTrack(TAG, "SetEditorString codes is : " + code);
                     // The code is Base64-encoded so quotes and line breaks cannot break the
                     // JavaScript string literal it is placed in.
-                    str = Base64Decoder.Base64Encode(str);
+                    code = Base64Decoder.Base64Encode(code);
                     bool finish = false;
                     int count = 0;
                     float time = 0;
@@ -331,8 +330,8 @@ namespace Scripts.Hotfix
                     if (_courseStartInfo.inputCursorEnableInDraft && !hasSetCursorDefault
                         && !string.IsNullOrEmpty(defaultCodeFromServer))
                     {
-                        var _str = Base64Decoder.Base64Encode(defaultCodeFromServer);
-                        _ideBrowser?.EvaluateJavaScript($"SetOriginalValue(\"{_str}\")", (data) =>
+                        var encodedDefaultCode = Base64Decoder.Base64Encode(defaultCodeFromServer);
+                        _ideBrowser?.EvaluateJavaScript($"SetOriginalValue(\"{encodedDefaultCode}\")", (data) =>
                         {
                             finish = true;
                             hasSetCursorDefault = true;
@@ -345,7 +344,7 @@ namespace Scripts.Hotfix
                         }
 
                         finish = false;
-                        _str = null;
+                        encodedDefaultCode = null;
                     }
 
                     string scriptFuncName = "SetMobileEditorValue";
@@ -353,7 +352,7 @@ namespace Scripts.Hotfix
                     // the time limit, whichever comes first.
                     while (count < 5)
                     {
-                        _ideBrowser?.EvaluateJavaScript($"{scriptFuncName}(\"{str}\")", (data) =>
+                        _ideBrowser?.EvaluateJavaScript($"{scriptFuncName}(\"{code}\")", (data) =>
                         {
                             finish = true;
                         });
@@ -381,15 +380,15 @@ namespace Scripts.Hotfix
         public async FSTask<string> GetCodes()
         {
             string ret = "";
-            bool flag = false;
+            bool received = false;
             GetCodes(x =>
             {
                 ret = x;
-                flag = true;
+                received = true;
             });
 
             int count = 0;
-            while (!flag && count < 5000)
+            while (!received && count < 5000)
             {
                 count += 30;
                 await FSTask.Delay(30);
@@ -408,7 +407,7 @@ namespace Scripts.Hotfix
 
             if(_ideBrowser != null)
             {
-                bool flag = false;
+                bool applied = false;
                 string cmd = "";
                 switch (fntSize)
                 {
@@ -428,12 +427,12 @@ namespace Scripts.Hotfix
                 if(!string.IsNullOrEmpty(cmd))
                 {
                     _ideBrowser?.EvaluateJavaScript(cmd, (data) => {
-                        flag = true;
+                        applied = true;
                     });
 
                     // Waits for the JavaScript callback before updating the radio control, so the
                     // control matches what the editor applied.
-                    while (!flag)
+                    while (!applied)
                         await FSTask.Delay(50);
 
                     // The "G" format gives the enum member name, which lowercased must match the
