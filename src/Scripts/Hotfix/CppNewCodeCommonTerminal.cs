@@ -2687,16 +2687,14 @@ namespace Scripts.Hotfix
             float screenY = 0;
             // The task area strip starts 10 pixels left of the divider and is 20 wide, so the
             // divider sits in its middle.
-            float screenX1 = screenX - 10f;
-            return new Rect(screenX1, screenY, OJ_CARET_Y_PIXELS_PER_LINE, PopupCppNewCodeIDEMediator.FairyGuiScreenHeight * GRoot.contentScaleFactor);
+            return new Rect(screenX - 10f, screenY, OJ_CARET_Y_PIXELS_PER_LINE, PopupCppNewCodeIDEMediator.FairyGuiScreenHeight * GRoot.contentScaleFactor);
         }
 
         private Rect GetMobileTaskAreaRectAZero()
         {
             float screenX = (this.cppNewCodeViewController.taskArea.x + this.cppNewCodeViewController.taskArea.size.x) * GRoot.contentScaleFactor;
             float screenY = 0;
-            float screenX1 = screenX - 10f;
-            return new Rect(screenX1, screenY, 0.001f, 0.001f);
+            return new Rect(screenX - 10f, screenY, 0.001f, 0.001f);
         }
         #endregion
 
@@ -2752,14 +2750,14 @@ namespace Scripts.Hotfix
                 {
                     last_fkd = this._appProxy.GetLearningUnit().unitId.ToString() + FULL_WIDTH_KEY;
                 }
-                int num = 0;
-                if (IL2CppUtility.ContainsFullWidthChar(ojInputTextFiled.text, last_fkd, ref num))
+                int fullWidthCount = 0;
+                if (IL2CppUtility.ContainsFullWidthChar(ojInputTextFiled.text, last_fkd, ref fullWidthCount))
                 {
                     this.courseProxy?.LearningProxy?.TrackIdeStageCommonWithParams("coding_dramenix_cpp_fwchar_detected", new Dictionary<string, object>()
                     {
                        { "detect_count" , ++fullWidthDispearCount }
                     });
-                    if (num < 3 && PlayerPrefs.HasKey(last_fkd + "_succ") == false)
+                    if (fullWidthCount < 3 && PlayerPrefs.HasKey(last_fkd + "_succ") == false)
                     {
                         Stage.inst.focus = null;
                         CppNewCommonController controller = this.cppNewCodeViewController.codeCommonController as CppNewCommonController;
