@@ -101,13 +101,13 @@ namespace Scripts.Hotfix
                 // From here on the finally block always clears this flag. A caller that clears it
                 // while polling makes the loop stop at its next check.
                 this._cppCodeCommonInfo.isOJRuning = true;
-                string text2 = System.Text.Encoding.UTF8.GetString(bytes);
+                string code = System.Text.Encoding.UTF8.GetString(bytes);
                 WebAPI webAPI = WebAPI.Instance;
-                string text = "";
+                string sessionKey = "";
                 // The language field is "7" for the new judge and "C++" for the old one. The
                 // server expects these two values as they are.
-                text = await webAPI.PostRunCodeNew(this._appProxy.UserId.ToString(),
-                    this._appProxy.UserInfo?.nickname, this._cppCodeCommonInfo.ojProblemId, text2,
+                sessionKey = await webAPI.PostRunCodeNew(this._appProxy.UserId.ToString(),
+                    this._appProxy.UserInfo?.nickname, this._cppCodeCommonInfo.ojProblemId, code,
                     this._cppCodeCommonInfo.IsNewOJJudge ? "7" : "C++", this.GetOJInputAreaValue(), true, false, 20,
                     this._cppCodeCommonInfo.IsNewOJJudge, !this._cppCodeCommonInfo.isFreeCreation);
                 if (webAPI.errorCode == 0)
@@ -117,18 +117,18 @@ namespace Scripts.Hotfix
                     JsonData jsonData = webAPI.requestedData["data"];
                     if (jsonData != null && jsonData.ContainsKey("sessionKey"))
                     {
-                        text = jsonData.ReadString("sessionKey");
+                        sessionKey = jsonData.ReadString("sessionKey");
                     }
 
-                    int num = 0;
+                    int pollCount = 0;
                     // The loop polls at most 30 times, 500 ms apart. That gives up after about 15
                     // seconds and returns null.
-                    while (num < 30 && _cppCodeCommonInfo.isOJRuning)
+                    while (pollCount < 30 && _cppCodeCommonInfo.isOJRuning)
                     {
                         try
                         {
                             await FSTask.Delay(500);
-                            await webAPI.GetRunCodeResultEx(text, true, false, 20, _cppCodeCommonInfo.IsNewOJJudge);
+                            await webAPI.GetRunCodeResultEx(sessionKey, true, false, 20, _cppCodeCommonInfo.IsNewOJJudge);
                             // The result counts as final only when the error code is 0 and the
                             // message is exactly "success". Any other reply is logged and the loop
                             // polls again.
@@ -139,7 +139,7 @@ namespace Scripts.Hotfix
                                 ojData.isRun = true;
                                 ojData.isJsToOj = isJsToOJMode;
                                 global::IL2Log.LogOnline(
-                                    $"OJ-RunAnswer-ojProblemId{_cppCodeCommonInfo.ojProblemId}-sessionKey{text}-IsNewOJJudge-{_cppCodeCommonInfo.IsNewOJJudge}");
+                                    $"OJ-RunAnswer-ojProblemId{_cppCodeCommonInfo.ojProblemId}-sessionKey{sessionKey}-IsNewOJJudge-{_cppCodeCommonInfo.IsNewOJJudge}");
                                 return ojData;
                             }
                             else
@@ -148,7 +148,7 @@ namespace Scripts.Hotfix
                                                             webAPI.requestedData.ReadString("errMsg"));
                             }
 
-                            num++;
+                            pollCount++;
                         }
                         catch (Exception e)
                         {
@@ -163,7 +163,7 @@ namespace Scripts.Hotfix
                 // This log line is written only when no result came back in time. The successful
                 // path logs and returns earlier.
                 global::IL2Log.LogOnline(
-                    $"OJ-RunAnswer-ojProblemId{_cppCodeCommonInfo.ojProblemId}-sessionKey{text}-IsNewOJJudge-{_cppCodeCommonInfo.IsNewOJJudge}");
+                    $"OJ-RunAnswer-ojProblemId{_cppCodeCommonInfo.ojProblemId}-sessionKey{sessionKey}-IsNewOJJudge-{_cppCodeCommonInfo.IsNewOJJudge}");
             }
             catch (Exception e2)
             {
@@ -222,21 +222,21 @@ namespace Scripts.Hotfix
                 // The snapshot is prepared before the regex lookup, so the commit inside the
                 // callback includes the current code.
                 await ForcePrepareSnapshotAnswer(EventBuilder.EventType.AutoSave);
-                await GetRegInfoForOjError(result.Info, (text, isRegexError, isNeedConvert) =>
+                await GetRegInfoForOjError(result.Info, (errorRegxInfo, isRegexError, isNeedConvert) =>
                 {
-                    pei.errorRegxInfo = text;
+                    pei.errorRegxInfo = errorRegxInfo;
                     pei.isHomework = this._isHomework;
                     pei.contentPiece = new List<CodeCommonPiece>();
                     CodeCommonPiece pc = new CodeCommonPiece();
                     pc.type = "softwareRegError";
-                    pc.content = text;
+                    pc.content = errorRegxInfo;
                     pei.contentPiece.Add(pc);
                     // For homework, a passing result commits isRight 3 for a real run and 1 for a
                     // submit or JS-to-OJ. It then leaves the IDE and skips all terminal output.
                     if (this._isHomework && pei.errorType == PythonErrorType.OjSuccess)
                     {
-                        int num = isRun && !isJsToOJMode ? 3 : 1;
-                        asb.SetIsRight(num);
+                        int successRight = isRun && !isJsToOJMode ? 3 : 1;
+                        asb.SetIsRight(successRight);
                         asb.SetErrorInfo("");
                         asb.SetRunErrorType(EventBuilder.RunCodeErrorType.None);
                         pei.terminalRunState = TerminalRunState.SamplePass;
@@ -244,19 +244,19 @@ namespace Scripts.Hotfix
                     }
                     else
                     {
-                        bool flag = (int)pei.errorType == 0 && string.IsNullOrEmpty(pei.errorInfo);
-                        int isRight = GetIsRightStatus(flag);
+                        bool isPass = (int)pei.errorType == 0 && string.IsNullOrEmpty(pei.errorInfo);
+                        int isRight = GetIsRightStatus(isPass);
                         asb.SetIsRight(isRight);
-                        if (!flag)
+                        if (!isPass)
                         {
                             LitJson.JsonData jsonData = new LitJson.JsonData();
                             // The "step" field records where the detail came from. It is "regex"
                             // when a readable message matched, otherwise "result" with the raw
                             // judge result.
-                            jsonData["step"] = string.IsNullOrEmpty(text) ? "result" : "regex";
-                            jsonData["detail"] = string.IsNullOrEmpty(text) ? pei.result : text;
+                            jsonData["step"] = string.IsNullOrEmpty(errorRegxInfo) ? "result" : "regex";
+                            jsonData["detail"] = string.IsNullOrEmpty(errorRegxInfo) ? pei.result : errorRegxInfo;
                             asb.SetErrorInfo(jsonData.ToJson());
-                            asb.SetRunErrorType(string.IsNullOrEmpty(text)
+                            asb.SetRunErrorType(string.IsNullOrEmpty(errorRegxInfo)
                                 ? EventBuilder.RunCodeErrorType.ParseCppError
                                 : EventBuilder.RunCodeErrorType.None);
                         }
@@ -272,7 +272,7 @@ namespace Scripts.Hotfix
                         }
 
                         pei.terminalRunState = TerminalRunState.Failed;
-                        if (!string.IsNullOrEmpty(text) && !isRegexError)
+                        if (!string.IsNullOrEmpty(errorRegxInfo) && !isRegexError)
                         {
                             CovertErrorInfoForTranslate(CppCodeMessageType.OJError,
                                 string.IsNullOrEmpty(result.Info_SourceContent)
@@ -280,25 +280,25 @@ namespace Scripts.Hotfix
                                     : result.Info_SourceContent, pei);
                         }
 
-                        if (!string.IsNullOrEmpty(text))
+                        if (!string.IsNullOrEmpty(errorRegxInfo))
                         {
                             // Per the code, split lines get the translate marker only when the
                             // translate type is 0, passing 3 to SplitContentAndInsert. Otherwise
                             // it passes -1.
-                            int num2 = (int)_cppCodeCommonInfo.errorTranslateType == 0 ? 3 : -1;
+                            int insertIndex = (int)_cppCodeCommonInfo.errorTranslateType == 0 ? 3 : -1;
                             string magicStr = (isNeedConvert && IsNeedTranslate && !isRegexError) ? TRANSLATE_ING : "";
-                            if (!isRegexError && IsNotNeedTranslate(text))
+                            if (!isRegexError && IsNotNeedTranslate(errorRegxInfo))
                                 magicStr = "";
-                            string[] array = global::IL2CppUtility.SplitContentAndInsert(text, splitChar, magicStr, num2);
-                            pei.printContents = array;
+                            string[] printContents = global::IL2CppUtility.SplitContentAndInsert(errorRegxInfo, splitChar, magicStr, insertIndex);
+                            pei.printContents = printContents;
                             // In ONLY_ERROR mode a placeholder is printed first, while the
                             // explained error is prepared. Text that needs no translation is
                             // printed directly instead.
                             if (!isRegexError && _cppCodeCommonInfo.errorTranslateType == ErrorTranslateType.ONLY_ERROR)
                             {
-                                if (IsNotNeedTranslate(text))
+                                if (IsNotNeedTranslate(errorRegxInfo))
                                 {
-                                    OnPrintToTerminal(array, TerminalRunState.Failed, pei);
+                                    OnPrintToTerminal(printContents, TerminalRunState.Failed, pei);
                                 }
                                 else
                                 {
@@ -307,7 +307,7 @@ namespace Scripts.Hotfix
                             }
                             else
                             {
-                                OnPrintToTerminal(array, TerminalRunState.Failed, pei);
+                                OnPrintToTerminal(printContents, TerminalRunState.Failed, pei);
                             }
                         }
                         else
@@ -343,7 +343,7 @@ namespace Scripts.Hotfix
                             questionTemplate.WrongTimes += 1;
                         }
 
-                        string errorRegxInfo2 = text;
+                        string errorRegxInfo2 = errorRegxInfo;
                         // Run info stores the regex text. The first printed line computed below is
                         // not passed on.
                         string errorInfo = errorRegxInfo2;
@@ -365,19 +365,18 @@ namespace Scripts.Hotfix
             {
                 // User output is preferred, then test output. For example, an empty userOut with
                 // testOutputInfo "3" shows "3".
-                string text = string.IsNullOrEmpty(pei.userOut) ? pei.testOutputInfo : pei.userOut;
-                string text2 = string.IsNullOrEmpty(pei.testOutputInfo) ? pei.userOut : pei.testOutputInfo;
-                string text3 = string.IsNullOrEmpty(text) ? text2 : text;
-                string text4 = text3;
+                string userOutFirst = string.IsNullOrEmpty(pei.userOut) ? pei.testOutputInfo : pei.userOut;
+                string testOutFirst = string.IsNullOrEmpty(pei.testOutputInfo) ? pei.userOut : pei.testOutputInfo;
+                string output = string.IsNullOrEmpty(userOutFirst) ? testOutFirst : userOutFirst;
                 pei.isHomework = this._isHomework;
                 if (!string.IsNullOrEmpty(jsEngineInfo))
-                    text4 = jsEngineInfo;
-                bool flag = pei.errorType == PythonErrorType.OjSuccess;
-                int isRight = GetIsRightStatus(flag);
+                    output = jsEngineInfo;
+                bool isPass = pei.errorType == PythonErrorType.OjSuccess;
+                int isRight = GetIsRightStatus(isPass);
                 // A real run that is not JS-to-OJ always reports isRight 3, whatever the verdict.
                 isRight = (isRun && !isJsToOJMode) ? 3 : isRight;
                 asb.SetIsRight(isRight);
-                if (flag)
+                if (isPass)
                 {
                     asb.SetErrorInfo("");
                 }
@@ -387,13 +386,13 @@ namespace Scripts.Hotfix
                     if (string.IsNullOrEmpty(pei.errorInfo))
                     {
                         // An OJ error with no error text prints an empty line, not stale output.
-                        text4 = "";
+                        output = "";
                     }
                 }
 
                 if (NeedClearAndPrintTerminal(isRun, pei.errorType))
                 {
-                    onPrintTerminal(text4, !string.IsNullOrEmpty(jsEngineInfo));
+                    onPrintTerminal(output, !string.IsNullOrEmpty(jsEngineInfo));
                 }
 
                 // A run is marked Pass and a submit is marked OjSubmitRst even when the verdict is
@@ -407,14 +406,14 @@ namespace Scripts.Hotfix
                     }
                     else
                     {
-                        pei.printContents = new string[] { text4 };
-                        pei.errorRegxInfo = text4;
+                        pei.printContents = new string[] { output };
+                        pei.errorRegxInfo = output;
                     }
                 }
 
-                _cppCodeCommonInfo.cppCodeRunInfo.SetData(_cppCodeCommonInfo, flag ? CppCodeRunState.Success : CppCodeRunState.Error,
-                    flag ? "" : pei.errorRegxInfo,
-                    flag ? CppCodeMessageType.Normal : CppCodeMessageType.Error);
+                _cppCodeCommonInfo.cppCodeRunInfo.SetData(_cppCodeCommonInfo, isPass ? CppCodeRunState.Success : CppCodeRunState.Error,
+                    isPass ? "" : pei.errorRegxInfo,
+                    isPass ? CppCodeMessageType.Normal : CppCodeMessageType.Error);
 
                 TerminalRunState terminalRunState = (isRun ? TerminalRunState.Success : TerminalRunState.OjSubmitRst);
                 if(!string.IsNullOrEmpty(jsEngineInfo))
@@ -422,7 +421,7 @@ namespace Scripts.Hotfix
                     terminalRunState = TerminalRunState.Failed;
                 }
 
-                OnPrintToTerminal(new string[] { text4 }, terminalRunState, pei);
+                OnPrintToTerminal(new string[] { output }, terminalRunState, pei);
                 // A run is committed here only when there is no sb3Url. A successful submit is
                 // committed after this branch.
                 if (isRun && string.IsNullOrEmpty(this._cppCodeCommonInfo.sb3Url))
