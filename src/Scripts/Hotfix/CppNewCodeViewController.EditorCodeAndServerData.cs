@@ -235,16 +235,16 @@ namespace Scripts.Hotfix
         {
             string ret = "";
 
-            bool flag = false;
+            bool received = false;
             _ideBrowser?.EvaluateJavaScript("GetEditableData()", (codes) =>
             {
                 ret = codes;
-                flag = true;
+                received = true;
             });
 
             // The result is empty if the browser is null or the page does not answer before
             // TimeOutCheck gives up.
-            await TimeOutCheck(() => { return flag; });
+            await TimeOutCheck(() => { return received; });
 
             return ret;
         }
@@ -261,35 +261,34 @@ namespace Scripts.Hotfix
 
             string ret = "";
 
-            bool flag = false;
+            bool received = false;
             GetCodes((txt) =>
             {
                 ret = txt;
-                flag = true;
+                received = true;
             });
 
-            await TimeOutCheck(() => { return flag; });
+            await TimeOutCheck(() => { return received; });
 
             // A single space stands in for empty code, so callers can treat an empty result as a
             // failed query.
             return string.IsNullOrEmpty(ret) ? " " : ret;
         }
 
-        protected async FSTask SetCodeToIde(string str)
+        protected async FSTask SetCodeToIde(string code)
         {
             try
             {
                 if (_ideBrowser != null)
                 {
-                    if (string.IsNullOrEmpty(str))
+                    if (string.IsNullOrEmpty(code))
                     {
-                        str = "";
+                        code = "";
                     }
 
-                    string ideData = str;
                     // Code is Base64-encoded so quotes and line breaks cannot break the JavaScript
                     // string literal built below.
-                    str = Base64Decoder.Base64Encode(str);
+                    code = Base64Decoder.Base64Encode(code);
                     bool finish = false;
                     int count = 0;
                     float waitTime = 0;
@@ -325,7 +324,7 @@ namespace Scripts.Hotfix
                     // isSetCoding stays true until the page confirms; if it never answers, the
                     // flag is not cleared here.
                     isSetCoding = true;
-                    _ideBrowser?.EvaluateJavaScript($"{method}(\"{str}\")",
+                    _ideBrowser?.EvaluateJavaScript($"{method}(\"{code}\")",
                         (data) =>
                         {
                             finish = true;
