@@ -496,15 +496,15 @@ namespace Scripts.Hotfix
 
                 LitJson.JsonData allJsonData = new LitJson.JsonData();
                 allJsonData.SetJsonType(LitJson.JsonType.Array);
-                var str = "";
+                var codePrefix = "";
                 var python = "";
                 for (int i = 0; i < strs.Length; i++)
                 {
                     var line = strs[i];
-                    str = str + line + "\n";
+                    codePrefix = codePrefix + line + "\n";
                     if (line == "")
                         continue;
-                    python = PythonSoftUtil.AddIndentation(str, _cppCodeCommonInfo.lineFeedMode, _cppCodeCommonInfo.spaceIndentCount);
+                    python = PythonSoftUtil.AddIndentation(codePrefix, _cppCodeCommonInfo.lineFeedMode, _cppCodeCommonInfo.spaceIndentCount);
                     result["code"] = python;
                     string json = this._ideBrowser.loader.parser.RunFuncOnce(null, false, "GetFillCode", result);
                     LitJson.JsonData resultdata = default(LitJson.JsonData);
@@ -565,8 +565,8 @@ namespace Scripts.Hotfix
                 for (int i = 0; i < lines.Length; i++)
                 {
                     // The index passed here is the position after splitting on CRLF, CR or LF.
-                    var obj = _cppCodeCommonInfo.GetUnitIdAndUnitType(i);
-                    if (obj.unitId < 0) continue;
+                    var unit = _cppCodeCommonInfo.GetUnitIdAndUnitType(i);
+                    if (unit.unitId < 0) continue;
                     lineCount++;
                 }
             }

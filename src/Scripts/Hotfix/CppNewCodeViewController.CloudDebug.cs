@@ -367,11 +367,11 @@ namespace Scripts.Hotfix
 
         private async void OnHitBreakPoint(CppCloudCompilationDef.DebuggerData debuggerData)
         {
-            int num = debuggerData.currentBreakPoint.pointLine;
-            CustomLogCC("[BreakPoint]", $"Hit: {num} -- {debuggerData.currentBreakPoint.lineContent}");
+            int line = debuggerData.currentBreakPoint.pointLine;
+            CustomLogCC("[BreakPoint]", $"Hit: {line} -- {debuggerData.currentBreakPoint.lineContent}");
             // A line of zero or less is not a real stop; the editor's active row is cleared and
             // Continue stays disabled.
-            if (num <= 0)
+            if (line <= 0)
             {
                 CCDebugNotifyActiveRowToWEB(0);
                 return;
@@ -381,18 +381,18 @@ namespace Scripts.Hotfix
             currentDebuggerData = debuggerData;
             // Setting this to true also switches the terminal into the debug-status display.
             isInCCDebugBreak = true;
-            CCDebugNotifyActiveRowToWEB(num);
+            CCDebugNotifyActiveRowToWEB(line);
             SendCCWsGetDebugVariables(ccDebugVarsContent.MonitorKeys);
         }
 
         private async void OnHitStepOrNext(CppCloudCompilationDef.DebuggerData debuggerData)
         {
-            int num = debuggerData.currentBreakPoint.pointLine;
-            CustomLogCC("[StepOrNext]", $"Hit: {num} -- {debuggerData.currentBreakPoint.lineContent}");
+            int line = debuggerData.currentBreakPoint.pointLine;
+            CustomLogCC("[StepOrNext]", $"Hit: {line} -- {debuggerData.currentBreakPoint.lineContent}");
 
             currentDebuggerData = debuggerData;
             isInCCDebugBreak = true;
-            CCDebugNotifyActiveRowToWEB(num);
+            CCDebugNotifyActiveRowToWEB(line);
             SendCCWsGetDebugVariables(ccDebugVarsContent.MonitorKeys);
         }
 
@@ -569,8 +569,8 @@ int main() {
                     // The run prepends a fixed preamble to the student code, so student line i
                     // sits at file line i + 14 in main.cpp; breakpoints sent to the debugger use
                     // file line numbers. For example, student line 3 becomes "17".
-                    int num = i + 14;
-                    breakpoints.Add(num.ToString());
+                    int fileLine = i + 14;
+                    breakpoints.Add(fileLine.ToString());
                 }
                 body["content"]["isAutoGetVar"] = false;
                 body["content"]["breakpoints"] = new LitJson.JsonData()
