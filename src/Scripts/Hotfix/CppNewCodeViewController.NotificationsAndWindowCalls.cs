@@ -41,9 +41,9 @@ namespace Scripts.Hotfix
             base.HandleNotification(notification);
             switch (notification.Name) {
                 case "EVT_MAGIC_PYTHON_NOTICE_RESULT":
-                    object[] obj = (object[])notification.Body;
-                    string type = (string)obj[0];
-                    string url = (string)obj[1];
+                    object[] noticeArgs = (object[])notification.Body;
+                    string type = (string)noticeArgs[0];
+                    string url = (string)noticeArgs[1];
                     HandleMagicPythonNotice(type, url);
                     break;
                 case "EVENT_MORTON_STAGE_VISIABLE":
@@ -132,9 +132,9 @@ namespace Scripts.Hotfix
                     NotifyJsWebPort();
                     break;
                 case "STAGE_INPUT_FIELD_FOCUS_UPDATE":
-                    bool b2 = (bool)notification.Body;
+                    bool isFocused = (bool)notification.Body;
                     if (_commonQuickInput != null)
-                        _commonQuickInput.OnStageInputFieldFocusUpdate(b2);
+                        _commonQuickInput.OnStageInputFieldFocusUpdate(isFocused);
                     break;
                 case "STAGE_INPUT_FIELD_FOCUS_UPDATE_FALSE":
                     if (_commonQuickInput != null)
@@ -452,8 +452,8 @@ namespace Scripts.Hotfix
 
         public void Window_ToggleRunnigStatus(bool isRuning)
         {
-            var flag = isRuning ? "true" : "false";
-            CallIDEJsWithCallBack("window.ToggleRunningStatus", flag);
+            var statusText = isRuning ? "true" : "false";
+            CallIDEJsWithCallBack("window.ToggleRunningStatus", statusText);
         }
 
         public void Window_RunScratchProject()
@@ -500,11 +500,11 @@ namespace Scripts.Hotfix
         public void Window_ToggleRunningStatus(bool isRunning, Action<string> callback = null)
         {
             IL2Log.LogOnline($"window.ToggleRunningStatus->{isRunning}", TAG);
-            var flag = isRunning ? "true" : "false";
+            var statusText = isRunning ? "true" : "false";
             if (isCCDebugMode)
-                IdeBrowser?.EvaluateJavaScript($"window.ToggleDebugingStatus(\"{flag}\")", callback, false);
+                IdeBrowser?.EvaluateJavaScript($"window.ToggleDebugingStatus(\"{statusText}\")", callback, false);
             else
-                IdeBrowser?.EvaluateJavaScript($"window.ToggleRunningStatus(\"{flag}\")", callback, false);
+                IdeBrowser?.EvaluateJavaScript($"window.ToggleRunningStatus(\"{statusText}\")", callback, false);
         }
 
         public void Window_MobileScanClick() {

@@ -1174,21 +1174,21 @@ namespace Scripts.Hotfix
                         async () =>
                         {
                             var preZipStr = UserStdIn;
-                            string[] array = string.IsNullOrEmpty(preZipStr) ? new string[] { } : preZipStr.Split(PythonInputParam.InputSplitStr);
+                            string[] inputItems = string.IsNullOrEmpty(preZipStr) ? new string[] { } : preZipStr.Split(PythonInputParam.InputSplitStr);
                             // Input is sent in slices of 200 items with 200 ms between them. For
                             // example, 450 items go as 200, 200 and 50, followed by the end
                             // marker.
                             int dataArrayLength = 200;
-                            for (var i = 0; i < array.Length; i = i + dataArrayLength)
+                            for (var i = 0; i < inputItems.Length; i = i + dataArrayLength)
                             {
                                 string[] datas;
-                                if (array.Length - i < dataArrayLength)
+                                if (inputItems.Length - i < dataArrayLength)
                                 {
-                                    datas = array[i..];
+                                    datas = inputItems[i..];
                                 }
                                 else
                                 {
-                                    datas = array[i..(i + dataArrayLength)];
+                                    datas = inputItems[i..(i + dataArrayLength)];
                                 }
                                 string sendStr = datas != null ? string.Join(PythonInputParam.InputSplitStr, datas) : "";
                                 IL2Log.LogOnline($"参数={sendStr}\n datas_length={datas?.Length}");
@@ -1232,19 +1232,19 @@ namespace Scripts.Hotfix
                         CodeFromMemory = await GetEditorString();
                         // Keys missing from the message make the casts below throw. Direction
                         // flags are OR-ed onto the reset value.
-                        dynamic obj = ThridPartyAPI.DeserializeObject(msgStr, PythonSoftUtil.Default_ConvertToSimpleObject_settings);
-                        if (obj != null)
+                        dynamic gestureParam = ThridPartyAPI.DeserializeObject(msgStr, PythonSoftUtil.Default_ConvertToSimpleObject_settings);
+                        if (gestureParam != null)
                         {
                             _changeMonkeyCodeParm.Reset();
-                            _changeMonkeyCodeParm.GestureName = (string)obj["GestureName"];
-                            _changeMonkeyCodeParm.GestureSpeed = (float)obj["GestureSpeed"];
-                            _changeMonkeyCodeParm.GestureType = (int)obj["GestureType"];
-                            _changeMonkeyCodeParm.GestureStyle = (int)obj["GestureStyle"];
-                            if ((bool)obj["IsBodyLeft"])
+                            _changeMonkeyCodeParm.GestureName = (string)gestureParam["GestureName"];
+                            _changeMonkeyCodeParm.GestureSpeed = (float)gestureParam["GestureSpeed"];
+                            _changeMonkeyCodeParm.GestureType = (int)gestureParam["GestureType"];
+                            _changeMonkeyCodeParm.GestureStyle = (int)gestureParam["GestureStyle"];
+                            if ((bool)gestureParam["IsBodyLeft"])
                                 _changeMonkeyCodeParm.CodeBodyDirect |= CodeBodyDirect.Left;
-                            if ((bool)obj["IsBodyRight"])
+                            if ((bool)gestureParam["IsBodyRight"])
                                 _changeMonkeyCodeParm.CodeBodyDirect |= CodeBodyDirect.Right;
-                            if ((bool)obj["IsBodyJump"])
+                            if ((bool)gestureParam["IsBodyJump"])
                                 _changeMonkeyCodeParm.CodeBodyDirect |= CodeBodyDirect.Jump;
                         }
                     }
