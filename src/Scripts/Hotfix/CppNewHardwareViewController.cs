@@ -131,7 +131,7 @@ if rev_len != 1:
                 xPath = Base64Decoder.Base64Encode(xPath);
                 xPath = "\"" + xPath + "\"";
                 string domInfo = string.Empty;
-                bool flag = false;
+                bool received = false;
                 int waitTime = 0;
                 EmbeddedBrowser targetBrowser = null;
 
@@ -155,20 +155,20 @@ if rev_len != 1:
                         }
 
                         domInfo = data;
-                        flag = true;
+                        received = true;
                     };
                 }
 
                 targetBrowser?.EvaluateJavaScript($"GetDomInfo({xPath},{iframe})", (data) => {
                     if (iframe == 0) {
                         domInfo = data;
-                        flag = true;
+                        received = true;
                     }
                 });
 
                 // Polls every 200 ms for at most 3000 ms, which is 15 polls. On timeout, domInfo
                 // is still empty when it is decoded.
-                while (!flag && waitTime < 3000) {
+                while (!received && waitTime < 3000) {
                     waitTime += 200;
                     await FSTask.Delay(200);
                 }
@@ -897,7 +897,7 @@ if rev_len != 1:
                 foreach (var targetError in splitArray) {
                     //error有时候会带标志符号：Error => ^Error
                     OutputInfo m = null;
-                    string str = targetError;
+                    string errorText = targetError;
 
                     // Text wrapped as Base64ExceptionHT is decoded to UTF-8 first. The offset 18
                     // is the length of "Base64ExceptionHT:", and the payload ends at
@@ -905,18 +905,18 @@ if rev_len != 1:
                     // kept and handled by the checks below.
                     if (targetError.Contains("Base64ExceptionHT")) {
                         var base64exceptionIndex = targetError.IndexOf("Base64ExceptionHT:", StringComparison.Ordinal);
-                        str = targetError.Substring(base64exceptionIndex + 18);
-                        var endExceptionIndex = str.IndexOf("endException", StringComparison.OrdinalIgnoreCase);
+                        errorText = targetError.Substring(base64exceptionIndex + 18);
+                        var endExceptionIndex = errorText.IndexOf("endException", StringComparison.OrdinalIgnoreCase);
                         if (endExceptionIndex > 0) {
-                            str = str.Substring(0, endExceptionIndex);
+                            errorText = errorText.Substring(0, endExceptionIndex);
                         }
                         try {
                             // Line breaks and spaces that the serial link can insert are stripped
                             // before decoding, because Convert.FromBase64String rejects such
                             // characters inside the data.
-                            byte[] bytes = Convert.FromBase64String(str.Replace("\r", "").Replace("\n", "").Replace(" ", "").Trim());
+                            byte[] bytes = Convert.FromBase64String(errorText.Replace("\r", "").Replace("\n", "").Replace(" ", "").Trim());
                             string html = Encoding.UTF8.GetString(bytes);
-                            str = html;
+                            errorText = html;
                         } catch (Exception e) {
                             Debug.LogError(e.Message);
                         }
@@ -925,9 +925,9 @@ if rev_len != 1:
                     // The offset 16 is the length of "Base64Exception:". The payload ends at the
                     // next "MicroPython " banner, if any, so the board's reboot banner is not fed
                     // into the decoder.
-                    if (str.Contains("Base64Exception")) {
-                        int errorIndex = str.IndexOf("Base64Exception:", StringComparison.Ordinal);
-                        string strError = str.Substring(errorIndex + 16, str.Length - errorIndex - 16);
+                    if (errorText.Contains("Base64Exception")) {
+                        int errorIndex = errorText.IndexOf("Base64Exception:", StringComparison.Ordinal);
+                        string strError = errorText.Substring(errorIndex + 16, errorText.Length - errorIndex - 16);
                         int endIndex = strError.IndexOf("MicroPython ", StringComparison.Ordinal);
                         if (endIndex > 0) {
                             strError = strError.Substring(0, endIndex);
@@ -945,14 +945,14 @@ if rev_len != 1:
                         m = new OutputInfo();
                         m.isError = true;
                         m.txt = "错误：" + error + "\n";
-                    } else if (str.Contains("Error")) {
-                        string strErr = str;
-                        UnityEngine.Debug.LogFormat("hwlog--- repl recv error: {0}", str);
+                    } else if (errorText.Contains("Error")) {
+                        string strErr = errorText;
+                        UnityEngine.Debug.LogFormat("hwlog--- repl recv error: {0}", errorText);
                         // For plain errors, everything before the traceback's first File " line is
                         // dropped, and everything from the "MicroPython " banner on is cut off.
                         // The index must be greater than 0, so a match at position 0 leaves the
                         // text unchanged.
-                        int indexStart = str.IndexOf(@"File """, StringComparison.Ordinal);
+                        int indexStart = errorText.IndexOf(@"File """, StringComparison.Ordinal);
                         if (indexStart > 0) {
                             strErr = strErr.Substring(indexStart);
                         }
@@ -978,7 +978,7 @@ if rev_len != 1:
                     // output produce no OutputInfo and are ignored here.
                     if (m != null) {
                         //表示固件返回错误
-                        HardwareManager.Instance.SetError(5002, str, HardwareCommonInfo.controlBoardType, "python");
+                        HardwareManager.Instance.SetError(5002, errorText, HardwareCommonInfo.controlBoardType, "python");
                         // The new error goes before the last existing entry, so whatever was last
                         // in the list stays last. It is appended only when the list is empty.
                         if (_runOutputInfo.Count > 0)
@@ -1407,20 +1407,20 @@ if rev_len != 1:
                             var value = Base64Decoder.Base64Encode(code);
                             // An empty second argument means a normal run. "webH5" tells the H5
                             // page to show its statistics view.
-                            string value2 = "";// not ptos
+                            string runMode = "";// not ptos
                             string jsCode = string.Empty;
                             if (HardwareCommonInfo.isSupportH5) {
                                 _webH5Browser?.EvaluateJavaScript("window.ToggleHardwareH5('true')");
                                 _webH5ViewCom_View.visible = true;
                                 SetWebH5Visiable(true);
                                 Facade.SendNotification("EVT_PYTHON_SET_FILESYSTEM_TREE_VISIBLE", false);
-                                value2 = "webH5"; // show statistic view
-                                jsCode = funcName + "(\"" + value + "\",\"" + value2 + "\")";
+                                runMode = "webH5"; // show statistic view
+                                jsCode = funcName + "(\"" + value + "\",\"" + runMode + "\")";
                                 _webH5Browser?.EvaluateJavaScript(jsCode);
                             }
 
                             _commonQuickInput?.SetRunState((int)Common.RunState.start);
-                            jsCode = funcName + "(\"" + value + "\",\"" + value2 + "\")";
+                            jsCode = funcName + "(\"" + value + "\",\"" + runMode + "\")";
                             TryToOpenVirtualKeyboard();
                             _ideBrowser?.EvaluateJavaScript(jsCode);
                             Window_ToggleRunningStatus(true);
