@@ -67,8 +67,8 @@ namespace Scripts.Hotfix
                         ccBanner.GetTransition("detect").Play(); // 提示文本动效
                         
                         // 上报事件-开始检测编译环境
-                        Dictionary<string, object> dictionary = appProxy.BuildCommonTrackProperties(true);
-                        SensorsDataAPI.Track("u3d_cpp_localcompile_check_start", dictionary);
+                        Dictionary<string, object> properties = appProxy.BuildCommonTrackProperties(true);
+                        SensorsDataAPI.Track("u3d_cpp_localcompile_check_start", properties);
                     }
                     break;
                 // 环境检查结果
@@ -78,10 +78,10 @@ namespace Scripts.Hotfix
                         SetBannerStatus(false, 0);
                         
                         // 上报事件-结束检测编译环境
-                        bool flag = (bool)notification.Body;
-                        Dictionary<string, object> dictionary = appProxy.BuildCommonTrackProperties(true);
-                        dictionary.Add("checkresult", flag ? "succeed" : "fail");
-                        SensorsDataAPI.Track("u3d_cpp_localcompile_check_end", dictionary);
+                        bool checkSucceeded = (bool)notification.Body;
+                        Dictionary<string, object> properties = appProxy.BuildCommonTrackProperties(true);
+                        properties.Add("checkresult", checkSucceeded ? "succeed" : "fail");
+                        SensorsDataAPI.Track("u3d_cpp_localcompile_check_end", properties);
                     }
                     break;
                 // cpp文件处理成功, 但写入cpp到jni文件夹中失败
@@ -120,9 +120,9 @@ namespace Scripts.Hotfix
                         SetBannerStatus(true, 2);
                         ccFillImg.fillAmount = 0;
                         // 上报事件-本地编译edison&cpp文件下载开始
-                        Dictionary<string, object> dictionary = appProxy.BuildCommonTrackProperties(true);
-                        dictionary.Add("downloadstate", "start");
-                        SensorsDataAPI.Track("u3d_cpp_localcompile_download", dictionary);
+                        Dictionary<string, object> properties = appProxy.BuildCommonTrackProperties(true);
+                        properties.Add("downloadstate", "start");
+                        SensorsDataAPI.Track("u3d_cpp_localcompile_download", properties);
                     }
                     break;
                 // 下载进度
@@ -173,9 +173,9 @@ namespace Scripts.Hotfix
                             else SetRetryVisible(!rest);
                         });
                         // 上报事件-本地编译edison&cpp文件下载结束
-                        Dictionary<string, object> dictionary = appProxy.BuildCommonTrackProperties(true);
-                        dictionary.Add("downloadstate", rest ? "finish" : "error");
-                        SensorsDataAPI.Track("u3d_cpp_localcompile_download", dictionary);
+                        Dictionary<string, object> properties = appProxy.BuildCommonTrackProperties(true);
+                        properties.Add("downloadstate", rest ? "finish" : "error");
+                        SensorsDataAPI.Track("u3d_cpp_localcompile_download", properties);
                     }
                     break;
                 default:

@@ -852,9 +852,9 @@ namespace Scripts.Hotfix.Hardware
                         }
                         else if (paramList[i] is string)
                         {
-                            if (int.TryParse((string)paramList[i], out int num))
+                            if (int.TryParse((string)paramList[i], out int parsed))
                             {
-                                intParams[i] = num;
+                                intParams[i] = parsed;
                             }
                             else
                             {
