@@ -328,10 +328,10 @@ namespace Scripts.Hotfix
 			// Clicks on anything that is not a tab item return here.
 			if (-1 == index) return;
 
-			var obj = _contentList.GetChildAt(index);
+			var content = _contentList.GetChildAt(index);
 			// Re-clicking the active tab does not navigate again. Tab 0 still re-requests class
 			// ids on every click.
-			if (obj.data != activeTab)
+			if (content.data != activeTab)
 			{
 				proxy.model.backFromCourse = false;
 				lessonProxy.model.ClearLessonIndex();
@@ -429,9 +429,9 @@ namespace Scripts.Hotfix
 				HotLog.Debug("[Universal]Deactivate exception=" + e);
 			}
 
-			var obj = _contentList.GetChildAt(index);
+			var content = _contentList.GetChildAt(index);
 			// Content children without a HomepageTabContent in data leave activeTab null.
-			if (obj.data is HomepageTabContent item)
+			if (content.data is HomepageTabContent item)
 			{
 				activeTab = item;
 				item.ScaleContent(_contentDesignSize, _contentList.size);
@@ -602,9 +602,9 @@ namespace Scripts.Hotfix
 				var step = tutorial.EnterTutorial(appProxy.UserId, tutorialId);
 				if (step != null)
 				{
-					var obj = GetTutorialTarget(tutorialId, step.id);
+					var tutorialTarget = GetTutorialTarget(tutorialId, step.id);
 					// Steps other than 0 send null target and item.
-					Facade.SendNotification("EVENT_ENTER_TUTORIAL_STEP", new object[] {tutorial, obj.target, obj.item});
+					Facade.SendNotification("EVENT_ENTER_TUTORIAL_STEP", new object[] {tutorial, tutorialTarget.target, tutorialTarget.item});
 					return true;
 				}
 			}

@@ -65,27 +65,27 @@ namespace Scripts.Hotfix
       this._root.width = owner.width;
       this._cellHeightMap.Clear();
       this._sampleList.visible = false;
-      string str = element.GetString(HtmlDiv.AttributeType);
-      if (str != null && str == "sample")
+      string divType = element.GetString(HtmlDiv.AttributeType);
+      if (divType != null && divType == "sample")
       {
         // Two equal columns split the owner width minus one gap, e.g. width 600 and gap 24 give
         // cells of 288.
         this._cellWidth = (this._owner.width - this._cellGap) / 2f;
         this._type = HtmlDiv.Type.Sample;
         this._sampleList.visible = true;
-        this._sampleList.lineGap = (int) element.format.lineSpacing;
+        this._sampleList.lineGap = element.format.lineSpacing;
         try
         {
           // Sample arrays arrive XML-escaped inside attributes, so they are decoded before JSON
           // parsing; a missing attribute parses as an empty array.
-          string jsonData1 = XMLUtils.DecodeString(element.GetString(HtmlDiv.AttributeInputSamples, "[]"));
-          string jsonData2 = XMLUtils.DecodeString(element.GetString(HtmlDiv.AttributeOutputSamples, "[]"));
-          this._inputSamples = JsonMapper.ToObject(jsonData1);
-          this._outputSamples = JsonMapper.ToObject(jsonData2);
+          string inputSamplesJson = XMLUtils.DecodeString(element.GetString(HtmlDiv.AttributeInputSamples, "[]"));
+          string outputSamplesJson = XMLUtils.DecodeString(element.GetString(HtmlDiv.AttributeOutputSamples, "[]"));
+          this._inputSamples = JsonMapper.ToObject(inputSamplesJson);
+          this._outputSamples = JsonMapper.ToObject(outputSamplesJson);
         }
         catch (Exception ex)
         {
-          HotLog.Debug((object) string.Format("[HtmlDiv]Error={0}", (object) ex));
+          HotLog.Debug(string.Format("[HtmlDiv]Error={0}", ex));
           this._inputSamples = JsonMapper.ToObject("[]");
           this._outputSamples = JsonMapper.ToObject("[]");
         }
@@ -116,7 +116,7 @@ namespace Scripts.Hotfix
       if (this._root == null)
         return;
       this._root.Dispose();
-      this._root = (GComponent) null;
+      this._root = null;
     }
 
     /// <summary>
@@ -124,8 +124,8 @@ namespace Scripts.Hotfix
     /// </summary>
     public void Release()
     {
-      this._owner = (RichTextField) null;
-      this._element = (HtmlElement) null;
+      this._owner = null;
+      this._element = null;
     }
 
     public void Remove()
@@ -137,7 +137,7 @@ namespace Scripts.Hotfix
 
     public void SetPosition(float x, float y) => this._root.SetXY(x, y);
 
-    public NewlineOutput ProcessNewLines(NewlineContext context) => (NewlineOutput) null;
+    public NewlineOutput ProcessNewLines(NewlineContext context) => null;
 
     public void Recreate(RichTextField owner, HtmlElement element)
     {
@@ -145,28 +145,28 @@ namespace Scripts.Hotfix
 
     private void OnFillSampleItem(int index, GObject obj)
     {
-      JsonData jsonData1 = index < this._inputSamples.Count ? this._inputSamples[index] : (JsonData) null;
-      JsonData jsonData2 = index < this._outputSamples.Count ? this._outputSamples[index] : (JsonData) null;
-      GComponent asCom1 = obj.asCom;
-      GComponent asCom2 = asCom1.GetChild("input").asCom;
-      asCom2.visible = jsonData1 != null;
+      JsonData inputSample = index < this._inputSamples.Count ? this._inputSamples[index] : null;
+      JsonData outputSample = index < this._outputSamples.Count ? this._outputSamples[index] : null;
+      GComponent item = obj.asCom;
+      GComponent inputCell = item.GetChild("input").asCom;
+      inputCell.visible = inputSample != null;
       float height = 0.0f;
-      float num1 = 0.0f;
-      if (jsonData1 != null)
+      float outputX = 0.0f;
+      if (inputSample != null)
       {
-        this.ProcessSampleItem(asCom2, $"输入样例{index + 1}", jsonData1.ToString());
-        height = asCom2.height;
+        this.ProcessSampleItem(inputCell, $"输入样例{index + 1}", inputSample.ToString());
+        height = inputCell.height;
         // Output column starts right after the input cell plus the gap, pulled back by 4; if the
         // input is absent it stays at 0.
-        num1 = asCom2.x + asCom2.width + this._cellGap - 4f;
+        outputX = inputCell.x + inputCell.width + this._cellGap - 4f;
       }
-      GComponent asCom3 = asCom1.GetChild("output").asCom;
-      asCom3.visible = jsonData2 != null;
-      if (jsonData2 != null)
+      GComponent outputCell = item.GetChild("output").asCom;
+      outputCell.visible = outputSample != null;
+      if (outputSample != null)
       {
-        asCom3.x = num1;
-        this.ProcessSampleItem(asCom3, $"输出样例{index + 1}", jsonData2.ToString());
-        height = Mathf.Max(height, asCom3.height);
+        outputCell.x = outputX;
+        this.ProcessSampleItem(outputCell, $"输出样例{index + 1}", outputSample.ToString());
+        height = Mathf.Max(height, outputCell.height);
       }
       // Row height is the taller of the two cells, or 0 when both are absent.
       obj.height = height;
@@ -174,14 +174,14 @@ namespace Scripts.Hotfix
 
     private void OnLayoutItem(int index, GObject obj)
     {
-      GComponent asCom1 = obj.asCom;
-      GComponent asCom2 = asCom1.GetChild("input").asCom;
-      if (asCom2.visible)
-        this.LayoutSampleItem(asCom2, obj.height);
-      GComponent asCom3 = asCom1.GetChild("output").asCom;
-      if (!asCom3.visible)
+      GComponent item = obj.asCom;
+      GComponent inputCell = item.GetChild("input").asCom;
+      if (inputCell.visible)
+        this.LayoutSampleItem(inputCell, obj.height);
+      GComponent outputCell = item.GetChild("output").asCom;
+      if (!outputCell.visible)
         return;
-      this.LayoutSampleItem(asCom3, obj.height);
+      this.LayoutSampleItem(outputCell, obj.height);
     }
 
     private string OnProvideSampleItem(int index) => UIPackage.GetItemURL("Common", "HtmlSample");
