@@ -27,7 +27,7 @@ namespace Scripts.Hotfix
 
     public string url => this.loader.url;
 
-    public string[] urls => HtmlImageEx._imageList.Select<HtmlImageEx, string>((Func<HtmlImageEx, string>) (x => x.url)).ToArray<string>();
+    public string[] urls => HtmlImageEx._imageList.Select<HtmlImageEx, string>(x => x.url).ToArray<string>();
 
     public override float width
     {
@@ -56,54 +56,54 @@ namespace Scripts.Hotfix
       this._autoSize = false;
       this.htmlStyle = new HtmlStyle();
       this.htmlStyle.SetDefaultStyle(element.GetString("style"));
-      int num1 = 0;
-      int num2 = 0;
-      NTexture imageTexture = owner.htmlPageContext.GetImageTexture((HtmlImage) this);
+      int sourceWidth = 0;
+      int sourceHeight = 0;
+      NTexture imageTexture = owner.htmlPageContext.GetImageTexture(this);
       if (imageTexture != null)
       {
-        num1 = imageTexture.width;
-        num2 = imageTexture.height;
+        sourceWidth = imageTexture.width;
+        sourceHeight = imageTexture.height;
         this.loader.texture = imageTexture;
         this._externalTexture = true;
       }
       else
       {
-        string str = element.GetString("src");
-        if (str != null)
+        string src = element.GetString("src");
+        if (src != null)
         {
-          PackageItem itemByUrl = UIPackage.GetItemByURL(str);
+          PackageItem itemByUrl = UIPackage.GetItemByURL(src);
           if (itemByUrl != null)
           {
-            num1 = itemByUrl.width;
-            num2 = itemByUrl.height;
+            sourceWidth = itemByUrl.width;
+            sourceHeight = itemByUrl.height;
           }
         }
-        int num3 = element.GetInt("width", num1);
-        int num4 = element.GetInt("height", num2);
+        int elementWidth = element.GetInt("width", sourceWidth);
+        int elementHeight = element.GetInt("height", sourceHeight);
         // Auto sizing applies only to http sources with neither width nor height known from
         // attributes or the package.
-        if (!string.IsNullOrEmpty(str) && str.StartsWith("http") && num3 == 0 && num4 == 0)
+        if (!string.IsNullOrEmpty(src) && src.StartsWith("http") && elementWidth == 0 && elementHeight == 0)
           this._autoSize = true;
         // Cleared while the url is assigned so a completion callback fired during the assignment
         // does not trigger a relayout; set again afterwards.
         this._needUpdate = false;
         CustomGLoader loader = (CustomGLoader)this.loader;
         loader.DownloadCallback = new Action<bool, Texture2D>(HandleImageDownloaded);
-        this.loader.url = str;
+        this.loader.url = src;
         this._externalTexture = false;
         this._needUpdate = true;
       }
       if (!this._autoSize)
       {
-        int num5 = element.GetInt("width", num1);
-        int num6 = element.GetInt("height", num2);
+        int elementWidth = element.GetInt("width", sourceWidth);
+        int elementHeight = element.GetInt("height", sourceHeight);
         // Zero sizes fall back to a 5 by 10 placeholder so the element remains laid out.
-        if (num5 == 0)
-          num5 = 5;
-        if (num6 == 0)
-          num6 = 10;
-        this.loader.SetSize((float) num5, (float) num6);
-        this.htmlStyle.Apply((GObject)this.loader);
+        if (elementWidth == 0)
+          elementWidth = 5;
+        if (elementHeight == 0)
+          elementHeight = 10;
+        this.loader.SetSize(elementWidth, elementHeight);
+        this.htmlStyle.Apply(this.loader);
       }
     }
 
@@ -116,15 +116,15 @@ namespace Scripts.Hotfix
 
     private void OnClickImage()
     {
-      HotLog.Debug((object) "OnClickImage");
-      string[] array = HtmlImageEx._imageList.Select<HtmlImageEx, string>((Func<HtmlImageEx, string>) (x => x.loader.url)).ToArray<string>();
+      HotLog.Debug("OnClickImage");
+      string[] imageUrls = HtmlImageEx._imageList.Select<HtmlImageEx, string>(x => x.loader.url).ToArray<string>();
       List<HtmlImageEx> htmlImageExList = new List<HtmlImageEx>();
       foreach (HtmlElement htmlElement in this._owner.textField.htmlElements)
       {
         if (htmlElement.htmlObject is HtmlImageEx htmlObject)
           htmlImageExList.Add(htmlObject);
       }
-      this._owner.BubbleEvent("onClickLink", (object) new HtmlImageClickContext()
+      this._owner.BubbleEvent("onClickLink", new HtmlImageClickContext()
       {
         sourceIndex = htmlImageExList.IndexOf(this),
         group = htmlImageExList.ToArray()
@@ -143,33 +143,33 @@ namespace Scripts.Hotfix
         this.loader.SetSize(5f, 10f);
         return;
       }
-      if (((Texture)texture).height <= 0 || !this._autoSize)
+      if (texture.height <= 0 || !this._autoSize)
         return;
-      int width = (int) this.loader.width;
-      int height1 = (int) this.loader.height;
-      float width1 = this._owner.width;
-      float height2 = this._owner.height;
+      int oldWidth = (int) this.loader.width;
+      int oldHeight = (int) this.loader.height;
+      float newWidth = this._owner.width;
+      float newHeight = this._owner.height;
       // Wider than the owner scales down keeping aspect, e.g. 1200x600 into width 400 gives
       // 400x200; otherwise native size is used.
-      if ((float)((Texture) texture).width > width1)
+      if (texture.width > newWidth)
       {
-        float num1 = (float) ((Texture) texture).width / (float) ((Texture) texture).height;
-        width1 = this._owner.width;
-        height2 = this._owner.width / num1;
+        float aspect = (float) texture.width / (float) texture.height;
+        newWidth = this._owner.width;
+        newHeight = this._owner.width / aspect;
       }
       else
       {
-        width1 = (float)((Texture) texture).width;
-        height2 = (float)((Texture) texture).height;
+        newWidth = texture.width;
+        newHeight = texture.height;
       }
-      this.loader.width = width1;
-      this.loader.height = height2;
-      this.htmlStyle.Apply((GObject)this.loader);
-      int num2 = (int) this.loader.width;
-      int num3 = (int) this.loader.height;
+      this.loader.width = newWidth;
+      this.loader.height = newHeight;
+      this.htmlStyle.Apply(this.loader);
+      int appliedWidth = (int) this.loader.width;
+      int appliedHeight = (int) this.loader.height;
       // Relayout of the text only when the whole-pixel size actually changed, to avoid repeated
       // layout passes.
-      if (!this._needUpdate || width == num2 && height1 == num3)
+      if (!this._needUpdate || oldWidth == appliedWidth && oldHeight == appliedHeight)
         return;
       this._owner.textField.UpdateElements();
     }

@@ -21,7 +21,7 @@ namespace Scripts.Hotfix
     {
       // Replaces the global parser instance, so every rich text field uses the extended parser
       // from here on.
-      HtmlParser.inst = (HtmlParser) new HtmlParserExtension();
+      HtmlParser.inst = new HtmlParserExtension();
       this._tablePool = new Queue<IHtmlObject>();
       this._spanPool = new Queue<IHtmlObject>();
       this._codePool = new Queue<IHtmlObject>();
@@ -32,8 +32,8 @@ namespace Scripts.Hotfix
 
     public override IHtmlObject CreateObject(RichTextField owner, HtmlElement element)
     {
-      IHtmlObject htmlObject = (IHtmlObject) null;
-      bool flag = false;
+      IHtmlObject htmlObject = null;
+      bool fromPool = false;
       switch (element.type)
       {
         case HtmlElementType.Table:
@@ -42,69 +42,69 @@ namespace Scripts.Hotfix
           if (this._tablePool.Count > 0 && _poolManager != null)
           {
             htmlObject = this._tablePool.Dequeue();
-            flag = true;
+            fromPool = true;
             break;
           }
-          htmlObject = (IHtmlObject) new HtmlTable();
+          htmlObject = new HtmlTable();
           break;
         case HtmlElementType.Image:
           if (this._imageExPool.Count > 0 && _poolManager != null)
           {
             htmlObject = this._imageExPool.Dequeue();
-            flag = true;
+            fromPool = true;
             break;
           }
-          htmlObject = (IHtmlObject) new HtmlImageEx();
+          htmlObject = new HtmlImageEx();
           break;
         case HtmlElementType.Span:
           if (this._spanPool.Count > 0 && _poolManager != null)
           {
             htmlObject = this._spanPool.Dequeue();
-            flag = true;
+            fromPool = true;
             break;
           }
-          htmlObject = (IHtmlObject) new HtmlSpan();
+          htmlObject = new HtmlSpan();
           break;
         case HtmlElementType.Code:
           if (this._codePool.Count > 0 && _poolManager != null)
           {
             htmlObject = this._codePool.Dequeue();
-            flag = true;
+            fromPool = true;
             break;
           }
-          htmlObject = (IHtmlObject) new HtmlCode();
+          htmlObject = new HtmlCode();
           break;
         case HtmlElementType.Div:
           if (this._divPool.Count > 0 && _poolManager != null)
           {
             htmlObject = this._divPool.Dequeue();
-            flag = true;
+            fromPool = true;
             break;
           }
-          htmlObject = (IHtmlObject) new HtmlDiv();
+          htmlObject = new HtmlDiv();
           break;
         case HtmlElementType.Video:
           if (this._videoPool.Count > 0 && _poolManager != null)
           {
             htmlObject = this._videoPool.Dequeue();
-            flag = true;
+            fromPool = true;
             break;
           }
-          htmlObject = (IHtmlObject) new HtmlVideo();
+          htmlObject = new HtmlVideo();
           break;
       }
       if (htmlObject != null)
       {
         // A pooled object whose display object was destroyed elsewhere is disposed and creation
         // retried; the retry dequeues the next entry or creates a new one.
-        if (flag && htmlObject.displayObject != null && htmlObject.displayObject.isDisposed)
+        if (fromPool && htmlObject.displayObject != null && htmlObject.displayObject.isDisposed)
         {
           htmlObject.Dispose();
           return this.CreateObject(owner, element);
         }
         htmlObject.Create(owner, element);
         if (htmlObject.displayObject != null)
-          htmlObject.displayObject.home = ((DisplayObject) owner).cachedTransform;
+          htmlObject.displayObject.home = owner.cachedTransform;
         return htmlObject;
       }
       return base.CreateObject(owner, element);
@@ -134,17 +134,17 @@ namespace Scripts.Hotfix
             // Released before enqueueing so pooled objects hold no owner or element.
             obj.Release();
             if (obj is HtmlTable)
-              this._tablePool.Enqueue((IHtmlObject) obj);
+              this._tablePool.Enqueue(obj);
             else if (obj is HtmlImageEx)
-              this._imageExPool.Enqueue((IHtmlObject) obj);
+              this._imageExPool.Enqueue(obj);
             else if (obj is HtmlSpan)
-              this._spanPool.Enqueue((IHtmlObject) obj);
+              this._spanPool.Enqueue(obj);
             else if (obj is HtmlCode)
-              this._codePool.Enqueue((IHtmlObject) obj);
+              this._codePool.Enqueue(obj);
             else if (obj is HtmlDiv)
-              this._divPool.Enqueue((IHtmlObject) obj);
+              this._divPool.Enqueue(obj);
             else if (obj is HtmlVideo)
-              this._videoPool.Enqueue((IHtmlObject) obj);
+              this._videoPool.Enqueue(obj);
             // Reparented under the pool parent, keeping local transform, so it leaves the released
             // text's hierarchy.
             if (obj.displayObject != null)
