@@ -343,13 +343,13 @@ namespace Scripts.Hotfix
             return 0;
         }
 
-        private void RenderLowAgeVoice(GObject obj, IMMessage msg)
+        private void RenderLowAgeVoice(GObject item, IMMessage msg)
         {
-            GButton voiceBtn = (GButton)obj;
+            GButton voiceBtn = (GButton)item;
             ///语音
             AudioMsgBody voiceData = msg.msgBody as AudioMsgBody;
             var page = "min";
-            GObject voiceBg = obj.asCom.GetChild("min");
+            GObject voiceBg = item.asCom.GetChild("min");
             // Bubble width follows length: up to 10 s is "min", up to 30 s is "medium", longer is
             // "max".
             if (voiceData.length <= 10)
@@ -358,15 +358,15 @@ namespace Scripts.Hotfix
             else if (voiceData.length <= 30)
             {
                 page = "medium";
-                voiceBg = obj.asCom.GetChild("medium");
+                voiceBg = item.asCom.GetChild("medium");
             }
             else
             {
                 page = "max";
-                voiceBg = obj.asCom.GetChild("max");
+                voiceBg = item.asCom.GetChild("max");
             }
             voiceBtn.GetController("length").SetSelectedPage(page);
-            Controller voiceSelectCtl = obj.asCom.GetController("state");
+            Controller voiceSelectCtl = item.asCom.GetController("state");
             if (voiceSelectCtl.selectedPage == "playing")
             {
                 var playTime = GetPlayingAudioTime(msg);
@@ -393,15 +393,15 @@ namespace Scripts.Hotfix
         {
             if (_useLowAgeUI && contentList != null && _audioPlayer != null && _audioPlayer.IsPlaying)
             {
-                foreach (var obj in contentList.GetChildren())
+                foreach (var item in contentList.GetChildren())
                 {
-                    if (obj.data is not IMMessage msg) continue;
+                    if (item.data is not IMMessage msg) continue;
                     if (msg.messageType == IMMessage.MessageType.Voice)
                     {
-                        Controller voiceSelectCtl = obj.asCom.GetController("state");
+                        Controller voiceSelectCtl = item.asCom.GetController("state");
                         if (voiceSelectCtl.selectedPage == "playing")
                         {
-                            RenderLowAgeVoice(obj, msg);
+                            RenderLowAgeVoice(item, msg);
                         }
                     }
                 }

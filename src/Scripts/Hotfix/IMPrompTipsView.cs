@@ -129,9 +129,9 @@ namespace Scripts.Hotfix {
             this._appProxy.PromptDatas.ReadPrompt(prompt.id);
             this.UpdateContent(prompt);
 
-            GObject gObject = this._tipList.GetChildAt(index);
+            GObject item = this._tipList.GetChildAt(index);
             // Re-render only this row so its "new" marker clears now that the prompt is read.
-            this.RenderTipListItem(index, gObject);
+            this.RenderTipListItem(index, item);
 
             PromptTipTrack.TrackReadPrompt(prompt.id);
         }
@@ -153,8 +153,8 @@ namespace Scripts.Hotfix {
             this._appProxy.PromptDatas.ReadPrompt(prompt.id);
             this.UpdateContent(prompt);
 
-            GObject gObject = this._moreTipList.GetChildAt(index);
-            this.RenderMoreTipListItem(index, gObject);
+            GObject item = this._moreTipList.GetChildAt(index);
+            this.RenderMoreTipListItem(index, item);
 
             PromptTipTrack.TrackReadPrompt(prompt.id);
         }
@@ -241,23 +241,23 @@ namespace Scripts.Hotfix {
         }
 
         private void RenderListItem(GObject item, int dataIndex) {
-            GButton gButton = item.asButton;
+            GButton button = item.asButton;
             // Titles are 1-based from the oldest prompt, so the oldest is always "提示1" whichever
             // list shows it.
-            gButton.title = $"提示{dataIndex + 1}";
-            gButton.selected = false;
+            button.title = $"提示{dataIndex + 1}";
+            button.selected = false;
 
             Prompt prompt = this._appProxy.PromptDatas.GetTriggeredPrompt(dataIndex);
             // A null prompt leaves the "new" controller at its previous page, because pooled rows
             // are reused.
             if (prompt != null) {
                 bool isReaded = this._appProxy.PromptDatas.IsReaded(prompt.id);
-                gButton.GetController("new").SetSelectedPage(isReaded ? "false" : "true");
+                button.GetController("new").SetSelectedPage(isReaded ? "false" : "true");
 
                 // Reapply the highlight on every render; the selectedIndex of both lists is
                 // cleared when the other list is clicked.
                 if (this._selectedPromptId == prompt.id) {
-                    gButton.selected = true;
+                    button.selected = true;
                 }
             }
         }
@@ -285,10 +285,10 @@ namespace Scripts.Hotfix {
             if (!string.IsNullOrEmpty(this._selectedPromptId)) {
                 return;
             }
-            GObject gObject = this._tipList.GetChildAt(0);
+            GObject firstItem = this._tipList.GetChildAt(0);
             // Firing onClick on row 0 goes through OnClickTipListItem, so the newest prompt is
             // marked read and tracked like a real click.
-            gObject?.asButton?.onClick.Call();
+            firstItem?.asButton?.onClick.Call();
         }
 
 
@@ -410,9 +410,9 @@ namespace Scripts.Hotfix {
             // match.
             imgObj.width = 520;
             imgObj.height = 288;
-            var obj = imgObj.asCom.GetChild("n10");
-            obj.width = imgObj.width;
-            obj.height = imgObj.height;
+            var inner = imgObj.asCom.GetChild("n10");
+            inner.width = imgObj.width;
+            inner.height = imgObj.height;
         }
     }
 
