@@ -436,10 +436,10 @@ namespace Scripts.Hotfix
             if (EnableUpdateHeight && _resetHeight)
             {
                 GObject[] children = View.GetChildren();
-                int num = children.Length - 1;
-                if (num >= 0)
+                int lastIndex = children.Length - 1;
+                if (lastIndex >= 0)
                 {
-                    var lastItem = View.GetChildAt(num);
+                    var lastItem = View.GetChildAt(lastIndex);
                     float totalHeight = lastItem.y + lastItem.height;
                     if (totalHeight < _maxHeight)
                     {

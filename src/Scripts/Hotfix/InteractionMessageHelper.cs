@@ -280,8 +280,7 @@ namespace Scripts.Hotfix
                         expression.Bind("clickTipFlag", clickTipFlag);
                         expression.Bind("submitFlag", submitFlag);
                         expression.Bind("findErrorFlag", findErrorFlag);
-                        var flag = (bool) expression.Eval();
-                        if (flag)
+                        if ((bool) expression.Eval())
                         {
                             Instance.TriggerMessage(ruleConfig, rule);
                         }

@@ -574,8 +574,8 @@ namespace Scripts.Hotfix
 
         void UpdateScrollPane(int idx, bool immediate = false)
         {
-            var obj = ccDataList.GetChildAt(idx);
-            var rect = obj.TransformRect(new Rect(0, 0, obj.width, obj.height), ccDataList.parent);
+            var item = ccDataList.GetChildAt(idx);
+            var rect = item.TransformRect(new Rect(0, 0, item.width, item.height), ccDataList.parent);
             rect.x += ccDataPane.posX;
 
             // Near either end the rect is pushed past the last item or to zero so the pane scrolls
@@ -583,7 +583,7 @@ namespace Scripts.Hotfix
             // start.
             if (idx >= ccDataList.numChildren - 2)
             {
-                rect.x += 2 * obj.width;
+                rect.x += 2 * item.width;
             }
             else if (idx <= 1)
             {

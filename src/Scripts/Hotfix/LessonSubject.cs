@@ -231,12 +231,12 @@ namespace Scripts.Hotfix
             this.bigSubjectName = JsonDataExtension.ReadString(json, "bigSubjectName", "");
             if (json.ContainsKey("ccDatas"))
             {
-                JsonData jsonDatas = json["ccDatas"];
-                this.ccDatas = new SubjectCCData[jsonDatas.Count];
-                for (int i = 0; i < jsonDatas.Count; i++)
+                JsonData ccDatasJson = json["ccDatas"];
+                this.ccDatas = new SubjectCCData[ccDatasJson.Count];
+                for (int i = 0; i < ccDatasJson.Count; i++)
                 {
                     this.ccDatas[i] = new SubjectCCData();
-                    this.ccDatas[i].FromJson(jsonDatas[i]);
+                    this.ccDatas[i].FromJson(ccDatasJson[i]);
                     // sortOrder and index both start as the position in the server array.
                     this.ccDatas[i].sortOrder = i;
                     this.ccDatas[i].index = i;
@@ -244,11 +244,11 @@ namespace Scripts.Hotfix
             }
             if (json.ContainsKey("subjectIds"))
             {
-                JsonData jsonDatas2 = json["subjectIds"];
-                this.subjectIds = new int[jsonDatas2.Count];
-                for (int j = 0; j < jsonDatas2.Count; j++)
+                JsonData subjectIdsJson = json["subjectIds"];
+                this.subjectIds = new int[subjectIdsJson.Count];
+                for (int j = 0; j < subjectIdsJson.Count; j++)
                 {
-                    this.subjectIds[j] = (int)jsonDatas2[j];
+                    this.subjectIds[j] = (int)subjectIdsJson[j];
                 }
             }
         }
@@ -336,38 +336,38 @@ namespace Scripts.Hotfix
         /// </summary>
         public override bool Equals(object obj)
         {
-            if (obj is LessonSubject objA)
+            if (obj is LessonSubject other)
             {
-                if (this.bigSubjectName != objA.bigSubjectName)
+                if (this.bigSubjectName != other.bigSubjectName)
                 {
                     return false;
                 }
 
-                if (this.subjectIds.Length != objA.subjectIds.Length)
+                if (this.subjectIds.Length != other.subjectIds.Length)
                 {
                     return false;
                 }
                 for (int i = 0; i < subjectIds.Length; i++)
                 {
-                    if (this.subjectIds[i] != objA.subjectIds[i])
+                    if (this.subjectIds[i] != other.subjectIds[i])
                     {
                         return false;
                     }
                 }
 
-                if (this.ccDatas.Length != objA.ccDatas.Length)
+                if (this.ccDatas.Length != other.ccDatas.Length)
                 {
                     return false;
                 }
                 for (int i = 0; i < ccDatas.Length; i++)
                 {
-                    if (this.ccDatas[i].ccIds.Length != objA.ccDatas[i].ccIds.Length)
+                    if (this.ccDatas[i].ccIds.Length != other.ccDatas[i].ccIds.Length)
                     {
                         return false;
                     }
-                    for (int j = 0; j < objA.ccDatas[i].ccIds.Length; j++)
+                    for (int j = 0; j < other.ccDatas[i].ccIds.Length; j++)
                     {
-                        if (this.ccDatas[i].ccIds[j] != objA.ccDatas[i].ccIds[j])
+                        if (this.ccDatas[i].ccIds[j] != other.ccDatas[i].ccIds[j])
                         {
                             return false;
                         }
@@ -385,19 +385,19 @@ namespace Scripts.Hotfix
         /// </summary>
         public override int GetHashCode()
         {
-            int val = this.bigSubjectName.GetHashCode();
+            int hash = this.bigSubjectName.GetHashCode();
             for (int i = 0; i < this.subjectIds.Length; i++)
             {
-                val = val ^ this.subjectIds[i].GetHashCode();
+                hash = hash ^ this.subjectIds[i].GetHashCode();
             }
             for (int i = 0; i < this.ccDatas.Length; i++)
             {
                 for (int j = 0; j < ccDatas[i].ccIds.Length; j++)
                 {
-                    val = val ^ this.ccDatas[i].ccIds[j].GetHashCode();
+                    hash = hash ^ this.ccDatas[i].ccIds[j].GetHashCode();
                 }
             }
-            return val;
+            return hash;
         }
 
         /// <summary>
