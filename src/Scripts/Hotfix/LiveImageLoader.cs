@@ -241,8 +241,8 @@ namespace Scripts.Hotfix
 
          for (int i = this.RefObjects.Count - 1; i >= 0; --i)
          {
-            var obj = this.RefObjects[i];
-            if (obj != null && obj.visible && obj.displayObject.gameObject.activeInHierarchy)
+            var refObject = this.RefObjects[i];
+            if (refObject != null && refObject.visible && refObject.displayObject.gameObject.activeInHierarchy)
             {
                result = true;
             }

@@ -925,22 +925,22 @@ namespace Scripts.Hotfix
         private async void _toggleWindow(object[] _array)
         {
             bool show = (bool)_array[0];
-            var obj = (GObject)_array[1];
+            var window = (GObject)_array[1];
 
             // Keeps one entry per shown object and removes it when it is hidden.
-            if (show && !m_show_inweb_ui.Contains(obj)) m_show_inweb_ui.Add(obj);
-            else if (!show) m_show_inweb_ui.Remove(obj);
+            if (show && !m_show_inweb_ui.Contains(window)) m_show_inweb_ui.Add(window);
+            else if (!show) m_show_inweb_ui.Remove(window);
 
-            Debug.LogFormat("EVENT_LIVE_ROOM_TOGGLE_WINDOW {0} {1} {2}", show, obj.gameObjectName, obj.name);
+            Debug.LogFormat("EVENT_LIVE_ROOM_TOGGLE_WINDOW {0} {1} {2}", show, window.gameObjectName, window.name);
             if (show)
             {
                 // The object stays transparent until the web-view capture is ready, then becomes
                 // visible.
-                obj.alpha = 0;
-                await UIUtil.BeginCaptureWebView(obj, true);
-                obj.alpha = 1;
+                window.alpha = 0;
+                await UIUtil.BeginCaptureWebView(window, true);
+                window.alpha = 1;
             }
-            else UIUtil.EndCaptureWebView(obj);
+            else UIUtil.EndCaptureWebView(window);
         }
 
         private void _updateAudioState()

@@ -327,10 +327,10 @@ namespace Scripts.Hotfix.LiveCourseMorton
 
         public string ToJsonString()
         {
-            var array = new JsonData();
-            array.SetJsonType(JsonType.Array);
+            var entryNodes = new JsonData();
+            entryNodes.SetJsonType(JsonType.Array);
             
-            foreach (var v in entryNodeList) array.Add(v);
+            foreach (var v in entryNodeList) entryNodes.Add(v);
             
             var jsonData = new JsonData();
 
@@ -339,7 +339,7 @@ namespace Scripts.Hotfix.LiveCourseMorton
             jsonData["chapterId"]     = chapterId;
             jsonData["nodeId"]        = nodeId;
             jsonData["questionStage"]  = questionStage;
-            jsonData["entryNodeList"] = array;
+            jsonData["entryNodeList"] = entryNodes;
 
             return jsonData.ToJson();
         }
