@@ -524,7 +524,7 @@ namespace Scripts.Hotfix
             submitBtn.visible = false;
             _isIdeRegisterReady = false;
             _courseProxy.UseWebView = false;
-            if ((object)_commitStateController != null)_commitStateController.selectedIndex = 0;
+            if (_commitStateController != null)_commitStateController.selectedIndex = 0;
             Input.imeCompositionMode = IMECompositionMode.Auto;
             SetBrowserShowAlpha(false);
             if (DeviceInfo.LowMemoryDevice && UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer)
