@@ -60,8 +60,7 @@ namespace Scripts.Hotfix
 
                 #region 试验章节下载
                 var jsonConfigLoader = AssetLoader.StartLoad($"course/{chapterUrlData.arrangementID}/morton.json");
-                var obj = await jsonConfigLoader.WaitForCompletion();
-                var textAsset = obj as TextAsset;
+                var textAsset = await jsonConfigLoader.WaitForCompletion() as TextAsset;
                 if (textAsset == null)
                     throw new Exception($"{TAG} error read {chapterUrlData.arrangementID}.json");
                 var json = JsonMapper.ToObject(textAsset.text);

@@ -37,10 +37,10 @@ namespace Scripts.Hotfix
                 {
                     for (int i = 0; i < container.numChildren; i++)
                     {
-                        var obj = container.GetChildAt(i) as GoWrapper;
-                        if (obj != null)
+                        var wrapper = container.GetChildAt(i) as GoWrapper;
+                        if (wrapper != null)
                         {
-                            obj.xy = new Vector2(spine3d.size.x * 0.5f, spine3d.size.y * 0.5f);
+                            wrapper.xy = new Vector2(spine3d.size.x * 0.5f, spine3d.size.y * 0.5f);
                         }
                     }
                 }
