@@ -233,7 +233,7 @@ namespace Scripts.Hotfix
             }
 
             string ret = "";
-            bool flag = false;
+            bool done = false;
             if (_ideBrowser == null)
             {
                 return ret;
@@ -241,10 +241,10 @@ namespace Scripts.Hotfix
             _ideBrowser.EvaluateJavaScript("GetEditableData()",(codes) =>
             {
                 ret = codes;
-                flag = true;
+                done = true;
             });
             // This waits with no timeout until the browser callback runs.
-            while (!flag)
+            while (!done)
             {
                 await FSTask.Delay(30);
             }
@@ -258,16 +258,16 @@ namespace Scripts.Hotfix
             {
                 return ret;
             }
-            bool flag = false;
+            bool done = false;
             GetCodes(delegate(string txt)
             {
                 ret = txt;
-                flag = true;
+                done = true;
             });
             // t counts elapsed milliseconds in 30 ms steps; a timeOut of zero or less waits until
             // the callback fires.
             var t = 0;
-            while (!flag)
+            while (!done)
             {
                 t+= 30;
                 await FSTask.Delay(30);
