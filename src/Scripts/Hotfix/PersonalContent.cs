@@ -80,21 +80,21 @@ namespace Scripts.Hotfix
             player3dProxy = Facade.RetrieveProxy("Player3DProxy") as Scripts.Hotfix.Player3DProxy;
             // Settings and scan buttons are kept as views so ScaleContentImpl can counter-scale
             // them with mineText.
-            var item = new ToolbarItem(root.GetChild("btnSettings").asCom, "设置")
+            var settingsItem = new ToolbarItem(root.GetChild("btnSettings").asCom, "设置")
             {
                 OnClick = OnSettingsButtonClicked
             };
-            btnSettings = item.View;
+            btnSettings = settingsItem.View;
             coinWidget.GetChild("btnCoin").RegisterClick(() =>
             {
                 VeryFS.Framework.Runtime.MVC.VeryFacade.Instance.ShowWindowAsync("PopupCoinDetail.Main", null, true);
                 UniversalEventTrack.TrackCodingMineElementClick("coin");
             }, "clickhand");
-            var item2 = new ToolbarItem(root.GetChild("btnScanQR").asCom, "扫码")
+            var scanQRItem = new ToolbarItem(root.GetChild("btnScanQR").asCom, "扫码")
             {
                 OnClick = OnScanQRButtonClicked
             };
-            btnScanQR = item2.View;
+            btnScanQR = scanQRItem.View;
             // IsPhonePlatform returns true only inside the Unity editor, so on a built player the
             // scan button is always hidden.
             btnScanQR.visible = IsPhonePlatform();

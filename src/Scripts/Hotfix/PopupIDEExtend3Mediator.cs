@@ -30,16 +30,16 @@ namespace Scripts.Hotfix
 
             _appProxy = Facade.RetrieveProxy("AppProxy") as AppProxy;
 
-            var item1 = popup.contentPane.GetChild("item1").asButton;
-            item1.onClick.Add(() =>
+            var musicItem = popup.contentPane.GetChild("item1").asButton;
+            musicItem.onClick.Add(() =>
             {
                 ScratchIDE.Proxy.IDEProxy.OnModuleSelect("music");
                 Window.Hide();
             });
 
-            var item2 = popup.contentPane.GetChild("item2").asButton;
+            var penItem = popup.contentPane.GetChild("item2").asButton;
 
-            item2.onClick.Add(() =>
+            penItem.onClick.Add(() =>
             {
                 ScratchIDE.Proxy.IDEProxy.OnModuleSelect("pen");
                 Window.Hide();
