@@ -171,8 +171,8 @@ namespace Scripts.Hotfix
             if (PlayerPrefs.HasKey(CupboardViewKey))
             {
                 var temp = PlayerPrefs.GetString(CupboardViewKey);
-                var list = temp.Split('|');
-                foreach (var idStr in list)
+                var ids = temp.Split('|');
+                foreach (var idStr in ids)
                 {
                     if (int.TryParse(idStr, out var id))
                     {
@@ -728,10 +728,10 @@ namespace Scripts.Hotfix
         public async FSTask RequestFirstTimeEnterUI()
         {
             WebAPI webAPI = WebAPI.Instance;
-            var num = await webAPI.RecordUserActionAsync(appProxy.UserId, "FirstTimeEnterUI");
+            var storedValue = await webAPI.RecordUserActionAsync(appProxy.UserId, "FirstTimeEnterUI");
             // Any empty or missing stored value for this key means the user has not entered the UI
             // before. SaveFirstTimeEnterUI stores "true" to clear that state.
-            isFirstTimeEnterUI = string.IsNullOrEmpty(num);
+            isFirstTimeEnterUI = string.IsNullOrEmpty(storedValue);
         }
 
         public async FSTask SaveFirstTimeEnterUI()

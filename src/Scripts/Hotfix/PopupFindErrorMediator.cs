@@ -117,25 +117,25 @@ namespace Scripts.Hotfix
 
         {
 
-            List<string> list = new List<string>();
+            List<string> interests = new List<string>();
 
-            list.AddRange(notificationInterests);
+            interests.AddRange(notificationInterests);
 
-            list.AddRange(ClassViewController.ListNotificationInterests());
+            interests.AddRange(ClassViewController.ListNotificationInterests());
 
 
 
-            var list2 = new List<string>();
+            var uniqueInterests = new List<string>();
 
-            foreach (var name in list)
+            foreach (var name in interests)
 
             {
 
-                if (!list2.Contains(name))
+                if (!uniqueInterests.Contains(name))
 
                 {
 
-                    list2.Add(name);
+                    uniqueInterests.Add(name);
 
                 }
 
@@ -143,7 +143,7 @@ namespace Scripts.Hotfix
 
 
 
-            return list2.ToArray();
+            return uniqueInterests.ToArray();
 
         }
 
@@ -914,10 +914,10 @@ namespace Scripts.Hotfix
 
 
         /// <summary>
-        /// val is the number of errors found by the tap. 0 is a miss and resets the streak; a
+        /// foundCount is the number of errors found by the tap. 0 is a miss and resets the streak; a
         /// positive value uses the first id and index.
         /// </summary>
-        private void FindErrorOnResult(int val, List<string> ids, List<int> indices)
+        private void FindErrorOnResult(int foundCount, List<string> ids, List<int> indices)
 
         {
 
@@ -932,7 +932,7 @@ namespace Scripts.Hotfix
 
 
 
-            if (val == 0)
+            if (foundCount == 0)
 
             {
 
@@ -944,11 +944,11 @@ namespace Scripts.Hotfix
 
             }
 
-            else if (val > 0)
+            else if (foundCount > 0)
 
             {
 
-                HotLog.Debug($"{TAG} 找到了 {val} 处错误！" + ids[0]);
+                HotLog.Debug($"{TAG} 找到了 {foundCount} 处错误！" + ids[0]);
 
                 streak.CurrentStreak += 1;
 
@@ -962,7 +962,7 @@ namespace Scripts.Hotfix
 
 
 
-            VeryFS.Framework.Runtime.AudioUtil.PlaySound(val > 0 ? "audio/taibangle.mp3" : "audio/zaixiangxiang.mp3");
+            VeryFS.Framework.Runtime.AudioUtil.PlaySound(foundCount > 0 ? "audio/taibangle.mp3" : "audio/zaixiangxiang.mp3");
 
 
 
@@ -974,11 +974,11 @@ namespace Scripts.Hotfix
 
 
             // Uses an empty id on a miss, so the index lookup gets "".
-            TrackFindErrorEvent(duration, val > 0, id, baseFindErrorContent._questionFindError.GetIndexById(id));
+            TrackFindErrorEvent(duration, foundCount > 0, id, baseFindErrorContent._questionFindError.GetIndexById(id));
 
 
 
-            mTemplate.CommitAnswer(idx, val > 0 ? 1 : 0);
+            mTemplate.CommitAnswer(idx, foundCount > 0 ? 1 : 0);
 
             mCourseProxy.CurQuestion.CommitAnswer(mTemplate.Answer, Dravilix.Morton3D.Player.EventBuilder.EventType.Answering);
 
