@@ -367,13 +367,13 @@ namespace Scripts.Hotfix
         // 更新视频显示布局
         private void _updateVideosPosSize()
         {
-            // The count includes the teacher, so 3 students give num 4.
-            var num = LivePlayerManager.Instance.TeacherCurPageStudentUsers.Count + 1;
+            // The count includes the teacher, so 3 students give tileCount 4.
+            var tileCount = LivePlayerManager.Instance.TeacherCurPageStudentUsers.Count + 1;
             Vector2 ideal_video_size;
             int stu_num;
             // Nine or more tiles fall back to the minimum size with nine slots, which shows the
             // teacher and 8 students.
-            if (num >= 9)
+            if (tileCount >= 9)
             {
                 //直播过程中，超过8个学生上视频时，展示大小为实际视频尺寸；
                 ideal_video_size = m_min_video_size;
@@ -381,12 +381,12 @@ namespace Scripts.Hotfix
             }
             else
             {
-                // Example: width 1000, num 4 and gap 6 give (1000 - 30) / 4 = 242.5 per tile,
+                // Example: width 1000, tileCount 4 and gap 6 give (1000 - 30) / 4 = 242.5 per tile,
                 // capped at the maximum size.
-                ideal_video_size = new Vector2((ViewComponent.size.x - (num + 1) * m_space_width) / num, m_max_video_size.y);
+                ideal_video_size = new Vector2((ViewComponent.size.x - (tileCount + 1) * m_space_width) / tileCount, m_max_video_size.y);
                 if (ideal_video_size.x > m_max_video_size.x)
                     ideal_video_size = m_max_video_size;
-                stu_num = num;
+                stu_num = tileCount;
             }
 
             float camera_mid = ViewComponent.size.x / 2;

@@ -102,21 +102,21 @@ namespace Scripts.Hotfix
             {
                 if (tips != null)
                 {
-                    int num = 0;
+                    int mask = 0;
                     if (tips.tips != null && tips.tips.Length > 0)
                     {
-                        num += 1;
+                        mask += 1;
                     }
                     if (tips.parses != null && tips.parses.Length > 0)
                     {
-                        num += 2;
+                        mask += 2;
                     }
                     if (tips.experiments != null && tips.experiments.Length > 0)
                     {
-                        num += 4;
+                        mask += 4;
                     }
                     // If all three lists are empty the mask is 0, so the panel stays collapsed.
-                    aiShow.selectedIndex = num;
+                    aiShow.selectedIndex = mask;
                 }
             }
             else

@@ -133,9 +133,9 @@ namespace Scripts.Hotfix
         {
             try
             {
-                int num = _chaptersData.Count;
+                int chapterCount = _chaptersData.Count;
                 _chapterList.itemRenderer = RenderChapterListItem;
-                _chapterList.numItems = num;
+                _chapterList.numItems = chapterCount;
             }
             catch (Exception err)
             {

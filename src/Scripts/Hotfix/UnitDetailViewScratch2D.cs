@@ -201,9 +201,9 @@ namespace Scripts.Hotfix
         {
             try
             {
-                int num = _chaptersData.Count;
+                int chapterCount = _chaptersData.Count;
                 _chapterList.itemRenderer = RenderChapterListItem;
-                _chapterList.numItems = num;
+                _chapterList.numItems = chapterCount;
                 // Drag scrolling only when content is wider than the list; snapping only with
                 // three or more visible chapters.
                 _chapterList.scrollPane.touchEffect = _chapterList.scrollPane.contentWidth > _chapterList.width;
