@@ -42,7 +42,7 @@ namespace Scripts.Hotfix
         }
 
         /// <summary>
-        /// 计算好评率/正确率  num/total
+        /// 计算好评率/正确率  count/total
         /// 参数1：评论或回答正确的数量
         /// 参数2：总数
         /// 返回值0-100单位%，向上取一位小数
@@ -52,7 +52,7 @@ namespace Scripts.Hotfix
         /// 示例：CalculateRate(9,10) overScore	90.0f
         /// 示例：CalculateRate(87,100)	overScore	87.0f
         /// </summary>
-        public static float CalculateRate(int num, int total)
+        public static float CalculateRate(int count, int total)
         {
             if (total == 0)
             {
@@ -60,7 +60,7 @@ namespace Scripts.Hotfix
                 return 0;
             }
             //先向上取进位数，再取一位小数    51.166667 向上取=512  取小数位数:51.2
-            float overScore = MathF.Ceiling(num * 1000f / total) * 0.1f;
+            float overScore = MathF.Ceiling(count * 1000f / total) * 0.1f;
             return overScore;
         }
 

@@ -213,10 +213,10 @@ namespace Scripts.Hotfix
                 return null;
             }
             
-            var            obj   = JsonMapper.ToObject(wjId);
-            if (obj.ContainsKey("data"))
+            var            json  = JsonMapper.ToObject(wjId);
+            if (json.ContainsKey("data"))
             {
-                var d = obj["data"];
+                var d = json["data"];
                 if (d.ContainsKey("taskId"))
                 {
                     var taskId = d.ReadString("taskId", "");

@@ -431,9 +431,9 @@ window.u3dTypingGame = local_u3dTypingGame;
             await CacheHandlePopupShow();
         }
 
-        private void NativeBrowser_onFetchError(ZenFulcrum.EmbeddedBrowser.JSONNode obj)
+        private void NativeBrowser_onFetchError(ZenFulcrum.EmbeddedBrowser.JSONNode fetchError)
         {
-            JsonData json = JsonMapper.ToObject(obj.AsJSON);
+            JsonData json = JsonMapper.ToObject(fetchError.AsJSON);
             string error = json.ReadString("error");
             string errUrl = json.ReadString("url");
             // Errors are shown only for style 2: controller page 3 is the error state, and the
