@@ -200,8 +200,7 @@ namespace Scripts.Hotfix
             // match what goes into the URL.
             var ts = TimeSource.UnixTime();
             var parms = string.Format("ts={0}&userId={1}", ts, userId);
-            var str = parms + secretKey;
-            var sign = UtilityHelper.GetMD5(System.Text.Encoding.UTF8.GetBytes(str));
+            var sign = UtilityHelper.GetMD5(System.Text.Encoding.UTF8.GetBytes(parms + secretKey));
             // The returned string is passed back raw, with no CommonResultHandler call, so the
             // caller has to parse and check it.
             string url = logHost + "/pangu3d-log-api/v1/conf/get?" + parms + "&sign=" + sign;
@@ -222,8 +221,7 @@ namespace Scripts.Hotfix
             // only the query timestamp is covered by the sign.
             var ts = TimeSource.UnixTime();
             var parms = string.Format("ts={0}&userId={1}", ts, userId);
-            var str = parms + secretKey;
-            var sign = UtilityHelper.GetMD5(System.Text.Encoding.UTF8.GetBytes(str));
+            var sign = UtilityHelper.GetMD5(System.Text.Encoding.UTF8.GetBytes(parms + secretKey));
             string url = logHost + "/pangu3d-log-api/v1/log/notify?" + parms + "&sign=" + sign;
 
             var jd = new JsonData();
@@ -263,9 +261,9 @@ namespace Scripts.Hotfix
         }
 
         //// 配置日志上传 ////
-        public async FSTask<string> SetUploadConfigs(string userId, int interval, int flag)
+        public async FSTask<string> SetUploadConfigs(string userId, int interval, int reportFlag)
         {
-            string url = logHost + "/pangu3d-log-api" + string.Format("/v1/conf/set?userId={0}&interval={1}&reportFlag={2}&sign={3}", userId, interval, flag, "<LOG_API_SIGN>");
+            string url = logHost + "/pangu3d-log-api" + string.Format("/v1/conf/set?userId={0}&interval={1}&reportFlag={2}&sign={3}", userId, interval, reportFlag, "<LOG_API_SIGN>");
             var result = await HttpRequest.Instance.SendRequest(url, null, "GET", true);
             return result;
         }
