@@ -1372,20 +1372,20 @@ namespace Scripts.Hotfix
         public double GetGoldTargetCount(Dravilix.Morton3D.Player.Question question)
         {
             var goldProxy = Facade.RetrieveProxy("GoldProxy") as GoldProxy;
-            double num = 0;
+            double targetCount = 0;
             foreach(var item in questions)
             {
                 //因为最终结果不四舍五入，所以这里也不方便四舍五入，避免显示的总金币与实际总金币不一致
-                num += goldProxy.model.GetQuestionBaseCount(item.question);
+                targetCount += goldProxy.model.GetQuestionBaseCount(item.question);
             }
             var weight= goldProxy.model.GetQuestionRule("CLASS_EXAM")?.behaviorWeights;
             if (weight != null)
             {
                 // The sum is scaled by the all-correct weight of the class-exam rule when that
                 // rule has weights.
-                num *= weight.allCorrectWeight;
+                targetCount *= weight.allCorrectWeight;
             }
-            return Math.Round(num, 3);
+            return Math.Round(targetCount, 3);
         }
 
         public void UpdateGoldLabelType(Dravilix.Morton3D.Player.Question question)
