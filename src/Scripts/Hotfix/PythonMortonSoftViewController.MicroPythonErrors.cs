@@ -246,9 +246,9 @@ namespace Scripts.Hotfix
                 // The fixed offsets 21 and 5 assume each regex match begins with a prefix of
                 // exactly that length followed directly by the digits; a change to either pattern
                 // must keep that.
-                if (Int32.TryParse(lineMsg.Substring(21), out int num))
+                if (Int32.TryParse(lineMsg.Substring(21), out int lineNumber))
                 {
-                    return num;
+                    return lineNumber;
                 }
             }
 
@@ -257,9 +257,9 @@ namespace Scripts.Hotfix
             if (match.Success)
             {
                 var lineMsg = match.Value;
-                if (Int32.TryParse(lineMsg.Substring(5), out int num))
+                if (Int32.TryParse(lineMsg.Substring(5), out int lineNumber))
                 {
-                    return num;
+                    return lineNumber;
                 }
             }
 
@@ -691,7 +691,7 @@ namespace Scripts.Hotfix
             }
         }
 
-        void SendDownloadProgress(int progress)
+        void glq(int progress)
         {
             var data = new JsonData();
             data["progress"] = progress;

@@ -255,7 +255,7 @@ namespace Scripts.Hotfix
                 xPath = Base64Decoder.Base64Encode(xPath);
                 xPath = "\"" + xPath + "\"";
                 string domInfo = string.Empty;
-                bool flag = false;
+                bool done = false;
                 int waitTime = 0;
                 EmbeddedBrowser targetBrowser = null;
                 // Only "ide" maps to a browser; any other name leaves the target null, the
@@ -282,7 +282,7 @@ namespace Scripts.Hotfix
                             data = Uri.UnescapeDataString(data);
                         }
                         domInfo = data;
-                        flag = true;
+                        done = true;
                     };
                 }
 
@@ -293,12 +293,12 @@ namespace Scripts.Hotfix
                     if (iframe == 0)
                     {
                         domInfo = data;
-                        flag = true;
+                        done = true;
                     }
                 });
                 // Polls every 200 ms for up to 3000 ms, about 15 checks. On timeout domInfo stays
                 // empty and that empty string is what gets decoded.
-                while (!flag && waitTime < 3000)
+                while (!done && waitTime < 3000)
                 {
                     waitTime += 200;
                     await FSTask.Delay(200);
