@@ -409,15 +409,15 @@ namespace Scripts.Hotfix
         {
             var target = Stage.inst.touchTarget;
             if (target == null) return false;
-            var obj = target.gOwner;
-            while (obj != null)
+            var node = target.gOwner;
+            while (node != null)
             {
-                if (obj is GButton)
+                if (node is GButton)
                 {
                     return true;
                 }
 
-                obj = obj.parent;
+                node = node.parent;
             }
 
             return false;

@@ -258,13 +258,13 @@ namespace Scripts.Hotfix
 
         public void HandleNotification(INotification notification)
         {
-            bool flag;
+            bool hasShowData;
             switch (notification.Name)
             {
                 case "EVT_CHAT_SHOW_CHANGE":
                     // Only a ChatShowData body is used; anything else is ignored.
-                    flag = notification.Body!=null?(notification.Body as ChatShowData)!=null:false;
-                    if (flag)
+                    hasShowData = notification.Body!=null?(notification.Body as ChatShowData)!=null:false;
+                    if (hasShowData)
                     {
                         ChatShowData data = notification.Body as ChatShowData;
                         for (int i = m_Items.Count-1; i >= 0; i--)

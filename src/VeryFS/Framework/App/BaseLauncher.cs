@@ -46,12 +46,12 @@ namespace VeryFS.Framework.App
 
         static BaseLauncher()
         {
-            string flag = StartUpFlagFilePath;
-            LastStartSuccess = !File.Exists(flag);
+            string flagPath = StartUpFlagFilePath;
+            LastStartSuccess = !File.Exists(flagPath);
             try
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(flag));
-                File.WriteAllText(flag, DateTime.UtcNow.ToString("o"));
+                Directory.CreateDirectory(Path.GetDirectoryName(flagPath));
+                File.WriteAllText(flagPath, DateTime.UtcNow.ToString("o"));
             }
             catch (Exception e)
             {
@@ -74,10 +74,10 @@ namespace VeryFS.Framework.App
             HasSendStartupResult = true;
             try
             {
-                string flag = StartUpFlagFilePath;
-                if (File.Exists(flag))
+                string flagPath = StartUpFlagFilePath;
+                if (File.Exists(flagPath))
                 {
-                    File.Delete(flag);
+                    File.Delete(flagPath);
                 }
             }
             catch (Exception e)
