@@ -51,32 +51,32 @@ namespace Scripts.Hotfix
         public override JsonData ToEventCommonJson(int feedbackClickCount, int analyzeClickCount)
         {
             JsonData jsonData = base.ToEventCommonJson(feedbackClickCount, analyzeClickCount);
-            int num = 0;
-            int num2 = 0;
-            int num3 = 0;
-            JsonData jsonData2 = new JsonData();
-            jsonData2.SetJsonType(JsonType.Array);
-            HashSet<string> hashSet = new HashSet<string>();
+            int blockCount = 0;
+            int dragTimes = 0;
+            int assignTimes = 0;
+            JsonData codeStatistics = new JsonData();
+            codeStatistics.SetJsonType(JsonType.Array);
+            HashSet<string> listedOpcodes = new HashSet<string>();
             // Sorts the caller's list in place by DragTimes descending, so the list order changes
             // after this call. Comparer subtraction assumes counts stay far from int overflow.
             BlockOperationRecords.Sort((BlockOperationRecord x, BlockOperationRecord y) => y.DragTimes - x.DragTimes);
             for (int i = 0; i < BlockOperationRecords.Count; i++)
             {
                 // Totals cover every record, not only the ones listed in codeStatistics.
-                num += BlockOperationRecords[i].Count;
-                num2 += BlockOperationRecords[i].DragTimes;
-                num3 += BlockOperationRecords[i].AssignTimes;
+                blockCount += BlockOperationRecords[i].Count;
+                dragTimes += BlockOperationRecords[i].DragTimes;
+                assignTimes += BlockOperationRecords[i].AssignTimes;
                 // Only the first 30 positions in drag order are listed, and only if dragged at
                 // least once; e.g. 40 records give at most 30 drag entries.
                 if (i < 30 && BlockOperationRecords[i].DragTimes > 0)
                 {
-                    JsonData jsonData3 = new JsonData();
-                    jsonData3["code"] = BlockOperationRecords[i].Opcode;
-                    jsonData3["blockCnt"] = BlockOperationRecords[i].Count;
-                    jsonData3["dragTimes"] = BlockOperationRecords[i].DragTimes;
-                    jsonData3["assignTimes"] = BlockOperationRecords[i].AssignTimes;
-                    jsonData2.Add(jsonData3);
-                    hashSet.Add(BlockOperationRecords[i].Opcode);
+                    JsonData record = new JsonData();
+                    record["code"] = BlockOperationRecords[i].Opcode;
+                    record["blockCnt"] = BlockOperationRecords[i].Count;
+                    record["dragTimes"] = BlockOperationRecords[i].DragTimes;
+                    record["assignTimes"] = BlockOperationRecords[i].AssignTimes;
+                    codeStatistics.Add(record);
+                    listedOpcodes.Add(BlockOperationRecords[i].Opcode);
                 }
             }
             // Second pass adds up to 30 more by AssignTimes, skipping opcodes already listed, so
@@ -84,22 +84,22 @@ namespace Scripts.Hotfix
             BlockOperationRecords.Sort((BlockOperationRecord x, BlockOperationRecord y) => y.AssignTimes - x.AssignTimes);
             for (int i = 0; i < BlockOperationRecords.Count; i++)
             {
-                if (i < 30 && BlockOperationRecords[i].AssignTimes > 0 && !hashSet.Contains(BlockOperationRecords[i].Opcode))
+                if (i < 30 && BlockOperationRecords[i].AssignTimes > 0 && !listedOpcodes.Contains(BlockOperationRecords[i].Opcode))
                 {
-                    JsonData jsonData3 = new JsonData();
-                    jsonData3["code"] = BlockOperationRecords[i].Opcode;
-                    jsonData3["blockCnt"] = BlockOperationRecords[i].Count;
-                    jsonData3["dragTimes"] = BlockOperationRecords[i].DragTimes;
-                    jsonData3["assignTimes"] = BlockOperationRecords[i].AssignTimes;
-                    jsonData2.Add(jsonData3);
-                    hashSet.Add(BlockOperationRecords[i].Opcode);
+                    JsonData record = new JsonData();
+                    record["code"] = BlockOperationRecords[i].Opcode;
+                    record["blockCnt"] = BlockOperationRecords[i].Count;
+                    record["dragTimes"] = BlockOperationRecords[i].DragTimes;
+                    record["assignTimes"] = BlockOperationRecords[i].AssignTimes;
+                    codeStatistics.Add(record);
+                    listedOpcodes.Add(BlockOperationRecords[i].Opcode);
                 }
             }
 
-            jsonData["blockCnt"] = num;
-            jsonData["dragTimes"] = num2;
-            jsonData["assignTimes"] = num3;
-            jsonData["codeStatistics"] = jsonData2;
+            jsonData["blockCnt"] = blockCount;
+            jsonData["dragTimes"] = dragTimes;
+            jsonData["assignTimes"] = assignTimes;
+            jsonData["codeStatistics"] = codeStatistics;
             jsonData["ideRunCount"] = _runTimes;
             // Any value other than 1 counts as wrong, so the error list is attached.
             if (_isRight != 1)
