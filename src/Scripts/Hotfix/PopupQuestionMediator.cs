@@ -66,8 +66,8 @@ namespace Scripts.Hotfix
                     Window.contentPane.GetChild($"item{index + 1}").asCom.GetChild("select").visible = true;
                     var questions = m_json["questionnaires"][0]["questions"];
                     var question = questions[m_questionIndex];
-                    var array = question["options"];
-                    var url =array[m_cur_select].ReadString("optionAudioUrl");
+                    var options = question["options"];
+                    var url =options[m_cur_select].ReadString("optionAudioUrl");
                     if (!string.IsNullOrEmpty(url)) {
                         _soundInstance = _playSound(url);
                     }
@@ -83,7 +83,7 @@ namespace Scripts.Hotfix
                     properties["popupname"] = question.ReadString("title");
                     properties["context_questionId"] = question.ReadInt("id");
                     properties["questionnaire_id"] = m_json["questionnaires"][0].ReadInt("questionnaireId");
-                    properties["result"] = array[m_cur_select].ReadString("content");
+                    properties["result"] = options[m_cur_select].ReadString("content");
                     properties["questionnaire_num"] = questions.Count;
                     properties["questionnaire_num_now"] = m_questionIndex + 1;
                     properties["question_compose_id"] = m_json["questionnaires"][0].ReadLong("questionComposeId");
@@ -145,7 +145,7 @@ namespace Scripts.Hotfix
         {
             var questions = m_json["questionnaires"][0]["questions"];
             var question = questions[index];
-            var array =question["options"];
+            var options =question["options"];
 
             // Each question starts unselected with OK disabled until an option is tapped.
             m_cur_select = -1;
@@ -161,8 +161,8 @@ namespace Scripts.Hotfix
             for (int i = 0; i < 5; ++i) {
                 var item = Window.contentPane.GetChild($"item{i + 1}").asCom;
                 item.GetChild("select").visible = false;
-                item.GetChild("name").asTextField.text = array[i].ReadString("content");
-                item.GetChild("name1").asTextField.text = array[i].ReadString("content");
+                item.GetChild("name").asTextField.text = options[i].ReadString("content");
+                item.GetChild("name1").asTextField.text = options[i].ReadString("content");
             }
 
             string pageNumStr = "";
@@ -219,8 +219,8 @@ namespace Scripts.Hotfix
             var questions = m_json["questionnaires"][0]["questions"];
             var question = questions[m_questionIndex];
 
-            var array = question["options"];
-            var curSelect = array[m_cur_select];
+            var options = question["options"];
+            var curSelect = options[m_cur_select];
                 
             int optionId = curSelect.ReadInt("sequence");
 
@@ -301,11 +301,11 @@ namespace Scripts.Hotfix
                 });
             }
 
-            var array = questions[m_questionIndex]["options"];
+            var options = questions[m_questionIndex]["options"];
             //预加载选项音频
             for (int i = 0; i < 5; i++)
             {
-                var optionAudio = array[i].ReadString("optionAudioUrl");
+                var optionAudio = options[i].ReadString("optionAudioUrl");
                 if(string.IsNullOrEmpty(optionAudio))
                     continue;
                 var audio = new ScratchOnlineRes(ScratchOnlineResType.Audio, optionAudio);
@@ -348,11 +348,11 @@ namespace Scripts.Hotfix
             var questions = m_json["questionnaires"][0]["questions"];
             var question = questions[m_questionIndex];
 
-            var array = question["options"];
+            var options = question["options"];
             JsonData curSelect = null;
             if (m_cur_select >= 0)
             {
-                curSelect = array[m_cur_select];
+                curSelect = options[m_cur_select];
             }
             var dic = mProxy.BuildLiveTrackProperties();
             dic["popupname"] = question.ReadString("title");

@@ -308,20 +308,20 @@ namespace Scripts.Hotfix
         {
             while (sendMsgCache.Count > 0)
             {
-                object obj = sendMsgCache.Dequeue();
-                if (obj is byte[] bytes)
+                object message = sendMsgCache.Dequeue();
+                if (message is byte[] bytes)
                 {
                     webSocket.Send(bytes);
                     Debug.Log($"{logTag} 重发字节流: {bytes.Length}");
                 }
-                else if (obj is string str)
+                else if (message is string str)
                 {
                     webSocket.Send(str);
                     Debug.Log($"{logTag} 重发消息: {str}");
                 }
                 else
                 {
-                    Debug.LogWarning($"{logTag} 重发消息 跳过未知消息类型: {obj.GetType().Name}");
+                    Debug.LogWarning($"{logTag} 重发消息 跳过未知消息类型: {message.GetType().Name}");
                 }
             }
         }
