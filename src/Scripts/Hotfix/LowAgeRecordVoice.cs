@@ -147,13 +147,11 @@ namespace Scripts.Hotfix
         {
             if (isMobilePlatform)
             {
-                var obj = _btnRecordMobile.GetChild("progress");
-                obj.asProgress.value = percent;
+                _btnRecordMobile.GetChild("progress").asProgress.value = percent;
             }
             else
             {
-                var obj = _btnRecordPC.GetChild("progress");
-                obj.asProgress.value = percent;
+                _btnRecordPC.GetChild("progress").asProgress.value = percent;
             }
         }
 
@@ -187,12 +185,12 @@ namespace Scripts.Hotfix
                 // elapsed, CeilToInt(9.7) gives "10秒", and it drops to "9秒" once 51 s have passed.
                 if(_curRecordTime >= _maxRecordTime -10)
                 {
-                    var num = Mathf.CeilToInt(_maxRecordTime - _curRecordTime);
+                    var secondsLeft = Mathf.CeilToInt(_maxRecordTime - _curRecordTime);
                     // At or after the limit the difference is zero or negative, so the text stays
                     // at "0秒" rather than going below zero.
-                    if(num >0)
+                    if(secondsLeft >0)
                     {
-                        SetCountDown($"{num}秒");
+                        SetCountDown($"{secondsLeft}秒");
                     } else
                     {
                         SetCountDown("0秒");

@@ -144,24 +144,23 @@ namespace Scripts.Hotfix
                 {
                     if (operation.remove)
                     {
-                        var obj = tooltipList.GetChildAt(0);
-                        RemoveTooltip(obj);
+                        RemoveTooltip(tooltipList.GetChildAt(0));
                     }
                     else
                     {
-                        var obj = tooltipList.AddItemFromPool();
+                        var listItem = tooltipList.AddItemFromPool();
                         TooltipItem item = null;
-                        if (obj.data != null)
+                        if (listItem.data != null)
                         {
-                            item = obj.data as TooltipItem;
+                            item = listItem.data as TooltipItem;
                         }
                         // Pooled items keep their TooltipItem in data, so the wrapper and its
                         // OnHide handler are made once per object.
                         if (item == null)
                         {
-                            item = new TooltipItem(obj.asCom);
-                            item.OnHide = () => RemoveTooltip(obj);
-                            obj.data = item;
+                            item = new TooltipItem(listItem.asCom);
+                            item.OnHide = () => RemoveTooltip(listItem);
+                            listItem.data = item;
                         }
 
                         item.Show(operation.tip);
@@ -198,8 +197,7 @@ namespace Scripts.Hotfix
             }
             if (tooltipList.numChildren > 0)
             {
-                var obj = tooltipList.GetChildAt(tooltipList.numChildren - 1);
-                var item = obj.data as TooltipItem;
+                var item = tooltipList.GetChildAt(tooltipList.numChildren - 1).data as TooltipItem;
                 if (item != null)
                 {
                     if (item.Text == tip)
@@ -226,9 +224,9 @@ namespace Scripts.Hotfix
             tooltipOperations.Add(op);
         }
 
-        private void RemoveTooltip(GObject obj)
+        private void RemoveTooltip(GObject listItem)
         {
-            tooltipList.RemoveChildToPool(obj);
+            tooltipList.RemoveChildToPool(listItem);
         }
 
         /// <summary>
