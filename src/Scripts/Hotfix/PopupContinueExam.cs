@@ -93,12 +93,12 @@ namespace Scripts.Hotfix
             return paperData.unitInfo.unitType == UnitTypeDefine.Assessment;
         }
 
-        private void OnRenderContinueQuestionItem(int index, GObject obj)
+        private void OnRenderContinueQuestionItem(int index, GObject item)
         {
             ExamPaperProgress.QuestionData data = paperData.examPaperProgress.questions[index];
-            GTextField title = obj.asCom.GetChild("title").asTextField;
-            GTextField num = obj.asCom.GetChild("num").asTextField;
-            GLoader progress = obj.asCom.GetChild("progress").asLoader;
+            GTextField title = item.asCom.GetChild("title").asTextField;
+            GTextField num = item.asCom.GetChild("num").asTextField;
+            GLoader progress = item.asCom.GetChild("progress").asLoader;
             // Fraction of answered questions of this type; a zero total gives NaN or infinity.
             float progressNumber = (float)data.hasAnswerCount / (float)data.typeTotalCount;
             progress.fillAmount = progressNumber;
@@ -106,11 +106,11 @@ namespace Scripts.Hotfix
             title.text = data.name;
         }
 
-        private void OnRenderStartQuestionItem(int index, GObject obj)
+        private void OnRenderStartQuestionItem(int index, GObject item)
         {
             ExamPaperProgress.QuestionData data = paperData.examPaperProgress.questions[index];
-            GTextField title = obj.asCom.GetChild("title").asTextField;
-            var num = obj.asCom.GetChildByPath("num.num").asTextField;
+            GTextField title = item.asCom.GetChild("title").asTextField;
+            var num = item.asCom.GetChildByPath("num.num").asTextField;
             num.text = data.typeTotalCount.ToString();
             title.text = data.name;
         }

@@ -373,9 +373,9 @@ namespace Scripts.Hotfix
             cppController.ClassViewController.SetIMBtnPosition(localPos);
         }
         
-        private void OnRenderPad(int index, GObject obj)
+        private void OnRenderPad(int index, GObject item)
         {
-            var btn = obj.asButton;
+            var btn = item.asButton;
             switch (index)
             {
                 case 9:
@@ -391,9 +391,9 @@ namespace Scripts.Hotfix
                     btn.icon = "ui://ntf22cy0sb5xfs";
                     break;
                 default:
-                    string str = (index + 1).ToString();
-                    btn.data = str;
-                    btn.title = str;
+                    string keyCode = (index + 1).ToString();
+                    btn.data = keyCode;
+                    btn.title = keyCode;
                     break;
             }
             // Handlers are set again on each render because list items can be recycled.
@@ -405,9 +405,8 @@ namespace Scripts.Hotfix
         private void OnPadBtnTouchBegin(EventContext context)
         {
             var btn = context.sender as GButton;
-            object obj = btn.data;
             // btn.data must be set by OnRenderPad; a pad button without data would throw here.
-            string keyCode = obj.ToString();
+            string keyCode = btn.data.ToString();
             MecanumPluginManager.Instance.ClickKeyCode(keyCode,true);
 
         }
@@ -415,8 +414,7 @@ namespace Scripts.Hotfix
         private void OnPadBtnTouchEnd(EventContext context)
         {
             var btn = context.sender as GButton;
-            object obj = btn.data;
-            string keyCode = obj.ToString();
+            string keyCode = btn.data.ToString();
             MecanumPluginManager.Instance.ClickKeyCode(keyCode, false);
         }
         
