@@ -2339,8 +2339,8 @@ namespace Scripts.Hotfix.Proxies
                 if (system != null && system.funcKey == "senseOver")
                     continue;
 
-                var obj = commands[i] as ObjectCommand;
-                if (obj != null && obj.objectId == so.id)
+                var objectCommand = commands[i] as ObjectCommand;
+                if (objectCommand != null && objectCommand.objectId == so.id)
                 {
                     // An object command that is the very last command has no senseOver after it,
                     // so it does not mark the scene end. The scan stops there.

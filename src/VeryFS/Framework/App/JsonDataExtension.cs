@@ -223,10 +223,10 @@ namespace VeryFS.Framework.App
                     return (double)value != 0d;
                 case JsonType.String:
                     string text = ((string)value).Trim();
-                    bool flag;
-                    if (bool.TryParse(text, out flag))
+                    bool boolValue;
+                    if (bool.TryParse(text, out boolValue))
                     {
-                        return flag;
+                        return boolValue;
                     }
                     long number;
                     if (long.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out number))
