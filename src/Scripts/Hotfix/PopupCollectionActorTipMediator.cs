@@ -328,14 +328,14 @@ namespace Scripts.Hotfix
         /// Cells are reused by the virtual list, so every controller is reset and each handler
         /// replaced with Set rather than Add.
         /// </summary>
-        private void RenderListItem(int index, GObject obj)
+        private void RenderListItem(int index, GObject cell)
         {
             var item = mExculsiveList[index];
 
 
-            var group = obj.asCom.GetChild("Icon").asCom;
-            var title = obj.asCom.GetChild("title").asTextField;
-            var selectController0 = obj.asCom.GetController("select");
+            var group = cell.asCom.GetChild("Icon").asCom;
+            var title = cell.asCom.GetChild("title").asTextField;
+            var selectController0 = cell.asCom.GetController("select");
             var bg0 = group.GetChild("Img").asLoader;
             var bg = group.GetChild("Bg").asLoader;
             var selectController = group.GetController("select");
@@ -594,18 +594,18 @@ namespace Scripts.Hotfix
                     {
                         continue;
                     }
-                    var obj = mList.GetChildAt(childIndex);
+                    var cell = mList.GetChildAt(childIndex);
                     // Centre of the cell in view coordinates: e.g. x 400, posX 300, width 120
                     // gives 160, visible when viewWidth is at least 160.
-                    var objPos = obj.x - mList.scrollPane.posX + obj.width / 2;
+                    var objPos = cell.x - mList.scrollPane.posX + cell.width / 2;
                     if(objPos >= 0 && objPos <= mList.scrollPane.viewWidth)
                     {
-                        PlayCellUnlockAnim(obj);
+                        PlayCellUnlockAnim(cell);
                         play = true;
                     }
 
 
-                    obj = null;
+                    cell = null;
                 }
             }
 
@@ -620,9 +620,9 @@ namespace Scripts.Hotfix
             mTransition.Play();
         }
 
-        private void PlayCellUnlockAnim(GObject obj)
+        private void PlayCellUnlockAnim(GObject cell)
         {
-            var group = obj.asCom.GetChild("Icon").asCom;
+            var group = cell.asCom.GetChild("Icon").asCom;
             var loader = group.GetChild("LockLoader").asLoader3D;
             UISpineLoader eff = null;
 
