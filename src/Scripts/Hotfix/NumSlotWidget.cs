@@ -139,37 +139,37 @@ namespace Scripts.Hotfix
             var frontList = _frontNumDigitList;
             var backList = _backNumDigitList;
 
-            var objs1 = 0;
-            var objs2 = 0;
+            var frontIndex = 0;
+            var backIndex = 0;
             var count = Math.Max(frontList.Count, backList.Count);
             var now = new List<GTextField>();
             // Pairs digits from the right; only changed columns, or digits present in one row, are
             // animated.
             for (var j = 0; j < count; j++)
             {
-                GTextField obj1 = null;
-                GTextField obj2 = null;
-                if (objs1 < frontList.Count)
+                GTextField frontDigit = null;
+                GTextField backDigit = null;
+                if (frontIndex < frontList.Count)
                 {
-                    obj1 = frontList[objs1];
-                    objs1++;
+                    frontDigit = frontList[frontIndex];
+                    frontIndex++;
                 }
-                if (objs2 < backList.Count)
+                if (backIndex < backList.Count)
                 {
-                    obj2 = backList[objs2];
-                    objs2++;
+                    backDigit = backList[backIndex];
+                    backIndex++;
                 }
-                if (obj1 != null && obj2 != null && obj1.text != obj2.text)
+                if (frontDigit != null && backDigit != null && frontDigit.text != backDigit.text)
                 {
-                    now.Add(obj1);
-                    now.Add(obj2);
+                    now.Add(frontDigit);
+                    now.Add(backDigit);
                 }
                 else
                 {
-                    if(obj1 != null && obj2 == null)
-                        now.Add(obj1);
-                    else if(obj1 == null && obj2 != null)
-                        now.Add(obj2);
+                    if(frontDigit != null && backDigit == null)
+                        now.Add(frontDigit);
+                    else if(frontDigit == null && backDigit != null)
+                        now.Add(backDigit);
                 }
             }
 
