@@ -158,10 +158,7 @@ namespace Scripts.Hotfix
             if (cppContents != null) return;
             AssetLoader loader = AssetLoader.StartLoad("json/loadingContent.json");
 
-            object obj = await loader.WaitForCompletion();
-
-            TextAsset jsonData = obj as TextAsset;
-            obj = null;
+            TextAsset jsonData = await loader.WaitForCompletion() as TextAsset;
             if (jsonData != null)
             {
                 JsonData jsonDataObj = JsonMapper.ToObject(jsonData.text);
