@@ -249,10 +249,10 @@ namespace Scripts.Hotfix
         {
             // Empty or null editor text is written as zero bytes.
             var content = "";
-            var str = await GetEditorString();
-            if (!string.IsNullOrEmpty(str))
+            var codes = await GetEditorString();
+            if (!string.IsNullOrEmpty(codes))
             {
-                content = str;
+                content = codes;
             }
             
             byte[] datas = System.Text.Encoding.UTF8.GetBytes(content);
@@ -329,15 +329,15 @@ namespace Scripts.Hotfix
         public async FSTask<string> GetEditorString()
         {
             string ret = "";
-            bool flag = false;
+            bool done = false;
             GetCodes(txt =>
             {
                 ret = txt;
-                flag = true;
+                done = true;
             });
 
             // This loop ends only when the callback passed to GetCodes has run.
-            while (!flag)
+            while (!done)
             {
                 await FSTask.Delay(30);
             }
