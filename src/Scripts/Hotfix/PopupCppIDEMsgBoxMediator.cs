@@ -57,11 +57,11 @@ namespace Scripts.Hotfix
             ViewComponent.MakeFullScreen();
             _rootView = window.contentPane;
             ojErrorBox = _rootView.GetChild("ojErrorBox").asCom;
-            GList list = ojErrorBox.GetChild("error_list").asList;
+            GList errorList = ojErrorBox.GetChild("error_list").asList;
             // Resource URLs of the template rows at indexes 5 and 4 are kept here so SetErrorBox
             // can add new rows of the same kind from the pool after trimming the list.
-            childErrResUrl = list.GetChildAt(5).asCom.resourceURL;
-            childInOutResUrl = list.GetChildAt(4).asCom.resourceURL;
+            childErrResUrl = errorList.GetChildAt(5).asCom.resourceURL;
+            childInOutResUrl = errorList.GetChildAt(4).asCom.resourceURL;
             ojSuccessBox = _rootView.GetChild("ojSuccessBox").asCom;
             ojSuccessBox2 = _rootView.GetChild("ojSuccessBox2").asCom;
             caidaiLoader = ojSuccessBox.GetChild("caidai").asLoader3D;
@@ -260,25 +260,25 @@ namespace Scripts.Hotfix
         public void SetErrorBox(CodeCommonErrorInfo pei)
         {
             ojErrorBox.GetController("homework").SetSelectedIndex(pei.isHomework ? 1 : 0);
-            GList list = ojErrorBox.GetChild("error_list").asList;
-            list.ScrollToView(0);
+            GList errorList = ojErrorBox.GetChild("error_list").asList;
+            errorList.ScrollToView(0);
             int index = 0;
             // The first three rows (result, time/memory, case count) are kept from the template
             // and only refilled; rows added by an earlier call are returned to the pool first.
-            if (list.numChildren > 3)
+            if (errorList.numChildren > 3)
             {
-                list.RemoveChildrenToPool(3, list.numChildren - 1);
+                errorList.RemoveChildrenToPool(3, errorList.numChildren - 1);
             }
 
-            GComponent item = list.GetChildAt(index++).asCom;
+            GComponent item = errorList.GetChildAt(index++).asCom;
             item.GetChild("key1").asTextField.text = "结果：";
             item.GetChild("result1").asTextField.text = PythonSoftUtil.GetResultShow(pei.result);
 
-            item = list.GetChildAt(index++).asCom;
+            item = errorList.GetChildAt(index++).asCom;
             item.GetChild("key1").asTextField.text = "用时/内存：";
             item.GetChild("result1").asTextField.text = pei.timeCost + "/" + pei.memoryCost;
 
-            item = list.GetChildAt(index++).asCom;
+            item = errorList.GetChildAt(index++).asCom;
             item.GetChild("key1").asTextField.text = "样例通过数：";
             item.GetChild("result1").asTextField.text = pei.passCaseCount.ToString() + "/" + pei.caseCount.ToString();
             item.GetController("textState").SetSelectedIndex(1);
@@ -287,7 +287,7 @@ namespace Scripts.Hotfix
 
             if (!string.IsNullOrEmpty(pei.errorRegxInfo))
             {
-                var childItem = list.AddItemFromPool(childErrResUrl);
+                var childItem = errorList.AddItemFromPool(childErrResUrl);
                 childItem.asCom.GetChild("icon").visible = true;
                 outputMsgList = childItem.asCom.GetChild("ojOutputList").asList;
                 outputMsgList.visible = true;
@@ -303,8 +303,8 @@ namespace Scripts.Hotfix
             }
 
             // The input/output row is always added but is hidden when both texts are empty.
-            list.AddItemFromPool(childInOutResUrl);
-            item = list.GetChildAt(index++).asCom;
+            errorList.AddItemFromPool(childInOutResUrl);
+            item = errorList.GetChildAt(index++).asCom;
             var inputCom = item.GetChild("testInput").asTextField;
             var outputCom = item.GetChild("testOutput").asTextField;
             if (string.IsNullOrEmpty(pei.testInputInfo) && string.IsNullOrEmpty(pei.testOutputInfo))
@@ -317,18 +317,18 @@ namespace Scripts.Hotfix
             int realNum = 0;
             // Only visible rows count toward the list height, so a hidden input/output row leaves
             // no blank space.
-            for (int i = 0; i < list.numItems; i++)
+            for (int i = 0; i < errorList.numItems; i++)
             {
-                if (list.GetChildAt(i).visible)
+                if (errorList.GetChildAt(i).visible)
                     realNum++;
             }
-            list.ResizeToFit(realNum, 0);
+            errorList.ResizeToFit(realNum, 0);
         }
 
         public void SetJSOJErrorBox(CodeCommonErrorInfo pei)
         {
-            GList list = errorJS2OJBox.GetChild("errorTextList").asList;
-            list.numItems = 0;
+            GList errorMsgList = errorJS2OJBox.GetChild("errorTextList").asList;
+            errorMsgList.numItems = 0;
             GButton btn_retry = errorJS2OJBox.GetChild("btn_retry").asButton;
             // Set replaces any earlier handler, so repeated calls keep a single click handler on
             // this button.
@@ -339,7 +339,7 @@ namespace Scripts.Hotfix
 
             if (!string.IsNullOrEmpty(pei.errorRegxInfo))
             {
-                var childItem = list.AddItemFromPool(childErrResUrl);
+                var childItem = errorMsgList.AddItemFromPool(childErrResUrl);
                 childItem.asCom.GetChild("icon").visible = true;
                 
                 outputMsgList = childItem.asCom.GetChild("ojOutputList").asList;
@@ -349,8 +349,8 @@ namespace Scripts.Hotfix
                 outputMsgList.numItems = ((CPPErrorInfo)curPythonErrorInfo).printContents.Length;
                 outputMsgList.ResizeToFit();
             }
-            list.ResizeToFit();
-            list.EnsureBoundsCorrect();
+            errorMsgList.ResizeToFit();
+            errorMsgList.EnsureBoundsCorrect();
         }
 
         private void OJOutputListRender(int index, FairyGUI.GObject item)
@@ -588,11 +588,11 @@ namespace Scripts.Hotfix
                 }
                 else
                 {
-                    int num = 0;
+                    int pollCount = 0;
                     isWaitingSpeechReturn = true;
                     // Polls at most 20 times with 500 ms between tries, about 10 seconds in all;
                     // OnRemove clears isWaitingSpeechReturn to end the poll early.
-                    while (num < 20 && isWaitingSpeechReturn)
+                    while (pollCount < 20 && isWaitingSpeechReturn)
                     {
                         try
                         {
@@ -608,10 +608,10 @@ namespace Scripts.Hotfix
                                     // the request again.
                                     if (urlsJsonData["urls"] != null && urlsJsonData["urls"].Count > 0)
                                     {
-                                        var urlsJsonData1 = urlsJsonData["urls"];
-                                        for (int j = 0; j < urlsJsonData1.Count; j++)
+                                        var urls = urlsJsonData["urls"];
+                                        for (int j = 0; j < urls.Count; j++)
                                         {
-                                            var url = urlsJsonData1[j].ToString();
+                                            var url = urls[j].ToString();
                                             if (!string.IsNullOrEmpty(url))
                                             {
                                                 audioUrls.Add(url);
@@ -625,7 +625,7 @@ namespace Scripts.Hotfix
                                 }
                             }
                             await FSTask.Delay(500);
-                            num++;
+                            pollCount++;
                         }
                         catch (Exception e)
                         {
