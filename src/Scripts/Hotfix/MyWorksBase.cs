@@ -108,10 +108,10 @@ namespace Scripts.Hotfix
                 }
                 else
                 {
-                    var list = item.Value;
-                    if (list is { Count: > 0 })
+                    var works = item.Value;
+                    if (works is { Count: > 0 })
                     {
-                        var firstData = list[0];
+                        var firstData = works[0];
                         // Only the first work of each list is checked: nonzero correction status
                         // and fewer than five stars count as awaiting correction.
                         if (firstData != null && firstData.homeworkCorrectStatus != 0 && firstData.score < 5)
@@ -133,7 +133,7 @@ namespace Scripts.Hotfix
 
             // The comparer never returns 0, so two entries with equal chapter ids compare
             // inconsistently.
-            myworks.Sort((item1, item2) => item1.chapterId < item2.chapterId ? -1 : 1);
+            myworks.Sort((a, b) => a.chapterId < b.chapterId ? -1 : 1);
 
             long waitTime = -1;
             for (int i = 0; i < myworks.Count; i++)
@@ -206,10 +206,10 @@ namespace Scripts.Hotfix
 
         protected override void InitUnitList()
         {
-            var list = Root.GetChild("unit_list").asCom;
-            unit_list = list.GetChild("unit_list").asList;
-            unitListTopMask = list.GetChild("topmask");
-            unitListBottomMask = list.GetChild("bottommask");
+            var unitListCom = Root.GetChild("unit_list").asCom;
+            unit_list = unitListCom.GetChild("unit_list").asList;
+            unitListTopMask = unitListCom.GetChild("topmask");
+            unitListBottomMask = unitListCom.GetChild("bottommask");
             unit_list.onClickItem.Add(ctx =>
             {
                 GButton item = (GButton)ctx.data;
@@ -221,7 +221,7 @@ namespace Scripts.Hotfix
 
             unit_list.scrollPane.onScroll.Add(UpdateUnitListMask);
 
-            unitListAnim = new ListWithAnimationFromTo(list, unit_list, "goto", "pt");
+            unitListAnim = new ListWithAnimationFromTo(unitListCom, unit_list, "goto", "pt");
             unitListAnim.SetHideOnComplete("pt", "pt");
         }
 
@@ -316,16 +316,16 @@ namespace Scripts.Hotfix
         protected override void ClickAnalyzeItem(EventContext context)
         {
             base.ClickAnalyzeItem(context);
-            var obj = analyze_list.GetChildAt(analyze_list.selectedIndex);
+            var selectedTab = analyze_list.GetChildAt(analyze_list.selectedIndex);
             // The first click after a render snaps the bar; later clicks animate from the previous
             // tab.
             if (lastAnalyzeTab == null)
             {
-                analyzeBarAnim.SetTo(obj.asCom.GetChild("state"));
+                analyzeBarAnim.SetTo(selectedTab.asCom.GetChild("state"));
             }
             else
             {
-                if (obj != lastAnalyzeTab)
+                if (selectedTab != lastAnalyzeTab)
                 {
                     // Leaving a tab clears its "new" badge, but keeps the "awaiting correction"
                     // badge (index 2).
@@ -335,10 +335,10 @@ namespace Scripts.Hotfix
                     }
                 }
 
-                analyzeBarAnim.FromTo(lastAnalyzeTab.asCom.GetChild("state"), obj.asCom.GetChild("state"));
+                analyzeBarAnim.FromTo(lastAnalyzeTab.asCom.GetChild("state"), selectedTab.asCom.GetChild("state"));
             }
 
-            lastAnalyzeTab = obj;
+            lastAnalyzeTab = selectedTab;
             // Always five star slots; OnFillStarItem fills the first score of them.
             remarkScoreList.numItems = 5;
             remarkScoreList.ResizeToFit();
@@ -356,9 +356,9 @@ namespace Scripts.Hotfix
             ClickWorkItem(myWorksCombo.selectedIndex, myworks[myWorksCombo.selectedIndex].works);
         }
 
-        private void OnFillStarItem(int index, GObject obj)
+        private void OnFillStarItem(int index, GObject item)
         {
-            obj.asCom.GetController("filled").selectedIndex = myWorkShowData != null && index < myWorkShowData.score ? 1 : 0;
+            item.asCom.GetController("filled").selectedIndex = myWorkShowData != null && index < myWorkShowData.score ? 1 : 0;
         }
 
         // 更新列表滚动条
