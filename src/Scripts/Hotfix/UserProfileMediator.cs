@@ -120,17 +120,17 @@ namespace Scripts.Hotfix
                 nickname.text = nickname.text.TrimEnd().TrimStart();
                 realname.text = realname.text.TrimEnd().TrimStart();
                 CheckInfo();
-                bool flag = true;
+                bool allValid = true;
                 for (int i = 0; i < tipsList.Count; i++)
                 {
                     if (tipsList[i].visible)
                     {
-                        flag = false;
+                        allValid = false;
                         break;
                     }
                 }
 
-                if (flag)
+                if (allValid)
                 {
                     SaveUserInfo();
                     saveBtn.enabled = false;
