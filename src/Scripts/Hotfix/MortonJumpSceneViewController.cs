@@ -71,13 +71,13 @@ namespace Scripts.Hotfix
                     }
                     break;
                 case "EVT_HISTORYVIDEO_HIDE":
-                    var obj = notification.Body as CourseNode;
-                    if (obj != null)
+                    var courseNode = notification.Body as CourseNode;
+                    if (courseNode != null)
                     {
                         // Clearing the scene lets the same node replay its video on the next
                         // click.
                         mLastHistoryVideoScene = null;
-                        SetItemVideoState(obj, false);
+                        SetItemVideoState(courseNode, false);
                     }
                     break;
                 case "CMD_LOCK_SCREEN":
@@ -205,7 +205,7 @@ namespace Scripts.Hotfix
             if (node.children.Count > 0)
             {
                 var next = node.children[0];
-                GObject obj = null;
+                GObject listItem = null;
                 var preItem = node;
                 // index counts only the items that were added. nowIndex starts at -2 to mean
                 // "current node not found", which is distinct from -1.
@@ -227,12 +227,12 @@ namespace Scripts.Hotfix
                         continue;
                     }
                     index++;
-                    obj = sceneJumperGList.AddItemFromPool(poolItemUrl);
+                    listItem = sceneJumperGList.AddItemFromPool(poolItemUrl);
                     // The first pooled item fixes the resource URL, so every later AddItemFromPool
                     // asks for the same item type.
-                    poolItemUrl = string.IsNullOrEmpty(poolItemUrl) ? obj.resourceURL : poolItemUrl;
-                    InitItem(next, obj, preItem);
-                    var iteminfo = obj.asCom;
+                    poolItemUrl = string.IsNullOrEmpty(poolItemUrl) ? listItem.resourceURL : poolItemUrl;
+                    InitItem(next, listItem, preItem);
+                    var iteminfo = listItem.asCom;
                     if (AppDefines.IsOfflineVersion && preItem != null && preItem.scene != null)
                     {
 
@@ -291,7 +291,7 @@ namespace Scripts.Hotfix
             var node = mProxy.Player.Course.startNode;
             if (node.children.Count > 0)
             {
-                GObject obj = null;
+                GObject listItem = null;
 
                 var unlockedNodes = new List<CourseNode>();
                 var lockedNodes = new List<CourseNode>();
@@ -337,16 +337,16 @@ namespace Scripts.Hotfix
                         break;
                     }
                     index++;
-                    obj = sceneJumperGList.AddItemFromPool(poolItemUrl);
-                    poolItemUrl = string.IsNullOrEmpty(poolItemUrl) ? obj.resourceURL : poolItemUrl;
-                    InitItem(course, obj, preItem);
+                    listItem = sceneJumperGList.AddItemFromPool(poolItemUrl);
+                    poolItemUrl = string.IsNullOrEmpty(poolItemUrl) ? listItem.resourceURL : poolItemUrl;
+                    InitItem(course, listItem, preItem);
                     preItem = course;
                     var isNow = mProxy.Player.Course.currentSceneId == course.sceneId;
                     if (isNow)
                     {
                         nowIndex = index;
                     }
-                    var iteminfo = obj.asCom;
+                    var iteminfo = listItem.asCom;
                     iteminfo.GetController("first").SetSelectedPage(index == 0 ? "true" : "false");
                     var ctrl = iteminfo.GetController("Now");
                     ctrl.SetSelectedPage(isNow ? "true" : "false");
@@ -355,10 +355,10 @@ namespace Scripts.Hotfix
                 // An empty unlocked list also gets the tail item, which is then marked first.
                 if (itemFirst == null || itemFirst.nodeType != CourseNode.Type.End)
                 {
-                    obj = sceneJumperGList.AddItemFromPool(poolItemUrl);
-                    poolItemUrl = string.IsNullOrEmpty(poolItemUrl) ? obj.resourceURL : poolItemUrl;
+                    listItem = sceneJumperGList.AddItemFromPool(poolItemUrl);
+                    poolItemUrl = string.IsNullOrEmpty(poolItemUrl) ? listItem.resourceURL : poolItemUrl;
                     // preIsNow is true when the last visible item is the current one.
-                    InitUnknownItem(obj, unlockedNodes, lockedNodes, index == nowIndex);
+                    InitUnknownItem(listItem, unlockedNodes, lockedNodes, index == nowIndex);
                 }
                 if (actIndex != -1)
                 {
@@ -391,13 +391,13 @@ namespace Scripts.Hotfix
             }
         }
 
-        void InitItem(CourseNode data, GObject obj, CourseNode previous)
+        void InitItem(CourseNode data, GObject listItem, CourseNode previous)
         {
             var sceneId = data.sceneId;
             // The scene id stored in data is what SetItemVideoState and UpdateScreenLock match on,
             // and it is unboxed back to int there.
-            obj.data = sceneId;    // 关联scene id
-            var com = obj.asCom;
+            listItem.data = sceneId;    // 关联scene id
+            var com = listItem.asCom;
             com.GetChild("itemName").text = string.IsNullOrEmpty(data.nodeName) ? "节点名字未配置" : data.nodeName;
             com.GetController("oldScratch").SetSelectedPage("false");
             com.GetController("playing").selectedIndex = 0;    // 默认不是正在by主动显示scene视频中
@@ -478,7 +478,7 @@ namespace Scripts.Hotfix
             // plain bools.
             if (sceneInfo.isUnlocked | allUnlocked)
             {
-                obj.onClick.Set(() =>
+                listItem.onClick.Set(() =>
                 {
                     // A click on the scene already playing does nothing and sends no tracking
                     // event.
@@ -512,21 +512,21 @@ namespace Scripts.Hotfix
                     mProxy.LearningProxy.TrackShareNodeShow(data, previous);
                 }
                 //更新锁屏状态
-                UpdateScreenLock(obj);
+                UpdateScreenLock(listItem);
             }
             else
             {
-                obj.onClick.Set(() =>
+                listItem.onClick.Set(() =>
                 {
                     Facade.ShowHint("LevelLocked".Str());
                 });
             }
         }
 
-        void InitUnknownItem(GObject obj, List<CourseNode> unlockedNodes, List<CourseNode> lockedNodes, bool preIsNow)
+        void InitUnknownItem(GObject listItem, List<CourseNode> unlockedNodes, List<CourseNode> lockedNodes, bool preIsNow)
         {
-            var com = obj.asCom;
-            obj.onClick.Clear();
+            var com = listItem.asCom;
+            listItem.onClick.Clear();
             var ctrlItem = com.GetController("state");
             ctrlItem.SetSelectedPage("unknown");
             UnityEngine.Debug.Log("locked count=" + lockedNodes.Count + ",unlocked=" + unlockedNodes.Count);
@@ -603,12 +603,12 @@ namespace Scripts.Hotfix
                 com.GetController("playing").selectedIndex = playing ? 1 : 0;
             }
         }
-        void UpdateScreenLock(GObject gObject)
+        void UpdateScreenLock(GObject listItem)
         {
-            GComponent item = gObject.asCom;
+            GComponent item = listItem.asCom;
             // The cast assumes data was set by InitItem. The unknown tail item has no data, so the
             // cast fails if that item is passed in.
-            int sceneId = (int)gObject.data;
+            int sceneId = (int)listItem.data;
 
             CourseNode data = mProxy.Player.Course.GetNodeBySceneId(sceneId);
             if (data == null)
