@@ -268,9 +268,9 @@ namespace Scripts.Hotfix
                                     Controller answerCtrl = blank.GetController("answer");
                                     if (condition.Contains(numVarName))
                                     {
-                                        if (float.TryParse(input, out var num))
+                                        if (float.TryParse(input, out var number))
                                         {
-                                            e.Bind(numVarName, num);
+                                            e.Bind(numVarName, number);
                                         }
                                         else
                                         {

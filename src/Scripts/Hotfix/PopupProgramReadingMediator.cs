@@ -2571,10 +2571,10 @@ window.U3DTrackEvent = function(jsonstring) {
                                     }
                                     else
                                     {
-                                        var obj = element.htmlObject?.displayObject?.gOwner;
-                                        if (obj != null)
+                                        var owner = element.htmlObject?.displayObject?.gOwner;
+                                        if (owner != null)
                                         {
-                                            var anchor = AddPBMark(obj);
+                                            var anchor = AddPBMark(owner);
                                             if (anchor != null)
                                             {
                                                 marks.Add(anchor);
@@ -2681,10 +2681,10 @@ window.U3DTrackEvent = function(jsonstring) {
                                     }
                                     else
                                     {
-                                        var obj = element.htmlObject?.displayObject?.gOwner;
-                                        if (obj != null)
+                                        var owner = element.htmlObject?.displayObject?.gOwner;
+                                        if (owner != null)
                                         {
-                                            RemovePBMark(obj);
+                                            RemovePBMark(owner);
                                         }
                                     }
                                 }
@@ -3305,10 +3305,10 @@ window.U3DTrackEvent = function(jsonstring) {
             OnSourceCodeRemove();
         }
 
-        private void OnFillCodeItem(int index, GObject obj)
+        private void OnFillCodeItem(int index, GObject item)
         {
-            obj.text = "[b]当前挑战.cpp[/b]";
-            obj.touchable = mRightTopBar.codeList.numItems > 1;
+            item.text = "[b]当前挑战.cpp[/b]";
+            item.touchable = mRightTopBar.codeList.numItems > 1;
         }
 
         private async void OnChooseStageButtonClicked()
