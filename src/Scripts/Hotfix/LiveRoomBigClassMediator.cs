@@ -309,9 +309,9 @@ namespace Scripts.Hotfix
             // at most six.
             for (int i = 1; i <= 6; i++)
             {
-                var obj = windowChat.GetChild($"btnBigEmjio{i}");
-                if (obj == null) break;
-                GButton btn = obj.asButton;
+                var emojiButton = windowChat.GetChild($"btnBigEmjio{i}");
+                if (emojiButton == null) break;
+                GButton btn = emojiButton.asButton;
                 int index = i;
                 btn.onClick.Set(() =>
                 {
@@ -333,10 +333,10 @@ namespace Scripts.Hotfix
             bool visible = !questionInProgress && !mProxy.CurLiveClassInfo.IsRecord && !mProxy.isInQuizStatus;
             for (int i = 1; i <= 6; i++)
             {
-                var obj = m_root.GetChild($"btnBigEmjio{i}");
-                if (obj != null)
+                var emojiButton = m_root.GetChild($"btnBigEmjio{i}");
+                if (emojiButton != null)
                 {
-                    obj.visible = visible;
+                    emojiButton.visible = visible;
                 }
             }
         }
@@ -859,8 +859,8 @@ namespace Scripts.Hotfix
                 for (int i = 0; i < _chatBubbleList.numItems; i++)
                 {
                     int viewIndex = _chatBubbleList.ItemIndexToChildIndex(i);
-                    var obj = _chatBubbleList.GetChildAt(viewIndex);
-                    total += obj.height;
+                    var bubble = _chatBubbleList.GetChildAt(viewIndex);
+                    total += bubble.height;
                 }
                 // Height is the sum of the item heights plus one lineGap between each pair; three
                 // items of 40 with a gap of 10 give 140.
@@ -869,9 +869,9 @@ namespace Scripts.Hotfix
             }
         }
         
-        private void OnFillChatBubble(int index, FairyGUI.GObject obj)
+        private void OnFillChatBubble(int index, FairyGUI.GObject bubble)
         {
-            GComponent objCom = obj.asCom;
+            GComponent objCom = bubble.asCom;
             var data = _chatBubbleData[index];
             if (data.info.type == "text")
             {
@@ -909,18 +909,18 @@ namespace Scripts.Hotfix
                     msgText.maxWidth = 324;
                     msgText.minWidth = (int)nameText.textWidth;
                     msgText.emojies = IMMainView.emojiDic;
-                    string str = data.info.text;
+                    string msg = data.info.text;
                     // Texts of 40 or more characters are cut to 39 plus "...", giving 42
                     // characters at most.
-                    if (str.Length >= 40)
+                    if (msg.Length >= 40)
                     {
-                        str = str.Substring(0, 39) + "...";
+                        msg = msg.Substring(0, 39) + "...";
                     }
                     // UBB and HTML are off so chat text is shown as typed and not read as markup.
                     msgText.UBBEnabled = false;
                     msgText.HtmlDisabled = true;
                     msgText.templateVars = null;
-                    msgText.text = str;
+                    msgText.text = msg;
                 }
             }
             else if (data.info.type == "image")
