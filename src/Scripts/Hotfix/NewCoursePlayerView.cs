@@ -244,26 +244,26 @@ namespace Scripts.Hotfix
 
             mainProxy = (Scratch2DProxy)VeryFacade.Instance.RetrieveProxy("Scratch2DProxy");
 
-            var obj = ViewComponent;
+            var playerCom = ViewComponent;
 
-            mState = obj.GetController("state");
+            mState = playerCom.GetController("state");
 
             mState.selectedIndex = StateNormal;
 
-            waitingAnim = obj.GetController("waiting");
+            waitingAnim = playerCom.GetController("waiting");
 
-            waitingLoader = obj.GetChild("loadingAnim").asLoader3D;
+            waitingLoader = playerCom.GetChild("loadingAnim").asLoader3D;
 
-            mView = obj.GetChild("view").asLoader;
+            mView = playerCom.GetChild("view").asLoader;
 
-            popupBg = obj.GetChild("popupBg");
+            popupBg = playerCom.GetChild("popupBg");
 
             if (!MobileMode)
             {
                 // Desktop only: when the pointer first enters, the control bar shows and a 3
                 // second hide countdown starts. UpdateVideoPlayer resets the countdown whenever
                 // the pointer moves.
-                obj.onRollOver.Add(() =>
+                playerCom.onRollOver.Add(() =>
                 {
                     if (!isRollOver)
                     {
@@ -278,12 +278,12 @@ namespace Scripts.Hotfix
                     }
                 });
 
-                obj.onRollOut.Add(() => { isRollOver = false; });
+                playerCom.onRollOut.Add(() => { isRollOver = false; });
             }
 
-            videoController = obj.GetChild("controlBar").asCom;
+            videoController = playerCom.GetChild("controlBar").asCom;
             isPlayingCtrl = videoController.GetController("isPlaying");
-            isPopupCtrl = obj.GetController("isWindowed");
+            isPopupCtrl = playerCom.GetController("isWindowed");
             isPopupCtrl2 = videoController.GetController("isPopup");
 
             var seekLabelObj = videoController.GetChild("seekLabel");
@@ -366,7 +366,7 @@ namespace Scripts.Hotfix
                 mView.onTouchMove.Add(OnSeekTouchMove);
                 mView.onTouchEnd.Add(OnSeekTouchEnd);
 
-                var overlap = obj.GetChild("overlap2");
+                var overlap = playerCom.GetChild("overlap2");
                 overlap.onClick.Add(() =>
                 {
                     if (isPlaying)
@@ -407,7 +407,7 @@ namespace Scripts.Hotfix
             var playButton = videoController.GetChild("btnPlayPad");
             if (playButton != null) playButton.asButton.onClick.Add(PauseOrResume);
 
-            btnPlay = obj.GetChild("btnPlay").asButton;
+            btnPlay = playerCom.GetChild("btnPlay").asButton;
             if (MobileMode)
             {
                 btnPlay.touchable = true;
@@ -816,7 +816,7 @@ namespace Scripts.Hotfix
             });
 
             // Replays from the start by loading the current quality's URL again.
-            var btnReplay = obj.GetChild("btnReplay").asButton;
+            var btnReplay = playerCom.GetChild("btnReplay").asButton;
             btnReplay.onClick.Add(() =>
             {
                 mState.selectedIndex = StateNormal;
@@ -827,19 +827,19 @@ namespace Scripts.Hotfix
                 mPlayer.Prepare();
             });
 
-            var exit = obj.GetChild("btnExit").asButton;
+            var exit = playerCom.GetChild("btnExit").asButton;
             exit.onClick.Add(() =>
             {
                 OnComplete();
             });
 
-            var openBrowser = obj.GetChild("btnBrowser").asButton;
+            var openBrowser = playerCom.GetChild("btnBrowser").asButton;
             openBrowser.onClick.Add(() =>
             {
                 PlayWithBrowser();
             });
 
-            var btnRetry = obj.GetChild("btnRetry").asButton;
+            var btnRetry = playerCom.GetChild("btnRetry").asButton;
             btnRetry.onClick.Add(() =>
             {
                 mState.selectedIndex = StateNormal;
