@@ -517,16 +517,14 @@ namespace Scripts.Hotfix
                 {
                     var equip1Data = EquipData.GetData(equip1);
                     var equip2Data = EquipData.GetData(equip2);
-                    int flag = equip1Data.Quality < equip2Data.Quality ? 0 : 1;
-                    return flag;
+                    return equip1Data.Quality < equip2Data.Quality ? 0 : 1;
                 });
 
                 ownedEquips.Sort((equip1, equip2) =>
                 {
                     var equip1Data = EquipData.GetData(equip1);
                     var equip2Data = EquipData.GetData(equip2);
-                    int flag = equip1Data.Quality < equip2Data.Quality ? 0 : 1;
-                    return flag;
+                    return equip1Data.Quality < equip2Data.Quality ? 0 : 1;
                 });
 
                 filterEquips.Clear();
@@ -550,16 +548,16 @@ namespace Scripts.Hotfix
 
         private bool IsBelongToSuit(int equipId)
         {
-            bool flag = false;
+            bool belongsToSuit = false;
             // parentId = 0 套装本身
             EquipData equipData = EquipData.GetData(equipId);
             // ParentId 0 marks the suit entry itself. A part counts as a suit member only if its
             // parent is a suit unit.
             if (equipData.ParentId != 0 && EquipData.GetData(equipData.ParentId).IsSuitUnit)
             {
-                flag = true;
+                belongsToSuit = true;
             }
-            return flag;
+            return belongsToSuit;
         }
 
         private void ExchangePreviewEquip(EquipData newEquipRef)
@@ -586,8 +584,7 @@ namespace Scripts.Hotfix
                 foreach (var id in this.lastSavedEquips)
                 {
                     var ed = EquipData.GetData(id);
-                    bool flag = ed.Type == ModelType.Hair || ed.Type == ModelType.Decorate || ed.Type == ModelType.Top || ed.Type == ModelType.Bottom || ed.Type == ModelType.Shoe;
-                    if (flag)
+                    if (ed.Type == ModelType.Hair || ed.Type == ModelType.Decorate || ed.Type == ModelType.Top || ed.Type == ModelType.Bottom || ed.Type == ModelType.Shoe)
                     {
                         equipsOnPreview[ed.Type] = ed;
                     }
@@ -643,8 +640,7 @@ namespace Scripts.Hotfix
             foreach (var id in equips)
             {
                 var ed = EquipData.GetData(id);
-                bool flag = ed.Type == ModelType.Hair || ed.Type == ModelType.Decorate || ed.Type == ModelType.Top || ed.Type == ModelType.Bottom || ed.Type == ModelType.Shoe;
-                if (flag)
+                if (ed.Type == ModelType.Hair || ed.Type == ModelType.Decorate || ed.Type == ModelType.Top || ed.Type == ModelType.Bottom || ed.Type == ModelType.Shoe)
                 {
                     this.lastSavedEquips.Add(id);
                 }
@@ -773,26 +769,26 @@ namespace Scripts.Hotfix
         }
 
         #region ---------- Render ----------
-        private void OnRenderItemQuality(int index, FairyGUI.GObject obj)
+        private void OnRenderItemQuality(int index, FairyGUI.GObject cell)
         {
             EquipQuality quality = (EquipQuality)index;
             // The "all" button is wider than the quality buttons.
-            obj.width = quality == EquipQuality.EMPTY ? 138 : 128;
-            var ctrl = obj.asCom.GetController("button_type");
+            cell.width = quality == EquipQuality.EMPTY ? 138 : 128;
+            var ctrl = cell.asCom.GetController("button_type");
             ctrl.SetSelectedIndex(index);
         }
 
-        private void OnRenderItemEquip(int index, FairyGUI.GObject obj)
+        private void OnRenderItemEquip(int index, FairyGUI.GObject cell)
         {
-            FairyGUI.GTextField txtName = obj.asCom.GetChild("name").asTextField;
-            FairyGUI.GLoader pic = obj.asCom.GetChild("icon").asLoader;
-            FairyGUI.Transition flashTransition = obj.asCom.GetTransition("flash");
-            FairyGUI.Controller ctrlSelected = obj.asCom.GetController("selected");
-            FairyGUI.Controller quality = obj.asCom.GetController("quality");
-            FairyGUI.Controller ctrlHasUnEquip = obj.asCom.GetController("has_unequip");
-            var btnUnEquip = obj.asCom.GetChild("btn_unequip").asButton;
-            var clickArea = obj.asCom.GetChild("click_area").asGraph;
-            FairyGUI.Controller gCtrlIsSuit = obj.asCom.GetController("is_suit");
+            FairyGUI.GTextField txtName = cell.asCom.GetChild("name").asTextField;
+            FairyGUI.GLoader pic = cell.asCom.GetChild("icon").asLoader;
+            FairyGUI.Transition flashTransition = cell.asCom.GetTransition("flash");
+            FairyGUI.Controller ctrlSelected = cell.asCom.GetController("selected");
+            FairyGUI.Controller quality = cell.asCom.GetController("quality");
+            FairyGUI.Controller ctrlHasUnEquip = cell.asCom.GetController("has_unequip");
+            var btnUnEquip = cell.asCom.GetChild("btn_unequip").asButton;
+            var clickArea = cell.asCom.GetChild("click_area").asGraph;
+            FairyGUI.Controller gCtrlIsSuit = cell.asCom.GetController("is_suit");
 
             var item = filterEquips[index];
             ctrlSelected.selectedIndex = AvatarMgr.Instance.PlayerModel.HasEquipOnDress(item.ID) ? 1 : 0;
@@ -826,17 +822,17 @@ namespace Scripts.Hotfix
             pic.url = $"texture/player3d/{type}/{item.Res}.png";
         }
 
-        private void OnRenderItemShop(int index, FairyGUI.GObject obj)
+        private void OnRenderItemShop(int index, FairyGUI.GObject cell)
         {
-            FairyGUI.GTextField txtName = obj.asCom.GetChild("name").asTextField;
-            FairyGUI.GLoader pic = obj.asCom.GetChild("icon").asLoader;
-            FairyGUI.Controller hasCtrl = obj.asCom.GetController("has");
-            var btnPrice = obj.asCom.GetChild("btn_price").asCom;
-            var btnBuy = obj.asCom.GetChild("btn_buy").asCom;
-            FairyGUI.Controller selectCtrl = obj.asCom.GetController("selected");
-            FairyGUI.Controller newCtrl = obj.asCom.GetController("is_new");
-            FairyGUI.Controller gCtrlIsSuit = obj.asCom.GetController("is_suit");
-            FairyGUI.Controller qualityCtrl = obj.asCom.GetController("quality");
+            FairyGUI.GTextField txtName = cell.asCom.GetChild("name").asTextField;
+            FairyGUI.GLoader pic = cell.asCom.GetChild("icon").asLoader;
+            FairyGUI.Controller hasCtrl = cell.asCom.GetController("has");
+            var btnPrice = cell.asCom.GetChild("btn_price").asCom;
+            var btnBuy = cell.asCom.GetChild("btn_buy").asCom;
+            FairyGUI.Controller selectCtrl = cell.asCom.GetController("selected");
+            FairyGUI.Controller newCtrl = cell.asCom.GetController("is_new");
+            FairyGUI.Controller gCtrlIsSuit = cell.asCom.GetController("is_suit");
+            FairyGUI.Controller qualityCtrl = cell.asCom.GetController("quality");
 
             int equipId = filterEquips[index].ID;
             btnPrice.onClick.Set(() =>
@@ -886,8 +882,8 @@ namespace Scripts.Hotfix
                 ctr.selectedIndex = 0;
             }
 
-            var gGraph = context.sender as FairyGUI.GGraph;
-            var item = gGraph.parent;
+            var clickArea = context.sender as FairyGUI.GGraph;
+            var item = clickArea.parent;
             var ctrl = item.GetController("selected");
             ctrl.selectedIndex = 1;
 
