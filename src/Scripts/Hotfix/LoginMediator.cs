@@ -337,10 +337,10 @@ namespace Scripts.Hotfix
                 if (k != null)
                 {
 
-                    bool b = await mProxy.ExhibitFreeCourse(k);
-                    HotLog.Trace($"ExhibitFreeCourse result{b}");
+                    bool exhibited = await mProxy.ExhibitFreeCourse(k);
+                    HotLog.Trace($"ExhibitFreeCourse result{exhibited}");
 
-                    if (b)
+                    if (exhibited)
                     {
                         mProxy.TrackChanel("coding_major_getCoursePage_show", "loginPage", k);
                         PlayerPrefs.SetInt("ShowedFree", 1);
@@ -1168,15 +1168,15 @@ namespace Scripts.Hotfix
             {
                 mCtrlDown = (areacomb as GComponent).GetController("isDown");
                 gList = areacomb.dropdown.GetChild("list") as GList;
-                var list = await mProxy.InitAreaCodeAsync();
+                var areaCodes = await mProxy.InitAreaCodeAsync();
 
-                if (list != null && list.Count > 0)
+                if (areaCodes != null && areaCodes.Count > 0)
                 {
                     areacomb.displayObject.onFocusIn.Add(onFocusIn);
                     areacomb.displayObject.onTouchBegin.Add(Areacomb_touchBegin);
                     areacomb.onChanged.Add(OnComb);
 
-                    list.ForEach(p => { areacomb.itemList.Add(p.name); });
+                    areaCodes.ForEach(p => { areacomb.itemList.Add(p.name); });
                     isInited = true;
                     // OnComb is called by hand because setting selectedIndex in code does not fire
                     // onChanged. Without this call, countryCode and isMainLandPhone would stay at
@@ -1462,42 +1462,42 @@ namespace Scripts.Hotfix
             RefreshButtonState();
             string orgs = mInputPhone.text;
             orgs = orgs.Replace(" ", "");
-            string str1 = "";
-            string str2 = "";
-            string str3 = "";
-            string str4 = "";
+            string group1 = "";
+            string group2 = "";
+            string group3 = "";
+            string group4 = "";
             // Past 11 digits a mainland number drops everything after the eleventh digit, while a
             // foreign number keeps up to four more digits as a fourth group. Example:
             // 123456789012345 becomes "123  4567  8901  2345".
             if (orgs.Length > 11)
             {
-                str1 = orgs.Substring(0, 3);
-                str2 = orgs.Substring(3, 4);
-                str3 = orgs.Substring(7, 4);
+                group1 = orgs.Substring(0, 3);
+                group2 = orgs.Substring(3, 4);
+                group3 = orgs.Substring(7, 4);
                 if (!isMainLandPhone)
                 {
-                    str4 = "  " + orgs.Substring(11, Math.Min(4, orgs.Length - 11));
+                    group4 = "  " + orgs.Substring(11, Math.Min(4, orgs.Length - 11));
                 }
 
-                mInputPhone.text = str1 + "  " + str2 + "  " + str3 + str4;
+                mInputPhone.text = group1 + "  " + group2 + "  " + group3 + group4;
             }
             else if (orgs.Length > 7)
             {
-                str1 = orgs.Substring(0, 3);
-                str2 = orgs.Substring(3, 4);
-                str3 = orgs.Substring(7, orgs.Length - 7);
-                mInputPhone.text = str1 + "  " + str2 + "  " + str3;
+                group1 = orgs.Substring(0, 3);
+                group2 = orgs.Substring(3, 4);
+                group3 = orgs.Substring(7, orgs.Length - 7);
+                mInputPhone.text = group1 + "  " + group2 + "  " + group3;
             }
             else if (orgs.Length > 3)
             {
-                str1 = orgs.Substring(0, 3);
-                str2 = orgs.Substring(3, orgs.Length - 3);
-                mInputPhone.text = str1 + "  " + str2;
+                group1 = orgs.Substring(0, 3);
+                group2 = orgs.Substring(3, orgs.Length - 3);
+                mInputPhone.text = group1 + "  " + group2;
             }
             else
             {
-                str1 = orgs;
-                mInputPhone.text = str1;
+                group1 = orgs;
+                mInputPhone.text = group1;
             }
 
             // Setting text programmatically leaves the caret where it was, so it is moved to the
