@@ -1735,10 +1735,10 @@ namespace Scripts.Hotfix
                         {
                             var remain = Homepage.FormatWeeklyFinishRemain(
                                 unitData.WeeklyFinishRemainMs(), false);
-                            var text1 =
+                            var timeText =
                                 $"[img]ui://QuestionGold/clock[/img][color=#000000]{remain}内[/color]";
-                            var text2 = "[color=#000000]+100[/color]";
-                            msg = $"{text1}完成课程，还能多得[img]ui://QuestionGold/gold_26x26[/img]{text2}\n确定退出吗?";
+                            var goldText = "[color=#000000]+100[/color]";
+                            msg = $"{timeText}完成课程，还能多得[img]ui://QuestionGold/gold_26x26[/img]{goldText}\n确定退出吗?";
                         }
                         else
                         {
