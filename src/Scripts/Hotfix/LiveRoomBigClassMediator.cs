@@ -250,14 +250,14 @@ namespace Scripts.Hotfix
                     // 大班课埋点
                     if (m_self_data.VideoMute)
                     {
-                        var json2 = mProxy.BuildLiveTrackProperties();
-                        json2["end_type"] = "self_end";
-                        SensorsAnalytics.SensorsDataAPI.Track("coding_live_camera_end", json2);
+                        var json = mProxy.BuildLiveTrackProperties();
+                        json["end_type"] = "self_end";
+                        SensorsAnalytics.SensorsDataAPI.Track("coding_live_camera_end", json);
                     }
                     else
                     {
-                        var json2 = mProxy.BuildLiveTrackProperties();
-                        SensorsAnalytics.SensorsDataAPI.Track("coding_live_camera_start", json2);
+                        var json = mProxy.BuildLiveTrackProperties();
+                        SensorsAnalytics.SensorsDataAPI.Track("coding_live_camera_start", json);
                     }
                 }
             });

@@ -114,13 +114,13 @@ namespace Scripts.Hotfix
                             {
                                 var one = data[key];
                                 var equipId = one.ReadInt("itemId");
-                                var data1 = EquipData.GetData(equipId);
+                                var equipData = EquipData.GetData(equipId);
                                 var color = one.ReadInt("colorId");
                                 equipList.Add(equipId);
                                 // Colors are keyed by the makeup item's type. A second item of the
                                 // same type would make Add throw, and the catch below then skips
                                 // Initialize.
-                                colorDic.Add(data1.Type, color);
+                                colorDic.Add(equipData.Type, color);
                             }
                         }
                     }
