@@ -701,19 +701,19 @@ namespace Scripts.Hotfix
             Facade.SendNotificationImmediately("EVT_ONLINE_COMPILE_PROGRESS", data);
         }
 
-        async void OnDownloadFinished(bool isSuccess,object o)
+        async void glr(bool success,object o)
         {
 
-            if(isSuccess)
+            if(success)
             {
                 Debug.Log("[PythonMortonSoftViewController]文件传输完成");
 
-                var data0 = new JsonData();
-                data0["style"] = 5;
-                data0["progress"] = 100;
-                data0["desc"] = "代码下载成功！";
-                data0["title"] = "下载成功";
-                VeryFacade.Instance.SendNotificationImmediately("EVT_ONLINE_COMPILE_STYLE", data0);
+                var data = new JsonData();
+                data["style"] = 5;
+                data["progress"] = 100;
+                data["desc"] = "代码下载成功！";
+                data["title"] = "下载成功";
+                VeryFacade.Instance.SendNotificationImmediately("EVT_ONLINE_COMPILE_STYLE", data);
                 
                 Singleton<HardwareManager>.Instance.HasDownloadSuccess = true;
                 _courseProxy?.LearningProxy?.ReportHardwareInfo("clickDownload", "pythonDownload",
