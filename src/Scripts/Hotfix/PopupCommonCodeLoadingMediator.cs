@@ -95,7 +95,7 @@ namespace Scripts.Hotfix
             Window.onShowAnimation = pop =>
             {
             };
-            ((GObject)ViewComponent).MakeFullScreen();
+            ViewComponent.MakeFullScreen();
             _progressBar = Window.contentPane.GetChild("progress").asProgress;
             _title = Window.contentPane.GetChild("title").asTextField;
             _loader = Window.contentPane.GetChild("bgLoader").asLoader;

@@ -602,7 +602,7 @@ namespace Scripts.Hotfix.Proxies
                     {
                         // The server's update time, not the local time, is stored as the last
                         // update, so the one-hour window is counted from the server's record.
-                        UserCache.SetInt(CommonUtil.BuildCacheKey(businessKey, "__morton_treasure_box_last_update"), (int)updateTimestamp);
+                        UserCache.SetInt(CommonUtil.BuildCacheKey(businessKey, "__morton_treasure_box_last_update"), updateTimestamp);
                         TreasureBoxInfo info = new TreasureBoxInfo();
                         info.left = dataValue;
                         info.lastUpdateTimestamp = updateTimestamp;
