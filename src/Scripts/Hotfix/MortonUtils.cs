@@ -30,12 +30,12 @@ namespace Scripts.Hotfix
             {
                 try
                 {
-                    var obj = JObject.Parse(trimmed);
-                    parts[0] = (string)obj["frontCode"] ?? string.Empty;
-                    parts[1] = (string)obj["studentCode"] ?? string.Empty;
-                    parts[2] = (string)obj["endCode"] ?? string.Empty;
-                    parts[3] = obj["codeType"]?.ToString() ?? string.Empty;
-                    parts[4] = (string)obj["fileName"] ?? string.Empty;
+                    var json = JObject.Parse(trimmed);
+                    parts[0] = (string)json["frontCode"] ?? string.Empty;
+                    parts[1] = (string)json["studentCode"] ?? string.Empty;
+                    parts[2] = (string)json["endCode"] ?? string.Empty;
+                    parts[3] = json["codeType"]?.ToString() ?? string.Empty;
+                    parts[4] = (string)json["fileName"] ?? string.Empty;
                     return parts;
                 }
                 catch (Newtonsoft.Json.JsonException)

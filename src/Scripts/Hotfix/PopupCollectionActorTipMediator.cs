@@ -384,8 +384,8 @@ namespace Scripts.Hotfix
             // 弹签询问是否跳转
             if (!mCollectionPageMediator.IsAtCreationPage || module.IsUnlocked())
             {
-                string s = module.IsUnlocked() ? "确认要进入作品吗？" : "确认要进入作品图鉴吗？";
-                int ret = await UIModule.MsgBox("", s, MsgBoxType.YesNo);
+                string prompt = module.IsUnlocked() ? "确认要进入作品吗？" : "确认要进入作品图鉴吗？";
+                int ret = await UIModule.MsgBox("", prompt, MsgBoxType.YesNo);
                 transfer = ret == (int)MsgBoxResult.Yes;
             }
 
