@@ -114,8 +114,7 @@ namespace Scripts.Hotfix
             }
             string paidCharacterIds = Scripts.Application.ScratchIDEProxy.GetPaidCharacterIds();
             // usePaidMaterial is 1 exactly when the paid id string is non-empty.
-            bool flag = !string.IsNullOrEmpty(paidCharacterIds);
-            jsonData["usePaidMaterial"] = (flag ? 1 : 0);
+            jsonData["usePaidMaterial"] = (!string.IsNullOrEmpty(paidCharacterIds) ? 1 : 0);
             jsonData["paidMaterialIdList"] = paidCharacterIds;
             return jsonData;
         }
