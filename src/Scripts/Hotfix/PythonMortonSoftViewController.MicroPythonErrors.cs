@@ -691,7 +691,7 @@ namespace Scripts.Hotfix
             }
         }
 
-        void glq(int progress)
+        void SendDownloadProgress(int progress)
         {
             var data = new JsonData();
             data["progress"] = progress;
@@ -701,7 +701,7 @@ namespace Scripts.Hotfix
             Facade.SendNotificationImmediately("EVT_ONLINE_COMPILE_PROGRESS", data);
         }
 
-        async void glr(bool success,object o)
+        async void OnDownloadFinished(bool success,object o)
         {
 
             if(success)
