@@ -1383,28 +1383,28 @@ namespace Scripts.Hotfix
         /// val is how many errors this click hit, and 0 means a miss. Only the first hit id and
         /// index are recorded.
         /// </summary>
-        private void FindErrorOnResult(int val, List<string> ids, List<int> indices )
+        private void FindErrorOnResult(int foundCount, List<string> ids, List<int> indices )
         {
             var findErrorIndex = String.Empty;
             int findIndex = 0;
-            if (val == 0) // 没点中错误区域
+            if (foundCount == 0) // 没点中错误区域
             {
                 HotLog.Debug($"{TAG} 没点中错误区域哦");
-            } else if (val > 0) { //　点中错误区域，找到了多少处错误。
-                HotLog.Debug($"{TAG} 找到了 {val} 处错误！" + ids[0]);
+            } else if (foundCount > 0) { //　点中错误区域，找到了多少处错误。
+                HotLog.Debug($"{TAG} 找到了 {foundCount} 处错误！" + ids[0]);
                 findErrorIndex = ids[0];
                 findIndex = indices[0];
-                CurQuestion.hasGetErrorNum += val;
+                CurQuestion.hasGetErrorNum += foundCount;
             }
             
-            CheckAnswerRight(val > 0);
+            CheckAnswerRight(foundCount > 0);
             // Seconds since the last click or since the question opened, truncated to a whole
             // number.
             int duration = (int)(Time.realtimeSinceStartup - CurQuestion.lastClickTime);
             CurQuestion.lastClickTime = Time.realtimeSinceStartup;
-            TrackFindErrorEvent(duration, val > 0 ,findErrorIndex, baseFindErrorContent._questionFindError.GetIndexById(findErrorIndex));
+            TrackFindErrorEvent(duration, foundCount > 0 ,findErrorIndex, baseFindErrorContent._questionFindError.GetIndexById(findErrorIndex));
             // The template answer is committed before the question reads mTemplate.Answer.
-            mTemplate.CommitAnswer(findIndex, val > 0 ? 1 : 0);
+            mTemplate.CommitAnswer(findIndex, foundCount > 0 ? 1 : 0);
             CurQuestion.question.CommitAnswer(mTemplate.Answer, EventBuilder.EventType.Answering);
         }
 

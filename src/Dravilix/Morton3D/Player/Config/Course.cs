@@ -1261,17 +1261,17 @@ public class Course
 
         var player = (_player as MortonPlayer);
         var proxy = (player.GetLearningProxy() as MortonLearningProxy);
-        var chapterRightInfo = proxy.UnitLearningInfo.GetOrCreateNodeQuestionRightInfo(proxy.ChapterId, proxy.CurrentNodeId);
-        chapterRightInfo.value = proxy.GetExaminationsRightCount(node);
+        var nodeRightInfo = proxy.UnitLearningInfo.GetOrCreateNodeQuestionRightInfo(proxy.ChapterId, proxy.CurrentNodeId);
+        nodeRightInfo.value = proxy.GetExaminationsRightCount(node);
 
         var chapterTotalInfo = proxy.UnitLearningInfo.GetOrCreateChapterTotalQuestions(proxy.ChapterId);
         chapterTotalInfo.value = proxy.GetChapterQuestionsTotalCount(node);
 
-        var chapterRightInfo2 = proxy.UnitLearningInfo.GetOrCreateChapterRightQuestions(proxy.ChapterId);
-        chapterRightInfo2.value = proxy.GetChapterQuestionsRightCount(node);
+        var chapterRightInfo = proxy.UnitLearningInfo.GetOrCreateChapterRightQuestions(proxy.ChapterId);
+        chapterRightInfo.value = proxy.GetChapterQuestionsRightCount(node);
         MortonLog.Info("[MortonBranch] chapterRightInfo, node =" + proxy.CurrentNodeId + 
-                       ", name =" + chapterRightInfo.name + ", value=" + chapterRightInfo.value 
-                       + ", chapter total="+chapterTotalInfo.value +",chapter right="+chapterRightInfo2.value);
+                       ", name =" + nodeRightInfo.name + ", value=" + nodeRightInfo.value 
+                       + ", chapter total="+chapterTotalInfo.value +",chapter right="+chapterRightInfo.value);
 
         // 需要将 下一节点的 whole路径清理 才能更正设置
         var nodeVarPrefix = $"var_out_Arrangement_{id}_Node_{node.id}_";
