@@ -11,7 +11,8 @@ namespace Hotfix.Tests
 {
     /// <summary>
     /// Leaving the C++ IDE (CppNewCodeViewController.QuitIDE): while the code runs, the learner is
-    /// asked first; cancelling stays, confirming goes on with the same quit.
+    /// asked first; cancelling stays, confirming goes on with the same quit. And the check of the
+    /// IDE package's version that opens its workspace (CheckJsCode).
     /// </summary>
     public class CppIdeQuitTests
     {
@@ -40,6 +41,24 @@ namespace Hotfix.Tests
             public override void HandleNotification(INotification notification)
             {
                 HideTips++;
+            }
+        }
+
+        /// <summary>Counts the workspace openings (EVT_CPP_NEW_CHECK_WORKSPACE) of the IDE package check.</summary>
+        private sealed class WorkspaceListener : VeryMediator
+        {
+            public int Opened;
+
+            public override string MediatorName => "CppIdeQuitTests.WorkspaceListener";
+
+            public override string[] ListNotificationInterests()
+            {
+                return new[] { "EVT_CPP_NEW_CHECK_WORKSPACE" };
+            }
+
+            public override void HandleNotification(INotification notification)
+            {
+                Opened++;
             }
         }
 
@@ -80,6 +99,35 @@ namespace Hotfix.Tests
                 Frames(5);
                 Assert.Null(MessageBoxTests.OpenBox());
                 Assert.Equal(1, listener.HideTips);
+            }
+            finally
+            {
+                VeryFacade.Instance.RemoveMediator(listener.MediatorName);
+            }
+        }
+
+        [Fact]
+        public void AnIdePackageOfAnotherVersionIsWaitedForAndTheWorkspaceOpensOnce()
+        {
+            TestApp.Register();
+            var listener = new WorkspaceListener();
+            VeryFacade.Instance.RegisterMediator(listener);
+            try
+            {
+                var ide = new CppIde();
+                // The server's IDE package is of a version this machine has no file of.
+                ((CourseProxy)VeryFacade.Instance.RetrieveProxy(CourseProxy.NAME)).JsVersion = "7.7.7";
+                typeof(CppNewCodeViewController).GetMethod("CheckJsCode", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .Invoke(ide, null);
+
+                // It is tried again every 8 s, 22 times at most (3 minutes), then the workspace opens once.
+                for (int i = 0; i < 200 * 4; i++)
+                {
+                    EngineLoop.Tick(0.25f);
+                    VeryFacade.Instance.Update();
+                    System.Threading.Thread.Sleep(5);
+                }
+                Assert.Equal(1, listener.Opened);
             }
             finally
             {

@@ -327,9 +327,10 @@ namespace Scripts.Hotfix
                     ShowWaitText($"IDE模版更新中，请于3分钟后重新尝试");
                     Debug.LogWarning("updateVersion" + updateVersion + "===localVersion:" + localVersion);
                     await VeryFS.Utilities.Async.FSTask.Delay(8000); //中间休息
-                    // The retry is started without waiting for it, and this call carries on to the
-                    // download below.
+                    // The retry is started without waiting for it, and this call ends here; the
+                    // download below waits for a matching version.
                     CheckJsCode().FireAndForget();
+                    return;
                 }
 
                 //C++仍然需要下载
