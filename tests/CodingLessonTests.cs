@@ -118,6 +118,28 @@ namespace Hotfix.Tests
             }
         }
 
+        /// <summary>A stage of the Python IDE that keeps whether it was told to use the IDE's own keyboard.</summary>
+        private sealed class Stage : Scripts.Hotfix.AbstractStageView
+        {
+            public Stage() : base(new FairyGUI.GComponent())
+            {
+            }
+
+            public bool DiyKeyboard => useDiyKeyboard;
+        }
+
+        [Fact]
+        public void AKeyboardTypeChangeBeforeThePythonIdesQuickInputIsMadeLeavesTheStageAsItWas()
+        {
+            TestApp.Register();
+            var stage = new Stage();
+            stage.SetUseDiyKeyboard(true);
+            var ide = new Scripts.Hotfix.PythonMortonSoftViewController(new FairyGUI.GComponent(), null) { StageView = stage };
+
+            ide.HandleNotification(new PureMVC.Patterns.Observer.Notification("EVT_UPDATE_KEYBOARD_TYPE", false));
+            Assert.True(stage.DiyKeyboard);
+        }
+
         [Fact]
         public void ACppRunThroughTheCloudCompilerShowsItsCompileErrorOnTheUsersLine()
         {

@@ -157,9 +157,8 @@ namespace Scripts.Hotfix
                         if (_pythonQuickInput != null)
                         {
                             _pythonQuickInput.OnChangeKeyboardType((bool)notification.Body);
+                            StageView?.SetUseDiyKeyboard(_pythonQuickInput.useDiyKeyboard);
                         }
-                        // This reads _pythonQuickInput without the null check used above.
-                        StageView?.SetUseDiyKeyboard(_pythonQuickInput.useDiyKeyboard);
                         break;
                     }
                 case "EVT_PYTHON_SOFT_MESSAGE_BOX_HIDE":
