@@ -195,6 +195,30 @@ namespace Hotfix.Tests
         }
 
         [Fact]
+        public void TheTeachersScreenCaptureLiftsTheMobileCaptureBarUntilThePictureIsTaken()
+        {
+            // As the teacher's capture_screenshots command takes the learner's screen
+            // (CaptureScreenshotCommand) while the mobile capture is barred.
+            Scripts.Hotfix.UIUtil.DisableMobileCapture = true;
+            try
+            {
+                var capture = Scripts.Hotfix.MortonMultiWindowUtils.GetMortonScreenCaptureData();
+                // Waiting for the frame's end before the picture: the capture is let through.
+                Assert.False(Scripts.Hotfix.UIUtil.DisableMobileCapture);
+                for (int i = 0; i < 5 && !capture.IsCompleted; i++)
+                {
+                    UnityEngine.EngineLoop.Tick(1f / 30f);
+                }
+                Assert.True(capture.IsCompleted);
+                Assert.True(Scripts.Hotfix.UIUtil.DisableMobileCapture);
+            }
+            finally
+            {
+                Scripts.Hotfix.UIUtil.DisableMobileCapture = false;
+            }
+        }
+
+        [Fact]
         public void TheDeviceCheckReportsTheMissingSpeakerAndNotTheEnginesMicrophoneOrCamera()
         {
             using (var app = new AppRun(null))

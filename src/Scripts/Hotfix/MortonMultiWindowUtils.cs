@@ -184,12 +184,12 @@ namespace Scripts.Hotfix
             var disableMobileCapture = UIUtil.DisableMobileCapture;
             UIUtil.DisableMobileCapture = false;
             // 重新允许截屏，防止编辑区卡屏界面黑屏无法截图
-            UIUtil.DisableMobileCapture = disableMobileCapture;
 
             Debug.Log("Capture Morton Screen");
             // Capturing before end of frame would read an unfinished frame.
             await new WaitForEndOfFrame().AsTask();
             var texture2D = ScreenCapture.CaptureScreenshotAsTexture();
+            UIUtil.DisableMobileCapture = disableMobileCapture;
             if (texture2D == null)
             {
                 Debug.Log("[Morton Screen Capture] Capture failed, please check your device settings.");
