@@ -221,8 +221,7 @@ namespace Scripts.Hotfix
                 return;
             }
             // The error type is only known on the page, so the handling continues in the callback.
-            // Only "syntax_error" is handled; any other type leaves isOJCompileIng set by this
-            // method.
+            // Only "syntax_error" is handled; any other type just releases the lock.
             this.IdeBrowser.EvaluateJavaScript("window.GetCPPErrorType()", (Action<string>)(errorType =>
             {
                 if (errorType == "syntax_error")
@@ -280,6 +279,8 @@ namespace Scripts.Hotfix
                     }
                     this.ExcutePythonFinish();
                 }
+                else
+                    this.isOJCompileIng = false;
             }), true);
         }
 
