@@ -265,8 +265,8 @@ namespace Scripts.Hotfix
                         isWebH5Kill = true;
                         ExcutePythonFinish();
                         SetWebH5Visiable(false);
-                        await SaveAsync(false,"AutoSave",true, "");
                     }
+                    await SaveAsync(false,"AutoSave",true, "");
                     
                     var asb = QueryCachedCommitAnswerParamBuilder(true);
                     asb.SetIsRight(1);
