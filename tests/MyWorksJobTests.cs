@@ -10,8 +10,9 @@ namespace Hotfix.Tests
     /// My works from the lesson tab's statistics: the works page lists the units of the latest
     /// homework's level and the works of the committed unit, plays the one clicked, and reloads
     /// the works of a level picked in its level picker; a unit's works of two questions are chosen by
-    /// question in its combo; a unit's homework card opens them in a popup; a work edited opens in
-    /// the block IDE with its question and is submitted again.
+    /// question in its combo; a unit with no works that carries the red dot is picked; a unit's
+    /// homework card opens them in a popup; a work edited opens in the block IDE with its question
+    /// and is submitted again.
     /// </summary>
     public class MyWorksJobTests
     {
@@ -82,6 +83,24 @@ namespace Hotfix.Tests
                 Assert.Contains("myworksCombo [GComboBox] \"作品2\"", second);
                 Assert.Equal(1, second.Split("MyWorksWorkItem [").Length - 1);
                 Assert.DoesNotContain("  dropdown [", second);
+            }
+        }
+
+        [Fact]
+        public void AUnitWithNoWorksThatCarriesTheNewHomeworksRedDotIsPickedFromTheWorksList()
+        {
+            using (var app = new AppRun("myworks"))
+            {
+                // Unit 3's homework came back with no works, and the newest homework news is for it.
+                AppRun.Copy(Path.Combine(AppRun.Root, "tests", "data", "myworks-reddot"), app.Data);
+                app.Start();
+                OpenTheWorks(app);
+
+                app.WaitForRequest("/api/v2/homework/subject");
+                string works = app.WaitFor("btn_changeLevel [GButton] \"Scratch-L1\"");
+                Assert.Contains("MyWorksUnitItem [GButton] \"Unit 3\"", works);
+                Assert.Matches("u3d_hwSys_selectUnit_click [^\\n]*\"unitId\":1003}", app.Output);
+                Assert.DoesNotContain("ArgumentOutOfRangeException", app.Output);
             }
         }
 

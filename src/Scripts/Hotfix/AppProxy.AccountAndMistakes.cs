@@ -1478,7 +1478,7 @@ namespace Scripts.Hotfix
                 for (int i = 0; i < myWorks.Count; ++i)
                 {
                     var myWork = myWorks[i];
-                    if (myWork.homeworkIds != null && myWorks.Count > 0)
+                    if (myWork.homeworkIds != null && myWork.homeworkIds.Count > 0)
                     {
                         unitHomeWorkDic[myWork.unitId] = myWorks[i].homeworkIds;
                     }
