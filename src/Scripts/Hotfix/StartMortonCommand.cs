@@ -670,20 +670,21 @@ namespace Scripts.Hotfix
                 HotLog.Error(e.ToString());
                 blackGraph?.Dispose();
 
-                // Only error code 100 ends the lesson. Any other HTTP error is logged and nothing
-                // more; the loading screen is not left by this handler.
-                if (e.errorCode == 100)
+                // Error code 100 ends the lesson at once. Any other HTTP error shows its message
+                // first, then ends the lesson as well.
+                if (e.errorCode != 100)
                 {
-                    appProxy.QuestManager.TerminateWeeklyStudyQuest();
+                    await UIModule.MsgBox(I18NEx.Str("Error"), e.Message);
+                }
+                appProxy.QuestManager.TerminateWeeklyStudyQuest();
 
-                    if (AppModule.IsInLiveCourse)
-                    {
-                        await LiveCourseExceptionExit(appProxy, "HttpRequestException");
-                    }
-                    else
-                    {
-                        GoBack();
-                    }
+                if (AppModule.IsInLiveCourse)
+                {
+                    await LiveCourseExceptionExit(appProxy, "HttpRequestException");
+                }
+                else
+                {
+                    GoBack();
                 }
             }
             catch (Exception e)
