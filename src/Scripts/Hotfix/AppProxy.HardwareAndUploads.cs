@@ -1696,10 +1696,11 @@ namespace Scripts.Hotfix
                         Question_id = questionId,
                         QuestionModel = APP.uIModel.QuestionModel,
                     };
-                    // The callback completes the task, so the wait below resumes when the download
-                    // reports back.
+                    // The callback keeps the board's status code and completes the task, so the
+                    // wait below resumes when the download reports back.
                     await IBlockDownLoader.DownLoadCode(info1.Strs, info1.Unit_id, info1.Question_id, info.MacAddress, (result, mCode) =>
                     {
+                        info1.Code = mCode;
                         info1.Callback?.Invoke(result);
                         info1.Task.SetResult();
                     });
