@@ -32,6 +32,8 @@ namespace Hotfix.Tests
 
                 // The teacher of the class is the AI helper, whose socket opens with the room.
                 app.WaitForRequest("WS im.school.example /im-business/v1/ws", 90);
+                // The class's teacher is asked of the live service.
+                Assert.StartsWith("GET live.school.example ", app.WaitForRequest("/live-api/v1/crm/teacherInfo?classId="));
 
                 app.Do("click LiveReplaySmallClassPC.Main/imEntry");
                 app.WaitFor("PopupIMView.PCIM [");

@@ -260,15 +260,14 @@ namespace Scripts.Hotfix
         }
 
         /// <summary>
-        /// In production this resolves to the same host as LiveRoomHost, while testing builds use
-        /// separate live and room hosts. Code that compares the two hosts cannot assume they
-        /// differ.
+        /// Live service base address, for class info. Testing builds use one of two test hosts,
+        /// picked by UseT0; all other builds use production.
         /// </summary>
         public string ClassInfoHost
         {
             get
             {
-                return IsTesting ? (UseT0 ? "https://live.testing.school.example" : "https://live.testing1.school.example") : "https://room.school.example";
+                return IsTesting ? (UseT0 ? "https://live.testing.school.example" : "https://live.testing1.school.example") : "https://live.school.example";
             }
         }
 
