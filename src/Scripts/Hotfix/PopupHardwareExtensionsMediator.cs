@@ -43,8 +43,7 @@ namespace Scripts.Hotfix {
         private bool _canceld = false;
         private int _lastClickedTopTabIndex = -1;
         /// <summary>
-        /// Set at the end of OnRegister, so during registration it still holds the value from the
-        /// previous opening of this popup.
+        /// Set in OnRegister before the board view is picked, from the current hardware status.
         /// </summary>
         private bool _hasConnected = false;
         private bool _lockExtension = false;
@@ -90,8 +89,7 @@ namespace Scripts.Hotfix {
 
         /// <summary>
         /// Order matters: UpdateData must fill _controlBoards and _selectedBoardIndex before the
-        /// board view, UpdateBoardData builds the group lists before UpdateExtensions picks one,
-        /// and _hasConnected is refreshed last.
+        /// board view, and UpdateBoardData builds the group lists before UpdateExtensions picks one.
         /// </summary>
         public override async void OnRegister(object[] args) {
             HotLog.Debug($"{MediatorName}.OnRegister()");
@@ -117,6 +115,7 @@ namespace Scripts.Hotfix {
             _tabList.numItems = 0;
             _contentList.numItems = 0;
             UpdateData();
+            _hasConnected = HardwareManager.Instance.HardwareStatus == HardwareStatusEnum.Connected;
             // Locked or connected shows only the chosen board's title instead of the selectable
             // tab list.
             if (_lockExtension || _hasConnected) {
@@ -136,7 +135,6 @@ namespace Scripts.Hotfix {
             UpdateExtensions(false, 0);
             _lastClickedTopTabIndex = _titleList.selectedIndex;
             _canceld = false;
-            _hasConnected = HardwareManager.Instance.HardwareStatus == HardwareStatusEnum.Connected;
         }
 
         /// <summary>
