@@ -1273,6 +1273,9 @@ namespace Scripts.Hotfix
 
         private GTreeNode GetTreeNodeByPath(GTreeNode treeNode, string path)
         {
+            // The start node matches too, so the root folder's path finds tree.rootNode.
+            if ((treeNode.data as FileSystemTreeNodeData)?.FullName == path)
+                return treeNode;
             for (int i = 0; i < treeNode.numChildren; i++)
             {
                 var node = treeNode.GetChildAt(i);
