@@ -9,10 +9,10 @@ namespace Hotfix.Tests
     /// <summary>
     /// My works from the lesson tab's statistics: the works page lists the units of the latest
     /// homework's level and the works of the committed unit, plays the one clicked, and reloads
-    /// the works of a level picked in its level picker; a unit's works of two questions are chosen by
-    /// question in its combo; a unit with no works that carries the red dot is picked; a unit's
-    /// homework card opens them in a popup; a work edited opens in the block IDE with its question
-    /// and is submitted again.
+    /// the works of a level picked in its level picker, and opens empty with no latest homework;
+    /// a unit's works of two questions are chosen by question in its combo; a unit with no works
+    /// that carries the red dot is picked; a unit's homework card opens them in a popup; a work
+    /// edited opens in the block IDE with its question and is submitted again.
     /// </summary>
     public class MyWorksJobTests
     {
@@ -53,6 +53,24 @@ namespace Hotfix.Tests
                 WaitForRequestAfter(app, worksQueries, "/courseware/v5/course/list-unit {\"userId\":10001,\"levelId\":101}");
                 Assert.Contains("subjectId=17&unitIds=1001,1002,1003",
                     WaitForRequestAfter(app, worksQueries, "/api/v2/homework/subject"));
+            }
+        }
+
+        [Fact]
+        public void WithNoLatestHomeworkTheWorksPageOpensEmptyWithoutAnError()
+        {
+            using (var app = new AppRun("myworks"))
+            {
+                // The server has no latest homework: its answer holds no data.
+                File.WriteAllText(Path.Combine(app.Data, "kids-app-api", "v2", "latest.homework.json"), "{\"errcode\":0}");
+                app.Start();
+                OpenTheWorks(app);
+
+                app.WaitForRequest("/kids-app-api/v2/latest.homework");
+                app.WaitFor("  MyWorks.Universal [");
+                Thread.Sleep(2000);
+                Assert.DoesNotContain("MyWorksUnitItem [", app.Tree());
+                Assert.DoesNotContain("PopupMyWorksBase.GetLatestHomework", app.Output);
             }
         }
 

@@ -583,6 +583,11 @@ namespace Scripts.Hotfix
                     courseCategoryId = unitData.categoryId;
                 }
                 latestInfo = await _appProxy.GetLatestHomework(subjectId, courseCategoryId);
+                if (latestInfo == null)
+                {
+                    contentTypeController.selectedIndex = 3;
+                    return;
+                }
                 LessonLevel levelData = await _appProxy.GetCourseUnitsV5(_appProxy.UserId, latestInfo.subjectId, latestInfo.courseId);
                 _appProxy.SetLearningSubjectId(subjectId);
                 _appProxy.SetLearningTemplateId(latestInfo.templateId);
