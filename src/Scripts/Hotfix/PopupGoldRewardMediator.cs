@@ -63,6 +63,9 @@ namespace Scripts.Hotfix
         public override async void OnRegister(object[] args)
         {
             HotLog.LogTrack(MediatorName, "OnRegister");
+            // The popup-show handler is attached only once the view is on stage, and detached
+            // again in OnRemove.
+            Window.onAddedToStage.Add(OnAddedToStage);
             try
             {
                 // Reset per registration so callbacks from an earlier showing are never reused
@@ -184,10 +187,6 @@ namespace Scripts.Hotfix
                     Debug.LogError($"{MediatorName} page is error : {page} ");
                     Window.Hide();
                 }
-
-                // The popup-show handler is attached only once the view is on stage, and detached
-                // again in OnRemove.
-                Window.onAddedToStage.Add(OnAddedToStage);
             }
             catch (Exception e)
             {
