@@ -108,7 +108,8 @@ namespace Scripts.Hotfix
 
         /// <summary>
         /// Starts at -1, so the first check after permission always counts the devices. When the
-        /// count is unchanged, nothing is touched.
+        /// count is unchanged and nonzero, the page stays on "authed"; no device sets "nodevice"
+        /// again on every check.
         /// </summary>
         public void UpdateComboBox()
         {
@@ -122,7 +123,7 @@ namespace Scripts.Hotfix
             }
 
             var devices = AudioUtil.GetSortedMicrophoneDevices();
-            if (_microphoneCount == devices.Length)
+            if (_microphoneCount == devices.Length && devices.Length != 0)
             {
                 return;
             }
