@@ -1,4 +1,6 @@
 using System;
+using System.Threading;
+using FairyGUI;
 using LitJson;
 using Scripts.Hotfix;
 using VeryFS.Framework.Runtime.MVC;
@@ -7,8 +9,8 @@ using Xunit;
 namespace Hotfix.Tests
 {
     /// <summary>
-    /// Live class chat: a room message's JSON becomes an entry of the chat list, and the chat
-    /// filter picks which entries show.
+    /// Live class chat: a room message's JSON becomes an entry of the chat list, the chat filter
+    /// picks which entries show, and the chat panels show them.
     /// </summary>
     public class LiveMessageTests
     {
@@ -65,6 +67,43 @@ namespace Hotfix.Tests
             Assert.Equal(new[] { "mine", "//img/a.gif" }, chat.GetFilterContents().ConvertAll(c => c.text));
             chat.SetFilterType(room.liveId, ChatMsgFilterType.All);
             manager.ClearLiveData();
+        }
+
+        [Fact]
+        public void AnImageOfTheHistoryIsShownWithTheOpenChatPanelsImagesEachTimeThePanelOpens()
+        {
+            LivePlayerManager manager = EnterRoom(App(), new LiveClassInfo { liveId = "room-image" });
+            manager.OnReceivedLiveMsg(ChatMessage("i1", 1, "teacher", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), "{\"type\":\"image\",\"data\":{\"text\":\"\",\"src\":\"//img/star.png\"}}"));
+            UIPackage.AddPackage("Main");
+            UIPackage.AddPackage("Emoji");
+            GComponent chat = UIPackage.CreateObject("Main", "LiveChat").asCom;
+            GComponent groupChat = UIPackage.CreateObject("Main", "LiveChat").asCom;
+            var module = new LiveChatModule(chat);
+            var groupModule = new LiveChatModuleNoUsers(groupChat);
+            GObject Image(GComponent panel) => panel.GetChild("listChats").asList.GetChildAt(0).asCom.GetChild("image");
+
+            // The image loads are left pending: no frames run here.
+            SynchronizationContext context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new FrameContext());
+            try
+            {
+                // Opened, closed and opened again: the panel's image item takes its image from the
+                // images of the panel as it is open.
+                for (int open = 0; open < 2; open++)
+                {
+                    module.Register();
+                    groupModule.Register();
+                    Assert.Contains(Image(chat), module.ImageProvider.RequireImage("//img/star.png").RefObjects);
+                    Assert.Contains(Image(groupChat), groupModule.ImageProvider.RequireImage("//img/star.png").RefObjects);
+                    module.UnRegister();
+                    groupModule.UnRegister();
+                }
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+                manager.ClearLiveData();
+            }
         }
 
         [Fact]

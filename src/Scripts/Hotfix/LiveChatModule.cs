@@ -170,13 +170,13 @@ namespace Scripts.Hotfix
             UIConfig.inputCaretSize = 3;
 
             _userList.numItems = 0;
+            // A fresh provider per Register, made before the history fills its image items;
+            // UnRegister shuts it down, so image items must not be filled between the two calls.
+            _imageProvider = new ImageProvider();
             // The scroll check reads the list state, so the history is loaded with scrollToBottom
             // forced true to start at the newest message.
             RefreshChatList(true, LivePlayerManager.Instance.GetLiveData<LiveDataChat>(MsgType.kMsgTypeRoomChattingMsg, true));
             _chatEmojisPopup.visible = false;
-            // A fresh provider per Register; UnRegister shuts it down, so image items must not be
-            // filled between the two calls.
-            _imageProvider = new ImageProvider();
 
             _tabCtrl.selectedIndex = 0;
             _silenceTypeCtrl.selectedIndex = 0;

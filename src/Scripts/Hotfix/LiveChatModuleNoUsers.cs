@@ -155,9 +155,9 @@ namespace Scripts.Hotfix
             // the panel closes.
             _oldCaretSize = UIConfig.inputCaretSize;
             UIConfig.inputCaretSize = 3;
+            _imageProvider           = new ImageProvider();
             RefreshChatList(true, LivePlayerManager.Instance.GetLiveData<LiveDataChat>(Common.MsgType.Text));
             _chatEmojisPopup.visible = false;
-            _imageProvider           = new ImageProvider();
             _silenceTypeCtrl.selectedIndex = 0;
             _chatInput.text = string.Empty;
             _chatInput.enabled = true;
