@@ -1,8 +1,12 @@
 using System;
+using System.IO;
+using System.Linq;
 using System.Threading;
 using FairyGUI;
+using Google.Protobuf;
 using LitJson;
 using Scripts.Hotfix;
+using Server;
 using VeryFS.Framework.Runtime.MVC;
 using Xunit;
 
@@ -136,6 +140,42 @@ namespace Hotfix.Tests
             LivePlayerChat chat = manager.GetLiveData<LiveDataChat>(Common.MsgType.LetterContent).Chat;
             Assert.Equal(new[] { "a", "b" }, chat.Contents.ConvertAll(c => c.text));
             manager.ClearLiveData();
+        }
+
+        [Fact]
+        public void AProtobufMessageIsPostedAsItsOwnBytes()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "hotfix-livemsg-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            string log = Path.Combine(data, "requests.log");
+            SynchronizationContext context = SynchronizationContext.Current;
+            var frames = new FrameContext();
+            using (var server = new StandInServer(data, AppRun.FreePort(), log))
+            {
+                server.Start();
+                Environment.SetEnvironmentVariable("HOTFIX_SERVER", server.Url);
+                SynchronizationContext.SetSynchronizationContext(frames);
+                try
+                {
+                    App();
+                    // The time 200 is the varint C8 01 and the expand holds 00 FF: bytes that are no UTF-8 text.
+                    var msg = new Common.Msg { MsgType = Common.MsgType.LetterContent, Time = 200, Expand = ByteString.CopyFrom(0, 0xFF) };
+                    LivePlayerManager.Instance.SendLiveMsg(msg);
+                    DateTime end = DateTime.UtcNow.AddSeconds(10);
+                    while (!File.Exists(log) || !File.ReadAllText(log).Contains("/live.message"))
+                    {
+                        Assert.True(DateTime.UtcNow < end, "the message was never posted");
+                        frames.Frame();
+                    }
+                    Assert.EndsWith("/kids-app-api/v2/live.message <" + msg.ToByteArray().Length + " bytes>", File.ReadAllLines(log).Single());
+                }
+                finally
+                {
+                    SynchronizationContext.SetSynchronizationContext(context);
+                    Environment.SetEnvironmentVariable("HOTFIX_SERVER", null);
+                }
+            }
+            Directory.Delete(data, true);
         }
 
         [Fact]

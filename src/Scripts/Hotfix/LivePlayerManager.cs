@@ -540,7 +540,7 @@ namespace Scripts.Hotfix
             WebAPI api = WebAPI.Instance;
             try
             {
-                await api.SendLiveMsg(System.Text.Encoding.UTF8.GetString(_msg.ToByteArray()));
+                await api.SendLiveMsg(_msg.ToByteArray());
             }
             catch (Exception e)
             {

@@ -508,7 +508,7 @@ namespace Scripts.Hotfix
 			Log.Debug($"responseJson: {responseJson}");
 		}
 
-		public async FSTask SendLiveMsg(string _protobuf)
+		public async FSTask SendLiveMsg(byte[] _protobuf)
 		{
 			string url = MortonBackendHost + "/kids-app-api/v2/live.message";
 			var header = new Dictionary<string, string>()

@@ -59,6 +59,12 @@ namespace Scripts.Hotfix
             return SendAsync(UnityWebRequest.kHttpVerbPOST, url, ToBytes(body), "application/json", header, options);
         }
 
+        /// <summary>POSTs the bytes <paramref name="body"/> as they are (binary unless the headers name another Content-Type).</summary>
+        public static FSTask<string> Post(string url, byte[] body, Dictionary<string, string> header = null, MortonHttpOptions options = null)
+        {
+            return SendAsync(UnityWebRequest.kHttpVerbPOST, url, body, "application/octet-stream", header, options);
+        }
+
         /// <summary>POSTs a file as multipart form data: field <paramref name="fieldName"/> holds <paramref name="data"/> named <paramref name="fileName"/>.</summary>
         public static FSTask<string> Post(string url, string fileName, string fieldName, byte[] data, MortonHttpOptions options = null)
         {
