@@ -26,39 +26,29 @@ namespace Hotfix.Tests
             }
         }
 
-        /// <summary>Counts the tooltip hiding (EVT_HIDE_TOOLTIP) that the quit sends once it goes on.</summary>
-        private sealed class QuitListener : VeryMediator
+        /// <summary>Counts the notifications of one name: the tooltip hiding (EVT_HIDE_TOOLTIP) that the
+        /// quit sends once it goes on, or the workspace openings (EVT_CPP_NEW_CHECK_WORKSPACE) of the
+        /// IDE package check.</summary>
+        private sealed class NotificationCounter : VeryMediator
         {
-            public int HideTips;
+            private readonly string _notificationName;
+            public int Count;
 
-            public override string MediatorName => "CppIdeQuitTests.QuitListener";
+            public NotificationCounter(string notificationName)
+            {
+                _notificationName = notificationName;
+            }
+
+            public override string MediatorName => "CppIdeQuitTests." + _notificationName;
 
             public override string[] ListNotificationInterests()
             {
-                return new[] { "EVT_HIDE_TOOLTIP" };
+                return new[] { _notificationName };
             }
 
             public override void HandleNotification(INotification notification)
             {
-                HideTips++;
-            }
-        }
-
-        /// <summary>Counts the workspace openings (EVT_CPP_NEW_CHECK_WORKSPACE) of the IDE package check.</summary>
-        private sealed class WorkspaceListener : VeryMediator
-        {
-            public int Opened;
-
-            public override string MediatorName => "CppIdeQuitTests.WorkspaceListener";
-
-            public override string[] ListNotificationInterests()
-            {
-                return new[] { "EVT_CPP_NEW_CHECK_WORKSPACE" };
-            }
-
-            public override void HandleNotification(INotification notification)
-            {
-                Opened++;
+                Count++;
             }
         }
 
@@ -76,7 +66,7 @@ namespace Hotfix.Tests
         public void LeavingWhileTheCodeRunsAsksFirst()
         {
             TestApp.Register();
-            var listener = new QuitListener();
+            var listener = new NotificationCounter("EVT_HIDE_TOOLTIP");
             VeryFacade.Instance.RegisterMediator(listener);
             try
             {
@@ -87,18 +77,18 @@ namespace Hotfix.Tests
                 Frames(5);
                 GComponent box = MessageBoxTests.OpenBox();
                 Assert.NotNull(box);
-                Assert.Equal(0, listener.HideTips);
+                Assert.Equal(0, listener.Count);
                 box.GetChild("cancelButton").onClick.Call();
                 Frames(5);
                 Assert.Null(MessageBoxTests.OpenBox());
-                Assert.Equal(0, listener.HideTips);
+                Assert.Equal(0, listener.Count);
 
                 ide.QuitIDE(ScratchViewController.ScratchExitAction.BackFromQuestion);
                 Frames(5);
                 MessageBoxTests.OpenBox().GetChild("okButton").onClick.Call();
                 Frames(5);
                 Assert.Null(MessageBoxTests.OpenBox());
-                Assert.Equal(1, listener.HideTips);
+                Assert.Equal(1, listener.Count);
             }
             finally
             {
@@ -110,7 +100,7 @@ namespace Hotfix.Tests
         public void AnIdePackageOfAnotherVersionIsWaitedForAndTheWorkspaceOpensOnce()
         {
             TestApp.Register();
-            var listener = new WorkspaceListener();
+            var listener = new NotificationCounter("EVT_CPP_NEW_CHECK_WORKSPACE");
             VeryFacade.Instance.RegisterMediator(listener);
             try
             {
@@ -127,7 +117,7 @@ namespace Hotfix.Tests
                     VeryFacade.Instance.Update();
                     System.Threading.Thread.Sleep(5);
                 }
-                Assert.Equal(1, listener.Opened);
+                Assert.Equal(1, listener.Count);
             }
             finally
             {
