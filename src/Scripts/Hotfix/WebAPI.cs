@@ -1363,8 +1363,7 @@ namespace Scripts.Hotfix
                 else
                 {
                     UploadLog(result, ossBucketName, ossEndPoint, sceneId, fileExt, true);
-                    await FSTask.Delay((int)(10 * 60 * 1000) * 10);
-                    attempts = 10;
+                    break;
                 }
                 await FSTask.Delay(1000);//OSS_UPLOAD_RETRY_INTERVAL
             }
