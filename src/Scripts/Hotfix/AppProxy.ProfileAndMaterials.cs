@@ -74,6 +74,11 @@ namespace Scripts.Hotfix
                                     var zip = new System.IO.Compression.ZipArchive(ms);
                                     foreach (var entry in zip.Entries)
                                     {
+                                        // A folder entry has an empty name and nothing to write.
+                                        if (string.IsNullOrEmpty(entry.Name))
+                                        {
+                                            continue;
+                                        }
                                         // Only entry.Name is used, so folders inside the archive
                                         // are flattened and every file lands directly in dir. Two
                                         // entries with the same file name in different folders
