@@ -83,7 +83,7 @@ namespace Scripts.Hotfix
                                         // are flattened and every file lands directly in dir. Two
                                         // entries with the same file name in different folders
                                         // overwrite each other, and the later one wins.
-                                        string entryPath = dir + entry.Name;
+                                        string entryPath = System.IO.Path.Combine(dir, entry.Name);
                                         // This rejects any entry whose resolved path escapes dir,
                                         // such as a name containing "..", and keeps extracting the
                                         // rest.
