@@ -188,7 +188,9 @@ namespace Scripts.Hotfix
                     }
 
                     // 正式提交结束按钮，不展示结果界面
-                    if (backAction == ScratchExitAction.FinishQuestion && !isSkip)
+                    // A failed upload is shown by the failure popup below instead.
+                    if (backAction == ScratchExitAction.FinishQuestion && !isSkip &&
+                        (!string.IsNullOrEmpty(requestUrl) || !isAppUploadSuccess || _courseProxy.IsDebug))
                     {
                         _closing = false;
                         _saving = false;

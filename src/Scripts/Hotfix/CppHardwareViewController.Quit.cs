@@ -147,7 +147,9 @@ namespace Scripts.Hotfix
                     {
                         Debug.LogErrorFormat("zhangsan--- call learning proxy upload file has e {0}", e.Message);
                     }
-                    if (backAction == ScratchExitAction.FinishQuestion && !isSkip)
+                    // A failed upload is shown by the failure popup below instead.
+                    if (backAction == ScratchExitAction.FinishQuestion && !isSkip &&
+                        (!string.IsNullOrEmpty(filename) || !needSave || _courseProxy.IsDebug))
                     {
                         _closing = false;
                         _saving = false;
