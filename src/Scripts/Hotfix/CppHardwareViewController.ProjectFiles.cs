@@ -570,9 +570,10 @@ namespace Scripts.Hotfix
 
         private async FSTask<string> SaveEditingFile()
         {
-            // The cache directory is cleared first. This ensures that files from an earlier
-            // project cannot survive the copy that follows.
-            NewProjectHelp.DeleteYAMLDir(GetCacheDirectoryPath());//使用全新项目时清空缓存路径里的创作文件，确保之前的代码都被清空
+            // The cache directory is cleared only when the learner starts again from a fresh
+            // project, so files from the earlier work cannot survive the copy that follows.
+            if (NewProjectHelp.IsResetLastCommit())
+                NewProjectHelp.DeleteYAMLDir(GetCacheDirectoryPath());//使用全新项目时清空缓存路径里的创作文件，确保之前的代码都被清空
             string yamlDir = QuestionPackageDir; //全新项目时的文件路径
             string extractPath = await GetExtractPath(); //还未解压的yaml
 
