@@ -334,6 +334,9 @@ namespace Hotfix.Tests
                     Thread.Sleep(200);
                 }
                 Assert.True(File.Exists(unpacked));
+
+                // With no editor page to answer, setting the font size waits for nothing: the loading screen goes.
+                lesson.WaitForGone("PopupLoading.Common", 30);
             }
         }
 

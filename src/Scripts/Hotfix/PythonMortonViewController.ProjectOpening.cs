@@ -42,7 +42,7 @@ namespace Scripts.Hotfix
 
         public async FSTask SetFontSize(FontSize fntSize)
         {
-            bool ret = false;
+            bool ret = _ideBrowser == null;
             int size = 28;
             if (fntSize == FontSize.Big)
                 size = 40;
@@ -51,8 +51,8 @@ namespace Scripts.Hotfix
             else if (fntSize == FontSize.Small)
                 size = 24;
             _ideBrowser?.EvaluateJavaScript(string.Format("setEditorFontSize({0})", size), (res) => { ret = true; }, true);
-            // Polls every 100 ms until the JavaScript callback sets ret. If _ideBrowser is null no
-            // callback ever runs, so this loop never ends.
+            // Polls every 100 ms until the JavaScript callback sets ret. Without a browser there is
+            // nothing to wait for.
             while (!ret)
                 await FSTask.Delay(100);
         }
