@@ -235,7 +235,7 @@ namespace Scripts.Hotfix
            {
                _ideBrowser = await CommonWebIdeUtil.Instance.GetEmbeddedBrowserByName(CppNewConstDefine.WebCodeType);
            }
-           isLoad = await CheckWebCodeIde();
+           isLoad = await CreateWebBrowser();
            if(_ideBrowser !=null)
                InitBrowserEx(_ideBrowser);
             if (_ideBrowser !=null)
