@@ -11,8 +11,8 @@ namespace Hotfix.Tests
 {
     /// <summary>
     /// Leaving the C++ IDE (CppNewCodeViewController.QuitIDE): while the code runs, the learner is
-    /// asked first; cancelling stays, confirming goes on with the same quit. And the check of the
-    /// IDE package's version that opens its workspace (CheckJsCode).
+    /// asked first; cancelling stays, confirming goes on with the same quit. The tutorial that leaving
+    /// (IDE_QUIT) skips. And the check of the IDE package's version that opens its workspace (CheckJsCode).
     /// </summary>
     public class CppIdeQuitTests
     {
@@ -24,11 +24,14 @@ namespace Hotfix.Tests
                 _courseProxy = (CourseProxy)VeryFacade.Instance.RetrieveProxy(CourseProxy.NAME);
                 CodeCommonInfo = new CPPNewCommonInfo();
             }
+
+            /// <summary>The screen's root, as OnRegister takes it from the popup.</summary>
+            public GComponent Root { set { _rootView = value; } }
         }
 
         /// <summary>Counts the notifications of one name: the tooltip hiding (EVT_HIDE_TOOLTIP) that the
-        /// quit sends once it goes on, or the workspace openings (EVT_CPP_NEW_CHECK_WORKSPACE) of the
-        /// IDE package check.</summary>
+        /// quit sends once it goes on, the workspace openings (EVT_CPP_NEW_CHECK_WORKSPACE) of the
+        /// IDE package check, or the tutorial's starts (EVT_PYTHON_SOFT_TUTORIAL_START).</summary>
         private sealed class NotificationCounter : VeryMediator
         {
             private readonly string _notificationName;
@@ -92,6 +95,28 @@ namespace Hotfix.Tests
             }
             finally
             {
+                VeryFacade.Instance.RemoveMediator(listener.MediatorName);
+            }
+        }
+
+        [Fact]
+        public void LeavingBeforeTheTutorialEndsDoesNotStartItAgain()
+        {
+            TestApp.Register();
+            var listener = new NotificationCounter("EVT_PYTHON_SOFT_TUTORIAL_START");
+            VeryFacade.Instance.RegisterMediator(listener);
+            try
+            {
+                // A learner who has not been through the tutorial leaves the IDE (IDE_QUIT skips it).
+                PlayerPrefs.SetInt("PythonTutorialIndex", 0);
+                new CppIde { Root = new GComponent() }.JumpTutorial();
+                Frames(30);
+                Assert.Equal(0, listener.Count);
+                Assert.Equal(3, PlayerPrefs.GetInt("PythonTutorialIndex"));
+            }
+            finally
+            {
+                PlayerPrefs.DeleteKey("PythonTutorialIndex");
                 VeryFacade.Instance.RemoveMediator(listener.MediatorName);
             }
         }

@@ -924,7 +924,7 @@ namespace Scripts.Hotfix {
 
         private async FSTask CheckTutorialState(bool open)
         {
-            await ShowTutorial();
+            if (open) await ShowTutorial();
         }
 
         /// <summary>
