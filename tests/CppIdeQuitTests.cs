@@ -1,7 +1,10 @@
+using System.IO;
+using System.IO.Compression;
 using FairyGUI;
 using PureMVC.Interfaces;
 using Scripts.Hotfix;
 using Scripts.Hotfix.Proxies;
+using Server;
 using UnityEngine;
 using VeryFS.Framework.Runtime;
 using VeryFS.Framework.Runtime.MVC;
@@ -12,7 +15,8 @@ namespace Hotfix.Tests
     /// <summary>
     /// Leaving the C++ IDE (CppNewCodeViewController.QuitIDE): while the code runs, the learner is
     /// asked first; cancelling stays, confirming goes on with the same quit. The tutorial that leaving
-    /// (IDE_QUIT) skips. And the check of the IDE package's version that opens its workspace (CheckJsCode).
+    /// (IDE_QUIT) skips. And the check of the IDE package's version and its download that opens its
+    /// workspace (CheckJsCode).
     /// </summary>
     public class CppIdeQuitTests
     {
@@ -55,13 +59,15 @@ namespace Hotfix.Tests
             }
         }
 
-        /// <summary>Frames, each delivering the notifications queued before it (as AppModule's update does).</summary>
-        private static void Frames(int count)
+        /// <summary>Frames, each delivering the notifications queued before it (as AppModule's update does);
+        /// with <paramref name="sleep"/> ms between them for answers from the network.</summary>
+        private static void Frames(int count, int sleep = 0)
         {
             for (int i = 0; i < count; i++)
             {
                 EngineLoop.Tick(1f / 30f);
                 VeryFacade.Instance.Update();
+                System.Threading.Thread.Sleep(sleep);
             }
         }
 
@@ -146,6 +152,58 @@ namespace Hotfix.Tests
             }
             finally
             {
+                VeryFacade.Instance.RemoveMediator(listener.MediatorName);
+            }
+        }
+
+        [Fact]
+        public void AnEmptyIdePackageIsFetchedAgainAndTheIdeOnDiskStays()
+        {
+            TestApp.Register();
+            var listener = new NotificationCounter("EVT_CPP_NEW_CHECK_WORKSPACE");
+            VeryFacade.Instance.RegisterMediator(listener);
+            string data = Path.Combine(Path.GetTempPath(), "hotfix-idepackage-" + System.Guid.NewGuid().ToString("N"));
+            string package = Path.Combine(data, "ide", "js", "6.6.6", "code.zip");
+            string version = IdeWorld.Instance.Get<JSCodeManager>().SkulptIdePath + "/version.txt";
+            string ide = Application.persistentDataPath + "/CppNewWeb/resource/sample6.0.0.zip/ide.html";
+            var config = IdeWorld.Instance.Get<ScratchIDEConfig>();
+            string source = config.sourceServerUrl;
+            Directory.CreateDirectory(Path.GetDirectoryName(package));
+            File.WriteAllBytes(package, new byte[0]);
+            var server = new StandInServer(data, AppRun.FreePort(), Path.Combine(data, "requests.log"));
+            server.Start();
+            try
+            {
+                // The IDE package on disk is of the server's version; the server answers it empty.
+                PythonSoftUtil.WriteStringFile(version, "6.6.6");
+                PythonSoftUtil.WriteStringFile(ide, "ide");
+                config.sourceServerUrl = server.Url + "/ide/js/";
+                ((CourseProxy)VeryFacade.Instance.RetrieveProxy(CourseProxy.NAME)).JsVersion = "6.6.6";
+                typeof(CppNewCodeViewController).GetMethod("CheckJsCode", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .Invoke(new CppIde(), null);
+                Frames(90, 10);
+                Assert.Equal(0, listener.Count);
+                Assert.True(File.Exists(ide));
+
+                // A whole package (a zip, deflated) is unpacked and the workspace opens once.
+                var zip = new MemoryStream();
+                using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+                {
+                    archive.CreateEntry("ide.html");
+                }
+                using (var zlib = new ZLibStream(File.Create(package), CompressionLevel.Optimal))
+                {
+                    zlib.Write(zip.ToArray());
+                }
+                Frames(90, 10);
+                Assert.Equal(1, listener.Count);
+            }
+            finally
+            {
+                config.sourceServerUrl = source;
+                File.Delete(version);
+                server.Dispose();
+                Directory.Delete(data, true);
                 VeryFacade.Instance.RemoveMediator(listener.MediatorName);
             }
         }

@@ -338,7 +338,7 @@ namespace Scripts.Hotfix
 
                 var updateByte = await World.Get<JSCodeManager>().RequestCodeZoomFile("", updateVersion);
                 //下载ide资源成功
-                if (updateByte != null && updateByte.Length >= 0)
+                if (updateByte != null && updateByte.Length > 0)
                 {
                     // The package is always unpacked into a folder named after this fixed zip
                     // name, whatever version was fetched.
@@ -346,8 +346,8 @@ namespace Scripts.Hotfix
                     //解压失败则重试
                     if (!decodeByte)
                     {
-                        // A failed unpack or a null download schedules a new check after 500 ms.
-                        // Failures of these kinds do not count toward updateNum.
+                        // A failed unpack or a null or empty download schedules a new check
+                        // after 500 ms. Failures of these kinds do not count toward updateNum.
                         await VeryFS.Utilities.Async.FSTask.Delay(500); //中间休息
                         CheckJsCode().FireAndForget();
                         return;
