@@ -6,7 +6,7 @@ namespace Hotfix.Tests
     /// <summary>
     /// The creative space from the old home page (the experiment that keeps it): its categories'
     /// extended lessons of the answers, the one still open first and the locked one after it; and the
-    /// old home page's profile screen.
+    /// old home page's extension lessons and its profile screen.
     /// </summary>
     public class CreativeSpaceJobTests
     {
@@ -33,6 +33,25 @@ namespace Hotfix.Tests
                 Assert.True(lessons.IndexOf("\"Flappy Cat\"") < lessons.IndexOf("\"Space Race\""));
                 Assert.Contains("combox [GComboBox] hidden \"Game studio\"", lessons);
                 app.WaitForRequest("/einstein-logic/v1/extendedLessons?userId=10001&categoryId=31");
+            }
+        }
+
+        /// <summary>
+        /// The old home page's extension lessons ask for each lesson's homework in the class the
+        /// answers give it.
+        /// </summary>
+        [Fact]
+        public void TheOldHomePagesExtensionLessonsAskForHomeworkInTheirClass()
+        {
+            using (var app = new AppRun("extension"))
+            {
+                QuestJobTests.SwitchOn(app, AppProxy.EABTestBatchType.UseOldHomePage);
+                app.Start();
+                CourseJobTests.SignInToTheOldHomePage(app);
+                app.Do("click Main.Main/btn_extension");
+
+                app.WaitFor("title [GTextField] \"Maze Runner\"");
+                app.WaitForRequest("\"unitId\":3001,\"classId\":5101");
             }
         }
 

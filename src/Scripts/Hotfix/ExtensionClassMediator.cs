@@ -872,6 +872,7 @@ namespace Scripts.Hotfix
             jsondata = data;
             cardStatus = data.ReadString("cardStatus", "");
             id = data.ReadInt("id", 0);
+            classId = data.ReadInt("classId", 0);
             categoryId = data.ReadInt("categoryId", 0);
             finishTime = data.ReadLong("finishTime", 0);
             completePercent = data.ReadInt("completePercent", 0);
