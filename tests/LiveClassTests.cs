@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Threading;
 using Xunit;
 
@@ -132,6 +133,31 @@ namespace Hotfix.Tests
                     Thread.Sleep(300);
                 }
                 Assert.Contains("  HomepageView.Universal [", app.Tree());
+            }
+        }
+
+        /// <summary>
+        /// The teacher hands the small class's brush to the user: choosing the shape tool opens its
+        /// shape panel, and choosing it again closes the panel.
+        /// </summary>
+        [Fact]
+        public void ChoosingTheShapeToolAgainClosesItsPanel()
+        {
+            using (var app = new AppRun("live-smallclass"))
+            {
+                File.WriteAllText(Path.Combine(app.Data, "live-service", "v1", "im", "rc3102b.ws"),
+                    "{\"Version\": \"1\", \"conversationType\": 2, \"msgType\": 15, \"msgText\": \"\", \"from\": \"90002\", \"to\": \"rc3102b\", \"role\": 1, \"group\": \"gr3102\", \"msgId\": \"q-brush-1\", "
+                    + "\"expand\": \"{\\\"config\\\": {\\\"authorizebrushesUsers\\\": \\\"[{\\\\\\\"userId\\\\\\\": \\\\\\\"10001\\\\\\\"}]\\\"}}\"}\n");
+                app.Start();
+                app.SignIn();
+                EnterPrepare(app, 1, "LivePlayerTencentSpecial");
+                app.Do("click LiveRoomPrepare.Main/btn_enter");
+                app.WaitFor("    brushInfo [GComponent]\n", 60);
+
+                app.Do("click LiveRoomSmallClass.Main/brushInfo/operateItem/shapeBtn");
+                Assert.Contains("      shapeOperateItem [GComponent]\n", app.Tree());
+                app.Do("click LiveRoomSmallClass.Main/brushInfo/operateItem/shapeBtn");
+                Assert.Contains("      shapeOperateItem [GComponent] hidden\n", app.Tree());
             }
         }
 

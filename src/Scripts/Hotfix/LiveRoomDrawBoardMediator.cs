@@ -197,13 +197,13 @@ namespace Scripts.Hotfix
 
             // The controller page index must match the enum value.
             operateType.selectedIndex = (int)liveRoomOperateId;
+            // Choosing Shape again toggles the shape panel, so its visibility is read before the
+            // panels are hidden.
+            bool visible = !m_ShapeOperateItem.Visible;
             SetOperateItemsVisible(false);
 
             if (updateUI)
             {
-                // Choosing Shape again toggles the shape panel. It is hidden just above, so
-                // visibility is read after that call.
-                bool visible = !m_ShapeOperateItem.Visible;
                 if (liveRoomOperateId == LiveRoomOperateId.Shape)
                 {
                     m_ShapeOperateItem.SetVisible(visible, false);
