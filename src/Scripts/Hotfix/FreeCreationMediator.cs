@@ -713,7 +713,7 @@ namespace Scripts.Hotfix
                         const string querySplit = "?";
                         if (!data.MpUrl.Contains(uArc))
                         {
-                            if (data.MpUrl.Contains(andSplit))
+                            if (data.MpUrl.Contains(querySplit))
                                 finalUrl = string.Format("{0}{1}{2}", finalUrl, andSplit, uArc);
                             else
                                 finalUrl = string.Format("{0}{1}{2}", finalUrl, querySplit, uArc);
