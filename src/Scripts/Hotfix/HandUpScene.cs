@@ -112,9 +112,15 @@ namespace Scripts.Hotfix
                 await FSTask.Delay(5000);
             }
             m_Root.gameObject.SetActive(true);
+            AppModule.onUpdate -= Update;
             AppModule.onUpdate += Update;
+            AppModule.onLateUpdate -= LateUpdate;
             AppModule.onLateUpdate += LateUpdate;
             m_Mask.gameObject.SetActive(false);
+            if (m_Rt != null)
+            {
+                m_Rt.Release();
+            }
             // Sized from the loader's current width and height, truncated to int.
             m_Rt = RenderTexture.GetTemporary((int)m_RenderTarget.width, (int)m_RenderTarget.height, 24, RenderTextureFormat.Default);
             if (m_Camera != null)
