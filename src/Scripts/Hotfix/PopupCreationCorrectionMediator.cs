@@ -147,11 +147,11 @@ namespace Scripts.Hotfix
             {
                 var indexOfVideo = video.parent.GetChildIndex(video);
                 var indexOfMenu = Window.parent.GetChildIndex(Window);
-                // Unlike the framework mediator, this one lifts itself above the video window,
-                // placing itself just after the video's index.
-                if (indexOfMenu < indexOfVideo)
+                // Moves this window down to the video's index, so the video ends up drawn above
+                // it.
+                if (indexOfMenu > indexOfVideo)
                 {
-                    Window.parent.SetChildIndex(Window, indexOfVideo + 1);
+                    Window.parent.SetChildIndex(Window, indexOfVideo);
                 }
             }
         }

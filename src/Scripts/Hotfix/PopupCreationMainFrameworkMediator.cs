@@ -244,7 +244,7 @@ namespace Scripts.Hotfix
                 }
                 case "ON_VIDEOWINDOW_SHOW":
                 {
-                    // Keeps this window above the video window when both share a parent.
+                    // Keeps this window below the video window when both share a parent.
                     ResetLayer((Window) notification.Body);
                     break;
                 }
@@ -299,11 +299,11 @@ namespace Scripts.Hotfix
             {
                 int videoIndex = video.parent.GetChildIndex(video);
                 int winIndex = Window.parent.GetChildIndex(Window);
-                // The window is moved just above the video. Example: video at index 3 and window
-                // at 1 gives a window index of 4.
-                if (winIndex < videoIndex)
+                // The window is moved just below the video. Example: video at index 1 and window
+                // at 3 gives a window index of 1 and a video index of 2.
+                if (winIndex > videoIndex)
                 {
-                    Window.parent.SetChildIndex(Window, videoIndex + 1);
+                    Window.parent.SetChildIndex(Window, videoIndex);
                 }
             }
         }

@@ -108,7 +108,7 @@ namespace Scripts.Hotfix
 
             UpdateTopBarState();
 
-            // Lets the main mediator raise its window over this video window when they share a
+            // Lets the main mediator move its window below this video window when they share a
             // parent.
             Facade.SendNotification("ON_VIDEOWINDOW_SHOW", Window);
         }
