@@ -101,7 +101,8 @@ namespace Scripts.Hotfix
             btnRetry.onClick.Add(() => {
                 HotLog.LogTrack(MediatorName, "Click Retry");
                 // The view goes back to the downloading page before the restart, so progress
-                // notices land on the visible page.
+                // notices land on the visible page; the back button asks again while it runs.
+                _downloading = true;
                 _downloadState.SetSelectedPage("downloading");
                 var proxy = Facade.RetrieveProxy(CourseProxy.NAME) as CourseProxy;
                 proxy.StartDownLoad(_unitCfg);
@@ -203,6 +204,9 @@ namespace Scripts.Hotfix
                     HandleDownloadEnd(notification.Body as UnitItemMoton);
                     break;
                 case AppEvent.CMD_CHAPTER_DOWNLOAD_PROGRESS:
+                    // Progress means a download runs again, e.g. after the error box's retry, so
+                    // the back button asks again.
+                    _downloading = true;
                     // The body is unboxed as int here, while SetDownloadedSize takes a long.
                     SetDownloadedSize((int)notification.Body);
                     break;
