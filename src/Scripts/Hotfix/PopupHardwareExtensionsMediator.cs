@@ -492,6 +492,7 @@ namespace Scripts.Hotfix {
                 item.asCom.GetChild("name").asTextField.text = data.displayName;
                 item.asCom.GetChild("description").asTextField.text = data.description;   
                 item.data = data;   
+                item.asButton.selected = data.added;
                 string imageUrl = string.Format("images/{0}", data.image);
                 Texture2D texture2D = await GetExtentionImage(imageUrl);
                 if(texture2D == null)
@@ -501,7 +502,6 @@ namespace Scripts.Hotfix {
 
                 NTexture texture = new NTexture(texture2D);
                 NTexture tabIcon = item.asCom.GetChild("icon").asLoader.texture = texture;
-                item.asButton.selected = data.added;
             }
             catch (Exception e)
             {
