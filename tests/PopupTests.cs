@@ -54,6 +54,20 @@ namespace Hotfix.Tests
         }
 
         [Fact]
+        public void TheMistakeBookOfALearnerWithoutLessonsPutsTheCaretSizeBackWhenItCloses()
+        {
+            TestApp.Register();
+            Register<PopupMortonMistake>("Mistake.Morton");
+            float caret = UIConfig.inputCaretSize;
+            VeryFacade.Instance.NavigateView("Mistake.Morton", true);
+            Frames(5);
+            Assert.NotNull(VeryFacade.Instance.RetrieveMediator("PopupMortonMistake"));
+
+            VeryFacade.Instance.RemoveMediator("PopupMortonMistake");
+            Assert.Equal(caret, UIConfig.inputCaretSize);
+        }
+
+        [Fact]
         public void ViewWithoutARegisteredMediatorDoesNotOpen()
         {
             Task<int> shown = VeryFacade.Instance.ShowWindowAsync("PopupNobodyRegistered.Hardware").AsTask();

@@ -930,6 +930,11 @@ namespace Scripts.Hotfix
            
             base.OnRegister(args);
 
+            // The caret size is saved and changed before the no-lesson return and before loading,
+            // so OnRemove always puts back the value found here.
+            oldCaretSize = UIConfig.inputCaretSize;
+            UIConfig.inputCaretSize = 3;
+
             isNetError.visible = false;
          
             backgroundSize = Vector2I.zero;
@@ -977,11 +982,6 @@ namespace Scripts.Hotfix
             // the progress display.
             mProxy.num_change = ShowLeftMistakeCount;
             await GetClassDataAsync(latestInfo);
-        
-            // The caret size is changed only after loading finishes. OnRemove puts back the saved
-            // value, which is still 0 if the screen closes before this line runs.
-            oldCaretSize = UIConfig.inputCaretSize;
-            UIConfig.inputCaretSize = 3;
         }
 
         private async FSTask GetClassDataAsync(MistakeLatestInfo latest = null)
