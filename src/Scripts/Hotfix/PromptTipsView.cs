@@ -623,13 +623,13 @@ namespace Scripts.Hotfix
             
         }
         /// <summary>
-        /// "EVT_AUDIO_STOPPED" is handled in HandleNotification but is not listed here, so it
-        /// arrives only if the owner registers it.
+        /// The names HandleNotification handles; owners merge them into their own interests.
         /// </summary>
         public static readonly string[] ListNotificationInterests = new[]{
             "EVT_POPUP_VIDEO_VIEW_CLOSED",
             "EVT_IDE_SHOW_MSG_BOX", 
             "EVT_HIDE_PROMPT_VIEW",
+            "EVT_AUDIO_STOPPED",
             "EVT_AUDIO_PLAYED",
             "CMD_LOCK_SCREEN"
         };
