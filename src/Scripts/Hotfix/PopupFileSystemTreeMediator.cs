@@ -1505,8 +1505,8 @@ namespace Scripts.Hotfix
             this.HideRename();
 
             var nodeTitle = curOptNode.cell.GetChild("title").asTextField;
-            // Submitting the unchanged name, or a name with forbidden characters, does nothing
-            // apart from dropping the current node.
+            // Submitting the unchanged name, an empty name, or a name with forbidden characters
+            // does nothing apart from dropping the current node.
             bool hasSameName = inputRename.text == Path.GetFileNameWithoutExtension(nodeTitle.text);
             string pattern = @"[/\\:,*?""<>|]";
             Regex specialCharsRegex = new Regex(pattern);
@@ -1524,7 +1524,7 @@ namespace Scripts.Hotfix
                 VeryFacade.Instance.ShowHint("文件名包含非法字符: " + uniqueSpecialChar, false);
             }
 
-            if (hasSameName || containsSpecialChars)
+            if (hasSameName || containsSpecialChars || string.IsNullOrEmpty(inputRename.text))
             {
                 ClearCurNode();
             }
