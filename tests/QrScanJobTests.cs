@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Xunit;
 
@@ -77,6 +78,14 @@ namespace Hotfix.Tests
                     Assert.DoesNotContain("HomepageView.Universal", popup);
                     Assert.Contains("qrUrl = https://open.wechat.example/bind?ticket=t-42", app.Output);
                     app.WaitForRequest("/api/v1/user/bind/wx?eventbus_id=bind-42");
+
+                    // The code is asked again while it is not scanned, not once only.
+                    DateTime end = DateTime.UtcNow.AddSeconds(10);
+                    while (app.Requests.Count(r => r.Contains("/api/v1/user/bind/wx?")) < 3 && DateTime.UtcNow < end)
+                    {
+                        Thread.Sleep(200);
+                    }
+                    Assert.True(app.Requests.Count(r => r.Contains("/api/v1/user/bind/wx?")) >= 3);
                 }
             }
             finally

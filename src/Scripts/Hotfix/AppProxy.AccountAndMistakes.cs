@@ -156,7 +156,9 @@ namespace Scripts.Hotfix
             // code.
             bool isQrCodeExpire = true;
 
-            // Set before the first await so that the loop condition holds on the first pass.
+            // Set before the first await so that the loop condition holds on the first pass. A
+            // new round makes an earlier poll, and a cancel pending from before, stop no more.
+            int round = ++checkRound;
             isChecking = true;
             HotLog.Info("sessionID::::" + sessionID);
             JsonData requestedData;
@@ -168,6 +170,8 @@ namespace Scripts.Hotfix
                 await FSTask.Delay(intervalTime);
                 
                 checkResult = await CheckFucn(sessionID, GetExtraHeaders());
+                // A poll started since then has taken over; this one ends without acting.
+                if (round != checkRound) break;
 
                 try
                 {
@@ -262,16 +266,21 @@ namespace Scripts.Hotfix
             } while (IsChecking);
         }
 
+        /// <summary>The poll that runs now; a poll or a cancel of an earlier one leaves it be.</summary>
+        private static int checkRound;
+
         /// <summary>
-        /// Clears isChecking only after intervalTime + 100 ms. A poll already waiting in its delay
-        /// can still finish once before the loop condition is read again.
+        /// Clears isChecking only after intervalTime + 100 ms, unless a new poll has started by
+        /// then. A poll already waiting in its delay can still finish once before the loop
+        /// condition is read again.
         /// </summary>
         public void CancelLoop()
         {
             // The new timer replaces any earlier reference; the earlier timer is not stopped here.
+            int round = checkRound;
             timer = FSTimer.Create(intervalTime + 100, _ =>
             {
-                isChecking = false;
+                if (round == checkRound) isChecking = false;
                 timer = null;
             });
         }
