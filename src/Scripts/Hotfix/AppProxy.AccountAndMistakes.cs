@@ -1253,9 +1253,9 @@ namespace Scripts.Hotfix
                 foreach (var kv in data.ToIEnumerable<KeyValuePair<string, JsonData>>())
                 {
                     JsonData valid = new JsonData();
+                    bool answerDisplay = false;
                     foreach (KeyValuePair<string, JsonData> value in kv.Value.ToIEnumerable<KeyValuePair<string, JsonData>>())
                     {
-                        bool answerDisplay = false;
                         if (value.Key == DataDefine.unitContentTypeArg)
                         {
                             JsonData feature = new JsonData();
@@ -1317,8 +1317,8 @@ namespace Scripts.Hotfix
                             }
                         }
 
-                        // Written once per mask entry, so the value kept is the one from the last
-                        // entry processed.
+                        // Written once per mask entry; the flag is kept across the key's entries,
+                        // so the last write tells whether any entry had one.
                         valid["answerDisplay"] = answerDisplay;
                     }
                     querys[kv.Key] = valid;
