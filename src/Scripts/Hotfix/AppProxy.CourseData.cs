@@ -375,14 +375,14 @@ namespace Scripts.Hotfix
                     new QueryChapterEnterInfo()
                     {
                         SubjectId = oneSubject.id,
-                        ChapterId = lId != 1 ? (1011 + lId - 1) : 1,
+                        ChapterId = lId > 1 ? (1011 + lId - 1) : 1,
                     });
                 var defaultChapter = new MortonUnitChapter(protoResponse.Chapters[0]);
                 levelId = defaultChapter.parentLevelId;
                 unitId = defaultChapter.parentUnitId;
-                // The chapter keeps the requested lId as its id, while its parent level and unit
-                // come from the server response.
-                if (lId != 1)
+                // A chapter asked for by an lId above 1 keeps it as its id, while its parent level
+                // and unit come from the server response; with no explicit lId it is the first.
+                if (lId > 1)
                     defaultChapter.id = lId;
                 subjectData.AddChapter(defaultChapter);
             }
