@@ -133,5 +133,21 @@ namespace Hotfix.Tests
                 Assert.DoesNotContain("UserProfile.Universal", home);
             }
         }
+
+        [Fact]
+        public void AMembersMaterialCheckSendsTheFreeMaterialsOwnVersion()
+        {
+            using (var app = new AppRun(null))
+            {
+                // A member (an agreement with second protocols) who holds free materials of version 7 and no paid ones.
+                File.WriteAllText(Path.Combine(app.Data, "api", "scratch", "school", "user", "member_agreement", "info.json"),
+                    "{\"info\": {\"status\": 0}, \"data\": [{\"multiBodyId\": 22, \"secondProtocols\": [{}]}]}");
+                Directory.CreateDirectory(Path.Combine(app.RunData, "persistent"));
+                File.WriteAllText(Path.Combine(app.RunData, "persistent", "TeacherMaterialversion.json"), "{\"version\": 7}");
+                app.Start();
+                app.SignIn();
+                Assert.Contains("{\"userID\":10001,\"freeMemberVersionNum\":7,\"paidMemberVersionNum\":0}", app.WaitForRequest("/api/scratch/user/role/config "));
+            }
+        }
     }
 }

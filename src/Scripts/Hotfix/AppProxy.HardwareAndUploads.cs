@@ -64,21 +64,21 @@ namespace Scripts.Hotfix
 
         public async FSTask CheckMaterialUpdateAsync(long userId)
         {
-            // The free version is read first, and for members it is replaced by the paid folder's
-            // version, or 0 if no paid folder is set. Reading a version also creates the folder if
-            // it is missing.
+            // The free version is always sent; members also send the paid folder's version, or 0
+            // if no paid folder is set. Reading a version also creates the folder if it is missing.
             long nowVersionNum = GetVersionNum(false);
             bool hasMembership = HaveMembership();
+            long paidVersionNum = 0;
             if (HaveMembership())
             {
-                nowVersionNum = PaidCharacterFolder == "" ? 0 : GetVersionNum(true);
+                paidVersionNum = PaidCharacterFolder == "" ? 0 : GetVersionNum(true);
             }
 
             var materialParamData = new
             {
                 userID = userId,
                 freeMemberVersionNum = nowVersionNum,
-                paidMemberVersionNum = hasMembership ? nowVersionNum : -1
+                paidMemberVersionNum = hasMembership ? paidVersionNum : -1
             };
             // Material config is posted and parsed into the materials info.
             var requestData = await requestHandler.ClassCenterRequest("/api/scratch/user/role/config", "post", materialParamData);
