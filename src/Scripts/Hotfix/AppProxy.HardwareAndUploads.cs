@@ -474,8 +474,8 @@ namespace Scripts.Hotfix
                 return;
             }
 
-            // The method finishes only when this task is completed, which happens only on capture
-            // status 0 in the callback below.
+            // The method finishes only when this task is completed, in the callback below: on
+            // capture status 0, or once the capture has failed for good.
             FSTask fsTask = new FSTask();
             // A missing object name is passed on as null.
             string objectname = dataJson["object"]?.ToString();
@@ -503,6 +503,7 @@ namespace Scripts.Hotfix
                 if (resultJson == null)
                 {
                     UnityEngine.Debug.LogError("上传失败：人脸特征提取失败");
+                    fsTask.SetResult();
                     return;
                 }
 
@@ -553,13 +554,15 @@ namespace Scripts.Hotfix
 
                     UnityEngine.Debug.LogError("人脸特征提取失败, status: " + status);
                 }
+                // A capture that is not retried any more ends the upload too.
+                fsTask.SetResult();
             }
 
             // The upload starts only after the callback is defined.
             UploadToAliObs();
 
 
-            // Callers wait here until capture succeeds.
+            // Callers wait here until capture succeeds or has failed.
             await fsTask;
         }
 
