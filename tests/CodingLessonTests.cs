@@ -411,6 +411,25 @@ namespace Hotfix.Tests
         }
 
         [Fact]
+        public void AClassicCppSaveUploadsTheEditorsCode()
+        {
+            using (var lesson = new CodingLesson("coding-cpp-classic"))
+            {
+                lesson.Answers("ide.html", "{\"pageStatus\":\"loaded\"}");
+                lesson.Preview(9005);
+                lesson.WaitForOutput("[CodeTimer]--[End] Cpp old InitProjectData");
+                Thread.Sleep(5000);
+                lesson.Answers("ide.html", "{\"GetEditorValue\":\"int main(){return 0;}\"}");
+
+                // The save uploads the code as a new .cpp file (the cloud storage's PUT).
+                lesson.App.Do("click PopupCppCodeIDE.PythonIDE/PopupCppCodeIDE/titleBar/btn_save");
+                string put = lesson.App.WaitForRequest("PUT ");
+                Assert.Contains(".cpp?", put);
+                Assert.EndsWith("int main(){return 0;}", put);
+            }
+        }
+
+        [Fact]
         public void AFindTheErrorAnswerIsJudgedWrongOffTheErrorAndRightOnIt()
         {
             using (var lesson = new CodingLesson("coding-finderror"))

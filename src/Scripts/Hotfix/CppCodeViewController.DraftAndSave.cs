@@ -745,6 +745,11 @@ namespace Scripts.Hotfix
 
         
             var isSend = upLoadAddr.TryGetValue(fileName, out var url);
+            if (!isSend)
+            {
+                // A name that is no key (the callers' new file name) uploads the project under it.
+                return await GetSendFileData(fileName);
+            }
 
             string fileType = "";
             if (!File.Exists(fileName))
