@@ -52,6 +52,23 @@ namespace Hotfix.Tests
         }
 
         [Fact]
+        public void ASecondDownloadListsTheProjectsFileInOneTab()
+        {
+            using (var app = new AppRun("hardware"))
+            {
+                OpenHardwareChapter(app, "OMNI");
+                app.WaitForOutput("[Board OMNI] connected", 30);
+
+                // Each download saves the project and lists its files again (one: blink.py).
+                app.Do("click PopupCppHardIDE.PythonIDE/PopupCppHardIDE/btn_download");
+                int first = app.WaitForOutput("[Board OMNI] reset into run mode 0", 90).Length;
+                app.Do("click PopupCppHardIDE.PythonIDE/PopupCppHardIDE/btn_download");
+                app.WaitForOutput("[Board OMNI] reset into run mode 0", 90, first);
+                Assert.Single(app.Tree().Split('\n'), l => l.Contains("PopupCppHardIDE_fileTabItem"));
+            }
+        }
+
+        [Fact]
         public void WithNoBoardPluggedInTheChapterShowsHowToConnectOne()
         {
             using (var app = new AppRun("hardware"))

@@ -655,6 +655,7 @@ namespace Scripts.Hotfix
             // The tab data is rebuilt from disk. Tabs are listed in name order and only files
             // matching \w+\.py are shown.
             _fileTabListData.Clear();
+            _fileTabList.numItems = 0;
             //查找文件夹内的py文件
             DirectoryInfo thePyFolder = new DirectoryInfo(GetCacheDirectoryPath() + "/python_test");
             foreach (FileInfo fileInfo in thePyFolder.GetFilesByNameOrder(new Regex(@"(?<name>\w+)\.py$")))
