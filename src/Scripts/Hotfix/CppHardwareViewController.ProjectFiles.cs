@@ -218,6 +218,7 @@ namespace Scripts.Hotfix
                 byte[] bytes = Encoding.Convert(Encoding.UTF8, Encoding.GetEncoding("GB2312"), utf8Bytes);  //将发送流编码转换为当前系统编码
 
                 _pythonProcess.StandardInput.BaseStream.Write(bytes, 0, bytes.Length);
+                _pythonProcess.StandardInput.BaseStream.Flush();
             }
             else
             {
