@@ -475,6 +475,7 @@ namespace Scripts.Hotfix
                 var byteArray = Encoding.UTF8.GetBytes(inputStr + "\n");
                 var outArray = Encoding.Convert(Encoding.UTF8, Encoding.GetEncoding("GB2312"), byteArray);
                 _pythonProcess.StandardInput.BaseStream.Write(outArray, 0, outArray.Length);
+                _pythonProcess.StandardInput.BaseStream.Flush();
             }
             else
             {
